@@ -1,0 +1,32 @@
+using System;
+using Common;
+using ToolControlSystem;
+using Database;
+using ToolControlSystem.Enums;
+using ToolControlSystem.FileTransfer;
+using ToolControlSystem.Wcf;
+using Database.Query;
+using ToolControlSystem.Attributes;
+
+namespace ToolControlOperations
+{
+    public class EmployeeSignatureMaker
+    {
+        public static WcfFileTransferRequest Save(string sigString, string serialNumber, int sessionId)
+        {
+            var wcfFileTransferRequest = new WcfFileTransferRequest
+            {
+                Type = FileTypes.EmployeeSignatureEncrypted,
+                TypeIndex = sessionId,
+                SerialNumber = serialNumber
+            };
+
+            var fileTypeLocator = new FileTypesLocator(wcfFileTransferRequest);
+
+            fileTypeLocator.CreateDirectoryIfDoesNotExist();
+            KeyManager.SaveEncryptedFile(sigString, fileTypeLocator.FullPath);
+
+            return wcfFileTransferRequest;
+        }
+    }
+}

@@ -1,0 +1,48 @@
+using System;
+using ToolControlSystem.Enums;
+
+namespace GuiShared
+{
+    public static class ApplicationTypesExtensions
+    {
+        /// <summary>
+        /// Maps an application type to the file type used for its updates. Tools without their own
+        /// update package throw NotSupportedException. Unlisted values throw
+        /// NotImplementedException, so every new enum value must be added here.
+        /// </summary>
+        public static FileTypes GetUpdateFileType(this ApplicationTypes appType)
+        {
+            switch (appType)
+            {
+                case ApplicationTypes.AdminClient:
+                    return FileTypes.AdminClient;
+
+                case ApplicationTypes.AdminClientLocalUser:
+                    return FileTypes.AdminClientLocalUser;
+
+                case ApplicationTypes.SmartDevice:
+                    return FileTypes.SmartDevice;
+
+                case ApplicationTypes.ToolCribManager:
+                    return FileTypes.ToolCribManager;
+
+                case ApplicationTypes.LockerHub:
+                    return FileTypes.LockerHub;
+
+                case ApplicationTypes.Portal:
+                    return FileTypes.Portal;
+
+                case ApplicationTypes.KeylessEntry:
+                    return FileTypes.KeylessEntry;
+
+                case ApplicationTypes.CameraFocus:
+                case ApplicationTypes.ServiceConfig:
+                case ApplicationTypes.TestCode:
+                case ApplicationTypes.TxDiagnostics:
+                    throw new NotSupportedException(appType.ToString());
+                default:
+                    throw new NotImplementedException(appType.ToString());
+            }
+        }
+    }
+}

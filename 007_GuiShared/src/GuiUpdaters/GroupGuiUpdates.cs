@@ -1,0 +1,52 @@
+using Common;
+using Common.EventAggregator;
+using Database.ChangeLogging;
+using Database.UpdateManagers;
+using System.Collections.Generic;
+using ToolControlSystem.Wcf;
+using ToolControlSystem.Enums;
+
+namespace GuiShared.GuiUpdaters
+{
+    /// <summary>
+    /// Sends several group changes to the service in one call.
+    /// </summary>
+    public class GroupGuiUpdates : AbstractGuiUpdater
+    {
+        public List<WcfGroupUpdate> Updates { get; private set; }
+
+        public override ConditionLocations ConditionLocation { get; } = ConditionLocations.GroupGuiUpdates;
+
+        public GroupGuiUpdates(List<WcfGroupUpdate> updates)
+        {
+            Updates = updates;
+        }
+
+        /// <summary>
+        /// There is no local write or event for the batch; Execute below skips both.
+        /// </summary>
+        protected override IDbUpdateManager GetUpdater()
+        {
+            throw new System.NotSupportedException();
+        }
+
+        protected override void FireEvents(IEventAggregator eventAggregator)
+        {
+            throw new System.NotSupportedException();
+        }
+
+        protected override void InternalUpdateToService(IDisplayManagerBase info)
+        {
+            Updates = info.ServiceInterface.GroupUpdates(Updates);
+        }
+
+        /// <summary>
+        /// Only the service call runs, and no log info is returned.
+        /// </summary>
+        public override LogInfo Execute(IDisplayManagerBase info)
+        {
+            SendUpdateToService(info);
+            return null;
+        }
+    }
+}

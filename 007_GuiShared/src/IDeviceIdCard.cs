@@ -1,0 +1,12 @@
+using ToolControlSystem.Interfaces;
+
+namespace GuiShared
+{
+    /// <summary>
+    /// Selects by numeric device id rather than by object, unlike the generic card.
+    /// </summary>
+    public interface IDeviceIdCard : IAbstractIdCard
+    {
+        void ChangeSelectionId(int deviceId);
+    }
+}

@@ -1,0 +1,117 @@
+using System;
+using Common;
+using GuiShared.Device.Hardware;
+using GuiShared.Device.Hardware.Interfaces;
+using ToolControlHardware.Communication.Commands;
+
+namespace ToolControlDevice.Hardware.Commands
+{
+    /// <summary>
+    /// Reads the camera's dewarp tables: 1280 column entries and 288 row entries, one signed byte
+    /// each.
+    /// </summary>
+    public class ReportCameraDewarpAveragesDataCommand : IHardwareCommandProvider, IGenericCommandProvider<HardwareCommands>
+    {
+        public Action<CommandResults> ResultsCallback { get; set; }
+        public string DeviceID { get; set; }
+        public int TimeoutMillisecs { get; set; } = 2000;
+        public HardwareResponseCodes Response { get; private set; }
+
+        private CommandResults mResult = CommandResults.Unknown;
+        private Action<CommandResults, double[], double[], Action<CommandResults>> mDataCallback;
+        private double[] mDewarpTableX;
+        private double[] mDewarpTableY;
+
+        public ReportCameraDewarpAveragesDataCommand(Action<CommandResults, double[], double[], Action<CommandResults>> callback)
+        {
+            mDataCallback = callback;
+        }
+
+        public HardwareCommands GetHardwareCommand()
+        {
+            return HardwareCommands.RequestCameraDewarpAveragesData;
+        }
+
+        public byte[] GetCommandPayload()
+        {
+            return new byte[0];
+        }
+
+        public bool ProcessResponse(byte[] responsePayload)
+        {
+            // 2 header bytes plus 1280 plus 288 gives 1570; anything shorter fails without being
+            // parsed.
+            if (responsePayload.Length < 1570)
+            {
+                mResult = CommandResults.Failure;
+            }
+            else
+            {
+                mResult = CommandResults.Failure;
+                Response = (HardwareResponseCodes) responsePayload[1];
+
+                if (Response == HardwareResponseCodes.Success)
+                {
+                    mDewarpTableX = new double[1280];
+                    mDewarpTableY = new double[288];
+
+                    int index = 2;
+                    for (int i = 0; i < 1280; ++i)
+                    {
+                        // Each byte is signed, in quarter units: 0xFE is -2, which gives -0.5.
+                        mDewarpTableX[i] = (sbyte) responsePayload[index] / 4.0;
+                        ++index;
+                    }
+
+                    for (int i = 0; i < 288; ++i)
+                    {
+                        // The row scale is negative, so the same 0xFE gives +0.5. This mirrors
+                        // DEWARP_SCALE_ROW in SendDewarpAveragesDataCommand.
+                        mDewarpTableY[i] = (sbyte) responsePayload[index] / -4.0;
+                        ++index;
+                    }
+
+                    mResult = CommandResults.Success;
+                }
+            }
+
+            if (mResult != CommandResults.Success)
+            {
+                LogResult(responsePayload);
+            }
+
+            return true;
+        }
+
+        /// <summary>
+        /// With no hardware involved, null tables default to all-zero arrays of the normal sizes.
+        /// </summary>
+        public bool ProcessResponse(double[] dewarpX = null, double[] dewarpY = null, bool success = true)
+        {
+            mDewarpTableX = dewarpX ?? new double[1280];
+            mDewarpTableY = dewarpY ?? new double[288];
+            mResult = success ? CommandResults.Success : CommandResults.Failure;
+            return success;
+        }
+
+        private void LogResult(byte[] responsePayload)
+        {
+            Log.Write($"{HardwareCommands.RequestCameraDewarpAveragesData}: {mResult} (payload {responsePayload?.ToHexString()})");
+        }
+
+        public void Finished()
+        {
+            if (mDataCallback != null)
+            {
+                mDataCallback?.Invoke(mResult, mDewarpTableX, mDewarpTableY, ResultsCallback);
+                mDataCallback = null;
+            }
+            else
+            {
+                ResultsCallback?.Invoke(mResult);
+            }
+            // Cleared so a repeated Finished cannot advance a queue twice.
+            ResultsCallback = null;
+        }
+    }
+}

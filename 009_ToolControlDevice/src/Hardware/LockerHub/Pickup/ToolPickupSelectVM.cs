@@ -1,0 +1,61 @@
+using System;
+using GuiShared;
+using GuiShared.Events;
+using System.Windows.Input;
+using ToolControlGUI.Tools.InProcess;
+using ToolControlGUI.Tools.Selectors;
+using ToolControlSystem.Enums;
+using ToolControlSystem.LocalizedText;
+
+namespace ToolControlDevice.Hardware.LockerHub.Pickup
+{
+    public class ToolPickUpSelectVM : ToolSelectVM<ToolDisplayBag>
+    {
+        public override string PrimaryHeader { get; }
+
+        /// <summary>
+        /// Tapping an unselected bag selects it and tapping a selected bag clears it, so a single
+        /// tap toggles the bag.
+        /// </summary>
+        public override ICommand EditNotSelectedInstanceCommand
+        {
+            get
+            {
+                return SelectCommand;
+            }
+        }
+
+        public override ICommand EditSelectedInstanceCommand
+        {
+            get
+            {
+                return ClearCommand;
+            }
+        }
+
+        protected override void SelectCommandExecute(ToolDisplayBag bag)
+        {
+            if (!SelectedCollection.Contains(bag))
+            {
+                // Picks a numbered sound for the bag's tool count, taking ToolSelected as the
+                // sound for one tool, so 3 tools plays ToolSelected + 2; counts above 484 use the
+                // 484 sound.
+                Info.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.ToolSelected + Math.Min(bag.NumberOfToolsInBag, 484) - 1));
+            }
+
+            base.SelectCommandExecute(bag);
+        }
+
+        protected override void ClearCommandExecute(ToolDisplayBag bag)
+        {
+            // The sound plays only when the bag is not already in the not-selected list, so a
+            // repeated clear stays silent.
+            if (!NotSelectedCollection.Contains(bag))
+            {
+                Info.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.ToolRemoved));
+            }
+
+            base.ClearCommandExecute(bag);
+        }
+    }
+}

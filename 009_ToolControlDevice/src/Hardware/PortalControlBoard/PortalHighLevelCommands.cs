@@ -1,0 +1,12 @@
+namespace ToolControlDevice.Hardware.PortalControlBoard
+{
+	public enum PortalHighLevelCommands
+	{
+		/// <summary>
+		/// Commands the portal board accepts.
+		/// </summary>
+		OpenDoorLock,
+		SetLcdText,
+		GetSwitchStates
+	}
+}

@@ -1,0 +1,93 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+
+namespace ToolControlDevice.Hardware.RfidReaders
+{
+    /// <summary>
+    /// Holds the tags read in one scan. The column-size constants match the widths used in the
+    /// format strings below; changing one without the other misaligns the text.
+    /// </summary>
+    public class RfidReadSet
+    {
+        public List<RfidTagReadInfo> ReadTagInfoList;
+        private const int EPC_COL_SIZE = 24;
+        private const int ANT_COL_SIZE = 7;
+        private const int RD_CNT_COL_SIZE = 10;
+        private const int RSSI_COL_SIZE = 6;
+        private const int COMBINED_THREE_COL_SIZE = 11;
+
+        public RfidReadSet(IEnumerable<RfidTagReadInfo> tagInfo) => this.ReadTagInfoList = tagInfo.ToList();
+
+        public RfidReadSet(IEnumerable<string> testTags)
+        {
+            this.ReadTagInfoList = new List<RfidTagReadInfo>();
+            foreach (string epc in testTags)
+                this.ReadTagInfoList.Add(new RfidTagReadInfo(epc));
+        }
+
+        public string LogInfo()
+        {
+            StringBuilder stringBuilder = new StringBuilder();
+            stringBuilder.Append(string.Format("{0,24}\t", (object)"EpcTag"));
+            stringBuilder.Append(string.Format("{0,7}\t", (object)"Antenna"));
+            stringBuilder.Append(string.Format("{0,10}\t", (object)"ReadCount"));
+            stringBuilder.Append(string.Format("{0,6}\n", (object)"Rssi"));
+            foreach (RfidTagReadInfo readTagInfo in this.ReadTagInfoList)
+            {
+                stringBuilder.Append(string.Format("{0,24}\t", (object)readTagInfo.EpcTag));
+                stringBuilder.Append(string.Format("{0,7}\t", (object)readTagInfo.Antenna));
+                stringBuilder.Append(string.Format("{0,10}\t", (object)readTagInfo.ReadCount));
+                stringBuilder.Append(string.Format("{0,6}\n", (object)readTagInfo.Rssi));
+            }
+            return stringBuilder.ToString();
+        }
+
+        public string LogInfoShortDisplay()
+        {
+            StringBuilder stringBuilder = new StringBuilder();
+            stringBuilder.Append(string.Format("{0,24} ", (object)"EpcTag"));
+            stringBuilder.Append(string.Format("{0,11}\n", (object)"An/ # /Rssi"));
+            foreach (RfidTagReadInfo readTagInfo in this.ReadTagInfoList)
+            {
+                stringBuilder.Append(string.Format("{0,24} ", (object)readTagInfo.EpcTag));
+                // Antenna, read count and RSSI are packed into one 11-wide column, for example "1
+                // / 12 /-55". Values longer than their sub-widths push the text right.
+                stringBuilder.Append(string.Format("{0,11}\n", (object)string.Format("{0,1} /{1,3} /{2,3}", (object)readTagInfo.Antenna, (object)readTagInfo.ReadCount, (object)readTagInfo.Rssi)));
+            }
+            return stringBuilder.ToString();
+        }
+
+        /// <summary>
+        /// Groups rows by EPC in order of first appearance. The EPC is printed only on a group's
+        /// first row, so repeated reads of one tag on several antennas line up beneath it.
+        /// </summary>
+        public string LogInfoCombineTags()
+        {
+            StringBuilder stringBuilder = new StringBuilder();
+            stringBuilder.Append(string.Format("{0,24}\t", (object)"EpcTag"));
+            stringBuilder.Append(string.Format("{0,7}\t", (object)"Antenna"));
+            stringBuilder.Append(string.Format("{0,10}\t", (object)"ReadCount"));
+            stringBuilder.Append(string.Format("{0,6}\n", (object)"Rssi"));
+            foreach (var tagGroup in (IEnumerable<IGrouping<string, RfidTagReadInfo>>)this.ReadTagInfoList.GroupBy<RfidTagReadInfo, string>((Func<RfidTagReadInfo, string>)(t => t.EpcTag)))
+            {
+                bool flag = true;
+                foreach (RfidTagReadInfo readTagInfo in (IEnumerable<RfidTagReadInfo>)tagGroup)
+                {
+                    if (flag)
+                    {
+                        stringBuilder.Append(string.Format("{0,24}\t", (object)readTagInfo.EpcTag));
+                        flag = false;
+                    }
+                    else
+                        stringBuilder.Append(string.Format("{0,24}\t", (object)string.Empty));
+                    stringBuilder.Append(string.Format("{0,7}\t", (object)readTagInfo.Antenna));
+                    stringBuilder.Append(string.Format("{0,10}\t", (object)readTagInfo.ReadCount));
+                    stringBuilder.Append(string.Format("{0,6}\n", (object)readTagInfo.Rssi));
+                }
+            }
+            return stringBuilder.ToString();
+        }
+    }
+}

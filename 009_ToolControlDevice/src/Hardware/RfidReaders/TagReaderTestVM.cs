@@ -1,0 +1,407 @@
+using Common;
+using Common.Timers;
+using GuiShared;
+using GuiShared.ViewModels;
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Windows.Input;
+using ToolControlDevice.Hardware.Interfaces;
+using ToolControlGUI;
+using ToolControlGUI.Shared;
+using ToolControlSystem.Enums;
+using ToolControlSystem.FileTransfer;
+using ToolControlSystem.LocalizedText;
+using ToolControlSystem.Wcf;
+
+namespace ToolControlDevice.Hardware.RfidReaders
+{
+    /// <summary>
+    /// Runs a repeated antenna test. Each scan reads for ScanTimeSecs and then waits IdleTimeSecs
+    /// before the next scan, up to TotalScansRequested scans. Each tag read is appended as a row in
+    /// a CSV file opened at start.
+    /// </summary>
+    public class TagReaderTestVM : AbstractOverlayVM, IStandardOverlayContent, IDisposable
+    {
+        private bool mToggleModeEnabled;
+        private readonly ITagReader mTagReader;
+        private readonly Func<ITagReader, bool, string> mModeChangeCallback;
+        private bool mTestRunning;
+        private bool mIsScanning;
+        private int mScanTimeSecs;
+        private int mIdleTimeSecs;
+        private int mScanNumber;
+        private int mTotalScansRequested;
+        private string mCurrentModeString;
+        private string mTestStatus = GUIStrings.Waiting;
+        private string mStartTime;
+        private string mLastScanResults;
+        private FileStream mFileStream;
+        private StreamWriter mStreamWriter;
+        private OneShotTimer mDeadPeriodTimer;
+        private readonly IDeviceInfo mDeviceInfo;
+        private volatile bool mManualStopRequested;
+
+        public TagReaderTestVM(
+          IDeviceInfo deviceInfo,
+          ITagReader tagReader,
+          string initialModeString = "default",
+          Func<ITagReader, bool, string> modeChangeCallback = null,
+          int numberScans = 4,
+          int scanTimeSecs = 4,
+          int deadTimeSecs = 15)
+          : base((IDisplayManagerInfo)deviceInfo)
+        {
+            this.mDeviceInfo = deviceInfo;
+            this.mTagReader = tagReader;
+            this.mModeChangeCallback = modeChangeCallback;
+            this.CurrentModeString = initialModeString;
+            this.ScanTimeSecs = scanTimeSecs;
+            this.IdleTimeSecs = deadTimeSecs;
+            this.TotalScansRequested = numberScans;
+            this.SupportsToggleMode = this.mModeChangeCallback != null;
+            AdvancedCommand advancedCommand1 = new AdvancedCommand(((IDisplayManagerBase)this.Info).ErrorHandlerFactory, ConditionLocations.DeviceAntennaTestStart, new HandlerType?(HandlerType.DisplayManagerBase));
+            advancedCommand1.CanExecuteDelegate = (x => this.StartCommandCanExecute());
+            advancedCommand1.ExecuteDelegate = (x => this.StartCommandExecute());
+            this.StartCommand = (ICommand)advancedCommand1;
+            AdvancedCommand advancedCommand2 = new AdvancedCommand(((IDisplayManagerBase)this.Info).ErrorHandlerFactory, ConditionLocations.DeviceAntennaTestStop, new HandlerType?(HandlerType.DisplayManagerBase));
+            advancedCommand2.CanExecuteDelegate = (x => this.StopCommandCanExecute());
+            advancedCommand2.ExecuteDelegate = (x => this.StopCommandExecute());
+            this.StopCommand = (ICommand)advancedCommand2;
+            AdvancedCommand advancedCommand3 = new AdvancedCommand(((IDisplayManagerBase)this.Info).ErrorHandlerFactory, ConditionLocations.DeviceAntennaTestSettings, new HandlerType?(HandlerType.DisplayManagerBase));
+            advancedCommand3.CanExecuteDelegate = (x => this.KeyBoardEntryCommandCanExecute());
+            advancedCommand3.ExecuteDelegate = (x => this.KeyBoardEntryCommandExecute((ReaderTestTouchScreenEntryModes)x));
+            this.KeyBoardEntryCommand = (ICommand)advancedCommand3;
+            AdvancedCommand advancedCommand4 = new AdvancedCommand(((IDisplayManagerBase)this.Info).ErrorHandlerFactory, ConditionLocations.DeviceAntennaTestToggleEnabled, new HandlerType?(HandlerType.DisplayManagerBase));
+            advancedCommand4.CanExecuteDelegate = (x => this.ToggleModeEnableCommandCanExecute());
+            advancedCommand4.ExecuteDelegate = (x => this.ToggleModeEnableCommandExecute());
+            this.ToggleModeEnableCommand = (ICommand)advancedCommand4;
+        }
+
+        public ICommand StartCommand { get; }
+
+        private bool StartCommandCanExecute() => !this.TestRunning;
+
+        private void StartCommandExecute() => this.Start();
+
+        public ICommand StopCommand { get; }
+
+        /// <summary>
+        /// Stop is offered only once per run; after a request, the test ends at the next point
+        /// where scanning would continue.
+        /// </summary>
+        private bool StopCommandCanExecute() => this.TestRunning && !this.mManualStopRequested;
+
+        private void StopCommandExecute() => this.Stop();
+
+        public ICommand KeyBoardEntryCommand { get; }
+
+        private bool KeyBoardEntryCommandCanExecute() => !this.TestRunning;
+
+        private void KeyBoardEntryCommandExecute(ReaderTestTouchScreenEntryModes mode) => new TouchScreenKeyboardOverlayVM((IDisplayManagerBase)this.Info, TouchScreenKeyboardKeySets.NumberOnly, this.GetPrompt(mode), string.Empty, (Action<string>)(x => this.OnTouchScreenKeyboardEntryComplete(mode, x))).Launch();
+
+        public string GetPrompt(ReaderTestTouchScreenEntryModes mode)
+        {
+            switch (mode)
+            {
+                case ReaderTestTouchScreenEntryModes.ScanTime:
+                    return GUIStrings.ScanTime + " (" + GUIStrings.SecondsUnit + ")";
+                case ReaderTestTouchScreenEntryModes.IdleTime:
+                    return GUIStrings.IdleTime + " (" + GUIStrings.SecondsUnit + ")";
+                case ReaderTestTouchScreenEntryModes.TotalScansRequested:
+                    return GUIStrings.RequestedScans;
+                default:
+                    throw new NotImplementedException(mode.ToString());
+            }
+        }
+
+        private void OnTouchScreenKeyboardEntryComplete(
+          ReaderTestTouchScreenEntryModes mode,
+          string textEntry)
+        {
+            if (textEntry == null)
+                return;
+            switch (mode)
+            {
+                case ReaderTestTouchScreenEntryModes.ScanTime:
+                    int result1;
+                    if (!int.TryParse(textEntry, out result1) || result1 <= 0)
+                        break;
+                    this.ScanTimeSecs = result1;
+                    break;
+                case ReaderTestTouchScreenEntryModes.IdleTime:
+                    int result2;
+                    if (!int.TryParse(textEntry, out result2) || result2 <= 0)
+                        break;
+                    this.IdleTimeSecs = result2;
+                    break;
+                case ReaderTestTouchScreenEntryModes.TotalScansRequested:
+                    int result3;
+                    // Unlike the time fields, the scan count accepts zero and negative values.
+                    // With either, the test stops after its first scan.
+                    if (!int.TryParse(textEntry, out result3))
+                        break;
+                    this.TotalScansRequested = result3;
+                    break;
+            }
+        }
+
+        public ICommand ToggleModeEnableCommand { get; }
+
+        private bool ToggleModeEnableCommandCanExecute() => this.SupportsToggleMode && !this.mTestRunning;
+
+        private void ToggleModeEnableCommandExecute() => this.ToggleModeEnabled = !this.ToggleModeEnabled;
+
+        public bool SupportsToggleMode { get; }
+
+        public bool ToggleModeEnabled
+        {
+            get => this.mToggleModeEnabled;
+            set
+            {
+                this.mToggleModeEnabled = value;
+                this.OnPropertyChanged(nameof(ToggleModeEnabled));
+            }
+        }
+
+        public event Action UpdateInfoRequested;
+
+        public bool TestRunning
+        {
+            get => this.mTestRunning;
+            set
+            {
+                this.mTestRunning = value;
+                this.OnPropertyChanged(nameof(TestRunning));
+                ThreadHelper.RefreshCommandCanExecute();
+            }
+        }
+
+        public bool IsScanning
+        {
+            get => this.mIsScanning;
+            set
+            {
+                this.mIsScanning = value;
+                this.OnPropertyChanged(nameof(IsScanning));
+            }
+        }
+
+        public int ScanTimeSecs
+        {
+            get => this.mScanTimeSecs;
+            set
+            {
+                this.mScanTimeSecs = value;
+                this.OnPropertyChanged(nameof(ScanTimeSecs));
+            }
+        }
+
+        public int IdleTimeSecs
+        {
+            get => this.mIdleTimeSecs;
+            set
+            {
+                this.mIdleTimeSecs = value;
+                this.OnPropertyChanged(nameof(IdleTimeSecs));
+            }
+        }
+
+        public int ScanNumber
+        {
+            get => this.mScanNumber;
+            set
+            {
+                this.mScanNumber = value;
+                this.OnPropertyChanged(nameof(ScanNumber));
+            }
+        }
+
+        public int TotalScansRequested
+        {
+            get => this.mTotalScansRequested;
+            set
+            {
+                this.mTotalScansRequested = value;
+                this.OnPropertyChanged(nameof(TotalScansRequested));
+            }
+        }
+
+        public string CurrentModeString
+        {
+            get => this.mCurrentModeString;
+            set
+            {
+                this.mCurrentModeString = value;
+                this.OnPropertyChanged(nameof(CurrentModeString));
+            }
+        }
+
+        public string TestStatus
+        {
+            get => this.mTestStatus;
+            set
+            {
+                this.mTestStatus = value;
+                this.OnPropertyChanged(nameof(TestStatus));
+            }
+        }
+
+        public string StartTime
+        {
+            get => this.mStartTime;
+            set
+            {
+                this.mStartTime = value;
+                this.OnPropertyChanged(nameof(StartTime));
+            }
+        }
+
+        public string LastScanResults
+        {
+            get => this.mLastScanResults;
+            set
+            {
+                this.mLastScanResults = value;
+                this.OnPropertyChanged(nameof(LastScanResults));
+            }
+        }
+
+        private void Start()
+        {
+            Log.Write("Starting extended antenna test scanning.");
+            this.TestRunning = true;
+            this.StartTime = DateTime.Now.ToString();
+            this.TestStatus = GUIStrings.Start;
+            // The idle timer is built once per run from the current idle time, so later edits to
+            // idle time take effect only on the next start.
+            this.mDeadPeriodTimer = new OneShotTimer(new Action(this.OnDeadPeriodTimerExpired), this.IdleTimeSecs * 1000);
+            this.ScanNumber = 0;
+            this.mManualStopRequested = false;
+            DateTime now = DateTime.Now;
+            // The file path is derived from the serial number and start time, and File.Create
+            // overwrites any existing file at that path.
+            this.mFileStream = File.Create(new FileTypesLocator(new WcfFileTransferRequest()
+            {
+                SerialNumber = this.mDeviceInfo.Device.SerialNumber,
+                StartTime = new DateTime?(now),
+                Type = FileTypes.RfidTestSingleReader
+            }, (string)null, false).FullPath);
+            this.mStreamWriter = new StreamWriter((Stream)this.mFileStream, Encoding.UTF8);
+            // The header row records the run settings, and a column header for the tag rows
+            // follows.
+            this.mStreamWriter.WriteLine(string.Format("SN#, {0}, ScanTime, {1}, Idle, {2}, #Scans, {3}, Start, {4}", new object[5]
+            {
+        (object) ExportToCsvHelper.FormatStringForCsv(this.mDeviceInfo.Device.SerialNumber),
+        (object) this.ScanTimeSecs,
+        (object) this.IdleTimeSecs,
+        (object) this.TotalScansRequested,
+        (object) ExportToCsvHelper.FormatStringForCsv(now.ToString("yyyy MM dd HH:mm:ss"))
+            }));
+            this.mStreamWriter.WriteLine("SCAN#, MODE, TAG, ANTENNA, READ COUNT, RSSI");
+            Action updateInfoRequested = this.UpdateInfoRequested;
+            if (updateInfoRequested != null)
+                updateInfoRequested();
+            // The first scan runs synchronously on the caller's thread. Later scans run from the
+            // idle timer's callback.
+            this.ScanTags();
+        }
+
+        /// <summary>
+        /// Stop only sets a flag. The current scan finishes and is logged, and the file is closed
+        /// by whichever scan or timer callback runs next.
+        /// </summary>
+        public void Stop()
+        {
+            if (this.mManualStopRequested)
+                return;
+            Log.Write(string.Format("Manual stop requested @ {0} of {1}", (object)this.ScanNumber, (object)this.TotalScansRequested));
+            this.mManualStopRequested = true;
+        }
+
+        private void StopInternal()
+        {
+            this.TestStatus = GUIStrings.Waiting;
+            Log.Write("Tag reader test stopping");
+            this.CloseFileStream();
+            this.TestRunning = false;
+        }
+
+        /// <summary>
+        /// The writer is closed before the stream so that buffered rows are flushed to the file.
+        /// This must run only once per run, because the fields are null afterwards.
+        /// </summary>
+        private void CloseFileStream()
+        {
+            this.mStreamWriter.Close();
+            this.mStreamWriter.Dispose();
+            this.mStreamWriter = (StreamWriter)null;
+            this.mFileStream.Close();
+            this.mFileStream.Dispose();
+            this.mFileStream = (FileStream)null;
+        }
+
+        private void OnDeadPeriodTimerExpired()
+        {
+            if (!this.mManualStopRequested)
+            {
+                this.ScanTags();
+            }
+            else
+            {
+                this.StopInternal();
+            }
+        }
+
+        private void ScanTags()
+        {
+            ++this.ScanNumber;
+            // The mode callback runs before the first scan, and before every scan when toggle mode
+            // is on. The boolean tells it whether this is the first scan.
+            if (this.mModeChangeCallback != null && (this.ToggleModeEnabled || this.ScanNumber == 1))
+                this.CurrentModeString = this.mModeChangeCallback(this.mTagReader, this.ScanNumber == 1);
+            this.TestStatus = string.Format("{0}/{1}", (object)this.ScanNumber, (object)this.TotalScansRequested);
+            Action updateInfoRequested = this.UpdateInfoRequested;
+            if (updateInfoRequested != null)
+                updateInfoRequested();
+            Log.Write(string.Format("Starting RFID test tag scan # {0} of {1}, mode = {2}", (object)this.ScanNumber, (object)this.TotalScansRequested, (object)this.CurrentModeString));
+            this.IsScanning = true;
+            // This call blocks for the scan time. IsScanning is true only during the read.
+            RfidReadSet rfidReadSet = this.mTagReader.ReadTags(this.ScanTimeSecs * 1000);
+            this.IsScanning = false;
+            Log.Write(string.Format("Read {0} tags from scan {1}", (object)rfidReadSet?.ReadTagInfoList.Count<RfidTagReadInfo>(), (object)this.ScanNumber));
+            foreach (RfidTagReadInfo readTagInfo in rfidReadSet.ReadTagInfoList)
+                this.mStreamWriter.WriteLine(string.Format("{0}, {1}, {2}, {3}, {4}, {5}", (object)this.ScanNumber, (object)ExportToCsvHelper.FormatStringForCsv(this.CurrentModeString), (object)ExportToCsvHelper.FormatStringForCsv(readTagInfo.EpcTag), (object)readTagInfo.Antenna, (object)readTagInfo.ReadCount, (object)readTagInfo.Rssi));
+            this.LastScanResults = rfidReadSet.LogInfoShortDisplay();
+            updateInfoRequested = this.UpdateInfoRequested;
+            if (updateInfoRequested != null)
+                updateInfoRequested();
+            // The run ends here when the scan count is reached or a stop was requested. Otherwise
+            // the next scan is scheduled after the idle period.
+            if (!this.mManualStopRequested && this.ScanNumber < this.TotalScansRequested)
+            {
+                this.mDeadPeriodTimer.Start();
+            }
+            else
+            {
+                this.StopInternal();
+            }
+        }
+
+        public bool CanFinish => false;
+
+        public bool FinishRequest() => false;
+
+        /// <summary>
+        /// The overlay can be dismissed only while no test is running; finishing is never offered.
+        /// </summary>
+        public bool CanCancel => !this.TestRunning;
+
+        public bool CancelRequest() => !this.TestRunning;
+
+        public void Dispose()
+        {
+        }
+    }
+}

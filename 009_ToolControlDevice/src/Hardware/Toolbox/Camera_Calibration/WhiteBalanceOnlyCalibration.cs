@@ -1,0 +1,53 @@
+using System;
+using System.Collections.Generic;
+using ToolControlSystem;
+using ToolControlSystem.Enums;
+
+namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
+{
+    /// <summary>
+    /// Performs a single calibration worker that ONLY balances
+    /// the red, green, and blue gain values (automatically adjusts
+    /// these values to minimize the difference between these values)
+    /// </summary>
+    public class WhiteBalanceOnlyCalibration : AbstractCalibrator
+    {
+        private readonly int mDrawerId;
+        protected override ConditionLocations Location { get; } = ConditionLocations.Toolbox_WhiteBalance_Start;
+
+        public WhiteBalanceOnlyCalibration(IDeviceInfo info, ToolboxHardware toolboxHardware, Action<object> callback) : base(info, toolboxHardware, callback)
+        {
+            // This always calibrates drawer 1.
+            mDrawerId = 1;
+
+            Start();
+        }
+
+        public override string PrestartWarning => LocalizedText.GUIStrings.WhiteBalancePrestartWarning;
+        public static ConditionInfo PreConditionCheck(ToolboxHardware toolboxHardware)
+        {
+            ConditionInfo baseCheck = AbstractCalibrator.PreConditionCheck(toolboxHardware);
+            if(baseCheck.Condition != ConditionCodes.C0)
+            {
+                return baseCheck;
+            }
+
+            // White balance needs the RGB gain lock. Without it the gains count as protected, and
+            // the check returns a condition code that stops the run.
+            if(!toolboxHardware.DeviceParameters.CameraRgbLock)
+            {
+                return new ConditionInfo(ConditionCodes.Devices_Protected_Object, ConditionLocations.Toolbox_White_Balance_PreConditionCheck, LocalizedText.GUIStrings.CameraRgbGainValuesProtected);
+            }
+
+            return new ConditionInfo(ConditionCodes.C0, ConditionLocations.Toolbox_White_Balance_PreConditionCheck, null);
+        }
+        protected override List<AbstractCalibrationWorker> GetWorkers()
+        {
+            IToolboxHAL hal = mToolboxHardware.HardwareLayer;
+
+            // One strip worker does the work. It does not push results to the MCU after
+            // integration, but it does update the cabinet calibration data after saving.
+            return new List<AbstractCalibrationWorker>() { new CalibrationStripWorker(LocalizedText.GUIStrings.WhiteBalance, mDrawerId, mInfo, hal, updateMcuAfterIntegration: false, updateCabinetCalDataAfterSave: true) };
+        }
+    }
+}

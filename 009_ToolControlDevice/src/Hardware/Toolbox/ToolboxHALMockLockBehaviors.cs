@@ -1,0 +1,36 @@
+using System.Drawing.Imaging;
+using System.Windows;
+using System.Xml.Serialization;
+using GuiShared.Device.Hardware;
+using GuiShared.Device.Hardware.Interfaces;
+using ToolControlDevice.Hardware.BatteryControlBoard;
+using ToolControlDevice.Hardware.CameraBoard;
+using ToolControlDevice.Hardware.Interfaces;
+using ToolControlDevice.Hardware.JitterMonitor;
+using ToolControlDevice.Hardware.LockBoard;
+using ToolControlDevice.Hardware.LockBoard_PI;
+using ToolControlDevice.Logic;
+using ToolControlGUI.Hardware.Status;
+using ToolControlHardware.Camera;
+using ToolControlHardware.Communication;
+using ToolControlHardware.Communication.Commands;
+using ToolControlHardware.Model;
+using ToolControlSystem;
+using ToolControlSystem.Enums;
+using ToolControlSystem.Wcf;
+
+namespace ToolControlDevice.Hardware.Toolbox;
+
+/// <summary>
+/// Lets the mock simulate lock states and a camera fault without real hardware.
+/// </summary>
+public enum ToolboxHALMockLockBehaviors
+{
+	Normal,
+	ForceLocked,
+	ForceUnlocked,
+	/// <summary>
+	/// Simulates a camera failure instead of a lock state.
+	/// </summary>
+	CameraFault
+}

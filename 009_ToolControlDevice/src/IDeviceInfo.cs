@@ -1,0 +1,19 @@
+using GuiShared;
+using GuiShared.Device.Hardware.Interfaces;
+using ToolControlDevice.StateManagers;
+using ToolControlGUI;
+using ToolControlGUI.Tools.AuditLoading;
+using ToolControlSystem.Interfaces;
+using ToolControlSystem.Wcf;
+
+namespace ToolControlDevice
+{
+	public interface IDeviceInfo : IDisplayManagerInfo, IStreamingInfo, IDeviceInfoBase
+	{
+		/// <summary>
+		/// The hardware state manager; the factories cast its interface to the concrete hardware
+		/// type.
+		/// </summary>
+		IStateManager HardwareLayer {get;}		
+	}
+}

@@ -1,0 +1,45 @@
+using Common;
+using Common.AbstractHardwareLayer;
+using Database;
+using Database.Imports;
+using Database.Procedures;
+using ToolControlDevice.Document;
+using ToolControlDevice.Document.UserGuideCreator;
+using ToolControlDevice.Http;
+using ToolControlDevice.Tools;
+using ToolControlGUI;
+using ToolControlGUI.CloudSyncingSupport;
+using ToolControlGUI.HardwareInterfaces.WebCam;
+using ToolControlGUI.Locations;
+using ToolControlGUI.ModeManager;
+using ToolControlGUI.Tools;
+using ToolControlGUI.Tools.CloudSyncing;
+using ToolControlGUI.Tools.Filters;
+using ToolControlGUI.Tools.ToolResponsibility;
+using ToolControlGUI.Shared;
+using ToolControlSystem;
+using ToolControlSystem.DisplayClasses;
+using ToolControlSystem.Enums;
+using ToolControlSystem.LocalizedText;
+using GuiShared;
+using GuiShared.Enums;
+using GuiShared.ViewModels;
+using IdName = ToolControlSystem.DisplayClasses.IdName;
+
+namespace ToolControlDevice.ToolCrib
+{
+	/// <summary>
+	/// Troubleshooting menu for the tool crib. It currently offers only camera diagnostics, gated
+	/// by the operator diagnostics permission.
+	/// </summary>
+	public class ToolCribTroubleshootingMenuVM : AbstractDeviceMenuVM<IDeviceInfo>
+	{
+		public ToolCribTroubleshootingMenuVM(IDeviceInfo deviceInfo) : base(deviceInfo, GUIStrings.Troubleshooting, null)
+		{
+			// Diagnostics open with the camera preview image enabled.
+			mMenuOptionsCollection.Add(new MainMenuItem(GUIStrings.Camera + " " + GUIStrings.Diagnostics, Permissions.OperatorModeMenu_Diagnostics, deviceInfo,
+				() => new WebCameraDiagnosticsVM(deviceInfo, null, null, previewImage: true).Launch(), ConditionLocations.StartDiagnostic_CameraButton));
+		}
+
+		}
+}

@@ -1,0 +1,38 @@
+#region using
+
+using Common;
+using Database.DisplayClasses;
+using ToolControlSystem;
+using ToolControlSystem.LocalizedText;
+using System.Collections.Generic;
+using System.Data.Common;
+
+#endregion
+
+namespace ToolControlGUI.Dashboard
+{
+    /// <summary>
+    /// Bar chart of the work locations holding the most issued tools.
+    /// </summary>
+    public class WorkLocationsWithIssuedToolsVM : AbstractDashboardWidget
+    {
+        public WorkLocationsWithIssuedToolsVM(IDisplayManagerInfo info, int? currentLocationIdOverride) : base(info, currentLocationIdOverride)
+        {
+            TitleText = GUIStrings.TopWorkLocationsIssuedTools;
+        }
+
+        public override void Dispose()
+        {
+        }
+
+        public List<BarChartEntry> ChartList { get; private set; }
+        public string TitleText { get; }
+
+        public override void Refresh(DbConnection dbConnection, Database.Update.IssuedToolTempDb issuedToolTemp)
+        {
+            // Only the top 15 work locations are charted.
+            ChartList = issuedToolTemp.GetTopWorkLocationsWithIssuedTools(15);
+            OnPropertyChanged(nameof(ChartList));
+        }
+    }
+}

@@ -1,0 +1,16 @@
+using System.Windows.Controls;
+using ToolControlGUI.GuiStyle;
+
+namespace ToolControlGUI.Employees.Groups
+{
+    public partial class GroupInfoEditorView : UserControl
+    {
+        /// <summary>
+        /// Code-behind only loads the XAML-defined layout.
+        /// </summary>
+        public GroupInfoEditorView()
+        {
+            InitializeComponent();
+        }
+    }
+}

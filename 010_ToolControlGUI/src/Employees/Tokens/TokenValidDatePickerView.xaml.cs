@@ -1,0 +1,21 @@
+using System.Windows;
+using System.Windows.Controls;
+
+using GuiShared;
+using GuiShared.Converters;
+
+using ToolControlSystem.DisplayClasses;
+using ToolControlSystem.Enums;
+using ToolControlSystem.Filters;
+
+namespace ToolControlGUI.Employees.Tokens
+{
+    public partial class TokenValidDatePickerView : UserControl
+    {
+        public TokenValidDatePickerView()
+        {
+            // This only loads the XAML; the view has no logic of its own here.
+            InitializeComponent();
+        }
+    }
+}

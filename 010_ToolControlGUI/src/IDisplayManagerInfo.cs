@@ -1,0 +1,14 @@
+using GuiShared;
+using ToolControlGUI.Shared;
+using ToolControlSystem.Enums;
+using ToolControlSystem.Interfaces;
+using ToolControlSystem.Managers;
+
+namespace ToolControlGUI {
+    /// <summary>
+    /// Application context shared by display managers, with customization options added.
+    /// </summary>
+    public interface IDisplayManagerInfo : IDisplayManagerBase, IStreamingInfo {
+        CustomizationManager CustomizationOptions { get; }
+    }
+}

@@ -1,0 +1,29 @@
+using Database.Update;
+using GuiShared;
+using ToolControlGUI.Shared;
+using ToolControlSystem.DisplayClasses;
+using ToolControlSystem.Enums;
+using ToolControlSystem.LocalizedText;
+using System;
+using System.Windows;
+
+namespace ToolControlGUI.Locations
+{
+	/// <summary>
+	/// This class is used to display the location picker overlay restricted only to valid tool home locations.
+	/// </summary>
+	public class ToolHomeLocationPickerOverlayVM : LocationTreePickerOverlayVM
+	{
+		/// <summary>
+		/// The tree starts at baseLocationId, or at the root when none is given; any of the three
+		/// combined permission flags is passed to the base.
+		/// </summary>
+		public ToolHomeLocationPickerOverlayVM(IDisplayManagerInfo info, int? initialSelectedId, Action<LocationTreeDisplay> callback, int? baseLocationId = null) : base(info, db
+			=> db.GetLocationTreeDisplay(baseLocationId ?? ToolControlSystem.EventLog.EventLog.ROOT_LOCATION_ID, false), Permissions.ToolCribSub_CribStocksTask | ToolDB.AssignUnLeased | Permissions.HRReturnManagerStations, GUIStrings.SelectHomeLocation, initialSelectedId, callback) { }
+
+		/// <summary>
+		/// Only locations whose type is a valid tool home can be picked.
+		/// </summary>
+		protected override bool IsNodeValid(LocationTreeNode node) => base.IsNodeValid(node) && node.Location.LocationType.IsValidToolHome();
+	}
+}

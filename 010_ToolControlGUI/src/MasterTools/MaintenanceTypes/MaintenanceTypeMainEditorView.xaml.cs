@@ -1,0 +1,17 @@
+using System.Windows.Controls;
+using GuiShared;
+using GuiShared.Permissions;
+
+namespace ToolControlGUI.MasterTools.MaintenanceTypes
+{
+    public partial class MaintenanceTypeMainEditorView : UserControl
+    {
+        /// <summary>
+        /// The code-behind only loads the XAML; this view holds no logic itself.
+        /// </summary>
+        public MaintenanceTypeMainEditorView()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,39 @@
+using System.Collections.Generic;
+using System.Linq;
+using ToolControlReports.Nodes;
+using ToolControlSystem.Enums;
+using ToolControlReports;
+
+namespace ToolControlGUI.Reports.ReportDisplay
+{
+    public class InProcessStatesVM : AbstractReportDisplayVM
+    {
+        public InProcessStatesVM(IDisplayManagerInfo info) : base(info, ReportTypes.InProcessStates)
+        {
+        }
+
+        public InProcessStatesVM(IDisplayManagerInfo info, AbstractReport singleReport) : base(info, singleReport)
+        {
+        }
+
+        #region Filter Nodes
+
+        protected override List<ReportTreeNode> GetFilterNodes()
+        {
+            // Each lookup uses First, so a report whose root lacks any of these headers throws
+            // InvalidOperationException instead of yielding a shorter list.
+            var toolNode = mCurrentReport.RootNode.Children.First(x => x.ColumnHeader == ReportHeadersEnum.ToolHeader);
+            var kitNode = mCurrentReport.RootNode.Children.First(x => x.ColumnHeader == ReportHeadersEnum.KitHeader);
+            var columnStatesNode = mCurrentReport.RootNode.Children.First(x => x.ColumnHeader == ReportHeadersEnum.InProcessColumnStatesHeader).Children.First(x => x.ColumnHeader == ReportHeadersEnum.InProcessFilterHeaderColumn);
+            var workersNode = mCurrentReport.RootNode.Children.First(x => x.ColumnHeader == ReportHeadersEnum.AuditResultsHeader).Children.First(x => x.ColumnHeader == ReportHeadersEnum.WorkerHeader);
+            var prefixNode = mCurrentReport.RootNode.Children.First(x => x.ColumnHeader == ReportHeadersEnum.PoOuterHeader).Children.First(x => x.ColumnHeader == ReportHeadersEnum.PrefixHeader);
+            var outerPrefixNode = mCurrentReport.RootNode.Children.First(x => x.ColumnHeader == ReportHeadersEnum.PoMiddleHeader).Children.First(x => x.ColumnHeader == ReportHeadersEnum.OuterPrefixHeader);
+
+            // The list order fixes the order the filter nodes are exposed through FilterNodes.
+            return new List<ReportTreeNode> {toolNode, kitNode, columnStatesNode, workersNode, prefixNode, outerPrefixNode};
+        }
+        #endregion
+
+    }
+
+}

@@ -1,0 +1,316 @@
+using Common;
+using Database;
+using Database.Getters;
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using ToolControlReports.EventHistoryReport;
+using ToolControlSystem.DisplayClasses;
+using ToolControlSystem.Enums;
+using ToolControlSystem.EventLog;
+using ToolControlSystem.Interfaces;
+using ToolControlSystem.Wcf;
+
+namespace ToolControlGUI.Reports
+{
+    /// <summary>
+    /// Turns report rows into hot link options: a single default link for double-click and a menu
+    /// of related records for right-click.
+    /// </summary>
+    public class ReportRowDataHotLinkListProvider : IHotLinkListProviderPlusNavigation
+    {
+        /// <summary>
+        /// Event type codes matched against the event log's EventType item to add Related location
+        /// or personnel links.
+        /// </summary>
+        private const int LocationEventType = 36880;
+        private const int PersonnelEventType = 10240;
+
+        private readonly DataRowView mDataRow;
+        private readonly List<DataRowView> mDataRows;
+        private readonly Dictionary<string, int> mColumnIndexes = new Dictionary<string, int>();
+
+        public ReportRowDataHotLinkListProvider(DataRowView dataRow)
+        {
+            mDataRow = dataRow;
+            LoadColumnIndexes(mDataRow);
+        }
+
+        public ReportRowDataHotLinkListProvider(List<DataRowView> dataRows)
+        {
+            mDataRows = dataRows;
+            // Column positions are taken from the first row only, so every row passed in must come
+            // from the same table; an empty list leaves no columns and every lookup returns its
+            // default.
+            LoadColumnIndexes(dataRows.FirstOrDefault());
+        }
+
+        private void LoadColumnIndexes(DataRowView dataRow)
+        {
+            if (dataRow != null)
+            {
+                foreach (DataColumn column in dataRow.Row.Table.Columns)
+                {
+                    // Add throws on a duplicate key, so the table must not have two columns with
+                    // the same name.
+                    mColumnIndexes.Add(column.ColumnName, column.Ordinal);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Looks a column up by the header enum's name; a missing column or a DBNull cell gives the
+        /// default, and a cell of another type makes the cast throw.
+        /// </summary>
+        private T ExtractValue<T>(DataRowView dataRow, ReportHeadersEnum header, T defaultValue)
+        {
+            int columnIndex;
+            if (mColumnIndexes.TryGetValue(header.ToString(), out columnIndex))
+            {
+                var value = dataRow.Row.ItemArray[columnIndex];
+                if (!Convert.IsDBNull(value))
+                {
+                    return (T)value;
+                }
+            }
+            return defaultValue;
+        }
+
+        private int ExtractValue(DataRowView dataRow, ReportHeadersEnum header)
+        {
+            // -1 is the "no value" marker for ids throughout this class.
+            return ExtractValue(dataRow, header, -1);
+        }
+
+        /// <summary>
+        /// Returns the double-click target for the single-row constructor, preferring a tool, then
+        /// the current location; with no row or neither id it returns null.
+        /// </summary>
+        public HotLinkOption GetPrimaryNavigationOption(System.Data.Common.DbConnectionStringBuilder dbConnectionString)
+        {
+            if (mDataRow != null)
+            {
+                var toolId = ExtractValue(mDataRow, ReportHeadersEnum.ToolId);
+                var wcfToolId = ExtractValue(mDataRow, ReportHeadersEnum.WcfToolId);
+                var gageId = ExtractValue(mDataRow, ReportHeadersEnum.GageId, -1);
+
+                if (toolId != -1)
+                {
+                    // When the tool and gage ids differ, the tool may be a master tool whose link
+                    // should open the gage instead.
+                    if (wcfToolId != gageId)
+                    {
+                        try
+                        {
+                            WcfMasterTool masterTool;
+                            using (var con = DalFactory.GetDbConnection(dbConnectionString))
+                            {
+                                con.Open();
+                                var masterToolGetter = new WcfMasterToolGetter(con);
+                                masterTool = masterToolGetter.GetByToolId(toolId);
+                            }
+
+                            if (masterTool != null && masterTool.IssueBehavior == IssueBehavior.MasterTool)
+                            {
+                                return new HotLinkOption(HotLinkMenuGroupTypes.Info, HotLinkObjectTypes.Gage, gageId, gageId);
+                            }
+                        }
+                        catch (Exception e)
+                        {
+                            // A lookup failure is only logged, and the plain tool link below is
+                            // returned instead.
+                            Log.Write(e.Message);
+                            
+                        }
+                    }
+
+                    return new HotLinkOption(HotLinkMenuGroupTypes.Info, HotLinkObjectTypes.Tool, toolId, wcfToolId);
+                }
+
+                var locationId = ExtractValue(mDataRow, ReportHeadersEnum.CurrentLocationId);
+                if (locationId != -1)
+                {
+                    return new HotLinkOption(HotLinkMenuGroupTypes.Info, HotLinkObjectTypes.Location, locationId);
+                }
+            }
+            return null;
+        }
+
+        public List<HotLinkOption> GetHotLinkOptions(bool isSingleSelection)
+        {
+            var result = new List<HotLinkOption>();
+            // Info links are added only when exactly one row is selected; the isSingleSelection
+            // argument is not used.
+            bool isSingleRecord = mDataRows.Count == 1;
+
+
+            foreach (var row in mDataRows)
+            {
+                EventLogIds eventLogIds = null;
+
+                // A non-null EventLogItemIds value is parsed into the event's id items, which add
+                // further crib, location and personnel links below.
+                var logItemIds = ExtractValue<string>(row, ReportHeadersEnum.EventLogItemIds, null);
+
+                if (logItemIds != null)
+                {
+                    eventLogIds = new EventLogIds(logItemIds, null, DateTime.UtcNow);
+                }
+
+                var wcftoolId = ExtractValue(row, ReportHeadersEnum.WcfToolId);
+                var gageId = ExtractValue(row, ReportHeadersEnum.GageId, -1);
+                
+                //Multiple values are sometimes returned in the EventLog Item Ids. In this case more options are added to the HotLinkOption list.
+                //-1 is a default value.  Null values may exist in the database where no value is present.
+
+                var toolId = ExtractValue(row, ReportHeadersEnum.ToolId);
+                if (toolId != -1)
+                {
+                    if (isSingleRecord)
+                    {
+                        result.Add(new HotLinkOption(HotLinkMenuGroupTypes.Info, HotLinkObjectTypes.Tool, toolId, wcftoolId));
+                    }
+
+                    // The Related tool link is left out for rows that carry a check-in/out log id.
+                    if (ExtractValue(row, ReportHeadersEnum.CheckInOutLogId) == -1)
+                    {
+                        result.Add(new HotLinkOption(HotLinkMenuGroupTypes.Related, HotLinkObjectTypes.Tool, toolId, wcftoolId));
+                    }
+                    result.Add(new HotLinkOption(HotLinkMenuGroupTypes.Current, HotLinkObjectTypes.Tool, toolId, wcftoolId));
+                    result.Add(new HotLinkOption(HotLinkMenuGroupTypes.Scheduled, HotLinkObjectTypes.Tool, toolId, wcftoolId));
+                    result.Add(new HotLinkOption(HotLinkMenuGroupTypes.Preview, HotLinkObjectTypes.Tool, toolId, wcftoolId));
+                    result.Add(new HotLinkOption(HotLinkMenuGroupTypes.Statistics, HotLinkObjectTypes.Tool, toolId, wcftoolId));
+                }
+                // Crib ids come from the ToolKeyId column plus, for tool crib events, the affected
+                // and tertiary ids; -1 entries and repeats are dropped before links are made.
+                var toolIds = new List<int>{ ExtractValue(row, ReportHeadersEnum.ToolKeyId) };
+                if (eventLogIds != null)
+                {
+                    if (eventLogIds.Items[EventLogIds.EventLogIdColumns.ObjectType] == (int)ObjectTypes.ToolCrib)
+                    {
+                        toolIds.Add(eventLogIds.Items[EventLogIds.EventLogIdColumns.AffectedObjectId] ?? -1);
+                        toolIds.Add(eventLogIds.Items[EventLogIds.EventLogIdColumns.TertiaryId] ?? -1);
+                    }
+                }
+
+                foreach (var id in toolIds.Where(id => id != -1).Distinct())
+                {
+                    if (isSingleRecord)
+                    {
+                        result.Add(new HotLinkOption(HotLinkMenuGroupTypes.Info, HotLinkObjectTypes.ToolCrib, id, EventLog.ROOT_LOCATION_ID));
+                    }
+                    result.Add(new HotLinkOption(HotLinkMenuGroupTypes.Past, HotLinkObjectTypes.ToolCrib, id, EventLog.ROOT_LOCATION_ID));
+                    result.Add(new HotLinkOption(HotLinkMenuGroupTypes.Related, HotLinkObjectTypes.ToolCrib, id, EventLog.ROOT_LOCATION_ID));
+                }
+
+                // Location ids are gathered the same way, using location events instead of crib
+                // events.
+                var locationIds = new List<int> { ExtractValue(row, ReportHeadersEnum.CurrentLocationId) };
+                if (eventLogIds != null)
+                {
+                    if (eventLogIds.Items[EventLogIds.EventLogIdColumns.ObjectType] == (int)ObjectTypes.Location)
+                    {
+                        locationIds.Add(eventLogIds.Items[EventLogIds.EventLogIdColumns.AffectedObjectId] ?? -1);
+                        locationIds.Add(eventLogIds.Items[EventLogIds.EventLogIdColumns.TertiaryId] ?? -1);
+                    }
+                }
+
+                foreach (var id in locationIds.Where(id => id != -1).Distinct())
+                {
+                    if (isSingleRecord)
+                    {
+                        result.Add(new HotLinkOption(HotLinkMenuGroupTypes.Info, HotLinkObjectTypes.Location, id));
+                    }
+                    result.Add(new HotLinkOption(HotLinkMenuGroupTypes.Current, HotLinkObjectTypes.Location, id));
+                    result.Add(new HotLinkOption(HotLinkMenuGroupTypes.Scheduled, HotLinkObjectTypes.Location, id));
+                }
+
+                if (isSingleRecord)
+                {
+                    // Info location links come from several columns, the tool and gage ids among
+                    // them; only ids above zero are kept, without repeats.
+                    result.AddRange(new List<int> { wcftoolId, eventLogIds?.Items[EventLogIds.EventLogIdColumns.LocationId] ?? -1, eventLogIds?.Items[EventLogIds.EventLogIdColumns.OldLocationId] ?? -1, gageId, ExtractValue(row, ReportHeadersEnum.LocationId, -1) }
+                    .Where(id => id > 0)
+                    .Distinct()
+                    .Select(id => new LocationHotLinkOption(HotLinkMenuGroupTypes.Info, id, id)));
+                }
+
+                // With event log ids, a Related location link is added only for the location event
+                // type; without them, the row's NewLocationId is used instead.
+                if (eventLogIds != null)
+                {
+                    var eventType = eventLogIds.Items[EventLogIds.EventLogIdColumns.EventType] ?? -1;
+                    var locationId = eventLogIds.Items[EventLogIds.EventLogIdColumns.LocationId] ?? -1;
+                    if (eventType == LocationEventType && locationId != -1)
+                    {
+                        result.Add(new LocationHotLinkOption(HotLinkMenuGroupTypes.Related, locationId, locationId));
+                    }
+                }
+                else
+                {
+                     var newLocationId = ExtractValue(row, ReportHeadersEnum.NewLocationId, -1);
+                     if (newLocationId > 0)
+                     {
+                        result.Add(new LocationHotLinkOption(HotLinkMenuGroupTypes.Related, newLocationId, newLocationId));
+                     }
+
+                }
+
+                if (isSingleRecord)
+                {
+                    // Info personnel links combine the row's personnel id with the old and new ids
+                    // from the event log; ids of zero or below are dropped.
+                    result.AddRange(new List<int> { ExtractValue(row, ReportHeadersEnum.PersonnelId, -1), eventLogIds?.Items[EventLogIds.EventLogIdColumns.OldPersonnelId] ?? -1, eventLogIds?.Items[EventLogIds.EventLogIdColumns.PersonnelId] ?? -1 }
+                    .Where(id => id > 0)
+                    .Distinct()
+                    .Select(id => new HotLinkOption(HotLinkMenuGroupTypes.Info, HotLinkObjectTypes.Personnel, id)));
+                }
+
+                // Personnel links follow the same rule: the event type is checked when event log
+                // ids exist, otherwise the PersonnelId column is used.
+                if (eventLogIds != null)
+                {
+                    var eventType = eventLogIds.Items[EventLogIds.EventLogIdColumns.EventType] ?? -1;
+                    var personnelId = eventLogIds.Items[EventLogIds.EventLogIdColumns.PersonnelId] ?? -1;
+                    if (eventType == PersonnelEventType && personnelId != -1)
+                    {
+                        result.Add(new HotLinkOption(HotLinkMenuGroupTypes.Related, HotLinkObjectTypes.Personnel, personnelId));
+                    }
+                }
+                else
+                {
+                    var personnelId = ExtractValue(row, ReportHeadersEnum.PersonnelId, -1);
+                    if (personnelId > 0)
+                    {
+                        result.Add(new HotLinkOption(HotLinkMenuGroupTypes.Related, HotLinkObjectTypes.Personnel, personnelId));
+                        result.Add(new HotLinkOption(HotLinkMenuGroupTypes.Past, HotLinkObjectTypes.Personnel, personnelId));
+                    }
+
+                }
+
+                if (isSingleRecord && eventLogIds != null)
+                {
+                    var eventLogId = eventLogIds.Items[EventLogIds.EventLogIdColumns.EventLogId];
+                    if (eventLogId.HasValue)
+                    {
+                        result.Add(new HotLinkOption(HotLinkMenuGroupTypes.Info, HotLinkObjectTypes.EventLog, eventLogId.Value));
+                    }
+                }
+
+
+                var currentToolStatusLogId = ExtractValue(row, ReportHeadersEnum.CurrentToolStatusLogId);
+
+                if (currentToolStatusLogId != -1)
+                {
+                    // A status log id allows clearing the tool's status; toolId may be -1 here if
+                    // the row has no ToolId column.
+                    result.Add(new ClearToolStatusHotLinkOption(toolId, wcftoolId, currentToolStatusLogId));
+                }
+            }
+            // Several rows can produce the same option, so the combined list is reduced with
+            // ReturnDistinct.
+            return result.ReturnDistinct();
+        }
+    }
+}

@@ -1,0 +1,32 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace ToolControlGUI.Tools.ParentChild
+{
+    public partial class ChildConditionView : UserControl
+    {
+        public ChildConditionView()
+        {
+            // The inner content, not the control itself, gets this control as its DataContext. Its
+            // bindings then reach ToolChange and Condition, while the control's own DataContext
+            // stays inherited from the parent.
+            InitializeComponent();
+            (Content as FrameworkElement).DataContext = this;
+        }
+
+        public static DependencyProperty ToolChangeVmProperty = DependencyProperty.Register("ToolChange", typeof(ToolChangeVM), typeof(ChildConditionView), new UIPropertyMetadata(null));
+        public ToolChangeVM ToolChange
+        {
+            get { return (ToolChangeVM)GetValue(ToolChangeVmProperty); }
+            set { SetValue(ToolChangeVmProperty, value); }
+        }
+
+        public static DependencyProperty ConditionProperty = DependencyProperty.Register("Condition", typeof(ToolControlSystem.Enums.ChildConditions), typeof(ChildConditionView), new UIPropertyMetadata(null));
+
+        public ToolControlSystem.Enums.ChildConditions Condition
+        {
+            get { return (ToolControlSystem.Enums.ChildConditions)GetValue(ConditionProperty); }
+            set { SetValue(ConditionProperty, value); }
+        }
+    }
+}

@@ -1,0 +1,857 @@
+using System;
+using System.Collections.Generic;
+using System.Data.Common;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Text;
+using Common;
+using Database;
+using Reports;
+using ToolControlOperations;
+using ToolControlReports.Nodes;
+using ToolControlSystem;
+using ToolControlSystem.Enums;
+using ToolControlSystem.LocalizedText;
+using ToolControlSystem.Wcf;
+using System.Runtime.Serialization;
+
+namespace ToolControlReports
+{
+    public abstract class AbstractReport : NotifyPropertyChangedBase
+    {
+        /// <summary>
+        /// The root of the column tree. GetReportHeaders walks only its children, so the root
+        /// itself never becomes a header.
+        /// </summary>
+        private ReportTreeNode mRootNode = new ReportTreeNode(null, ReportHeadersEnum.RootObject, false, 1, null, false, null, true, null, null, null, false,false,false);
+        protected WcfReportRequestData mRequest;
+
+        /// <summary>
+        /// Lower bound applied to each column width by ValidateReportData.
+        /// </summary>
+        public const float MINIMUM_REPORT_HEADER_WIDTH = 0.2f;
+        /// <summary>
+        /// Upper bound applied to each column width by ValidateReportData.
+        /// </summary>
+        public const float MAXIMUM_REPORT_HEADER_WIDTH = 10f;
+        private Dictionary<ReportHeadersEnum, string> mColumnStrings;
+        private string mDescription;
+
+        public const char TOOL_STATUSES_GROUPING_DELIMITER = ',';
+
+        public AbstractReport(WcfReportRequestData request)
+        {
+            mRequest = request;
+        }
+
+        /// <summary>
+        /// Define the appropriate report type
+        /// </summary>
+        public abstract ReportTypes ReportType { get; }
+
+        public string Name
+        {
+            get;
+            set;
+        }
+
+        public Dictionary<ReportHeadersEnum, string> ColumnStrings
+        {
+            get
+            {
+                // The dictionary is built once per report instance, on first use, with the
+                // language of the request current at that time. Later changes to the request do
+                // not rebuild it.
+                if (mColumnStrings == null)
+                {
+                    mColumnStrings = LoadColumnDictionary();
+                }
+
+                return mColumnStrings;
+            }
+        }
+
+        /// <summary>
+        /// Form the dictionary of column strings for display
+        /// </summary>
+        private Dictionary<ReportHeadersEnum, string> LoadColumnDictionary()
+        {
+            // source fields
+            var culture = new CultureInfo(mRequest.TwoLetterLanguage);
+
+            var drawer = GUIStrings.ResourceManager.GetString("Drawer", culture);
+            // Single quotes are doubled so the localized word can sit inside the SQL string
+            // literal built for ToolLocationDrawerNumber below. For example, a resource value of
+            // O'Brien becomes O''Brien. The ?. operator passes a missing resource through as null
+            // instead of throwing.
+            var drawerLiteral = drawer?.Replace("'", "''");
+
+            // Each value is a SQL expression or alias inserted directly into the SELECT list. The
+            // table aliases must match those produced by the subclass's FROM and JOIN clauses. The
+            // object-grouping entries are plain names used for tree nodes, not columns.
+            var dict = new Dictionary<ReportHeadersEnum, string>
+                        {
+                            { ReportHeadersEnum.IssuedHistoryId, "it.WorkOrder" },
+                            { ReportHeadersEnum.IssuedTime, "it.IssuedTime"},
+                            { ReportHeadersEnum.IssuedQuantity, "it.Quantity"},
+
+                            // Employee (AffectedEmployee in report aliasing) related fields.
+                            { ReportHeadersEnum.EmployeeId, "e.ID" },
+                            { ReportHeadersEnum.EmployeeDisplayName, "e.DisplayName" },
+                            { ReportHeadersEnum.EmployeeFirstName, "e.FirstName" },
+                            { ReportHeadersEnum.EmployeeLastName, "e.LastName" },
+                            { ReportHeadersEnum.EmployeeMiddleInitial, "e.MiddleInitial"},
+                            { ReportHeadersEnum.EmployeeTitle, "e.Title" },
+                            { ReportHeadersEnum.EmployeeCustomerId, "e.CustomerID" },
+
+                            // Tool/Location related fields.
+                            { ReportHeadersEnum.ToolCustomerId, "t.CustomerID" },
+                            { ReportHeadersEnum.ToolSerialNumber, "t.SerialNumber" },
+                            { ReportHeadersEnum.ToolUser01, "t.User01" },
+                            { ReportHeadersEnum.ToolUser02, "t.User02" },
+                            { ReportHeadersEnum.ToolLocationDrawer, $"COALESCE(pkt.{nameof(HardwarePocket.Drawer)}, parent.{nameof(HardwarePocket.Drawer)}, compt.{nameof(Compartment.CompartmentNumber)})" },
+                            { ReportHeadersEnum.ToolColorTag, "t.ColorTag" },
+
+                            // ToolQuantities are not fully supported yet, will need to create new objects for them.
+                            { ReportHeadersEnum.TotalQuantity, $"COALESCE(t.Quantity, 0)" },
+                            { ReportHeadersEnum.AvailableQuantity, $"COALESCE(t.Quantity - itq.AffectedIssuedQuantity, t.Quantity)" },
+                            { ReportHeadersEnum.TotalIssuedQuantity, $"COALESCE(itq.TotalIssuedQuantity, 0)" },
+
+                            // MasterTools
+                            { ReportHeadersEnum.MasterToolsPartNumber, "mt.PartNumber"},
+                            { ReportHeadersEnum.MasterToolQuantity, "t.ID"}, // Don't actually need to display this.
+                            { ReportHeadersEnum.MasterToolsDescription, "mt.Description"},
+                            { ReportHeadersEnum.MasterToolsIssueBehavior, "mt.IssueBehavior"},
+                            { ReportHeadersEnum.MasterToolsImageUrl, $"ct.{culture.TwoLetterISOLanguageName}"},
+                            { ReportHeadersEnum.MasterToolsCategoryCustomerId, $"stl.CustomerID"},
+                            { ReportHeadersEnum.MasterToolsCategoryName, $"stl.Name"},
+                            { ReportHeadersEnum.MasterToolsCategoryNotes, $"stl.Notes"},
+
+                            { ReportHeadersEnum.ToolLocationCustomerId, $"tl.CustomerID"},
+                            { ReportHeadersEnum.ToolLocationHierarchicalPath,"ln.thePath"},
+                            { ReportHeadersEnum.ToolLocationNotes, $"tl.Notes"},
+
+                            // Current EventLog for a tool
+                            { ReportHeadersEnum.CurrentEventToolLocationName, "l.Name" },
+                            { ReportHeadersEnum.CurrentEventEventStatus, "lg.Name" },
+                            { ReportHeadersEnum.CurrentEventEventTime, "el.EventTime" },
+                            { ReportHeadersEnum.CurrentEventActionName, $"ela.{culture.TwoLetterISOLanguageName}" },
+                            { ReportHeadersEnum.CurrentEventDrawer, "el.Drawer" },
+                            { ReportHeadersEnum.CurrentEventWorkOrder, "el.WorkOrder" },
+                            { ReportHeadersEnum.CurrentEventDataType, "el.DataType" },
+                            { ReportHeadersEnum.CurrentEventDataIdWas, "el.DataIDWas" },
+                            { ReportHeadersEnum.CurrentEventDataIdIs, "el.DataIDIs" },
+                            { ReportHeadersEnum.CurrentEventData, "el.Data" },
+                            { ReportHeadersEnum.CurrentEventToolStatus, $"st_ct.{culture}" },
+                            { ReportHeadersEnum.CurrentEventProcessId, $"el.{nameof(EventHistory.ProcessID)}" },
+
+                            // PersonResponsible
+                            { ReportHeadersEnum.AffectedByPersonResponsibleId, "ae.ID" },
+                            { ReportHeadersEnum.AffectedByPersonResponsibleDisplayName, "ae.DisplayName" },
+                            { ReportHeadersEnum.AffectedByPersonResponsibleFirstName, "ae.FirstName" },
+                            { ReportHeadersEnum.AffectedByPersonResponsibleLastName, "ae.LastName" },
+                            { ReportHeadersEnum.AffectedByPersonResponsibleMiddleInitial, "ae.MiddleInitial"},
+                            { ReportHeadersEnum.AffectedByPersonResponsibleTitle, "ae.Title" },
+                            { ReportHeadersEnum.AffectedByPersonResponsibleCustomerId, "ae.CustomerID" },
+
+                            { ReportHeadersEnum.ToolResponsibleEmployeeId, "re.ID" },
+                            { ReportHeadersEnum.ToolResponsibleEmployeeDisplayName, "re.DisplayName" },
+                            { ReportHeadersEnum.ToolResponsibleEmployeeFirstName, "re.FirstName" },
+                            { ReportHeadersEnum.ToolResponsibleEmployeeLastName, "re.LastName" },
+                            { ReportHeadersEnum.ToolResponsibleEmployeeMiddleInitial, "re.MiddleInitial"},
+                            { ReportHeadersEnum.ToolResponsibleEmployeeTitle, "re.Title" },
+                            { ReportHeadersEnum.ToolResponsibleEmployeeCustomerId, "re.CustomerID" },
+
+                            // Profiles
+                            { ReportHeadersEnum.AuthorizedPersonnelProfilesName, "psl.Name"},  //Personnel Profile
+                            { ReportHeadersEnum.AccessProfilesName, "sl.Name"}, //Storage profile and the all_profiles view combine for "Access Profiles" in the tool collection report
+                            { ReportHeadersEnum.AlertProfilesName, "pdl.Name"},
+                            { ReportHeadersEnum.NotificationProfilesName, "dl.Name"},  //Diagnostic profile
+                            { ReportHeadersEnum.LocationGroupProfilesName, "lg.Name"},
+                            { ReportHeadersEnum.PersonnelAssignmentProfilesName, "pael.Name"},
+                            { ReportHeadersEnum.ToolStatusProfilesName, "pgl.Name"}, // Status Profile
+                            { ReportHeadersEnum.ToolStatusGroupProfilesName, "g.Name"}, // For Merged Grid views
+                            { ReportHeadersEnum.AlertNotifications, "access.cnt"}, // Personnel Assignment Manager Drop Request Bin Notifications
+
+                            // Devices
+                            { ReportHeadersEnum.DeviceSerialNumber, "d.SerialNumber"},
+                            { ReportHeadersEnum.AccessView, "all_profiles.ProfileName" },
+                            { ReportHeadersEnum.AccessSource, "all_profiles.SourceName" },
+
+                            // Maintenance
+                            { ReportHeadersEnum.MaintenanceTypeTypeName, $"ct.{culture.TwoLetterISOLanguageName}"},
+                            { ReportHeadersEnum.MaintenanceTypeId, $"mm.MaintenanceTypeID"},
+                            { ReportHeadersEnum.MaintenanceLastDateMaintenance, "tm.DateLastMaintenance"},
+                            { ReportHeadersEnum.MaintenanceCycles, "tm.Cycles"},
+                            { ReportHeadersEnum.MaintenanceUses, "tm.Uses"},
+                            { ReportHeadersEnum.MaintenanceIssues, "tm.Issues"},
+
+                            { ReportHeadersEnum.MaintenanceDueDate, "tm.DueDate"},
+                            { ReportHeadersEnum.MaintenanceWarningCycles, "mm.WarningMaintCycles"},
+                            { ReportHeadersEnum.MaintenanceWarningUses, "mm.WarningUses"},
+                            { ReportHeadersEnum.MaintenanceWarningIssues, "mm.WarningIssues"},
+                            { ReportHeadersEnum.MaintenanceWarningDays, "mm.WarningDays"}, //Scheduled Maintenance:WarningDays
+                            { ReportHeadersEnum.MaintenanceOverdueMaintCycles, "mm.OverdueMaintCycles"},
+                            { ReportHeadersEnum.MaintenanceOverdueUses, "mm.OverdueUses"},
+                            { ReportHeadersEnum.MaintenanceOverdueIssues, "mm.OverdueIssues"},
+                            { ReportHeadersEnum.MaintenanceOverdueDays, "mm.OverdueDays"},
+
+                            // PartsMaintenance
+                            { ReportHeadersEnum.PartsMaintenanceMaintenanceType, "mt.ID"},
+                            { ReportHeadersEnum.PartsMaintenanceMaintenanceTypeName, "vr.Name"},
+                            { ReportHeadersEnum.PartsMaintenanceInventoryLevel, "vi.Name"},
+
+                            // MasterToolQuantity aliases
+                            { ReportHeadersEnum.QuantityTotalQuantity, "COALESCE(TotalQuantity, 0)" },
+                            { ReportHeadersEnum.QuantityCheckedInQuantity, "COALESCE(AvailableQuantity, 0)"},
+                            { ReportHeadersEnum.QuantityIssuedQuantity, "COALESCE(TotalIssuedQuantity, 0)"},
+
+                            // ToolStatus
+                            { ReportHeadersEnum.ToolStatusDateApplied, $"ts.DateApplied" },
+                            { ReportHeadersEnum.ToolStatusName, $"ct.{culture.TwoLetterISOLanguageName}" }, // Tool Status Name
+                            { ReportHeadersEnum.ToolStatusGenerateWarning, $"st.GenerateWarning" },
+                            { ReportHeadersEnum.ToolStatusGenerateAlert, $"st.GenerateAlert" },
+                            { ReportHeadersEnum.ToolStatusHideAssignedTool, $"st.HideIssuedTool" },
+                            { ReportHeadersEnum.ToolStatusId, $"st.ID" },
+                            { ReportHeadersEnum.ToolStatusIssuedCount, $"cnt.IssuedCount" },
+
+                            { ReportHeadersEnum.EventLogQuantity, $"el.Quantity"},
+                            { ReportHeadersEnum.QuantityHistoryQuantity, $"cnt.Quantity"},
+
+                            // Tags
+                            { ReportHeadersEnum.ToolTagTag, $"tag.Tag"},
+                            { ReportHeadersEnum.ToolTagMasterTag, $"mastertag.Tag"},
+                            { ReportHeadersEnum.ToolTagStatusId, $"ts.StatusID"},
+
+                            { ReportHeadersEnum.IssuedHistoryToolID, $"it.ToolID"},
+
+                            { ReportHeadersEnum.DevicePairedDetectionTolerance, $"d.DetectionTolerance"},
+                            { ReportHeadersEnum.DevicePairedPcInfo, $"d.PcInfo" },
+                            { ReportHeadersEnum.DevicePairedOperatingSystemVersion, $"d.OsVersion" },
+                            { ReportHeadersEnum.DevicePairedHardwareInfo, $"d.HwInfo" },
+                            { ReportHeadersEnum.DevicePairedSoftwareVersion, $"d.SoftwareVersion" },
+                            { ReportHeadersEnum.DevicePairedLastConnectTime, $"d.LastConnect" },
+
+
+                            { ReportHeadersEnum.MasterToolIndividualTolerance, $"mt.DefaultTolerance"},
+                            { ReportHeadersEnum.ToolIndividualTolerance,$"pkt.Tolerance"},
+                            { ReportHeadersEnum.QuantityMinimum, "tqm.Minimum"},
+                            { ReportHeadersEnum.QuantityMaximum, "tqm.Maximum"},
+                            { ReportHeadersEnum.QuantityTheshold, "tqm_q.Quantity"},
+                            { ReportHeadersEnum.QuantityReorderPoint, "tqm.ReorderPoint"},
+                            { ReportHeadersEnum.QuantityReorderQuantity, "tqm.ReorderQuantity"},
+
+                            // Object groupings
+                            { ReportHeadersEnum.RootObject, "RootObject"},
+                            { ReportHeadersEnum.EmployeeObject, "EmployeeObject"},
+                            { ReportHeadersEnum.ToolObject, "ToolObject"},
+                            { ReportHeadersEnum.StorageLocationObject, nameof(ReportHeadersEnum.StorageLocationObject) },
+                            { ReportHeadersEnum.ToolLocationObject, nameof(ReportHeadersEnum.ToolLocationObject) },
+                            { ReportHeadersEnum.IssuedQuantityObject, nameof(ReportHeadersEnum.IssuedQuantityObject) },
+                            { ReportHeadersEnum.ToolQuantityObject, nameof(ReportHeadersEnum.ToolQuantityObject) },
+                            { ReportHeadersEnum.AffectedEmployeeObject, nameof(ReportHeadersEnum.AffectedEmployeeObject) },
+                            { ReportHeadersEnum.ResponsibleEmployeeObject, nameof(ReportHeadersEnum.ResponsibleEmployeeObject) },
+                            { ReportHeadersEnum.MaintenanceObject, nameof(ReportHeadersEnum.MaintenanceObject) },
+                            { ReportHeadersEnum.MasterToolQuantityObject, nameof(ReportHeadersEnum.MasterToolQuantityObject) },
+                            { ReportHeadersEnum.MasterToolObject, $"MasterToolObject" },
+
+                            { ReportHeadersEnum.Unsupported, $"Unsupported" },
+
+
+                            { ReportHeadersEnum.ToolParentUser01, "t.User01" }, // Currently uses the same fields even though it points to a different object.
+                            { ReportHeadersEnum.ToolParentUser02, "t.User02" },
+
+                            { ReportHeadersEnum.GroupByParentPartNumber, $"ParentPartNumber"},
+                            { ReportHeadersEnum.GroupByParentPartDescription, $"ParentDescription"},
+                            { ReportHeadersEnum.GroupByParentPartCustomerId, $"ParentCustomerID"},
+                            { ReportHeadersEnum.GroupByParentSerialNumber, $"ParentSerialNumber" },
+                            { ReportHeadersEnum.GroupByParentToolId, $"ParentToolID" },
+                            { ReportHeadersEnum.GroupByParentTag, $"ParentTag" },
+                            { ReportHeadersEnum.GroupByParentUser01, $"ParentUser01New" },
+                            { ReportHeadersEnum.GroupByParentUser02, $"ParentUser02New" },
+                            { ReportHeadersEnum.GroupByParentLocation, $"ParentLocation" },
+                            { ReportHeadersEnum.GroupByObject, $"GroupByObject" },
+
+                            { ReportHeadersEnum.GroupByParentToolPartNumber, $"GroupByParentToolPartNumber"},
+                            { ReportHeadersEnum.GroupByParentToolDescription, $"GroupByParentToolDescription"},
+                            { ReportHeadersEnum.GroupByParentToolCustomerId, $"GroupByParentToolCustomerID"},
+                            { ReportHeadersEnum.GroupByParentToolSerialNumber, $"GroupByParentSerialNumber" },
+                            { ReportHeadersEnum.GroupByParentToolToolId, $"GroupByParentToolID" },
+                            { ReportHeadersEnum.GroupByParentToolUser01, $"GroupByParentUser01" },
+                            { ReportHeadersEnum.GroupByParentToolUser02, $"GroupByParentUser02" },
+                            { ReportHeadersEnum.GroupByParentToolTag, $"GroupByParentTag" },
+
+                            { ReportHeadersEnum.DeviceParentLocationObject, $"DeviceParentLocationObject" },
+                            { ReportHeadersEnum.PocketObject, $"PocketObject" },
+                            { ReportHeadersEnum.ToolLocationDrawerNumber, $"CASE WHEN COALESCE(pkt.Drawer, parent.Drawer) IS NOT NULL THEN {DalFactory.CONCAT("'" + drawerLiteral + "'", "COALESCE(pkt.Drawer, parent.Drawer)")} ELSE NULL END" },
+                            { ReportHeadersEnum.ToolLocationHierarchicalPathView,"ln.thePath"},
+                            { ReportHeadersEnum.ToolLocationCustomerIdView, $"tl.CustomerID"},
+
+                            { ReportHeadersEnum.GroupByParentChildLocation, $"GroupByParentChildLocation"}, // ParentLocation is the location of the parent.
+                            { ReportHeadersEnum.ToolParentObject, $"ToolParentObject"},
+
+                            { ReportHeadersEnum.TipResponsibleEmployeeObject, $"TipResponsibleEmployeeObject"},
+                            { ReportHeadersEnum.TipResponsibleEmployeeId, $"tipre.ID"},
+                            { ReportHeadersEnum.TipResponsibleEmployeeDisplayName, $"tipre.DisplayName"},
+                            { ReportHeadersEnum.TipResponsibleEmployeeFirstName, $"tipre.FirstName"},
+                            { ReportHeadersEnum.TipResponsibleEmployeeLastName, $"tipre.LastName"},
+                            { ReportHeadersEnum.TipResponsibleEmployeeMiddleInitial, $"tipre.MiddleInitial"},
+                            { ReportHeadersEnum.TipResponsibleEmployeeTitle, $"tipre.Title"},
+                            { ReportHeadersEnum.TipResponsibleEmployeeCustomerId, $"tipre.CustomerID"},
+
+                            { ReportHeadersEnum.TipOriginatorEmployeeObject, $"TipOriginatorEmployeeObject"},
+                            { ReportHeadersEnum.TipOriginatorEmployeeId, $"tipoe.ID"},
+                            { ReportHeadersEnum.TipOriginatorEmployeeDisplayName, $"tipoe.DisplayName"},
+                            { ReportHeadersEnum.TipOriginatorEmployeeFirstName, $"tipoe.FirstName"},
+                            { ReportHeadersEnum.TipOriginatorEmployeeLastName, $"tipoe.LastName"},
+                            { ReportHeadersEnum.TipOriginatorEmployeeMiddleInitial, $"tipoe.MiddleInitial"},
+                            { ReportHeadersEnum.TipOriginatorEmployeeTitle, $"tipoe.Title"},
+                            { ReportHeadersEnum.TipOriginatorEmployeeCustomerId, $"tipoe.CustomerID"},
+
+                            { ReportHeadersEnum.TipStartTime, $"tip.StartTime"},
+                            { ReportHeadersEnum.TipEstCompletionTime, $"tip.EstCompletionTime"},
+
+                            { ReportHeadersEnum.PersonalToolsObject, $"PersonalToolsObject"},
+                            { ReportHeadersEnum.PersonalToolsEmployeeObject, $"PersonalToolOwnerObject"},
+                            { ReportHeadersEnum.PersonalToolsEmployeeId, $"pto.ID" },
+                            { ReportHeadersEnum.PersonalToolsEmployeeDisplayName, $"pto.DisplayName" },
+                            { ReportHeadersEnum.PersonalToolsEmployeeFirstName, $"pto.FirstName" },
+                            { ReportHeadersEnum.PersonalToolsEmployeeLastName, $"pto.LastName" },
+                            { ReportHeadersEnum.PersonalToolsEmployeeMiddleInitial, $"pto.MiddleInitial" },
+                            { ReportHeadersEnum.PersonalToolsEmployeeTitle, $"pto.Title" },
+                            { ReportHeadersEnum.PersonalToolsEmployeeCustomerId, $"pto.CustomerID" },
+
+                            { ReportHeadersEnum.PersonalToolsMasterToolPartNumber, $"pt.PartNumber" },
+                            { ReportHeadersEnum.PersonalToolsMasterToolDescription, $"pt.Description" },
+                            { ReportHeadersEnum.PersonalToolsMasterToolNotes, $"pt.Notes" },
+                            { ReportHeadersEnum.PersonalToolsMasterToolId, $"pt.ID" },
+
+
+                            { ReportHeadersEnum.TipLocationObject, $"TipLocationObject"},
+                            { ReportHeadersEnum.TipLocationName, $"tiploc.Name"},
+                            { ReportHeadersEnum.TipLocationCustomerId, $"tiploc.CustomerID"},
+                            { ReportHeadersEnum.TipLocationNotes, $"tiploc.Notes"},
+
+                            { ReportHeadersEnum.TransferredTag, $"trTag.Tag" },
+
+                            { ReportHeadersEnum.HideAssignedTool, $"(CASE WHEN hideIssuedTool.ToolID IS NULL THEN 0 ELSE 1 END)" },
+                            { ReportHeadersEnum.ToolHomeLocation, "t.HomeLocationID" },
+
+                            { ReportHeadersEnum.MasterToolsRecordChildEvents, $"mt.RecordChildEvents"},
+                            { ReportHeadersEnum.MasterToolsTemplateMismatchResults, $"mt.{nameof(MasterTool.StatusOnTemplateMismatch)}"},
+
+                            { ReportHeadersEnum.ToolStatusCategoryId,$"stl.ID"},
+                            { ReportHeadersEnum.ToolStatusCategoryName, $"stl.Name"},
+
+                            { ReportHeadersEnum.TipDestLocationObject, $"TipDestLocationObject"},
+                            { ReportHeadersEnum.TipDestLocationName, $"tipdestloc.Name"},
+                            { ReportHeadersEnum.TipDestLocationCustomerId, $"tipdestloc.CustomerID"},
+                            { ReportHeadersEnum.TipDestLocationNotes, $"tipdestloc.Notes"},
+
+                            { ReportHeadersEnum.TipDestEmployeeObject, $"TipDestEmployeeObject"},
+                            { ReportHeadersEnum.TipDestEmployeeId, $"tipdestemp.ID"},
+                            { ReportHeadersEnum.TipDestEmployeeDisplayName, $"tipdestemp.DisplayName"},
+                            { ReportHeadersEnum.TipDestEmployeeFirstName, $"tipdestemp.FirstName"},
+                            { ReportHeadersEnum.TipDestEmployeeLastName, $"tipdestemp.LastName"},
+                            { ReportHeadersEnum.TipDestEmployeeMiddleInitial, $"tipdestemp.MiddleInitial"},
+                            { ReportHeadersEnum.TipDestEmployeeTitle, $"tipdestemp.Title"},
+                            { ReportHeadersEnum.TipDestEmployeeCustomerId, $"tipdestemp.CustomerID"},
+
+                            { ReportHeadersEnum.TipDestEmployeeImageUrl, $"ct.{culture.TwoLetterISOLanguageName}"},
+
+                            { ReportHeadersEnum.ToolUdfBit, $"udfb" },
+                            { ReportHeadersEnum.ToolUdfDateTime, $"udfd" },
+                            { ReportHeadersEnum.ToolUdfString, $"udfs" },
+                            { ReportHeadersEnum.ToolUdfNumeric, $"udfi" },
+                            { ReportHeadersEnum.ToolUdfDecimal, $"udfdec" },
+
+                            // Hidden columns after here
+                            { ReportHeadersEnum.EventLogActionId, "el.ActionID" },
+                            { ReportHeadersEnum.ToolDeactivated, "t.Deactivated" },
+
+                            { ReportHeadersEnum.ToolStatusAny, $"ts_Grp.{nameof(ToolStatus.StatusIdList)}" },
+                            { ReportHeadersEnum.ToolStatusAnyString, "0" },
+                            { ReportHeadersEnum.ToolStatusIssuedId, $"it.ToolId"},
+
+                            { ReportHeadersEnum.MaintenanceTransferInfo, $"tip.Compartment"},
+
+                            { ReportHeadersEnum.Badge, $"bdg.Badge" },
+                            { ReportHeadersEnum.TemporaryBadge, $"bdgTmp.Badge" },
+                            { ReportHeadersEnum.TemporaryBadgeExpirationTime, $"bdgTmp.EndTime" },
+
+                            { ReportHeadersEnum.EmployeeUsername, $"e.UserName" },
+                            { ReportHeadersEnum.EmployeeEmail, $"e.Email" },
+                            { ReportHeadersEnum.EmployeePhone, $"e.CellPhone" },
+
+                            {ReportHeadersEnum.EventId, EventHistoryReport.EventLogIds.GetSelectClause("el") },
+
+                            {ReportHeadersEnum.EventForensics, "EventForensics" },
+
+                            { ReportHeadersEnum.ToolStatusList, $"ts_Grp.{nameof(ToolStatus.StatusIdList)}"},
+                            { ReportHeadersEnum.TransactionsToolStatus, $"ts_Grp.{nameof(ToolStatus.StatusIdList)}"},
+                            { ReportHeadersEnum.TransactionsIssuedEmployeeName, $"it_emp.DisplayName"},
+
+                            { ReportHeadersEnum.StorageLocationCustomerId, $"dpl.CustomerID"},
+                            { ReportHeadersEnum.StorageLocationName, $"dpl.Name"},
+                            { ReportHeadersEnum.StorageLocationNotes, $"dpl.Notes"},
+                            { ReportHeadersEnum.ToolDeviceLocation, $"t.DeviceLocationID"},
+
+                            { ReportHeadersEnum.DeviceLocationIssuedCount, $"dst_issuedQuery.issuedCount"},
+                            { ReportHeadersEnum.DeviceLocationEmployeesWithIssuedCount, $"dst_issuedQuery.employeesWithIssuedCount"},
+
+                            //Drop Alerts - DeviceAlerts + DropAlertsToolCount. Reports Only Drop Alerts, not all device alerts
+                            { ReportHeadersEnum.DeviceLocationAlertCount, $"{getAlertString()}"},
+                            { ReportHeadersEnum.DeviceLocationOutOfBoxCount, $"dst_outofBoxQuery.issuedCount"},
+
+
+                            {ReportHeadersEnum.BatterySerialNumber, $"b.SerialNumber"},
+                            {ReportHeadersEnum.BatterySlot, $"{DalFactory.CONCAT("CASE WHEN b.UpsSlot = 0 THEN '' ELSE 'UPS ' END", "b.Slot")}"},
+                            {ReportHeadersEnum.BatteryChargeLevel, $"b.ChargeLevel"},
+                            {ReportHeadersEnum.BatteryChargeCapacity, $"b.ChargeCapacity"},
+                            {ReportHeadersEnum.BatteryState, $"b.BatteryState"},
+                            {ReportHeadersEnum.LastUpdatedTime, $"b.LastUpdatedTime"},
+                            {ReportHeadersEnum.BatteryManufacturingDate, $"b.ManufacturingDate"},
+                            {ReportHeadersEnum.BatteryTemperature, $"ROUND(b.TemperatureDegF,2)"},
+                            {ReportHeadersEnum.BatteryChargePercent, $"COALESCE((b.ChargeLevel * 100) / NULLIF(b.ChargeCapacity,0), 0)"},
+
+                            // Pending updates
+                            { ReportHeadersEnum.PendingUpdateId, "pu.ID" },
+                            { ReportHeadersEnum.PendingUpdateUpdateType, "pu.UpdateType" },
+                            { ReportHeadersEnum.PendingUpdateUpdateId, "pu.UpdateID" },
+                            { ReportHeadersEnum.PendingUpdateSecondaryId, "pu.SecondaryId" },
+                            { ReportHeadersEnum.PendingUpdateToolId, "pu.ToolID" },
+                            { ReportHeadersEnum.PendingUpdateTimeUpdated, "pu.TimeUpdated" },
+
+                            // Notifications
+                            { ReportHeadersEnum.NotificationId, "notif.ID" },
+                            { ReportHeadersEnum.NotificationAllStatuses, "notif.AllStatuses" },
+                            { ReportHeadersEnum.NotificationAlerts, "notif.Alerts" },
+                            { ReportHeadersEnum.NotificationSendEmail, "notif.SendEmail" },
+                            { ReportHeadersEnum.NotificationSendText, "notif.SendText" },
+
+                            // Saved reports
+                            { ReportHeadersEnum.SavedReportId, "rpt.ID" },
+                            { ReportHeadersEnum.SavedReportName, "rpt.Name" },
+                            { ReportHeadersEnum.SavedReportDescription, "rpt.Description" },
+                            { ReportHeadersEnum.SavedReportType, "rpt.ReportType" },
+                            { ReportHeadersEnum.SavedReportData, "rpt.Data" },
+
+                            // Default tools
+                            { ReportHeadersEnum.DefaultToolId, "dt.ID" },
+                            { ReportHeadersEnum.DefaultToolPartNumber, "dt.PartNumber" },
+                            { ReportHeadersEnum.DefaultToolDescription, "dt.Description" },
+                            { ReportHeadersEnum.DefaultToolIssueBehavior, "dt.IssueBehavior" },
+                            { ReportHeadersEnum.DefaultToolMasterIdDefault, "dt.MasterIdDefault" },
+                            { ReportHeadersEnum.DefaultToolCount, "COALESCE(dt_qty.ToolCount, 0)" },
+
+                            // Automations
+                            { ReportHeadersEnum.AutomationId, "auto.ID" },
+                            { ReportHeadersEnum.AutomationName, "auto.Name" },
+                            { ReportHeadersEnum.AutomationTriggerAction, "auto.TriggerAction" },
+                            { ReportHeadersEnum.AutomationTriggerActionName, "auto.TriggerAction" },
+                            { ReportHeadersEnum.AutomationConditional, "auto.ConditionalSerialized" },
+                            { ReportHeadersEnum.AutomationConditionalSerialized, "auto.ConditionalSerialized" },
+                            { ReportHeadersEnum.AutomationAction, "auto.ActionSerialized" },
+                            { ReportHeadersEnum.AutomationActionSerialized, "auto.ActionSerialized" },
+                            {
+                                ReportHeadersEnum.BatteryIssues,
+                                @"
+    case 
+		when (b.BatteryState = 5 OR b.BatteryState = 6) then '!: POWER FAULT' 
+		when (b.ChargingStatus & 16 <> 0) then 
+			case
+				when (b.SafetyStatus & 640 <> 0) then '!: BATTERY FAILED'
+				else '!: CHARGE ERROR'
+				end
+		else ''
+		end"
+                            },
+                            {ReportHeadersEnum.PendingLocationDevice, $"d.InventoryLocationID"},
+
+                            { ReportHeadersEnum.TipDestChosenPocket,"pkt.ID"},
+                            { ReportHeadersEnum.PocketDrawer,"pkt.Drawer"}, // Provides full sequence of drawer/slot to the report, should be used in most environments
+                            { ReportHeadersEnum.PocketRoiId,"pkt.RoiID"},
+                            { ReportHeadersEnum.ToolFoamPartNumber,"pkt.FoamFilePartNumber"},
+                            { ReportHeadersEnum.ToolFoamSerialNumber,"pkt.FoamFileSNumber"},
+
+                            // Alert Rules
+                            { ReportHeadersEnum.AlertRuleName, "ir.Name" },
+                            { ReportHeadersEnum.AlertRuleConditionalSerialized, "ir.RuleSerialized" },
+                            { ReportHeadersEnum.AlertRuleActionSerialized, "ir.RuleSerialized" },
+                            { ReportHeadersEnum.AlertRuleCategoryId, "ir.CategoryId" },
+
+                            // Extra information
+                            { ReportHeadersEnum.ActionEmployeeName, "at_emp.DisplayName" },
+                            { ReportHeadersEnum.EmployeeDeactivated, "e.Deactivated" },
+                            { ReportHeadersEnum.ToolStatusGroupId, $"g.ID" },
+                            { ReportHeadersEnum.ToolStatusCategoryStatusName, $"cat.Name" },
+                            { ReportHeadersEnum.ToolStatusCategoryStatusId, $"cat.ID" },
+                            { ReportHeadersEnum.StorageLocationId, $"loc.ID"},
+                            { ReportHeadersEnum.StorageLocationLocationName, $"loc.Name"},
+                            { ReportHeadersEnum.StorageLocationLocationType, $"loc.LocationType"},
+                            { ReportHeadersEnum.StorageLocationLocationCustomerId, $"loc.CustomerID"},
+                            { ReportHeadersEnum.StorageLocationLocationNotes, $"loc.Notes"},
+                            { ReportHeadersEnum.ParentStorageLocationId, $"loc_prt.ID"},
+                            { ReportHeadersEnum.ParentStorageLocationName, $"loc_prt.Name"},
+                            { ReportHeadersEnum.ParentStorageLocationCustomerId, $"loc_prt.CustomerID"},
+                            { ReportHeadersEnum.StorageLocationLocationDeactivated, $"loc.Deactivated"},
+                            { ReportHeadersEnum.ToolStatusDataSerialized, $"ts.DataSerialized"},
+                        };
+            return dict;
+
+            string getAlertString()
+            {
+                // Adds two counts and treats either missing count as 0. For example, 3 device
+                // alerts and no drop-off count gives 3.
+                return $"COALESCE(dst_alertsCount.alertCount, 0) + COALESCE(dst_dropOffAlertsToolCount.alertCount, 0)";
+            }
+        }
+
+        /// <summary>
+        /// Checks that at least one column is displayed and clamps the column widths to the allowed range.
+        /// </summary>
+        private string ValidateReportData(List<ReportHeader> headers)
+        {
+            // At least one header must be displayable. Headers marked NotForDisplay alone produce
+            // the no-headers message. In that case the widths are not clamped.
+            if (headers.Count(x => !x.NotForDisplay) == 0)
+            {
+                return GUIStrings.ReportNoHeadersError;
+            }
+
+            // Widths are clamped in place on the caller's header objects. For example, 0.05
+            // becomes 0.2 and 12 becomes 10. A NaN width fails both comparisons and is left as it
+            // is.
+            foreach (var col in headers)
+            {
+                if (col.Width < MINIMUM_REPORT_HEADER_WIDTH)
+                {
+                    col.Width = MINIMUM_REPORT_HEADER_WIDTH;
+                }
+                else if (col.Width > MAXIMUM_REPORT_HEADER_WIDTH)
+                {
+                    col.Width = MAXIMUM_REPORT_HEADER_WIDTH;
+                }
+            }
+
+            return null;
+        }
+
+        /// <summary>
+        /// Gather data from all the nodes relevant to headers.  The window that uses the report (ReportView) should call this.  This allows it to handle updating the unckeck warning messages.
+        /// </summary>
+        /// <returns></returns>
+        public List<ReportHeader> GetReportHeaders(bool excludeFilteringOnlyColumns, bool supportHotlinks, out string conditionMessage)
+        {
+            var headers = new List<ReportHeader>();
+
+            try
+            {
+                // Any exception while walking the tree is logged and swallowed. The headers
+                // gathered before the failure are still validated and returned, so the caller can
+                // get a partial list.
+                GetNodeHeaders(RootNode.Children, headers, excludeFilteringOnlyColumns, supportHotlinks);
+            }
+            catch (Exception ex)
+            {
+                Log.Write(ex);
+            }
+
+            // conditionMessage is null when the headers are valid, otherwise it holds the
+            // localized error text. The headers are returned either way.
+            conditionMessage = ValidateReportData(headers);
+
+            return headers;
+        }
+
+        /// <summary>
+        /// Get table headers from all nodes
+        /// </summary>
+        /// <param name="limb"></param>
+        private void GetNodeHeaders(ObservableCollectionRange<ReportTreeNode> limb, List<ReportHeader> headers, bool excludeFilteringOnlyColumns, bool supportHotlinks)
+        {
+            foreach (var node in limb)
+            {
+                //If Child Node has children, recursively call this function.
+                if (node.Children.Count > 0)
+                {
+                    GetNodeHeaders(node.Children, headers, excludeFilteringOnlyColumns, supportHotlinks);
+                }
+                else if (node.ColumnSelected || node.ColumnRequired && supportHotlinks && node.ColumnHeader.IsHotlink())
+                {
+                    var header = node.GetReportHeader(supportHotlinks, ColumnStrings);
+
+                    //excludeFilteringOnlyColumns
+                    if (!excludeFilteringOnlyColumns || node.UsableInReport)
+                    {
+                        // Unsupported leaves are skipped even when selected. They never reach the
+                        // SELECT list.
+                        if (node.ColumnHeader != ReportHeadersEnum.Unsupported)
+                        {
+                            headers.Add(header);
+                        }
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Execute the report.
+        /// </summary>
+        public List<string[]> GetReportData(List<ReportHeader> headers, WcfReportRequestData request, DbConnection dbConnection)
+        {
+            List<string[]> rowDataList = new List<string[]>();
+            // An unknown time zone id throws here, before any SQL is built or run.
+            var timeZone = TimeZoneInfo.FindSystemTimeZoneById(request.TimeZoneString);
+
+            // Only need to pass in the columns we need rather than everything.
+            var columnHeaders = headers
+                                    .Where(x => !x.NotForDisplay || (request.SupportHotLinks && x.Name.IsHotlink()))
+                                    .ToList();
+            // The query runs inside this local function so that GetReportDataWrapper can decide
+            // how it is run against the connection. Rows are added to rowDataList, which is
+            // created outside it.
+            void getData()
+            {
+                var parameters = new List<DbParameter>();
+                // Calculate Where Clauses (and get parameters)
+                var where = BuildWhereList(headers.Where(x => request.SupportHotLinks || !x.NotForDisplay || !x.Name.IsHotlink()).ToList(), parameters).ToList();
+
+                // We may want to sort the data by id, since that provides the best performance for some reports.
+                var orderByColumnHeaders = BuildOrderByList();
+
+                var select = columnHeaders.Select(h => h.GetSqlColumnSelectString(ColumnStrings));
+                var orderBy = orderByColumnHeaders?.ToList();
+
+                var sql = $@"
+                SELECT {string.Join(", ", select)} 
+                FROM {GetQueryFromClause(parameters)} 
+                {GetQueryTableJoinsClause(parameters)}
+                {(where != null && where.Count() > 0 ? $"WHERE {string.Join(" AND ", where)}" : string.Empty)}
+                {(orderBy?.Count > 0 ? $"ORDER BY {string.Join(", ", orderBy)}" : string.Empty)}
+                ";
+                try
+                {
+                    using (var command = DalFactory.GetDbCommand(sql, dbConnection))
+                    {
+                        // The FROM, JOIN and WHERE builders only add to the parameters list while
+                        // the SQL text is built. So the list is complete here, and it must be
+                        // attached before ExecuteReader.
+                        command.Parameters.AddRange(parameters.ToArray());
+                        // Filter parameters are attached for every header with a non-blank Filter,
+                        // not only for the subset passed to BuildWhereList. They are added after
+                        // the parameters collected while building the FROM and JOIN clauses.
+                        AddParams(command, headers);
+                        using (var dataReader = command.ExecuteReader())
+                        {
+                            while (dataReader.Read())
+                            {
+                                // The row has one slot per field the reader returns. This matches
+                                // columnHeaders only because both come from the same select list.
+                                string[] rowString = new string[dataReader.FieldCount];
+
+                                for (int headerRow = 0; headerRow < rowString.Length; headerRow++)
+                                {
+                                    if (!Convert.IsDBNull(dataReader[headerRow]))
+                                    {
+                                        // The reader's column index is used to pick the converter
+                                        // from columnHeaders. This only lines up because the
+                                        // SELECT list is built from columnHeaders in the same
+                                        // order, one expression per header. Any change to how
+                                        // columnHeaders is filtered or ordered must be made to
+                                        // both, or values get converted by the wrong header.
+                                        rowString[headerRow] = columnHeaders[headerRow].DbDataConverter.ConvertReportData(dataReader[headerRow], timeZone);
+                                    }
+                                    else
+                                    {
+                                        // A database NULL is stored as null and never passed to
+                                        // the converter.
+                                        rowString[headerRow] = null;
+                                    }
+                                }
+
+                                rowDataList.Add(rowString);
+                            }
+                        }
+                    }
+                }
+                catch (Exception)
+                {
+                    // The full SQL text is logged before the exception is rethrown. The bare throw
+                    // keeps the original stack trace.
+                    Log.Write($"Failed Query = {sql}");
+                    throw;
+                }
+            }
+
+            GetReportDataWrapper(dbConnection, getData);
+            return rowDataList;
+        }
+
+        /// <summary>
+        /// Subclasses can override this to run getData in a special context. The base version calls
+        /// it directly, once.
+        /// </summary>
+        protected virtual void GetReportDataWrapper(DbConnection dbConnection, Action getData)
+        {
+            getData();
+        }
+
+        /// <summary>
+        /// Convenience overload that opens its own connection from the request's connection string.
+        /// </summary>
+        public List<string[]> GetReportData(List<ReportHeader> headers, WcfReportRequestData request)
+        {
+            // The connection is opened here and disposed when the method returns. All rows have
+            // already been read into the list by then.
+            using (var dbConnection = DalFactory.GetDbConnection(request.DbConnectionString))
+            {
+                dbConnection.Open();
+                return GetReportData(headers, request, dbConnection);
+            }
+        }
+
+        protected abstract string GetQueryFromClause(List<DbParameter> parameters);
+
+        /// <summary>
+        /// Returning null means the query has no ORDER BY clause.
+        /// </summary>
+        protected virtual IEnumerable<string> BuildOrderByList() => null;
+
+        /// <summary>
+        /// By default every non-blank header Filter becomes one WHERE clause. The parameters list
+        /// is left untouched here because AddParams attaches those parameters later.
+        /// </summary>
+        protected virtual IEnumerable<string> BuildWhereList(List<ReportHeader> headers, List<DbParameter> parameters) => headers.Select(h => h.Filter).Where(f => !string.IsNullOrWhiteSpace(f));
+
+        protected abstract string GetQueryTableJoinsClause(List<DbParameter> parameters);
+
+        /// <summary>
+        /// Adds parameters to database command
+        /// </summary>
+        /// <param name="command"></param>
+        /// <param name="headers"></param>
+        private void AddParams(DbCommand command, List<ReportHeader> headers)
+        {
+            // Headers with a blank Filter contribute no parameters.
+            foreach (var cH in headers.Where(h => !string.IsNullOrWhiteSpace(h.Filter)))
+            {
+                command.Parameters.AddRange(cH.FilterParameters.ToArray());
+            }
+        }
+
+        /// <summary>
+        /// Serializes the report node tree to a string.
+        /// </summary>
+        public string DataContractSerializeReportNodes()
+        {
+            // The serializer is created for the runtime type of the root node. A derived root type
+            // therefore serializes with its own contract.
+            var dcs = new DataContractSerializer(RootNode.GetType());
+
+            using (var ms = new MemoryStream())
+            {
+                dcs.WriteObject(ms, RootNode);
+                // The XML is returned as UTF-8 text. DataContractDeserializeReportNodes decodes it
+                // with the same encoding, so the two must stay paired.
+                return Encoding.UTF8.GetString(ms.ToArray());
+            }
+        }
+
+        public static ReportTreeNode DataContractDeserializeReportNodes(string reportNodesString)
+        {
+            using (var ms = new MemoryStream(Encoding.UTF8.GetBytes(reportNodesString)))
+            using (var xmlReader = XmlReaderSafe.GetReader(ms))
+            {
+                // The result is always read as ReportTreeNode, whatever type the string was
+                // written from.
+                var node = (ReportTreeNode) new DataContractSerializer(typeof(ReportTreeNode)).ReadObject(xmlReader);
+                return node;
+            }
+        }
+
+
+        public ReportTreeNode RootNode
+        {
+            get { return mRootNode; }
+            protected set
+            {
+                // Change notification is raised only when a different node instance is assigned.
+                if (value != mRootNode)
+                {
+                    mRootNode = value;
+                    OnPropertyChanged(nameof(RootNode));
+                }
+            }
+        }
+
+        public string Description
+        {
+            get { return mDescription; }
+            set
+            {
+                // Notification fires only on an actual change of the text.
+                if (value != mDescription)
+                {
+                    mDescription = value;
+                    OnPropertyChanged(nameof(Description));
+                }
+            }
+        }
+
+        /// <summary>
+        /// The culture requested for the report, or null if none or it is invalid.
+        /// </summary>
+        public CultureInfo Culture
+        {
+            get
+            {
+                try
+                {
+                    // With no request or no culture name, the result is null without an attempt to
+                    // build a culture.
+                    if (mRequest?.Culture != null)
+                    {
+                        // An unknown culture name throws. The exception is logged and null is
+                        // returned instead of propagating.
+                        return new CultureInfo(mRequest.Culture);
+                    }
+                }
+                catch (Exception e)
+                {
+                    Log.Write(e);
+                }
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// Create a report with an invariant-culture request for the given location.
+        /// </summary>
+        /// <param name="type"></param>
+        /// <param name="dbConnectionString"></param>
+        /// <param name="currentLocationId"></param>
+        /// <returns></returns>
+        protected static AbstractReport CreateDiagnosticReport(ReportTypes type,
+                                                               DbConnectionStringBuilder dbConnectionString,
+                                                               int currentLocationId,
+                                                               out WcfReportRequestData request,
+                                                               Func<string, string> reportNameGetter = null,
+                                                               Func<WcfReportRequestData, AbstractReport> createReportOverride = null)
+        {
+            // The request always uses the invariant culture and this machine's local time zone,
+            // whatever the caller's own settings are.
+            request = new WcfReportRequestData(type, dbConnectionString, CultureInfo.InvariantCulture.Name, TimeZoneInfo.Local.Id, currentLocationId, null, 0, false);
+
+            // The factory is used when no override is given or when the override returns null.
+            var report = createReportOverride?.Invoke(request) ?? ReportFactory.CreateReport(request, null, true);
+            if (reportNameGetter != null)
+            {
+                // The getter receives the report's current name and returns the one to use.
+                report.Name = reportNameGetter(report.Name);
+            }
+            return report;
+        }
+    }
+}

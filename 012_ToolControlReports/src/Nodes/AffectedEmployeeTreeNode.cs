@@ -1,0 +1,95 @@
+using System.Data.Common;
+using System.Runtime.Serialization;
+
+using ToolControlOperations;
+
+using ToolControlSystem.Enums;
+using ToolControlSystem.EventLog;
+using ToolControlSystem.Wcf;
+
+using Reports;
+
+using Database;
+using Database.Getters;
+using Database.Update;
+
+namespace ToolControlReports.Nodes
+{
+    /// <summary>
+    /// Column group for the employee affected by an event, kept apart from the acting employee's
+    /// columns.
+    /// </summary>
+    [DataContract]
+    public class AffectedEmployeeTreeNode
+        : ReportTreeNode
+    {
+        /// <summary>
+        /// request and enableUiFeatures only feed the badge-number list filter.
+        /// </summary>
+        public AffectedEmployeeTreeNode(
+              ReportTreeNode parent
+            , bool isSelected
+            , ReportFilterInfo filterInfo
+            , WcfReportRequestData request
+            , bool enableUiFeatures)
+
+                : base(
+                      parent
+                    , ReportHeadersEnum.AFFECTED_EMPLOYEE
+                    , isSelected
+                    , 0
+                    , filterInfo
+                    , true
+                    , enableSerializeChildren: true)
+        {
+            var children = new ObservableCollectionRange<ReportTreeNode>();
+            // Only the badge number starts selected; its list filter draws its values through the
+            // request, with UI features when enabled.
+            children.Add(new ReportTreeNode(
+                  parent: this
+                , columnHeader: ReportHeadersEnum.AFFECTED_EMPLOYEE_BADGE_NUMBER
+                , isSelected: true
+                , width: 2.5F
+                , filterInfo: new ReportListFilter(ReportHeadersEnum.AFFECTED_EMPLOYEE_BADGE_NUMBER, request, enableUiFeatures)));
+            // The remaining name, shift, company and department columns use plain text filters and
+            // start off.
+            children.Add(new ReportTreeNode(
+                  parent: this
+                , columnHeader: ReportHeadersEnum.AFFECTED_EMPLOYEE_LAST_NAME
+                , isSelected: false
+                , width: 1F
+                , filterInfo: new ReportStringFilter()));
+            children.Add(new ReportTreeNode(
+                  parent: this
+                , columnHeader: ReportHeadersEnum.AFFECTED_EMPLOYEE_FIRST_NAME
+                , isSelected: false
+                , width: 1F
+                , filterInfo: new ReportStringFilter()));
+            children.Add(new ReportTreeNode(
+                  parent: this
+                , columnHeader: ReportHeadersEnum.AFFECTED_EMPLOYEE_SHIFT
+                , isSelected: false
+                , width: 1F
+                , filterInfo: new ReportStringFilter()));
+            children.Add(new ReportTreeNode(
+                  parent: this
+                , columnHeader: ReportHeadersEnum.AFFECTED_EMPLOYEE_COMPANY
+                , isSelected: false
+                , width: 1F
+                , filterInfo: new ReportStringFilter()));
+            children.Add(new ReportTreeNode(
+                  parent: this
+                , columnHeader: ReportHeadersEnum.AFFECTED_EMPLOYEE_DEPARTMENT
+                , isSelected: false
+                , width: 1F
+                , filterInfo: new ReportStringFilter()));
+            Children = children;
+        }
+
+        /// <summary>
+        /// Used only by DataContract deserialization.
+        /// </summary>
+        private AffectedEmployeeTreeNode()
+        { }
+    }
+}

@@ -1,0 +1,96 @@
+using System.CodeDom;
+using System.Runtime.Serialization;
+using System.Windows;
+using System.Xml.Serialization;
+using ToolControlOperations;
+using ToolControlReports.Reports;
+using ToolControlSystem;
+using ToolControlSystem.BusinessObjects;
+using ToolControlSystem.Enums;
+using ToolControlSystem.UserConfig;
+using ToolControlSystem.Wcf;
+
+namespace ToolControlReports.Nodes
+{
+    /// <summary>
+    /// Column group for employee responsibility; the group node itself has width 0 and is
+    /// completely hidden, so only its child columns render.
+    /// </summary>
+    [DataContract]
+    public class EmployeeTIPResponsibleNode : ReportTreeNode
+    {
+        /// <summary>
+        /// Parameterless constructor kept for DataContract deserialization; it builds no children.
+        /// </summary>
+        private EmployeeTIPResponsibleNode() { }
+
+        public EmployeeTIPResponsibleNode(ReportTreeNode parent,
+            bool isSelected,
+            ReportFilterInfo reportInfo,
+            WcfReportRequestData request,
+            bool enableUiFeatures)
+            : base(parent,
+                   ReportHeadersEnum.EmployeeTIPResponsible,
+                   isSelected: isSelected,
+                   columnWidth: 0F,
+                   filterInfo: reportInfo,
+                   editableColumn: true,
+                   enabled: true,
+                   completelyHide: true)
+        {
+            // Children are fixed: drawer name is selected by default with a list filter fed by the
+            // request, and the five quality columns start unselected with free-text filters.
+            ObservableCollectionRange<ReportTreeNode> children = new ObservableCollectionRange<ReportTreeNode>
+            {
+                new ReportTreeNode(this,
+                                   ReportHeadersEnum.DrawerName,
+                                   isSelected: true,
+                                   columnWidth: 2.5F,
+                                   filterInfo: new ReportListFilter(ReportHeadersEnum.DrawerName,
+                                                                    request,
+                                                                    enableUiFeatures),
+                                   editableColumn: true,
+                                   enabled: true),
+
+                new ReportTreeNode(this,
+                                   ReportHeadersEnum.Ipqa,
+                                   columnWidth: 1.0F,
+                                   filterInfo:new ReportStringFilter(),
+                                   editableColumn: true,
+                                   enabled:true),
+                
+                new ReportTreeNode(this,
+                                   ReportHeadersEnum.IpqaCalibrationInterval,
+                                   columnWidth: 1.0F,
+                                   filterInfo:new ReportStringFilter(),
+                                   editableColumn: true,
+                                   enabled:true),
+
+                new ReportTreeNode(this,
+                                   ReportHeadersEnum.IpqaCalibrationDay,
+                                   columnWidth: 1.0F,
+                                   filterInfo:new ReportStringFilter(),
+                                   editableColumn: true,
+                                   enabled:true),
+
+                new ReportTreeNode(this,
+                                   ReportHeadersEnum.IpqaResponsible,
+                                   columnWidth: 1.0F,
+                                   filterInfo:new ReportStringFilter(),
+                                   editableColumn: true,
+                                   enabled:true),
+
+                new ReportTreeNode(this,
+                                   ReportHeadersEnum.Qa,
+                                   columnWidth: 1.0F,
+                                   filterInfo:new ReportStringFilter(),
+                                   editableColumn: true,
+                                   enabled:true),
+            };
+
+            // Assigned as a whole collection after all children exist, so observers see the full
+            // set at once.
+            Children = children;
+        }
+    }
+}

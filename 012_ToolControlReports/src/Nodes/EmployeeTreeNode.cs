@@ -1,0 +1,103 @@
+using System.Data.Common;
+using System.Runtime.Serialization;
+
+using ToolControlOperations;
+
+using ToolControlSystem.Enums;
+using ToolControlSystem.EventLog;
+using ToolControlSystem.Wcf;
+
+using Reports;
+
+using Database;
+using Database.Getters;
+using Database.Update;
+
+namespace ToolControlReports.Nodes
+{
+    /// <summary>
+    /// Column group for the employee, with an option to start from name details instead of the
+    /// badge number.
+    /// </summary>
+    [DataContract]
+    public class EmployeeTreeNode
+        : ReportTreeNode
+    {
+        /// <summary>
+        /// detailedSelection flips the defaults: false selects only the badge number, true selects
+        /// name, shift, company and department and leaves the badge off.
+        /// </summary>
+        public EmployeeTreeNode(
+              ReportTreeNode parent
+            , bool isSelected
+            , ReportFilterInfo filterInfo
+            , WcfReportRequestData request
+            , bool enableUiFeatures
+            , bool detailedSelection = false)
+
+                : base(
+                      parent
+                    , ReportHeadersEnum.EMPLOYEE
+                    , isSelected
+                    , 0
+                    , filterInfo
+                    , true
+                    , enableSerializeChildren: true)
+        {
+            var children = new ObservableCollectionRange<ReportTreeNode>();
+            // The badge's list filter takes its values through the request, with UI features when
+            // enabled.
+            children.Add(new ReportTreeNode(
+                  parent: this
+                , columnHeader: ReportHeadersEnum.EMPLOYEE_BADGE_NO
+                , isSelected: !detailedSelection
+                , width: 2.5F
+                , filterInfo: new ReportListFilter(ReportHeadersEnum.EMPLOYEE_BADGE_NO, request, enableUiFeatures)));
+            children.Add(new ReportTreeNode(
+                  parent: this
+                , columnHeader: ReportHeadersEnum.EMPLOYEE_LAST_NAME
+                , isSelected: detailedSelection
+                , width: 1F
+                , filterInfo: new ReportStringFilter()));
+            children.Add(new ReportTreeNode(
+                  parent: this
+                , columnHeader: ReportHeadersEnum.EMPLOYEE_FIRST_NAME
+                , isSelected: detailedSelection
+                , width: 1F
+                , filterInfo: new ReportStringFilter()));
+            children.Add(new ReportTreeNode(
+                  parent: this
+                , columnHeader: ReportHeadersEnum.EMPLOYEE_SHIFT
+                , isSelected: detailedSelection
+                , width: 1F
+                , filterInfo: new ReportStringFilter()));
+            children.Add(new ReportTreeNode(
+                  parent: this
+                , columnHeader: ReportHeadersEnum.EMPLOYEE_COMPANY
+                , isSelected: detailedSelection
+                , width: 1F
+                , filterInfo: new ReportStringFilter()));
+            children.Add(new ReportTreeNode(
+                  parent: this
+                , columnHeader: ReportHeadersEnum.EMPLOYEE_DEPARTMENT
+                , isSelected: detailedSelection
+                , width: 1F
+                , filterInfo: new ReportStringFilter()));
+            // Employee ID always starts off whatever detailedSelection is, and is filtered as an
+            // integer.
+            children.Add(new ReportTreeNode(
+                  parent: this
+                , columnHeader: ReportHeadersEnum.EMPLOYEE_ID
+                , isSelected: false
+                , width: 1F
+                , filterInfo: new ReportIntFilter()));
+            Children = children;
+        }
+
+        /// <summary>
+        /// Used only by DataContract deserialization.
+        /// </summary>
+        private EmployeeTreeNode()
+        { }
+    }
+}

@@ -1,0 +1,15 @@
+namespace ToolControlSystem.Enums
+{
+    //***************************************************************************
+    [System.ComponentModel.TypeConverter(typeof(LocalizedEnumConverter))]
+    public enum StatusTypeBehaviors
+    {
+        /// <summary>
+        /// InfoOnly is 0 and is the value an unset field takes.
+        /// </summary>
+        InfoOnly,
+        ManagedOutOfBox,
+        Warning,
+        Alert      
+    }//enum
+}//namespace
