@@ -3,7 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using Common.EventAggregator.Events;
 using GuiShared;
-using GuiShared.Events;
+using static GuiShared.Events;
 using GuiShared.ViewModels;
 using ToolControlGUI;
 using ToolControlGUI.AdminClient;

@@ -1,5 +1,5 @@
 using GuiShared;
-using GuiShared.Events;
+using static GuiShared.Events;
 using System;
 using System.Data.Common;
 using ToolControlSystem.EventLog;

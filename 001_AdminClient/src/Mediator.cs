@@ -3,7 +3,7 @@ using Database;
 using Database.Getters;
 using Database.Update;
 using GuiShared;
-using GuiShared.Events;
+using static GuiShared.Events;
 using GuiShared.ViewModels;
 using System;
 using System.Collections.Generic;
@@ -367,17 +367,17 @@ namespace AdminClient
             FileTypesLocator.ConfigForAdminClient(serviceConnectInfo.ComputerName, serviceConnectInfo.Port, true);
             CurrentEmployeeIdCardVM = new EmployeeIdCardVM(this, null);
 
-            UpdateCurrentLocationCommand = new AdvancedCommand(ErrorHandlerFactory, ConditionLocations.UpdateLocationCommand, HandlerType.VerifyServiceConnection, true)
+            UpdateCurrentLocationCommand = new AdvancedCommand(ErrorHandlerFactory, ConditionLocations.UpdateLocationCommand, HandlerType.DisplayOverlay, true)
             {
                 ExecuteDelegate = (x) => ExecuteUpdateCurrentLocation(),
                 CanExecuteDelegate = (x) => CanExecuteUpdateCurrentLocation()
             };
-            HotLinkCommand = new AdvancedCommand(ErrorHandlerFactory, ConditionLocations.HotLinkCommand, HandlerType.VerifyServiceConnection, true)
+            HotLinkCommand = new AdvancedCommand(ErrorHandlerFactory, ConditionLocations.HotLinkCommand, HandlerType.DisplayOverlay, true)
             {
                 CanExecuteDelegate = (x) => HotLinkCanExecute(),
                 ExecuteDelegate = HotLinkExecute
             };
-            LogoutCommand = new AdvancedCommand(ErrorHandlerFactory, ConditionLocations.LogoutCommand, HandlerType.VerifyServiceConnection, true)
+            LogoutCommand = new AdvancedCommand(ErrorHandlerFactory, ConditionLocations.LogoutCommand, HandlerType.DisplayOverlay, true)
             {
                 CanExecuteDelegate = (x) => LogoutCanExecute(),
                 ExecuteDelegate = (x) => LogoutExecute(true)
@@ -430,7 +430,7 @@ namespace AdminClient
         /// </summary>
         private static DbConnectionStringBuilder GetDbConnectionString(AdminPreferences preferences)
         {
-            DalFactory.SQLEngine = DalFactory.SQLEngineType.Sqlite;
+            DalFactory.SQLEngine = DalFactory.SQLEngineType.SQLite;
 
             if (preferences.StoreDatabaseInMemory)
             { return DalFactory.CreateSqliteInMemoryDatabaseConnectionString(); }

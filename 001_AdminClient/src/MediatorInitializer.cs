@@ -254,7 +254,7 @@ namespace AdminClient
                 conn.Open();
 
                 Log.Write("Creating dB tables");
-                var tableCreate = new TableCreation(conn, TableCreation.DatabaseTargets.AdminClient);
+                var tableCreate = new TableCreation(conn, TableCreation.DatabaseTargets.Admin);
                 tableCreate.CreateDatabaseTablesFromScratch();
                 Log.Write("dB tables created");
 

@@ -1,4 +1,4 @@
-using TableCreation;
+using static Database.TableCreation;
 
 namespace Database
 {

@@ -1192,7 +1192,7 @@ CONSTRAINT CheckDeviceDetectionTolerance
         /// </summary>
         private void AddTagsColumnTrackingIdAndExpandPrimaryKeyMaxSize(DbConnection dbConnection)
         {
-            if (DalFactory.SQLEngine == DalFactory.SQLEngineType.SqlServer)
+            if (DalFactory.SQLEngine == DalFactory.SQLEngineType.SQLServer)
             {
                 // Each drop is attempted separately, and a missing constraint or index is only
                 // logged. The rebuild goes on even when an earlier schema lacked some of them.

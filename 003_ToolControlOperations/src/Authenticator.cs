@@ -20,13 +20,13 @@ namespace ToolControlOperations
 
         public Authenticator()
         {
-            AuthenticationParametersCurrent = new AuthenticationParameters { Mode = AuthenticationMode.Standard };
+            AuthenticationParametersCurrent = new AuthenticationParameters { Mode = AuthenticationMode.SelfContained };
             mDomainAuthenticator = new DomainAuthenticator();
         }
 
         public Authenticator(IDomainAuthenticator domainAuthenticator)
         {
-            AuthenticationParametersCurrent = new AuthenticationParameters { Mode = AuthenticationMode.Standard };
+            AuthenticationParametersCurrent = new AuthenticationParameters { Mode = AuthenticationMode.SelfContained };
             mDomainAuthenticator = domainAuthenticator;
         }
 
@@ -35,16 +35,16 @@ namespace ToolControlOperations
             employeeId = -1;
 
             if (string.IsNullOrEmpty(userName))
-                return AuthenticationResult.Failure;
+                return AuthenticationResult.NotAuthenticated;
 
             switch (AuthenticationParametersCurrent.Mode)
             {
-                case AuthenticationMode.Standard:
+                case AuthenticationMode.SelfContained:
                     return StandardAuthenticateUser(userName, password, dbConnection, out employeeId);
-                case AuthenticationMode.SilentWindowsOrStandard:
+                case AuthenticationMode.CurrentWindowsUser:
                     if (string.IsNullOrEmpty(password)) return CurrentWindowsUserAuthenticateUser(userName, dbConnection, out employeeId);
                     else return DomainAuthenticateUser(userName, password, dbConnection, out employeeId);
-                case AuthenticationMode.Domain:
+                case AuthenticationMode.DomainBased:
                     return DomainAuthenticateUser(userName, password, dbConnection, out employeeId);
                 default:
                     throw new NotImplementedException(
@@ -57,33 +57,33 @@ namespace ToolControlOperations
         {
             employeeId = -1;
 
-            if (string.IsNullOrEmpty(password)) return AuthenticationResult.Failure;
+            if (string.IsNullOrEmpty(password)) return AuthenticationResult.NotAuthenticated;
 
             var viewEmployee = new EmployeeDb(dbConnection, true);
             employeeId = viewEmployee.GetIdForUserName(userName);
-            if (employeeId == -1) return AuthenticationResult.Failure;
+            if (employeeId == -1) return AuthenticationResult.NotAuthenticated;
 
 
             var viewEmployeeAccess = new EmployeeAccessDb(dbConnection);
 
             var employeeAccess = viewEmployeeAccess.GetById(employeeId);
-            if (employeeAccess == null) return AuthenticationResult.Failure;
+            if (employeeAccess == null) return AuthenticationResult.NotAuthenticated;
 
             var pwHash = SaltedHasher.GetHash(password, employeeAccess.PwSalt);
             var pwHashDbSource = viewEmployeeAccess.GetForAuthenticatedUser(userName, pwHash);
             if (pwHashDbSource == null)
             {
                 viewEmployeeAccess.UpdateForFailedLogin(employeeId);
-                return AuthenticationResult.Failure;
+                return AuthenticationResult.NotAuthenticated;
             }
 
             employeeId = pwHashDbSource.EmployeeId;
 
-            if (pwHashDbSource.ForcePwChange) return AuthenticationResult.MustChangePassword;
+            if (pwHashDbSource.ForcePwChange) return AuthenticationResult.PasswordChangeRequired;
 
             viewEmployeeAccess.UpdateForSuccessfulLogin(employeeId);
 
-            return AuthenticationResult.Success;
+            return AuthenticationResult.Authenticated;
         }
 
         private AuthenticationResult DomainAuthenticateUser(string userName, string password, DbConnection dbConnection, out int employeeId)
@@ -91,12 +91,12 @@ namespace ToolControlOperations
             if (!mDomainAuthenticator.Authenticate(AuthenticationParametersCurrent.UserDomains, userName, password))
             {
                 employeeId = -1;
-                return AuthenticationResult.Failure;
+                return AuthenticationResult.NotAuthenticated;
             }
             var viewEmployee = new EmployeeDb(dbConnection, true);
             employeeId = viewEmployee.GetIdForUserName(userName);
-            if (employeeId == -1) return AuthenticationResult.NeedsAdding;
-            return AuthenticationResult.Success;
+            if (employeeId == -1) return AuthenticationResult.AuthenticatedButNotInSystem;
+            return AuthenticationResult.Authenticated;
         }
 
         public static bool GetCurrentWindowsUserNameAndDomain(string windowsIdentity, out string userName, out string domainName)
@@ -128,8 +128,8 @@ namespace ToolControlOperations
             {
                 employeeId = -1;
             }
-            if (employeeId == -1) return AuthenticationResult.Failure;
-            return AuthenticationResult.Success;
+            if (employeeId == -1) return AuthenticationResult.NotAuthenticated;
+            return AuthenticationResult.Authenticated;
         }
 
         private int CurrentWindowsUserAuthenticateUser(string userName, string domainName, DbConnection dbConnection)

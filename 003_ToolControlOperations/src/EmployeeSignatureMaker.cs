@@ -16,7 +16,7 @@ namespace ToolControlOperations
         {
             var wcfFileTransferRequest = new WcfFileTransferRequest
             {
-                Type = FileTypes.EmployeeSignatureEncrypted,
+                Type = FileTypes.EmployeeSignature,
                 TypeIndex = sessionId,
                 SerialNumber = serialNumber
             };

@@ -40,7 +40,7 @@ namespace ToolControlOperations
 
         protected static RSA RsaPublic()
         {
-            return RsaLoadFromFile(FileTypes.RsaPublicKey);
+            return RsaLoadFromFile(FileTypes.DeviceKey);
         }
 
         protected static RSA RsaNew()

@@ -18,7 +18,7 @@ namespace ToolControlOperations
         {
             try
             {
-                var currentLicense = XmlReaderSafe.ReadFromXmlFile<LicenseInfo>(new FileTypesLocator(FileTypes.License).FullPath);
+                var currentLicense = XmlReaderSafe.ReadFromXmlFile<LicenseInfo>(new FileTypesLocator(FileTypes.LicenseFile).FullPath);
 
                 if (LicensingHelper.VerifyLicenseSignature(currentLicense))
                 {

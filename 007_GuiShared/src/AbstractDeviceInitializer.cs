@@ -319,7 +319,7 @@ namespace GuiShared
                 {
                     // Schema updates run before any table is read so the getters below see the
                     // current schema.
-                    new DbUpdater(dbConnectionString).DbUpdate();
+                    new DbUpdater(dbConnectionString, false).DbUpdate();
 
                     using (var connection = DalFactory.GetDbConnection(dbConnectionString))
                     {

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Common;
-using GuiShared.Events;
+using static GuiShared.Events;
 using GuiShared.ServiceInterface;
 using ToolControlSystem;
 using ToolControlSystem.Enums;

@@ -29,7 +29,7 @@ namespace GuiShared
             using (DbConnection conn = DalFactory.GetDbConnection(mInfo.DbConnectionString))
             {
                 conn.Open();
-                new TableCreation(conn, TableCreation.DatabaseTargets.New).NewDeviceTableSetup(newSerialNumber);
+                new TableCreation(conn, TableCreation.DatabaseTargets.Device).NewDeviceTableSetup(newSerialNumber);
             }
         }
 

@@ -14,7 +14,7 @@ using System.Threading;
 using static ToolControlSystem.Utilities.SoundUtilities;
 using GuiShared.ViewModels;
 using GuiShared.Device;
-using GuiShared.Events;
+using static GuiShared.Events;
 
 namespace GuiShared
 {

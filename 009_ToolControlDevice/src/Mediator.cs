@@ -18,7 +18,7 @@ using GuiShared.Device;
 using GuiShared.Device.NewDeviceSetup;
 using GuiShared.Device.Updating;
 using GuiShared.Employees;
-using GuiShared.Events;
+using static GuiShared.Events;
 using GuiShared.FileManagement;
 using GuiShared.Printers;
 using GuiShared.ServiceInterface;
@@ -149,7 +149,7 @@ public class Mediator : AbstractDeviceInfo
         DeviceLocationIdCard = new LocationIdCardVM(this);
 
         // CanExecute is always true; filtering of unusable payloads happens inside HotLinkExecute.
-        HotLinkCommand = new AdvancedCommand(ErrorHandlerFactory, ConditionLocations.Device_HotLinkCommandExecute, HandlerType.New, true)
+        HotLinkCommand = new AdvancedCommand(ErrorHandlerFactory, ConditionLocations.Device_HotLinkCommandExecute, HandlerType.DisplayOverlay, true)
         {
             CanExecuteDelegate = x => HotLinkCanExecute(),
             ExecuteDelegate = HotLinkExecute

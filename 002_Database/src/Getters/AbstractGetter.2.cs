@@ -543,6 +543,13 @@ namespace Database.Getters
         #region Constructor
         private readonly UserDefinedFieldTargets mTargetTable;
 
+        protected AbstractGetterWithUdf(DbConnection dbConnection, UserDefinedFieldTargets targetTable, IUserDefinedFieldCacheProvider udfCache, string inheritedAlias, string leftJoinToParent)
+            : base(dbConnection, inheritedAlias, leftJoinToParent)
+        {
+            mTargetTable = targetTable;
+            mUdfCache = udfCache;
+        }
+
         #endregion
 
         #region User Defined Fields

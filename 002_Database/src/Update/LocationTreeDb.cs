@@ -1171,7 +1171,7 @@ ORDER BY Depth ASC", "1");
                 // Excludes Global and InventoryAndMaintenance ancestors from the path. FOR XML
                 // PATH joins names deepest-ancestor-first, and STUFF drops the leading slash. When
                 // every ancestor is excluded, the node's own name is used.
-                case DalFactory.SQLEngineType.SqlServer:
+                case DalFactory.SQLEngineType.SQLServer:
                     return string.Format(@"
 SELECT tree.Descendant as ID,
 COALESCE(STUFF((	SELECT '/' + aLoc.Name

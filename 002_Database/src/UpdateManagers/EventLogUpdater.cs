@@ -78,6 +78,12 @@ namespace Database.UpdateManagers
 			//No Update.
 		}
 
+		public List<ValidationError> Validate(ChangeLogging.LogInfo logInfo)
+		{
+			//Nothing is written, so there is nothing to refuse.
+			return new List<ValidationError>();
+		}
+
 		#endregion
 	}
 }

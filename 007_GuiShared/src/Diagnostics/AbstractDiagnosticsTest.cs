@@ -5,18 +5,6 @@ using ToolControlSystem.LocalizedText;
 
 namespace GuiShared.Diagnostics
 {
-    /// <summary>
-    /// Each state maps onto a status name value used for display.
-    /// </summary>
-    public enum DiagnosticsTestStateValues
-    {
-        Idle = StatusNames.DiagnosticBoxStateIdle,
-        Success = StatusNames.DiagnosticBoxStateSucess,
-        Warning = StatusNames.DiagnosticBoxStateWarning,
-        Failed = StatusNames.DiagnosticBoxStateFailed,
-        Running = StatusNames.DiagnosticBoxStateRunning,
-        InfoOnly = StatusNames.DiagnosticBoxStateInfo,
-    }
     public abstract class AbstractDiagnosticTest : NotifyPropertyChangedBase
     {
         private readonly bool mFailureIsWarning;

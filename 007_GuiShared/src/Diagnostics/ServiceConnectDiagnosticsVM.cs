@@ -4,7 +4,7 @@ using System.Windows.Input;
 using Common;
 using GuiShared.Device.Hardware.EmbeddedDisplay;
 using GuiShared.Diagnostics;
-using GuiShared.Events;
+using static GuiShared.Events;
 using GuiShared.FileManagement;
 using GuiShared.ViewModels;
 using ToolControlSystem;

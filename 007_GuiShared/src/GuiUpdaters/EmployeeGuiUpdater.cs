@@ -1,7 +1,7 @@
 using Common;
 using Common.EventAggregator;
 using Database.UpdateManagers;
-using GuiShared.Events;
+using static GuiShared.Events;
 using GuiShared.FileManagement;
 using System.Linq;
 using ToolControlSystem.Wcf;

@@ -1,7 +1,7 @@
 using Common;
 using Common.EventAggregator;
 using Database.UpdateManagers;
-using GuiShared.Events;
+using static GuiShared.Events;
 using ToolControlSystem.Wcf;
 using ToolControlSystem.Enums;
 

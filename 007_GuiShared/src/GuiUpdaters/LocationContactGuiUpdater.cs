@@ -1,6 +1,6 @@
 using Common.EventAggregator;
 using Database.UpdateManagers;
-using GuiShared.Events;
+using static GuiShared.Events;
 using ToolControlSystem.Wcf;
 using ToolControlSystem.Enums;
 

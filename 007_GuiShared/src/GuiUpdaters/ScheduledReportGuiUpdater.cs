@@ -1,7 +1,7 @@
 using GuiShared.GuiUpdaters;
 using Database.UpdateManagers;
 using Common.EventAggregator;
-using GuiShared.Events;
+using static GuiShared.Events;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Wcf;
 

@@ -2,7 +2,7 @@ using GuiShared.GuiUpdaters;
 using Database.ChangeLogging;
 using Database.UpdateManagers;
 using Common.EventAggregator;
-using GuiShared.Events;
+using static GuiShared.Events;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,7 +1,7 @@
 using Common.EventAggregator;
 using Database.ChangeLogging;
 using Database.UpdateManagers;
-using GuiShared.Events;
+using static GuiShared.Events;
 using System;
 using System.Collections.Generic;
 using ToolControlSystem;

@@ -30,7 +30,7 @@ namespace GuiShared.ViewModels
                 x =>
                 {
                     startAction();
-                }, location, runOnUiThread ? HandlerType.DisplayOverlay_UiThread : HandlerType.DisplayOverlay_Background);
+                }, location, runOnUiThread ? HandlerType.DisplayOverlay_UI : HandlerType.DisplayOverlay_Background);
         }
 
         /// <summary>

@@ -20,7 +20,7 @@ using ToolControlSystem.Wcf;
 using Database;
 using Database.Getters;
 using GuiShared.Device.Login;
-using GuiShared.Events;
+using static GuiShared.Events;
 using ToolControlDevice.StateManagers;
 using ToolControlSystem.Enums;
 using ToolControlSystem.LocalizedText;
@@ -183,19 +183,19 @@ namespace ToolControlDevice.Audit
             // Dispose routes them back.
             mDeviceInfo.EventManager.GetEvent<LogInScanRouteRequestEvent>().Publish(new LogInScanRouteRequest(true, "AbstractAuditManager", "Device audit manager", OnBadgeScan));
 
-            CancelCommand = new AdvancedCommand(mDeviceInfo.ErrorHandlerFactory, ConditionLocations.AuditManagerCancelCommand, HandlerType.Gui)
+            CancelCommand = new AdvancedCommand(mDeviceInfo.ErrorHandlerFactory, ConditionLocations.AuditManagerCancelCommand, HandlerType.DisplayOverlay_UI)
             {
                 CanExecuteDelegate = x => true,
                 ExecuteDelegate = x => CancelCommandExecute()
             };
             RestartAuditCommand = new AdvancedCommand(mDeviceInfo.ErrorHandlerFactory,
-                ConditionLocations.AuditManagerRestartCommand, HandlerType.Gui)
+                ConditionLocations.AuditManagerRestartCommand, HandlerType.DisplayOverlay_UI)
             {
                 CanExecuteDelegate = x => EnableAuditRestart,
                 ExecuteDelegate = x => ResetAuditProcess()
             };
             AuditsSelectedCommand = new AdvancedCommand(mDeviceInfo.ErrorHandlerFactory,
-                ConditionLocations.AuditManagerAuditsSelectedCommand, HandlerType.Gui)
+                ConditionLocations.AuditManagerAuditsSelectedCommand, HandlerType.DisplayOverlay_UI)
             {
                 CanExecuteDelegate = x => AuditTypes.Any(a => a.IsSelected),
                 ExecuteDelegate = x => AuditsSelectedCommandExecute()

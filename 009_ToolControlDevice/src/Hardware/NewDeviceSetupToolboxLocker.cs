@@ -22,7 +22,7 @@ using ToolControlSystem.LocalizedText;
 using GuiShared.Device.Hardware.Interfaces;
 using GuiShared;
 using GuiShared.Device.NewDeviceSetup;
-using GuiShared.Events;
+using static GuiShared.Events;
 using GuiShared.ViewModels;
 using ToolControlSystem.Wcf;
 

@@ -26,7 +26,7 @@ namespace ToolControlDevice.ITNetworking
                 })
         {
             this.mDeviceInfo = info;
-            this.RotateDisplay90DegreesCommand = new AdvancedCommand(info.ErrorHandlerFactory, Enums.ConditionLocations.DisplayOrientationVM_Rotate, GuiShared.HandlerType.Dialog)
+            this.RotateDisplay90DegreesCommand = new AdvancedCommand(info.ErrorHandlerFactory, Enums.ConditionLocations.DisplayOrientationVM_Rotate, GuiShared.HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = (x) => true,
                 ExecuteDelegate = (x) => 
@@ -34,7 +34,7 @@ namespace ToolControlDevice.ITNetworking
                     this.RotateDisplay90DegreesCommandExecute();
                 }
             };
-            this.FlipDisplay180DegreesCommand = new AdvancedCommand(info.ErrorHandlerFactory, Enums.ConditionLocations.DisplayOrientationVM_Flip, GuiShared.HandlerType.Dialog)
+            this.FlipDisplay180DegreesCommand = new AdvancedCommand(info.ErrorHandlerFactory, Enums.ConditionLocations.DisplayOrientationVM_Flip, GuiShared.HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = (x) => true,
                 ExecuteDelegate = (x) =>

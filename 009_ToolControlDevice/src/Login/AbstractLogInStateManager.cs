@@ -5,7 +5,7 @@ using Database.Update;
 using GuiShared;
 using GuiShared.Device.Hardware.Interfaces;
 using GuiShared.Device.Login;
-using GuiShared.Events;
+using static GuiShared.Events;
 using GuiShared.GuiUpdaters;
 using GuiShared.ViewModels;
 using ToolControlDevice.Employees;

@@ -59,7 +59,7 @@ namespace ToolControlDevice.OverlayControls
             // empty LicenseInfo.
             try
             {
-                LicenseInfo.LoadFromFile(new FileTypesLocator(FileTypes.License).FullPath);
+                LicenseInfo.LoadFromFile(new FileTypesLocator(FileTypes.LicenseFile).FullPath);
             }
             catch (Exception e)
             {

@@ -1,7 +1,7 @@
 using GuiShared;
 using GuiShared.Device;
 using GuiShared.Device.Hardware.Interfaces;
-using GuiShared.Events;
+using static GuiShared.Events;
 using GuiShared.GuiUpdaters;
 using GuiShared.Interfaces;
 using GuiShared.ViewModels;

@@ -3,7 +3,7 @@ using System.Windows.Input;
 using ToolControlSystem.Enums;
 using Common.EventAggregator.Events;
 using GuiShared;
-using GuiShared.Events;
+using static GuiShared.Events;
 using GuiShared.ViewModels;
 
 namespace ToolControlDevice.OverlayControls

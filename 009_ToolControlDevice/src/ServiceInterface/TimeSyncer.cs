@@ -105,7 +105,7 @@ namespace ToolControlDevice.ServiceInterface
                         }
                         else
                         {
-                            monitor.Finish(ConditionCodes.ConfigStateInconsistent, DiagnosticsTestStateValues.Fail, monitor.DetailInfo);
+                            monitor.Finish(ConditionCodes.ConfigStateInconsistent, DiagnosticsTestStateValues.Failed, monitor.DetailInfo);
                         }
                     }
                     else if (myNtpServer.Equals(serviceName, StringComparison.OrdinalIgnoreCase)) // I'm the NTP server, and I'm synching OK
@@ -113,11 +113,11 @@ namespace ToolControlDevice.ServiceInterface
                         // success   (not checking the server match, because it's circular)
                         if (timesAreOK)
                         {
-                            monitor.Finish(ConditionCodes.ResultOKContinue, DiagnosticsTestStateValues.Pass, monitor.DetailInfo);
+                            monitor.Finish(ConditionCodes.ResultOKContinue, DiagnosticsTestStateValues.Success, monitor.DetailInfo);
                         }
                         else
                         {
-                            monitor.Finish(ConditionCodes.ConfigStateInconsistent, DiagnosticsTestStateValues.Fail, monitor.DetailInfo);
+                            monitor.Finish(ConditionCodes.ConfigStateInconsistent, DiagnosticsTestStateValues.Failed, monitor.DetailInfo);
                         }
                     }
                     else   // synching to someone, maybe the right someone, maybe not, depending on check of time results agreement
@@ -126,12 +126,12 @@ namespace ToolControlDevice.ServiceInterface
                         if (timesAreOK)
                         {
                             // Another server is in use and the clocks agree, so the result is
-                            // Ready rather than Pass.
-                            monitor.Finish(ConditionCodes.ConfigMismatchAcceptable, DiagnosticsTestStateValues.Ready, monitor.DetailInfo);
+                            // a warning rather than success.
+                            monitor.Finish(ConditionCodes.ConfigMismatchAcceptable, DiagnosticsTestStateValues.Warning, monitor.DetailInfo);
                         }
                         else
                         {
-                            monitor.Finish(ConditionCodes.ConfigMismatchAcceptable, DiagnosticsTestStateValues.Fail, monitor.DetailInfo);
+                            monitor.Finish(ConditionCodes.ConfigMismatchAcceptable, DiagnosticsTestStateValues.Failed, monitor.DetailInfo);
                         }
                     }
                 }
@@ -149,7 +149,7 @@ namespace ToolControlDevice.ServiceInterface
                     else if (myNtpServer.Equals(serviceName, StringComparison.OrdinalIgnoreCase)) // I'm the NTP server, not reconfirming
                     {
                         // failure     (not checking the server match, because it's circular)
-                        monitor.Finish(ConditionCodes.FeatureCheckIncomplete, DiagnosticsTestStateValues.Fail, monitor.DetailInfo);
+                        monitor.Finish(ConditionCodes.FeatureCheckIncomplete, DiagnosticsTestStateValues.Failed, monitor.DetailInfo);
                     }
                     else // synchronized with someone unconfirmed, maybe the right someone, may not
                     {

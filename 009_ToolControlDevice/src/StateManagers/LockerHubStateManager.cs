@@ -26,7 +26,7 @@ using Common;
 using GuiShared;
 using GuiShared.Device;
 using GuiShared.Device.Hardware;
-using GuiShared.Events;
+using static GuiShared.Events;
 using GuiShared.GuiUpdaters;
 using GuiShared.ViewModels;
 

@@ -7,7 +7,7 @@ using GuiShared;
 using GuiShared.Device;
 using GuiShared.Device.Hardware.Interfaces;
 using GuiShared.Device.Login;
-using GuiShared.Events;
+using static GuiShared.Events;
 using GuiShared.ViewModels;
 using System;
 using System.Collections.Generic;

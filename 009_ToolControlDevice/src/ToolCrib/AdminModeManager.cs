@@ -6,7 +6,7 @@ using Common.EventAggregator.Events;
 using Database;
 using Database.Getters;
 using Database.Update;
-using GuiShared.Events;
+using static GuiShared.Events;
 using GuiShared.ViewModels;
 using ToolControlGUI;
 using ToolControlGUI.Employees;

@@ -18,7 +18,7 @@ using ToolControlSystem.Enums;
 using ToolControlSystem.LocalizedText;
 using GuiShared;
 using GuiShared.Enums;
-using GuiShared.Events;
+using static GuiShared.Events;
 using GuiShared.ViewModels;
 using ToolControlGUI.ToolCrib;
 using Database.DisplayClasses;

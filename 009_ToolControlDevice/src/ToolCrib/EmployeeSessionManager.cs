@@ -7,7 +7,7 @@ using Database;
 using Database.Getters;
 using Database.Update;
 using GuiShared;
-using GuiShared.Events;
+using static GuiShared.Events;
 using GuiShared.ViewModels;
 using ToolControlGUI;
 using ToolControlGUI.ToolCrib;

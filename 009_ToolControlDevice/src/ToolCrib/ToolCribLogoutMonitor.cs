@@ -1,6 +1,6 @@
 using GuiShared;
 using GuiShared.Device.LogoutMonitor;
-using GuiShared.Events;
+using static GuiShared.Events;
 using ToolControlSystem.Wcf;
 
 namespace ToolControlDevice.ToolCrib

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using Common;
 using GuiShared;
 using GuiShared.Device.Login;
-using GuiShared.Events;
+using static GuiShared.Events;
 using GuiShared.ExceptionHandling;
 using GuiShared.ViewModels;
 using ToolControlDevice.Login;

@@ -2,7 +2,7 @@ using Common;
 using GuiShared;
 using GuiShared.Device.Login;
 using GuiShared.ExceptionHandling;
-using GuiShared.Events;
+using static GuiShared.Events;
 using GuiShared.ViewModels;
 using ToolControlDevice.Login;
 using ToolControlGUI;

@@ -5,7 +5,7 @@ using System.Windows.Input;
 using Database;
 using Database.Getters;
 using GuiShared;
-using GuiShared.Events;
+using static GuiShared.Events;
 using GuiShared.ViewModels;
 using ToolControlDevice.Hardware.LockerHub.Issue;
 using ToolControlGUI;
@@ -79,7 +79,7 @@ public class ToolDisplayRollupIssueSelect : ToolDisplayRollup
 		IssueCommand = new AdvancedCommand(
 			mDeviceInfo.ErrorHandlerFactory,
 			ConditionLocations.DeviceRollupIssue,
-			HandlerType.Overlay,
+			HandlerType.DisplayOverlay,
 			true)
 		{
 			CanExecuteDelegate = x => IssueCommandCanExecute(),
@@ -89,7 +89,7 @@ public class ToolDisplayRollupIssueSelect : ToolDisplayRollup
 		CancelIssueCommand = new AdvancedCommand(
 			mDeviceInfo.ErrorHandlerFactory,
 			ConditionLocations.DeviceRollupCancelIssue,
-			HandlerType.Overlay,
+			HandlerType.DisplayOverlay,
 			true)
 		{
 			CanExecuteDelegate = x => CancelIssueCommandCanExecute(),

@@ -18,7 +18,7 @@ public class ToolDisplayRollupSelectCallback : ToolDisplayRollup
 		SelectCommand = new AdvancedCommand(
 			mDeviceInfo.ErrorHandlerFactory,
 			ConditionLocations.DeviceRollupOptions,
-			HandlerType.Overlay,
+			HandlerType.DisplayOverlay,
 			false)
 		{
 			CanExecuteDelegate = x => true,

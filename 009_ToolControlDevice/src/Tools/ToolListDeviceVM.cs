@@ -4,7 +4,7 @@ using System.Linq;
 using System.Windows.Input;
 using Common.EventAggregator.Events;
 using GuiShared;
-using GuiShared.Events;
+using static GuiShared.Events;
 using GuiShared.ViewModels;
 using ToolControlDevice.Hardware.Locker;
 using ToolControlDevice.Hardware.Locker.Events;
@@ -49,7 +49,7 @@ namespace ToolControlDevice.Tools
 		{
 			mDeviceInfo = info;
 
-			EditInstanceStatusCommand = new AdvancedCommand(mInfo.ErrorHandlerFactory, ConditionLocations.ToolControlDevice_Tools_ToolList_Device_VM_ToolListDeviceVM_1503, HandlerType.Logging, true)
+			EditInstanceStatusCommand = new AdvancedCommand(mInfo.ErrorHandlerFactory, ConditionLocations.ToolControlDevice_Tools_ToolList_Device_VM_ToolListDeviceVM_1503, HandlerType.DisplayOverlay, true)
 			{
 				CanExecuteDelegate = x => mInfo.IsEmployeeLoggedIn,
 				ExecuteDelegate = EditInstanceStatusCommandExecute

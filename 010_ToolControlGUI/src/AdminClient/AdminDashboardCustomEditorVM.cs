@@ -3,7 +3,7 @@ using System.Windows.Input;
 using Common;
 using Database;
 using GuiShared;
-using GuiShared.Events;
+using static GuiShared.Events;
 using GuiShared.GuiUpdaters;
 using GuiShared.ViewModels;
 using ToolControlGUI.Shared;
@@ -79,25 +79,25 @@ namespace ToolControlGUI.AdminClient
             // customizations.
             Refresh();
 
-            EditUserCustomizationCommand = new AdvancedCommand(mInfo.ErrorHandlerFactory, ConditionLocations.EditUserCustomizationCommand, HandlerType.UnspecifiedBrowserType)
+            EditUserCustomizationCommand = new AdvancedCommand(mInfo.ErrorHandlerFactory, ConditionLocations.EditUserCustomizationCommand, HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = x => true,
                 ExecuteDelegate = x => EditUserCustomizationCommandExecute(),
             };
 
-            EditLocationCustomizationCommand = new AdvancedCommand(mInfo.ErrorHandlerFactory, ConditionLocations.EditLocationCustomizationCommand, HandlerType.UnspecifiedBrowserType)
+            EditLocationCustomizationCommand = new AdvancedCommand(mInfo.ErrorHandlerFactory, ConditionLocations.EditLocationCustomizationCommand, HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = x => canEditLocation,
                 ExecuteDelegate = x => EditLocationCustomizationCommandExecute(),
             };
 
-            RemoveUserCustomizationCommand = new AdvancedCommand(mInfo.ErrorHandlerFactory, ConditionLocations.RemoveUserCustomizationCommand, HandlerType.UnspecifiedBrowserType)
+            RemoveUserCustomizationCommand = new AdvancedCommand(mInfo.ErrorHandlerFactory, ConditionLocations.RemoveUserCustomizationCommand, HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = x => mEmployeeCustom != null,
                 ExecuteDelegate = x => RemoveUserCustomizationCommandExecute(),
             };
 
-            RemoveLocationCustomizationCommand = new AdvancedCommand(mInfo.ErrorHandlerFactory, ConditionLocations.RemoveLocationCustomizationCommand, HandlerType.UnspecifiedBrowserType)
+            RemoveLocationCustomizationCommand = new AdvancedCommand(mInfo.ErrorHandlerFactory, ConditionLocations.RemoveLocationCustomizationCommand, HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = x => canEditLocation && mLocationCustom != null,
                 ExecuteDelegate = x => RemoveLocationCustomizationCommandExecute(),

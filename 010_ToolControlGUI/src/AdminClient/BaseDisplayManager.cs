@@ -11,7 +11,7 @@ namespace ToolControlGUI.AdminClient
     using Common;
     using Common.EventAggregator.Events;
     using GuiShared;
-    using GuiShared.Events;
+    using static GuiShared.Events;
     using GuiShared.ViewModels;
     using Shared;
     using ToolControlOperations;

@@ -51,13 +51,13 @@ namespace ToolControlGUI.AdminClient
                 Manager.ExecuteHotLink(new ToolControlSystem.DisplayClasses.DashboardHotLinkNavigationInfo(initialSelectedId.Value, string.Empty, false));
             }
 
-            SelectCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.ScreenManagerOverlayVMSelect, HandlerType.AdminUI, false)
+            SelectCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.ScreenManagerOverlayVMSelect, HandlerType.DisplayOverlay_UI, false)
             {
                 CanExecuteDelegate = x => Manager.SelectedScreenObject != null,
                 ExecuteDelegate = x => SelectExecute(),
             };
 
-            CancelCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.ScreenManagerOverlayVMCancel, HandlerType.AdminUI, true)
+            CancelCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.ScreenManagerOverlayVMCancel, HandlerType.DisplayOverlay_UI, true)
             {
                 CanExecuteDelegate = x => true,
                 ExecuteDelegate = x => CancelExecute(),

@@ -76,7 +76,7 @@ namespace ToolControlGUI.AdminClient
             SearchExecuteCommand = new AdvancedCommand(
                 info.ErrorHandlerFactory,
                 ToolControlSystem.Enums.ConditionLocations.AdminSettingsSearchSearchExecuteCommandCommRoom,
-                GuiShared.HandlerType.MainScreen)
+                GuiShared.HandlerType.DisplayOverlay_UI)
             {
                 CanExecuteDelegate = (x) => mMultiFilter?.IsActive ?? false,
                 ExecuteDelegate = (x) => this.ExecuteSearch(),

@@ -16,7 +16,7 @@ namespace ToolControlGUI.CustomText
 			CustomText = customText;
 
 			DoneCommand = new AdvancedCommand(mInfo.ErrorHandlerFactory,
-				ConditionLocations.GUI__CUSTOM_TEXT__OVERLAY__DONE, HandlerType.GuiCode)
+				ConditionLocations.GUI__CUSTOM_TEXT__OVERLAY__DONE, HandlerType.DisplayOverlay_UI)
 			{
 				CanExecuteDelegate = x => true,
 				ExecuteDelegate = x => Answered()

@@ -50,7 +50,7 @@ namespace ToolControlGUI.CustomText
             ZH = customText.zh;
             // CanExecute always returns true, so the edit overlay can be opened in any state.
             this.EditCommand =
-                new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.Global, HandlerType.Foreground, true)
+                new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.Global, HandlerType.DisplayOverlay_UI, true)
                     {
                         CanExecuteDelegate = x => true,
                         ExecuteDelegate = x => this.EditCommandExecute()

@@ -92,7 +92,7 @@ namespace ToolControlGUI.Dashboard
             ClearSelectedCommand = new AdvancedCommand(
                 info.ErrorHandlerFactory,
                 clearSelectedCommandLocation,
-                HandlerType.InterfaceOnly,
+                HandlerType.DisplayOverlay,
                 true)
             {
                 CanExecuteDelegate = (x) => { return true; },

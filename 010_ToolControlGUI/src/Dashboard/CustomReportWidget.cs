@@ -94,7 +94,7 @@ namespace ToolControlGUI.Dashboard
       // Loading happens before the event subscription, so the title is set before any update event
       // can arrive.
       LoadReportData();
-      ClearAllFiltersCommand = new AdvancedCommand(mInfo.ErrorHandlerFactory, ToolControlSystem.Enums.ConditionLocations.ToolMonitor_Dashboard_CustomReportWidget, HandlerType.SelectionChanged, true)
+      ClearAllFiltersCommand = new AdvancedCommand(mInfo.ErrorHandlerFactory, ToolControlSystem.Enums.ConditionLocations.ToolMonitor_Dashboard_CustomReportWidget, HandlerType.DisplayOverlay, true)
       {
         CanExecuteDelegate = (object x) => IsFiltered,
         ExecuteDelegate = (object x) => ClearFilters()

@@ -6,7 +6,7 @@ using Database;
 using Database.Update;
 using GuiShared;
 using GuiShared.AdminClient;
-using GuiShared.Events;
+using static GuiShared.Events;
 using GuiShared.GuiUpdaters;
 using GuiShared.ServiceInterface;
 using ToolControlGUI.AdminClient;

@@ -4,7 +4,7 @@ using Database.Update;
 using GuiShared;
 using GuiShared.ApplicationStates.Helpers;
 using GuiShared.ApplicationStates.SingleNavigatorStates;
-using GuiShared.Events;
+using static GuiShared.Events;
 using GuiShared.GuiUpdaters;
 using GuiShared.ViewModels;
 using System;

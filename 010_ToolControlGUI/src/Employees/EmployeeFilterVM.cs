@@ -1,7 +1,7 @@
 using Database;
 using Database.Getters;
 using GuiShared;
-using GuiShared.Events;
+using static GuiShared.Events;
 using ToolControlGUI.Shared.SelectorLists;
 using ToolControlSystem;
 using ToolControlSystem.Interfaces;

@@ -3,7 +3,7 @@ using Database;
 using Database.DisplayClasses;
 using Database.Update;
 using GuiShared;
-using GuiShared.Events;
+using static GuiShared.Events;
 using ToolControlGUI.AdminClient;
 using ToolControlGUI.Shared;
 using ToolControlOperations;

@@ -9,7 +9,7 @@ using Database;
 using Database.DisplayClasses;
 using Database.Update;
 using GuiShared;
-using GuiShared.Events;
+using static GuiShared.Events;
 using GuiShared.ViewModels;
 
 using ToolControlGUI.AdminClient;

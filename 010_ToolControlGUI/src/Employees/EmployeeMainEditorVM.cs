@@ -60,7 +60,7 @@ namespace ToolControlGUI.Employees
             // Whether the command is enabled depends on the cached permission lookup and on
             // whether the record is new.
             CustodyTransferIssuedToolsCommand = new AdvancedCommand(
-                Info.ErrorHandlerFactory, ConditionLocations.TransferToolCustody, HandlerType.UI)
+                Info.ErrorHandlerFactory, ConditionLocations.TransferToolCustody, HandlerType.DisplayOverlay_UI)
             {
                 CanExecuteDelegate = (x) => CustodyTransferIssuedToolsCommandCanExecute(),
                 ExecuteDelegate = (x) => CustodyTransferIssuedToolsCommandExecute()

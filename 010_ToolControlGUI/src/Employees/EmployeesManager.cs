@@ -2,7 +2,7 @@ using Common.EventAggregator.Events;
 using Database;
 using Database.Update;
 using GuiShared;
-using GuiShared.Events;
+using static GuiShared.Events;
 using GuiShared.ViewModels;
 using ToolControlGUI.AdminClient;
 using ToolControlOperations;

@@ -33,12 +33,12 @@ namespace ToolControlGUI.History
                 ValueChoices.Add(altValue);
             }
 
-            CancelCommand = new AdvancedCommand(info.ErrorHandlerFactory, ToolControlSystem.Enums.ConditionLocations.HistoryFilterEditorVM_CancelCommand_Execute, GuiShared.HandlerType.ThrowException)
+            CancelCommand = new AdvancedCommand(info.ErrorHandlerFactory, ToolControlSystem.Enums.ConditionLocations.HistoryFilterEditorVM_CancelCommand_Execute, GuiShared.HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = x => true,
                 ExecuteDelegate = x => this.CancelExecute()
             };
-            AcceptCommand = new AdvancedCommand(info.ErrorHandlerFactory, ToolControlSystem.Enums.ConditionLocations.HistoryFilterEditorVM_AcceptCommand_Execute, GuiShared.HandlerType.ThrowException)
+            AcceptCommand = new AdvancedCommand(info.ErrorHandlerFactory, ToolControlSystem.Enums.ConditionLocations.HistoryFilterEditorVM_AcceptCommand_Execute, GuiShared.HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = x => true,
                 ExecuteDelegate = x => this.AcceptExecute()

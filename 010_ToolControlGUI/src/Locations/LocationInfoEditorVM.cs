@@ -36,23 +36,23 @@ namespace ToolControlGUI.Locations {
         public LocationInfoEditorVM(IDisplayManagerInfo info) {
             mInfo = info;
             LocationTagEditor = new TagEditor(this, mInfo, ShowMessageConditions: LocEnum.SelectTag, ErrorMessageConditions: LocEnum.SelectTagNoPower, PrintBarcodeCondition: LocEnum.LocationBarcodePrint, AddAttachmentsConditions: LocEnum.AddAttachment, DeleteAttachmentConditions: LocEnum.DeleteAttachment);
-            ChangeResponsibleEmployeeCommand = new AdvancedCommand(mInfo.ErrorHandlerFactory, LocEnum.ResponsibleEmployee, HandlerType.Gui) {
+            ChangeResponsibleEmployeeCommand = new AdvancedCommand(mInfo.ErrorHandlerFactory, LocEnum.ResponsibleEmployee, HandlerType.DisplayOverlay_UI) {
                 CanExecuteDelegate = x => ChangeResponsibleEmployeeCanExecute(),
                 ExecuteDelegate = x => ChangeResponsibleEmployeeExecute()
             };
-            ClearResponsibleEmployeeCommand = new AdvancedCommand(mInfo.ErrorHandlerFactory, LocEnum.ClearEmployee, HandlerType.Gui) {
+            ClearResponsibleEmployeeCommand = new AdvancedCommand(mInfo.ErrorHandlerFactory, LocEnum.ClearEmployee, HandlerType.DisplayOverlay_UI) {
                 CanExecuteDelegate = x => ClearResponsibleEmployeeCanExecute(),
                 ExecuteDelegate = x => ClearResponsibleEmployeeExecute()
             };
-            ChangeHomeLocationCommand = new AdvancedCommand(mInfo.ErrorHandlerFactory, LocEnum.ChangeHomeLocation, HandlerType.Gui) {
+            ChangeHomeLocationCommand = new AdvancedCommand(mInfo.ErrorHandlerFactory, LocEnum.ChangeHomeLocation, HandlerType.DisplayOverlay_UI) {
                 CanExecuteDelegate = x => ChangeHomeLocationCanExecute(),
                 ExecuteDelegate = x => ChangeHomeLocationExecute()
             };
-            ChangeTemplateCommand = new AdvancedCommand(mInfo.ErrorHandlerFactory, LocEnum.ChangeTemplate, HandlerType.Gui) {
+            ChangeTemplateCommand = new AdvancedCommand(mInfo.ErrorHandlerFactory, LocEnum.ChangeTemplate, HandlerType.DisplayOverlay_UI) {
                 CanExecuteDelegate = x => ChangeTemplateCanExecute(),
                 ExecuteDelegate = x => ChangeTemplateExecute()
             };
-            ClearTemplateCommand = new AdvancedCommand(mInfo.ErrorHandlerFactory, LocEnum.ClearTemplate, HandlerType.Gui) {
+            ClearTemplateCommand = new AdvancedCommand(mInfo.ErrorHandlerFactory, LocEnum.ClearTemplate, HandlerType.DisplayOverlay_UI) {
                 CanExecuteDelegate = x => ClearTemplateCanExecute(),
                 ExecuteDelegate = x => ClearTemplateExecute()
             };

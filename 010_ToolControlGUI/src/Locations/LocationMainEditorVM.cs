@@ -2,7 +2,7 @@ using Common.EventAggregator.Events;
 using Database;
 using Database.Getters;
 using GuiShared;
-using GuiShared.Events;
+using static GuiShared.Events;
 using GuiShared.GuiUpdaters;
 using GuiShared.ViewModels;
 using System;
@@ -79,25 +79,25 @@ namespace ToolControlGUI.Locations
             InventoryDisplay = new LocalToolStatesVM(info);
             ShowInventoryDisplay = false;
 
-            DiagnosticsCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.LocationMainEditorVM_DiagnosticsCommand, GuiShared.HandlerType.Absorb, true)
+            DiagnosticsCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.LocationMainEditorVM_DiagnosticsCommand, GuiShared.HandlerType.DisplayOverlay, true)
             {
                 ExecuteDelegate = x => DiagnosticsCommandExecute(),
                 CanExecuteDelegate = x => DiagnosticsCommandCanExecute()
             };
 
-            ImportToolsCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.LocationMainEditorVM_ImportToolsCommand, GuiShared.HandlerType.Absorb, true)
+            ImportToolsCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.LocationMainEditorVM_ImportToolsCommand, GuiShared.HandlerType.DisplayOverlay, true)
             {
                 ExecuteDelegate = x => ImportToolsCommandExecute(),
                 CanExecuteDelegate = x => ImportToolsCommandCanExecute()
             };
 
-            ToolCribSeatCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.LocationMainEditorVM_ToolCribSeatCommand, GuiShared.HandlerType.Absorb, true)
+            ToolCribSeatCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.LocationMainEditorVM_ToolCribSeatCommand, GuiShared.HandlerType.DisplayOverlay, true)
             {
                 ExecuteDelegate = x => ToolCribSeatCommandExecute(),
                 CanExecuteDelegate = x => ToolCribSeatCommandCanExecute()
             };
 
-            PrintTagsCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.LocationMainEditorVM_PrintTagsCommand, GuiShared.HandlerType.Absorb, true)
+            PrintTagsCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.LocationMainEditorVM_PrintTagsCommand, GuiShared.HandlerType.DisplayOverlay, true)
             {
                 ExecuteDelegate = x => PrintTagsCommandExecute(),
                 CanExecuteDelegate = x => PrintTagsCommandCanExecute()

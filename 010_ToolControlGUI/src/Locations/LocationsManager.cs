@@ -2,7 +2,7 @@ using Common.Events;
 using Database.Getters;
 using Database.Update;
 using GuiShared;
-using GuiShared.Events;
+using static GuiShared.Events;
 using GuiShared.GuiUpdaters;
 using GuiShared.ViewModels;
 using ToolControlGUI.AdminClient;
@@ -66,7 +66,7 @@ namespace ToolControlGUI.Locations
             SearchExecuteCommand = new AdvancedCommand(
                 mInfo.ErrorHandlerFactory,
                 ConditionLocations.ExecutingSearchCommand,
-                HandlerType.Transaction)
+                HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = (x) => mMultiFilter?.IsActive ?? false,
                 ExecuteDelegate = (x) =>
@@ -548,7 +548,7 @@ namespace ToolControlGUI.Locations
                 new DialogOverlayVM(GUIStrings.Deactivate + ": " + GUIStrings.Tools, mInfo,
                                     mInfo.ErrorHandlerFactory.Get<bool>((x) => DeactivateToolsIfTrue(x, (LocationGuiUpdater)update),
                                                                         ConditionLocations.DatabaseUpdateUnexpected,
-                                                                        HandlerType.Transaction),
+                                                                        HandlerType.DisplayOverlay),
                                     0, false).Launch();
             }
             else if (location.LocationType == LocationTypes.SubLocation)

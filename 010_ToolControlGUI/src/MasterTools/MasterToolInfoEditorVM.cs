@@ -13,7 +13,7 @@ using ToolControlGUI.UserDefinedFields;
 using ToolControlReports;
 using ToolControlReports.Entities;
 using GuiShared;
-using GuiShared.Events;
+using static GuiShared.Events;
 using GuiShared.ViewModels;
 using System;
 using System.Linq;
@@ -79,61 +79,61 @@ namespace ToolControlGUI.MasterTools
             ConditionLocations.MasterTagEditor_TagSet,
             ConditionLocations.MasterTagEditor_TagClear,
             ConditionLocations.MasterTagEditor_TagGenerate);
-         ChangePhotoCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.MasterToolInfoEditorVM_ChangePhotoCommand, HandlerType.HandlerDelegate )
+         ChangePhotoCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.MasterToolInfoEditorVM_ChangePhotoCommand, HandlerType.DisplayOverlay )
          {
             CanExecuteDelegate = x => ChangePhotoCanExecute(),
             ExecuteDelegate = x => ChangePhotoExecute()
          };
 
-         ClearPhotoCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.MasterToolInfoEditorVM_ClearPhotoCommand, HandlerType.HandlerDelegate )
+         ClearPhotoCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.MasterToolInfoEditorVM_ClearPhotoCommand, HandlerType.DisplayOverlay )
          {
             CanExecuteDelegate = x => ClearPhotoCanExecute(),
             ExecuteDelegate = x => ClearPhotoExecute()
          };
 
-         ClearIssueVerifyCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.MasterToolInfoEditorVM_ClearIssueVerifyCommand, HandlerType.HandlerDelegate )
+         ClearIssueVerifyCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.MasterToolInfoEditorVM_ClearIssueVerifyCommand, HandlerType.DisplayOverlay )
          {
             CanExecuteDelegate = x => ClearIssueVerifyCanExecute(),
             ExecuteDelegate = x => ClearIssueVerifyExecute()
          };
 
-         ClearReturnVerifyCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.MasterToolInfoEditorVM_ClearReturnVerifyCommand, HandlerType.HandlerDelegate )
+         ClearReturnVerifyCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.MasterToolInfoEditorVM_ClearReturnVerifyCommand, HandlerType.DisplayOverlay )
          {
             CanExecuteDelegate = x => ClearReturnVerifyCanExecute(),
             ExecuteDelegate = x => ClearReturnVerifyExecute()
          };
 
-         ChangeIssueVerifyCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.MasterToolInfoEditorVM_ChangeIssueVerifyCommand, HandlerType.HandlerDelegate )
+         ChangeIssueVerifyCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.MasterToolInfoEditorVM_ChangeIssueVerifyCommand, HandlerType.DisplayOverlay )
          {
             CanExecuteDelegate = x => ChangeIssueVerifyCanExecute(),
             ExecuteDelegate = x => ChangeIssueVerifyExecute()
          };
 
-         ChangeReturnVerifyCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.MasterToolInfoEditorVM_ChangeReturnVerifyCommand, HandlerType.HandlerDelegate )
+         ChangeReturnVerifyCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.MasterToolInfoEditorVM_ChangeReturnVerifyCommand, HandlerType.DisplayOverlay )
          {
             CanExecuteDelegate = x => ChangeReturnVerifyCanExecute(),
             ExecuteDelegate = x => ChangeReturnVerifyExecute()
          };
 
-         ChangeIssueUnitsCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.MasterToolInfoEditorVM_ChangeIssueUnitsCommand, HandlerType.HandlerDelegate )
+         ChangeIssueUnitsCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.MasterToolInfoEditorVM_ChangeIssueUnitsCommand, HandlerType.DisplayOverlay )
          {
             CanExecuteDelegate = x => ChangeIssueUnitsCanExecute(),
             ExecuteDelegate = x => ChangeIssueUnitsExecute()
          };
 
-         ClearIssueUnitsCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.MasterToolInfoEditorVM_ClearIssueUnitsCommand, HandlerType.HandlerDelegate )
+         ClearIssueUnitsCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.MasterToolInfoEditorVM_ClearIssueUnitsCommand, HandlerType.DisplayOverlay )
          {
             CanExecuteDelegate = x => ClearIssueUnitsCanExecute(),
             ExecuteDelegate = x => ClearIssueUnitsExecute()
          };
 
-         EditDefaultToleranceCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.MasterToolInfoEditorVM_ChangeCustomToleranceCommand, HandlerType.HandlerDelegate )
+         EditDefaultToleranceCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.MasterToolInfoEditorVM_ChangeCustomToleranceCommand, HandlerType.DisplayOverlay )
          {
             CanExecuteDelegate = x => EditDefaultToleranceCanExecute(), 
             ExecuteDelegate = x => EditDefaultToleranceExecute()
          };
 
-         ClearDefaultToleranceCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.MasterToolInfoEditorVM_ClearCustomToleranceCommand, HandlerType.HandlerDelegate )
+         ClearDefaultToleranceCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.MasterToolInfoEditorVM_ClearCustomToleranceCommand, HandlerType.DisplayOverlay )
          {
             CanExecuteDelegate = x => ClearDefaultToleranceCanExecute(), 
             ExecuteDelegate = x => ClearDefaultToleranceExecute()

@@ -5,7 +5,7 @@ using Database.Getters;
 using Database.Update;
 using GuiShared;
 using GuiShared.DisplayManagers;
-using GuiShared.Events;
+using static GuiShared.Events;
 using GuiShared.GuiUpdaters;
 using GuiShared.ViewModels;
 using ToolControlGUI.AdminClient;
@@ -124,28 +124,28 @@ namespace ToolControlGUI.MasterTools
 			LoadUserDefinedFieldTitles();
 
 			AddInstanceCommand = new AdvancedCommand(mInfo.ErrorHandlerFactory, ConditionLocations.MASTER_TOOL_INSTANCES_VM_OnAddInstance, 
-				HandlerType.LAUNCH_MESSAGE_OVERLAY)
+				HandlerType.DisplayOverlay)
 			{
 				CanExecuteDelegate = x => AddInstanceCommandCanExecute(),
 				ExecuteDelegate = x => AddInstanceCommandExecute()
 			};
 
 			EditInstanceCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.MASTER_TOOL_INSTANCES_VM_OnEditInstance, 
-				HandlerType.LAUNCH_MESSAGE_OVERLAY)
+				HandlerType.DisplayOverlay)
 			{
 				CanExecuteDelegate = x => true,
 				ExecuteDelegate = x => EditInstanceCommandExecute((ToolDisplay) x)
 			};
 
 			DeactivateInstanceCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.MASTER_TOOL_INSTANCES_VM_OnDeactivateInstance, 
-				HandlerType.LAUNCH_MESSAGE_OVERLAY)
+				HandlerType.DisplayOverlay)
 			{
 				CanExecuteDelegate = x => DeactivateInstanceCommandCanExecute((ToolDisplay) x),
 				ExecuteDelegate = x => DeactivateInstanceCommandExecute((ToolDisplay) x)
 			};
 
 			ReactivateInstanceCommand = new AdvancedCommand(mInfo.ErrorHandlerFactory, ConditionLocations.MASTER_TOOL_INSTANCES_VM_OnReactivateInstance, 
-				HandlerType.LAUNCH_MESSAGE_OVERLAY)
+				HandlerType.DisplayOverlay)
 			{
 				CanExecuteDelegate = x => ReactivateInstanceCommandCanExecute((ToolDisplay) x),
 				ExecuteDelegate = x => ReactivateInstanceCommandExecute((ToolDisplay) x)
@@ -220,7 +220,7 @@ namespace ToolControlGUI.MasterTools
 				mInfo.ErrorHandlerFactory.Get<bool>(
 					ans => DeleteIfTrue(ans, tool),
 					ConditionLocations.MASTER_TOOL_INSTANCES_VM_ShowDeleteOverlay, 
-					HandlerType.LAUNCH_MESSAGE_OVERLAY)).Launch();
+					HandlerType.DisplayOverlay)).Launch();
 		}
 
 		private void DeleteIfTrue(bool answer, ToolDisplay tool)

@@ -3,7 +3,7 @@ using Database;
 using Database.Getters;
 using Database.Update;
 using GuiShared;
-using GuiShared.Events;
+using static GuiShared.Events;
 using GuiShared.ViewModels;
 using ToolControlGUI.Shared.SelectorLists;
 using ToolControlGUI.Tools;

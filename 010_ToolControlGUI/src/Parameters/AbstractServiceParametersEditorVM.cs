@@ -2,7 +2,7 @@ using Common;
 using Common.EventAggregator.Events;
 using Database;
 using Database.Update;
-using GuiShared.Events;
+using static GuiShared.Events;
 using GuiShared.GuiUpdaters;
 using GuiShared.ViewModels;
 using System;

@@ -51,19 +51,19 @@ namespace ToolControlGUI.Parameters
         public AuthenticationEditorVM(IDisplayManagerInfo info, Func<bool> isChangedCallback) : base(info, isChangedCallback) 
         {
 
-            DeleteDomainCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.AuthParamsVMDeleteDomainCommand, HandlerType.ValidationException, true)
+            DeleteDomainCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.AuthParamsVMDeleteDomainCommand, HandlerType.DisplayOverlay, true)
             {
                 CanExecuteDelegate = x => DeleteDomainCanExecute(),
                 ExecuteDelegate = x => DeleteDomainExecute()
             };
 
-            AddDomainCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.AuthParamsVMAddDomainCommand, HandlerType.ValidationException, true)
+            AddDomainCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.AuthParamsVMAddDomainCommand, HandlerType.DisplayOverlay, true)
             {
                 CanExecuteDelegate = x => AddDomainCanExecute(), 
                 ExecuteDelegate = x => AddDomainExecute()
             };
 
-            UpdateCredentialsCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.AuthParamsVMUpdateCredentialsCommand, HandlerType.ValidationException, true)
+            UpdateCredentialsCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.AuthParamsVMUpdateCredentialsCommand, HandlerType.DisplayOverlay, true)
             {
                 CanExecuteDelegate = x => UpdateCredentialsCanExecute(),
                 ExecuteDelegate = x => UpdateCredentialsExecute()

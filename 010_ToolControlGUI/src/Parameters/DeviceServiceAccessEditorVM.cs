@@ -32,7 +32,7 @@ namespace ToolControlGUI.Parameters
 
         public DeviceServiceAccessEditorVM(IDisplayManagerInfo info, Func<bool> isChangedCallback) : base(info, isChangedCallback)
         {
-            ChangePasswordCommand = new AdvancedCommand((info.ErrorHandlerFactory), ConditionLocations.AuthParamsVMChangePasswordCommand, HandlerType.ValidationException, true)
+            ChangePasswordCommand = new AdvancedCommand((info.ErrorHandlerFactory), ConditionLocations.AuthParamsVMChangePasswordCommand, HandlerType.DisplayOverlay, true)
             {
                 CanExecuteDelegate = x => ChangePasswordCanExecute(),
                 ExecuteDelegate = x => ChangePasswordExecute()

@@ -49,13 +49,13 @@ namespace ToolControlGUI.Parameters
         {
             RefreshDisplay();
 
-            ChangePasswordCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.Code_04DD, HandlerType.Disconnect)
+            ChangePasswordCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.Code_04DD, HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = (x) => ChangePasswordCanExecute(),
                 ExecuteDelegate = (x) => ChangePasswordExecute()
             };
 
-            SendTestEmailCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.Code_0216, HandlerType.Disconnect)
+            SendTestEmailCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.Code_0216, HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = (x) => SendTestEmailCommandCanExecute(),
                 ExecuteDelegate = (x) => SendTestEmailCommandExecute()

@@ -166,10 +166,10 @@ namespace ToolControlGUI.PersonalTools
 
             //Commands
             //Order Buttons
-            CompleteProcessCommand = new AdvancedCommand(mInfo.ErrorHandlerFactory, ConditionLocations.PersonalTools_CompleteProcessExecute, HandlerType.SpecialMessageBox, true)
+            CompleteProcessCommand = new AdvancedCommand(mInfo.ErrorHandlerFactory, ConditionLocations.PersonalTools_CompleteProcessExecute, HandlerType.DisplayOverlay, true)
             { CanExecuteDelegate = x => CanCompleteProcessCommandExecute(), ExecuteDelegate = x => CompleteProcessCommandExecute() };
 
-            DeleteToolCommand = new AdvancedCommand(mInfo.ErrorHandlerFactory, ConditionLocations.Permission_ShowHidePersonalToolVAR_Execute, HandlerType.SpecialMessageBox, true)
+            DeleteToolCommand = new AdvancedCommand(mInfo.ErrorHandlerFactory, ConditionLocations.Permission_ShowHidePersonalToolVAR_Execute, HandlerType.DisplayOverlay, true)
             { CanExecuteDelegate = x => CanDeleteToolCommandExecute(), ExecuteDelegate = x => DeleteToolCommandExecute() };
 
         }

@@ -103,38 +103,38 @@ namespace ToolControlGUI.Printer
             // Every edit and clear command is gated on CanEditInfo. The two test commands are not;
             // they only need a printer name.
             EditLabelZebraNameCommand =
-                new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.UI_AdminPrintersEditorVMA, HandlerType.UserSpecified)
+                new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.UI_AdminPrintersEditorVMA, HandlerType.DisplayOverlay)
                 {
                     ExecuteDelegate = x => EditPrinterNameCommandExecute(nm => LabelZebraName = nm),
                     CanExecuteDelegate = x => CanEditInfo
                 };
             ClearLabelZebraNameCommand =
-                new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.UI_AdminPrintersEditorVMB, HandlerType.UserSpecified)
+                new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.UI_AdminPrintersEditorVMB, HandlerType.DisplayOverlay)
                 {
                     ExecuteDelegate = x => ClearPrinterNameCommandExecute(nm => LabelZebraName = nm),
                     CanExecuteDelegate = x => CanEditInfo
                 };
             EditReceiptZebraNameCommand =
-                new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.UI_AdminPrintersEditorVMC, HandlerType.UserSpecified)
+                new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.UI_AdminPrintersEditorVMC, HandlerType.DisplayOverlay)
                 {
                     ExecuteDelegate = x => EditPrinterNameCommandExecute(nm => ReceiptZebraName = nm),
                     CanExecuteDelegate = x => CanEditInfo
                 };
             ClearReceiptZebraNameCommand =
-                new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.UI_AdminPrintersEditorVMD, HandlerType.UserSpecified)
+                new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.UI_AdminPrintersEditorVMD, HandlerType.DisplayOverlay)
                 {
                     ExecuteDelegate = x => ClearPrinterNameCommandExecute(nm => ReceiptZebraName = nm),
                     CanExecuteDelegate = x => CanEditInfo
                 };
 
             EditReceiptGenericNameCommand =
-                new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.UI_AdminPrintersEditorVME, HandlerType.UserSpecified)
+                new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.UI_AdminPrintersEditorVME, HandlerType.DisplayOverlay)
                 {
                     ExecuteDelegate = x => EditPrinterNameCommandExecute(nm => ReceiptGenericName = nm),
                     CanExecuteDelegate = x => CanEditInfo
                 };
             ClearReceiptGenericNameCommand =
-                new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.UI_AdminPrintersEditorVMF, HandlerType.UserSpecified)
+                new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.UI_AdminPrintersEditorVMF, HandlerType.DisplayOverlay)
                 {
                     ExecuteDelegate = x => ClearPrinterNameCommandExecute(nm => ReceiptGenericName = nm),
                     CanExecuteDelegate = x => CanEditInfo
@@ -143,13 +143,13 @@ namespace ToolControlGUI.Printer
             // CanExecute reads the current name, so the button enables only once a generic receipt
             // printer has been chosen.
             PrintTestReceiptGenericCommand =
-                new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.UI_AdminPrintersEditorVMG, HandlerType.UserSpecified)
+                new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.UI_AdminPrintersEditorVMG, HandlerType.DisplayOverlay)
                 {
                     ExecuteDelegate = x => PrintTestReceiptGenericCommandExecute(),
                     CanExecuteDelegate = x => !string.IsNullOrEmpty(ReceiptGenericName)
                 };
             PrintTestReceiptCommand =
-                new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.UI_AdminPrintersEditorVMH, HandlerType.UserSpecified)
+                new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.UI_AdminPrintersEditorVMH, HandlerType.DisplayOverlay)
                 {
                     ExecuteDelegate = x => PrintTestReceiptCommandExecute(),
                     CanExecuteDelegate = x => !string.IsNullOrEmpty(ReceiptZebraName)

@@ -6,7 +6,7 @@ using ToolControlSystem.Enums;
 using Database.DisplayClasses;
 using ToolControlSystem.LocalizedText;
 using GuiShared;
-using GuiShared.Events;
+using static GuiShared.Events;
 using GuiShared.Printers;
 
 namespace ToolControlGUI.Printer

@@ -26,7 +26,7 @@ namespace ToolControlGUI.Reports
             // employee or location is not reflected until the command is rebuilt.
             var canExecute = CanRunReport(info, locTreeDb, reportType, locationIdOverride);
 
-            return new AdvancedCommand(info.ErrorHandlerFactory, location, HandlerType.TouchScreen, true)
+            return new AdvancedCommand(info.ErrorHandlerFactory, location, HandlerType.DisplayOverlay_UI, true)
             {
                 CanExecuteDelegate = x => canExecute,
                 ExecuteDelegate = x =>

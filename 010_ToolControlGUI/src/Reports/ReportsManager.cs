@@ -8,7 +8,7 @@ using Database;
 using Database.ChangeLogging;
 using Database.Getters;
 using GuiShared;
-using GuiShared.Events;
+using static GuiShared.Events;
 using GuiShared.GuiUpdaters;
 using ToolControlGUI.AdminClient;
 using ToolControlReports.GuiUpdaters.DataItems;

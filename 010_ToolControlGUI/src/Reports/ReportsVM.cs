@@ -37,25 +37,25 @@ namespace ToolControlGUI.Reports
 
 		public ReportsVM(IDisplayManagerInfo info) : base(info, 0, true)
 		{
-			RunReportCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ConditionLocations.Report_Run, HandlerType.ExceptionLog)
+			RunReportCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ConditionLocations.Report_Run, HandlerType.DisplayOverlay)
 			{
 				CanExecuteDelegate = x => RunReportCanExecute(),
 				ExecuteDelegate = x => RunReportExecute()
 			};
 
-			CustomizeReportCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ConditionLocations.Report_Customize, HandlerType.ExceptionLog)
+			CustomizeReportCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ConditionLocations.Report_Customize, HandlerType.DisplayOverlay)
 			{
 				CanExecuteDelegate = x => CustomizeReportCanExecute(),
 				ExecuteDelegate = x => CustomizeReportExecute()
 			};
 
-			ShareReportCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ConditionLocations.Report_Share, HandlerType.ExceptionLog)
+			ShareReportCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ConditionLocations.Report_Share, HandlerType.DisplayOverlay)
 			{
 				CanExecuteDelegate = x => ShareReportCanExecute(),
 				ExecuteDelegate =  x => ShareReportExecute()
 			};
 			
-			ScheduleReportCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ConditionLocations.Report_Schedule, HandlerType.ExceptionLog)
+			ScheduleReportCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ConditionLocations.Report_Schedule, HandlerType.DisplayOverlay)
 			{
 				CanExecuteDelegate = x => ScheduleReportCanExecute(),
 				ExecuteDelegate = x => ScheduleReportExecute()

@@ -56,19 +56,19 @@ namespace ToolControlGUI.Shared
             // Parameter array must be new text, property name, clear action, in that order; wrong
             // types throw on the casts in the helper call.
             FilterTextChangeCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.DataGridClearTypingFilter,
-                HandlerType.Notify)
+                HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = x => true,
                 ExecuteDelegate = x => FilterTextChangeCommandExecute((object[]) x)
             };
             HeaderExpandedCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.DataGridColumnHeaderExpanded,
-                HandlerType.Notify)
+                HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = x => true,
                 ExecuteDelegate = x => HeaderExpandedCommandExecute(x)
             };
             HeaderCollapsedCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.DataGridColumnHeaderCollapsed,
-                HandlerType.Notify)
+                HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = x => true,
                 ExecuteDelegate = x => HeaderCollapsedCommandExecute(x)
@@ -76,12 +76,12 @@ namespace ToolControlGUI.Shared
             // Enabled only while a filter is active; the helper requeries CanExecute after each
             // refresh.
             ClearAllColumnFiltersCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.DataGridClearAllColumnFilters,
-                HandlerType.Notify)
+                HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = x => ColumnFilterActive,
                 ExecuteDelegate = x => ClearDataGridColumnFilters()
             };
-            UpdateClearActionCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.DataGridClearColumnFilter, HandlerType.Notify)
+            UpdateClearActionCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.DataGridClearColumnFilter, HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = x => true,
                 ExecuteDelegate = x => UpdateClearActionCommandExecute((object[])x)

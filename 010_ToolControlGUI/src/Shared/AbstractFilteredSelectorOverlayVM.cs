@@ -34,7 +34,7 @@ namespace ToolControlGUI.Shared
 			// ConditionLocation_CancelCommand is abstract and read here during construction, so
 			// overrides must not depend on subclass fields.
 			CancelCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ConditionLocation_CancelCommand,
-				HandlerType.VMCommand, true)
+				HandlerType.DisplayOverlay, true)
 			{
 				CanExecuteDelegate = x => true,
 				ExecuteDelegate = x => CancelCommandExecute(),

@@ -25,7 +25,7 @@ namespace ToolControlGUI.Shared
 		protected override ICommand CancelCommandCreate(ConditionLocations defaultLocation, bool defaultWriteToFile, Action defaultExecute, bool defaultCanExecute)
 		{
 			// The defaultCanExecute argument is ignored; the subclass virtual decides instead.
-			return new AdvancedCommand(Info.ErrorHandlerFactory, defaultLocation, HandlerType.VMCommand, defaultWriteToFile)
+			return new AdvancedCommand(Info.ErrorHandlerFactory, defaultLocation, HandlerType.DisplayOverlay, defaultWriteToFile)
 			{
 				CanExecuteDelegate = x => CancelCommandCanExecute(),
 				ExecuteDelegate = x => defaultExecute.Invoke(),
@@ -36,7 +36,7 @@ namespace ToolControlGUI.Shared
 
 		protected override ICommand FinishCommandCreate(ConditionLocations defaultLocation, bool defaultWriteToFile, Action defaultExecute, bool defaultCanExecute)
 		{
-			return new AdvancedCommand(Info.ErrorHandlerFactory, defaultLocation, HandlerType.VMCommand, defaultWriteToFile)
+			return new AdvancedCommand(Info.ErrorHandlerFactory, defaultLocation, HandlerType.DisplayOverlay, defaultWriteToFile)
 			{
 				CanExecuteDelegate = x => FinishCommandCanExecute(),
 				ExecuteDelegate = x => defaultExecute.Invoke(),
@@ -51,7 +51,7 @@ namespace ToolControlGUI.Shared
 
 		protected override ICommand DiagnosticsCommandCreate(ConditionLocations defaultLocation, bool defaultWriteToFile, Action defaultExecute, bool defaultCanExecute)
 		{
-			return new AdvancedCommand(Info.ErrorHandlerFactory, defaultLocation, HandlerType.VMCommand, defaultWriteToFile)
+			return new AdvancedCommand(Info.ErrorHandlerFactory, defaultLocation, HandlerType.DisplayOverlay, defaultWriteToFile)
 			{
 				CanExecuteDelegate = x => DiagnosticsCommandCanExecute(),
 				ExecuteDelegate = x => defaultExecute.Invoke(),
@@ -62,7 +62,7 @@ namespace ToolControlGUI.Shared
 
 		protected override ICommand SettingsCommandCreate(ConditionLocations defaultLocation, bool defaultWriteToFile, Action defaultExecute, bool defaultCanExecute)
 		{
-			return new AdvancedCommand(Info.ErrorHandlerFactory, defaultLocation, HandlerType.VMCommand, defaultWriteToFile)
+			return new AdvancedCommand(Info.ErrorHandlerFactory, defaultLocation, HandlerType.DisplayOverlay, defaultWriteToFile)
 			{
 				CanExecuteDelegate = x => SettingsCommandCanExecute(),
 				ExecuteDelegate = x => defaultExecute.Invoke(),
@@ -73,7 +73,7 @@ namespace ToolControlGUI.Shared
 
 		protected override ICommand AdvanceCommandCreate(ConditionLocations defaultLocation, bool defaultWriteToFile, Action defaultExecute, bool defaultCanExecute)
 		{
-			return new AdvancedCommand(Info.ErrorHandlerFactory, defaultLocation, HandlerType.VMCommand, defaultWriteToFile)
+			return new AdvancedCommand(Info.ErrorHandlerFactory, defaultLocation, HandlerType.DisplayOverlay, defaultWriteToFile)
 			{
 				CanExecuteDelegate = x => AdvanceCommandCanExecute(),
 				ExecuteDelegate = x => defaultExecute.Invoke(),
@@ -84,7 +84,7 @@ namespace ToolControlGUI.Shared
 
 		protected override ICommand KeyboardCommandCreate(ConditionLocations defaultLocation, bool defaultWriteToFile, Action defaultExecute, bool defaultCanExecute)
 		{
-			return new AdvancedCommand(Info.ErrorHandlerFactory, defaultLocation, HandlerType.VMCommand, defaultWriteToFile)
+			return new AdvancedCommand(Info.ErrorHandlerFactory, defaultLocation, HandlerType.DisplayOverlay, defaultWriteToFile)
 			{
 				CanExecuteDelegate = x => KeyboardCommandCanExecute(),
 				ExecuteDelegate = x => defaultExecute.Invoke(),

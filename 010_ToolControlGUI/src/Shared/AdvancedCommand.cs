@@ -11,7 +11,7 @@ namespace ToolControlGUI.Shared
     {
         #region Construction...
 
-        public AdvancedCommand(IErrorHandlerFactory errorHandlerFactory, ConditionLocations location, HandlerType?handlerTypeOverride = HandlerType.DoNothing, bool writeToLog = true)
+        public AdvancedCommand(IErrorHandlerFactory errorHandlerFactory, ConditionLocations location, HandlerType?handlerTypeOverride = HandlerType.DisplayOverlay_Background, bool writeToLog = true)
         {
             mErrorHandlerFactory = errorHandlerFactory;
             mLocation = location;

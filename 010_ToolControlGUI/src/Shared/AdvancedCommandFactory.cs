@@ -28,7 +28,7 @@ namespace ToolControlGUI.Shared
             TSender canExecuteSender,
             Expression<Func<TSender, T1>> canExecuteProperty1,
             Func<T1, bool> canExecuteSelector,
-            ConditionLocations location, HandlerType? handlerTypeOverride = HandlerType.DoNothing, bool writeToLog = true)
+            ConditionLocations location, HandlerType? handlerTypeOverride = HandlerType.DisplayOverlay_Background, bool writeToLog = true)
             where TSender : class
         {
             // The expression is compiled once here, not on every CanExecute query. WPF can query
@@ -50,7 +50,7 @@ namespace ToolControlGUI.Shared
             Expression<Func<TSender, T1>> canExecuteProperty1,
             Expression<Func<TSender, T2>> canExecuteProperty2,
             Func<T1, T2, bool> canExecuteSelector,
-            ConditionLocations location, HandlerType? handlerTypeOverride = HandlerType.DoNothing, bool writeToLog = true)
+            ConditionLocations location, HandlerType? handlerTypeOverride = HandlerType.DisplayOverlay_Background, bool writeToLog = true)
             where TSender : class
         {
 
@@ -75,7 +75,7 @@ namespace ToolControlGUI.Shared
             Expression<Func<TSender, T2>> canExecuteProperty2,
             Expression<Func<TSender, T3>> canExecuteProperty3,
             Func<T1, T2, T3, bool> canExecuteSelector,
-            ConditionLocations location, HandlerType? handlerTypeOverride = HandlerType.DoNothing, bool writeToLog = true)
+            ConditionLocations location, HandlerType? handlerTypeOverride = HandlerType.DisplayOverlay_Background, bool writeToLog = true)
             where TSender : class
         {
 
@@ -101,7 +101,7 @@ namespace ToolControlGUI.Shared
             Expression<Func<TSender, T3>> canExecuteProperty3,
             Expression<Func<TSender, T4>> canExecuteProperty4,
             Func<T1, T2, T3, T4, bool> canExecuteSelector,
-            ConditionLocations location, HandlerType? handlerTypeOverride = HandlerType.DoNothing, bool writeToLog = true)
+            ConditionLocations location, HandlerType? handlerTypeOverride = HandlerType.DisplayOverlay_Background, bool writeToLog = true)
             where TSender : class
         {
 
@@ -130,7 +130,7 @@ namespace ToolControlGUI.Shared
         /// Creates command with a fixed CanExecute value.
         /// </summary>
         public ICommand Create(Action<object> execute,
-            ConditionLocations location, HandlerType? handlerTypeOverride = HandlerType.DoNothing, bool writeToLog = true, bool canExecute = true)
+            ConditionLocations location, HandlerType? handlerTypeOverride = HandlerType.DisplayOverlay_Background, bool writeToLog = true, bool canExecute = true)
         {
             // The canExecute value is captured once, so this command's availability never changes
             // afterwards.

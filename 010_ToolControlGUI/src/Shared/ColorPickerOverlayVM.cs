@@ -44,14 +44,14 @@ namespace ToolControlGUI.Shared
 			};
 
 			SelectCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ConditionLocations.ColorPickerOverlayVM_SelectCommand,
-				HandlerType.VMCommand, true)
+				HandlerType.DisplayOverlay, true)
 			{
 				CanExecuteDelegate = x => SelectedBrush != null,
 				ExecuteDelegate = x => SelectExecute(),
 			};
 
 			CancelCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ConditionLocations.ColorPickerOverlayVM_CancelCommand,
-				HandlerType.VMCommand, true)
+				HandlerType.DisplayOverlay, true)
 			{
 				CanExecuteDelegate = x => true,
 				ExecuteDelegate = x => CancelExecute(),

@@ -1,5 +1,5 @@
 using GuiShared;
-using GuiShared.Events;
+using static GuiShared.Events;
 using GuiShared.ServiceInterface;
 using System;
 using System.Collections.Generic;

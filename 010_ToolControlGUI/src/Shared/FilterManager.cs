@@ -30,7 +30,7 @@ namespace ToolControlGUI.Shared
             ShowAvailableFilters = showFiltersAtStart;
 
             #region "Commands"
-            ShowAllFiltersToggleCommand = new AdvancedCommand(info.ErrorHandlerFactory, filterToggleCommandLocation, HandlerType.SpecialMessageBox, true)
+            ShowAllFiltersToggleCommand = new AdvancedCommand(info.ErrorHandlerFactory, filterToggleCommandLocation, HandlerType.DisplayOverlay, true)
             { CanExecuteDelegate = x => true, ExecuteDelegate = x => ShowAllFiltersToggleCommandExecute() };
 
             #endregion

@@ -15,7 +15,7 @@ namespace ToolControlGUI.Shared
 
         /// <summary>
         /// The command is always enabled. Failures in the callback go through the error handler,
-        /// which defaults to HandlerType.DoNothing.
+        /// which defaults to HandlerType.DisplayOverlay_Background.
         /// </summary>
         public GenericUserCommandVM(
             string caption,
@@ -24,7 +24,7 @@ namespace ToolControlGUI.Shared
             Action executeCallback,
             IDisplayManagerInfo info,
             ConditionLocations conditionLocation,
-            HandlerType? handlerTypeOverride = HandlerType.DoNothing)
+            HandlerType? handlerTypeOverride = HandlerType.DisplayOverlay_Background)
         {
             Caption = caption;
             SubText = subText;

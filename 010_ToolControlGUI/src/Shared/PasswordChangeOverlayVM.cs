@@ -28,7 +28,7 @@ namespace ToolControlGUI.Shared {
             ShowUserNameFields = showUserNameFields;
             mCallback = callback;
             mEnforcePasswordRules = enforcePasswordRules;
-            CancelCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.STRING_TABLE_ENUM_ACTIVE_DIAGS_UNLOADING_SCREEN, HandlerType.GUI, true) {
+            CancelCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.STRING_TABLE_ENUM_ACTIVE_DIAGS_UNLOADING_SCREEN, HandlerType.DisplayOverlay_UI, true) {
                 CanExecuteDelegate = x => { return true;},
                 ExecuteDelegate = x => { CancelExecute();}
             };

@@ -110,7 +110,7 @@ namespace ToolControlGUI.Shared
 
                     this.OnHotLinkRequestEvent(target, executeHotLinkCallback);
                 }
-            }, ConditionLocations.OnUserUnsavedChangesResponseHotLink, HandlerType.HandlerTypeMessageBox);
+            }, ConditionLocations.OnUserUnsavedChangesResponseHotLink, HandlerType.DisplayOverlay);
         }
 
         /// <summary>
@@ -145,7 +145,7 @@ namespace ToolControlGUI.Shared
 
                     this.OnHotLinkRequestEvent(target, executeHotLinkCallback);
                 }
-            }, ConditionLocations.OnUserUnsavedChangesResponseOverlays, HandlerType.HandlerTypeMessageBox);
+            }, ConditionLocations.OnUserUnsavedChangesResponseOverlays, HandlerType.DisplayOverlay);
         }
 
         #endregion
@@ -240,7 +240,7 @@ namespace ToolControlGUI.Shared
                         ThreadHelper.LaunchOnUIThreadWithExceptionsOnCallingThread<object>(() => this.mTabControl.SelectedItem = selectedItem);
                     });
                 #endregion
-            }, ConditionLocations.OnUserUnsavedChangesResponse, HandlerType.HandlerTypeMessageBox);
+            }, ConditionLocations.OnUserUnsavedChangesResponse, HandlerType.DisplayOverlay);
         }
 
         private bool DoesTabHaveUnsavedChanges(TabItem tab, out string changesType)

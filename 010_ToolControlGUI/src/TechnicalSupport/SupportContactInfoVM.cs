@@ -4,7 +4,7 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media.Imaging;
 using GuiShared;
-using GuiShared.Events;
+using static GuiShared.Events;
 using ToolControlGUI.AdminClient;
 using ToolControlGUI.Shared;
 using ToolControlSystem;
@@ -29,7 +29,7 @@ namespace ToolControlGUI.TechnicalSupport
 
             // Opening the link in a browser is disabled on device GUIs, where the QR code is the
             // way to reach the site.
-            LaunchSupportUrlCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.TechnicalSuppoortLaunchUrl_Use, HandlerType.ReportOnly, true)
+            LaunchSupportUrlCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.TechnicalSuppoortLaunchUrl_Use, HandlerType.DisplayOverlay, true)
             {
                 CanExecuteDelegate = (o) => !info.GuiType.IsDevice(),
                 ExecuteDelegate = (o) => Process.Start(Url)

@@ -7,7 +7,7 @@ namespace ToolControlGUI.ToolCrib
     using Database.Getters;
     using GuiShared;
     using GuiShared.Device.Employees;
-    using GuiShared.Events;
+    using static GuiShared.Events;
     using GuiShared.ViewModels;
     using System;
     using System.Collections.Generic;

@@ -4,7 +4,7 @@ using Database;
 using Database.Getters;
 using GuiShared;
 using GuiShared.Device.Employees;
-using GuiShared.Events;
+using static GuiShared.Events;
 using GuiShared.IsEligibleChecks;
 using GuiShared.ViewModels;
 using System;
@@ -87,7 +87,7 @@ namespace ToolControlGUI.ToolCrib
 
             // Logout is only enabled while a session exists and commits it through the session
             // manager.
-            EmployeeRequestLogoutCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.AttendantLogoutHandlerFactory, HandlerType.Warning, true)
+            EmployeeRequestLogoutCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.AttendantLogoutHandlerFactory, HandlerType.DisplayOverlay, true)
             {
                 CanExecuteDelegate = x => mEmployeeSessionManager != null,
                 ExecuteDelegate = x =>
@@ -96,7 +96,7 @@ namespace ToolControlGUI.ToolCrib
                 }
             };
 
-            CancelCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.AttendantCancelHandlerFactory, HandlerType.Warning, true)
+            CancelCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.AttendantCancelHandlerFactory, HandlerType.DisplayOverlay, true)
             {
                 ExecuteDelegate = x => OnFinished(),
                 CanExecuteDelegate = x => true

@@ -7,7 +7,7 @@ using System.Windows.Input;
 using Common;
 using Common.StructuredLogger;
 using GuiShared;
-using GuiShared.Events;
+using static GuiShared.Events;
 using ToolControlGUI.Shared;
 using ToolControlGUI.Tools;
 using ToolControlGUI.Tools.DisplayClasses;
@@ -56,7 +56,7 @@ namespace ToolControlGUI.ToolCrib
             ReturnModeToggleCommand = new AdvancedCommand(
                 errorHandlerFactory: info.ErrorHandlerFactory,
                 conditions: ConditionLocations.AtInventoryPointOfUse,
-                customHandlerType: HandlerType.LowPriority)
+                customHandlerType: HandlerType.DisplayOverlay_Background)
             {
                 ExecuteDelegate = x =>
                 {

@@ -1,6 +1,6 @@
 using Common.EventAggregator.Events;
 using GuiShared;
-using GuiShared.Events;
+using static GuiShared.Events;
 using ToolControlGUI.Tools.DisplayClasses;
 using ToolControlOperations;
 using ToolControlSystem;

@@ -4,7 +4,7 @@ using Database;
 using Database.ChangeLogging;
 using Database.DisplayClasses;
 using GuiShared;
-using GuiShared.Events;
+using static GuiShared.Events;
 using GuiShared.SignaturePad;
 using GuiShared.ViewModels;
 using System;

@@ -12,7 +12,7 @@ using Database.Update;
 using GuiShared;
 using GuiShared.AutomationProcess;
 using GuiShared.Device.Employees;
-using GuiShared.Events;
+using static GuiShared.Events;
 using GuiShared.ViewModels;
 using ToolControlGUI.HardwareInterfaces.WebCam;
 using ToolControlGUI.Shared;

@@ -2,7 +2,7 @@ using Common;
 using Database;
 using Database.DisplayClasses;
 using GuiShared;
-using GuiShared.Events;
+using static GuiShared.Events;
 using GuiShared.UserManager;
 using GuiShared.ViewModels;
 using System.Collections.Generic;

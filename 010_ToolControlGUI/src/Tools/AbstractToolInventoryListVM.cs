@@ -3,7 +3,7 @@ using Common.EventAggregator.Events;
 using Database;
 using Database.DisplayClasses;
 using GuiShared;
-using GuiShared.Events;
+using static GuiShared.Events;
 using System;
 using System.Collections.Generic;
 using System.Data.Common;
@@ -92,13 +92,13 @@ namespace ToolControlGUI.Tools
 
             Employee = filteredEmployee;
 
-            ToggleCurrentUserAllUsersCommand = new AdvancedCommand(mInfo.ErrorHandlerFactory, ConditionLocations.ToolInventoryListVM, HandlerType.Error)
+            ToggleCurrentUserAllUsersCommand = new AdvancedCommand(mInfo.ErrorHandlerFactory, ConditionLocations.ToolInventoryListVM, HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = (x) => { return true; },
                 ExecuteDelegate = (x) => ToggleCurrentUserAllUsersCommandExecute()
             };
 
-            ShowInventoryCommand = new AdvancedCommand(mInfo.ErrorHandlerFactory, ConditionLocations.ToolInventoryListVM_ShowInventoryCommand, HandlerType.Error, false)
+            ShowInventoryCommand = new AdvancedCommand(mInfo.ErrorHandlerFactory, ConditionLocations.ToolInventoryListVM_ShowInventoryCommand, HandlerType.DisplayOverlay, false)
             {
                 CanExecuteDelegate = (x) => { return true; },
                 ExecuteDelegate = (x) => ShowInventoryCommandExecute((FilterInventoryPreActivateModes)x)

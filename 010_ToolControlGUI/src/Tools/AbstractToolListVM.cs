@@ -92,7 +92,7 @@ namespace ToolControlGUI.Tools
          }
 
          EditInstanceCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.AllDialogs,
-            requiredToolControlAccessLevel: HandlerType.CheckLoggedOut, showInternalError: true)
+            requiredToolControlAccessLevel: HandlerType.DisplayOverlay, showInternalError: true)
          {
             CanExecuteDelegate = x => supportsEditInstance,
             ExecuteDelegate = EditInstanceCommandExecute

@@ -89,36 +89,36 @@ namespace ToolControlGUI.Tools
             StatusEditOnly = statusEditOnly;
             SupportsChangeMasterToolCommand = supportsChangeMasterToolCommand;
 
-            NavigateCollectionCommand = new AdvancedCommand(info.ErrorHandlerFactory, ToolControlSystem.Enums.ConditionLocations.OverlayNavigateCollectionCommand, HandlerType.Silent)
+            NavigateCollectionCommand = new AdvancedCommand(info.ErrorHandlerFactory, ToolControlSystem.Enums.ConditionLocations.OverlayNavigateCollectionCommand, HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = x => NavigateCollectionCommandCanExecute(),
                 ExecuteDelegate = x => NavigateCollectionCommandExecute((bool)x)
             };
 
-            SaveChangesCommand = new AdvancedCommand(info.ErrorHandlerFactory, ToolControlSystem.Enums.ConditionLocations.OverlaySaveChangesCommand, HandlerType.Silent)
+            SaveChangesCommand = new AdvancedCommand(info.ErrorHandlerFactory, ToolControlSystem.Enums.ConditionLocations.OverlaySaveChangesCommand, HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = x => SaveUndoChangesCommandsCanExecute(),
                 ExecuteDelegate = x => SaveChangesCommandExecute()
             };
 
-            UndoChangesCommand = new AdvancedCommand(info.ErrorHandlerFactory, ToolControlSystem.Enums.ConditionLocations.OverlayUndoChangesCommand, HandlerType.Silent)
+            UndoChangesCommand = new AdvancedCommand(info.ErrorHandlerFactory, ToolControlSystem.Enums.ConditionLocations.OverlayUndoChangesCommand, HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = x => SaveUndoChangesCommandsCanExecute(),
                 ExecuteDelegate = x => UndoChangesCommandExecute()
             };
 
-            CloseCommand = new AdvancedCommand(info.ErrorHandlerFactory, ToolControlSystem.Enums.ConditionLocations.OverlayCloseChangesCommand, HandlerType.Silent)
+            CloseCommand = new AdvancedCommand(info.ErrorHandlerFactory, ToolControlSystem.Enums.ConditionLocations.OverlayCloseChangesCommand, HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = x => true,
                 ExecuteDelegate = x => CloseCommandExecute()
             };
 
-            ChangeMasterToolCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ToolControlSystem.Enums.ConditionLocations.OverlayChangeMasterToolCommand, HandlerType.Silent)
+            ChangeMasterToolCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ToolControlSystem.Enums.ConditionLocations.OverlayChangeMasterToolCommand, HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = x => ChangeMasterToolCommandCanExecute(),
                 ExecuteDelegate = x => ChangeMasterToolCommandExecute()
             };
-            QuickEditCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ToolControlSystem.Enums.ConditionLocations.OverlayQuickEditCommand, HandlerType.Silent)
+            QuickEditCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ToolControlSystem.Enums.ConditionLocations.OverlayQuickEditCommand, HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = x => QuickEditCommandCanExecute(),
                 ExecuteDelegate = x => QuickEditCommandExecute()

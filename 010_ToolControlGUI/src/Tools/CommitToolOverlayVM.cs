@@ -15,7 +15,7 @@ using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.Wcf;
 using ToolControlSystem.LocalizedText;
-using GuiShared.Events;
+using static GuiShared.Events;
 using System.ComponentModel;
 
 namespace ToolControlGUI.Tools

@@ -13,7 +13,7 @@ using Database.Factories;
 using Database.ForeignBindings;
 using Database.Getters;
 using GuiShared;
-using GuiShared.Events;
+using static GuiShared.Events;
 using GuiShared.ViewModels;
 using ToolControlSystem;
 using ToolControlSystem.Authorization;

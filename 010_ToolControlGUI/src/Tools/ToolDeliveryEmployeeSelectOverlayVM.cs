@@ -46,7 +46,7 @@ namespace ToolControlGUI.Tools
 			this.FinishCommand = new ToolControlGUI.Shared.AdvancedCommand(
 				paramErrorHandler: Info.ErrorHandlerFactory,
 				paramClassCode: ConditionLocations.ToolDeliveryEmployeeSelectOverlayVM_FinishCommand,
-				paramAssociatedHandlerType: GuiShared.HandlerType.PropertyGetter)
+				paramAssociatedHandlerType: GuiShared.HandlerType.DisplayOverlay)
 			{
 				CanExecuteDelegate = (x) => { return this.SelectedRecipient != null && this.SelectedCourier != null; },
 				ExecuteDelegate = (x) => { FinishExecute(); }
@@ -54,7 +54,7 @@ namespace ToolControlGUI.Tools
 			this.CancelCommand = new ToolControlGUI.Shared.AdvancedCommand(
 				paramErrorHandler: Info.ErrorHandlerFactory,
 				paramClassCode: ConditionLocations.ToolDeliveryEmployeeSelectOverlayVM_CancelCommand,
-				paramAssociatedHandlerType: GuiShared.HandlerType.PropertyGetter)
+				paramAssociatedHandlerType: GuiShared.HandlerType.DisplayOverlay)
 			{
 				CanExecuteDelegate = (x) => { return true; },
 				ExecuteDelegate = (x) => { CancelExecute(); }
@@ -64,7 +64,7 @@ namespace ToolControlGUI.Tools
 			DiagnosticsCommand = new ToolControlGUI.Shared.AdvancedCommand(
 				paramErrorHandler: Info.ErrorHandlerFactory,
 				paramClassCode: ConditionLocations.ToolDeliveryEmployeeSelectOverlayVM_DiagnosticsCommand,
-				paramAssociatedHandlerType: GuiShared.HandlerType.PropertyGetter)
+				paramAssociatedHandlerType: GuiShared.HandlerType.DisplayOverlay)
 			{
 				CanExecuteDelegate = (_) => { return false; },
 				ExecuteDelegate = (_) => {; }
@@ -74,7 +74,7 @@ namespace ToolControlGUI.Tools
 			SettingsCommand = new ToolControlGUI.Shared.AdvancedCommand(
 				paramErrorHandler: Info.ErrorHandlerFactory,
 				paramClassCode: ConditionLocations.ToolDeliveryEmployeeSelectOverlayVM_SettingsCommand,
-				paramAssociatedHandlerType: GuiShared.HandlerType.PropertyGetter)
+				paramAssociatedHandlerType: GuiShared.HandlerType.DisplayOverlay)
 			{
 				CanExecuteDelegate = (_) => { return false; },
 				ExecuteDelegate = (_) => {; }
@@ -82,7 +82,7 @@ namespace ToolControlGUI.Tools
 			HelpCommand = new ToolControlGUI.Shared.AdvancedCommand(
 				paramErrorHandler: Info.ErrorHandlerFactory,
 				paramClassCode: ConditionLocations.ToolDeliveryEmployeeSelectOverlayVM_HelpCommand,
-				paramAssociatedHandlerType: GuiShared.HandlerType.PropertyGetter)
+				paramAssociatedHandlerType: GuiShared.HandlerType.DisplayOverlay)
 			{
 				CanExecuteDelegate = (_) => { return false; },
 				ExecuteDelegate = (_) => {; }
@@ -90,7 +90,7 @@ namespace ToolControlGUI.Tools
 			QrCommand = new ToolControlGUI.Shared.AdvancedCommand(
 				paramErrorHandler: Info.ErrorHandlerFactory,
 				paramClassCode: ConditionLocations.ToolDeliveryEmployeeSelectOverlayVM_QrCommand,
-				paramAssociatedHandlerType: GuiShared.HandlerType.PropertyGetter)
+				paramAssociatedHandlerType: GuiShared.HandlerType.DisplayOverlay)
 			{
 				CanExecuteDelegate = (_) => { return false; },
 				ExecuteDelegate = (_) => {; }
@@ -98,7 +98,7 @@ namespace ToolControlGUI.Tools
 			AdvanceCommand = new ToolControlGUI.Shared.AdvancedCommand(
 				paramErrorHandler: Info.ErrorHandlerFactory,
 				paramClassCode: ConditionLocations.ToolDeliveryEmployeeSelectOverlayVM_AdvanceCommand,
-				paramAssociatedHandlerType: GuiShared.HandlerType.PropertyGetter)
+				paramAssociatedHandlerType: GuiShared.HandlerType.DisplayOverlay)
 			{
 				CanExecuteDelegate = (_) => { return false; },
 				ExecuteDelegate = (_) => {; }
@@ -106,7 +106,7 @@ namespace ToolControlGUI.Tools
 			KeyboardCommand = new ToolControlGUI.Shared.AdvancedCommand(
 				paramErrorHandler: Info.ErrorHandlerFactory,
 				paramClassCode: ConditionLocations.ToolDeliveryEmployeeSelectOverlayVM_KeyboardCommand,
-				paramAssociatedHandlerType: GuiShared.HandlerType.PropertyGetter)
+				paramAssociatedHandlerType: GuiShared.HandlerType.DisplayOverlay)
 			{
 				CanExecuteDelegate = (_) => { return false; },
 				ExecuteDelegate = (_) => {; }

@@ -38,55 +38,55 @@ namespace ToolControlGUI.Tools
             // row.
             GroupingLabel = GetGroupingLabel(useFilterGrouping);
 
-            EditInstanceCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ToolControlSystem.Enums.ConditionLocations.InstanceEditCommand, HandlerType.Silent)
+            EditInstanceCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ToolControlSystem.Enums.ConditionLocations.InstanceEditCommand, HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = x => true,
                 ExecuteDelegate = x => EditInstanceCommandExecute()
             };
 
-            IssueCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ToolControlSystem.Enums.ConditionLocations.InstanceIssueCommand, HandlerType.Silent)
+            IssueCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ToolControlSystem.Enums.ConditionLocations.InstanceIssueCommand, HandlerType.DisplayOverlay)
             {
                 ExecuteDelegate = x => IssueCommandExecute(),
                 CanExecuteDelegate = x => IssueCommandCanExecute()
             };
 
-            IssueCancelCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ToolControlSystem.Enums.ConditionLocations.InstanceIssueCancelCommand, HandlerType.Silent)
+            IssueCancelCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ToolControlSystem.Enums.ConditionLocations.InstanceIssueCancelCommand, HandlerType.DisplayOverlay)
             {
                 ExecuteDelegate = x => IssueCancelCommandExecute(),
                 CanExecuteDelegate = x => IssueCancelCommandCanExecute()
             };
 
-            ReturnCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ToolControlSystem.Enums.ConditionLocations.InstanceReturnCommand, HandlerType.Silent)
+            ReturnCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ToolControlSystem.Enums.ConditionLocations.InstanceReturnCommand, HandlerType.DisplayOverlay)
             {
                 ExecuteDelegate = x => ReturnCommandExecute(),
                 CanExecuteDelegate = x => ReturnCommandCanExecute()
             };
 
-            ReturnCancelCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ToolControlSystem.Enums.ConditionLocations.InstanceReturnCancelCommand, HandlerType.Silent)
+            ReturnCancelCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ToolControlSystem.Enums.ConditionLocations.InstanceReturnCancelCommand, HandlerType.DisplayOverlay)
             {
                 ExecuteDelegate = x => ReturnCancelCommandExecute(),
                 CanExecuteDelegate = x => ReturnCancelCommandCanExecute()
             };
 
-            QuantityIssuedUpCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ToolControlSystem.Enums.ConditionLocations.InstanceQuantityIssuedUpCommand, HandlerType.Silent)
+            QuantityIssuedUpCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ToolControlSystem.Enums.ConditionLocations.InstanceQuantityIssuedUpCommand, HandlerType.DisplayOverlay)
             {
                 ExecuteDelegate = x => QuantityIssuedUpCommandExecute(),
                 CanExecuteDelegate = x => QuantityIssuedUpCommandCanExecute()
             };
 
-            QuantityIssuedDownCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ToolControlSystem.Enums.ConditionLocations.InstanceQuantityIssuedDownCommand, HandlerType.Silent)
+            QuantityIssuedDownCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ToolControlSystem.Enums.ConditionLocations.InstanceQuantityIssuedDownCommand, HandlerType.DisplayOverlay)
             {
                 ExecuteDelegate = x => QuantityIssuedDownCommandExecute(),
                 CanExecuteDelegate = x => QuantityIssuedDownCommandCanExecute()
             };
 
-            QuantityReturnedUpCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ToolControlSystem.Enums.ConditionLocations.InstanceQuantityReturnedUpCommand, HandlerType.Silent)
+            QuantityReturnedUpCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ToolControlSystem.Enums.ConditionLocations.InstanceQuantityReturnedUpCommand, HandlerType.DisplayOverlay)
             {
                 ExecuteDelegate = x => QuantityReturnedUpCommandExecute(),
                 CanExecuteDelegate = x => QuantityReturnedUpCommandCanExecute()
             };
 
-            QuantityReturnedDownCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ToolControlSystem.Enums.ConditionLocations.InstanceQuantityReturnedDownCommand, HandlerType.Silent)
+            QuantityReturnedDownCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ToolControlSystem.Enums.ConditionLocations.InstanceQuantityReturnedDownCommand, HandlerType.DisplayOverlay)
             {
                 ExecuteDelegate = x => QuantityReturnedDownCommandExecute(),
                 CanExecuteDelegate = x => QuantityReturnedDownCommandCanExecute()

@@ -90,55 +90,55 @@ namespace ToolControlGUI.Tools
             // ToolGrid.FilteredView.
             UserFilterManager.SetAvailableFilters(GetAvailableFilters(mode, initialEmployeeId));
 
-            CancelCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.ScanInventoryCancel, HandlerType.Db, true)
+            CancelCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.ScanInventoryCancel, HandlerType.DisplayOverlay, true)
             {
                 CanExecuteDelegate = _ => true,
                 ExecuteDelegate = _ => CancelCommandExecute()
             };
-            EditInstanceCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.ScanInventoryEditInstance, HandlerType.Db, true)
+            EditInstanceCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.ScanInventoryEditInstance, HandlerType.DisplayOverlay, true)
             {
                 CanExecuteDelegate = _ => true,
                 ExecuteDelegate = x => EditInstanceCommandExecute(x)
             };
-            EditInstanceStatusCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.BinConfirmation, HandlerType.Db, true)
+            EditInstanceStatusCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.BinConfirmation, HandlerType.DisplayOverlay, true)
             {
                 CanExecuteDelegate = _ => EditInstanceStatusCommandCanExecute,
                 ExecuteDelegate = x => EditInstanceStatusCommandExecute(x)
             };
 
-            FinishCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.ScanInventoryFinish, HandlerType.Db, true)
+            FinishCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.ScanInventoryFinish, HandlerType.DisplayOverlay, true)
             {
                 CanExecuteDelegate = _ => FinishCommandCanExecute(),
                 ExecuteDelegate = _ => FinishCommandExecute()
             };
             // These toolbar commands have no action in this overlay; CanExecute always returns
             // false so their buttons show as disabled.
-            QrCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.QrScanMenu, HandlerType.Db, true)
+            QrCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.QrScanMenu, HandlerType.DisplayOverlay, true)
             {
                 CanExecuteDelegate = _ => false,
                 ExecuteDelegate = _ => {}
             };
-            HelpCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.DisplayScanHelp, HandlerType.Db, true)
+            HelpCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.DisplayScanHelp, HandlerType.DisplayOverlay, true)
             {
                 CanExecuteDelegate = _ => false,
                 ExecuteDelegate = _ => { }
             };
-            DiagnosticsCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.DisplayTechDeviceMenu, HandlerType.Db, true)
+            DiagnosticsCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.DisplayTechDeviceMenu, HandlerType.DisplayOverlay, true)
             {
                 CanExecuteDelegate = _ => false,
                 ExecuteDelegate = _ => { }
             };
-            SettingsCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.DisplayTechMenu, HandlerType.Db, true)
+            SettingsCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.DisplayTechMenu, HandlerType.DisplayOverlay, true)
             {
                 CanExecuteDelegate = _ => false,
                 ExecuteDelegate = _ => { }
             };
-            AdvanceCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.ScanInventoryAdvance, HandlerType.Db, true)
+            AdvanceCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.ScanInventoryAdvance, HandlerType.DisplayOverlay, true)
             {
                 CanExecuteDelegate = _ => false,
                 ExecuteDelegate = _ => { }
             };
-            KeyboardCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.Keyboard, HandlerType.Db, true)
+            KeyboardCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.Keyboard, HandlerType.DisplayOverlay, true)
             {
                 CanExecuteDelegate = _ => false,
                 ExecuteDelegate = _ => { }

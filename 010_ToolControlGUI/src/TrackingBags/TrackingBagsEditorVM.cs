@@ -66,21 +66,21 @@ namespace ToolControlGUI.TrackingBags
 			mAutoCreateAllowed = parameters.TrackingBagsAutoCreate.Value;
 
 			AddCommand = new AdvancedCommand(mInfo.ErrorHandlerFactory,
-				ConditionLocations.GUI__TRACKING_BAGS__ADD, HandlerType.GuiCode)
+				ConditionLocations.GUI__TRACKING_BAGS__ADD, HandlerType.DisplayOverlay_UI)
 			{
 				CanExecuteDelegate = x => AddCommandCanExecute(),
 				ExecuteDelegate = x => AddCommandExecute()
 			};
 
 			DeleteCommand = new AdvancedCommand(mInfo.ErrorHandlerFactory,
-				ConditionLocations.GUI__TRACKING_BAGS__DELETE, HandlerType.GuiCode)
+				ConditionLocations.GUI__TRACKING_BAGS__DELETE, HandlerType.DisplayOverlay_UI)
 			{
 				CanExecuteDelegate = x => DeleteCommandCanExecute(),
 				ExecuteDelegate = x => DeleteCommandExecute((WcfTrackingBag)x)
 			};
 
 			EditCommand = new AdvancedCommand(mInfo.ErrorHandlerFactory,
-				ConditionLocations.GUI__TRACKING_BAGS__TOOLS, HandlerType.GuiCode)
+				ConditionLocations.GUI__TRACKING_BAGS__TOOLS, HandlerType.DisplayOverlay_UI)
 			{
 				CanExecuteDelegate = x => mToolDisplayCache != null,
 				ExecuteDelegate = x => EditCommandExecute((WcfTrackingBag)x)

@@ -9,7 +9,7 @@ using Database;
 using Database.Getters;
 using Database.Update;
 using GuiShared;
-using GuiShared.Events;
+using static GuiShared.Events;
 using GuiShared.GuiUpdaters;
 using GuiShared.ViewModels;
 using ToolControlGUI.AdminClient;
@@ -66,19 +66,19 @@ namespace ToolControlGUI.UserDefinedFields
 
             RefreshDisplay(immediate: true);
 
-            AddCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ConditionLocations.UdfTableEditorVM_AddCommand, HandlerType.OverlayHelper)
+            AddCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ConditionLocations.UdfTableEditorVM_AddCommand, HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = (x) => CommandCanExecute(),
                 ExecuteDelegate = (x) => AddCommandExecute()
             };
 
-            EditCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.UdfTableEditorVM_EditCommand, HandlerType.OverlayHelper)
+            EditCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.UdfTableEditorVM_EditCommand, HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = (x) => CommandCanExecute(),
                 ExecuteDelegate = (x) => EditCommandExecute((UserDefinedFieldEditDisplay)x)
             };
 
-            DeleteCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.UdfTableEditorVM_DeleteCommand, HandlerType.OverlayHelper)
+            DeleteCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.UdfTableEditorVM_DeleteCommand, HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = (x) => CommandCanExecute(),
                 ExecuteDelegate = (x) => DeleteCommandExecute((UserDefinedFieldEditDisplay)x)

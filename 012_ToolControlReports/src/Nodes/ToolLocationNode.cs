@@ -76,10 +76,10 @@ namespace ToolControlReports.Nodes
         /// </summary>
         public static string StorageLocationNamesQuery()
         {
-            // Only SQL Server and MySQL are handled; any other engine throws.
+            // Only SQL Server and SQLite are handled; any other engine throws.
             switch (DalFactory.SQLEngine)
             {
-                case DalFactory.SQLEngineType.MsSql:
+                case DalFactory.SQLEngineType.SQLServer:
                     // FOR XML PATH concatenates '/'+Name in order of descending depth and STUFF
                     // drops the leading slash, so ancestors A(depth 2), B(1) and self C(0) give
                     // "A/B/C". The inner MIN(Depth) picks the closest ancestor matching the
@@ -115,7 +115,7 @@ FROM
 
                 // Same nearest-ancestor cutoff as the SQL Server query, but names are joined with
                 // GROUP_CONCAT over the rows of the inner derived table.
-                case DalFactory.SQLEngineType.MySql:
+                case DalFactory.SQLEngineType.SQLite:
                     return String.Format(@"
     SELECT 
         outerLoc.ID as locID, 

@@ -169,7 +169,7 @@ namespace ToolControlReports.Reports
 			string toolStatusTableString = null;
 		    switch (DalFactory.SQLEngine)
 		    {
-                case DalFactory.SQLEngineType.SqlServer:
+                case DalFactory.SQLEngineType.SQLServer:
                     // On SQL Server, FOR XML PATH builds ",1,4"-style text and STUFF drops the
                     // leading comma, so the result is "1,4".
                     toolStatusTableString = @"
@@ -187,8 +187,8 @@ namespace ToolControlReports.Reports
     FROM ToolStatus as ts
 ";
                     break;
-                // On MySQL, GROUP_CONCAT gives the same comma-separated list directly.
-                case DalFactory.SQLEngineType.MySQL:
+                // On SQLite, GROUP_CONCAT gives the same comma-separated list directly.
+                case DalFactory.SQLEngineType.SQLite:
                     toolStatusTableString = @"
     SELECT 
         ToolID,

@@ -10,7 +10,7 @@ using DataAccess;
 
 using GuiShared.Device.Hardware;
 using GuiShared.Device.Employees;
-using GuiShared.Events;
+using static GuiShared.Events;
 
 using ToolControlSystem;
 using ToolControlSystem.Enums;

@@ -50,15 +50,15 @@ namespace ToolControlDevice.Hardware.Locker {
             // door event confirms for the user.
             this.ConfirmInstructions = isLastConfirm && audit.AuditType.AssumeConfirmActive(mDeviceInfo.DeviceLocation.LocationType) ? GUIStrings.Confirm + "\n(Close Door)" : GUIStrings.Confirm;
 
-            this.ConfirmCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.AuditLockerConfirm_ConfirmCommand, GuiShared.HandlerType.BrowserErrorHandler) {
+            this.ConfirmCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.AuditLockerConfirm_ConfirmCommand, GuiShared.HandlerType.DisplayOverlay) {
                 CanExecuteDelegate = (x) => true,
                 ExecuteDelegate = (x) => ConfirmCommandExecute()
             };
-            this.ExceptionCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.AuditLockerConfirm_ExceptionCommand, GuiShared.HandlerType.BrowserErrorHandler) {
+            this.ExceptionCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.AuditLockerConfirm_ExceptionCommand, GuiShared.HandlerType.DisplayOverlay) {
                 CanExecuteDelegate = (x) => true,
                 ExecuteDelegate = (x) => ExceptionCommandExecute()
             };
-            this.EditInstanceCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.AuditLockerConfirm_EditInstance, GuiShared.HandlerType.BrowserErrorHandler) {
+            this.EditInstanceCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.AuditLockerConfirm_EditInstance, GuiShared.HandlerType.DisplayOverlay) {
                 CanExecuteDelegate = (x) => true,
                 ExecuteDelegate = (x) => this.EditInstanceCommandExecute(x)
             };

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using GuiShared;
-using GuiShared.Events;
+using static GuiShared.Events;
 using GuiShared.Device.Hardware;
 using GuiShared.ViewModels;
 using ToolControlDevice.Hardware.Commands;
@@ -295,7 +295,7 @@ namespace ToolControlDevice.Hardware.Locker
                 {
                     mHwSimulatorWindow = new LockerHalSimulatorWindow((LockerHALMock)HardwareLayer, Info);
                     mHwSimulatorWindow.Show();
-                }, ConditionLocations.LockerHwSimulatorShow, HandlerType.ToolControl);
+                }, ConditionLocations.LockerHwSimulatorShow, HandlerType.DisplayOverlay);
             }
             else HardwareLayer = new HwAbstractionLayer();
 
@@ -857,7 +857,7 @@ namespace ToolControlDevice.Hardware.Locker
                     mHwSimulatorWindow.Dispose();
                     mHwSimulatorWindow.Close();
                     mHwSimulatorWindow = null;
-                }, ConditionLocations.LockerHwSimulatorDispose, HandlerType.ToolControl);
+                }, ConditionLocations.LockerHwSimulatorDispose, HandlerType.DisplayOverlay);
 
 
             // The battery-control shutdown delay applies only when power is being removed. A

@@ -7,7 +7,7 @@ namespace ToolControlDevice.Hardware.Locker
     using Database;
     using Database.DisplayClasses;
     using GuiShared;
-    using GuiShared.Events;
+    using static GuiShared.Events;
     using GuiShared.ViewModels;
     using ToolControlDevice.Hardware.Locker.UserControls;
     using ToolControlGUI;

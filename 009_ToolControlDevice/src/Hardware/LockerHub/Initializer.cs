@@ -13,7 +13,7 @@ using GuiShared.Device.Hardware;
 using GuiShared.Device.Hardware.Interfaces;
 using GuiShared.Device.Preferences;
 using GuiShared.Device.Preferences.Downloaders;
-using GuiShared.Events;
+using static GuiShared.Events;
 using GuiShared.ViewModels;
 using SmartCarousel.Helpers;
 using ToolControlDevice.Hardware.LockerHub.Communication;

@@ -4,7 +4,7 @@ using GuiShared;
 using GuiShared.Device.Hardware;
 using GuiShared.Device.Hardware.Interfaces;
 using GuiShared.Device.Hardware.Mocks;
-using GuiShared.Events;
+using static GuiShared.Events;
 using GuiShared.ViewModels;
 using ToolControlDevice.Events;
 using ToolControlDevice.Hardware.LockerHub.Configuration;
@@ -87,13 +87,13 @@ namespace ToolControlDevice.Hardware.LockerHub
             // The handler runs on a background thread and is kept alive by a strong subscription
             // reference; Dispose removes it.
             info.EventManager.GetEvent<SimulatorDrawerTrainingInfoEvent>().Subscribe(OnSimulatorTriggerEvent, ThreadOption.BackgroundThread, true);
-            AdvancedCommand openAllDoor = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.OpenAllLockerCommand, HandlerType.BackgroundDuringProgress);
+            AdvancedCommand openAllDoor = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.OpenAllLockerCommand, HandlerType.DisplayOverlay_Background);
             openAllDoor.CanExecuteDelegate = x => true;
             openAllDoor.ExecuteDelegate = x => OpenAllDoorsCommandExecute();
             OpenAllDoorsCommand = openAllDoor;
 
             AdvancedCommand closeAllDoor =
-            new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.CloseAllLockerCommand, HandlerType.BackgroundDuringProgress);
+            new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.CloseAllLockerCommand, HandlerType.DisplayOverlay_Background);
             closeAllDoor.CanExecuteDelegate = x => true;
             closeAllDoor.ExecuteDelegate = x => CloseAllDoorsCommandExecute();
             CloseAllDoorsCommand = closeAllDoor;

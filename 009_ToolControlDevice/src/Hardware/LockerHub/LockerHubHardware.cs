@@ -5,7 +5,7 @@ using Common;
 using Common.EventAggregator.Events;
 using GuiShared;
 using GuiShared.Device.Hardware.Interfaces;
-using GuiShared.Events;
+using static GuiShared.Events;
 using GuiShared.ViewModels;
 using ToolControlDevice.Hardware.LockerHub.Configuration;
 using ToolControlDevice.Hardware.LockerHub.Events;
@@ -101,7 +101,7 @@ namespace ToolControlDevice.Hardware.LockerHub
                     {
                         this.mHwSimulatorWindow = new LockerHubHalSimulatorWindow((LockerHubHALMock) this.HardwareLayer, this.Info);
                         this.mHwSimulatorWindow.Show();
-                    }), ConditionLocations.MainWindow, new HandlerType?(HandlerType.Force));
+                    }), ConditionLocations.MainWindow, new HandlerType?(HandlerType.DisplayOverlay));
             }
             else
                 this.HardwareLayer = (ILockerHubHAL) new HwAbstractionLayer();
@@ -209,7 +209,7 @@ namespace ToolControlDevice.Hardware.LockerHub
                     this.mHwSimulatorWindow.Dispose();
                     this.mHwSimulatorWindow.Close();
                     this.mHwSimulatorWindow = (LockerHubHalSimulatorWindow) null;
-                }), ConditionLocations.MainWindowLoaded, new HandlerType?(HandlerType.Force));
+                }), ConditionLocations.MainWindowLoaded, new HandlerType?(HandlerType.DisplayOverlay));
             this.HardwareLayer.Shutdown(callback);
         }
 

@@ -12,7 +12,7 @@ using Common.Timers;
 using Database;
 using GuiShared;
 using GuiShared.Commands;
-using GuiShared.Events;
+using static GuiShared.Events;
 using ToolControlGUI.Shared;
 using ToolControlDevice.Hardware.Interfaces;
 using ToolControlDevice.Hardware.PortalControlBoard;
@@ -100,47 +100,47 @@ namespace ToolControlDevice.Hardware.Portal
             LoadToolDataForDisplay();
 
 
-            FrontDoorToggleStateCommand = new AdvancedCommand(mDeviceInfo.ErrorHandlerFactory, ConditionLocations.PortalEmulator_CommandToggleCycleCap, HandlerType.Local)
+            FrontDoorToggleStateCommand = new AdvancedCommand(mDeviceInfo.ErrorHandlerFactory, ConditionLocations.PortalEmulator_CommandToggleCycleCap, HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = x => true,
                 ExecuteDelegate = x => FrontDoorToggleStateCommandExecute()
             };
 
-            FrontDoorToggleKeyOverrideCommand = new AdvancedCommand(mDeviceInfo.ErrorHandlerFactory, ConditionLocations.PortalEmulator_CommandToggleToggleKeyOverride, HandlerType.Local)
+            FrontDoorToggleKeyOverrideCommand = new AdvancedCommand(mDeviceInfo.ErrorHandlerFactory, ConditionLocations.PortalEmulator_CommandToggleToggleKeyOverride, HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = x => true,
                 ExecuteDelegate = x => FrontDoorToggleKeyOverrideCommandExecute()
             };
 
-            KeyPadPressCommand = new AdvancedCommand(mDeviceInfo.ErrorHandlerFactory, ConditionLocations.PortalEmulator_CommandKeyPad, HandlerType.Local)
+            KeyPadPressCommand = new AdvancedCommand(mDeviceInfo.ErrorHandlerFactory, ConditionLocations.PortalEmulator_CommandKeyPad, HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = x => true,
                 ExecuteDelegate = x => KeyPadPressCommandExecute((string)x)
             };
 
-            LightBeamSwitchToggleStateCommand = new AdvancedCommand(mDeviceInfo.ErrorHandlerFactory, ConditionLocations.PortalEmulator_CommandLightBeamSwitchStateToggle, HandlerType.Local)
+            LightBeamSwitchToggleStateCommand = new AdvancedCommand(mDeviceInfo.ErrorHandlerFactory, ConditionLocations.PortalEmulator_CommandLightBeamSwitchStateToggle, HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = x => true,
                 ExecuteDelegate = x => LightBeamSwitchToggleStateCommandExecute()
             };
             
-            SendFrontBadgeScanCommand = new AdvancedCommand(mDeviceInfo.ErrorHandlerFactory, ConditionLocations.PortalEmulator_CommandSendFrontBadgeScan, HandlerType.Local, false)
+            SendFrontBadgeScanCommand = new AdvancedCommand(mDeviceInfo.ErrorHandlerFactory, ConditionLocations.PortalEmulator_CommandSendFrontBadgeScan, HandlerType.DisplayOverlay, false)
             {
                 CanExecuteDelegate = x => SendFrontBadgeScanCommandCanExecute(),
                 ExecuteDelegate = x => SendFrontBadgeScanCommandExecute()
             };
 
-            ClearWillScanAllToolsCommand = new AdvancedCommand(mDeviceInfo.ErrorHandlerFactory, ConditionLocations.PortalEmulator_CommandClearWillScanAllTools, HandlerType.Local)
+            ClearWillScanAllToolsCommand = new AdvancedCommand(mDeviceInfo.ErrorHandlerFactory, ConditionLocations.PortalEmulator_CommandClearWillScanAllTools, HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = x => true,
                 ExecuteDelegate = x => ClearWillScanAllToolsCommandExecute()
             };
-            SetWillScanAllEmployeeIssuedToolsCommand = new AdvancedCommand(mDeviceInfo.ErrorHandlerFactory, ConditionLocations.PortalEmulator_CommandSetWillScanAllEmpIssuedTools, HandlerType.Local)
+            SetWillScanAllEmployeeIssuedToolsCommand = new AdvancedCommand(mDeviceInfo.ErrorHandlerFactory, ConditionLocations.PortalEmulator_CommandSetWillScanAllEmpIssuedTools, HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = x => true,
                 ExecuteDelegate = x => SetWillScanAllEmployeeIssuedToolsCommandExecute()
             };
-            SetWillScanAllIssuedToolsCommand = new AdvancedCommand(mDeviceInfo.ErrorHandlerFactory, ConditionLocations.PortalEmulator_CommandSetWillScanAllIssuedTools, HandlerType.Local)
+            SetWillScanAllIssuedToolsCommand = new AdvancedCommand(mDeviceInfo.ErrorHandlerFactory, ConditionLocations.PortalEmulator_CommandSetWillScanAllIssuedTools, HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = x => true,
                 ExecuteDelegate = x => SetWillScanAllIssuedToolsCommandExecute()

@@ -1,7 +1,7 @@
 using System;
 using GuiShared;
 using GuiShared.Device.LogoutMonitor;
-using GuiShared.Events;
+using static GuiShared.Events;
 
 namespace ToolControlDevice.Hardware.Portal
 {

@@ -51,7 +51,7 @@ using GuiShared;
 using ToolControlDevice.Hardware.RotaryTambour.Operations.BinFetcher;
 using ToolControlDevice.Hardware.RotaryTambour.Operations.Heartbeat;
 using GuiShared.EventManager.Events;
-using GuiShared.Events;
+using static GuiShared.Events;
 using ToolControlDevice.Hardware.RotaryTambour.Models.Models;
 
 namespace ToolControlDevice.Hardware.RotaryTambour
@@ -154,7 +154,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour
                     mHwSimulatorWindow.Dispose();
                     mHwSimulatorWindow.Close();
                     mHwSimulatorWindow = null;
-                }, ConditionLocations.RotaryTambourHardwareSimulatorDispose, HandlerType.UI);
+                }, ConditionLocations.RotaryTambourHardwareSimulatorDispose, HandlerType.DisplayOverlay_UI);
             }
 
             if (mLockerHubSimulatorWindow != null)
@@ -164,7 +164,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour
                     mLockerHubSimulatorWindow.Dispose();
                     mLockerHubSimulatorWindow.Close();
                     mLockerHubSimulatorWindow = null;
-                }, ConditionLocations.LockerHubSimulator, HandlerType.UI);
+                }, ConditionLocations.LockerHubSimulator, HandlerType.DisplayOverlay_UI);
             }
             
             HardwareLayer.Shutdown(callback);
@@ -201,7 +201,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour
                         // two windows do not overlap; 0 when no hub is attached.
                         mHwSimulatorWindow = new RotaryTambourHalSimulatorWindow((RotaryTambourHALMock)HardwareLayer, Info, hwInterface.LockerHubAttached ? mLockerHubSimulatorWindow.Width : 0);
                         mHwSimulatorWindow.Show();
-                    }, ConditionLocations.RotaryTambourHardwareSimulator, HandlerType.UI);
+                    }, ConditionLocations.RotaryTambourHardwareSimulator, HandlerType.DisplayOverlay_UI);
                 }
             }
             else

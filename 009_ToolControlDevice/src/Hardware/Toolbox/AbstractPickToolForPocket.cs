@@ -118,19 +118,19 @@ namespace ToolControlDevice.Hardware.Toolbox
 
             #region commands
 
-            SelectItemCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.PickToolOverlaySelectOption, GuiShared.HandlerType.Alert)
+            SelectItemCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.PickToolOverlaySelectOption, GuiShared.HandlerType.DisplayOverlay)
             {
                 ExecuteDelegate = (x) => SelectItemCommandExecute((T)x),
                 CanExecuteDelegate = (x) => true
             };
 
-            ShowMultipleChoicesCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.PickToolOverlayMultipleChoices, GuiShared.HandlerType.Alert)
+            ShowMultipleChoicesCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.PickToolOverlayMultipleChoices, GuiShared.HandlerType.DisplayOverlay)
             {
                 ExecuteDelegate = x => { SingleChoiceConfirmMode = false; },
                 CanExecuteDelegate = x => SingleChoiceConfirmMode
             };
 
-            CancelCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.ToolConfirmOverlayGoBack, GuiShared.HandlerType.Alert)
+            CancelCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.ToolConfirmOverlayGoBack, GuiShared.HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = x => CancelCommandCanExecute,
                 ExecuteDelegate = x => CancelExecute()

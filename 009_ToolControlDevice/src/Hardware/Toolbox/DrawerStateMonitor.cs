@@ -2,7 +2,7 @@ using Common;
 using Common.EventAggregator.Events;
 using GuiShared;
 using GuiShared.Device.Hardware;
-using GuiShared.Events;
+using static GuiShared.Events;
 using System;
 using System.Collections.Generic;
 using System.Data.Common;
@@ -139,7 +139,7 @@ namespace ToolControlDevice.Hardware.Toolbox
                         mInfo.EventManager.GetEvent<Events.ToolDetectionDataProcessingCompleteEvent>().Subscribe(OnToolDetectionDataProcessingCompleteEvent,
                             ThreadOption.BackgroundThread, true);
 
-                    }, ConditionLocations.DrawerWatchStartup, HandlerType.Default
+                    }, ConditionLocations.DrawerWatchStartup, HandlerType.DisplayOverlay_Background
                 ).Invoke();                
             }
             else
@@ -312,7 +312,7 @@ namespace ToolControlDevice.Hardware.Toolbox
                                 throw;
                             }
                         }
-                    }, ConditionLocations.DrawerWatchDrawerStateChanged, HandlerType.Background
+                    }, ConditionLocations.DrawerWatchDrawerStateChanged, HandlerType.DisplayOverlay_Background
                 ).Invoke();
         }
 
@@ -461,7 +461,7 @@ namespace ToolControlDevice.Hardware.Toolbox
                                         }
                                     });
                         }
-                    }, ConditionLocations.DrawerWatchBadScanUpdateInDb, HandlerType.Background
+                    }, ConditionLocations.DrawerWatchBadScanUpdateInDb, HandlerType.DisplayOverlay_Background
                 ).Invoke();
         }
 

@@ -4,7 +4,7 @@ using System.Windows;
 using System.Windows.Media;
 using GuiShared;
 using GuiShared.Device.Hardware.DrawerState;
-using GuiShared.Events;
+using static GuiShared.Events;
 using GuiShared.ViewModels;
 using ToolControlDevice.Hardware.Toolbox.UserControls;
 using ToolControlGUI;
@@ -54,8 +54,8 @@ namespace ToolControlDevice.Hardware.Toolbox
 
             var options = new List<IGenericUserFunction>
             {
-                new GenericUserCommandVM("✓", GUIStrings.Yes, (Brush)Application.Current.FindResource("StdOkayBrush"), () => { OnDialogResult(true); }, info, acceptLocation, GuiShared.HandlerType.Alert),
-                new GenericUserCommandVM("X", GUIStrings.No, (Brush)Application.Current.FindResource("StdAlertBrush"), () => { OnDialogResult(false); }, info, declineLocation, GuiShared.HandlerType.Alert)
+                new GenericUserCommandVM("✓", GUIStrings.Yes, (Brush)Application.Current.FindResource("StdOkayBrush"), () => { OnDialogResult(true); }, info, acceptLocation, GuiShared.HandlerType.DisplayOverlay),
+                new GenericUserCommandVM("X", GUIStrings.No, (Brush)Application.Current.FindResource("StdAlertBrush"), () => { OnDialogResult(false); }, info, declineLocation, GuiShared.HandlerType.DisplayOverlay)
             };
 
             var toolLocator = new ToolLocatorVM(info, roiList, drawerNumber, serialNumber, userPrompt, true, true, toolDetails, options);

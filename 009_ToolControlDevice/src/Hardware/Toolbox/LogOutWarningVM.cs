@@ -3,7 +3,7 @@ using Common;
 using GuiShared;
 using GuiShared.Device.Hardware;
 using GuiShared.Device.Hardware.DrawerState;
-using GuiShared.Events;
+using static GuiShared.Events;
 using ToolControlSystem.Enums;
 using ToolControlGUI;
 using ToolControlGUI.Shared;

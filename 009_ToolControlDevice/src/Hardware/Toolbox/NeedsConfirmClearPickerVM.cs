@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Windows.Media;
 using Common;
 using GuiShared;
-using GuiShared.Events;
+using static GuiShared.Events;
 using ToolControlGUI.Tools.DisplayClasses;
 using ToolControlSystem;
 using ToolControlSystem.Enums;

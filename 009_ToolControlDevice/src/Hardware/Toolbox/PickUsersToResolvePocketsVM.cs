@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using GuiShared;
-using GuiShared.Events;
+using static GuiShared.Events;
 using GuiShared.SoundData;
 using ToolControlGUI.Shared.SelectorLists;
 using ToolControlSystem;

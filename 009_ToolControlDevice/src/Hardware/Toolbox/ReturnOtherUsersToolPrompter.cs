@@ -52,10 +52,10 @@ namespace ToolControlDevice.Hardware.Toolbox
             {
                 new GenericUserCommandVM("✓", GUIStrings.Yes, 
                     (System.Windows.Media.Brush)System.Windows.Application.Current.FindResource("StdOkayBrush"), 
-                    () => OnDialogResult(true), info, ConditionLocations.YesButton, HandlerType.Activation),
+                    () => OnDialogResult(true), info, ConditionLocations.YesButton, HandlerType.DisplayOverlay),
                 new GenericUserCommandVM("X", GUIStrings.No, 
                     (System.Windows.Media.Brush)System.Windows.Application.Current.FindResource("StdAlertBrush"), 
-                    () => OnDialogResult(false), info, ConditionLocations.NoButton, HandlerType.Activation)
+                    () => OnDialogResult(false), info, ConditionLocations.NoButton, HandlerType.DisplayOverlay)
             };
 
             // First() throws on an empty cache, so callers must pass at least one tool.

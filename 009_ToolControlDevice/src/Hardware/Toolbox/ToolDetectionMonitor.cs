@@ -24,7 +24,7 @@ using ToolControlSystem.Wcf;
 using ToolControlSystem.LocalizedText;
 using GuiShared;
 using GuiShared.Device.Hardware.DrawerState;
-using GuiShared.Events;
+using static GuiShared.Events;
 using GuiShared.GuiUpdaters;
 using GuiShared.ViewModels;
 using ToolControlDevice.Hardware.Toolbox.Events;

@@ -21,7 +21,7 @@ namespace ToolControlDevice.Hardware.Toolbox
     using GuiShared.Device.Hardware.Interfaces;
     using GuiShared.Device.Hardware.LockStatus;
     using GuiShared.Device.Hardware.Mocks;
-    using GuiShared.Events;
+    using static GuiShared.Events;
     using global::ToolControlDevice.Hardware.BatteryControlBoard;
     using global::ToolControlDevice.Hardware.CameraBoard;
     using global::ToolControlDevice.Hardware.Interfaces;
@@ -142,19 +142,19 @@ namespace ToolControlDevice.Hardware.Toolbox
 
             // The command parameter is cast straight to int, so the UI must bind a boxed int
             // drawer number; any other type throws on execute.
-            OpenDrawerCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.OpenDrawerCommand, HandlerType.Safety)
+            OpenDrawerCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.OpenDrawerCommand, HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = (x) => OpenDrawerCommandCanExecute(),
                 ExecuteDelegate = (x) => OpenDrawerCommandExecute((int)x),
             };
 
-            CloseDrawerCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.CloseDrawerCommand, HandlerType.Safety)
+            CloseDrawerCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.CloseDrawerCommand, HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = (x) => CloseDrawerCommandCanExecute(),
                 ExecuteDelegate = (x) => CloseDrawerCommandExecute(),
             };
 
-            ExchangeTagCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.ExchangeTagCommand, HandlerType.Safety)
+            ExchangeTagCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.ExchangeTagCommand, HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = (x) => true,
                 ExecuteDelegate = (x) => this.ExchangeTagCommandExecute(x),
@@ -162,25 +162,25 @@ namespace ToolControlDevice.Hardware.Toolbox
 
             // These three commands cast their parameter to bool, so a null or non-bool parameter
             // throws.
-            SetAllToolsPartialCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.SetAllToolsPartialCommand, HandlerType.Safety)
+            SetAllToolsPartialCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.SetAllToolsPartialCommand, HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = (x) => true,
                 ExecuteDelegate = (x) => SetAllToolsPartialCommandExecute((bool)x),
             };
 
-            SetAllToolsIssuedCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.SetAllToolsIssuedCommand, HandlerType.Safety)
+            SetAllToolsIssuedCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.SetAllToolsIssuedCommand, HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = (x) => true,
                 ExecuteDelegate = (x) => SetAllToolsIssuedCommandExecute((bool)x),
             };
 
-            SetAllToolsWrongCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.SetAllToolsWrongCommand, HandlerType.Safety)
+            SetAllToolsWrongCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.SetAllToolsWrongCommand, HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = (x) => true,
                 ExecuteDelegate = (x) => this.SetAllToolsWrongCommandExecute((bool)x),
             };
 
-            SetReportedCalImageCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.SetReportedCalImageCommand, HandlerType.Safety)
+            SetReportedCalImageCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.SetReportedCalImageCommand, HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = (x) => true,
                 ExecuteDelegate = (x) => SetReportedCalImageCommandExecute(),

@@ -208,7 +208,7 @@ namespace ToolControlDevice.Hardware.Toolbox
                     {
                         mHwSimulatorWindow = new ToolboxHalSimulatorWindow((ToolboxHALMock)HardwareLayer, Info);
                         mHwSimulatorWindow.Show();
-                    }, ConditionLocations.ToolboxHardware_StartInitialize, HandlerType.SYNCHRONOUS);
+                    }, ConditionLocations.ToolboxHardware_StartInitialize, HandlerType.DisplayOverlay_UI);
                 }
                
             }
@@ -632,7 +632,7 @@ namespace ToolControlDevice.Hardware.Toolbox
                     mHwSimulatorWindow.Dispose();
                     mHwSimulatorWindow.Close();
                     mHwSimulatorWindow = null;
-                }, ConditionLocations.ToolboxHardware_DiposeHardwareLayer, HandlerType.SYNCHRONOUS);
+                }, ConditionLocations.ToolboxHardware_DiposeHardwareLayer, HandlerType.DisplayOverlay_UI);
 
 
             }

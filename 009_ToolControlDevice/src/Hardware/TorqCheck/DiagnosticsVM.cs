@@ -43,73 +43,73 @@ namespace ToolControlDevice.Hardware.TorqCheck
       };
       mHardware = mCreateHardware();
 
-      UnitsButtonCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.TorqCheckDiagnosticsUnitsButton, HandlerType.Continue)
+      UnitsButtonCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.TorqCheckDiagnosticsUnitsButton, HandlerType.DisplayOverlay)
       {
         CanExecuteDelegate = x => true,
         ExecuteDelegate = x => UnitsButtonCommandExecute()
       };
 
-      ModeButtonCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.TorqCheckDiagnosticsModeButton, HandlerType.Continue)
+      ModeButtonCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.TorqCheckDiagnosticsModeButton, HandlerType.DisplayOverlay)
       {
         CanExecuteDelegate = x => true,
         ExecuteDelegate = x => ModeButtonCommandExecute()
       };
 
-      TargetButtonCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.TorqCheckDiagnosticsTargetButton, HandlerType.Continue)
+      TargetButtonCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.TorqCheckDiagnosticsTargetButton, HandlerType.DisplayOverlay)
       {
         CanExecuteDelegate = x => true,
         ExecuteDelegate = x => TargetButtonCommandExecute()
       };
 
-      ResetButtonCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.TorqCheckDiagnosticsResetButton, HandlerType.Continue)
+      ResetButtonCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.TorqCheckDiagnosticsResetButton, HandlerType.DisplayOverlay)
       {
         CanExecuteDelegate = x => true,
         ExecuteDelegate = x => ResetButtonCommandExecute()
       };
 
-      MonitorStartCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.TorqCheckDiagnosticsMonitorStart, HandlerType.Continue)
+      MonitorStartCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.TorqCheckDiagnosticsMonitorStart, HandlerType.DisplayOverlay)
       {
         CanExecuteDelegate = x => MonitorStartCommandCanExecute(),
         ExecuteDelegate = x => MonitorStartCommandExecute()
       };
 
-      MonitorStopCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.TorqCheckDiagnosticsMonitorStop, HandlerType.Continue)
+      MonitorStopCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.TorqCheckDiagnosticsMonitorStop, HandlerType.DisplayOverlay)
       {
         CanExecuteDelegate = x => MonitorStopCommandCanExecute(),
         ExecuteDelegate = x => MonitorStopCommandExecute()
       };
 
-      GetInfoCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.TorqCheckDiagnosticsGetInfo, HandlerType.Continue)
+      GetInfoCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.TorqCheckDiagnosticsGetInfo, HandlerType.DisplayOverlay)
       {
         CanExecuteDelegate = x => true,
         ExecuteDelegate = x => GetInfoCommandExecute()
       };
 
-      ClearTargetsCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.TorqCheckDiagnosticsClearTargets, HandlerType.Continue)
+      ClearTargetsCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.TorqCheckDiagnosticsClearTargets, HandlerType.DisplayOverlay)
       {
         CanExecuteDelegate = x => true,
         ExecuteDelegate = x => ClearTargetsCommandExecute()
       };
 
-      LockCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.TorqCheckDiagnosticsLock, HandlerType.Continue)
+      LockCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.TorqCheckDiagnosticsLock, HandlerType.DisplayOverlay)
       {
         CanExecuteDelegate = x => true,
         ExecuteDelegate = x => LockCommandExecute()
       };
 
-      ReconnectCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.TorqCheckDiagnosticsReconnect, HandlerType.Continue)
+      ReconnectCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.TorqCheckDiagnosticsReconnect, HandlerType.DisplayOverlay)
       {
         CanExecuteDelegate = x => true,
         ExecuteDelegate = x => ReconnectCommandExecute()
       };
 
-      SendCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.TorqCheckDiagnosticsSend, HandlerType.Continue)
+      SendCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.TorqCheckDiagnosticsSend, HandlerType.DisplayOverlay)
       {
         CanExecuteDelegate = x => true,
         ExecuteDelegate = x => SendCommandExecute()
       };
 
-      TargetSendCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.TorqCheckDiagnosticsTargetSend, HandlerType.Continue)
+      TargetSendCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.TorqCheckDiagnosticsTargetSend, HandlerType.DisplayOverlay)
       {
         CanExecuteDelegate = x => true,
         ExecuteDelegate = x => TargetSendCommandExecute()
@@ -117,44 +117,44 @@ namespace ToolControlDevice.Hardware.TorqCheck
 
       // The command parameter must parse as an int and match a Modes value. A missing or
       // non-numeric parameter makes int.Parse throw inside the command.
-      ModeSetCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.TorqCheckDiagnosticsModeSet, HandlerType.Continue)
+      ModeSetCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.TorqCheckDiagnosticsModeSet, HandlerType.DisplayOverlay)
       {
         CanExecuteDelegate = x => true,
         ExecuteDelegate = x => ModeSetCommandExecute(int.Parse(x.ToString()))
   };
 
-  SensitivitySetCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.TorqCheckDiagnosticsSensitivitySet, HandlerType.Continue)
+  SensitivitySetCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.TorqCheckDiagnosticsSensitivitySet, HandlerType.DisplayOverlay)
       {
         CanExecuteDelegate = x => true,
         ExecuteDelegate = x => SensitivitySetCommandExecute(int.Parse(x.ToString()))
       };
 
-      ResetSetCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.TorqCheckDiagnosticsResetSet, HandlerType.Continue)
+      ResetSetCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.TorqCheckDiagnosticsResetSet, HandlerType.DisplayOverlay)
       {
         CanExecuteDelegate = x => true,
         ExecuteDelegate = x => ResetSetCommandExecute(int.Parse(x.ToString()))
       };
 
-      HoldTimeSetCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.TorqCheckDiagnosticsHoldTimeSet, HandlerType.Continue)
+      HoldTimeSetCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.TorqCheckDiagnosticsHoldTimeSet, HandlerType.DisplayOverlay)
       {
         CanExecuteDelegate = x => true,
         ExecuteDelegate = x => HoldTimeSetCommandExecute()
       };
 
-      LoadTargetsCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.TorqCheckDiagnosticsLoadTargets, HandlerType.Continue)
+      LoadTargetsCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.TorqCheckDiagnosticsLoadTargets, HandlerType.DisplayOverlay)
       {
         CanExecuteDelegate = x => true,
         ExecuteDelegate = x => LoadTargetsCommandExecute()
       };
 
-      SetTargetCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.TorqCheckDiagnosticsSetTarget, HandlerType.Continue)
+      SetTargetCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.TorqCheckDiagnosticsSetTarget, HandlerType.DisplayOverlay)
       {
         CanExecuteDelegate = x => true,
         ExecuteDelegate = x => SetTargetCommandExecute(int.Parse(x.ToString()))
       };
 
       // Clearing only empties the log text. Nothing is sent to the device.
-      ClearResultsCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.TorqCheckDiagnosticsClearResults, HandlerType.Continue)
+      ClearResultsCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.TorqCheckDiagnosticsClearResults, HandlerType.DisplayOverlay)
       {
         CanExecuteDelegate = x => true,
         ExecuteDelegate = x => Results = string.Empty

@@ -36,7 +36,7 @@ namespace ToolControlDevice.Hardware.TorqCheck {
             TargetValue = mTargetList[0].TorqueValue.ToString();
             Units = mTargetList[0].Units;
 
-            ClearResultsCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.HWMOCK_CLEAR_RESULTS, HandlerType.UI_SYNC) {
+            ClearResultsCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.HWMOCK_CLEAR_RESULTS, HandlerType.DisplayOverlay_UI) {
                 CanExecuteDelegate = (object x) => true,
                 ExecuteDelegate = (x) => {
                     Results = string.Empty;

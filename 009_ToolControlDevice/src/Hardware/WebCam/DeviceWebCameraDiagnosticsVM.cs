@@ -49,13 +49,13 @@ namespace ToolControlDevice.Hardware.WebCam
                 CameraStatus = $"{mCameraInterface.ActiveCameraCount} cameras detected";
             }
 
-            StartCameraStreamCommand = new AdvancedCommand(mDeviceInfo.ErrorHandlerFactory, ConditionLocations.DiagnosticsStartCamerasStream, HandlerType.Details)
+            StartCameraStreamCommand = new AdvancedCommand(mDeviceInfo.ErrorHandlerFactory, ConditionLocations.DiagnosticsStartCamerasStream, HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = x => StartCameraStreamCommandCanExecute(),
                 ExecuteDelegate = x => StartCameraStreamCommandExecute()
             };
 
-            StopCameraStreamCommand = new AdvancedCommand(mDeviceInfo.ErrorHandlerFactory, ConditionLocations.DiagnosticsStopCamerasStream, HandlerType.Details)
+            StopCameraStreamCommand = new AdvancedCommand(mDeviceInfo.ErrorHandlerFactory, ConditionLocations.DiagnosticsStopCamerasStream, HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = x => StopCameraStreamCommandCanExecute(),
                 ExecuteDelegate = x => StopCameraStreamCommandExecute()

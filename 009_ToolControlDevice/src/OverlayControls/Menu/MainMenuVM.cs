@@ -29,7 +29,7 @@ using ToolControlSystem.Interfaces;
 using ToolControlSystem.LocalizedText;
 using GuiShared;
 using GuiShared.Enums;
-using GuiShared.Events;
+using static GuiShared.Events;
 using GuiShared.ViewModels;
 using NameId = ToolControlSystem.DisplayClasses.NameId;
 using IdName = ToolControlSystem.DisplayClasses.IdName;
@@ -131,17 +131,17 @@ namespace ToolControlDevice.OverlayControls.Menu
 
 			// Power-down can execute only when the software controls the OS. Shutdown and restart
 			// themselves always can, because they are reached only through the power-down dialog.
-			PowerDownCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.MainMenu_PowerDownButton, GuiShared.HandlerType.OverlayWithPleaseWait)
+			PowerDownCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.MainMenu_PowerDownButton, GuiShared.HandlerType.DisplayOverlay)
 			{
 				CanExecuteDelegate = x => PowerDownCommandCanExecute(),
 				ExecuteDelegate = x => PowerDownCommandExecute()
 			};
-			ShutdownCommand =  new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.MainMenu_ShutDownCommand, GuiShared.HandlerType.OverlayWithPleaseWait)
+			ShutdownCommand =  new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.MainMenu_ShutDownCommand, GuiShared.HandlerType.DisplayOverlay)
 			{
 				CanExecuteDelegate = x => true,
 				ExecuteDelegate = x => ShutdownCommandExecute()
 			};
-			RestartCommand =  new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.MainMenu_RestartCommand, GuiShared.HandlerType.OverlayWithPleaseWait)
+			RestartCommand =  new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.MainMenu_RestartCommand, GuiShared.HandlerType.DisplayOverlay)
 			{
 				CanExecuteDelegate = x => true,
 				ExecuteDelegate = x => RestartCommandExecute()

@@ -118,7 +118,7 @@ namespace ToolControlGUI.Employees.Certifications
         {
             // Adding needs both a selected record and edit rights.
             AdvancedCommand command = new AdvancedCommand(mInfo.ErrorHandlerFactory, AddCertificationCommandLocation,
-                HandlerType.UpdateFailed) {  CanExecuteDelegate = x => mSelectedId != -1 && mCanUserEdit,
+                HandlerType.DisplayOverlay) {  CanExecuteDelegate = x => mSelectedId != -1 && mCanUserEdit,
                 ExecuteDelegate = x =>
                 {
                     ScreenManagerOverlayVM newItemSelect = new ScreenManagerOverlayVM(
@@ -157,7 +157,7 @@ namespace ToolControlGUI.Employees.Certifications
         private ICommand EditCertificationCommandCreate()
         {
             AdvancedCommand command = new AdvancedCommand(mInfo.ErrorHandlerFactory, EditCertificationCommandLocation,
-                HandlerType.UpdateFailed) {
+                HandlerType.DisplayOverlay) {
                 CanExecuteDelegate = x => true,
                 ExecuteDelegate = x =>
                 {
@@ -172,7 +172,7 @@ namespace ToolControlGUI.Employees.Certifications
         private ICommand RemoveCertificationCommandCreate()
         {
             AdvancedCommand command = new AdvancedCommand(mInfo.ErrorHandlerFactory, RemoveCertificationCommandLocation,
-                HandlerType.UpdateFailed)
+                HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = x => ((WcfCertification) x)?.Delete == false && mCanUserEdit,
                 ExecuteDelegate = x =>
@@ -190,7 +190,7 @@ namespace ToolControlGUI.Employees.Certifications
                                 certification.Delete = true;
                                 IsChanged = true;
                             }
-                        }, DeleteCertificationLocation, HandlerType.UpdateFailed), 0, false, 28.0);
+                        }, DeleteCertificationLocation, HandlerType.DisplayOverlay), 0, false, 28.0);
                     dialog.Launch();
                 }
             };
@@ -202,7 +202,7 @@ namespace ToolControlGUI.Employees.Certifications
         private ICommand RestoreCertificationCommandCreate()
         {
             AdvancedCommand command = new AdvancedCommand(mInfo.ErrorHandlerFactory,
-                RestoreCertificationCommandLocation, HandlerType.UpdateFailed)
+                RestoreCertificationCommandLocation, HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = x => ((WcfCertification) x)?.Delete == true && mCanUserEdit,
                 ExecuteDelegate = x =>

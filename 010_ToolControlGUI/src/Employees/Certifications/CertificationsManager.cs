@@ -3,7 +3,7 @@ using System.Data.Common;
 using System.Linq;
 using Database.Getters;
 using GuiShared;
-using GuiShared.Events;
+using static GuiShared.Events;
 using ToolControlGUI.AdminClient;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;

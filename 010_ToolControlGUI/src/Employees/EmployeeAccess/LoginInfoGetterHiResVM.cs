@@ -102,7 +102,7 @@ namespace ToolControlGUI.Employees.EmployeeAccess
             UserName = initialUsername ?? string.Empty;
             UserNameCanEdit = userNameCanEdit;
             IsChangingPassword = isChangePasswordMode;
-            CancelCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.LoginInfoGetterVm_Cancel, HandlerType.BackgroundTaskNoSpinnerNoBackout)
+            CancelCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.LoginInfoGetterVm_Cancel, HandlerType.DisplayOverlay_Background)
             {
                 CanExecuteDelegate = (x) =>
                 {

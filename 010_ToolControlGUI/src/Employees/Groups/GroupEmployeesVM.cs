@@ -10,7 +10,7 @@ using Database.DisplayClasses;
 using Database.Getters;
 using Database.Update;
 using GuiShared;
-using GuiShared.Events;
+using static GuiShared.Events;
 using ToolControlGUI.AdminClient;
 using ToolControlGUI.Shared;
 using ToolControlOperations;

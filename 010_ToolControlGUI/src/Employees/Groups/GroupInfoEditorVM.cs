@@ -44,7 +44,7 @@ namespace ToolControlGUI.Employees.Groups
 
             ChangeHomeLocationCommand = new AdvancedCommand(info.ErrorHandlerFactory,
                 ConditionLocations.ProfilesManagerForm | ConditionLocations.GroupEditFields,
-                HandlerType.Modal, true)
+                HandlerType.DisplayOverlay_UI, true)
             {
                 CanExecuteDelegate = x => ChangeHomeLocationCanExecute(),
                 ExecuteDelegate = x => ChangeHomeLocationExecute()

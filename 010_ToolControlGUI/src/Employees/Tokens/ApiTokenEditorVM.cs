@@ -67,25 +67,25 @@ namespace ToolControlGUI.Employees.Tokens
 
             UpdateCollectionView();
             ViewCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.EmpTokenEditorVm_View,
-                HandlerType.Data)
+                HandlerType.DisplayOverlay)
             {
                 ExecuteDelegate = (obj) => ViewCommandExecute((WcfEmployeeToken)obj),
                 CanExecuteDelegate = (obj) => true
             };
             AddCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.EmpTokenEditorVm_Add,
-                HandlerType.Data)
+                HandlerType.DisplayOverlay)
             {
                 ExecuteDelegate = (obj) => AddCommandExecute(),
                 CanExecuteDelegate = (obj) => true
             };
             RefreshCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.EmpTokenEditorVm_Refresh,
-                HandlerType.Data)
+                HandlerType.DisplayOverlay)
             {
                 ExecuteDelegate = (obj) => RefreshCommandExecute((WcfEmployeeToken)obj),
                 CanExecuteDelegate = (obj) => true
             };
             DeleteCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.EmpTokenEditorVM_Delete,
-                HandlerType.Data)
+                HandlerType.DisplayOverlay)
             {
                 ExecuteDelegate = (obj) => DeleteCommandExecute((WcfEmployeeToken)obj),
                 CanExecuteDelegate = (obj) => true

@@ -55,13 +55,13 @@ namespace ToolControlGUI.Employees.Tokens
             ValidFrom = DateTime.Now.Date;
             ValidTo = DateTime.Now.Date.AddYears(1);
 
-            AcceptCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ConditionLocations.TokenValidDatePickerAccept, HandlerType.UI)
+            AcceptCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ConditionLocations.TokenValidDatePickerAccept, HandlerType.DisplayOverlay_UI)
             {
                 CanExecuteDelegate = (x) => true,
                 ExecuteDelegate = (x) => AcceptExecute()
             };
 
-            CancelCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ConditionLocations.TokenValidDatePickerCancel, HandlerType.UI)
+            CancelCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ConditionLocations.TokenValidDatePickerCancel, HandlerType.DisplayOverlay_UI)
             {
                 CanExecuteDelegate = (x) => true,
                 ExecuteDelegate = (x) => CancelExecute()

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using Database;
 using Database.Getters;
 using GuiShared;
-using GuiShared.Events;
+using static GuiShared.Events;
 using ToolControlSystem.Interfaces;
 using ToolControlGUI.Shared.SelectorLists;
 

@@ -4,7 +4,7 @@ using System.Linq;
 using Database;
 using Database.Getters;
 using GuiShared;
-using GuiShared.Events;
+using static GuiShared.Events;
 using ToolControlGUI.AdminClient;
 using ToolControlSystem;
 using ToolControlSystem.Enums;

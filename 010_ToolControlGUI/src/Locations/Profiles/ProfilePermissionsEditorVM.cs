@@ -65,7 +65,7 @@ namespace ToolControlGUI.Locations.Profiles
             // to this list to match its rows against the templates.
             SetupDefaultProfiles();
 
-            ExpandCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.ProfileExpandGroup, HandlerType.Local)
+            ExpandCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.ProfileExpandGroup, HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = x => true,
                 ExecuteDelegate = x =>
@@ -74,7 +74,7 @@ namespace ToolControlGUI.Locations.Profiles
                 }
             };
 
-            NewCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.ProfileNewButton, HandlerType.Local)
+            NewCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.ProfileNewButton, HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = x => ModifyCommandsCanExecute(),
                 ExecuteDelegate = x =>
@@ -83,7 +83,7 @@ namespace ToolControlGUI.Locations.Profiles
                 }
             };
 
-            EditCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.ProfileEditButton, HandlerType.Local)
+            EditCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.ProfileEditButton, HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = x => ModifyCommandsCanExecute(),
                 ExecuteDelegate = x =>
@@ -92,7 +92,7 @@ namespace ToolControlGUI.Locations.Profiles
                 }
             };
 
-            DeleteCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.ProfileDeleteButton, HandlerType.Local)
+            DeleteCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.ProfileDeleteButton, HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = x => ModifyCommandsCanExecute(),
                 ExecuteDelegate = x =>

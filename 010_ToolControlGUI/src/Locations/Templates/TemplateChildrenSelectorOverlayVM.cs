@@ -11,7 +11,7 @@ using Common.Timers;
 using Database;
 using Database.Update;
 using GuiShared;
-using GuiShared.Events;
+using static GuiShared.Events;
 using GuiShared.GuiUpdaters;
 using GuiShared.ViewModels;
 using ToolControlGUI.Shared;
@@ -87,31 +87,31 @@ namespace ToolControlGUI.Locations.Templates
             TemplateName = templateName;
 
             ToggleIsSelectedListCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.LOC_C_TEMPLATE_TYPE_SELECTOR_TOGGLE_LIST,
-                HandlerType.HT_ADVANCED_COMMAND_GUI_EVENT_LOG)
+                HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = x => { return true; },
                 ExecuteDelegate = x => { ToggleIsSelectedListCommandExecute(x); },
             };
             ToggleIsSelectedCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.LOC_C_TEMPLATE_TYPE_SELECTOR_TOGGLE,
-                HandlerType.HT_ADVANCED_COMMAND_GUI_EVENT_LOG)
+                HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = x => { return true; },
                 ExecuteDelegate = x => { ToggleIsSelectedCommandExecute(x); },
             };
             CancelCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.LOC_C_TEMPLATE_TYPE_SELECTOR_CANCEL,
-                HandlerType.HT_ADVANCED_COMMAND_GUI_EVENT_LOG)
+                HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = x => { return true; },
                 ExecuteDelegate = x => { CancelCommandExecute(); },
             };
             FinishCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.LOC_C_TEMPLATE_TYPE_SELECTOR_FINISH,
-                HandlerType.HT_ADVANCED_COMMAND_GUI_EVENT_LOG)
+                HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = x => { return true; },
                 ExecuteDelegate = x => { FinishCommandExecute(); },
             };
             CreateNewCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.LOC_C_TEMPLATE_TYPE_SELECTOR_CREATE_NEW,
-                HandlerType.HT_ADVANCED_COMMAND_GUI_EVENT_LOG)
+                HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = x => { return !string.IsNullOrWhiteSpace(NewChildName); },
                 ExecuteDelegate = x => { CreateNewCommandExecute(); },

@@ -45,7 +45,7 @@ namespace ToolControlGUI.Locations.Templates
             }
 
             EditChildLocationsCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.LOC_C_TEMPLATE_EDIT_CHILD_LOCATIONS_BUTTON,
-                HandlerType.HT_ADVANCED_COMMAND_GUI_EVENT_LOG)
+                HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = x => { return CanEditInfo; },
                 ExecuteDelegate = x => { EditChildLocationsCommandExecute(); },

@@ -11,7 +11,7 @@ using Database.Read;
 using Database.Update;
 using Database.Users;
 using GuiShared;
-using GuiShared.Events;
+using static GuiShared.Events;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.Tools;

@@ -41,17 +41,17 @@ namespace ToolControlGUI.Locations.ToolQuantityMonitors
             // supplies an id.
             RefreshShow(-1);
 
-            AddCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.AdminToolControlLocationsTabCommand, HandlerType.SQL, true)
+            AddCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.AdminToolControlLocationsTabCommand, HandlerType.DisplayOverlay, true)
             {
                 CanExecuteDelegate = (x) => AddCommandCanExecute(),
                 ExecuteDelegate = (x) => AddCommandExecute(),
             };
-            EditCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.AdminToolQuantityMonitorEditCommand, HandlerType.SQL, true)
+            EditCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.AdminToolQuantityMonitorEditCommand, HandlerType.DisplayOverlay, true)
             {
                 CanExecuteDelegate = (x) => EditOrDeleteCommandCanExecute(((WcfToolQuantityMonitor)x)?.LocationID),
                 ExecuteDelegate = (x) => EditCommandExecute((WcfToolQuantityMonitor)x),
             };
-            DeleteCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.AdminToolQuantityMonitorDeleteCommand, HandlerType.SQL, true)
+            DeleteCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.AdminToolQuantityMonitorDeleteCommand, HandlerType.DisplayOverlay, true)
             {
                 CanExecuteDelegate = (x) => EditOrDeleteCommandCanExecute(((WcfToolQuantityMonitor)x)?.LocationID),
                 ExecuteDelegate = (x) => DeleteCommandExecute((WcfToolQuantityMonitor)x),

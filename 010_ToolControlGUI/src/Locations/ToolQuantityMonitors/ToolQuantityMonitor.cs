@@ -15,7 +15,7 @@ using Database.Users;
 using Database.Validators;
 using GuiShared;
 using GuiShared.EventManagement;
-using GuiShared.Events;
+using static GuiShared.Events;
 using GuiShared.Shared;
 using Reports.Visual;
 using Reports.Visual.Summary;
@@ -68,12 +68,12 @@ namespace ToolControlGUI.Locations.ToolQuantityMonitors
             ReorderPoint = qtyMonitor.ReorderPoint?.ToString();
             ReorderQuantity = qtyMonitor.ReorderQuantity?.ToString();
 
-            SaveCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.SaveTrackingQuantityOverlay, HandlerType.OverlayVM)
+            SaveCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.SaveTrackingQuantityOverlay, HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = x => true,
                 ExecuteDelegate = x => SaveCommandExecute(),
             };
-            CancelCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.CancelTrackingQuantityOverlay, HandlerType.OverlayVM)
+            CancelCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.CancelTrackingQuantityOverlay, HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = x => true,
                 ExecuteDelegate = x => CancelCommandExecute(),

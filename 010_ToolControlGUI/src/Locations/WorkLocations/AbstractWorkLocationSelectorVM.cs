@@ -2,7 +2,7 @@ using System;
 using System.Windows.Input;
 using Common;
 using GuiShared;
-using GuiShared.Events;
+using static GuiShared.Events;
 using GuiShared.Events.UserScreenEvents;
 using GuiShared.ViewModels;
 using ToolControlGUI.Shared;
@@ -58,9 +58,9 @@ namespace ToolControlGUI.Locations.WorkLocations
             NumButtonRows = rows;
             NumButtonCols = cols;
 
-            SelectCommand = new AdvancedCommand(info.ErrorHandlerFactory, selectCommandLocation, HandlerType.RemoteUser, false) { CanExecuteDelegate = x => true, ExecuteDelegate = x => SelectCommandExecute(x) };
-            UpCommand = new AdvancedCommand(info.ErrorHandlerFactory, upCommandLocation, HandlerType.RemoteUser, true) { CanExecuteDelegate = x => UpCommandCanExecute(), ExecuteDelegate = x => UpCommandExecute() };
-            HomeCommand = new AdvancedCommand(info.ErrorHandlerFactory, homeCommandLocation, HandlerType.RemoteUser, true) { CanExecuteDelegate = x => HomeCommandCanExecute(), ExecuteDelegate = x => HomeCommandExecute() };
+            SelectCommand = new AdvancedCommand(info.ErrorHandlerFactory, selectCommandLocation, HandlerType.DisplayOverlay, false) { CanExecuteDelegate = x => true, ExecuteDelegate = x => SelectCommandExecute(x) };
+            UpCommand = new AdvancedCommand(info.ErrorHandlerFactory, upCommandLocation, HandlerType.DisplayOverlay, true) { CanExecuteDelegate = x => UpCommandCanExecute(), ExecuteDelegate = x => UpCommandExecute() };
+            HomeCommand = new AdvancedCommand(info.ErrorHandlerFactory, homeCommandLocation, HandlerType.DisplayOverlay, true) { CanExecuteDelegate = x => HomeCommandCanExecute(), ExecuteDelegate = x => HomeCommandExecute() };
         }
 
         public override void Activate()
@@ -150,7 +150,7 @@ namespace ToolControlGUI.Locations.WorkLocations
 
         protected override ICommand KeyboardCommandCreate(ConditionLocations defaultLocation, bool defaultWriteToFile, Action defaultExecute, bool defaultCanExecute)
         {
-            return new AdvancedCommand(Info.ErrorHandlerFactory, defaultLocation, HandlerType.RemoteUser, defaultWriteToFile)
+            return new AdvancedCommand(Info.ErrorHandlerFactory, defaultLocation, HandlerType.DisplayOverlay, defaultWriteToFile)
             {
                 CanExecuteDelegate = x => KeyboardCommandCanExecute(),
                 ExecuteDelegate = x => defaultExecute()

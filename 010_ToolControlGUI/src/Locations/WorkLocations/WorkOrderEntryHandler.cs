@@ -8,7 +8,7 @@ using System.Data.Common;
 using Database;
 using static GuiShared.ViewModels.TouchScreenKeyboardOverlayVM;
 using GuiShared.ViewModels;
-using GuiShared.Events;
+using static GuiShared.Events;
 using Common.EventAggregator.Events;
 using ToolControlSystem;
 using ToolControlSystem.Enums;

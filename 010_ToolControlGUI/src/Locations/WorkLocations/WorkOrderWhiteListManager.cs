@@ -11,7 +11,7 @@ using Database.Getters;
 using Database.Update;
 using Database.Validators;
 using GuiShared;
-using GuiShared.Events;
+using static GuiShared.Events;
 using GuiShared.GuiUpdaters;
 using GuiShared.ViewModels;
 using ToolControlGUI.AdminClient;
@@ -69,38 +69,38 @@ namespace ToolControlGUI.Locations.WorkLocations
                     userHasPermissions = new LocationTreeDb(sqlConnection).PermissionCheck(mInfo.CurrentEmployee.Id, EventLog.ROOT_LOCATION_ID, Permissions.Update);
                 }
 
-                NewCommand = new AdvancedCommand(mInfo.ErrorHandlerFactory, ConditionLocations.GUI_WorkOrderWhitelist_BtnNewItem, HandlerType.UI)
+                NewCommand = new AdvancedCommand(mInfo.ErrorHandlerFactory, ConditionLocations.GUI_WorkOrderWhitelist_BtnNewItem, HandlerType.DisplayOverlay_UI)
                 {
                     CanExecuteDelegate = x => userHasPermissions,
                     ExecuteDelegate = x => AddNewItem()
                 };
 
-                ClearCommand = new AdvancedCommand(mInfo.ErrorHandlerFactory, ConditionLocations.GUI_WorkOrderWhitelist_BtnClear, HandlerType.UI)
+                ClearCommand = new AdvancedCommand(mInfo.ErrorHandlerFactory, ConditionLocations.GUI_WorkOrderWhitelist_BtnClear, HandlerType.DisplayOverlay_UI)
                 {
                     CanExecuteDelegate = x => IsChanged,
                     ExecuteDelegate = x => RefreshDisplay()
                 };
 
-                DeleteCommand = new AdvancedCommand(mInfo.ErrorHandlerFactory, ConditionLocations.GUI_WorkOrderWhitelist_BtnDelete, HandlerType.UI)
+                DeleteCommand = new AdvancedCommand(mInfo.ErrorHandlerFactory, ConditionLocations.GUI_WorkOrderWhitelist_BtnDelete, HandlerType.DisplayOverlay_UI)
                 {
                     CanExecuteDelegate = x => userHasPermissions && SelectedScreenObject != null,
                     ExecuteDelegate = x => DeleteItem()
                 };
 
-                SaveCommand = new AdvancedCommand(mInfo.ErrorHandlerFactory, ConditionLocations.GUI_WorkOrderWhitelist_BtnSave, HandlerType.UI)
+                SaveCommand = new AdvancedCommand(mInfo.ErrorHandlerFactory, ConditionLocations.GUI_WorkOrderWhitelist_BtnSave, HandlerType.DisplayOverlay_UI)
                 {
                     CanExecuteDelegate = x => userHasPermissions && IsChanged,
                     ExecuteDelegate = x => SaveList()
                 };
 
-                ClearFilterTextCommand = new AdvancedCommand(mInfo.ErrorHandlerFactory, ConditionLocations.GUI_WorkOrderWhitelist_BtnClearFilter, HandlerType.UI)
+                ClearFilterTextCommand = new AdvancedCommand(mInfo.ErrorHandlerFactory, ConditionLocations.GUI_WorkOrderWhitelist_BtnClearFilter, HandlerType.DisplayOverlay_UI)
                 {
                     CanExecuteDelegate = x => !string.IsNullOrEmpty(FilterText),
                     ExecuteDelegate = x => FilterText = null
                 };
 
                 // Restore is never enabled on this screen.
-                RestoreCommand = new AdvancedCommand(mInfo.ErrorHandlerFactory, ConditionLocations.GUI_WorkOrderWhitelist_BtnRestore, HandlerType.UI)
+                RestoreCommand = new AdvancedCommand(mInfo.ErrorHandlerFactory, ConditionLocations.GUI_WorkOrderWhitelist_BtnRestore, HandlerType.DisplayOverlay_UI)
                 {
                     CanExecuteDelegate = x => false,
                     ExecuteDelegate = x => { }
@@ -108,7 +108,7 @@ namespace ToolControlGUI.Locations.WorkLocations
 
                 // Import is blocked while there are unsaved edits. The importer is told only
                 // whether the list already holds items.
-                ImportCommand = new AdvancedCommand(mInfo.ErrorHandlerFactory, ConditionLocations.GUI_WorkOrderWhitelist_BtnImport, HandlerType.UI)
+                ImportCommand = new AdvancedCommand(mInfo.ErrorHandlerFactory, ConditionLocations.GUI_WorkOrderWhitelist_BtnImport, HandlerType.DisplayOverlay_UI)
                 {
                     CanExecuteDelegate = x => !IsChanged,
                     ExecuteDelegate = x => ImportList()
@@ -116,7 +116,7 @@ namespace ToolControlGUI.Locations.WorkLocations
 
                 // mCurrentId is reset to the number of rows loaded and grows with each added row.
                 // It is 0 only when nothing has been loaded or added since the last refresh.
-                ClearVisibleItemsCommand = new AdvancedCommand(mInfo.ErrorHandlerFactory, ConditionLocations.GUI_WorkOrderWhitelist_BtnClearVisibleItems, HandlerType.UI)
+                ClearVisibleItemsCommand = new AdvancedCommand(mInfo.ErrorHandlerFactory, ConditionLocations.GUI_WorkOrderWhitelist_BtnClearVisibleItems, HandlerType.DisplayOverlay_UI)
                 {
                     CanExecuteDelegate = x => userHasPermissions && mCurrentId > 0,
                     ExecuteDelegate = x => ClearVisibleItemsFromList()

@@ -133,7 +133,7 @@ namespace ToolControlGUI.MasterTools.Categories
 				(
 					mInfo.ErrorHandlerFactory,
 					AddMasterToolCommandLocation,
-					HandlerType.Messagebox,
+					HandlerType.DisplayOverlay,
 					canExecuteByDefault: true
 				)
 			{
@@ -193,7 +193,7 @@ namespace ToolControlGUI.MasterTools.Categories
 			return new AdvancedCommand(
 				mInfo.ErrorHandlerFactory,
 				ConditionLocations.AdministrativeClient_CategoriesTab_AssignedMasterToolsDeleteButton,
-				HandlerType.Messagebox,
+				HandlerType.DisplayOverlay,
 				canExecuteByDefault: true
 				)
 			{
@@ -232,7 +232,7 @@ namespace ToolControlGUI.MasterTools.Categories
 							}
 						},
 						ConditionLocations.AdministrativeClient_CategoriesTab_AssignedMasterToolsDeleteConfirmation,
-						HandlerType.Messagebox
+						HandlerType.DisplayOverlay
 						)
 					);
 				overlay.Launch();
@@ -248,7 +248,7 @@ namespace ToolControlGUI.MasterTools.Categories
 			return new AdvancedCommand(
 				mInfo.ErrorHandlerFactory,
 				ConditionLocations.AdministrativeClient_CategoriesTab_AssignedMasterToolsRestoreButton,
-				HandlerType.Messagebox,
+				HandlerType.DisplayOverlay,
 				canExecuteByDefault: true
 				)
 			{

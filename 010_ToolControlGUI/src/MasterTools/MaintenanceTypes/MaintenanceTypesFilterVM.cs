@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Data.Common;
 using Database;
 using Database.Getters;
-using GuiShared.Events;
+using static GuiShared.Events;
 using ToolControlGUI.Shared.SelectorLists;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.Wcf;

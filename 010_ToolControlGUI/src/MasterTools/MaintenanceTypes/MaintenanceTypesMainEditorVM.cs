@@ -74,7 +74,7 @@ namespace ToolControlGUI.MasterTools.MaintenanceTypes
         {
             return new AdvancedCommand(info.ErrorHandlerFactory,
                                        ConditionLocations.MaintenanceTypeImport,
-                                       HandlerType.WaitForObjectManagerThenLatestProcess)
+                                       HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = x => mSelectedId >= 0 && !IsChanged,
                 ExecuteDelegate = x =>

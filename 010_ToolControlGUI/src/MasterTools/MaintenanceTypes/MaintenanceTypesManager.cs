@@ -3,7 +3,7 @@ using System.Data.Common;
 using System.Linq;
 using Database;
 using Database.Getters;
-using GuiShared.Events;
+using static GuiShared.Events;
 using ToolControlGUI.AdminClient;
 using ToolControlGUI.Tools.ToolVerification;
 using ToolControlSystem.Enums;

@@ -77,14 +77,14 @@ namespace ToolControlGUI.MasterTools.MasterMaintenances
             });
 
             AddMaintCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.MasterToolEditorMaintenanceAdd,
-                HandlerType.Write, true)
+                HandlerType.DisplayOverlay, true)
             {
                 CanExecuteDelegate = x => AddMaintCommandCanExecute(),
                 ExecuteDelegate = x => AddMaintCommandExecute()
             };
 
             DeleteMaintCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.MasterToolEditorMaintenanceDelete,
-                HandlerType.Write, true)
+                HandlerType.DisplayOverlay, true)
             {
                 CanExecuteDelegate = x => DeleteMaintCommandCanExecute(),
                 ExecuteDelegate = x => DeleteMaintCommandExecute((WcfMasterMaintenance)x)

@@ -50,12 +50,12 @@ namespace ToolControlGUI.MasterTools.Verifications
         public VerificationInfoEditorVM(IDisplayManagerInfo info)
         {
             mInfo = info;
-            ChangePhotoCommand = new AdvancedCommand(mInfo.ErrorHandlerFactory, ConditionLocations.FrmAdminVerifications, HandlerType.Background)
+            ChangePhotoCommand = new AdvancedCommand(mInfo.ErrorHandlerFactory, ConditionLocations.FrmAdminVerifications, HandlerType.DisplayOverlay_Background)
             {
                 CanExecuteDelegate = new(_ => ChangePhotoCanExecute()),
                 ExecuteDelegate = new(_ => ChangePhotoExecute()),
             };
-            ClearPhotoCommand = new AdvancedCommand(mInfo.ErrorHandlerFactory, ConditionLocations.FrmAdminVerificationsClearPhoto, HandlerType.Background)
+            ClearPhotoCommand = new AdvancedCommand(mInfo.ErrorHandlerFactory, ConditionLocations.FrmAdminVerificationsClearPhoto, HandlerType.DisplayOverlay_Background)
             {
                 CanExecuteDelegate = new(_ => ClearPhotoCanExecute()),
                 ExecuteDelegate = new(_ => ClearPhotoExecute()),

@@ -8,7 +8,7 @@ using Common.EventAggregator.Events;
 using Database;
 using Database.Getters;
 using GuiShared;
-using GuiShared.Events;
+using static GuiShared.Events;
 using ToolControlGUI.AdminClient;
 using ToolControlGUI.Shared;
 using ToolControlOperations;
@@ -49,7 +49,7 @@ namespace ToolControlGUI.MasterTools.Verifications
             ToggleIssuedSelectionCommand = new AdvancedCommand(
                 info.ErrorHandlerFactory,
                 ConditionLocations.VerificationMasterToolAssignedVMToggleIssued
-                , HandlerType.COMMAND_PARAMETER,
+                , HandlerType.DisplayOverlay,
                 true)
             {
                 CanExecuteDelegate = o => ToggleSelectionCanExecute(),
@@ -59,7 +59,7 @@ namespace ToolControlGUI.MasterTools.Verifications
             ToggleReturnSelectionCommand = new AdvancedCommand(
                 info.ErrorHandlerFactory,
                 ConditionLocations.VerificationMasterToolAssignedVMToggleReturn,
-                HandlerType.COMMAND_PARAMETER,
+                HandlerType.DisplayOverlay,
                 true)
             {
                 CanExecuteDelegate = o => ToggleSelectionCanExecute(),
@@ -69,7 +69,7 @@ namespace ToolControlGUI.MasterTools.Verifications
             FilterApplyCommand = new AdvancedCommand(
                 info.ErrorHandlerFactory,
                 ConditionLocations.VerificationMasterToolAssignedVMFilterApply,
-                HandlerType.COMMAND_PARAMETER,
+                HandlerType.DisplayOverlay,
                 true)
             {
                 CanExecuteDelegate = o => ToggleSelectionCanExecute(),
@@ -79,7 +79,7 @@ namespace ToolControlGUI.MasterTools.Verifications
             FilterRemoveCommand = new AdvancedCommand(
                 info.ErrorHandlerFactory,
                 ConditionLocations.VerificationMasterToolAssignedVMFilterRemove,
-                HandlerType.COMMAND_PARAMETER,
+                HandlerType.DisplayOverlay,
                 true)
             {
                 CanExecuteDelegate = o => ToggleSelectionCanExecute(),

@@ -8,7 +8,7 @@ using Database.Update;
 using GuiShared;
 using GuiShared.Cameras;
 using GuiShared.Devices;
-using GuiShared.Events;
+using static GuiShared.Events;
 using GuiShared.FileManagement;
 using GuiShared.Speech;
 using GuiShared.ViewModels;

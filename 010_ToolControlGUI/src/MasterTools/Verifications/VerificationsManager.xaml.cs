@@ -1,7 +1,7 @@
 using ToolControlGUI.AdminClient;
 using Database;
 using Database.Getters;
-using GuiShared.Events;
+using static GuiShared.Events;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.Wcf;

@@ -5,7 +5,7 @@ using Common.EventAggregator.Events;
 using Database;
 using Database.Getters;
 using GuiShared;
-using GuiShared.Events;
+using static GuiShared.Events;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Wcf;
 

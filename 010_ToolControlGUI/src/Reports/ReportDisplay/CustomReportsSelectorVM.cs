@@ -30,7 +30,7 @@ namespace ToolControlGUI.Reports.ReportDisplay
             mSelectionChangedCallback = selectionChangedCallback;
 
             ClearCustomCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.CustomReportsSelector,
-                HandlerType.FormFile, true)
+                HandlerType.DisplayOverlay, true)
             {
                 CanExecuteDelegate = x => true,
                 ExecuteDelegate = x => { ClearCustomExecute(); }

@@ -9,7 +9,7 @@ using Common;
 using Common.EventAggregator.Events;
 using Database;
 using GuiShared;
-using GuiShared.Events;
+using static GuiShared.Events;
 using ToolControlGUI.History;
 using ToolControlReports;
 using ToolControlReports.Nodes;

@@ -7,7 +7,7 @@ using Common;
 using Common.EventAggregator.Events;
 using Common.Utilities;
 using GuiShared;
-using GuiShared.Events;
+using static GuiShared.Events;
 using GuiShared.ProcessedScanHandlers;
 using GuiShared.ViewModels;
 using ToolControlSystem.Enums;
@@ -75,7 +75,7 @@ namespace ToolControlGUI.Shared.Devices
 
             StatusChangeCount = statusChangeCount;
             MaintenanceChangeCount = maintenanceChangeCount;
-            PrintReceiptCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.SVSC_SummaryOverlayVM_Print_Receipt, HandlerType.Policy)
+            PrintReceiptCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.SVSC_SummaryOverlayVM_Print_Receipt, HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = o => PrintReceiptCommandCanExecute(),
                 ExecuteDelegate = o => PrintReceiptCommandExecute()
@@ -86,7 +86,7 @@ namespace ToolControlGUI.Shared.Devices
             // With no callback the default returns true, so a button that has a label still closes
             // the overlay.
             mOptionalLeftCommandCallback = optionalLeftCommandCallback ?? (() => true);
-            OptionalLeftCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.SVSC_SummaryOverlayVM_Optional_Left, HandlerType.Policy)
+            OptionalLeftCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.SVSC_SummaryOverlayVM_Optional_Left, HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = o => OptionalLeftCommandCanExecute(),
                 ExecuteDelegate = o => OptionalLeftCommandExecute()
@@ -94,7 +94,7 @@ namespace ToolControlGUI.Shared.Devices
 
             OptionalRightCommandLabel = optionalRightCommandLabel;
             mOptionalRightCommandCallback = optionalRightCommandCallback ?? (() => true);
-            OptionalRightCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.SVSC_SummaryOverlayVM_Optional_Right, HandlerType.Policy)
+            OptionalRightCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.SVSC_SummaryOverlayVM_Optional_Right, HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = o => OptionalRightCommandCanExecute(),
                 ExecuteDelegate = o => OptionalRightCommandExecute()

@@ -75,7 +75,7 @@ namespace ToolControlGUI.Shared.Images
         protected AbstractImageOverlayVM(string titleText, IDisplayManagerInfo info, bool showIdAndTime = true)
             : base(titleText, info)
         {
-            ImageCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.ExceptionOccurredAndScreenDeactivated, HandlerType.UIDispatched)
+            ImageCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.ExceptionOccurredAndScreenDeactivated, HandlerType.DisplayOverlay_UI)
             {
                 CanExecuteDelegate = (x) => ImageCommandCanExecute(),
                 ExecuteDelegate = (x) => ImageCommandExecute(),
@@ -150,7 +150,7 @@ namespace ToolControlGUI.Shared.Images
 
             // ImageSource is set on the UI thread, which raises the property change notification
             // there.
-            Info.ErrorHandlerFactory.Invoke(() => { ImageSource = newImageSource; }, ConditionLocations.ExceptionOccurredAndScreenDeactivated, HandlerType.UIDispatched);
+            Info.ErrorHandlerFactory.Invoke(() => { ImageSource = newImageSource; }, ConditionLocations.ExceptionOccurredAndScreenDeactivated, HandlerType.DisplayOverlay_UI);
         }
 
         protected virtual void ImageCommandExecute()

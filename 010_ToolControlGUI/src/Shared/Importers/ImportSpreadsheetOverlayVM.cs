@@ -70,14 +70,14 @@ namespace ToolControlGUI.Shared.Importers
 			ImportDataView = mDataSet.Tables[mSheet].DefaultView;
 
 			SelectHeaderRowCommand = new AdvancedCommand(mInfo.ErrorHandlerFactory, importer.SelectHeaderRowCommandLocation,
-					HandlerType.ViewModelHandler)
+					HandlerType.DisplayOverlay)
 			{
 				ExecuteDelegate = x => SelectHeaderRowCommandExecute((DataRowView)x),
 				CanExecuteDelegate = x => true
 			};
 
 			HeaderChoiceChangeCommand = new AdvancedCommand(mInfo.ErrorHandlerFactory, importer.HeaderChoiceChangeCommandLocation,
-					HandlerType.ViewModelHandler)
+					HandlerType.DisplayOverlay)
 			{
 				ExecuteDelegate = x => HeaderChoiceChangeCommandExecute((Object[])x),
 				CanExecuteDelegate = x => true

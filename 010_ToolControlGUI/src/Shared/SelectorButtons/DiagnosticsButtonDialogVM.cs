@@ -60,7 +60,7 @@ namespace ToolControlGUI.Shared.SelectorButtons
 
             // The command parameter must be a bool: true means diagnostics, false means continue;
             // anything else throws on the cast.
-            AnswerCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocationsServerRemote.DiagnosticsDialog_AnswerCommand, HandlerType.Default, false)
+            AnswerCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocationsServerRemote.DiagnosticsDialog_AnswerCommand, HandlerType.DisplayOverlay_Background, false)
             {
                 CanExecuteDelegate = x => true,
                 ExecuteDelegate = x => Answered((bool) x)

@@ -65,13 +65,13 @@ namespace ToolControlGUI.Shared.SelectorLists
             }
 
             // Enabled only while something is selected.
-            this.SelectCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.GenericDevSelectorScreen_SELECT_BUTTON, HandlerType.WorkflowControlHandler, false)
+            this.SelectCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.GenericDevSelectorScreen_SELECT_BUTTON, HandlerType.DisplayOverlay, false)
             {
                 CanExecuteDelegate = x => this.SelectedScreenObject != null,
                 ExecuteDelegate = x => this.SelectExecute()
             };
 
-            this.CancelCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.GenericDevSelectorScreen_CANCEL_BUTTON, HandlerType.WorkflowControlHandler, true)
+            this.CancelCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.GenericDevSelectorScreen_CANCEL_BUTTON, HandlerType.DisplayOverlay, true)
             {
                 CanExecuteDelegate = x => true,
                 ExecuteDelegate = x => this.CancelExecute()

@@ -160,38 +160,38 @@ namespace ToolControlGUI.Shared.SelectorLists
             });
 
             // Finish is never enabled in single-select mode.
-            this.FinishCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.ItemSelectedScreen_FINISH_BUTTON, HandlerType.WorkflowControlHandler, true)
+            this.FinishCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.ItemSelectedScreen_FINISH_BUTTON, HandlerType.DisplayOverlay, true)
             {
                 CanExecuteDelegate = x => allowMultiSelect && this.FinishCanExecute(),
                 ExecuteDelegate = x => this.FinishExecute()
             };
 
-            this.SelectAllCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.ItemSelectedScreen_SELECT_ALL_BUTTON, HandlerType.WorkflowControlHandler, true)
+            this.SelectAllCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.ItemSelectedScreen_SELECT_ALL_BUTTON, HandlerType.DisplayOverlay, true)
             {
                 CanExecuteDelegate = x => true,
                 ExecuteDelegate = x => this.SelectAllExecute()
             };
 
-            this.ClearAllCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.ItemSelectedScreen_CLEAR_ALL_BUTTON, HandlerType.WorkflowControlHandler, true)
+            this.ClearAllCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.ItemSelectedScreen_CLEAR_ALL_BUTTON, HandlerType.DisplayOverlay, true)
             {
                 CanExecuteDelegate = x => true,
                 ExecuteDelegate = x => this.ClearAllExecute()
             };
 
             // Non-short-circuit &, but both operands are plain booleans, so the result matches &&.
-            this.CancelCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.ItemSelectedScreen_CANCEL_BUTTON, HandlerType.WorkflowControlHandler, true)
+            this.CancelCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.ItemSelectedScreen_CANCEL_BUTTON, HandlerType.DisplayOverlay, true)
             {
                 CanExecuteDelegate = x => !this.SupportsAltCancel & allowCancel,
                 ExecuteDelegate = x => this.CancelExecute()
             };
 
-            this.AltCancelCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.ItemSelectedScreen_ALT_CANCEL_BUTTON, HandlerType.WorkflowControlHandler, true)
+            this.AltCancelCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.ItemSelectedScreen_ALT_CANCEL_BUTTON, HandlerType.DisplayOverlay, true)
             {
                 CanExecuteDelegate = x => this.SupportsAltCancel,
                 ExecuteDelegate = x => this.CancelExecute()
             };
 
-            this.QrCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.ItemSelectedScreen_QR_BUTTON, HandlerType.WorkflowControlHandler, true)
+            this.QrCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.ItemSelectedScreen_QR_BUTTON, HandlerType.DisplayOverlay, true)
             {
                 CanExecuteDelegate = x => false,
                 ExecuteDelegate = x =>
@@ -199,7 +199,7 @@ namespace ToolControlGUI.Shared.SelectorLists
                 }
             };
 
-            this.HelpCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.ItemSelectedScreen_HELP_BUTTON, HandlerType.WorkflowControlHandler, true)
+            this.HelpCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.ItemSelectedScreen_HELP_BUTTON, HandlerType.DisplayOverlay, true)
             {
                 CanExecuteDelegate = x => false,
                 ExecuteDelegate = x =>
@@ -207,7 +207,7 @@ namespace ToolControlGUI.Shared.SelectorLists
                 }
             };
 
-            this.DiagnosticsCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.ItemSelectedScreen_DIAGNOSTICS_BUTTON, HandlerType.WorkflowControlHandler, true)
+            this.DiagnosticsCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.ItemSelectedScreen_DIAGNOSTICS_BUTTON, HandlerType.DisplayOverlay, true)
             {
                 CanExecuteDelegate = _ => false,
                 ExecuteDelegate = _ =>
@@ -215,7 +215,7 @@ namespace ToolControlGUI.Shared.SelectorLists
                 }
             };
 
-            this.SettingsCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.ItemSelectedScreen_SETTINGS_BUTTON, HandlerType.WorkflowControlHandler, true)
+            this.SettingsCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.ItemSelectedScreen_SETTINGS_BUTTON, HandlerType.DisplayOverlay, true)
             {
                 CanExecuteDelegate = _ => false,
                 ExecuteDelegate = _ =>
@@ -223,7 +223,7 @@ namespace ToolControlGUI.Shared.SelectorLists
                 }
             };
 
-            this.AdvanceCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.ItemSelectedScreen_ADVANCE_BUTTON, HandlerType.WorkflowControlHandler, true)
+            this.AdvanceCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.ItemSelectedScreen_ADVANCE_BUTTON, HandlerType.DisplayOverlay, true)
             {
                 CanExecuteDelegate = x => false,
                 ExecuteDelegate = x =>
@@ -231,7 +231,7 @@ namespace ToolControlGUI.Shared.SelectorLists
                 }
             };
 
-            this.KeyboardCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.ItemSelectedScreen_ADVANCE_BUTTON, HandlerType.WorkflowControlHandler, true)
+            this.KeyboardCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.ItemSelectedScreen_ADVANCE_BUTTON, HandlerType.DisplayOverlay, true)
             {
                 CanExecuteDelegate = _ => false,
                 ExecuteDelegate = _ =>

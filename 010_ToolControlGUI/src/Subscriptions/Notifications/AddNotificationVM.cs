@@ -142,7 +142,7 @@ namespace ToolControlGUI.Subscriptions.Notifications
 
             // The command parameter must be a bool: true saves, false cancels. Any other value
             // makes the cast throw.
-            AnswerCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.NotificationsSettings, HandlerType.UserInput, true)
+            AnswerCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.NotificationsSettings, HandlerType.DisplayOverlay_UI, true)
             {
                 CanExecuteDelegate = x => true,
                 ExecuteDelegate = x => Answered((bool)x)

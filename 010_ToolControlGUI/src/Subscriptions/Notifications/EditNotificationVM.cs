@@ -169,7 +169,7 @@ namespace ToolControlGUI.Subscriptions.Notifications
 
 			// The command parameter must be a bool; a null or non-bool argument throws on the cast
 			// in the delegate.
-			AnswerCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.EditNotificationVM_AnswerCommand, HandlerType.Overlay, false)
+			AnswerCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.EditNotificationVM_AnswerCommand, HandlerType.DisplayOverlay, false)
 			{
 				CanExecuteDelegate = x => true,
 				ExecuteDelegate = x =>

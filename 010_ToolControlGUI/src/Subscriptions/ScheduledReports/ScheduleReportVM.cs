@@ -354,7 +354,7 @@ namespace ToolControlGUI.Subscriptions.ScheduledReports
 			}
 
 			AnswerCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.ReportScheduling,
-				HandlerType.Ok)
+				HandlerType.DisplayOverlay)
 			{
 				CanExecuteDelegate = x => true,
 				ExecuteDelegate = x => Answered((bool) x)

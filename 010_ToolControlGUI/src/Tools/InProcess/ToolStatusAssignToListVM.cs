@@ -50,17 +50,17 @@ namespace ToolControlGUI.Tools.InProcess
             // changes later.
             mTools = tools.ToList();
             TotalToolNumber = mTools.Count;
-            MoveForwardCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.ToolStatusAssignToListVM_MoveForward, HandlerType.Quiet)
+            MoveForwardCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.ToolStatusAssignToListVM_MoveForward, HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = x => true, ExecuteDelegate = x => MoveForwardCommandExecute()
             };
 
-            MoveBackwardCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.ToolStatusAssignToListVM_MoveBackward, HandlerType.Quiet)
+            MoveBackwardCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.ToolStatusAssignToListVM_MoveBackward, HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = x => MoveBackwardCommandCanExecute(), ExecuteDelegate = x => MoveBackwardCommandExecute()
             };
 
-            CancelCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.ToolStatusAssignToListVM_Cancel, HandlerType.Quiet)
+            CancelCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.ToolStatusAssignToListVM_Cancel, HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = x => true, ExecuteDelegate = x => CancelCommandExecute()
             };

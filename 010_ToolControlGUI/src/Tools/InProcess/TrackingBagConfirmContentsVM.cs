@@ -6,7 +6,7 @@ using Common;
 using Database.DisplayClasses;
 using GuiShared;
 using GuiShared.Constants;
-using GuiShared.Events;
+using static GuiShared.Events;
 using GuiShared.ViewModels;
 using ToolControlGUI.Shared.SelectorLists;
 using ToolControlGUI.Tools.DisplayClasses;

@@ -1,6 +1,6 @@
 using Common.EventAggregator.Events;
 using GuiShared;
-using GuiShared.Events;
+using static GuiShared.Events;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -46,7 +46,7 @@ namespace ToolControlGUI.Tools.ParentChild
             // ExecuteDelegate throw.
             AnswerCommand = new AdvancedCommand(info.ErrorHandlerFactory,
                                                 ConditionLocations.Returns,
-                                                HandlerType.OverlayNo,
+                                                HandlerType.DisplayOverlay,
                                                 true)
             {
                 CanExecuteDelegate = (x) => true,

@@ -167,7 +167,7 @@ namespace ToolControlGUI.Tools.ParentChild
                 ConditionLocations.KitComposition |
                 ConditionLocations.Inspection |
                 ConditionLocations.ContinueWorkflow,
-                HandlerType.EventHandler, true)
+                HandlerType.DisplayOverlay, true)
             {
                 CanExecuteDelegate = delegate { return true; },
                 ExecuteDelegate = delegate { InspectAllLocationsCommandExecute(); }
@@ -178,7 +178,7 @@ namespace ToolControlGUI.Tools.ParentChild
                 ConditionLocations.Inspection |
                 ConditionLocations.ContinueWorkflow |
                 ConditionLocations.SelectedValue,
-                HandlerType.EventHandler, true)
+                HandlerType.DisplayOverlay, true)
             {
                 CanExecuteDelegate = delegate { return true; },
                 ExecuteDelegate = delegate (object id) { InspectLocationCommandExecute((int?)id); }

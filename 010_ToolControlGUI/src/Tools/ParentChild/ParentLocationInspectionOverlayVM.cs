@@ -1,5 +1,5 @@
 using Common.EventAggregator.Events;
-using GuiShared.Events;
+using static GuiShared.Events;
 using GuiShared;
 using ToolControlGUI.Shared;
 using ToolControlGUI.Tools.DisplayClasses;

@@ -2,7 +2,7 @@ using Common.EventAggregator;
 using Database.ChangeLogging;
 using Database.UpdateManagers;
 using GuiShared;
-using GuiShared.Events;
+using static GuiShared.Events;
 using GuiShared.GuiUpdaters;
 using System.Collections.Generic;
 using ToolControlSystem;

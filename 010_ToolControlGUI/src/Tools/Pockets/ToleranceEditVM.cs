@@ -51,7 +51,7 @@ namespace ToolControlGUI.Tools.Pockets
             IncreaseToleranceCommand = new AdvancedCommand(
                 info.ErrorHandlerFactory,
                 ConditionLocations.IncreaseToleranceCommand_ToleranceEditVM,
-                HandlerType.Synchronous)
+                HandlerType.DisplayOverlay_UI)
             {
                 CanExecuteDelegate = x => { return IncreaseToleranceCommandCanExecute(); },
                 ExecuteDelegate = x => { IncreaseToleranceCommandExecute(); }
@@ -59,7 +59,7 @@ namespace ToolControlGUI.Tools.Pockets
             DecreaseToleranceCommand = new AdvancedCommand(
                 info.ErrorHandlerFactory,
                 ConditionLocations.DecreaseToleranceCommand_ToleranceEditVM,
-                HandlerType.Synchronous)
+                HandlerType.DisplayOverlay_UI)
             {
                 CanExecuteDelegate = x => { return DecreaseToleranceCommandCanExecute(); },
                 ExecuteDelegate = x => { DecreaseToleranceCommandExecute(); }
@@ -67,7 +67,7 @@ namespace ToolControlGUI.Tools.Pockets
             ToggleIsCustomToleranceCommand = new AdvancedCommand(
                 info.ErrorHandlerFactory,
                 ConditionLocations.ToggleIsCustomToleranceCommand_ToleranceEditVM,
-                HandlerType.Synchronous)
+                HandlerType.DisplayOverlay_UI)
             {
                 CanExecuteDelegate = x => { return true; },
                 ExecuteDelegate = x => { ToggleIsCustomToleranceCommandExecute(); }

@@ -12,7 +12,7 @@ using Common;
 using Database;
 using Database.DisplayClasses;
 using GuiShared;
-using GuiShared.Events;
+using static GuiShared.Events;
 using GuiShared.ViewModels;
 using ToolControlGUI.PersonalTools;
 using ToolControlGUI.Shared;
@@ -144,7 +144,7 @@ namespace ToolControlGUI.Tools.Selectors
             this.SelectAllCommand = new AdvancedCommand(
                 this.Info.ErrorHandlerFactory,
                 ConditionLocations.ToolSelectSelectAll,
-                HandlerType.Advanced,
+                HandlerType.DisplayOverlay,
                 getCustomLogging: true)
                 {
                     CanExecuteDelegate     = x => this.SelectAllEnabled,
@@ -154,7 +154,7 @@ namespace ToolControlGUI.Tools.Selectors
             this.SelectCommand = new AdvancedCommand(
                 this.Info.ErrorHandlerFactory,
                 ConditionLocations.ToolSelectSelect,
-                HandlerType.Advanced,
+                HandlerType.DisplayOverlay,
                 getCustomLogging: true)
                 {
                     CanExecuteDelegate     = x => canSelectCallback?.Invoke(x as T) ?? true,
@@ -164,7 +164,7 @@ namespace ToolControlGUI.Tools.Selectors
             this.ClearAllCommand = new AdvancedCommand(
                 this.Info.ErrorHandlerFactory,
                 ConditionLocations.ToolSelectClearAll,
-                HandlerType.Advanced,
+                HandlerType.DisplayOverlay,
                 getCustomLogging: true)
                 {
                     CanExecuteDelegate     = x => this.SelectAllEnabled,
@@ -174,7 +174,7 @@ namespace ToolControlGUI.Tools.Selectors
             this.ClearCommand = new AdvancedCommand(
                 this.Info.ErrorHandlerFactory,
                 ConditionLocations.ToolSelectClear,
-                HandlerType.Advanced,
+                HandlerType.DisplayOverlay,
                 getCustomLogging: true)
                 {
                     CanExecuteDelegate     = x => true,
@@ -184,7 +184,7 @@ namespace ToolControlGUI.Tools.Selectors
             this.EditNotSelectedInstanceCommand = new AdvancedCommand(
                 this.Info.ErrorHandlerFactory,
                 ConditionLocations.ToolSelectEditNotSelectedInstance,
-                HandlerType.Advanced,
+                HandlerType.DisplayOverlay,
                 getCustomLogging: true)
                 {
                     CanExecuteDelegate     = x => canSelectCallback?.Invoke(x as T) ?? true,
@@ -194,7 +194,7 @@ namespace ToolControlGUI.Tools.Selectors
             this.EditSelectedInstanceCommand = new AdvancedCommand(
                 this.Info.ErrorHandlerFactory,
                 ConditionLocations.ToolSelectEditSelectedInstance,
-                HandlerType.Advanced,
+                HandlerType.DisplayOverlay,
                 getCustomLogging: true)
                 {
                     CanExecuteDelegate     = x => canSelectCallback?.Invoke(x as T) ?? true,
@@ -204,7 +204,7 @@ namespace ToolControlGUI.Tools.Selectors
             this.SpecialFunctionCommand = new AdvancedCommand(
                 this.Info.ErrorHandlerFactory,
                 ConditionLocations.ToolSelectSpecialFunction,
-                HandlerType.Advanced,
+                HandlerType.DisplayOverlay,
                 getCustomLogging: true)
                 {
                     CanExecuteDelegate     = x => !this.DesktopMode && this.SpecialFunctionCommandCanExecute,

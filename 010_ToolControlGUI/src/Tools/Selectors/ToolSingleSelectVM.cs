@@ -12,7 +12,7 @@ using ToolControlGUI.HardwareInterfaces;
 using ToolControlGUI.Tools.DisplayClasses;
 using System.ComponentModel;
 using GuiShared;
-using GuiShared.Events;
+using static GuiShared.Events;
 using System.Windows.Data;
 using GuiShared.ViewModels;
 using ToolControlSystem.LocalizedText;

@@ -1,6 +1,6 @@
 using Database.Getters;
 using GuiShared;
-using GuiShared.Events;
+using static GuiShared.Events;
 using System.Collections.Generic;
 using System.Data.Common;
 using System.Linq;

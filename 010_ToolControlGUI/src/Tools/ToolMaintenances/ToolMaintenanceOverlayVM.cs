@@ -35,7 +35,7 @@ namespace ToolControlGUI.Tools.ToolMaintenances
         {
             ToolMaintenance = toolMaintenance;
             CanEditInfo = true;
-            MaintenanceNowCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.DeviceUI, HandlerType.Database)
+            MaintenanceNowCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.DeviceUI, HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = x => CanEditInfo,
                 ExecuteDelegate = x => { MaintenanceNowCommandExecute(); },

@@ -9,7 +9,7 @@ using Common.Extensions;
 using Common.Interfaces;
 using Database;
 using Database.Getters;
-using GuiShared.Events;
+using static GuiShared.Events;
 using ToolControlGUI.Locations;
 using ToolControlGUI.Shared;
 using ToolControlGUI.Tools.HotLink;

@@ -1,7 +1,7 @@
 using Common;
 using Common.EventAggregator.Events;
 using GuiShared;
-using GuiShared.Events;
+using static GuiShared.Events;
 using GuiShared.GuiUpdaters;
 using GuiShared.ViewModels;
 using System;

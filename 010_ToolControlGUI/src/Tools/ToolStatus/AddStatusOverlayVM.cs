@@ -2,7 +2,7 @@ using Common;
 using Common.EventAggregator.Events;
 using GuiShared;
 using GuiShared.Diagnostics;
-using GuiShared.Events;
+using static GuiShared.Events;
 using GuiShared.Tools.ToolStatus;
 using GuiShared.ViewModels;
 using System;
@@ -41,25 +41,25 @@ namespace ToolControlGUI.Tools.ToolStatus
             ToolIdCard = toolIdCard;
             mSaveMode = saveMode;
 
-            SaveChangesCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ConditionLocations.AddStatusOverlay_SaveChanges, HandlerType.ByIdError)
+            SaveChangesCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ConditionLocations.AddStatusOverlay_SaveChanges, HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = (x) => { return SaveChangesCommandsCanExecute(); },
                 ExecuteDelegate = (x) => { SaveChangesCommandExecute(); }
             };
 
-            OkChangesCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ConditionLocations.AddStatusOverlay_OkChanges, HandlerType.ByIdError)
+            OkChangesCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ConditionLocations.AddStatusOverlay_OkChanges, HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = (x) => { return OkChangesCommandsCanExecute(); },
                 ExecuteDelegate = (x) => { OkChangesCommandExecute(); }
             };
 
-            UndoChangesCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ConditionLocations.AddStatusOverlay_UndoChanges, HandlerType.ByIdError)
+            UndoChangesCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ConditionLocations.AddStatusOverlay_UndoChanges, HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = (x) => { return UndoChangesCommandsCanExecute(); },
                 ExecuteDelegate = (x) => { UndoChangesCommandExecute(); }
             };
 
-            CloseCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ConditionLocations.AddStatusOverlay_Close, HandlerType.ByIdError)
+            CloseCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ConditionLocations.AddStatusOverlay_Close, HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = (x) => { return CloseCommandsCanExecute(); },
                 ExecuteDelegate = (x) => { CloseCommandExecute(); }

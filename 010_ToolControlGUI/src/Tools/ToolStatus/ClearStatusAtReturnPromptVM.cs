@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using GuiShared;
-using GuiShared.Events;
+using static GuiShared.Events;
 using ToolControlGUI.Tools.DisplayClasses;
 using ToolControlGUI.Tools.Selectors;
 using ToolControlOperations;

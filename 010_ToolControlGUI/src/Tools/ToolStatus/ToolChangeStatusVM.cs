@@ -34,19 +34,19 @@ namespace ToolControlGUI.Tools.ToolStatus
         {
             mToolIdCard = toolIdCard;
 
-            AddStatusCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ConditionLocations.ToolChangeStatusVM_AddStatus, HandlerType.ByIdError)
+            AddStatusCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ConditionLocations.ToolChangeStatusVM_AddStatus, HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = (x) => { return AddStatusCommandCanExecute(); },
                 ExecuteDelegate = (x) => { AddStatusCommandExecute(); }
             };
 
-            DiagnosticsCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ConditionLocations.ToolChangeStatusVM_Diagnostics, HandlerType.ByIdError)
+            DiagnosticsCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ConditionLocations.ToolChangeStatusVM_Diagnostics, HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = (x) => { return DiagnosticsCommandCanExecute(); },
                 ExecuteDelegate = (x) => { DiagnosticsCommandExecute(x); }
             };
 
-            EditCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ConditionLocations.ToolChangeStatusVM_Edit, HandlerType.ByIdError)
+            EditCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ConditionLocations.ToolChangeStatusVM_Edit, HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = (x) => EditCommandCanExecute(x),
                 ExecuteDelegate = (x) => EditCommandExecute(x)

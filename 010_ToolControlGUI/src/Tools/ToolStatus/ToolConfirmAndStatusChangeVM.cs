@@ -110,7 +110,7 @@ namespace ToolControlGUI.Tools.ToolStatus
                 IdCard.ChangeSelection(mTool, mTool.LocationInfo);
             }
 
-            SaveChangesCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ConditionLocations.ConfirmAndChangeStatusOfTool_SaveChangesCommandFailedToExecute, HandlerType.Cancel)
+            SaveChangesCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ConditionLocations.ConfirmAndChangeStatusOfTool_SaveChangesCommandFailedToExecute, HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = x => SaveUndoChangesCommandsCanExecute(),
                 ExecuteDelegate = x =>
@@ -119,7 +119,7 @@ namespace ToolControlGUI.Tools.ToolStatus
                 }
             };
 
-            UndoChangesCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ConditionLocations.ConfirmAndChangeStatusOfTool_UndoChangesCommandFailedToExecute, HandlerType.Cancel)
+            UndoChangesCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ConditionLocations.ConfirmAndChangeStatusOfTool_UndoChangesCommandFailedToExecute, HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = x => SaveUndoChangesCommandsCanExecute(),
                 ExecuteDelegate = x =>
@@ -130,19 +130,19 @@ namespace ToolControlGUI.Tools.ToolStatus
 
             // Enabled only when a diagnostics callback was given; the same null check gates cancel
             // and skip.
-            DiagnosticsCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ConditionLocations.ToolConfirmAndStatusDiagnosticsFailed, HandlerType.Cancel, false)
+            DiagnosticsCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ConditionLocations.ToolConfirmAndStatusDiagnosticsFailed, HandlerType.DisplayOverlay, false)
             {
                 CanExecuteDelegate = x => mDiagnosticsCallback != null,
                 ExecuteDelegate = x => mDiagnosticsCallback?.Invoke(),
             };
 
-            CancelCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ConditionLocations.ToolConfirmAndStatusCancelFailed, HandlerType.Cancel)
+            CancelCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ConditionLocations.ToolConfirmAndStatusCancelFailed, HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = x => mCancelCallback != null,
                 ExecuteDelegate = x => CancelCommandExecute(),
             };
 
-            SkipOneCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ConditionLocations.ToolConfirmAndStatusSkipOneFailed, HandlerType.Cancel)
+            SkipOneCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ConditionLocations.ToolConfirmAndStatusSkipOneFailed, HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = x => mSkipOneCallback != null,
                 ExecuteDelegate = x => mSkipOneCallback?.Invoke(),

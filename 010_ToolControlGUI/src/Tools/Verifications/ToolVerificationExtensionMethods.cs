@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using GuiShared;
-using GuiShared.Events;
+using static GuiShared.Events;
 using Database;
 using System.Linq;
 using ToolControlGUI.Tools.DisplayClasses;

@@ -1,6 +1,6 @@
 using GuiShared.Device.Hardware.Interfaces;
 using GuiShared.Enums;
-using GuiShared.Events;
+using static GuiShared.Events;
 using GuiShared.ViewModels;
 using Common;
 using System;

@@ -122,7 +122,7 @@ namespace ToolControlDevice.Hardware.Locker.UserControls
             };
             // Save is enabled only while no test is running and the edited value differs from the
             // saved value.
-            var raiseRead = mDeviceInfo.CommandFactory.Create(x => SaveRfidScanTimeSetting(), this, x => x.CurrentRfidReadSettings, x => x.ProcessActive, (x, y) => !y && x != mInitialRfidReadSettings, ConditionLocations.SaveRfidReadTime, HandlerType.Async);
+            var raiseRead = mDeviceInfo.CommandFactory.Create(x => SaveRfidScanTimeSetting(), this, x => x.CurrentRfidReadSettings, x => x.ProcessActive, (x, y) => !y && x != mInitialRfidReadSettings, ConditionLocations.SaveRfidReadTime, HandlerType.DisplayOverlay_Background);
             mAntennaScanTimeEditMenu = new List<IMenuButtonProvider>()
             {
                 new MainMenuItem(EXIT_EDIT_SCAN_TIME_BUTTON_TEXT, ConstructTestCommand(()=> ToggleRfidScanTimeEdit(), ConditionLocations.ChangeRfidScanTime)),

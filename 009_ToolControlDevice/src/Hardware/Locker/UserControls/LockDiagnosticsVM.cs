@@ -12,7 +12,7 @@ using GuiShared;
 using ToolControlHardware.PLC;
 using ToolControlGUI.Core.Elements;
 using GuiShared.ViewModels;
-using GuiShared.Events;
+using static GuiShared.Events;
 using GuiShared.Device.Hardware;
 using Common.EventAggregator;
 
@@ -39,7 +39,7 @@ namespace ToolControlDevice.Hardware.Locker.UserControls
             // OnFinished switches it back to None.
             mDeviceInfo.EventManager.GetEvent<ChangeDeviceOperatingModeEvent>().Publish(DeviceOperatingModes.InitializationMenuLockControl);
 
-            SendUnlockCommand = new AdvancedCommand(base.Info.ErrorHandlerFactory, ConditionLocations.LockControlScreen, HandlerType.CommandFailure)
+            SendUnlockCommand = new AdvancedCommand(base.Info.ErrorHandlerFactory, ConditionLocations.LockControlScreen, HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = (x) => { return !ProcessActive; },
 

@@ -1,4 +1,4 @@
-using GuiShared.Events;
+using static GuiShared.Events;
 using Common.EventAggregator.Events;
 using ToolControlDevice.OverlayControls.Menu;
 using System;

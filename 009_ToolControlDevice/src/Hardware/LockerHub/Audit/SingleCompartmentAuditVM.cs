@@ -6,7 +6,7 @@ using System.Windows.Input;
 using Common;
 using Common.EventAggregator.Events;
 using GuiShared;
-using GuiShared.Events;
+using static GuiShared.Events;
 using GuiShared.ViewModels;
 using ToolControlDevice.Audit;
 using ToolControlDevice.Hardware.Compartments;

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Common;
 using GuiShared;
-using GuiShared.Events;
+using static GuiShared.Events;
 using GuiShared.ViewModels;
 using ToolControlDevice.Hardware.LockerHub.FxLocker;
 using ToolControlSystem;

@@ -5,7 +5,7 @@ using ToolControlGUI.Tools.DisplayClasses;
 using ToolControlOperations.DatabaseServices;
 using ToolControlSystem.LocalizedText;
 using ToolControlSystem.Schedule.Verification;
-using GuiShared.Events;
+using static GuiShared.Events;
 using ToolControlDevice.Hardware.LockerHub.UserControls;
 
 namespace ToolControlDevice.Hardware.LockerHub.CompartmentEdit

@@ -1041,19 +1041,19 @@ namespace ToolControlDevice.Hardware.LockerHub.Configuration
 			mCurrentFrameWidthInches = 24f;
 			LockerVM = new FxLockerVM(mDeviceInfo, previewItems, false);
 
-			SelectRowHeightCommand = new AdvancedCommand(Info.ErrorHandlerFactory, Enums.ConditionLocations.FlexHub_ConfigurationSelect_SelectRowHeight, HandlerType.SpecificMethod, true)
+			SelectRowHeightCommand = new AdvancedCommand(Info.ErrorHandlerFactory, Enums.ConditionLocations.FlexHub_ConfigurationSelect_SelectRowHeight, HandlerType.DisplayOverlay, true)
 			{
 				CanExecuteDelegate = x => SelectRowHeightCommandCanExecute((int)x),
 				ExecuteDelegate = x => SelectRowHeightCommandExecute((int)x)
 			};
 
-			SelectComponentCommand = new AdvancedCommand(Info.ErrorHandlerFactory, Enums.ConditionLocations.FlexHub_ConfigurationSelect_SelectComponent, HandlerType.SpecificMethod)
+			SelectComponentCommand = new AdvancedCommand(Info.ErrorHandlerFactory, Enums.ConditionLocations.FlexHub_ConfigurationSelect_SelectComponent, HandlerType.DisplayOverlay)
 			{
 				CanExecuteDelegate = x => SelectComponentCommandCanExecute((SelectableComponents)x),
 				ExecuteDelegate = x => SelectComponentCommandExecute((SelectableComponents)x)
 			};
 
-			RemoveComponentCommand = new AdvancedCommand(Info.ErrorHandlerFactory, Enums.ConditionLocations.FlexHub_ConfigurationSelect_RemoveComponent, HandlerType.SpecificMethod, true)
+			RemoveComponentCommand = new AdvancedCommand(Info.ErrorHandlerFactory, Enums.ConditionLocations.FlexHub_ConfigurationSelect_RemoveComponent, HandlerType.DisplayOverlay, true)
 			{
 				CanExecuteDelegate = x => RemoveComponentCommandCanExecute(),
 				ExecuteDelegate = x => RemoveComponentCommandExecute()

@@ -29,13 +29,13 @@ namespace ToolControlDevice.Hardware.LockerHub.Configuration
             TestInfo = info.IdAndTimeStamp();
             mFinishedCallback = finishedCallback;
 
-            SetAllInventoryModeCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ConditionLocations.ModePickerSetAllInventory, HandlerType.Try)
+            SetAllInventoryModeCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ConditionLocations.ModePickerSetAllInventory, HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = x => true,
                 ExecuteDelegate = x => SetAllInventoryModeCommandExecute()
             };
             
-            SetAllDropOffModeCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ConditionLocations.ModePickerSetAllDropOff, HandlerType.Try)
+            SetAllDropOffModeCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ConditionLocations.ModePickerSetAllDropOff, HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = x => true,
                 ExecuteDelegate = x => SetAllDropOffModeCommandExecute()

@@ -6,7 +6,7 @@ using System.Windows.Media;
 using Common;
 using Common.EventAggregator.Events;
 using GuiShared;
-using GuiShared.Events;
+using static GuiShared.Events;
 using GuiShared.Device.Hardware;
 using GuiShared.Device.Hardware.Interfaces;
 using GuiShared.ViewModels;

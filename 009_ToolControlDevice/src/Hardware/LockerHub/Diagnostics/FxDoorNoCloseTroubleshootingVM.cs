@@ -2,7 +2,7 @@ using Common;
 using GuiShared;
 using GuiShared.Diagnostics;
 using GuiShared.Device.Hardware.Interfaces;
-using GuiShared.Events;
+using static GuiShared.Events;
 using GuiShared.ViewModels;
 using ToolControlDevice.Hardware.CommandsDralaNix;
 using ToolControlDevice.Hardware.LockerHub.FxLocker;

@@ -4,7 +4,7 @@ using ToolControlGUI;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 using GuiShared;
-using GuiShared.Events;
+using static GuiShared.Events;
 using System;
 using System.Linq;
 using System.Windows.Media;
@@ -73,8 +73,8 @@ namespace ToolControlDevice.Hardware.LockerHub.Diagnostics {
 				LockerVM.DoorSelectedEvent += OnLockerVMDoorSelectedEvent;
 			}
 
-			NextLatchCommand = mDeviceInfo.CommandFactory.Create(_ => NextLatchCommandExecute(), ConditionLocations.LatchIdNextLatchCommand, HandlerType.Async, true, true);
-			PrevLatchCommand = mDeviceInfo.CommandFactory.Create(_ => PrevLatchCommandExecute(), ConditionLocations.LatchIdPrevLatchCommand, HandlerType.Async, true, true);
+			NextLatchCommand = mDeviceInfo.CommandFactory.Create(_ => NextLatchCommandExecute(), ConditionLocations.LatchIdNextLatchCommand, HandlerType.DisplayOverlay_Background, true, true);
+			PrevLatchCommand = mDeviceInfo.CommandFactory.Create(_ => PrevLatchCommandExecute(), ConditionLocations.LatchIdPrevLatchCommand, HandlerType.DisplayOverlay_Background, true, true);
 
 			// Created stopped; AutoIncrementMode starts it, advancing one latch every 1500 ms.
 			mAutoRunTimer = new PeriodicTimer(OnAutoRunTimerTick, 1500);

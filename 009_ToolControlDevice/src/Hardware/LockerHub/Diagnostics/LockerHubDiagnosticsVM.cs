@@ -674,7 +674,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Diagnostics
 
             // This command is built with different handler options from the rest. Its CanExecute
             // is always true, so polling can be toggled even while a command is active.
-            ToggleDoorAutoPollCommand = new AdvancedCommand(mDeviceInfo.ErrorHandlerFactory, ConditionLocations.LockerHubToggleDoorPollCommandCatch, HandlerType.Pool, false)
+            ToggleDoorAutoPollCommand = new AdvancedCommand(mDeviceInfo.ErrorHandlerFactory, ConditionLocations.LockerHubToggleDoorPollCommandCatch, HandlerType.DisplayOverlay_Background, false)
             {
                 ExecuteDelegate = x => ToggleDoorAutoPollCommandExecute(),
                 CanExecuteDelegate = x => true

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Common.EventAggregator.Extensions;
 using GuiShared;
-using GuiShared.Events;
+using static GuiShared.Events;
 using GuiShared.ViewModels;
 using System.Linq;
 

@@ -66,19 +66,19 @@ namespace ToolControlDevice.Hardware.LockerHub.FxLocker
         {
             mNotSelectableAddresses = notSelectableAddresses ?? new List<int>(0);
             Legend = legendItems;
-            SelectDoorCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.FxLocker_SelectDoorCommand, HandlerType.Reporter, false)
+            SelectDoorCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.FxLocker_SelectDoorCommand, HandlerType.DisplayOverlay, false)
             {
                 CanExecuteDelegate = (x) => SelectionEnabled,
                 ExecuteDelegate = (x) => { SelectDoorCommandExecute((FxLockerDoor)x); }
             };
 
-            ToggleEnableSelectCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.FxLocker_EnableSelectCommand, HandlerType.Reporter, true)
+            ToggleEnableSelectCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.FxLocker_EnableSelectCommand, HandlerType.DisplayOverlay, true)
             {
                 CanExecuteDelegate = (x) => true,
                 ExecuteDelegate = (x) => { ToggleEnableSelectCommandExecute(); }
             };
 
-            ClearSelectedCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.FxLocker_ClearSelectedCommand, HandlerType.Reporter, true)
+            ClearSelectedCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.FxLocker_ClearSelectedCommand, HandlerType.DisplayOverlay, true)
             {
                 CanExecuteDelegate = (x) => true,
                 ExecuteDelegate = (x) => { ClearSelectedCommandExecute(); }

@@ -4,7 +4,7 @@ using System.Windows.Data;
 using System.Windows.Input;
 using Common;
 using GuiShared;
-using GuiShared.Events;
+using static GuiShared.Events;
 using GuiShared.ViewModels;
 using ToolControlDevice.Hardware.CommandsDralaNix;
 using ToolControlGUI;

@@ -25,7 +25,7 @@ using ToolControlSystem.Wcf;
 using Database.DisplayClasses;
 using GuiShared.ViewModels;
 using System.Windows;
-using GuiShared.Events;
+using static GuiShared.Events;
 using ToolControlSystem.Wcf.WcfClient;
 using System.Drawing;
 

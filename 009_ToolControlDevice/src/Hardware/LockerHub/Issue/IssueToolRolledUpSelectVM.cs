@@ -6,7 +6,7 @@ using System.Linq;
 using Common;
 using Common.EventAggregator.Events;
 using GuiShared;
-using GuiShared.Events;
+using static GuiShared.Events;
 using ToolControlDevice.IssueRules;
 using ToolControlDevice.IssueToolTransaction;
 using ToolControlDevice.Tools;

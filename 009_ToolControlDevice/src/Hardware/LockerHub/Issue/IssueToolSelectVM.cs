@@ -4,7 +4,7 @@ using Common;
 using Common.EventAggregator.Events;
 using Database.DisplayClasses;
 using GuiShared;
-using GuiShared.Events;
+using static GuiShared.Events;
 using ToolControlDevice.Hardware.LockerHub.UserControls;
 using ToolControlGUI.Tools.DisplayClasses;
 using ToolControlSystem;

@@ -6,7 +6,7 @@ using System.Windows;
 using System.Windows.Media;
 using Common;
 using GuiShared;
-using GuiShared.Events;
+using static GuiShared.Events;
 using GuiShared.HardwareLayoutParams;
 using GuiShared.ViewModels;
 using ToolControlDevice.Hardware.CommandsDralaNix;

@@ -6,7 +6,7 @@ using System.Windows;
 using System.Windows.Media;
 using Common;
 using Database.DisplayClasses;
-using GuiShared.Events;
+using static GuiShared.Events;
 using GuiShared.ViewModels;
 using ToolControlDevice.Hardware.CommandsDralaNix;
 using ToolControlDevice.Hardware.LockerHub.FxLocker;

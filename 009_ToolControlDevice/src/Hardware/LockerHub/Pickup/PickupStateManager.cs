@@ -3,7 +3,7 @@ using System;
 using System.Collections.Generic;
 using GuiShared;
 using GuiShared.Enums;
-using GuiShared.Events;
+using static GuiShared.Events;
 using GuiShared.ViewModels;
 using Common;
 using System.Linq;

@@ -1,6 +1,6 @@
 using System;
 using GuiShared;
-using GuiShared.Events;
+using static GuiShared.Events;
 using ToolControlGUI.Tools.InProcess;
 using ToolControlGUI.Tools.Selectors;
 using ToolControlSystem.Enums;

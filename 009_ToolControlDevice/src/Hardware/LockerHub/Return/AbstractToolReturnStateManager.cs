@@ -1,7 +1,7 @@
 using Common;
 using Database.DisplayClasses;
 using GuiShared;
-using GuiShared.Events;
+using static GuiShared.Events;
 using GuiShared.ViewModels;
 using System;
 using System.Collections.Generic;

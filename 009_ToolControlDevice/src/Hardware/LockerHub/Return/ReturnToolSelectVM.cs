@@ -8,7 +8,7 @@ using Database;
 using Database.DisplayClasses;
 using Database.Models;
 using GuiShared;
-using GuiShared.Events;
+using static GuiShared.Events;
 using GuiShared.ViewModels;
 using ToolControlDevice.Hardware.GenericDevice;
 using ToolControlDevice.Hardware.LockerHub.FxLocker;

@@ -7,7 +7,7 @@ using Database.DisplayClasses;
 using Database.Getters;
 using Database.Update;
 using GuiShared;
-using GuiShared.Events;
+using static GuiShared.Events;
 using GuiShared.SelectorLists;
 using GuiShared.ViewModels;
 using ToolControlDevice.Hardware.LockerHub.Audit;
@@ -86,103 +86,103 @@ namespace ToolControlDevice.Hardware.LockerHub.UserControls
             // Computed after the database block; it depends on the hardware layer's in-process
             // tool list, not on the database.
             HasToolsForReceive = CheckHasToolsForReceive();
-            DropOffToolsCommand = new AdvancedCommand(TheDeviceInfo.ErrorHandlerFactory, (ConditionLocations)555, HandlerType.Default)
+            DropOffToolsCommand = new AdvancedCommand(TheDeviceInfo.ErrorHandlerFactory, (ConditionLocations)555, HandlerType.DisplayOverlay_Background)
             {
                 CanExecuteDelegate = _ => DropOffToolsCommandCanExecute(),
                 ExecuteDelegate = _ => DropOffToolsCommandExecute()
             };
-            DropOffOtherUserToolsCommand = new AdvancedCommand(TheDeviceInfo.ErrorHandlerFactory, (ConditionLocations)556, HandlerType.Default)
+            DropOffOtherUserToolsCommand = new AdvancedCommand(TheDeviceInfo.ErrorHandlerFactory, (ConditionLocations)556, HandlerType.DisplayOverlay_Background)
             {
                 CanExecuteDelegate = _ => DropOffOtherUserToolsCommandCanExecute(),
                 ExecuteDelegate = _ => DropOffOtherUserToolsCommandExecute()
             };
-            PickUpToolsCommand = new AdvancedCommand(TheDeviceInfo.ErrorHandlerFactory, (ConditionLocations)557, HandlerType.Default)
+            PickUpToolsCommand = new AdvancedCommand(TheDeviceInfo.ErrorHandlerFactory, (ConditionLocations)557, HandlerType.DisplayOverlay_Background)
             {
                 CanExecuteDelegate = _ => PickUpToolsCommandCanExecute(),
                 ExecuteDelegate = _ => PickUpToolsCommandExecute()
             };
-            DeliverToolsCommand = new AdvancedCommand(TheDeviceInfo.ErrorHandlerFactory, (ConditionLocations)809, HandlerType.Default)
+            DeliverToolsCommand = new AdvancedCommand(TheDeviceInfo.ErrorHandlerFactory, (ConditionLocations)809, HandlerType.DisplayOverlay_Background)
             {
                 CanExecuteDelegate = _ => DeliverToolsCommandCanExecute(),
                 ExecuteDelegate = _ => DeliverToolsCommandExecute()
             };
-            ReceiveToolsCommand = new AdvancedCommand(TheDeviceInfo.ErrorHandlerFactory, (ConditionLocations)823, HandlerType.Default)
+            ReceiveToolsCommand = new AdvancedCommand(TheDeviceInfo.ErrorHandlerFactory, (ConditionLocations)823, HandlerType.DisplayOverlay_Background)
             {
                 CanExecuteDelegate = _ => ReceiveToolsCommandCanExecute(),
                 ExecuteDelegate = _ => ReceiveToolsCommandExecute()
             };
-            ReloadBagsCommand = new AdvancedCommand(TheDeviceInfo.ErrorHandlerFactory, (ConditionLocations)852, HandlerType.Default)
+            ReloadBagsCommand = new AdvancedCommand(TheDeviceInfo.ErrorHandlerFactory, (ConditionLocations)852, HandlerType.DisplayOverlay_Background)
             {
                 CanExecuteDelegate = _ => ReloadBagsCommandCanExecute(),
                 ExecuteDelegate = _ => ReloadBagsCommandExecute()
             };
-            TrackingBagsEditorCommand = new AdvancedCommand(TheDeviceInfo.ErrorHandlerFactory, (ConditionLocations)562, HandlerType.Default)
+            TrackingBagsEditorCommand = new AdvancedCommand(TheDeviceInfo.ErrorHandlerFactory, (ConditionLocations)562, HandlerType.DisplayOverlay_Background)
             {
                 CanExecuteDelegate = _ => TrackingBagsEditorCommandCanExecute(),
                 ExecuteDelegate = _ => TrackingBagsEditorCommandExecute()
             };
-            LogOutCommand = new AdvancedCommand(TheDeviceInfo.ErrorHandlerFactory, (ConditionLocations)818, HandlerType.Default)
+            LogOutCommand = new AdvancedCommand(TheDeviceInfo.ErrorHandlerFactory, (ConditionLocations)818, HandlerType.DisplayOverlay_Background)
             {
                 CanExecuteDelegate = _ => LogOutCommandCanExecute(),
                 ExecuteDelegate = _ => LogOutCommandExecute()
             };
-            DeletePersonalToolsCommand = new AdvancedCommand(TheDeviceInfo.ErrorHandlerFactory, (ConditionLocations)877, HandlerType.Default)
+            DeletePersonalToolsCommand = new AdvancedCommand(TheDeviceInfo.ErrorHandlerFactory, (ConditionLocations)877, HandlerType.DisplayOverlay_Background)
             {
                 CanExecuteDelegate = _ => WorkFlowCanStart(Permissions.SelfServiceAllowed, noPermissionRequired: true, requiresHardware: false),
                 ExecuteDelegate = _ => DeletePersonalToolsCommandExecute()
             };
-            ReturnToolsCommand = new AdvancedCommand(TheDeviceInfo.ErrorHandlerFactory, (ConditionLocations)1701, HandlerType.Default)
+            ReturnToolsCommand = new AdvancedCommand(TheDeviceInfo.ErrorHandlerFactory, (ConditionLocations)1701, HandlerType.DisplayOverlay_Background)
             {
                 CanExecuteDelegate = _ => ReturnToolsCommandCanExecute(),
                 ExecuteDelegate = _ => ReturnToolsCommandExecute()
             };
-            IssueToolsCommand = new AdvancedCommand(TheDeviceInfo.ErrorHandlerFactory, (ConditionLocations)1700, HandlerType.Default)
+            IssueToolsCommand = new AdvancedCommand(TheDeviceInfo.ErrorHandlerFactory, (ConditionLocations)1700, HandlerType.DisplayOverlay_Background)
             {
                 CanExecuteDelegate = _ => IssueToolsCommandCanExecute(),
                 ExecuteDelegate = _ => IssueToolsCommandExecute()
             };
-            IssueFilteredToolsCommand = new AdvancedCommand(TheDeviceInfo.ErrorHandlerFactory, (ConditionLocations)2184, HandlerType.Default)
+            IssueFilteredToolsCommand = new AdvancedCommand(TheDeviceInfo.ErrorHandlerFactory, (ConditionLocations)2184, HandlerType.DisplayOverlay_Background)
             {
                 CanExecuteDelegate = _ => IssueFilteredToolsCommandCanExecute(),
                 ExecuteDelegate = _ => IssueFilteredToolsCommandExecute()
             };
-            ReturnFilteredToolsCommand = new AdvancedCommand(TheDeviceInfo.ErrorHandlerFactory, (ConditionLocations)2185, HandlerType.Default)
+            ReturnFilteredToolsCommand = new AdvancedCommand(TheDeviceInfo.ErrorHandlerFactory, (ConditionLocations)2185, HandlerType.DisplayOverlay_Background)
             {
                 CanExecuteDelegate = _ => ReturnFilteredToolsCommandCanExecute(),
                 ExecuteDelegate = _ => ReturnFilteredToolsCommandExecute()
             };
-            ReturnToolsForOtherUserCommand = new AdvancedCommand(TheDeviceInfo.ErrorHandlerFactory, (ConditionLocations)1731, HandlerType.Default)
+            ReturnToolsForOtherUserCommand = new AdvancedCommand(TheDeviceInfo.ErrorHandlerFactory, (ConditionLocations)1731, HandlerType.DisplayOverlay_Background)
             {
                 CanExecuteDelegate = _ => ReturnToolsForOtherUserCommandCanExecute(),
                 ExecuteDelegate = _ => ReturnToolsForOtherUserCommandExecute()
             };
-            VerifyToolsCommand = new AdvancedCommand(TheDeviceInfo.ErrorHandlerFactory, (ConditionLocations)1720, HandlerType.Default)
+            VerifyToolsCommand = new AdvancedCommand(TheDeviceInfo.ErrorHandlerFactory, (ConditionLocations)1720, HandlerType.DisplayOverlay_Background)
             {
                 CanExecuteDelegate = _ => VerifyToolsCommandCanExecute(),
                 ExecuteDelegate = _ => VerifyToolsCommandExecute()
             };
-            AuditCommand = new AdvancedCommand(TheDeviceInfo.ErrorHandlerFactory, (ConditionLocations)1753, HandlerType.Default)
+            AuditCommand = new AdvancedCommand(TheDeviceInfo.ErrorHandlerFactory, (ConditionLocations)1753, HandlerType.DisplayOverlay_Background)
             {
                 CanExecuteDelegate = _ => AuditCommandCanExecute(),
                 ExecuteDelegate = _ => AuditCommandExecute()
             };
-            RestockCommand = new AdvancedCommand(TheDeviceInfo.ErrorHandlerFactory, (ConditionLocations)2079, HandlerType.Default)
+            RestockCommand = new AdvancedCommand(TheDeviceInfo.ErrorHandlerFactory, (ConditionLocations)2079, HandlerType.DisplayOverlay_Background)
             {
                 CanExecuteDelegate = _ => RestockCommandCanExecute(),
                 ExecuteDelegate = _ => RestockCommandExecute(),
             };
-            LoadToolIntoCompartmentCommand = new AdvancedCommand(TheDeviceInfo.ErrorHandlerFactory, (ConditionLocations)2085, HandlerType.Default)
+            LoadToolIntoCompartmentCommand = new AdvancedCommand(TheDeviceInfo.ErrorHandlerFactory, (ConditionLocations)2085, HandlerType.DisplayOverlay_Background)
             {
                 CanExecuteDelegate = _ => LoadToolIntoCompartmentCommandCanExecute(),
                 ExecuteDelegate = _ => LoadToolIntoCompartmentCommandExecute(),
             };
-            RemoveToolsFromCompartmentCommand = new AdvancedCommand(TheDeviceInfo.ErrorHandlerFactory, (ConditionLocations)2092, HandlerType.Default)
+            RemoveToolsFromCompartmentCommand = new AdvancedCommand(TheDeviceInfo.ErrorHandlerFactory, (ConditionLocations)2092, HandlerType.DisplayOverlay_Background)
             {
                 CanExecuteDelegate = _ => RemoveToolsFromCompartmentCommandCanExecute(),
                 ExecuteDelegate = _ => RemoveToolsFromCompartmentCommandExecute(),
             };
 
-            MenuCommand = new AdvancedCommand(TheDeviceInfo.ErrorHandlerFactory, (ConditionLocations)1745, HandlerType.Default)
+            MenuCommand = new AdvancedCommand(TheDeviceInfo.ErrorHandlerFactory, (ConditionLocations)1745, HandlerType.DisplayOverlay_Background)
             {
                 CanExecuteDelegate = _ => WorkFlowCanStart(Permissions.SelfServiceAllowed, noPermissionRequired: true, requiresHardware: false),
                 ExecuteDelegate = _ =>

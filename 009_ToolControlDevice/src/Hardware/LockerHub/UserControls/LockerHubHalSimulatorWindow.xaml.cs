@@ -1,7 +1,7 @@
 using System.Windows;
 using Common;
 using Common.EventAggregator.Events;
-using GuiShared.Events;
+using static GuiShared.Events;
 using ToolControlGUI;
 using ToolControlSystem.Enums;
 

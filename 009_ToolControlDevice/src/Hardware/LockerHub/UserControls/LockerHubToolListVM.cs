@@ -8,7 +8,7 @@ using Database;
 using Database.DisplayClasses;
 using Database.Models;
 using GuiShared;
-using GuiShared.Events;
+using static GuiShared.Events;
 using ToolControlDevice.Hardware.LockerHub.Verifications;
 using ToolControlDevice.OverlayControls.Messages;
 using ToolControlDevice.Tools;

@@ -71,85 +71,85 @@ namespace ToolControlDevice.Hardware.Portal.Diagnostics
                 TagResults += "Reader is not connected";
             }
 
-            ToggleGreenAndonCommand = new AdvancedCommand(mDeviceInfo.ErrorHandlerFactory, ConditionLocations.DiagTSTGrnAndon, HandlerType.Error)
+            ToggleGreenAndonCommand = new AdvancedCommand(mDeviceInfo.ErrorHandlerFactory, ConditionLocations.DiagTSTGrnAndon, HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = x => mAndonController != null,
                 ExecuteDelegate = x => ToggleGreenAndonCommandExecute()
             };
-            ToggleRedAndonCommand = new AdvancedCommand(mDeviceInfo.ErrorHandlerFactory, ConditionLocations.DiagTSTRedAndon, HandlerType.Error)
+            ToggleRedAndonCommand = new AdvancedCommand(mDeviceInfo.ErrorHandlerFactory, ConditionLocations.DiagTSTRedAndon, HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = x => mAndonController != null,
                 ExecuteDelegate = x => ToggleRedAndonCommandExecute()
             };
-            SaveAntennaSettingsCommand = new AdvancedCommand(mDeviceInfo.ErrorHandlerFactory, ConditionLocations.DiagSaveAntC, HandlerType.Error)
+            SaveAntennaSettingsCommand = new AdvancedCommand(mDeviceInfo.ErrorHandlerFactory, ConditionLocations.DiagSaveAntC, HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = x => SaveAntennaSettingsCommandCanExecute(),
                 ExecuteDelegate = x => SaveAntennaSettingsCommandExecute()
             };
-            CancelAntennaSettingsCommand = new AdvancedCommand(mDeviceInfo.ErrorHandlerFactory, ConditionLocations.DiagCancAntC, HandlerType.Error)
+            CancelAntennaSettingsCommand = new AdvancedCommand(mDeviceInfo.ErrorHandlerFactory, ConditionLocations.DiagCancAntC, HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = x => CancelAntennaSettingsCommandCanExecute(),
                 ExecuteDelegate = x => CancelAntennaSettingsCommandExecute()
             };
-            RestoreDefaultAntennaSettingsCommand = new AdvancedCommand(mDeviceInfo.ErrorHandlerFactory, ConditionLocations.DiagResAAntC, HandlerType.Error)
+            RestoreDefaultAntennaSettingsCommand = new AdvancedCommand(mDeviceInfo.ErrorHandlerFactory, ConditionLocations.DiagResAAntC, HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = x => RestoreDefaultAntennaSettingsCommandCanExecute(),
                 ExecuteDelegate = x => RestoreDefaultAntennaSettingsCommandExecute()
             };
-            IncreaseTxPowerCommand = new AdvancedCommand(mDeviceInfo.ErrorHandlerFactory, ConditionLocations.DiagIncTxPCS, HandlerType.Error)
+            IncreaseTxPowerCommand = new AdvancedCommand(mDeviceInfo.ErrorHandlerFactory, ConditionLocations.DiagIncTxPCS, HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = x => IncreaseTxPowerCommandCanExecute(x),
                 ExecuteDelegate = x => IncreaseTxPowerCommandExecute(x)
             };
-            DecreaseTxPowerCommand = new AdvancedCommand(mDeviceInfo.ErrorHandlerFactory, ConditionLocations.DiagDecTxPCS, HandlerType.Error)
+            DecreaseTxPowerCommand = new AdvancedCommand(mDeviceInfo.ErrorHandlerFactory, ConditionLocations.DiagDecTxPCS, HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = x => DecreaseTxPowerCommandCanExecute(x),
                 ExecuteDelegate = x => DecreaseTxPowerCommandExecute(x)
             };
-            MaxTxPowerCommand = new AdvancedCommand(mDeviceInfo.ErrorHandlerFactory, ConditionLocations.DiagMaxTxPCS, HandlerType.Error)
+            MaxTxPowerCommand = new AdvancedCommand(mDeviceInfo.ErrorHandlerFactory, ConditionLocations.DiagMaxTxPCS, HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = x => MaxTxPowerCommandCanExecute(x),
                 ExecuteDelegate = x => MaxTxPowerCommandExecute(x)
             };
-            SelectTxPowerCommand = new AdvancedCommand(mDeviceInfo.ErrorHandlerFactory, ConditionLocations.DiagSelTxPCS, HandlerType.Error)
+            SelectTxPowerCommand = new AdvancedCommand(mDeviceInfo.ErrorHandlerFactory, ConditionLocations.DiagSelTxPCS, HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = x => true,
                 ExecuteDelegate = x => SelectTxPowerCommandExecute(x)
             };
 
-            IncreaseRxSensitivityCommand = new AdvancedCommand(mDeviceInfo.ErrorHandlerFactory, ConditionLocations.DiagIncRxSCS, HandlerType.Error)
+            IncreaseRxSensitivityCommand = new AdvancedCommand(mDeviceInfo.ErrorHandlerFactory, ConditionLocations.DiagIncRxSCS, HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = x => IncreaseRxSensitivityCommandCanExecute(x),
                 ExecuteDelegate = x => IncreaseRxSensitivityCommandExecute(x)
             };
-            DecreaseRxSensitivityCommand = new AdvancedCommand(mDeviceInfo.ErrorHandlerFactory, ConditionLocations.DiagDecRxSCS, HandlerType.Error)
+            DecreaseRxSensitivityCommand = new AdvancedCommand(mDeviceInfo.ErrorHandlerFactory, ConditionLocations.DiagDecRxSCS, HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = x => DecreaseRxSensitivityCommandCanExecute(x),
                 ExecuteDelegate = x => DecreaseRxSensitivityCommandExecute(x)
             };
-            MaxRxSensitivityCommand = new AdvancedCommand(mDeviceInfo.ErrorHandlerFactory, ConditionLocations.DiagMaxRxSCS, HandlerType.Error)
+            MaxRxSensitivityCommand = new AdvancedCommand(mDeviceInfo.ErrorHandlerFactory, ConditionLocations.DiagMaxRxSCS, HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = x => MaxRxSensitivityCommandCanExecute(x),
                 ExecuteDelegate = x => MaxRxSensitivityCommandExecute(x)
             };
-            SelectRxSensitivityCommand = new AdvancedCommand(mDeviceInfo.ErrorHandlerFactory, ConditionLocations.DiagSelRxSCS, HandlerType.Error)
+            SelectRxSensitivityCommand = new AdvancedCommand(mDeviceInfo.ErrorHandlerFactory, ConditionLocations.DiagSelRxSCS, HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = x => true,
                 ExecuteDelegate = x => SelectRxSensitivityCommandExecute(x)
             };
 
-            ReadTagsCommand = new AdvancedCommand(mDeviceInfo.ErrorHandlerFactory, ConditionLocations.DiagImpinjReadTags, HandlerType.Error)
+            ReadTagsCommand = new AdvancedCommand(mDeviceInfo.ErrorHandlerFactory, ConditionLocations.DiagImpinjReadTags, HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = x => ReadTagsCommandCanExecute(),
                 ExecuteDelegate = x => ReadTagsCommandExecute()
             };
-            ClearTagResultsCommand = new AdvancedCommand(mDeviceInfo.ErrorHandlerFactory, ConditionLocations.DiagClearTagResults, HandlerType.Error)
+            ClearTagResultsCommand = new AdvancedCommand(mDeviceInfo.ErrorHandlerFactory, ConditionLocations.DiagClearTagResults, HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = x => true,
                 ExecuteDelegate = x => TagResults = string.Empty
             };
 
-            ExtendedAntennaTestCommand = new AdvancedCommand(mDeviceInfo.ErrorHandlerFactory, ConditionLocations.DiagImpinjExtAnnt, HandlerType.Error)
+            ExtendedAntennaTestCommand = new AdvancedCommand(mDeviceInfo.ErrorHandlerFactory, ConditionLocations.DiagImpinjExtAnnt, HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = x => ReadTagsCommandCanExecute(),
                 ExecuteDelegate = x => ExtendedAntennaTestCommandExecute()

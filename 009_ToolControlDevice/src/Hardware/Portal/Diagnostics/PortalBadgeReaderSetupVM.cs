@@ -5,7 +5,7 @@ using Database.Update;
 using GuiShared;
 using GuiShared.BadgeScanners;
 using GuiShared.Diagnostics;
-using GuiShared.Events;
+using static GuiShared.Events;
 using GuiShared.ViewModels;
 using System;
 using System.Collections.Generic;

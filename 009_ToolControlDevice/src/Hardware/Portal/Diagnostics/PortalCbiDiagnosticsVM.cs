@@ -1,7 +1,7 @@
 using Common;
 using Common.EventAggregator.Events;
 using GuiShared;
-using GuiShared.Events;
+using static GuiShared.Events;
 using System.Windows.Input;
 using ToolControlDevice.Hardware.Interfaces;
 using ToolControlDevice.Hardware.PortalControlBoard;
@@ -40,7 +40,7 @@ namespace ToolControlDevice.Hardware.Portal.Diagnostics
             UnlockDoorCommand = new AdvancedCommand(
                 mDeviceInfo.ErrorHandlerFactory, 
                 ConditionLocations.UnlockDoorCommandFailed,
-                HandlerType.Beep, 
+                HandlerType.DisplayOverlay, 
                 true)
             {
                 ExecuteDelegate = (x) => { UnlockDoorCommandExecute(); }, 
@@ -50,7 +50,7 @@ namespace ToolControlDevice.Hardware.Portal.Diagnostics
             SetLcdTextCommand = new AdvancedCommand(
                 mDeviceInfo.ErrorHandlerFactory,
                 ConditionLocations.SetLcdTextCommandFailed,
-                HandlerType.Beep,
+                HandlerType.DisplayOverlay,
                 true)
             {
                 ExecuteDelegate = (x) => { SetLcdTextCommandExecute(); },
@@ -60,7 +60,7 @@ namespace ToolControlDevice.Hardware.Portal.Diagnostics
             PollSwitchesCommand = new AdvancedCommand(
                 mDeviceInfo.ErrorHandlerFactory,
                 ConditionLocations.ControllerBoardCommandFailed,
-                HandlerType.Beep,
+                HandlerType.DisplayOverlay,
                 true)
             {
                 ExecuteDelegate = (x) => { PollSwitchesCommandExecute(); },
@@ -70,7 +70,7 @@ namespace ToolControlDevice.Hardware.Portal.Diagnostics
             ClearResultsCommand = new AdvancedCommand(
                 mDeviceInfo.ErrorHandlerFactory,
                 ConditionLocations.TestFailed,
-                HandlerType.Beep,
+                HandlerType.DisplayOverlay,
                 true)
             {
                 ExecuteDelegate = (x) => { Results = string.Empty; },
@@ -80,7 +80,7 @@ namespace ToolControlDevice.Hardware.Portal.Diagnostics
             ToggleAutoPollCommand = new AdvancedCommand(
                 mDeviceInfo.ErrorHandlerFactory,
                 ConditionLocations.AutoPollModeFailed,
-                HandlerType.Beep,
+                HandlerType.DisplayOverlay,
                 true)
             {
                 ExecuteDelegate = (x) => { AutoPollEnabled = !AutoPollEnabled; },

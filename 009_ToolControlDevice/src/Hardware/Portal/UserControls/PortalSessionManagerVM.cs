@@ -3,7 +3,7 @@ using Common.EventAggregator.Events;
 using Database.DisplayClasses;
 using GuiShared;
 using GuiShared.Device.Hardware.Interfaces;
-using GuiShared.Events;
+using static GuiShared.Events;
 using GuiShared.ViewModels;
 using ToolControlDevice.Hardware.RfidReaders;
 using ToolControlGUI;
@@ -55,22 +55,22 @@ namespace ToolControlDevice.Hardware.Portal.UserControls
 
             ToolListManager = new PortalTransactionToolListVM(deviceInfo, DeviceInfo.SessionEmployee, DeviceInfo.DeviceLocation.Id, OnToolChangedCallback);
 
-            CheckOutCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ConditionLocations.PortalSessionCommand_Execute, HandlerType.Gui)
+            CheckOutCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ConditionLocations.PortalSessionCommand_Execute, HandlerType.DisplayOverlay_UI)
             {
                 CanExecuteDelegate = x => CheckOutCommandCanExecute(),
                 ExecuteDelegate = x => CheckOutCommandExecute()
             };
-            RescanCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ConditionLocations.PortalSessionRescanCommand_Execute, HandlerType.Gui)
+            RescanCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ConditionLocations.PortalSessionRescanCommand_Execute, HandlerType.DisplayOverlay_UI)
             {
                 CanExecuteDelegate = x => RescanCommandCanExecute(),
                 ExecuteDelegate = x => RescanCommandExecute()
             };
-            DiscardChangesCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ConditionLocations.PortalSessionTrashReasonCommandExecute, HandlerType.Gui)
+            DiscardChangesCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ConditionLocations.PortalSessionTrashReasonCommandExecute, HandlerType.DisplayOverlay_UI)
             {
                 CanExecuteDelegate = x => true,
                 ExecuteDelegate = x => DiscardChangesCommandExecute(x as ToolDisplay)
             };
-            EditInstanceStatusCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ConditionLocations.PortalSessionEditInstanceStatusCommandExecute, HandlerType.Gui)
+            EditInstanceStatusCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ConditionLocations.PortalSessionEditInstanceStatusCommandExecute, HandlerType.DisplayOverlay_UI)
             {
                 CanExecuteDelegate = x => Info.IsEmployeeLoggedIn,
                 ExecuteDelegate = EditInstanceStatusCommandExecute

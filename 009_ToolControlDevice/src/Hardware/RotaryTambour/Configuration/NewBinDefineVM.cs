@@ -199,25 +199,25 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Configuration
 
             // The bin count commands run with a low priority error handler, unlike the floor and
             // height commands.
-            BinMultipleUpCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.NewBinNumBinsUpCommand_Execute, HandlerType.LowPriority)
+            BinMultipleUpCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.NewBinNumBinsUpCommand_Execute, HandlerType.DisplayOverlay_Background)
             {
                 ExecuteDelegate = o => BinMultipleAdjustCommandExecute(+1),
                 CanExecuteDelegate = o => BinMultipleAdjustCommandCanExecute(+1)
             };
 
-            BinMultipleUpBigStepCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.NewBinNumBinsUpBigStepCommand_Execute, HandlerType.LowPriority)
+            BinMultipleUpBigStepCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.NewBinNumBinsUpBigStepCommand_Execute, HandlerType.DisplayOverlay_Background)
             {
                 ExecuteDelegate = o => BinMultipleAdjustCommandExecute(+5),
                 CanExecuteDelegate = o => BinMultipleAdjustCommandCanExecute(+5),
             };
 
-            BinMultipleDownCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.NewBinNumBinsDownCommand_Execute, HandlerType.LowPriority)
+            BinMultipleDownCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.NewBinNumBinsDownCommand_Execute, HandlerType.DisplayOverlay_Background)
             {
                 ExecuteDelegate = o => BinMultipleAdjustCommandExecute(-1),
                 CanExecuteDelegate = o => BinMultipleAdjustCommandCanExecute(-1),
             };
 
-            BinMultipleDownBigStepCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.NewBinNumBinsDownBigStepCommand_Execute, HandlerType.LowPriority)
+            BinMultipleDownBigStepCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.NewBinNumBinsDownBigStepCommand_Execute, HandlerType.DisplayOverlay_Background)
             {
                 ExecuteDelegate = o => BinMultipleAdjustCommandExecute(-5),
                 CanExecuteDelegate = o => BinMultipleAdjustCommandCanExecute(-5),

@@ -58,13 +58,13 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Configuration
 
             // The divider button stores false and the shelf button stores true, so the callback's
             // bool means shelf mode was picked, not divider mode.
-            DividerInstallModeCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.RemoveDividers, HandlerType.Shared) { CanExecuteDelegate = x => true, ExecuteDelegate = x =>
+            DividerInstallModeCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.RemoveDividers, HandlerType.DisplayOverlay) { CanExecuteDelegate = x => true, ExecuteDelegate = x =>
             {
                 mUserSelectedDividerInstallMode = false;
                 FinishCommandExecute();
             } };
 
-            ShelfInstallModeCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.InstallShelfDividers, HandlerType.Shared) { CanExecuteDelegate = x => true, ExecuteDelegate = x =>
+            ShelfInstallModeCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.InstallShelfDividers, HandlerType.DisplayOverlay) { CanExecuteDelegate = x => true, ExecuteDelegate = x =>
              {
                  mUserSelectedDividerInstallMode = true;
                  FinishCommandExecute();

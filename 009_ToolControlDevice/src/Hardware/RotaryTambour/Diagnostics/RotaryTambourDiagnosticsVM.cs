@@ -4,7 +4,7 @@ using System.Diagnostics;
 using System.Windows.Input;
 using GuiShared;
 using GuiShared.Device.Hardware.Interfaces;
-using GuiShared.Events;
+using static GuiShared.Events;
 using GuiShared.ViewModels;
 using ToolControlDevice.Hardware.CommandsDralaNix;
 using ToolControlDevice.Hardware.RotaryTambour.Commands;

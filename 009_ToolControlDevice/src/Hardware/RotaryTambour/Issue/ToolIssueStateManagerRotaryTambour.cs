@@ -1,6 +1,6 @@
 using Common.EventAggregator.Events;
 using GuiShared;
-using GuiShared.Events;
+using static GuiShared.Events;
 using GuiShared.ViewModels;
 using System;
 using System.Collections.Generic;

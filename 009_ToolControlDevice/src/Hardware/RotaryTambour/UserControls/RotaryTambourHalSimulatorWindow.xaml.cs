@@ -1,6 +1,6 @@
 using GuiShared;
 using GuiShared.Device.Hardware.Mocks;
-using GuiShared.Events;
+using static GuiShared.Events;
 using Common.EventAggregator.Events;
 using System;
 using System.Windows;

@@ -2,7 +2,7 @@ using Common;
 using Database;
 using Database.Update;
 using GuiShared;
-using GuiShared.Events;
+using static GuiShared.Events;
 using System;
 using System.Collections.Generic;
 using System.Data.Common;
@@ -155,10 +155,10 @@ namespace ToolControlDevice.Hardware.Toolbox.Audit
             {
                 new GenericUserCommandVM(closeLabel, closeLabel, 
                     (Brush)Application.Current.FindResource("StdOkayBrush"), () => OnConfirmed(true), mDeviceInfo,
-                    ConditionLocations.Tb_DrawerConfiguration_ConfirmCountCorrect,HandlerType.UiThread),
+                    ConditionLocations.Tb_DrawerConfiguration_ConfirmCountCorrect,HandlerType.DisplayOverlay_UI),
                 new GenericUserCommandVM(LocalizedText.GUIStrings.Exception, LocalizedText.GUIStrings.Exception, 
                     (Brush)Application.Current.FindResource("StdAlertBrush"), () => OnConfirmed(false), mDeviceInfo,
-                    ConditionLocations.Tb_DrawerConfiguration_ExceptionCountIncorrect, HandlerType.UiThread)
+                    ConditionLocations.Tb_DrawerConfiguration_ExceptionCountIncorrect, HandlerType.DisplayOverlay_UI)
             };
 
             mToolLocator = new ToolLocatorVM(mDeviceInfo, tools, mDrawer,

@@ -7,7 +7,7 @@ using Database;
 using Database.DalExceptions;
 using Database.Getters;
 using GuiShared;
-using GuiShared.Events;
+using static GuiShared.Events;
 using ToolControlDevice.Hardware.Toolbox.Overlays;
 using ToolControlGUI;
 using ToolControlGUI.Shared;
@@ -119,7 +119,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Audit
                         () => { OnConfirmed(true); }),
                     mDeviceInfo,
                     ConditionLocations.ToolLocate,
-                    handlerType: HandlerType.Unqueued));
+                    handlerType: HandlerType.DisplayOverlay_Background));
 
             genericUserFunctions.Add(
                 new GenericUserCommandVM(
@@ -130,7 +130,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Audit
                         () => { OnConfirmed(false); }),
                     mDeviceInfo,
                     ConditionLocations.ToolLocate,
-                    handlerType: HandlerType.Unqueued));
+                    handlerType: HandlerType.DisplayOverlay_Background));
 
             mToolLocator = new ToolLocatorVM(
                 mDeviceInfo,

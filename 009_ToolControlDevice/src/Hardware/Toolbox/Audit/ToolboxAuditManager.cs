@@ -9,7 +9,7 @@ using Database.DisplayClasses.Logging;
 using Database.Getters;
 using GuiShared;
 using GuiShared.Device.Hardware;
-using GuiShared.Events;
+using static GuiShared.Events;
 using ToolControlDevice.Audit;
 using ToolControlDevice.StateManagers;
 using ToolControlGUI.Shared;

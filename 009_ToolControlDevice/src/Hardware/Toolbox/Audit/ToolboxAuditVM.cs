@@ -1,6 +1,6 @@
 using GuiShared;
 using GuiShared.Device.Hardware;
-using GuiShared.Events;
+using static GuiShared.Events;
 using GuiShared.ViewModels;
 using ToolControlDevice.Audit;
 using ToolControlDevice.Hardware.Toolbox;
@@ -116,7 +116,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Audit
             mAuditsInExecutionOrder = auditsInExecutionOrder;
 
             //Setup basic cancel command (work required for audit required does not display this screen
-            var baseCommand = new AdvancedCommand(mDeviceInfo.ErrorHandlerFactory, ConditionLocations.TMVM_atcAuditCancel, HandlerType.Default, true)
+            var baseCommand = new AdvancedCommand(mDeviceInfo.ErrorHandlerFactory, ConditionLocations.TMVM_atcAuditCancel, HandlerType.DisplayOverlay_Background, true)
             {
                 CanExecuteDelegate = x => true,
                 ExecuteDelegate = x => CancelCommandExecute()

@@ -1,5 +1,5 @@
 using GuiShared;
-using GuiShared.Events;
+using static GuiShared.Events;
 using ToolControlGUI;
 using ToolControlGUI.Shared;
 using ToolControlHardware.Communication.Commands;

@@ -38,7 +38,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
             mDotLocationMarginCheck = dotLocationMarginCheck;
             // The command always reports it can execute; the execute handler itself does nothing
             // until a search result exists.
-            LaunchFidSearchOvelayCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.PositionStripAlignment, HandlerType.Process, true)
+            LaunchFidSearchOvelayCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.PositionStripAlignment, HandlerType.DisplayOverlay, true)
             {
                 CanExecuteDelegate = x => LaunchFidSearchOvelayCommandCanExecute(),
                 ExecuteDelegate = x => LaunchFidSearchOvelayCommandExecute()

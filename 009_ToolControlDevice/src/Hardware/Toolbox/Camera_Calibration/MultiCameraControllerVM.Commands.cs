@@ -4,7 +4,7 @@ using System.Windows.Input;
 using Common;
 using Common.EventAggregator.Events;
 using GuiShared;
-using GuiShared.Events;
+using static GuiShared.Events;
 using GuiShared.SettingsKeys;
 using GuiShared.ViewModels;
 using ToolControlDevice.Hardware.Devices;

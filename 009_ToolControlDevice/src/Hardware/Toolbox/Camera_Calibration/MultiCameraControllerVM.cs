@@ -14,7 +14,7 @@ using GuiShared;
 using ToolControlHardware.Cameras;
 using Common.Cameras;
 using SmcG2.Helpers;
-using GuiShared.Events;
+using static GuiShared.Events;
 using Common;
 using ToolControlGUI;
 

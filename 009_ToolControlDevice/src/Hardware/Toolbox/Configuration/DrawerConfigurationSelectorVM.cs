@@ -182,19 +182,19 @@ namespace ToolControlDevice.Hardware.Toolbox.Configuration
             mCallback = callback;
 
             AddDrawerCommand = new AdvancedCommand(info.ErrorHandlerFactory, 
-                ConditionLocations.Tb_AddADrawerToTheToolBoxConfigurationVMCollection, HandlerType.UiThread)
+                ConditionLocations.Tb_AddADrawerToTheToolBoxConfigurationVMCollection, HandlerType.DisplayOverlay_UI)
             {
                 CanExecuteDelegate = new Predicate<object>(x => AddDrawerCommandCanExecute((int)x)),
                 ExecuteDelegate = new Action<object>(x => AddDrawerCommandExecute((int)x))
             };
             RemoveLastDrawerCommand = new AdvancedCommand(info.ErrorHandlerFactory, 
-                ConditionLocations.Tb_RemoveLastDrawerFromTheToolBoxConfigurationVMCollection, HandlerType.UiThread)
+                ConditionLocations.Tb_RemoveLastDrawerFromTheToolBoxConfigurationVMCollection, HandlerType.DisplayOverlay_UI)
             {
                 CanExecuteDelegate = new Predicate<object>(x => RemoveLastDrawerCanExecute()),
                 ExecuteDelegate = new Action<object>(x => RemoveLastDrawerExecute())
             };
             CustomizeHeightCommand = new AdvancedCommand(info.ErrorHandlerFactory, 
-                ConditionLocations.Tb_DrawerConfigurationCustomHeightCommandVMCollection, HandlerType.UiThread)
+                ConditionLocations.Tb_DrawerConfigurationCustomHeightCommandVMCollection, HandlerType.DisplayOverlay_UI)
             {
                 CanExecuteDelegate = new Predicate<object>( x => true),
                 ExecuteDelegate = new Action<object>( x => CustomizeHeightCommandExecute() )
@@ -342,14 +342,14 @@ namespace ToolControlDevice.Hardware.Toolbox.Configuration
             MaximumTotalSlotHeight = maxSlotTotalHeight;
 
             IncreaseCommand = new AdvancedCommand(info.ErrorHandlerFactory, 
-                ConditionLocations.Tb_ToolboxHeightSelectorVM_CustomTotalSlotHeightCommand, HandlerType.UiThread)
+                ConditionLocations.Tb_ToolboxHeightSelectorVM_CustomTotalSlotHeightCommand, HandlerType.DisplayOverlay_UI)
             {
                 CanExecuteDelegate = new Predicate<object>(x => IncreaseCommandCanExecute()),
                 ExecuteDelegate = new Action<object>(x => IncreaseCommandExecute())
             };
 
             DecreaseCommand = new AdvancedCommand(info.ErrorHandlerFactory, 
-                ConditionLocations.Tb_ToolboxHeightSelectorVM_StandardHeightCommand, HandlerType.UiThread)
+                ConditionLocations.Tb_ToolboxHeightSelectorVM_StandardHeightCommand, HandlerType.DisplayOverlay_UI)
             {
                 CanExecuteDelegate = new Predicate<object>(x => DecreaseCommandCanExecute()),
                 ExecuteDelegate = new Action<object>(x => DecreaseCommandExecute())

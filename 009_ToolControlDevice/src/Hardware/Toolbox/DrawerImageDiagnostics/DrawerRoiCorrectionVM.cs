@@ -6,7 +6,7 @@ using System.Linq;
 using System.Transactions;
 using Common;
 using GuiShared;
-using GuiShared.Events;
+using static GuiShared.Events;
 using GuiShared.ViewModels;
 using ToolControlDevice.Hardware.Exceptions;
 using ToolControlGUI;

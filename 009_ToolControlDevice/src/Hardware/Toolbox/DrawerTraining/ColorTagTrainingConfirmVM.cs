@@ -1,7 +1,7 @@
 using Common;
 using Database.DisplayClasses;
 using GuiShared;
-using GuiShared.Events;
+using static GuiShared.Events;
 using GuiShared.ViewModels;
 using System;
 using System.Collections.Generic;
@@ -289,27 +289,27 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
             CurrentItemNumber = 1;
 
             // Back
-            NavigateBackCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ConditionLocations.ColorTagTrainingConfirmVmNavigateBackError, HandlerType.Display) {
+            NavigateBackCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ConditionLocations.ColorTagTrainingConfirmVmNavigateBackError, HandlerType.DisplayOverlay) {
                 CanExecuteDelegate = (x) => NavigateBackCommandCanExecute(),
                 ExecuteDelegate = (x) => NavigateBackCommandExecute()
             };
 
             // Next
-            NavigateForwardCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ConditionLocations.ColorTagTrainingConfirmVmNavigateForwardError, HandlerType.Display)
+            NavigateForwardCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ConditionLocations.ColorTagTrainingConfirmVmNavigateForwardError, HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = (x) => NavigateForwardCommandCanExecute(),
                 ExecuteDelegate = (x) => NavigateForwardCommandExecute()
             };
 
             // Locate current tool
-            LocateToolCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ConditionLocations.ColorTagTrainingConfirmVmLocateToolError, HandlerType.Display)
+            LocateToolCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ConditionLocations.ColorTagTrainingConfirmVmLocateToolError, HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = (x) => true,
                 ExecuteDelegate = (x) => LocateToolCommandExecute()
             };
 
             // User selected option
-            SelectOptionCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ConditionLocations.ColorTagTrainingConfirmVmSelectOptionError, HandlerType.Display, false)
+            SelectOptionCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ConditionLocations.ColorTagTrainingConfirmVmSelectOptionError, HandlerType.DisplayOverlay, false)
             {
                 CanExecuteDelegate = (x) => true,
                 ExecuteDelegate = (x) => SelectOptionCommandExecute((ColorTagChangeUserOptions)x)

@@ -19,7 +19,7 @@ using Database.Update;
 using GuiShared;
 using GuiShared.Device.Hardware;
 using GuiShared.Device.Hardware.Interfaces;
-using GuiShared.Events;
+using static GuiShared.Events;
 using GuiShared.GuiUpdaters;
 using GuiShared.ReportGuiUpdaters;
 using GuiShared.ViewModels;

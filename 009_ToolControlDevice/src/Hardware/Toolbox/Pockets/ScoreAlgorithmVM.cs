@@ -40,12 +40,12 @@ namespace ToolControlDevice.Hardware.Toolbox.Pockets
             this.UpdateCanEdit(this.mInfo.CurrentEmployeePermissionsAtDevice);
             this.LoadSignatures(initialPocketSignatureConstants);
 
-            this.RestoreDefaultsCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.PocketIdDataVM_RestoreDefaultsCommandExecute, HandlerType.Exception, true)
+            this.RestoreDefaultsCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.PocketIdDataVM_RestoreDefaultsCommandExecute, HandlerType.DisplayOverlay, true)
             {
                 CanExecuteDelegate = x => this.CanEdit,
                 ExecuteDelegate = x => this.RestoreDefaultsCommandExecute(),
             };
-            this.SaveSignatureConstantsCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.Na_3109E369, HandlerType.Exception, true)
+            this.SaveSignatureConstantsCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.Na_3109E369, HandlerType.DisplayOverlay, true)
             {
                 CanExecuteDelegate = x => this.CanEdit,
                 ExecuteDelegate = x => this.SaveSignatureConstantsCommandExecute(),

@@ -2,7 +2,7 @@ using GuiShared;
 using GuiShared.Device.Hardware.DrawerState;
 using ToolControlSystem.LocalizedText;
 using GuiShared.Device.OverlayControls.Scanner;
-using GuiShared.Events;
+using static GuiShared.Events;
 using GuiShared.ViewModels;
 using Path = System.IO.Path;
 using System;

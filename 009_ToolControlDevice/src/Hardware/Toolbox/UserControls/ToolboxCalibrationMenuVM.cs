@@ -1,6 +1,6 @@
 using Common;
 using GuiShared;
-using GuiShared.Events;
+using static GuiShared.Events;
 using GuiShared.ViewModels;
 using System.Windows;
 using ToolControlDevice.Hardware.Toolbox.UserControls;

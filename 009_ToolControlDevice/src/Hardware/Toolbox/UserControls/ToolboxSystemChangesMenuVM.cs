@@ -7,7 +7,7 @@ using GuiShared;
 using MainMenuItem = GuiShared.ViewModels.MainMenuItem;
 using ToolControlGUI.WpfResources.ValueConverters;
 using ToolControlGUI.Shared;
-using GuiShared.Events;
+using static GuiShared.Events;
 using ToolControlGUI;
 using GuiShared.Device.OverlayControls.Scanner;
 using ToolControlDevice.OverlayControls;

@@ -48,37 +48,37 @@ namespace ToolControlGUI.Shared.FileManagement.Attachments
             mAllowImport = allowImport;
 
             AddFileCommand = new AdvancedCommand(mInfo.ErrorHandlerFactory, ConditionLocations.Views_Shared_FileManagement_Attachments_AttachmentsVM_AddFileCommand,
-                HandlerType.CommandRelay)
+                HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = _ => mUserCanEdit,
                 ExecuteDelegate = _ => AddFileCommandExecute()
             };
             AddLinkCommand = new AdvancedCommand(mInfo.ErrorHandlerFactory, ConditionLocations.Views_Shared_FileManagement_Attachments_AttachmentsVM_AddLinkCommand,
-                HandlerType.CommandRelay)
+                HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = _ => mUserCanEdit,
                 ExecuteDelegate = _ => AddLinkCommandExecute()
             };
             ImportCommand = new AdvancedCommand(mInfo.ErrorHandlerFactory, ConditionLocations.Views_Shared_FileManagement_Attachments_AttachmentsVM_ImportCommand,
-                HandlerType.CommandRelay)
+                HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = _ => mAllowImport,
                 ExecuteDelegate = _ => ImportCommandExecute()
             };
             PullCommand = new AdvancedCommand(mInfo.ErrorHandlerFactory, ConditionLocations.Views_Shared_FileManagement_Attachments_AttachmentsVM_PullCommand,
-                HandlerType.CommandRelay)
+                HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = _ => true,
                 ExecuteDelegate = x => PullCommandExecute((AttachmentInfoDisplay) x)
             };
             DirectDownloadCommand = new AdvancedCommand(mInfo.ErrorHandlerFactory, ConditionLocations.Views_Shared_FileManagement_Attachments_AttachmentsVM_DirectDownloadCommand,
-                HandlerType.CommandRelay)
+                HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = _ => true,
                 ExecuteDelegate = x => DirectDownloadCommandExecute((AttachmentInfoDisplay) x)
             };
             DeleteCommand = new AdvancedCommand(mInfo.ErrorHandlerFactory, ConditionLocations.Views_Shared_FileManagement_Attachments_AttachmentsVM_DeleteCommand,
-                HandlerType.CommandRelay)
+                HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = _ => mUserCanEdit,
                 ExecuteDelegate = x => DeleteCommandExecute((AttachmentInfoDisplay) x)

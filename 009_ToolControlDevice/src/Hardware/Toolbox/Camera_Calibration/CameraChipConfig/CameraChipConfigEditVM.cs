@@ -352,21 +352,21 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration.CameraChipConfig
             mDarkTargetIntensity = mInitialDarkTargetIntensity?.ToString() ?? "0";
 
             LaunchLiveViewBrightnessCommand = new AdvancedCommand(info.ErrorHandlerFactory,
-                ConditionLocations.CameraChipConfig_ExposureMonitorDialog, HandlerType.Overlay, true)
+                ConditionLocations.CameraChipConfig_ExposureMonitorDialog, HandlerType.DisplayOverlay, true)
             {
                 CanExecuteDelegate = x => true,
                 ExecuteDelegate = x => LaunchLiveViewCommandExecute(true)
             };
 
             LaunchLiveViewRgbCommand = new AdvancedCommand(info.ErrorHandlerFactory,
-                ConditionLocations.CameraChipConfig_CameraLiveViewDialog, HandlerType.Overlay, true)
+                ConditionLocations.CameraChipConfig_CameraLiveViewDialog, HandlerType.DisplayOverlay, true)
             {
                 CanExecuteDelegate = x => true,
                 ExecuteDelegate = x => LaunchLiveViewCommandExecute(false)
             };
 
             ChangeRgbProtectionCommand = new AdvancedCommand(info.ErrorHandlerFactory,
-                ConditionLocations.CameraChipConfig_Edit_ChangeRgbProtection, HandlerType.Overlay, true)
+                ConditionLocations.CameraChipConfig_Edit_ChangeRgbProtection, HandlerType.DisplayOverlay, true)
             {
                 CanExecuteDelegate = x => ChangeRgbProtectionCommandCanExecute(),
                 ExecuteDelegate = x => ChangeRgbProtectionCommandExecute()
