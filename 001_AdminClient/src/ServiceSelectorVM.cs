@@ -352,7 +352,7 @@ namespace AdminClient
                 {
                     ConditionInfo info = new ConditionInfo(ConditionCodes.ImproperInput, ConditionLocations.ServiceSelectorVM_FinishNewCommandExecute);
                     ErrorDisplay = info.ShortDisplay + " (" + error + ")";
-                    Log.Write(Log.Type.LOG, "New option " + ErrorDisplay + ": " + newOption.LogInfo());
+                    Log.Write(Log.Type.Information, "New option " + ErrorDisplay + ": " + newOption.LogInfo());
                     return;
                 }
 

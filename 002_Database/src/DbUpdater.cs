@@ -2662,7 +2662,7 @@ ReturnClearPrompt, BlockSetPresent, AndonCustomBehavior, UndefinedState
                 DbModificationHelper.ExecuteSqlString(
                     $@"ALTER TABLE Configs 
                                                             ADD TambourImage int NOT NULL
-                                                            DEFAULT {(int)TambourImages.TightPocketImages}",
+                                                            DEFAULT {(int)TambourImageModes.Default}",
                     dbConnection);
             }
         }
@@ -2691,7 +2691,7 @@ ReturnClearPrompt, BlockSetPresent, AndonCustomBehavior, UndefinedState
                 }
                 catch (Exception e)
                 {
-                    Log.Write(Log.Type.ERROR, $"Pending Updates cleanup failed ... moving on: {e}");
+                    Log.Write(Log.Type.Error, $"Pending Updates cleanup failed ... moving on: {e}");
                 }
             }
         }
@@ -2845,7 +2845,7 @@ ReturnClearPrompt, BlockSetPresent, AndonCustomBehavior, UndefinedState
                             UPDATE Configs 
                             SET WorkLocationPromptOptions = 
                                 CASE 
-                                    WHEN SuppressWorkLocationsPrompt = 1 THEN {(int)WcfConfigs.WorkLocationsPromptOptions.SuppressPrompt}
+                                    WHEN SuppressWorkLocationsPrompt = 1 THEN {(int)WorkLocationPromptOptions.NeverPrompt}
                                     ELSE 0
                                 END",
                         dbConnection);

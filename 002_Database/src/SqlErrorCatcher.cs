@@ -94,7 +94,7 @@ namespace Database
                     }
                     else
                     {
-                        Log.Write(Log.Type.DEBUG, $"New database failure number {e.Number}");
+                        Log.Write(Log.Type.Debug, $"New database failure number {e.Number}");
                         // Unmapped numbers keep the raw number as the condition's text.
                         throw new ToolControlException(new ConditionInfo(ConditionCodes.DatabaseOperationFailed, location, e.Number.ToString()));
                     }

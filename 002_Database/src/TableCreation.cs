@@ -124,7 +124,7 @@ namespace Database
 
             // Runs once Profiles and ProfilesGranting exist and before any table that references
             // Profiles is created.
-            ProfilesTableFiller.FillProfilesTableWithMissingTasks(mDbConnection, mIsServiceDb);
+            ProfilesTableFiller.FillProfilesTableWithMissingTasks(mDbConnection, mIsServiceDb, null);
             ExecuteSqlString(ROIsTableCreateScript);
             ExecuteSqlString(ShiftsTableCreateScript);
             ExecuteSqlString(MaintenanceTypesTableCreateScript);

@@ -167,7 +167,7 @@ namespace ToolControlOperations
             {
                 ConditionInfo condition = new ConditionInfo(ConditionCodes.COND_APPLICATION_EXCEPTION,
                                                             location, e.Message);
-                Log.Write(Log.Type.ERROR, string.Format("{0}: {1}", condition.DevInfo(), e));
+                Log.Write(Log.Type.Error, string.Format("{0}: {1}", condition.DevInfo(), e));
                 MessageBox.Show(condition.DevInfo() + " (Ver:9.18.1.0403)");
             }
         }

@@ -20,13 +20,13 @@ namespace ToolControlOperations
                 }
                 catch (PrincipalServerDownException)
                 {
-                    Common.Log.Write(Common.Log.Type.WARNING,
+                    Common.Log.Write(Common.Log.Type.Warning,
                         "Could not reach {0} domain to authenticate", domainName);
                 }
                 catch (Exception e)
                 {
                     {
-                        Common.Log.Write(Common.Log.Type.ERROR,
+                        Common.Log.Write(Common.Log.Type.Error,
                             "Could not authenticate {0} {1}", domainName, e);
                     }
                 }

@@ -152,19 +152,19 @@ namespace GuiShared
 
             if (inProcessResults.Parameters == null)
             {
-                Common.Log.Write(LogType.WarningSevere, "using DEFAULT device parameters");
+                Common.Log.Write(LogType.Warning, "using DEFAULT device parameters");
                 inProcessResults.Parameters = GetDefaultDeviceParameters();
             }
 
             if (inProcessResults.Config == null)
             {
-                Common.Log.Write(LogType.WarningSevere, "using DEFAULT device config");
+                Common.Log.Write(LogType.Warning, "using DEFAULT device config");
                 inProcessResults.Config = GetDefaultDeviceConfig();
             }
 
             if (inProcessResults.ConfigOverrides == null)
             {
-                Common.Log.Write(LogType.WarningSevere, "using DEFAULT config overrides");
+                Common.Log.Write(LogType.Warning, "using DEFAULT config overrides");
                 inProcessResults.ConfigOverrides = new DeviceConfigOverrideFileSettings();
             }
 
@@ -225,7 +225,7 @@ namespace GuiShared
                     var sharedFileFolder = reader.ReadLine();
                     if (string.IsNullOrEmpty(sharedFileFolder))
                     {
-                        Common.Log.Write(LogType.WarningSevere, "Backup service access file is empty");
+                        Common.Log.Write(LogType.Warning, "Backup service access file is empty");
                         return null;
                     }
 

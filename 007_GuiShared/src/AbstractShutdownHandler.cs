@@ -2,7 +2,6 @@ using System;
 using System.Data.Common;
 using ToolControlSystem.Enums;
 using GuiShared.Guis;
-using Common.Device.Utilities;
 using Database.Update;
 using GuiShared.GuiUpdaters;
 using Database;
@@ -178,7 +177,7 @@ namespace GuiShared
             }
             catch (Exception e)
             {
-                Log.Write(Log.Type.ERROR, "Could not create shutdown event");
+                Log.Write(Log.Type.Error, "Could not create shutdown event");
                 Log.Write(e);
                 //continue on
             }
@@ -234,7 +233,7 @@ namespace GuiShared
                     ConditionLocations.ApplicationShutdownError,
                     (error) =>
                     {
-                        Log.Write(Log.Type.ERROR, error.ToString());
+                        Log.Write(Log.Type.Error, error.ToString());
                         try
                         {
                             manualEvent.Set();
@@ -256,7 +255,7 @@ namespace GuiShared
                 // cabinet cannot hang mid-shutdown.
                 if (!manualEvent.WaitOne(30000))
                 {
-                    Log.Write(Log.Type.WARNING, "Timed out waiting for device shutdown to complete. Moving on to application shutdown action.");
+                    Log.Write(Log.Type.Warning, "Timed out waiting for device shutdown to complete. Moving on to application shutdown action.");
                 }
             }
             //perform the windows/linux os level shutdown
@@ -274,7 +273,7 @@ namespace GuiShared
             // runs so the application itself exits.
             if (System.Diagnostics.Debugger.IsAttached && mShutdownInfo.ShutdownMode.BypassShutdownActionWhenDebuggerAttached() || (mIsSimulator && mShutdownInfo.ShutdownMode.BypassShutdownActionWhenSimulator()))
             {
-                Log.Write(Log.Type.WARNING, $"Not executing shutdown action for {mShutdownInfo.ShutdownMode} since debugger is attached or simulator is running");
+                Log.Write(Log.Type.Warning, $"Not executing shutdown action for {mShutdownInfo.ShutdownMode} since debugger is attached or simulator is running");
                 mPlatformDependentShutdownAction?.Invoke();
                 return;
             }

@@ -15,25 +15,25 @@ namespace GuiShared
             switch (appType)
             {
                 case ApplicationTypes.AdminClient:
-                    return FileTypes.AdminClient;
+                    return FileTypes.UpdateAdminClient;
 
                 case ApplicationTypes.AdminClientLocalUser:
-                    return FileTypes.AdminClientLocalUser;
+                    return FileTypes.UpdateAdminClientLocalUser;
 
                 case ApplicationTypes.SmartDevice:
-                    return FileTypes.SmartDevice;
+                    return FileTypes.UpdateDevice;
 
                 case ApplicationTypes.ToolCribManager:
-                    return FileTypes.ToolCribManager;
+                    return FileTypes.UpdateToolCrib;
 
                 case ApplicationTypes.LockerHub:
-                    return FileTypes.LockerHub;
+                    return FileTypes.UpdateLockerHub;
 
                 case ApplicationTypes.Portal:
-                    return FileTypes.Portal;
+                    return FileTypes.UpdatePortal;
 
                 case ApplicationTypes.KeylessEntry:
-                    return FileTypes.KeylessEntry;
+                    return FileTypes.UpdateKeylessEntry;
 
                 case ApplicationTypes.CameraFocus:
                 case ApplicationTypes.ServiceConfig:

@@ -25,13 +25,13 @@ namespace GuiShared
             try
             {
                 // Only the file's path is needed here; whether it exists is checked below.
-                var configOverrideFileLocator =  new FileTypesLocator(FileTypes.DeviceConfigOverrideFile, false); 
+                var configOverrideFileLocator =  new FileTypesLocator(FileTypes.DeviceConfigOverride, false); 
               
                 var configOverridePath = configOverrideFileLocator.FullPath;
 
                 if (File.Exists(configOverridePath))
                 {
-                    Log.Write(Log.Type.Console, "Loading device config override from file");
+                    Log.Write(Log.Type.Debug, "Loading device config override from file");
                     return XmlReaderSafe.ReadFromXmlFile<DeviceConfigOverrideFileSettings>(configOverridePath);
                 }
             }

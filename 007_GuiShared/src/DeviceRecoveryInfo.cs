@@ -6,7 +6,6 @@ using ToolControlSystem.Wcf;
 using ToolControlSystem.Enums;
 using System.IO;
 using ToolControlSystem.FileTransfer;
-using Common.Sqlite;
 
 namespace GuiShared
 {
@@ -91,7 +90,7 @@ namespace GuiShared
                 {
                     // Logged as a warning because loading this file means the previous session did
                     // not end cleanly enough to leave no recovery data.
-                    Log.Write(Log.Type.WARNING, "Loading device recovery info from file");
+                    Log.Write(Log.Type.Warning, "Loading device recovery info from file");
                     var info = filename.ReadFromXmlFile<DeviceRecoveryInfo>();
                     return info;
                 }

@@ -337,5 +337,30 @@ namespace GuiShared
         /// Fired off by the drawer driver trigger hooks to indicate when the lock spontaneously changes state, without the assistance (or maybe knowledge) of the com library.
         /// </summary>
         public class SpontaneousLockStateChangeEvent : CompositePresentationEvent<bool> { }
+
+        /// <summary>
+        /// Payload is the screen to navigate to.
+        /// </summary>
+        public class HotLinkRequestEvent : CompositePresentationEvent<ToolControlSystem.DisplayClasses.HotLinkNavigationInfo> { }
+
+        /// <summary>
+        /// Payload is the full printer list after an edit.
+        /// </summary>
+        public class PrintersUpdateEvent : CompositePresentationEvent<List<Printers.PrinterConfig>> { }
+
+        /// <summary>
+        /// Payload is the signature collection the drawer simulator should act out.
+        /// </summary>
+        public class SimulatorDrawerTrainingInfoEvent : CompositePresentationEvent<DrawerSignatureCollectionModes> { }
+
+        /// <summary>
+        /// Payload is the drawer number whose training signatures changed.
+        /// </summary>
+        public class DrawerTrainingSignaturesUpdatedEvent : CompositePresentationEvent<int> { }
+
+        /// <summary>
+        /// Payload is the employee the front door is unlocked for.
+        /// </summary>
+        public class FrontDoorUnlockRequestEvent : CompositePresentationEvent<WcfEmployee> { }
     }
 }

@@ -58,8 +58,8 @@ namespace GuiShared
             {
                 // Out-of-memory gets its own code and a message-free condition, avoiding building
                 // text from the exception.
-                var condition = new ConditionInfo(ConditionCodes.OUTOFMEMORY, location);
-                Log.Write(Log.Type.ERROR, $"{condition.DevInfo()}: {ex}");
+                var condition = new ConditionInfo(ConditionCodes.OutOfMemory, location);
+                Log.Write(Log.Type.Error, $"{condition.DevInfo()}: {ex}");
                 new ErrorMessageOverlayVM(condition, info, exceptionCallback).Launch();
             }
             catch (Exception exception)
@@ -67,7 +67,7 @@ namespace GuiShared
                 // Any other exception becomes a generic condition carrying the exception message
                 // for display.
                 var condition = new ConditionInfo(ConditionCodes.GENERIC_EXCEPTION, location, exception.Message);
-                Log.Write(Log.Type.ERROR, $"{condition.DevInfo()}: {exception}");
+                Log.Write(Log.Type.Error, $"{condition.DevInfo()}: {exception}");
                 new ErrorMessageOverlayVM(condition, info, exceptionCallback).Launch();
             }
 
@@ -103,14 +103,14 @@ namespace GuiShared
             }
             catch (OutOfMemoryException ex)
             {
-                var condition = new ConditionInfo(ConditionCodes.OUTOFMEMORY, location);
-                Log.Write(Log.Type.ERROR, $"{condition.DevInfo()}: {ex}");
+                var condition = new ConditionInfo(ConditionCodes.OutOfMemory, location);
+                Log.Write(Log.Type.Error, $"{condition.DevInfo()}: {ex}");
                 errorCallback?.Invoke(condition);
             }
             catch (Exception exception)
             {
                 var condition = new ConditionInfo(ConditionCodes.GENERIC_EXCEPTION, location, exception.Message);
-                Log.Write(Log.Type.ERROR, $"{condition.DevInfo()}: {exception}");
+                Log.Write(Log.Type.Error, $"{condition.DevInfo()}: {exception}");
                 errorCallback?.Invoke(condition);
             }
         }

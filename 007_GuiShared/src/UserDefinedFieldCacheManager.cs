@@ -1,6 +1,6 @@
 using Common.EventAggregator.Events;
 using Database.UserDefinedFields;
-using Events;
+using static GuiShared.Events;
 
 namespace GuiShared
 {

@@ -146,7 +146,7 @@ public class Mediator : AbstractDeviceInfo
         SessionEmployeeIdCardVM = new EmployeeIdCardVM(this, null);
 
         LocationIdCardVM = new WorkLocationIdCardVM(this);
-        DeviceLocationIdCard = new LocationIdCardVM(this);
+        DeviceLocationIdCard = new WorkLocationIdCardVM(this);
 
         // CanExecute is always true; filtering of unusable payloads happens inside HotLinkExecute.
         HotLinkCommand = new AdvancedCommand(ErrorHandlerFactory, ConditionLocations.Device_HotLinkCommandExecute, HandlerType.DisplayOverlay, true)

@@ -35,6 +35,10 @@ namespace ToolControlReports
         /// Upper bound applied to each column width by ValidateReportData.
         /// </summary>
         public const float MAXIMUM_REPORT_HEADER_WIDTH = 10f;
+        /// <summary>
+        /// Width multiplier of the narrow columns.
+        /// </summary>
+        protected const float HeaderWidthSmall = 0.75f;
         private Dictionary<ReportHeadersEnum, string> mColumnStrings;
         private string mDescription;
 
@@ -97,16 +101,16 @@ namespace ToolControlReports
                             { ReportHeadersEnum.IssuedQuantity, "it.Quantity"},
 
                             // Employee (AffectedEmployee in report aliasing) related fields.
-                            { ReportHeadersEnum.EmployeeId, "e.ID" },
+                            { ReportHeadersEnum.EmployeeID, "e.ID" },
                             { ReportHeadersEnum.EmployeeDisplayName, "e.DisplayName" },
                             { ReportHeadersEnum.EmployeeFirstName, "e.FirstName" },
                             { ReportHeadersEnum.EmployeeLastName, "e.LastName" },
                             { ReportHeadersEnum.EmployeeMiddleInitial, "e.MiddleInitial"},
                             { ReportHeadersEnum.EmployeeTitle, "e.Title" },
-                            { ReportHeadersEnum.EmployeeCustomerId, "e.CustomerID" },
+                            { ReportHeadersEnum.EmployeeCustomerID, "e.CustomerID" },
 
                             // Tool/Location related fields.
-                            { ReportHeadersEnum.ToolCustomerId, "t.CustomerID" },
+                            { ReportHeadersEnum.ToolCustomerID, "t.CustomerID" },
                             { ReportHeadersEnum.ToolSerialNumber, "t.SerialNumber" },
                             { ReportHeadersEnum.ToolUser01, "t.User01" },
                             { ReportHeadersEnum.ToolUser02, "t.User02" },
@@ -181,7 +185,7 @@ namespace ToolControlReports
 
                             // Maintenance
                             { ReportHeadersEnum.MaintenanceTypeTypeName, $"ct.{culture.TwoLetterISOLanguageName}"},
-                            { ReportHeadersEnum.MaintenanceTypeId, $"mm.MaintenanceTypeID"},
+                            { ReportHeadersEnum.MaintenanceTypeID, $"mm.MaintenanceTypeID"},
                             { ReportHeadersEnum.MaintenanceLastDateMaintenance, "tm.DateLastMaintenance"},
                             { ReportHeadersEnum.MaintenanceCycles, "tm.Cycles"},
                             { ReportHeadersEnum.MaintenanceUses, "tm.Uses"},
@@ -266,7 +270,7 @@ namespace ToolControlReports
                             { ReportHeadersEnum.GroupByParentPartDescription, $"ParentDescription"},
                             { ReportHeadersEnum.GroupByParentPartCustomerId, $"ParentCustomerID"},
                             { ReportHeadersEnum.GroupByParentSerialNumber, $"ParentSerialNumber" },
-                            { ReportHeadersEnum.GroupByParentToolId, $"ParentToolID" },
+                            { ReportHeadersEnum.GroupByParentToolID, $"ParentToolID" },
                             { ReportHeadersEnum.GroupByParentTag, $"ParentTag" },
                             { ReportHeadersEnum.GroupByParentUser01, $"ParentUser01New" },
                             { ReportHeadersEnum.GroupByParentUser02, $"ParentUser02New" },
@@ -275,7 +279,7 @@ namespace ToolControlReports
 
                             { ReportHeadersEnum.GroupByParentToolPartNumber, $"GroupByParentToolPartNumber"},
                             { ReportHeadersEnum.GroupByParentToolDescription, $"GroupByParentToolDescription"},
-                            { ReportHeadersEnum.GroupByParentToolCustomerId, $"GroupByParentToolCustomerID"},
+                            { ReportHeadersEnum.GroupByParentToolCustomerID, $"GroupByParentToolCustomerID"},
                             { ReportHeadersEnum.GroupByParentToolSerialNumber, $"GroupByParentSerialNumber" },
                             { ReportHeadersEnum.GroupByParentToolToolId, $"GroupByParentToolID" },
                             { ReportHeadersEnum.GroupByParentToolUser01, $"GroupByParentUser01" },
@@ -292,7 +296,7 @@ namespace ToolControlReports
                             { ReportHeadersEnum.ToolParentObject, $"ToolParentObject"},
 
                             { ReportHeadersEnum.TipResponsibleEmployeeObject, $"TipResponsibleEmployeeObject"},
-                            { ReportHeadersEnum.TipResponsibleEmployeeId, $"tipre.ID"},
+                            { ReportHeadersEnum.TipResponsibleEmployeeID, $"tipre.ID"},
                             { ReportHeadersEnum.TipResponsibleEmployeeDisplayName, $"tipre.DisplayName"},
                             { ReportHeadersEnum.TipResponsibleEmployeeFirstName, $"tipre.FirstName"},
                             { ReportHeadersEnum.TipResponsibleEmployeeLastName, $"tipre.LastName"},
@@ -301,7 +305,7 @@ namespace ToolControlReports
                             { ReportHeadersEnum.TipResponsibleEmployeeCustomerId, $"tipre.CustomerID"},
 
                             { ReportHeadersEnum.TipOriginatorEmployeeObject, $"TipOriginatorEmployeeObject"},
-                            { ReportHeadersEnum.TipOriginatorEmployeeId, $"tipoe.ID"},
+                            { ReportHeadersEnum.TipOriginatorEmployeeID, $"tipoe.ID"},
                             { ReportHeadersEnum.TipOriginatorEmployeeDisplayName, $"tipoe.DisplayName"},
                             { ReportHeadersEnum.TipOriginatorEmployeeFirstName, $"tipoe.FirstName"},
                             { ReportHeadersEnum.TipOriginatorEmployeeLastName, $"tipoe.LastName"},
@@ -330,7 +334,7 @@ namespace ToolControlReports
 
                             { ReportHeadersEnum.TipLocationObject, $"TipLocationObject"},
                             { ReportHeadersEnum.TipLocationName, $"tiploc.Name"},
-                            { ReportHeadersEnum.TipLocationCustomerId, $"tiploc.CustomerID"},
+                            { ReportHeadersEnum.TipLocationCustomerID, $"tiploc.CustomerID"},
                             { ReportHeadersEnum.TipLocationNotes, $"tiploc.Notes"},
 
                             { ReportHeadersEnum.TransferredTag, $"trTag.Tag" },
@@ -346,17 +350,17 @@ namespace ToolControlReports
 
                             { ReportHeadersEnum.TipDestLocationObject, $"TipDestLocationObject"},
                             { ReportHeadersEnum.TipDestLocationName, $"tipdestloc.Name"},
-                            { ReportHeadersEnum.TipDestLocationCustomerId, $"tipdestloc.CustomerID"},
+                            { ReportHeadersEnum.TipDestLocationCustomerID, $"tipdestloc.CustomerID"},
                             { ReportHeadersEnum.TipDestLocationNotes, $"tipdestloc.Notes"},
 
                             { ReportHeadersEnum.TipDestEmployeeObject, $"TipDestEmployeeObject"},
-                            { ReportHeadersEnum.TipDestEmployeeId, $"tipdestemp.ID"},
+                            { ReportHeadersEnum.TipDestEmployeeID, $"tipdestemp.ID"},
                             { ReportHeadersEnum.TipDestEmployeeDisplayName, $"tipdestemp.DisplayName"},
                             { ReportHeadersEnum.TipDestEmployeeFirstName, $"tipdestemp.FirstName"},
                             { ReportHeadersEnum.TipDestEmployeeLastName, $"tipdestemp.LastName"},
                             { ReportHeadersEnum.TipDestEmployeeMiddleInitial, $"tipdestemp.MiddleInitial"},
                             { ReportHeadersEnum.TipDestEmployeeTitle, $"tipdestemp.Title"},
-                            { ReportHeadersEnum.TipDestEmployeeCustomerId, $"tipdestemp.CustomerID"},
+                            { ReportHeadersEnum.TipDestEmployeeCustomerID, $"tipdestemp.CustomerID"},
 
                             { ReportHeadersEnum.TipDestEmployeeImageUrl, $"ct.{culture.TwoLetterISOLanguageName}"},
 
@@ -416,11 +420,11 @@ namespace ToolControlReports
                             {ReportHeadersEnum.BatteryChargePercent, $"COALESCE((b.ChargeLevel * 100) / NULLIF(b.ChargeCapacity,0), 0)"},
 
                             // Pending updates
-                            { ReportHeadersEnum.PendingUpdateId, "pu.ID" },
+                            { ReportHeadersEnum.PendingUpdateID, "pu.ID" },
                             { ReportHeadersEnum.PendingUpdateUpdateType, "pu.UpdateType" },
-                            { ReportHeadersEnum.PendingUpdateUpdateId, "pu.UpdateID" },
-                            { ReportHeadersEnum.PendingUpdateSecondaryId, "pu.SecondaryId" },
-                            { ReportHeadersEnum.PendingUpdateToolId, "pu.ToolID" },
+                            { ReportHeadersEnum.PendingUpdateUpdateID, "pu.UpdateID" },
+                            { ReportHeadersEnum.PendingUpdateSecondaryID, "pu.SecondaryId" },
+                            { ReportHeadersEnum.PendingUpdateToolID, "pu.ToolID" },
                             { ReportHeadersEnum.PendingUpdateTimeUpdated, "pu.TimeUpdated" },
 
                             // Notifications
@@ -471,7 +475,7 @@ namespace ToolControlReports
 
                             { ReportHeadersEnum.TipDestChosenPocket,"pkt.ID"},
                             { ReportHeadersEnum.PocketDrawer,"pkt.Drawer"}, // Provides full sequence of drawer/slot to the report, should be used in most environments
-                            { ReportHeadersEnum.PocketRoiId,"pkt.RoiID"},
+                            { ReportHeadersEnum.PocketRoiID,"pkt.RoiID"},
                             { ReportHeadersEnum.ToolFoamPartNumber,"pkt.FoamFilePartNumber"},
                             { ReportHeadersEnum.ToolFoamSerialNumber,"pkt.FoamFileSNumber"},
 

@@ -8,10 +8,6 @@ using System.Data.Common;
 using System.Windows;
 
 using Common;
-using Common.Enums;
-using Common.Extensions;
-using Common.Text;
-using Common.Utilities;
 
 using Database;
 using Database.Definition;
@@ -73,7 +69,7 @@ namespace ToolControlReports
                     }
                 }
             };
-            ToolTreeNode toolRoot = new ToolTreeNode(RootNode, true, null, request, enableUiFeatures);
+            ToolTreeNode toolRoot = new ToolTreeNode(RootNode, true, null, request, enableUiFeatures, false, false);
             // The tool group adds its own columns, and Barcode is deselected by default here.
             // First() throws if that group has no Barcode child.
             toolRoot.Children.First(t => t.ColumnHeader == ReportHeadersEnum.Barcode).ColumnSelected = false;

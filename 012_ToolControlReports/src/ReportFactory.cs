@@ -295,7 +295,7 @@ namespace ToolControlReports
 
             switch (exportType)
             {
-                case ReportAttachmentTypes.XSLX:
+                case ReportAttachmentTypes.Xlsx:
                     var columnWidthsXlsx = GetColumnWidths();
                     return new ExcelExporter(
                         title, 
@@ -304,12 +304,12 @@ namespace ToolControlReports
                         rowData);
 
                 // The text formats take no column widths, so nothing is measured for them.
-                case ReportAttachmentTypes.FLAT_FILE:
-                case ReportAttachmentTypes.EMAIL_BODY:
-                case ReportAttachmentTypes.Printable:
-                case ReportAttachmentTypes.CHART:
+                case ReportAttachmentTypes.Txt:
+                case ReportAttachmentTypes.Inline:
+                case ReportAttachmentTypes.Html:
+                case ReportAttachmentTypes.Tiff:
                     return new TextExporter(title, subTitles, headerInfo.Select((ci) => ci.SpanishName).ToList(), rowData);
-                case ReportAttachmentTypes.PDF:
+                case ReportAttachmentTypes.Pdf:
                 // Any attachment type not listed above falls through to PDF.
                 default:
                     var columnWidthsPdf = GetColumnWidths();
@@ -373,7 +373,7 @@ namespace ToolControlReports
                 }
 
                 // compatibility with the standard notification reports (no headers selected)
-                var headers = report.GetReportHeaders(forceVisible: false, hotLinkables: request.SupportHotLinks, out var headerError);
+                var headers = report.GetReportHeaders(excludeFilteringOnlyColumns: false, supportHotlinks: request.SupportHotLinks, out var headerError);
                 // A header error stops the report with a creation error and no data, rather than
                 // running the query without columns.
                 if (headerError != null)
@@ -437,9 +437,8 @@ namespace ToolControlReports
                 }
             }
 
-            // The appends raise no collection-change notification; an open UI bound to this list
-            // is not told about them.
-            reportNode.Children.AddRange(toAdd, raiseCollectionChanged: false);
+            // The appends are made at once, on the UI thread, before the recursion below.
+            reportNode.Children.AddRange(toAdd, isAsync: false);
             // Matching here uses ColumnHeader, while the presence test uses IsEquivalentNode.
             // First throws if the two tests disagree about a node.
             toRecurs.ForEach(node => CompareNodes(reportNodeChildrenList.First(x => x.ColumnHeader == node.ColumnHeader), node));

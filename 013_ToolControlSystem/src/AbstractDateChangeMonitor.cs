@@ -75,7 +75,7 @@ namespace ToolControlSystem
 
         private void OnSystemEventsTimeChanged()
         {
-            Log.Write(Log.Type.Systems, "System time change event detected");
+            Log.Write(Log.Type.Information, "System time change event detected");
             // UserChangedTimeEvent is published on every clock change, even when the date stays
             // the same.
             mEventManager.GetEvent<Events.UserChangedTimeEvent>().Publish(new object());

@@ -105,7 +105,7 @@ namespace ToolControlSystem
         public void ExecuteInLock(Action theAction)
         {
             if (mIsOnUIThread())
-                Log.Write(Log.Type.ERROR, "Unexpectedly called from UI thread: " + Environment.StackTrace);
+                Log.Write(Log.Type.Error, "Unexpectedly called from UI thread: " + Environment.StackTrace);
 
             lock (mLockObject)
                 theAction();

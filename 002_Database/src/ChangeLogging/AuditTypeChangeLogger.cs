@@ -1,4 +1,3 @@
-using Common.Extensions;
 using ToolControlSystem.Enums;
 using ToolControlSystem.EventLog.DbChange;
 using ToolControlSystem.Wcf;

@@ -74,7 +74,7 @@ namespace Database.ChangeLogging
 			{
 				if(old.ContactId != null)
 				{
-					var employeeDb = new EmployeeDb(info.DbConnection, logChanges:true);
+					var employeeDb = new EmployeeDb(info);
 					var employee = employeeDb.GetById(old.ContactId.Value);
 					int employeeHomeLocationId = employee == null ? -1 : employee.HomeLocationId;
 
@@ -82,7 +82,7 @@ namespace Database.ChangeLogging
 				}
 				if(update.ContactId != null)
 				{
-					var employeeDb = new EmployeeDb(info.DbConnection, logChanges: true);
+					var employeeDb = new EmployeeDb(info);
 					var employee = employeeDb.GetById(update.ContactId.Value);
 					int employeeHomeLocationId = employee == null ? -1 : employee.HomeLocationId;
 

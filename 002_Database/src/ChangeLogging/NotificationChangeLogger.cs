@@ -17,6 +17,17 @@ namespace Database.ChangeLogging
     public static class NotificationChangeLogger
     {
         /// <summary>
+        /// Which entry ProcessStatusList writes for each status of a list.
+        /// </summary>
+        private enum NotificationLogTypes
+        {
+            EmailAdded,
+            EmailDeleted,
+            TextAdded,
+            TextDeleted
+        }
+
+        /// <summary>
         /// Returns all notification changes between the update and the info.
         /// If no previous is specified, assume adding new.
         /// </summary>

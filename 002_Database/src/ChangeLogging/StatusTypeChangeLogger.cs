@@ -247,13 +247,13 @@ namespace Database.ChangeLogging
             {
                 // Same XOR approach as the supported devices: only lockout flags that differ are
                 // examined, and the new value decides enabled or disabled.
-                StatusTypeIssueLockout changes = update.IssueLockOut ^ old.IssueLockOut;
+                StatusTypeSupportedDevices changes = update.IssueLockOut ^ old.IssueLockOut;
 
                 // Only the LockerHub lockout flag produces an entry; any other bit that differs
                 // here adds nothing to the list.
-                if ((changes & StatusTypeIssueLockout.LockerHub) != 0)
+                if ((changes & StatusTypeSupportedDevices.LockerHub_RotaryTambourTool) != 0)
                 {
-                    if ((update.IssueLockOut & StatusTypeIssueLockout.LockerHub) == 0)
+                    if ((update.IssueLockOut & StatusTypeSupportedDevices.LockerHub_RotaryTambourTool) == 0)
                     {
                         ret.Add(StatusTypeLogBuilder.IssuedToolLockoutLockerHubToolDisabled(info.LogTime, info.EmployeeId, update.Id));
                     }

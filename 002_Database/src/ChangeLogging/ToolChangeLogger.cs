@@ -420,7 +420,7 @@ namespace Database.ChangeLogging
             if (update.PocketID != old.PocketID)
                 logEntitiesList.Add(ToolLogBuilder.PocketIdChanged(info.LogTime, info.EmployeeId, update.ID,
                 old.PocketID, update.PocketID, update.HomeLocationID, parentLocationId,
-                deviceLocId: update.DeviceLocationID));
+                sessionId: null, deviceId: update.DeviceLocationID));
 
             if (update.HomeLocationID != old.HomeLocationID)
             {

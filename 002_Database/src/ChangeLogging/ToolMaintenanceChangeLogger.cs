@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Common.Enums;
 using ToolControlSystem.EventLog.DbChange;
 using ToolControlSystem.Wcf;
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Common.Enums;
 using Database.Update;
 using ToolControlSystem.EventLog.DbChange;
 using ToolControlSystem.Wcf;

@@ -95,8 +95,8 @@ namespace Database.Constants
             ReturnClearPrompt = false,
             Protected = false,
             UndefinedState = false,
-            SupportedDevices = StatusTypeSupportedDevices.all & ~StatusTypeSupportedDevices.crib,
-            IssueLockOut = StatusTypeSupportedDevices.none
+            SupportedDevices = StatusTypeSupportedDevices.All & ~StatusTypeSupportedDevices.crib,
+            IssueLockOut = StatusTypeSupportedDevices.None
         };
 
         private static WcfStatusType ReplacementRequestedDefault() => new WcfStatusType()
@@ -110,8 +110,8 @@ namespace Database.Constants
             ReturnClearPrompt = false,
             Protected = false,
             UndefinedState = false,
-            SupportedDevices = StatusTypeSupportedDevices.all,
-            IssueLockOut = StatusTypeSupportedDevices.none
+            SupportedDevices = StatusTypeSupportedDevices.All,
+            IssueLockOut = StatusTypeSupportedDevices.None
         };
 
         private static WcfStatusType LostDefault() => new WcfStatusType()
@@ -125,8 +125,8 @@ namespace Database.Constants
             ReturnClearPrompt = true,
             Protected = false,
             UndefinedState = false,
-            SupportedDevices = StatusTypeSupportedDevices.all & ~StatusTypeSupportedDevices.crib,
-            IssueLockOut = StatusTypeSupportedDevices.none
+            SupportedDevices = StatusTypeSupportedDevices.All & ~StatusTypeSupportedDevices.crib,
+            IssueLockOut = StatusTypeSupportedDevices.None
         };
 
         private static WcfStatusType OutForMaintenanceDefault() => new WcfStatusType()
@@ -140,8 +140,8 @@ namespace Database.Constants
             ReturnClearPrompt = true,
             Protected = false,
             UndefinedState = false,
-            SupportedDevices = StatusTypeSupportedDevices.all,
-            IssueLockOut = StatusTypeSupportedDevices.none
+            SupportedDevices = StatusTypeSupportedDevices.All,
+            IssueLockOut = StatusTypeSupportedDevices.None
         };
 
         private static WcfStatusType CalibrationRequestedDefault() => new WcfStatusType()
@@ -155,8 +155,8 @@ namespace Database.Constants
             ReturnClearPrompt = false,
             Protected = false,
             UndefinedState = false,
-            SupportedDevices = StatusTypeSupportedDevices.all,
-            IssueLockOut = StatusTypeSupportedDevices.none
+            SupportedDevices = StatusTypeSupportedDevices.All,
+            IssueLockOut = StatusTypeSupportedDevices.None
         };
 
         private static WcfStatusType RepairRequestedDefault() => new WcfStatusType()
@@ -170,8 +170,8 @@ namespace Database.Constants
             ReturnClearPrompt = false,
             Protected = false,
             UndefinedState = false,
-            SupportedDevices = StatusTypeSupportedDevices.all,
-            IssueLockOut = StatusTypeSupportedDevices.none
+            SupportedDevices = StatusTypeSupportedDevices.All,
+            IssueLockOut = StatusTypeSupportedDevices.None
         };
 
         private static WcfStatusType InspectionRequestedDefault() => new WcfStatusType()
@@ -185,8 +185,8 @@ namespace Database.Constants
             ReturnClearPrompt = false,
             Protected = false,
             UndefinedState = false,
-            SupportedDevices = StatusTypeSupportedDevices.all,
-            IssueLockOut = StatusTypeSupportedDevices.none
+            SupportedDevices = StatusTypeSupportedDevices.All,
+            IssueLockOut = StatusTypeSupportedDevices.None
         };
 
         private static WcfStatusType NotAvailableDefault() => new WcfStatusType()
@@ -200,8 +200,8 @@ namespace Database.Constants
             ReturnClearPrompt = true,
             Protected = false,
             UndefinedState = false,
-            SupportedDevices = StatusTypeSupportedDevices.all & ~StatusTypeSupportedDevices.crib,
-            IssueLockOut = StatusTypeSupportedDevices.none
+            SupportedDevices = StatusTypeSupportedDevices.All & ~StatusTypeSupportedDevices.crib,
+            IssueLockOut = StatusTypeSupportedDevices.None
         };
 
         private static WcfStatusType MaintenanceOverdueDefault() => new WcfStatusType()
@@ -215,7 +215,7 @@ namespace Database.Constants
             ReturnClearPrompt = false,
             Protected = true,
             UndefinedState = false,
-            SupportedDevices = StatusTypeSupportedDevices.all,
+            SupportedDevices = StatusTypeSupportedDevices.All,
             IssueLockOut = StatusTypeSupportedDevices.toolControl
         };
 
@@ -230,8 +230,8 @@ namespace Database.Constants
             ReturnClearPrompt = false,
             Protected = true,
             UndefinedState = false,
-            SupportedDevices = StatusTypeSupportedDevices.all,
-            IssueLockOut = StatusTypeSupportedDevices.none
+            SupportedDevices = StatusTypeSupportedDevices.All,
+            IssueLockOut = StatusTypeSupportedDevices.None
         };
 
         private static WcfStatusType WrongToolDefault() => new WcfStatusType()
@@ -246,7 +246,7 @@ namespace Database.Constants
             Protected = true,
             UndefinedState = false,
             SupportedDevices = StatusTypeSupportedDevices.magazine,
-            IssueLockOut = StatusTypeSupportedDevices.none
+            IssueLockOut = StatusTypeSupportedDevices.None
         };
 
         private static WcfStatusType OutForReplaceOrRepairDefault() => new WcfStatusType()
@@ -260,8 +260,8 @@ namespace Database.Constants
             ReturnClearPrompt = true,
             Protected = false,
             UndefinedState = false,
-            SupportedDevices = StatusTypeSupportedDevices.all,
-            IssueLockOut = StatusTypeSupportedDevices.none
+            SupportedDevices = StatusTypeSupportedDevices.All,
+            IssueLockOut = StatusTypeSupportedDevices.None
         };
 
         private static WcfStatusType NotIssuedDefault() => new WcfStatusType()
@@ -275,8 +275,8 @@ namespace Database.Constants
             ReturnClearPrompt = false,
             Protected = false,
             UndefinedState = false,
-            SupportedDevices = StatusTypeSupportedDevices.all & ~StatusTypeSupportedDevices.crib,
-            IssueLockOut = StatusTypeSupportedDevices.none
+            SupportedDevices = StatusTypeSupportedDevices.All & ~StatusTypeSupportedDevices.crib,
+            IssueLockOut = StatusTypeSupportedDevices.None
         };
 
         private static WcfStatusType NotReturnedDefault() => new WcfStatusType()
@@ -290,8 +290,8 @@ namespace Database.Constants
             ReturnClearPrompt = false,
             Protected = false,
             UndefinedState = false,
-            SupportedDevices = StatusTypeSupportedDevices.all & ~StatusTypeSupportedDevices.crib,
-            IssueLockOut = StatusTypeSupportedDevices.none
+            SupportedDevices = StatusTypeSupportedDevices.All & ~StatusTypeSupportedDevices.crib,
+            IssueLockOut = StatusTypeSupportedDevices.None
         };
 
         private static WcfStatusType IssuedPastDueDefault() => new WcfStatusType()
@@ -305,8 +305,8 @@ namespace Database.Constants
             ReturnClearPrompt = false,
             Protected = true,
             UndefinedState = false,
-            SupportedDevices = StatusTypeSupportedDevices.all,
-            IssueLockOut = StatusTypeSupportedDevices.none
+            SupportedDevices = StatusTypeSupportedDevices.All,
+            IssueLockOut = StatusTypeSupportedDevices.None
         };
 
         private static WcfStatusType NeedsConfirmDefault() => new WcfStatusType()
@@ -320,8 +320,8 @@ namespace Database.Constants
             ReturnClearPrompt = false,
             Protected = true,
             UndefinedState = true,
-            SupportedDevices = StatusTypeSupportedDevices.all,
-            IssueLockOut = StatusTypeSupportedDevices.none
+            SupportedDevices = StatusTypeSupportedDevices.All,
+            IssueLockOut = StatusTypeSupportedDevices.None
         };
 
         private static WcfStatusType DeviceOfflineDefault() => new WcfStatusType()
@@ -336,9 +336,9 @@ namespace Database.Constants
             Protected = true,
             UndefinedState = false,
             SupportedDevices = StatusTypeSupportedDevices.toolChest | StatusTypeSupportedDevices.insizeMimBlade |
-                StatusTypeSupportedDevices.toolBox | StatusTypeSupportedDevices.wall |
+                StatusTypeSupportedDevices.Toolbox | StatusTypeSupportedDevices.wall |
                 StatusTypeSupportedDevices.vendingMachine | StatusTypeSupportedDevices.cabinet,
-            IssueLockOut = StatusTypeSupportedDevices.none
+            IssueLockOut = StatusTypeSupportedDevices.None
         };
 
         private static WcfStatusType BadDrawerStateDefault() => new WcfStatusType()
@@ -353,7 +353,7 @@ namespace Database.Constants
             Protected = true,
             UndefinedState = false,
             SupportedDevices = StatusTypeSupportedDevices.toolChest,
-            IssueLockOut = StatusTypeSupportedDevices.none
+            IssueLockOut = StatusTypeSupportedDevices.None
         };
 
         private static WcfStatusType DeviceHardwareErrorDefault() => new WcfStatusType()
@@ -368,9 +368,9 @@ namespace Database.Constants
             Protected = true,
             UndefinedState = false,
             SupportedDevices = StatusTypeSupportedDevices.toolChest | StatusTypeSupportedDevices.insizeMimBlade |
-                StatusTypeSupportedDevices.toolBox | StatusTypeSupportedDevices.wall |
+                StatusTypeSupportedDevices.Toolbox | StatusTypeSupportedDevices.wall |
                 StatusTypeSupportedDevices.vendingMachine | StatusTypeSupportedDevices.cabinet,
-            IssueLockOut = StatusTypeSupportedDevices.none
+            IssueLockOut = StatusTypeSupportedDevices.None
         };
 
         private static WcfStatusType UnlockedWithKeyDefault() => new WcfStatusType()
@@ -386,7 +386,7 @@ namespace Database.Constants
             UndefinedState = false,
             SupportedDevices = StatusTypeSupportedDevices.toolChest | StatusTypeSupportedDevices.insizeMimBlade |
                 StatusTypeSupportedDevices.cabinet,
-            IssueLockOut = StatusTypeSupportedDevices.none
+            IssueLockOut = StatusTypeSupportedDevices.None
         };
 
         private static WcfStatusType LowBatteryDefault() => new WcfStatusType()
@@ -401,7 +401,7 @@ namespace Database.Constants
             Protected = true,
             UndefinedState = false,
             SupportedDevices = StatusTypeSupportedDevices.toolChest | StatusTypeSupportedDevices.cabinet,
-            IssueLockOut = StatusTypeSupportedDevices.none
+            IssueLockOut = StatusTypeSupportedDevices.None
         };
 
         private static WcfStatusType BatteryCriticalDefault() => new WcfStatusType()
@@ -417,7 +417,7 @@ namespace Database.Constants
             UndefinedState = false,
             SupportedDevices = StatusTypeSupportedDevices.toolChest | StatusTypeSupportedDevices.insizeMimBlade |
                 StatusTypeSupportedDevices.cabinet,
-            IssueLockOut = StatusTypeSupportedDevices.none
+            IssueLockOut = StatusTypeSupportedDevices.None
         };
 
         /// <summary>
@@ -438,7 +438,7 @@ namespace Database.Constants
             UndefinedState = false,
             SupportedDevices = StatusTypeSupportedDevices.toolChest | StatusTypeSupportedDevices.insizeMimBlade |
                 StatusTypeSupportedDevices.cabinet,
-            IssueLockOut = StatusTypeSupportedDevices.none
+            IssueLockOut = StatusTypeSupportedDevices.None
         };
 
         private static WcfStatusType DeviceLockedDownDefault() => new WcfStatusType()
@@ -453,9 +453,9 @@ namespace Database.Constants
             Protected = true,
             UndefinedState = false,
             SupportedDevices = StatusTypeSupportedDevices.toolChest | StatusTypeSupportedDevices.insizeMimBlade |
-                StatusTypeSupportedDevices.toolBox | StatusTypeSupportedDevices.wall |
+                StatusTypeSupportedDevices.Toolbox | StatusTypeSupportedDevices.wall |
                 StatusTypeSupportedDevices.vendingMachine | StatusTypeSupportedDevices.cabinet,
-            IssueLockOut = StatusTypeSupportedDevices.none
+            IssueLockOut = StatusTypeSupportedDevices.None
         };
 
         private static WcfStatusType AccessTimeoutDefault() => new WcfStatusType()
@@ -471,7 +471,7 @@ namespace Database.Constants
             UndefinedState = false,
             SupportedDevices = StatusTypeSupportedDevices.toolChest | StatusTypeSupportedDevices.insizeMimBlade |
                 StatusTypeSupportedDevices.cabinet,
-            IssueLockOut = StatusTypeSupportedDevices.none
+            IssueLockOut = StatusTypeSupportedDevices.None
         };
 
         private static WcfStatusType ToolQuantityLowDefault() => new WcfStatusType()
@@ -485,8 +485,8 @@ namespace Database.Constants
             ReturnClearPrompt = false,
             Protected = true,
             UndefinedState = false,
-            SupportedDevices = StatusTypeSupportedDevices.all,
-            IssueLockOut = StatusTypeSupportedDevices.none
+            SupportedDevices = StatusTypeSupportedDevices.All,
+            IssueLockOut = StatusTypeSupportedDevices.None
         };
 
         /// <summary>
@@ -504,8 +504,8 @@ namespace Database.Constants
             ReturnClearPrompt = false,
             Protected = true,
             UndefinedState = false,
-            SupportedDevices = StatusTypeSupportedDevices.all,
-            IssueLockOut = StatusTypeSupportedDevices.none
+            SupportedDevices = StatusTypeSupportedDevices.All,
+            IssueLockOut = StatusTypeSupportedDevices.None
         };
 
         /// <summary>
@@ -522,8 +522,8 @@ namespace Database.Constants
             ReturnClearPrompt = false,
             Protected = true,
             UndefinedState = false,
-            SupportedDevices = StatusTypeSupportedDevices.all,
-            IssueLockOut = StatusTypeSupportedDevices.none
+            SupportedDevices = StatusTypeSupportedDevices.All,
+            IssueLockOut = StatusTypeSupportedDevices.None
         };
 
         private static WcfStatusType CommunicationErrorDefault() => new WcfStatusType()
@@ -538,9 +538,9 @@ namespace Database.Constants
             Protected = true,
             UndefinedState = false,
             SupportedDevices = StatusTypeSupportedDevices.toolChest | StatusTypeSupportedDevices.insizeMimBlade |
-                StatusTypeSupportedDevices.toolBox | StatusTypeSupportedDevices.wall |
+                StatusTypeSupportedDevices.Toolbox | StatusTypeSupportedDevices.wall |
                 StatusTypeSupportedDevices.vendingMachine | StatusTypeSupportedDevices.cabinet,
-            IssueLockOut = StatusTypeSupportedDevices.none
+            IssueLockOut = StatusTypeSupportedDevices.None
         };
 
         private static WcfStatusType NeedsVerificationDefault() => new WcfStatusType()
@@ -554,8 +554,8 @@ namespace Database.Constants
             ReturnClearPrompt = false,
             Protected = true,
             UndefinedState = true,
-            SupportedDevices = StatusTypeSupportedDevices.all,
-            IssueLockOut = StatusTypeSupportedDevices.none
+            SupportedDevices = StatusTypeSupportedDevices.All,
+            IssueLockOut = StatusTypeSupportedDevices.None
         };
 
         private static WcfStatusType KitLowQuantityDefault() => new WcfStatusType()
@@ -569,8 +569,8 @@ namespace Database.Constants
             ReturnClearPrompt = false,
             Protected = true,
             UndefinedState = false,
-            SupportedDevices = StatusTypeSupportedDevices.all,
-            IssueLockOut = StatusTypeSupportedDevices.none
+            SupportedDevices = StatusTypeSupportedDevices.All,
+            IssueLockOut = StatusTypeSupportedDevices.None
         };
 
         private static WcfStatusType InfoConflictDefault() => new WcfStatusType()
@@ -584,8 +584,8 @@ namespace Database.Constants
             ReturnClearPrompt = false,
             Protected = true,
             UndefinedState = false,
-            SupportedDevices = StatusTypeSupportedDevices.all,
-            IssueLockOut = StatusTypeSupportedDevices.none
+            SupportedDevices = StatusTypeSupportedDevices.All,
+            IssueLockOut = StatusTypeSupportedDevices.None
         };
 
         private static WcfStatusType WaitingForCourierDefault() => new WcfStatusType()
@@ -599,8 +599,8 @@ namespace Database.Constants
             ReturnClearPrompt = true,
             Protected = true,
             UndefinedState = false,
-            SupportedDevices = StatusTypeSupportedDevices.all,
-            IssueLockOut = StatusTypeSupportedDevices.none
+            SupportedDevices = StatusTypeSupportedDevices.All,
+            IssueLockOut = StatusTypeSupportedDevices.None
         };
 
         private static WcfStatusType InProcessDefault() => new WcfStatusType()
@@ -614,8 +614,8 @@ namespace Database.Constants
             ReturnClearPrompt = true,
             Protected = true,
             UndefinedState = false,
-            SupportedDevices = StatusTypeSupportedDevices.all,
-            IssueLockOut = StatusTypeSupportedDevices.none
+            SupportedDevices = StatusTypeSupportedDevices.All,
+            IssueLockOut = StatusTypeSupportedDevices.None
         };
 
         private static WcfStatusType InTransitDefault() => new WcfStatusType()
@@ -629,8 +629,8 @@ namespace Database.Constants
             ReturnClearPrompt = true,
             Protected = true,
             UndefinedState = false,
-            SupportedDevices = StatusTypeSupportedDevices.all,
-            IssueLockOut = StatusTypeSupportedDevices.none
+            SupportedDevices = StatusTypeSupportedDevices.All,
+            IssueLockOut = StatusTypeSupportedDevices.None
         };
 
         private static WcfStatusType WaitingForEmployeeDefault() => new WcfStatusType()
@@ -644,8 +644,8 @@ namespace Database.Constants
             ReturnClearPrompt = true,
             Protected = true,
             UndefinedState = false,
-            SupportedDevices = StatusTypeSupportedDevices.all,
-            IssueLockOut = StatusTypeSupportedDevices.none
+            SupportedDevices = StatusTypeSupportedDevices.All,
+            IssueLockOut = StatusTypeSupportedDevices.None
             };
 
         private static WcfStatusType NoCompartmentsAvailableDefault() => new WcfStatusType()
@@ -660,7 +660,7 @@ namespace Database.Constants
             Protected = true,
             UndefinedState = false,
             SupportedDevices = StatusTypeSupportedDevices.wall,
-            IssueLockOut = StatusTypeSupportedDevices.none
+            IssueLockOut = StatusTypeSupportedDevices.None
         };
 
         private static WcfStatusType RestockBagTagDrawerDefault() => new WcfStatusType()
@@ -675,7 +675,7 @@ namespace Database.Constants
             Protected = true,
             UndefinedState = false,
             SupportedDevices = StatusTypeSupportedDevices.wall,
-            IssueLockOut = StatusTypeSupportedDevices.none
+            IssueLockOut = StatusTypeSupportedDevices.None
         };
 
         /// <summary>
@@ -695,8 +695,8 @@ namespace Database.Constants
             ReturnClearPrompt = false,
             Protected = false,
             UndefinedState = false,
-            SupportedDevices = StatusTypeSupportedDevices.none,
-            IssueLockOut = StatusTypeSupportedDevices.none
+            SupportedDevices = StatusTypeSupportedDevices.None,
+            IssueLockOut = StatusTypeSupportedDevices.None
         };
     }
 }

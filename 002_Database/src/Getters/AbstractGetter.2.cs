@@ -1,7 +1,5 @@
 using Common;
 using ToolControlSystem;
-using Common.Interfaces.WCF;
-using Common.Wcf;
 using Database.Update;
 using Database.UserDefinedFields;
 using ToolControlSystem.Enums;
@@ -303,7 +301,7 @@ namespace Database.Getters
         #endregion
 
         #region Get
-        protected virtual List<T_GET> Get(string dbQuery, List<DbParameter> parameters, Action<DbDataReader> additionalExtract = null)
+        protected virtual List<T_GET> Get(string dbQuery, List<DbParameter> parameters = null, Action<DbDataReader> additionalExtract = null)
         {
             return this.Get(dbQuery, parameters, additionalExtract, null);
         }
@@ -331,7 +329,7 @@ namespace Database.Getters
                             {
                                 // Logs the row that failed to extract, then rethrows so the read
                                 // stops.
-                                Log.Write(Log.Type.PROGRAM_ERROR, DataExtractionHelper.LogInfo(dr));
+                                Log.Write(Log.Type.Error, DataExtractionHelper.LogInfo(dr));
                                 throw;
                             }
                         }

@@ -12,7 +12,7 @@ namespace Database.Getters
     /// </summary>
     public abstract class AbstractGetter<T_GET> : AbstractGetter<T_GET, int> where T_GET : class
     {
-        protected AbstractGetter(DbConnection dbConnection, string inheritedAlias, string leftJoinToParent) : base(dbConnection, inheritedAlias, leftJoinToParent)
+        protected AbstractGetter(DbConnection dbConnection, string inheritedAlias = null, string leftJoinToParent = null) : base(dbConnection, inheritedAlias, leftJoinToParent)
         {
         }
 

@@ -82,7 +82,7 @@ namespace Database.Getters {
             return Get(sql, parameters, offset, limit, out count);
         }
 
-        protected override List<T_GET> Get(string dbQuery, List<DbParameter> parameters, Action<DbDataReader> additionalExtract = null) {
+        protected override List<T_GET> Get(string dbQuery, List<DbParameter> parameters = null, Action<DbDataReader> additionalExtract = null) {
             return Get(DalFactory.WrapQueryInTransaction(dbQuery), parameters, additionalExtract, (dr, items) => {
                 // ToDictionary throws on a duplicate key, so the main extractor must return each
                 // item once.
@@ -101,7 +101,7 @@ namespace Database.Getters {
                         } catch (Exception e) {
                             // Logs the failing row before rethrowing; the original exception and
                             // its stack are kept.
-                            Log.Write(Log.Type.ERROR, DataExtractionHelper.LogInfo(dr));
+                            Log.Write(Log.Type.Error, DataExtractionHelper.LogInfo(dr));
                             throw;
                         }
                     }

@@ -98,7 +98,7 @@ namespace Database.Getters
       mWcfMasterToolGetter.AddFiltering(joins, parameters, filters, deactivated, partNumber, issueBehavior, returnVerify, issueVerify,
         tag, description_search);
 
-      return GetAll(offset, limit, out count, filters, joins: joins, parameters: parameters);
+      return GetAll(offset, limit, out count, additionalJoins: joins, filters: filters, parameters: parameters);
     }
 
     protected override bool SingleItemRequiresMutipleReads => true;

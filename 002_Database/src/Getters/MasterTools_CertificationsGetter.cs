@@ -70,7 +70,7 @@ INNER JOIN
         DalFactory.GetDbParameter("@topParentMasterId", SqlDbType.Int, topParentTool.MasterToolID),
       };
 
-      return Get(GetDbQuery(joins: join), parameters);
+      return Get(GetDbQuery(filter: null, additionalJoins: join), parameters);
     }
 
     public List<WcfIdRelation> FilterByCertificationId(int includedCertificationId)

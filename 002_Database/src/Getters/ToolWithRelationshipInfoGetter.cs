@@ -77,12 +77,12 @@ namespace Database.Getters
             // rows where this tool is the child, the child one rows where it is the parent.
             mWcfToolsParentGetter = new WcfToolsParentChildGetter(
                 mDbConnection,
-                alias: Alias + "_parent",
+                inheritedAlias: Alias + "_parent",
                 leftJoinToParent: "ChildID = " + mWcfToolGetter.Alias + ".ID"
             );
             mWcfToolsChildGetter = new WcfToolsParentChildGetter(
                 mDbConnection,
-                alias: Alias + "_child",
+                inheritedAlias: Alias + "_child",
                 leftJoinToParent: "ParentID = " + mWcfToolGetter.Alias + ".ID"
             );
             return new List<IQueryBuilder>
@@ -150,8 +150,8 @@ namespace Database.Getters
             {
                 mWcfMasterToolGetter = new WcfMasterToolGetter(
                     mDbConnection,
-                    joinType: null,
-                    parentGetterAlias: Alias,
+                    udfCache: null,
+                    inheritedAlias: Alias,
                     leftJoinToParent: "ID = " + mWcfToolGetter.Alias + ".MasterToolID"
                 );
                 JoinedGetters.Add(mWcfMasterToolGetter);

@@ -63,7 +63,7 @@ namespace Database.Getters
         {
             // The current device is the one whose serial number is stored in the Parameters table
             // under the serial number name; with no such row or device, null is returned.
-            string query = $@"{Alias}.SerialNumber = (SELECT ValueText FROM Parameters WHERE Name = '{SERIAL_NUMBER}')";
+            string query = $@"{Alias}.SerialNumber = (SELECT ValueText FROM Parameters WHERE Name = '{SerialNumber}')";
             return Get(GetDbQuery(query)).FirstOrDefault();
         }
 

@@ -70,8 +70,8 @@ namespace Database.Getters
                     JoinedGetters = new List<IQueryBuilder>{
                         mWcfGroupGetter,
                         new BasicQueryBuilder(
-                            joinCriteria: $"LEFT JOIN Employees_Groups ON Employees_Groups.GroupId = {mWcfGroupGetter.Alias}.ID",
-                            selectClause: $"Employees_Groups.EmployeeId AS {Alias}_EmployeeId")
+                            joinToParent: $"LEFT JOIN Employees_Groups ON Employees_Groups.GroupId = {mWcfGroupGetter.Alias}.ID",
+                            selects: $"Employees_Groups.EmployeeId AS {Alias}_EmployeeId")
                     },
                     Extractor = x => ExtractFromDataReader_Employees(x.Item1, x.Item2, x.Item3)
                 }
@@ -106,7 +106,7 @@ namespace Database.Getters
                 parameters.Add(DalFactory.GetDbParameter("@deactivated", SqlDbType.Bit, deactivated));
             }
 
-            return GetAll(offset, limit, out count, orderBy: null, filters: filters, joinCriteria: joinCriteria, parameters: parameters);
+            return GetAll(offset, limit, out count, orderByOverride: null, filters: filters, additionalJoins: joinCriteria, parameters: parameters);
         }
 
         protected override bool SingleItemRequiresMutipleReads { get { return true; } }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data.Common;
 using System.Linq;
-using Common.Interfaces;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.Wcf;
@@ -92,7 +91,7 @@ namespace Database.Getters
                                 elp.ProfileId as " + Alias + @"_ProfileId")
                     },
                     Extractor = x =>
-                        ExtractFromDataReader_EmployeeProfiles(x.dbDataReader, x.dictionary, x.lastItem)
+                        ExtractFromDataReader_EmployeeProfiles(x.dr, x.itemDictionary, x.lastItem)
                 },
 
                 //Group-profiles
@@ -106,7 +105,7 @@ namespace Database.Getters
                                 glp.ProfileId as " + Alias + @"_ProfileId")
                     },
                     Extractor = x =>
-                        ExtractFromDataReader_GroupProfiles(x.dbDataReader, x.dictionary, x.lastItem)
+                        ExtractFromDataReader_GroupProfiles(x.dr, x.itemDictionary, x.lastItem)
                 }
             };
         }

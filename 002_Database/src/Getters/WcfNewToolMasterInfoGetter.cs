@@ -47,7 +47,7 @@ namespace Database.Getters
             {
                 string mtAlias = Alias + "_mt";
                 // Left join as in some cases we won't need the MasterTool
-                return new BasicQueryBuilder(leftJoin: $"LEFT JOIN MasterTools as {mtAlias} ON {mtAlias}.ID = {mWcfDefaultToolGetter.Alias}.MasterIdDefault",
+                return new BasicQueryBuilder(joinToParent: $"LEFT JOIN MasterTools as {mtAlias} ON {mtAlias}.ID = {mWcfDefaultToolGetter.Alias}.MasterIdDefault",
                                                      selects: $"{mtAlias}.IssueUnit AS {Alias}_IssueUnit");
             }
 
@@ -68,7 +68,7 @@ namespace Database.Getters
                     $"{mWcfDefaultToolGetter.Alias}.MasterIdDefault < {100000}"
                 };
 
-            var dbQuery = GetDbQuery(predicate, otherJoin: null, otherSelects: null);
+            var dbQuery = GetDbQuery(predicate, additionalJoins: null);
             return Get(dbQuery);
         }
 

@@ -33,7 +33,7 @@ namespace Database.Getters
             var joinedGetters = new List<IQueryBuilder>();
             // Left join, so a tool whose OwnerID has no employee row is still returned, with a
             // null display name.
-            joinedGetters.Add(new BasicQueryBuilder(leftJoin: $"LEFT JOIN Employees as {ownerTableAlias} ON {ownerTableAlias}.ID = {Alias}.OwnerID",
+            joinedGetters.Add(new BasicQueryBuilder(joinToParent: $"LEFT JOIN Employees as {ownerTableAlias} ON {ownerTableAlias}.ID = {Alias}.OwnerID",
                                                  selects: $"{ownerTableAlias}.DisplayName AS {Alias}_OwnerDisplayName"));
 
             return joinedGetters;

@@ -38,7 +38,7 @@ namespace Database.Getters
             return new List<IQueryBuilder>
             {
                 mWcfProfileGetter,
-                new BasicQueryBuilder(leftJoin: $"LEFT JOIN ProfilesGranting ON ProfilesGranting.GrantingProfileId = {mWcfProfileGetter.Alias}.ID",
+                new BasicQueryBuilder(joinToParent: $"LEFT JOIN ProfilesGranting ON ProfilesGranting.GrantingProfileId = {mWcfProfileGetter.Alias}.ID",
                                       selects: $"ProfilesGranting.TargetProfileId AS {Alias}_TargetProfileId")
             };
         }

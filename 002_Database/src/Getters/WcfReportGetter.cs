@@ -77,7 +77,7 @@ namespace Database.Getters
                                          (ToolControlSystem.Enums.ReportTypes)ReadInt(dr, "ReportType"),
                                          ReadNullableInt(dr, "Owner"),
                                          ReadString(dr, "Data"),
-                                         readOnly: false);
+                                         delete: false);
         }
     }
 }

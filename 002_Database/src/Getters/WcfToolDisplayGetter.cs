@@ -240,7 +240,7 @@ namespace Database.Getters
         /// </summary>
         protected override List<MultiQuery> GetMultiQueryJoinedGetter()
         {
-            this.mSimpleToolGetter = new BasicQueryBuilder(joins: null, selects: this.mWcfToolGetter.SelectsGet(), null);
+            this.mSimpleToolGetter = new BasicQueryBuilder(joinToParent: null, selects: this.mWcfToolGetter.SelectsGet(null), joins: null);
 
             this.mWcfIssuedToolDisplayGetter = new WcfIssuedToolDisplayGetter(this.mDbConnection, this.Alias, $"ToolID = {this.mWcfToolGetter.Alias}.ID");
             this.mWcfLocationGetter = new WcfLocationGetter(this.mDbConnection, this.Alias, $"Id = {this.mWcfToolGetter.Alias}.HomeLocationID");

@@ -237,7 +237,7 @@ namespace Database.Getters
             // A null parent is logged and yields an empty list rather than throwing.
             if (parentTool == null)
             {
-                Common.Log.Write(Common.Log.Type.ERROR, "Unexpected NULL argument: parentTool ... returning empty list");
+                Common.Log.Write(Common.Log.Type.Error, "Unexpected NULL argument: parentTool ... returning empty list");
                 return new List<WcfTool>();
             }
 

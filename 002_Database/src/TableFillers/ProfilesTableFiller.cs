@@ -26,11 +26,11 @@ namespace Database.TableFillers
             string[] permissions = Enum.GetNames(typeof(Permissions));
             foreach (string perm in permissions)
             {
-                if (!DbModificationHelper.DbColumnExists(nameof(Profiles), perm, dbConnection))
+                if (!DbModificationHelper.DbColumnExists("Profiles", perm, dbConnection))
                 {
                     logs?.AppendLine($"Adding: {perm}");
                     int defaultPermVal = 0; // 0 = unchecked
-                    string addCmd = $"ALTER TABLE {nameof(Profiles)} ADD {perm} bit CONSTRAINT DF_{nameof(Profiles)}_{perm} DEFAULT {defaultPermVal} NOT NULL";
+                    string addCmd = $"ALTER TABLE Profiles ADD {perm} bit CONSTRAINT DF_Profiles_{perm} DEFAULT {defaultPermVal} NOT NULL";
                     using (var command = DalFactory.GetDbCommand(addCmd, dbConnection))
                     {
                         command.ExecuteNonQuery();

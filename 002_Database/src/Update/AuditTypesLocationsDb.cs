@@ -577,9 +577,9 @@ namespace Database.Update
         {
             command.Parameters.Add(DalFactory.GetDbParameter("@time", SqlDbType.DateTime, mLogTime));
             command.Parameters.Add(DalFactory.GetDbParameter("@responsibleEmployeeId", SqlDbType.Int, mResponsibleEmployeeId));
-            command.Parameters.Add(DalFactory.GetDbParameter("@addActionId", SqlDbType.Int, (int)ActionType.AuditAdded));
-            command.Parameters.Add(DalFactory.GetDbParameter("@deleteActionId", SqlDbType.Int, (int)ActionType.AuditRemoved));
-            command.Parameters.Add(DalFactory.GetDbParameter("@dataType", SqlDbType.Int, (int)ActionDataType.AuditType));
+            command.Parameters.Add(DalFactory.GetDbParameter("@addActionId", SqlDbType.Int, (int)LogActions.AuditTypeLocationAdded));
+            command.Parameters.Add(DalFactory.GetDbParameter("@deleteActionId", SqlDbType.Int, (int)LogActions.AuditTypeLocationDeleted));
+            command.Parameters.Add(DalFactory.GetDbParameter("@dataType", SqlDbType.Int, (int)EventLogDataTypes.AuditType));
             command.Parameters.Add(DalFactory.GetDbParameter("@changeSymbol", SqlDbType.NVarChar, ToolControlSystem.EventLog.EventLog.CHANGE_SYMBOL));
         }
 

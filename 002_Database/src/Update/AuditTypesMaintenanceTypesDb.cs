@@ -484,7 +484,7 @@ namespace Database.Update
             command.Parameters.Add(DalFactory.GetDbParameter("@responsibleEmployeeId", SqlDbType.Int, mResponsibleEmployeeId));
             command.Parameters.Add(DalFactory.GetDbParameter("@addActionId", SqlDbType.Int, 38923));
             command.Parameters.Add(DalFactory.GetDbParameter("@deleteActionId", SqlDbType.Int, 38924));
-            command.Parameters.Add(DalFactory.GetDbParameter("@dataType", SqlDbType.Int, (int)DataTypeEnum.MAINTENANCETYPE));
+            command.Parameters.Add(DalFactory.GetDbParameter("@dataType", SqlDbType.Int, (int)EventLogDataTypes.MaintenanceTypes));
             command.Parameters.Add(DalFactory.GetDbParameter("@changeSymbol", SqlDbType.NVarChar, EventLog.CHANGE_SYMBOL));
             command.Parameters.Add(DalFactory.GetDbParameter("@parentSourceId", SqlDbType.Int, EventLog.ROOT_LOCATION_ID));
         }

@@ -496,7 +496,7 @@ namespace Database.Update
             command.Parameters.Add(DalFactory.GetDbParameter("@addActionId", SqlDbType.Int, 38921));
             command.Parameters.Add(DalFactory.GetDbParameter("@deleteActionId", SqlDbType.Int, 38922));
             command.Parameters.Add(DalFactory.GetDbParameter("@dataType", SqlDbType.Int,
-                    (int)TypeAction.StatusType));
+                    (int)EventLogDataTypes.StatusTypes));
             command.Parameters.Add(DalFactory.GetDbParameter("@changeSymbol", SqlDbType.NVarChar, EventLog.CHANGE_SYMBOL));
             command.Parameters.Add(DalFactory.GetDbParameter("@parentSourceId", SqlDbType.Int, EventLog.ROOT_LOCATION_ID));
         }

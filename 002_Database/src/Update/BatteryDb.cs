@@ -204,7 +204,7 @@ namespace Database.Update
 
         public void UpdateBatteryStatesForLocation(int locationId, List<WcfBattery> batteryStatuses)
         {
-            if (DalFactory.SQLEngine != CommonEnums.SqlDbType.SQL)
+            if (DalFactory.SQLEngine != DalFactory.SQLEngineType.SQLServer)
             {
                 throw new NotSupportedException("SQL ONLY!");
             }

@@ -240,9 +240,9 @@ namespace Database.Update
         {
             command.Parameters.Add(DalFactory.GetDbParameter("@time", SqlDbType.DateTime, mLogTime));
             command.Parameters.Add(DalFactory.GetDbParameter("@responsibleEmployeeId", SqlDbType.Int, mResponsibleEmployeeId));
-            command.Parameters.Add(DalFactory.GetDbParameter("@addActionId", SqlDbType.Int, (int)ToolControlSystem.EventLog.EventLog.Action.ADDED_TOOL_TO_CATEGORY));
-            command.Parameters.Add(DalFactory.GetDbParameter("@deleteActionId", SqlDbType.Int, (int)ToolControlSystem.EventLog.EventLog.Action.REMOVED_TOOL_FROM_CATEGORY));
-            command.Parameters.Add(DalFactory.GetDbParameter("@dataType", SqlDbType.Int, (int)ToolControlSystem.EventLog.EventLog.DataType.MASTER_TOOL_MASTER_TOOL));
+            command.Parameters.Add(DalFactory.GetDbParameter("@addActionId", SqlDbType.Int, (int)ToolControlSystem.Enums.LogActions.CategoryMasterToolAdded));
+            command.Parameters.Add(DalFactory.GetDbParameter("@deleteActionId", SqlDbType.Int, (int)ToolControlSystem.Enums.LogActions.CategoryMasterToolDeleted));
+            command.Parameters.Add(DalFactory.GetDbParameter("@dataType", SqlDbType.Int, (int)ToolControlSystem.Enums.EventLogDataTypes.Category));
             command.Parameters.Add(DalFactory.GetDbParameter("@changeSymbol", SqlDbType.NVarChar, ToolControlSystem.EventLog.EventLog.CHANGE_SYMBOL));
             command.Parameters.Add(DalFactory.GetDbParameter("@parentSourceId", SqlDbType.Int, ToolControlSystem.EventLog.EventLog.ROOT_LOCATION_ID));
         }

@@ -169,7 +169,7 @@ WHERE
             using (var command = DalFactory.GetDbCommand(sql, mDbConnection))
             {
                 command.Parameters.Add(DalFactory.GetDbParameter("@filterLocationID", SqlDbType.Int, filterLocationId));
-                command.Parameters.Add(DalFactory.GetDbParameter("@offlineStatusID", SqlDbType.Int, (int)ToolInventoryStatus.Offline));
+                command.Parameters.Add(DalFactory.GetDbParameter("@offlineStatusID", SqlDbType.Int, (int)ToolStatuses.DeviceOffline));
 
                 using (var reader = command.ExecuteReader())
                 {

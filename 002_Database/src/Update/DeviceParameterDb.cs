@@ -136,7 +136,7 @@ namespace Database.Update
 
                 if (updated)
                 {
-                    Log.Write(Log.Type.Info, string.Format("Updated invalid parameter {0} to default: {1}", param.LogInfo(), defaultParam.LogInfo()));
+                    Log.Write(Log.Type.Information, string.Format("Updated invalid parameter {0} to default: {1}", param.LogInfo(), defaultParam.LogInfo()));
                 }
                 else
                 {
@@ -257,7 +257,7 @@ namespace Database.Update
                         returnParams.SerialNumber = paramToUse.ValueText;
                         break;
 
-                    case ParameterNamesDevice.ServiceLockoutFailedAttempts:
+                    case ParameterNamesDevice.ServiceLockOutFailedAttempts:
                         returnParams.ServiceLockoutFailedAttempts = paramToUse.ValueLong.Value;
                         break;
 
@@ -433,7 +433,7 @@ namespace Database.Update
                 case ParameterNamesDevice.ResumeJoinServiceToken2:
                 case ParameterNamesDevice.RfidDiagnosticTag:
                 case ParameterNamesDevice.SerialNumber:
-                case ParameterNamesDevice.ServiceLockoutFailedAttempts:
+                case ParameterNamesDevice.ServiceLockOutFailedAttempts:
                 case ParameterNamesDevice.SecondaryBadgeReaderDeviceID:
 
                     return true;
@@ -536,7 +536,7 @@ namespace Database.Update
                 case ParameterNamesDevice.LastEmployeeAccessName:
                     returnParam.ValueText = string.Empty;
                     break;
-                case ParameterNamesDevice.ServiceLockoutFailedAttempts:
+                case ParameterNamesDevice.ServiceLockOutFailedAttempts:
                     returnParam.ValueLong = 0;
                     break;
                 case ParameterNamesDevice.UnlockDelayCount:

@@ -923,11 +923,11 @@ CROSS JOIN ( VALUES (@addActionId, @toLocationId), (@delActionId, @fromLocationI
             {
                 logCmd.Parameters.Add(DalFactory.GetDbParameter("@time", SqlDbType.DateTime, mLogTime));
                 logCmd.Parameters.Add(DalFactory.GetDbParameter("@employeeId", SqlDbType.Int, mResponsibleEmployeeId));
-                logCmd.Parameters.Add(DalFactory.GetDbParameter("@addActionId", SqlDbType.Int, (int)ServerAction.AddEmployee));
-                logCmd.Parameters.Add(DalFactory.GetDbParameter("@delActionId", SqlDbType.Int, (int)ServerAction.DeleteEmployee));
+                logCmd.Parameters.Add(DalFactory.GetDbParameter("@addActionId", SqlDbType.Int, (int)LogActions.EmployeeHomeLocationAdded));
+                logCmd.Parameters.Add(DalFactory.GetDbParameter("@delActionId", SqlDbType.Int, (int)LogActions.EmployeeHomeLocationRemoved));
                 logCmd.Parameters.Add(DalFactory.GetDbParameter("@toLocationId", SqlDbType.Int, toLocId));
                 logCmd.Parameters.Add(DalFactory.GetDbParameter("@fromLocationId", SqlDbType.Int, fromLocId));
-                logCmd.Parameters.Add(DalFactory.GetDbParameter("@dataType", SqlDbType.Int, (int)(EventLog.DataType.Employee)));
+                logCmd.Parameters.Add(DalFactory.GetDbParameter("@dataType", SqlDbType.Int, (int)EventLogDataTypes.Employees));
 
                 using (var dr = logCmd.ExecuteReader())
                 {
@@ -958,7 +958,7 @@ LEFT JOIN PendingUpdates pu ON pu.UpdateType = @pendingUpdateType AND pu.UpdateI
 WHERE Locations.Deactivated = 0 AND pu.UpdateType IS NULL;
             ", mDbConnection))
             {
-                manPendingUpdates.Parameters.Add(DalFactory.GetDbParameter("@pendingUpdateType", SqlDbType.Int, (int)ServerChangeIds.employee));
+                manPendingUpdates.Parameters.Add(DalFactory.GetDbParameter("@pendingUpdateType", SqlDbType.Int, (int)PendingUpdateTypes.Employee));
                 manPendingUpdates.Parameters.Add(DalFactory.GetDbParameter("@pendingUpdateTime", SqlDbType.DateTime, mLogTime));
                 manPendingUpdates.ExecuteNonQuery();
             }

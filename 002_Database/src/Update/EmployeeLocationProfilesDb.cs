@@ -569,7 +569,7 @@ WHERE loc.Deactivated = 0", mDbConnection))
         /// profiles the viewing employee may grant. The first query half gives direct rows, the
         /// second inherited rows with NULL name, so both must keep the same column count and order.
         /// </summary>
-        public List<LocationTreeProfilePicker> GetLocationsTreeProfilePickerForEmployee(int treeEmployeeId, int viewEmployeeId, Action isChangedCallback)
+        public List<LocationTreeProfilePicker> GetLocationsTreeProfilePickerForEmployee(int treeEmployeeId, int viewEmployeeId, Action isChangedCallback = null)
         {
             using (DbCommand command =
                 DalFactory.GetDbCommand(
@@ -822,7 +822,7 @@ ORDER BY Depth, ParentID, LocationID", ToolControlSystem.EventLog.EventLog.ROOT_
             }
         }
 
-        public List<ObjectProfilePicker> GetEmployeesProfilePickerForLocation(int locationId, int viewEmployeeId, Action isChangedCallback)
+        public List<ObjectProfilePicker> GetEmployeesProfilePickerForLocation(int locationId, int viewEmployeeId, Action isChangedCallback = null)
         {
             var grantableProfiles = new ProfilesGrantingDb(mDbConnection)
                 .GetProfilesGrantableByEmployeeAtLocation(viewEmployeeId, locationId);

@@ -450,8 +450,8 @@ namespace Database.Update
         {
             command.Parameters.Add(DalFactory.GetDbParameter("@time", SqlDbType.DateTime, mLogTime));
             command.Parameters.Add(DalFactory.GetDbParameter("@responsibleEmployeeId", SqlDbType.Int, mResponsibleEmployeeId));
-            command.Parameters.Add(DalFactory.GetDbParameter("@addActionId", SqlDbType.Int, (int)ActionType.GROUP_MEMBERS_ADD));
-            command.Parameters.Add(DalFactory.GetDbParameter("@deleteActionId", SqlDbType.Int, (int)ActionType.GROUP_MEMBERS_REMOVE));
+            command.Parameters.Add(DalFactory.GetDbParameter("@addActionId", SqlDbType.Int, (int)LogActions.EmployeeGroupAdded));
+            command.Parameters.Add(DalFactory.GetDbParameter("@deleteActionId", SqlDbType.Int, (int)LogActions.EmployeeGroupDeleted));
             command.Parameters.Add(DalFactory.GetDbParameter("@dataType", SqlDbType.Int, 0));
             command.Parameters.Add(DalFactory.GetDbParameter("@changeSymbol", SqlDbType.NVarChar, EventLog.CHANGE_SYMBOL));
         }
@@ -490,7 +490,7 @@ WHERE emp.Deactivated = 0", mDbConnection))
                             !Convert.IsDBNull(dr[3]),
                             Convert.ToBoolean(dr[4]),
                             empCanChangeGroupMembers,
-                            HotLinkTargetTypes.EMPLOYEE,
+                            HotLinkTargetTypes.Employee,
                             isChangedCallback));
                     }
                 }
@@ -502,7 +502,7 @@ WHERE emp.Deactivated = 0", mDbConnection))
         /// Lists every active group with membership for employeeId and the viewer's view and edit
         /// rights on each group's home location.
         /// </summary>
-        public List<DisplayClasses.ObjectIsMemberDisplay> GetGroupMembersWithDisplayForEmployee(int employeeId, int viewingEmployeeId, Action isChangedCallback)
+        public List<DisplayClasses.ObjectIsMemberDisplay> GetGroupMembersWithDisplayForEmployee(int employeeId, int viewingEmployeeId, Action isChangedCallback = null)
         {
             using (DbCommand command = DalFactory.GetDbCommand(@"
 SELECT 
@@ -566,7 +566,7 @@ WHERE g.Deactivated = 0", mDbConnection))
                             !Convert.IsDBNull(dr[3]),
                             Convert.ToBoolean(dr[4]),
                             Convert.ToBoolean(dr[5]),
-                            HotLinkTargetTypes.GROUP,
+                            HotLinkTargetTypes.Group,
                             isChangedCallback));
                     }
                 }

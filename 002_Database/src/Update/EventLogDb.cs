@@ -645,7 +645,7 @@ INSERT INTO EventLog
             {
                 if (command.ExecuteScalar() != null)
                 {
-                    hasToSend |= DeviceDataToServicePendingValues.FILE_TRANSFER;
+                    hasToSend |= DeviceDataToServicePendingValues.FileTransfer;
                 }
             }
 

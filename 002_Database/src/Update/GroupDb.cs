@@ -288,11 +288,11 @@ CROSS JOIN ( VALUES (@addActionId, @toLocationId), (@delActionId, @fromLocationI
             {
                 addEventLogCommand.Parameters.Add(DalFactory.GetDbParameter("@time", SqlDbType.DateTime, mLogTime));
                 addEventLogCommand.Parameters.Add(DalFactory.GetDbParameter("@employeeId", SqlDbType.Int, mResponsibleEmployeeId));
-                addEventLogCommand.Parameters.Add(DalFactory.GetDbParameter("@addActionId", SqlDbType.Int, (int)EventLogEntryCodes.GROUP_MOVED_INTO_LOCATION));
-                addEventLogCommand.Parameters.Add(DalFactory.GetDbParameter("@delActionId", SqlDbType.Int, (int)EventLogEntryCodes.GROUP_MOVED_OUT_OF_LOCATION));
+                addEventLogCommand.Parameters.Add(DalFactory.GetDbParameter("@addActionId", SqlDbType.Int, (int)LogActions.GroupHomeLocationAdded));
+                addEventLogCommand.Parameters.Add(DalFactory.GetDbParameter("@delActionId", SqlDbType.Int, (int)LogActions.GroupHomeLocationRemoved));
                 addEventLogCommand.Parameters.Add(DalFactory.GetDbParameter("@toLocationId", SqlDbType.Int, toLocId));
                 addEventLogCommand.Parameters.Add(DalFactory.GetDbParameter("@fromLocationId", SqlDbType.Int, fromLocId));
-                addEventLogCommand.Parameters.Add(DalFactory.GetDbParameter("@dataType", SqlDbType.Int, (int)EventLogEntryDataTypes.PAPERWORK));
+                addEventLogCommand.Parameters.Add(DalFactory.GetDbParameter("@dataType", SqlDbType.Int, (int)EventLogDataTypes.Groups));
                 using (DbDataReader reader = addEventLogCommand.ExecuteReader())
                 {
                     // The list is named groups but holds the inserted event log rows returned by
@@ -323,7 +323,7 @@ LEFT JOIN PendingUpdates pu ON pu.UpdateType = @pendingUpdateType AND pu.UpdateI
 WHERE Locations.Deactivated = 0 AND pu.UpdateType IS NULL;
 ", mDbConnection))
             {
-                pendingUpdatesCommand.Parameters.Add(DalFactory.GetDbParameter("@pendingUpdateType", SqlDbType.Int, (int)PendingUpdateTypes.GROUP));
+                pendingUpdatesCommand.Parameters.Add(DalFactory.GetDbParameter("@pendingUpdateType", SqlDbType.Int, (int)PendingUpdateTypes.Group));
                 pendingUpdatesCommand.Parameters.Add(DalFactory.GetDbParameter("@pendingUpdateTime", SqlDbType.DateTime, mLogTime));
                 pendingUpdatesCommand.ExecuteNonQuery();
             }

@@ -12,7 +12,7 @@ using Database.ChangeLogging;
 using ToolControlSystem.EventLog;
 using Database.DisplayClasses;
 using Database.Getters;
-using static Database.QueryStrings;
+using static Database.Update.QueryStrings;
 
 namespace Database.Update
 {
@@ -591,9 +591,9 @@ namespace Database.Update
             command.Parameters.Add(DalFactory.GetDbParameter("@responsibleEmployeeId",
                 SqlDbType.Int, mResponsibleEmployeeId));
             command.Parameters.Add(DalFactory.GetDbParameter("@changeActionId", SqlDbType.Int,
-                (int)PossibleActions.ChangeProfileOnLocation));
+                (int)LogActions.LocationProfileChanged));
             command.Parameters.Add(DalFactory.GetDbParameter("@dataType", SqlDbType.Int,
-                (int)PossibleAssociations.MapGroupsProfilesLocations));
+                (int)EventLogDataTypes.Profiles));
             command.Parameters.Add(DalFactory.GetDbParameter("@changeSymbol", SqlDbType.NVarChar, EventLog.CHANGE_SYMBOL));
         }
 
@@ -850,7 +850,7 @@ ORDER BY Depth, ParentID, LocationID";
             }
         }
 
-        public List<Database.DisplayClasses.ObjectProfilePicker> GetGroupsProfilePickerForLocation(int locationId, int viewEmployeeId, Action isChangedCallback)
+        public List<Database.DisplayClasses.ObjectProfilePicker> GetGroupsProfilePickerForLocation(int locationId, int viewEmployeeId, Action isChangedCallback = null)
         {
             // Grantable profiles are fetched once for the location and shared by every group
             // picker in the result.

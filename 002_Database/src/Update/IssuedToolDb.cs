@@ -294,7 +294,7 @@ WHERE Tools.DeviceLocationID = @deviceLocationId", mDbConnection))
         /// </summary>
         public List<WcfIssuedTool> GetListOfIssuedToolsNeedingPastDueStatusSet(DateTime pastDueTime)
         {
-            // The PastDue id comes from the DefinedStatusId enum and is formatted into the SQL as
+            // The IssuedPastDue id comes from the ToolStatuses enum and is formatted into the SQL as
             // a number. Only @pastDueTime is passed as a parameter.
             using (var command = DalFactory.GetDbCommand(
                 string.Format(
@@ -310,7 +310,7 @@ AND it.ToolID NOT IN
    INNER JOIN StatusTypes st ON st.ID = ts2.StatusID
    WHERE st.HideIssuedTool = 1
 )",
-            ((int)DefinedStatusId.PastDue)), mDbConnection))
+            ((int)ToolStatuses.IssuedPastDue)), mDbConnection))
             {
                 command.Parameters.Add(DalFactory.GetDbParameter("@pastDueTime", SqlDbType.DateTime, pastDueTime));
 
@@ -354,7 +354,7 @@ WHERE ts.StatusID = {0}
    FROM ToolStatus ts
    INNER JOIN StatusTypes st ON st.ID = ts.StatusID
    WHERE st.HideIssuedTool = 1
-))", ((int)DefinedStatusId.PastDue)), mDbConnection))
+))", ((int)ToolStatuses.IssuedPastDue)), mDbConnection))
             {
                 command.Parameters.Add(DalFactory.GetDbParameter("@pastDueTime", SqlDbType.DateTime, pastDueTime));
 

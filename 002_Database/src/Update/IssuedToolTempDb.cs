@@ -151,7 +151,7 @@ GROUP BY id
 ) as rankings
 INNER JOIN Locations loc ON loc.Id = rankings.id AND loc.LocationType != {2}
 ORDER BY total DESC
-", mBasicIssuedToolTempDb.ISSUED_FILTERED_TEMP_TABLE_NAME, mBasicIssuedToolTempDb.ISSUED_FILTERED_TEMP_TABLE_NAME, (int)HotLinkLocationTypes.WorkLocation);
+", mBasicIssuedToolTempDb.ISSUED_FILTERED_TEMP_TABLE_NAME, mBasicIssuedToolTempDb.ISSUED_FILTERED_TEMP_TABLE_NAME, (int)LocationTypes.WorkLocation);
 
             // SelectTop wraps the query for the engine's row limit. The query text therefore
             // starts at the column list, without SELECT.
@@ -201,7 +201,7 @@ GROUP BY LocationID
 ) as rankings
 INNER JOIN Locations loc ON loc.Id = rankings.id AND loc.LocationType = {1}
 ORDER BY total DESC
-", mBasicIssuedToolTempDb.ISSUED_FILTERED_TEMP_TABLE_NAME, (int)HotLinkLocationTypes.WorkLocation);
+", mBasicIssuedToolTempDb.ISSUED_FILTERED_TEMP_TABLE_NAME, (int)LocationTypes.WorkLocation);
 
             using (var command = DalFactory.GetDbCommand(DalFactory.SelectTop(query, "@numEntries"), mDbConnection))
             {
@@ -451,7 +451,7 @@ GROUP BY loc.ID
 
 WHERE loc.LocationType = {5} AND loc.Deactivated = 0 AND tree.Ancestor = @filterLocationId
 ORDER BY toolAlerts DESC, issuedCount DESC, outOfBoxCount DESC
-", mBasicIssuedToolTempDb.ISSUED_SYSTEM_TEMP_TABLE_NAME, mBasicIssuedToolTempDb.OUTOFBOX_SYSTEM_TEMP_TABLE_NAME, mBasicIssuedToolTempDb.ISSUED_SYSTEM_TEMP_TABLE_NAME, mBasicIssuedToolTempDb.ISSUED_SYSTEM_TEMP_TABLE_NAME, mBasicIssuedToolTempDb.ISSUED_SYSTEM_TEMP_TABLE_NAME, (int)HotLinkLocationTypes.WorkLocation);
+", mBasicIssuedToolTempDb.ISSUED_SYSTEM_TEMP_TABLE_NAME, mBasicIssuedToolTempDb.OUTOFBOX_SYSTEM_TEMP_TABLE_NAME, mBasicIssuedToolTempDb.ISSUED_SYSTEM_TEMP_TABLE_NAME, mBasicIssuedToolTempDb.ISSUED_SYSTEM_TEMP_TABLE_NAME, mBasicIssuedToolTempDb.ISSUED_SYSTEM_TEMP_TABLE_NAME, (int)LocationTypes.WorkLocation);
 
             using (var outerCommand = DalFactory.GetDbCommand(query, mDbConnection))
             {

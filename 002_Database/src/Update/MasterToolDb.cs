@@ -1,4 +1,3 @@
-using Common.DAL;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.Wcf;

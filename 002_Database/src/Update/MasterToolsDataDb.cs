@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
 using System.Data.SqlClient;
-using Common.DAL;
 using ToolControlSystem.Wcf;
 
 namespace Database.Update

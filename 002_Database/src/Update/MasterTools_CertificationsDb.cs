@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Data.Common;
-using Common.DAL;
 using ToolControlSystem.Wcf;
 using ToolControlSystem.Interfaces;
 using System.Data.SqlClient;

@@ -114,12 +114,12 @@ namespace Database.Update
                         (ParameterNamesService)Enum.Parse(typeof(ParameterNamesService), invalidParameter.Name));
                 if (Update(newValue))
                 {
-                    Log.Write(Log.Type.WARN, "Updated invalid parameter {0} to default: {1}", invalidParameter.LogInfo(),
+                    Log.Write(Log.Type.Warning, "Updated invalid parameter {0} to default: {1}", invalidParameter.LogInfo(),
                         newValue.LogInfo());
                 }
                 else
                 {
-                    Log.Write(Log.Type.ERROR, "Failed to update invalid parameter {0} to default: {1}",
+                    Log.Write(Log.Type.Error, "Failed to update invalid parameter {0} to default: {1}",
                         invalidParameter.LogInfo(), newValue.LogInfo());
                     allGood = false;
                 }
@@ -207,7 +207,7 @@ namespace Database.Update
                             r.SmtpParams.HostPort = p.ValueLong.GetValueOrDefault(0);
                             r.SmtpParams.UseSsl = p.ValueBoolean ?? false;
                             break;
-                        case ParameterNamesService.SmtpUserName:
+                        case ParameterNamesService.SmtpUsername:
                             r.SmtpParams.UserName = p.ValueText;
                             break;
                         case ParameterNamesService.SystemFileUpdateDate:
@@ -335,7 +335,7 @@ namespace Database.Update
                 // password is written only when smtpPassword is not null, so a null password keeps
                 // the stored one.
                 if (parameters.AllValid || parameters.SmtpParams.UserName != null)
-                    UpdateSingleParameter(ParameterNamesService.SmtpUserName, parameters.SmtpParams.UserName);
+                    UpdateSingleParameter(ParameterNamesService.SmtpUsername, parameters.SmtpParams.UserName);
                 if (smtpPassword != null)
                     UpdateSingleParameter(ParameterNamesService.SmtpPassword, smtpPassword);
             }
@@ -486,7 +486,7 @@ namespace Database.Update
                 case ParameterNamesService.SmtpPassword:
                     r.ValueText = null;
                     break;
-                case ParameterNamesService.SmtpUserName:
+                case ParameterNamesService.SmtpUsername:
                     r.ValueText = null;
                     break;
                 case ParameterNamesService.SystemFileUpdateDate:
@@ -572,7 +572,7 @@ namespace Database.Update
                 case ParameterNamesService.SmtpHost:
                 case ParameterNamesService.SmtpFromName:
                 case ParameterNamesService.SmtpHostName:
-                case ParameterNamesService.SmtpUserName:
+                case ParameterNamesService.SmtpUsername:
                 case ParameterNamesService.SmtpPassword:
                     return true;
                 case ParameterNamesService.SystemFileUpdateDate:
@@ -621,7 +621,7 @@ namespace Database.Update
             }
             else
             {
-                Log.Write(Log.Type.ERROR, $"Param value {authMode.ValueLong} is not a valid authentication mode, using default instead");
+                Log.Write(Log.Type.Error, $"Param value {authMode.ValueLong} is not a valid authentication mode, using default instead");
                 authParams.Mode = default(AuthenticationMode);
             }
 
@@ -680,7 +680,7 @@ namespace Database.Update
                 Update(wcfParameter);
             else
             {
-                Log.Write(Log.Type.ERROR, $"{paramName}: {wcfParameter.LogInfo()}");
+                Log.Write(Log.Type.Error, $"{paramName}: {wcfParameter.LogInfo()}");
                 throw new ArgumentException("Invalid service parameter");
             }
         }

@@ -232,9 +232,9 @@ INNER JOIN Employees emp ON emp.Id = temp.EmployeeId";
                 using (DbCommand createTableCommand = DalFactory.GetDbCommand(eventQuery, mDbConnection))
                 {
                     createTableCommand.Parameters.Add(DalFactory.GetDbParameter("@time", SqlDbType.DateTime, mLogTime));
-                    createTableCommand.Parameters.Add(DalFactory.GetDbParameter("@logActionId", SqlDbType.Int, (int)EventLogActions.ShiftChange));
+                    createTableCommand.Parameters.Add(DalFactory.GetDbParameter("@logActionId", SqlDbType.Int, (int)LogActions.EmployeeShiftChanged));
                     createTableCommand.Parameters.Add(DalFactory.GetDbParameter("@employeeId", SqlDbType.Int, mResponsibleEmployeeId));
-                    createTableCommand.Parameters.Add(DalFactory.GetDbParameter("@dataType", SqlDbType.Int, EventLogDataTypes.ShiftID));
+                    createTableCommand.Parameters.Add(DalFactory.GetDbParameter("@dataType", SqlDbType.Int, EventLogDataTypes.Shifts));
                     createTableCommand.Parameters.Add(DalFactory.GetDbParameter("@oldShiftId", SqlDbType.Int, oldshiftId));
                     createTableCommand.Parameters.Add(DalFactory.GetDbParameter("@newShiftId", SqlDbType.Int, (object)newShift ?? DBNull.Value));
                     createTableCommand.Parameters.Add(DalFactory.GetDbParameter("@changeSymbol", SqlDbType.NVarChar, EventLog.CHANGE_SYMBOL));

@@ -298,11 +298,11 @@ LEFT JOIN Verifications AS vIS ON temp.VerificationIdIs = vIS.ID", mDbConnection
                     {
                         getLogCommand.Parameters.Add(DalFactory.GetDbParameter("@time", SqlDbType.DateTime, mLogTime));
                         getLogCommand.Parameters.Add(DalFactory.GetDbParameter("@employeeId", SqlDbType.Int, mResponsibleEmployeeId));
-                        getLogCommand.Parameters.Add(DalFactory.GetDbParameter("@parentSourceId", SqlDbType.Int, (int)ParentSources.Local));
+                        getLogCommand.Parameters.Add(DalFactory.GetDbParameter("@parentSourceId", SqlDbType.Int, EventLog.ROOT_LOCATION_ID));
                         getLogCommand.Parameters.Add(DalFactory.GetDbParameter("@actionId", SqlDbType.Int, (int)(forIssue
-                            ? Actions.ToolMasterToolUpdated
-                            : Actions.ToolMasterToolUpdated2)));
-                        getLogCommand.Parameters.Add(DalFactory.GetDbParameter("@dataType", SqlDbType.Int, (int)DataTypes.ToolMasterToolAudit));
+                            ? LogActions.MasterToolIssueVerifyChanged
+                            : LogActions.MasterToolReturnVerifyChanged)));
+                        getLogCommand.Parameters.Add(DalFactory.GetDbParameter("@dataType", SqlDbType.Int, (int)EventLogDataTypes.MasterTools));
                         getLogCommand.Parameters.Add(DalFactory.GetDbParameter("@changeSymbol", SqlDbType.NVarChar, EventLog.CHANGE_SYMBOL));
                         getLogCommand.Parameters.Add(DalFactory.GetDbParameter("@emptySymbol", SqlDbType.NVarChar, EventLog.EMPTY_SYMBOL));
 

@@ -60,7 +60,7 @@ namespace Database.UpdateManagers
             // Throws if the device is unknown or has no tool, since the status is attached to the
             // tool.
             var toolId = device.ToolId.Value;
-            var toolStatus = new WcfToolStatus(toolId, (int)ToolStatuses.DeviceOffline, logInfo.LogTime, userId: null);
+            var toolStatus = new WcfToolStatus(toolId, (int)ToolStatuses.DeviceOffline, logInfo.LogTime, employeeId: null);
             if (mIsOnline)
             {
                 // Going online removes the offline status; nothing is added for online.

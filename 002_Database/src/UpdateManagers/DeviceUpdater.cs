@@ -201,7 +201,7 @@ namespace Database.UpdateManagers
                         }
                         else
                         {
-                            Log.Write(Log.Type.ERROR, "Expected to have a previous tool id and did not, creating it");
+                            Log.Write(Log.Type.Error, "Expected to have a previous tool id and did not, creating it");
                             AddToolEntryForDeviceUpdate(logInfo.DbConnection, logInfo, addedLoc.Id, deviceInfo);
                         }
                     }

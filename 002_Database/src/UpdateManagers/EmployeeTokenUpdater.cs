@@ -19,7 +19,7 @@ namespace Database.UpdateManagers
 
 		#region Interface Members - Properties/Getters
 
-		public ConditionLocations ConditionLocation => ConditionLocations.EMPLOYEE_TOKEN_UPDATER;
+		public ConditionLocations ConditionLocation => ConditionLocations.EmployeeTokenUpdater;
 		/// <summary>
 		/// Returns a new empty list on every read, so events added to it are never kept; callers
 		/// get no recorded events from this updater.

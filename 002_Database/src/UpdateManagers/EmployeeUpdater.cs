@@ -25,7 +25,7 @@ namespace Database.UpdateManagers
 
 		#region Interface Members - Properties.
 
-		public ConditionLocations ConditionLocation => ConditionLocations.EMPLOYEE_UPDATER;
+		public ConditionLocations ConditionLocation => ConditionLocations.EmployeeUpdater;
 		public List<WcfEventLog> RecordedEvents { get; } = new List<WcfEventLog>();
 
 		
@@ -228,7 +228,7 @@ namespace Database.UpdateManagers
 
 					//Clear loose tools assigned to employee:
 					Database.Getters.AssignedToolsGetter assignedToolGetter = new Getters.AssignedToolsGetter(logInfo.DbConnection, null, null);
-					List<WcfFilterableAssignedTool> assignedTools = assignedToolGetter.FilterByEmployeeId(mUpdate.Employee.Id);
+					List<WcfIdRelation> assignedTools = assignedToolGetter.FilterByEmployeeId(mUpdate.Employee.Id);
 
 					if (assignedTools?.Count > 0)
 					{

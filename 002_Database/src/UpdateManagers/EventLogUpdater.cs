@@ -12,7 +12,7 @@ namespace Database.UpdateManagers
 	{
 		#region Interface properties/getters.
 
-		public ConditionLocations ConditionLocation => ConditionLocations.EVENT_LOG_UPDATER;
+		public ConditionLocations ConditionLocation => ConditionLocations.EventLogUpdater;
 
 		private List<ToolControlSystem.Wcf.WcfEventLog> mRecordedEvents = new List<ToolControlSystem.Wcf.WcfEventLog>();
 

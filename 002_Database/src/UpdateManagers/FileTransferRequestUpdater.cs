@@ -13,7 +13,7 @@ namespace Database.UpdateManagers
 
 		#region Interface Members - Properties/Getters
 
-		public ConditionLocations ConditionLocation => ConditionLocations.FILE_TRANSFER_REQUEST_UPDATER;
+		public ConditionLocations ConditionLocation => ConditionLocations.FileTransferRequestUpdater;
 
 		public List<WcfFileTransferRequest> ProcessedUpdates { get; private set; }
 

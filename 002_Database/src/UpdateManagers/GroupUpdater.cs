@@ -21,7 +21,7 @@ namespace Database.UpdateManagers
 
 		#region Interface Members - Properties/Getters
 
-		public ConditionLocations ConditionLocation => ConditionLocations.GROUP_UPDATER;
+		public ConditionLocations ConditionLocation => ConditionLocations.GroupUpdater;
 
 		public List<WcfEventLog> RecordedEvents { get; } = new List<WcfEventLog>();
 

@@ -19,7 +19,7 @@ namespace Database.UpdateManagers
 
 		#region Interface Members - Properties/Getters
 
-		public ConditionLocations ConditionLocation => ConditionLocations.ISSUE_RULE_UPDATER;
+		public ConditionLocations ConditionLocation => ConditionLocations.IssueRuleUpdater;
 
 		public List<WcfEventLog> RecordedEvents { get; } = new List<WcfEventLog>();
 

@@ -404,7 +404,7 @@ namespace Database.UpdateManagers
 						}
 						else if (mIsServiceDb)
 						{
-							Log.Write(Log.Type.UnexpectedBehavior, "Expected device to have tool id entry on the service and it did not");
+							Log.Write(Log.Type.Error, "Expected device to have tool id entry on the service and it did not");
 						}
 					}
 

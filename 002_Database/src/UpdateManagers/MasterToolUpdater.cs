@@ -66,7 +66,7 @@ namespace Database.UpdateManagers
 			var masterTool = masterToolGetter.GetByPrimaryKey(id);
 			if (masterTool == null)
 			{
-				Log.Write(Log.Type.ERROR, "MasterTool id {0} does not exist for id = ", id);
+				Log.Write(Log.Type.Error, "MasterTool id {0} does not exist for id = ", id);
 				return null;
 			}
 

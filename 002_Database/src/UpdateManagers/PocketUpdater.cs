@@ -100,7 +100,7 @@ namespace Database.UpdateManagers
             else
             {
                 // No exception here, so the caller sees success even though no row changed.
-                Log.Write(Log.Type.ERROR, string.Format("Pocket ID {0} not found in db.  No update performed.",
+                Log.Write(Log.Type.Error, string.Format("Pocket ID {0} not found in db.  No update performed.",
                                                             mUpdate.ID));
             }
         }

@@ -73,7 +73,7 @@ namespace Database.UpdateManagers
             else
             {
                 // A missing region is logged, not thrown, so the caller sees no failure.
-                Log.Write(Log.Type.ERROR,
+                Log.Write(Log.Type.Error,
                     string.Format("Roi ID {0} not found in db.  No update performed.",
                                                             mUpdate.ID));
             }

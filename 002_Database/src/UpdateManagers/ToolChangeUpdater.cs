@@ -892,7 +892,7 @@ namespace Database.UpdateManagers
                 {
                     foreach (var ts in updateCache.PreviousTool?.ToolStatuses?.Select(ts => (ToolStatuses) ts.StatusID).Where(ts => ts.IsKitStatus()) ?? new ToolStatuses[0])
                     {
-                        toolStatusChangeList.Add(new WcfToolStatusUpdate(new WcfToolStatus(updateCache.Id, (int) ts, DateTime.UtcNow), clearing: true));
+                        toolStatusChangeList.Add(new WcfToolStatusUpdate(new WcfToolStatus(updateCache.Id, (int) ts, DateTime.UtcNow), null, clearing: true));
                     }
                 }
             }
@@ -901,7 +901,7 @@ namespace Database.UpdateManagers
                 // Tools that are not kits have any kit statuses cleared.
                 foreach (var ts in updateCache.PreviousTool?.ToolStatuses?.Select(ts => (ToolStatuses) ts.StatusID).Where(ts => ts.IsKitStatus()) ?? new ToolStatuses[0])
                 {
-                    toolStatusChangeList.Add(new WcfToolStatusUpdate(new WcfToolStatus(updateCache.Id, (int) ts, DateTime.UtcNow), clearing: true));
+                    toolStatusChangeList.Add(new WcfToolStatusUpdate(new WcfToolStatus(updateCache.Id, (int) ts, DateTime.UtcNow), null, clearing: true));
                 }
             }
 
@@ -1044,7 +1044,7 @@ namespace Database.UpdateManagers
 
             // The result only holds differences: required statuses that are not yet set are added,
             // and kit statuses that are set but no longer required are cleared.
-            return toolStatusUpdatesRequired.Except(kitToolStatuses).Select(ts => new WcfToolStatusUpdate(new WcfToolStatus(updateCache.Id, (int) ts, DateTime.UtcNow))).Concat(kitToolStatuses.Except(toolStatusUpdatesRequired).Select(ts => new WcfToolStatusUpdate(new WcfToolStatus(updateCache.Id, (int) ts, DateTime.UtcNow), clearing: true))).ToList();
+            return toolStatusUpdatesRequired.Except(kitToolStatuses).Select(ts => new WcfToolStatusUpdate(new WcfToolStatus(updateCache.Id, (int) ts, DateTime.UtcNow), null)).Concat(kitToolStatuses.Except(toolStatusUpdatesRequired).Select(ts => new WcfToolStatusUpdate(new WcfToolStatus(updateCache.Id, (int) ts, DateTime.UtcNow), null, clearing: true))).ToList();
         }
 
         private void ExecuteToolUpdates(LogInfo logInfo, List<UpdateCache> updatesToExecute)

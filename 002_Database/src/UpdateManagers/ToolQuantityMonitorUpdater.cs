@@ -102,7 +102,7 @@ namespace Database.UpdateManagers
                 {
                     var pendingUpdate = new WcfPendingUpdate
                     {
-                        UpdateType = PendingUpdateTypes.TOOL_QUANTITY_MONITOR,
+                        UpdateType = PendingUpdateTypes.ToolQuantityMonitor,
                         TimeUpdated = logInfo.LogTime,
                         LocationId = deviceLocationId,
                         ToolId = update.MasterToolID,

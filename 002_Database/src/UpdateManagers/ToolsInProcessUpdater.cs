@@ -225,7 +225,7 @@ namespace Database.UpdateManagers
                 {
                     if (update.PersonalToolID != null)
                     {
-                        errorList.Add(new ValidationError(-1, ValidationErrorTypes.InvalidData, FieldTypes.ToolID, "", $"One must be blank: {FieldTypes.ToolID} / {FieldTypes.PersonalToolID}"));
+                        errorList.Add(new ValidationError(-1, ValidationErrorTypes.InvalidData, FieldTypes.ToolId, "", $"One must be blank: {FieldTypes.ToolId} / {FieldTypes.PersonalToolId}"));
                         // Once a row is rejected as ambiguous, no further checks run for it.
                         continue;
                     }
@@ -236,16 +236,16 @@ namespace Database.UpdateManagers
                     {
                         if (toolInProcess == null)
                         {
-                            errorList.Add(new ValidationError(-1, ValidationErrorTypes.NotFound_Tool, FieldTypes.ToolID, update.ToolID.Value.ToString(), null));
+                            errorList.Add(new ValidationError(-1, ValidationErrorTypes.NotFound_Tool, FieldTypes.ToolId, update.ToolID.Value.ToString(), null));
                         }
                         else if (toolInProcess.Compartment != null && toolInProcess.LocationId != mRequestingLocation)
                         {
-                            errorList.Add(new ValidationError(-1, ValidationErrorTypes.InvalidData_Process_CannnotDelete, FieldTypes.ToolID, update.ToolID.Value.ToString(), "Tool in compartment"));
+                            errorList.Add(new ValidationError(-1, ValidationErrorTypes.InvalidData_Process_CannnotDelete, FieldTypes.ToolId, update.ToolID.Value.ToString(), "Tool in compartment"));
                         }
                     }
                     else if (toolInProcess != null && toolInProcess.Id != update.Id)
                     {
-                        errorList.Add(new ValidationError(toolInProcess.Id, ValidationErrorTypes.ItemAlreadyExists, FieldTypes.ToolID, update.ToolID.Value.ToString(), null));
+                        errorList.Add(new ValidationError(toolInProcess.Id, ValidationErrorTypes.ItemAlreadyExists, FieldTypes.ToolId, update.ToolID.Value.ToString(), null));
                     }
                 }
                 else
@@ -258,21 +258,21 @@ namespace Database.UpdateManagers
                         {
                             if (toolInProcess == null)
                             {
-                                errorList.Add(new ValidationError(-1, ValidationErrorTypes.NotFound_Tool, FieldTypes.PersonalToolID, update.PersonalToolID.Value.ToString(), null));
+                                errorList.Add(new ValidationError(-1, ValidationErrorTypes.NotFound_Tool, FieldTypes.PersonalToolId, update.PersonalToolID.Value.ToString(), null));
                             }
                             else if (toolInProcess.Compartment != null && toolInProcess.LocationId != mRequestingLocation)
                             {
-                                errorList.Add(new ValidationError(-1, ValidationErrorTypes.InvalidData_Process_CannnotDelete, FieldTypes.PersonalToolID, update.PersonalToolID.Value.ToString(), "Personal tool in compartment"));
+                                errorList.Add(new ValidationError(-1, ValidationErrorTypes.InvalidData_Process_CannnotDelete, FieldTypes.PersonalToolId, update.PersonalToolID.Value.ToString(), "Personal tool in compartment"));
                             }
                         }
                         else if (toolInProcess != null && toolInProcess.Id != update.Id)
                         {
-                            errorList.Add(new ValidationError(toolInProcess.Id, ValidationErrorTypes.ItemAlreadyExists, FieldTypes.PersonalToolID, update.PersonalToolID.Value.ToString(), null));
+                            errorList.Add(new ValidationError(toolInProcess.Id, ValidationErrorTypes.ItemAlreadyExists, FieldTypes.PersonalToolId, update.PersonalToolID.Value.ToString(), null));
                         }
                     }
                     else
                     {
-                        errorList.Add(new ValidationError(-1, ValidationErrorTypes.InvalidData_IsEmpty, FieldTypes.ToolID, string.Empty, $"{GUIStrings.CannotBeBlank}: {FieldTypes.ToolID} / {FieldTypes.PersonalToolID}"));
+                        errorList.Add(new ValidationError(-1, ValidationErrorTypes.InvalidData_IsEmpty, FieldTypes.ToolId, string.Empty, $"{GUIStrings.CannotBeBlank}: {FieldTypes.ToolId} / {FieldTypes.PersonalToolId}"));
                     }
                 }
             }
@@ -288,7 +288,7 @@ namespace Database.UpdateManagers
                     // Do the updates contain more than one Location ID?
                     if (updateLocationIds.Count > 1)
                     {
-                        errorList.Add(new ValidationError(g.First().Id, ValidationErrorTypes.InvalidData, FieldTypes.LocationID, updateLocationIds[1].ToString(), $"Multiple Locations are not allowed for a single tracking ID: TrackingID={g.Key}; Locations={string.Join(",", updateLocationIds)}"));
+                        errorList.Add(new ValidationError(g.First().Id, ValidationErrorTypes.InvalidData, FieldTypes.LocationId, updateLocationIds[1].ToString(), $"Multiple Locations are not allowed for a single tracking ID: TrackingID={g.Key}; Locations={string.Join(",", updateLocationIds)}"));
                     }
                     // Do the updates conflict with the current database state?
                     else
@@ -302,7 +302,7 @@ namespace Database.UpdateManagers
                         var conflictingToolInProcess = dao.FilterByTrackingId(g.Key.Value).Where(tip => !updateIds.Contains(tip.Id)).FirstOrDefault(tip => tip.LocationId != g.First().LocationId);
                         if (conflictingToolInProcess != null)
                         {
-                            errorList.Add(new ValidationError(g.First().Id, ValidationErrorTypes.InvalidData, FieldTypes.LocationID, updateLocationIds[0].ToString(), $"Multiple Locations are not allowed for a single tracking ID: TrackingID={g.Key}; " + $"{g.First().LocationId}(ID:{g.First().Id}) != {conflictingToolInProcess.LocationId}(ID:{conflictingToolInProcess.Id})"));
+                            errorList.Add(new ValidationError(g.First().Id, ValidationErrorTypes.InvalidData, FieldTypes.LocationId, updateLocationIds[0].ToString(), $"Multiple Locations are not allowed for a single tracking ID: TrackingID={g.Key}; " + $"{g.First().LocationId}(ID:{g.First().Id}) != {conflictingToolInProcess.LocationId}(ID:{conflictingToolInProcess.Id})"));
                         }
                     }
                 }
@@ -321,11 +321,11 @@ namespace Database.UpdateManagers
             {
                 if (tag.TrackingID == null)
                 {
-                    errorList.Add(new ValidationError(-1, ValidationErrorTypes.NotFound_TrackingId, FieldTypes.ID, bagTag, null));
+                    errorList.Add(new ValidationError(-1, ValidationErrorTypes.NotFound_TrackingId, FieldTypes.Id, bagTag, null));
                 }
                 else if (new WcfToolInProcessGetter(dbConnection).FilterByTrackingId(tag.TrackingID.Value).Count > 0)
                 {
-                    errorList.Add(new ValidationError(-1, ValidationErrorTypes.ItemAlreadyExists, FieldTypes.ID, bagTag, null));
+                    errorList.Add(new ValidationError(-1, ValidationErrorTypes.ItemAlreadyExists, FieldTypes.Id, bagTag, null));
                 }
             }
             else
@@ -333,7 +333,7 @@ namespace Database.UpdateManagers
                 var trackingAutoCreate = new ServiceParametersDb(dbConnection).Get(ParameterNamesService.TrackingBagsAutoCreate);
                 if (trackingAutoCreate?.ValueBoolean == false)
                 {
-                    errorList.Add(new ValidationError(-1, ValidationErrorTypes.NotFound_TagID, FieldTypes.ID, bagTag, null));
+                    errorList.Add(new ValidationError(-1, ValidationErrorTypes.NotFound_TagID, FieldTypes.Id, bagTag, null));
                 }
             }
 

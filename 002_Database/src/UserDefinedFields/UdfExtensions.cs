@@ -30,7 +30,7 @@ namespace Database.UserDefinedFields
         /// <summary>
         /// Adds one typed column per field in list order; a null list adds nothing.
         /// </summary>
-        public static void AddUserDefinedColumnsToDataTable(DataTable tableData, List<WcfUserDefinedField> userDefinedFields)
+        public static void AddUserDefinedColumnsToDataTable(this DataTable tableData, List<WcfUserDefinedField> userDefinedFields)
         {
             if (userDefinedFields != null)
             {
@@ -46,7 +46,7 @@ namespace Database.UserDefinedFields
         /// or value list of an INSERT; with no fields the result is empty and the statement stays
         /// valid.
         /// </summary>
-        public static string CreateUserDefinedFieldsForInsert(List<WcfUserDefinedField> userDefinedFields, bool isParameters)
+        public static string CreateUserDefinedFieldsForInsert(this List<WcfUserDefinedField> userDefinedFields, bool isParameters)
         {
             if ( (userDefinedFields?.Count ?? 0) == 0)
             {
@@ -66,7 +66,7 @@ namespace Database.UserDefinedFields
             return sb.ToString();
         }
 
-        public static string CreateUserDefinedFieldsForUpdate( List<WcfUserDefinedField> userDefinedFields)
+        public static string CreateUserDefinedFieldsForUpdate(this List<WcfUserDefinedField> userDefinedFields)
         {
             if ((userDefinedFields?.Count ?? 0) == 0)
             {
@@ -87,7 +87,7 @@ namespace Database.UserDefinedFields
         /// Values are matched to fields by position, so userDefinedValues must be in the same order
         /// as userDefinedFields.
         /// </summary>
-        public static void AddUserDefinedFieldParametersToCommand( DbCommand command, List<WcfUserDefinedField> userDefinedFields, object[] userDefinedValues)
+        public static void AddUserDefinedFieldParametersToCommand(this DbCommand command, List<WcfUserDefinedField> userDefinedFields, object[] userDefinedValues)
         {
             if (userDefinedFields == null)
             {

@@ -69,7 +69,7 @@ namespace Database.Validators
                     errorList.Add(new ValidationError(
                                      item.LocationId,
                                      ValidationErrorTypes.InvalidValue,
-                                     FieldTypes.UNDEFINED,
+                                     FieldTypes.Undefined,
                                      item.AudioAlertLevel.ToString(),
                                      nameof(WcfConfig.AudioAlertLevel)));
                 }
@@ -78,7 +78,7 @@ namespace Database.Validators
                     errorList.Add(new ValidationError(
                                      item.LocationId,
                                      ValidationErrorTypes.InvalidValue,
-                                     FieldTypes.UNDEFINED,
+                                     FieldTypes.Undefined,
                                      item.Language.ToString(),
                                      GUIStrings.Language));
                 }
@@ -87,7 +87,7 @@ namespace Database.Validators
                     errorList.Add(new ValidationError(
                                     item.LocationId,
                                     ValidationErrorTypes.InvalidValue,
-                                    FieldTypes.UNDEFINED,
+                                    FieldTypes.Undefined,
                                     item.IssuedToolLockOut.ToString(),
                                     GUIStrings.IssuedToolLockOut));
                 }
@@ -96,7 +96,7 @@ namespace Database.Validators
                     errorList.Add(new ValidationError(
                                     item.LocationId,
                                     ValidationErrorTypes.InvalidValue,
-                                    FieldTypes.UNDEFINED,
+                                    FieldTypes.Undefined,
                                     item.WorkOrderUiOption.ToString(),
                                     GUIStrings.WorkOrderEntryUiStyle));
                 }
@@ -106,7 +106,7 @@ namespace Database.Validators
                     errorList.Add(new ValidationError(
                                     item.LocationId,
                                     ValidationErrorTypes.InvalidValue,
-                                    FieldTypes.UNDEFINED,
+                                    FieldTypes.Undefined,
                                     item.WorkLocationPromptOptions.ToString(),
                                     GUIStrings.WorkLocationPromptOption));
                 }
@@ -169,7 +169,7 @@ namespace Database.Validators
                     errorList.Add(new ValidationError(
                                      item.LocationId,
                                      ValidationErrorTypes.InvalidValue,
-                                     FieldTypes.UNDEFINED,
+                                     FieldTypes.Undefined,
                                      item.ToolScanActions.ToString(),
                                      nameof(WcfConfig.ToolScanActions)));
                 }
@@ -180,7 +180,7 @@ namespace Database.Validators
                     errorList.Add(new ValidationError(
                                      item.LocationId,
                                      ValidationErrorTypes.InvalidValue,
-                                     FieldTypes.UNDEFINED,
+                                     FieldTypes.Undefined,
                                      item.ToolConfirms.ToString(),
                                      nameof(WcfConfig.ToolConfirms)));
                 }
@@ -347,7 +347,7 @@ namespace Database.Validators
                     new ValidationError(
                         locationId,
                         ValidationErrorTypes.InvalidValue,
-                        FieldTypes.UNDEFINED,
+                        FieldTypes.Undefined,
                         rebootDayTimeMinutes.ToString(),
                         $"{nameof(WcfConfig.RebootDayTimeMinutes)}: {MIN_REBOOT_DAY_TIME_MINUTES} - {MAX_REBOOT_DAY_TIME_MINUTES}");
                 return false;

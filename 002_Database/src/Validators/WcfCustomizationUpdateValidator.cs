@@ -32,7 +32,7 @@ namespace Database.Validators
                 errorList.Add(new ValidationError(
                                     -1,
                                     ToolControlSystem.Enums.ValidationErrorTypes.MissingDataElement,
-                                    ToolControlSystem.Enums.FieldTypes.UNDEFINED,
+                                    ToolControlSystem.Enums.FieldTypes.Undefined,
                                     string.Empty,
                                     nameof(WcfCustomization)));
             }
@@ -62,7 +62,7 @@ namespace Database.Validators
                     errorList.Add(new ValidationError(
                                         update.Customization.ID,
                                         ValidationErrorTypes.MissingDataElement,
-                                        ToolControlSystem.Enums.FieldTypes.UNDEFINED,
+                                        ToolControlSystem.Enums.FieldTypes.Undefined,
                                         string.Empty,
                                         nameof(WcfCustomization.SerializedData)));
                 }
@@ -76,7 +76,7 @@ namespace Database.Validators
                         errorList.Add(new ValidationError(
                                             update.Customization.ID,
                                             ValidationErrorTypes.LogicalError,
-                                            FieldTypes.UNDEFINED,
+                                            FieldTypes.Undefined,
                                             GUIStrings.Invalid,
                                             $"multiple default targets"));
                     }
@@ -89,7 +89,7 @@ namespace Database.Validators
                         errorList.Add(new ValidationError(
                                             update.Customization.ID,
                                             ValidationErrorTypes.LogicalError,
-                                            FieldTypes.UNDEFINED,
+                                            FieldTypes.Undefined,
                                             GUIStrings.Invalid,
                                             $"device only field (employeeIds)"));
                 }
@@ -99,7 +99,7 @@ namespace Database.Validators
                     errorList.Add(new ValidationError(
                                         update.Customization.ID,
                                         ValidationErrorTypes.LogicalError,
-                                        FieldTypes.UNDEFINED,
+                                        FieldTypes.Undefined,
                                         GUIStrings.Invalid,
                                         $"device only field (locationIds)"));
                 }
@@ -118,7 +118,7 @@ namespace Database.Validators
                             errorList.Add(new ValidationError(
                                                 update.Customization.ID,
                                                 ValidationErrorTypes.LogicalError,
-                                                FieldTypes.UNDEFINED,
+                                                FieldTypes.Undefined,
                                                 GUIStrings.ChangeProhibited,
                                                 $"{nameof(WcfCustomization.CustomizationType)}"));
                         }

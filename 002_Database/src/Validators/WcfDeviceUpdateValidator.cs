@@ -23,7 +23,7 @@ namespace Database.Validators
                 errorList.Add(new ValidationError(
                                         -1,
                                         ToolControlSystem.Enums.ValidationErrorTypes.MissingDataElement,
-                                        ToolControlSystem.Enums.FieldTypes.UNDEFINED,
+                                        ToolControlSystem.Enums.FieldTypes.Undefined,
                                         string.Empty,
                                         nameof(WcfDeviceUpdate.Device)));
             }

@@ -47,7 +47,7 @@ namespace Database.Validators
                     {
                         Log.Write("Attempt to update a tool not in the device database. It's probably a phantom tool that will sort itself out shortly.");
                     }
-                    validationErrors.Add(new ValidationError(u.Id, ValidationErrorTypes.NotFound, FieldTypes.ToolID, string.Empty));
+                    validationErrors.Add(new ValidationError(u.Id, ValidationErrorTypes.NotFound, FieldTypes.ToolId, string.Empty));
                 }
                 else
                 {
@@ -64,7 +64,7 @@ namespace Database.Validators
                         {
                             if (u.Id < 100000)
                             {
-                                validationErrors.Add(new ValidationError(u.Id, ValidationErrorTypes.OutOfRange, FieldTypes.ToolID, u.Id.ToString(), "New id in local range"));
+                                validationErrors.Add(new ValidationError(u.Id, ValidationErrorTypes.OutOfRange, FieldTypes.ToolId, u.Id.ToString(), "New id in local range"));
                             }
                         }
                     }
@@ -89,7 +89,7 @@ namespace Database.Validators
                         {
                             // ToolChange may be null here if only PocketIdUpdate or the stored
                             // pocket triggered this branch.
-                            validationErrors.Add(new ValidationError(u.Id, ValidationErrorTypes.ValueShouldNotChange, FieldTypes.PocketID, u.ToolChange.PocketID.ToString(), "Deactivated tool cannot be in a pocket."));
+                            validationErrors.Add(new ValidationError(u.Id, ValidationErrorTypes.ValueShouldNotChange, FieldTypes.PocketId, u.ToolChange.PocketID.ToString(), "Deactivated tool cannot be in a pocket."));
                         }
                     }
 
@@ -244,7 +244,7 @@ namespace Database.Validators
                     {
                         if (u.AssignedEmployeeAdds?.Length > 0)
                         {
-                            validationErrors.Add(new ValidationError(u.Id, ValidationErrorTypes.OutOfRange, FieldTypes.ToolID, u.Id.ToString(), "toolid in local range does not support assigning to employee"));
+                            validationErrors.Add(new ValidationError(u.Id, ValidationErrorTypes.OutOfRange, FieldTypes.ToolId, u.Id.ToString(), "toolid in local range does not support assigning to employee"));
                         }
                     }
 

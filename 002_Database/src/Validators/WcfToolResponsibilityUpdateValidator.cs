@@ -47,27 +47,27 @@ namespace Database.Validators
       // against the first requested tool, so an empty ToolIds would throw here.
       if (targetDeviceLocation == null || !targetDeviceLocation.LocationType.IsDevice() || !targetDeviceLocation.LocationType.IsValidToolHome())
       {
-        errors.Add(new ValidationError(update.ToolIds.First(), ValidationErrorTypes.NotFound, FieldTypes.ToolID, targetDeviceLocationId.ToString(), "Device location not found or not a device"));
+        errors.Add(new ValidationError(update.ToolIds.First(), ValidationErrorTypes.NotFound, FieldTypes.ToolId, targetDeviceLocationId.ToString(), "Device location not found or not a device"));
       }
 
       // Cannot transfer tools that haven't been added to service
       errors.AddRange(
         update.ToolIds
           .Where(id => id < 100000)
-          .Select(id => new ValidationError(id, ValidationErrorTypes.NotFound, FieldTypes.ToolID, string.Empty, "Cannot transfer tool that hasn't been added to service")));
+          .Select(id => new ValidationError(id, ValidationErrorTypes.NotFound, FieldTypes.ToolId, string.Empty, "Cannot transfer tool that hasn't been added to service")));
 
       // Duplicates
       errors.AddRange(
         update.ToolIds.GroupBy(u => u).Where(u => u.Count() > 1)
-          .Select(u => new ValidationError(u.Key, ValidationErrorTypes.NotFound, FieldTypes.ToolID, update.AdminLocationId.ToString(), "Duplicate toolID updates")));
+          .Select(u => new ValidationError(u.Key, ValidationErrorTypes.NotFound, FieldTypes.ToolId, update.AdminLocationId.ToString(), "Duplicate toolID updates")));
 
       // Tool cannot be a kit child
       errors.AddRange(
              tools.Where(t =>  t.ParentToolID != null)
-                        .Select(t =>   new ValidationError(t.ID, ValidationErrorTypes.NotFound, FieldTypes.ToolID, t.ParentToolID.ToString(), "Tool cannot be a kit child")));
+                        .Select(t =>   new ValidationError(t.ID, ValidationErrorTypes.NotFound, FieldTypes.ToolId, t.ParentToolID.ToString(), "Tool cannot be a kit child")));
       errors.AddRange(
              tools.Where(t =>  t.PocketID != null)
-                        .Select(t =>   new ValidationError(t.ID, ValidationErrorTypes.NotFound, FieldTypes.ToolID, t.PocketID.ToString(), "Tool cannot have a pocket")));
+                        .Select(t =>   new ValidationError(t.ID, ValidationErrorTypes.NotFound, FieldTypes.ToolId, t.PocketID.ToString(), "Tool cannot have a pocket")));
 
 
 
@@ -88,7 +88,7 @@ namespace Database.Validators
       errors.AddRange(
         update.ToolIds
               .Where(id => id == targetDevice?.ToolId)
-              .Select(id => new ValidationError(id, ValidationErrorTypes.NotFound, FieldTypes.ToolID, targetDevice.SerialNumber, "Cannot modify the 'device tool'")));
+              .Select(id => new ValidationError(id, ValidationErrorTypes.NotFound, FieldTypes.ToolId, targetDevice.SerialNumber, "Cannot modify the 'device tool'")));
 
       // Cannot transfer kits with issued children
       if (!update.AllowIssuedChild)
@@ -97,7 +97,7 @@ namespace Database.Validators
         // ChildId.Value throws if a kit row has no ChildId.
         errors.AddRange(
           update.ToolIds.Where(id => kitGetter.FilterByParentId(id).Select(k => k.ChildId.Value).Intersect(issuedToolIds).Count() != 0)
-                .Select(id => new ValidationError(id, ValidationErrorTypes.NotFound, FieldTypes.ToolID, string.Empty, "Kit must not have issued children prior to transfer to specified device")));
+                .Select(id => new ValidationError(id, ValidationErrorTypes.NotFound, FieldTypes.ToolId, string.Empty, "Kit must not have issued children prior to transfer to specified device")));
       }
 
       // Method-based restrictions
@@ -108,7 +108,7 @@ namespace Database.Validators
         {
           // Releasing requires an existing Organization admin location; a missing location also
           // fails, since the null-conditional yields null.
-          errors.Add(new ValidationError(update.ToolIds.First(), ValidationErrorTypes.NotFound, FieldTypes.ToolID, update.AdminLocationId.ToString(), "Admin location not found or not an org location"));
+          errors.Add(new ValidationError(update.ToolIds.First(), ValidationErrorTypes.NotFound, FieldTypes.ToolId, update.AdminLocationId.ToString(), "Admin location not found or not an org location"));
         }
 
         // Tool must already be listed for that location
@@ -116,19 +116,19 @@ namespace Database.Validators
           update.ToolIds
             .Select(id => new { toolId = id, tool = tools.FirstOrDefault(t => t.ID == id) })
             .Where(x => x.tool?.DeviceLocationID != targetDeviceLocationId)
-            .Select(x => new ValidationError(x.toolId, ValidationErrorTypes.NotFound, FieldTypes.ToolID, targetDeviceLocationId.ToString(), "Tool controlled by different device")));
+            .Select(x => new ValidationError(x.toolId, ValidationErrorTypes.NotFound, FieldTypes.ToolId, targetDeviceLocationId.ToString(), "Tool controlled by different device")));
 
         // You cannot move consumable releases between locations
         errors.AddRange(
         tools.Where(t => masterTools.FirstOrDefault(mt => mt.Id == t.MasterToolID && !mt.IssueBehavior.IsDurable()) != null)
-             .Select(t => new ValidationError(t.ID, ValidationErrorTypes.NotFound, FieldTypes.ToolID, targetDeviceLocationId.ToString(), "Cannot transfer consumables")));
+             .Select(t => new ValidationError(t.ID, ValidationErrorTypes.NotFound, FieldTypes.ToolId, targetDeviceLocationId.ToString(), "Cannot transfer consumables")));
         // Tool must already be issued
         if (!update.AllowIssue)
         {
           // Runs only when AllowIssue is false, which guarantees issuedToolIds was loaded above.
           errors.AddRange(
             update.ToolIds.Where(id => !issuedToolIds.Contains(id))
-                  .Select(id => new ValidationError(id, ValidationErrorTypes.NotFound, FieldTypes.ToolID, string.Empty, "Tool must already be issued when transferring from this interface")));
+                  .Select(id => new ValidationError(id, ValidationErrorTypes.NotFound, FieldTypes.ToolId, string.Empty, "Tool must already be issued when transferring from this interface")));
         }
       }
       
@@ -139,7 +139,7 @@ namespace Database.Validators
           update.ToolIds
                            .Select(id => new { toolId = id, loc = locationGetter.GetByPrimaryKey(tools.FirstOrDefault(t => t.ID == id)?.DeviceLocationID ?? -1) })
                            .Where( org => org.loc?.Deactivated == false && org.loc?.LocationType != LocationTypes.Organization )
-                           .Select( org => new ValidationError( org.toolId, ValidationErrorTypes.NotFound, FieldTypes.ToolID, org.loc?.Id.ToString(), "Cannot request tool from non-admin location" )) );
+                           .Select( org => new ValidationError( org.toolId, ValidationErrorTypes.NotFound, FieldTypes.ToolId, org.loc?.Id.ToString(), "Cannot request tool from non-admin location" )) );
       }
       // Errors from every check are collected together, so one tool ID can appear several times
       // with different messages.

@@ -259,7 +259,7 @@ namespace Database.Validators
                 // too long rather than as a duplicate.
                 if (customerId.Length > TOOL_CUSTOMERID_MAX_LENGTH)
                 {
-                    error = new ValidationError(toolId, ValidationErrorTypes.StringTooLong, FieldTypes.CustomerID, customerId);
+                    error = new ValidationError(toolId, ValidationErrorTypes.StringTooLong, FieldTypes.CustomerId, customerId);
                     return false;
                 }
 
@@ -272,7 +272,7 @@ namespace Database.Validators
                     if (isServiceDb && otherTool.DeviceLocationID == deviceLocationId)
                         return true;
 
-                    error = new ValidationError(toolId, FieldTypes.CustomerID, otherTool.ID, customerId);
+                    error = new ValidationError(toolId, FieldTypes.CustomerId, otherTool.ID, customerId);
                     return false;
                 }
             }

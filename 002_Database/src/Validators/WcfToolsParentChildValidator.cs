@@ -32,20 +32,20 @@ namespace Database.Validators
         if (parentChilds.Count() == 0)
           return new List<ValidationError>();
         else 
-          errors.Add(new ValidationError(parentTool.ID, ValidationErrorTypes.NotFound, FieldTypes.ToolID, parentIssueBehavior.ToString(), $"{GUIStrings.Kit} {GUIStrings.IssueBehavior}: {GUIStrings.Invalid}"));
+          errors.Add(new ValidationError(parentTool.ID, ValidationErrorTypes.NotFound, FieldTypes.ToolId, parentIssueBehavior.ToString(), $"{GUIStrings.Kit} {GUIStrings.IssueBehavior}: {GUIStrings.Invalid}"));
       }
       // Distinct uses the element type's own equality, so whether two rows count as duplicates
       // depends on how WcfToolsParentChild defines Equals.
       if (parentChilds.Distinct().Count() != parentChilds.Count())
       {
         // Duplicates
-        errors.Add(new ValidationError(parentTool.ID, ValidationErrorTypes.NotFound, FieldTypes.ToolID, string.Empty, $"{GUIStrings.Kit} {GUIStrings.ToolID}: {GUIStrings.NotUnique}"));
+        errors.Add(new ValidationError(parentTool.ID, ValidationErrorTypes.NotFound, FieldTypes.ToolId, string.Empty, $"{GUIStrings.Kit} {GUIStrings.ToolID}: {GUIStrings.NotUnique}"));
       }
 
       // A row naming no child is reported once for the whole set, then skipped in the loop because
       // no child tool resolves.
       if(parentChilds.Any(kt => kt.NewChildTool == null && kt.ChildId == null && kt.ChildMasterId == null ))
-        errors.Add(new ValidationError(parentTool.ID, ValidationErrorTypes.NotFound, FieldTypes.ToolID, string.Empty, "ParentChild updates must contain either NewChildTool, ChildId or ChildMasterId"));
+        errors.Add(new ValidationError(parentTool.ID, ValidationErrorTypes.NotFound, FieldTypes.ToolId, string.Empty, "ParentChild updates must contain either NewChildTool, ChildId or ChildMasterId"));
 
 
       List<WcfToolsParentChild> cachedParentChilds = null;
@@ -76,7 +76,7 @@ namespace Database.Validators
           if (childTool.Deactivated)
             errors.Add(new ValidationError(parentTool.ID, ValidationErrorTypes.NotFound, FieldTypes.Deactivated, string.Empty, string.Format("{0} {1}: {2}", GUIStrings.Kit, GUIStrings.Tool, childID)));
           if (childTool.PocketID != null)
-            errors.Add(new ValidationError(parentTool.ID, ValidationErrorTypes.NotFound, FieldTypes.ToolID, string.Empty, string.Format("{0}: {1}", GUIStrings.KitToolHasPocket, childID)));
+            errors.Add(new ValidationError(parentTool.ID, ValidationErrorTypes.NotFound, FieldTypes.ToolId, string.Empty, string.Format("{0}: {1}", GUIStrings.KitToolHasPocket, childID)));
 
 
           // check that it isn't already in a kit
@@ -89,7 +89,7 @@ namespace Database.Validators
             // A link under this same parent is allowed, so re-saving an existing kit does not flag
             // its own children.
             if (cachedParentChilds.Any(x => x.ParentId != parentTool.ID && x.ChildId == childID))
-              errors.Add(new ValidationError(parentTool.ID, ValidationErrorTypes.NotFound, FieldTypes.ToolID, string.Empty, string.Format("{0}: {1}", GUIStrings.ToolAlreadyInKit, childID)));
+              errors.Add(new ValidationError(parentTool.ID, ValidationErrorTypes.NotFound, FieldTypes.ToolId, string.Empty, string.Format("{0}: {1}", GUIStrings.ToolAlreadyInKit, childID)));
           }
         }
       }

@@ -12,6 +12,7 @@ using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.Wcf;
 using static Common.Log;
+using static GuiShared.Events;
 
 namespace GuiShared.Automations
 {
@@ -178,7 +179,7 @@ namespace GuiShared.Automations
                     }
                     catch ( Exception ex )
                     {
-                        Write( Type.ERROR, $"{eventLog.LogInfo()}: {ex}" );
+                        Write( Common.Log.Type.Error, $"{eventLog.LogInfo()}: {ex}" );
                     }
                     finally
                     {
@@ -289,14 +290,14 @@ namespace GuiShared.Automations
             if (eventLog.ToolId == null)
             {
                 //I believe this is a data integrity issue. Adding this as a safe guard
-                Write(Type.ERROR, $"Tool ID unexpectedly NULL ... Conditional will return FALSE: {eventLog.LogInfo()}");
+                Write(Common.Log.Type.Error, $"Tool ID unexpectedly NULL ... Conditional will return FALSE: {eventLog.LogInfo()}");
                 return false;
             }
             // Tool ids below 100000 are treated as local tools and never match any automation.
             if (eventLog.ToolId < 100000)
             {
                 //locals would hit the next possible check eventually .... may as well save it some work
-                Write(Type.DEBUG, $"Local Tool ID detected ... Conditional will return FALSE: {eventLog.LogInfo()}");
+                Write(Common.Log.Type.Debug, $"Local Tool ID detected ... Conditional will return FALSE: {eventLog.LogInfo()}");
                 return false;
             }
 
@@ -387,7 +388,7 @@ namespace GuiShared.Automations
         {
             if( eventLog.ToolId == null )
             {
-                Write(Type.ERROR, "ToolId unexpectedly NULL: " + eventLog.LogInfo());
+                Write(Common.Log.Type.Error, "ToolId unexpectedly NULL: " + eventLog.LogInfo());
                 return;
             }
 
@@ -413,7 +414,7 @@ namespace GuiShared.Automations
                         if( eventLog.AffectedEmployeeId != null )
                             update.AssignedEmployeeAdds = new int[] { eventLog.AffectedEmployeeId.Value };
                         else
-                            Write(Type.ERROR, "Affected Employee ID unexpectedly NULL: " + eventLog.LogInfo());
+                            Write(Common.Log.Type.Error, "Affected Employee ID unexpectedly NULL: " + eventLog.LogInfo());
                         break;
                     case AutomationActionType.EmpRevokeToTool:
                         // If any revoke action lists no employees, the whole group sends an empty
@@ -528,7 +529,7 @@ namespace GuiShared.Automations
                         compartment = new WcfCompartmentGetter(conn).GetByDeviceLocationAndCompartmentNumber(info.DeviceLocation.Id, eventLog.Drawer.Value);
                     else
                     {
-                        Write(Type.DEBUG, $"Ignoring null tool id & drawer value for event {eventLog.LogInfo()}");
+                        Write(Common.Log.Type.Debug, $"Ignoring null tool id & drawer value for event {eventLog.LogInfo()}");
                         return;
                     }
                 }
@@ -538,7 +539,7 @@ namespace GuiShared.Automations
                 }
                 if (compartment == null)
                 {
-                    Write(Type.ERROR, $"Expected compartment was null for event {eventLog.LogInfo()}");
+                    Write(Common.Log.Type.Error, $"Expected compartment was null for event {eventLog.LogInfo()}");
                     return;
                 }
 

@@ -272,7 +272,7 @@ namespace GuiShared.BadgeScanners
 			if (mBadgeFormatInfo?.Active ?? false)
 			{
 				configPath = new FileTypesLocator(
-					new WcfFileTransferRequest { Type = FileTypes.BadgeScannerFormatFile, StartTime = mBadgeFormatInfo.ConfigFileTimeStamp }
+					new WcfFileTransferRequest { Type = FileTypes.BadgeScannerConfig, StartTime = mBadgeFormatInfo.ConfigFileTimeStamp }
 					).FullPath;
 				if (!System.IO.File.Exists(configPath))
 				{
@@ -294,7 +294,7 @@ namespace GuiShared.BadgeScanners
 					{
 						new FileTransferGuiRequester(new WcfFileTransferRequest
 						{
-							Type = FileTypes.BadgeScannerFormatFile,
+							Type = FileTypes.BadgeScannerConfig,
 							StartTime = mBadgeFormatInfo.ConfigFileTimeStamp,
 							DownloadFromService = true
 						}).ManageUpdate(new LogInfo(mInfo.DbConnectionString), mInfo.EventManager);

@@ -51,7 +51,7 @@ namespace GuiShared.Device
             if (mDeviceInfoBase.ServiceInterface == null)
             {
                 new ErrorMessageOverlayVM(
-                    new ConditionInfo(ConditionCodes.NO_SERVICE_CONNECTION_AVAILABLE,
+                    new ConditionInfo(ConditionCodes.NoServiceConnectionAvailable,
                         ConditionLocations.AbstractAdminModeAccess_Start), mDeviceInfoBase, null,
                     mNoServiceConnectionMessageOverride ??
                     GUIStrings.ServiceConnectionRequired).Launch();

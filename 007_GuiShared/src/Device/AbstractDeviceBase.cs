@@ -26,6 +26,7 @@ using System.ServiceModel;
 using ToolControlSystem.FileTransfer;
 using System.IO;
 using ToolControlSystem.Auth;
+using static GuiShared.Events;
 
 namespace GuiShared.Device
 {
@@ -98,19 +99,19 @@ namespace GuiShared.Device
             // Test mode subscribes to no aggregator events; Dispose still unsubscribes all four.
             if (!enableTestMode)
             {
-                EventManager.GetEvent<Common.EventAggregator.Events.EmployeeUpdateEvent>().Subscribe(
+                EventManager.GetEvent<Events.EmployeeUpdateEvent>().Subscribe(
                     OnEmployeeUpdatedEvent, ThreadOption.BackgroundThread);
-                EventManager.GetEvent<Common.EventAggregator.Events.LocationUpdateEvent>().Subscribe(OnLocationUpdated);
-                EventManager.GetEvent<Common.EventAggregator.Events.ServiceParametersUpdateEvent>().Subscribe(OnServiceParametersUpdated);
+                EventManager.GetEvent<Events.LocationUpdateEvent>().Subscribe(OnLocationUpdated);
+                EventManager.GetEvent<Events.ServiceParametersUpdateEvent>().Subscribe(OnServiceParametersUpdated);
                 EventManager.GetEvent<ShutdownRequestEvent>().Subscribe(OnShutdownRequest, ThreadOption.BackgroundThread);
             }
         }
 
         public override void Dispose()
         {
-            EventManager.GetEvent<Common.EventAggregator.Events.LocationUpdateEvent>().Unsubscribe(OnLocationUpdated);
-            EventManager.GetEvent<Common.EventAggregator.Events.EmployeeUpdateEvent>().Unsubscribe(OnEmployeeUpdatedEvent);
-            EventManager.GetEvent<Common.EventAggregator.Events.ServiceParametersUpdateEvent>().Unsubscribe(OnServiceParametersUpdated);
+            EventManager.GetEvent<Events.LocationUpdateEvent>().Unsubscribe(OnLocationUpdated);
+            EventManager.GetEvent<Events.EmployeeUpdateEvent>().Unsubscribe(OnEmployeeUpdatedEvent);
+            EventManager.GetEvent<Events.ServiceParametersUpdateEvent>().Unsubscribe(OnServiceParametersUpdated);
             EventManager.GetEvent<ShutdownRequestEvent>().Unsubscribe(OnShutdownRequest);
 
             // Stop the heartbeat timer before the proper-shutdown write further down, or a
@@ -466,8 +467,8 @@ namespace GuiShared.Device
             
             OnPropertyChanged(@"EventInfo");
 
-            EventManager.GetEvent<Common.EventAggregator.Events.LogInCompleteEvent>().Publish(logInData);
-            EventManager.GetEvent<Common.EventAggregator.Events.SoundRequestEvent>().Publish(
+            EventManager.GetEvent<Events.LogInCompleteEvent>().Publish(logInData);
+            EventManager.GetEvent<Events.SoundRequestEvent>().Publish(
                 new SoundInfo(SoundFiles.User, logInData.Employee.FirstName + @" " + logInData.Employee.LastName));
         }
 
@@ -504,7 +505,7 @@ namespace GuiShared.Device
 
                 // Database access alone decides whether the pulse is published after the pending
                 // session update is queued.
-                EventManager.GetEvent<Common.EventAggregator.Events.ServiceConnectionPulseEvent>().Publish(false);
+                EventManager.GetEvent<Events.ServiceConnectionPulseEvent>().Publish(false);
             }
 
             EventInfo.EndSession();
@@ -515,7 +516,7 @@ namespace GuiShared.Device
             LocationIdCardVM?.ChangeSelection(-1, null);
 
             if (!isDiagnosticsSession)
-                EventManager.GetEvent<Common.EventAggregator.Events.LogOutCompleteEvent>().Publish(new object());
+                EventManager.GetEvent<Events.LogOutCompleteEvent>().Publish(new object());
             OnPropertyChanged(@"EventInfo");
         }
 
@@ -780,7 +781,7 @@ namespace GuiShared.Device
 
         private void ClearServiceJoinExportDirectory()
         {
-            var exportLocator = new FileTypesLocator(FileTypes.ServiceJoinData);
+            var exportLocator = new FileTypesLocator(FileTypes.ServiceJoinFiles);
             var directory = exportLocator.Directory;
             if (Directory.Exists(directory))
             {
@@ -794,7 +795,7 @@ namespace GuiShared.Device
                     }
                     catch (Exception ex)
                     {
-                        Log.Write(Log.Type.General,
+                        Log.Write(Log.Type.Information,
                             $@"Failed during ServiceJoin cleanup of file {fileName}: {ex}");
                         // A file that cannot be deleted stops initialization with a
                         // LocalFileInvalid condition rather than leaving stale service-join data

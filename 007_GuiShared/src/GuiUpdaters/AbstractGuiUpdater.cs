@@ -9,7 +9,7 @@ using Database;
 using Database.ChangeLogging;
 using Database.Update;
 using Database.UpdateManagers;
-using Events;
+using static GuiShared.Events;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;

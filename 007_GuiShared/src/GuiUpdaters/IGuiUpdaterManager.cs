@@ -33,4 +33,11 @@ namespace GuiShared.GuiUpdaters
 
         ConditionLocations ConditionLocation { get; }
     }
+
+    /// <summary>
+    /// An updater whose service info is the display manager itself.
+    /// </summary>
+    public interface IGuiUpdaterManager : IGuiUpdaterManager<IDisplayManagerBase>
+    {
+    }
 }

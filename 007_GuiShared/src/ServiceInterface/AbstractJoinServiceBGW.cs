@@ -9,7 +9,7 @@ using Common;
 using Database;
 using Database.Getters;
 using Database.Update;
-using Events;
+using static GuiShared.Events;
 using GuiShared.FileManagement;
 using GuiShared.ViewModels;
 using ToolControlSystem;
@@ -376,7 +376,7 @@ namespace GuiShared.ServiceInterface
             {
                 if (CancellationPending)
                 {
-                    Log.Write(Log.Type.WARNING,
+                    Log.Write(Log.Type.Warning,
                         "User cancelled join service process");
                     // Thrown as OperationCanceledException, which the service wrapper is expected
                     // to map to the cancelled condition.
@@ -651,7 +651,7 @@ namespace GuiShared.ServiceInterface
                 // need to show the update operation to the GUI, that will occur on startup
                 if (CancellationPending)
                 {
-                    Log.Write(Log.Type.WARNING,
+                    Log.Write(Log.Type.Warning,
                         "User cancelled join service process");
                     throw new OperationCanceledException("User cancelled operation");
                 }
@@ -693,7 +693,7 @@ namespace GuiShared.ServiceInterface
 
                 if (CancellationPending)
                 {
-                    Log.Write(Log.Type.WARNING,
+                    Log.Write(Log.Type.Warning,
                         "User cancelled join service process");
                     throw new OperationCanceledException("User cancelled operation");
                 }
@@ -825,7 +825,7 @@ namespace GuiShared.ServiceInterface
                 // restores; any other failure aborts.
                 if (ex.Condition.Condition == ConditionCodes.GetFileNotFound_54)
                 {
-                    Log.Write(Log.Type.WARNING,
+                    Log.Write(Log.Type.Warning,
                         $"{fileInfo.Type} ({fileInfo.TypeIndex}): File does not exist at service");
                 }
                 else

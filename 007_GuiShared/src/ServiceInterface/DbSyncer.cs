@@ -21,6 +21,7 @@ using Database.DisplayClasses;
 using Database.UserDefinedFields;
 using ToolControlSystem.LocalizedText;
 using ToolControlSystem.LocalizedEnums;
+using static GuiShared.Events;
 
 namespace GuiShared.ServiceInterface
 {
@@ -649,7 +650,7 @@ namespace GuiShared.ServiceInterface
         {
             SynchronizationStatusUpdated(EnumStrings.HotLinkTargetTypes_EmployeesTab + "-" + GUIStrings.Certifications);
             mLog.Append("EmployeeCertificationsSync ");
-            WriteItemsToDbBulk(DeserializeStreamRequest<List<WcfIdRelation>>(DbStreamDataTypes.Employee_Certifications),
+            WriteItemsToDbBulk(DeserializeStreamRequest<List<WcfIdRelation>>(DbStreamDataTypes.EmployeeCertifications),
                 new EmployeeCertificationsDb(mDbConnection));
         }
 
@@ -855,7 +856,7 @@ namespace GuiShared.ServiceInterface
         {
             SynchronizationStatusUpdated($"{GUIStrings.AuditTypes} - {GUIStrings.Location}");
             mLog.Append("AuditTypesLocationsSync ");
-            WriteItemsToDbBulk(DeserializeStreamRequest<List<WcfIdRelation>>(DbStreamDataTypes.AuditTypes_Locations),
+            WriteItemsToDbBulk(DeserializeStreamRequest<List<WcfIdRelation>>(DbStreamDataTypes.AuditTypesLocations),
                 new AuditTypesLocationsDb(mDbConnection));
         }
 
@@ -863,7 +864,7 @@ namespace GuiShared.ServiceInterface
         {
             SynchronizationStatusUpdated($"{GUIStrings.AuditTypes} - {GUIStrings.MaintenanceTypes}");
             mLog.Append("AuditTypesMaintenanceTypesSync ");
-            WriteItemsToDbBulk(DeserializeStreamRequest<List<WcfIdRelation>>(DbStreamDataTypes.AuditTypes_MaintenanceTypes),
+            WriteItemsToDbBulk(DeserializeStreamRequest<List<WcfIdRelation>>(DbStreamDataTypes.AuditTypesMaintenanceTypes),
                 new AuditTypesMaintenanceTypesDb(mDbConnection));
         }
 
@@ -871,7 +872,7 @@ namespace GuiShared.ServiceInterface
         {
             SynchronizationStatusUpdated($"{GUIStrings.AuditTypes} - {GUIStrings.StatusTypes}");
             mLog.Append("AuditTypesStatusTypesSync ");
-            WriteItemsToDbBulk(DeserializeStreamRequest<List<WcfIdRelation>>(DbStreamDataTypes.AuditTypes_StatusTypes),
+            WriteItemsToDbBulk(DeserializeStreamRequest<List<WcfIdRelation>>(DbStreamDataTypes.AuditTypesStatusTypes),
                 new AuditTypesStatusTypesDb(mDbConnection));
         }
 

@@ -215,7 +215,7 @@ namespace GuiShared.ServiceInterface
                         // must hold a value of that enum.
                         WindowsEventLogExport.BackupSingleWindowsEventLog(request.SerialNumber, (WindowsEventLogTypes)request.TypeIndex);
                     }
-                    catch (Exception ex) { Log.Write(Log.Type.ERROR_LOG, string.Format("Failed to backup windows event logs\n{0}", ex)); }
+                    catch (Exception ex) { Log.Write(Log.Type.Error, string.Format("Failed to backup windows event logs\n{0}", ex)); }
                     locator = new FileTypesLocator(request, null, verify: false);
                     SendZippedToStreamService(new WcfFileTransferRequest
                     {
@@ -322,7 +322,7 @@ namespace GuiShared.ServiceInterface
                 }
             }
             else
-                Log.Write(Log.Type.ERROR_LOG, "Failed to download stream from service");
+                Log.Write(Log.Type.Error, "Failed to download stream from service");
         }
 
         private static void SendFileToLocalFileServer(string sourceFullPath, string destFullPath, string destDirectory)

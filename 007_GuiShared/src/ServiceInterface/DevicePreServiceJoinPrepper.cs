@@ -643,7 +643,7 @@ namespace GuiShared.ServiceInterface
 
 			if (oldLocation == null)
 			{
-				Log.Write(Log.Type.WARNING, $"Requested remap oldLocationId {oldLocationId} did not exist");
+				Log.Write(Log.Type.Warning, $"Requested remap oldLocationId {oldLocationId} did not exist");
 				throw new Exception();
 			}
 
@@ -856,7 +856,7 @@ namespace GuiShared.ServiceInterface
 
 			if (oldDevice == null)
 			{
-				Log.Write(Log.Type.WARNING, "No device entry found for provided serial number " + deviceSerialNumber + ".");
+				Log.Write(Log.Type.Warning, "No device entry found for provided serial number " + deviceSerialNumber + ".");
 				return;
 			}
 

@@ -25,10 +25,11 @@ using GuiShared.Automations;
 using GuiShared.Diagnostics;
 using static GuiShared.Diagnostics.ServiceConnectDiagnosticsVM;
 using ToolControlSystem.FileTransfer;
+using static GuiShared.Events;
 
 namespace GuiShared.ServiceInterface
 {
-    using Events;
+    using static GuiShared.Events;
 
     /// <summary>
     /// Manages connection to the ToolControlService and sending of updates.
@@ -232,7 +233,7 @@ namespace GuiShared.ServiceInterface
 
         private void OnServicePendingUpdatePauseRequest(bool isPaused)
         {
-            Log.Write(Log.Type.Loud, $"Setting PendingUpdatePauseRequest to {isPaused}");
+            Log.Write(Log.Type.Information, $"Setting PendingUpdatePauseRequest to {isPaused}");
             mPendingUpdatePauseRequested = isPaused;
         }
 
@@ -756,7 +757,7 @@ namespace GuiShared.ServiceInterface
             // A deactivated device stops retrying for good and asks the application to shut down.
             if (mLastConnectionAttemptResultCode == ConditionCodes.KioskInactiveOrDeleted)
             {
-                Log.Write(Log.Type.Loud, "Service connection attempt notified device of deactivation. Requesting shutdown.");
+                Log.Write(Log.Type.Information, "Service connection attempt notified device of deactivation. Requesting shutdown.");
                 mCancel = true;
                 mInfo.EventManager.GetEvent<ShutdownRequestEvent>().Publish(new ShutdownRequestInfo(ShutdownTypes.DeviceDeactivated, $"{nameof(ConnectToServiceWrapConditions)}"));
             }
@@ -1583,7 +1584,7 @@ namespace GuiShared.ServiceInterface
                         break;
                     }
 
-                    case FileTypes.BadgeFormat:
+                    case FileTypes.BadgeScannerConfig:
                         mInfo.EventManager.GetEvent<BadgeFormatFileDownloaded>().Publish(null);
                         break;
                 }
@@ -1667,7 +1668,7 @@ namespace GuiShared.ServiceInterface
             var waitSeconds = new Random().Next(120, 300);  //Stagger connections to avoid file lock collisions (kiosk device image asksfor) - intentionally 2 to 5 mins
             mFileTransferWaitTimer.Start(waitSeconds * 1000);
 
-            Log.Write(Log.Type.Loud, $"Starting timer for {waitSeconds} seconds until retrying file transfer again");
+            Log.Write(Log.Type.Information, $"Starting timer for {waitSeconds} seconds until retrying file transfer again");
         }
 
         void StartPendingUpdateEventLogConditionWaitTimer()
@@ -1676,7 +1677,7 @@ namespace GuiShared.ServiceInterface
             var waitSeconds = new Random().Next(120, 300);  //Stagger connections to avoid file lock collisions (kiosk device image asksfor) - intentionally 2 to 5 mins
             mPendingUpdateEventLogWaitTimer.Start(waitSeconds * 1000);
 
-            Log.Write(Log.Type.Loud, $"Starting timer for {waitSeconds} seconds until retrying updates or event logs again");
+            Log.Write(Log.Type.Information, $"Starting timer for {waitSeconds} seconds until retrying updates or event logs again");
         }
 
         /// <summary>

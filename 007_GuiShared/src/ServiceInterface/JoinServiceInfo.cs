@@ -34,7 +34,7 @@ namespace GuiShared.ServiceInterface
                 // credential type.
                 BadgeCredential = deviceParameters.ResumeJoinServiceToken;
             }
-            else if (CredentialType == AuthenticationCredentialTypes.UserNamePassword)
+            else if (CredentialType == AuthenticationCredentialTypes.UsernamePassword)
             {
                 UserNameCredential = deviceParameters.ResumeJoinServiceToken;
                 HashedUserLogin = deviceParameters.ResumeJoinServiceToken2;
@@ -61,7 +61,7 @@ namespace GuiShared.ServiceInterface
         /// </summary>
         public JoinServiceInfo(ServiceConnectionParameters serviceConnectionParams, string userName, string hashedPw)
         {
-            CredentialType = AuthenticationCredentialTypes.UserNamePassword;
+            CredentialType = AuthenticationCredentialTypes.UsernamePassword;
             UserNameCredential = userName;
             HashedUserLogin = hashedPw;
             ServiceConnectionParams = serviceConnectionParams;
@@ -87,7 +87,7 @@ namespace GuiShared.ServiceInterface
             //to have joined with service, this join info could have came from either restarting after an update, or because a user joined
             return ServiceConnectionParams.IsValid() &&
                 ((CredentialType == AuthenticationCredentialTypes.Badge && !string.IsNullOrEmpty(BadgeCredential)) ||
-                (CredentialType == AuthenticationCredentialTypes.UserNamePassword && !string.IsNullOrEmpty(UserNameCredential) && !string.IsNullOrEmpty(HashedUserLogin)));            
+                (CredentialType == AuthenticationCredentialTypes.UsernamePassword && !string.IsNullOrEmpty(UserNameCredential) && !string.IsNullOrEmpty(HashedUserLogin)));            
         }
 
         /// <summary>

@@ -353,7 +353,7 @@ namespace GuiShared.ViewModels
             // a location update event is published to refresh the GUIs.
             if (!Successful && RequiresRestartDueToDeviceRemap())
             {
-                Log.Write(Log.Type.ERROR, "Unsuccessful service join remapped device location, broadcasting fake location updated event to force refresh");
+                Log.Write(Log.Type.Error, "Unsuccessful service join remapped device location, broadcasting fake location updated event to force refresh");
                 mDeviceInfo.EventManager.GetEvent<Events.LocationUpdateEvent>().Publish(mDeviceInfo.DeviceLocation.Id);
             }
 

@@ -8,6 +8,28 @@ using ToolControlSystem.LocalizedText;
 namespace GuiShared.ViewModels
 {
     /// <summary>
+    /// The standard overlay over any display manager, without header content.
+    /// </summary>
+    public abstract class AbstractStandardDeviceOverlayBaseVM : AbstractStandardDeviceOverlayBaseVM<object, IDisplayManagerBase>, IStandardDeviceOverlay<object>
+    {
+        protected AbstractStandardDeviceOverlayBaseVM(string userInstructions,
+            IDisplayManagerBase info,
+            HelpMenuKey helpMenuKey = HelpMenuKey.None,
+            bool supportsQr = false,
+            int inactivityTimeoutSecs = 0,
+            bool speakUserInstructions = false,
+            bool enableCancelCommand = true,
+            bool enableAdvanceCommand = false,
+            bool enableDiagnosticsCommand = false,
+            bool enableFinishCommand = false,
+            bool enableSettingsCommand = false,
+            Action<OverlayFinishTypes> onFinishedCallback = null) : base(userInstructions, info, helpMenuKey, supportsQr, inactivityTimeoutSecs, speakUserInstructions,
+                enableCancelCommand, enableAdvanceCommand, enableDiagnosticsCommand, enableFinishCommand, enableSettingsCommand, onFinishedCallback)
+        {
+        }
+    }
+
+    /// <summary>
     /// Standard overlay with user instructions, an optional spoken prompt, and the advance, cancel,
     /// diagnostics, finish, help, keyboard, QR and settings commands.
     /// </summary>

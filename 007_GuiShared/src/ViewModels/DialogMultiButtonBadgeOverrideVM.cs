@@ -33,7 +33,7 @@ namespace GuiShared.ViewModels
       // OnFinished reverses both.
       Info.EventManager.GetEvent<Events.UserScanRequestEvent>().Publish(true);
       Info.EventManager.GetEvent<Events.UserScanIgnoreEvent>().Publish(true);
-      Info.EventManager.GetEvent<Events.UserScanReceivedEvent>().Subscribe(this.OnUserScanReceived, ThreadOption.EventThread, true);
+      Info.EventManager.GetEvent<Events.UserScanReceivedEvent>().Subscribe(this.OnUserScanReceived, ThreadOption.PublisherThread, true);
       base.Activate();
     }
 

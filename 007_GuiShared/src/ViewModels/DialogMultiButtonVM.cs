@@ -19,7 +19,7 @@ namespace GuiShared.ViewModels
     {
       QuestionText = question;
       mCancelledCallback = cancelledCallback;
-      CancelCommand = info.CommandFactory.Create(x => CancelCommandExecute(), ConditionLocations.DialogMultiButtonVMCancelCommand, HandlerType.DisplayOverlay_Background, true, allowCancel);
+      CancelCommand = info.CommandFactory.Create(x => CancelCommandExecute(), ConditionLocations.DialogMultiButtonVM_CancelCommand, HandlerType.DisplayOverlay_Background, true, allowCancel);
       var selectOptionCommand = info.CommandFactory.Create(x => SelectionMade((ScreenObjectSelectorDisplay)x), ConditionLocations.DialogMultiButtonVMSelectOptionCommand, HandlerType.DisplayOverlay_Background, false, true);
       // Each choice is wrapped so pressing it goes through SelectionMade; the original choice is
       // kept as the ScreenObject and its own command runs afterwards.

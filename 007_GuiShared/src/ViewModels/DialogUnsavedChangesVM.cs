@@ -18,8 +18,8 @@ namespace GuiShared.ViewModels
     {
       mCallback = callback;
 
-      AnswerCommand = info.CommandFactory.Create(x => Answered((bool)x), ConditionLocations.DialogUnsavedChangesVMAnswerCommand, HandlerType.DisplayOverlay_Background,false,true);
-      CancelCommand = info.CommandFactory.Create(x => CancelExecute(), ConditionLocations.DialogUnsavedChangesVMCancelCommand, HandlerType.DisplayOverlay_Background, true, true);
+      AnswerCommand = info.CommandFactory.Create(x => Answered((bool)x), ConditionLocations.DialogUnsavedChangesVM_AnswerCommand, HandlerType.DisplayOverlay_Background,false,true);
+      CancelCommand = info.CommandFactory.Create(x => CancelExecute(), ConditionLocations.DialogUnsavedChangesVM_CancelCommand, HandlerType.DisplayOverlay_Background, true, true);
 
       if(changesType != null)
       {
@@ -37,8 +37,8 @@ namespace GuiShared.ViewModels
           new List<MainMenuItem>()
           {
             new MainMenuItem("Return", CancelCommand), 
-            new MainMenuItem("Save changes", () => this.AnswerCommand.Execute(true), ConditionLocations.DialogUnsavedChangesVMAnswerCommand, info),
-            new MainMenuItem("Clear changes", () => this.AnswerCommand.Execute(false), ConditionLocations.DialogUnsavedChangesVMAnswerCommand, info),
+            new MainMenuItem("Save changes", () => this.AnswerCommand.Execute(true), ConditionLocations.DialogUnsavedChangesVM_AnswerCommand, info),
+            new MainMenuItem("Clear changes", () => this.AnswerCommand.Execute(false), ConditionLocations.DialogUnsavedChangesVM_AnswerCommand, info),
           }, CancelCommand);
       }
     }

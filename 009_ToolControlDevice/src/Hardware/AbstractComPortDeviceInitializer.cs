@@ -216,7 +216,7 @@ namespace ToolControlDevice.Hardware
             }
             else
             {
-                Log.Write(Log.Type.ERROR, result.DevInfo());
+                Log.Write(Log.Type.Error, result.DevInfo());
 
                 StatusUpdated?.Invoke(GUIStrings.Initializing + ": " + GUIStrings.ControlBoard + " " + GUIStrings.Failed + "\n" + result.DevInfo());
 

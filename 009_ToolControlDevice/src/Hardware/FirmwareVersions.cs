@@ -86,7 +86,7 @@ namespace ToolControlDevice.Hardware
             catch (Exception e) {
                 // Any other error, such as a bad hex value or broken XML, is logged as critical
                 // and the defaults are used.
-                Log.Write(Log.Type.CRITICAL, $"Failed reading from file, using defaults: {e}");
+                Log.Write(Log.Type.Error, $"Failed reading from file, using defaults: {e}");
                 AssignDefaultValues();
             }
         }

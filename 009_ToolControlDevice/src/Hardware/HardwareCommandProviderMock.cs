@@ -152,12 +152,12 @@ namespace ToolControlDevice.Hardware
 					break;
 				case DefineCameraRoiCommand c:
                     {
-						HardwareResponseCodes responseCode = HardwareResponseCodes.OK;
+						HardwareResponseCodes responseCode = HardwareResponseCodes.Success;
 						// ROI commands are rejected unless a drawer is in training mode. With no
 						// calibration data the reply is OK without any checks.
 						if(DrawerTrainingNumberTarget == -1)
                         {
-							responseCode = HardwareResponseCodes.Misc_NotDrawerTrainingMode;
+							responseCode = HardwareResponseCodes.IllegalContext;
                         }
 						else if(this.CameraCalDataMock != null)
 						{
@@ -188,7 +188,7 @@ namespace ToolControlDevice.Hardware
 								Int32 rectangleRightColumn = offsetXLocation + pixelStep;
 								if (rectangleTopRow < 0 || rectangleBottomRow > pitch || rectangleRightColumn < 0 || offsetXLocation > drawerCalDataLocal.CanvasWidth)
 								{
-									responseCode = HardwareResponseCodes.Misc_RoiCoordinatesOutOfBounds;
+									responseCode = HardwareResponseCodes.OutsideValidBounds;
 								}
 							}
 							else
@@ -202,7 +202,7 @@ namespace ToolControlDevice.Hardware
 								Int32 rectangleRightColumn = offsetXLocation + pixelStep + 2;
 								if (rectangleTopRow < 0 || rectangleBottomRow > pitch || offsetXLocation < 0 || rectangleRightColumn > drawerCalDataLocal.CanvasWidth)
 								{
-									responseCode = HardwareResponseCodes.Misc_RoiCoordinatesOutOfBounds;
+									responseCode = HardwareResponseCodes.OutsideValidBounds;
 								}
 							}
 							// pixelStep segment groups follow the header, each a count and then
@@ -219,7 +219,7 @@ namespace ToolControlDevice.Hardware
 									// whole payload is still consumed.
 									if ((segmentStart + segmentLength) - 1 > width || segmentCount > width)
 									{
-										responseCode = HardwareResponseCodes.Misc_RoiCoordinatesOutOfBounds;
+										responseCode = HardwareResponseCodes.OutsideValidBounds;
 									}
 								}
 							}
@@ -237,7 +237,7 @@ namespace ToolControlDevice.Hardware
 						// Throws when there is no chip config, because a mock image cannot be
 						// built without one.
 						Thread.Sleep(250);
-						c.ProcessResponse(new CalibrationImage(config, this.DeviceId, this.DrawerOpenOneIndexed, this.CalImageMockArray), GuiShared.Device.Hardware.CommandResults.OK, HardwareResponseCodes.OK);
+						c.ProcessResponse(new CalibrationImage(config, this.DeviceId, this.DrawerOpenOneIndexed, this.CalImageMockArray), GuiShared.Device.Hardware.CommandResults.Success, HardwareResponseCodes.Success);
 					}
 					break;
 				case SetAuditImageOptionsCommand c:

@@ -80,22 +80,21 @@ namespace ToolControlDevice.ITNetworking
             _ = this.ChangeCurrentRotation(true);
         }
         /// <summary>
-        /// Both cycles are fixed: a quarter turn goes Portrait, LandscapeRight, LandscapeFlipped,
-        /// PortraitFlipped and back to Portrait, and a flip moves two steps along it, e.g. Portrait
-        /// becomes LandscapeFlipped. Any other value throws.
+        /// Both cycles are fixed: a quarter turn goes 0, 90, 180, 270 degrees clockwise and back
+        /// to 0, and a flip moves two steps along it, e.g. 0 becomes 180. Any other value throws.
         /// </summary>
         private Orientations GetNewRotation(Orientations currentOrientation, bool is180Flip)
         {
             switch (currentOrientation)
             {
-                case Orientations.Portrait:
-                    return (is180Flip == false) ? Orientations.LandscapeRight : Orientations.LandscapeFlipped;
-                case Orientations.LandscapeRight:
-                    return (is180Flip == false) ? Orientations.LandscapeFlipped : Orientations.PortraitFlipped;
-                case Orientations.LandscapeFlipped:
-                    return (is180Flip == false) ? Orientations.PortraitFlipped : Orientations.Portrait;
-                case Orientations.PortraitFlipped:
-                    return (is180Flip == false) ? Orientations.Portrait : Orientations.LandscapeRight;
+                case Orientations.DEGREES_CW_0:
+                    return (is180Flip == false) ? Orientations.DEGREES_CW_90 : Orientations.DEGREES_CW_180;
+                case Orientations.DEGREES_CW_90:
+                    return (is180Flip == false) ? Orientations.DEGREES_CW_180 : Orientations.DEGREES_CW_270;
+                case Orientations.DEGREES_CW_180:
+                    return (is180Flip == false) ? Orientations.DEGREES_CW_270 : Orientations.DEGREES_CW_0;
+                case Orientations.DEGREES_CW_270:
+                    return (is180Flip == false) ? Orientations.DEGREES_CW_0 : Orientations.DEGREES_CW_90;
                 default:
                     throw (new NotImplementedException(currentOrientation.ToString()));
             }

@@ -50,7 +50,6 @@ using WcfPallet = ToolControlSystem.Wcf.WcfPallet;
 using WcfPocket = ToolControlSystem.Wcf.WcfPocket;
 using WcfPocketSignature = ToolControlSystem.Wcf.WcfPocketSignature;
 using WcfTool = ToolControlSystem.Wcf.WcfTool;
-using WcfToolLocation = ToolControlSystem.Wcf.WcfToolLocation;
 
 namespace ToolControlDevice.OverlayControls
 {
@@ -485,7 +484,7 @@ namespace ToolControlDevice.OverlayControls
             MessageText = GUIStrings.Importing + ": " + GUIStrings.FoamFile;
             var transferRequest = new WcfFileTransferRequest
             {
-                Type = mUseNewFoamFile ? FileTypes.FoamNew : FileTypes.Foam,
+                Type = mUseNewFoamFile ? FileTypes.FoamFileNew : FileTypes.FoamFile,
                 TypeIndex = mTargetDrawer,
                 SerialNumber = Info.Device.SerialNumber,
             };
@@ -496,7 +495,7 @@ namespace ToolControlDevice.OverlayControls
             // parsed file.
             if (!File.Exists(path))
             {
-                Log.Write(Log.Type.WARNING, $"Foam file not found, cancelling.");
+                Log.Write(Log.Type.Warning, $"Foam file not found, cancelling.");
                 if (reportEventNotification)
                 {
                     MessageText = $"{GUIStrings.ItemNotFound}: {GUIStrings.FoamFile} ({GUIStrings.New})";
@@ -559,7 +558,7 @@ namespace ToolControlDevice.OverlayControls
             {
                 var transferRequest = new WcfFileTransferRequest
                 {
-                    Type = FileTypes.Foam,
+                    Type = FileTypes.FoamFile,
                     TypeIndex = mTargetDrawer,
                     SerialNumber = Info.Device.SerialNumber,
                 };
@@ -657,7 +656,7 @@ namespace ToolControlDevice.OverlayControls
         private void SetModeForFullResolutionOptions()
         {
             mBoxModeChanger =
-                new ToolBoxSecureHelper(Info, SystemModes.MaintenanceUnLocked, OnToolBoxSecureHelperMaintUnlockResult);
+                new ToolBoxSecureHelper(Info, SystemModes.MaintenanceUnlocked, OnToolBoxSecureHelperMaintUnlockResult);
             mHal.SetSystemModeManaged(mBoxModeChanger);
         }
 
@@ -729,7 +728,7 @@ namespace ToolControlDevice.OverlayControls
         /// </summary>
         private void SendEnterProductionModeCommand()
         {
-            mHal.SetSystemModeManaged(new ToolBoxOpenHelper(Info, SystemModes.ProductionMain, OnSendEnterProductionModeResult));
+            mHal.SetSystemModeManaged(new ToolBoxOpenHelper(Info, SystemModes.Production, OnSendEnterProductionModeResult));
         }
 
         private void OnSendEnterProductionModeResult(ConditionCodes result)
@@ -1035,14 +1034,14 @@ namespace ToolControlDevice.OverlayControls
             {
                 string foamNewFile = new FileTypesLocator(new WcfFileTransferRequest
                 {
-                    Type = FileTypes.FoamNew,
+                    Type = FileTypes.FoamFileNew,
                     TypeIndex = mTargetDrawer,
                     SerialNumber = Info.Device.SerialNumber,
                 }).FullPath;
 
                 foamNewRequest = new WcfFileTransferRequest
                 {
-                    Type = FileTypes.Foam,
+                    Type = FileTypes.FoamFile,
                     TypeIndex = mTargetDrawer,
                     SerialNumber = Info.Device.SerialNumber,
                 };
@@ -1069,7 +1068,7 @@ namespace ToolControlDevice.OverlayControls
 
         private void ReturnToProductionMode()
         {
-            mHal.SetSystemModeManaged(new ToolBoxOpenHelper(Info, SystemModes.ProductionMain, OnReturnToProductionModeResult));
+            mHal.SetSystemModeManaged(new ToolBoxOpenHelper(Info, SystemModes.Production, OnReturnToProductionModeResult));
         }
 
         private void OnReturnToProductionModeResult(ConditionCodes result)
@@ -1177,7 +1176,7 @@ namespace ToolControlDevice.OverlayControls
         /// </summary>
         private void ReturnToMaintenanceModeForOptionRestoreAfterCancel()
         {
-            mBoxModeChangerDuringCancel = new ToolBoxSecureHelper(Info, SystemModes.MaintenanceUnLocked, OnReturnToMaintenanceModeForOptionRestoreAfterCancelResult);
+            mBoxModeChangerDuringCancel = new ToolBoxSecureHelper(Info, SystemModes.MaintenanceUnlocked, OnReturnToMaintenanceModeForOptionRestoreAfterCancelResult);
             mHal.SetSystemModeManaged(mBoxModeChangerDuringCancel);
         }
 

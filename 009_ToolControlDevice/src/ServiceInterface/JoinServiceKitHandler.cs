@@ -105,7 +105,7 @@ namespace ToolControlDevice.ServiceInterface
                         // pocket could not be built.
                         if (kit.Pocket.FoamFileSNumber == null) // shouldn't be possible...
                         {
-                            Log.Write(Log.Type.ERROR, $"Parent kit in pocket has null s-number! toolID: {kit.Tool.ID} pocketID: {kit.Pocket.ID}");
+                            Log.Write(Log.Type.Error, $"Parent kit in pocket has null s-number! toolID: {kit.Tool.ID} pocketID: {kit.Pocket.ID}");
                             throw new ToolControlException(new ConditionInfo(ConditionCodes.GuiInvalidOperation, ConditionLocations.KIT_HANDLER, $"No foam s-number for pocketID {kit.Pocket.ID}"));
                         }
 
@@ -175,7 +175,7 @@ namespace ToolControlDevice.ServiceInterface
             }
             else
             {
-                Log.Write(Log.Type.DEBUG, "Not deleting tools after export, you must be testing something");
+                Log.Write(Log.Type.Debug, "Not deleting tools after export, you must be testing something");
             }
         }
 
@@ -237,7 +237,7 @@ namespace ToolControlDevice.ServiceInterface
                     else
                     {
                         // we can't find the pocket?? shouldn't happen
-                        Log.Write(Log.Type.DEBUG, $"No matching pocket for drawer {drawer} snumber {sNumber}, skipping kit import");
+                        Log.Write(Log.Type.Debug, $"No matching pocket for drawer {drawer} snumber {sNumber}, skipping kit import");
                     }                   
 
                     // Deleted even when no pocket matched, so an unmatched file is dropped rather

@@ -73,15 +73,15 @@ namespace ToolControlDevice.ServiceInterface
         {
             switch (info.DeviceLocation.LocationType)
             {
-                case ToolControlSystem.Enums.LocationTypes.OPTICAL_TOOLBOX: return new OpticalToolboxJoinServiceBGW(info, deviceSerialNumber, joinInfo, restartRequired);
-                case ToolControlSystem.Enums.LocationTypes.RFID_CABINET: return new RfidCabinetJoinServiceBGW(info, deviceSerialNumber, joinInfo, restartRequired);
-                case ToolControlSystem.Enums.LocationTypes.TOOL_CRIB: return new ToolCribJoinServiceBGW(info, deviceSerialNumber, joinInfo, restartRequired);
-                case ToolControlSystem.Enums.LocationTypes.LOCKER_HUB: return new LockerHubJoinServiceBGW(info, deviceSerialNumber, joinInfo, restartRequired);
-                case ToolControlSystem.Enums.LocationTypes.PORTAL: return new PortalJoinServiceBGW(info, deviceSerialNumber, joinInfo, restartRequired);
-                case ToolControlSystem.Enums.LocationTypes.ROTARY_TAMBOUR: return new RotaryTambourJoinServiceBGW(info, deviceSerialNumber, joinInfo, restartRequired);
+                case ToolControlSystem.Enums.LocationTypes.OpticalToolBox: return new OpticalToolboxJoinServiceBGW(info, deviceSerialNumber, joinInfo, restartRequired);
+                case ToolControlSystem.Enums.LocationTypes.RfidCabinet: return new RfidCabinetJoinServiceBGW(info, deviceSerialNumber, joinInfo, restartRequired);
+                case ToolControlSystem.Enums.LocationTypes.ToolCrib: return new ToolCribJoinServiceBGW(info, deviceSerialNumber, joinInfo, restartRequired);
+                case ToolControlSystem.Enums.LocationTypes.LockerHub: return new LockerHubJoinServiceBGW(info, deviceSerialNumber, joinInfo, restartRequired);
+                case ToolControlSystem.Enums.LocationTypes.Portal: return new PortalJoinServiceBGW(info, deviceSerialNumber, joinInfo, restartRequired);
+                case ToolControlSystem.Enums.LocationTypes.RotaryTambour: return new RotaryTambourJoinServiceBGW(info, deviceSerialNumber, joinInfo, restartRequired);
                 // These location types are never devices that can join, so they throw
                 // NotSupportedException.
-                case ToolControlSystem.Enums.LocationTypes.NONE:
+                case ToolControlSystem.Enums.LocationTypes.None:
                 case ToolControlSystem.Enums.LocationTypes.SERVER:
                 case ToolControlSystem.Enums.LocationTypes.TEST:
                 case ToolControlSystem.Enums.LocationTypes.INVENTORY:

@@ -139,13 +139,13 @@ namespace ToolControlDevice.StateManagers
                 else if ((mDeviceInfo.HardwareLayer?.IsSimulatedHardware ?? false) || System.Diagnostics.Debugger.IsAttached)
                 {
                     // Emulator installs in woods.  Very irritating popup.
-                    Log.Write(Log.Type.AUDIT_LOG, $"Application data path {localFolder} " +
+                    Log.Write(Log.Type.Information, $"Application data path {localFolder} " +
                         $"NOT contained in executing path {startFolder}\nSuppressing notification due to emulator or debugger");
                 }
                 else
                 {
                     // This has been a long standing case that should be eliminated as a possiblity
-                    Log.Write(Log.Type.EVENT_LOG, $"Application data path {localFolder} NOT contained in executing path {startFolder}");
+                    Log.Write(Log.Type.Information, $"Application data path {localFolder} NOT contained in executing path {startFolder}");
                     // The mismatch popup appears only on real hardware with no debugger attached;
                     // the other branches just log it.
                     new MessageOverlayVM(GUIStrings.ApplicationStartUserPathMismatchError, mDeviceInfo).Launch();
@@ -154,7 +154,7 @@ namespace ToolControlDevice.StateManagers
             catch (Exception ex)
             {
                 // These can be imcompatibilities with frequent updates tolerated.
-                Log.Write(Log.Type.EVENT_LOG, $"Failed to confirm application data path matches start path: {ex}");
+                Log.Write(Log.Type.Information, $"Failed to confirm application data path matches start path: {ex}");
             }
             // End Installation Verification
 
@@ -167,7 +167,7 @@ namespace ToolControlDevice.StateManagers
                     // applies to GUI types that control their OS.
                     if (mDeviceInfo.ConfigOverrides.SkipDeviceHardDriveCacheSettingsCheck)
                     {
-                        Log.Write(Log.Type.AUDIT_LOG, "Bypassing hard disk write cache check due to config override settings");
+                        Log.Write(Log.Type.Information, "Bypassing hard disk write cache check due to config override settings");
                     }
                     else
                     {

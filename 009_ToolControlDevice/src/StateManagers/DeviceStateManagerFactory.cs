@@ -23,8 +23,8 @@ namespace ToolControlDevice.StateManagers
                 case DeviceHardwareTypes.SMCG2:
                 case DeviceHardwareTypes.SMCG1:
                     return new LockerStateManager(deviceInfo);
-                case DeviceHardwareTypes.SMC_G2:
-                case DeviceHardwareTypes.SMC_G1:
+                case DeviceHardwareTypes.SMCG2:
+                case DeviceHardwareTypes.SMCG1:
                     return new LockerHubStateManager(deviceInfo);
                 case DeviceHardwareTypes.G2_PORTAL:
                 case DeviceHardwareTypes.G1_PORTAL:

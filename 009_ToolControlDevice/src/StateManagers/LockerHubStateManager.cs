@@ -221,18 +221,18 @@ namespace ToolControlDevice.StateManagers
                     });
 
                 // check for locked state
-                bool hasAlertError = result.Condition != ConditionCodes.SUCCESS;
+                bool hasAlertError = result.Condition != ConditionCodes.Success;
                 DeviceStatusHelper.UpdateDeviceStatusState(hasAlertError, ToolStatuses.DeviceStatus_IsAlerted,
                     mDeviceInfo, mDeviceInfo.Device.ToolId.Value, false, hasAlertError ? result.ShortDisplay : null);
 
-                if (result.Condition == ConditionCodes.SUCCESS)
+                if (result.Condition == ConditionCodes.Success)
                 {
                     DeviceStatusHelper.UpdateDeviceStatusState(false, ToolStatuses.DeviceStatus_InvalidConditionCode,
                         mDeviceInfo, mDeviceInfo.Device.ToolId.Value, true);
 
                     if (!mDeviceInfo.DeviceParameters.Locked)
                     {
-                        Log.Write(Log.Type.ERROR, "Device not properly locked after hardware init.");
+                        Log.Write(Log.Type.Error, "Device not properly locked after hardware init.");
                         new MessageOverlayVM(GUIStrings.UnsecuredConditionDetected_IssuedNeedsVerified, mDeviceInfo).Launch();
                     }
                 }
@@ -249,7 +249,7 @@ namespace ToolControlDevice.StateManagers
             catch (Exception e)
             {
                 Log.Write(e);
-                HandleTheUnexpected(new ConditionInfo(ConditionCodes.DATABASE_ERROR, ConditionLocations.LockerHubStateManager_OnInitializationHardwareResult));
+                HandleTheUnexpected(new ConditionInfo(ConditionCodes.DatabaseError, ConditionLocations.LockerHubStateManager_OnInitializationHardwareResult));
             }
             // Init always ends in the logged-out state. Failures are written into result and
             // reported through the user-error event instead of being thrown.
@@ -662,7 +662,7 @@ namespace ToolControlDevice.StateManagers
                         }
                         catch (Exception ex)
                         {
-                            Log.Write(Log.Type.ERROR, "Caught exception caused by possible race ... ignoring error and continuing: " + ex.Message);
+                            Log.Write(Log.Type.Error, "Caught exception caused by possible race ... ignoring error and continuing: " + ex.Message);
                         }                    
                     }
 
@@ -747,7 +747,7 @@ namespace ToolControlDevice.StateManagers
                         // continues anyway. This keeps the LED lock from being held indefinitely.
                         if (!reset.WaitOne(5 * 1000))
                         {
-                            Log.Write(Log.Type.WARNING, "Timed out waiting for door LED updates ... proceed anyway");
+                            Log.Write(Log.Type.Warning, "Timed out waiting for door LED updates ... proceed anyway");
                         }
                     }
                     finally
@@ -836,7 +836,7 @@ namespace ToolControlDevice.StateManagers
             }
             if (compartmentsWithDeactivatedTools.Count > 0)
             {
-                Log.Write(Log.Type.ERROR, $"Attempting to correct {compartmentsWithDeactivatedTools.Count} compartments containing deactivated tools");
+                Log.Write(Log.Type.Error, $"Attempting to correct {compartmentsWithDeactivatedTools.Count} compartments containing deactivated tools");
                 // Clearing ToolID marks each compartment as empty. The updater then writes the
                 // change to the database and publishes it.
                 compartmentsWithDeactivatedTools.ForEach(cnf => cnf.ToolID = null);

@@ -3,8 +3,6 @@ using GuiShared.ViewModels;
 using GuiShared;
 using System;
 using System.Windows.Input;
-using Common.Helpers;
-using Common.Policies;
 using ToolControlDevice.Hardware.Locker;
 using ToolControlDevice.Hardware.Locker.UserControls;
 using ToolControlDevice.Login;

@@ -156,7 +156,7 @@ namespace ToolControlDevice.StateManagers
             OnPropertyChanged(nameof(WidgetManager));
 
             mDeviceInfo.EventManager.GetEvent<ToolControlGUI.HotLinkRequestEvent>()
-                .Subscribe(OnHotLinkRequestEvent, ThreadOption.Dispatcher, true);
+                .Subscribe(OnHotLinkRequestEvent, ThreadOption.UIThread, true);
 
             if (HardwareInterface is PortalHardware hardware)
             {

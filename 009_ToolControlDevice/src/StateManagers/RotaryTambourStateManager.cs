@@ -2,8 +2,6 @@ using GuiShared;
 using GuiShared.Device;
 using System;
 using System.Windows.Input;
-using Common.Helpers;
-using Common.Policies;
 using GuiShared.ViewModels;
 using Policies;
 using ToolControlDevice.Database;

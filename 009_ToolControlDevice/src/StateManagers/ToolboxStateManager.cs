@@ -129,7 +129,7 @@ namespace ToolControlDevice.StateManagers
                     Common.Log.Write($"Saved {numImagesSaved} archive images");
                 }
                 else
-                    Common.Log.Write(Common.Log.Type.eWarning, "No image set to save");
+                    Common.Log.Write(Common.Log.Type.Warning, "No image set to save");
             }
 
             // Logout always ends in idle, whether or not images were saved.

@@ -305,7 +305,7 @@ namespace ToolControlDevice.ToolCrib
         {
             // Any result other than SuccessfulLogin, including cancel, plays the bad-access sound
             // and leaves admin mode at once.
-            ToolControlGUI.ServiceInterface.ServiceHelper.AdminLoginCheck(Info, ConditionLocations.AdminModeManagerLogInCheck, null, false, c =>
+            ToolControlGUI.ServiceInterface.ServiceHelper.AdminLoginCheck(Info, ConditionLocations.AdminModeManager_LogInCheck, null, false, c =>
             {
                 if (c == ConditionCodes.SuccessfulLogin)
                     return;

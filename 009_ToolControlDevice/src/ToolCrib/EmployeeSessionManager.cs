@@ -87,7 +87,7 @@ namespace ToolControlDevice.ToolCrib
                 // Stored so the exit callback can log in the scanning user once the current
                 // session has been committed.
                 mPendingUserScanData = scanData;
-                ThreadHelper.BackgroundTaskWithDisplayHandler(ConditionLocations.EmployeeSessionManagerNonSessionEmployeeScanHandler, mInfo, ForceLogout);
+                ThreadHelper.BackgroundTaskWithDisplayHandler(ConditionLocations.EmployeeSessionManager_NonSessionEmployeeScanHandler, mInfo, ForceLogout);
                 return;
             }
 

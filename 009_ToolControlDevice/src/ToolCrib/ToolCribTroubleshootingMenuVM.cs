@@ -1,5 +1,4 @@
 using Common;
-using Common.AbstractHardwareLayer;
 using Database;
 using Database.Imports;
 using Database.Procedures;

@@ -50,7 +50,7 @@ public class DifferentDeviceToolHandlerVM : ToolDisplayWithOptionsVM
 
     public override void Activate()
     {
-        Common.Log.Write(Common.Log.Type.Diagnostic, "Tool does not belong to this device, showing user options");
+        Common.Log.Write(Common.Log.Type.Debug, "Tool does not belong to this device, showing user options");
 
         // Validation runs once per activation, and the outcome decides both the button colour and
         // what a later press does.

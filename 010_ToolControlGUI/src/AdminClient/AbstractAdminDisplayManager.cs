@@ -1,6 +1,5 @@
 using Common;
 using Common.EventAggregator.Events;
-using Common.EventAggregator.EventSubscriptions;
 using Common.Timers;
 using Database;
 using Database.ChangeLogging;
@@ -252,7 +251,7 @@ namespace ToolControlGUI.AdminClient {
         }
 
         protected void OnDetailsControlConflictingUpdate() {
-            Log.Write(Log.Type.INFO, "Conflicting change event received, clearing changes and notifying user");
+            Log.Write(Log.Type.Information, "Conflicting change event received, clearing changes and notifying user");
             ClearChanges();
 
             new MessageOverlayVM(GUIStrings.UpdateWhileEditingLoseChanges, mInfo).Launch();

@@ -9,7 +9,7 @@ namespace ToolControlGUI.AdminClient
 	    {
 		    // Resolves the admin preferences file path; when the flag is set, a missing file is
 		    // restored from the default copy first.
-		    return new FileTypesLocator(ToolControlSystem.Enums.FileTypes.AdminPreferences, restoreFromDefaultIfDoesNotExist).FullPath;
+		    return new FileTypesLocator(ToolControlSystem.Enums.FileTypes.AdminClientPreferences, restoreFromDefaultIfDoesNotExist).FullPath;
 	    }
 		public static AdminPreferences GetFromFile()
 		{

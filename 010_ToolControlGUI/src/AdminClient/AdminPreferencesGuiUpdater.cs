@@ -70,7 +70,7 @@ namespace ToolControlGUI.AdminClient
 				{
 					// A failed read is only logged; the save below still runs and the previous
 					// info is then null.
-					Log.Write(Log.Type.ERROR, "Failed to load previous admin preferences");
+					Log.Write(Log.Type.Error, "Failed to load previous admin preferences");
 				}
 			}
 			// Save before publishing so listeners that reread the file see the new values.

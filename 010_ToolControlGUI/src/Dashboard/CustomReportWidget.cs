@@ -177,14 +177,14 @@ namespace ToolControlGUI.Dashboard
             {
               mReportRequest = null;
               mReport = null;
-              Log.Write(Common.Log.Type.Warn, $"Requested report id {reportId} type {wcfReport.ReportType} for custom report widget does not support local access");
+              Log.Write(Common.Log.Type.Warning, $"Requested report id {reportId} type {wcfReport.ReportType} for custom report widget does not support local access");
             }
           }
           else
           {
             mReportRequest = null;
             mReport = null;
-            Log.Write(Common.Log.Type.Warn, $"Could not load requested report id {reportId} for custom report widget");
+            Log.Write(Common.Log.Type.Warning, $"Could not load requested report id {reportId} for custom report widget");
           }
         }
 

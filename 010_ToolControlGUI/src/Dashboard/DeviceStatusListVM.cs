@@ -1,4 +1,3 @@
-using Common.IO;
 using Database;
 using Database.DisplayClasses;
 using Database.Update;

@@ -360,7 +360,7 @@ namespace ToolControlGUI.Diagnostics
                     // This jumps past the ToolBox case so that Floorplan's list is not given a
                     // second message file.
                     goto case LocationTypes.Kiosk;
-                case LocationTypes.ToolBox:
+                case LocationTypes.Toolbox:
                     ret.Add(new WcfFileTransferRequest()
                     {
                         Type = FileTypes.MessageFile,
@@ -891,7 +891,7 @@ namespace ToolControlGUI.Diagnostics
 
                             switch (request.Type)
                             {
-                                case FileTypes.DeviceLog:
+                                case FileTypes.UploadedDeviceLog:
                                     // The device logs may arrive as several files. Only a transfer
                                     // whose serial number and exact UTC start and end match the
                                     // request made here is added, so transfers requested by
@@ -919,7 +919,7 @@ namespace ToolControlGUI.Diagnostics
                                         }
                                     }
                                     break;
-                                case FileTypes.DeviceDatabase:
+                                case FileTypes.UploadedDeviceDb:
                                     // The expected flag is checked first, so after the database
                                     // has been added once a later database transfer for the same
                                     // serial is ignored.
@@ -958,7 +958,7 @@ namespace ToolControlGUI.Diagnostics
                                         expectedDeviceConfigLog = false;
                                     }
                                     break;
-                                case FileTypes.DeviceWindowsEventLog:
+                                case FileTypes.UploadedWindowsEventLog:
                                     // Only the last event log request is kept in
                                     // m_DeviceWindowsEventLogRequest, so only its serial number is
                                     // compared. That is enough because all the requests went to

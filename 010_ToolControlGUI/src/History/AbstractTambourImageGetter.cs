@@ -54,7 +54,7 @@ namespace ToolControlGUI.History
             {
                 FileInfo = new WcfFileTransferRequest()
                 {
-                    Type = FileTypes.Image,
+                    Type = FileTypes.ArchiveImage,
                     FileName = FileTransfer.ArchiveImageFileOps.GetFileName(mTimeStamp, mSerialNumber, mToolId, FilePrefix),
                     TimeStampTicks = mTimeStamp.Ticks,
                 };

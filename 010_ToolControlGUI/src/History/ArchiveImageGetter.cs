@@ -49,7 +49,7 @@ namespace ToolControlGUI.History
                 FileInfo = new WcfFileTransferRequest()
                 {
                     FileName = fileName,
-                    Type = FileTypes.Image
+                    Type = FileTypes.ArchiveImage
                 };
             }
         }

@@ -111,21 +111,21 @@ namespace ToolControlGUI.History
             mInfo = info;
 
             ExportLeftImageCommand = new AdvancedCommand(mInfo.ErrorHandlerFactory,
-                ConditionLocations.EventImageVMExportLeftImageCommand)
+                ConditionLocations.EventImageVM_ExportLeftImageCommand)
             {
                 CanExecuteDelegate = x => ExportLeftImageCommandCanExecute(),
                 ExecuteDelegate = x => ExportLeftImageCommandExecute()
             };
 
             ExportRightImageCommand = new AdvancedCommand(mInfo.ErrorHandlerFactory,
-                ConditionLocations.EventImageVMExportRightImageCommand)
+                ConditionLocations.EventImageVM_ExportRightImageCommand)
             {
                 CanExecuteDelegate = x => ExportRightImageCommandCanExecute(),
                 ExecuteDelegate = x => ExportRightImageCommandExecute()
             };
 
             ExportEventImageCommand = new AdvancedCommand(mInfo.ErrorHandlerFactory,
-                ConditionLocations.EventImageVMExportEventImageCommand)
+                ConditionLocations.EventImageVM_ExportEventImageCommand)
             {
                 CanExecuteDelegate = x => ExportEventImageCommandCanExecute(),
                 ExecuteDelegate = x => ExportEventImageCommandExecute()
@@ -186,7 +186,7 @@ namespace ToolControlGUI.History
         /// </summary>
         private void Refresh()
         {
-            ExceptionHelper.ExceptionDisplayHandler(ConditionLocations.EventImageVMRefresh, mInfo, () =>
+            ExceptionHelper.ExceptionDisplayHandler(ConditionLocations.EventImageVM_Refresh, mInfo, () =>
             {
                 var selectedEvent = mSelectedEventDisplay;
 

@@ -49,7 +49,7 @@ namespace ToolControlGUI.History
                 // TimeStampTicks carries the same timestamp that went into the file name.
                 FileInfo = new WcfFileTransferRequest()
                 {
-                    Type = FileTypes.Image,
+                    Type = FileTypes.ArchiveImage,
                     FileName = FileTransfer.ArchiveImageFileOps.GetFileName(mTimeStamp, mSerialNumber, mToolId, mVerificationId),
                     TimeStampTicks = mTimeStamp.Ticks,
                 };

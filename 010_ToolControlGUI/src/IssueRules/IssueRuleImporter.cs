@@ -74,7 +74,7 @@ namespace ToolControlGUI.IssueRules
 				{
 					try
 					{
-						var id = GetRequiredIntField(row, categoryId, FieldTypes.CATEGORY_ID, ImportExecuteLocation);
+						var id = GetRequiredIntField(row, categoryId, FieldTypes.CategoryId, ImportExecuteLocation);
 						var category = categoryGetter.GetByPrimaryKey(id);
 						// Each row must refer to an existing category; the error carries the id
 						// that was not found.
@@ -82,7 +82,7 @@ namespace ToolControlGUI.IssueRules
 						{
 							throw new ToolControlValidationException(ImportExecuteLocation, new List<ValidationError>
 								{
-									new ValidationError(id, ValidationErrorTypes.CATEGORY_NOT_FOUND, FieldTypes.CATEGORY_ID, id.ToString(), string.Format("Category {0} not found", id))
+									new ValidationError(id, ValidationErrorTypes.CATEGORY_NOT_FOUND, FieldTypes.CategoryId, id.ToString(), string.Format("Category {0} not found", id))
 								});
 						}
 
@@ -98,7 +98,7 @@ namespace ToolControlGUI.IssueRules
 						else
 						{
 							// Name is required only when a serialized rule is present.
-							issueRule = new WcfIssueRule(id, GetRequiredStringField(row, name, FieldTypes.NAME, ImportExecuteLocation), serialized);
+							issueRule = new WcfIssueRule(id, GetRequiredStringField(row, name, FieldTypes.Name, ImportExecuteLocation), serialized);
 						}
 
 						// Checks the rule before it is collected, so only valid rules reach the

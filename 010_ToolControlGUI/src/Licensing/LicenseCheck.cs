@@ -34,7 +34,7 @@ namespace ToolControlGUI.Licensing
 			{
 				Common.Log.Write
 				(
-					Common.Log.Type.ERROR,
+					Common.Log.Type.Error,
 					string.Format( "First License Get {0}", exception )
 				);
 			}	// try
@@ -62,7 +62,7 @@ namespace ToolControlGUI.Licensing
 			{
 				Common.Log.Write
 				(
-					Common.Log.Type.ERROR,
+					Common.Log.Type.Error,
 					string.Format( "Force Service License Get {0}", exception )
 				);
 			}	// try

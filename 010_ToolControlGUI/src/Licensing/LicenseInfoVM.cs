@@ -106,7 +106,7 @@ namespace ToolControlGUI.Licensing
 			}	// if System.IO.File.Exists(fileName)
 			else
 			{
-				Log.Write( Log.Type.ERROR, fileName + ": File not found" );
+				Log.Write( Log.Type.Error, fileName + ": File not found" );
 			}
 
 			UpdateInstallationIdArray();
@@ -181,7 +181,7 @@ namespace ToolControlGUI.Licensing
 
 			if ( null == LicenseInfo )
 			{
-				Log.Write( Log.Type.ERROR, "License Info is NULL" );
+				Log.Write( Log.Type.Error, "License Info is NULL" );
 				PasteError = GUIStrings.Error;
 				return;
 			}

@@ -5,7 +5,6 @@ using System.Data.Common;
 using System.Globalization;
 using System.Linq;
 using System.Runtime.CompilerServices;
-using Common.Misc;
 using Database;
 using Database.Getters;
 using Database.Updaters;
@@ -145,7 +144,7 @@ namespace ToolControlGUI.Locations
 				if (mShowRotaryTambourOptions == null)
 				{
 					List<LocationTypes> deviceTypes = new WcfDeviceGetter(conn).GetAll().Select(d => SerialNumberValidator.GetDeviceInfoFromSerialNumber(d.SerialNumber).Type).Distinct().ToList();
-					ShowRotaryTambourOptions = deviceTypes.Any(dt => dt == LocationTypes.ROTARYTAMBOUR);
+					ShowRotaryTambourOptions = deviceTypes.Any(dt => dt == LocationTypes.RotaryTambour);
 					ShowKeylessEntryOptions = deviceTypes.Any(dt => dt == LocationTypes.KEYLESSENTRYCABINET);
 				}
 
@@ -268,14 +267,14 @@ namespace ToolControlGUI.Locations
 					return Permissions.EditCompanyConfiguration;
 				case LocationTypes.TOOLORGANIZER:
 				case LocationTypes.KEYLESSENTRYCABINET:
-				case LocationTypes.ROTARYTAMBOUR:
+				case LocationTypes.RotaryTambour:
 				case LocationTypes.POWERSERVER:
 				case LocationTypes.STACK:
 				case LocationTypes.TOOLBOARD:
 				case LocationTypes.SINGLEDRAWER:
 				case LocationTypes.TOOLCART:
 					return Permissions.EditWorkArea;
-				case LocationTypes.TOOLCRIB:
+				case LocationTypes.ToolCrib:
 					return Permissions.EditToolCrib;
 				default:
 					throw new NotImplementedException($"Location type {locType} not implemented");

@@ -45,7 +45,7 @@ namespace ToolControlGUI.Locations
             : base(info, 0, true)
         {
             #region create editors
-            IdCard = new LocationIdCardVM(info);
+            IdCard = new WorkLocations.WorkLocationIdCardVM(info);
             AddChildEditor(IdCard);
 
             InfoEditor = new LocationInfoEditorVM(info);
@@ -120,7 +120,7 @@ namespace ToolControlGUI.Locations
             base.Dispose();
         }
 
-        public LocationIdCardVM IdCard { get; }
+        public WorkLocations.WorkLocationIdCardVM IdCard { get; }
 
         public LocationInfoEditorVM InfoEditor { get; }
 

@@ -1,4 +1,3 @@
-using Common.Events;
 using Database.Getters;
 using Database.Update;
 using GuiShared;

@@ -144,7 +144,7 @@ namespace ToolControlGUI.Locations
                         if (currentParent.Id != relation.ParentId)
                             break;
 
-                        if (relation.LocationType == LocationTypes.ASSIGNMENT || relation.LocationType == LocationTypes.ROOT)
+                        if (relation.LocationType == LocationTypes.ASSIGNMENT || relation.LocationType == LocationTypes.Root)
                         {
                             relation.Enabled = true;
                             nodes.Add(relation);
@@ -168,7 +168,7 @@ namespace ToolControlGUI.Locations
                         parents.Add(relation);
                         if (!currentParent.Enabled && relation.Enabled)
                         {
-                            if (relation.LocationType == LocationTypes.ROOT)
+                            if (relation.LocationType == LocationTypes.Root)
                             {
                                 // Marking the parent enabled makes later siblings pass the enabled
                                 // check above, so the parent is added at most once.

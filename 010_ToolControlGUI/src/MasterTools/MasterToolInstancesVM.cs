@@ -229,7 +229,7 @@ namespace ToolControlGUI.MasterTools
 			if (answer)
 			{
 				// Tools homed in a tool crib are scrapped instead of flagged as deactivated.
-				if (tool.HomeLocation.LocationType == LocationTypes.TOOL_CRIB)
+				if (tool.HomeLocation.LocationType == LocationTypes.ToolCrib)
 				{
 					new ToolScrapGuiUpdater(new List<int> {tool.ToolInfo.ID}).Execute(mInfo);
 				}
@@ -289,7 +289,7 @@ namespace ToolControlGUI.MasterTools
 
 		private void OnMasterToolUpdate((List<int> added, List<int> removed) update)
 		{
-			ExceptionHelper.ExceptionDisplayHandler(ConditionLocations.MASTER_TOOL_INSTANCES_VM_OnMasterToolUpdate, mInfo, () =>
+			ExceptionHelper.ExceptionDisplayHandler(ConditionLocations.MasterToolInstancesVM_OnMasterToolUpdate, mInfo, () =>
 			{
 				// Only changes to the selected tool type matter. The refresh is not immediate, so
 				// bursts go through the throttler.
@@ -302,7 +302,7 @@ namespace ToolControlGUI.MasterTools
 
 		private void OnToolUpdate(List<int> toolIds)
 		{
-			ExceptionHelper.ExceptionDisplayHandler(ConditionLocations.MASTER_TOOL_INSTANCES_VM_OnToolUpdate, mInfo, () =>
+			ExceptionHelper.ExceptionDisplayHandler(ConditionLocations.MasterToolInstancesVM_OnToolUpdate, mInfo, () =>
 			{
 				// A local copy is taken because a refresh can replace mToolInstanceIds from
 				// another thread.

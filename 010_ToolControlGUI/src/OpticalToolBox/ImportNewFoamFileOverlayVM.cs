@@ -93,7 +93,7 @@ namespace ToolControlGUI.OpticalToolBox
                     // most one file per drawer.
                     if (filePaths.Length > 14)
                     {
-                        Log.Write(Log.Type.WarningError, $"User selected too many file paths (Max: {14})");
+                        Log.Write(Log.Type.Warning, $"User selected too many file paths (Max: {14})");
                         throw new ToolControlException(new ConditionInfo(ConditionCodes.ComponentNull, ConditionLocations.ImportNewFoamFileOverlayVM, $"{GUIStrings.ExceedsMaxLength}: {filePaths.Length} > {14}"));
                     }
 
@@ -124,7 +124,7 @@ namespace ToolControlGUI.OpticalToolBox
                         int.TryParse(Regex.Replace(fileName, @"[^0-9]", ""), out drawerNumber);
                         if (drawerNumber <= 0 || drawerNumber > 14)
                         {
-                            Log.Write(Log.Type.WarningError, $"Invalid foam file drawer number: {drawerNumber}");
+                            Log.Write(Log.Type.Warning, $"Invalid foam file drawer number: {drawerNumber}");
                             throw new ToolControlException(new ConditionInfo(ConditionCodes.ComponentNull, ConditionLocations.ImportNewFoamFileOverlayVM, $"{GUIStrings.Drawer}: {drawerNumber}"));
                         }
 
@@ -137,7 +137,7 @@ namespace ToolControlGUI.OpticalToolBox
                     // Safety check for duplicate drawer numbers (when we're 99% sure we can't have duplicate file names)
                     if (mDrawerNumbers.Distinct().Count() != mDrawerNumbers.Count)
                     {
-                        Log.Write(Log.Type.WarningError, $"Duplicate drawer numbers detected: {string.Join(",", mDrawerNumbers)}");
+                        Log.Write(Log.Type.Warning, $"Duplicate drawer numbers detected: {string.Join(",", mDrawerNumbers)}");
                         throw new ToolControlValidationException(ConditionLocations.ImportNewFoamFileOverlayVM, new List<ValidationError>
                         {
                             new ValidationError(-1, ValidationErrorTypes.Duplicate, FieldTypes.String, string.Join(",", mDrawerNumbers))

@@ -44,10 +44,10 @@ namespace ToolControlGUI.Printer
 
             return headerType switch
             {
-                FieldTypes.CustomerID => $"{GUIStrings.CustomerIdAbbreviation}: {headerData}",
+                FieldTypes.CustomerId => $"{GUIStrings.CustomerIdAbbreviation}: {headerData}",
                 FieldTypes.PartNumber => $"{GUIStrings.PartNumberAbbreviation}: {headerData}",
                 FieldTypes.SerialNumber => $"{GUIStrings.SerialNumberAbbreviation}: {headerData}",
-                FieldTypes.ID => $"{GUIStrings.IdentificationAbbreviation}: {headerData}",
+                FieldTypes.Id => $"{GUIStrings.IdentificationAbbreviation}: {headerData}",
                 null => headerData,
                 _ => throw new NotSupportedException(headerType.ToString())
             };
@@ -181,11 +181,11 @@ namespace ToolControlGUI.Printer
                 {
                     switch (fieldType)
                     {
-                        case FieldTypes.ID:
+                        case FieldTypes.Id:
                             return tool.ID.ToString();
                         case FieldTypes.PartNumber:
                             return masterTool.PartNumber;
-                        case FieldTypes.CustomerID:
+                        case FieldTypes.CustomerId:
                             return tool.CustomerID;
                         case FieldTypes.SerialNumber:
                             return tool.SerialNumber;

@@ -91,7 +91,7 @@ namespace ToolControlGUI.Reports
         {
             if (mDataRow != null)
             {
-                var toolId = ExtractValue(mDataRow, ReportHeadersEnum.ToolId);
+                var toolId = ExtractValue(mDataRow, ReportHeadersEnum.ToolID);
                 var wcfToolId = ExtractValue(mDataRow, ReportHeadersEnum.WcfToolId);
                 var gageId = ExtractValue(mDataRow, ReportHeadersEnum.GageId, -1);
 
@@ -164,7 +164,7 @@ namespace ToolControlGUI.Reports
                 //Multiple values are sometimes returned in the EventLog Item Ids. In this case more options are added to the HotLinkOption list.
                 //-1 is a default value.  Null values may exist in the database where no value is present.
 
-                var toolId = ExtractValue(row, ReportHeadersEnum.ToolId);
+                var toolId = ExtractValue(row, ReportHeadersEnum.ToolID);
                 if (toolId != -1)
                 {
                     if (isSingleRecord)

@@ -152,16 +152,16 @@ namespace ToolControlGUI.Reports
 
 			switch (mCurrentReport.ReportType)
 			{
-				case ReportTypes.Event_History:
+				case ReportTypes.EventHistory:
 					displayVM = new EventHistoryVM(Info, CurrentReport);
 					break;
-				case ReportTypes.Tool_Inventory_States:
+				case ReportTypes.ToolInventoryStates:
 					displayVM = new ToolInventoryStatesVM(Info, CurrentReport);
 					break;
-				case ReportTypes.In_Process_States:
+				case ReportTypes.InProcessStates:
 					displayVM = new InProcessStatesVM(Info, CurrentReport);
 					break;
-				case ReportTypes.Maintenance_States:
+				case ReportTypes.MaintenanceStates:
 					displayVM = new MaintenanceStatesVM(Info, CurrentReport);
 					break;
 				case ReportTypes.Tool_Issued_States:

@@ -123,7 +123,7 @@ namespace ToolControlGUI.Shared
             catch (Exception ex)
             {
               var info2 = new ToolControlSystem.ConditionInfo(ConditionCodes.UnexpectedException, location,  ex.Message);
-                Common.Log.Write(Common.Log.Type.Alert, $"{info2.DevInfo()}: {ex}");
+                Common.Log.Write(Common.Log.Type.Warning, $"{info2.DevInfo()}: {ex}");
               new MessageOverlayVM(DisplayStringForConditionInfo(info2), info).Launch();
               
             }

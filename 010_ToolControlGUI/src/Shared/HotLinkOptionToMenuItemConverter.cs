@@ -88,7 +88,7 @@ namespace ToolControlGUI.Shared
                                 }
                                 catch (Exception e)
                                 {
-                                    Log.Write(Log.Type.ERROR, string.Format("Error pulling personal tool from service ... assume insufficient permission to exclude from list: {0}", e));
+                                    Log.Write(Log.Type.Error, string.Format("Error pulling personal tool from service ... assume insufficient permission to exclude from list: {0}", e));
                                 }
 
                                 // If the service call failed or returned nothing, the owner id
@@ -406,7 +406,7 @@ namespace ToolControlGUI.Shared
                                             }
                                             catch (Exception e)
                                             {
-                                                Log.Write(Log.Type.ERROR, $"Error pulling personal tool from service: {e}");
+                                                Log.Write(Log.Type.Error, $"Error pulling personal tool from service: {e}");
                                             }
 
                                             if (item != null)
@@ -541,7 +541,7 @@ namespace ToolControlGUI.Shared
                                     }
                                     catch (Exception e)
                                     {
-                                        Log.Write(Log.Type.ERROR, $"Error pulling personal tool from service: {e}");
+                                        Log.Write(Log.Type.Error, $"Error pulling personal tool from service: {e}");
                                     }
 
                                     if (item == null)
@@ -619,7 +619,7 @@ namespace ToolControlGUI.Shared
                                     }
                                     catch (Exception e)
                                     {
-                                        Log.Write(Log.Type.ERROR, $"Error pulling personal tool from service: {e}");
+                                        Log.Write(Log.Type.Error, $"Error pulling personal tool from service: {e}");
                                     }
 
                                     if (item == null)
@@ -771,7 +771,7 @@ namespace ToolControlGUI.Shared
                                     // Object types without a case here are logged and get no
                                     // deactivate entry.
                                     default:
-                                        Log.Write(Log.Type.ERROR, $"Not Supported: {objectTypeGroup.Key}");
+                                        Log.Write(Log.Type.Error, $"Not Supported: {objectTypeGroup.Key}");
                                         break;
                                 }
 
@@ -800,7 +800,7 @@ namespace ToolControlGUI.Shared
                                                 }
                                                 else
                                                 {
-                                                    Log.Write(Log.Type.ERROR, "Target item not found: " + targets.First().LogInfo());
+                                                    Log.Write(Log.Type.Error, "Target item not found: " + targets.First().LogInfo());
                                                     return;
                                                 }
                                             }

@@ -86,17 +86,17 @@ namespace ToolControlGUI.Shared {
             // Checks run in this order: user name, match, length. Only the first failure sets
             // FeedbackText.
             if (ShowUserNameFields && string.IsNullOrWhiteSpace(mUserName)) {
-                Log.Write(Log.Type.ERROR, "Username is not valid, returning");
+                Log.Write(Log.Type.Error, "Username is not valid, returning");
                 FeedbackText = GUIStrings.UserName + ": " + GUIStrings.CannotBeBlank;
                 result = 1;
             }
 			else if (RequirePasswordMatch && string.Equals(newPwBox.Password, confirmPwBox.Password, StringComparison.Ordinal) == false) {
-                Log.Write(Log.Type.ERROR, "Passwords do not match, returning");
+                Log.Write(Log.Type.Error, "Passwords do not match, returning");
                 FeedbackText = GUIStrings.PasswordsDoNotMatch;
                 result = 2;
             }
             else if (mEnforcePasswordRules && newPwBox.Password.Length < 6) {
-                Log.Write(Log.Type.ERROR, "Insufficient password length, returning");
+                Log.Write(Log.Type.Error, "Insufficient password length, returning");
                 FeedbackText = GUIStrings.PasswordTooShort;
                 result = 2;
             }

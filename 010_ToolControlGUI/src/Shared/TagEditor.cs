@@ -145,7 +145,7 @@ namespace ToolControlGUI.Shared
             if (!valid)
             {
                 // If we get here then the specified tag is not valid
-                Log.Write(Log.Type.Alert, validationError.LogInfo());
+                Log.Write(Log.Type.Warning, validationError.LogInfo());
 
 
                 // The single failure is wrapped as a list because ToolControlValidationException

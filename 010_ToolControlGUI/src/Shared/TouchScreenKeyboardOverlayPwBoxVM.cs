@@ -15,7 +15,7 @@ namespace ToolControlGUI.Shared
         /// Starts with empty text and passes true to the base, which hides the entered characters.
         /// The default maximum length is 256.
         /// </summary>
-        public TouchScreenKeyboardOverlayPwBoxVM(IDisplayManagerBase info, string userPrompt, Action<string> callback, TouchScreenKeyboardKeySets keySet = TouchScreenKeyboardKeySets.Alpha, int maxLength = 256, int inactivityTimeoutSeconds = 0) 
+        public TouchScreenKeyboardOverlayPwBoxVM(IDisplayManagerBase info, string userPrompt, Action<string> callback, TouchScreenKeyboardKeySets keySet = TouchScreenKeyboardKeySets.FullKeyboard, int maxLength = 256, int inactivityTimeoutSeconds = 0) 
             : base(info, keySet, userPrompt, string.Empty, callback, true, maxLength, inactivityTimeoutSeconds)
         {
         }

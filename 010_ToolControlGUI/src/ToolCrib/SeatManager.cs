@@ -218,7 +218,7 @@ namespace ToolControlGUI.ToolCrib
                     }
                     catch (Exception)
                     {
-                        Info.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.error));
+                        Info.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.Error));
                         Info.EventManager.GetEvent<UserScanReceivedEvent>().Subscribe(OnUserScanEvent, ThreadOption.BackgroundThread, true);
                         WidgetManager.IsSelected = true;
                         throw;
@@ -227,7 +227,7 @@ namespace ToolControlGUI.ToolCrib
             }
             else
             {
-                Info.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.error));
+                Info.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.Error));
                 Info.EventManager.GetEvent<UserScanReceivedEvent>().Subscribe(OnUserScanEvent, ThreadOption.BackgroundThread, true);
                 WidgetManager.IsSelected = true;
             }

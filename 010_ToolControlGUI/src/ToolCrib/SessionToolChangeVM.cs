@@ -5,7 +5,6 @@ using System.Linq;
 using System.Windows.Data;
 using System.Windows.Input;
 using Common;
-using Common.StructuredLogger;
 using GuiShared;
 using static GuiShared.Events;
 using ToolControlGUI.Shared;

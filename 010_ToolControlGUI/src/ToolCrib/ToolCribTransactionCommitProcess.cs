@@ -112,7 +112,7 @@ namespace ToolControlGUI.ToolCrib
             if (previousFinishType == OverlayFinishTypes.Cancel && mUserCancelAbortsTransaction)
             {
                 Log.Write("User Cancelled - aborting commit");
-                mFinishedCallback?.Invoke(new CommitProcessResults() { Result = new ConditionInfo(ConditionCodes.cancelled, ConditionLocations.ToolCribTransactionCommitProcess_LN1420) });
+                mFinishedCallback?.Invoke(new CommitProcessResults() { Result = new ConditionInfo(ConditionCodes.Cancelled, ConditionLocations.ToolCribTransactionCommitProcess_LN1420) });
                 return;
             }
 
@@ -131,7 +131,7 @@ namespace ToolControlGUI.ToolCrib
             {
                 mFinishedCallback?.Invoke(new CommitProcessResults()
                 {
-                    Result = new ConditionInfo(previousFinishType.IsCancelled() ? ConditionCodes.cancelled : ConditionCodes.noError,
+                    Result = new ConditionInfo(previousFinishType.IsCancelled() ? ConditionCodes.Cancelled : ConditionCodes.NoError,
                                                ConditionLocations.ToolCribTransactionCommitProcess_LN1420),
                     SignatureString = mSignatureString,
                     UpdateList = mUpdates,
@@ -207,7 +207,7 @@ namespace ToolControlGUI.ToolCrib
                         parent.InspectionRequest(CheckForUserPrompt, previousFinishType, promptIfNotPending: false);
                     else
                     {
-                        Log.Write(Log.Type.warning, $"TopPriorityTool was not null but not handled by any prompt:\n{topPriorityTool.LogInfo()}");
+                        Log.Write(Log.Type.Warning, $"TopPriorityTool was not null but not handled by any prompt:\n{topPriorityTool.LogInfo()}");
                         ProcessNextTask(previousFinishType);
                     }
                 }
@@ -400,7 +400,7 @@ namespace ToolControlGUI.ToolCrib
                                          .Launch();
                 }
             }, GUIStrings.PleaseWait, mInfo, ConditionLocations.ToolCribTransactionCommitProcess_LN1421,
-            commitFailedHook: CommitFailedHandler).Launch();
+            cancelCallback: CommitFailedHandler).Launch();
         }
 
         /// <summary>
@@ -413,7 +413,7 @@ namespace ToolControlGUI.ToolCrib
 
             mFinishedCallback?.Invoke(new CommitProcessResults() 
             { 
-                Result = new ConditionInfo(ConditionCodes.error, ConditionLocations.ToolCribTransactionCommitProcess_LN1422), 
+                Result = new ConditionInfo(ConditionCodes.Error, ConditionLocations.ToolCribTransactionCommitProcess_LN1422), 
                 SignatureString = mSignatureString 
             });
         }

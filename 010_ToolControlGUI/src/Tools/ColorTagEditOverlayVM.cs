@@ -79,7 +79,7 @@ namespace ToolControlGUI.Tools
 			// The buttons between them start blank and are filled in as colors are selected.
 			var initializeSelectedColors = new List<ZoomIdColorSelectButton>
 			{
-				new ZoomIdColorSelectButton(TagColors.BLACK, true),
+				new ZoomIdColorSelectButton(TagColors.Black, true),
 				new ZoomIdColorSelectButton(TagColors.NULL),
 				new ZoomIdColorSelectButton(TagColors.NULL),
 				new ZoomIdColorSelectButton(TagColors.NULL),

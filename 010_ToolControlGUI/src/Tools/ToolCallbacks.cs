@@ -4,7 +4,6 @@ using ToolControlGUI.Core.Controls;
 using ToolControlGUI.Shared;
 using ToolControlGUI.Tools.DisplayClasses;
 using ToolControlGUI.Tools.Verifications;
-using Common.Exceptions;
 using Database;
 using Database.ChangeLogging;
 using Database.ChangeLogging.ChangeLoggers;

@@ -12,7 +12,6 @@ using ToolControlSystem;
 using ToolControlSystem.EventNotification;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.Wcf;
-using Common.Logger;
 using Database.ChangeLogging;
 
 namespace ToolControlGUI.Tools

@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Data.Common;
 using System.Windows.Data;
 using System.Windows.Input;
-using Common.Extensions;
 using Database;
 using Database.DisplayClasses;
 using ToolControlGUI.Shared;

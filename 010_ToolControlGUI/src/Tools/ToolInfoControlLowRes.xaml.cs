@@ -2,7 +2,6 @@ using System.Data.Common;
 using System.Windows;
 using System.Windows.Controls;
 using Common;
-using Common.ViewModels;
 
 namespace ToolControlGUI.Tools
 {

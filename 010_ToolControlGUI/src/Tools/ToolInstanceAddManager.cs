@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data.Common;
 using System.Linq;
 using Common;
-using Common.Extensions;
 using Database;
 using Database.Update;
 using ToolControlGUI.Locations;

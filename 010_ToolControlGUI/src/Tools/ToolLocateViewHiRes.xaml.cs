@@ -3,9 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
 using Common;
-using Common.Delegates;
-using Common.Structs;
-using Common.ViewModels.Tools;
 
 
 

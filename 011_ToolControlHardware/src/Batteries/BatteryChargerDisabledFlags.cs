@@ -29,7 +29,7 @@ namespace ToolControlHardware.Batteries
             return disabledFlags.HasFlag(disableFlag);
         }
 
-        public static BatteryChargerDisabledFlags GetFlagForChargerIndex(int chargerNumberOneIndexed)
+        public static BatteryChargerDisabledFlags GetFlagForChargerIndex(this int chargerNumberOneIndexed)
         {
             switch (chargerNumberOneIndexed)
             {

@@ -39,49 +39,48 @@ namespace ToolControlReports.Nodes
                     , isSelected
                     , 0
                     , filterInfo
-                    , true
-                    , enableSerializeChildren: true)
+                    , true)
         {
             var children = new ObservableCollectionRange<ReportTreeNode>();
             // Only the badge number starts selected; its list filter draws its values through the
             // request, with UI features when enabled.
             children.Add(new ReportTreeNode(
                   parent: this
-                , columnHeader: ReportHeadersEnum.AFFECTED_EMPLOYEE_BADGE_NUMBER
+                , header: ReportHeadersEnum.AFFECTED_EMPLOYEE_BADGE_NUMBER
                 , isSelected: true
-                , width: 2.5F
+                , widthMultiplier: 2.5F
                 , filterInfo: new ReportListFilter(ReportHeadersEnum.AFFECTED_EMPLOYEE_BADGE_NUMBER, request, enableUiFeatures)));
             // The remaining name, shift, company and department columns use plain text filters and
             // start off.
             children.Add(new ReportTreeNode(
                   parent: this
-                , columnHeader: ReportHeadersEnum.AFFECTED_EMPLOYEE_LAST_NAME
+                , header: ReportHeadersEnum.AFFECTED_EMPLOYEE_LAST_NAME
                 , isSelected: false
-                , width: 1F
+                , widthMultiplier: 1F
                 , filterInfo: new ReportStringFilter()));
             children.Add(new ReportTreeNode(
                   parent: this
-                , columnHeader: ReportHeadersEnum.AFFECTED_EMPLOYEE_FIRST_NAME
+                , header: ReportHeadersEnum.AFFECTED_EMPLOYEE_FIRST_NAME
                 , isSelected: false
-                , width: 1F
+                , widthMultiplier: 1F
                 , filterInfo: new ReportStringFilter()));
             children.Add(new ReportTreeNode(
                   parent: this
-                , columnHeader: ReportHeadersEnum.AFFECTED_EMPLOYEE_SHIFT
+                , header: ReportHeadersEnum.AFFECTED_EMPLOYEE_SHIFT
                 , isSelected: false
-                , width: 1F
+                , widthMultiplier: 1F
                 , filterInfo: new ReportStringFilter()));
             children.Add(new ReportTreeNode(
                   parent: this
-                , columnHeader: ReportHeadersEnum.AFFECTED_EMPLOYEE_COMPANY
+                , header: ReportHeadersEnum.AFFECTED_EMPLOYEE_COMPANY
                 , isSelected: false
-                , width: 1F
+                , widthMultiplier: 1F
                 , filterInfo: new ReportStringFilter()));
             children.Add(new ReportTreeNode(
                   parent: this
-                , columnHeader: ReportHeadersEnum.AFFECTED_EMPLOYEE_DEPARTMENT
+                , header: ReportHeadersEnum.AFFECTED_EMPLOYEE_DEPARTMENT
                 , isSelected: false
-                , width: 1F
+                , widthMultiplier: 1F
                 , filterInfo: new ReportStringFilter()));
             Children = children;
         }

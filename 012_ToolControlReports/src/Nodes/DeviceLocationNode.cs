@@ -193,7 +193,7 @@ namespace ToolControlReports.Nodes
                 header: ReportHeadersEnum.DeviceExpirationTime,
                 isSelected: false,
                 widthMultiplier: 1.6f,
-                filterInfo: new ReportDateTimeFilter(setDefaultValue: false),
+                filterInfo: new ReportDateTimeFilter(false, false),
                 isTreeNodeAvailable: true,
                 isChildrenAvailable: null,
                 isColumnAvailable: true,

@@ -23,8 +23,7 @@ namespace ToolControlReports.Nodes
                 isSelected,
                 0f,
                 reportInfo,
-                true,
-                includeOnlySelectedColumns: true)
+                true)
         {
             // All three parent columns start unselected, so the group adds nothing to a report
             // until the user picks one of them.
@@ -32,7 +31,7 @@ namespace ToolControlReports.Nodes
                 {
                     new ReportTreeNode(
                         this,
-                        ReportHeadersEnum.Device_Parent,
+                        ReportHeadersEnum.DeviceParent,
                         false,
                         2f,
                         new ReportStringFilter(),

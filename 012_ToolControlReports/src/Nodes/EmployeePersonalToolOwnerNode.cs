@@ -27,8 +27,7 @@ namespace ToolControlReports.Nodes
              isSelected,
              0f,
              reportInfo,
-             true,
-             includeOnlySelectedColumns: true)
+             true)
         {
             // Only the owner Id column starts selected. It uses a list filter built from the
             // request, while the other columns use free-text filters.

@@ -27,8 +27,7 @@ namespace ToolControlReports.Nodes
              isSelected,
              0f,
              reportInfo,
-             true,
-             includeOnlySelectedColumns: true)
+             true)
         {
             // Only the requestor Id starts selected, with a list filter built from the request.
             // Name, badge, PIN and company-number columns start unselected and use string filters.

@@ -41,55 +41,54 @@ namespace ToolControlReports.Nodes
                     , isSelected
                     , 0
                     , filterInfo
-                    , true
-                    , enableSerializeChildren: true)
+                    , true)
         {
             var children = new ObservableCollectionRange<ReportTreeNode>();
             // The badge's list filter takes its values through the request, with UI features when
             // enabled.
             children.Add(new ReportTreeNode(
                   parent: this
-                , columnHeader: ReportHeadersEnum.EMPLOYEE_BADGE_NO
+                , header: ReportHeadersEnum.EMPLOYEE_BADGE_NO
                 , isSelected: !detailedSelection
-                , width: 2.5F
+                , widthMultiplier: 2.5F
                 , filterInfo: new ReportListFilter(ReportHeadersEnum.EMPLOYEE_BADGE_NO, request, enableUiFeatures)));
             children.Add(new ReportTreeNode(
                   parent: this
-                , columnHeader: ReportHeadersEnum.EMPLOYEE_LAST_NAME
+                , header: ReportHeadersEnum.EmployeeLastName
                 , isSelected: detailedSelection
-                , width: 1F
+                , widthMultiplier: 1F
                 , filterInfo: new ReportStringFilter()));
             children.Add(new ReportTreeNode(
                   parent: this
-                , columnHeader: ReportHeadersEnum.EMPLOYEE_FIRST_NAME
+                , header: ReportHeadersEnum.EmployeeFirstName
                 , isSelected: detailedSelection
-                , width: 1F
+                , widthMultiplier: 1F
                 , filterInfo: new ReportStringFilter()));
             children.Add(new ReportTreeNode(
                   parent: this
-                , columnHeader: ReportHeadersEnum.EMPLOYEE_SHIFT
+                , header: ReportHeadersEnum.EMPLOYEE_SHIFT
                 , isSelected: detailedSelection
-                , width: 1F
+                , widthMultiplier: 1F
                 , filterInfo: new ReportStringFilter()));
             children.Add(new ReportTreeNode(
                   parent: this
-                , columnHeader: ReportHeadersEnum.EMPLOYEE_COMPANY
+                , header: ReportHeadersEnum.EMPLOYEE_COMPANY
                 , isSelected: detailedSelection
-                , width: 1F
+                , widthMultiplier: 1F
                 , filterInfo: new ReportStringFilter()));
             children.Add(new ReportTreeNode(
                   parent: this
-                , columnHeader: ReportHeadersEnum.EMPLOYEE_DEPARTMENT
+                , header: ReportHeadersEnum.EMPLOYEE_DEPARTMENT
                 , isSelected: detailedSelection
-                , width: 1F
+                , widthMultiplier: 1F
                 , filterInfo: new ReportStringFilter()));
             // Employee ID always starts off whatever detailedSelection is, and is filtered as an
             // integer.
             children.Add(new ReportTreeNode(
                   parent: this
-                , columnHeader: ReportHeadersEnum.EMPLOYEE_ID
+                , header: ReportHeadersEnum.EmployeeID
                 , isSelected: false
-                , width: 1F
+                , widthMultiplier: 1F
                 , filterInfo: new ReportIntFilter()));
             Children = children;
         }

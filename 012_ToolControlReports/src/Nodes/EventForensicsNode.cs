@@ -42,8 +42,7 @@ namespace ToolControlReports.Nodes
                    ReportHeadersEnum.EventForensics, 
                    false, 
                    editableColumn: false, 
-                   enabled:true,
-                   isForensicsNode:true)
+                   isColumnAvailable:true)
         {
             CancelCommand = new SimpleCommand
             {

@@ -26,10 +26,10 @@ namespace ToolControlReports.Nodes
             : base(parent,
                    ReportHeadersEnum.Quantity,
                    isSelected: isSelected,
-                   columnWidth: 0F,
+                   widthMultiplier: 0F,
                    filterInfo: filterInfo,
                    editableColumn: true,
-                   enabled: true,
+                   isColumnAvailable: true,
                    completelyHide: true)
         {
             // Min and drawer quantity are selected by default. Max and Action start unselected but
@@ -41,19 +41,19 @@ namespace ToolControlReports.Nodes
                                    isSelected: true,
                                    filterInfo:new ReportFloatFilter(),
                                    editableColumn: true,
-                                   enabled:true),
+                                   isColumnAvailable:true),
 
                 new ReportTreeNode(this,
                                    ReportHeadersEnum.Max,
                                    filterInfo:new ReportFloatFilter(),
                                    editableColumn: true,
-                                   enabled:true),
+                                   isColumnAvailable:true),
 
                 new ReportTreeNode(this,
                                    ReportHeadersEnum.Action,
                                    filterInfo:new ReportFloatFilter(),
                                    editableColumn: true,
-                                   enabled:true),
+                                   isColumnAvailable:true),
 
                 new ReportTreeNode(this,
                                    ReportHeadersEnum.DrawerQty,

@@ -7,7 +7,6 @@ using System.Runtime.Serialization;
 using System.Windows.Data;
 using System.Windows.Input;
 using Common;
-using Common.Config.WCF;
 using Common.Timers;
 using Database;
 using Database.Getters;
@@ -236,7 +235,7 @@ namespace ToolControlReports.Nodes
                         filterItemList.Add(new ReportFilterItem((int)_laVal, logActionConverter.ConvertToString(null, System.Globalization.CultureInfo.CurrentUICulture, _laVal)));
                     }
                     break;
-                case ReportHeadersEnum.MaintenanceTypeId:
+                case ReportHeadersEnum.MaintenanceTypeID:
                     List<WcfMaintenanceType> mTypes;
                     using (var dbConnection4 = DalFactory.GetDbConnection(dbConnectionString))
                     {
@@ -496,7 +495,7 @@ namespace ToolControlReports.Nodes
                     return ReportHeadersEnum.CheckedOutSigninEmployeeId;
                 case ReportHeadersEnum.CheckedOutEmployeeName:
                     return ReportHeadersEnum.CheckedOutEmployeeId;
-                case ReportHeadersEnum.MaintenanceTypeId:
+                case ReportHeadersEnum.MaintenanceTypeID:
                     return ReportHeadersEnum.MaintenanceCreationEvent;
                 case ReportHeadersEnum.KittingEmployeeCompleted:
                     return ReportHeadersEnum.KittingCompletedSignoffEId;

@@ -36,29 +36,28 @@ namespace ToolControlReports.Nodes
                     , isSelected
                     , 0
                     , filterInfo
-                    , true
-                    , enableSerializeChildren: true)
+                    , true)
         {
             // Child order here sets the order the columns are offered in; only the serial number
             // starts selected.
             var children = new ObservableCollectionRange<ReportTreeNode>();
             children.Add(new ReportTreeNode(
                   parent: this
-                , columnHeader: ReportHeadersEnum.DEVICE_SERIAL_NO
+                , header: ReportHeadersEnum.DEVICE_SERIAL_NO
                 , isSelected: true
-                , width: 2F
+                , widthMultiplier: 2F
                 , filterInfo: new ReportStringFilter()));
             children.Add(new ReportTreeNode(
                   parent: this
-                , columnHeader: ReportHeadersEnum.TOOL_CATEGORY
+                , header: ReportHeadersEnum.TOOL_CATEGORY
                 , isSelected: false
-                , width: 1F
+                , widthMultiplier: 1F
                 , filterInfo: new ReportStringFilter()));
             children.Add(new ReportTreeNode(
                   parent: this
-                , columnHeader: ReportHeadersEnum.TOOL_MANUFACTURER
+                , header: ReportHeadersEnum.TOOL_MANUFACTURER
                 , isSelected: false
-                , width: 2F
+                , widthMultiplier: 2F
                 , filterInfo: new ReportStringFilter()));
             Children = children;
         }

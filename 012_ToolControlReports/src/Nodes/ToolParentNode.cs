@@ -39,40 +39,39 @@ namespace ToolControlReports.Nodes
                     , isSelected
                     , 0
                     , filterInfo
-                    , true
-                    , enableSerializeChildren: true)
+                    , true)
         {
             // None of the parent columns start selected; the user opts into each.
             var children = new ObservableCollectionRange<ReportTreeNode>();
             children.Add(new ReportTreeNode(
                   parent: this
-                , columnHeader: ReportHeadersEnum.PARENT_TOOL_PART_NUMBER
+                , header: ReportHeadersEnum.PARENT_TOOL_PART_NUMBER
                 , isSelected: false
-                , width: 1F
+                , widthMultiplier: 1F
                 , filterInfo: new ReportStringFilter()));
             children.Add(new ReportTreeNode(
                   parent: this
-                , columnHeader: ReportHeadersEnum.PARENT_TOOL_DESCRIPTION
+                , header: ReportHeadersEnum.PARENT_TOOL_DESCRIPTION
                 , isSelected: false
-                , width: 1F
+                , widthMultiplier: 1F
                 , filterInfo: new ReportStringFilter()));
             children.Add(new ReportTreeNode(
                   parent: this
-                , columnHeader: ReportHeadersEnum.PARENT_TOOL_CUSTOMER_ID
+                , header: ReportHeadersEnum.PARENT_TOOL_CUSTOMER_ID
                 , isSelected: false
-                , width: 1F
+                , widthMultiplier: 1F
                 , filterInfo: new ReportStringFilter()));
             children.Add(new ReportTreeNode(
                   parent: this
-                , columnHeader: ReportHeadersEnum.PARENT_TOOL_SERIAL_NUMBER
+                , header: ReportHeadersEnum.PARENT_TOOL_SERIAL_NUMBER
                 , isSelected: false
-                , width: 1F
+                , widthMultiplier: 1F
                 , filterInfo: new ReportStringFilter()));
             children.Add(new ReportTreeNode(
                   parent: this
-                , columnHeader: ReportHeadersEnum.PARENT_TOOL_ID
+                , header: ReportHeadersEnum.ParentToolID
                 , isSelected: false
-                , width: 1F
+                , widthMultiplier: 1F
                 , filterInfo: new ReportIntFilter()));
             // UDF titles come from the database, so these two columns use UserDefinedFieldNode
             // instead of a fixed header.
@@ -88,15 +87,15 @@ namespace ToolControlReports.Nodes
                 , request: request));
             children.Add(new ReportTreeNode(
                   parent: this
-                , columnHeader: ReportHeadersEnum.PARENT_TOOL_TAG
+                , header: ReportHeadersEnum.PARENT_TOOL_TAG
                 , isSelected: false
-                , width: 1F
+                , widthMultiplier: 1F
                 , filterInfo: new ReportStringFilter()));
             children.Add(new ReportTreeNode(
                   parent: this
-                , columnHeader: ReportHeadersEnum.PARENT_TOOL_LOCATION
+                , header: ReportHeadersEnum.PARENT_TOOL_LOCATION
                 , isSelected: false
-                , width: 1F
+                , widthMultiplier: 1F
                 , filterInfo: new ReportStringFilter()));
             Children = children;
         }

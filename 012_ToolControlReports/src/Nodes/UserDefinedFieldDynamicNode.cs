@@ -62,12 +62,11 @@ namespace ToolControlReports.Nodes
 
                 : base(
                            parent
-                         , columnHeader: userDefinedFieldInfo.DataType.GetReportHeaderType()
+                         , header: userDefinedFieldInfo.DataType.GetReportHeaderType()
                          , isSelected: isSelected
-                         , width: 1F
+                         , widthMultiplier: 1F
                          , filterInfo: GetReportFilterInfo(userDefinedFieldInfo.DataType)
-                         , enableSorting: true
-                         , detailsSelectable: true
+                         , isSortAvailable: true
                          )
         {
             mDisplayName = userDefinedFieldInfo.NameText?.ToString();
@@ -129,7 +128,7 @@ namespace ToolControlReports.Nodes
                     return new ReportStringFilter();
 
                 case UserDefinedFieldDataTypes.DateTime:
-                    return new ReportDateTimeFilter(includeTime: true, timeForEnd: false);
+                    return new ReportDateTimeFilter(dateOnly: false, truncateEndDate: false);
 
                 case UserDefinedFieldDataTypes.DoubleClickDropDown:
                     return new ReportFloatFilter();

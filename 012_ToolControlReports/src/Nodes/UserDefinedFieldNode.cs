@@ -52,9 +52,9 @@ namespace ToolControlReports.Nodes
 
                 : base(
                       parent
-                    , columnHeader: columnHeader
+                    , header: columnHeader
                     , isSelected: isSelected
-                    , width: 1F
+                    , widthMultiplier: 1F
                     , filterInfo: new ReportStringFilter())
         {
             mDisplayName = GetUserDefinedFieldTitle(columnHeader, request.DbConnectionString);

@@ -32,9 +32,9 @@ namespace ToolControlReports.Reports
                 return;
             }
 
-            // The access date filter is set to 7 days, with defaultToAllData true.
-            var daysFilter = new ReportDateTimeFilter(limitOnlyDays: false, defaultToAllData: true)
-            { ReportInterval = ReportIntervalEnum.Days, Days = 7.ToString() };
+            // The access date filter is set to the last 7 days.
+            var daysFilter = new ReportDateTimeFilter(false, false)
+            { ReportInterval = (int)ReportIntervalOptions.InTheLastXDays, Days = 7.ToString() };
 
             var childList = new List<ReportTreeNode>
                 {
@@ -54,7 +54,7 @@ namespace ToolControlReports.Reports
                         true,
                         false),
                     new DeviceLocationNode(RootNode, true, null, request, enableUiFeatures),
-                    new EmployeeTreeNode(RootNode, true, null, request, enableUiFeatures, includeSystemEmployee: false),
+                    new EmployeeTreeNode(RootNode, true, null, request, enableUiFeatures),
                     new ReportTreeNode(
                         RootNode,
                         ReportHeadersEnum.AccessCount,

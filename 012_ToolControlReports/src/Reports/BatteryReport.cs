@@ -94,7 +94,7 @@ namespace ToolControlReports.Reports
                                                         ReportHeadersEnum.BatteryReport_Manufacturing_Date,
                                                         true,
                                                         1.0F,
-                                                        new ReportDateTimeFilter(),
+                                                        new ReportDateTimeFilter(false, false),
                                                         true));
 
                 // Only the last charge date filter includes time of day; manufacturing date
@@ -103,7 +103,7 @@ namespace ToolControlReports.Reports
                                                         ReportHeadersEnum.BatteryReport_Last_Charge_Date,
                                                         true,
                                                         1.0F,
-                                                        new ReportDateTimeFilter(withTime: true),
+                                                        new ReportDateTimeFilter(false, false),
                                                         true));
 
                 childList.Add(new ReportTreeNode(RootNode,
@@ -124,7 +124,7 @@ namespace ToolControlReports.Reports
                                                         1.0F,
                                                         null,
                                                         true,
-                                                        disableSorting: true));
+                                                        isSortAvailable: false));
 
 
                 // Children is set on the UI thread since the tree may be bound to WPF views;

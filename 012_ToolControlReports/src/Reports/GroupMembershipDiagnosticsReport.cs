@@ -29,9 +29,9 @@ namespace ToolControlReports.Reports {
          var children = RootNode.Children;
          var childList = new List<ReportTreeNode> {
             new ReportTreeNode(RootNode, ReportHeadersEnum.Name, true, 1.0f, new ReportStringFilter(), true),
-            new ReportTreeNode(RootNode, ReportHeadersEnum.GroupId, true, 1.0f, new ReportIntFilter(), true),
+            new ReportTreeNode(RootNode, ReportHeadersEnum.GroupID, true, 1.0f, new ReportIntFilter(), true),
             new ReportTreeNode(RootNode, ReportHeadersEnum.IsPrimaryGroupMembership, true, 1.0f, new ReportListFilter(ReportHeadersEnum.IsPrimaryGroupMembership, request, enableUiFeatures), true),
-            new ReportTreeNode(RootNode, ReportHeadersEnum.EmployeeId, true, 1.0f, new ReportIntFilter(), true),
+            new ReportTreeNode(RootNode, ReportHeadersEnum.EmployeeID, true, 1.0f, new ReportIntFilter(), true),
          };
          children.AddRange(childList, false);
       }

@@ -101,7 +101,7 @@ namespace ToolControlReports.Reports
             ReportTreeNode? locTypeNode = RootNode.GetHeaderNode(ReportHeadersEnum.TLocationType);
             if (locTypeNode == null)
             {
-                Log.Write(Log.Type.DEBUG, "LocationType node unexpectedly missing");
+                Log.Write(Log.Type.Debug, "LocationType node unexpectedly missing");
                 return;
             }
 
@@ -134,7 +134,7 @@ namespace ToolControlReports.Reports
 
             // Always reports from the root location, so the whole location tree is covered.
             AbstractReport report = CreateDiagnosticReport(ReportTypes.Locations, dbConnectionString, ToolControlSystem.EventLog.EventLog.ROOT_LOCATION_ID,
-                out _, createReportFunc: createFunc);
+                out _, createReportOverride: createFunc);
 
             if (report is LocationsDiagnosticReport locReport)
                 locReport.AddLocationTypeFilter(includedLocationTypes);

@@ -41,7 +41,7 @@ namespace ToolControlReports.Reports
                 if (legacyCols.Count > 0)
                 {
                     // Build and insert the master tool node if legacy master tool columns are found.
-                    MasterToolNode masterToolNode = new(legacyCols, rootNode, true, request);
+                    MasterToolNode masterToolNode = new(legacyCols, rootNode, true, request, null);
                     // Removal and insertion happen in one collection change. The grouped node goes
                     // first, taking the place of the flat columns.
                     rootNode.Children.ModifyCollection(items =>
@@ -58,7 +58,7 @@ namespace ToolControlReports.Reports
             RootNode.Children.AddRange(new List<ReportTreeNode>
             {
                 new MasterToolNode(RootNode, true, request, null, enableUiFeatures),
-                new MasterToolQuantityNode(RootNode, true)
+                new MasterToolQuantityNode(RootNode, true, null)
             });
         }
 

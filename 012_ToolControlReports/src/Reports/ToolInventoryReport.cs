@@ -62,10 +62,10 @@ namespace ToolControlReports.Reports
                 this.RootNode.Children.AddRange(new List<Nodes.ReportTreeNode>()
                 {
                     // Group By
-                    new Nodes.GroupByNode(this.RootNode, quantityHeaders),				
+                    new Nodes.GroupByNode(this.RootNode, quantityHeaders, false, null),				
 
                     // Storage Locations
-                    new Nodes.ToolLocationNode(this.RootNode),
+                    new Nodes.ToolLocationNode(this.RootNode, false, null),
 
                     // Sub-Storage Locations
                     new Nodes.DeviceLocationNode(this.RootNode, true, null, request, enableUiFeatures),

@@ -42,7 +42,7 @@ namespace ToolControlReports.Reports
                 this.RootNode.Children = new ObservableCollectionRange<Nodes.ReportTreeNode>
                 {
                     // storage locations
-                    new Nodes.ToolLocationNode(this.RootNode),
+                    new Nodes.ToolLocationNode(this.RootNode, false, null),
 
                     // sub-storage locations
                     new Nodes.DeviceLocationNode(this.RootNode, true, null, request, enableUiFeatures),

@@ -50,8 +50,8 @@ namespace ToolControlReports.Reports
             // columns follow the flags passed in by each subclass.
             RootNode.Children.AddRange(new List<ReportTreeNode>
             {
-                new MasterToolNode(RootNode, request: request, enabledUiFeatures: enableUiFeatures),
-                new ToolLocationNode(RootNode),
+                new MasterToolNode(RootNode, true, request, null, enableUiFeatures),
+                new ToolLocationNode(RootNode, false, null),
                 new ReportTreeNode(RootNode, ReportHeadersEnum.HEADER_QTONHAND, true, 0.75f, new ReportFloatFilter()),
                 new ReportTreeNode(RootNode, ReportHeadersEnum.HEADER_QTTORESTOCKMIN, showRestockMin, 0.75f, new ReportFloatFilter()),
                 new ReportTreeNode(RootNode, ReportHeadersEnum.HEADER_QTARRIVED, false, 0.75f, new ReportFloatFilter()),
@@ -64,8 +64,8 @@ namespace ToolControlReports.Reports
 
         #region Properties
         public override ReportTypes ReportType => mIsTargetReorder
-            ? ReportTypes.REPORT_TOOLMONREORDER
-            : ReportTypes.REPORT_TOOLMONRESTOCK;
+            ? ReportTypes.ToolQuantityMonitorReOrder
+            : ReportTypes.ToolQuantityMonitorRestock;
         #endregion Properties
 
         #region AbstractReport Overrides

@@ -41,15 +41,15 @@ namespace ToolControlReports.Reports
 
             RootNode.Children.AddRange(new List<ReportTreeNode>
             {
-                new ToolLocationNode(RootNode),
-                new DeviceLocationNode(RootNode, request: request, enableUiFeatures: enableUiFeatures),
-                new ToolTreeNode(RootNode, request: request, enableUiFeatures: enableUiFeatures),
+                new ToolLocationNode(RootNode, false, null),
+                new DeviceLocationNode(RootNode, false, null, request, enableUiFeatures),
+                new ToolTreeNode(RootNode, false, null, request, enableUiFeatures, false, false),
                 new ReportTreeNode(RootNode, ReportHeadersEnum.HEADER_TOOLSTATUSID, false, 1.0f, new ReportIntFilter()),
                 new ReportTreeNode(RootNode, ReportHeadersEnum.HEADER_STATUSNAME, true, 1.0f, new ReportListFilter(ReportHeadersEnum.HEADER_STATUSNAME, request, enableUiFeatures)),
-                new EmployeeTreeNode(RootNode, request: request, enableUiFeatures: enableUiFeatures),
+                new EmployeeTreeNode(RootNode, false, null, request, enableUiFeatures),
                 new ReportTreeNode(RootNode, ReportHeadersEnum.HEADER_DATEAPPLIED, true, 1.6f, new ReportDateTimeFilter(false, true)),
                 new ReportTreeNode(RootNode, ReportHeadersEnum.HEADER_TOOLSTATUSNOTES, true, 1.0f, null, true, null, false,
-                    convertReportData: new ToolStatusNotesReportDataConverter()),
+                    converter: new ToolStatusNotesReportDataConverter()),
                 new ReportTreeNode(RootNode, ReportHeadersEnum.HEADER_GROUPNAME, false, 1.0f, new ReportListFilter(ReportHeadersEnum.HEADER_GROUPNAME, request, enableUiFeatures)),
                 new ReportTreeNode(RootNode, ReportHeadersEnum.HEADER_PARTPURCHGROUP, false, 1.0f, new ReportListFilter(ReportHeadersEnum.HEADER_PARTPURCHGROUP, request, enableUiFeatures)),
                 new ReportTreeNode(RootNode, ReportHeadersEnum.HEADER_TOOLSTATUSTYPE, false, 1.0f, new ReportListFilter(ReportHeadersEnum.HEADER_TOOLSTATUSTYPE, request, enableUiFeatures))
@@ -58,7 +58,7 @@ namespace ToolControlReports.Reports
         #endregion Constructors
 
         #region Properties
-        public override ReportTypes ReportType => ReportTypes.REPORT_TOOLSTATUS;
+        public override ReportTypes ReportType => ReportTypes.ToolStatus;
         #endregion Properties
 
         #region AbstractReport Overrides

@@ -58,7 +58,7 @@ namespace ToolControlReports.Reports
                                 true),
                             new ReportTreeNode(
                                 RootNode,
-                                ReportHeadersEnum.Tool_Description,
+                                ReportHeadersEnum.ToolDescription,
                                 true,
                                 2f,
                                 new ReportStringFilter(),

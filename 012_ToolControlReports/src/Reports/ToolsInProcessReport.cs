@@ -42,18 +42,18 @@ namespace ToolControlReports.Reports
             // date-time filter settings as the status report.
             var col = new ObservableCollectionRange<ReportTreeNode>
             {
-                new ReportTreeNode(RootNode, ReportHeadersEnum.HEADER_TIPID, true, 1.0f, new ReportListFilter(ReportHeadersEnum.HEADER_TIPID, request, enabledUiFeatures: enableUiFeatures)),
-                new ToolLocationNode(RootNode),
-                new DeviceLocationNode(RootNode, request: request, enableUiFeatures: enableUiFeatures),
-                new ToolTreeNode(RootNode, request: request, enableUiFeatures: enableUiFeatures, enableUiToolTypes: true, enableUiDeviceTools: true, enableUiMasterTool: true, enableUiTrackingId: true),
-                new PersonalToolNode(RootNode, request: request, enableMasterTool: true, enableUiFeatures: enableUiFeatures),
+                new ReportTreeNode(RootNode, ReportHeadersEnum.HEADER_TIPID, true, 1.0f, new ReportListFilter(ReportHeadersEnum.HEADER_TIPID, request, enableUiFeatures)),
+                new ToolLocationNode(RootNode, false, null),
+                new DeviceLocationNode(RootNode, false, null, request, enableUiFeatures),
+                new ToolTreeNode(RootNode, false, null, request, enableUiFeatures, false, false),
+                new PersonalToolNode(RootNode, false, null, request, false, enableUiFeatures),
                 new ReportTreeNode(RootNode, ReportHeadersEnum.HEADER_TIPDATETIME, true, 1.6f, new ReportDateTimeFilter(false, true)),
                 new ReportTreeNode(RootNode, ReportHeadersEnum.HEADER_GROUPNAME, false, 1.0f, new ReportStringFilter()),
-                new EmployeeTIPOriginatorNode(RootNode, request: request, enableUiFeatures: enableUiFeatures),
-                new EmployeeTIPResponsibleNode(RootNode, request: request, enableUiFeatures: enableUiFeatures),
-                new TipLocationNode(RootNode, request: request),
-                new TipDestEmployeeNode(RootNode, request: request, enableUiFeatures: enableUiFeatures),
-                new TipDestLocationNode(RootNode, request: request),
+                new EmployeeTIPOriginatorNode(RootNode, false, null, request, enableUiFeatures),
+                new EmployeeTIPResponsibleNode(RootNode, false, null, request, enableUiFeatures),
+                new TipLocationNode(RootNode, false, null, request),
+                new TipDestEmployeeNode(RootNode, false, null, request, enableUiFeatures),
+                new TipDestLocationNode(RootNode, false, null, request),
             };
 
             // Children is replaced here rather than appended to, so any children the base
@@ -63,7 +63,7 @@ namespace ToolControlReports.Reports
         #endregion Constructors
 
         #region Properties
-        public override ReportTypes ReportType => ReportTypes.REPORT_TOOLSINPROCESS;
+        public override ReportTypes ReportType => ReportTypes.ToolsInProcess;
         #endregion Properties
 
         #region AbstractReport Overrides

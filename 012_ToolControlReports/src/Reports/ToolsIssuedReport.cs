@@ -41,7 +41,7 @@ namespace ToolControlReports.Reports
                 var nodes =
                     new List<ReportTreeNode>
                         {
-                            new ToolLocationNode(RootNode, true),
+                            new ToolLocationNode(RootNode, true, null),
                             new DeviceLocationNode(RootNode, false, null, request, enableUiFeatures),
                             new ToolTreeNode(RootNode, true, null, request, enableUiFeatures, true, false, true),
                             new ReportTreeNode(

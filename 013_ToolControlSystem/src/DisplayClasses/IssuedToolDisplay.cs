@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Common;
 using ToolControlSystem.Wcf;
+using ToolControlSystem.Enums;
 
 namespace ToolControlSystem.DisplayClasses
 {
@@ -139,7 +140,7 @@ namespace ToolControlSystem.DisplayClasses
             // Only two normal issues can be duplicates, and then only when employee, location,
             // generic, work order and issue time all match. The overrides set by Update are not
             // compared.
-            if (IssuedTool.IssueBehavior == WcfIssueBehaviors.Normal && issuedTool.IssuedTool.IssueBehavior == WcfIssueBehaviors.Normal 
+            if (IssuedTool.IssueBehavior == IssueBehavior.Durable && issuedTool.IssuedTool.IssueBehavior == IssueBehavior.Durable 
                 && IssuedTool.EmployeeId == issuedTool.IssuedTool.EmployeeId && IssuedTool.LocationId == issuedTool.IssuedTool.LocationId
                 && IssuedTool.GenericId == issuedTool.IssuedTool.GenericId && string.Equals(IssuedTool.WorkOrder, issuedTool.IssuedTool.WorkOrder)  
                 && IssuedTool.IssuedTime == issuedTool.IssuedTool.IssuedTime)

@@ -11,5 +11,9 @@ namespace ToolControlSystem.Enums
         SinglePlay,
         LoggedIn,
         Continuous,
+        AllTheTime,
+        Never,
+        None,
+        Notification,
     }
 }

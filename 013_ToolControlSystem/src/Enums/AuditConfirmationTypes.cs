@@ -35,6 +35,12 @@ namespace ToolControlSystem.Enums
         /// Should be used to build the Options for any combination checkbox list
         /// </summary>
         [NotLocalized]
-        ToolboxOptionsMask = 0x03
+        ToolboxOptionsMask = 0x03,
+        Enabled = 0x20,
+        Manual = 0x40,
+        ConnectedToLockerHub = 0x80,
+        ConfirmationWhenOpenedInLockerHub = 0x100,
+        TagScan = 0x200,
+        VerifyCompletion = 0x400,
     }
 }

@@ -8,5 +8,8 @@ namespace ToolControlSystem.Enums
         /// </summary>
         Badge,
         UsernamePassword,
+        UNKNOWN,
+        UserName,
+        BadgeID,
     }
 }

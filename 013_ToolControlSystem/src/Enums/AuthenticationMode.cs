@@ -12,5 +12,17 @@ namespace ToolControlSystem.Enums
         SelfContained,
         DomainBased,
         CurrentWindowsUser,
+        SSPI,
+        None,
+        LocalLogin,
+        Off,
+        Standard,
+        SilentWindowsOrStandard,
+        Domain,
+        WindowsLogin,
+        LocalAccount,
+        Windows,
+        Torrovik,
+        ActiveDirectory,
     }
 }

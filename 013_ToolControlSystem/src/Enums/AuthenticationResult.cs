@@ -16,6 +16,15 @@ namespace ToolControlSystem.Enums
         /// Error is used for an Active Directory authentication failure, as opposed to a rejection
         /// of the credentials.
         /// </summary>
-        Error, //Active Directory authentication Error
+        Error, //Active Directory authentication Error,
+        Failure,
+        MustChangePassword,
+        Success,
+        NeedsAdding,
+        AuthenticationFailed,
+        PasswordNotInUse,
+        PasswordBlank,
+        PasswordUnchanged,
+        PasswordTooShort,
   }
 }

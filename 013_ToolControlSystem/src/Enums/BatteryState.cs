@@ -15,6 +15,20 @@ namespace ToolControlSystem.Enums
         Disconnected,
         Idle,
         PowerFault,
-        PowerFaultDisconnected
+        PowerFaultDisconnected,
+        Unknown,
+        NoBattery,
+        PowerFaultDischarging,
+        PowerFaultDisconnect,
+        PowerOn,
+        NotInstalled,
+        ErrorOn,
+        PowerUp,
+        NotCharging,
+        RemovedPowerNotGood,
+        FullyCharged,
+        Detached,
+        Removed,
+        MalfunctionCharged,
     }
 }

@@ -7,5 +7,7 @@ namespace ToolControlSystem.Enums
         /// </summary>
         All,
         SdkDisabled,
+        KeyboardEmulation,
+        USBCommunication,
     }
 }

@@ -9,5 +9,16 @@ namespace ToolControlSystem.Enums
 		ToolCribDashboard,
 		ToolDisplay,
 		PortalDashboard,
+		OperationalPermissions,
+		Admin,
+		ToolCrib,
+		AccessPortal,
+		Default,
+		Kiosk,
+		User,
+		Dispenser,
+		DashboardAdmin,
+		DashboardToolCrib,
+		Portal,
 	}
 }

@@ -6,7 +6,7 @@ namespace ToolControlSystem.Enums
         /// A timeout of zero disables the behaviour regardless of the lock flag; any other value,
         /// negative included, picks AutoLock or AudioWarning.
         /// </summary>
-        public static DrawerOpenTimeoutBehavior GetMode(int drawerOpenTimeoutSeconds,
+        public static DrawerOpenTimeoutBehavior GetMode(this int drawerOpenTimeoutSeconds,
             bool lockAtDrawerOpenTimeout)
         {
             if (drawerOpenTimeoutSeconds == 0)

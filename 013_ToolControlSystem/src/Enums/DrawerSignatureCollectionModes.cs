@@ -12,5 +12,14 @@ namespace ToolControlSystem.Enums
 		Absent,
 		Present,
 		EmptyPallets,
+		Removal,
+		OnlyCollectAsIssued,
+		PerformPalletAbsentCollection,
+		PerformPalletAndTraditionalAbsentCollection,
+		PerformPresentCollection,
+		AllTools,
+		KitsWithoutChildren,
+		OnlyTools,
+		OnlyKits,
 	}
 }

@@ -13,5 +13,13 @@ namespace ToolControlSystem.Enums
 		ToolMaintenance = 5,
 		EmployeeSignature = 6,
 		MasterTool = 7,
+		Gage = 8,
+		ToolCrib = 9,
+		Personnel = 10,
+		EventLog = 11,
+		MasterPersonalTool = 12,
+		OwnedLocation = 13,
+		Employees = 14,
+		Groups = 15,
 	}
 }

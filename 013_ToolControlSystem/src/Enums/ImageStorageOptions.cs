@@ -26,5 +26,13 @@ namespace ToolControlSystem.Enums
 		/// Images are stored when device opens and closes.
 		/// </summary>
 		Both = 0x0003,
+		WriteRoisToPng = 0x4,
+		UploadFullResImageToAuditServer = 0x5,
+		AllNoSubFrame = 0x6,
+		DrawerOpenImage = 0x7,
+		DrawerClosedImage = 0x8,
+		CloseSaveBaseCompare = 0x9,
+		OpenAndClosed = 0xA,
+		BackViews = 0xB,
 	}
 }

@@ -13,5 +13,9 @@ namespace ToolControlSystem.Enums
 		AllowAssignedIssueIfOffline = 0x04,
 		ForceAssignedIssueFirst = 0x08,
 		AllowUnassignedIfNoLocalAssigned = 0x10,
+		NoAutoRetrieveExistingIssued = 0x20,
+		NotifyOnCommFailure = 0x40,
+		IncludeAssignedToolsInCheck = 0x80,
+		NoAutoReturnAssignedAvailableTools = 0x100,
 	}
 }

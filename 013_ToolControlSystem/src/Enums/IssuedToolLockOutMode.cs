@@ -11,5 +11,6 @@ namespace ToolControlSystem.Enums
 		Off = 0,
 		Normal,
 		High,
+		None,
 	}
 }

@@ -34,6 +34,13 @@ namespace ToolControlSystem.Enums
     TrackingBagsAutoCreate = 22,
     ToolDisplayFormattingPrimary,
     ToolDisplayFormattingDetails,
-    BadgeScannerCustomFormatting
+    BadgeScannerCustomFormatting,
+    ToolUser01,
+    ToolUser02,
+    DeviceBannerNumbers,
+    DeviceBatteryControlShutdownDelay,
+    SmtpHostName,
+    BadgeScannerFormat,
+    ServiceVerificationSyncTransactionIdServiceLast,
   }
 }

@@ -9,6 +9,9 @@ namespace ToolControlSystem.Enums
     LegacyImport = 1,
     NewFoam = 2,
     FullDrawer = 3,
-    Individual = 4
+    Individual = 4,
+    Modern = 5,
+    SPECIAL_DRAWER_TRAINING = 6,
+    STANDARD_TRAINING = 7,
   }
 }

@@ -18,6 +18,12 @@ namespace ToolControlSystem.Enums
     DoorOpen = 2,
     DoorClose = 4,
     RfidScanComplete = 8,
-    LightSensorBlocked = 16
+    LightSensorBlocked = 16,
+    Checkin = 32,
+    DoorOpened = 64,
+    DoorClosed = 128,
+    LoginStart = 256,
+    BrokenLightBeamNoSession = 512,
+    None = 1024,
   }
 }

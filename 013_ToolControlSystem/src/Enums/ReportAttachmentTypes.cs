@@ -18,5 +18,12 @@ namespace ToolControlSystem.Enums
     [Obsolete("No longer supported, maintain for backwards compatibility")]
     Tiff = 4,
     Inline = 5,
+    Excel = 6,
+    QSV = 7,
+    XSLX = 8,
+    FLAT_FILE = 9,
+    EMAIL_BODY = 10,
+    Printable = 11,
+    CHART = 12,
   }
 }

@@ -8,5 +8,8 @@ namespace ToolControlSystem.Enums
     BetweenDates = 0,
     InTheLastXDays = 1,
     InTheNextXDays = 2,
+    ByDate = 3,
+    ByMonth = 4,
+    Past24Hours = 5,
   }
 }

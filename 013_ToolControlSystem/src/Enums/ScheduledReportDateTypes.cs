@@ -11,6 +11,8 @@ namespace ToolControlSystem.Enums
     /// </summary>
     WeekDays,
     DayOfMonth,
-    LastDayOfMonth
+    LastDayOfMonth,
+    Weekly,
+    Monthly,
   }
 }

@@ -11,5 +11,17 @@ namespace ToolControlSystem.Enums
         NotConfirmedReturnForOtherUser,
         NotConfirmedToolInfo,
         NotConfirmedNoTagScan,
+        NotApplicable,
+        ToolConfirmOthersToolNo,
+        ToolConfirmInformationNo,
+        ToolConfirmScanNo,
+        None,
+        AutomatedMaintenanceEventGenerator,
+        NotSelected,
+        ReturnOtherUserTool,
+        WrongSlotMultipleChoice,
+        Manual,
+        Generic,
+        NotSupplied,
     }//enum
 }//namespace

@@ -10,6 +10,12 @@ namespace ToolControlSystem.Enums
         InfoOnly,
         ManagedOutOfBox,
         Warning,
-        Alert      
+        Alert,      
+        none,
+        requestOut,
+        blockSetClears,
+        onRentalReport,
+        ReadOnly,
+        InitialMgOutOfBoxState,
     }//enum
 }//namespace

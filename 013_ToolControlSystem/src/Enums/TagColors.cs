@@ -20,5 +20,9 @@ namespace ToolControlSystem.Enums
         Cyan    = 4,
         Blue    = 5,
         Magenta = 6,
+        Orange = 7,
+        Black = 8,
+        NULL = 9,
+        WHITE = 10,
     }
 }

@@ -23,5 +23,7 @@ namespace ToolControlSystem.Enums
         /// All equals both scan bits combined; raise it when a new option bit is added.
         /// </summary>
         All = 0x0003,
+        IssueTagScan = 0x4,
+        ScanTagOnReturn = 0x8,
     }//enum
 }//namespace

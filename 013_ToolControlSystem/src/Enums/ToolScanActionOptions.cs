@@ -25,5 +25,10 @@ namespace ToolControlSystem.Enums
         /// 0x000F covers all four action bits; widen it when a new bit is added.
         /// </summary>
         All = 0x000F,
+        TakeAllTools = 0x10,
+        ScanTagOnMenuIssue = 0x20,
+        WhenToolIsAtAnotherLocation = 0x40,
+        WhenToolIsIssued = 0x80,
+        WhenCompartmentIsScanned = 0x100,
     }//enum
 }//namespace

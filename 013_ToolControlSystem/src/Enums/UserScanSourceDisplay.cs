@@ -11,6 +11,11 @@ namespace ToolControlSystem.Enums
         Keyboard = 2,
         BarcodeScanner = 3,
         FrontDoorScanner = 4,
-        TerminalScanner = 5
+        TerminalScanner = 5,
+        MainBarcode = 6,
+        AuxBarcode = 7,
+        RfidCard = 8,
+        MainBarcodeKeyboardEmulationMode = 9,
+        MainBarcodeHidSerialPortMode = 10,
     }//enum UserScanSourceDisplay
 }//namespace

@@ -9,7 +9,7 @@ namespace ToolControlSystem.Enums
     /// <see cref="http://msdn.microsoft.com/en-us/library/system.flagsattribute.aspx"/>
     //***************************************************************************
     [Flags]
-    public enum VerificationStatusInfo
+    public enum VerificationStatusInfo : long
     {
         /// <summary>
         /// The low two bits say what is still needed; the declined and verified states use higher
@@ -37,5 +37,27 @@ namespace ToolControlSystem.Enums
         ReturnVerified          = 0x0200,
         BeingIssued             = 0x0400,
         BeingReturned           = 0x0800,
+        IssueVerificationNeeded = 0x1000,
+        ReturnVerificationNeeded = 0x2000,
+        AlreadyIssuedVerificationReceived = 0x4000,
+        AlreadyReturnedVerificationReceived = 0x8000,
+        NEEDS_ATTENTION = 0x10000,
+        NEEDS_CLEARING = 0x20000,
+        TOOLID_NEEDS_REVERIFICATION = 0x40000,
+        TOOLID_NEEDS_RECLEARING = 0x80000,
+        PRE_ISSUED = 0x100000,
+        POST_ISSUED = 0x200000,
+        PRE_RETURNED = 0x400000,
+        POST_RETURNED = 0x800000,
+        Employee_Previously_Declined_Issue_Verification = 0x1000000,
+        Employee_Previously_Declined_Return_Verification = 0x2000000,
+        Employee_Verifying_Issue_Verification = 0x4000000,
+        Employee_Verifying_Return_Verification = 0x8000000,
+        Employee_Declined_Issue_Verification = 0x10000000,
+        Employee_Verified_Issue_Verification = 0x20000000,
+        Employee_Declined_Return_Verification = 0x40000000,
+        Employee_Verified_Return_Verification = 0x80000000,
+        Tool_Issued = 0x100000000,
+        Tool_Returned = 0x200000000,
     }//enum
 }//namespace

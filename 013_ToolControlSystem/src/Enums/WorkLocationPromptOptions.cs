@@ -16,6 +16,13 @@ namespace ToolControlSystem.Enums
         /// 0x80 shares no bits with the other members, so it is never mistaken for them under a
         /// mask.
         /// </summary>
-        NeverPrompt = 0x0080  // bit value makes it clearly delineated
+        NeverPrompt = 0x0080,  // bit value makes it clearly delineated
+        Default = 0x81,
+        WhenConnectedDevLocIsTemplateAncestor = 0x82,
+        WhenTemplateAssignedAndTreeHasAlternatesOrWorkOrder = 0x83,
+        WhenTemplateAssignedAndTemplateHasAlternatesOrWorkOrder = 0x84,
+        Never = 0x85,
+        PreventAboveLocationSelection = 0x86,
+        PreventBelowLocationSelection = 0x87,
     }//enum
 }//namespace

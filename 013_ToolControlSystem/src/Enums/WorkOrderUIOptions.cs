@@ -9,6 +9,12 @@ namespace ToolControlSystem.Enums
         /// </summary>
         ScanProgressBar,
         TouchScreen10Key,
-        TouchScreenFull
+        TouchScreenFull,
+        NoWorkOrderEntry,
+        WorkOrderEntry,
+        WorkAndAddonWorkOrderEnty,
+        ScanOnly,
+        ScanAndKeyboardNumeric,
+        ScanAndKeyboardAll,
     }//enum
 }//namespace

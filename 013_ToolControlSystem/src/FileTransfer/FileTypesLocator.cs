@@ -662,23 +662,23 @@ namespace ToolControlSystem.FileTransfer
                 {
                     if (string.IsNullOrEmpty(defaultFilePath))
                     {
-                        Common.Log.Write(Common.Log.Type.WARNING, $"{FullPath} not found! Cannot restore default because no default file path found!");
+                        Common.Log.Write(Common.Log.Type.Warning, $"{FullPath} not found! Cannot restore default because no default file path found!");
                         return;
                     }
 
                     if (!File.Exists(defaultFilePath))
                     {
-                        Common.Log.Write(Common.Log.Type.WARNING, $"{FullPath} not found! Cannot restore default because default file ({defaultFilePath}) does not exist!");
+                        Common.Log.Write(Common.Log.Type.Warning, $"{FullPath} not found! Cannot restore default because default file ({defaultFilePath}) does not exist!");
                         return;
                     }
 
-                    Common.Log.Write(Common.Log.Type.INFO, $"{FullPath} not found! Restoring default: {defaultFilePath}");
+                    Common.Log.Write(Common.Log.Type.Information, $"{FullPath} not found! Restoring default: {defaultFilePath}");
                     File.Copy(defaultFilePath, FullPath);
                 }
             }
             catch (Exception e)
             {
-                Common.Log.Write(Common.Log.Type.WARNING,
+                Common.Log.Write(Common.Log.Type.Warning,
                     $"We are going to ignore this exception and let the system handle the expected file being missing somewhere else: {e}");
             }
         }

@@ -1381,5 +1381,6281 @@ namespace ToolControlSystem.LocalizedText {
                 return ResourceManager.GetString("CheckKeyHoleProblemDoor", resourceCulture);
             }
         }
+        
+        public static string CheckKeySlotOrientationPrompt {
+            get {
+                return ResourceManager.GetString("CheckKeySlotOrientationPrompt", resourceCulture);
+            }
+        }
+        
+        public static string CheckKeyWarning {
+            get {
+                return ResourceManager.GetString("CheckKeyWarning", resourceCulture);
+            }
+        }
+        
+        public static string CheckPlungerFullRange {
+            get {
+                return ResourceManager.GetString("CheckPlungerFullRange", resourceCulture);
+            }
+        }
+        
+        public static string ChuteLabel {
+            get {
+                return ResourceManager.GetString("ChuteLabel", resourceCulture);
+            }
+        }
+        
+        public static string Clear {
+            get {
+                return ResourceManager.GetString("Clear", resourceCulture);
+            }
+        }
+        
+        public static string ClearProhibited {
+            get {
+                return ResourceManager.GetString("ClearProhibited", resourceCulture);
+            }
+        }
+        
+        public static string ClearStatusAtReturnPrompt {
+            get {
+                return ResourceManager.GetString("ClearStatusAtReturnPrompt", resourceCulture);
+            }
+        }
+        
+        public static string Close {
+            get {
+                return ResourceManager.GetString("Close", resourceCulture);
+            }
+        }
+        
+        public static string Closed {
+            get {
+                return ResourceManager.GetString("Closed", resourceCulture);
+            }
+        }
+        
+        public static string CloseDoor {
+            get {
+                return ResourceManager.GetString("CloseDoor", resourceCulture);
+            }
+        }
+        
+        public static string CloseDoorToContinue {
+            get {
+                return ResourceManager.GetString("CloseDoorToContinue", resourceCulture);
+            }
+        }
+        
+        public static string CloseDoorToScan {
+            get {
+                return ResourceManager.GetString("CloseDoorToScan", resourceCulture);
+            }
+        }
+        
+        public static string CloseDrawersWarning {
+            get {
+                return ResourceManager.GetString("CloseDrawersWarning", resourceCulture);
+            }
+        }
+        
+        public static string Closing {
+            get {
+                return ResourceManager.GetString("Closing", resourceCulture);
+            }
+        }
+        
+        public static string CmdWindow {
+            get {
+                return ResourceManager.GetString("CmdWindow", resourceCulture);
+            }
+        }
+        
+        public static string CollectToolsAndCloseAllDoors {
+            get {
+                return ResourceManager.GetString("CollectToolsAndCloseAllDoors", resourceCulture);
+            }
+        }
+        
+        public static string ColorBinDiagnostics {
+            get {
+                return ResourceManager.GetString("ColorBinDiagnostics", resourceCulture);
+            }
+        }
+        
+        public static string ColorGains {
+            get {
+                return ResourceManager.GetString("ColorGains", resourceCulture);
+            }
+        }
+        
+        public static string ColorIdTag {
+            get {
+                return ResourceManager.GetString("ColorIdTag", resourceCulture);
+            }
+        }
+        
+        public static string ColorTagBinChangeWarning {
+            get {
+                return ResourceManager.GetString("ColorTagBinChangeWarning", resourceCulture);
+            }
+        }
+        
+        public static string ColorTagChanges {
+            get {
+                return ResourceManager.GetString("ColorTagChanges", resourceCulture);
+            }
+        }
+        
+        public static string ColorTagChangesNotAppliedWarning {
+            get {
+                return ResourceManager.GetString("ColorTagChangesNotAppliedWarning", resourceCulture);
+            }
+        }
+        
+        public static string ColorTagSwapRequiresTaggedNewTool {
+            get {
+                return ResourceManager.GetString("ColorTagSwapRequiresTaggedNewTool", resourceCulture);
+            }
+        }
+        
+        public static string ColumnNumberOrder {
+            get {
+                return ResourceManager.GetString("ColumnNumberOrder", resourceCulture);
+            }
+        }
+        
+        public static string CommunicationFailure {
+            get {
+                return ResourceManager.GetString("CommunicationFailure", resourceCulture);
+            }
+        }
+        
+        public static string Company {
+            get {
+                return ResourceManager.GetString("Company", resourceCulture);
+            }
+        }
+        
+        public static string Compartment {
+            get {
+                return ResourceManager.GetString("Compartment", resourceCulture);
+            }
+        }
+        
+        public static string CompartmentAuditCount {
+            get {
+                return ResourceManager.GetString("CompartmentAuditCount", resourceCulture);
+            }
+        }
+        
+        public static string Compartments {
+            get {
+                return ResourceManager.GetString("Compartments", resourceCulture);
+            }
+        }
+        
+        public static string CompartmentSelectionMethodPrompt {
+            get {
+                return ResourceManager.GetString("CompartmentSelectionMethodPrompt", resourceCulture);
+            }
+        }
+        
+        public static string Complete {
+            get {
+                return ResourceManager.GetString("Complete", resourceCulture);
+            }
+        }
+        
+        public static string CompleteLogOutToContinue {
+            get {
+                return ResourceManager.GetString("CompleteLogOutToContinue", resourceCulture);
+            }
+        }
+        
+        public static string Computer {
+            get {
+                return ResourceManager.GetString("Computer", resourceCulture);
+            }
+        }
+        
+        public static string Conditional {
+            get {
+                return ResourceManager.GetString("Conditional", resourceCulture);
+            }
+        }
+        
+        public static string ConfigurationProcessRequired {
+            get {
+                return ResourceManager.GetString("ConfigurationProcessRequired", resourceCulture);
+            }
+        }
+        
+        public static string Confirm {
+            get {
+                return ResourceManager.GetString("Confirm", resourceCulture);
+            }
+        }
+        
+        public static string ConfirmAllItems {
+            get {
+                return ResourceManager.GetString("ConfirmAllItems", resourceCulture);
+            }
+        }
+        
+        public static string Confirmed {
+            get {
+                return ResourceManager.GetString("Confirmed", resourceCulture);
+            }
+        }
+        
+        public static string ConfirmResults {
+            get {
+                return ResourceManager.GetString("ConfirmResults", resourceCulture);
+            }
+        }
+        
+        public static string ConfirmSelectedTool {
+            get {
+                return ResourceManager.GetString("ConfirmSelectedTool", resourceCulture);
+            }
+        }
+        
+        public static string ConfirmToolInPocketMessage {
+            get {
+                return ResourceManager.GetString("ConfirmToolInPocketMessage", resourceCulture);
+            }
+        }
+        
+        public static string ConfirmToolPresentInPocket {
+            get {
+                return ResourceManager.GetString("ConfirmToolPresentInPocket", resourceCulture);
+            }
+        }
+        
+        public static string ConfirmTrackingContainerContents {
+            get {
+                return ResourceManager.GetString("ConfirmTrackingContainerContents", resourceCulture);
+            }
+        }
+        
+        public static string ConflictingDrawerAbbreviation {
+            get {
+                return ResourceManager.GetString("ConflictingDrawerAbbreviation", resourceCulture);
+            }
+        }
+        
+        public static string Connecting {
+            get {
+                return ResourceManager.GetString("Connecting", resourceCulture);
+            }
+        }
+        
+        public static string ConnectingToService {
+            get {
+                return ResourceManager.GetString("ConnectingToService", resourceCulture);
+            }
+        }
+        
+        public static string ContactSystemAdministrator {
+            get {
+                return ResourceManager.GetString("ContactSystemAdministrator", resourceCulture);
+            }
+        }
+        
+        public static string ContactTechSupport {
+            get {
+                return ResourceManager.GetString("ContactTechSupport", resourceCulture);
+            }
+        }
+        
+        public static string ContainedIn {
+            get {
+                return ResourceManager.GetString("ContainedIn", resourceCulture);
+            }
+        }
+        
+        public static string Continue {
+            get {
+                return ResourceManager.GetString("Continue", resourceCulture);
+            }
+        }
+        
+        public static string CONTINUE_ALL_CAPS {
+            get {
+                return ResourceManager.GetString("CONTINUE_ALL_CAPS", resourceCulture);
+            }
+        }
+        
+        public static string ContinueAnywayPrompt {
+            get {
+                return ResourceManager.GetString("ContinueAnywayPrompt", resourceCulture);
+            }
+        }
+        
+        public static string ContinueLegacyImportOrShutdownAfterError {
+            get {
+                return ResourceManager.GetString("ContinueLegacyImportOrShutdownAfterError", resourceCulture);
+            }
+        }
+        
+        public static string ControlBoard {
+            get {
+                return ResourceManager.GetString("ControlBoard", resourceCulture);
+            }
+        }
+        
+        public static string Copy {
+            get {
+                return ResourceManager.GetString("Copy", resourceCulture);
+            }
+        }
+        
+        public static string CorrectDoorStateMeansBadPlungerSensor {
+            get {
+                return ResourceManager.GetString("CorrectDoorStateMeansBadPlungerSensor", resourceCulture);
+            }
+        }
+        
+        public static string CouldNotLoadImageForEvent {
+            get {
+                return ResourceManager.GetString("CouldNotLoadImageForEvent", resourceCulture);
+            }
+        }
+        
+        public static string Count {
+            get {
+                return ResourceManager.GetString("Count", resourceCulture);
+            }
+        }
+        
+        public static string Create {
+            get {
+                return ResourceManager.GetString("Create", resourceCulture);
+            }
+        }
+        
+        public static string CreatingScheduledReport {
+            get {
+                return ResourceManager.GetString("CreatingScheduledReport", resourceCulture);
+            }
+        }
+        
+        public static string CredentialTypeSelect {
+            get {
+                return ResourceManager.GetString("CredentialTypeSelect", resourceCulture);
+            }
+        }
+        
+        public static string Current {
+            get {
+                return ResourceManager.GetString("Current", resourceCulture);
+            }
+        }
+        
+        public static string CurrentColumn {
+            get {
+                return ResourceManager.GetString("CurrentColumn", resourceCulture);
+            }
+        }
+        
+        public static string CurrentDrawerAbbreviation {
+            get {
+                return ResourceManager.GetString("CurrentDrawerAbbreviation", resourceCulture);
+            }
+        }
+        
+        public static string CurrentEmployee {
+            get {
+                return ResourceManager.GetString("CurrentEmployee", resourceCulture);
+            }
+        }
+        
+        public static string CurrentLocation {
+            get {
+                return ResourceManager.GetString("CurrentLocation", resourceCulture);
+            }
+        }
+        
+        public static string CurrentlyContains {
+            get {
+                return ResourceManager.GetString("CurrentlyContains", resourceCulture);
+            }
+        }
+        
+        public static string CurrentWindowsUserChangePrompt {
+            get {
+                return ResourceManager.GetString("CurrentWindowsUserChangePrompt", resourceCulture);
+            }
+        }
+        
+        public static string CustodyTransfer {
+            get {
+                return ResourceManager.GetString("CustodyTransfer", resourceCulture);
+            }
+        }
+        
+        public static string Custom {
+            get {
+                return ResourceManager.GetString("Custom", resourceCulture);
+            }
+        }
+        
+        public static string CustomerId {
+            get {
+                return ResourceManager.GetString("CustomerId", resourceCulture);
+            }
+        }
+        
+        public static string CustomerIdAbbreviation {
+            get {
+                return ResourceManager.GetString("CustomerIdAbbreviation", resourceCulture);
+            }
+        }
+        
+        public static string CustomPickedUpBags {
+            get {
+                return ResourceManager.GetString("CustomPickedUpBags", resourceCulture);
+            }
+        }
+        
+        public static string CustomPickedUpTools {
+            get {
+                return ResourceManager.GetString("CustomPickedUpTools", resourceCulture);
+            }
+        }
+        
+        public static string CustomReportGlobalDashboardMustBePublic {
+            get {
+                return ResourceManager.GetString("CustomReportGlobalDashboardMustBePublic", resourceCulture);
+            }
+        }
+        
+        public static string CustomReportNoneAvailable {
+            get {
+                return ResourceManager.GetString("CustomReportNoneAvailable", resourceCulture);
+            }
+        }
+        
+        public static string CustomReports {
+            get {
+                return ResourceManager.GetString("CustomReports", resourceCulture);
+            }
+        }
+        
+        public static string CustomReportSelectForControl {
+            get {
+                return ResourceManager.GetString("CustomReportSelectForControl", resourceCulture);
+            }
+        }
+        
+        public static string CustomText {
+            get {
+                return ResourceManager.GetString("CustomText", resourceCulture);
+            }
+        }
+        
+        public static string CyclingSolenoid {
+            get {
+                return ResourceManager.GetString("CyclingSolenoid", resourceCulture);
+            }
+        }
+        
+        public static string Data {
+            get {
+                return ResourceManager.GetString("Data", resourceCulture);
+            }
+        }
+        
+        public static string Database {
+            get {
+                return ResourceManager.GetString("Database", resourceCulture);
+            }
+        }
+        
+        public static string DateEnd {
+            get {
+                return ResourceManager.GetString("DateEnd", resourceCulture);
+            }
+        }
+        
+        public static string DateStart {
+            get {
+                return ResourceManager.GetString("DateStart", resourceCulture);
+            }
+        }
+        
+        public static string DateTime {
+            get {
+                return ResourceManager.GetString("DateTime", resourceCulture);
+            }
+        }
+        
+        public static string Days {
+            get {
+                return ResourceManager.GetString("Days", resourceCulture);
+            }
+        }
+        
+        public static string DbRecoveryMode {
+            get {
+                return ResourceManager.GetString("DbRecoveryMode", resourceCulture);
+            }
+        }
+        
+        public static string Deactivate {
+            get {
+                return ResourceManager.GetString("Deactivate", resourceCulture);
+            }
+        }
+        
+        public static string DeactivateAllChildren {
+            get {
+                return ResourceManager.GetString("DeactivateAllChildren", resourceCulture);
+            }
+        }
+        
+        public static string DeactivateChild {
+            get {
+                return ResourceManager.GetString("DeactivateChild", resourceCulture);
+            }
+        }
+        
+        public static string Deactivated {
+            get {
+                return ResourceManager.GetString("Deactivated", resourceCulture);
+            }
+        }
+        
+        public static string DeactivatingDeviceLeaveActiveQuestion {
+            get {
+                return ResourceManager.GetString("DeactivatingDeviceLeaveActiveQuestion", resourceCulture);
+            }
+        }
+        
+        public static string DeactivatingDeviceLeaveActiveWarning {
+            get {
+                return ResourceManager.GetString("DeactivatingDeviceLeaveActiveWarning", resourceCulture);
+            }
+        }
+        
+        public static string DeactivationProhibited {
+            get {
+                return ResourceManager.GetString("DeactivationProhibited", resourceCulture);
+            }
+        }
+        
+        public static string Decline {
+            get {
+                return ResourceManager.GetString("Decline", resourceCulture);
+            }
+        }
+        
+        public static string Decrease {
+            get {
+                return ResourceManager.GetString("Decrease", resourceCulture);
+            }
+        }
+        
+        public static string Decreasing {
+            get {
+                return ResourceManager.GetString("Decreasing", resourceCulture);
+            }
+        }
+        
+        public static string Default {
+            get {
+                return ResourceManager.GetString("Default", resourceCulture);
+            }
+        }
+        
+        public static string DefaultPartNumberDescription {
+            get {
+                return ResourceManager.GetString("DefaultPartNumberDescription", resourceCulture);
+            }
+        }
+        
+        public static string DefaultToDualUserScan {
+            get {
+                return ResourceManager.GetString("DefaultToDualUserScan", resourceCulture);
+            }
+        }
+        
+        public static string DefaultToolsDiagnosticsReportDescription {
+            get {
+                return ResourceManager.GetString("DefaultToolsDiagnosticsReportDescription", resourceCulture);
+            }
+        }
+        
+        public static string Delete {
+            get {
+                return ResourceManager.GetString("Delete", resourceCulture);
+            }
+        }
+        
+        public static string DeleteAllConfiguredBins {
+            get {
+                return ResourceManager.GetString("DeleteAllConfiguredBins", resourceCulture);
+            }
+        }
+        
+        public static string DeleteAllConfiguredBinsWarning {
+            get {
+                return ResourceManager.GetString("DeleteAllConfiguredBinsWarning", resourceCulture);
+            }
+        }
+        
+        public static string DeleteChildrenToo {
+            get {
+                return ResourceManager.GetString("DeleteChildrenToo", resourceCulture);
+            }
+        }
+        
+        public static string DeleteConfirm {
+            get {
+                return ResourceManager.GetString("DeleteConfirm", resourceCulture);
+            }
+        }
+        
+        public static string Deleted {
+            get {
+                return ResourceManager.GetString("Deleted", resourceCulture);
+            }
+        }
+        
+        public static string DeletedItemsShow {
+            get {
+                return ResourceManager.GetString("DeletedItemsShow", resourceCulture);
+            }
+        }
+        
+        public static string Deleting {
+            get {
+                return ResourceManager.GetString("Deleting", resourceCulture);
+            }
+        }
+        
+        public static string Deliver {
+            get {
+                return ResourceManager.GetString("Deliver", resourceCulture);
+            }
+        }
+        
+        public static string Delivered {
+            get {
+                return ResourceManager.GetString("Delivered", resourceCulture);
+            }
+        }
+        
+        public static string DeliverPersonalTool {
+            get {
+                return ResourceManager.GetString("DeliverPersonalTool", resourceCulture);
+            }
+        }
+        
+        public static string DeliveryCompartment {
+            get {
+                return ResourceManager.GetString("DeliveryCompartment", resourceCulture);
+            }
+        }
+        
+        public static string DemoExpired {
+            get {
+                return ResourceManager.GetString("DemoExpired", resourceCulture);
+            }
+        }
+        
+        public static string Description {
+            get {
+                return ResourceManager.GetString("Description", resourceCulture);
+            }
+        }
+        
+        public static string Destination {
+            get {
+                return ResourceManager.GetString("Destination", resourceCulture);
+            }
+        }
+        
+        public static string Details {
+            get {
+                return ResourceManager.GetString("Details", resourceCulture);
+            }
+        }
+        
+        public static string Device {
+            get {
+                return ResourceManager.GetString("Device", resourceCulture);
+            }
+        }
+        
+        public static string DeviceAccessDescription {
+            get {
+                return ResourceManager.GetString("DeviceAccessDescription", resourceCulture);
+            }
+        }
+        
+        public static string DeviceBackupAvailable {
+            get {
+                return ResourceManager.GetString("DeviceBackupAvailable", resourceCulture);
+            }
+        }
+        
+        public static string DeviceConfigLog {
+            get {
+                return ResourceManager.GetString("DeviceConfigLog", resourceCulture);
+            }
+        }
+        
+        public static string DeviceDatabaseCorrupted {
+            get {
+                return ResourceManager.GetString("DeviceDatabaseCorrupted", resourceCulture);
+            }
+        }
+        
+        public static string DeviceDefault {
+            get {
+                return ResourceManager.GetString("DeviceDefault", resourceCulture);
+            }
+        }
+        
+        public static string DeviceGlobalSettings {
+            get {
+                return ResourceManager.GetString("DeviceGlobalSettings", resourceCulture);
+            }
+        }
+        
+        public static string DeviceInfo {
+            get {
+                return ResourceManager.GetString("DeviceInfo", resourceCulture);
+            }
+        }
+        
+        public static string DeviceLogs {
+            get {
+                return ResourceManager.GetString("DeviceLogs", resourceCulture);
+            }
+        }
+        
+        public static string DeviceMaintenanceDescription {
+            get {
+                return ResourceManager.GetString("DeviceMaintenanceDescription", resourceCulture);
+            }
+        }
+        
+        public static string DeviceRecoveryScreen {
+            get {
+                return ResourceManager.GetString("DeviceRecoveryScreen", resourceCulture);
+            }
+        }
+        
+        public static string DeviceReportDescription {
+            get {
+                return ResourceManager.GetString("DeviceReportDescription", resourceCulture);
+            }
+        }
+        
+        public static string Devices {
+            get {
+                return ResourceManager.GetString("Devices", resourceCulture);
+            }
+        }
+        
+        public static string DeviceServiceAccess {
+            get {
+                return ResourceManager.GetString("DeviceServiceAccess", resourceCulture);
+            }
+        }
+        
+        public static string DeviceShutdownPowerOffDelayMenuOption {
+            get {
+                return ResourceManager.GetString("DeviceShutdownPowerOffDelayMenuOption", resourceCulture);
+            }
+        }
+        
+        public static string DevicesOffline {
+            get {
+                return ResourceManager.GetString("DevicesOffline", resourceCulture);
+            }
+        }
+        
+        public static string DeviceStatusTitle {
+            get {
+                return ResourceManager.GetString("DeviceStatusTitle", resourceCulture);
+            }
+        }
+        
+        public static string DeviceUnlockBannerMenuOption {
+            get {
+                return ResourceManager.GetString("DeviceUnlockBannerMenuOption", resourceCulture);
+            }
+        }
+        
+        public static string Diagnostics {
+            get {
+                return ResourceManager.GetString("Diagnostics", resourceCulture);
+            }
+        }
+        
+        public static string DiagnosticsStartInstructions {
+            get {
+                return ResourceManager.GetString("DiagnosticsStartInstructions", resourceCulture);
+            }
+        }
+        
+        public static string DiagnosticsStartRequiresEndSession {
+            get {
+                return ResourceManager.GetString("DiagnosticsStartRequiresEndSession", resourceCulture);
+            }
+        }
+        
+        public static string DidDoorStayClosedPrompt {
+            get {
+                return ResourceManager.GetString("DidDoorStayClosedPrompt", resourceCulture);
+            }
+        }
+        
+        public static string DidYouReturnToolToCompartment {
+            get {
+                return ResourceManager.GetString("DidYouReturnToolToCompartment", resourceCulture);
+            }
+        }
+        
+        public static string Disable {
+            get {
+                return ResourceManager.GetString("Disable", resourceCulture);
+            }
+        }
+        
+        public static string Disabled {
+            get {
+                return ResourceManager.GetString("Disabled", resourceCulture);
+            }
+        }
+        
+        public static string DividerInstallAllInstructions {
+            get {
+                return ResourceManager.GetString("DividerInstallAllInstructions", resourceCulture);
+            }
+        }
+        
+        public static string DividerInstallBackSideShelves {
+            get {
+                return ResourceManager.GetString("DividerInstallBackSideShelves", resourceCulture);
+            }
+        }
+        
+        public static string DividerInstallCloseDoorWhenComplete {
+            get {
+                return ResourceManager.GetString("DividerInstallCloseDoorWhenComplete", resourceCulture);
+            }
+        }
+        
+        public static string DividerInstallInsertDivider {
+            get {
+                return ResourceManager.GetString("DividerInstallInsertDivider", resourceCulture);
+            }
+        }
+        
+        public static string DividerInstallInsertScrews {
+            get {
+                return ResourceManager.GetString("DividerInstallInsertScrews", resourceCulture);
+            }
+        }
+        
+        public static string DividerInstallMixedInstructions {
+            get {
+                return ResourceManager.GetString("DividerInstallMixedInstructions", resourceCulture);
+            }
+        }
+        
+        public static string DividerInstallNoAccess {
+            get {
+                return ResourceManager.GetString("DividerInstallNoAccess", resourceCulture);
+            }
+        }
+        
+        public static string DividerInstallPromptAllXlBins {
+            get {
+                return ResourceManager.GetString("DividerInstallPromptAllXlBins", resourceCulture);
+            }
+        }
+        
+        public static string DividerInstallPromptMixedXlBins {
+            get {
+                return ResourceManager.GetString("DividerInstallPromptMixedXlBins", resourceCulture);
+            }
+        }
+        
+        public static string DividerInstallPromptNoXlBins {
+            get {
+                return ResourceManager.GetString("DividerInstallPromptNoXlBins", resourceCulture);
+            }
+        }
+        
+        public static string DividerInstallRemoveUnusedShelves {
+            get {
+                return ResourceManager.GetString("DividerInstallRemoveUnusedShelves", resourceCulture);
+            }
+        }
+        
+        public static string DividerRemoveAllInstructions {
+            get {
+                return ResourceManager.GetString("DividerRemoveAllInstructions", resourceCulture);
+            }
+        }
+        
+        public static string DividerRemoveMixedInstructions {
+            get {
+                return ResourceManager.GetString("DividerRemoveMixedInstructions", resourceCulture);
+            }
+        }
+        
+        public static string DividerRemoveRemoveDivider {
+            get {
+                return ResourceManager.GetString("DividerRemoveRemoveDivider", resourceCulture);
+            }
+        }
+        
+        public static string DividerRemoveRemoveScrews {
+            get {
+                return ResourceManager.GetString("DividerRemoveRemoveScrews", resourceCulture);
+            }
+        }
+        
+        public static string DoesNotBelongInDevice {
+            get {
+                return ResourceManager.GetString("DoesNotBelongInDevice", resourceCulture);
+            }
+        }
+        
+        public static string DontDeactivateAnyChildren {
+            get {
+                return ResourceManager.GetString("DontDeactivateAnyChildren", resourceCulture);
+            }
+        }
+        
+        public static string DontDeactivatechild {
+            get {
+                return ResourceManager.GetString("DontDeactivatechild", resourceCulture);
+            }
+        }
+        
+        public static string DontKnow {
+            get {
+                return ResourceManager.GetString("DontKnow", resourceCulture);
+            }
+        }
+        
+        public static string Door {
+            get {
+                return ResourceManager.GetString("Door", resourceCulture);
+            }
+        }
+        
+        public static string DoorControlConnectionLost {
+            get {
+                return ResourceManager.GetString("DoorControlConnectionLost", resourceCulture);
+            }
+        }
+        
+        public static string DoorNotOpened {
+            get {
+                return ResourceManager.GetString("DoorNotOpened", resourceCulture);
+            }
+        }
+        
+        public static string DoorSensorUnexpectedlyOpen {
+            get {
+                return ResourceManager.GetString("DoorSensorUnexpectedlyOpen", resourceCulture);
+            }
+        }
+        
+        public static string Downloading {
+            get {
+                return ResourceManager.GetString("Downloading", resourceCulture);
+            }
+        }
+        
+        public static string Drawer {
+            get {
+                return ResourceManager.GetString("Drawer", resourceCulture);
+            }
+        }
+        
+        public static string DrawerAbbrev {
+            get {
+                return ResourceManager.GetString("DrawerAbbrev", resourceCulture);
+            }
+        }
+        
+        public static string DrawerClosedImage {
+            get {
+                return ResourceManager.GetString("DrawerClosedImage", resourceCulture);
+            }
+        }
+        
+        public static string DrawerHeights {
+            get {
+                return ResourceManager.GetString("DrawerHeights", resourceCulture);
+            }
+        }
+        
+        public static string DrawerOpenImage {
+            get {
+                return ResourceManager.GetString("DrawerOpenImage", resourceCulture);
+            }
+        }
+        
+        public static string DropChute {
+            get {
+                return ResourceManager.GetString("DropChute", resourceCulture);
+            }
+        }
+        
+        public static string DropOff {
+            get {
+                return ResourceManager.GetString("DropOff", resourceCulture);
+            }
+        }
+        
+        public static string DropOffCompartment {
+            get {
+                return ResourceManager.GetString("DropOffCompartment", resourceCulture);
+            }
+        }
+        
+        public static string DropOffLabel {
+            get {
+                return ResourceManager.GetString("DropOffLabel", resourceCulture);
+            }
+        }
+        
+        public static string DropOffTagDrawerLabel {
+            get {
+                return ResourceManager.GetString("DropOffTagDrawerLabel", resourceCulture);
+            }
+        }
+        
+        public static string DroppedOff {
+            get {
+                return ResourceManager.GetString("DroppedOff", resourceCulture);
+            }
+        }
+        
+        public static string DualBadgeScannersRequired {
+            get {
+                return ResourceManager.GetString("DualBadgeScannersRequired", resourceCulture);
+            }
+        }
+        
+        public static string DualUserVerify {
+            get {
+                return ResourceManager.GetString("DualUserVerify", resourceCulture);
+            }
+        }
+        
+        public static string DueDate {
+            get {
+                return ResourceManager.GetString("DueDate", resourceCulture);
+            }
+        }
+        
+        public static string Duration {
+            get {
+                return ResourceManager.GetString("Duration", resourceCulture);
+            }
+        }
+        
+        public static string DuringSession {
+            get {
+                return ResourceManager.GetString("DuringSession", resourceCulture);
+            }
+        }
+        
+        public static string Edit {
+            get {
+                return ResourceManager.GetString("Edit", resourceCulture);
+            }
+        }
+        
+        public static string EditCompartment {
+            get {
+                return ResourceManager.GetString("EditCompartment", resourceCulture);
+            }
+        }
+        
+        public static string Editing {
+            get {
+                return ResourceManager.GetString("Editing", resourceCulture);
+            }
+        }
+        
+        public static string Elevated {
+            get {
+                return ResourceManager.GetString("Elevated", resourceCulture);
+            }
+        }
+        
+        public static string Email {
+            get {
+                return ResourceManager.GetString("Email", resourceCulture);
+            }
+        }
+        
+        public static string Employee {
+            get {
+                return ResourceManager.GetString("Employee", resourceCulture);
+            }
+        }
+        
+        public static string EmployeeBadge {
+            get {
+                return ResourceManager.GetString("EmployeeBadge", resourceCulture);
+            }
+        }
+        
+        public static string EmployeeCantDeactivateHimself {
+            get {
+                return ResourceManager.GetString("EmployeeCantDeactivateHimself", resourceCulture);
+            }
+        }
+        
+        public static string EmployeeFieldUpdateImporterWarning {
+            get {
+                return ResourceManager.GetString("EmployeeFieldUpdateImporterWarning", resourceCulture);
+            }
+        }
+        
+        public static string EmployeeFieldUpdater {
+            get {
+                return ResourceManager.GetString("EmployeeFieldUpdater", resourceCulture);
+            }
+        }
+        
+        public static string EmployeeId {
+            get {
+                return ResourceManager.GetString("EmployeeId", resourceCulture);
+            }
+        }
+        
+        public static string EmployeeReportDescription {
+            get {
+                return ResourceManager.GetString("EmployeeReportDescription", resourceCulture);
+            }
+        }
+        
+        public static string Employees {
+            get {
+                return ResourceManager.GetString("Employees", resourceCulture);
+            }
+        }
+        
+        public static string EmployeeSignature {
+            get {
+                return ResourceManager.GetString("EmployeeSignature", resourceCulture);
+            }
+        }
+        
+        public static string EmployeeTemporaryBadge {
+            get {
+                return ResourceManager.GetString("EmployeeTemporaryBadge", resourceCulture);
+            }
+        }
+        
+        public static string Empty {
+            get {
+                return ResourceManager.GetString("Empty", resourceCulture);
+            }
+        }
+        
+        public static string Enable {
+            get {
+                return ResourceManager.GetString("Enable", resourceCulture);
+            }
+        }
+        
+        public static string EnableAutoAdvanceMode {
+            get {
+                return ResourceManager.GetString("EnableAutoAdvanceMode", resourceCulture);
+            }
+        }
+        
+        public static string EnableCameraRgbGainProtectedPrompt {
+            get {
+                return ResourceManager.GetString("EnableCameraRgbGainProtectedPrompt", resourceCulture);
+            }
+        }
+        
+        public static string Enabled {
+            get {
+                return ResourceManager.GetString("Enabled", resourceCulture);
+            }
+        }
+        
+        public static string EngineeringData {
+            get {
+                return ResourceManager.GetString("EngineeringData", resourceCulture);
+            }
+        }
+        
+        public static string EnterAdminLoginUserName {
+            get {
+                return ResourceManager.GetString("EnterAdminLoginUserName", resourceCulture);
+            }
+        }
+        
+        public static string EnterCompartmentNumber {
+            get {
+                return ResourceManager.GetString("EnterCompartmentNumber", resourceCulture);
+            }
+        }
+        
+        public static string EnterFilterText {
+            get {
+                return ResourceManager.GetString("EnterFilterText", resourceCulture);
+            }
+        }
+        
+        public static string EnterLoginCredentials {
+            get {
+                return ResourceManager.GetString("EnterLoginCredentials", resourceCulture);
+            }
+        }
+        
+        public static string EnterNewPinCode {
+            get {
+                return ResourceManager.GetString("EnterNewPinCode", resourceCulture);
+            }
+        }
+        
+        public static string EnterPinCode {
+            get {
+                return ResourceManager.GetString("EnterPinCode", resourceCulture);
+            }
+        }
+        
+        public static string EnterPreviousPasswordPrompt {
+            get {
+                return ResourceManager.GetString("EnterPreviousPasswordPrompt", resourceCulture);
+            }
+        }
+        
+        public static string EnterUserName {
+            get {
+                return ResourceManager.GetString("EnterUserName", resourceCulture);
+            }
+        }
+        
+        public static string EnterWorkOrder {
+            get {
+                return ResourceManager.GetString("EnterWorkOrder", resourceCulture);
+            }
+        }
+        
+        public static string Erasing {
+            get {
+                return ResourceManager.GetString("Erasing", resourceCulture);
+            }
+        }
+        
+        public static string Error {
+            get {
+                return ResourceManager.GetString("Error", resourceCulture);
+            }
+        }
+        
+        public static string ErrorAtService {
+            get {
+                return ResourceManager.GetString("ErrorAtService", resourceCulture);
+            }
+        }
+        
+        public static string ErrorCode {
+            get {
+                return ResourceManager.GetString("ErrorCode", resourceCulture);
+            }
+        }
+        
+        public static string ErrorNotCleared {
+            get {
+                return ResourceManager.GetString("ErrorNotCleared", resourceCulture);
+            }
+        }
+        
+        public static string EventHistoryDescription {
+            get {
+                return ResourceManager.GetString("EventHistoryDescription", resourceCulture);
+            }
+        }
+        
+        public static string ExceededMassEditItems {
+            get {
+                return ResourceManager.GetString("ExceededMassEditItems", resourceCulture);
+            }
+        }
+        
+        public static string ExceedsMaxLength {
+            get {
+                return ResourceManager.GetString("ExceedsMaxLength", resourceCulture);
+            }
+        }
+        
+        public static string Exception {
+            get {
+                return ResourceManager.GetString("Exception", resourceCulture);
+            }
+        }
+        
+        public static string ExistingBinLegend {
+            get {
+                return ResourceManager.GetString("ExistingBinLegend", resourceCulture);
+            }
+        }
+        
+        public static string Exit {
+            get {
+                return ResourceManager.GetString("Exit", resourceCulture);
+            }
+        }
+        
+        public static string Expected {
+            get {
+                return ResourceManager.GetString("Expected", resourceCulture);
+            }
+        }
+        
+        public static string ExpectedToolAlreadyScanned {
+            get {
+                return ResourceManager.GetString("ExpectedToolAlreadyScanned", resourceCulture);
+            }
+        }
+        
+        public static string ExpectedToolScanned {
+            get {
+                return ResourceManager.GetString("ExpectedToolScanned", resourceCulture);
+            }
+        }
+        
+        public static string ExpirationDate {
+            get {
+                return ResourceManager.GetString("ExpirationDate", resourceCulture);
+            }
+        }
+        
+        public static string ExternalToolUpdate_EditsDiscarded {
+            get {
+                return ResourceManager.GetString("ExternalToolUpdate_EditsDiscarded", resourceCulture);
+            }
+        }
+        
+        public static string Failed {
+            get {
+                return ResourceManager.GetString("Failed", resourceCulture);
+            }
+        }
+        
+        public static string FailedToIssueRemovedTool {
+            get {
+                return ResourceManager.GetString("FailedToIssueRemovedTool", resourceCulture);
+            }
+        }
+        
+        public static string False {
+            get {
+                return ResourceManager.GetString("False", resourceCulture);
+            }
+        }
+        
+        public static string Favorite {
+            get {
+                return ResourceManager.GetString("Favorite", resourceCulture);
+            }
+        }
+        
+        public static string Favorites {
+            get {
+                return ResourceManager.GetString("Favorites", resourceCulture);
+            }
+        }
+        
+        public static string FavoritesAddWithInheritance {
+            get {
+                return ResourceManager.GetString("FavoritesAddWithInheritance", resourceCulture);
+            }
+        }
+        
+        public static string FavoritesDeleteWithInheritance {
+            get {
+                return ResourceManager.GetString("FavoritesDeleteWithInheritance", resourceCulture);
+            }
+        }
+        
+        public static string FileExists {
+            get {
+                return ResourceManager.GetString("FileExists", resourceCulture);
+            }
+        }
+        
+        public static string Files {
+            get {
+                return ResourceManager.GetString("Files", resourceCulture);
+            }
+        }
+        
+        public static string FileSaveError {
+            get {
+                return ResourceManager.GetString("FileSaveError", resourceCulture);
+            }
+        }
+        
+        public static string FileSavePrompt {
+            get {
+                return ResourceManager.GetString("FileSavePrompt", resourceCulture);
+            }
+        }
+        
+        public static string FileTooLarge {
+            get {
+                return ResourceManager.GetString("FileTooLarge", resourceCulture);
+            }
+        }
+        
+        public static string FilterBy {
+            get {
+                return ResourceManager.GetString("FilterBy", resourceCulture);
+            }
+        }
+        
+        public static string FilterCheckBoxPreamble {
+            get {
+                return ResourceManager.GetString("FilterCheckBoxPreamble", resourceCulture);
+            }
+        }
+        
+        public static string Filtered {
+            get {
+                return ResourceManager.GetString("Filtered", resourceCulture);
+            }
+        }
+        
+        public static string FilteredViewWarning {
+            get {
+                return ResourceManager.GetString("FilteredViewWarning", resourceCulture);
+            }
+        }
+        
+        public static string Finished {
+            get {
+                return ResourceManager.GetString("Finished", resourceCulture);
+            }
+        }
+        
+        public static string FinishedWithErrors {
+            get {
+                return ResourceManager.GetString("FinishedWithErrors", resourceCulture);
+            }
+        }
+        
+        public static string FinishRequiredScanBeforeErrorReport {
+            get {
+                return ResourceManager.GetString("FinishRequiredScanBeforeErrorReport", resourceCulture);
+            }
+        }
+        
+        public static string FirstName {
+            get {
+                return ResourceManager.GetString("FirstName", resourceCulture);
+            }
+        }
+        
+        public static string FoamChangesDispositionOldToolsPrompt {
+            get {
+                return ResourceManager.GetString("FoamChangesDispositionOldToolsPrompt", resourceCulture);
+            }
+        }
+        
+        public static string FoamFile {
+            get {
+                return ResourceManager.GetString("FoamFile", resourceCulture);
+            }
+        }
+        
+        public static string FoamFileMatchError {
+            get {
+                return ResourceManager.GetString("FoamFileMatchError", resourceCulture);
+            }
+        }
+        
+        public static string ForceHardwareReinitialize {
+            get {
+                return ResourceManager.GetString("ForceHardwareReinitialize", resourceCulture);
+            }
+        }
+        
+        public static string Forensics {
+            get {
+                return ResourceManager.GetString("Forensics", resourceCulture);
+            }
+        }
+        
+        public static string Format {
+            get {
+                return ResourceManager.GetString("Format", resourceCulture);
+            }
+        }
+        
+        public static string Found {
+            get {
+                return ResourceManager.GetString("Found", resourceCulture);
+            }
+        }
+        
+        public static string FrameConfigAbandonCompartmentsWarning {
+            get {
+                return ResourceManager.GetString("FrameConfigAbandonCompartmentsWarning", resourceCulture);
+            }
+        }
+        
+        public static string FrameConfigAbandonToolsInProcessWarning {
+            get {
+                return ResourceManager.GetString("FrameConfigAbandonToolsInProcessWarning", resourceCulture);
+            }
+        }
+        
+        public static string FrameConfigAddressesRemovedWarning {
+            get {
+                return ResourceManager.GetString("FrameConfigAddressesRemovedWarning", resourceCulture);
+            }
+        }
+        
+        public static string FrameConfigIssueAbandonToolsWarning {
+            get {
+                return ResourceManager.GetString("FrameConfigIssueAbandonToolsWarning", resourceCulture);
+            }
+        }
+        
+        public static string FrameConfigNoServiceForTipCheck {
+            get {
+                return ResourceManager.GetString("FrameConfigNoServiceForTipCheck", resourceCulture);
+            }
+        }
+        
+        public static string FreeBinSpaceLegend {
+            get {
+                return ResourceManager.GetString("FreeBinSpaceLegend", resourceCulture);
+            }
+        }
+        
+        public static string FriendlyName {
+            get {
+                return ResourceManager.GetString("FriendlyName", resourceCulture);
+            }
+        }
+        
+        public static string From {
+            get {
+                return ResourceManager.GetString("From", resourceCulture);
+            }
+        }
+        
+        public static string Full {
+            get {
+                return ResourceManager.GetString("Full", resourceCulture);
+            }
+        }
+        
+        public static string FullCalibrationPrestartWarning {
+            get {
+                return ResourceManager.GetString("FullCalibrationPrestartWarning", resourceCulture);
+            }
+        }
+        
+        public static string FxDoorOpenFailedErrorMessage {
+            get {
+                return ResourceManager.GetString("FxDoorOpenFailedErrorMessage", resourceCulture);
+            }
+        }
+        
+        public static string FxDoorPlungerSensor {
+            get {
+                return ResourceManager.GetString("FxDoorPlungerSensor", resourceCulture);
+            }
+        }
+        
+        public static string FxDoorWontCloseDiagnosticsTitle {
+            get {
+                return ResourceManager.GetString("FxDoorWontCloseDiagnosticsTitle", resourceCulture);
+            }
+        }
+        
+        public static string FxLatchAddressAssignment {
+            get {
+                return ResourceManager.GetString("FxLatchAddressAssignment", resourceCulture);
+            }
+        }
+        
+        public static string FxLatchAssignerOpenDoorsWithKeyInstructions {
+            get {
+                return ResourceManager.GetString("FxLatchAssignerOpenDoorsWithKeyInstructions", resourceCulture);
+            }
+        }
+        
+        public static string FxLatchAssignment_CloseDoors {
+            get {
+                return ResourceManager.GetString("FxLatchAssignment_CloseDoors", resourceCulture);
+            }
+        }
+        
+        public static string FxLatchAssignment_DoorCloseTimeout {
+            get {
+                return ResourceManager.GetString("FxLatchAssignment_DoorCloseTimeout", resourceCulture);
+            }
+        }
+        
+        public static string FxLatchAssignmentDoorCloseShortInstructions {
+            get {
+                return ResourceManager.GetString("FxLatchAssignmentDoorCloseShortInstructions", resourceCulture);
+            }
+        }
+        
+        public static string GetSupport {
+            get {
+                return ResourceManager.GetString("GetSupport", resourceCulture);
+            }
+        }
+        
+        public static string Global {
+            get {
+                return ResourceManager.GetString("Global", resourceCulture);
+            }
+        }
+        
+        public static string Group {
+            get {
+                return ResourceManager.GetString("Group", resourceCulture);
+            }
+        }
+        
+        public static string GroupMembershipDiagnosticsReportDescription {
+            get {
+                return ResourceManager.GetString("GroupMembershipDiagnosticsReportDescription", resourceCulture);
+            }
+        }
+        
+        public static string Groups {
+            get {
+                return ResourceManager.GetString("Groups", resourceCulture);
+            }
+        }
+        
+        public static string HardDriveCacheSettings {
+            get {
+                return ResourceManager.GetString("HardDriveCacheSettings", resourceCulture);
+            }
+        }
+        
+        public static string HardwareInitRequiredForImport {
+            get {
+                return ResourceManager.GetString("HardwareInitRequiredForImport", resourceCulture);
+            }
+        }
+        
+        public static string HardwareRestartRequiredForChangesPrompt {
+            get {
+                return ResourceManager.GetString("HardwareRestartRequiredForChangesPrompt", resourceCulture);
+            }
+        }
+        
+        public static string Header {
+            get {
+                return ResourceManager.GetString("Header", resourceCulture);
+            }
+        }
+        
+        public static string Hide {
+            get {
+                return ResourceManager.GetString("Hide", resourceCulture);
+            }
+        }
+        
+        public static string Highlight {
+            get {
+                return ResourceManager.GetString("Highlight", resourceCulture);
+            }
+        }
+        
+        public static string HoldDoorClosedReminder {
+            get {
+                return ResourceManager.GetString("HoldDoorClosedReminder", resourceCulture);
+            }
+        }
+        
+        public static string Horizontal {
+            get {
+                return ResourceManager.GetString("Horizontal", resourceCulture);
+            }
+        }
+        
+        public static string Https {
+            get {
+                return ResourceManager.GetString("Https", resourceCulture);
+            }
+        }
+        
+        public static string HttpsServicePath {
+            get {
+                return ResourceManager.GetString("HttpsServicePath", resourceCulture);
+            }
+        }
+        
+        public static string HttpsStreamingPath {
+            get {
+                return ResourceManager.GetString("HttpsStreamingPath", resourceCulture);
+            }
+        }
+        
+        public static string HwInfo {
+            get {
+                return ResourceManager.GetString("HwInfo", resourceCulture);
+            }
+        }
+        
+        public static string IAccept {
+            get {
+                return ResourceManager.GetString("IAccept", resourceCulture);
+            }
+        }
+        
+        public static string IdentificationAbbreviation {
+            get {
+                return ResourceManager.GetString("IdentificationAbbreviation", resourceCulture);
+            }
+        }
+        
+        public static string IdleTime {
+            get {
+                return ResourceManager.GetString("IdleTime", resourceCulture);
+            }
+        }
+        
+        public static string Ignore {
+            get {
+                return ResourceManager.GetString("Ignore", resourceCulture);
+            }
+        }
+        
+        public static string ImageBrightness {
+            get {
+                return ResourceManager.GetString("ImageBrightness", resourceCulture);
+            }
+        }
+        
+        public static string ImageFileFormatErrorMessage {
+            get {
+                return ResourceManager.GetString("ImageFileFormatErrorMessage", resourceCulture);
+            }
+        }
+        
+        public static string ImageNotAssociatedWithEvent {
+            get {
+                return ResourceManager.GetString("ImageNotAssociatedWithEvent", resourceCulture);
+            }
+        }
+        
+        public static string ImageViewRoiSelectPrompt {
+            get {
+                return ResourceManager.GetString("ImageViewRoiSelectPrompt", resourceCulture);
+            }
+        }
+        
+        public static string Import {
+            get {
+                return ResourceManager.GetString("Import", resourceCulture);
+            }
+        }
+        
+        public static string ImportedUnitsWarning {
+            get {
+                return ResourceManager.GetString("ImportedUnitsWarning", resourceCulture);
+            }
+        }
+        
+        public static string ImportFileTooLargeForRemote {
+            get {
+                return ResourceManager.GetString("ImportFileTooLargeForRemote", resourceCulture);
+            }
+        }
+        
+        public static string Importing {
+            get {
+                return ResourceManager.GetString("Importing", resourceCulture);
+            }
+        }
+        
+        public static string ImportUpdaterWarning {
+            get {
+                return ResourceManager.GetString("ImportUpdaterWarning", resourceCulture);
+            }
+        }
+        
+        public static string ImproperUseWillAffectSystemOperation {
+            get {
+                return ResourceManager.GetString("ImproperUseWillAffectSystemOperation", resourceCulture);
+            }
+        }
+        
+        public static string IncludeDeactivatedLocationsPrompt {
+            get {
+                return ResourceManager.GetString("IncludeDeactivatedLocationsPrompt", resourceCulture);
+            }
+        }
+        
+        public static string IncludesDeactivatedToolsAtSubLocation {
+            get {
+                return ResourceManager.GetString("IncludesDeactivatedToolsAtSubLocation", resourceCulture);
+            }
+        }
+        
+        public static string IncompleteColumn {
+            get {
+                return ResourceManager.GetString("IncompleteColumn", resourceCulture);
+            }
+        }
+        
+        public static string IncompleteDrawerScan {
+            get {
+                return ResourceManager.GetString("IncompleteDrawerScan", resourceCulture);
+            }
+        }
+        
+        public static string Incorrect {
+            get {
+                return ResourceManager.GetString("Incorrect", resourceCulture);
+            }
+        }
+        
+        public static string IncorrectPinCode {
+            get {
+                return ResourceManager.GetString("IncorrectPinCode", resourceCulture);
+            }
+        }
+        
+        public static string IncorrectToolScanned {
+            get {
+                return ResourceManager.GetString("IncorrectToolScanned", resourceCulture);
+            }
+        }
+        
+        public static string Increase {
+            get {
+                return ResourceManager.GetString("Increase", resourceCulture);
+            }
+        }
+        
+        public static string Increasing {
+            get {
+                return ResourceManager.GetString("Increasing", resourceCulture);
+            }
+        }
+        
+        public static string Info {
+            get {
+                return ResourceManager.GetString("Info", resourceCulture);
+            }
+        }
+        
+        public static string Initializing {
+            get {
+                return ResourceManager.GetString("Initializing", resourceCulture);
+            }
+        }
+        
+        public static string InKitAbbrev {
+            get {
+                return ResourceManager.GetString("InKitAbbrev", resourceCulture);
+            }
+        }
+        
+        public static string InstallationId {
+            get {
+                return ResourceManager.GetString("InstallationId", resourceCulture);
+            }
+        }
+        
+        public static string InstallShelves {
+            get {
+                return ResourceManager.GetString("InstallShelves", resourceCulture);
+            }
+        }
+        
+        public static string InstallTambourMiddleDividerLegend {
+            get {
+                return ResourceManager.GetString("InstallTambourMiddleDividerLegend", resourceCulture);
+            }
+        }
+        
+        public static string InstanceAlreadyRunning {
+            get {
+                return ResourceManager.GetString("InstanceAlreadyRunning", resourceCulture);
+            }
+        }
+        
+        public static string Instances {
+            get {
+                return ResourceManager.GetString("Instances", resourceCulture);
+            }
+        }
+        
+        public static string Instructions {
+            get {
+                return ResourceManager.GetString("Instructions", resourceCulture);
+            }
+        }
+        
+        public static string InsufficientPermissions {
+            get {
+                return ResourceManager.GetString("InsufficientPermissions", resourceCulture);
+            }
+        }
+        
+        public static string InternalNetwork {
+            get {
+                return ResourceManager.GetString("InternalNetwork", resourceCulture);
+            }
+        }
+        
+        public static string Invalid {
+            get {
+                return ResourceManager.GetString("Invalid", resourceCulture);
+            }
+        }
+        
+        public static string InvalidParameter {
+            get {
+                return ResourceManager.GetString("InvalidParameter", resourceCulture);
+            }
+        }
+        
+        public static string InvalidScanForWorkLocation {
+            get {
+                return ResourceManager.GetString("InvalidScanForWorkLocation", resourceCulture);
+            }
+        }
+        
+        public static string Inventory {
+            get {
+                return ResourceManager.GetString("Inventory", resourceCulture);
+            }
+        }
+        
+        public static string IsolatedColumn {
+            get {
+                return ResourceManager.GetString("IsolatedColumn", resourceCulture);
+            }
+        }
+        
+        public static string IsolatedDot {
+            get {
+                return ResourceManager.GetString("IsolatedDot", resourceCulture);
+            }
+        }
+        
+        public static string IsolatedRow {
+            get {
+                return ResourceManager.GetString("IsolatedRow", resourceCulture);
+            }
+        }
+        
+        public static string IssueBehavior {
+            get {
+                return ResourceManager.GetString("IssueBehavior", resourceCulture);
+            }
+        }
+        
+        public static string Issued {
+            get {
+                return ResourceManager.GetString("Issued", resourceCulture);
+            }
+        }
+        
+        public static string IssuedAt {
+            get {
+                return ResourceManager.GetString("IssuedAt", resourceCulture);
+            }
+        }
+        
+        public static string IssuedToolLockOut {
+            get {
+                return ResourceManager.GetString("IssuedToolLockOut", resourceCulture);
+            }
+        }
+        
+        public static string IssuedToolPastDue {
+            get {
+                return ResourceManager.GetString("IssuedToolPastDue", resourceCulture);
+            }
+        }
+        
+        public static string IssuedTools {
+            get {
+                return ResourceManager.GetString("IssuedTools", resourceCulture);
+            }
+        }
+        
+        public static string IssuedToolStatusLockoutForbiddenWarning {
+            get {
+                return ResourceManager.GetString("IssuedToolStatusLockoutForbiddenWarning", resourceCulture);
+            }
+        }
+        
+        public static string IssuedToolStatusLockoutIssueWarning {
+            get {
+                return ResourceManager.GetString("IssuedToolStatusLockoutIssueWarning", resourceCulture);
+            }
+        }
+        
+        public static string IssuedToolStatusLockoutSetStatusWarning {
+            get {
+                return ResourceManager.GetString("IssuedToolStatusLockoutSetStatusWarning", resourceCulture);
+            }
+        }
+        
+        public static string IssuedUsers {
+            get {
+                return ResourceManager.GetString("IssuedUsers", resourceCulture);
+            }
+        }
+        
+        public static string IssuePending {
+            get {
+                return ResourceManager.GetString("IssuePending", resourceCulture);
+            }
+        }
+        
+        public static string IssueResolved {
+            get {
+                return ResourceManager.GetString("IssueResolved", resourceCulture);
+            }
+        }
+        
+        public static string IssueRules {
+            get {
+                return ResourceManager.GetString("IssueRules", resourceCulture);
+            }
+        }
+        
+        public static string IssueRulesDiagnosticReportDescription {
+            get {
+                return ResourceManager.GetString("IssueRulesDiagnosticReportDescription", resourceCulture);
+            }
+        }
+        
+        public static string IssuingPreviousInventory {
+            get {
+                return ResourceManager.GetString("IssuingPreviousInventory", resourceCulture);
+            }
+        }
+        
+        public static string ItemAlreadyAssignedToCompartment {
+            get {
+                return ResourceManager.GetString("ItemAlreadyAssignedToCompartment", resourceCulture);
+            }
+        }
+        
+        public static string ItemCurrentlyIssuedAndCannotBeReturnedWarning {
+            get {
+                return ResourceManager.GetString("ItemCurrentlyIssuedAndCannotBeReturnedWarning", resourceCulture);
+            }
+        }
+        
+        public static string ItemNotFound {
+            get {
+                return ResourceManager.GetString("ItemNotFound", resourceCulture);
+            }
+        }
+        
+        public static string ItemNumber {
+            get {
+                return ResourceManager.GetString("ItemNumber", resourceCulture);
+            }
+        }
+        
+        public static string ItemRemovedByUpdate {
+            get {
+                return ResourceManager.GetString("ItemRemovedByUpdate", resourceCulture);
+            }
+        }
+        
+        public static string Items {
+            get {
+                return ResourceManager.GetString("Items", resourceCulture);
+            }
+        }
+        
+        public static string ItemsBehindClosedDoors {
+            get {
+                return ResourceManager.GetString("ItemsBehindClosedDoors", resourceCulture);
+            }
+        }
+        
+        public static string ItemsToLeave {
+            get {
+                return ResourceManager.GetString("ItemsToLeave", resourceCulture);
+            }
+        }
+        
+        public static string ItemsToTake {
+            get {
+                return ResourceManager.GetString("ItemsToTake", resourceCulture);
+            }
+        }
+        
+        public static string ItemsWithAttachedTags {
+            get {
+                return ResourceManager.GetString("ItemsWithAttachedTags", resourceCulture);
+            }
+        }
+        
+        public static string ItemsWithMissingTags {
+            get {
+                return ResourceManager.GetString("ItemsWithMissingTags", resourceCulture);
+            }
+        }
+        
+        public static string ItemWillBeIssuedToYou {
+            get {
+                return ResourceManager.GetString("ItemWillBeIssuedToYou", resourceCulture);
+            }
+        }
+        
+        public static string ITMenu {
+            get {
+                return ResourceManager.GetString("ITMenu", resourceCulture);
+            }
+        }
+        
+        public static string JoinRequest {
+            get {
+                return ResourceManager.GetString("JoinRequest", resourceCulture);
+            }
+        }
+        
+        public static string JumpTo {
+            get {
+                return ResourceManager.GetString("JumpTo", resourceCulture);
+            }
+        }
+        
+        public static string JumpToProcessStartScreen {
+            get {
+                return ResourceManager.GetString("JumpToProcessStartScreen", resourceCulture);
+            }
+        }
+        
+        public static string Key {
+            get {
+                return ResourceManager.GetString("Key", resourceCulture);
+            }
+        }
+        
+        public static string Keyboard {
+            get {
+                return ResourceManager.GetString("Keyboard", resourceCulture);
+            }
+        }
+        
+        public static string KeyRequiredWarning {
+            get {
+                return ResourceManager.GetString("KeyRequiredWarning", resourceCulture);
+            }
+        }
+        
+        public static string Kit {
+            get {
+                return ResourceManager.GetString("Kit", resourceCulture);
+            }
+        }
+        
+        public static string KitIsEmpty {
+            get {
+                return ResourceManager.GetString("KitIsEmpty", resourceCulture);
+            }
+        }
+        
+        public static string KitLowQuantity {
+            get {
+                return ResourceManager.GetString("KitLowQuantity", resourceCulture);
+            }
+        }
+        
+        public static string KitNeedsInstance {
+            get {
+                return ResourceManager.GetString("KitNeedsInstance", resourceCulture);
+            }
+        }
+        
+        public static string KitOrphan {
+            get {
+                return ResourceManager.GetString("KitOrphan", resourceCulture);
+            }
+        }
+        
+        public static string Kits {
+            get {
+                return ResourceManager.GetString("Kits", resourceCulture);
+            }
+        }
+        
+        public static string KitToolHasPocket {
+            get {
+                return ResourceManager.GetString("KitToolHasPocket", resourceCulture);
+            }
+        }
+        
+        public static string LabelCount {
+            get {
+                return ResourceManager.GetString("LabelCount", resourceCulture);
+            }
+        }
+        
+        public static string Language {
+            get {
+                return ResourceManager.GetString("Language", resourceCulture);
+            }
+        }
+        
+        public static string LastName {
+            get {
+                return ResourceManager.GetString("LastName", resourceCulture);
+            }
+        }
+        
+        public static string Latch {
+            get {
+                return ResourceManager.GetString("Latch", resourceCulture);
+            }
+        }
+        
+        public static string LeaveBinEmptyOrGoBackInstructions {
+            get {
+                return ResourceManager.GetString("LeaveBinEmptyOrGoBackInstructions", resourceCulture);
+            }
+        }
+        
+        public static string LeaveEmpty {
+            get {
+                return ResourceManager.GetString("LeaveEmpty", resourceCulture);
+            }
+        }
+        
+        public static string LeaveEmptyCompartment {
+            get {
+                return ResourceManager.GetString("LeaveEmptyCompartment", resourceCulture);
+            }
+        }
+        
+        public static string LeaveToolsIssued {
+            get {
+                return ResourceManager.GetString("LeaveToolsIssued", resourceCulture);
+            }
+        }
+        
+        public static string LeaveUnconfirmedToolsInBag {
+            get {
+                return ResourceManager.GetString("LeaveUnconfirmedToolsInBag", resourceCulture);
+            }
+        }
+        
+        public static string Left {
+            get {
+                return ResourceManager.GetString("Left", resourceCulture);
+            }
+        }
+        
+        public static string LegacyImportCameraCalError {
+            get {
+                return ResourceManager.GetString("LegacyImportCameraCalError", resourceCulture);
+            }
+        }
+        
+        public static string LegacyImportHardwareErrorPrompt {
+            get {
+                return ResourceManager.GetString("LegacyImportHardwareErrorPrompt", resourceCulture);
+            }
+        }
+        
+        public static string License {
+            get {
+                return ResourceManager.GetString("License", resourceCulture);
+            }
+        }
+        
+        public static string LicenseExpirationWarning {
+            get {
+                return ResourceManager.GetString("LicenseExpirationWarning", resourceCulture);
+            }
+        }
+        
+        public static string LicenseExpired {
+            get {
+                return ResourceManager.GetString("LicenseExpired", resourceCulture);
+            }
+        }
+        
+        public static string Limit {
+            get {
+                return ResourceManager.GetString("Limit", resourceCulture);
+            }
+        }
+        
+        public static string LiveView {
+            get {
+                return ResourceManager.GetString("LiveView", resourceCulture);
+            }
+        }
+        
+        public static string LoadCompartmentInventoryInstructions {
+            get {
+                return ResourceManager.GetString("LoadCompartmentInventoryInstructions", resourceCulture);
+            }
+        }
+        
+        public static string LoadingNewInventory {
+            get {
+                return ResourceManager.GetString("LoadingNewInventory", resourceCulture);
+            }
+        }
+        
+        public static string LocalFileServers {
+            get {
+                return ResourceManager.GetString("LocalFileServers", resourceCulture);
+            }
+        }
+        
+        public static string LocalSettings {
+            get {
+                return ResourceManager.GetString("LocalSettings", resourceCulture);
+            }
+        }
+        
+        public static string LocalWorkLocationSelectionRequired {
+            get {
+                return ResourceManager.GetString("LocalWorkLocationSelectionRequired", resourceCulture);
+            }
+        }
+        
+        public static string Location {
+            get {
+                return ResourceManager.GetString("Location", resourceCulture);
+            }
+        }
+        
+        public static string LocationFilterExcludesItem {
+            get {
+                return ResourceManager.GetString("LocationFilterExcludesItem", resourceCulture);
+            }
+        }
+        
+        public static string Locations {
+            get {
+                return ResourceManager.GetString("Locations", resourceCulture);
+            }
+        }
+        
+        public static string LocationsDiagnosticsReportDescription {
+            get {
+                return ResourceManager.GetString("LocationsDiagnosticsReportDescription", resourceCulture);
+            }
+        }
+        
+        public static string LocationSource {
+            get {
+                return ResourceManager.GetString("LocationSource", resourceCulture);
+            }
+        }
+        
+        public static string LocationTree {
+            get {
+                return ResourceManager.GetString("LocationTree", resourceCulture);
+            }
+        }
+        
+        public static string Lock {
+            get {
+                return ResourceManager.GetString("Lock", resourceCulture);
+            }
+        }
+        
+        public static string LockBoard {
+            get {
+                return ResourceManager.GetString("LockBoard", resourceCulture);
+            }
+        }
+        
+        public static string LockboardNetworkSetupActivationFinalInstructions {
+            get {
+                return ResourceManager.GetString("LockboardNetworkSetupActivationFinalInstructions", resourceCulture);
+            }
+        }
+        
+        public static string LockboardNetworkSetupActivationWarning {
+            get {
+                return ResourceManager.GetString("LockboardNetworkSetupActivationWarning", resourceCulture);
+            }
+        }
+        
+        public static string LockboardNetworkSetupAlreadyActive {
+            get {
+                return ResourceManager.GetString("LockboardNetworkSetupAlreadyActive", resourceCulture);
+            }
+        }
+        
+        public static string LockBoardPi {
+            get {
+                return ResourceManager.GetString("LockBoardPi", resourceCulture);
+            }
+        }
+        
+        public static string Locked {
+            get {
+                return ResourceManager.GetString("Locked", resourceCulture);
+            }
+        }
+        
+        public static string LockerHub {
+            get {
+                return ResourceManager.GetString("LockerHub", resourceCulture);
+            }
+        }
+        
+        public static string LockerHubAuditDropOffCompartmentMessage {
+            get {
+                return ResourceManager.GetString("LockerHubAuditDropOffCompartmentMessage", resourceCulture);
+            }
+        }
+        
+        public static string LockerHubConfigAllDropOff {
+            get {
+                return ResourceManager.GetString("LockerHubConfigAllDropOff", resourceCulture);
+            }
+        }
+        
+        public static string LockerHubConfigAllInventory {
+            get {
+                return ResourceManager.GetString("LockerHubConfigAllInventory", resourceCulture);
+            }
+        }
+        
+        public static string LockerHubConfigMixedUse {
+            get {
+                return ResourceManager.GetString("LockerHubConfigMixedUse", resourceCulture);
+            }
+        }
+        
+        public static string LockerHubIssueHardwareError {
+            get {
+                return ResourceManager.GetString("LockerHubIssueHardwareError", resourceCulture);
+            }
+        }
+        
+        public static string LockerHubModeSelectToggle {
+            get {
+                return ResourceManager.GetString("LockerHubModeSelectToggle", resourceCulture);
+            }
+        }
+        
+        public static string LockerHubReportedLatchesAlreadyMatch {
+            get {
+                return ResourceManager.GetString("LockerHubReportedLatchesAlreadyMatch", resourceCulture);
+            }
+        }
+        
+        public static string LockerHubSelectIssuedToolsPrompt {
+            get {
+                return ResourceManager.GetString("LockerHubSelectIssuedToolsPrompt", resourceCulture);
+            }
+        }
+        
+        public static string LockerHubUnexpectedDoorsOpenDetectedErrorMsg {
+            get {
+                return ResourceManager.GetString("LockerHubUnexpectedDoorsOpenDetectedErrorMsg", resourceCulture);
+            }
+        }
+        
+        public static string Locking {
+            get {
+                return ResourceManager.GetString("Locking", resourceCulture);
+            }
+        }
+        
+        public static string LockWithKeyPrompt {
+            get {
+                return ResourceManager.GetString("LockWithKeyPrompt", resourceCulture);
+            }
+        }
+        
+        public static string LogFileView {
+            get {
+                return ResourceManager.GetString("LogFileView", resourceCulture);
+            }
+        }
+        
+        public static string LoginFailed {
+            get {
+                return ResourceManager.GetString("LoginFailed", resourceCulture);
+            }
+        }
+        
+        public static string LogInNoHardwareAccess {
+            get {
+                return ResourceManager.GetString("LogInNoHardwareAccess", resourceCulture);
+            }
+        }
+        
+        public static string Logout {
+            get {
+                return ResourceManager.GetString("Logout", resourceCulture);
+            }
+        }
+        
+        public static string LOGOUT_ALL_CAPS {
+            get {
+                return ResourceManager.GetString("LOGOUT_ALL_CAPS", resourceCulture);
+            }
+        }
+        
+        public static string LogoutClick {
+            get {
+                return ResourceManager.GetString("LogoutClick", resourceCulture);
+            }
+        }
+        
+        public static string LogoutErrorPrompt {
+            get {
+                return ResourceManager.GetString("LogoutErrorPrompt", resourceCulture);
+            }
+        }
+        
+        public static string MainMenu {
+            get {
+                return ResourceManager.GetString("MainMenu", resourceCulture);
+            }
+        }
+        
+        public static string MaintenanceCalibration {
+            get {
+                return ResourceManager.GetString("MaintenanceCalibration", resourceCulture);
+            }
+        }
+        
+        public static string MaintenanceCycles {
+            get {
+                return ResourceManager.GetString("MaintenanceCycles", resourceCulture);
+            }
+        }
+        
+        public static string MaintenanceInspection {
+            get {
+                return ResourceManager.GetString("MaintenanceInspection", resourceCulture);
+            }
+        }
+        
+        public static string MaintenanceIssues {
+            get {
+                return ResourceManager.GetString("MaintenanceIssues", resourceCulture);
+            }
+        }
+        
+        public static string MaintenanceLastDate {
+            get {
+                return ResourceManager.GetString("MaintenanceLastDate", resourceCulture);
+            }
+        }
+        
+        public static string MaintenanceTypes {
+            get {
+                return ResourceManager.GetString("MaintenanceTypes", resourceCulture);
+            }
+        }
+        
+        public static string MaintenanceUpdate {
+            get {
+                return ResourceManager.GetString("MaintenanceUpdate", resourceCulture);
+            }
+        }
+        
+        public static string MaintenanceUses {
+            get {
+                return ResourceManager.GetString("MaintenanceUses", resourceCulture);
+            }
+        }
+        
+        public static string MaintenanceWarningMustBeLessThanStandardPeriod {
+            get {
+                return ResourceManager.GetString("MaintenanceWarningMustBeLessThanStandardPeriod", resourceCulture);
+            }
+        }
+        
+        public static string MakeSureCorrectDoorSelected {
+            get {
+                return ResourceManager.GetString("MakeSureCorrectDoorSelected", resourceCulture);
+            }
+        }
+        
+        public static string MakeSureDoorIsOpen {
+            get {
+                return ResourceManager.GetString("MakeSureDoorIsOpen", resourceCulture);
+            }
+        }
+        
+        public static string ManagedToolsOut {
+            get {
+                return ResourceManager.GetString("ManagedToolsOut", resourceCulture);
+            }
+        }
+        
+        public static string ManagedToolsOutHeader {
+            get {
+                return ResourceManager.GetString("ManagedToolsOutHeader", resourceCulture);
+            }
+        }
+        
+        public static string ManuallyConfirmTheItemTags {
+            get {
+                return ResourceManager.GetString("ManuallyConfirmTheItemTags", resourceCulture);
+            }
+        }
+        
+        public static string ManualRecoveryRequired {
+            get {
+                return ResourceManager.GetString("ManualRecoveryRequired", resourceCulture);
+            }
+        }
+        
+        public static string MassToolHomeLocationWarning {
+            get {
+                return ResourceManager.GetString("MassToolHomeLocationWarning", resourceCulture);
+            }
+        }
+        
+        public static string MasterKitManifestToolFieldImporterWarning {
+            get {
+                return ResourceManager.GetString("MasterKitManifestToolFieldImporterWarning", resourceCulture);
+            }
+        }
+        
+        public static string MasterMaintenance {
+            get {
+                return ResourceManager.GetString("MasterMaintenance", resourceCulture);
+            }
+        }
+        
+        public static string MasterTemplate {
+            get {
+                return ResourceManager.GetString("MasterTemplate", resourceCulture);
+            }
+        }
+        
+        public static string MasterTool {
+            get {
+                return ResourceManager.GetString("MasterTool", resourceCulture);
+            }
+        }
+        
+        public static string MasterToolFieldInstanceImporterWarning {
+            get {
+                return ResourceManager.GetString("MasterToolFieldInstanceImporterWarning", resourceCulture);
+            }
+        }
+        
+        public static string MasterToolFieldUpdater {
+            get {
+                return ResourceManager.GetString("MasterToolFieldUpdater", resourceCulture);
+            }
+        }
+        
+        public static string MasterToolId {
+            get {
+                return ResourceManager.GetString("MasterToolId", resourceCulture);
+            }
+        }
+        
+        public static string MasterToolImage {
+            get {
+                return ResourceManager.GetString("MasterToolImage", resourceCulture);
+            }
+        }
+        
+        public static string MasterToolKitTemplates {
+            get {
+                return ResourceManager.GetString("MasterToolKitTemplates", resourceCulture);
+            }
+        }
+        
+        public static string MasterTools {
+            get {
+                return ResourceManager.GetString("MasterTools", resourceCulture);
+            }
+        }
+        
+        public static string Max {
+            get {
+                return ResourceManager.GetString("Max", resourceCulture);
+            }
+        }
+        
+        public static string MaxLights {
+            get {
+                return ResourceManager.GetString("MaxLights", resourceCulture);
+            }
+        }
+        
+        public static string MemberOfKit {
+            get {
+                return ResourceManager.GetString("MemberOfKit", resourceCulture);
+            }
+        }
+        
+        public static string Memberships {
+            get {
+                return ResourceManager.GetString("Memberships", resourceCulture);
+            }
+        }
+        
+        public static string Menu {
+            get {
+                return ResourceManager.GetString("Menu", resourceCulture);
+            }
+        }
+        
+        public static string MeShort {
+            get {
+                return ResourceManager.GetString("MeShort", resourceCulture);
+            }
+        }
+        
+        public static string Min {
+            get {
+                return ResourceManager.GetString("Min", resourceCulture);
+            }
+        }
+        
+        public static string MInitial {
+            get {
+                return ResourceManager.GetString("MInitial", resourceCulture);
+            }
+        }
+        
+        public static string MinQuantity {
+            get {
+                return ResourceManager.GetString("MinQuantity", resourceCulture);
+            }
+        }
+        
+        public static string MissingDeviceSerialNumberStartupPrompt {
+            get {
+                return ResourceManager.GetString("MissingDeviceSerialNumberStartupPrompt", resourceCulture);
+            }
+        }
+        
+        public static string MissingItems {
+            get {
+                return ResourceManager.GetString("MissingItems", resourceCulture);
+            }
+        }
+        
+        public static string MissingRequiredCertification {
+            get {
+                return ResourceManager.GetString("MissingRequiredCertification", resourceCulture);
+            }
+        }
+        
+        public static string MissingTagsWarning {
+            get {
+                return ResourceManager.GetString("MissingTagsWarning", resourceCulture);
+            }
+        }
+        
+        public static string MissingTemplateTool {
+            get {
+                return ResourceManager.GetString("MissingTemplateTool", resourceCulture);
+            }
+        }
+        
+        public static string Model_01 {
+            get {
+                return ResourceManager.GetString("Model_01", resourceCulture);
+            }
+        }
+        
+        public static string Model_02 {
+            get {
+                return ResourceManager.GetString("Model_02", resourceCulture);
+            }
+        }
+        
+        public static string Model_05 {
+            get {
+                return ResourceManager.GetString("Model_05", resourceCulture);
+            }
+        }
+        
+        public static string Model_06 {
+            get {
+                return ResourceManager.GetString("Model_06", resourceCulture);
+            }
+        }
+        
+        public static string Model_11 {
+            get {
+                return ResourceManager.GetString("Model_11", resourceCulture);
+            }
+        }
+        
+        public static string Model_12 {
+            get {
+                return ResourceManager.GetString("Model_12", resourceCulture);
+            }
+        }
+        
+        public static string Model_21 {
+            get {
+                return ResourceManager.GetString("Model_21", resourceCulture);
+            }
+        }
+        
+        public static string Model_22 {
+            get {
+                return ResourceManager.GetString("Model_22", resourceCulture);
+            }
+        }
+        
+        public static string Model_31 {
+            get {
+                return ResourceManager.GetString("Model_31", resourceCulture);
+            }
+        }
+        
+        public static string Model_32 {
+            get {
+                return ResourceManager.GetString("Model_32", resourceCulture);
+            }
+        }
+        
+        public static string Model_41 {
+            get {
+                return ResourceManager.GetString("Model_41", resourceCulture);
+            }
+        }
+        
+        public static string Model_42 {
+            get {
+                return ResourceManager.GetString("Model_42", resourceCulture);
+            }
+        }
+        
+        public static string Model_43 {
+            get {
+                return ResourceManager.GetString("Model_43", resourceCulture);
+            }
+        }
+        
+        public static string Model_44 {
+            get {
+                return ResourceManager.GetString("Model_44", resourceCulture);
+            }
+        }
+        
+        public static string Model_51 {
+            get {
+                return ResourceManager.GetString("Model_51", resourceCulture);
+            }
+        }
+        
+        public static string Model_52 {
+            get {
+                return ResourceManager.GetString("Model_52", resourceCulture);
+            }
+        }
+        
+        public static string Model_61 {
+            get {
+                return ResourceManager.GetString("Model_61", resourceCulture);
+            }
+        }
+        
+        public static string Model_62 {
+            get {
+                return ResourceManager.GetString("Model_62", resourceCulture);
+            }
+        }
+        
+        public static string Model_63 {
+            get {
+                return ResourceManager.GetString("Model_63", resourceCulture);
+            }
+        }
+        
+        public static string Model_64 {
+            get {
+                return ResourceManager.GetString("Model_64", resourceCulture);
+            }
+        }
+        
+        public static string Model_71 {
+            get {
+                return ResourceManager.GetString("Model_71", resourceCulture);
+            }
+        }
+        
+        public static string Model_72 {
+            get {
+                return ResourceManager.GetString("Model_72", resourceCulture);
+            }
+        }
+        
+        public static string Model_81 {
+            get {
+                return ResourceManager.GetString("Model_81", resourceCulture);
+            }
+        }
+        
+        public static string Model_82 {
+            get {
+                return ResourceManager.GetString("Model_82", resourceCulture);
+            }
+        }
+        
+        public static string Model_83 {
+            get {
+                return ResourceManager.GetString("Model_83", resourceCulture);
+            }
+        }
+        
+        public static string Model_84 {
+            get {
+                return ResourceManager.GetString("Model_84", resourceCulture);
+            }
+        }
+        
+        public static string Model_A8 {
+            get {
+                return ResourceManager.GetString("Model_A8", resourceCulture);
+            }
+        }
+        
+        public static string MonitorFixMenuLabel {
+            get {
+                return ResourceManager.GetString("MonitorFixMenuLabel", resourceCulture);
+            }
+        }
+        
+        public static string MultipleEmployees {
+            get {
+                return ResourceManager.GetString("MultipleEmployees", resourceCulture);
+            }
+        }
+        
+        public static string MustBeEmpty {
+            get {
+                return ResourceManager.GetString("MustBeEmpty", resourceCulture);
+            }
+        }
+        
+        public static string MustHaveEmployeeWithEditProfilesPermission {
+            get {
+                return ResourceManager.GetString("MustHaveEmployeeWithEditProfilesPermission", resourceCulture);
+            }
+        }
+        
+        public static string Name {
+            get {
+                return ResourceManager.GetString("Name", resourceCulture);
+            }
+        }
+        
+        public static string Network_Sharing {
+            get {
+                return ResourceManager.GetString("Network_Sharing", resourceCulture);
+            }
+        }
+        
+        public static string NetworkInfo {
+            get {
+                return ResourceManager.GetString("NetworkInfo", resourceCulture);
+            }
+        }
+        
+        public static string NetworkSetup {
+            get {
+                return ResourceManager.GetString("NetworkSetup", resourceCulture);
+            }
+        }
+        
+        public static string New {
+            get {
+                return ResourceManager.GetString("New", resourceCulture);
+            }
+        }
+        
+        public static string NewBinLegend {
+            get {
+                return ResourceManager.GetString("NewBinLegend", resourceCulture);
+            }
+        }
+        
+        public static string NewCameraHardwareDetected {
+            get {
+                return ResourceManager.GetString("NewCameraHardwareDetected", resourceCulture);
+            }
+        }
+        
+        public static string NewItemTypeSelectPrompt {
+            get {
+                return ResourceManager.GetString("NewItemTypeSelectPrompt", resourceCulture);
+            }
+        }
+        
+        public static string NewPassword {
+            get {
+                return ResourceManager.GetString("NewPassword", resourceCulture);
+            }
+        }
+        
+        public static string No {
+            get {
+                return ResourceManager.GetString("No", resourceCulture);
+            }
+        }
+        
+        public static string NoAuditText {
+            get {
+                return ResourceManager.GetString("NoAuditText", resourceCulture);
+            }
+        }
+        
+        public static string NoAvailableItemsToFilter {
+            get {
+                return ResourceManager.GetString("NoAvailableItemsToFilter", resourceCulture);
+            }
+        }
+        
+        public static string NoChange {
+            get {
+                return ResourceManager.GetString("NoChange", resourceCulture);
+            }
+        }
+        
+        public static string NoInputDetected {
+            get {
+                return ResourceManager.GetString("NoInputDetected", resourceCulture);
+            }
+        }
+        
+        public static string None {
+            get {
+                return ResourceManager.GetString("None", resourceCulture);
+            }
+        }
+        
+        public static string NoneAvailable {
+            get {
+                return ResourceManager.GetString("NoneAvailable", resourceCulture);
+            }
+        }
+        
+        public static string NonLocalWorkLocationScanBlocked {
+            get {
+                return ResourceManager.GetString("NonLocalWorkLocationScanBlocked", resourceCulture);
+            }
+        }
+        
+        public static string NoOptions {
+            get {
+                return ResourceManager.GetString("NoOptions", resourceCulture);
+            }
+        }
+        
+        public static string Normal {
+            get {
+                return ResourceManager.GetString("Normal", resourceCulture);
+            }
+        }
+        
+        public static string NoSelectableWorkLocations {
+            get {
+                return ResourceManager.GetString("NoSelectableWorkLocations", resourceCulture);
+            }
+        }
+        
+        public static string NoTagFound {
+            get {
+                return ResourceManager.GetString("NoTagFound", resourceCulture);
+            }
+        }
+        
+        public static string NotAssignedTools {
+            get {
+                return ResourceManager.GetString("NotAssignedTools", resourceCulture);
+            }
+        }
+        
+        public static string NotAvailable {
+            get {
+                return ResourceManager.GetString("NotAvailable", resourceCulture);
+            }
+        }
+        
+        public static string NotConnected {
+            get {
+                return ResourceManager.GetString("NotConnected", resourceCulture);
+            }
+        }
+        
+        public static string NotDefined {
+            get {
+                return ResourceManager.GetString("NotDefined", resourceCulture);
+            }
+        }
+        
+        public static string Notes {
+            get {
+                return ResourceManager.GetString("Notes", resourceCulture);
+            }
+        }
+        
+        public static string NotFound {
+            get {
+                return ResourceManager.GetString("NotFound", resourceCulture);
+            }
+        }
+        
+        public static string Notifications {
+            get {
+                return ResourceManager.GetString("Notifications", resourceCulture);
+            }
+        }
+        
+        public static string NotificationsDiagnosticsReportDescription {
+            get {
+                return ResourceManager.GetString("NotificationsDiagnosticsReportDescription", resourceCulture);
+            }
+        }
+        
+        public static string NotInTemplate {
+            get {
+                return ResourceManager.GetString("NotInTemplate", resourceCulture);
+            }
+        }
+        
+        public static string NoToolsAvaliableForDelivery {
+            get {
+                return ResourceManager.GetString("NoToolsAvaliableForDelivery", resourceCulture);
+            }
+        }
+        
+        public static string NoToolsIssuedToYou {
+            get {
+                return ResourceManager.GetString("NoToolsIssuedToYou", resourceCulture);
+            }
+        }
+        
+        public static string NoToolViewPermissions {
+            get {
+                return ResourceManager.GetString("NoToolViewPermissions", resourceCulture);
+            }
+        }
+        
+        public static string NotRecommended {
+            get {
+                return ResourceManager.GetString("NotRecommended", resourceCulture);
+            }
+        }
+        
+        public static string NotReturning {
+            get {
+                return ResourceManager.GetString("NotReturning", resourceCulture);
+            }
+        }
+        
+        public static string NotSupported {
+            get {
+                return ResourceManager.GetString("NotSupported", resourceCulture);
+            }
+        }
+        
+        public static string NotSystemUser {
+            get {
+                return ResourceManager.GetString("NotSystemUser", resourceCulture);
+            }
+        }
+        
+        public static string NotUnique {
+            get {
+                return ResourceManager.GetString("NotUnique", resourceCulture);
+            }
+        }
+        
+        public static string NotValid {
+            get {
+                return ResourceManager.GetString("NotValid", resourceCulture);
+            }
+        }
+        
+        public static string NoValidPattern {
+            get {
+                return ResourceManager.GetString("NoValidPattern", resourceCulture);
+            }
+        }
+        
+        public static string NoWorkLocations {
+            get {
+                return ResourceManager.GetString("NoWorkLocations", resourceCulture);
+            }
+        }
+        
+        public static string NumberOfDevicesWithAlerts {
+            get {
+                return ResourceManager.GetString("NumberOfDevicesWithAlerts", resourceCulture);
+            }
+        }
+        
+        public static string NumberOfDevicesWithIssuedTools {
+            get {
+                return ResourceManager.GetString("NumberOfDevicesWithIssuedTools", resourceCulture);
+            }
+        }
+        
+        public static string NumberOfWorkLocationsWithAlerts {
+            get {
+                return ResourceManager.GetString("NumberOfWorkLocationsWithAlerts", resourceCulture);
+            }
+        }
+        
+        public static string NumberOfWorkLocationsWithIssuedTools {
+            get {
+                return ResourceManager.GetString("NumberOfWorkLocationsWithIssuedTools", resourceCulture);
+            }
+        }
+        
+        public static string ObtainBagOrTagFromDrawer {
+            get {
+                return ResourceManager.GetString("ObtainBagOrTagFromDrawer", resourceCulture);
+            }
+        }
+        
+        public static string Off {
+            get {
+                return ResourceManager.GetString("Off", resourceCulture);
+            }
+        }
+        
+        public static string Offline {
+            get {
+                return ResourceManager.GetString("Offline", resourceCulture);
+            }
+        }
+        
+        public static string OK {
+            get {
+                return ResourceManager.GetString("OK", resourceCulture);
+            }
+        }
+        
+        public static string OnlyProceedWithTechSupport {
+            get {
+                return ResourceManager.GetString("OnlyProceedWithTechSupport", resourceCulture);
+            }
+        }
+        
+        public static string Open {
+            get {
+                return ResourceManager.GetString("Open", resourceCulture);
+            }
+        }
+        
+        public static string OpenAndCloseTargetDrawerPrompt {
+            get {
+                return ResourceManager.GetString("OpenAndCloseTargetDrawerPrompt", resourceCulture);
+            }
+        }
+        
+        public static string OpenDoorForFitCheck {
+            get {
+                return ResourceManager.GetString("OpenDoorForFitCheck", resourceCulture);
+            }
+        }
+        
+        public static string OpenDoorForShelfInstall {
+            get {
+                return ResourceManager.GetString("OpenDoorForShelfInstall", resourceCulture);
+            }
+        }
+        
+        public static string OpenDoorToCompleteLogin {
+            get {
+                return ResourceManager.GetString("OpenDoorToCompleteLogin", resourceCulture);
+            }
+        }
+        
+        public static string OpenDrawerPullWarning {
+            get {
+                return ResourceManager.GetString("OpenDrawerPullWarning", resourceCulture);
+            }
+        }
+        
+        public static string OpenError {
+            get {
+                return ResourceManager.GetString("OpenError", resourceCulture);
+            }
+        }
+        
+        public static string Opening {
+            get {
+                return ResourceManager.GetString("Opening", resourceCulture);
+            }
+        }
+        
+        public static string OpticalToolbox {
+            get {
+                return ResourceManager.GetString("OpticalToolbox", resourceCulture);
+            }
+        }
+        
+        public static string Options {
+            get {
+                return ResourceManager.GetString("Options", resourceCulture);
+            }
+        }
+        
+        public static string OsVersion {
+            get {
+                return ResourceManager.GetString("OsVersion", resourceCulture);
+            }
+        }
+        
+        public static string OtherDevices {
+            get {
+                return ResourceManager.GetString("OtherDevices", resourceCulture);
+            }
+        }
+        
+        public static string OtherUsers {
+            get {
+                return ResourceManager.GetString("OtherUsers", resourceCulture);
+            }
+        }
+        
+        public static string OutOfRange {
+            get {
+                return ResourceManager.GetString("OutOfRange", resourceCulture);
+            }
+        }
+        
+        public static string OverrideConfirmPrompt {
+            get {
+                return ResourceManager.GetString("OverrideConfirmPrompt", resourceCulture);
+            }
+        }
+        
+        public static string OverrideRule {
+            get {
+                return ResourceManager.GetString("OverrideRule", resourceCulture);
+            }
+        }
+        
+        public static string PalletChildrenTrainingIncludePrompt {
+            get {
+                return ResourceManager.GetString("PalletChildrenTrainingIncludePrompt", resourceCulture);
+            }
+        }
+        
+        public static string Pallets {
+            get {
+                return ResourceManager.GetString("Pallets", resourceCulture);
+            }
+        }
+        
+        public static string Parameters {
+            get {
+                return ResourceManager.GetString("Parameters", resourceCulture);
+            }
+        }
+        
+        public static string Parent {
+            get {
+                return ResourceManager.GetString("Parent", resourceCulture);
+            }
+        }
+        
+        public static string PartNumber {
+            get {
+                return ResourceManager.GetString("PartNumber", resourceCulture);
+            }
+        }
+        
+        public static string PartNumberAbbreviation {
+            get {
+                return ResourceManager.GetString("PartNumberAbbreviation", resourceCulture);
+            }
+        }
+        
+        public static string PartNumbers {
+            get {
+                return ResourceManager.GetString("PartNumbers", resourceCulture);
+            }
+        }
+        
+        public static string Password {
+            get {
+                return ResourceManager.GetString("Password", resourceCulture);
+            }
+        }
+        
+        public static string PasswordBlank {
+            get {
+                return ResourceManager.GetString("PasswordBlank", resourceCulture);
+            }
+        }
+        
+        public static string PasswordCantMatchOld {
+            get {
+                return ResourceManager.GetString("PasswordCantMatchOld", resourceCulture);
+            }
+        }
+        
+        public static string PasswordChangeRequired {
+            get {
+                return ResourceManager.GetString("PasswordChangeRequired", resourceCulture);
+            }
+        }
+        
+        public static string PasswordChangeRequiredToContinuePrompt {
+            get {
+                return ResourceManager.GetString("PasswordChangeRequiredToContinuePrompt", resourceCulture);
+            }
+        }
+        
+        public static string PasswordEnter {
+            get {
+                return ResourceManager.GetString("PasswordEnter", resourceCulture);
+            }
+        }
+        
+        public static string PasswordsDoNotMatch {
+            get {
+                return ResourceManager.GetString("PasswordsDoNotMatch", resourceCulture);
+            }
+        }
+        
+        public static string PasswordTooShort {
+            get {
+                return ResourceManager.GetString("PasswordTooShort", resourceCulture);
+            }
+        }
+        
+        public static string Pause {
+            get {
+                return ResourceManager.GetString("Pause", resourceCulture);
+            }
+        }
+        
+        public static string PcInfo {
+            get {
+                return ResourceManager.GetString("PcInfo", resourceCulture);
+            }
+        }
+        
+        public static string PendingUpdateReportDescription {
+            get {
+                return ResourceManager.GetString("PendingUpdateReportDescription", resourceCulture);
+            }
+        }
+        
+        public static string PermissionError {
+            get {
+                return ResourceManager.GetString("PermissionError", resourceCulture);
+            }
+        }
+        
+        public static string Personal {
+            get {
+                return ResourceManager.GetString("Personal", resourceCulture);
+            }
+        }
+        
+        public static string PersonalTool {
+            get {
+                return ResourceManager.GetString("PersonalTool", resourceCulture);
+            }
+        }
+        
+        public static string PersonalToolCantDeleteInProcess {
+            get {
+                return ResourceManager.GetString("PersonalToolCantDeleteInProcess", resourceCulture);
+            }
+        }
+        
+        public static string PickByCompartment {
+            get {
+                return ResourceManager.GetString("PickByCompartment", resourceCulture);
+            }
+        }
+        
+        public static string PickNewCompartmentByTool {
+            get {
+                return ResourceManager.GetString("PickNewCompartmentByTool", resourceCulture);
+            }
+        }
+        
+        public static string PickUpLabel {
+            get {
+                return ResourceManager.GetString("PickUpLabel", resourceCulture);
+            }
+        }
+        
+        public static string PingReplyFrom {
+            get {
+                return ResourceManager.GetString("PingReplyFrom", resourceCulture);
+            }
+        }
+        
+        public static string PleaseCloseDoorVerifyKey {
+            get {
+                return ResourceManager.GetString("PleaseCloseDoorVerifyKey", resourceCulture);
+            }
+        }
+        
+        public static string PleaseInspectKit {
+            get {
+                return ResourceManager.GetString("PleaseInspectKit", resourceCulture);
+            }
+        }
+        
+        public static string PleaseWait {
+            get {
+                return ResourceManager.GetString("PleaseWait", resourceCulture);
+            }
+        }
+        
+        public static string PocketReportDescription {
+            get {
+                return ResourceManager.GetString("PocketReportDescription", resourceCulture);
+            }
+        }
+        
+        public static string Pockets {
+            get {
+                return ResourceManager.GetString("Pockets", resourceCulture);
+            }
+        }
+        
+        public static string PollingHardware {
+            get {
+                return ResourceManager.GetString("PollingHardware", resourceCulture);
+            }
+        }
+        
+        public static string Port {
+            get {
+                return ResourceManager.GetString("Port", resourceCulture);
+            }
+        }
+        
+        public static string Portal_LCD_Busy_Line2 {
+            get {
+                return ResourceManager.GetString("Portal_LCD_Busy_Line2", resourceCulture);
+            }
+        }
+        
+        public static string Portal_LCD_Busy_Line3 {
+            get {
+                return ResourceManager.GetString("Portal_LCD_Busy_Line3", resourceCulture);
+            }
+        }
+        
+        public static string Portal_LCD_Busy_Line4 {
+            get {
+                return ResourceManager.GetString("Portal_LCD_Busy_Line4", resourceCulture);
+            }
+        }
+        
+        public static string Portal_LCD_Error_Line2 {
+            get {
+                return ResourceManager.GetString("Portal_LCD_Error_Line2", resourceCulture);
+            }
+        }
+        
+        public static string Portal_LCD_Error_Line3 {
+            get {
+                return ResourceManager.GetString("Portal_LCD_Error_Line3", resourceCulture);
+            }
+        }
+        
+        public static string Portal_LCD_Error_Line4 {
+            get {
+                return ResourceManager.GetString("Portal_LCD_Error_Line4", resourceCulture);
+            }
+        }
+        
+        public static string Portal_LCD_Idle_Line2 {
+            get {
+                return ResourceManager.GetString("Portal_LCD_Idle_Line2", resourceCulture);
+            }
+        }
+        
+        public static string Portal_LCD_Idle_Line3 {
+            get {
+                return ResourceManager.GetString("Portal_LCD_Idle_Line3", resourceCulture);
+            }
+        }
+        
+        public static string Portal_LCD_Idle_Line4 {
+            get {
+                return ResourceManager.GetString("Portal_LCD_Idle_Line4", resourceCulture);
+            }
+        }
+        
+        public static string Portal_LCD_OpenPrompt_Line2 {
+            get {
+                return ResourceManager.GetString("Portal_LCD_OpenPrompt_Line2", resourceCulture);
+            }
+        }
+        
+        public static string Portal_LCD_OpenPrompt_Line3 {
+            get {
+                return ResourceManager.GetString("Portal_LCD_OpenPrompt_Line3", resourceCulture);
+            }
+        }
+        
+        public static string Portal_LCD_OpenPrompt_Line4 {
+            get {
+                return ResourceManager.GetString("Portal_LCD_OpenPrompt_Line4", resourceCulture);
+            }
+        }
+        
+        public static string PortalExitPrompt {
+            get {
+                return ResourceManager.GetString("PortalExitPrompt", resourceCulture);
+            }
+        }
+        
+        public static string PortalNewTagsDuringCheckOutWarning {
+            get {
+                return ResourceManager.GetString("PortalNewTagsDuringCheckOutWarning", resourceCulture);
+            }
+        }
+        
+        public static string PortalPostToolScanPrompt {
+            get {
+                return ResourceManager.GetString("PortalPostToolScanPrompt", resourceCulture);
+            }
+        }
+        
+        public static string PortalSessionEmptySectionLabel {
+            get {
+                return ResourceManager.GetString("PortalSessionEmptySectionLabel", resourceCulture);
+            }
+        }
+        
+        public static string PortalSessionIssueSectionLabel {
+            get {
+                return ResourceManager.GetString("PortalSessionIssueSectionLabel", resourceCulture);
+            }
+        }
+        
+        public static string PortalSessionReturningSectionLabel {
+            get {
+                return ResourceManager.GetString("PortalSessionReturningSectionLabel", resourceCulture);
+            }
+        }
+        
+        public static string PositionStrip {
+            get {
+                return ResourceManager.GetString("PositionStrip", resourceCulture);
+            }
+        }
+        
+        public static string PossibleIncorrectDrawer {
+            get {
+                return ResourceManager.GetString("PossibleIncorrectDrawer", resourceCulture);
+            }
+        }
+        
+        public static string PostImportTagPrintMessage {
+            get {
+                return ResourceManager.GetString("PostImportTagPrintMessage", resourceCulture);
+            }
+        }
+        
+        public static string PowerStripRelay {
+            get {
+                return ResourceManager.GetString("PowerStripRelay", resourceCulture);
+            }
+        }
+        
+        public static string Preparing {
+            get {
+                return ResourceManager.GetString("Preparing", resourceCulture);
+            }
+        }
+        
+        public static string Present {
+            get {
+                return ResourceManager.GetString("Present", resourceCulture);
+            }
+        }
+        
+        public static string PreservePreviousTools {
+            get {
+                return ResourceManager.GetString("PreservePreviousTools", resourceCulture);
+            }
+        }
+        
+        public static string PressButtonToEnableEdits {
+            get {
+                return ResourceManager.GetString("PressButtonToEnableEdits", resourceCulture);
+            }
+        }
+        
+        public static string PressCancelToExit {
+            get {
+                return ResourceManager.GetString("PressCancelToExit", resourceCulture);
+            }
+        }
+        
+        public static string PressCheckToContinue {
+            get {
+                return ResourceManager.GetString("PressCheckToContinue", resourceCulture);
+            }
+        }
+        
+        public static string PressCloseToExit {
+            get {
+                return ResourceManager.GetString("PressCloseToExit", resourceCulture);
+            }
+        }
+        
+        public static string PressOkToStart {
+            get {
+                return ResourceManager.GetString("PressOkToStart", resourceCulture);
+            }
+        }
+        
+        public static string PressOkWhenReadyOrWaitForTimeout {
+            get {
+                return ResourceManager.GetString("PressOkWhenReadyOrWaitForTimeout", resourceCulture);
+            }
+        }
+        
+        public static string PressToStartSetup {
+            get {
+                return ResourceManager.GetString("PressToStartSetup", resourceCulture);
+            }
+        }
+        
+        public static string PreventSetWhenPresent {
+            get {
+                return ResourceManager.GetString("PreventSetWhenPresent", resourceCulture);
+            }
+        }
+        
+        public static string Previous {
+            get {
+                return ResourceManager.GetString("Previous", resourceCulture);
+            }
+        }
+        
+        public static string PreviousFoamFileDoesNotMatchDatabase {
+            get {
+                return ResourceManager.GetString("PreviousFoamFileDoesNotMatchDatabase", resourceCulture);
+            }
+        }
+        
+        public static string PreviousFoamFileMissing {
+            get {
+                return ResourceManager.GetString("PreviousFoamFileMissing", resourceCulture);
+            }
+        }
+        
+        public static string Primary {
+            get {
+                return ResourceManager.GetString("Primary", resourceCulture);
+            }
+        }
+        
+        public static string PrimaryAuditor {
+            get {
+                return ResourceManager.GetString("PrimaryAuditor", resourceCulture);
+            }
+        }
+        
+        public static string PrintDuplicateToolTagPrompt {
+            get {
+                return ResourceManager.GetString("PrintDuplicateToolTagPrompt", resourceCulture);
+            }
+        }
+        
+        public static string PrintEachLabelOnce {
+            get {
+                return ResourceManager.GetString("PrintEachLabelOnce", resourceCulture);
+            }
+        }
+        
+        public static string Printers {
+            get {
+                return ResourceManager.GetString("Printers", resourceCulture);
+            }
+        }
+        
+        public static string PrintMultipleIdenticalLabels {
+            get {
+                return ResourceManager.GetString("PrintMultipleIdenticalLabels", resourceCulture);
+            }
+        }
+        
+        public static string PrintTag {
+            get {
+                return ResourceManager.GetString("PrintTag", resourceCulture);
+            }
+        }
+        
+        public static string PrintTags {
+            get {
+                return ResourceManager.GetString("PrintTags", resourceCulture);
+            }
+        }
+        
+        public static string Process {
+            get {
+                return ResourceManager.GetString("Process", resourceCulture);
+            }
+        }
+        
+        public static string Profile {
+            get {
+                return ResourceManager.GetString("Profile", resourceCulture);
+            }
+        }
+        
+        public static string ProfileCanGrant {
+            get {
+                return ResourceManager.GetString("ProfileCanGrant", resourceCulture);
+            }
+        }
+        
+        public static string ProfileGranting {
+            get {
+                return ResourceManager.GetString("ProfileGranting", resourceCulture);
+            }
+        }
+        
+        public static string ProfileGrantingReminder {
+            get {
+                return ResourceManager.GetString("ProfileGrantingReminder", resourceCulture);
+            }
+        }
+        
+        public static string ProfilePermissions {
+            get {
+                return ResourceManager.GetString("ProfilePermissions", resourceCulture);
+            }
+        }
+        
+        public static string Profiles {
+            get {
+                return ResourceManager.GetString("Profiles", resourceCulture);
+            }
+        }
+        
+        public static string ProfileThis {
+            get {
+                return ResourceManager.GetString("ProfileThis", resourceCulture);
+            }
+        }
+        
+        public static string Programming {
+            get {
+                return ResourceManager.GetString("Programming", resourceCulture);
+            }
+        }
+        
+        public static string ProgramValidated {
+            get {
+                return ResourceManager.GetString("ProgramValidated", resourceCulture);
+            }
+        }
+        
+        public static string Protected {
+            get {
+                return ResourceManager.GetString("Protected", resourceCulture);
+            }
+        }
+        
+        public static string ProvideValidLoginCredentialsToChangePrompt {
+            get {
+                return ResourceManager.GetString("ProvideValidLoginCredentialsToChangePrompt", resourceCulture);
+            }
+        }
+        
+        public static string QrScreenInstructions {
+            get {
+                return ResourceManager.GetString("QrScreenInstructions", resourceCulture);
+            }
+        }
+        
+        public static string Quantity {
+            get {
+                return ResourceManager.GetString("Quantity", resourceCulture);
+            }
+        }
+        
+        public static string QuantityAbbrv {
+            get {
+                return ResourceManager.GetString("QuantityAbbrv", resourceCulture);
+            }
+        }
+        
+        public static string QuantityAvailable {
+            get {
+                return ResourceManager.GetString("QuantityAvailable", resourceCulture);
+            }
+        }
+        
+        public static string Reactivate {
+            get {
+                return ResourceManager.GetString("Reactivate", resourceCulture);
+            }
+        }
+        
+        public static string ReactivateDeviceMessage {
+            get {
+                return ResourceManager.GetString("ReactivateDeviceMessage", resourceCulture);
+            }
+        }
+        
+        public static string ReceiptGenericHeader {
+            get {
+                return ResourceManager.GetString("ReceiptGenericHeader", resourceCulture);
+            }
+        }
+        
+        public static string Received {
+            get {
+                return ResourceManager.GetString("Received", resourceCulture);
+            }
+        }
+        
+        public static string Recipient {
+            get {
+                return ResourceManager.GetString("Recipient", resourceCulture);
+            }
+        }
+        
+        public static string RecoveryMode {
+            get {
+                return ResourceManager.GetString("RecoveryMode", resourceCulture);
+            }
+        }
+        
+        public static string ReEnterNewPassword {
+            get {
+                return ResourceManager.GetString("ReEnterNewPassword", resourceCulture);
+            }
+        }
+        
+        public static string Refresh {
+            get {
+                return ResourceManager.GetString("Refresh", resourceCulture);
+            }
+        }
+        
+        public static string ReleaseDoorReminder {
+            get {
+                return ResourceManager.GetString("ReleaseDoorReminder", resourceCulture);
+            }
+        }
+        
+        public static string Releasing {
+            get {
+                return ResourceManager.GetString("Releasing", resourceCulture);
+            }
+        }
+        
+        public static string ReloadBagsInBagDrawer {
+            get {
+                return ResourceManager.GetString("ReloadBagsInBagDrawer", resourceCulture);
+            }
+        }
+        
+        public static string ReloadQuantity {
+            get {
+                return ResourceManager.GetString("ReloadQuantity", resourceCulture);
+            }
+        }
+        
+        public static string Remove {
+            get {
+                return ResourceManager.GetString("Remove", resourceCulture);
+            }
+        }
+        
+        public static string RemoveAssignedInventory {
+            get {
+                return ResourceManager.GetString("RemoveAssignedInventory", resourceCulture);
+            }
+        }
+        
+        public static string RemoveCameraRgbGainProtectedPrompt {
+            get {
+                return ResourceManager.GetString("RemoveCameraRgbGainProtectedPrompt", resourceCulture);
+            }
+        }
+        
+        public static string RemoveFromSelection {
+            get {
+                return ResourceManager.GetString("RemoveFromSelection", resourceCulture);
+            }
+        }
+        
+        public static string RemoveInaccessableItemsFromPickupList {
+            get {
+                return ResourceManager.GetString("RemoveInaccessableItemsFromPickupList", resourceCulture);
+            }
+        }
+        
+        public static string RemoveItemsAndCloseDoor {
+            get {
+                return ResourceManager.GetString("RemoveItemsAndCloseDoor", resourceCulture);
+            }
+        }
+        
+        public static string RemoveTambourMiddleDividerLegend {
+            get {
+                return ResourceManager.GetString("RemoveTambourMiddleDividerLegend", resourceCulture);
+            }
+        }
+        
+        public static string RemoveTool {
+            get {
+                return ResourceManager.GetString("RemoveTool", resourceCulture);
+            }
+        }
+        
+        public static string RemoveToolToReassignPrompt {
+            get {
+                return ResourceManager.GetString("RemoveToolToReassignPrompt", resourceCulture);
+            }
+        }
+        
+        public static string Rename {
+            get {
+                return ResourceManager.GetString("Rename", resourceCulture);
+            }
+        }
+        
+        public static string ReplaceExistingItemPrompt {
+            get {
+                return ResourceManager.GetString("ReplaceExistingItemPrompt", resourceCulture);
+            }
+        }
+        
+        public static string Report {
+            get {
+                return ResourceManager.GetString("Report", resourceCulture);
+            }
+        }
+        
+        public static string ReportAsMissing {
+            get {
+                return ResourceManager.GetString("ReportAsMissing", resourceCulture);
+            }
+        }
+        
+        public static string ReportCustomLoadFailed {
+            get {
+                return ResourceManager.GetString("ReportCustomLoadFailed", resourceCulture);
+            }
+        }
+        
+        public static string ReportError {
+            get {
+                return ResourceManager.GetString("ReportError", resourceCulture);
+            }
+        }
+        
+        public static string ReportGroupingTotal {
+            get {
+                return ResourceManager.GetString("ReportGroupingTotal", resourceCulture);
+            }
+        }
+        
+        public static string ReportHadNoData {
+            get {
+                return ResourceManager.GetString("ReportHadNoData", resourceCulture);
+            }
+        }
+        
+        public static string ReportNoHeadersError {
+            get {
+                return ResourceManager.GetString("ReportNoHeadersError", resourceCulture);
+            }
+        }
+        
+        public static string Reports {
+            get {
+                return ResourceManager.GetString("Reports", resourceCulture);
+            }
+        }
+        
+        public static string ReportsDiagnosticsReportDescription {
+            get {
+                return ResourceManager.GetString("ReportsDiagnosticsReportDescription", resourceCulture);
+            }
+        }
+        
+        public static string ReportShareAreYouSure {
+            get {
+                return ResourceManager.GetString("ReportShareAreYouSure", resourceCulture);
+            }
+        }
+        
+        public static string ReportsNoHeaders {
+            get {
+                return ResourceManager.GetString("ReportsNoHeaders", resourceCulture);
+            }
+        }
+        
+        public static string ReportUnattachedTags {
+            get {
+                return ResourceManager.GetString("ReportUnattachedTags", resourceCulture);
+            }
+        }
+        
+        public static string Requested {
+            get {
+                return ResourceManager.GetString("Requested", resourceCulture);
+            }
+        }
+        
+        public static string RequestedScans {
+            get {
+                return ResourceManager.GetString("RequestedScans", resourceCulture);
+            }
+        }
+        
+        public static string Requesting {
+            get {
+                return ResourceManager.GetString("Requesting", resourceCulture);
+            }
+        }
+        
+        public static string Required {
+            get {
+                return ResourceManager.GetString("Required", resourceCulture);
+            }
+        }
+        
+        public static string RequiredEmployeePinCodeNotSetup {
+            get {
+                return ResourceManager.GetString("RequiredEmployeePinCodeNotSetup", resourceCulture);
+            }
+        }
+        
+        public static string ReservedBinSpaceLegend {
+            get {
+                return ResourceManager.GetString("ReservedBinSpaceLegend", resourceCulture);
+            }
+        }
+        
+        public static string ResettingDevice {
+            get {
+                return ResourceManager.GetString("ResettingDevice", resourceCulture);
+            }
+        }
+        
+        public static string ResponsibleEmployee {
+            get {
+                return ResourceManager.GetString("ResponsibleEmployee", resourceCulture);
+            }
+        }
+        
+        public static string Restart {
+            get {
+                return ResourceManager.GetString("Restart", resourceCulture);
+            }
+        }
+        
+        public static string RestartIfCancelled {
+            get {
+                return ResourceManager.GetString("RestartIfCancelled", resourceCulture);
+            }
+        }
+        
+        public static string RestartRequiredAutoResume {
+            get {
+                return ResourceManager.GetString("RestartRequiredAutoResume", resourceCulture);
+            }
+        }
+        
+        public static string RestockQtyLabel {
+            get {
+                return ResourceManager.GetString("RestockQtyLabel", resourceCulture);
+            }
+        }
+        
+        public static string Restore {
+            get {
+                return ResourceManager.GetString("Restore", resourceCulture);
+            }
+        }
+        
+        public static string RestoreFromServiceBackup {
+            get {
+                return ResourceManager.GetString("RestoreFromServiceBackup", resourceCulture);
+            }
+        }
+        
+        public static string RestorePreviousIssuedData {
+            get {
+                return ResourceManager.GetString("RestorePreviousIssuedData", resourceCulture);
+            }
+        }
+        
+        public static string RetrainDrawer {
+            get {
+                return ResourceManager.GetString("RetrainDrawer", resourceCulture);
+            }
+        }
+        
+        public static string Retry {
+            get {
+                return ResourceManager.GetString("Retry", resourceCulture);
+            }
+        }
+        
+        public static string ReturnConfirmedTools {
+            get {
+                return ResourceManager.GetString("ReturnConfirmedTools", resourceCulture);
+            }
+        }
+        
+        public static string Returned {
+            get {
+                return ResourceManager.GetString("Returned", resourceCulture);
+            }
+        }
+        
+        public static string ReturnedToolWasNotConfirmed {
+            get {
+                return ResourceManager.GetString("ReturnedToolWasNotConfirmed", resourceCulture);
+            }
+        }
+        
+        public static string ReturnedUnverifiedTools {
+            get {
+                return ResourceManager.GetString("ReturnedUnverifiedTools", resourceCulture);
+            }
+        }
+        
+        public static string ReturningForUserX {
+            get {
+                return ResourceManager.GetString("ReturningForUserX", resourceCulture);
+            }
+        }
+        
+        public static string ReturnIssuedItemsAtPrompt {
+            get {
+                return ResourceManager.GetString("ReturnIssuedItemsAtPrompt", resourceCulture);
+            }
+        }
+        
+        public static string ReturnToCompartmentSoundFormat {
+            get {
+                return ResourceManager.GetString("ReturnToCompartmentSoundFormat", resourceCulture);
+            }
+        }
+        
+        public static string ReturnToolAndCloseDoor {
+            get {
+                return ResourceManager.GetString("ReturnToolAndCloseDoor", resourceCulture);
+            }
+        }
+        
+        public static string ReturnToolCloseDoor {
+            get {
+                return ResourceManager.GetString("ReturnToolCloseDoor", resourceCulture);
+            }
+        }
+        
+        public static string ReturnToolsToCrib {
+            get {
+                return ResourceManager.GetString("ReturnToolsToCrib", resourceCulture);
+            }
+        }
+        
+        public static string Reverting {
+            get {
+                return ResourceManager.GetString("Reverting", resourceCulture);
+            }
+        }
+        
+        public static string RfAntennaExtendedTest {
+            get {
+                return ResourceManager.GetString("RfAntennaExtendedTest", resourceCulture);
+            }
+        }
+        
+        public static string RfidReader {
+            get {
+                return ResourceManager.GetString("RfidReader", resourceCulture);
+            }
+        }
+        
+        public static string Right {
+            get {
+                return ResourceManager.GetString("Right", resourceCulture);
+            }
+        }
+        
+        public static string ROIs {
+            get {
+                return ResourceManager.GetString("ROIs", resourceCulture);
+            }
+        }
+        
+        public static string RoiScalingDiagnosticsButton {
+            get {
+                return ResourceManager.GetString("RoiScalingDiagnosticsButton", resourceCulture);
+            }
+        }
+        
+        public static string RotaryTambourColumn {
+            get {
+                return ResourceManager.GetString("RotaryTambourColumn", resourceCulture);
+            }
+        }
+        
+        public static string Row {
+            get {
+                return ResourceManager.GetString("Row", resourceCulture);
+            }
+        }
+        
+        public static string RunTime {
+            get {
+                return ResourceManager.GetString("RunTime", resourceCulture);
+            }
+        }
+        
+        public static string Save {
+            get {
+                return ResourceManager.GetString("Save", resourceCulture);
+            }
+        }
+        
+        public static string SaveChangesFirst {
+            get {
+                return ResourceManager.GetString("SaveChangesFirst", resourceCulture);
+            }
+        }
+        
+        public static string SaveClearChangesToContinue {
+            get {
+                return ResourceManager.GetString("SaveClearChangesToContinue", resourceCulture);
+            }
+        }
+        
+        public static string SavedValue {
+            get {
+                return ResourceManager.GetString("SavedValue", resourceCulture);
+            }
+        }
+        
+        public static string ScanBadge {
+            get {
+                return ResourceManager.GetString("ScanBadge", resourceCulture);
+            }
+        }
+        
+        public static string ScanBadgeAtComputer {
+            get {
+                return ResourceManager.GetString("ScanBadgeAtComputer", resourceCulture);
+            }
+        }
+        
+        public static string ScanBadgeForAccess {
+            get {
+                return ResourceManager.GetString("ScanBadgeForAccess", resourceCulture);
+            }
+        }
+        
+        public static string ScanBadgeToCheck {
+            get {
+                return ResourceManager.GetString("ScanBadgeToCheck", resourceCulture);
+            }
+        }
+        
+        public static string ScannedToolBelongsToDifferentDevice {
+            get {
+                return ResourceManager.GetString("ScannedToolBelongsToDifferentDevice", resourceCulture);
+            }
+        }
+        
+        public static string ScanNewBadge {
+            get {
+                return ResourceManager.GetString("ScanNewBadge", resourceCulture);
+            }
+        }
+        
+        public static string Scanning {
+            get {
+                return ResourceManager.GetString("Scanning", resourceCulture);
+            }
+        }
+        
+        public static string ScanTag {
+            get {
+                return ResourceManager.GetString("ScanTag", resourceCulture);
+            }
+        }
+        
+        public static string ScanTempBadge {
+            get {
+                return ResourceManager.GetString("ScanTempBadge", resourceCulture);
+            }
+        }
+        
+        public static string ScanTime {
+            get {
+                return ResourceManager.GetString("ScanTime", resourceCulture);
+            }
+        }
+        
+        public static string ScanWorkOrder {
+            get {
+                return ResourceManager.GetString("ScanWorkOrder", resourceCulture);
+            }
+        }
+        
+        public static string ScheduledReports {
+            get {
+                return ResourceManager.GetString("ScheduledReports", resourceCulture);
+            }
+        }
+        
+        public static string ScheduledReportSuccessfully {
+            get {
+                return ResourceManager.GetString("ScheduledReportSuccessfully", resourceCulture);
+            }
+        }
+        
+        public static string ScrapPreviousTools {
+            get {
+                return ResourceManager.GetString("ScrapPreviousTools", resourceCulture);
+            }
+        }
+        
+        public static string ScrapQuantity {
+            get {
+                return ResourceManager.GetString("ScrapQuantity", resourceCulture);
+            }
+        }
+        
+        public static string SearchEndOfList {
+            get {
+                return ResourceManager.GetString("SearchEndOfList", resourceCulture);
+            }
+        }
+        
+        public static string SearchNoMatch {
+            get {
+                return ResourceManager.GetString("SearchNoMatch", resourceCulture);
+            }
+        }
+        
+        public static string SecondaryAuditor {
+            get {
+                return ResourceManager.GetString("SecondaryAuditor", resourceCulture);
+            }
+        }
+        
+        public static string SecondsUnit {
+            get {
+                return ResourceManager.GetString("SecondsUnit", resourceCulture);
+            }
+        }
+        
+        public static string SecureToolInCompartment {
+            get {
+                return ResourceManager.GetString("SecureToolInCompartment", resourceCulture);
+            }
+        }
+        
+        public static string SecureToolInDropChute {
+            get {
+                return ResourceManager.GetString("SecureToolInDropChute", resourceCulture);
+            }
+        }
+        
+        public static string SecureToolToDeliver {
+            get {
+                return ResourceManager.GetString("SecureToolToDeliver", resourceCulture);
+            }
+        }
+        
+        public static string SecurityCamerasFeatureState {
+            get {
+                return ResourceManager.GetString("SecurityCamerasFeatureState", resourceCulture);
+            }
+        }
+        
+        public static string SecurityImage {
+            get {
+                return ResourceManager.GetString("SecurityImage", resourceCulture);
+            }
+        }
+        
+        public static string Select {
+            get {
+                return ResourceManager.GetString("Select", resourceCulture);
+            }
+        }
+        
+        public static string SelectAlternate {
+            get {
+                return ResourceManager.GetString("SelectAlternate", resourceCulture);
+            }
+        }
+        
+        public static string SelectCompartmentInventoryPrompt {
+            get {
+                return ResourceManager.GetString("SelectCompartmentInventoryPrompt", resourceCulture);
+            }
+        }
+        
+        public static string SelectCorrectToolInformation {
+            get {
+                return ResourceManager.GetString("SelectCorrectToolInformation", resourceCulture);
+            }
+        }
+        
+        public static string SelectCurrentLocation {
+            get {
+                return ResourceManager.GetString("SelectCurrentLocation", resourceCulture);
+            }
+        }
+        
+        public static string SelectDeviceOperatingMode {
+            get {
+                return ResourceManager.GetString("SelectDeviceOperatingMode", resourceCulture);
+            }
+        }
+        
+        public static string SelectDrawerTrainingOptions {
+            get {
+                return ResourceManager.GetString("SelectDrawerTrainingOptions", resourceCulture);
+            }
+        }
+        
+        public static string SelectedAuditHasNoCompartments {
+            get {
+                return ResourceManager.GetString("SelectedAuditHasNoCompartments", resourceCulture);
+            }
+        }
+        
+        public static string SelectedItems {
+            get {
+                return ResourceManager.GetString("SelectedItems", resourceCulture);
+            }
+        }
+        
+        public static string SelectedItemWillLoseCompartmentWarning {
+            get {
+                return ResourceManager.GetString("SelectedItemWillLoseCompartmentWarning", resourceCulture);
+            }
+        }
+        
+        public static string SelectedToolsRequireEmployeeCertification {
+            get {
+                return ResourceManager.GetString("SelectedToolsRequireEmployeeCertification", resourceCulture);
+            }
+        }
+        
+        public static string SelectedXDrawers {
+            get {
+                return ResourceManager.GetString("SelectedXDrawers", resourceCulture);
+            }
+        }
+        
+        public static string SelectEmployeeForToolDelivery {
+            get {
+                return ResourceManager.GetString("SelectEmployeeForToolDelivery", resourceCulture);
+            }
+        }
+        
+        public static string SelectHomeLocation {
+            get {
+                return ResourceManager.GetString("SelectHomeLocation", resourceCulture);
+            }
+        }
+        
+        public static string SelectInaccessableItems {
+            get {
+                return ResourceManager.GetString("SelectInaccessableItems", resourceCulture);
+            }
+        }
+        
+        public static string SelectItemForCompartmentSwap {
+            get {
+                return ResourceManager.GetString("SelectItemForCompartmentSwap", resourceCulture);
+            }
+        }
+        
+        public static string SelectItemsThatWillNotBePickedUp {
+            get {
+                return ResourceManager.GetString("SelectItemsThatWillNotBePickedUp", resourceCulture);
+            }
+        }
+        
+        public static string SelectItemsWithoutTags {
+            get {
+                return ResourceManager.GetString("SelectItemsWithoutTags", resourceCulture);
+            }
+        }
+        
+        public static string SelectItemToAssign {
+            get {
+                return ResourceManager.GetString("SelectItemToAssign", resourceCulture);
+            }
+        }
+        
+        public static string SelectMissingItems {
+            get {
+                return ResourceManager.GetString("SelectMissingItems", resourceCulture);
+            }
+        }
+        
+        public static string SelectNewBinDimensions {
+            get {
+                return ResourceManager.GetString("SelectNewBinDimensions", resourceCulture);
+            }
+        }
+        
+        public static string SelectNewValue {
+            get {
+                return ResourceManager.GetString("SelectNewValue", resourceCulture);
+            }
+        }
+        
+        public static string SelectOptionPrompt {
+            get {
+                return ResourceManager.GetString("SelectOptionPrompt", resourceCulture);
+            }
+        }
+        
+        public static string SelectSecondaryWorkLocation {
+            get {
+                return ResourceManager.GetString("SelectSecondaryWorkLocation", resourceCulture);
+            }
+        }
+        
+        public static string SelectServiceConnection {
+            get {
+                return ResourceManager.GetString("SelectServiceConnection", resourceCulture);
+            }
+        }
+        
+        public static string SelectSpecificTool {
+            get {
+                return ResourceManager.GetString("SelectSpecificTool", resourceCulture);
+            }
+        }
+        
+        public static string SelectStatusToApplyToMissingTools {
+            get {
+                return ResourceManager.GetString("SelectStatusToApplyToMissingTools", resourceCulture);
+            }
+        }
+        
+        public static string SelectToolForDisplayedPocket {
+            get {
+                return ResourceManager.GetString("SelectToolForDisplayedPocket", resourceCulture);
+            }
+        }
+        
+        public static string SelectToolForVerification {
+            get {
+                return ResourceManager.GetString("SelectToolForVerification", resourceCulture);
+            }
+        }
+        
+        public static string SelectTransferCustodyFromEmployee {
+            get {
+                return ResourceManager.GetString("SelectTransferCustodyFromEmployee", resourceCulture);
+            }
+        }
+        
+        public static string SelectValueAndRestart {
+            get {
+                return ResourceManager.GetString("SelectValueAndRestart", resourceCulture);
+            }
+        }
+        
+        public static string SelectWorkLocation {
+            get {
+                return ResourceManager.GetString("SelectWorkLocation", resourceCulture);
+            }
+        }
+        
+        public static string SendingDataToService {
+            get {
+                return ResourceManager.GetString("SendingDataToService", resourceCulture);
+            }
+        }
+        
+        public static string SendTestEmail {
+            get {
+                return ResourceManager.GetString("SendTestEmail", resourceCulture);
+            }
+        }
+        
+        public static string SerialNumber {
+            get {
+                return ResourceManager.GetString("SerialNumber", resourceCulture);
+            }
+        }
+        
+        public static string SerialNumberAbbreviation {
+            get {
+                return ResourceManager.GetString("SerialNumberAbbreviation", resourceCulture);
+            }
+        }
+        
+        public static string SerialNumberDeviceTypeMismatch {
+            get {
+                return ResourceManager.GetString("SerialNumberDeviceTypeMismatch", resourceCulture);
+            }
+        }
+        
+        public static string SerialNumberEnter {
+            get {
+                return ResourceManager.GetString("SerialNumberEnter", resourceCulture);
+            }
+        }
+        
+        public static string Service {
+            get {
+                return ResourceManager.GetString("Service", resourceCulture);
+            }
+        }
+        
+        public static string ServiceComputer {
+            get {
+                return ResourceManager.GetString("ServiceComputer", resourceCulture);
+            }
+        }
+        
+        public static string ServiceConfiguration {
+            get {
+                return ResourceManager.GetString("ServiceConfiguration", resourceCulture);
+            }
+        }
+        
+        public static string ServiceConnection {
+            get {
+                return ResourceManager.GetString("ServiceConnection", resourceCulture);
+            }
+        }
+        
+        public static string ServiceConnectionError {
+            get {
+                return ResourceManager.GetString("ServiceConnectionError", resourceCulture);
+            }
+        }
+        
+        public static string ServiceConnectionRequired {
+            get {
+                return ResourceManager.GetString("ServiceConnectionRequired", resourceCulture);
+            }
+        }
+        
+        public static string ServiceHost {
+            get {
+                return ResourceManager.GetString("ServiceHost", resourceCulture);
+            }
+        }
+        
+        public static string ServiceHostEnter {
+            get {
+                return ResourceManager.GetString("ServiceHostEnter", resourceCulture);
+            }
+        }
+        
+        public static string ServiceJoinAccepted {
+            get {
+                return ResourceManager.GetString("ServiceJoinAccepted", resourceCulture);
+            }
+        }
+        
+        public static string ServiceJoinBackupAvailablePrompt {
+            get {
+                return ResourceManager.GetString("ServiceJoinBackupAvailablePrompt", resourceCulture);
+            }
+        }
+        
+        public static string ServiceJoinBackupLeaveActivePrompt {
+            get {
+                return ResourceManager.GetString("ServiceJoinBackupLeaveActivePrompt", resourceCulture);
+            }
+        }
+        
+        public static string ServiceJoinBackupScrapPrompt {
+            get {
+                return ResourceManager.GetString("ServiceJoinBackupScrapPrompt", resourceCulture);
+            }
+        }
+        
+        public static string ServiceJoinNoInfoMessage {
+            get {
+                return ResourceManager.GetString("ServiceJoinNoInfoMessage", resourceCulture);
+            }
+        }
+        
+        public static string ServiceJoinResumeAfterRestartPrompt {
+            get {
+                return ResourceManager.GetString("ServiceJoinResumeAfterRestartPrompt", resourceCulture);
+            }
+        }
+        
+        public static string ServiceLogs {
+            get {
+                return ResourceManager.GetString("ServiceLogs", resourceCulture);
+            }
+        }
+        
+        public static string ServicePortEnter {
+            get {
+                return ResourceManager.GetString("ServicePortEnter", resourceCulture);
+            }
+        }
+        
+        public static string SessionNotCompleteForEvent {
+            get {
+                return ResourceManager.GetString("SessionNotCompleteForEvent", resourceCulture);
+            }
+        }
+        
+        public static string Set {
+            get {
+                return ResourceManager.GetString("Set", resourceCulture);
+            }
+        }
+        
+        public static string SetsNeedsConfirmStatus {
+            get {
+                return ResourceManager.GetString("SetsNeedsConfirmStatus", resourceCulture);
+            }
+        }
+        
+        public static string SetStatusIfNeeded {
+            get {
+                return ResourceManager.GetString("SetStatusIfNeeded", resourceCulture);
+            }
+        }
+        
+        public static string Settings {
+            get {
+                return ResourceManager.GetString("Settings", resourceCulture);
+            }
+        }
+        
+        public static string Setup {
+            get {
+                return ResourceManager.GetString("Setup", resourceCulture);
+            }
+        }
+        
+        public static string ShelfInstall {
+            get {
+                return ResourceManager.GetString("ShelfInstall", resourceCulture);
+            }
+        }
+        
+        public static string ShelfInstallBackSideInstructions1 {
+            get {
+                return ResourceManager.GetString("ShelfInstallBackSideInstructions1", resourceCulture);
+            }
+        }
+        
+        public static string ShelfInstallBackSideInstructions2 {
+            get {
+                return ResourceManager.GetString("ShelfInstallBackSideInstructions2", resourceCulture);
+            }
+        }
+        
+        public static string ShelfInstallFrontSideInstructions1 {
+            get {
+                return ResourceManager.GetString("ShelfInstallFrontSideInstructions1", resourceCulture);
+            }
+        }
+        
+        public static string ShelfInstallFrontSideInstructions2 {
+            get {
+                return ResourceManager.GetString("ShelfInstallFrontSideInstructions2", resourceCulture);
+            }
+        }
+        
+        public static string Shifts {
+            get {
+                return ResourceManager.GetString("Shifts", resourceCulture);
+            }
+        }
+        
+        public static string Show {
+            get {
+                return ResourceManager.GetString("Show", resourceCulture);
+            }
+        }
+        
+        public static string Showing {
+            get {
+                return ResourceManager.GetString("Showing", resourceCulture);
+            }
+        }
+        
+        public static string Shutdown {
+            get {
+                return ResourceManager.GetString("Shutdown", resourceCulture);
+            }
+        }
+        
+        public static string ShutterWidth {
+            get {
+                return ResourceManager.GetString("ShutterWidth", resourceCulture);
+            }
+        }
+        
+        public static string ShutterWidthDetailedExplanation {
+            get {
+                return ResourceManager.GetString("ShutterWidthDetailedExplanation", resourceCulture);
+            }
+        }
+        
+        public static string Signature {
+            get {
+                return ResourceManager.GetString("Signature", resourceCulture);
+            }
+        }
+        
+        public static string SignaturePad {
+            get {
+                return ResourceManager.GetString("SignaturePad", resourceCulture);
+            }
+        }
+        
+        public static string SingleDrawer {
+            get {
+                return ResourceManager.GetString("SingleDrawer", resourceCulture);
+            }
+        }
+        
+        public static string SingleDrawerCalibrationPrestartWarning {
+            get {
+                return ResourceManager.GetString("SingleDrawerCalibrationPrestartWarning", resourceCulture);
+            }
+        }
+        
+        public static string SingleItem {
+            get {
+                return ResourceManager.GetString("SingleItem", resourceCulture);
+            }
+        }
+        
+        public static string Skip {
+            get {
+                return ResourceManager.GetString("Skip", resourceCulture);
+            }
+        }
+        
+        public static string SkippingLatchAssignment {
+            get {
+                return ResourceManager.GetString("SkippingLatchAssignment", resourceCulture);
+            }
+        }
+        
+        public static string SMTP {
+            get {
+                return ResourceManager.GetString("SMTP", resourceCulture);
+            }
+        }
+        
+        public static string SoftwareUpdate {
+            get {
+                return ResourceManager.GetString("SoftwareUpdate", resourceCulture);
+            }
+        }
+        
+        public static string SoftwareUpdateWarning {
+            get {
+                return ResourceManager.GetString("SoftwareUpdateWarning", resourceCulture);
+            }
+        }
+        
+        public static string SoftwareVersion {
+            get {
+                return ResourceManager.GetString("SoftwareVersion", resourceCulture);
+            }
+        }
+        
+        public static string Source {
+            get {
+                return ResourceManager.GetString("Source", resourceCulture);
+            }
+        }
+        
+        public static string Start {
+            get {
+                return ResourceManager.GetString("Start", resourceCulture);
+            }
+        }
+        
+        public static string Status {
+            get {
+                return ResourceManager.GetString("Status", resourceCulture);
+            }
+        }
+        
+        public static string StatusClearedByIssueCancel {
+            get {
+                return ResourceManager.GetString("StatusClearedByIssueCancel", resourceCulture);
+            }
+        }
+        
+        public static string StatusTypeProtected_ManagedOutOfBoxError {
+            get {
+                return ResourceManager.GetString("StatusTypeProtected_ManagedOutOfBoxError", resourceCulture);
+            }
+        }
+        
+        public static string StatusTypes {
+            get {
+                return ResourceManager.GetString("StatusTypes", resourceCulture);
+            }
+        }
+        
+        public static string StatusTypeSaveChangesPrompt {
+            get {
+                return ResourceManager.GetString("StatusTypeSaveChangesPrompt", resourceCulture);
+            }
+        }
+        
+        public static string StuckLatchDoorHoldThenReleasePrompt {
+            get {
+                return ResourceManager.GetString("StuckLatchDoorHoldThenReleasePrompt", resourceCulture);
+            }
+        }
+        
+        public static string StuckLatchReleaseDoorPrompt {
+            get {
+                return ResourceManager.GetString("StuckLatchReleaseDoorPrompt", resourceCulture);
+            }
+        }
+        
+        public static string SubLocations {
+            get {
+                return ResourceManager.GetString("SubLocations", resourceCulture);
+            }
+        }
+        
+        public static string Success {
+            get {
+                return ResourceManager.GetString("Success", resourceCulture);
+            }
+        }
+        
+        public static string Summary {
+            get {
+                return ResourceManager.GetString("Summary", resourceCulture);
+            }
+        }
+        
+        public static string Synchronization {
+            get {
+                return ResourceManager.GetString("Synchronization", resourceCulture);
+            }
+        }
+        
+        public static string SystemChanges {
+            get {
+                return ResourceManager.GetString("SystemChanges", resourceCulture);
+            }
+        }
+        
+        public static string SystemConfiguration {
+            get {
+                return ResourceManager.GetString("SystemConfiguration", resourceCulture);
+            }
+        }
+        
+        public static string SystemDeactivatedWarning {
+            get {
+                return ResourceManager.GetString("SystemDeactivatedWarning", resourceCulture);
+            }
+        }
+        
+        public static string SystemInfo {
+            get {
+                return ResourceManager.GetString("SystemInfo", resourceCulture);
+            }
+        }
+        
+        public static string SystemProperties {
+            get {
+                return ResourceManager.GetString("SystemProperties", resourceCulture);
+            }
+        }
+        
+        public static string SystemRestart {
+            get {
+                return ResourceManager.GetString("SystemRestart", resourceCulture);
+            }
+        }
+        
+        public static string SystemRestartWarning {
+            get {
+                return ResourceManager.GetString("SystemRestartWarning", resourceCulture);
+            }
+        }
+        
+        public static string SystemShutdownWarning {
+            get {
+                return ResourceManager.GetString("SystemShutdownWarning", resourceCulture);
+            }
+        }
+        
+        public static string Tag {
+            get {
+                return ResourceManager.GetString("Tag", resourceCulture);
+            }
+        }
+        
+        public static string TagCount {
+            get {
+                return ResourceManager.GetString("TagCount", resourceCulture);
+            }
+        }
+        
+        public static string TaggedDurableQuantityOfOneWarning {
+            get {
+                return ResourceManager.GetString("TaggedDurableQuantityOfOneWarning", resourceCulture);
+            }
+        }
+        
+        public static string TagNotScanned {
+            get {
+                return ResourceManager.GetString("TagNotScanned", resourceCulture);
+            }
+        }
+        
+        public static string TagScanner {
+            get {
+                return ResourceManager.GetString("TagScanner", resourceCulture);
+            }
+        }
+        
+        public static string TagScanNotRequired {
+            get {
+                return ResourceManager.GetString("TagScanNotRequired", resourceCulture);
+            }
+        }
+        
+        public static string TagScanPrompt {
+            get {
+                return ResourceManager.GetString("TagScanPrompt", resourceCulture);
+            }
+        }
+        
+        public static string TagScanRequired {
+            get {
+                return ResourceManager.GetString("TagScanRequired", resourceCulture);
+            }
+        }
+        
+        public static string TambourLedStateMiddleDividersToRemove {
+            get {
+                return ResourceManager.GetString("TambourLedStateMiddleDividersToRemove", resourceCulture);
+            }
+        }
+        
+        public static string TambourLedStateNoShelves {
+            get {
+                return ResourceManager.GetString("TambourLedStateNoShelves", resourceCulture);
+            }
+        }
+        
+        public static string TambourLedStateNoXlBins {
+            get {
+                return ResourceManager.GetString("TambourLedStateNoXlBins", resourceCulture);
+            }
+        }
+        
+        public static string TambourLedStateShelves {
+            get {
+                return ResourceManager.GetString("TambourLedStateShelves", resourceCulture);
+            }
+        }
+        
+        public static string TapToConfirmTool {
+            get {
+                return ResourceManager.GetString("TapToConfirmTool", resourceCulture);
+            }
+        }
+        
+        public static string TargetIntensity {
+            get {
+                return ResourceManager.GetString("TargetIntensity", resourceCulture);
+            }
+        }
+        
+        public static string TargetIntensityDetailedExplanation {
+            get {
+                return ResourceManager.GetString("TargetIntensityDetailedExplanation", resourceCulture);
+            }
+        }
+        
+        public static string TaskManager {
+            get {
+                return ResourceManager.GetString("TaskManager", resourceCulture);
+            }
+        }
+        
+        public static string Tcp {
+            get {
+                return ResourceManager.GetString("Tcp", resourceCulture);
+            }
+        }
+        
+        public static string Template {
+            get {
+                return ResourceManager.GetString("Template", resourceCulture);
+            }
+        }
+        
+        public static string Test {
+            get {
+                return ResourceManager.GetString("Test", resourceCulture);
+            }
+        }
+        
+        public static string TestAssumesDoorIsOpen {
+            get {
+                return ResourceManager.GetString("TestAssumesDoorIsOpen", resourceCulture);
+            }
+        }
+        
+        public static string TestEmailRequested {
+            get {
+                return ResourceManager.GetString("TestEmailRequested", resourceCulture);
+            }
+        }
+        
+        public static string TextMsg {
+            get {
+                return ResourceManager.GetString("TextMsg", resourceCulture);
+            }
+        }
+        
+        public static string ThisDevice {
+            get {
+                return ResourceManager.GetString("ThisDevice", resourceCulture);
+            }
+        }
+        
+        public static string Time {
+            get {
+                return ResourceManager.GetString("Time", resourceCulture);
+            }
+        }
+        
+        public static string TimeMismatch {
+            get {
+                return ResourceManager.GetString("TimeMismatch", resourceCulture);
+            }
+        }
+        
+        public static string TimeOK {
+            get {
+                return ResourceManager.GetString("TimeOK", resourceCulture);
+            }
+        }
+        
+        public static string Timeout {
+            get {
+                return ResourceManager.GetString("Timeout", resourceCulture);
+            }
+        }
+        
+        public static string TimeServer {
+            get {
+                return ResourceManager.GetString("TimeServer", resourceCulture);
+            }
+        }
+        
+        public static string TimeSync {
+            get {
+                return ResourceManager.GetString("TimeSync", resourceCulture);
+            }
+        }
+        
+        public static string TimeSyncButton {
+            get {
+                return ResourceManager.GetString("TimeSyncButton", resourceCulture);
+            }
+        }
+        
+        public static string TimeSyncNotConfigured {
+            get {
+                return ResourceManager.GetString("TimeSyncNotConfigured", resourceCulture);
+            }
+        }
+        
+        public static string Title {
+            get {
+                return ResourceManager.GetString("Title", resourceCulture);
+            }
+        }
+        
+        public static string Tool {
+            get {
+                return ResourceManager.GetString("Tool", resourceCulture);
+            }
+        }
+        
+        public static string ToolAlreadyInKit {
+            get {
+                return ResourceManager.GetString("ToolAlreadyInKit", resourceCulture);
+            }
+        }
+        
+        public static string ToolboxCalibration {
+            get {
+                return ResourceManager.GetString("ToolboxCalibration", resourceCulture);
+            }
+        }
+        
+        public static string ToolCrib {
+            get {
+                return ResourceManager.GetString("ToolCrib", resourceCulture);
+            }
+        }
+        
+        public static string ToolCribInstancesMaximum {
+            get {
+                return ResourceManager.GetString("ToolCribInstancesMaximum", resourceCulture);
+            }
+        }
+        
+        public static string ToolCribSeat {
+            get {
+                return ResourceManager.GetString("ToolCribSeat", resourceCulture);
+            }
+        }
+        
+        public static string ToolCustodyTransferToEmployeeMustHaveDeviceAccessForAll {
+            get {
+                return ResourceManager.GetString("ToolCustodyTransferToEmployeeMustHaveDeviceAccessForAll", resourceCulture);
+            }
+        }
+        
+        public static string ToolCustodyTransferToEmployeeMustHaveDeviceAccessForAllAndCertifications {
+            get {
+                return ResourceManager.GetString("ToolCustodyTransferToEmployeeMustHaveDeviceAccessForAllAndCertifications", resourceCulture);
+            }
+        }
+        
+        public static string ToolDeliveryEmployeeSelection {
+            get {
+                return ResourceManager.GetString("ToolDeliveryEmployeeSelection", resourceCulture);
+            }
+        }
+        
+        public static string ToolDisplayFormatting {
+            get {
+                return ResourceManager.GetString("ToolDisplayFormatting", resourceCulture);
+            }
+        }
+        
+        public static string ToolDisplayFormattingDetailsExplanation {
+            get {
+                return ResourceManager.GetString("ToolDisplayFormattingDetailsExplanation", resourceCulture);
+            }
+        }
+        
+        public static string ToolDisplayFormattingPrimaryExplanation {
+            get {
+                return ResourceManager.GetString("ToolDisplayFormattingPrimaryExplanation", resourceCulture);
+            }
+        }
+        
+        public static string ToolDropOffStatusSelectPrompt {
+            get {
+                return ResourceManager.GetString("ToolDropOffStatusSelectPrompt", resourceCulture);
+            }
+        }
+        
+        public static string ToolFieldInstanceImporterWarning {
+            get {
+                return ResourceManager.GetString("ToolFieldInstanceImporterWarning", resourceCulture);
+            }
+        }
+        
+        public static string ToolFieldUpdater {
+            get {
+                return ResourceManager.GetString("ToolFieldUpdater", resourceCulture);
+            }
+        }
+        
+        public static string ToolID {
+            get {
+                return ResourceManager.GetString("ToolID", resourceCulture);
+            }
+        }
+        
+        public static string ToolInFoam {
+            get {
+                return ResourceManager.GetString("ToolInFoam", resourceCulture);
+            }
+        }
+        
+        public static string ToolInProcess {
+            get {
+                return ResourceManager.GetString("ToolInProcess", resourceCulture);
+            }
+        }
+        
+        public static string ToolInstances {
+            get {
+                return ResourceManager.GetString("ToolInstances", resourceCulture);
+            }
+        }
+        
+        public static string ToolInventoryDescription {
+            get {
+                return ResourceManager.GetString("ToolInventoryDescription", resourceCulture);
+            }
+        }
+        
+        public static string ToolIsNotIssued {
+            get {
+                return ResourceManager.GetString("ToolIsNotIssued", resourceCulture);
+            }
+        }
+        
+        public static string ToolIssue {
+            get {
+                return ResourceManager.GetString("ToolIssue", resourceCulture);
+            }
+        }
+        
+        public static string ToolMaintenance {
+            get {
+                return ResourceManager.GetString("ToolMaintenance", resourceCulture);
+            }
+        }
+        
+        public static string ToolMaintenanceDescription {
+            get {
+                return ResourceManager.GetString("ToolMaintenanceDescription", resourceCulture);
+            }
+        }
+        
+        public static string ToolMustBeIssuedBeforeMovingToAnotherDevice {
+            get {
+                return ResourceManager.GetString("ToolMustBeIssuedBeforeMovingToAnotherDevice", resourceCulture);
+            }
+        }
+        
+        public static string ToolNotAssignedToCompartment {
+            get {
+                return ResourceManager.GetString("ToolNotAssignedToCompartment", resourceCulture);
+            }
+        }
+        
+        public static string ToolQuantityMonitorReorderReportDesc {
+            get {
+                return ResourceManager.GetString("ToolQuantityMonitorReorderReportDesc", resourceCulture);
+            }
+        }
+        
+        public static string ToolQuantityMonitorRestockReportDesc {
+            get {
+                return ResourceManager.GetString("ToolQuantityMonitorRestockReportDesc", resourceCulture);
+            }
+        }
+        
+        public static string ToolQuantityUpdate {
+            get {
+                return ResourceManager.GetString("ToolQuantityUpdate", resourceCulture);
+            }
+        }
+        
+        public static string ToolReplacement {
+            get {
+                return ResourceManager.GetString("ToolReplacement", resourceCulture);
+            }
+        }
+        
+        public static string ToolReturn {
+            get {
+                return ResourceManager.GetString("ToolReturn", resourceCulture);
+            }
+        }
+        
+        public static string ToolReturnDoorConfiguration {
+            get {
+                return ResourceManager.GetString("ToolReturnDoorConfiguration", resourceCulture);
+            }
+        }
+        
+        public static string Tools {
+            get {
+                return ResourceManager.GetString("Tools", resourceCulture);
+            }
+        }
+        
+        public static string ToolsAreMissingSetStatus {
+            get {
+                return ResourceManager.GetString("ToolsAreMissingSetStatus", resourceCulture);
+            }
+        }
+        
+        public static string ToolsInDrawersX {
+            get {
+                return ResourceManager.GetString("ToolsInDrawersX", resourceCulture);
+            }
+        }
+        
+        public static string ToolsInProcessReportDescription {
+            get {
+                return ResourceManager.GetString("ToolsInProcessReportDescription", resourceCulture);
+            }
+        }
+        
+        public static string ToolsInThisKit {
+            get {
+                return ResourceManager.GetString("ToolsInThisKit", resourceCulture);
+            }
+        }
+        
+        public static string ToolsIssued {
+            get {
+                return ResourceManager.GetString("ToolsIssued", resourceCulture);
+            }
+        }
+        
+        public static string ToolsIssuedDescription {
+            get {
+                return ResourceManager.GetString("ToolsIssuedDescription", resourceCulture);
+            }
+        }
+        
+        public static string ToolsIssuedPreviously {
+            get {
+                return ResourceManager.GetString("ToolsIssuedPreviously", resourceCulture);
+            }
+        }
+        
+        public static string ToolsRequireTagScanForReturn {
+            get {
+                return ResourceManager.GetString("ToolsRequireTagScanForReturn", resourceCulture);
+            }
+        }
+        
+        public static string ToolStatusDescription {
+            get {
+                return ResourceManager.GetString("ToolStatusDescription", resourceCulture);
+            }
+        }
+        
+        public static string ToolSummary {
+            get {
+                return ResourceManager.GetString("ToolSummary", resourceCulture);
+            }
+        }
+        
+        public static string ToolSummaryConditionsAndChangesHyperlink {
+            get {
+                return ResourceManager.GetString("ToolSummaryConditionsAndChangesHyperlink", resourceCulture);
+            }
+        }
+        
+        public static string ToolSummaryEmployeeHyperlink {
+            get {
+                return ResourceManager.GetString("ToolSummaryEmployeeHyperlink", resourceCulture);
+            }
+        }
+        
+        public static string ToolsUpdatingAfterTraining {
+            get {
+                return ResourceManager.GetString("ToolsUpdatingAfterTraining", resourceCulture);
+            }
+        }
+        
+        public static string ToolTransferredToAnotherDevice {
+            get {
+                return ResourceManager.GetString("ToolTransferredToAnotherDevice", resourceCulture);
+            }
+        }
+        
+        public static string ToolUsageDescription {
+            get {
+                return ResourceManager.GetString("ToolUsageDescription", resourceCulture);
+            }
+        }
+        
+        public static string TopDevicesIssuedTools {
+            get {
+                return ResourceManager.GetString("TopDevicesIssuedTools", resourceCulture);
+            }
+        }
+        
+        public static string TopEmployeesIssuedTools {
+            get {
+                return ResourceManager.GetString("TopEmployeesIssuedTools", resourceCulture);
+            }
+        }
+        
+        public static string TopWorkLocationsIssuedTools {
+            get {
+                return ResourceManager.GetString("TopWorkLocationsIssuedTools", resourceCulture);
+            }
+        }
+        
+        public static string TotalIssuedToYou {
+            get {
+                return ResourceManager.GetString("TotalIssuedToYou", resourceCulture);
+            }
+        }
+        
+        public static string TouchScreenCalibrate {
+            get {
+                return ResourceManager.GetString("TouchScreenCalibrate", resourceCulture);
+            }
+        }
+        
+        public static string Tower {
+            get {
+                return ResourceManager.GetString("Tower", resourceCulture);
+            }
+        }
+        
+        public static string TowerIdInstructions {
+            get {
+                return ResourceManager.GetString("TowerIdInstructions", resourceCulture);
+            }
+        }
+        
+        public static string TrackingBag {
+            get {
+                return ResourceManager.GetString("TrackingBag", resourceCulture);
+            }
+        }
+        
+        public static string TrackingBags {
+            get {
+                return ResourceManager.GetString("TrackingBags", resourceCulture);
+            }
+        }
+        
+        public static string TrainedDrawerImage {
+            get {
+                return ResourceManager.GetString("TrainedDrawerImage", resourceCulture);
+            }
+        }
+        
+        public static string Training {
+            get {
+                return ResourceManager.GetString("Training", resourceCulture);
+            }
+        }
+        
+        public static string TrainingImageConfirmPrompt {
+            get {
+                return ResourceManager.GetString("TrainingImageConfirmPrompt", resourceCulture);
+            }
+        }
+        
+        public static string TrainingRequired {
+            get {
+                return ResourceManager.GetString("TrainingRequired", resourceCulture);
+            }
+        }
+        
+        public static string TrainingToolsReplaceWarning {
+            get {
+                return ResourceManager.GetString("TrainingToolsReplaceWarning", resourceCulture);
+            }
+        }
+        
+        public static string Transfer {
+            get {
+                return ResourceManager.GetString("Transfer", resourceCulture);
+            }
+        }
+        
+        public static string TransferToolToThisDevice {
+            get {
+                return ResourceManager.GetString("TransferToolToThisDevice", resourceCulture);
+            }
+        }
+        
+        public static string Trigger {
+            get {
+                return ResourceManager.GetString("Trigger", resourceCulture);
+            }
+        }
+        
+        public static string Troubleshoot {
+            get {
+                return ResourceManager.GetString("Troubleshoot", resourceCulture);
+            }
+        }
+        
+        public static string Troubleshooting {
+            get {
+                return ResourceManager.GetString("Troubleshooting", resourceCulture);
+            }
+        }
+        
+        public static string True {
+            get {
+                return ResourceManager.GetString("True", resourceCulture);
+            }
+        }
+        
+        public static string UnAssignedQty {
+            get {
+                return ResourceManager.GetString("UnAssignedQty", resourceCulture);
+            }
+        }
+        
+        public static string Unconfigured {
+            get {
+                return ResourceManager.GetString("Unconfigured", resourceCulture);
+            }
+        }
+        
+        public static string Unconfirmed {
+            get {
+                return ResourceManager.GetString("Unconfirmed", resourceCulture);
+            }
+        }
+        
+        public static string UnconfirmedToolsAreInBag {
+            get {
+                return ResourceManager.GetString("UnconfirmedToolsAreInBag", resourceCulture);
+            }
+        }
+        
+        public static string Undefined {
+            get {
+                return ResourceManager.GetString("Undefined", resourceCulture);
+            }
+        }
+        
+        public static string UnexpectedlyLocked {
+            get {
+                return ResourceManager.GetString("UnexpectedlyLocked", resourceCulture);
+            }
+        }
+        
+        public static string Units {
+            get {
+                return ResourceManager.GetString("Units", resourceCulture);
+            }
+        }
+        
+        public static string Unlicensed {
+            get {
+                return ResourceManager.GetString("Unlicensed", resourceCulture);
+            }
+        }
+        
+        public static string Unlock {
+            get {
+                return ResourceManager.GetString("Unlock", resourceCulture);
+            }
+        }
+        
+        public static string Unlocked {
+            get {
+                return ResourceManager.GetString("Unlocked", resourceCulture);
+            }
+        }
+        
+        public static string UnlockedIndicator {
+            get {
+                return ResourceManager.GetString("UnlockedIndicator", resourceCulture);
+            }
+        }
+        
+        public static string UnlockedUnexpectedly {
+            get {
+                return ResourceManager.GetString("UnlockedUnexpectedly", resourceCulture);
+            }
+        }
+        
+        public static string Unlocking {
+            get {
+                return ResourceManager.GetString("Unlocking", resourceCulture);
+            }
+        }
+        
+        public static string Unprotected {
+            get {
+                return ResourceManager.GetString("Unprotected", resourceCulture);
+            }
+        }
+        
+        public static string UnrecognizedToolScanned {
+            get {
+                return ResourceManager.GetString("UnrecognizedToolScanned", resourceCulture);
+            }
+        }
+        
+        public static string UnsavedChangesDiscardOption {
+            get {
+                return ResourceManager.GetString("UnsavedChangesDiscardOption", resourceCulture);
+            }
+        }
+        
+        public static string UnsavedChangesFailedWarning {
+            get {
+                return ResourceManager.GetString("UnsavedChangesFailedWarning", resourceCulture);
+            }
+        }
+        
+        public static string UnsavedChangesReturnOption {
+            get {
+                return ResourceManager.GetString("UnsavedChangesReturnOption", resourceCulture);
+            }
+        }
+        
+        public static string UnsavedChangesWarning {
+            get {
+                return ResourceManager.GetString("UnsavedChangesWarning", resourceCulture);
+            }
+        }
+        
+        public static string UnscannedButPresentItems {
+            get {
+                return ResourceManager.GetString("UnscannedButPresentItems", resourceCulture);
+            }
+        }
+        
+        public static string UnscannedItemsFromOpenedDoors {
+            get {
+                return ResourceManager.GetString("UnscannedItemsFromOpenedDoors", resourceCulture);
+            }
+        }
+        
+        public static string UnsecuredConditionDetected_IssuedNeedsVerified {
+            get {
+                return ResourceManager.GetString("UnsecuredConditionDetected_IssuedNeedsVerified", resourceCulture);
+            }
+        }
+        
+        public static string UntrainedDrawer {
+            get {
+                return ResourceManager.GetString("UntrainedDrawer", resourceCulture);
+            }
+        }
+        
+        public static string Update {
+            get {
+                return ResourceManager.GetString("Update", resourceCulture);
+            }
+        }
+        
+        public static string UpdateSystemSoftware {
+            get {
+                return ResourceManager.GetString("UpdateSystemSoftware", resourceCulture);
+            }
+        }
+        
+        public static string UpdateVersion {
+            get {
+                return ResourceManager.GetString("UpdateVersion", resourceCulture);
+            }
+        }
+        
+        public static string UpdateWhileEditing {
+            get {
+                return ResourceManager.GetString("UpdateWhileEditing", resourceCulture);
+            }
+        }
+        
+        public static string UpdateWhileEditingLoseChanges {
+            get {
+                return ResourceManager.GetString("UpdateWhileEditingLoseChanges", resourceCulture);
+            }
+        }
+        
+        public static string UpdateWhileEditingNo {
+            get {
+                return ResourceManager.GetString("UpdateWhileEditingNo", resourceCulture);
+            }
+        }
+        
+        public static string UpdateWhileEditingYes {
+            get {
+                return ResourceManager.GetString("UpdateWhileEditingYes", resourceCulture);
+            }
+        }
+        
+        public static string Uploading {
+            get {
+                return ResourceManager.GetString("Uploading", resourceCulture);
+            }
+        }
+        
+        public static string UpsideDownCalStripWarning {
+            get {
+                return ResourceManager.GetString("UpsideDownCalStripWarning", resourceCulture);
+            }
+        }
+        
+        public static string UserDefinedFieldDeleteWarning1 {
+            get {
+                return ResourceManager.GetString("UserDefinedFieldDeleteWarning1", resourceCulture);
+            }
+        }
+        
+        public static string UserDefinedFieldDeleteWarning2 {
+            get {
+                return ResourceManager.GetString("UserDefinedFieldDeleteWarning2", resourceCulture);
+            }
+        }
+        
+        public static string UserDefinedFields {
+            get {
+                return ResourceManager.GetString("UserDefinedFields", resourceCulture);
+            }
+        }
+        
+        public static string UserName {
+            get {
+                return ResourceManager.GetString("UserName", resourceCulture);
+            }
+        }
+        
+        public static string UserNotes {
+            get {
+                return ResourceManager.GetString("UserNotes", resourceCulture);
+            }
+        }
+        
+        public static string UserPrompt {
+            get {
+                return ResourceManager.GetString("UserPrompt", resourceCulture);
+            }
+        }
+        
+        public static string UserScanInputs {
+            get {
+                return ResourceManager.GetString("UserScanInputs", resourceCulture);
+            }
+        }
+        
+        public static string UserSelected {
+            get {
+                return ResourceManager.GetString("UserSelected", resourceCulture);
+            }
+        }
+        
+        public static string UseSpreadsheetValues {
+            get {
+                return ResourceManager.GetString("UseSpreadsheetValues", resourceCulture);
+            }
+        }
+        
+        public static string Valid {
+            get {
+                return ResourceManager.GetString("Valid", resourceCulture);
+            }
+        }
+        
+        public static string Validating {
+            get {
+                return ResourceManager.GetString("Validating", resourceCulture);
+            }
+        }
+        
+        public static string ValidFrom {
+            get {
+                return ResourceManager.GetString("ValidFrom", resourceCulture);
+            }
+        }
+        
+        public static string ValidPattern {
+            get {
+                return ResourceManager.GetString("ValidPattern", resourceCulture);
+            }
+        }
+        
+        public static string ValidTo {
+            get {
+                return ResourceManager.GetString("ValidTo", resourceCulture);
+            }
+        }
+        
+        public static string ValueMustBePositiveNumber {
+            get {
+                return ResourceManager.GetString("ValueMustBePositiveNumber", resourceCulture);
+            }
+        }
+        
+        public static string VerificationAtToolIssue {
+            get {
+                return ResourceManager.GetString("VerificationAtToolIssue", resourceCulture);
+            }
+        }
+        
+        public static string VerificationAtToolReturn {
+            get {
+                return ResourceManager.GetString("VerificationAtToolReturn", resourceCulture);
+            }
+        }
+        
+        public static string VerificationImage {
+            get {
+                return ResourceManager.GetString("VerificationImage", resourceCulture);
+            }
+        }
+        
+        public static string VerificationImageCaptureButtonPrompt {
+            get {
+                return ResourceManager.GetString("VerificationImageCaptureButtonPrompt", resourceCulture);
+            }
+        }
+        
+        public static string VerificationImageCaptureButtonRetakePrompt {
+            get {
+                return ResourceManager.GetString("VerificationImageCaptureButtonRetakePrompt", resourceCulture);
+            }
+        }
+        
+        public static string VerificationRequired {
+            get {
+                return ResourceManager.GetString("VerificationRequired", resourceCulture);
+            }
+        }
+        
+        public static string Verifications {
+            get {
+                return ResourceManager.GetString("Verifications", resourceCulture);
+            }
+        }
+        
+        public static string Verified {
+            get {
+                return ResourceManager.GetString("Verified", resourceCulture);
+            }
+        }
+        
+        public static string VerifyFlexHubToolReturnCancel {
+            get {
+                return ResourceManager.GetString("VerifyFlexHubToolReturnCancel", resourceCulture);
+            }
+        }
+        
+        public static string Verifying {
+            get {
+                return ResourceManager.GetString("Verifying", resourceCulture);
+            }
+        }
+        
+        public static string VerifyPrompt {
+            get {
+                return ResourceManager.GetString("VerifyPrompt", resourceCulture);
+            }
+        }
+        
+        public static string VerifySoftwareUpdate {
+            get {
+                return ResourceManager.GetString("VerifySoftwareUpdate", resourceCulture);
+            }
+        }
+        
+        public static string Vertical {
+            get {
+                return ResourceManager.GetString("Vertical", resourceCulture);
+            }
+        }
+        
+        public static string View {
+            get {
+                return ResourceManager.GetString("View", resourceCulture);
+            }
+        }
+        
+        public static string Volume {
+            get {
+                return ResourceManager.GetString("Volume", resourceCulture);
+            }
+        }
+        
+        public static string WaitFormattedSecondsAndThenCloseDoor {
+            get {
+                return ResourceManager.GetString("WaitFormattedSecondsAndThenCloseDoor", resourceCulture);
+            }
+        }
+        
+        public static string WaitForToolSyncWarningMessage {
+            get {
+                return ResourceManager.GetString("WaitForToolSyncWarningMessage", resourceCulture);
+            }
+        }
+        
+        public static string Waiting {
+            get {
+                return ResourceManager.GetString("Waiting", resourceCulture);
+            }
+        }
+        
+        public static string WaitingForBoot {
+            get {
+                return ResourceManager.GetString("WaitingForBoot", resourceCulture);
+            }
+        }
+        
+        public static string WaitingForOtherCameras {
+            get {
+                return ResourceManager.GetString("WaitingForOtherCameras", resourceCulture);
+            }
+        }
+        
+        public static string Warning {
+            get {
+                return ResourceManager.GetString("Warning", resourceCulture);
+            }
+        }
+        
+        public static string WhiteBalance {
+            get {
+                return ResourceManager.GetString("WhiteBalance", resourceCulture);
+            }
+        }
+        
+        public static string WhiteStrip {
+            get {
+                return ResourceManager.GetString("WhiteStrip", resourceCulture);
+            }
+        }
+        
+        public static string WhiteStripAdditionalInstructions__BottomDrawer {
+            get {
+                return ResourceManager.GetString("WhiteStripAdditionalInstructions__BottomDrawer", resourceCulture);
+            }
+        }
+        
+        public static string WhiteStripAdditionalInstructions__Drawer2 {
+            get {
+                return ResourceManager.GetString("WhiteStripAdditionalInstructions__Drawer2", resourceCulture);
+            }
+        }
+        
+        public static string WhiteStripMargin {
+            get {
+                return ResourceManager.GetString("WhiteStripMargin", resourceCulture);
+            }
+        }
+        
+        public static string Width {
+            get {
+                return ResourceManager.GetString("Width", resourceCulture);
+            }
+        }
+        
+        public static string WindowsDeviceManager {
+            get {
+                return ResourceManager.GetString("WindowsDeviceManager", resourceCulture);
+            }
+        }
+        
+        public static string WindowsEventLogs {
+            get {
+                return ResourceManager.GetString("WindowsEventLogs", resourceCulture);
+            }
+        }
+        
+        public static string WindowsExplorer {
+            get {
+                return ResourceManager.GetString("WindowsExplorer", resourceCulture);
+            }
+        }
+        
+        public static string WirelessInfo {
+            get {
+                return ResourceManager.GetString("WirelessInfo", resourceCulture);
+            }
+        }
+        
+        public static string WorkLocation {
+            get {
+                return ResourceManager.GetString("WorkLocation", resourceCulture);
+            }
+        }
+        
+        public static string WorkLocationPromptOption {
+            get {
+                return ResourceManager.GetString("WorkLocationPromptOption", resourceCulture);
+            }
+        }
+        
+        public static string WorkLocationSelectionRequired {
+            get {
+                return ResourceManager.GetString("WorkLocationSelectionRequired", resourceCulture);
+            }
+        }
+        
+        public static string WorkLocationsStatusTitle {
+            get {
+                return ResourceManager.GetString("WorkLocationsStatusTitle", resourceCulture);
+            }
+        }
+        
+        public static string WorkLocationTemplates {
+            get {
+                return ResourceManager.GetString("WorkLocationTemplates", resourceCulture);
+            }
+        }
+        
+        public static string WorkOrder {
+            get {
+                return ResourceManager.GetString("WorkOrder", resourceCulture);
+            }
+        }
+        
+        public static string WorkOrderEntryUiStyle {
+            get {
+                return ResourceManager.GetString("WorkOrderEntryUiStyle", resourceCulture);
+            }
+        }
+        
+        public static string WorkOrderWhiteList {
+            get {
+                return ResourceManager.GetString("WorkOrderWhiteList", resourceCulture);
+            }
+        }
+        
+        public static string Yes {
+            get {
+                return ResourceManager.GetString("Yes", resourceCulture);
+            }
+        }
     }
 }

@@ -120,7 +120,7 @@ namespace ToolControlDevice.Hardware.CameraBoard
         {
             // The run is only meant to begin from normal mode, so a camera already in boot mode
             // ends it.
-            if (mCurrentState == BootLoaderStates.InitiateBootMode && reportedBootStatus.BootModeStatus == BootStatusResponse.BootModeStatusValues.InBootMode)
+            if (mCurrentState == BootLoaderStates.InitiateBootMode && reportedBootStatus.BootModeStatus == BootStatusResponse.BootModeStatusValues.BootMode)
             {
                 Finished(ConditionCodes.CameraAlreadyInBootMode);
             }
@@ -177,7 +177,7 @@ namespace ToolControlDevice.Hardware.CameraBoard
         {
             // Only while entering boot mode are these two responses taken as a FASTBOOT line
             // problem; in any other state they go to the base handling.
-            if (mCurrentState == BootLoaderStates.InitiateBootMode && (command == HardwareCommands.CommandProcessingError || command == HardwareCommands.InvalidCommandResponse))
+            if (mCurrentState == BootLoaderStates.InitiateBootMode && command == HardwareCommands.ResponseCmd)
             {
                 // in this state these are both indications that the fastboot line is in the wrong state, they expect a reset
                 Common.Log.Write(Common.Log.Type.Error, $"{mIdentifier} received {command} during bootloader, suspect FASTBOOT line is in unexpected active state");

@@ -101,7 +101,7 @@ namespace ToolControlDevice.Hardware.CameraBoard
         {
             return new FileTypesLocator(new WcfFileTransferRequest
             {
-                Type = FileTypes.CalibrationData,
+                Type = FileTypes.CameraCalibrationData,
                 SerialNumber = serialNumber
             }, null, false);
         }

@@ -40,53 +40,53 @@ namespace ToolControlDevice.Hardware.CameraBoard
         {
             switch (command)
             {
-                case HardwareCommands.NotifyAnalyzeFullImageComplete:
+                case HardwareCommands.DrawerROIData:
                     ToolDetectionReceivedEvent?.Invoke(DeviceId, new ToolDetectionRoiData(payload));
                     break;
 
-                case HardwareCommands.NotifyAnalyzeTagImageComplete:
+                case HardwareCommands.ReportTagData:
                     TagDetectionReceivedEvent?.Invoke(DeviceId, new TagDetectionRoiData(payload));
                     break;
 
-                case HardwareCommands.NotifyInspectionImageReady:
+                case HardwareCommands.ArchiveImage:
                     // One image arrives as several pieces. ImageSetCompleteEvent marks the end of
                     // the set.
                     ImagePieceReceivedEvent?.Invoke(DeviceId, payload);
                     break;
 
-                case HardwareCommands.NotifyInspectionImageComplete:
+                case HardwareCommands.ArchiveImageTransferComplete:
                     ImageSetCompleteEvent?.Invoke(DeviceId);
                     break;
 
                 case HardwareCommands.Heartbeat:
                     break;
 
-                case HardwareCommands.BootStatus:
+                case HardwareCommands.ReportBootStatus:
                     // The camera boot loader will send out a boot status when booted while it is in an abnormal state.  Camera firmware should never send out a boot status while running in normal mode.  Consider a boot status a fault/error.
-                    Common.Log.Write(Common.Log.Type.ERROR, $"Camera {DeviceId} received boot status command post boot.  Probably a FASTBOOT fault.");
+                    Common.Log.Write(Common.Log.Type.Error, $"Camera {DeviceId} received boot status command post boot.  Probably a FASTBOOT fault.");
                     var bootStatus = new BootStatusResponse(payload);
                     Common.Log.Write(bootStatus.LogInfo());
                     HardwareErrorEvent?.Invoke(new ToolControlSystem.ConditionInfo(ToolControlSystem.Enums.ConditionCodes.FASTBOOT, ToolControlSystem.Enums.ConditionLocations.CameraHW, DeviceId.ToString()));
 
                     // perform some quick checks to see if camera automatically went into boot loader due to hardware fault and can be recovered with a boot command
-                    if ((bootStatus.CalculatedChecksum == bootStatus.StoredChecksum) && (bootStatus.BootModeStatus == BootStatusResponse.BootModeStatusValues.BootModeRequested))
+                    if ((bootStatus.CalculatedChecksum == bootStatus.StoredChecksum) && (bootStatus.BootModeStatus == BootStatusResponse.BootModeStatusValues.BootMode))
                     {
                         Common.Log.Write($"Camera {DeviceId} checksums match and in boot mode, will tell camera to boot to try and recover");
-                        mHardwareInterface.CommandSend(HardwareCommands.Boot, new[] { (byte)0xa3 });
+                        mHardwareInterface.CommandSend(HardwareCommands.BootLoaderExecute, new[] { (byte)0xa3 });
                     }
                     else
                     {
-                        Common.Log.Write(Common.Log.Type.ERROR, $"Camera {DeviceId} not a valid boot status, something is really wrong");
+                        Common.Log.Write(Common.Log.Type.Error, $"Camera {DeviceId} not a valid boot status, something is really wrong");
                     }
                     break;
 
-                case HardwareCommands.InvalidCrcGeneralResponse:
+                case HardwareCommands.ResponseCmd:
                     // Pass this down to the abstract hardware executor instance to allow the command retry count to work properly
                     base.ProcessResponse(payload, false);
                     break;
 
                 default:
-                    Common.Log.Write(Common.Log.Type.WARNING, $"Camera {DeviceId} ignoring command {command} payload size {payload.Length}");
+                    Common.Log.Write(Common.Log.Type.Warning, $"Camera {DeviceId} ignoring command {command} payload size {payload.Length}");
                     break;
             }
         }

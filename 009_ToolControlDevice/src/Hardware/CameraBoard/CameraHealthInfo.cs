@@ -154,59 +154,59 @@ namespace ToolControlDevice.Hardware.CameraBoard
                 var val = (ushort)(payload[index++] | (payload[index++] << 8));
                 switch (camParam)
                 {
-                    case CameraHealthCodes.BOARD_VERSION:
+                    case CameraHealthCodes.BoardVersion:
                         BoardVersion = val;
                         break;
-                    case CameraHealthCodes.V1_2_MONITOR:
+                    case CameraHealthCodes.C1_2VDSPMonitor:
                         V1_2VdspMonitor = val * CAM_ADC_COUNTS_TO_VOLTS;
                         break;
-                    case CameraHealthCodes.V1_2_RAIL:
+                    case CameraHealthCodes.C1_2VMonitor:
                         Voltage_1_2 = val * CAM_ADC_COUNTS_TO_VOLTS;
                         break;
-                    case CameraHealthCodes.V1_8_RAIL:
+                    case CameraHealthCodes.C1_8VMonitor:
                         Voltage_1_8 = val * CAM_ADC_COUNTS_TO_VOLTS;
                         break;
-                    case CameraHealthCodes.V3_3_CURRENT_MONI_HIGH:
+                    case CameraHealthCodes.C3_3VCurrentMonitorHigh:
                         // The 3.3 V and 2.8 V signals are doubled, which is consistent with them
                         // being halved before the ADC. For example, 54067 counts × 2 × 2/65536 ≈
                         // 3.300 V.
                         V3_3CurrentMonitorHi = val * 2 * CAM_ADC_COUNTS_TO_VOLTS;
                         break;
-                    case CameraHealthCodes.V3_3_RAIL:
+                    case CameraHealthCodes.C3_3VMonitor:
                         Voltage_3_3 = val * 2 * CAM_ADC_COUNTS_TO_VOLTS;
                         break;
-                    case CameraHealthCodes.CAMERA_SYSTEM_STS:
+                    case CameraHealthCodes.CameraStatusLow:
                         SystemStatus = (CameraSystemStatusFlags)val;
                         break;
-                    case CameraHealthCodes.CAMERA_OWN_STS:
+                    case CameraHealthCodes.CameraStatusHigh:
                         SelfStatus = (CameraSelfStatusFlags)val;
                         break;
-                    case CameraHealthCodes.V2P8A_MON:
+                    case CameraHealthCodes.CameraVAAMonitor:
                         Voltage_Vaa_2_8 = val * 2 * CAM_ADC_COUNTS_TO_VOLTS;
                         break;
-                    case CameraHealthCodes.V2P8C_MON:
+                    case CameraHealthCodes.CameraVCCTOMonitor:
                         Voltage_Vccto_2_8 = val * 2 * CAM_ADC_COUNTS_TO_VOLTS;
                         break;
-                    case CameraHealthCodes.V1P8A_MON:
+                    case CameraHealthCodes.CameraVDDMonitor:
                         Voltage_Vdd_1_8 = val * CAM_ADC_COUNTS_TO_VOLTS;
                         break;
-                    case CameraHealthCodes.UNTRAINED_DRAWERS:
+                    case CameraHealthCodes.DrawerTrainingStatus:
                         UntrainedDrawers = (UntrainedDrawerStatusFlags)val;
                         break;
-                    case CameraHealthCodes.CAMERA_OPTIONS_ENABLED:
+                    case CameraHealthCodes.OptionEnableFlags:
                         OptionsEnabled = (CameraOperationalOptions)val;
                         break;
-                    case CameraHealthCodes.SERIAL_NUMBER_LOW:
+                    case CameraHealthCodes.SerialNumberLSB:
                         // The value is OR-ed in and not assigned. Calling this twice on the same
                         // instance with different serial halves mixes their bits together.
                         SerialNumber |= val;
                         break;
-                    case CameraHealthCodes.SERIAL_NUMBER_HIGH:
+                    case CameraHealthCodes.SerialNumberMSB:
                         // The upper 16 bits. For example, low 0x5678 and high 0x1234 give
                         // 0x12345678.
                         SerialNumber |= val << 16;
                         break;
-                    case CameraHealthCodes.SYNC_TEST_FAIL_CODES:
+                    case CameraHealthCodes.SyncTestFlags:
                         // Each byte holds one failure number from 1 to 6, or 0 for none. Number n
                         // sets flag bit n−1, so a value of 0x0302 gives bits 1 and 2.
                         SyncTestFlags = SyncTestFailureFlags.None;
@@ -221,7 +221,7 @@ namespace ToolControlDevice.Hardware.CameraBoard
                             }
                             else
                             {
-                                Log.Write(Log.Type.ERROR, $"Invalid low byte in camera sync health payload: {val:X}");
+                                Log.Write(Log.Type.Error, $"Invalid low byte in camera sync health payload: {val:X}");
                                 // A number outside 1–6 replaces every flag with Undefined. It does
                                 // not add Undefined to the flags already set.
                                 SyncTestFlags = SyncTestFailureFlags.Undefined;
@@ -236,7 +236,7 @@ namespace ToolControlDevice.Hardware.CameraBoard
                             }
                             else
                             {
-                                Log.Write(Log.Type.ERROR, $"Invalid high byte in camera sync health payload: {val:X}");
+                                Log.Write(Log.Type.Error, $"Invalid high byte in camera sync health payload: {val:X}");
                                 // An invalid high byte overrides a valid low byte, so the result
                                 // is Undefined alone.
                                 SyncTestFlags = SyncTestFailureFlags.Undefined;
@@ -244,21 +244,21 @@ namespace ToolControlDevice.Hardware.CameraBoard
                         }
 
                         break;
-                    case CameraHealthCodes.TEMPERATURE:
+                    case CameraHealthCodes.Temperature:
                         // Signed 8.8 fixed point is not handled. The value is read unsigned, so
                         // 0x1A80 gives 26.5 °C.
                         Temperature_DegC = val / 256.0;
                         break;
-                    case CameraHealthCodes.PATTERN_CHECK_LOW:
+                    case CameraHealthCodes.PatternCheckLow:
                         // Value not stored currently
                         break;
-                    case CameraHealthCodes.PATTERN_CHECK_HIGH:
+                    case CameraHealthCodes.PatternCheckHigh:
                         // Value not stored currently
                         break;
                     // An unknown code is logged and skipped. Its two value bytes have already been
                     // consumed, so parsing stays aligned as long as every record is 3 bytes.
                     default:
-                        Log.Write(Log.Type.ERROR, $"Unknown health status from camera {CameraId} code {camParam} value {val}");
+                        Log.Write(Log.Type.Error, $"Unknown health status from camera {CameraId} code {camParam} value {val}");
                         break;
                 }
             }

@@ -158,14 +158,14 @@ namespace ToolControlDevice.Hardware.CameraBoard
                     mTimeoutTimer?.StopTimer();
                     FinishProcess(new ConditionInfo(ConditionCodes.CameraModuleNotConfigured, ConditionLocations.Cameras));
                 }
-                else if (command == HardwareCommands.RESPONSE_CAM_HEALTH_STATUS)
+                else if (command == HardwareCommands.CameraHealth)
                 {
                     // One instance is reused so that serial halves and other fields can build up
                     // across several health messages.
                     if (HealthInfo == null) HealthInfo = new CameraHealthInfo();
                     HealthInfo.ExtractFromHealthPayload(payload);
                 }
-                else if (command == HardwareCommands.RESPONSE_CAM_CALIBRATION_DATA)
+                else if (command == HardwareCommands.ReportCalibrationData)
                 {
                     CalibrationInfo = new CameraCalibrationData(payload, (int)AssignedCameraSlot);
                     mTimeoutTimer?.StopTimer();

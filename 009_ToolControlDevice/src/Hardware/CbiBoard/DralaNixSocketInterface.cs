@@ -102,7 +102,7 @@ namespace ToolControlDevice.Hardware.CbiBoard
                         Array.Copy(data, startIndex, payload, 0, payloadLength);
                      }
 
-                     MessageReceived?.Invoke(HardwareCommands.Unknown, payload);
+                     MessageReceived?.Invoke(HardwareCommands.Reserved, payload);
                      // The next message starts at this CR, not after it, so each message after the
                      // first begins with the previous CR. Trim in the door parser removes it.
                      startIndex = i;

@@ -38,7 +38,7 @@ namespace ToolControlDevice.Hardware.CbiBoard
       /// </summary>
       protected override void OnHardwareInterfaceMessageReceivedEvent(HardwareCommands command, byte[] payload)
       {
-         if (command == HardwareCommands.Unknown)
+         if (command == HardwareCommands.Reserved)
          {
             DoorStateChangeEventProvider.CheckResponseForDoorStateChanged(payload);
             // base class has lots of important logic to handle responses, we just do a little preprocessing and then pass the Door events into DoorStateChangeEvents

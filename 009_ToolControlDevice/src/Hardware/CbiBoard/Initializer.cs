@@ -190,7 +190,7 @@ namespace ToolControlDevice.Hardware.CbiBoard
                         }
                         else
                         {
-                            Common.Log.Write(Common.Log.Type.ERROR, $"Unexpectedly reconnected to cbi board, failing immediately. current state:\n{nameof(mDebugAttemptSent)}: {mDebugAttemptSent}, {nameof(mResetAttemptSent)}: {mResetAttemptSent}, {nameof(mDebugSucceeded)}: {mDebugSucceeded}");
+                            Common.Log.Write(Common.Log.Type.Error, $"Unexpectedly reconnected to cbi board, failing immediately. current state:\n{nameof(mDebugAttemptSent)}: {mDebugAttemptSent}, {nameof(mResetAttemptSent)}: {mResetAttemptSent}, {nameof(mDebugSucceeded)}: {mDebugSucceeded}");
                             FinishProcess(new ConditionInfo(ConditionCodes.CriticalException, ConditionLocations.CbiBoard_ReconnectedToUnexpectedly));
                         }
                     }
@@ -200,7 +200,7 @@ namespace ToolControlDevice.Hardware.CbiBoard
                         // already been used, fails at once. Earlier drops simply reconnect.
                         if (mDebugSucceeded || (mDebugAttemptSent && mResetAttemptSent))
                         {
-                            Common.Log.Write(Common.Log.Type.ERROR, $"Lost connection outside of expected path, failing immediately. {nameof(mDebugSucceeded)}: {mDebugSucceeded}");
+                            Common.Log.Write(Common.Log.Type.Error, $"Lost connection outside of expected path, failing immediately. {nameof(mDebugSucceeded)}: {mDebugSucceeded}");
                             FinishProcess(new ConditionInfo(ConditionCodes.CriticalException, ConditionLocations.CbiBoard_LostConnectionOutsideOfExpectedPath));
                         }
                         else
@@ -218,7 +218,7 @@ namespace ToolControlDevice.Hardware.CbiBoard
         /// </summary>
         private void OnSetDebugModeResult(CommandResults result)
         {
-            if (result == CommandResults.RESULT_OK)
+            if (result == CommandResults.Success)
             {
                 mDebugSucceeded = true;
                 if (mResetAttemptSent)
@@ -235,7 +235,7 @@ namespace ToolControlDevice.Hardware.CbiBoard
                 }
                 else
                 {
-                    Common.Log.Write(Common.Log.Type.WARNING, $"Initial set debug mode command failed, result {result}");
+                    Common.Log.Write(Common.Log.Type.Warning, $"Initial set debug mode command failed, result {result}");
                     // Unhooked before the reset so that the expected disconnect does not reach
                     // OnHardwareInterfaceConnectionChanged. The new interface hooks its own
                     // handler.
@@ -266,7 +266,7 @@ namespace ToolControlDevice.Hardware.CbiBoard
 
         private void OnGetFirmwareVersionsResult(CommandResults result, string versions)
         {
-            if (result == CommandResults.RESULT_OK)
+            if (result == CommandResults.Success)
             {
                 Common.Log.Write(versions);
 
@@ -304,7 +304,7 @@ namespace ToolControlDevice.Hardware.CbiBoard
 
         private void OnGetInstalledLatchNumbersResult(CommandResults result, List<int> installedLatchNumbers)
         {
-            if (result == CommandResults.RESULT_OK)
+            if (result == CommandResults.Success)
             {
                 if (mFxSetup?.SetupInfo?.ModuleItems == null)
                 {
@@ -348,16 +348,16 @@ namespace ToolControlDevice.Hardware.CbiBoard
                         msg += $"Reported latches not expected: {string.Join(",", otherLatchNumbers)}\n";
                     }
 
-                    Common.Log.Write(Common.Log.Type.WARNING, msg);
+                    Common.Log.Write(Common.Log.Type.Warning, msg);
                     FinishProcess(new ConditionInfo(ConditionCodes.FxCbiConfigurationInvalidAddresses, ConditionLocations.CbiBoard_ConnectionSuccess, msg));
                     return;
                 }
 
                 if (mBypassOpenDoorCheck)
                 {
-                    Common.Log.Write(Common.Log.Type.WARNING, "Bypassing check for open doors");
+                    Common.Log.Write(Common.Log.Type.Warning, "Bypassing check for open doors");
                     // An empty open-door list takes the success path without querying the board.
-                    OnGetDoorOpenStatusResult(CommandResults.RESULT_OK, new List<int>());
+                    OnGetDoorOpenStatusResult(CommandResults.Success, new List<int>());
                     return;
                 }
 
@@ -371,7 +371,7 @@ namespace ToolControlDevice.Hardware.CbiBoard
 
         private void OnGetDoorOpenStatusResult(CommandResults results, List<int> list)
         {
-            if (results == CommandResults.RESULT_OK)
+            if (results == CommandResults.Success)
             {
                 // check for success
                 if (list.Count == 0)

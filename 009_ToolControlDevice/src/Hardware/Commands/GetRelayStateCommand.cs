@@ -38,7 +38,7 @@ namespace ToolControlDevice.Hardware.Commands
 
         public HardwareCommands GetHardwareCommand()
         {
-            return HardwareCommands.GetRelayState;
+            return HardwareCommands.RelayState;
         }
 
         public byte[] GetCommandPayload()
@@ -66,7 +66,7 @@ namespace ToolControlDevice.Hardware.Commands
             // 3 bytes counts as a failure.
             if (responsePayload.Length   < 3)
             {
-                mResult = CommandResults.Failure;
+                mResult = CommandResults.Error;
             }
             else
             {
@@ -80,7 +80,7 @@ namespace ToolControlDevice.Hardware.Commands
                 }
                 else
                 {
-                    mResult = CommandResults.Failure;
+                    mResult = CommandResults.Error;
                 }
             }
 
@@ -91,7 +91,7 @@ namespace ToolControlDevice.Hardware.Commands
 
         private void LogResult(byte[] responsePayload)
         {
-            Log.Write($"{HardwareCommands.GetRelayState}: {mResult} {mIsOpen} (payload {responsePayload.ToHexString()})");
+            Log.Write($"{HardwareCommands.RelayState}: {mResult} {mIsOpen} (payload {responsePayload.ToHexString()})");
         }
     }
 }

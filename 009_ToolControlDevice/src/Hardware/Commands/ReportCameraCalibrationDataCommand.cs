@@ -30,7 +30,7 @@ namespace ToolControlDevice.Hardware.Commands
 
         public HardwareCommands GetHardwareCommand()
         {
-            return HardwareCommands.RequestCameraCalibrationData;
+            return HardwareCommands.ReportCalibrationData;
         }
 
         public byte[] GetCommandPayload()
@@ -42,7 +42,7 @@ namespace ToolControlDevice.Hardware.Commands
         {
             if (responsePayload.Length < 2)
             {
-                mResult = CommandResults.Failure;
+                mResult = CommandResults.Error;
             }
             else
             {
@@ -53,7 +53,7 @@ namespace ToolControlDevice.Hardware.Commands
                 Response = (HardwareResponseCodes) responsePayload[1];
 
                 // Stays Failure unless the response code is Success.
-                mResult = CommandResults.Failure;
+                mResult = CommandResults.Error;
 
                 if (Response == HardwareResponseCodes.Success)
                 {
@@ -79,13 +79,13 @@ namespace ToolControlDevice.Hardware.Commands
         public bool ProcessResponse(CameraCalibrationData testData, bool success = true)
         {
             mCameraCalibrationData = testData;
-            mResult = success ? CommandResults.Success : CommandResults.Failure;
+            mResult = success ? CommandResults.Success : CommandResults.Error;
             return success;
         }
 
         private void LogResult(byte[] responsePayload)
         {
-            Log.Write($"{HardwareCommands.RequestCameraCalibrationData}: {mResult} (payload length {responsePayload.Length})");
+            Log.Write($"{HardwareCommands.ReportCalibrationData}: {mResult} (payload length {responsePayload.Length})");
         }
 
         public void Finished()

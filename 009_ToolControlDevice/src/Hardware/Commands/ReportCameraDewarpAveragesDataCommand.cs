@@ -29,7 +29,7 @@ namespace ToolControlDevice.Hardware.Commands
 
         public HardwareCommands GetHardwareCommand()
         {
-            return HardwareCommands.RequestCameraDewarpAveragesData;
+            return HardwareCommands.ReportDewarpTableAverages;
         }
 
         public byte[] GetCommandPayload()
@@ -43,11 +43,11 @@ namespace ToolControlDevice.Hardware.Commands
             // parsed.
             if (responsePayload.Length < 1570)
             {
-                mResult = CommandResults.Failure;
+                mResult = CommandResults.Error;
             }
             else
             {
-                mResult = CommandResults.Failure;
+                mResult = CommandResults.Error;
                 Response = (HardwareResponseCodes) responsePayload[1];
 
                 if (Response == HardwareResponseCodes.Success)
@@ -90,13 +90,13 @@ namespace ToolControlDevice.Hardware.Commands
         {
             mDewarpTableX = dewarpX ?? new double[1280];
             mDewarpTableY = dewarpY ?? new double[288];
-            mResult = success ? CommandResults.Success : CommandResults.Failure;
+            mResult = success ? CommandResults.Success : CommandResults.Error;
             return success;
         }
 
         private void LogResult(byte[] responsePayload)
         {
-            Log.Write($"{HardwareCommands.RequestCameraDewarpAveragesData}: {mResult} (payload {responsePayload?.ToHexString()})");
+            Log.Write($"{HardwareCommands.ReportDewarpTableAverages}: {mResult} (payload {responsePayload?.ToHexString()})");
         }
 
         public void Finished()

@@ -25,7 +25,7 @@ namespace ToolControlDevice.Hardware.Commands
         public const double MIN_DEWARP_VALUE = -128;
 
         public SendDewarpAveragesDataCommand(double[] dewarpColumns, double[] dewarpRows, Action<CommandResults> callback = null)
-            : base(HardwareCommands.SendDewarpAveragesData, callback, true, 8000)
+            : base(HardwareCommands.SendDewarpTableAverages, callback, true, 8000)
         {
             if (dewarpColumns.Length != NUM_COLUMNS)
             {

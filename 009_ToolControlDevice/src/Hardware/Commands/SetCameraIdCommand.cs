@@ -12,7 +12,7 @@ public class SetCameraIdCommand : AbstractCommandProvider
     /// Assigns a camera slot address to the camera with the given serial number.
     /// </summary>
     public SetCameraIdCommand(CameraHardwareSlots slotId, int serialNumber, System.Action<CommandResults> callback)
-        : base(HardwareCommands.CameraSynchronizationCommand, callback, true, 2000)
+        : base(HardwareCommands.SetCameraID, callback, true, 2000)
     {
         //Byte order must be:
         // byte 1: 7-bit cam address, plus 127 for unassigned camera

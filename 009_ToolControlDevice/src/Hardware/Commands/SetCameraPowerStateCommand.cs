@@ -17,7 +17,7 @@ public class SetCameraPowerStateCommand : AbstractCommandProvider
         // Switches a single camera. The slot is remapped for the system configuration first.
         mPayload = new[]
         {
-            isOn ? (byte)SetCameraPowerStateDataFields.SetCameraPowerStateMode.SetSingle.AsInt() : (byte)SetCameraPowerStateDataFields.SetCameraPowerStateMode.TurnOffSingle.AsInt(),
+            isOn ? (byte)SetCameraPowerStateDataFields.SetCameraPowerStateMode.On.AsInt() : (byte)SetCameraPowerStateDataFields.SetCameraPowerStateMode.Off.AsInt(),
             MapCameraNumberToPowerCommand(camSlot, systemConfiguration)
         };
     }
@@ -30,8 +30,8 @@ public class SetCameraPowerStateCommand : AbstractCommandProvider
     {
         mPayload = new[]
         {
-            isOn ? (byte)SetCameraPowerStateDataFields.SetCameraPowerStateMode.SetSingle.AsInt() : (byte)SetCameraPowerStateDataFields.SetCameraPowerStateMode.TurnOffSingle.AsInt(),
-            (byte)SetCameraPowerStateDataFields.LocationModes.ALL.AsInt()
+            isOn ? (byte)SetCameraPowerStateDataFields.SetCameraPowerStateMode.On.AsInt() : (byte)SetCameraPowerStateDataFields.SetCameraPowerStateMode.Off.AsInt(),
+            (byte)SetCameraPowerStateDataFields.APPLY_TO_ALL_CAMERAS
         };
     }
 
@@ -44,7 +44,7 @@ public class SetCameraPowerStateCommand : AbstractCommandProvider
         mPayload = new[]
         {
             (byte)mode, //sets camera on or off single camera to N or sets all cameras
-            (byte)SetCameraPowerStateDataFields.LocationModes.ALL.AsInt()
+            (byte)SetCameraPowerStateDataFields.APPLY_TO_ALL_CAMERAS
         };
     }
 

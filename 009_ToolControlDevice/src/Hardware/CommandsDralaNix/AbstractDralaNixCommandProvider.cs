@@ -47,7 +47,7 @@ namespace ToolControlDevice.Hardware.CommandsDralaNix
         /// <inheritdoc />
         public HardwareCommands GetHardwareCommand()
         {
-            return HardwareCommands.DralaNixSerialCommand;
+            return HardwareCommands.DralaNixCmd;
         }
 
         /// <inheritdoc />
@@ -91,7 +91,7 @@ namespace ToolControlDevice.Hardware.CommandsDralaNix
             if (response.StartsWith("e"))
             {
                 mResult = CommandResults.Failure_Software;
-                Log.Write(Log.Type.ERROR, $"{Payload} {DeviceID}: {response}");
+                Log.Write(Log.Type.Error, $"{Payload} {DeviceID}: {response}");
                 return true;
             }
             return false;
@@ -189,7 +189,7 @@ namespace ToolControlDevice.Hardware.CommandsDralaNix
                     mLastButtonPressed = buttonNum;
                     return true;
                 }
-                Log.Write(Log.Type.ERROR, $"Cannot parse button number from response: {response}");
+                Log.Write(Log.Type.Error, $"Cannot parse button number from response: {response}");
             }
             return base.ProcessResponseInternal(response);
         }
@@ -346,7 +346,7 @@ namespace ToolControlDevice.Hardware.CommandsDralaNix
                         return true;
                     }
                 } else
-                    Log.Write(Log.Type.ERROR, $"Cannot parse latch number from response: {response}");
+                    Log.Write(Log.Type.Error, $"Cannot parse latch number from response: {response}");
             }
             
             return base.ProcessResponseInternal(response);
@@ -438,7 +438,7 @@ namespace ToolControlDevice.Hardware.CommandsDralaNix
                     }
                 }
                 else
-                    Log.Write(Log.Type.ERROR, $"Cannot parse latch number from response: {response}");
+                    Log.Write(Log.Type.Error, $"Cannot parse latch number from response: {response}");
             }
             return base.ProcessResponseInternal(response);
         }

@@ -114,12 +114,12 @@ namespace ToolControlDevice.Hardware.CommandsDralaNix
                }
                else
                {
-                  Common.Log.Write(Common.Log.Type.ERROR, $"Cannot parse latch number from response: {response}");
+                  Common.Log.Write(Common.Log.Type.Error, $"Cannot parse latch number from response: {response}");
                }
             }
             else
             {
-               Common.Log.Write(Common.Log.Type.ERROR, $"Unexpected response: {response}");
+               Common.Log.Write(Common.Log.Type.Error, $"Unexpected response: {response}");
             }
          }
          return base.ProcessResponseInternal(response);

@@ -90,7 +90,7 @@ namespace ToolControlDevice.Hardware.CommandsDralaNix
                }
                else
                {
-                  Common.Log.Write(Common.Log.Type.ERROR, $"Cannot parse latch number from response: {response}");
+                  Common.Log.Write(Common.Log.Type.Error, $"Cannot parse latch number from response: {response}");
                }
             }
          }

@@ -39,7 +39,7 @@ namespace ToolControlDevice.Hardware.CommandsDralaNix
          if (response.StartsWith("e"))
          {
             mResult = CommandResults.ClosedFail;
-            Common.Log.Write(Common.Log.Type.ERROR, Payload + " " + DeviceID + ": " + response);
+            Common.Log.Write(Common.Log.Type.Error, Payload + " " + DeviceID + ": " + response);
             return true;
          }
          return false;

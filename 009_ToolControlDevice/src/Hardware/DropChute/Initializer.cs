@@ -49,7 +49,7 @@ namespace ToolControlDevice.Hardware.DropChute
             // Cabinets without a drop-chute module report OK right away and create no controllers.
             if (!(mHw?.FxSetup?.SetupInfo.GetListOfModuleItems()?.Any(i => i.ItemType == FxModuleItemTypes.DropChute) == true))
             {
-                mCallback?.Invoke(new ConditionInfo(ConditionCodes.OK, ConditionLocations.DropChuteZebraScanner));
+                mCallback?.Invoke(new ConditionInfo(ConditionCodes.Ok, ConditionLocations.DropChuteZebraScanner));
                 return;
             }
 
@@ -72,7 +72,7 @@ namespace ToolControlDevice.Hardware.DropChute
 
         private void CloseDropChute()
         {
-            DropChuteCommand(mDropChuteDoorInterface.CloseChute, () => FinishProcess(new ConditionInfo(ConditionCodes.OK, ConditionLocations.DropChuteClose)), ConditionLocations.DropChuteClose, GUIStrings.Closing);
+            DropChuteCommand(mDropChuteDoorInterface.CloseChute, () => FinishProcess(new ConditionInfo(ConditionCodes.Ok, ConditionLocations.DropChuteClose)), ConditionLocations.DropChuteClose, GUIStrings.Closing);
         }
 
         private void DropChuteCommand(Action<Action<ConditionInfo>> commandWithCallback, Action successAction, ConditionLocations location, string commandTitle)
@@ -96,7 +96,7 @@ namespace ToolControlDevice.Hardware.DropChute
 
                 // Success moves on to the next step (open then close); failure ends the whole
                 // process with that step's location.
-                if (result.Condition == ConditionCodes.OK)
+                if (result.Condition == ConditionCodes.Ok)
                 {
                     successAction.Invoke();
                 }
@@ -125,7 +125,7 @@ namespace ToolControlDevice.Hardware.DropChute
                     // receives exactly one callback.
                     mResultsSent = true; //flag that this function already sent results to parent
 
-                    if (result.Condition == ConditionCodes.OK)
+                    if (result.Condition == ConditionCodes.Ok)
                     {
                         StatusUpdated?.Invoke(GUIStrings.Success);
                     }
@@ -139,7 +139,7 @@ namespace ToolControlDevice.Hardware.DropChute
 
                     // The controllers are handed to the HAL only on OK or Warning_OperationalMode;
                     // after a failure the HAL keeps its previous interfaces.
-                    if (result.Condition == ConditionCodes.OK || result.Condition == ConditionCodes.Warning_OperationalMode)
+                    if (result.Condition == ConditionCodes.Ok || result.Condition == ConditionCodes.Warning_OperationalMode)
                     {
                         if (mHal != null)
                         {

@@ -13,7 +13,7 @@ namespace ToolControlDevice.Hardware.LockBoard
         public HardwareInterface()
         {
             const int PLC_RECEIVE_BUFFER_SIZE = 64 * 1024;
-            AtSocketCreated(new HardwareSocket("Lock board", "172.17.2.1", 50000, PLC_RECEIVE_BUFFER_SIZE));
+            AtSocketCreated(new HardwareSocket("Lock board", "172.17.2.1", 50000, PLC_RECEIVE_BUFFER_SIZE, false));
         }
 
         /// <summary>

@@ -32,7 +32,7 @@ namespace ToolControlDevice.Hardware.LockBoard
         public LockBoardBootloader(HardwareInterface hardwareInterface, FirmwareVersions firmwareVersions) :
             base("LockBoardBootloader", hardwareInterface,
                 firmwareVersions.LockBoardVersion, firmwareVersions.LockBoardChecksum,
-                new FileTypesLocator(new WcfFileTransferRequest() { Type = FileTypes.LockBoardApp }).FullPath,
+                new FileTypesLocator(new WcfFileTransferRequest() { Type = FileTypes.LockBoardFirmware }).FullPath,
                 COMMAND_RETRY_TIMEOUT_MILLISECONDS, COMMAND_RETRY_TIMEOUT_MILLISECONDS, COMMAND_RETRY_ATTEMPTS)
 
         {

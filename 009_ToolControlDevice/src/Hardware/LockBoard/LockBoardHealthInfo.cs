@@ -85,7 +85,7 @@ namespace ToolControlDevice.Hardware.LockBoard
         {
             switch (command)
             {
-                case HardwareCommands.LockBoardGetHealth:
+                case HardwareCommands.LockBoardHealth:
                     ExtractFromHealthPayload(payload);
                     break;
                 default:
@@ -150,7 +150,7 @@ namespace ToolControlDevice.Hardware.LockBoard
                     default:
                         // Unknown codes are logged but still consume three bytes, so parsing
                         // carries on with the next entry.
-                        Log.Write(Log.Type.ALERT, $"Unknown health status from lock board code {code.ToString()} value {adc}");
+                        Log.Write(Log.Type.Warning, $"Unknown health status from lock board code {code.ToString()} value {adc}");
                         break;
                 }
 

@@ -15,7 +15,7 @@ namespace ToolControlDevice.Hardware.LockBoard_PI
 		/// </summary>
 		public HardwareInterface ()
 		{
-			base.AtSocketCreated(new HardwareSocket("Lock board PI", HardwareInterface.IP_ADDRESS, 50000, 65536));
+			base.AtSocketCreated(new HardwareSocket("Lock board PI", HardwareInterface.IP_ADDRESS, 50000, 65536, false));
 		}
 
 		public override void StartConnecting ()

@@ -142,7 +142,7 @@ namespace ToolControlDevice.Hardware.LockBoard_PI
         {
 			var responseCode = ConditionCodes.NoCondition;
 			// Any result other than OK is reported as a lost connection.
-			if (result != GuiShared.Device.Hardware.CommandResults.OK)
+			if (result != GuiShared.Device.Hardware.CommandResults.Success)
 			{
 				responseCode = ConditionCodes.InterfaceConnectionLost;
 			}

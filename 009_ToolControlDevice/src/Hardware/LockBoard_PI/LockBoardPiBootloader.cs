@@ -362,7 +362,7 @@ namespace ToolControlDevice.Hardware.LockBoard_PI
                             return;
                         }
 
-                        if(reportedBootStatus.BootModeStatus == BootStatusResponse.BootModeStatusValues.Identify)
+                        if(reportedBootStatus.BootModeStatus == BootStatusResponse.BootModeStatusValues.BootMode)
                         {
                             try
                             {
@@ -484,13 +484,13 @@ namespace ToolControlDevice.Hardware.LockBoard_PI
 
                 if (mIsWindowsOS == true)
                 {
-                    FileTypes fileTypeForOs = FileTypes.LockBoardPiWin;
+                    FileTypes fileTypeForOs = FileTypes.LockBoardWindowsFirmware;
                     fileTypesLocator = new FileTypesLocator(fileTypeForOs, false);
                     networkDirector = @"\\172.17.2.1\c$\temp";
                 }
                 else if (mIsWindowsOS == false)
                 {
-                    FileTypes fileTypeForOs = FileTypes.LockBoardPiLinux;
+                    FileTypes fileTypeForOs = FileTypes.LockBoardLinuxFirmware;
                     fileTypesLocator = new FileTypesLocator(fileTypeForOs, false);
                     networkDirector = @"\\172.17.2.1\temp";
                 }
@@ -539,7 +539,7 @@ namespace ToolControlDevice.Hardware.LockBoard_PI
                     // The new certificate firmware updates itself after this confirm byte. A reply
                     // is treated as an error in OnHardwareResponse, so success shows up as a
                     // reconnect before the 16 s timer ends.
-                    SendCommandToDevice(HardwareCommands.BootUpdateCommand, new byte[] { SELF_UPDATE_CONFIRM_BYTE }, 0);
+                    SendCommandToDevice(HardwareCommands.SelfUpdate, new byte[] { SELF_UPDATE_CONFIRM_BYTE }, 0);
                     mTimeoutTimer.StartTimer(SELF_UPDATE_TIMEOUT_SECONDS, GetUpdateAttemptMessage(), SendStatusMessage, OnConnectionTimeout);
                 }
                 else
@@ -898,41 +898,41 @@ namespace ToolControlDevice.Hardware.LockBoard_PI
         {
             switch (mPreviousCommand)
             {
-                case HardwareCommands.BootStatusCommand:
-                    if (command == HardwareCommands.BootStatusResponse)
+                case HardwareCommands.GetBootStatus:
+                    if (command == HardwareCommands.ReportBootStatus)
                     {
                         mRetryMonitor.CommandWasSuccessful();
                     }
                     break;
 
-                case HardwareCommands.BootProgramAttemptStartCommand:
-                    if (command == HardwareCommands.BootProgramAttemptStartResponse)
+                case HardwareCommands.FlashErase:
+                    if (command == HardwareCommands.FlashEraseResponse)
                     {
                         mRetryMonitor.CommandWasSuccessful();
                     }
                     break;
 
-                case HardwareCommands.BootProgramAttemptCompleteCommand:
-                    if (command == HardwareCommands.BootProgramAttemptCompleteResponse)
+                case HardwareCommands.FlashProgram:
+                    if (command == HardwareCommands.FlashProgramResponse)
                     {
                         mRetryMonitor.CommandWasSuccessful();
                     }
                     break;
 
-                case HardwareCommands.BootUpdateCommand:
-                    if (command == HardwareCommands.BootUpdateResponse)
+                case HardwareCommands.SelfUpdate:
+                    if (command == HardwareCommands.ResponseCmd)
                     {
                         mRetryMonitor.CommandWasSuccessful();
                         // payload[1] is read as the response code. The payload must have at least
                         // two bytes.
-                        Log.Write($"{HardwareCommands.BootUpdateCommand}: Unexpected response = {(HardwareResponseCodes)payload[1]}");
+                        Log.Write($"{HardwareCommands.SelfUpdate}: Unexpected response = {(HardwareResponseCodes)payload[1]}");
                         this.Finished(ConditionCodes.HardwareFailure, ConditionLocations.LockBoardPiCertUpdateUnexpectedResponse);
                     }
                     break;
 
             }
 
-            if (command == HardwareCommands.BootStatusResponse)
+            if (command == HardwareCommands.ReportBootStatus)
             {
                 this.ProcessBootStatus(new BootStatusResponse(payload));
             }

@@ -381,7 +381,7 @@ namespace ToolControlDevice.Hardware.Locker
                                         // started.
                                         if (newStatus.UnlockingInProcess)
                                         {
-                                            Log.Write(Log.Type.ERROR, $"Door opened and closed while lock was still energized");
+                                            Log.Write(Log.Type.Error, $"Door opened and closed while lock was still energized");
                                             Info.EventManager
                                                 .GetEvent<SoundRequestEvent>()
                                                 .Publish(new SoundInfo(SoundFiles.GeneralWarning));
@@ -615,7 +615,7 @@ namespace ToolControlDevice.Hardware.Locker
         {
             if (result != CommandResults.Success)
             {
-                Log.Write(Log.Type.WARNING, "Failed to open power relay, continuing on");
+                Log.Write(Log.Type.Warning, "Failed to open power relay, continuing on");
             }
 
             ScanTagsAndAnalyzeWrapErrors();
@@ -771,7 +771,7 @@ namespace ToolControlDevice.Hardware.Locker
         {
             if (result != CommandResults.Success)
             {
-                Log.Write(Log.Type.WARNING, "Failed to close power relay, continuing on");
+                Log.Write(Log.Type.Warning, "Failed to close power relay, continuing on");
             }
 
             // Allows the next locked-and-closed event to start a new scan.
@@ -796,7 +796,7 @@ namespace ToolControlDevice.Hardware.Locker
             //unlock failed, finalize the scan results and log out (the purpose of the unlock was to allow the user to continue session
             if (result != ConditionCodes.Passed)
             {
-                Log.Write(Log.Type.ERROR, $"Request to re-login and continue session failed with result {result}.\nFinalizing suspended tool updates and logging user out.");
+                Log.Write(Log.Type.Error, $"Request to re-login and continue session failed with result {result}.\nFinalizing suspended tool updates and logging user out.");
 
                 // The unlock to continue the session failed, so the suspended changes are written
                 // now and the user is logged out. Nothing else would record them.

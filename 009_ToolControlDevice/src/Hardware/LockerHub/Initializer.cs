@@ -99,7 +99,7 @@ namespace ToolControlDevice.Hardware.LockerHub
                     var errors = FxSetupInfo.Validate(preferences.FxConfig);
                     if (errors.Count > 0)
                     {
-                        Log.Write(Log.Type.ERROR, "Deserialized module items had validation error");
+                        Log.Write(Log.Type.Error, "Deserialized module items had validation error");
                         Log.Write(string.Join("\n", errors.Select(ve => ve.LogInfo())));
                         // Invalid module items are dropped, but the config is still applied below
                         // and the call returns FxSetupFormatError.
@@ -324,7 +324,7 @@ namespace ToolControlDevice.Hardware.LockerHub
 
                 if (errorIndicatesCancellation)
                 {
-                    mInfo.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.INVALID));
+                    mInfo.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.Invalid));
                 }
 
                 switch (result.Condition)
@@ -339,7 +339,7 @@ namespace ToolControlDevice.Hardware.LockerHub
                                     online: true, status: ToolStatuses.SmartCarousel_Device_Status_UserReturning,
                                     mInfo: mInfo, mToolId: mInfo.Device.ToolId.Value, logEvent:true,
                                     logCommentCustom: null);
-                        mInfo.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.NONE, "Bag restock reqest submitted"));
+                        mInfo.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.None, "Bag restock reqest submitted"));
                         break;
                     case ConditionCodes.UserCancelled:
                         break;
@@ -355,7 +355,7 @@ namespace ToolControlDevice.Hardware.LockerHub
                         //USER_MSG_1: Locker Error: 
                         //The system has encountered a problem and cannot complete the request.
                         //Note any messages on the door and call Technical Support for assistance.
-                        mInfo.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.ERROR));
+                        mInfo.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.Error));
                         
                         break;
                 }
@@ -508,7 +508,7 @@ namespace ToolControlDevice.Hardware.LockerHub
                                         if (list.Count > 0)
                                         {
                                             var errorCode = new ConditionInfo(ConditionCodes.DoorOpenAtStart, ConditionLocations.FxOpenDoorCheckAtDeliveryStartResults, string.Join(", ", list));
-                                            Log.Write(Log.Type.WARNING, $"Doors {string.Join(", ", list)} reported open unexpectedly, alerting user");
+                                            Log.Write(Log.Type.Warning, $"Doors {string.Join(", ", list)} reported open unexpectedly, alerting user");
                                             // VM auto launches 
                                             new ErrorMessageOverlayVM(errorCode, mInfo, () => NextTask(errorCode),
                                                 LocalizedText.GUIStrings.LockerHubUnexpectedDoorsOpenDetectedErrorMsg + "\n" +

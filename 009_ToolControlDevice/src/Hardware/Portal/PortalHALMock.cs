@@ -350,7 +350,7 @@ namespace ToolControlDevice.Hardware.Portal
             mControlBoardHeartbeatTimer.Reset();
 
             HardwareCommands command = provider.GetHardwareCommand();
-            if (command == HardwareCommands.RecapCommandsRequest)
+            if (command == HardwareCommands.PortalControlRead)
             {
                 if (mReportLink)
                 {
@@ -422,7 +422,7 @@ namespace ToolControlDevice.Hardware.Portal
                     });
                 }
             }
-            else if (command == HardwareCommands.PortalReadHeartbeat)
+            else if (command == HardwareCommands.PortalControlSendRequest)
             {
                 BaseExceptionHelper.BackgroundTaskWithExceptionLoggingAsync(() =>
                 {
@@ -430,7 +430,7 @@ namespace ToolControlDevice.Hardware.Portal
                     ReportCommandCompelted(provider);
                 });
             }
-            else if(command == HardwareCommands.PortalPrintRawCommand)
+            else if(command == HardwareCommands.PortalControlSend)
             {
                 byte[] commandPayload = provider.GetCommandPayload();
 

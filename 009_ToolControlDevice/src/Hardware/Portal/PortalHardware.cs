@@ -202,7 +202,7 @@ namespace ToolControlDevice.Hardware.Portal
             // bypass is logged as a fatal error so it stays visible.
             if (HardwareLayer.BypassDualBadgeScannerCheck)
             {
-                Log.Write(Log.Type.FatalError, "HardwareLayer requests bypass of dual badge scanner check");
+                Log.Write(Log.Type.Error, "HardwareLayer requests bypass of dual badge scanner check");
             }
             else
             {
@@ -261,14 +261,14 @@ namespace ToolControlDevice.Hardware.Portal
                 if (rfideasBadgeReader.SecondaryScannerId == -1)
                 {
                     testMonitor.UpdateDetails($"{GUIStrings.Door}/{GUIStrings.Computer}: {GUIStrings.Unconfigured}");
-                    testMonitor.Finish(ConditionCodes.Setup_Required);
+                    testMonitor.Finish(ConditionCodes.SetupRequired);
                 }
                 else
                 {
                     testMonitor.UpdateDetails($"{GUIStrings.Door}/{GUIStrings.Computer}: {GUIStrings.ItemNotFound}");
                     testMonitor.UpdateDetails($"{GUIStrings.Expected} {rfideasBadgeReader.SecondaryScannerId} {GUIStrings.NotFound}: " + 
                         string.Join(",", rfideasBadgeReader.ConnectedDeviceIds));
-                    testMonitor.Finish(ConditionCodes.Setup_Required);
+                    testMonitor.Finish(ConditionCodes.SetupRequired);
                 }
                 
                 return;

@@ -32,7 +32,7 @@ namespace ToolControlDevice.Hardware.PortalControlBoard
         }
         protected override void OnHardwareInterfaceMessageReceivedEvent(HardwareCommands command, byte[] payload)
         {
-            if (command == HardwareCommands.HC_ReceivedPortalBoardPollData && payload != null && payload.Length > 0)
+            if (command == HardwareCommands.PortalControlRead && payload != null && payload.Length > 0)
             {
                 // Every non-empty poll payload is reported as ASCII before any parsing.
                 PollDataReported?.Invoke(System.Text.Encoding.ASCII.GetString(payload));

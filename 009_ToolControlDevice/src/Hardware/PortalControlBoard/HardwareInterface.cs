@@ -156,7 +156,7 @@ namespace ToolControlDevice.Hardware.PortalControlBoard
                     {
                         // An EOT with no preceding SOH is treated as an empty poll reply and is
                         // still acknowledged.
-                        BroadCastReceivedPacket(HardwareCommands.HC_ReceivedPortalBoardPollData, new byte[0]);
+                        BroadCastReceivedPacket(HardwareCommands.PortalControlRead, new byte[0]);
                         SendAckPacket();
                     }
 
@@ -212,7 +212,7 @@ namespace ToolControlDevice.Hardware.PortalControlBoard
             {
                 //ACK or NAK packet
 
-                BroadCastReceivedPacket(HardwareCommands.HC_ReceivedPortalBoardResponse,
+                BroadCastReceivedPacket(HardwareCommands.PortalControlSendRequest,
                     new [] {responseByte});
                 return;
             }
@@ -250,7 +250,7 @@ namespace ToolControlDevice.Hardware.PortalControlBoard
             byte[] result = new byte[len - 4 - 4];
             // Returns only the data between STX and ETX.
             Array.Copy(packet, 4, result, 0, result.Length);
-            BroadCastReceivedPacket(HardwareCommands.HC_ReceivedPortalBoardPollData, result);
+            BroadCastReceivedPacket(HardwareCommands.PortalControlRead, result);
 
             // Only frames that pass the checksum are acknowledged, so a corrupted frame goes
             // unacknowledged.
@@ -270,7 +270,7 @@ namespace ToolControlDevice.Hardware.PortalControlBoard
                 EOT //End of data, calc checksum, transmit
             };
 
-            CommandSend(HardwareCommands.HC_SendAckToPortalBoard, ack);
+            CommandSend(HardwareCommands.PortalControlAck, ack);
         }
     }
 }

@@ -60,8 +60,8 @@ namespace ToolControlDevice.Hardware.PortalControlBoard
             // The response type waited on differs: an ACK/NAK for a send request, poll data for a
             // poll.
             return mIsSendRequest ?
-                HardwareCommands.HC_ReceivedPortalBoardResponse : 
-                HardwareCommands.HC_ReceivedPortalBoardPollData;
+                HardwareCommands.PortalControlSendRequest : 
+                HardwareCommands.PortalControlRead;
         }
 
         public bool ProcessResponse(byte[] responsePayload)
@@ -73,7 +73,7 @@ namespace ToolControlDevice.Hardware.PortalControlBoard
                 {
                     if (responsePayload[0] == HardwareInterface.ACK)
                     {
-                        mResult = CommandResults.HwCommResult_OK;
+                        mResult = CommandResults.Success;
                         return true;
                     }
                 }
@@ -82,7 +82,7 @@ namespace ToolControlDevice.Hardware.PortalControlBoard
             }
 
             // Any poll reply, including an empty one, counts as success.
-            mResult = CommandResults.HwCommResult_OK; //Nothing was expected back
+            mResult = CommandResults.Success; //Nothing was expected back
             return true;
         }
     }

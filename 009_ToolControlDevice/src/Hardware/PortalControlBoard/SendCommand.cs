@@ -81,7 +81,7 @@ namespace ToolControlDevice.Hardware.PortalControlBoard
 
         public HardwareCommands GetHardwareCommand()
         {
-            return HardwareCommands.HC_SendPacketToPortalBoard;
+            return HardwareCommands.PortalControlSend;
         }
 
         public bool ProcessResponse(byte[] responsePayload)
@@ -92,7 +92,7 @@ namespace ToolControlDevice.Hardware.PortalControlBoard
                 // A NAK or anything other than a single ACK byte fails the command.
                 if (responsePayload[0] == HardwareInterface.ACK)
                 {
-                    mResult = CommandResults.HwCommResult_OK;
+                    mResult = CommandResults.Success;
                     return true;
                 }
             }

@@ -99,7 +99,7 @@ namespace ToolControlDevice.Hardware.RfidReaders
 
         private bool KeyBoardEntryCommandCanExecute() => !this.TestRunning;
 
-        private void KeyBoardEntryCommandExecute(ReaderTestTouchScreenEntryModes mode) => new TouchScreenKeyboardOverlayVM((IDisplayManagerBase)this.Info, TouchScreenKeyboardKeySets.NumberOnly, this.GetPrompt(mode), string.Empty, (Action<string>)(x => this.OnTouchScreenKeyboardEntryComplete(mode, x))).Launch();
+        private void KeyBoardEntryCommandExecute(ReaderTestTouchScreenEntryModes mode) => new TouchScreenKeyboardOverlayVM((IDisplayManagerBase)this.Info, TouchScreenKeyboardKeySets.TenKey, this.GetPrompt(mode), string.Empty, (Action<string>)(x => this.OnTouchScreenKeyboardEntryComplete(mode, x))).Launch();
 
         public string GetPrompt(ReaderTestTouchScreenEntryModes mode)
         {

@@ -67,7 +67,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour
                         buffer[i] &= 0x7F;
                     }
 
-                    BroadCastReceivedPacket(HardwareCommands.Undefined, buffer);
+                    BroadCastReceivedPacket(HardwareCommands.Reserved, buffer);
                         
                     // The next packet starts right after the carriage return, with the index
                     // wrapped to the buffer size.

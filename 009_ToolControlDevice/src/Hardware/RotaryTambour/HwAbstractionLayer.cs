@@ -48,7 +48,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour
             var index = WcfCompartment.GetTambourDeviceNumber(binAddress);
             if (index > NumRotaryTambourTowers - 1)
             {
-                throw new ToolControlException(new ConditionInfo(ConditionCodes.INVALID_DATA,
+                throw new ToolControlException(new ConditionInfo(ConditionCodes.InvalidData,
                     ConditionLocations.RotaryTambourHALMock_GetTowerInterface,
                     $"Requested tower index {index} outside available items count {NumRotaryTambourTowers}"));
             }
@@ -114,7 +114,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour
 
             if (callback != null)
             {
-                callback(ConditionCodes.OPERATION_SUCCESSFUL);
+                callback(ConditionCodes.OperationSuccessful);
             }
         }
 

@@ -62,7 +62,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour
                 }
                 else
                 {
-                    Log.Write(Log.Type.ERROR, $"Unexpected message received: {message}");
+                    Log.Write(Log.Type.Error, $"Unexpected message received: {message}");
                 }
             }
             else

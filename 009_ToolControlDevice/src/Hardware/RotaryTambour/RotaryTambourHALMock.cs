@@ -113,7 +113,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour
             var index = WcfCompartment.GetTambourDeviceNumber(binAddress);
             if (index > NumRotaryTambourTowers - 1)
             {
-                throw new ToolControlException(new ConditionInfo(ConditionCodes.INVALID_DATA,
+                throw new ToolControlException(new ConditionInfo(ConditionCodes.InvalidData,
                     ConditionLocations.RotaryTambourHALMock_GetTowerInterface,
                     $"Requested tower index {index} outside available items count {NumRotaryTambourTowers}"));
             }

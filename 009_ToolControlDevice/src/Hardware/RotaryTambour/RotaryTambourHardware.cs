@@ -36,7 +36,6 @@ using ToolControlDevice.Hardware.LockerHub.Configuration;
 using Database.Configuration;
 using Common.EventAggregator.Events;
 using System.Linq;
-using Common.Utilities;
 using ToolControlGUI.Features;
 using System;
 using ToolControlDevice.Hardware.LockerHub.Events;

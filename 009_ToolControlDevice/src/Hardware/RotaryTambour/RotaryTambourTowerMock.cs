@@ -583,7 +583,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour
                 {
                     // Just let it time out
                     Thread.Sleep(provider.TimeoutMillisecs);
-                    Common.Log.Write(Common.Log.Type.DEBUG, $"Simulating command timeout (DeviceIndex {DeviceIndex})");
+                    Common.Log.Write(Common.Log.Type.Debug, $"Simulating command timeout (DeviceIndex {DeviceIndex})");
 
                     MockCommandDone();
                 });
@@ -591,7 +591,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour
             }
             else if (SimulateCommandErrorResponse)
             {
-                Common.Log.Write(Common.Log.Type.DEBUG, $"Simulating command error response");
+                Common.Log.Write(Common.Log.Type.Debug, $"Simulating command error response");
                 // This path casts to AbstractDralaNixCommandProvider, so it only handles providers
                 // of that type. The reply is the payload with "-E1" appended.
                 ProcessMockCommand(provider, ((AbstractDralaNixCommandProvider)provider).Payload + "-E1");

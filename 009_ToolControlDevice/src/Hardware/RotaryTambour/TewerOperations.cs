@@ -75,14 +75,14 @@ namespace ToolControlDevice.Hardware.RotaryTambour
                     // A user-reported error takes priority over the hardware result and skips the
                     // error overlay.
                     var uiError = diagnosticsHandler.GetUserReportedError(true);
-                    if (uiError != FxDoorOperationCancelReasons.NONE)
+                    if (uiError != FxDoorOperationCancelReasons.None)
                     {
                         result = FxUserErrorReportingVM.ConvertFxDoorOperationCancelReasonToConditionCode(uiError);
                     }
                     else
                     {
                         result = finalResult.Condition;
-                        if (finalResult.Condition != ConditionCodes.OPERATION_SUCCESSFUL)
+                        if (finalResult.Condition != ConditionCodes.OperationSuccessful)
                         {
                             // On a hardware failure the wait is released only when the user closes
                             // the error overlay, not right away.

@@ -217,7 +217,7 @@ namespace ToolControlDevice.Hardware.Toolbox
                                                            s.ReportedResult.Condition ==
                                                            ConditionCodes.CamerasUnprepped))
                 {
-                    Log.Write(Log.Type.WARN, "Detected unconfigured camera connected during init");
+                    Log.Write(Log.Type.Warning, "Detected unconfigured camera connected during init");
                     result.Condition = ConditionCodes.CamerasUnprepped;
                     result.Details = GUIStrings.Required + ": " + GUIStrings.Change + ": " + GUIStrings.DrawerHeights;
                 }
@@ -273,7 +273,7 @@ namespace ToolControlDevice.Hardware.Toolbox
                     if (masterLight > 216 ||
                         masterLight < 96)
                     {
-                        Common.Log.Write(Log.Type.WARN,
+                        Common.Log.Write(Log.Type.Warning,
                                          $"Master target intensity set to invalid {masterLight}, coercing to default {160}");
                         masterLight = 160;
                     }
@@ -283,7 +283,7 @@ namespace ToolControlDevice.Hardware.Toolbox
                     if (masterDark != null && (masterDark == 0 || masterDark > 180
                                                                || masterDark < 20))
                     {
-                        Common.Log.Write(Log.Type.WARN,
+                        Common.Log.Write(Log.Type.Warning,
                                          $"Master dark target intensity set to invalid {masterDark}, coercing to default {0}");
                         masterDark = 0;
                     }

@@ -305,7 +305,7 @@ namespace ToolControlDevice.Hardware.Toolbox
                         {
                             if (e.ResultCode == System.Data.SQLite.SQLiteErrorCode.Busy)
                             {
-                                Log.Write(Log.Type.Database, "Db busy during OnDrawerStateChange, suppressing error display");
+                                Log.Write(Log.Type.Information, "Db busy during OnDrawerStateChange, suppressing error display");
                             }
                             else
                             {
@@ -406,7 +406,7 @@ namespace ToolControlDevice.Hardware.Toolbox
                                 {
                                     if (e.ResultCode == System.Data.SQLite.SQLiteErrorCode.Busy)
                                     {
-                                        Log.Write(Log.Type.Database, "Db busy during drawer monitor refresh, suppressing error display and retrying");
+                                        Log.Write(Log.Type.Information, "Db busy during drawer monitor refresh, suppressing error display and retrying");
                                         // When the database is busy, a new throttled request is
                                         // queued. The retry repeats for as long as the database
                                         // stays busy.

@@ -60,8 +60,8 @@ namespace ToolControlDevice.Hardware.Toolbox
             // power or rebooting.
             if (emergencyShutdown)
             {
-                Log.Write(Log.Type.WARNING, "Emergency shutdown requested, starting hard shutdown");
-                PullThePlugIfNeeded(CommandResults.OK);
+                Log.Write(Log.Type.Warning, "Emergency shutdown requested, starting hard shutdown");
+                PullThePlugIfNeeded(CommandResults.Success);
             }
             else if (SetSystemModeInterface != null)
             {
@@ -69,8 +69,8 @@ namespace ToolControlDevice.Hardware.Toolbox
             }
             else
             {
-                Log.Write(Log.Type.WARNING, "No SetSystemModeInterface to send powerdown command, starting hard shutdown");
-                PullThePlugIfNeeded(CommandResults.OK);
+                Log.Write(Log.Type.Warning, "No SetSystemModeInterface to send powerdown command, starting hard shutdown");
+                PullThePlugIfNeeded(CommandResults.Success);
             }
         }
 
@@ -101,7 +101,7 @@ namespace ToolControlDevice.Hardware.Toolbox
                 }
                 else
                 {
-                    powerOff(CommandResults.OK);
+                    powerOff(CommandResults.Success);
                 }
             }
             else if (SetSystemModeInterface != null)
@@ -115,7 +115,7 @@ namespace ToolControlDevice.Hardware.Toolbox
             else
             {
                 // no shutdown and no interface, that would be strange but we can dispose locally
-                Log.Write(Log.Type.WARNING, "Not powering down and no SetSystemModeInterface to send RebootCommand, just dispose");
+                Log.Write(Log.Type.Warning, "Not powering down and no SetSystemModeInterface to send RebootCommand, just dispose");
                 FinishDisposeInternalHardware(result);
             }
         }
@@ -153,7 +153,7 @@ namespace ToolControlDevice.Hardware.Toolbox
             DisposeBattery();
 
             // Any non-OK board result is reported as FailedCorrectable, never as a harder failure.
-            ConditionCodes shutdownResult = (result == CommandResults.OK) ? ConditionCodes.OK : ConditionCodes.FailedCorrectable;
+            ConditionCodes shutdownResult = (result == CommandResults.Success) ? ConditionCodes.Ok : ConditionCodes.FailedCorrectable;
             mDisposeCallback?.Invoke(shutdownResult);
         }
 
@@ -170,8 +170,8 @@ namespace ToolControlDevice.Hardware.Toolbox
             }
             else
             {
-                Log.Write(Log.Type.WARNING, "No SetSystemModeInterface to send powerdown command, skipping to response");
-                OnStartCameraShutoffResponse(CommandResults.OK);
+                Log.Write(Log.Type.Warning, "No SetSystemModeInterface to send powerdown command, skipping to response");
+                OnStartCameraShutoffResponse(CommandResults.Success);
             }
         }
 
@@ -228,7 +228,7 @@ namespace ToolControlDevice.Hardware.Toolbox
             }
             else
             {
-                Log.Write(Log.Type.ERROR, $"Cannot set system mode to {newMode} because interface is null.  Invoking callback with error.");
+                Log.Write(Log.Type.Error, $"Cannot set system mode to {newMode} because interface is null.  Invoking callback with error.");
                 callback?.Invoke(CommandResults.Error);
             }
         }
@@ -276,7 +276,7 @@ namespace ToolControlDevice.Hardware.Toolbox
             }
             else
             {
-                Log.Write(Log.Type.ERROR, $"Resetting battery status interface NOT SUPPORTED");
+                Log.Write(Log.Type.Error, $"Resetting battery status interface NOT SUPPORTED");
                 resultCallback?.Invoke(new ConditionInfo(ConditionCodes.FailedNotImplemented, ConditionLocations.IToolboxHAL_ResetBatteryStatusInterface));
             }
         }

@@ -104,7 +104,7 @@ namespace ToolControlDevice.Hardware.Toolbox
             }
             else //PI hardware initialized, don't add legacy hardware init, but still need to add cameras
             {
-                if (result.Condition == ConditionCodes.OK)
+                if (result.Condition == ConditionCodes.Ok)
                 {
                     mInitializerQueue.Enqueue(() => new ToolControlDevice.Hardware.CameraBoard.CameraInitializer(mVersionInfo));
                 }
@@ -144,7 +144,7 @@ namespace ToolControlDevice.Hardware.Toolbox
                 return;
             }
             //Delay between subsystem initialization.
-            if (result?.Condition != ConditionCodes.OK)
+            if (result?.Condition != ConditionCodes.Ok)
                 System.Threading.Thread.Sleep(2000);
             else
                 System.Threading.Thread.Sleep(500);
@@ -174,7 +174,7 @@ namespace ToolControlDevice.Hardware.Toolbox
             mHardwareResult.CameraCalibrationDataSet = camInitializer.CameraCalibrationDataSet;
             mHardwareResult.ToolDetectEventProvider = new ToolDetectAggregator(cams);
 
-            if(result.Condition == ConditionCodes.OK)
+            if(result.Condition == ConditionCodes.Ok)
             {
                 //check camera operational options and image storage options are set correctly, correct if needed
                 //the PI Lockboard puts configured options in the registry to be used automatically on intializationf of the cameras but there is no way to set the operational options
@@ -203,14 +203,14 @@ namespace ToolControlDevice.Hardware.Toolbox
 
             if (imageOptionsIncorrect || opOptionsIncorrect)
             {
-                Log.Write(Log.Type.WARNING, "Cameras required setting correction: " + (imageOptionsIncorrect ? "image options" : string.Empty) + " " + (opOptionsIncorrect ? "operating options" : string.Empty));
+                Log.Write(Log.Type.Warning, "Cameras required setting correction: " + (imageOptionsIncorrect ? "image options" : string.Empty) + " " + (opOptionsIncorrect ? "operating options" : string.Empty));
                 // The cameras have to be in MaintenanceLocked mode before settings are written,
                 // and then returned to Idle.
                 SendMaintenanceLockedCommand();
             }
             else
             {
-                FinishProcess(new ConditionInfo(ConditionCodes.OK, ConditionLocations.CameraInitializer_InitializeSecondStep));
+                FinishProcess(new ConditionInfo(ConditionCodes.Ok, ConditionLocations.CameraInitializer_InitializeSecondStep));
             }
         }
 
@@ -220,7 +220,7 @@ namespace ToolControlDevice.Hardware.Toolbox
         }
         private void OnPutCamerasInMaintenanceLockedResult(CommandResults result)
         {
-            if (result == CommandResults.OK)
+            if (result == CommandResults.Success)
             {
                 SendCorrectCameraSettings();
             }
@@ -249,7 +249,7 @@ namespace ToolControlDevice.Hardware.Toolbox
 
         private void OnSendCorrectCameraSettingsResult(ConditionInfo result)
         {
-            if (result.Condition == ConditionCodes.OK)
+            if (result.Condition == ConditionCodes.Ok)
             {
                 SendIdleCommand();
             }
@@ -263,13 +263,13 @@ namespace ToolControlDevice.Hardware.Toolbox
 
         private void SendIdleCommand()
         {
-            mHardwareResult.SendSetSystemMode(SystemModes.Idle, OnReturnCamerasToIdleResult);
+            mHardwareResult.SendSetSystemMode(SystemModes.Suspend, OnReturnCamerasToIdleResult);
         }
         private void OnReturnCamerasToIdleResult(CommandResults result)
         {
-            if (result == CommandResults.OK)
+            if (result == CommandResults.Success)
             {
-                FinishProcess(new ConditionInfo(ConditionCodes.OK, ConditionLocations.CameraInitializer_InitializeSecondStep));
+                FinishProcess(new ConditionInfo(ConditionCodes.Ok, ConditionLocations.CameraInitializer_InitializeSecondStep));
             }
             else
             {

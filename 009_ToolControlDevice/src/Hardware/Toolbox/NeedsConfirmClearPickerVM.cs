@@ -64,7 +64,7 @@ namespace ToolControlDevice.Hardware.Toolbox
             {
                 if (selectedChoice == null)
                 {
-                    Log.Write(Log.Type.ErrorAlert, "Did not expect null selection here");
+                    Log.Write(Log.Type.Warning, "Did not expect null selection here");
                     return;
                 }
 

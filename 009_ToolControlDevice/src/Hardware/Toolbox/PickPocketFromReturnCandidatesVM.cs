@@ -56,7 +56,7 @@ namespace ToolControlDevice.Hardware.Toolbox
             // would confirm and remove the next pocket with the wrong tool.
             if(top.Confirmed)
             {
-               Log.Write(Log.Type.Critical, "Did not expect already confirmed pocket here. Likely double selection. Exiting");
+               Log.Write(Log.Type.Error, "Did not expect already confirmed pocket here. Likely double selection. Exiting");
                return;
             }
 

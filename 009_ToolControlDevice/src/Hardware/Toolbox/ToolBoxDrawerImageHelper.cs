@@ -36,7 +36,7 @@ namespace ToolControlDevice.Hardware.Toolbox
       private readonly SoundFiles mUserPromptSound;
 
       public ToolBoxDrawerImageHelper(int targetDrawer, int requiredBackLineScan, IDeviceInfo deviceInfo, Action<ConditionCodes, Bitmap> callback,
-         string userPromptText = null, SoundFiles? userSoundPrompt = null):base(SystemModes.Default, deviceInfo)
+         string userPromptText = null, SoundFiles? userSoundPrompt = null):base(SystemModes.Production, deviceInfo)
       {
          mCallback = callback;
          mTargetDrawer = targetDrawer;

@@ -155,7 +155,7 @@ namespace ToolControlDevice.Hardware.Toolbox
 
             if (cancelReason != null)
             {
-                Log.Write(Common.Log.Type.Exclamation, $@"Cancelling - {cancelReason}");
+                Log.Write(Common.Log.Type.Warning, $@"Cancelling - {cancelReason}");
                 new MessageOverlayVM($@"{GUIStrings.Failed}: {GUIStrings.ToolReplacement}{Environment.NewLine}{cancelReason}", mInfo).Launch();
                 Finish(false);
             }

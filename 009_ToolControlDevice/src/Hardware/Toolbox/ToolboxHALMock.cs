@@ -21,7 +21,7 @@ namespace ToolControlDevice.Hardware.Toolbox
     using GuiShared.Device.Hardware.Interfaces;
     using GuiShared.Device.Hardware.LockStatus;
     using GuiShared.Device.Hardware.Mocks;
-    using static GuiShared.Events;
+    using Events;
     using global::ToolControlDevice.Hardware.BatteryControlBoard;
     using global::ToolControlDevice.Hardware.CameraBoard;
     using global::ToolControlDevice.Hardware.Interfaces;
@@ -51,7 +51,7 @@ namespace ToolControlDevice.Hardware.Toolbox
 
         private readonly List<int> mOpenedDrawersThisSessionList = new List<int>();
 
-        private SystemModes mLastCommandedMode = SystemModes.Idle;
+        private SystemModes mLastCommandedMode = SystemModes.Suspend;
 
         private readonly string mSerialNumber;
         /// <summary>
@@ -477,7 +477,7 @@ namespace ToolControlDevice.Hardware.Toolbox
             Log.Write(changeData.LogInfo());
             // Remembers each drawer opened during a Normal session once, so the sleep or idle
             // transition can build one archive image per drawer.
-            if (mLastCommandedMode == SystemModes.Normal && changeData.IsOpen && !mOpenedDrawersThisSessionList.Contains(changeData.DrawerNumber))
+            if (mLastCommandedMode == SystemModes.Production && changeData.IsOpen && !mOpenedDrawersThisSessionList.Contains(changeData.DrawerNumber))
             {
                 mOpenedDrawersThisSessionList.Add(changeData.DrawerNumber);
             }
@@ -488,7 +488,7 @@ namespace ToolControlDevice.Hardware.Toolbox
                 device.DrawerOpenOneIndexed = changeData.IsOpen ? changeData.DrawerNumber : 0;
             }
 
-            if (mLastCommandedMode == SystemModes.Normal)
+            if (mLastCommandedMode == SystemModes.Production)
             {
                 DrawerStateStatus = changeData;
 
@@ -672,7 +672,7 @@ namespace ToolControlDevice.Hardware.Toolbox
 
                 // Evaluated before mLastCommandedMode is updated. Only a successful move from
                 // Normal to Sleep or Idle produces the archive image set.
-                bool generateSleepWakeDetectionSummaryEvent = (mLastCommandedMode == SystemModes.Normal) && (newMode == SystemModes.Sleep || newMode == SystemModes.Idle) && result == CommandResults.Success;
+                bool generateSleepWakeDetectionSummaryEvent = (mLastCommandedMode == SystemModes.Production) && (newMode == SystemModes.Sleep || newMode == SystemModes.Suspend) && result == CommandResults.Success;
                 // Raised for every camera when leaving Sleep, even if the mode command itself
                 // fails.
                 if (mLastCommandedMode == SystemModes.Sleep && GenerateFastBootErrorOnSleepWake && newMode != SystemModes.Sleep)
@@ -765,7 +765,7 @@ namespace ToolControlDevice.Hardware.Toolbox
 
                         if (missingOpenFiles.Count > 0)
                         {
-                            Log.Write(Log.Type.ERROR, "Emulator missing files to fake archive images:\n" + String.Join("\n", missingOpenFiles));
+                            Log.Write(Log.Type.Error, "Emulator missing files to fake archive images:\n" + String.Join("\n", missingOpenFiles));
                         }
                     }
                     else
@@ -773,7 +773,7 @@ namespace ToolControlDevice.Hardware.Toolbox
                         // A successful move into any mode other than Normal, without the archive
                         // event, forgets the drawers opened in the last session. Staying in Normal
                         // keeps them.
-                        if (newMode != SystemModes.Normal)
+                        if (newMode != SystemModes.Production)
                         {
                             mOpenedDrawersThisSessionList.Clear();
                         }
@@ -896,7 +896,7 @@ namespace ToolControlDevice.Hardware.Toolbox
             {
                 // The door can be unlocked unless the lock is forced locked.
                 HardwareResponseCodes result = LockSimulatorBehavior == ToolboxHALMockLockBehaviors.ForceLocked ?
-                    HardwareResponseCodes.OperationNotPermitted : HardwareResponseCodes.Ok;
+                    HardwareResponseCodes.IllegalContext : HardwareResponseCodes.Success;
                 BaseExceptionHelper.BackgroundTaskWithExceptionLoggingAsync(() =>
                 {
                     Thread.Sleep(10);
@@ -918,11 +918,11 @@ namespace ToolControlDevice.Hardware.Toolbox
                 {
                     if (!mLastCommandedMode.IsLockedMode() && isLocking)
                     {
-                        mLastCommandedMode = SystemModes.Idle;
+                        mLastCommandedMode = SystemModes.Suspend;
                     }
                     else if (!isLocking && mLastCommandedMode.IsLockedMode())
                     {
-                        mLastCommandedMode = SystemModes.Normal;
+                        mLastCommandedMode = SystemModes.Production;
                     }
                 }
 

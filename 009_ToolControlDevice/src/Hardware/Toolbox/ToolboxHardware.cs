@@ -343,7 +343,7 @@ namespace ToolControlDevice.Hardware.Toolbox
         /// </summary>
         void OnBatteryStatusWatchdogElapsed()
         {
-            Log.Write(Log.Type.ERROR, "Battery status watchdog timer elapsed without status report.  Resetting battery interface");
+            Log.Write(Log.Type.Error, "Battery status watchdog timer elapsed without status report.  Resetting battery interface");
             try
             {
                 if (HardwareLayer.BatteryStatusInterface != null)
@@ -368,7 +368,7 @@ namespace ToolControlDevice.Hardware.Toolbox
         {
             if (result.Condition != ConditionCodes.Success)
             {
-                Log.Write(Log.Type.ERROR, $"Failed to reset battery status interface, will try again in {BATTERY_STATUS_WATCHDOG_RESET_TIMEOUT_MSEC} msec");
+                Log.Write(Log.Type.Error, $"Failed to reset battery status interface, will try again in {BATTERY_STATUS_WATCHDOG_RESET_TIMEOUT_MSEC} msec");
                 mBatteryStatusWatchdog.Start(BATTERY_STATUS_WATCHDOG_RESET_TIMEOUT_MSEC);
             }
             else
@@ -455,7 +455,7 @@ namespace ToolControlDevice.Hardware.Toolbox
             }
             catch (Exception) // temporary until we feel like this error won't happen
             {
-                Log.Write(Log.Type.ERROR, "Initial attempt threw exception.  Assuming pocket sync conflict and retrying");
+                Log.Write(Log.Type.Error, "Initial attempt threw exception.  Assuming pocket sync conflict and retrying");
                 Info.ErrorHandlerFactory.Get(
                     () => ShowUserTheirIssuedToolsOnDrawerOpenInner(drawerChangeData), ConditionLocations.ToolboxHardware_LogIn)();
             }
@@ -677,7 +677,7 @@ namespace ToolControlDevice.Hardware.Toolbox
         {
             if (InitializeResult.Condition == ConditionCodes.Success)
             {                
-                HardwareLayer.SetSystemModeManaged(new ToolBoxOpenHelper(Info, SystemModes.Operational, resultCallback, true, this));
+                HardwareLayer.SetSystemModeManaged(new ToolBoxOpenHelper(Info, SystemModes.Production, resultCallback, true, this));
             }
             else
             {

@@ -52,7 +52,7 @@ namespace ToolControlDevice.Hardware.Toolbox
 
                 if (ignoreToolDetectData) mWaitingForFinalToolDetect = false;
 
-                var powerSetting = useLowPowerLogout ? SystemModes.Shutdown : SystemModes.Standby;
+                var powerSetting = useLowPowerLogout ? SystemModes.Powerdown : SystemModes.Sleep;
                 
                 // The mode change waits for drawers to close first, so this response may arrive
                 // much later on another thread.

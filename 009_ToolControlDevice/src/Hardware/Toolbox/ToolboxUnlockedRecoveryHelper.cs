@@ -22,7 +22,7 @@ namespace ToolControlDevice.Hardware.Toolbox
         #region Public
 
         public ToolboxUnlockedRecoveryHelper(IDeviceInfo deviceInfo, ToolboxHardware toolboxHardware, Action<ConditionCodes> callback)
-            : base(SystemModes.User, deviceInfo, true,false,false,toolboxHardware)
+            : base(SystemModes.Production, deviceInfo, true,false,false,toolboxHardware)
         {
             mCallback = callback;
         }
@@ -62,7 +62,7 @@ namespace ToolControlDevice.Hardware.Toolbox
             if (mFirstTime)
             {
                 mFirstTime = false;
-                OnSendNewModeResult(CommandResults.Failed);
+                OnSendNewModeResult(CommandResults.Error);
                 return false;
             }
             return true;

@@ -95,7 +95,7 @@ public class HardwareInterface : AbstractSerialPortHardware<HardwareCommands>, I
           tmpBuf[i] = (byte)(tmpBuf[i] & 0x7F);
         }
 
-        BroadCastReceivedPacket(HardwareCommands.ReceiveData, tmpBuf);
+        BroadCastReceivedPacket(HardwareCommands.TorqCheckRead, tmpBuf);
 
         temporaryIndex = currentIndex + 1;
         // Masking wraps the index and works only while MAX_BUFFER_SIZE is a power of two.

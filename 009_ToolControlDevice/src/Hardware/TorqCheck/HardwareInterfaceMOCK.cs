@@ -127,7 +127,7 @@ namespace ToolControlDevice.Hardware.TorqCheck {
                 // has registered the command, as a real serial reply would.
                 ThreadHelper.BackgroundTaskWithExceptionLoggingAsync(() => {
                     System.Threading.Thread.Sleep(50);
-                    MessageReceived?.Invoke(HardwareCommands.OK, Encoding.ASCII.GetBytes(response + "\r\n"));
+                    MessageReceived?.Invoke(HardwareCommands.TorqCheckRead, Encoding.ASCII.GetBytes(response + "\r\n"));
                 });
             }
         }

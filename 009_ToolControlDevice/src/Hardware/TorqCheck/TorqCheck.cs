@@ -122,7 +122,7 @@ namespace ToolControlDevice.Hardware.TorqCheck {
                 }
             } else {
                 UnexpectedData?.Invoke("!" + str);
-                Log.Write(Log.Type.ERROR, "UNEXPECTED DATA: " + str);
+                Log.Write(Log.Type.Error, "UNEXPECTED DATA: " + str);
             }
         }
         #endregion AbstractHardwareCommandExecutor

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Input;
 using Common;
-using Common.AbstractHardwareLayer;
 using Database;
 using Database.Procedures;
 using ToolControlDevice.Document;

@@ -213,7 +213,7 @@ namespace ToolControlGUI.Employees.EmployeeAccess
         {
             // The user name is limited to 55 characters, and a blank or whitespace-only entry is
             // rejected.
-            var touchKeyboardVm = new TouchScreenKeyboardOverlayVM(Info, TouchScreenKeyboardKeySets.AlphaNumericAndSymbols, GUIStrings.EnterAdminLoginUserName, mUserName, OnUserNameResponse,55,CannotBeBlankValidator);
+            var touchKeyboardVm = new TouchScreenKeyboardOverlayVM(Info, TouchScreenKeyboardKeySets.FullKeyboard, GUIStrings.EnterAdminLoginUserName, mUserName, OnUserNameResponse,55,CannotBeBlankValidator);
             touchKeyboardVm.Launch();
         }
 

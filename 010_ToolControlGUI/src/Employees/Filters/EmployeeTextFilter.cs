@@ -70,7 +70,7 @@ namespace ToolControlGUI.Employees.Filters
         {
             var touchKeyboard = new TouchScreenKeyboardOverlayVM(
                 mInfo,
-                TouchScreenKeyboardKeySets.AlphaNumericAndSymbols,
+                TouchScreenKeyboardKeySets.FullKeyboard,
                 GUIStrings.EnterFilterText,
                 mFilterTargetText ?? string.Empty,
                 OnFilterTextChanged);

@@ -3,7 +3,6 @@ using System.IO;
 using System.Windows;
 using System.Windows.Input;
 using Common;
-using Common.Status;
 using GuiShared;
 using GuiShared.FileManagement;
 using GuiShared.GuiUpdaters;

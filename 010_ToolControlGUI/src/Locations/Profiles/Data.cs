@@ -110,8 +110,8 @@ namespace ToolControlGUI.Locations.Profiles
             // Each status type gets one set and one clear permission in consecutive enum values,
             // taken in ascending status Id order. The enum must reserve enough values after these
             // first values.
-            Permissions setPermission = Permissions.StatusSetFirst;
-            Permissions clearPermission = Permissions.StatusClearFirst;
+            Permissions setPermission = Permissions.ToolStatusSet01;
+            Permissions clearPermission = Permissions.ToolStatusClear01;
             foreach (var status in statusTypes.OrderBy(st => st.Id))
             {
                 string statusName = status.NameText.ToString();

@@ -182,7 +182,7 @@ namespace ToolControlGUI.Locations.Profiles
                 if (profile != null)
                     addProfilesRow(profile, profilesGranting);
                 else
-                    Log.Write(Log.Type.ERROR, $"{profileName} not found");
+                    Log.Write(Log.Type.Error, $"{profileName} not found");
             }
 
             //Add Profile Name Row
@@ -199,7 +199,7 @@ namespace ToolControlGUI.Locations.Profiles
                 if (profile != null)
                     addProfilesColumn(profile, profilesGranting);
                 else
-                    Log.Write(Log.Type.ERROR, $"{profileName} not found");
+                    Log.Write(Log.Type.Error, $"{profileName} not found");
             }
         }
 
@@ -253,7 +253,7 @@ namespace ToolControlGUI.Locations.Profiles
             }
             else
             {
-                Log.Write(Log.Type.ERROR, "Could not find profile with Editing flag set");
+                Log.Write(Log.Type.Error, "Could not find profile with Editing flag set");
                 callback(null);
             }
         }

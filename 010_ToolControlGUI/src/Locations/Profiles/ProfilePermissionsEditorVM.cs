@@ -246,7 +246,7 @@ namespace ToolControlGUI.Locations.Profiles
                 }
                 else
                 {
-                    Log.Write(Common.Log.Type.Verbose, profileName + " not found");
+                    Log.Write(Common.Log.Type.Debug, profileName + " not found");
                 }
             }
             DefaultProfiles.Add(new DefaultProfileHeader("(" + GUIStrings.Custom + ")", index, null));
@@ -290,7 +290,7 @@ namespace ToolControlGUI.Locations.Profiles
                 }
                 else
                 {
-                    Log.Write(Common.Log.Type.Verbose, profileName + " not found");
+                    Log.Write(Common.Log.Type.Debug, profileName + " not found");
                 }
             }
         }
@@ -393,7 +393,7 @@ namespace ToolControlGUI.Locations.Profiles
             }
             else
             {
-                Log.Write(Common.Log.Type.Verbose, "Could not find profile with Editing flag set");
+                Log.Write(Common.Log.Type.Debug, "Could not find profile with Editing flag set");
                 callback.Invoke(null);
             }
         }

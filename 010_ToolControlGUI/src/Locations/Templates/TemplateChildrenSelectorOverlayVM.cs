@@ -6,7 +6,6 @@ using System.Linq;
 using System.Windows.Data;
 using System.Windows.Input;
 using Common.EventAggregator.Events;
-using Common.Log;
 using Common.Timers;
 using Database;
 using Database.Update;

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
 using System.Linq;
-using Common.Database.ConnectionFactories;
-using Common.Database.Generic;
 using Database.Accessors;
 using Database.DbAccessors;
 using Database.Read;

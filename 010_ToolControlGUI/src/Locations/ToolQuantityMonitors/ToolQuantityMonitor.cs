@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using System.Windows.Input;
-using Common.Database.ConnectionFactories;
-using Common.Database.Generic;
 using Database;
 using Database.Accessors;
 using Database.DataClasses.Counts;

@@ -36,14 +36,14 @@ namespace ToolControlGUI.Locations.WorkLocations
                     // The first validator checks the whole text and rejects empty input; the
                     // second checks per character and allows empty so the field can be cleared
                     // while typing.
-                    new WorkOrderTouchScreenKeyboardOverlayVM(info, TouchScreenKeyboardKeySets.NumbersOnly, uiOptions, callback,
+                    new WorkOrderTouchScreenKeyboardOverlayVM(info, TouchScreenKeyboardKeySets.TenKey, uiOptions, callback,
                         x => IsNumberValidator(x, false),
                         y => IsNumberValidator(y, true),
                         inactivityTimeoutSeconds: 15
                         ).Launch();
                     break;
                 case WorkOrderUiOptions.ScanAndKeyboardAll:
-                    new WorkOrderTouchScreenKeyboardOverlayVM(info, TouchScreenKeyboardKeySets.All, uiOptions, callback,
+                    new WorkOrderTouchScreenKeyboardOverlayVM(info, TouchScreenKeyboardKeySets.FullKeyboard, uiOptions, callback,
                         IsNotBlankValidator, null,
                         inactivityTimeoutSeconds: 15
                         ).Launch();

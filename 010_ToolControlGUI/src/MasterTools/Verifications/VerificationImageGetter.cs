@@ -23,7 +23,7 @@ namespace ToolControlGUI.MasterTools.Verifications
                 // override; without a timestamp the ticks are 0.
                 FileInfo = new WcfFileTransferRequest
                 {
-                    Type = FileTypes.Verification,
+                    Type = FileTypes.VerificationImage,
                     TypeIndex = verification.Id,
                     TimeStampTicks = verification.ImageUpdated == null ? 0 : verification.ImageUpdated.Value.Ticks
                 };

@@ -408,7 +408,7 @@ namespace ToolControlGUI.Reports.DataGridControl
                 case ReportAttachmentTypes.Excel:
                     ExportToFile(FilePickerTypes.Spreadsheet);
                     break;
-                case ReportAttachmentTypes.PDF:
+                case ReportAttachmentTypes.Pdf:
                     ExportToFile(FilePickerTypes.Pdf);
                     break;
                 case ReportAttachmentTypes.QSV:

@@ -152,7 +152,7 @@ namespace ToolControlGUI.Reports.ReportDisplay
                 return selectedEventDisplay;
             }
 
-            Log.Write(Log.Type.CONSOLE_ONLY, $"Missing expected columns: IDs={eventLogIdCol}; Time={inTimeIdx}; ");
+            Log.Write(Log.Type.Debug, $"Missing expected columns: IDs={eventLogIdCol}; Time={inTimeIdx}; ");
             return null;
         }
 
@@ -319,7 +319,7 @@ namespace ToolControlGUI.Reports.ReportDisplay
                 var currentReport = mCurrentReport as EventHistoryReport;
                 if (currentReport == null)
                 {
-                        Log.Write(Log.Type.FILE, $"Current report is NULL or unexpected type {mCurrentReport?.GetType().ToString() ?? "NULL"}"); return;
+                        Log.Write(Log.Type.Information, $"Current report is NULL or unexpected type {mCurrentReport?.GetType().ToString() ?? "NULL"}"); return;
                     }
 
                     var eventsToDisplay = events.Where(evt => evt.ID > mDownloadedEventLogIdMax).ToArray();

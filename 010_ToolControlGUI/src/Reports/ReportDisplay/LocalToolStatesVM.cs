@@ -89,7 +89,7 @@ namespace ToolControlGUI.Reports.ReportDisplay
 
             toolNode.Children.Add(new ReportTreeNode(toolNode, ReportHeadersEnum.SerialNumber, true, 1f, null, true));
             toolNode.Children.Add(new ReportTreeNode(toolNode, ReportHeadersEnum.Description, true, 1f, null, true));
-            toolNode.Children.Add(new ReportTreeNode(toolNode, ReportHeadersEnum.ToolId, true, 1f, null, true));
+            toolNode.Children.Add(new ReportTreeNode(toolNode, ReportHeadersEnum.ToolID, true, 1f, null, true));
             node.Children.Add(toolNode);
 
             return node;
@@ -268,7 +268,7 @@ namespace ToolControlGUI.Reports.ReportDisplay
         private void PrintTagsCommandExecute()
         {
             // Every ToolId cell is parsed as an int, so a non-numeric value throws here.
-            var ids = DataGridData.GetColumnData(ReportHeadersEnum.ToolId).Select(id => int.Parse(id)).ToList();
+            var ids = DataGridData.GetColumnData(ReportHeadersEnum.ToolID).Select(id => int.Parse(id)).ToList();
 
             var overlay = new MassToolPrintTagsVM(ids, mInfo);
             overlay.Launch();

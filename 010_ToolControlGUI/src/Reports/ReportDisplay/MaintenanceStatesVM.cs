@@ -28,7 +28,7 @@ namespace ToolControlGUI.Reports.ReportDisplay
             var maintenanceNode = columnStatesNode.Children.First(x => x.ColumnHeader == ReportHeadersEnum.DueDateHeaderColumn);
 
             // An interval of 0 with FilterSelected false gives the 'All...' default.
-            var dateSelectionFilter = new ReportDateTimeFilter(isFiltering: true, isStarted: false) {ReportInterval = 0};
+            var dateSelectionFilter = new ReportDateTimeFilter(false, false) {ReportInterval = 0};
             maintenanceNode.FilterInfo = dateSelectionFilter;
             maintenanceNode.FilterSelected = false;  // This sets the default to 'All...'.
 

@@ -5,7 +5,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using Common;
 using Common.EventAggregator.Events;
-using Common.Utilities;
 using GuiShared;
 using static GuiShared.Events;
 using GuiShared.ProcessedScanHandlers;

@@ -62,7 +62,7 @@ namespace ToolControlGUI.Shared.Images {
           }
           catch (NotSupportedException) {
             InvalidImageFile = true;
-            Log.Write(Log.Type.ERROR, "Could not convert item to image: " + FileInfo.LogInfo());
+            Log.Write(Log.Type.Error, "Could not convert item to image: " + FileInfo.LogInfo());
           }
           catch (Exception e) { Log.Write(e); }
         }

@@ -41,13 +41,13 @@ namespace ToolControlGUI.Shared.SelectorButtons
             
             CreatePagedItems();
             
-            NextCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocationsGUI.PagedButtonGridVM_NextPageCommand)
+            NextCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.PagedButtonGridVM_NextPageCommand)
             {
                 CanExecuteDelegate = x => NextCommandCanExecute(),
                 ExecuteDelegate = x => NextCommandExecute()
             };
             
-            BackCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocationsGUI.PagedButtonGridVM_BackPageCommand)
+            BackCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.PagedButtonGridVM_BackPageCommand)
             {
                 CanExecuteDelegate = x => BackCommandCanExecute(),
                 ExecuteDelegate = x => BackCommandExecute()

@@ -77,13 +77,13 @@ namespace ToolControlGUI.Shared.SelectorLists
                 ListItems.SortDescriptions.Add(new SortDescription(nameof(IScreenObject.DisplayName), ListSortDirection.Ascending));
             });
 
-            AddItemCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocationsGUI.AbstractComboBoxFilterVM_AddItemCommand)
+            AddItemCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.AbstractComboBoxFilterVM_AddItemCommand)
             {
                 CanExecuteDelegate = x => true,
                 ExecuteDelegate = AddItemExecute
             };
 
-            RemoveSelectedItemCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocationsGUI.AbstractComboBoxFilterVM_RemoveSelectedItemCommand)
+            RemoveSelectedItemCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.AbstractComboBoxFilterVM_RemoveSelectedItemCommand)
             {
                 CanExecuteDelegate = x => true,
                 ExecuteDelegate = RemoveSelectedItemExecute

@@ -56,13 +56,13 @@ namespace ToolControlGUI.Shared.SelectorLists
 
             mFilterDelayTimer = new OneShotTimer(OnFilterDelayTimerExpired, 1000);
 
-            ClearCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocationsGUI.AbstractScreenObjectListSelectorVM_ClearCommand)
+            ClearCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.AbstractScreenObjectListSelectorVM_ClearCommand)
             {
                 ExecuteDelegate = x => ClearCommandExecute(),
                 CanExecuteDelegate = x => ClearCommandCanExecute()
             };
 
-            SelectedCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocationsGUI.AbstractScreenObjectListSelectorVM_SelectedCommand)
+            SelectedCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.AbstractScreenObjectListSelectorVM_SelectedCommand)
             {
                 ExecuteDelegate = x => SelectedCommandExecute((T)x),
                 CanExecuteDelegate = x => true

@@ -251,7 +251,7 @@ namespace ToolControlGUI.Subscriptions.ScheduledReports
 			mReportLocationId = Info.CurrentLocation.Id;
 			ScheduledReportName = GUIStrings.CreatingScheduledReport + reportName;
 			SendToEmployee = true;
-			Attachment = ReportAttachmentTypes.XLSX;
+			Attachment = ReportAttachmentTypes.Xlsx;
 			CultureInfoName = CultureInfo.CurrentCulture;
 			MonthDay = 1;
 			TimeOfDay = new TimeSpan(17, 0, 0);

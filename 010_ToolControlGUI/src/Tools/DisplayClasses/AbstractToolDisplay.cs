@@ -104,9 +104,9 @@ namespace ToolControlGUI.Tools.DisplayClasses
         /// </summary>
         protected void UpdateProcessStatusFlags(WcfStatusType processStatus)
         {
-            mIsWaitingForCourier        = (processStatus?.Id == (int)StatusTypesInternal.WaitingForCourier);
-            mIsInTransit                = (processStatus?.Id == (int)StatusTypesInternal.InTransit);
-            mIsWaitingForEmployee  = (processStatus?.Id == (int)StatusTypesInternal.WaitingForEmployee);
+            mIsWaitingForCourier        = (processStatus?.Id == (int)ToolStatuses.WaitingForCourier);
+            mIsInTransit                = (processStatus?.Id == (int)ToolStatuses.InTransit);
+            mIsWaitingForEmployee  = (processStatus?.Id == (int)ToolStatuses.WaitingForEmployee);
 
             // The combined view and the status view both read these process flags, so both must be
             // recomputed whenever the flags change.

@@ -14,7 +14,6 @@ using ToolControlSystem.GUIHelpers;
 using ToolControlSystem.LocalizedText;
 using ToolControlSystem.Wcf;
 using GuiShared.GuiUpdaters;
-using Common.IO;
 using ToolControlSystem.Enums;
 using GuiShared.GuiUpdaters.LoanBoxUpdaters;
 using Help = GuiShared.ResourceDictionaries.Help;

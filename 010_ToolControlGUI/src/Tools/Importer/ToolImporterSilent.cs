@@ -16,7 +16,6 @@ using ToolControlSystem.GUIHelpers;
 using ToolControlSystem.LocalizedText;
 using ToolControlSystem.Wcf;
 using GuiShared.GuiUpdaters;
-using Common.IO;
 using ToolControlSystem.Enums;
 using System.Data;
 using GuiShared.GuiUpdaters.LoanBoxUpdaters;

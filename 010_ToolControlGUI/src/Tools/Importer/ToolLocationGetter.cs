@@ -79,7 +79,7 @@ namespace ToolControlGUI.Tools.Importer
                 if( existing == null )
                 {
                     if( !createThisLocation && !mCreateAllLocations )
-                        CreatePromptAllOrSingle( LocalizedText.GUIStrings.Location, homePath, () => mCreateAllLocations = true, () => createThisLocation = true, LocalizationItems.Errors_Import_Record_Add_Locations_Separate );
+                        CreatePromptAllOrSingle( LocalizedText.GUIStrings.Location, homePath, () => mCreateAllLocations = true, () => createThisLocation = true, ConditionLocations.Errors_Import_Record_Add_Locations_Separate );
 
                     if( mCanAddLocations )
                     {
@@ -95,7 +95,7 @@ namespace ToolControlGUI.Tools.Importer
                     }
                     else
                     {
-                        throw new ToolControlValidationException( LocalizationItems.Errors_Import_Record_Add_Locations_Separate
+                        throw new ToolControlValidationException( ConditionLocations.Errors_Import_Record_Add_Locations_Separate
                                 , new List<ValidationError>() { 
                                     new ValidationError( -1, ValidationErrorTypes.InvalidPermission, FieldTypes.FormOrOperation, mDeviceLocationId.ToString(), LocalizedText.GUIStrings.Create + ": " + homePath )
                                 } );
@@ -127,7 +127,7 @@ namespace ToolControlGUI.Tools.Importer
                             var guiUpdater = new LocationGenericGuiUpdater( new WcfLocationGeneric( -1, item, LocationGenericTypes.LocationGeneric ) );
                             guiUpdater.Execute( mInfo );
                             return guiUpdater.Update;
-                        }, LocalizationItems.Errors_Import_Record_Add_LocationGenericse_Separate );
+                        }, ConditionLocations.Errors_Import_Record_Add_LocationGenericse_Separate );
         }
 
         private bool IsSameLocationPath( int locationA_Id, string locationB_Path )

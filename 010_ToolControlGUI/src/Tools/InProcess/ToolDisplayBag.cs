@@ -82,7 +82,7 @@ namespace ToolControlGUI.Tools.InProcess
 
         public string IssuedToolDescriptionString { get; }
 
-        public ConditionViewTypes ConditionViewCondition => ConditionViewTypes.NONE;
+        public ConditionViewTypes ConditionViewCondition => ConditionViewTypes.None;
 
         public string ConditionSort => ConditionViewCondition.SortCode();
 

@@ -278,7 +278,7 @@ namespace ToolControlGUI.Tools.InProcess
             // ProcessID is added after the recursive pass, because it is not in the list and the
             // pass would have deselected it. It is marked unusable in the report so the user
             // cannot remove the filter.
-            var processIdRow = currentReport.RootNode.Children.First(x => x.ColumnHeader == ReportHeadersEnum.ProcessID);
+            var processIdRow = currentReport.RootNode.Children.First(x => x.ColumnHeader == ReportHeadersEnum.ProcessId);
             processIdRow.ColumnSelected = true;
             processIdRow.FilterSelected = true;
             processIdRow.UsableInReport = false;

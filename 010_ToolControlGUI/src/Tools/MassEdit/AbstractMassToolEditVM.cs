@@ -1,5 +1,4 @@
 using ToolControlGUI.Shared;
-using Common.StringMethods;
 using Database;
 using Database.Getters;
 using Database.Update;

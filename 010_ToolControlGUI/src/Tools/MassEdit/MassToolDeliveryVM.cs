@@ -42,7 +42,7 @@ namespace ToolControlGUI.Tools.MassEdit
         /// </summary>
         protected override IMassEditItem ConstructMassEditItem(BaseObjectTarget target, int homeLocationId, int deviceLocationId, DbConnection dbConnection)
         {
-            if (target is HotLinkOption option && option.ObjectType == HotLinkObjectTypes.PERSONAL_TOOL)
+            if (target is HotLinkOption option && option.ObjectType == HotLinkObjectTypes.PersonalTool)
             {
                 WcfPersonalTool personalTool = null;
 
@@ -148,7 +148,7 @@ namespace ToolControlGUI.Tools.MassEdit
                 {
                     // Only employees whose home location the current user has permission at are
                     // offered; the Permissions.NONE check tests access to the location itself.
-                    if (tree.PermissionCheck(mInfo.CurrentEmployee.Id, homeLocationId, Permissions.NONE))
+                    if (tree.PermissionCheck(mInfo.CurrentEmployee.Id, homeLocationId, Permissions.None))
                     {
                         // The lookup returns an empty sequence for a home location with no
                         // entries, so this never fails.

@@ -1,5 +1,4 @@
 using Common;
-using Common.Enums;
 using Database;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Wcf;

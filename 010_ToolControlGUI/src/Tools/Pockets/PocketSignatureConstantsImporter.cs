@@ -139,7 +139,7 @@ namespace ToolControlGUI.Tools.Pockets
                 }
 
                 // This is logged on every import, even when the list is empty.
-                Log.Write(Log.Type.Info, "Part Numbers not in system and ignored: " + string.Join(", ", missingPartNumbers));
+                Log.Write(Log.Type.Information, "Part Numbers not in system and ignored: " + string.Join(", ", missingPartNumbers));
             }
 
             // All updates go to the service in one batch after the connection is closed.

@@ -97,13 +97,13 @@ namespace ToolControlGUI.Tools.ToolMaintenances
          {
             try
             {
-               int toolId = GetRequiredIntField(dataRow, toolIdColumn, FieldTypes._ToolID, ImportExecuteLocation);
+               int toolId = GetRequiredIntField(dataRow, toolIdColumn, FieldTypes.ToolId, ImportExecuteLocation);
 
                // Each tool may appear only once per import; a second row for the same tool would
                // otherwise overwrite the first one's dates.
                if (importedMaints.Any(tm => tm.ToolId == toolId))
                {
-                  throw new ToolControlValidationException(ImportExecuteLocation, new List<ValidationError>() { new ValidationError(toolId, ValidationErrorTypes.Unique, FieldTypes._ToolID, string.Empty, "Duplicate ToolID values are not allowed.") });
+                  throw new ToolControlValidationException(ImportExecuteLocation, new List<ValidationError>() { new ValidationError(toolId, ValidationErrorTypes.Unique, FieldTypes.ToolId, string.Empty, "Duplicate ToolID values are not allowed.") });
                }
 
                var existingMaint = existingMaints.FirstOrDefault(tm => tm.ToolId == toolId);
@@ -168,7 +168,7 @@ namespace ToolControlGUI.Tools.ToolMaintenances
             var tool = toolGetter.GetByPrimaryKey(toolId);
             if (tool == null)
             {
-               throw new ToolControlValidationException(ImportExecuteLocation, new List<ValidationError>() { new ValidationError(toolId, ValidationErrorTypes.Foreign, FieldTypes._ToolID, toolId.ToString(), $"ToolID {toolId} not found") });
+               throw new ToolControlValidationException(ImportExecuteLocation, new List<ValidationError>() { new ValidationError(toolId, ValidationErrorTypes.Foreign, FieldTypes.ToolId, toolId.ToString(), $"ToolID {toolId} not found") });
             }
 
             int locationId = tool.HomeLocationID;

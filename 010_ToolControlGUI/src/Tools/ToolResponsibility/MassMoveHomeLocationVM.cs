@@ -5,8 +5,6 @@ using System.Printing;
 using System.Threading;
 using System.Windows;
 using Common;
-using Common.Extensions;
-using Common.Interfaces;
 using Database;
 using Database.Getters;
 using static GuiShared.Events;

@@ -9,7 +9,6 @@ using ToolControlSystem.Wcf;
 using ToolControlSystem.MassEdit;
 using ToolControlSystem.DisplayClasses;
 using ToolControlSystem.EventLog.Events.Device;
-using Common.Conversions;
 using Database.Getters;
 using GuiShared;
 using Database.Update;

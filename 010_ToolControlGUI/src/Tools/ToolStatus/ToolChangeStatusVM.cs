@@ -213,7 +213,7 @@ namespace ToolControlGUI.Tools.ToolStatus
             if (mInfo.GuiType.IsInDevicesTable())
             {
                 // A null permissions array, meaning ChangeTool has not run, disables diagnostics.
-                return mPermissions?[(int)UserPermissions.AccessDeviceDiagnostics] == true;
+                return mPermissions?[(int)Permissions.DeviceServiceDiagnostics] == true;
             }
 
             return false;
@@ -225,7 +225,7 @@ namespace ToolControlGUI.Tools.ToolStatus
         {
             if (statusObject is ToolStatusDisplay status && status.ToolStatus != null)
             {
-                new TouchScreenKeyboardOverlayVM(Info, TouchScreenKeyboardKeySets.UserNote, GUIStrings.Edit + ": " + GUIStrings.UserNotes, status.ToolStatus.Data?.UserNotes,
+                new TouchScreenKeyboardOverlayVM(Info, TouchScreenKeyboardKeySets.FullKeyboard, GUIStrings.Edit + ": " + GUIStrings.UserNotes, status.ToolStatus.Data?.UserNotes,
                     (newNotes) =>
                     {
                         // A null result from the keyboard leaves the notes unchanged. An empty
@@ -275,14 +275,14 @@ namespace ToolControlGUI.Tools.ToolStatus
             if (mPermissions != null)
             {
                 // User with all permission can add and edit any status
-                if (mPermissions[(int)UserPermissions.AllowOperationWithoutEmployee])
+                if (mPermissions[(int)Permissions.ToolStatusCanChangeForOtherUserIssuedTool])
                 {
                     return true;
                 }
 
                 // User with tool status tracking permission can add and edit any status
-                if (mPermissions[(int)UserPermissions.StatusTrackingStart - 1 + status.StatusType.Id] == true
-                    || mPermissions[(int)UserPermissions.StatusTrackingStop - 1 + status.StatusType.Id] == true)
+                if (mPermissions[(int)Permissions.ToolStatusSet01 - 1 + status.StatusType.Id] == true
+                    || mPermissions[(int)Permissions.ToolStatusClear01 - 1 + status.StatusType.Id] == true)
                 {
                     // But only if tool not issued (status not locked by checked out steps)
                     if (!SelectedToolDisplay.IsIssued)

@@ -10,7 +10,6 @@ using System.Windows;
 using ToolControlSystem.LocalizedText;
 using ToolControlSystem.DrawerMap;
 using ToolControlSystem.DisplayClasses;
-using Common.Extensions;
 using ToolControlSystem;
 using ToolControlSystem.Wcf;
 using Database.Getters;

@@ -33,7 +33,7 @@ namespace ToolControlGUI.WpfResources.Converters
                 {
                     return (Brush)Application.Current.FindResource("StdAlertBrush");
                 }
-                if (conditionView.HasFlag(ConditionViewTypes.In_Transit))
+                if (conditionView.HasFlag(ConditionViewTypes.InTransit))
                 {
                     return (Brush)Application.Current.FindResource("StdInTransitBrush");
                 }

@@ -27,5 +27,7 @@ namespace ToolControlHardware.Communication.Commands
         OptionEnableFlags = 0x24,
         DrawerOpenSpeed = 0x30,
         DrawerCloseSpeed = 0x31,
+        PatternCheckLow = 0x32,
+        PatternCheckHigh = 0x33,
     }
 }

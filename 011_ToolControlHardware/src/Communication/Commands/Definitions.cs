@@ -78,6 +78,12 @@ namespace ToolControlHardware.Communication.Commands
         MaintenanceLocked = 2,
         Suspend = 3,
         Sleep = 4,
-        Powerdown = 5
+        Powerdown = 5,
+        Debug = 6,
+
+        /// <summary>
+        /// Flag bit added to the mode byte while a mode change is still pending.
+        /// </summary>
+        PendingMode = 0x80
     }
 }

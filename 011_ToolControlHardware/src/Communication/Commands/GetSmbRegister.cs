@@ -21,6 +21,10 @@ namespace ToolControlHardware.Communication.Commands
             Charger02 = 0x01,
             Charger03 = 0x02,
             ChargerUPS = 0x10,
+            /// <summary>
+            /// Legacy firmware only: both circuits at once.
+            /// </summary>
+            PandS = 0x03,
         }
     }
 }

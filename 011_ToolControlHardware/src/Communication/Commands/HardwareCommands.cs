@@ -100,6 +100,12 @@ namespace ToolControlHardware.Communication.Commands
         TorqCheckSend = 0xDEB2,
         TorqCheckRead = 0xDEB3,
 
-        ResponseCmd = 0xFFFE
+        ResponseCmd = 0xFFFE,
+
+        /// <summary>
+        /// Camera messages that have no code of their own above.
+        /// </summary>
+        Heartbeat = 0xFFF0,
+        RESPONSE_SPONTANEOUS_MSG = 0xFFF1
     }
 }

@@ -104,6 +104,9 @@ namespace ToolControlHardware.Communication.Commands
         InvalidFlashKey = 0x2E,
         OutsideValidBounds = 0x2F,
         FailedToTakeImage = 0x30,
-        Unhandled = 0xFF
+        Unhandled = 0xFF,
+        MotorEnableFailed = 0x31,
+        Fail = 0x32,
+        SetupError = 0x33
     }
 }

@@ -295,7 +295,7 @@ namespace ToolControlHardware.Communication.Sockets
         {
             if (mListenerSocket != null) // this would mean they really wanted us to close.
             {
-                if (mSocket.Connected)
+                if (mSocket?.Connected ?? false)
                 {
                     mSocket.Shutdown(SocketShutdown.Both);
                 }

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 
-using ToolControlHardware.LockBoardPi.OldBoardHardware;
 
 namespace ToolControlHardware.LockBoardPi.BoardHardware
 {

@@ -18,7 +18,7 @@ namespace ToolControlHardware.LockBoardPi.CameraSystem
     {
         private const string LOG_PREFIX = "CAM";
 
-        private SystemModes mCurrentMode = SystemModes.Normal;
+        private SystemModes mCurrentMode = SystemModes.Production;
         private bool mIsModePending = false;
         private readonly object mLockObject = new object();
 

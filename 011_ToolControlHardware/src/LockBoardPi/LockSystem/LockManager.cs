@@ -173,7 +173,7 @@ namespace ToolControlHardware.LockBoardPi.LockSystem
                     }
                     catch (Exception e)
                     {
-                        var response = mIsLocking ? HardwareResponseCodes.LockFailed : HardwareResponseCodes.UnlockFailed;
+                        var response = mIsLocking ? HardwareResponseCodes.LockFailure : HardwareResponseCodes.UnlockFailed;
                         DisplayLogHelper.Add(LOG_PREFIX, $"{response} = {e.Message}", "-");
                         callback?.Invoke(response);
                     }
@@ -219,7 +219,7 @@ namespace ToolControlHardware.LockBoardPi.LockSystem
             }
 
             DisplayLogHelper.Add(LOG_PREFIX, $"TIMEOUT", "-");
-            mCompletedCallback?.Invoke(mIsLocking ? HardwareResponseCodes.LockFailed : HardwareResponseCodes.UnlockFailed);
+            mCompletedCallback?.Invoke(mIsLocking ? HardwareResponseCodes.LockFailure : HardwareResponseCodes.UnlockFailed);
         }
 
         public void LockSensorChanged(bool isLocked)
@@ -268,8 +268,8 @@ namespace ToolControlHardware.LockBoardPi.LockSystem
                     sw.Stop();
                     DisplayLogHelper.Add(LOG_PREFIX, $"{nameof(mIsLocking)}={mIsLocking};{nameof(delay)}={delay};{nameof(postStop)}={postStop};{nameof(motorRunTimeToSensorChange)}={motorRunTimeToSensorChange};", "-");
                     // The sensor is read again after the stop, so a sensor that bounced back gives
-                    // LockFailed or UnlockFailed instead of Success.
-                    var result = failed ? HardwareResponseCodes.MotorEnableFailed : mIsLocking == mIsLockedCallback.Invoke() ? HardwareResponseCodes.Success : mIsLocking ? HardwareResponseCodes.LockFailed : HardwareResponseCodes.UnlockFailed;
+                    // LockFailure or UnlockFailed instead of Success.
+                    var result = failed ? HardwareResponseCodes.MotorEnableFailed : mIsLocking == mIsLockedCallback.Invoke() ? HardwareResponseCodes.Success : mIsLocking ? HardwareResponseCodes.LockFailure : HardwareResponseCodes.UnlockFailed;
                     mStoppingRun = false;
                     // Callback runs on a pool thread so the sensor-change caller is not held by
                     // sending the response.
@@ -306,8 +306,8 @@ namespace ToolControlHardware.LockBoardPi.LockSystem
 
         private void ReportSpontaneousChange()
         {
-            // Reported as MotorError when the box is now locked, SensorError when it is unlocked.
-            mReportError?.Invoke(IsLocked ? ReportErrorStateErrors.MotorError : ReportErrorStateErrors.SensorError, null);
+            // Reported as SpontaneousLock when the box is now locked, SpontaneousUnlock when it is unlocked.
+            mReportError?.Invoke(IsLocked ? ReportErrorStateErrors.SpontaneousLock : ReportErrorStateErrors.SpontaneousUnlock, null);
             mSpontaneousConditionSent = true;
         }
     }

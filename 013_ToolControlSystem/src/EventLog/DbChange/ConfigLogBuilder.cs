@@ -598,7 +598,7 @@ namespace ToolControlSystem.EventLog.DbChange
         {
             return new WcfEventLog()
             {
-                Action = newValue ? LogActions.ToolCribNoAttendantSessions_Enabled : LogActions.ToolCribNoAttendantSessions_Disabled,
+                Action = newValue ? LogActions.ToolCribNoAttendantSessionsEnabled : LogActions.ToolCribNoAttendantSessionsDisabled,
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = employeeId,
                 LocationSourceID = locationId,
@@ -616,7 +616,7 @@ namespace ToolControlSystem.EventLog.DbChange
         {
             return new WcfEventLog()
             {
-                Action = newValue ? LogActions.LockerHubAllowMultiSelectReturn_Enabled : LogActions.LockerHubAllowMultiSelectReturn_Disabled,
+                Action = newValue ? LogActions.LockerHubAllowMultiSelectReturnEnabled : LogActions.LockerHubAllowMultiSelectReturnDisabled,
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = employeeId,
                 LocationSourceID = locationId,

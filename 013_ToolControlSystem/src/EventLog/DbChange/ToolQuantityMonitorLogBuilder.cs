@@ -1,5 +1,4 @@
 using System;
-using ToolControlSystem.Classes;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Wcf;
 
@@ -26,7 +25,7 @@ namespace ToolControlSystem.EventLog.DbChange
                 ParentSourceID = parentSourceId,
                 DataType = EventLogDataTypes.MasterTools,
                 DataIDIs = masterToolId,
-                Data = Classes.EventLog.FormatDataFieldForChange(valueWas?.ToString() ?? Classes.EventLog.EMPTY_SYMBOL, valueIs?.ToString() ?? Classes.EventLog.EMPTY_SYMBOL)
+                Data = EventLog.FormatDataFieldForChange(valueWas?.ToString() ?? EventLog.EMPTY_SYMBOL, valueIs?.ToString() ?? EventLog.EMPTY_SYMBOL)
             };
         }
 

@@ -1,5 +1,4 @@
 using System;
-using ToolControlSystem.Classes;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Wcf;
 

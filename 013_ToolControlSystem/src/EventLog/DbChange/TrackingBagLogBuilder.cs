@@ -20,7 +20,7 @@ namespace ToolControlSystem.EventLog.DbChange
                 Action = LogActions.TrackingBagAddedByUser,
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = employeeId,
-                ParentSourceID = Classes.EventLog.ROOT_LOCATION_ID,
+                ParentSourceID = EventLog.ROOT_LOCATION_ID,
                 DataType = EventLogDataTypes.TrackingBag,
                 DataIDIs = id,
                 Data = tag
@@ -37,7 +37,7 @@ namespace ToolControlSystem.EventLog.DbChange
                 Action = LogActions.TrackingBagDeletedByUser,
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = employeeId,
-                ParentSourceID = Classes.EventLog.ROOT_LOCATION_ID,
+                ParentSourceID = EventLog.ROOT_LOCATION_ID,
                 DataType = EventLogDataTypes.TrackingBag,
                 DataIDIs = id,
                 Data = tag

@@ -23,8 +23,8 @@ namespace ToolControlSystem.EventLog.DbChange
                 EmployeeId = employeeId,
                 DataType = EventLogDataTypes.Units,
                 DataIDIs = unitId,
-                ParentSourceID = Classes.EventLog.ROOT_LOCATION_ID,
-                Data = Classes.EventLog.FormatDataFieldForNameWithLabel(language, unitName)
+                ParentSourceID = EventLog.ROOT_LOCATION_ID,
+                Data = EventLog.FormatDataFieldForNameWithLabel(language, unitName)
             };
         }
 
@@ -41,8 +41,8 @@ namespace ToolControlSystem.EventLog.DbChange
                 EmployeeId = employeeId,
                 DataType = EventLogDataTypes.Units,
                 DataIDIs = unitId,
-                ParentSourceID = Classes.EventLog.ROOT_LOCATION_ID,
-                Data = Classes.EventLog.FormatDataFieldForNameWithLabel(language, unitName)
+                ParentSourceID = EventLog.ROOT_LOCATION_ID,
+                Data = EventLog.FormatDataFieldForNameWithLabel(language, unitName)
             };
         }
     }

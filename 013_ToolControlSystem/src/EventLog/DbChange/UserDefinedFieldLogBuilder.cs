@@ -20,7 +20,7 @@ namespace ToolControlSystem.EventLog.DbChange
                 Action = LogActions.UserDefinedColumnAdded,
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = employeeId,
-                ParentSourceID = Classes.EventLog.ROOT_LOCATION_ID,
+                ParentSourceID = EventLog.ROOT_LOCATION_ID,
                 DataType = EventLogDataTypes.UserDefinedFieldTarget,
                 DataIDIs = (int)targetTable,
                 Data = name
@@ -37,7 +37,7 @@ namespace ToolControlSystem.EventLog.DbChange
                 Action = LogActions.UserDefinedColumnDeleted,
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = employeeId,
-                ParentSourceID = Classes.EventLog.ROOT_LOCATION_ID,
+                ParentSourceID = EventLog.ROOT_LOCATION_ID,
                 DataType = EventLogDataTypes.UserDefinedFieldTarget,
                 DataIDIs = (int)targetTable,
                 Data = name
@@ -55,10 +55,10 @@ namespace ToolControlSystem.EventLog.DbChange
                 Action = LogActions.UserDefinedColumnNameChanged,
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = employeeId,
-                ParentSourceID = Classes.EventLog.ROOT_LOCATION_ID,
+                ParentSourceID = EventLog.ROOT_LOCATION_ID,
                 DataType = EventLogDataTypes.UserDefinedFieldTarget,
                 DataIDIs = (int)targetTable,
-                Data = Classes.EventLog.FormatDataFieldForChangeWithLabel(language, nameWas, nameIs)
+                Data = EventLog.FormatDataFieldForChangeWithLabel(language, nameWas, nameIs)
             };
         }
     }

@@ -20,7 +20,7 @@ namespace ToolControlSystem.EventLog.DbChange
                 Action = LogActions.AuthenticationDomainAdded,
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = employeeId,
-                ParentSourceID = Classes.EventLog.ROOT_LOCATION_ID,
+                ParentSourceID = EventLog.ROOT_LOCATION_ID,
                 Data = domainName
             };
         }
@@ -35,7 +35,7 @@ namespace ToolControlSystem.EventLog.DbChange
                 Action = LogActions.AuthenticationDomainDeleted,
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = employeeId,
-                ParentSourceID = Classes.EventLog.ROOT_LOCATION_ID,
+                ParentSourceID = EventLog.ROOT_LOCATION_ID,
                 Data = domainName
             };
         }

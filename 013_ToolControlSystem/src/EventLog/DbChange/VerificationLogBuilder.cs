@@ -20,7 +20,7 @@ namespace ToolControlSystem.EventLog.DbChange
                 Action = LogActions.VerificationAdded,
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = employeeId,
-                ParentSourceID = Classes.EventLog.ROOT_LOCATION_ID,
+                ParentSourceID = EventLog.ROOT_LOCATION_ID,
                 DataType = EventLogDataTypes.Verifications,
                 DataIDIs = verificationId,
                 Data = verificationName
@@ -37,7 +37,7 @@ namespace ToolControlSystem.EventLog.DbChange
                 Action = LogActions.VerificationDeleted,
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = employeeId,
-                ParentSourceID = Classes.EventLog.ROOT_LOCATION_ID,
+                ParentSourceID = EventLog.ROOT_LOCATION_ID,
                 DataType = EventLogDataTypes.Verifications,
                 DataIDIs = verificationId,
                 Data = verificationName
@@ -54,10 +54,10 @@ namespace ToolControlSystem.EventLog.DbChange
                 Action = LogActions.VerificationDescriptionChanged,
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = employeeId,
-                ParentSourceID = Classes.EventLog.ROOT_LOCATION_ID,
+                ParentSourceID = EventLog.ROOT_LOCATION_ID,
                 DataType = EventLogDataTypes.Verifications,
                 DataIDIs = verificationId,
-                Data = Classes.EventLog.FormatDataFieldForChangeWithLabel(verificationName, descriptionWas, descriptionIs)
+                Data = EventLog.FormatDataFieldForChangeWithLabel(verificationName, descriptionWas, descriptionIs)
             };
         }
 
@@ -71,7 +71,7 @@ namespace ToolControlSystem.EventLog.DbChange
                 Action = LogActions.VerificationImageUpdatedChanged,
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = employeeId,
-                ParentSourceID = Classes.EventLog.ROOT_LOCATION_ID,
+                ParentSourceID = EventLog.ROOT_LOCATION_ID,
                 DataType = EventLogDataTypes.Verifications,
                 DataIDIs = verificationId,
                 Data = verificationName
@@ -89,10 +89,10 @@ namespace ToolControlSystem.EventLog.DbChange
                 Action = LogActions.VerificationCustomTextChanged,
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = employeeId,
-                ParentSourceID = Classes.EventLog.ROOT_LOCATION_ID,
+                ParentSourceID = EventLog.ROOT_LOCATION_ID,
                 DataType = EventLogDataTypes.Verifications,
                 DataIDIs = verificationId,
-                Data = Classes.EventLog.FormatDataFieldForNameWithLabel(verificationName + "(" + language + ")", messageIs)
+                Data = EventLog.FormatDataFieldForNameWithLabel(verificationName + "(" + language + ")", messageIs)
             };
         }
 
@@ -106,10 +106,10 @@ namespace ToolControlSystem.EventLog.DbChange
                 Action = LogActions.VerificationNameChanged,
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = employeeId,
-                ParentSourceID = Classes.EventLog.ROOT_LOCATION_ID,
+                ParentSourceID = EventLog.ROOT_LOCATION_ID,
                 DataType = EventLogDataTypes.Verifications,
                 DataIDIs = verificationId,
-                Data = Classes.EventLog.FormatDataFieldForChangeWithLabel(verificationName, nameWas, nameIs)
+                Data = EventLog.FormatDataFieldForChangeWithLabel(verificationName, nameWas, nameIs)
             };
         }
 
@@ -123,7 +123,7 @@ namespace ToolControlSystem.EventLog.DbChange
                 Action = LogActions.VerificationSoundUpdatedChanged,
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = employeeId,
-                ParentSourceID = Classes.EventLog.ROOT_LOCATION_ID,
+                ParentSourceID = EventLog.ROOT_LOCATION_ID,
                 DataType = EventLogDataTypes.Verifications,
                 DataIDIs = verificationId,
                 Data = verificationName
@@ -141,7 +141,7 @@ namespace ToolControlSystem.EventLog.DbChange
                 Action = newValue ? LogActions.VerificationDualUserVerifyChangedToTrue : LogActions.VerificationDualUserVerifyChangedToFalse,
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = employeeId,
-                ParentSourceID = Classes.EventLog.ROOT_LOCATION_ID,
+                ParentSourceID = EventLog.ROOT_LOCATION_ID,
                 DataType = EventLogDataTypes.Verifications,
                 DataIDIs = verificationId,
                 Data = verificationName
@@ -158,7 +158,7 @@ namespace ToolControlSystem.EventLog.DbChange
                 Action = newValue ? LogActions.VerificationImageCaptureChangedToTrue : LogActions.VerificationImageCaptureChangedToFalse,
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = employeeId,
-                ParentSourceID = Classes.EventLog.ROOT_LOCATION_ID,
+                ParentSourceID = EventLog.ROOT_LOCATION_ID,
                 DataType = EventLogDataTypes.Verifications,
                 DataIDIs = verificationId,
                 Data = verificationName

@@ -19,7 +19,7 @@ namespace ToolControlSystem.EventLog.DbChange
                 Action = LogActions.WorkOrderWhitelistUpdated,
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = employeeId,
-                ParentSourceID = Classes.EventLog.ROOT_LOCATION_ID
+                ParentSourceID = EventLog.ROOT_LOCATION_ID
             };
         }
     }

@@ -1,5 +1,4 @@
 using Common;
-using Common.Extensions;
 using GuiShared.Device.Hardware.BatteryStatus;
 using System;
 using System.Linq;
@@ -98,7 +97,7 @@ internal class BatteryStatusUpdateHandler : IDisposable
                 {
                     // Some batteries still have their chargers disabled ... start eject mode to regularly discharge 
                     // their batteries to prevent further battery damage
-                    if (newStatus.ChargerDisabled > BatteryChargerDisabledFlags.NotDisabled)
+                    if (newStatus.ChargerDisabled > BatteryChargerDisabledFlags.None)
                     {
                         Log.Write("Starting battery eject mode to regularly discharge all batteries.");
                         StartEjectMode();

@@ -190,14 +190,14 @@ namespace GuiShared.Device.Hardware.BatteryStatus
             {
                 switch (id)
                 {
-                    case PeripheralIds.BattStat_UPS1:   return 0;
-                    case PeripheralIds.BattStat_UPS2:   return 1;
-                    case PeripheralIds.BattStat_Bttry1: return 2;
-                    case PeripheralIds.BattStat_Bttry2: return 3;
-                    case PeripheralIds.BattStat_Bttry3: return 4;
-                    case PeripheralIds.BattStat_Bttry4: return 5;
-                    case PeripheralIds.BattStat_Bttry5: return 6;
-                    case PeripheralIds.BattStat_Bttry6: return 7;
+                    case PeripheralIds.BatteryUPS01:   return 0;
+                    case PeripheralIds.BatteryUPS02:   return 1;
+                    case PeripheralIds.Battery01: return 2;
+                    case PeripheralIds.Battery02: return 3;
+                    case PeripheralIds.Battery03: return 4;
+                    case PeripheralIds.Battery04: return 5;
+                    case PeripheralIds.Battery05: return 6;
+                    case PeripheralIds.Battery06: return 7;
                     default:
                         return -1;
                 }
@@ -224,17 +224,17 @@ namespace GuiShared.Device.Hardware.BatteryStatus
 
                 switch (healthCode)
                 {
-                    case PeripheralHealthCodes.FW_ID:
+                    case PeripheralHealthCodes.FirmwareVersion:
                         {
                             this.FirmwareVersion = healthValue;
                             break;
                         }
-                    case PeripheralHealthCodes.SysClockReg:
+                    case PeripheralHealthCodes.SystemClockRegister:
                         {
                             this.SystemClockRegister = healthValue;
                             break;
                         }
-                    case PeripheralHealthCodes.BatteryControlState:
+                    case PeripheralHealthCodes.StatusLow:
                         {
                             // The state word packs one presence bit per slot, external slots
                             // first. Bits 0-5 go to external slots 1-6 (indices 2-7) and bits 6-7
@@ -255,29 +255,29 @@ namespace GuiShared.Device.Hardware.BatteryStatus
                             break;
                         }
 
-                    case PeripheralHealthCodes.BatteryControlStatusFlags:
+                    case PeripheralHealthCodes.StatusHigh:
                         {
                             var flags = (BatteryControlStatusHighFlags)healthValue;
-                            this.AC_Present = flags.HasFlag(BatteryControlStatusHighFlags.ACPresent);
+                            this.AC_Present = flags.HasFlag(BatteryControlStatusHighFlags.AC_PowerPresent);
                             this.ChargerDisabled = flags.ToBatteryChargerDisabledFlags();
-                            this.PowerNotGood[0] = flags.HasFlag(BatteryControlStatusHighFlags.PNG_UPS);
-                            this.PowerNotGood[1] = flags.HasFlag(BatteryControlStatusHighFlags.PNG_Bin1);
-                            this.PowerNotGood[2] = flags.HasFlag(BatteryControlStatusHighFlags.PNG_Bin2);
-                            this.PowerNotGood[3] = flags.HasFlag(BatteryControlStatusHighFlags.PNG_Bin3);
+                            this.PowerNotGood[0] = flags.HasFlag(BatteryControlStatusHighFlags.PowerNotGoodUPS);
+                            this.PowerNotGood[1] = flags.HasFlag(BatteryControlStatusHighFlags.PowerNotGood01);
+                            this.PowerNotGood[2] = flags.HasFlag(BatteryControlStatusHighFlags.PowerNotGood02);
+                            this.PowerNotGood[3] = flags.HasFlag(BatteryControlStatusHighFlags.PowerNotGood03);
                             // Both UPS slots share PowerNotGood[0] and never use a
                             // charger-disabled flag. Each external bin's pair of slots shares one
                             // PNG flag and one charger-disabled bit.
-                            BatteryStatusUpdate(BatteryStatuses[0], BatteryControlStatusHighFlags.BatteryPresent_UPS1, false, PowerNotGood[0]);
-                            BatteryStatusUpdate(BatteryStatuses[1], BatteryControlStatusHighFlags.BatteryPresent_UPS2, false, PowerNotGood[0]);
-                            BatteryStatusUpdate(BatteryStatuses[2], BatteryControlStatusHighFlags.BatteryPresent_Bin1_1, ChargerDisabled.IsChargerDisabled(1), PowerNotGood[1]);
-                            BatteryStatusUpdate(BatteryStatuses[3], BatteryControlStatusHighFlags.BatteryPresent_Bin1_2, ChargerDisabled.IsChargerDisabled(1), PowerNotGood[1]);
-                            BatteryStatusUpdate(BatteryStatuses[4], BatteryControlStatusHighFlags.BatteryPresent_Bin2_1, ChargerDisabled.IsChargerDisabled(2), PowerNotGood[2]);
-                            BatteryStatusUpdate(BatteryStatuses[5], BatteryControlStatusHighFlags.BatteryPresent_Bin2_2, ChargerDisabled.IsChargerDisabled(2), PowerNotGood[2]);
-                            BatteryStatusUpdate(BatteryStatuses[6], BatteryControlStatusHighFlags.BatteryPresent_Bin3_1, ChargerDisabled.IsChargerDisabled(3), PowerNotGood[3]);
-                            BatteryStatusUpdate(BatteryStatuses[7], BatteryControlStatusHighFlags.BatteryPresent_Bin3_2, ChargerDisabled.IsChargerDisabled(3), PowerNotGood[3]);
+                            BatteryStatusUpdate(BatteryStatuses[0], BatteryControlStatusHighFlags.BatteryChargingUPS01, false, PowerNotGood[0]);
+                            BatteryStatusUpdate(BatteryStatuses[1], BatteryControlStatusHighFlags.BatteryChargingUPS02, false, PowerNotGood[0]);
+                            BatteryStatusUpdate(BatteryStatuses[2], BatteryControlStatusHighFlags.BatteryCharging01, ChargerDisabled.IsChargerDisabled(1), PowerNotGood[1]);
+                            BatteryStatusUpdate(BatteryStatuses[3], BatteryControlStatusHighFlags.BatteryCharging02, ChargerDisabled.IsChargerDisabled(1), PowerNotGood[1]);
+                            BatteryStatusUpdate(BatteryStatuses[4], BatteryControlStatusHighFlags.BatteryCharging03, ChargerDisabled.IsChargerDisabled(2), PowerNotGood[2]);
+                            BatteryStatusUpdate(BatteryStatuses[5], BatteryControlStatusHighFlags.BatteryCharging04, ChargerDisabled.IsChargerDisabled(2), PowerNotGood[2]);
+                            BatteryStatusUpdate(BatteryStatuses[6], BatteryControlStatusHighFlags.BatteryCharging05, ChargerDisabled.IsChargerDisabled(3), PowerNotGood[3]);
+                            BatteryStatusUpdate(BatteryStatuses[7], BatteryControlStatusHighFlags.BatteryCharging06, ChargerDisabled.IsChargerDisabled(3), PowerNotGood[3]);
 
                             // If UpdatePowerNotGoodState returns true, the flags leave this
-                            // battery's state alone. Otherwise a set presence flag marks it
+                            // battery's state alone. Otherwise a set charging flag marks it
                             // Charging, and a disabled charger drops a present battery to Idle.
                             void BatteryStatusUpdate(BatteryDisplay battery, BatteryControlStatusHighFlags flag, bool chargerDisabled, bool powerNotGood)
                             {
@@ -336,7 +336,7 @@ namespace GuiShared.Device.Hardware.BatteryStatus
                             break;
                         }
 
-                    case PeripheralHealthCodes.BatterySafetyStatus:
+                    case PeripheralHealthCodes.SafetyStatus:
                         {
                             if (battery == null)
                             {
@@ -348,7 +348,7 @@ namespace GuiShared.Device.Hardware.BatteryStatus
                             break;
                         }
 
-                    case PeripheralHealthCodes.BatteryChargingStatus:
+                    case PeripheralHealthCodes.ChargingStatus:
                         {
                             if (battery == null)
                             {
@@ -360,7 +360,7 @@ namespace GuiShared.Device.Hardware.BatteryStatus
                             break;
                         }
 
-                    case PeripheralHealthCodes.Voltage:
+                    case PeripheralHealthCodes.BatteryVoltage:
                         {
                             if (battery == null)
                             {
@@ -372,7 +372,7 @@ namespace GuiShared.Device.Hardware.BatteryStatus
                             break;
                         }
 
-                    case PeripheralHealthCodes.Current:
+                    case PeripheralHealthCodes.BatteryCurrent:
                         {
                             if (battery == null)
                             {
@@ -386,7 +386,7 @@ namespace GuiShared.Device.Hardware.BatteryStatus
                             battery.Current = current;
                             break;
                         }
-                    case PeripheralHealthCodes.BatteryManufacturingDate:
+                    case PeripheralHealthCodes.ManufactureDate:
                         {
                             if (battery == null)
                             {
@@ -418,7 +418,7 @@ namespace GuiShared.Device.Hardware.BatteryStatus
                             battery.UpdateManufacturingDate(date);
                             break;
                         }
-                    case PeripheralHealthCodes.BatteryLastSixSerialDigits:
+                    case PeripheralHealthCodes.SerialNumber:
                         {
                             if (battery == null)
                             {
@@ -443,7 +443,7 @@ namespace GuiShared.Device.Hardware.BatteryStatus
             }
 
             // signals that this was actually a health packet. Sometimes we get a weird zero-length health packet, so we want to ignore those.
-            if (id == PeripheralIds.BattStat_Master)
+            if (id == PeripheralIds.BatteryControlBoard)
             {
                 // Derived flags are recomputed only for packets from the master id. For
                 // per-battery packets this method returns false without recomputing them.

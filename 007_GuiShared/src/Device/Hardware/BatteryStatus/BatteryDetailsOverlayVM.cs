@@ -1,5 +1,4 @@
 using Common;
-using Common.Logging;
 using GuiShared.Device.Hardware.EmbeddedDisplay;
 using ToolControlSystem.Enums;
 using ToolControlSystem.LocalizedText;

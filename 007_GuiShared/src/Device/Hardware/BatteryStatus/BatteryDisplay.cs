@@ -1,6 +1,5 @@
 using System;
 using Common;
-using Common.Logging;
 using Database.Validators;
 using ToolControlHardware.Batteries;
 using ToolControlSystem.Enums;

@@ -518,7 +518,7 @@ namespace GuiShared.Device.Hardware.BatteryStatus
             {
                 if (!mShutdownGracePending)
                 {
-                    Log.Write(Log.Type.WARNING_LOG, "Pending battery shutdown grace period beginning");
+                    Log.Write(Log.Type.Warning, "Pending battery shutdown grace period beginning");
                     // Calling the timer handler directly restarts the timer at the interval the
                     // handler computes. The pending flag is set after that call, so this call does
                     // not expire the grace at once. Only a later tick, with the flag already set,
@@ -703,7 +703,7 @@ namespace GuiShared.Device.Hardware.BatteryStatus
                         data += $"\r\nUsableChargePercentage: {battery.UsableChargePercentage}";
                     }
 
-                    Log.Write(Log.Type.WARNING_LOG, "\r\nBattery Validation Errors:\r\n" +
+                    Log.Write(Log.Type.Warning, "\r\nBattery Validation Errors:\r\n" +
                         String.Join(Environment.NewLine, errors
                             .Select(e => "- " + e.ToDisplayString())) +
                             data +
@@ -822,7 +822,7 @@ namespace GuiShared.Device.Hardware.BatteryStatus
                 
                 if (Status == null)
                 {
-                    Log.Write(Log.Type.WARNING_LOG, $"Status unexpectedly NULL ... skipping all handling");
+                    Log.Write(Log.Type.Warning, $"Status unexpectedly NULL ... skipping all handling");
                     // expected re-trigger below in 'finally' clause
                     return;
                 }
@@ -833,7 +833,7 @@ namespace GuiShared.Device.Hardware.BatteryStatus
                 {
                     mShutdownGraceExpired = true;
 
-                    Log.Write(Log.Type.WARNING_LOG, "Pending battery shutdown grace period expired");
+                    Log.Write(Log.Type.Warning, "Pending battery shutdown grace period expired");
                     CheckForShutdownEvent(Status);
                 }
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using Common;
-using Common.Extensions;
 using Common.Timers;
 using GuiShared.Device.Hardware.BatteryControlBoard;
 using GuiShared.Device.Hardware.Commands;
@@ -62,7 +61,7 @@ namespace GuiShared.Device.Hardware.BatteryStatus
         {
             switch (command)
             {
-                case HardwareCommands.GetBatteryControlStatus:
+                case HardwareCommands.BatteryControlStatusResponse:
                     ProcessBatteryControlStatusResponse(payload);
                     break;
                 default:
@@ -96,7 +95,7 @@ namespace GuiShared.Device.Hardware.BatteryStatus
                 if (!isActive && !wasActive)
                 {
                     Log.Write($"Battery Eject mode not active ... ignoring cancel request ({nameof(isUserRequest)}={isUserRequest})");
-                    resultCallback?.Invoke(ConditionCodes.SUCCESS);
+                    resultCallback?.Invoke(ConditionCodes.Success);
                     return;
                 }
 
@@ -104,7 +103,7 @@ namespace GuiShared.Device.Hardware.BatteryStatus
                 {
                     // One of the modes explicitly turned off, but still need to remain in eject mode since the other mode is still requesting it.
                     Log.Write($"Battery eject cancel request overridden ({nameof(isUserRequest)}={isUserRequest})");
-                    resultCallback?.Invoke(ConditionCodes.SUCCESS);
+                    resultCallback?.Invoke(ConditionCodes.Success);
                     return;
                 }
 
@@ -114,7 +113,7 @@ namespace GuiShared.Device.Hardware.BatteryStatus
                 {
                     if (result == CommandResults.Success)
                     {
-                        resultCallback?.Invoke(ConditionCodes.SUCCESS);
+                        resultCallback?.Invoke(ConditionCodes.Success);
                         return;
                     }
 
@@ -247,11 +246,11 @@ namespace GuiShared.Device.Hardware.BatteryStatus
 
                 // Slots pair up on charge circuits: 1-2, 3-4, 5-6. UPS slots and any other slot
                 // number use the UPS circuit.
-                GetSmbRegister.ChargeCircuit chargeCircuit = nextBattery.UpsSlot ? GetSmbRegister.ChargeCircuit.UPS :
-                    (nextBattery.Slot == 1 || nextBattery.Slot == 2) ? GetSmbRegister.ChargeCircuit.ExternalBattery1 :
-                    (nextBattery.Slot == 3 || nextBattery.Slot == 4) ? GetSmbRegister.ChargeCircuit.ExternalBattery2 :
-                    (nextBattery.Slot == 5 || nextBattery.Slot == 6) ? GetSmbRegister.ChargeCircuit.ForGasBoard :
-                    GetSmbRegister.ChargeCircuit.UPS;
+                GetSmbRegister.ChargeCircuit chargeCircuit = nextBattery.UpsSlot ? GetSmbRegister.ChargeCircuit.ChargerUPS :
+                    (nextBattery.Slot == 1 || nextBattery.Slot == 2) ? GetSmbRegister.ChargeCircuit.Charger01 :
+                    (nextBattery.Slot == 3 || nextBattery.Slot == 4) ? GetSmbRegister.ChargeCircuit.Charger02 :
+                    (nextBattery.Slot == 5 || nextBattery.Slot == 6) ? GetSmbRegister.ChargeCircuit.Charger03 :
+                    GetSmbRegister.ChargeCircuit.ChargerUPS;
 
                 // Odd slots are the first device on a circuit and even slots the second; for
                 // example slot 3 maps to BatterySlot1 and slot 4 to BatterySlot2.
@@ -262,8 +261,8 @@ namespace GuiShared.Device.Hardware.BatteryStatus
                 var statusesToGet = new Queue<(ToolControlHardware.Batteries.ATC_Batt_2_04850A.Commands, Action<int>)>(
                     new List<(ToolControlHardware.Batteries.ATC_Batt_2_04850A.Commands, Action<int>)>()
                     {
-                        (ToolControlHardware.Batteries.ATC_Batt_2_04850A.Commands.GetSafetyStatus, value => nextBattery.UpdateSafetyStatus(value)),
-                        (ToolControlHardware.Batteries.ATC_Batt_2_04850A.Commands.GetChargingStatus, value => nextBattery.UpdateChargingStatus(value)),
+                        (ToolControlHardware.Batteries.ATC_Batt_2_04850A.Commands.SafetyStatus, value => nextBattery.UpdateSafetyStatus(value)),
+                        (ToolControlHardware.Batteries.ATC_Batt_2_04850A.Commands.ChargingStatus, value => nextBattery.UpdateChargingStatus(value)),
                     });
 
                 QueryNextBatteryStatus();

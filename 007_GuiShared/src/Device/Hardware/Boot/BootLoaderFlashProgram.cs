@@ -172,7 +172,7 @@ namespace GuiShared.Device.Hardware.Boot
             {
                 switch (command)
                 {
-                    case HardwareCommands.BOOT_ERASE_RESPONSE:
+                    case HardwareCommands.FlashEraseResponse:
                         if (mCurrentState == BootLoaderStates.Erasing)
                         {
                             Log.Write($"{mIdentifier}: Received flash erase response");
@@ -188,7 +188,7 @@ namespace GuiShared.Device.Hardware.Boot
                         }
                         break;
 
-                    case HardwareCommands.BOOT_PROGRAM_LINE_RESPONSE:
+                    case HardwareCommands.FlashProgramResponse:
                         if (mCurrentState == BootLoaderStates.Programming)
                         {
                             SendNextProgramLine();
@@ -204,11 +204,11 @@ namespace GuiShared.Device.Hardware.Boot
                         }
                         break;
 
-                    case HardwareCommands.BOOT_STATUS_RESPONSE:
+                    case HardwareCommands.ReportBootStatus:
                         ProcessBootStatus(new BootStatusResponse(payload));
                         break;
 
-                    case HardwareCommands.HARDWARE_RESPONSE_CLASSIFIER:
+                    case HardwareCommands.ResponseCmd:
                         if (payload != null && payload.Length > 1)
                         {
                             var status = (HardwareResponseCodes)payload[1];
@@ -273,22 +273,22 @@ namespace GuiShared.Device.Hardware.Boot
             // was sent. Any response is still passed on for processing.
             switch (mPreviousCommand)
             {
-                case HardwareCommands.BOOT_STATUS_QUERY:
-                    if (command == HardwareCommands.BOOT_STATUS_RESPONSE)
+                case HardwareCommands.GetBootStatus:
+                    if (command == HardwareCommands.ReportBootStatus)
                     {
                         mRetryMonitor.CommandWasSuccessful();
                     }
                     break;
 
-                case HardwareCommands.BOOT_PROGRAM_LINE_QUERY:
-                    if (command == HardwareCommands.BOOT_PROGRAM_LINE_RESPONSE)
+                case HardwareCommands.FlashProgram:
+                    if (command == HardwareCommands.FlashProgramResponse)
                     {
                         mRetryMonitor.CommandWasSuccessful();
                     }
                     break;
 
-                case HardwareCommands.BOOT_ERASE_QUERY:
-                    if (command == HardwareCommands.BOOT_ERASE_RESPONSE)
+                case HardwareCommands.FlashErase:
+                    if (command == HardwareCommands.FlashEraseResponse)
                     {
                         mRetryMonitor.CommandWasSuccessful();
                     }
@@ -300,19 +300,19 @@ namespace GuiShared.Device.Hardware.Boot
         private void  SendBootEraseCommand()
         {
             // Erasing uses its own, separate timeout rather than the standard one.
-            SendCommandToDevice(HardwareCommands.BOOT_ERASE_QUERY, new[] { BOOT_ERASE_CONFIRM_BYTE }, mEraseTimeoutMillisecs);
+            SendCommandToDevice(HardwareCommands.FlashErase, new[] { BOOT_ERASE_CONFIRM_BYTE }, mEraseTimeoutMillisecs);
         }
 
         private void  SendBootProgramCompleteCommand()
         {
             // A program-line query with four zero bytes signals the end of programming to the
             // device.
-            SendCommandToDevice(HardwareCommands.BOOT_PROGRAM_LINE_QUERY, new byte[4], mStandardTimeoutMillisecs);
+            SendCommandToDevice(HardwareCommands.FlashProgram, new byte[4], mStandardTimeoutMillisecs);
         }
 
         private void  SendProgramLineCommand(byte[] programLine)
         {
-            SendCommandToDevice(HardwareCommands.BOOT_PROGRAM_LINE_QUERY, programLine, mStandardTimeoutMillisecs);
+            SendCommandToDevice(HardwareCommands.FlashProgram, programLine, mStandardTimeoutMillisecs);
         }
 
     } // class

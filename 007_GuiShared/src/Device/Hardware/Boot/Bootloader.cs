@@ -196,7 +196,7 @@ namespace GuiShared.Device.Hardware.Boot
             {
                 // In the main program, a valid image goes straight to the final query after a mode
                 // change; an invalid one starts programming.
-                if (reportedBootStatus.BootModeStatus == BootStatusResponse.BootModeStatusValues.MainProgamMode)
+                if (reportedBootStatus.BootModeStatus == BootStatusResponse.BootModeStatusValues.ApplicationMode)
                 {
                     if( BootStatusIsValid(reportedBootStatus))
                     {
@@ -238,12 +238,12 @@ namespace GuiShared.Device.Hardware.Boot
 
         protected void SendBootExecuteCommand()
         {
-            SendCommandToDevice(HardwareCommands.Reboot, new byte[] { BOOT_EXECUTE_CONFIRM_BYTE }, 0);
+            SendCommandToDevice(HardwareCommands.BootLoaderExecute, new byte[] { BOOT_EXECUTE_CONFIRM_BYTE }, 0);
         }
 
         protected void SendBootStatusCommand()
         {
-            SendCommandToDevice(HardwareCommands.DoDeviceBootStatus, new byte[] { }, mStandardTimeoutMillisecs);
+            SendCommandToDevice(HardwareCommands.GetBootStatus, new byte[] { }, mStandardTimeoutMillisecs);
         }
 
         #endregion

@@ -13,7 +13,7 @@ namespace GuiShared.Device.Hardware.Commands
     {
         // ============================================================
         public DoorStatusRequestCommand(Action<CommandResults> callback = null)
-            : base( HardwareCommands.GetDoorState, callback )
+            : base( HardwareCommands.DoorStatus, callback )
         {        
             mPayload = new byte[0];
         }

@@ -9,7 +9,7 @@ namespace GuiShared.Device.Hardware.Commands
     public class GetBatteryControlStatusCommand : AbstractCommandProvider
     {
         public GetBatteryControlStatusCommand( System.Action<CommandResults> callback )
-            : base( HardwareCommands.GetBatteryStatus, callback )
+            : base( HardwareCommands.RequestBatteryControlStatus, callback )
         {
             mPayload = new byte[]{};
         }

@@ -35,7 +35,7 @@ namespace GuiShared.Device.Hardware.Commands
         }
 
         // ============================================================
-        public HardwareCommands GetHardwareCommand() => HardwareCommands.GetLockState;
+        public HardwareCommands GetHardwareCommand() => HardwareCommands.RequestLockStatus;
 
         // ============================================================
         public byte[] GetCommandPayload()
@@ -80,7 +80,7 @@ namespace GuiShared.Device.Hardware.Commands
         //============================================================================================
         private void LogResult( byte[] responsePayload )
         {
-            Log.Write( $"{HardwareCommands.GetLockState}: {mResult} {mIsLocked} (payload {responsePayload.ToHexString()})" );
+            Log.Write( $"{HardwareCommands.RequestLockStatus}: {mResult} {mIsLocked} (payload {responsePayload.ToHexString()})" );
         }
 
         // ============================================================

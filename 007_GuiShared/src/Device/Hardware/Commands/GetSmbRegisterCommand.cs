@@ -42,15 +42,15 @@ namespace GuiShared.Device.Hardware.Commands
             // S1 adds 2 and S2 adds 4 (device 1 on S2 gives 5).
             if( isLegacy )
             {
-                if( circuit == ChargeCircuit.P )
+                if( circuit == ChargeCircuit.Charger01 )
                 {
                     smbusNumber = (int)device;
                 }
-                else if( circuit == ChargeCircuit.S1 )
+                else if( circuit == ChargeCircuit.Charger02 )
                 {
                     smbusNumber = (int)device + 2;
                 }
-                else if( circuit == ChargeCircuit.S2 )
+                else if( circuit == ChargeCircuit.Charger03 )
                 {
                     smbusNumber = (int)device + 4;
                 }
@@ -70,7 +70,7 @@ namespace GuiShared.Device.Hardware.Commands
         // ============================================================
         public HardwareCommands GetHardwareCommand()
         {
-            return HardwareCommands.GetSmbRegister;
+            return HardwareCommands.ReadChargerRegister;
         }
 
         public byte[] GetCommandPayload()

@@ -9,7 +9,7 @@ namespace GuiShared.Device.Hardware.Commands
     {
         // ============================================================
         public RebootCommand( Action<CommandResults> callback )
-            : base( HardwareCommands.Reboot, callback, false )
+            : base( HardwareCommands.BootLoaderExecute, callback, false )
         {
             // Carries the same confirm byte the bootloader uses for a boot-execute reboot.
             mPayload = new byte[]{ 0xa3 };

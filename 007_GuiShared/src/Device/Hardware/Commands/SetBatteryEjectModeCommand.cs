@@ -8,7 +8,7 @@ namespace GuiShared.Device.Hardware.Commands
     {
         // ============================================================
         public SetBatteryEjectModeCommand( bool isEjectMode, Action<CommandResults> callback )
-            : base( HardwareCommands.SetBatteryEjectMode, callback )
+            : base( HardwareCommands.BatteryEjectMode, callback )
         {
             // Eject mode is sent as a single byte: 1 for eject, 0 for normal.
             var mode = isEjectMode ? 1 : 0;

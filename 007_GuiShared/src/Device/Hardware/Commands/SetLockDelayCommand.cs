@@ -7,7 +7,7 @@ namespace GuiShared.Device.Hardware.Commands
     {
         // ============================================================
         public SetLockDelayCommand( int unlockDelay, int lockDelay, Action<CommandResults> callback )
-            : base(ToolControlHardware.Communication.Commands.HardwareCommands.SetLockDelay, callback )
+            : base(ToolControlHardware.Communication.Commands.HardwareCommands.SetLockSwitchCount, callback )
         {
             // Both delays are limited to 100 through 32767 ms, so each fits a signed 16-bit value;
             // anything outside that range throws before a payload is built.

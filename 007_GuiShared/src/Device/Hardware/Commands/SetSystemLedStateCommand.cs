@@ -7,7 +7,7 @@ namespace GuiShared.Device.Hardware.Commands
     {
         /// <summary>   Constructor. </summary>
         public SetSystemLedStateCommand( bool isFrontLeds, bool isOn, Action<CommandResults> callback )
-          : base( ToolControlHardware.Communication.Commands.HardwareCommands.SetLedMode, callback )
+          : base( ToolControlHardware.Communication.Commands.HardwareCommands.SetSystemLEDs, callback )
         {
             // The first byte is the on or off state and the second selects the LED group: 0x41
             // front, 0x40 other.

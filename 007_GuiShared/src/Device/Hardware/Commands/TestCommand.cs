@@ -40,7 +40,7 @@ namespace GuiShared.Device.Hardware.Commands
         //============================================================
         // GetHardwareCommand
         //============================================================
-        public HardwareCommands GetHardwareCommand() => HardwareCommands.TestCalib;
+        public HardwareCommands GetHardwareCommand() => HardwareCommands.HardwareTest;
 
         //============================================================
         // GetCommandPayload
@@ -105,7 +105,7 @@ namespace GuiShared.Device.Hardware.Commands
         //============================================================================================
         private void LogResult(byte[] responsePayload)
         {
-            Log.Write($"{HardwareCommands.TestCalib}: {mResult} (payload {responsePayload?.ToHexString()})");
+            Log.Write($"{HardwareCommands.HardwareTest}: {mResult} (payload {responsePayload?.ToHexString()})");
         }
 
         //============================================================

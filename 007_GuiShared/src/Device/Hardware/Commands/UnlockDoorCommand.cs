@@ -9,7 +9,7 @@ namespace GuiShared.Device.Hardware.Commands
 
         // ============================================================
         public UnlockDoorCommand( System.Action<CommandResults> callback, int timeoutMillisecs=2000  )
-            : base( HardwareCommands.MoveBoxLock, callback, true, timeoutMillisecs)
+            : base( HardwareCommands.LockBox, callback, true, timeoutMillisecs)
         {
             // Same command as MoveBoxLock with value 1, which is unlock.
             mPayload = new byte[]{(byte)(1)};

@@ -316,9 +316,7 @@ namespace GuiShared.Device.Hardware.EmbeddedDisplay
 			//Clear the rear display lines
 			for (int i = displayIndex; i < mInfo.EmbeddedDisplay.DisplayLines; i++)
 			{
-				// i is incremented both here and in the loop header, so only every other line is
-				// assigned.
-				mEndCapStrings[i++] = string.Empty;
+				mEndCapStrings[i] = string.Empty;
 			}
 
 			//Run the fixed locked lines

@@ -7,7 +7,7 @@ using System.Linq.Expressions;
 using Common.Timers;
 using Database;
 using Database.Update;
-using Events;
+using static GuiShared.Events;
 using GuiShared.Device.Extensions;
 using GuiShared.Device.Hardware.Commands;
 using GuiShared.Device.Hardware.EmbeddedDisplay;
@@ -365,7 +365,7 @@ namespace GuiShared.Device.Hardware.LockDiagnostics
         {
             if (mUseSetSystemModeCommandsToMoveLock)
             {
-                return new SetSystemModeCommand(isLocking ? SystemModes.Lock : SystemModes.Unlock, callback);
+                return new SetSystemModeCommand(isLocking ? SystemModes.MaintenanceLocked : SystemModes.MaintenanceUnlocked, callback);
             }
             else
             {

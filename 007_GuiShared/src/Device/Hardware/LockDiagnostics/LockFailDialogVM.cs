@@ -10,7 +10,7 @@ using System.Windows.Input;
 using ToolControlSystem.Enums;
 using ToolControlSystem.LocalizedText;
 using GuiShared.Device.Hardware.EmbeddedDisplay;
-using Events;
+using static GuiShared.Events;
 
 namespace GuiShared.Device.Hardware.LockDiagnostics
 {

@@ -123,7 +123,7 @@ namespace GuiShared.Device.Hardware.Mocks
 
 		protected virtual void PullThePlug()
 		{
-			Log.Write(Log.Type.Fatal, "***** All power sources removed from emulator, this should shutdown application *****");
+			Log.Write(Log.Type.Error, "***** All power sources removed from emulator, this should shutdown application *****");
 			Log.Flush();
 		}
 
@@ -402,7 +402,7 @@ namespace GuiShared.Device.Hardware.Mocks
 				}
 				else
 				{
-					Log.Write(Log.Type.Fatal, conditionText);
+					Log.Write(Log.Type.Error, conditionText);
 				}
 			}
 		}

@@ -6,7 +6,6 @@ using Common;
 using Database.Daos;
 using Database.Validators;
 using ToolControlSystem.Enums;
-using Common.Variables;
 using ToolControlHardware.Communication.Commands;
 using ToolControlHardware.Components.Drawers;
 using ToolControlHardware.Batteries;
@@ -388,7 +387,7 @@ namespace GuiShared.Device.Hardware.Mocks
         {
             // Slots are 1-based and map onto consecutive peripheral ids from the first battery id
             // of the UPS or external group.
-            PeripheralIds id = (PeripheralIds)((int)(Battery.UpsSlot ? PeripheralIds.BATTERYI0_UPS : PeripheralIds.BATTERYI0) + (Battery.Slot - 1));
+            PeripheralIds id = (PeripheralIds)((int)(Battery.UpsSlot ? PeripheralIds.BatteryUPS01 : PeripheralIds.Battery01) + (Battery.Slot - 1));
             // The 25 bytes are 8 tag bytes, each followed by two bytes from GetByte(0) and
             // GetByte(1), plus the leading id byte.
             byte[] data = new byte[25];

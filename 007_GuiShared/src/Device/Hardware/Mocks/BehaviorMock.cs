@@ -18,10 +18,10 @@ namespace GuiShared.Device.Hardware.Mocks
         {
             // With AC present or eject mode active, no charger is disabled.
             if (batteryEjectMode || acPresent)
-                return BatteryChargerDisabledFlags.NONE;
+                return BatteryChargerDisabledFlags.None;
             else
             {
-                var disabledChargerFlags = BatteryChargerDisabledFlags.NONE;
+                var disabledChargerFlags = BatteryChargerDisabledFlags.None;
                 var nTotalValidBatteries = 0;
 
                 //Individually, charger is disabled if ALL the batteries are > 80%

@@ -29,7 +29,7 @@ namespace ToolControlDevice.Hardware.Locker.UserControls
             mHardwareInterface = hardwareInterface;
             // A null condition also passes this test, so mErrorCondition stays null and
             // ErrorDisplay is null. Only a NONE condition is dropped.
-            if (errorCondition?.Condition != ConditionCodes.NONE) {
+            if (errorCondition?.Condition != ConditionCodes.None) {
                 mErrorCondition = errorCondition;
             }
             TheDoorStateMonitor = doorStateMonitor;
@@ -96,9 +96,9 @@ namespace ToolControlDevice.Hardware.Locker.UserControls
 
         private void OnLogInAttemptComplete(ConditionCodes result) {
             // A successful unlock unhooks the monitor before the caller hears NONE.
-            if (result == ConditionCodes.NONE) {
+            if (result == ConditionCodes.None) {
                 OnFinished();
-                mCallback?.Invoke(ConditionCodes.NONE);
+                mCallback?.Invoke(ConditionCodes.None);
             }
             else {
                 // On failure the flag is cleared and commands are requeried so Unlock and Cancel
@@ -113,7 +113,7 @@ namespace ToolControlDevice.Hardware.Locker.UserControls
             // time.
             if (!UnlockCommandInProcess && !TheDoorStateMonitor.IsClosed) {
                 UnlockCommandInProcess = true;
-                OnLogInAttemptComplete(ConditionCodes.NONE);
+                OnLogInAttemptComplete(ConditionCodes.None);
                 mHardwareInterface.MarkDoorOpenedAltLogin();
             }
             else {

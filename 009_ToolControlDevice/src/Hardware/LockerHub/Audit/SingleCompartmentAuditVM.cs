@@ -157,7 +157,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Audit
                 case FxDoorOperationCancelReasons.None:
                     break;
                 default:
-                    Log.Write(Log.Type.ERROR, $"unexpected error result reported: {userReport}");
+                    Log.Write(Log.Type.Error, $"unexpected error result reported: {userReport}");
                     break;
             }
 
@@ -556,11 +556,11 @@ namespace ToolControlDevice.Hardware.LockerHub.Audit
 
                 if (mHardwareError)
                 {
-                    Log.Write(Log.Type.ERROR, $"User reported hardware error for compartment# {mTargetCompartment.CompartmentNumber}, aborting audit process");
+                    Log.Write(Log.Type.Error, $"User reported hardware error for compartment# {mTargetCompartment.CompartmentNumber}, aborting audit process");
                 }
                 else if (mCancelling)
                 {
-                    Log.Write(Log.Type.INFO, $"User requested audit cancel @ compartment# {mTargetCompartment.CompartmentNumber}, aborting audit process");
+                    Log.Write(Log.Type.Information, $"User requested audit cancel @ compartment# {mTargetCompartment.CompartmentNumber}, aborting audit process");
                 }
                 else
                 {

@@ -1,5 +1,4 @@
 using Common;
-using Common.Extensions;
 using Database;
 using Database.DisplayClasses;
 using Database.Getters;

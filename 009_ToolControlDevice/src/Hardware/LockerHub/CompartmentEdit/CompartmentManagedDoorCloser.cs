@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Common;
-using Common.Enums;
 using GuiShared;
 using ToolControlDevice.Hardware.LockerHub.FxLocker;
 using ToolControlGUI.Tools.DisplayClasses;

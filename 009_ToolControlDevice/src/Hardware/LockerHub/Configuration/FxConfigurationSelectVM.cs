@@ -990,7 +990,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Configuration
 			}
 			else
 			{
-				return new ConditionInfo(Enums.ConditionCodes.OK,
+				return new ConditionInfo(Enums.ConditionCodes.Ok,
 										  Enums.ConditionLocations.FlexHub_ConfigurationSelectPreconditionCheck);
 			}
 		}

@@ -36,12 +36,12 @@ namespace ToolControlDevice.Hardware.LockerHub.Configuration
 		public static ConditionInfo PreConditionCheck( ILockerHubMainHw lockerHubHardware, List<FxModuleItem> layoutItems )
 		{
 			if ( lockerHubHardware?.HardwareLayer?.DoorControlInterface == null )
-				return new ConditionInfo( ConditionCodes.DEVICE_ERROR, ConditionLocations.FX_LATCH_ASSIGNER_VM_PreConditionCheck );
+				return new ConditionInfo( ConditionCodes.DeviceError, ConditionLocations.FX_LATCH_ASSIGNER_VM_PreConditionCheck );
 
 			if ( layoutItems == null || layoutItems.Count == 0 )
 				return new ConditionInfo( ConditionCodes.NO_COMPARTMENTS_ASSIGNED, ConditionLocations.FX_LATCH_ASSIGNER_VM_PreConditionCheck );
 
-			return new ConditionInfo( ConditionCodes.NO_ERRORS, ConditionLocations.FX_LATCH_ASSIGNER_VM_PreConditionCheck );
+			return new ConditionInfo( ConditionCodes.NoErrors, ConditionLocations.FX_LATCH_ASSIGNER_VM_PreConditionCheck );
 		}
 		#endregion
 
@@ -141,7 +141,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Configuration
 		{
 			// Any failure stops the task chain. The remaining queued actions are left unrun, and
 			// the run is logged as canceled.
-			if ( result != null && result.Condition != ConditionCodes.NO_ERRORS )
+			if ( result != null && result.Condition != ConditionCodes.NoErrors )
 			{
 				Log.Write( result.DevInfo() );
 				mDeviceInfo.SaveEventLogToDatabase( ConfigurationLogBuilder.Canceled( mDeviceInfo.EventInfo, GUIStrings.FxLatchAddressAssignment ) );
@@ -247,7 +247,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Configuration
 
 		private void OnPromptUserToConfirmProcessStartResponse( bool confirmed )
 		{
-			NextTask( new ConditionInfo( confirmed ? ConditionCodes.NO_ERRORS : ConditionCodes.OP_CANCELLED, ConditionLocations.FX_LATCH_ASSIGNER_VM_StartProcessQuestionPrompt ) );
+			NextTask( new ConditionInfo( confirmed ? ConditionCodes.NoErrors : ConditionCodes.OP_CANCELLED, ConditionLocations.FX_LATCH_ASSIGNER_VM_StartProcessQuestionPrompt ) );
 		}
 
 		private void StartProcess()
@@ -301,7 +301,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Configuration
 
 		private void CheckIfReportedLatchAddressesNeedToBeAssigned()
 		{
-			ThreadHelper.BackgroundTaskWithErrorCallback( ConditionLocations.FX_LATCH_ASSIGNER_VM_CheckIfReportedLatchAddressesNeedToBeAssigned, NextTask, () =>
+			ThreadHelper.BackgroundTaskWithErrorCallback( ConditionLocations.FxLatchAssignerVM_CheckIfReportedLatchAddressesNeedToBeAssigned, NextTask, () =>
 			{
 				var missingExpectedAddresses = mExpectedAddresses.Except( mReportedAddresses ).ToList();
 				var unexpectedAddresses = mReportedAddresses.Except( mExpectedAddresses ).ToList();
@@ -401,7 +401,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Configuration
 
 		private void LightDoorLeds()
 		{
-			ThreadHelper.BackgroundTaskWithErrorCallback( ConditionLocations.FX_LATCH_ASSIGNER_VM_LightDoorLeds, NextTask, () =>
+			ThreadHelper.BackgroundTaskWithErrorCallback( ConditionLocations.FxLatchAssignerVM_LightDoorLeds, NextTask, () =>
 			{
 				DoorOperations.SetAllLeds( mDeviceInfo, LedStatesDralaNix.AmberSolid, LedStatesDralaNix.AmberSolid, () => NextTask() );
 			} );
@@ -425,7 +425,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Configuration
 		{
 			var s = GUIStrings.FxLatchAssignerOpenDoorsWithKeyInstructions;
 			mDeviceInfo.EventManager.GetEvent<SoundRequestEvent>().Publish( new SoundInfo( SoundFiles.Null, s ) );
-			new DialogOverlayVM( $"{s}", mDeviceInfo, confirmed => { NextTask( new ConditionInfo( confirmed ? ConditionCodes.NO_ERRORS : ConditionCodes.OP_CANCELLED, ConditionLocations.FX_LATCH_ASSIGNER_VM_PromptUserToOpenDoorsWithKey ) ); }, GUIStrings.Continue, GUIStrings.Cancel ).Launch();
+			new DialogOverlayVM( $"{s}", mDeviceInfo, confirmed => { NextTask( new ConditionInfo( confirmed ? ConditionCodes.NoErrors : ConditionCodes.OP_CANCELLED, ConditionLocations.FX_LATCH_ASSIGNER_VM_PromptUserToOpenDoorsWithKey ) ); }, GUIStrings.Continue, GUIStrings.Cancel ).Launch();
 		}
 
 		private void GiveUserDoorClosingInstructions()
@@ -482,9 +482,9 @@ namespace ToolControlDevice.Hardware.LockerHub.Configuration
 						var remaining = mExpectedAddresses.Except( mAssignedAddresses ).ToList();
 						Log.Write( $"Door close wait timeout. Assigned {mAssignedAddresses.Count} addresses.\nUnassigned addresses = {string.Join( ",", remaining )}" );
 						if ( remaining.Count == 0 )
-							Log.Write( Log.Type.ERROR, "Timeout even though all expected addresses were assigned.  The hardware thinks there are more latches than assigned" );
+							Log.Write( Log.Type.Error, "Timeout even though all expected addresses were assigned.  The hardware thinks there are more latches than assigned" );
 						else
-							Log.Write( Log.Type.ERROR, "Timeout with unassigned addresses.  Possible causes: user delay, extra latches defined, dead/unresponsive latch, doors not open at start, doors closed simultaneously" );
+							Log.Write( Log.Type.Error, "Timeout with unassigned addresses.  Possible causes: user delay, extra latches defined, dead/unresponsive latch, doors not open at start, doors closed simultaneously" );
 
 						mUserDoorWaitTimedOut = true;
 					}
@@ -581,7 +581,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Configuration
 
 		private void OnCommandResult( CommandResults result, ConditionLocations location )
 		{
-			NextTask( new ConditionInfo( result == CommandResults.Success ? ConditionCodes.NO_ERRORS : ConditionCodes.COMMUNICATIONS_ERROR, location ) );
+			NextTask( new ConditionInfo( result == CommandResults.Success ? ConditionCodes.NoErrors : ConditionCodes.COMMUNICATIONS_ERROR, location ) );
 		}
 
 		/// <summary>
@@ -612,7 +612,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Configuration
 				mRestartRequired = false;
 				// Reinitialize is skipped only when the last hardware initialization reported no
 				// errors, or when reading that result did not throw.
-				if ( mDeviceInfo.HardwareLayer?.HardwareInterface?.InitializeResult?.Condition != ConditionCodes.NO_ERRORS )
+				if ( mDeviceInfo.HardwareLayer?.HardwareInterface?.InitializeResult?.Condition != ConditionCodes.NoErrors )
 					mRestartRequired = true;
 
 				mDeviceInfo.SaveEventLogToDatabase( ConfigurationLogBuilder.Completed( mDeviceInfo.EventInfo, GUIStrings.SkippingLatchAssignment ) );

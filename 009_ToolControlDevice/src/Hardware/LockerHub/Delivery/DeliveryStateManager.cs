@@ -90,7 +90,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Delivery
                     }
                 }, true, true);
                 NextTask();
-            }, GUIStrings.Downloading, mInfo, ConditionLocations.LockerHubDeliveryGetServiceInfo, OnResync: () =>
+            }, GUIStrings.Downloading, mInfo, ConditionLocations.LockerHubDeliveryGetServiceInfo, cancelCallback: () =>
             {
                 // A resync cancels the workflow instead of advancing it, so later steps never see
                 // unloaded candidate data.

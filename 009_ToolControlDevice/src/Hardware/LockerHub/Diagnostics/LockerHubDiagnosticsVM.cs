@@ -859,7 +859,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Diagnostics
                     Info,
                     mLedBulbTarget == 1 ? mLedTargetState : LedStatesDralaNix.NoChange,
                     mLedBulbTarget == 2 ? mLedTargetState : LedStatesDralaNix.NoChange,
-                    () => { StandardCommandCompleteCallback(CommandResults.NoError); });
+                    () => { StandardCommandCompleteCallback(CommandResults.Success); });
             }
             else
             {
@@ -868,7 +868,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Diagnostics
                     mIndividualAddressTarget,
                     mLedBulbTarget == 1 ? mLedTargetState : LedStatesDralaNix.NoChange,
                     mLedBulbTarget == 2 ? mLedTargetState : LedStatesDralaNix.NoChange,
-                    () => { StandardCommandCompleteCallback(CommandResults.NoError); });
+                    () => { StandardCommandCompleteCallback(CommandResults.Success); });
             }
         }
 
@@ -906,7 +906,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Diagnostics
 
         private void OnDiscoverLatchesCommandCompleted(CommandResults result, List<int> latchNumbers)
         {
-            if (result == CommandResults.NoError)
+            if (result == CommandResults.Success)
             {
                 // Duplicates are removed before the list is used for "all" commands and polls. The
                 // missing and extra checks below use the raw list, which gives the same set
@@ -1045,7 +1045,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Diagnostics
                 // next iteration.
                 mAutoPollWaitingForComplete = false;
 
-                if (result == CommandResults.NoError)
+                if (result == CommandResults.Success)
                 {
                     if (LockerVM != null)
                     {
@@ -1146,7 +1146,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Diagnostics
                             StandardCommandCompleteCallback(results);
 
                             // Update preferences to point to new reset value
-                            if (results == CommandResults.NoError)
+                            if (results == CommandResults.Success)
                             {
                                 ExceptionHelper.ExceptionDisplayHandler(ConditionLocations.LockerHubPreferencesIpResetFailCatch, mDeviceInfo,
                                     () =>
@@ -1280,7 +1280,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Diagnostics
 
             Results += $"response time: {elapsedMilliseconds / 1000d:0.00} secs\n";
 
-            if (result == CommandResults.NoError)
+            if (result == CommandResults.Success)
             {
                 Results += displayIfSuccess ?? result.ToString();
             }

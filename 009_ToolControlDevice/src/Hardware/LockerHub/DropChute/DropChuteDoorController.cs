@@ -108,7 +108,7 @@ namespace ToolControlDevice.Hardware.LockerHub.DropChute
 			if (controller == null)
 			{
 				// unsupported hardware
-				Log.Write(Log.Type.CROSS_CHECK, exceptions.ToString());
+				Log.Write(Log.Type.Warning, exceptions.ToString());
 				throw new ToolControlException(new ConditionInfo(ConditionCodes.NoResponseFromHardware,
 				                                                 ConditionLocations.DropChuteController_929,
 				                                                 exceptions.ToString()));

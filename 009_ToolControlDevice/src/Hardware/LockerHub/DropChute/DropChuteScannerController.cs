@@ -31,7 +31,7 @@ namespace ToolControlDevice.Hardware.LockerHub.DropChute
 			}
 			catch (Exception)
 			{
-				Log.Write(Log.Type.CROSS_CHECK, "Barcode scanner failed");
+				Log.Write(Log.Type.Warning, "Barcode scanner failed");
 				throw;
 			}
 		}

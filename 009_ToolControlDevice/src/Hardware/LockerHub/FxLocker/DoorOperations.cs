@@ -41,7 +41,7 @@ namespace ToolControlDevice.Hardware.LockerHub.FxLocker
                     ThreadHelper.BackgroundTaskWithDisplayHandler(ConditionLocations.FxLockerHubDoorControlCommand, info, () =>
                     {
                         //ugh, wait a little for recovery
-                        Log.Write(Log.Type.Debug2, "hardware layer probably recovering, sleep and report timeout");
+                        Log.Write(Log.Type.Debug, "hardware layer probably recovering, sleep and report timeout");
                         Thread.Sleep(500);
                         provider?.Finished();
                     });

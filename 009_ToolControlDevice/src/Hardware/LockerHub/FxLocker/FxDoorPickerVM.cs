@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Common.EventAggregator.Extensions;
 using GuiShared;
 using static GuiShared.Events;
 using GuiShared.ViewModels;
@@ -86,7 +85,7 @@ namespace ToolControlDevice.Hardware.LockerHub.FxLocker
             // screen.
             this.PauseInactivityTimer(); // prevent timeout callback execution behind virtual keyboard
 
-            new TouchScreenKeyboardOverlayVM(this.Info, TouchScreenKeyboardKeySets.BarCodeInput,
+            new TouchScreenKeyboardOverlayVM(this.Info, TouchScreenKeyboardKeySets.FullKeyboard,
                     GUIStrings.EnterCompartmentNumber,
                     string.Empty,
                     OnTouchScreenKeyboardResult, 126.ToString().Length,

@@ -11,7 +11,6 @@ using System;
 using Database;
 using GuiShared;
 using GuiShared.ViewModels;
-using Common.Utilities;
 using System.Windows.Media;
 using ToolControlGUI;
 using ToolControlDevice.Hardware.LockerHub.UserControls;

@@ -160,7 +160,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Pickup
                             break;
 
                         default:
-                            Log.Write(Log.Type.ERROR, $"Not implemented condition code: {condition}");
+                            Log.Write(Log.Type.Error, $"Not implemented condition code: {condition}");
                             nextCondition = condition;
                             break;
                     }

@@ -201,7 +201,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Return
                             }
                             else
                             {
-                                Log.Write(Log.Type.Console,$"Did not find requested return tool id {preSelect.Id}");
+                                Log.Write(Log.Type.Debug,$"Did not find requested return tool id {preSelect.Id}");
                             }
                         }
                         // If none of the preselected tools is found, no current tool is set and

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Common;
-using Common.Events;
-using Common.Events.EventArgs;
 using Database;
 using Database.DisplayClasses;
 using Database.Models;

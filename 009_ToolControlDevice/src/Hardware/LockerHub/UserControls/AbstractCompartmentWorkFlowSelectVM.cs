@@ -376,7 +376,7 @@ namespace ToolControlDevice.Hardware.LockerHub.UserControls
             }
             else
             {
-                Log.Write(Log.Type.CONFIGURATION_ERROR, "Expected HardwareLayer to be " + nameof(StateManagers.LockerHubStateManager));
+                Log.Write(Log.Type.Error, "Expected HardwareLayer to be " + nameof(StateManagers.LockerHubStateManager));
                 return false;
             }
         }
@@ -1028,7 +1028,7 @@ namespace ToolControlDevice.Hardware.LockerHub.UserControls
                 }
                 else
                 {
-                    Log.Write(Log.Type.DEVELOPER_ERROR, @"Work flow already active, not launching new request");
+                    Log.Write(Log.Type.Error, @"Work flow already active, not launching new request");
                 }
             }
 

@@ -195,7 +195,7 @@ namespace ToolControlDevice.Hardware.Portal.Diagnostics
                 mCurrentMonitor.UpdateDetails(GUIStrings.CannotCompleteProcess);
             }
             else if (monitor.Result.Condition == ConditionCodes.SelectionRequired
-                || monitor.Result.Condition == ConditionCodes.PASS)
+                || monitor.Result.Condition == ConditionCodes.Pass)
             {
                 mMenuOptionsCollection = mStartProcessMenu;
                 OnPropertyChanged(nameof(MenuOptionsCollection));
@@ -336,7 +336,7 @@ namespace ToolControlDevice.Hardware.Portal.Diagnostics
                                         mCurrentMonitor.UpdateDetails(GUIStrings.NoChange);
                                     }
 
-                                    mCurrentMonitor.Finish(ConditionCodes.PASS);
+                                    mCurrentMonitor.Finish(ConditionCodes.Pass);
                                     success = true;
                                 }
                             }
@@ -363,7 +363,7 @@ namespace ToolControlDevice.Hardware.Portal.Diagnostics
                             AddNewTestHeader(GUIStrings.Setup + ": " + GUIStrings.Complete);
                             // This Finish is on the new "Setup: Complete" header, not on the
                             // monitor already finished above.
-                            mCurrentMonitor.Finish(ConditionCodes.PASS);
+                            mCurrentMonitor.Finish(ConditionCodes.Pass);
 
                             Successful = true;
                             // Marking the process successful and inactive lets the base class

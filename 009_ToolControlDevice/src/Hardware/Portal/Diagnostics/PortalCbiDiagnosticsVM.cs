@@ -371,7 +371,7 @@ namespace ToolControlDevice.Hardware.Portal.Diagnostics
         private void StandardCommandCompleteCallback(ConditionInfo result)
         {
             // Only failures are added to Results; a PASS leaves the screen unchanged.
-            if (result.Condition != ConditionCodes.PASS)
+            if (result.Condition != ConditionCodes.Pass)
             {
                 Results += result.DevInfo() + "\n";
             }

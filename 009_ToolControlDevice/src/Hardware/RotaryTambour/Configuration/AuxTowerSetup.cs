@@ -44,7 +44,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Configuration
 
         protected override void RestoreDeviceToDefaultState(Action callback)
         {
-            ErrorHandlerFactory.BackgroundTaskWithDisplayHandler(ConditionLocations.AuxTowerSetupRestoreDeviceToDefaultState,
+            ErrorHandlerFactory.BackgroundTaskWithDisplayHandler(ConditionLocations.AuxTowerSetup_RestoreDeviceToDefaultState,
                 mInfo, () =>
                 {
                     //Reinitialize hardware, needed for wrapup operations
@@ -83,7 +83,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Configuration
             new RotaryTambourCbiGroupInitializer(mInfo, mFoundTowerBoards)
                 .Start(result =>
                 {
-                    if (result.Condition == ConditionCodes.NONE)
+                    if (result.Condition == ConditionCodes.None)
                     {
                         var numberTowersFound = mFoundTowerBoards.Count();
                         // A count mismatch is reported as an action the user has to take, with the
@@ -160,7 +160,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Configuration
                 },
                 () =>
                 {
-                    NextTask(new ConditionInfo(ConditionCodes.EXCEPTION, ConditionLocations.AuxTowerSetupOnSaveResults));
+                    NextTask(new ConditionInfo(ConditionCodes.Exception, ConditionLocations.AuxTowerSetupOnSaveResults));
                 });
         }
 

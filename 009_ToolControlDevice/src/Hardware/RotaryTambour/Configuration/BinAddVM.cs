@@ -1,5 +1,4 @@
 using Database;
-using Common.Log;
 using GuiShared;
 using GuiShared.GuiUpdaters;
 using System.Collections.Generic;

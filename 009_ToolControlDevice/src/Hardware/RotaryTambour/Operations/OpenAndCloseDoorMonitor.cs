@@ -83,7 +83,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Operations
         public void OpenDoor()
         {
             //Override the currently suspended state as requested: new user activity
-            ExceptionHelper.ExceptionDisplayHandler(ConditionLocations.OpenAndCloseDoorMonitorOpenDoor,
+            ExceptionHelper.ExceptionDisplayHandler(ConditionLocations.OpenAndCloseDoorMonitor_OpenDoor,
                 mInfo, () =>
                 {
                     lock (mLockObject)
@@ -95,8 +95,8 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Operations
 
                     if (mHw == null)
                     {
-                        UnlockChainFailedHandler(new ConditionInfo(ConditionCodes.HARDWARE_ERROR,
-                            ConditionLocations.OpenAndCloseDoorMonitorOpenDoor));
+                        UnlockChainFailedHandler(new ConditionInfo(ConditionCodes.HardwareError,
+                            ConditionLocations.OpenAndCloseDoorMonitor_OpenDoor));
                         return;
                     }
 
@@ -129,13 +129,13 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Operations
                     }
                 }, () =>
                 {
-                    UnlockChainFailedHandler(new ConditionInfo(ConditionCodes.UNKNOWN_ERROR, ConditionLocations.OpenAndCloseDoorMonitorOpenDoor));
+                    UnlockChainFailedHandler(new ConditionInfo(ConditionCodes.UnknownError, ConditionLocations.OpenAndCloseDoorMonitor_OpenDoor));
                 });
         }
 
         private void OnDeviceOperatingModeChanged(DeviceOperatingModes newMode)
         {
-            ExceptionHelper.ExceptionDisplayHandler(ConditionLocations.OpenAndCloseDoorMonitorOnDeviceOperatingModeChanged,
+            ExceptionHelper.ExceptionDisplayHandler(ConditionLocations.OpenAndCloseDoorMonitor_OnDeviceOperatingModeChanged,
                 mInfo, () =>
                 {
                     if (newMode == DeviceOperatingModes.ServiceDiagnostics)
@@ -168,7 +168,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Operations
 
         private void CheckForInitialDoorStatus()
         {
-            ExceptionHelper.ExceptionDisplayHandler(ConditionLocations.OpenAndCloseDoorMonitorCheckForInitialDoorStatus,
+            ExceptionHelper.ExceptionDisplayHandler(ConditionLocations.OpenAndCloseDoorMonitor_CheckForInitialDoorStatus,
                 mInfo, () =>
                 {
                     var cmd = new GetDoorStatusCommand(OnCheckInitialDoorStatusResponse, true);
@@ -178,10 +178,10 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Operations
 
         private void OnCheckInitialDoorStatusResponse(ConditionCodes result, bool isOpen)
         {
-            ExceptionHelper.ExceptionDisplayHandler(ConditionLocations.OpenAndCloseDoorMonitorOnCheckInitialDoorStatusResponse,
+            ExceptionHelper.ExceptionDisplayHandler(ConditionLocations.OpenAndCloseDoorMonitor_OnCheckInitialDoorStatusResponse,
                 mInfo, () =>
                 {
-                    if (result == ConditionCodes.NONE)
+                    if (result == ConditionCodes.None)
                     {
                         mLastCommandFailed = false;
                         SetDoorIsOpenState(isOpen);
@@ -203,7 +203,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Operations
                         if (mLastCommandFailed)
                         {
                             UnlockChainFailedHandler(new ConditionInfo(result,
-                                ConditionLocations.OpenAndCloseDoorMonitorOnCheckInitialDoorStatusResponse));
+                                ConditionLocations.OpenAndCloseDoorMonitor_OnCheckInitialDoorStatusResponse));
                             return;
                         }
                         mLastCommandFailed = true;
@@ -211,7 +211,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Operations
                     }
                 }, () =>
                 {
-                    UnlockChainFailedHandler(new ConditionInfo(ConditionCodes.UNKNOWN_ERROR, ConditionLocations.OpenAndCloseDoorMonitorOnCheckInitialDoorStatusResponse));
+                    UnlockChainFailedHandler(new ConditionInfo(ConditionCodes.UnknownError, ConditionLocations.OpenAndCloseDoorMonitor_OnCheckInitialDoorStatusResponse));
                 });
         }
 
@@ -226,10 +226,10 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Operations
 
         private void OnUnlockResponse(ConditionCodes result, string status)
         {
-            ExceptionHelper.ExceptionDisplayHandler(ConditionLocations.OpenAndCloseDoorMonitorOnUnlockResponse,
+            ExceptionHelper.ExceptionDisplayHandler(ConditionLocations.OpenAndCloseDoorMonitor_OnUnlockResponse,
                 mInfo, () =>
                 {
-                    if (result == ConditionCodes.NONE)
+                    if (result == ConditionCodes.None)
                     {
                         mLastCommandFailed = false;
                         mRemainingExpectedResponsesToRead = REQUIRED_CONSECUTIVE_DOOR_OPEN_RESPONSES;
@@ -240,7 +240,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Operations
                     {
                         if (mLastCommandFailed)
                         {
-                            UnlockChainFailedHandler(new ConditionInfo(result, ConditionLocations.OpenAndCloseDoorMonitorOnUnlockResponse));
+                            UnlockChainFailedHandler(new ConditionInfo(result, ConditionLocations.OpenAndCloseDoorMonitor_OnUnlockResponse));
                             return;
                         }
                         mLastCommandFailed = true;
@@ -248,7 +248,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Operations
                     }
                 }, () =>
                 {
-                    UnlockChainFailedHandler(new ConditionInfo(ConditionCodes.UNKNOWN_ERROR, ConditionLocations.OpenAndCloseDoorMonitorOnUnlockResponse));
+                    UnlockChainFailedHandler(new ConditionInfo(ConditionCodes.UnknownError, ConditionLocations.OpenAndCloseDoorMonitor_OnUnlockResponse));
                 });
         }
 
@@ -274,11 +274,11 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Operations
                     {
                         if (mSuspendPollingForDiagnosticsMode)
                         {
-                            Log.Write(Log.Type.BACKGROUND, "Cancelled polling for diagnostics mode or dispose");
+                            Log.Write(Log.Type.Debug, "Cancelled polling for diagnostics mode or dispose");
                             return;
                         }
                     }
-                    if (result == ConditionCodes.NONE)
+                    if (result == ConditionCodes.None)
                     {
                         mLastCommandFailed = false;
                         if (isOpen)
@@ -329,7 +329,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Operations
                     }
                 }, () =>
                 {
-                    UnlockChainFailedHandler(new ConditionInfo(ConditionCodes.UNKNOWN_ERROR, ConditionLocations.OpenAndCloseDoorMonitorOnCheckDoorOpenStatusResponse));
+                    UnlockChainFailedHandler(new ConditionInfo(ConditionCodes.UnknownError, ConditionLocations.OpenAndCloseDoorMonitorOnCheckDoorOpenStatusResponse));
                 });
         }
 
@@ -341,10 +341,10 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Operations
 
         private void OnDoorLockedResult(ConditionCodes result, string status)
         {
-            ExceptionHelper.ExceptionDisplayHandler(ConditionLocations.OpenAndCloseDoorMonitorOnDoorLockedResult,
+            ExceptionHelper.ExceptionDisplayHandler(ConditionLocations.OpenAndCloseDoorMonitor_OnDoorLockedResult,
                 mInfo, () =>
                 {
-                    if (result == ConditionCodes.NONE)
+                    if (result == ConditionCodes.None)
                     {
                         mLastCommandFailed = false;
                         mLogNextPollFlag = true;
@@ -354,7 +354,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Operations
                     {
                         if (mLastCommandFailed)
                         {
-                            UnlockChainFailedHandler(new ConditionInfo(result, ConditionLocations.OpenAndCloseDoorMonitorOnDoorLockedResult));
+                            UnlockChainFailedHandler(new ConditionInfo(result, ConditionLocations.OpenAndCloseDoorMonitor_OnDoorLockedResult));
                             return;
                         }
                         mLastCommandFailed = true;
@@ -362,7 +362,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Operations
                     }
                 }, () =>
                 {
-                    UnlockChainFailedHandler(new ConditionInfo(ConditionCodes.UNKNOWN_ERROR, ConditionLocations.OpenAndCloseDoorMonitorOnDoorLockedResult));
+                    UnlockChainFailedHandler(new ConditionInfo(ConditionCodes.UnknownError, ConditionLocations.OpenAndCloseDoorMonitor_OnDoorLockedResult));
                 });
         }
 
@@ -383,11 +383,11 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Operations
                     {
                         if (mSuspendPollingForDiagnosticsMode)
                         {
-                            Log.Write(Log.Type.BACKGROUND, "Cancelled polling for diagnostics mode");
+                            Log.Write(Log.Type.Debug, "Cancelled polling for diagnostics mode");
                             return;
                         }
                     }
-                    if (result == ConditionCodes.NONE)
+                    if (result == ConditionCodes.None)
                     {
                         mLastCommandFailed = false;
                         if (!isOpen)
@@ -429,7 +429,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Operations
                     }
                 }, () =>
                 {
-                    UnlockChainFailedHandler(new ConditionInfo(ConditionCodes.UNKNOWN_ERROR, ConditionLocations.OpenAndCloseDoorMonitorOnPollForClosedDoorStatusResponse));
+                    UnlockChainFailedHandler(new ConditionInfo(ConditionCodes.UnknownError, ConditionLocations.OpenAndCloseDoorMonitorOnPollForClosedDoorStatusResponse));
                 });
         }
 
@@ -447,11 +447,11 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Operations
                     DoorIsOpen = newDoorIsOpenState;
                     if (mFailedToDetectDoorOpen && !newDoorIsOpenState)
                     {
-                        Log.Write(Log.Type.ERROR_LOG, @"Never detected door open after unlock, but door is still reported closed after relocking.  Reporting result.");
+                        Log.Write(Log.Type.Error, @"Never detected door open after unlock, but door is still reported closed after relocking.  Reporting result.");
                         // The door never opened, so no open-to-closed change is announced.
                         // DoorStateChangedEvent is not raised in this case.
                         HardwareErrorEvent?.Invoke(new ConditionInfo(ConditionCodes.HARDWARE_STATE_ALREADY_SET_TO_COMMAND,
-                            ConditionLocations.OpenAndCloseDoorMonitorOpenDoor));
+                            ConditionLocations.OpenAndCloseDoorMonitor_OpenDoor));
                     }
                     else
                     {

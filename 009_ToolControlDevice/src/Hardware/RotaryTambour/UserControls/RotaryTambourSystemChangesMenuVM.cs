@@ -4,7 +4,6 @@ using GuiShared.Keyboards.ScreenBorder;
 using GuiShared.ViewModels;
 using Common;
 using Common.EventAggregator.Events;
-using Common.Utils.Properties;
 using ToolControlGUI.Tools.DisplayClasses;
 using ToolControlOperations.ImportDatabaseMigration;
 using ToolControlOperations.ToolManagement;

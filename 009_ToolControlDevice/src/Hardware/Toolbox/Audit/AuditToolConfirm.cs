@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Windows;
-using Common.StringUtility;
 using Database;
 using Database.DalExceptions;
 using Database.Getters;

@@ -227,7 +227,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
                 }
                 else
                 {
-                    Common.Log.Write(Common.Log.Type.ERROR, $"No calibration data reported for camera, result: {result}");
+                    Common.Log.Write(Common.Log.Type.Error, $"No calibration data reported for camera, result: {result}");
                 }
                 callback?.Invoke(result);
             });
@@ -256,7 +256,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
                 }
                 else
                 {
-                    Common.Log.Write(Common.Log.Type.ERROR, $"Can't use dewarp data for camera {cameraId}, result: {result} {(calData[cameraId - 1] == null ? "null cal data" : string.Empty)} {(dataX == null ? "null dataX" : string.Empty)} {(dataY == null ? "null dataY" : string.Empty)}");
+                    Common.Log.Write(Common.Log.Type.Error, $"Can't use dewarp data for camera {cameraId}, result: {result} {(calData[cameraId - 1] == null ? "null cal data" : string.Empty)} {(dataX == null ? "null dataX" : string.Empty)} {(dataY == null ? "null dataY" : string.Empty)}");
                 }
                 callback?.Invoke(result);
             });

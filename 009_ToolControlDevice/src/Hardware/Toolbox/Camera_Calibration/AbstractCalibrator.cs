@@ -34,7 +34,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
         return new ConditionInfo(ConditionCodes.Simulator_Mode_Operation_Not_Permitted, ConditionLocations.ToolBoxCalibration, null);
       }
 
-      return new ConditionInfo(ConditionCodes.OK, ConditionLocations.ToolBoxCalibration, null);
+      return new ConditionInfo(ConditionCodes.Ok, ConditionLocations.ToolBoxCalibration, null);
     }
 
     protected IDeviceInfo mInfo;
@@ -205,7 +205,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
     {
       if (mRelockAttempted == true)
       {
-        OnActionComplete(ConditionCodes.OK);
+        OnActionComplete(ConditionCodes.Ok);
         return;
       }
 
@@ -219,7 +219,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
           mToolboxHardware.HardwareLayer.SetSystemModeManaged(
             new ToolBoxSecureHelper(
               mInfo,
-              SystemModes.Locked,
+              SystemModes.Suspend,
               OnActionComplete,
               logTransaction: true));
         }).Launch();
@@ -236,7 +236,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
       mActions = new Queue<Action>();
 
       var ci = PreConditionCheck(mToolboxHardware);
-      if (ci.Condition != ConditionCodes.OK)
+      if (ci.Condition != ConditionCodes.Ok)
       {
         Common.Log.Write(ci.DevInfo());
         mErrorCondition = ci;
@@ -261,7 +261,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
       mToolboxHardware.HardwareLayer.SetSystemModeManaged(
         new ToolBoxSecureHelper(
           mInfo,
-          SystemModes.Calibration,
+          SystemModes.MaintenanceLocked,
           OnActionComplete)));
 
       GetWorkers().ForEach(w => mActions.Enqueue(() => w.Start(OnActionComplete)));

@@ -21,7 +21,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
 
             var camCalData = mHardwareLayer.CameraCalibrationDataSet;
             // The camera view opens only after the cabinet has switched into calibration mode.
-            mHardwareLayer.SetSystemModeManaged(new ToolBoxSecureHelper(mInfo, SystemModes.CalController, result =>
+            mHardwareLayer.SetSystemModeManaged(new ToolBoxSecureHelper(mInfo, SystemModes.MaintenanceLocked, result =>
             {
                 new MultiCameraControllerVM(null,
                         mHardwareLayer.CameraSetInterface
@@ -49,7 +49,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
             {
                 new MessageOverlayVM(GUIStrings.CloseDrawersWarning, mInfo, () =>
                 {
-                    mHardwareLayer.SetSystemModeManaged(new ToolBoxSecureHelper(mInfo, SystemModes.Normal, (result) =>
+                    mHardwareLayer.SetSystemModeManaged(new ToolBoxSecureHelper(mInfo, SystemModes.Production, (result) =>
                     {
                         ((GuiShared.IDisplayManagerBase)mInfo).EventManager.GetEvent<GuiShared.Events.ChangeDeviceOperatingModeEvent>().Publish(GuiShared.DeviceOperatingModes.Normal);
                         mInfo.HardwareLayer.Reinitialize();

@@ -8,7 +8,6 @@ using ToolControlDevice.Hardware.Commands;
 using ToolControlGUI.Shared.Display;
 using ToolControlHardware.Devices;
 using ToolControlLocalization.LocalizedText;
-using Common.Enums;
 using ToolControlSystem.Enums;
 using ToolControlHardware.Hid;
 using ToolControlGUI.Shared.ViewModels;

@@ -12,7 +12,6 @@ using ToolControlHardware.Toolbox;
 using ToolControlDevice;
 using GuiShared;
 using ToolControlHardware.Cameras;
-using Common.Cameras;
 using SmcG2.Helpers;
 using static GuiShared.Events;
 using Common;

@@ -249,7 +249,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
         /// </summary>
         private void OnCameraCommandsFinished(ConditionInfo result)
         {
-            if (result.Condition == ConditionCodes.SUCCESS)
+            if (result.Condition == ConditionCodes.Success)
                 Finish();
         }
 

@@ -38,10 +38,10 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
         public new static ConditionInfo PreConditionCheck(ToolboxHardware toolboxHardware)
         {
             var baseCondition = AbstractCalibrator.PreConditionCheck(toolboxHardware);
-            if (baseCondition.Condition != ConditionCodes.SUCCESS)
+            if (baseCondition.Condition != ConditionCodes.Success)
                 return baseCondition;
 
-            return new ConditionInfo(ConditionCodes.SUCCESS, ConditionLocations.SINDRAWERCALAPP_PRECOND_CHK);
+            return new ConditionInfo(ConditionCodes.Success, ConditionLocations.SINDRAWERCALAPP_PRECOND_CHK);
         }
 
         protected override List<AbstractCalibrationWorker> GetWorkers()

@@ -98,9 +98,9 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
                 result.Add(new SoundInfo(SoundFiles.WhiteStripPlaceInDrawer_Left, string.Format(EnumStrings.SoundFiles_WhiteStripPlaceInDrawer_Left, theTask.DrawerId)));
 
             if (theTask.DrawerId == 2)
-                result.Add(new SoundInfo(SoundFiles.WhiteStripAdditionalInstructions__Drawer2));
+                result.Add(new SoundInfo(SoundFiles.WhiteStripAdditionalInstructions_Drawer2));
             else if (theTask.DrawerId > 2)
-                result.Add(new SoundInfo(SoundFiles.WhiteStripAdditionalInstructions__BottomDrawer));
+                result.Add(new SoundInfo(SoundFiles.WhiteStripAdditionalInstructions_BottomDrawer));
 
             return result;
         }

@@ -37,7 +37,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Configuration
             if (boxHardware?.HardwareLayer?.CameraPowerControllerInterface == null)
                 return new ConditionInfo(Enums.ConditionCodes.ConfigCameraControllerNotFound, Enums.ConditionLocations.HC595_CONFIGURATION_MANAGER);
             else
-                return new ConditionInfo(Enums.ConditionCodes.OK, Enums.ConditionLocations.HC595_CONFIGURATION_MANAGER);
+                return new ConditionInfo(Enums.ConditionCodes.Ok, Enums.ConditionLocations.HC595_CONFIGURATION_MANAGER);
         }
 
         public override void Activate()
@@ -119,7 +119,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Configuration
         {
             // first make sure box is in secure mode: NOTE: for HC-595 boxes, set system mode is present in HC-595 controller hardware
             if (mBoxHardware.HardwareLayer.SupportsSetSystemMode)
-                mBoxHardware.HardwareLayer.SetSystemModeManaged(new ToolBoxSecureHelper(mInfo, ToolControlHardware.Communication.Commands.SystemModes.FIRMWARE_UPDATE, OnToolboxSecured));
+                mBoxHardware.HardwareLayer.SetSystemModeManaged(new ToolBoxSecureHelper(mInfo, ToolControlHardware.Communication.Commands.SystemModes.MaintenanceLocked, OnToolboxSecured));
             else
             {
                 Common.Log.Write($"Hardware layer does not support attempt to secure toolbox, starting process");
@@ -177,7 +177,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Configuration
         /// </summary>
         private void OnShowConfigurationProcessFinished(ConditionInfo result)
         {
-            if (result.Condition == Enums.ConditionCodes.OK)
+            if (result.Condition == Enums.ConditionCodes.Ok)
             {
                 mInfo.SaveEventLogToDatabase(EventLog.Events.Device.ConfigurationLogBuilder.Completed(mInfo.EventInfo, EventLog.Events.Device.ConfigurationLogBuilder.GetDrawerHeightsDataString(mSelectedDrawerConfig)));
                 ReinitHardwareAndFinish();

@@ -80,7 +80,7 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerImageDiagnostics
                     }
                     else
                     {
-                        Log.Write(Log.Type.CONSOLE_ONLY, $"Index out of range.  Index {mCurrentImageIndex} set count {mImageSetCount}");
+                        Log.Write(Log.Type.Debug, $"Index out of range.  Index {mCurrentImageIndex} set count {mImageSetCount}");
                         throw new ToolControlException(new ConditionInfo(ConditionCodes.SOFTWARE_OUT_OF_RANGE, ConditionLocations.UPDATE_TOOLBOX_DRAWER_IMAGE));
                     }
                 }

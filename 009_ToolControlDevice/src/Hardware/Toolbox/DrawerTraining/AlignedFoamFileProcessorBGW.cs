@@ -89,7 +89,7 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
 
                 if (CancellationPending)
                 {
-                    Log.Write(Log.Type.ERROR, "User cancelled process");
+                    Log.Write(Log.Type.Error, "User cancelled process");
                     // Cancellation during slicing throws before anything touches the database, so
                     // nothing needs to be rolled back.
                     throw new ToolControlException(new ConditionInfo(ConditionCodes.OperationCancelled, ConditionLocations.BackgroundWorkerWhileSendingRegionsToCameras));

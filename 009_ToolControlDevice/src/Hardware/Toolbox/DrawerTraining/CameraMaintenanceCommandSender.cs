@@ -55,7 +55,7 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
                 {
                     // The mode switch must succeed before any command is sent; on failure the
                     // callback gets the error and no commands go out.
-                    ChangeSystemMode(mUseMaintenanceLocked ? SystemModes.MaintenanceLocked : SystemModes.MaintenanceReader, SendCommandsToCamera);
+                    ChangeSystemMode(mUseMaintenanceLocked ? SystemModes.MaintenanceLocked : SystemModes.MaintenanceUnlocked, SendCommandsToCamera);
                 }
             });
         }

@@ -319,7 +319,7 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
                         wcfToolRestore = wcfTool;
                         wcfToolRestore.Deactivated = false;
                         wcfToolRestore.PocketID = pocketId;
-                        Log.Write(Log.Type.AUDIT, "Auto restoring deactivated tool in pocket:\n" + wcfTool.LogInfo());
+                        Log.Write(Log.Type.Information, "Auto restoring deactivated tool in pocket:\n" + wcfTool.LogInfo());
                     }
                     ToolUpdatesNeeded.Add(new WcfToolChangeUpdate(toolId, wcfToolRestore, pocketId: pocketId));
 

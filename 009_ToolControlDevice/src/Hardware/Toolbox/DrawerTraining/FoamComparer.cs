@@ -118,7 +118,7 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
 				{
 					if (pocket.FoamFilePartNumber != foamItem.PartNumber)
 					{
-						Common.Log.Write(Common.Log.Type.ERROR, "Database foam file part number " + pocket.FoamFilePartNumber + " does not match foam item:\n " + foamItem.LogInfo());
+						Common.Log.Write(Common.Log.Type.Error, "Database foam file part number " + pocket.FoamFilePartNumber + " does not match foam item:\n " + foamItem.LogInfo());
 						return false;
 					}
 
@@ -128,14 +128,14 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
 				}
 				else
 				{
-					Common.Log.Write(Common.Log.Type.ERROR, "There was no matching database pocket for foam item:\n " + foamItem.LogInfo());
+					Common.Log.Write(Common.Log.Type.Error, "There was no matching database pocket for foam item:\n " + foamItem.LogInfo());
 					return false;
 				}
 			}
 
 			if (dbToolPockets.Count > 0)
 			{
-				Common.Log.Write(Common.Log.Type.ERROR, "Database pockets did not have match in provided foam items: \n " + string.Join("\n", dbToolPockets.Select(ep => ep.LogInfo())));
+				Common.Log.Write(Common.Log.Type.Error, "Database pockets did not have match in provided foam items: \n " + string.Join("\n", dbToolPockets.Select(ep => ep.LogInfo())));
 				return false;
 			}
 			Common.Log.Write("Database pockets matched provided foam items");

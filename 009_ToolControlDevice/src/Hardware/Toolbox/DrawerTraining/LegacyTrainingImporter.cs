@@ -192,7 +192,7 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
                         // Drawers above 8 use the last default value, e.g. drawer 12 gets index 7,
                         // which is 22.4380.
                         results.PixelsPerFidSpacing = mPixelSpacingDefaultValues[calibrationArrayIndex];
-                        Log.Write(Log.Type.INFORMATION, string.Format("No pixel spacing data provided, using default value for drawer {0} of {1:0.000}", calibrationArrayIndex + 1, results.PixelsPerFidSpacing));
+                        Log.Write(Log.Type.Information, string.Format("No pixel spacing data provided, using default value for drawer {0} of {1:0.000}", calibrationArrayIndex + 1, results.PixelsPerFidSpacing));
                     }
 
                     // Pocket matching runs only if every earlier check passed, so parsedFoamFile
@@ -279,7 +279,7 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
                             if (!ImportedTrainedDrawerImageExists(trainedDrawerImageDirectory, drawerNumber))
                             {
                                 importStatus = GUIStrings.Success + " - " + GUIStrings.No + " " + GUIStrings.ArchiveImage;
-                                Log.Write(Log.Type.INFORMATION, string.Format("Did not find imported trained drawer image for drawer {0}", drawerNumber));
+                                Log.Write(Log.Type.Information, string.Format("Did not find imported trained drawer image for drawer {0}", drawerNumber));
                             }
                             else
                             {
@@ -351,7 +351,7 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
                         {
                             InsertTranslatedLegacyInformation(drawerNumber, drawerData.PocketsFromFoamFile, info);
                             if(!MoveImportedTrainedDrawerImage(trainedDrawerImageDirectory, drawerNumber, info.Device.SerialNumber, timeStamp)) {
-                                Log.Write(Log.Type.INFORMATION, string.Format("Did not find imported trained drawer image for drawer {0}", drawerNumber));
+                                Log.Write(Log.Type.Information, string.Format("Did not find imported trained drawer image for drawer {0}", drawerNumber));
                             }
                             Log.Write(string.Format("Successfully imported drawer {0}", drawerNumber));
                             // Set true on database success even when no image was found, so the
@@ -373,7 +373,7 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
                     // Place this foam file in the NewFoamFiles folder so it can show up in the wrong tool dialog if we detect a wrong tool before retraining drawer
                     var foamFileLocator = new FileTypesLocator(new WcfFileTransferRequest()
                     {
-                        Type = FileTypes.NewFoamFile,
+                        Type = FileTypes.FoamFileNew,
                         TypeIndex = drawerNumber,
                         SerialNumber = info.Device.SerialNumber,
                         DownloadFromService = false
@@ -535,7 +535,7 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
 
                 var foamFileLocator = new FileTypesLocator(new WcfFileTransferRequest()
                 {
-                    Type = isAlignedFoamFile ? FileTypes.AlignedFoamFile : FileTypes.FoamFile,
+                    Type = isAlignedFoamFile ? FileTypes.FoamFileAligned : FileTypes.FoamFile,
                     TypeIndex = drawerNumber,
                     SerialNumber = deviceSerialNumber,
                     DownloadFromService = false,

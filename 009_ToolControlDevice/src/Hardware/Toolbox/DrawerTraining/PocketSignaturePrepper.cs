@@ -87,7 +87,7 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
 
 						if (sig.Regions.Count != toolItem.AssignedRegions.Count)
 						{
-							throw new ToolControlException(new ConditionInfo(ConditionCodes.INVALID_DATA, ConditionLocations.BLADE_ATTACHED_CHECK));
+							throw new ToolControlException(new ConditionInfo(ConditionCodes.InvalidData, ConditionLocations.BLADE_ATTACHED_CHECK));
 						}
 
 						for (int i = 0; i < sig.Regions.Count; i++)

@@ -78,7 +78,7 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
 			{
 				// This goes through the same path as a camera error, so every sender is cancelled
 				// and the callback fires once all have finished.
-				OnCameraRegionSenderResult(new ConditionInfo(ConditionCodes.CANCELLED, ConditionLocations.REGION_SENDER_CANCEL));
+				OnCameraRegionSenderResult(new ConditionInfo(ConditionCodes.Cancelled, ConditionLocations.REGION_SENDER_CANCEL));
 			}
 		}
 
@@ -107,7 +107,7 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
 			bool failedOrDone = false;
 			lock (mLockObject)
 			{
-				if (result.Condition != ConditionCodes.NONE)
+				if (result.Condition != ConditionCodes.None)
 				{
 					if (mFirstErrorResponse == null)
 					{
@@ -130,7 +130,7 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
 			{
 				// The callback is invoked outside the lock. It can run more than once if several
 				// senders finish after all are already finished.
-				mCallback?.Invoke(mFirstErrorResponse ?? new ConditionInfo(ConditionCodes.NONE, ConditionLocations.REGION_SENDER));
+				mCallback?.Invoke(mFirstErrorResponse ?? new ConditionInfo(ConditionCodes.None, ConditionLocations.REGION_SENDER));
 			}
 		}
 	}
@@ -192,7 +192,7 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
 			if (CurrentState != CurrentStates.Finished && CurrentState != CurrentStates.Failed)
 			{
 				CurrentState = CurrentStates.Failed;
-				Finished(new ConditionInfo(ConditionCodes.CANCELLED, ConditionLocations.REGION_SENDER));
+				Finished(new ConditionInfo(ConditionCodes.Cancelled, ConditionLocations.REGION_SENDER));
 			}
 		}
 
@@ -213,7 +213,7 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
 					mCameraInterface.SendCommandToDevice(new DrawerTrainingStateToggleCommand(mDrawerNumber, false, OnCameraSendDataResult));
 					break;
 				case CurrentStates.Finished:
-					Finished(new ConditionInfo(ConditionCodes.NONE, ConditionLocations.REGION_SENDER));
+					Finished(new ConditionInfo(ConditionCodes.None, ConditionLocations.REGION_SENDER));
 					break;
 			}
 		}
@@ -268,11 +268,11 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
 			// which the log reports.
 			if (SentRegions < mRegionsToSend.Count)
 			{
-				Common.Log.Write(Common.Log.Type.WARNING, $"Failed on camera#: {mCameraId}, camRegionId: {mRegionsToSend[SentRegions].CameraRegionID}, sil: {mRegionsToSend[SentRegions].Silhouette.LogInfo()}");
+				Common.Log.Write(Common.Log.Type.Warning, $"Failed on camera#: {mCameraId}, camRegionId: {mRegionsToSend[SentRegions].CameraRegionID}, sil: {mRegionsToSend[SentRegions].Silhouette.LogInfo()}");
 			}
 			else
 			{
-				Common.Log.Write(Common.Log.Type.WARNING, "Failed on camera#: " + mCameraId + ", stop training sequence");
+				Common.Log.Write(Common.Log.Type.Warning, "Failed on camera#: " + mCameraId + ", stop training sequence");
 			}
 
 			var state = CurrentState;

@@ -168,7 +168,7 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
             // in Cleanup.
             if (mHal == null || mHal.ToolDetectEventProvider == null || mHal.DrawerStateChangeProvider == null)
             {
-                Log.Write(Log.Type.Alert, "HAL or required element is null, cannot proceed");
+                Log.Write(Log.Type.Warning, "HAL or required element is null, cannot proceed");
                 throw new ToolControlException(new ConditionInfo(
                     ConditionCodes.DataIntegrFailure,
                     ConditionLocations.PocketSignatureTraining,
@@ -363,7 +363,7 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
                 // unlocked even if the restore fails, once the error has been shown.
                 if (mImageSettingsNeedRestore)
                 {
-                    new CameraMaintenanceCommandSender(mInfo, mHal, () => new List<IHardwareCommandProvider> { new SetAuditImageOptionsCommand(mInfo.DeviceConfig.GetImageStorageOptions()) }, false, true, false, SystemModes.RunningDrawerSignatureCollection).Start(result =>
+                    new CameraMaintenanceCommandSender(mInfo, mHal, () => new List<IHardwareCommandProvider> { new SetAuditImageOptionsCommand(mInfo.DeviceConfig.GetImageStorageOptions()) }, false, true, false, SystemModes.Production).Start(result =>
                     {
                         if (result.Condition != ConditionCodes.NoError)
                         {
@@ -891,7 +891,7 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
             // The flag is set before the command is sent so the settings are restored after the
             // image even if this callback is slow.
             mImageSettingsNeedRestore = true;
-            new CameraMaintenanceCommandSender(mInfo, mHal, () => new List<IHardwareCommandProvider> { new SetAuditImageOptionsCommand(ImageStorageOptions.CloseSaveBaseCompare) }, false, false, true, SystemModes.RoutineOpening).Start(result =>
+            new CameraMaintenanceCommandSender(mInfo, mHal, () => new List<IHardwareCommandProvider> { new SetAuditImageOptionsCommand(ImageStorageOptions.CloseSaveBaseCompare) }, false, false, true, SystemModes.Production).Start(result =>
             {
                 if (result.Condition != ConditionCodes.NoError)
                 {
@@ -911,14 +911,14 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
             // Detection summaries are ignored while the box is locked for the image;
             // OnImageSetCompleted subscribes again.
             mHal.ToolDetectEventProvider.ToolDetectionSummaryEvent -= OnToolDetectionSummaryEvent;
-            mBoxLocker = new ToolBoxSecureHelper(mInfo, SystemModes.RunningDrawerImage, OnToolBoxSecureCallback, false, false);
+            mBoxLocker = new ToolBoxSecureHelper(mInfo, SystemModes.MaintenanceLocked, OnToolBoxSecureCallback, false, false);
             mHal.SetSystemModeManaged(mBoxLocker);
         }
 
         private void UnlockBoxAfterGettingImage()
         {
             //call this synchronously, will be queued behind the secure box call, we are done as soon as the event comes back
-            mHal.SetSystemModeManaged(new ToolBoxOpenHelper(mInfo, SystemModes.RoutineOpening, OnUnlockBoxResult, false));
+            mHal.SetSystemModeManaged(new ToolBoxOpenHelper(mInfo, SystemModes.Production, OnUnlockBoxResult, false));
         }
 
         private void AnalyzeColorTagsWrapped()

@@ -89,13 +89,13 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
                     LegacyPocket searchPocket = mLegacyData.PocketList.FirstOrDefault(lp => lp.PocketID == targetRegion.PocketID);
                     if(searchPocket == null)
                     {
-                        Log.Write(Log.Type.ERROR, $"Could not find legacy pocket for pocketID {targetRegion.PocketID}");
+                        Log.Write(Log.Type.Error, $"Could not find legacy pocket for pocketID {targetRegion.PocketID}");
                         continue;
                     }
                     // Drawers are 1-based from 1 to 14, matching the fourteen lists built above.
                     if(searchPocket.Drawer <= 0 || searchPocket.Drawer > 14)
                     {
-                        Log.Write(Log.Type.ERROR, $"Invalid drawer {searchPocket.Drawer} for pocketID {searchPocket.PocketID}");
+                        Log.Write(Log.Type.Error, $"Invalid drawer {searchPocket.Drawer} for pocketID {searchPocket.PocketID}");
                         continue;
                     }
                     int drawerIndex = searchPocket.Drawer - 1;
@@ -154,24 +154,24 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
         {
             if(legacyRegion == null)
             {
-                Log.Write(Log.Type.ERROR, $"Could not find matching toolregion for id {regionId}");
+                Log.Write(Log.Type.Error, $"Could not find matching toolregion for id {regionId}");
                 return false;
             }
             // Camera must be 0 to 5, PixelCount nonzero and PocketID set, because the signature
             // built afterwards reads .Value from all three.
             if(legacyRegion.Camera == null || legacyRegion.Camera < 0 || legacyRegion.Camera > 5)
             {
-                Log.Write(Log.Type.ERROR, "ToolRegion invalid camera number (0 indexed) (" + legacyRegion.LogInfo() + ")");
+                Log.Write(Log.Type.Error, "ToolRegion invalid camera number (0 indexed) (" + legacyRegion.LogInfo() + ")");
                 return false;
             }
             if(legacyRegion.PixelCount == null || legacyRegion.PixelCount == 0)
             {
-                Log.Write(Log.Type.ERROR, "ToolRegion invalid pixel count (" + legacyRegion.LogInfo() + ")");
+                Log.Write(Log.Type.Error, "ToolRegion invalid pixel count (" + legacyRegion.LogInfo() + ")");
                 return false;
             }
             if(legacyRegion.PocketID == null)
             {
-                Log.Write(Log.Type.ERROR, "ToolRegion null pocketID (" + legacyRegion.LogInfo() + ")");
+                Log.Write(Log.Type.Error, "ToolRegion null pocketID (" + legacyRegion.LogInfo() + ")");
                 return false;
             }
             return true;
@@ -184,7 +184,7 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
             // and left out of StoredSignatures.
             if (sig.Colors.Count != 10)
             {
-                Log.Write(Log.Type.ERROR, $"{legacyRegion.LogInfo()} {sigType} color signature count was {sig.Colors.Count} %sum {sig.Colors.Sum(c => c.Percent)}.  Should be {10}.");
+                Log.Write(Log.Type.Error, $"{legacyRegion.LogInfo()} {sigType} color signature count was {sig.Colors.Count} %sum {sig.Colors.Sum(c => c.Percent)}.  Should be {10}.");
                 return false;
             }
             signature.StoredSignatures.Add(sig);

@@ -36,7 +36,7 @@ namespace ToolControlDevice.Hardware.Toolbox.LockDiagnostics
             }
             else
             {
-                mHal.SetSystemModeInterface.SendCommandToDevice(new SetSystemModeCommand(SystemModes.IDLE, callback));
+                mHal.SetSystemModeInterface.SendCommandToDevice(new SetSystemModeCommand(SystemModes.Suspend, callback));
             }
         }
         protected override LockFailDialogVM CreateLockFailureDialog()

@@ -40,7 +40,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Pockets
 
             if (sigFromDb == null)
             {
-                Log.Write(Log.Type.EXCEPTION, "Failed to load pocket");
+                Log.Write(Log.Type.Error, "Failed to load pocket");
             }
             else
             {
@@ -54,7 +54,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Pockets
                 }
                 catch (Exception ex)
                 {
-                    Log.Write(Log.Type.EXCEPTION, $"Failed to deserialize signature: {ex}");
+                    Log.Write(Log.Type.Error, $"Failed to deserialize signature: {ex}");
                 }
             }
 
@@ -202,7 +202,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Pockets
             }
             catch (Exception ex)
             {
-                Log.Write(Log.Type.EXCEPTION, $"Failed for sig index {sigIndex}: {ex}");
+                Log.Write(Log.Type.Error, $"Failed for sig index {sigIndex}: {ex}");
                 return null;
             }
 
@@ -271,7 +271,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Pockets
                         {
                             if (regionSig is null)
                             {
-                                Log.Write(Log.Type.WARNING,
+                                Log.Write(Log.Type.Warning,
                                     $"Could not find matching region in data: CameraRegionID={reg.Item1.CameraRegionID}");
                             }
 

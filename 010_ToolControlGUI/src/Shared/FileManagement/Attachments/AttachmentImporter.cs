@@ -172,7 +172,7 @@ namespace ToolControlGUI.Shared.FileManagement.Attachments
                 // row that failed.
                 void LogRowException(Exception ex)
                 {
-                    Common.Log.Write(Common.Log.Type.ERROR, $"{($"({GUIStrings.Row}: {i + startingRow + 1})")};ID:{objectId};TYPE:{objectType};{attachmentInfo.LogInfo()} => {ex}");
+                    Common.Log.Write(Common.Log.Type.Error, $"{($"({GUIStrings.Row}: {i + startingRow + 1})")};ID:{objectId};TYPE:{objectType};{attachmentInfo.LogInfo()} => {ex}");
                 }
             }
 

@@ -334,7 +334,7 @@ namespace ToolControlGUI.Shared.FileManagement.Attachments
                 }
                 catch (Exception exc)
                 {
-                    Log.Write(Log.Type.Error, exc);
+                    Log.Write(Log.Type.Error, exc.ToString());
                     // unexpected exception
                     PullCommandExecute(attachmentDisplay);
                 }

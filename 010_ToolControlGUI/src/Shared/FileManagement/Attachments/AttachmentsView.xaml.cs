@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using Common.ServiceAccess;
 using GuiShared.FileManagement.FolderManagement;
 using ToolControlGUI.FileManagement.Folders;
 using SortDescriptionCollection = System.ComponentModel.SortDescriptionCollection;

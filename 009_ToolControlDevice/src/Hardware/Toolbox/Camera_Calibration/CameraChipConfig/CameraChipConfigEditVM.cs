@@ -567,7 +567,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration.CameraChipConfig
                         new MessageOverlayVM(GUIStrings.CloseDrawersWarning, mInfo, () =>
                         {
                             mToolboxHardware.HardwareLayer.SetSystemModeManaged(new ToolBoxSecureHelper(mInfo,
-                                SystemModes.Normal, x =>
+                                SystemModes.Production, x =>
                                 {
                                     RgbGains.ForEach(g =>
                                     {
@@ -856,9 +856,9 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration.CameraChipConfig
                                 mInfo.EventManager.GetEvent<Events.ChangeDeviceOperatingModeEvent>()
                                     .Publish(DeviceOperatingModes.CameraChipConfigEditing);
                                 mToolboxHardware.HardwareLayer.SetSystemModeInterface.SendCommandToDevice(
-                                    new SetSystemModeCommand(SystemModes.CameraChipConfig, result =>
+                                    new SetSystemModeCommand(SystemModes.MaintenanceLocked, result =>
                                     {
-                                        if (result == CommandResults.NO_REGISTERED_ERROR)
+                                        if (result == CommandResults.Success)
                                         {
                                             sendBrightnessGains();
                                         }
@@ -883,7 +883,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration.CameraChipConfig
                             if (rgbValues == null)
                             {
                                 //programmer error.. this shouldn't ever happen unless cameras disappear one at a time while this is opened.
-                                Log.Write(Log.Type.System_Exception,
+                                Log.Write(Log.Type.Error,
                                     $"Did not find rgb gain for camera {currentCamera.DeviceId}.  Available values {string.Join(",", RgbGains.Select(r => r.CameraNumber))}");
 
                                 errorInfo = new ConditionInfo(ConditionCodes.SAVEDDATA_NO_CAMERA,
@@ -902,7 +902,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration.CameraChipConfig
                                     $"Sending cal data to camera {currentCamera.DeviceId}: {updatedConfig.LogInfo()}");
                                 currentCamera.SendCommandToDevice(new SendCalDataCommand(updatedConfig, (result) =>
                                 {
-                                    if (result == CommandResults.NO_REGISTERED_ERROR)
+                                    if (result == CommandResults.Success)
                                     {
                                         burnCameraWindows();
                                     }
@@ -926,7 +926,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration.CameraChipConfig
                                 new BurnCameraWindowDataCommand(
                                     result =>
                                     {
-                                        if (result == CommandResults.NO_REGISTERED_ERROR)
+                                        if (result == CommandResults.Success)
                                         {
                                             if (cameraQueue.Count != 0)
                                             {
@@ -984,7 +984,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration.CameraChipConfig
                                                 {
                                                     new MessageOverlayVM(
                                                         GUIStrings.CloseDrawersWarning,
-                                                        mInfo, () => mToolboxHardware.HardwareLayer.SetSystemModeManaged(new ToolBoxSecureHelper(mInfo, SystemModes.Normal, onResetResponse, true, false))
+                                                        mInfo, () => mToolboxHardware.HardwareLayer.SetSystemModeManaged(new ToolBoxSecureHelper(mInfo, SystemModes.Production, onResetResponse, true, false))
                                                         , 0,
                                                         false,
                                                         false).Launch();
@@ -1037,7 +1037,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration.CameraChipConfig
                 {
                     Log.Write("Success");
                 }
-                else if (endInfo.Condition == ConditionCodes.USER_CANCELLED)
+                else if (endInfo.Condition == ConditionCodes.UserCancelled)
                 {
                     CanCancel = true;
                     allowFinish = false;
@@ -1154,7 +1154,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration.CameraChipConfig
             else
             {
                 mToolboxHardware.HardwareLayer.SetSystemModeManaged(new ToolBoxSecureHelper(mInfo,
-                    SystemModes.Maintenance, result =>
+                    SystemModes.MaintenanceLocked, result =>
                     {
                         ExceptionHelper.ExceptionDisplayHandler(
                             ConditionLocations.CameraChipConfig_LiveView_LaunchCameraViews,

@@ -223,7 +223,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration.ColorTagConfig
             {
                 new GuiShared.ViewModels.MessageOverlayVM(GUIStrings.CloseDrawersWarning, mInfo, () =>
                 {
-                    mToolboxHardware.HardwareLayer.SetSystemModeManaged(new ToolBoxSecureHelper(mInfo, SystemModes.Operational, result =>
+                    mToolboxHardware.HardwareLayer.SetSystemModeManaged(new ToolBoxSecureHelper(mInfo, SystemModes.Production, result =>
                     {
                         mInfo.HardwareLayer.Reinitialize();
                         mOnFinishedCallback?.Invoke(null);
@@ -314,7 +314,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration.ColorTagConfig
                         locked();
                         return;
                     }
-                    mToolboxHardware.HardwareLayer.SetSystemModeInterface.SendCommandToDevice(new SetSystemModeCommand(SystemModes.Maintenance, result =>
+                    mToolboxHardware.HardwareLayer.SetSystemModeInterface.SendCommandToDevice(new SetSystemModeCommand(SystemModes.MaintenanceLocked, result =>
                     {
                         ThreadHelper.BackgroundTaskWithDisplayHandler(ConditionLocations.ColorCalFinishMaintenanceSwitch, mInfo, () =>
                         {
@@ -385,7 +385,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration.ColorTagConfig
                         resetEvent.Set();
                         return;
                     }
-                    mToolboxHardware.HardwareLayer.SetSystemModeInterface.SendCommandToDevice(new SetSystemModeCommand(SystemModes.Operational,
+                    mToolboxHardware.HardwareLayer.SetSystemModeInterface.SendCommandToDevice(new SetSystemModeCommand(SystemModes.Production,
                         result =>
                         {
                             if (result == CommandResults.Success)
@@ -468,7 +468,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration.ColorTagConfig
                 var currentDisplayBins = GetCurrentDisplayedBinValues();
 
                 if (!mUnlockMaintenanceModeActive)
-                    mToolboxHardware.HardwareLayer.SetSystemModeManaged(new ToolBoxSecureHelper(mInfo, SystemModes.UnlockedMaintenance, result => 
+                    mToolboxHardware.HardwareLayer.SetSystemModeManaged(new ToolBoxSecureHelper(mInfo, SystemModes.MaintenanceUnlocked, result => 
                     { //I am within a thread pool
                         ExceptionHelper.ExceptionDisplayHandler(ConditionLocations.TransitionColorBinsLiveView, mInfo, () =>
                         {

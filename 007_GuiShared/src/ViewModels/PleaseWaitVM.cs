@@ -1,0 +1,112 @@
+using System;
+using System.Threading.Tasks;
+using Common;
+using ToolControlSystem;
+using ToolControlSystem.Enums;
+
+namespace GuiShared.ViewModels
+{
+    /// <summary>
+    /// Shows a wait message while the work runs on a background task, then closes. On success the
+    /// finished callback runs; on failure the error is shown when displayError is set, then the
+    /// error callback gets the condition code and the cancel callback runs.
+    /// </summary>
+    public class PleaseWaitVM : AbstractOverlayBaseVM<IDisplayManagerBase>
+    {
+        private readonly Action mWork;
+        private readonly ConditionLocations mLocation;
+        private readonly Action mFinishedCallback;
+        private readonly Action<ConditionCodes> mErrorCallback;
+        private readonly Action mCancelCallback;
+        private readonly bool mDisplayError;
+        private int mStarted;
+
+        public PleaseWaitVM(Action work, string message, IDisplayManagerBase mInfo)
+            : this(work, message, mInfo, ConditionLocations.PleaseWaitVM)
+        {
+        }
+
+        public PleaseWaitVM(Action work, string message, IDisplayManagerBase mInfo, ConditionLocations location, Action finishedCallback = null,
+            Action<ConditionCodes> onCancel = null, bool displayError = true, Action cancelCallback = null)
+            : base(mInfo)
+        {
+            mWork = work;
+            Message = message;
+            mLocation = location;
+            mFinishedCallback = finishedCallback;
+            mErrorCallback = onCancel;
+            mDisplayError = displayError;
+            mCancelCallback = cancelCallback;
+        }
+
+        public PleaseWaitVM(Action work, string message, IDisplayManagerBase mInfo, ConditionLocations location, Action finishedCallback, bool displayError,
+            Action cancelCallback = null)
+            : this(work, message, mInfo, location, finishedCallback, null, displayError, cancelCallback)
+        {
+        }
+
+        public PleaseWaitVM(Action work, string message, IDisplayManagerBase mInfo, Action finishedCallback, Action<ConditionCodes> onCancel)
+            : this(work, message, mInfo, ConditionLocations.PleaseWaitVM, finishedCallback, onCancel)
+        {
+        }
+
+        public string Message { get; }
+
+        /// <summary>
+        /// The work starts once, on the first activation.
+        /// </summary>
+        public override void Activate()
+        {
+            base.Activate();
+
+            if (System.Threading.Interlocked.Exchange(ref mStarted, 1) == 0)
+            {
+                Task.Run(() => RunWork());
+            }
+        }
+
+        private void RunWork()
+        {
+            ConditionInfo failure = null;
+            try
+            {
+                mWork();
+            }
+            catch (ToolControlException tcE)
+            {
+                Log.Write(tcE);
+                failure = tcE.Condition;
+            }
+            catch (Exception exception)
+            {
+                failure = new ConditionInfo(ConditionCodes.GENERIC_EXCEPTION, mLocation, exception.Message);
+                Log.Write(Log.Type.Error, $"{failure.DevInfo()}: {exception}");
+            }
+
+            // The wait message closes before any callback so a callback may open the next overlay.
+            FinishType = failure == null ? OverlayFinishTypes.Complete : OverlayFinishTypes.Invalid;
+            OnFinished();
+
+            if (failure == null)
+            {
+                mFinishedCallback?.Invoke();
+                return;
+            }
+
+            Action reportFailure = () =>
+            {
+                mErrorCallback?.Invoke(failure.Condition);
+                mCancelCallback?.Invoke();
+            };
+
+            if (mDisplayError)
+            {
+                new ErrorMessageOverlayVM(failure, Info, reportFailure).Launch();
+            }
+            else
+            {
+                reportFailure();
+            }
+        }
+    }
+}

@@ -1,0 +1,8 @@
+using ToolControlSystem.Enums;
+
+namespace ToolControlReports
+{
+    public class IssueBehaviorReportDataConverter : EnumReportDataConverter<IssueBehavior>
+    {
+    }
+}

@@ -1,0 +1,33 @@
+using System;
+using System.Globalization;
+using ToolControlSystem.Enums;
+
+namespace ToolControlReports
+{
+    /// <summary>
+    /// Default cell text: times are stored in UTC and shown in the report's time zone, date-only
+    /// columns show the date alone, anything else is written in the current culture.
+    /// </summary>
+    public class ReportDataConverter : IReportDataConverter
+    {
+        private readonly ReportHeadersEnum mHeader;
+
+        public ReportDataConverter(ReportHeadersEnum header)
+        {
+            mHeader = header;
+        }
+
+        public virtual string ConvertReportData(object data, TimeZoneInfo timeZone)
+        {
+            if (data is DateTime dateTime)
+            {
+                if (mHeader.DisplayDateOnly())
+                {
+                    return dateTime.ToString("d", CultureInfo.CurrentCulture);
+                }
+                return TimeZoneInfo.ConvertTimeFromUtc(DateTime.SpecifyKind(dateTime, DateTimeKind.Utc), timeZone).ToString(CultureInfo.CurrentCulture);
+            }
+            return Convert.ToString(data, CultureInfo.CurrentCulture);
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace Common.EventAggregator.Events
+{
+    /// <summary>
+    /// The thread on which a subscriber is called.
+    /// </summary>
+    public enum ThreadOption
+    {
+        PublisherThread,
+        UIThread,
+        BackgroundThread
+    }
+}

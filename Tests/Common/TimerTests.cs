@@ -1,0 +1,42 @@
+using System.Threading;
+using Common.Timers;
+using Xunit;
+
+namespace Tests.Common
+{
+    public class TimerTests
+    {
+        [Fact]
+        public void OneShotTimerFiresOnceAfterItsInterval()
+        {
+            int calls = 0;
+            using (var fired = new ManualResetEventSlim())
+            using (var timer = new OneShotTimer(() => { Interlocked.Increment(ref calls); fired.Set(); }, 200))
+            {
+                timer.Start();
+                Assert.Equal(0, calls);
+                Assert.True(timer.Enabled);
+
+                Assert.True(fired.Wait(5000));
+                Thread.Sleep(600);
+
+                Assert.Equal(1, calls);
+                Assert.False(timer.Enabled);
+            }
+        }
+
+        [Fact]
+        public void StoppedOneShotTimerDoesNotFire()
+        {
+            int calls = 0;
+            using (var timer = new OneShotTimer(() => Interlocked.Increment(ref calls), 200))
+            {
+                timer.Start();
+                timer.Stop();
+                Thread.Sleep(500);
+
+                Assert.Equal(0, calls);
+            }
+        }
+    }
+}
