@@ -81,7 +81,7 @@ namespace AdminClient
             // The presence of this file in the base directory selects the local-user application
             // type. The current directory was set to the base directory above.
             bool useLocalUserData = File.Exists(".\\LocalUserData.txt");
-            return new Mediator(serviceConnectionOption, preferences, mutex, useLocalUserData ? ApplicationTypes.LocalUser : ApplicationTypes.Standard);
+            return new Mediator(serviceConnectionOption, preferences, mutex, useLocalUserData ? ApplicationTypes.AdminClientLocalUser : ApplicationTypes.AdminClient);
         }
 
         /// <summary>

@@ -352,7 +352,7 @@ namespace AdminClient
         /// so GetDbConnectionString must be static and must set the SQL engine first.
         /// </summary>
         public Mediator(AdminServiceConnectionInfo serviceConnectInfo, AdminPreferences preferences, Mutex mutex, ApplicationTypes applicationType) :
-            base(applicationType, GuiTypes.None, GetDbConnectionString(preferences), mutex, new DisplayManagerBaseBuilderFramework(), new DisplayManagerBaseOperationsFramework(), false, false)
+            base(applicationType, GuiTypes.AdminClient, GetDbConnectionString(preferences), mutex, new DisplayManagerBaseBuilderFramework(), new DisplayManagerBaseOperationsFramework(), false, false)
         {
             // Applies the first preferences directly; later changes arrive through the
             // AdminPreferencesUpdateEvent subscription below.
@@ -390,7 +390,7 @@ namespace AdminClient
         /// </summary>
         private void OnInactivityTimeoutEvent()
         {
-            EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.DefaultBad, null, SoundInfo.PlayOptions.Normal));
+            EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.DefaultBad, null, SoundInfo.PlayOptions.Once));
 
             if (mCurrentScreenManager?.IsChanged == true)
             { mCurrentScreenManager.ClearChanges(); }

@@ -915,7 +915,7 @@ CONSTRAINT CheckDeviceDetectionTolerance
                                 DbModificationHelper.ExecuteSqlString(
                                     $@"
                             UPDATE LocationGenerics
-                            SET Types = {(int)WcfLocationGenerics.WcfLocationGenericsType.Normal}
+                            SET Types = {(int)LocationGenericTypes.All}
                             WHERE Deactivated = 0;
 
                             ALTER TABLE LocationGenerics DROP COLUMN Deactivated;
@@ -1315,15 +1315,15 @@ CONSTRAINT CheckDeviceDetectionTolerance
                         ",
                             dbConnection);
 
-                        // Deactivated rows become Kiosk and active rows become Normal. The two
+                        // Deactivated rows get type Deactivated and active rows type All. The two
                         // inserts together carry every row whose Deactivated value is 0 or 1.
                         DbModificationHelper.ExecuteSqlString(
                             $@" INSERT INTO LocationGenericsNEW(ID, Name, Types)
-                            SELECT ID, Name, {(int)WcfLocationGenerics.WcfLocationGenericsType.Kiosk} FROM LocationGenerics
+                            SELECT ID, Name, {(int)LocationGenericTypes.Deactivated} FROM LocationGenerics
                             WHERE LocationGenerics.Deactivated = 1;
 
                             INSERT INTO LocationGenericsNEW(ID, Name, Types)
-                            SELECT ID, Name, {(int)WcfLocationGenerics.WcfLocationGenericsType.Normal} FROM LocationGenerics
+                            SELECT ID, Name, {(int)LocationGenericTypes.All} FROM LocationGenerics
                             WHERE LocationGenerics.Deactivated = 0;
                         ",
                             dbConnection);

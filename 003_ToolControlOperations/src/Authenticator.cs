@@ -4,7 +4,6 @@ using System.DirectoryServices.AccountManagement;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Common;
-using Database.Query;
 using Database.Update;
 using ToolControlSystem;
 using ToolControlSystem.Enums;

@@ -1,5 +1,7 @@
 using System;
 using System.ComponentModel;
+using System.IO;
+using System.Runtime.CompilerServices;
 using System.Windows;
 using Common;
 using ToolControlSystem;
@@ -10,9 +12,31 @@ namespace ToolControlOperations
 {
     public static class BaseThreadHelper
     {
+        /// <summary>
+        /// The running WPF application's dispatcher, or null without one, as where WPF itself is
+        /// missing (under Mono): the work then runs on the calling thread.
+        /// </summary>
+        private static Dispatcher UIDispatcher
+        {
+            get
+            {
+                try
+                {
+                    return GetApplicationDispatcher();
+                }
+                catch (FileNotFoundException)
+                {
+                    return null;
+                }
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static Dispatcher GetApplicationDispatcher() => Application.Current?.Dispatcher;
+
         public static bool IsOnUIThread()
         {
-            return Application.Current?.Dispatcher.CheckAccess() ?? false;
+            return UIDispatcher?.CheckAccess() ?? false;
         }
 
         /// <summary>
@@ -20,10 +44,11 @@ namespace ToolControlOperations
         /// </summary>
         public static void LaunchOnUIThreadNoExceptionHandlingAsync(Action action)
         {
-            if (Application.Current != null)
+            var dispatcher = UIDispatcher;
+            if (dispatcher != null)
             {
                 // Execute the assigned task on the Dispatcher thread and allow the system to process it during Background time.
-                Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Background, action);
+                dispatcher.BeginInvoke(DispatcherPriority.Background, action);
             }
             else
             {
@@ -48,58 +73,68 @@ namespace ToolControlOperations
         /// </summary>
         public static void LaunchOnUIThreadWithExceptionsOnCallingThread(Action action, TimeSpan? timeout = null)
         {
-            if (Application.Current != null)
+            var dispatcher = UIDispatcher;
+            if (dispatcher != null)
             {
-                Exception exception = null;
-                // Execute the assigned task on the Dispatcher thread.
-                bool timedOut = true;
-                if (timeout == null)
-                {
-                    Application.Current.Dispatcher.Invoke(() =>
-                    {
-                        try
-                        {
-                            timedOut = false;
-                            action();
-                        }
-                        catch (Exception ex)
-                        {
-                            exception = ex;
-                        }
-                    });
-                }
-                else
-                {
-                    Application.Current.Dispatcher.Invoke(new Action(() =>
-                    {
-                        try
-                        {
-                            timedOut = false;
-                            action();
-                        }
-                        catch (Exception ex)
-                        {
-                            exception = ex;
-                        }
-                    }), timeout.Value);
-                    if (timedOut)
-                        throw new TimeoutException("Timed-out waiting for UI thread.");
-                }
-                if (exception != null)
-                {
-                    var toolException = exception as ToolControlException;
-                    if (toolException != null)
-                        throw new ToolControlException(toolException.Condition, toolException);
-                    if (exception != null)
-                    {
-                        var theException = exception;
-                        throw new Exception("UI Thread Exception", theException);
-                    }
-                }
+                InvokeWithExceptionsOnCallingThread(dispatcher, action, timeout);
             }
             else
             {
                 action();
+            }
+        }
+
+        /// <summary>
+        /// Kept apart so that the caller still compiles where the dispatcher lacks Invoke (Mono).
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static void InvokeWithExceptionsOnCallingThread(Dispatcher dispatcher, Action action, TimeSpan? timeout)
+        {
+            Exception exception = null;
+            // Execute the assigned task on the Dispatcher thread.
+            bool timedOut = true;
+            if (timeout == null)
+            {
+                dispatcher.Invoke(() =>
+                {
+                    try
+                    {
+                        timedOut = false;
+                        action();
+                    }
+                    catch (Exception ex)
+                    {
+                        exception = ex;
+                    }
+                });
+            }
+            else
+            {
+                dispatcher.Invoke(new Action(() =>
+                {
+                    try
+                    {
+                        timedOut = false;
+                        action();
+                    }
+                    catch (Exception ex)
+                    {
+                        exception = ex;
+                    }
+                }), timeout.Value);
+                if (timedOut)
+                    throw new TimeoutException("Timed-out waiting for UI thread.");
+            }
+            if (exception != null)
+            {
+                var toolException = exception as ToolControlException;
+                if (toolException != null)
+                    throw new ToolControlException(toolException.Condition, toolException);
+                if (exception != null)
+                {
+                    var theException = exception;
+                    throw new Exception("UI Thread Exception", theException);
+                }
             }
         }
 

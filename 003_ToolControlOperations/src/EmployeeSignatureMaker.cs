@@ -5,8 +5,6 @@ using Database;
 using ToolControlSystem.Enums;
 using ToolControlSystem.FileTransfer;
 using ToolControlSystem.Wcf;
-using Database.Query;
-using ToolControlSystem.Attributes;
 
 namespace ToolControlOperations
 {

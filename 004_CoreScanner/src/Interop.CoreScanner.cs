@@ -37,5 +37,19 @@ namespace CoreScanner
 
     [MethodImpl(MethodImplOptions.InternalCall), DispId(5)]
     public virtual extern void ExecCommandAsync([In] int opcode, [In, MarshalAs(UnmanagedType.BStr)] ref string inXML, out int status);
+
+    /// <summary>
+    /// Scanner events; the runtime routes them to _ICoreScannerEvents_EventProvider.
+    /// </summary>
+    public virtual extern event _ICoreScannerEvents_ImageEventEventHandler ImageEvent;
+    public virtual extern event _ICoreScannerEvents_VideoEventEventHandler VideoEvent;
+    public virtual extern event _ICoreScannerEvents_BarcodeEventEventHandler BarcodeEvent;
+    public virtual extern event _ICoreScannerEvents_PNPEventEventHandler PNPEvent;
+    public virtual extern event _ICoreScannerEvents_CommandResponseEventEventHandler CommandResponseEvent;
+    public virtual extern event _ICoreScannerEvents_ScanRMDEventEventHandler ScanRMDEvent;
+    public virtual extern event _ICoreScannerEvents_IOEventEventHandler IOEvent;
+    public virtual extern event _ICoreScannerEvents_ScannerNotificationEventEventHandler ScannerNotificationEvent;
+    public virtual extern event _ICoreScannerEvents_BinaryDataEventEventHandler BinaryDataEvent;
+    public virtual extern event _ICoreScannerEvents_ParameterBarcodeEventHandler ParameterBarcode;
   }
 }

@@ -741,9 +741,30 @@ namespace CoreScanner
       this.m_ConnectionPointContainer = (IConnectionPointContainer) container;
     }
 
+    /// <summary>
+    /// Unadvises every sink and releases the connection point, as the generated finalizer did
+    /// (C# cannot call Finalize directly). A later add connects again.
+    /// </summary>
     public void Dispose()
     {
-      this.Finalize();
+      bool lockTaken = false;
+      try
+      {
+        Monitor.Enter((object) this, ref lockTaken);
+        if (this.m_ConnectionPoint != null)
+        {
+          foreach (_ICoreScannerEvents_SinkHelper aEventSinkHelper in this.m_aEventSinkHelpers)
+            this.m_ConnectionPoint.Unadvise(aEventSinkHelper.m_dwCookie);
+          Marshal.ReleaseComObject((object) this.m_ConnectionPoint);
+          this.m_ConnectionPoint = (IConnectionPoint) null;
+          this.m_aEventSinkHelpers = (ArrayList) null;
+        }
+      }
+      finally
+      {
+        if (lockTaken)
+          Monitor.Exit((object) this);
+      }
       GC.SuppressFinalize((object) this);
     }
   }

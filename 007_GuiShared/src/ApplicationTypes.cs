@@ -16,6 +16,7 @@ namespace GuiShared
         CameraFocus,
         ServiceConfig,
         TestCode,
-        TxDiagnostics
+        TxDiagnostics,
+        LabProfiler
     }
 }

@@ -4,5 +4,5 @@ namespace GuiShared
     /// Normal is the first member, so a default-initialized mode variable reads as Normal.
     /// </summary>
     public enum DeviceOperatingModes { Normal, DrawerTraining, Calibration, Audit, Configuration, Diagnostics,
-        ServiceConnectionDiagnostics}
+        ServiceConnectionDiagnostics, IdleLowPower}
 }

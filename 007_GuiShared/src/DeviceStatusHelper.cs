@@ -31,7 +31,7 @@ namespace GuiShared
         /// <param name="info">The info object passed to the view or view model</param>
         /// <param name="deviceToolId">The device tool ID of the status to update</param>
         /// <returns>True if the alert is changed as a result of this call, otherwise false. Note: this will return true if the state doesn't need to change but the system notes are changed.</returns>
-        public static bool UpdateDeviceStatusState(bool currentStateShouldHaveStatus, ToolStatuses statusType, IDisplayManagerBase info, int deviceToolId, bool logCurrentEmployee, string systemNotes = null, bool saveEventLogs = true)
+        public static bool UpdateDeviceStatusState(bool currentStateShouldHaveStatus, ToolStatuses statusType, IDisplayManagerBase info, int deviceToolId, bool logCurrentEmployee = false, string systemNotes = null, bool saveEventLogs = true)
         {
             //Status already exists if this call returns true
             bool statusAlreadyApplied = HasStatus(info, deviceToolId, statusType, out var currentToolStatus);

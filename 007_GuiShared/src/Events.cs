@@ -2,7 +2,6 @@ using Common.EventAggregator.Events;
 using System.Collections.Generic;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Wcf;
-using ToolControlHardware.Drivers.Interface;
 using ToolControlSystem;
 using GuiShared.Device.Hardware.BatteryStatus;
 using GuiShared.ViewModels;

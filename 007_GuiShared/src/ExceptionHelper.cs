@@ -3,7 +3,6 @@ using Common;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 using GuiShared.ViewModels;
-using ToolControlHardware.ToolControlErrorCodes;
 
 namespace GuiShared
 {

@@ -2,6 +2,8 @@ using System;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Wcf;
+using LocalizedText = ToolControlSystem.LocalizedText;
+using EventLog = ToolControlSystem.EventLog;
 
 namespace GuiShared
 {

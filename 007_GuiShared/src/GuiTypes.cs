@@ -4,5 +4,5 @@ namespace GuiShared
     /// Separate from ApplicationTypes: several applications can share one GUI type, so code that
     /// switches on layout should check this one.
     /// </summary>
-    public enum GuiTypes { AdminClient, Device, ToolCrib, LockerHub, Portal, KeylessEntry, RotaryTambour, ServiceConfig }
+    public enum GuiTypes { AdminClient, Device, ToolCrib, LockerHub, Portal, KeylessEntry, RotaryTambour, ServiceConfig, Html, Toolbot, Ballistic, Kiosk }
 }

@@ -51,9 +51,6 @@ using ToolControlGUI.Toolbox;
 using ToolControlGUI.Workflows.Config;
 using ToolControlGUI.Workflows.Embedded;
 using ToolControlGUI.Workflows.Hardware;
-using ToolControlHardware.Shared;
-using ToolControlHardware.TestInterface;
-using ToolControlHardware.Toolbox;
 using ToolControlOperations;
 using ToolControlOperations.Andon.ScreenLights;
 using ToolControlOperations.Stocking;
@@ -190,22 +187,22 @@ public class Mediator : AbstractDeviceInfo
     /// <returns></returns>
     internal static AbstractNewDeviceSetup GetNewDeviceSetupForGuiType(GuiTypes guiType, AbstractDeviceInfo deviceInfo)
     {
-        // Nonspecific, ToolkitDatabaseManager and Diagnostics have no device setup and throw
+        // AdminClient, ServiceConfig and KeylessEntry have no device setup and throw
         // NotSupportedException; any GUI type not listed throws NotImplementedException.
         switch (guiType)
         {
             case GuiTypes.ToolCrib:
                 return new ToolCribManager.NewDeviceSetupToolCrib(deviceInfo);
-            case GuiTypes.Toolbox:
+            case GuiTypes.Device:
                 return new NewDeviceSetupToolboxLocker(deviceInfo);
             case GuiTypes.LockerHub:
                 return new NewDeviceSetupLockerHub(deviceInfo);
-            case GuiTypes.ServiceTruck:
-            case GuiTypes.Andon:
+            case GuiTypes.Portal:
+            case GuiTypes.RotaryTambour:
                 return new NewDeviceSetupPortal(deviceInfo);
-            case GuiTypes.Nonspecific:
-            case GuiTypes.ToolkitDatabaseManager:
-            case GuiTypes.Diagnostics:
+            case GuiTypes.AdminClient:
+            case GuiTypes.ServiceConfig:
+            case GuiTypes.KeylessEntry:
                 throw new NotSupportedException();
             default:
                 throw new NotImplementedException();

@@ -114,7 +114,7 @@ namespace ToolControlReports
                             { ReportHeadersEnum.ToolSerialNumber, "t.SerialNumber" },
                             { ReportHeadersEnum.ToolUser01, "t.User01" },
                             { ReportHeadersEnum.ToolUser02, "t.User02" },
-                            { ReportHeadersEnum.ToolLocationDrawer, $"COALESCE(pkt.{nameof(HardwarePocket.Drawer)}, parent.{nameof(HardwarePocket.Drawer)}, compt.{nameof(Compartment.CompartmentNumber)})" },
+                            { ReportHeadersEnum.ToolLocationDrawer, $"COALESCE(pkt.Drawer, parent.Drawer, compt.CompartmentNumber)" },
                             { ReportHeadersEnum.ToolColorTag, "t.ColorTag" },
 
                             // ToolQuantities are not fully supported yet, will need to create new objects for them.
@@ -148,7 +148,7 @@ namespace ToolControlReports
                             { ReportHeadersEnum.CurrentEventDataIdIs, "el.DataIDIs" },
                             { ReportHeadersEnum.CurrentEventData, "el.Data" },
                             { ReportHeadersEnum.CurrentEventToolStatus, $"st_ct.{culture}" },
-                            { ReportHeadersEnum.CurrentEventProcessId, $"el.{nameof(EventHistory.ProcessID)}" },
+                            { ReportHeadersEnum.CurrentEventProcessId, $"el.ProcessID" },
 
                             // PersonResponsible
                             { ReportHeadersEnum.AffectedByPersonResponsibleId, "ae.ID" },
@@ -343,7 +343,7 @@ namespace ToolControlReports
                             { ReportHeadersEnum.ToolHomeLocation, "t.HomeLocationID" },
 
                             { ReportHeadersEnum.MasterToolsRecordChildEvents, $"mt.RecordChildEvents"},
-                            { ReportHeadersEnum.MasterToolsTemplateMismatchResults, $"mt.{nameof(MasterTool.StatusOnTemplateMismatch)}"},
+                            { ReportHeadersEnum.MasterToolsTemplateMismatchResults, $"mt.StatusOnTemplateMismatch"},
 
                             { ReportHeadersEnum.ToolStatusCategoryId,$"stl.ID"},
                             { ReportHeadersEnum.ToolStatusCategoryName, $"stl.Name"},
@@ -374,7 +374,7 @@ namespace ToolControlReports
                             { ReportHeadersEnum.EventLogActionId, "el.ActionID" },
                             { ReportHeadersEnum.ToolDeactivated, "t.Deactivated" },
 
-                            { ReportHeadersEnum.ToolStatusAny, $"ts_Grp.{nameof(ToolStatus.StatusIdList)}" },
+                            { ReportHeadersEnum.ToolStatusAny, $"ts_Grp.StatusIdList" },
                             { ReportHeadersEnum.ToolStatusAnyString, "0" },
                             { ReportHeadersEnum.ToolStatusIssuedId, $"it.ToolId"},
 
@@ -392,8 +392,8 @@ namespace ToolControlReports
 
                             {ReportHeadersEnum.EventForensics, "EventForensics" },
 
-                            { ReportHeadersEnum.ToolStatusList, $"ts_Grp.{nameof(ToolStatus.StatusIdList)}"},
-                            { ReportHeadersEnum.TransactionsToolStatus, $"ts_Grp.{nameof(ToolStatus.StatusIdList)}"},
+                            { ReportHeadersEnum.ToolStatusList, $"ts_Grp.StatusIdList"},
+                            { ReportHeadersEnum.TransactionsToolStatus, $"ts_Grp.StatusIdList"},
                             { ReportHeadersEnum.TransactionsIssuedEmployeeName, $"it_emp.DisplayName"},
 
                             { ReportHeadersEnum.StorageLocationCustomerId, $"dpl.CustomerID"},

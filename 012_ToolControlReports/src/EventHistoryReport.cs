@@ -10,13 +10,11 @@ using System.Windows;
 using Common;
 
 using Database;
-using Database.Definition;
 
 using Reports;
 
 using ToolControlOperations;
 
-using ToolControlSystem.GlobalStatus.BrandService;
 using ToolControlSystem.Enums;
 using ToolControlSystem.EventLog;
 using ToolControlSystem.LocalizedEnums;

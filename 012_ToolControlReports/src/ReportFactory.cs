@@ -1,6 +1,5 @@
 using Common;
 using Database;
-using Database.systemdb;
 using Reports;
 using System;
 using System.Collections.Generic;

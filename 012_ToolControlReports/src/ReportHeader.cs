@@ -37,6 +37,11 @@ namespace ToolControlReports
         public bool NotForDisplay { get; set; }
 
         /// <summary>
+        /// Set for columns the user did not choose, present only as required hot-link columns.
+        /// </summary>
+        public bool ReportHideColumn { get; set; }
+
+        /// <summary>
         /// The WHERE condition of the column's filter, or null when the filter is not set.
         /// </summary>
         public string Filter { get; set; }

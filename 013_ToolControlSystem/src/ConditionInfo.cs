@@ -58,6 +58,11 @@ namespace ToolControlSystem
         /// </summary>
         public ConditionInfo() { }
 
+        /// <summary>
+        /// The active work area does not allow the operation (its system mode conditions are not met).
+        /// </summary>
+        public static ConditionInfo WorkAreaConditionsNotMet => new ConditionInfo(ConditionCodes.WorkAreaConditionsNotMet, ConditionLocations.WorkAreaConditionsCheck);
+
         public override string ToString()
         {
             return DevInfo();

@@ -6,6 +6,8 @@ namespace ToolControlSystem
         Tool,
         MasterTool,
         Tracking,
+        Assignment,
+        Item,
     }
     public static class ToolControlConsts
 	{

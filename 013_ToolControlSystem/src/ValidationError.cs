@@ -34,10 +34,18 @@ namespace ToolControlSystem
         /// <summary>
         /// The value is already held by the item uniqueOwnerId.
         /// </summary>
-        public ValidationError(int itemId, FieldTypes field, int uniqueOwnerId, string violationValue)
-            : this(itemId, ValidationErrorTypes.NotUnique, field, violationValue)
+        public ValidationError(int itemId, FieldTypes field, int uniqueOwnerId, string violationValue, string details = null)
+            : this(itemId, ValidationErrorTypes.NotUnique, field, violationValue, details)
         {
             UniqueOwnerId = uniqueOwnerId;
+        }
+
+        /// <summary>
+        /// The tag is already held by the object uniqueOwnerId of the kind collisionType.
+        /// </summary>
+        public ValidationError(int itemId, TagCollisionTypes collisionType, int uniqueOwnerId, string tag)
+            : this(itemId, FieldTypes.Tag, uniqueOwnerId, tag, collisionType.ToString())
+        {
         }
 
         public ValidationError()

@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using System.Threading;
 using Common.Timers;
 using Xunit;
@@ -10,17 +11,19 @@ namespace Tests.Common
         public void OneShotTimerFiresOnceAfterItsInterval()
         {
             int calls = 0;
+            long firedAtMsecs = 0;
+            var watch = Stopwatch.StartNew();
             using (var fired = new ManualResetEventSlim())
-            using (var timer = new OneShotTimer(() => { Interlocked.Increment(ref calls); fired.Set(); }, 200))
+            using (var timer = new OneShotTimer(() => { firedAtMsecs = watch.ElapsedMilliseconds; Interlocked.Increment(ref calls); fired.Set(); }, 200))
             {
                 timer.Start();
-                Assert.Equal(0, calls);
                 Assert.True(timer.Enabled);
 
                 Assert.True(fired.Wait(5000));
                 Thread.Sleep(600);
 
                 Assert.Equal(1, calls);
+                Assert.True(firedAtMsecs >= 190, $"fired after {firedAtMsecs} ms");
                 Assert.False(timer.Enabled);
             }
         }

@@ -16,7 +16,8 @@ namespace System.Device
         private const int LOCK_TRAVEL_MS = 50;
 
         private static readonly object mLock = new object();
-        private static readonly Dictionary<int, bool> mPins = new Dictionary<int, bool>();
+        // the active-low inputs (expander and SMBus interrupts, power button) idle high
+        private static readonly Dictionary<int, bool> mPins = new Dictionary<int, bool> { { 4, true }, { 18, true }, { 25, true }, { 27, true } };
         private static readonly Dictionary<int, byte[]> mRegisters = new Dictionary<int, byte[]>();
         private static readonly Dictionary<int, byte[]> mLastWrites = new Dictionary<int, byte[]>();
 

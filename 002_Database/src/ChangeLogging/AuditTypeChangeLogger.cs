@@ -22,7 +22,7 @@ namespace Database.ChangeLogging
                 // A missing old record is compared against a blank one whose DualUser and
                 // AssumeConfirm are inverted, so both settings are always logged for a new audit
                 // type.
-                old = new WcfAuditType(update.Id, string.Empty, AuditConfirmationTypes.None, AuditToolTypes.None, !update.DualUser, !update.AssumeConfirm, new WcfCustomText());
+                old = new WcfAuditType(update.Id, string.Empty, default(AuditConfirmationTypes), AuditToolTypes.None, !update.DualUser, !update.AssumeConfirm, new WcfCustomText(), new AuditOptions(false));
             }
             if (update.Name != old.Name)
                 logs.Add(AuditTypeLogBuilder.NameChanged(info.LogTime, info.EmployeeId, update.Id, update.Name, old.Name, update.Name));
@@ -43,7 +43,7 @@ namespace Database.ChangeLogging
                 // as not set.
                 logs.Add(AuditTypeLogBuilder.ConfirmationTypeChanged(info.LogTime, info.EmployeeId, update.Id,
                     update.Name,
-                    old.ConfirmationType != AuditConfirmationTypes.None ? (old.ConfirmationType & (AuditConfirmationTypes.Enabled | AuditConfirmationTypes.Manual)) : (AuditConfirmationTypes?)null,
+                    old.ConfirmationType != default(AuditConfirmationTypes) ? (old.ConfirmationType & (AuditConfirmationTypes.Enabled | AuditConfirmationTypes.Manual)) : (AuditConfirmationTypes?)null,
                     update.ConfirmationType & (AuditConfirmationTypes.Enabled | AuditConfirmationTypes.Manual)));
             }
             // Custom text changes are skipped when either side has no text.
@@ -54,17 +54,17 @@ namespace Database.ChangeLogging
                 logs.Add(AuditTypeLogBuilder.DualAuditChanged(info.LogTime, info.EmployeeId, update.Id, update.Name, update.DualUser));
             // A None old confirmation type forces this and the next three entries, so a new record
             // logs its starting values even when nothing differs.
-            if (update.AssumeConfirm != old.AssumeConfirm || old.ConfirmationType == AuditConfirmationTypes.None)
+            if (update.AssumeConfirm != old.AssumeConfirm || old.ConfirmationType == default(AuditConfirmationTypes))
                 logs.Add(AuditTypeLogBuilder.AssumeConfirmChanged(info.LogTime, info.EmployeeId, update.Id, update.Name, update.AssumeConfirm));
             if (update.ConfirmationType.HasFlag(AuditConfirmationTypes.ConnectedToLockerHub) != old.ConfirmationType.HasFlag(AuditConfirmationTypes.ConnectedToLockerHub) ||
-                old.ConfirmationType == AuditConfirmationTypes.None)
+                old.ConfirmationType == default(AuditConfirmationTypes))
                 logs.Add(AuditTypeLogBuilder.LockerHubVerifyPromptChanged(info.LogTime, info.EmployeeId, update.Id, update.Name, update.ConfirmationType.HasFlag(AuditConfirmationTypes.ConnectedToLockerHub)));
             if (update.ConfirmationType.HasFlag(AuditConfirmationTypes.ConfirmationWhenOpenedInLockerHub) != old.ConfirmationType.HasFlag(AuditConfirmationTypes.ConfirmationWhenOpenedInLockerHub) ||
-                old.ConfirmationType == AuditConfirmationTypes.None)
+                old.ConfirmationType == default(AuditConfirmationTypes))
                 logs.Add(AuditTypeLogBuilder.LockerHubTagConfirmWhenOpenedChanged(info.LogTime, info.EmployeeId, update.Id, update.Name, update.ConfirmationType.HasFlag(AuditConfirmationTypes.ConfirmationWhenOpenedInLockerHub)));
             // The logged value is the inverse of the Manual flag.
             if (update.ConfirmationType.HasFlag(AuditConfirmationTypes.Manual) != old.ConfirmationType.HasFlag(AuditConfirmationTypes.Manual) ||
-                old.ConfirmationType == AuditConfirmationTypes.None)
+                old.ConfirmationType == default(AuditConfirmationTypes))
                 logs.Add(AuditTypeLogBuilder.LockerHubConfirmTypeChanged(info.LogTime, info.EmployeeId, update.Id, update.Name, !update.ConfirmationType.HasFlag(AuditConfirmationTypes.Manual)));
             #endregion
             // OnlyIfAccessed has no blank value on the placeholder, so the added flag forces the

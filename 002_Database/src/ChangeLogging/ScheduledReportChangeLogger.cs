@@ -124,8 +124,8 @@ namespace Database.ChangeLogging
             {
                 // A custom report takes precedence and is named from the database. Without one,
                 // the standard report's ToString() is used, or EMPTY_SYMBOL when neither is set.
-                var newReportName = update.ReportCustomId == null ? update.ReportStandardId == null ? EventLog.EventLog.EMPTY_SYMBOL : update.ReportStandardId.ToString() : new Getters.WcfReportGetter(info.DbConnection).GetByPrimaryKey((int)update.ReportCustomId).Name;
-                var oldReportName = old.ReportCustomId == null ? old.ReportStandardId == null ? EventLog.EventLog.EMPTY_SYMBOL : old.ReportStandardId.ToString() : new Getters.WcfReportGetter(info.DbConnection).GetByPrimaryKey((int)old.ReportCustomId).Name;
+                var newReportName = update.ReportCustomId == null ? update.ReportStandardId == null ? EventLog.EMPTY_SYMBOL : update.ReportStandardId.ToString() : new Getters.WcfReportGetter(info.DbConnection).GetByPrimaryKey((int)update.ReportCustomId).Name;
+                var oldReportName = old.ReportCustomId == null ? old.ReportStandardId == null ? EventLog.EMPTY_SYMBOL : old.ReportStandardId.ToString() : new Getters.WcfReportGetter(info.DbConnection).GetByPrimaryKey((int)old.ReportCustomId).Name;
                 enents.Add(ScheduledReportLogBuilder.ReportChanged(info.LogTime, update.LocationId, parentLocationid, info.EmployeeId, update.DestEmployeeId, update.DestGroupId, update.Id, update.Description, oldReportName, newReportName));
             }
 

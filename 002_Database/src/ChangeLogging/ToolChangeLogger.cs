@@ -68,7 +68,8 @@ namespace Database.ChangeLogging
                                 su.ToolStatus.ToolID, toolHomeLocationId, null,
                                 update.IssuedToolChange.IssuedTool.LocationId,
                                 update.IssuedToolChange.IssuedTool.GenericId,
-                                update.IssuedToolChange.IssuedTool.WorkOrder));
+                                update.IssuedToolChange.IssuedTool.WorkOrder,
+                                parentLoggingIdGetter(update.IssuedToolChange.IssuedTool.LocationId)));
                             logNote = EnumStrings.LogActions_OtherUserToolReturnDeclined;
                         }
                         break;
@@ -82,7 +83,8 @@ namespace Database.ChangeLogging
                                 su.ToolStatus.ToolID, toolHomeLocationId, null,
                                 update.IssuedToolChange.IssuedTool.LocationId,
                                 update.IssuedToolChange.IssuedTool.GenericId,
-                                update.IssuedToolChange.IssuedTool.WorkOrder));
+                                update.IssuedToolChange.IssuedTool.WorkOrder,
+                                parentLoggingIdGetter(update.IssuedToolChange.IssuedTool.LocationId)));
                             logNote = EnumStrings.LogActions_ConfirmToolInfoDeclined;
                         }
                         break;
@@ -96,7 +98,8 @@ namespace Database.ChangeLogging
                                 su.ToolStatus.ToolID, toolHomeLocationId, null,
                                 update.IssuedToolChange.IssuedTool.LocationId,
                                 update.IssuedToolChange.IssuedTool.GenericId,
-                                update.IssuedToolChange.IssuedTool.WorkOrder));
+                                update.IssuedToolChange.IssuedTool.WorkOrder,
+                                parentLoggingIdGetter(update.IssuedToolChange.IssuedTool.LocationId)));
                             logNote = EnumStrings.LogActions_ConfirmToolScanDeclined;
                         }
                         break;

@@ -84,7 +84,7 @@ namespace Database.DisplayClasses
                     options.Add(new HotLinkOption(HotLinkMenuGroupTypes.Edit, HotLinkObjectTypes.Employee, mEmployeeId.Value));
             }
 
-            options.Add(new ClearToolStatusHotLinkOption(mToolId, statusId: StatusId));
+            options.Add(new ClearToolStatusHotLinkOption(mToolId, homeLocationId: -1, statusId: StatusId));
             options.Add(new HotLinkOption(HotLinkMenuGroupTypes.Alert, HotLinkObjectTypes.Tool, mToolId));
             options.Add(new HotLinkOption(HotLinkMenuGroupTypes.Reminder, HotLinkObjectTypes.Tool, mToolId));
             options.Add(new HotLinkOption(HotLinkMenuGroupTypes.IssueCart, HotLinkObjectTypes.Tool, mToolId));

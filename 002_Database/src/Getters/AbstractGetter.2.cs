@@ -610,21 +610,21 @@ namespace Database.Getters
                 string columnName = udfDefinition.GetUserDefinedColumnName();
                 switch (udfDefinition.DataType)
                 {
-                    case UserDefinedFieldDataTypes.INTEGER:
+                    case UserDefinedFieldDataTypes.Integer:
                         nextUdf = this.ReadNullableInt(dr, columnName);
                         break;
-                    case UserDefinedFieldDataTypes.STRING:
+                    case UserDefinedFieldDataTypes.String:
                         nextUdf = this.ReadString(dr, columnName);
                         break;
-                    case UserDefinedFieldDataTypes.BOOLEAN:
+                    case UserDefinedFieldDataTypes.Boolean:
                         // A NULL boolean is read as false, so the slot is never null for this
                         // type.
                         nextUdf = this.ReadNullableBooleanAsBoolean(dr, columnName);
                         break;
-                    case UserDefinedFieldDataTypes.DECIMAL:
+                    case UserDefinedFieldDataTypes.Decimal:
                         nextUdf = this.ReadNullableDecimal(dr, columnName);
                         break;
-                    case UserDefinedFieldDataTypes.DATE_TIME:
+                    case UserDefinedFieldDataTypes.DateTime:
                         nextUdf = this.ReadNullableDateTime(dr, columnName);
                         break;
                     default:

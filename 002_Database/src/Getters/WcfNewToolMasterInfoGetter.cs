@@ -82,7 +82,7 @@ namespace Database.Getters
 
             // IssueUnit stays null when the left join finds no master tool.
             var issueUnit = ReadNullableInt(dr, "IssueUnit");
-            return new ToolControlSystem.Wcf.WcfNewToolMasterInfo(toolDefault, issueUnit);
+            return new ToolControlSystem.Wcf.WcfNewToolMasterInfo(toolDefault.Id, toolDefault.PartNumber, toolDefault.Description, toolDefault.MasterIdDefault, toolDefault.IssueBehavior, issueUnit);
         }
     }
 }

@@ -249,7 +249,7 @@ namespace Database.Getters
                 $"{Alias}.MasterToolID = @childMasterId",
                 $"({ToolsParentChildAlias}.ChildId IS NULL OR {ToolsParentChildAlias}.ParentId = @parentToolId)",
                 $"{Alias}.Id <> @parentToolId",
-                $"({Alias}_it.IssueBehavior IS NULL OR {Alias}_it.IssueBehavior<> {(int)IssueBehavior.ForceRecall})"
+                $"({Alias}_it.IssueBehavior IS NULL OR {Alias}_it.IssueBehavior<> {(int)ToolControlSystem.Enums.IssueBehavior.ForceRecall})"
             };
             var dbParameters = new List<DbParameter>()
             {

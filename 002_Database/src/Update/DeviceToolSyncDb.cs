@@ -233,7 +233,7 @@ namespace Database.Update
         {
             try
             {
-                new EventLogDb(mLogInfo.DbConnection).AddEventLogs(infoConflictEventLogs);
+                new EventLogDb(mLogInfo.DbConnection, false).AddEventLogs(infoConflictEventLogs);
             }
             catch (Exception ex)
             {
@@ -268,7 +268,7 @@ namespace Database.Update
                 remap.Tool.Deactivated = false;
             }
             // Writes the tool under its new id before the old id's references are moved to it.
-            new ToolUpdater(remap, mUdfCache, onlyInsertAndAssignIds: false, preventDuplicateSerialNumberAndSetAsMissing: false)
+            new ToolUpdater(remap, mUdfCache)
                 .ManageUpdate(mLogInfo);
             
 
@@ -372,13 +372,13 @@ namespace Database.Update
                     TimeUpdated = DateTime.UtcNow,
                     LocationId = remap.Tool.DeviceLocationID
                 };
-                pendingUpdate.UpdateType = Enums.PendingUpdateTypes.Tool;
+                pendingUpdate.UpdateType = ToolControlSystem.Enums.PendingUpdateTypes.Tool;
                 mPendingUpdateDb.UpdateForDevice(pendingUpdate);
-                pendingUpdate.UpdateType = Enums.PendingUpdateTypes.UserDefinedFields;
+                pendingUpdate.UpdateType = ToolControlSystem.Enums.PendingUpdateTypes.UserDefinedFields;
                 mPendingUpdateDb.UpdateForDevice(pendingUpdate);
-                pendingUpdate.UpdateType = Enums.PendingUpdateTypes.CustomLabels;
+                pendingUpdate.UpdateType = ToolControlSystem.Enums.PendingUpdateTypes.CustomLabels;
                 mPendingUpdateDb.UpdateForDevice(pendingUpdate);
-                pendingUpdate.UpdateType = Enums.PendingUpdateTypes.FlexibleFields;
+                pendingUpdate.UpdateType = ToolControlSystem.Enums.PendingUpdateTypes.FlexibleFields;
                 mPendingUpdateDb.UpdateForDevice(pendingUpdate);
 
                 using (var command = DalFactory.GetDbCommand("UPDATE EventLog SET ToolId = @newToolID WHERE ToolId = @oldToolID", mDbConnection))

@@ -982,7 +982,7 @@ FROM Employees as e
 INNER JOIN Employees_Locations_Profiles AS elp ON e.ID = elp.EmployeeId AND elp.LocationId = {0}
 INNER JOIN Profiles AS p ON p.ID = elp.ProfileId AND p.{1} = 1
 WHERE Deactivated = 0 AND UserName IS NOT NULL",
-                EventLog.EventLog.ROOT_LOCATION_ID,
+                EventLog.ROOT_LOCATION_ID,
                 Permissions.editProfiles), mDbConnection))
             {
                 using (var reader = cmd.ExecuteReader())

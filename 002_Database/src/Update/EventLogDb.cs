@@ -558,7 +558,7 @@ INSERT INTO EventLog
         public int DeleteByMaxDate(DateTime maxDate, Action<int> updateCallback = null)
         {
             // DELETE TOP and @@ROWCOUNT are SQL Server syntax, so other engines are refused.
-            if (DalFactory.SQLEngine != SQLEngineType.SQLServer)
+            if (DalFactory.SQLEngine != DalFactory.SQLEngineType.SQLServer)
             {
                 throw new NotSupportedException("SQL ONLY!");
             }

@@ -142,7 +142,7 @@ namespace Database.Update
             // it.
             if (!mSuppressLogs)
             {
-                const string createTempLogTable = DalFactory.CREATE_TEMP_TABLE + "TempLog ( LocationID  int);";
+                string createTempLogTable = DalFactory.CREATE_TEMP_TABLE + "TempLog ( LocationID  int);";
                 using (DbCommand createCommand = DalFactory.GetDbCommand(createTempLogTable, mDbConnection))
                 {
                     createCommand.ExecuteNonQuery();
@@ -233,7 +233,7 @@ LEFT JOIN LocationsClosure tree ON tree.Descendant = loc.Id AND tree.Depth = 1";
             // a later call create it again.
             if (!mSuppressLogs)
             {
-                const string dropQuery = "DROP TABLE " + DalFactory.TEMP_TABLE_PREFIX + "TempLog;";
+                string dropQuery = "DROP TABLE " + DalFactory.TEMP_TABLE_PREFIX + "TempLog;";
                 using (DbCommand dropCommand = DalFactory.GetDbCommand(dropQuery, mDbConnection))
                 {
                     dropCommand.ExecuteNonQuery();

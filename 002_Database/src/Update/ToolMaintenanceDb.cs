@@ -116,7 +116,7 @@ FROM Tools t WHERE t.MasterToolID = @masterToolID AND t.Deactivated = 0
         {
             // This instance is never used in this method, so bulk rows keep the WarningDate they
             // were given and none is derived here.
-            var masterMaintenanceDb = new MasterMaintenanceDb(mDbConnection);
+            var masterMaintenanceDb = new MasterMaintenanceDb(mDbConnection, false);
 
             using (var dataTable = new DataTable())
             {
@@ -182,7 +182,7 @@ FROM Tools t WHERE t.MasterToolID = @masterToolID AND t.Deactivated = 0
             DateTime? warningDateOverride =
                 !mManuallyCalculateWarningDateOnUpdate
                     ? (DateTime?)null
-                    : GetWarningDate(toolMaintenance, new MasterMaintenanceDb(mDbConnection));
+                    : GetWarningDate(toolMaintenance, new MasterMaintenanceDb(mDbConnection, false));
 
             // The INSERT's NOT EXISTS check runs after the UPDATE in the same batch, so an
             // existing row is updated and never duplicated.

@@ -111,7 +111,7 @@ namespace Database.Update
             }
         }
 
-        public List<WcfToolQuantityMonitor> GetListOfAllForLocation(int locationID, int? masterToolId)
+        public List<WcfToolQuantityMonitor> GetListOfAllForLocation(int locationID, int? masterToolId = null)
         {
             var optionalMasterIdFilter = string.Empty;
             if (masterToolId != null)

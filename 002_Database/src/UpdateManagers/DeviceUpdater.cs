@@ -275,7 +275,7 @@ namespace Database.UpdateManagers
                 var localId = mIsService ? -1 : new WcfToolGetter(logInfo.DbConnection).GetNextAvailableLocalId();
                 // Links the tool to its master and default tool and places it at the device
                 // location under the parent.
-                mUpdate.Tool = new WcfTool(defaultTool.MasterIdDefault, defaultTool.Id, deviceLocationId, mUpdate.ParentLocationId, localId: localId);
+                mUpdate.Tool = new WcfTool(defaultTool.MasterIdDefault, defaultTool.Id, deviceLocationId, mUpdate.ParentLocationId, id: localId);
             }
 
             toolDb.Add(mUpdate.Tool);

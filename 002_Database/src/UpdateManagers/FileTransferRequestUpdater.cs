@@ -37,7 +37,7 @@ namespace Database.UpdateManagers
 
 			if (request.Type == FileTypes.Log)
 			{
-				List<System.IO.FileInfo> logs = Common.Log.GetRangeOfLogs(request.StartTime, request.EndTime);
+				List<System.IO.FileInfo> logs = Common.Log.GetRangeOfLogs(request.StartTime ?? DateTime.MinValue, request.EndTime ?? DateTime.MaxValue);
 
 				if (logs.Count == 0)
 				{

@@ -75,7 +75,7 @@ namespace Database.UpdateManagers
                     issuedTool.EmployeeId = mUpdate.TransferringEmployeeId;
                     changeUpdates.Add(new WcfToolChangeUpdate(toolId)
                     {
-                        IssuedToolUpdate = new WcfIssuedToolUpdate(issuedTool, logInfo.EmployeeId, quantityChange),
+                        IssuedToolChange = new WcfIssuedToolUpdate(issuedTool, logInfo.EmployeeId, quantityChange),
                     });
                 }
             }

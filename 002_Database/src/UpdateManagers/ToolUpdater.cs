@@ -261,7 +261,7 @@ namespace Database.UpdateManagers
 					update.KitTools = null;
 					// A parent-child entry with child -1 clears this tool's kit, leaving its kit
 					// items orphaned.
-					AddToToolsParentChild(new ToolsParentChildDb(dbConnection), new WcfToolsParentChild(update.Tool.ID, -1)); //Kit items are orphaned when kit is removed
+					AddToToolsParentChild(new ToolsParentChildDb(dbConnection), new WcfToolsParentChild(update.Tool.ID, -1, null)); //Kit items are orphaned when kit is removed
 
 					if (mUseDbIdentity) {
 						new PendingUpdateDb(dbConnection).DeleteAllForToolId(update.Tool.ID);

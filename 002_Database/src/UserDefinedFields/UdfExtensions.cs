@@ -158,7 +158,7 @@ namespace Database.UserDefinedFields
         /// <summary>
         /// Does nothing if the column is already gone, so a repeated call does not fail.
         /// </summary>
-        public static void DropColumn( WcfUserDefinedField item, DbConnection dbConnection)
+        public static void DropColumn(this WcfUserDefinedField item, DbConnection dbConnection)
         {
             var userDefinedColumnName = GetUserDefinedColumnName(item);
 
@@ -198,7 +198,7 @@ namespace Database.UserDefinedFields
         /// Goes through every value of UserDefinedFieldTargets, so each value must have a case in
         /// GetTableName or this throws.
         /// </summary>
-        public static void DropAllUserDefinedFields(DbConnection dbConnection)
+        public static void DropAllUserDefinedFields(this DbConnection dbConnection)
         {
             var targetTables = Enum.GetValues(typeof(UserDefinedFieldTargets));
             foreach (var targetTable in targetTables)
@@ -252,7 +252,7 @@ namespace Database.UserDefinedFields
         /// <summary>
         /// Does nothing if the column already exists.
         /// </summary>
-        public static void AddColumn( WcfUserDefinedField item, DbConnection dbConnection)
+        public static void AddColumn(this WcfUserDefinedField item, DbConnection dbConnection)
         {
             var tableName = GetTableName(item.TargetTable);
             var columnName = GetUserDefinedColumnName(item);

@@ -11,7 +11,7 @@ namespace Database.Validators
     /// </summary>
     public static class ValidationHelper
     {
-        public static List<ValidationError> CheckForNegative<T>(T value, int itemId, FieldTypes fType, string details)
+        public static List<ValidationError> CheckForNegative<T>(this T value, int itemId, FieldTypes fType, string details)
                 where T : struct, IComparable
         {
             List<ValidationError> validationErrors = new List<ValidationError>();
@@ -29,7 +29,7 @@ namespace Database.Validators
         /// <summary>
         /// A null value is not checked and yields no errors.
         /// </summary>
-        public static List<ValidationError> CheckForNegative<T>(T? value, int itemId, FieldTypes fType, string details)
+        public static List<ValidationError> CheckForNegative<T>(this T? value, int itemId, FieldTypes fType, string details)
                 where T : struct, IComparable
         {
             List<ValidationError> validationErrors = new List<ValidationError>();

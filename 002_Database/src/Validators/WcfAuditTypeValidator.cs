@@ -59,7 +59,7 @@ namespace Database.Validators
             }
 
             // Any tool type other than None needs a confirmation type.
-            if (item.ToolType != AuditToolTypes.None && item.ConfirmationType == AuditConfirmationTypes.None)
+            if (item.ToolType != AuditToolTypes.None && item.ConfirmationType == default(AuditConfirmationTypes))
             {
                 errors.Add(new ValidationError(item.Id, ValidationErrorTypes.InvalidFormat,
                     FieldTypes.Id, string.Empty, "Must specify confirmation type with non-none tool type"));

@@ -173,12 +173,12 @@ namespace Database.Validators
                 var a = WcfCompartment.DecodeTambourAddress(xlBin.CompartmentNumber);
                 // An XL bin also takes up the back column, so a matching bin is added at column 5.
                 // That way a real bin placed behind it shows up as an overlap.
-                a.column = XL_COLUMN_BACK_SIDE_ADDRESS;
+                a.CabinetColumnQuadAddress = XL_COLUMN_BACK_SIDE_ADDRESS;
                 bins.Add(new WcfCompartment(
                     -1,
                     -1,
                     default(ToolControlSystem.Wcf.CompartmentTypes),
-                    WcfCompartment.EncodeTambourAddress(a.stack, a.column, a.row, a.height, false, a.tower)));
+                    WcfCompartment.EncodeTambourAddress(a.CabinetStackAddress, a.CabinetColumnQuadAddress, a.ShelfHeightAddress, a.BinHeightAddress, false, a.TambourDeviceNumber)));
             }
 
             // Invalid drawer protection drawer
@@ -190,22 +190,22 @@ namespace Database.Validators
                 WcfCompartment.EncodeTambourAddress(0, 3, 0, 4, false, towerIndex)));
 
             var bincol = bins.Select(b => WcfCompartment.DecodeTambourAddress(b.CompartmentNumber))
-                .GroupBy(col => (col.stack, col.column));
+                .GroupBy(col => (col.CabinetStackAddress, col.CabinetColumnQuadAddress));
 
             foreach (var colGrp in bincol)
             {
-                var binsInCol = colGrp.OrderBy(c => c.row).ToList();
+                var binsInCol = colGrp.OrderBy(c => c.ShelfHeightAddress).ToList();
                 // Once the bins are sorted by row, only neighbours need comparing. For example,
                 // row 0 height 4 followed by row 3 overlaps, but followed by row 4 does not.
                 for (var i = 0; i < binsInCol.Count - 1; i++)
                 {
-                    if ((binsInCol[i].row + binsInCol[i].height) > binsInCol[i + 1].row)
+                    if ((binsInCol[i].ShelfHeightAddress + binsInCol[i].BinHeightAddress) > binsInCol[i + 1].ShelfHeightAddress)
                         eList.Add(new ValidationError(
                             -1,
                             ToolControlSystem.Enums.ValidationErrorTypes.Conflict,
                             ToolControlSystem.Enums.FieldTypes.CompartmentNumber,
                             string.Empty,
-                            "Bin overlap in " + (towerIndex > 0 ? $"T{towerIndex + 1} " : string.Empty) + WcfCompartment.FormatTambourColumnLikeSticker(colGrp.Key.stack, colGrp.Key.column)
+                            "Bin overlap in " + (towerIndex > 0 ? $"T{towerIndex + 1} " : string.Empty) + WcfCompartment.FormatTambourColumnLikeSticker(colGrp.Key.CabinetStackAddress, colGrp.Key.CabinetColumnQuadAddress)
                             ));
                 }
 

@@ -34,7 +34,7 @@ namespace Database.Validators
                 {
                     // When the name is too long, the uniqueness lookup still runs, so one name can
                     // produce two errors.
-                    errors.Add(new ValidationError(item.Id, ValidationErrorTypes.MaxLengthExceeded, FieldTypes.String, item.Name, $"{LocalizedText.GUIStrings.Max} = {GROUP_NAME_MAX_LENGTH}"));
+                    errors.Add(new ValidationError(item.Id, ValidationErrorTypes.MaxLengthExceeded, FieldTypes.String, item.Name, $"{ToolControlSystem.LocalizedText.GUIStrings.Max} = {GROUP_NAME_MAX_LENGTH}"));
                 }
                 // name has to be unique
                 var group = new WcfGroupGetter(dbConnection, null, null).GetByName(item.Name);

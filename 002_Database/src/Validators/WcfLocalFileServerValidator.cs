@@ -32,12 +32,12 @@ namespace Database.Validators
                 // serverpath can't be longer than the lengh in the database
                 if (lfs.ServerPath?.Length > LOCALFILESERVER_SERVERPATH_MAX_LENGTH)
                 {
-                    errors.Add(new ValidationError(lfs.Id, ValidationErrorTypes.MaxLengthExceeded, FieldTypes.ServerPath, lfs.ServerPath, $"{LocalizedText.GUIStrings.Max} = {LOCALFILESERVER_SERVERPATH_MAX_LENGTH}"));
+                    errors.Add(new ValidationError(lfs.Id, ValidationErrorTypes.MaxLengthExceeded, FieldTypes.ServerPath, lfs.ServerPath, $"{ToolControlSystem.LocalizedText.GUIStrings.Max} = {LOCALFILESERVER_SERVERPATH_MAX_LENGTH}"));
                 }
                 // notes can't be longer than the lengh in the database
                 if (lfs.Notes?.Length > LOCALFILESERVER_NOTES_MAX_LENGTH)
                 {
-                    errors.Add(new ValidationError(lfs.Id, ValidationErrorTypes.MaxLengthExceeded, FieldTypes.Undefined, lfs.Notes, $"{LocalizedText.GUIStrings.Notes}: {LocalizedText.GUIStrings.Max} = {LOCALFILESERVER_NOTES_MAX_LENGTH}"));
+                    errors.Add(new ValidationError(lfs.Id, ValidationErrorTypes.MaxLengthExceeded, FieldTypes.Undefined, lfs.Notes, $"{ToolControlSystem.LocalizedText.GUIStrings.Notes}: {ToolControlSystem.LocalizedText.GUIStrings.Max} = {LOCALFILESERVER_NOTES_MAX_LENGTH}"));
                 }
                 // serverpath has to be unique
                 var existing = new WcfLocalFileServerGetter(dbConnection, null, null).GetAll().FirstOrDefault(i => i.ServerPath == lfs.ServerPath && i.Id != lfs.Id);

@@ -38,7 +38,7 @@ namespace Database.Validators
                 // name can't be longer than the lengh in the database
                 if (generic.Name?.Length > LOCATION_GENERIC_NAME_MAX_LENGTH)
                 {
-                    errors.Add(new ValidationError(generic.Id, ValidationErrorTypes.MaxLengthExceeded, FieldTypes.String, generic.Name, $"{LocalizedText.GUIStrings.Max} = {LOCATION_GENERIC_NAME_MAX_LENGTH}"));
+                    errors.Add(new ValidationError(generic.Id, ValidationErrorTypes.MaxLengthExceeded, FieldTypes.String, generic.Name, $"{ToolControlSystem.LocalizedText.GUIStrings.Max} = {LOCATION_GENERIC_NAME_MAX_LENGTH}"));
                 }
                 // name has to be unique
                 var id = tableDb.GetIdByName(generic.Name);
@@ -67,7 +67,7 @@ namespace Database.Validators
                     ValidationErrorTypes.GenericReferencedAsParentChild,
                     FieldTypes.Deactivated,
                     $"{nameof(first.ParentId)}={first.ParentId}; {nameof(first.ChildId)}={first.ChildId};",
-                    $"{LocalizedText.GUIStrings.MasterTool}: {LocalizedText.GUIStrings.Kit}"));
+                    $"{ToolControlSystem.LocalizedText.GUIStrings.MasterTool}: {ToolControlSystem.LocalizedText.GUIStrings.Kit}"));
                 }
                 // Tool parent/child links are checked separately from master-tool links, so both
                 // errors can appear together.
@@ -82,7 +82,7 @@ namespace Database.Validators
                     ValidationErrorTypes.GenericReferencedAsParentChild,
                     FieldTypes.Deactivated,
                     $"{nameof(first.ParentId)}={first.ParentId}; {nameof(first.ChildId)}={first.ChildId};",
-                    $"{LocalizedText.GUIStrings.Tool}: {LocalizedText.GUIStrings.Kit}"));
+                    $"{ToolControlSystem.LocalizedText.GUIStrings.Tool}: {ToolControlSystem.LocalizedText.GUIStrings.Kit}"));
                 }
             }
 

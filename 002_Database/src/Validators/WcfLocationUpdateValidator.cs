@@ -74,7 +74,7 @@ namespace Database.Validators
                         {
                             errors.Add(new ValidationError(
                                 -1, ValidationErrorTypes.InvalidValue, FieldTypes.Undefined,
-                                $"{LocalizedText.GUIStrings.Tools}: {tools.Count}",
+                                $"{ToolControlSystem.LocalizedText.GUIStrings.Tools}: {tools.Count}",
                                 "Cannot deactivate location that is the home for any tools (including deactivated)"));
                         }
                     }
@@ -90,7 +90,7 @@ namespace Database.Validators
                 if (locWithInfo == null)
                 {
                     errors.Add(new ValidationError(-1, ValidationErrorTypes.CategoryIsInvalid,
-                    FieldTypes.Favorites, $"{LocalizedText.GUIStrings.Favorites}", "Cannot add favorites to a new location"));
+                    FieldTypes.Favorites, $"{ToolControlSystem.LocalizedText.GUIStrings.Favorites}", "Cannot add favorites to a new location"));
                 }
                 else
                 {

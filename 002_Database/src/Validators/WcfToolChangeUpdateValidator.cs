@@ -32,7 +32,7 @@ namespace Database.Validators
                 u.ToolChange?.CleanUpStringProperties();
 
                 var oldTool = toolGetter.GetByPrimaryKey(u.Id);
-                var issueBehavior = (u.NewToolMasterInfo as WcfDefaultTool)?.IssueBehavior;
+                var issueBehavior = u.NewToolMasterInfo?.IssueBehavior;
 
                 // With nothing stored and nothing sent to build from, the update cannot be
                 // applied. Ids below 100000 are treated as the local range.

@@ -29,7 +29,7 @@ namespace Database.Validators
             {
                 // The message carries the limit so the caller can show it; Data is known non-null
                 // here, the null-conditional is only defensive.
-                Errors.Add(new ValidationError(update.ToolID, ValidationErrorTypes.StringTooLong, FieldTypes.Manual, update.Data?.UserNotes, "User Notes: " + LocalizedText.GUIStrings.Max + " = " + USER_NOTES_MAX_LENGTH));
+                Errors.Add(new ValidationError(update.ToolID, ValidationErrorTypes.StringTooLong, FieldTypes.Manual, update.Data?.UserNotes, "User Notes: " + ToolControlSystem.LocalizedText.GUIStrings.Max + " = " + USER_NOTES_MAX_LENGTH));
             }
             return Errors;
         }

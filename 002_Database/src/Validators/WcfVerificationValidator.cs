@@ -44,7 +44,7 @@ namespace Database.Validators
             {
                 if (item.Name.Length > VERIFICATION_NAME_MAX_LENGTH)
                 {
-                    Errors.Add(new ValidationError(item.Id, ValidationErrorTypes.StringTooLong, FieldTypes.VerificationName, item.Name, LocalizedText.GUIStrings.Max + " = " + VERIFICATION_NAME_MAX_LENGTH));
+                    Errors.Add(new ValidationError(item.Id, ValidationErrorTypes.StringTooLong, FieldTypes.VerificationName, item.Name, ToolControlSystem.LocalizedText.GUIStrings.Max + " = " + VERIFICATION_NAME_MAX_LENGTH));
                 }
 
                 var verGetter = new WcfVerificationGetter(dbConnection, null, null);
@@ -66,7 +66,7 @@ namespace Database.Validators
             }
             else if (item.Description.Length > VERIFICATION_DESCRIPTION_MAX_LENGTH)
             {
-                Errors.Add(new ValidationError(item.Id, ValidationErrorTypes.StringTooLong, FieldTypes.VerificationDescription, item.Description, LocalizedText.GUIStrings.Max + " = " + VERIFICATION_DESCRIPTION_MAX_LENGTH));
+                Errors.Add(new ValidationError(item.Id, ValidationErrorTypes.StringTooLong, FieldTypes.VerificationDescription, item.Description, ToolControlSystem.LocalizedText.GUIStrings.Max + " = " + VERIFICATION_DESCRIPTION_MAX_LENGTH));
             }
 
             if (item.CustomText == null)

@@ -513,7 +513,7 @@ namespace GuiShared.Device
             this.SessionEmployee = EmployeeDefaults.EmployeeLocked;
 
             // no need to preserve any session info after an employee sign-out
-            LocationIdCardVM?.ChangeSelection(-1, null);
+            LocationIdCardVM?.ChangeSelection(-1, null, null);
 
             if (!isDiagnosticsSession)
                 EventManager.GetEvent<Events.LogOutCompleteEvent>().Publish(new object());

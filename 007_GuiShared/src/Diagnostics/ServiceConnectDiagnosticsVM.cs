@@ -203,7 +203,7 @@ namespace GuiShared.Diagnostics
             return Info.CommandFactory.Create(x =>
             {
                 defaultExecute?.Invoke();
-            }, defaultLocation, HandlerType.DisplayOverlay_Background, writeToFile:defaultWriteToFile, ignoreSimBlock: true);
+            }, defaultLocation, HandlerType.DisplayOverlay_Background, writeToLog: defaultWriteToFile);
         }
 
         protected override ICommand SettingsCommandCreate(ConditionLocations defaultLocation, bool defaultWriteToFile, Action defaultExecute, bool defaultCanExecute)
@@ -214,7 +214,7 @@ namespace GuiShared.Diagnostics
             }, this, x => x.SettingsCommandIsEnabled, x =>
             {
                 return x; // can't use expression functions with the command factory so it's easier to just use a regular boolean for this.
-            }, defaultLocation, HandlerType.DisplayOverlay_Background, writeToFile: defaultWriteToFile);
+            }, defaultLocation, HandlerType.DisplayOverlay_Background, writeToLog: defaultWriteToFile);
         }
 
         // Overriden

@@ -203,7 +203,7 @@ namespace GuiShared.GuiUpdaters
         {
             // The central database service has no logged-in device user, so no override is
             // returned there.
-            return info.GuiType != GuiTypes.CentralDbService
+            return info.GuiType != GuiTypes.ServiceConfig
                 ? new int?(info.CurrentEmployee.Id)
                 : null;
         }

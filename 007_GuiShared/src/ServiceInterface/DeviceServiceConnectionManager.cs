@@ -26,6 +26,7 @@ using GuiShared.Diagnostics;
 using static GuiShared.Diagnostics.ServiceConnectDiagnosticsVM;
 using ToolControlSystem.FileTransfer;
 using static GuiShared.Events;
+using LocalizedText = ToolControlSystem.LocalizedText;
 
 namespace GuiShared.ServiceInterface
 {
@@ -1864,7 +1865,7 @@ namespace GuiShared.ServiceInterface
                     if (mCommunicationErrorIsActive != true)
                     {
                         //Change communication error state from inactive to active
-                        DeviceStatusHelper.UpdateDeviceStatusState(true, ToolStatuses.ServiceCommunication, mInfo, mInfo.Device.ToolId.Value, bypassCommunicationCheck: true);
+                        DeviceStatusHelper.UpdateDeviceStatusState(true, ToolStatuses.ServiceCommunication, mInfo, mInfo.Device.ToolId.Value);
                         mCommunicationErrorIsActive = true;
                     }
                 }
@@ -1873,7 +1874,7 @@ namespace GuiShared.ServiceInterface
                     if (mCommunicationErrorIsActive != false)
                     {
                         //Change communication error state from active to inactive
-                        DeviceStatusHelper.UpdateDeviceStatusState(false, ToolStatuses.ServiceCommunication, mInfo, mInfo.Device.ToolId.Value, bypassCommunicationCheck: true);
+                        DeviceStatusHelper.UpdateDeviceStatusState(false, ToolStatuses.ServiceCommunication, mInfo, mInfo.Device.ToolId.Value);
                         mCommunicationErrorIsActive = false;
                     }
                 }

@@ -37,6 +37,32 @@ namespace GuiShared.ViewModels
 
         private bool mForceCredentialPromptAtTryAgain;
 
+        /// <summary>
+        /// The serial number stands in for the system identifier, since a joining device has no
+        /// service identity yet. The menu offers retry, new credentials and the connection tests.
+        /// </summary>
+        protected AbstractJoinServiceOverlayVM(IDeviceInfoBase info, string deviceSerialNumber, JoinServiceInfo joinInfo, Action<object> callback, bool launchedAtStartup)
+            : base(GUIStrings.JoinRequest, info, deviceSerialNumber, true)
+        {
+            mDeviceInfo = info;
+            mDeviceSerialNumber = deviceSerialNumber;
+            mJoinInfo = joinInfo;
+            mCallback = callback;
+            mLaunchedAtStartup = launchedAtStartup;
+            mLockObject = new object();
+
+            mMenuOptionsCollection.Add(new MainMenuItem(GUIStrings.Retry, GetDiagnosticsMenuCommand(RetryJoinCommandExecute, ConditionLocations.JoinServiceStart)));
+            mMenuOptionsCollection.Add(new MainMenuItem(GUIStrings.AuthenticationReenterCredentials,
+                GetDiagnosticsMenuCommand(ChangeCredentialsCommandExecute, ConditionLocations.JoinServiceReenterCredentials, true)));
+            mMenuOptionsCollection.Add(new MainMenuItem("PING", GetDiagnosticsMenuCommand(PingTestCommandExecute, ConditionLocations.JoinServicePingTest)));
+            mMenuOptionsCollection.Add(new MainMenuItem("TCP Ping", GetDiagnosticsMenuCommand(TcpPingCommandExecute, ConditionLocations.JoinServiceTcpPingTest)));
+            if (SupportsTimeSync())
+            {
+                mMenuOptionsCollection.Add(new MainMenuItem(GUIStrings.TimeSyncButton,
+                    GetDiagnosticsMenuCommand(TimeTestCommandExecute, ConditionLocations.JoinServiceOverlayVM_TimeTestCommandExecute)));
+            }
+        }
+
         protected abstract void SettingsMenuExecute();
 
         protected abstract void GetJoinInfoProcess(Action<JoinServiceInfo, ConditionInfo> callback);

@@ -53,13 +53,40 @@ namespace GuiShared.ViewModels
         public string Message { get; }
 
         /// <summary>
+        /// Shows the message with no work behind it; the cover stays until the caller hard cancels
+        /// it.
+        /// </summary>
+        public static AbstractOverlayBaseVM PleaseWaitBackgroundCover(string message, IDisplayManagerBase info)
+        {
+            var cover = new PleaseWaitVM(null, message, info);
+            cover.Launch();
+            return cover;
+        }
+
+        /// <summary>
+        /// Runs the function behind the wait message and blocks the calling thread until it
+        /// returns, so it must not be called on the UI thread. A failure gives default(T).
+        /// </summary>
+        public static T PleaseWaitSynchronous<T>(string message, IDisplayManagerBase info, Func<T> func)
+        {
+            T result = default;
+            using (var doneEvent = new System.Threading.ManualResetEvent(false))
+            {
+                new PleaseWaitVM(() => result = func(), message, info, ConditionLocations.PleaseWaitVM, () => doneEvent.Set(),
+                    null, true, () => doneEvent.Set()).Launch();
+                doneEvent.WaitOne();
+            }
+            return result;
+        }
+
+        /// <summary>
         /// The work starts once, on the first activation.
         /// </summary>
         public override void Activate()
         {
             base.Activate();
 
-            if (System.Threading.Interlocked.Exchange(ref mStarted, 1) == 0)
+            if (mWork != null && System.Threading.Interlocked.Exchange(ref mStarted, 1) == 0)
             {
                 Task.Run(() => RunWork());
             }

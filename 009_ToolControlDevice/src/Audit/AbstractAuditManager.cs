@@ -177,7 +177,7 @@ namespace ToolControlDevice.Audit
 
             // Starts with badge scans ignored until the audit types have been selected.
             ResetAuditProcess();
-            mDeviceInfo.EventManager.GetEvent<ChangeDeviceOperatingModeEvent>().Publish(DeviceOperatingModes.Auditing);
+            mDeviceInfo.EventManager.GetEvent<ChangeDeviceOperatingModeEvent>().Publish(DeviceOperatingModes.Audit);
 
             // Routes badge scans from login handling to OnBadgeScan for the life of this manager;
             // Dispose routes them back.

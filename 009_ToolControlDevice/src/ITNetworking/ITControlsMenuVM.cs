@@ -1,4 +1,5 @@
 using Common;
+using GuiShared;
 using GuiShared.GuiCommands.Command;
 using GuiShared.ViewModels;
 using ToolControlDevice.Hardware;
@@ -199,16 +200,16 @@ namespace ToolControlDevice.ITNetworking
         {
             switch (guiType)
             {
-                case GuiShared.GuiTypes.Tool21E:
-                case GuiShared.GuiTypes.Tool31E:
-                case GuiShared.GuiTypes.Tool41E:
+                case GuiShared.GuiTypes.ToolCrib:
+                case GuiShared.GuiTypes.LockerHub:
+                case GuiShared.GuiTypes.Portal:
                     return new ToolControlDevice.Printer.DevicePrintersEditorVM(deviceInfo);
 
-                case GuiShared.GuiTypes.SiteStation:
-                case GuiShared.GuiTypes.TestBench:
-                case GuiShared.GuiTypes.Transport:
-                case GuiShared.GuiTypes.LockboardPi:
-                case GuiShared.GuiTypes.FalconBoard:
+                case GuiShared.GuiTypes.Device:
+                case GuiShared.GuiTypes.KeylessEntry:
+                case GuiShared.GuiTypes.RotaryTambour:
+                case GuiShared.GuiTypes.ServiceConfig:
+                case GuiShared.GuiTypes.AdminClient:
                     throw new NotSupportedException(guiType.ToString());
 
                 default:

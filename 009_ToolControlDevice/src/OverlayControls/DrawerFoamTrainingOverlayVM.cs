@@ -218,7 +218,7 @@ namespace ToolControlDevice.OverlayControls
 
             mCurrentState = DrawerTrainingSteps.Idle;
 
-            Info.EventManager.GetEvent<ChangeDeviceOperatingModeEvent>().Publish(DeviceOperatingModes.Training);
+            Info.EventManager.GetEvent<ChangeDeviceOperatingModeEvent>().Publish(DeviceOperatingModes.DrawerTraining);
 
             // Logs the start event before any work, so a later failure always has a matching start
             // record.
@@ -397,7 +397,7 @@ namespace ToolControlDevice.OverlayControls
                     SetCurrentState(DrawerTrainingSteps.Idle);
                     MessageText = SoundFilesExtensions.GetLocalizedText(SoundFiles.TrainingComplete, Info.SelectedLanguage);
                     MessageText += "\n" + SoundFilesExtensions.GetLocalizedText(SoundFiles.PressButtonToContinue, Info.SelectedLanguage);
-                    Info.EventManager.GetEvent<ChangeDeviceOperatingModeEvent>().Publish(DeviceOperatingModes.Unknown);
+                    Info.EventManager.GetEvent<ChangeDeviceOperatingModeEvent>().Publish(DeviceOperatingModes.Normal);
                     Info.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.TrainingComplete));
                     Info.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.PressButtonToContinue));
                     
@@ -428,7 +428,7 @@ namespace ToolControlDevice.OverlayControls
                 case DrawerTrainingSteps.RestoringProductionModeAfterCancel:
                     SetCurrentState(DrawerTrainingSteps.Idle);
                     MessageText = GUIStrings.Cancelled + ".  " + GUIStrings.PressCloseToExit;
-                    Info.EventManager.GetEvent<ChangeDeviceOperatingModeEvent>().Publish(DeviceOperatingModes.Unknown);
+                    Info.EventManager.GetEvent<ChangeDeviceOperatingModeEvent>().Publish(DeviceOperatingModes.Normal);
                     
                     LogTrainingEvents(true, false);
                     break;

@@ -56,9 +56,9 @@ public partial class DevicePrintersEditorVM : AbstractStandardDeviceOverlayVM, I
             info,
             isChanged => { mIsChanged = isChanged; },
             info.CurrentEmployeePermissionsAtDevice[(int)Permissions.ReceiptPrinter],
-            SupportedPrinterTypes.Receipt.IsSupported(deviceLocationType),
-            SupportedPrinterTypes.Label.IsSupported(deviceLocationType),
-            SupportedPrinterTypes.Zebra.IsSupported(deviceLocationType),
+            SupportedPrinterTypes.Label_Zebra.IsSupported(deviceLocationType),
+            SupportedPrinterTypes.Receipt_Zebra.IsSupported(deviceLocationType),
+            SupportedPrinterTypes.Receipt_Generic.IsSupported(deviceLocationType),
             ReceiptPrinterTestCallback);
     }
 

@@ -376,7 +376,7 @@ namespace ToolControlDevice.StateManagers
                         bool hasEmptyInventory = false;
                         displays?.ForEach(m =>
                         {
-                            if (m.Compartment?.Type == CompartmentTypes.NORMAL)
+                            if (m.Compartment?.Type == CompartmentTypes.Normal)
                             {
                                 if (m.Compartment.ToolID.HasValue)
                                 {

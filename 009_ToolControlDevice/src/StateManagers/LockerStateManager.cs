@@ -10,7 +10,6 @@ using ToolControlDevice.Tools;
 using ToolControlGUI;
 using ToolControlGUI.Tools;
 using ToolControlGUI.Tools.DisplayClasses;
-using ToolControlHardware.Database.Roles;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Helpers;
@@ -137,7 +136,7 @@ namespace ToolControlDevice.StateManagers
 
                 //Errors which relate to the device always fail to log in
                 case ConditionCodes.Locker_FailedLockerState:
-                    mDeviceInfo.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.ErrorNoDoor, null, SoundInfo.PlayOptions.None));
+                    mDeviceInfo.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.ErrorNoDoor, null, SoundInfo.PlayOptions.Once));
                     flashError = true;
                     break;
 

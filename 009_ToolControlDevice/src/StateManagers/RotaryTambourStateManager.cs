@@ -12,8 +12,6 @@ using ToolControlDevice.Tools;
 using ToolControlGUI;
 using ToolControlGUI.Dashboard;
 using ToolControlGUI.Tools.DisplayClasses;
-using ToolControlHardware.Database.Roles;
-using ToolControlHardware.Hardware.RotaryTambour;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Helpers;

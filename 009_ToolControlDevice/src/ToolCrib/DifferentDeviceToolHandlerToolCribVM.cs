@@ -3,6 +3,7 @@ using Database;
 using Database.Exporter.RawFileTypes;
 using Database.Update;
 using System;
+using Common;
 using System.Collections.Generic;
 using System.Data.Common;
 using System.Linq;

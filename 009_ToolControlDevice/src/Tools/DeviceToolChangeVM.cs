@@ -58,7 +58,7 @@ namespace ToolControlDevice.Tools
         /// </summary>
         private bool SingleToolTrainingCommandCanExecute()
         {
-            if (mDeviceInfo.GuiType == GuiTypes.Toolbox)
+            if (mDeviceInfo.GuiType == GuiTypes.Device)
             {
                 if (base.SelectedToolDisplay?.ToolInfo?.PocketID != null)
                 {
@@ -238,7 +238,7 @@ namespace ToolControlDevice.Tools
         bool ReplaceToolInPocketCommandCanExecute()
         {
             //only supported for non-audit checkouts
-            if (mDeviceInfo.GuiType == GuiTypes.Toolbox)
+            if (mDeviceInfo.GuiType == GuiTypes.Device)
             {
                 if (Info.IsDeviceAdmin && SelectedToolDisplay?.ToolInfo?.PocketID != null)
                 {

@@ -578,7 +578,7 @@ namespace ToolControlGUI.Diagnostics
                                 }
 
                                 var selectedHeaders = reportHeaders.Where(x => !x.NotForDisplay && !x.ReportHideColumn)
-                                    .Select(v => new ValueTuple<ReportHeadersEnum, string>(v.Name, v.GetLocalizedName())).ToList();
+                                    .Select(v => new ValueTuple<ReportHeadersEnum, string>(v.Name, v.DisplayName)).ToList();
 
                                 lastOperation = "Exporting report";
                                 var exporter = ReportFactory.ExporterFactory(ReportAttachmentTypes.Excel, report.Name, FormatHelper.ExportSubTitlesGetter(report, location), selectedHeaders, reportData);
@@ -689,7 +689,7 @@ namespace ToolControlGUI.Diagnostics
                             Common.Log.Write(($"Requesting device windows event logs for {filePath}"));
                             WcfFileTransferRequest reqDeviceWindowsEventLogFile = new WcfFileTransferRequest()
                             {
-                                Type = FileTypes.WindowsEventLog
+                                Type = FileTypes.WindowsEventsLog
                             };
 
                             foreach (WindowsEventLogTypes windowsEventLogType in Enum.GetValues(typeof(WindowsEventLogTypes)))

@@ -104,7 +104,7 @@ namespace ToolControlGUI.Employees
       {
         callback(retVal);
 
-      }, GuiShared.ViewModels.TouchScreenKeyboardKeySets.TenKey, maxInputLength: 8, inactivityTimeoutSeconds: inactivityTimeoutSeconds).Launch();
+      }, GuiShared.ViewModels.TouchScreenKeyboardKeySets.TenKey, maxLength: 8, inactivityTimeoutSeconds: inactivityTimeoutSeconds).Launch();
     }
   }
 }

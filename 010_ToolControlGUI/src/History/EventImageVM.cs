@@ -220,12 +220,12 @@ namespace ToolControlGUI.History
                 // highlighting is applied only when it is true.
                 var retrievedImageSources = false;
 
-                var deviceId = selectedEvent.Items[EventLogIds.EventLogIdColumns.Device];
+                var deviceId = selectedEvent.Items[EventLogIds.EventLogIdColumns.DeviceID];
 
                 // Drawer images need a panel, a person and a device whose location is a physical
                 // metered station. Only the location type decides between this branch and the
                 // tambour branch.
-                if (selectedEvent.Items[EventLogIds.EventLogIdColumns.PanelId] > 0 && selectedEvent.Items[EventLogIds.EventLogIdColumns.PersonnelId] != null && deviceId != null &&
+                if (selectedEvent.Items[EventLogIds.EventLogIdColumns.Drawer] > 0 && selectedEvent.Items[EventLogIds.EventLogIdColumns.EmployeeID] != null && deviceId != null &&
                     GetDeviceLocation(deviceId.Value)?.LocationType == LocationTypes.PhysicalMeteredStation)
                 {
                     ShowEventImage = false;
@@ -234,7 +234,7 @@ namespace ToolControlGUI.History
                     RightImageTitle = GUIStrings.DrawerClosedImage;
                     IsDrawerImage = true;
 
-                    var panelId = selectedEvent.Items[EventLogIds.EventLogIdColumns.PanelId].Value;
+                    var panelId = selectedEvent.Items[EventLogIds.EventLogIdColumns.Drawer].Value;
 
                     // Getters are kept across events and reused. RefreshIfRequired reports whether
                     // its request changed, and the source is also re-read when the previous load
@@ -293,9 +293,9 @@ namespace ToolControlGUI.History
                     }
 
                 }
-                else if ((selectedEvent.Items[EventLogIds.EventLogIdColumns.Action] == (int)LogActions.ToolTransferred ||
-                         selectedEvent.Items[EventLogIds.EventLogIdColumns.Action] == (int)LogActions.ToolCharged ||
-                         selectedEvent.Items[EventLogIds.EventLogIdColumns.Action] == (int)LogActions.ToolAssignmentActionTimeout) &&
+                else if ((selectedEvent.Items[EventLogIds.EventLogIdColumns.ActionID] == (int)LogActions.ToolTransferred ||
+                         selectedEvent.Items[EventLogIds.EventLogIdColumns.ActionID] == (int)LogActions.ToolCharged ||
+                         selectedEvent.Items[EventLogIds.EventLogIdColumns.ActionID] == (int)LogActions.ToolAssignmentActionTimeout) &&
                          selectedEvent.ToolID != null && deviceId != null &&
                          GetDeviceLocation(deviceId.Value)?.LocationType == LocationTypes.Tambour)
                 {
@@ -368,7 +368,7 @@ namespace ToolControlGUI.History
                 // has been found. Actions not listed here never show an event image.
                 Func<string, AbstractImageGetter> getImagesDelegate = null;
 
-                switch ((LogActions)selectedEvent.Items[EventLogIds.EventLogIdColumns.Action])
+                switch ((LogActions)selectedEvent.Items[EventLogIds.EventLogIdColumns.ActionID])
                 {
                     case LogActions.PortalUnlocked:
                         // Only the portal getter is refreshed here. Its RefreshIfRequired reloads
@@ -401,9 +401,9 @@ namespace ToolControlGUI.History
                             // tool and a verification id. Otherwise null is returned, and the UI
                             // shows "could not load" rather than "not associated".
                             if (selectedEvent.ToolID == null ||
-                                selectedEvent.Items[EventLogIds.EventLogIdColumns.UserId_User_Id] !=
+                                selectedEvent.Items[EventLogIds.EventLogIdColumns.DataType] !=
                                 (int)UserTypes.VerificationPersonnel ||
-                                selectedEvent.Items[EventLogIds.EventLogIdColumns.Verification] == null)
+                                selectedEvent.Items[EventLogIds.EventLogIdColumns.DataIdIs] == null)
                             {
                                 return null;
                             }
@@ -415,7 +415,7 @@ namespace ToolControlGUI.History
                                         serialNumber,
                                         selectedEvent.EventTime,
                                         selectedEvent.ToolID.Value,
-                                        selectedEvent.Items[EventLogIds.EventLogIdColumns.Verification].Value,
+                                        selectedEvent.Items[EventLogIds.EventLogIdColumns.DataIdIs].Value,
                                         mInfo);
                             }
                             else
@@ -424,7 +424,7 @@ namespace ToolControlGUI.History
                                     serialNumber,
                                     selectedEvent.EventTime,
                                     selectedEvent.ToolID.Value,
-                                    selectedEvent.Items[EventLogIds.EventLogIdColumns.Verification].Value);
+                                    selectedEvent.Items[EventLogIds.EventLogIdColumns.DataIdIs].Value);
                             }
 
                             return mVerificationImageCaptureGetter;
@@ -432,9 +432,9 @@ namespace ToolControlGUI.History
                         break;
                 }
 
-                // The event image uses the device of the ClientId column, not the Device column
+                // The event image uses the device of the LocationSourceID column, not the DeviceID column
                 // used by the drawer and tambour branches.
-                if (getImagesDelegate != null && selectedEvent.Items[EventLogIds.EventLogIdColumns.ClientId] != null)
+                if (getImagesDelegate != null && selectedEvent.Items[EventLogIds.EventLogIdColumns.LocationSourceID] != null)
                 {
                     ShowEventImage = true;
 
@@ -444,7 +444,7 @@ namespace ToolControlGUI.History
                         conn.Open();
                         var deviceGetter = new WcfDeviceGetter(conn);
 
-                        var device = deviceGetter.GetByInventoryLocationId(selectedEvent.Items[EventLogIds.EventLogIdColumns.ClientId].Value);
+                        var device = deviceGetter.GetByInventoryLocationId(selectedEvent.Items[EventLogIds.EventLogIdColumns.LocationSourceID].Value);
                         deviceSerialNumber = device?.SerialNumber;
                     }
 
@@ -478,19 +478,19 @@ namespace ToolControlGUI.History
                 // image is shown.
                 if (ToolROIDisplayEnabled && !ShowEventImage)
                 {
-                    if (selectedEvent.Items[EventLogIds.EventLogIdColumns.Roi] != null && retrievedImageSources)
+                    if (selectedEvent.Items[EventLogIds.EventLogIdColumns.RoiID] != null && retrievedImageSources)
                     {
                         bool cacheRefreshed = false;
 
                         // The ROI is fetched from the service only when its id differs from the
                         // cached one. If the service call fails, the old cache and cacheRefreshed
                         // stay as they were.
-                        if (mLastRoiCached == null || mLastRoiCached.ID != selectedEvent.Items[EventLogIds.EventLogIdColumns.Roi].Value)
+                        if (mLastRoiCached == null || mLastRoiCached.ID != selectedEvent.Items[EventLogIds.EventLogIdColumns.RoiID].Value)
                         {
                             mInfo.ServiceWrapper.TryServiceOp_Exception(ConditionLocations.EventImageVMRefreshRoi, () =>
                             {
                                 mLastRoiCached = mInfo.ServiceInterface.GetRoiInfo(
-                                    selectedEvent.Items[EventLogIds.EventLogIdColumns.Roi].Value);
+                                    selectedEvent.Items[EventLogIds.EventLogIdColumns.RoiID].Value);
                                 cacheRefreshed = true;
                             }, false);
                         }

@@ -140,18 +140,18 @@ namespace ToolControlGUI.Licensing
 
 			switch ( guiType )
             {
-				case GuiTypes.ToolCribService:
+				case GuiTypes.ServiceConfig:
 					return licenseInfo.AllowServiceInstallation;
 
-				case GuiTypes.ToolCribInstance:
+				case GuiTypes.ToolCrib:
 					return licenseInfo.AllowToolCribInstance;
 
-				case GuiTypes.ToolBossOffice:
-				case GuiTypes.ToolBossShop:
-				case GuiTypes.ToolBossScan:
-                case GuiTypes.ToolCribWeb:
-				case GuiTypes.ToolCribKiosk:
-				case GuiTypes.ToolCribMobile:
+				case GuiTypes.AdminClient:
+				case GuiTypes.Device:
+				case GuiTypes.LockerHub:
+                case GuiTypes.Portal:
+				case GuiTypes.KeylessEntry:
+				case GuiTypes.RotaryTambour:
 					return true;
 
 				default:
@@ -169,18 +169,18 @@ namespace ToolControlGUI.Licensing
 
 			switch ( guiType )
 			{
-				case GuiTypes.ToolCribService:
+				case GuiTypes.ServiceConfig:
 					return licenseInfo.IsServiceDemoExpired;
 
-				case GuiTypes.ToolCribInstance:
+				case GuiTypes.ToolCrib:
 					return licenseInfo.IsToolCribInstanceDemoExpired;
 
-				case GuiTypes.ToolBossOffice:
-				case GuiTypes.ToolBossShop:
-				case GuiTypes.ToolBossScan:
-				case GuiTypes.ToolCribWeb:
-				case GuiTypes.ToolCribKiosk:
-				case GuiTypes.ToolCribMobile:
+				case GuiTypes.AdminClient:
+				case GuiTypes.Device:
+				case GuiTypes.LockerHub:
+				case GuiTypes.Portal:
+				case GuiTypes.KeylessEntry:
+				case GuiTypes.RotaryTambour:
 					return false;
 
 				default:

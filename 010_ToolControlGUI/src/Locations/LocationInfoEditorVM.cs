@@ -35,7 +35,7 @@ namespace ToolControlGUI.Locations {
         /// </summary>
         public LocationInfoEditorVM(IDisplayManagerInfo info) {
             mInfo = info;
-            LocationTagEditor = new TagEditor(this, mInfo, ShowMessageConditions: LocEnum.SelectTag, ErrorMessageConditions: LocEnum.SelectTagNoPower, PrintBarcodeCondition: LocEnum.LocationBarcodePrint, AddAttachmentsConditions: LocEnum.AddAttachment, DeleteAttachmentConditions: LocEnum.DeleteAttachment);
+            LocationTagEditor = new TagEditor(this, mInfo, clearTagLocation: LocEnum.SelectTag, scanTagLocation: LocEnum.SelectTagNoPower, printTagLocation: LocEnum.LocationBarcodePrint, validateTagLocation: LocEnum.AddAttachment, generateTagLocation: LocEnum.DeleteAttachment);
             ChangeResponsibleEmployeeCommand = new AdvancedCommand(mInfo.ErrorHandlerFactory, LocEnum.ResponsibleEmployee, HandlerType.DisplayOverlay_UI) {
                 CanExecuteDelegate = x => ChangeResponsibleEmployeeCanExecute(),
                 ExecuteDelegate = x => ChangeResponsibleEmployeeExecute()
@@ -462,7 +462,7 @@ namespace ToolControlGUI.Locations {
             // A blank or whitespace tag prints nothing. The label description is the location's
             // display name.
             if (!string.IsNullOrWhiteSpace(mLocation?.Tag)) {
-                ToolControlGUI.Printer.BarcodeLabelMaker.Print(mInfo, mLocation.Tag, descriptionOverride: mLocation.DisplayName);
+                ToolControlGUI.Printer.BarcodeLabelMaker.Print(mInfo, mLocation.Tag, headerData: mLocation.DisplayName);
             }
         }
         public int GetCurrentId() {

@@ -28,6 +28,7 @@ using ToolControlSystem.Interfaces;
 using ToolControlSystem.Wcf;
 using ErrorMessageOverlayVM = GuiShared.ViewModels.ErrorMessageOverlayVM;
 using LocalizedText = ToolControlSystem.LocalizedText;
+using LocalizedEnums = ToolControlSystem.LocalizedEnums;
 
 namespace ToolControlGUI.Locations
 {
@@ -540,7 +541,7 @@ namespace ToolControlGUI.Locations
             // local client, on the device location the client was opened in, or on a Group whose
             // device ancestor is that device.
             ShowInventoryDisplay = locationType.IsValidToolHome() && (
-                Info.GuiType == GuiTypes.Local // if it's the local gui
+                Info.GuiType == GuiTypes.ToolCrib // if it's the local gui
                 || Info.EventInfo?.DeviceLocationId == locationId // or the location we opened in is this location
                 || (locationType == LocationTypes.Group && LocationIdIsChildOfId(locationId, Info.EventInfo?.DeviceLocationId ?? -2))); // or its a group and this is a child group
             // Data is only fetched while the tab is visible and selected; otherwise it is cleared
@@ -741,7 +742,7 @@ namespace ToolControlGUI.Locations
             // client.
             return (mPermissions?[(int)LocationPermissions.RunConnectionTest] ?? false)
                 && InfoEditor.Location?.LocationType.IsDevice() == true
-                && Info.GuiType == GuiTypes.Local;
+                && Info.GuiType == GuiTypes.ToolCrib;
         }
 
         public ICommand ImportToolsCommand { get; }
@@ -790,7 +791,7 @@ namespace ToolControlGUI.Locations
             // Seating needs the seating permission, a tool crib and the local client.
             return (mPermissions?[(int)LocationPermissions.ManageToolCribSeating] ?? false)
                 && InfoEditor.Location?.LocationType == LocationTypes.ToolCrib
-                && Info.GuiType == GuiTypes.Local;
+                && Info.GuiType == GuiTypes.ToolCrib;
         }
 
         public ICommand PrintTagsCommand { get; }

@@ -81,7 +81,7 @@ namespace ToolControlGUI.Locations {
             }
 
             SelectCommand = new AdvancedCommand(info.ErrorHandlerFactory, ToolControlSystem.Enums.ConditionLocations.Location_Picker_SELECT_FAILURE) { CanExecuteDelegate = (x) => SelectedNodeIsValid, ExecuteDelegate = (x) => SelectExecute() };
-            CancelCommand = new AdvancedCommand(info.ErrorHandlerFactory, ToolControlSystem.Enums.ConditionLocations.Location_Picker_CANCEL_FAILURE, isCancelCommand: true) { CanExecuteDelegate = (x) => true, ExecuteDelegate = (x) => CancelExecute() };
+            CancelCommand = new AdvancedCommand(info.ErrorHandlerFactory, ToolControlSystem.Enums.ConditionLocations.Location_Picker_CANCEL_FAILURE, writeToLog: true) { CanExecuteDelegate = (x) => true, ExecuteDelegate = (x) => CancelExecute() };
 
             UserPrompt = userPrompt;
 

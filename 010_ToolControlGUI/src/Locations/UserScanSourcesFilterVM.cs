@@ -7,6 +7,7 @@ using ToolControlSystem;
 using ToolControlSystem.DisplayClasses;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;
+using LocalizedEnums = ToolControlSystem.LocalizedEnums;
 
 namespace ToolControlGUI.Locations
 {

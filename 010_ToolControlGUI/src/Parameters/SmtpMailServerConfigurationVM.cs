@@ -127,7 +127,7 @@ namespace ToolControlGUI.Parameters
                 else
                 {
                     mUpdatedSmtpPassword = null;
-                    Info.ErrorHandlerFactory.Get(() => { throw new ToolControlValidationException(ConditionLocations.Code_0192, new List<ValidationError> { new ValidationError(-1, ValidationErrorTypes.Required, FieldTypes.SmtpPassword, string.Empty, null) }); }, ConditionLocations.Code_0192)();
+                    Info.ErrorHandlerFactory.Get(() => { throw new ToolControlValidationException(ConditionLocations.Code_0192, new List<ValidationError> { new ValidationError(-1, ValidationErrorTypes.FieldCannotBeBlank, FieldTypes.SmtpPassword, string.Empty, null) }); }, ConditionLocations.Code_0192)();
                 }
             }
             else

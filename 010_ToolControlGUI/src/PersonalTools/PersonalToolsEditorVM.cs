@@ -13,6 +13,7 @@ using ToolControlSystem.Interfaces;
 using ToolControlSystem.Log;
 using ToolControlSystem.LogEvents;
 using ToolControlSystem.Wcf;
+using LocalizedText = ToolControlSystem.LocalizedText;
 
 namespace ToolControlGUI.PersonalTools
 {

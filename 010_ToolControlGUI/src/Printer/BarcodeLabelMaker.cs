@@ -141,7 +141,7 @@ namespace ToolControlGUI.Printer
             {
                 List<ScreenObjectSelectorDisplay> displays = new List<ScreenObjectSelectorDisplay>
                 {
-                    new ScreenObjectSelectorDisplay(new NameId(-1, GUIStrings.ToolID), _ => getToolHeaderField(FieldTypes.ID), info),
+                    new ScreenObjectSelectorDisplay(new NameId(-1, GUIStrings.ToolID), _ => getToolHeaderField(FieldTypes.Id), info),
                     new ScreenObjectSelectorDisplay(new NameId(-1, GUIStrings.PartNumber), _ => getToolHeaderField(FieldTypes.PartNumber), info)
                 };
 
@@ -149,7 +149,7 @@ namespace ToolControlGUI.Printer
                 // chosen header exists on every label.
                 if (tools.All(t => t.Item1.CustomerID != null))
                 {
-                    displays.Add(new ScreenObjectSelectorDisplay(new NameId(-1, GUIStrings.CustomerId), _ => getToolHeaderField(FieldTypes.CustomerID), info));
+                    displays.Add(new ScreenObjectSelectorDisplay(new NameId(-1, GUIStrings.CustomerId), _ => getToolHeaderField(FieldTypes.CustomerId), info));
                 }
 
                 if (tools.All(t => t.Item1.SerialNumber != null))

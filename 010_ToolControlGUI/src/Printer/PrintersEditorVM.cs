@@ -242,7 +242,7 @@ namespace ToolControlGUI.Printer
             {
                 printers.Add(new PrinterConfig
                 {
-                    Type = SupportedPrinterTypes.Zebra,
+                    Type = SupportedPrinterTypes.Label_Zebra,
                     Name = LabelZebraName
                 });
             }
@@ -250,7 +250,7 @@ namespace ToolControlGUI.Printer
             {
                 printers.Add(new PrinterConfig
                 {
-                    Type = SupportedPrinterTypes.Receipt,
+                    Type = SupportedPrinterTypes.Receipt_Zebra,
                     Name = ReceiptZebraName
                 });
             }
@@ -258,7 +258,7 @@ namespace ToolControlGUI.Printer
             {
                 printers.Add(new PrinterConfig
                 {
-                    Type = SupportedPrinterTypes.GenericReceipt,
+                    Type = SupportedPrinterTypes.Receipt_Generic,
                     Name = ReceiptGenericName
                 });
             }

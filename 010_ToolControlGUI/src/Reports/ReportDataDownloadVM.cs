@@ -247,7 +247,7 @@ namespace ToolControlGUI.Reports
             case ReportTypes.ToorPerformanceReportsTool:
                // A physical client reads its own database for these types whatever the location
                // scope.
-               if (guiType == GuiTypes.Physical)
+               if (guiType == GuiTypes.ToolCrib)
                {
                   return true;
                }

@@ -187,10 +187,10 @@ namespace ToolControlGUI.Reports
                 var toolIds = new List<int>{ ExtractValue(row, ReportHeadersEnum.ToolKeyId) };
                 if (eventLogIds != null)
                 {
-                    if (eventLogIds.Items[EventLogIds.EventLogIdColumns.ObjectType] == (int)ObjectTypes.ToolCrib)
+                    if (eventLogIds.Items[EventLogIds.EventLogIdColumns.DataType] == (int)ObjectTypes.ToolCrib)
                     {
-                        toolIds.Add(eventLogIds.Items[EventLogIds.EventLogIdColumns.AffectedObjectId] ?? -1);
-                        toolIds.Add(eventLogIds.Items[EventLogIds.EventLogIdColumns.TertiaryId] ?? -1);
+                        toolIds.Add(eventLogIds.Items[EventLogIds.EventLogIdColumns.DataIdIs] ?? -1);
+                        toolIds.Add(eventLogIds.Items[EventLogIds.EventLogIdColumns.DataIdWas] ?? -1);
                     }
                 }
 
@@ -209,10 +209,10 @@ namespace ToolControlGUI.Reports
                 var locationIds = new List<int> { ExtractValue(row, ReportHeadersEnum.CurrentLocationId) };
                 if (eventLogIds != null)
                 {
-                    if (eventLogIds.Items[EventLogIds.EventLogIdColumns.ObjectType] == (int)ObjectTypes.Location)
+                    if (eventLogIds.Items[EventLogIds.EventLogIdColumns.DataType] == (int)ObjectTypes.Location)
                     {
-                        locationIds.Add(eventLogIds.Items[EventLogIds.EventLogIdColumns.AffectedObjectId] ?? -1);
-                        locationIds.Add(eventLogIds.Items[EventLogIds.EventLogIdColumns.TertiaryId] ?? -1);
+                        locationIds.Add(eventLogIds.Items[EventLogIds.EventLogIdColumns.DataIdIs] ?? -1);
+                        locationIds.Add(eventLogIds.Items[EventLogIds.EventLogIdColumns.DataIdWas] ?? -1);
                     }
                 }
 
@@ -230,7 +230,7 @@ namespace ToolControlGUI.Reports
                 {
                     // Info location links come from several columns, the tool and gage ids among
                     // them; only ids above zero are kept, without repeats.
-                    result.AddRange(new List<int> { wcftoolId, eventLogIds?.Items[EventLogIds.EventLogIdColumns.LocationId] ?? -1, eventLogIds?.Items[EventLogIds.EventLogIdColumns.OldLocationId] ?? -1, gageId, ExtractValue(row, ReportHeadersEnum.LocationId, -1) }
+                    result.AddRange(new List<int> { wcftoolId, eventLogIds?.Items[EventLogIds.EventLogIdColumns.LocationDestID] ?? -1, eventLogIds?.Items[EventLogIds.EventLogIdColumns.LocationSourceID] ?? -1, gageId, ExtractValue(row, ReportHeadersEnum.LocationId, -1) }
                     .Where(id => id > 0)
                     .Distinct()
                     .Select(id => new LocationHotLinkOption(HotLinkMenuGroupTypes.Info, id, id)));
@@ -240,8 +240,8 @@ namespace ToolControlGUI.Reports
                 // type; without them, the row's NewLocationId is used instead.
                 if (eventLogIds != null)
                 {
-                    var eventType = eventLogIds.Items[EventLogIds.EventLogIdColumns.EventType] ?? -1;
-                    var locationId = eventLogIds.Items[EventLogIds.EventLogIdColumns.LocationId] ?? -1;
+                    var eventType = eventLogIds.Items[EventLogIds.EventLogIdColumns.ActionID] ?? -1;
+                    var locationId = eventLogIds.Items[EventLogIds.EventLogIdColumns.LocationDestID] ?? -1;
                     if (eventType == LocationEventType && locationId != -1)
                     {
                         result.Add(new LocationHotLinkOption(HotLinkMenuGroupTypes.Related, locationId, locationId));
@@ -261,7 +261,7 @@ namespace ToolControlGUI.Reports
                 {
                     // Info personnel links combine the row's personnel id with the old and new ids
                     // from the event log; ids of zero or below are dropped.
-                    result.AddRange(new List<int> { ExtractValue(row, ReportHeadersEnum.PersonnelId, -1), eventLogIds?.Items[EventLogIds.EventLogIdColumns.OldPersonnelId] ?? -1, eventLogIds?.Items[EventLogIds.EventLogIdColumns.PersonnelId] ?? -1 }
+                    result.AddRange(new List<int> { ExtractValue(row, ReportHeadersEnum.PersonnelId, -1), eventLogIds?.Items[EventLogIds.EventLogIdColumns.AffectedEmployeeID] ?? -1, eventLogIds?.Items[EventLogIds.EventLogIdColumns.EmployeeID] ?? -1 }
                     .Where(id => id > 0)
                     .Distinct()
                     .Select(id => new HotLinkOption(HotLinkMenuGroupTypes.Info, HotLinkObjectTypes.Personnel, id)));
@@ -271,8 +271,8 @@ namespace ToolControlGUI.Reports
                 // ids exist, otherwise the PersonnelId column is used.
                 if (eventLogIds != null)
                 {
-                    var eventType = eventLogIds.Items[EventLogIds.EventLogIdColumns.EventType] ?? -1;
-                    var personnelId = eventLogIds.Items[EventLogIds.EventLogIdColumns.PersonnelId] ?? -1;
+                    var eventType = eventLogIds.Items[EventLogIds.EventLogIdColumns.ActionID] ?? -1;
+                    var personnelId = eventLogIds.Items[EventLogIds.EventLogIdColumns.EmployeeID] ?? -1;
                     if (eventType == PersonnelEventType && personnelId != -1)
                     {
                         result.Add(new HotLinkOption(HotLinkMenuGroupTypes.Related, HotLinkObjectTypes.Personnel, personnelId));
@@ -291,7 +291,7 @@ namespace ToolControlGUI.Reports
 
                 if (isSingleRecord && eventLogIds != null)
                 {
-                    var eventLogId = eventLogIds.Items[EventLogIds.EventLogIdColumns.EventLogId];
+                    var eventLogId = eventLogIds.Items[EventLogIds.EventLogIdColumns.ID];
                     if (eventLogId.HasValue)
                     {
                         result.Add(new HotLinkOption(HotLinkMenuGroupTypes.Info, HotLinkObjectTypes.EventLog, eventLogId.Value));

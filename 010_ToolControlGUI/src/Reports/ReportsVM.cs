@@ -307,7 +307,7 @@ namespace ToolControlGUI.Reports
 
 		public override void GetUpdate(Action<IGuiUpdaterManager> callback)
 		{
-			if (Info.GuiType != GuiTypes.Admin)
+			if (Info.GuiType != GuiTypes.AdminClient)
 			{
 				var msgVM = new MessageOverlayVM(GUIStrings.Save + ": " + GUIStrings.NotSupported, Info);
 				msgVM.Launch();

@@ -54,7 +54,7 @@ namespace ToolControlGUI.Reports
          mCallback = callback;
          // Multiple clicks are allowed because a rejected save leaves the overlay open for another
          // attempt.
-         AnswerCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.YesOrNoGenericVM_Answer, allowMultipleClicks: true)
+         AnswerCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.YesOrNoGenericVM_Answer, writeToLog: true)
                          {
                             CanExecuteDelegate = x => { return true; },
                             ExecuteDelegate = x => Answered((Boolean)x)

@@ -256,17 +256,17 @@ namespace ToolControlGUI.Shared
         {
             switch (guiType)
             {
-                case GuiTypes.AdminDisplay:
+                case GuiTypes.AdminClient:
                     return isForCurrentEmployee ? EmployeeAdminDashboardCustom : GlobalAdminDashboardCustom;
-                case GuiTypes.ToolCribDisplay:
+                case GuiTypes.ToolCrib:
                     return isForCurrentEmployee ? EmployeeToolCribDashboardCustom : GlobalToolCribDashboardCustom;
-                case GuiTypes.PortalDeviceDisplay:
-                case GuiTypes.PortalHybridDisplay:
+                case GuiTypes.Portal:
+                case GuiTypes.RotaryTambour:
                     return GlobalPortalDashboardCustom;
-                case GuiTypes.CleaningDisplay:
-                case GuiTypes.CheckInToolsDisplay:
-                case GuiTypes.CheckOutToolsDisplay:
-                case GuiTypes.OrderingDisplay:
+                case GuiTypes.Device:
+                case GuiTypes.LockerHub:
+                case GuiTypes.KeylessEntry:
+                case GuiTypes.ServiceConfig:
                     throw new NotSupportedException(guiType.ToString());
                 default:
                     throw new NotImplementedException(guiType.ToString());
@@ -287,8 +287,8 @@ namespace ToolControlGUI.Shared
         {
             switch (guiType)
             {
-                case GuiTypes.PortalDeviceDisplay:
-                case GuiTypes.PortalHybridDisplay:
+                case GuiTypes.Portal:
+                case GuiTypes.RotaryTambour:
                     // Widgets are given as type, column, row, width and height. Users covers
                     // columns 0-7 and rows 0-11; Instruction and LocationOrganizer share rows
                     // 12-15 with widths 3 and 5, filling 8 columns.
@@ -298,8 +298,8 @@ namespace ToolControlGUI.Shared
                         new CustomDashboardWidget(DashboardWidgetTypes.Instruction, 0, 12, 3, 4),
                         new CustomDashboardWidget(DashboardWidgetTypes.LocationOrganizer, 3, 12, 5, 4),
                     };
-                case GuiTypes.AdminDisplay:
-                case GuiTypes.ToolCribDisplay:
+                case GuiTypes.AdminClient:
+                case GuiTypes.ToolCrib:
                     // Two rows of height 4 on a 16-column grid: the first has widths 4+6+6, the
                     // second 3+3+3+7, each totalling 16.
                     return new List<CustomDashboardWidget>
@@ -312,10 +312,10 @@ namespace ToolControlGUI.Shared
                         new CustomDashboardWidget(DashboardWidgetTypes.Missing, 6, 4, 3, 4),
                         new CustomDashboardWidget(DashboardWidgetTypes.LocationOrganizer, 9, 4, 7, 4),
                     };
-                case GuiTypes.CleaningDisplay:
-                case GuiTypes.CheckInToolsDisplay:
-                case GuiTypes.CheckOutToolsDisplay:
-                case GuiTypes.OrderingDisplay:
+                case GuiTypes.Device:
+                case GuiTypes.LockerHub:
+                case GuiTypes.KeylessEntry:
+                case GuiTypes.ServiceConfig:
                     return new List<CustomDashboardWidget>();
                 default:
                     throw new NotImplementedException(guiType.ToString());
@@ -326,16 +326,16 @@ namespace ToolControlGUI.Shared
         {
             switch (guiType)
             {
-                case GuiTypes.AdminDisplay:
-                case GuiTypes.ToolCribDisplay:
+                case GuiTypes.AdminClient:
+                case GuiTypes.ToolCrib:
                     return true;
-                case GuiTypes.PortalDeviceDisplay:
-                case GuiTypes.PortalHybridDisplay:
+                case GuiTypes.Portal:
+                case GuiTypes.RotaryTambour:
                     return false;
-                case GuiTypes.CleaningDisplay:
-                case GuiTypes.CheckInToolsDisplay:
-                case GuiTypes.CheckOutToolsDisplay:
-                case GuiTypes.OrderingDisplay:
+                case GuiTypes.Device:
+                case GuiTypes.LockerHub:
+                case GuiTypes.KeylessEntry:
+                case GuiTypes.ServiceConfig:
                     return false;
                 default:
                     throw new NotImplementedException(guiType.ToString());
@@ -350,17 +350,17 @@ namespace ToolControlGUI.Shared
         {
             switch (guiType)
             {
-                case GuiTypes.AdminDisplay:
+                case GuiTypes.AdminClient:
                     return isEmployeeCustom ? mEmployeeAdminDashboardSerialized : mGlobalAdminDashboardSerialized;
-                case GuiTypes.ToolCribDisplay:
+                case GuiTypes.ToolCrib:
                     return isEmployeeCustom ? mEmployeeToolCribDashboardSerialized : mGlobalToolCribDashboardSerialized;
-                case GuiTypes.PortalDeviceDisplay:
-                case GuiTypes.PortalHybridDisplay:
+                case GuiTypes.Portal:
+                case GuiTypes.RotaryTambour:
                     return isEmployeeCustom ? null : mGlobalPortalDashboardSerialized;
-                case GuiTypes.CleaningDisplay:
-                case GuiTypes.CheckInToolsDisplay:
-                case GuiTypes.CheckOutToolsDisplay:
-                case GuiTypes.OrderingDisplay:
+                case GuiTypes.Device:
+                case GuiTypes.LockerHub:
+                case GuiTypes.KeylessEntry:
+                case GuiTypes.ServiceConfig:
                     return null;
                 default:
                     throw new NotImplementedException(guiType.ToString());
@@ -376,25 +376,25 @@ namespace ToolControlGUI.Shared
         {
             switch (guiType)
             {
-                case GuiTypes.AdminDisplay:
+                case GuiTypes.AdminClient:
                     if (mEmployeeAdminDashboardSerialized != null)
                     {
                         return EmployeeAdminDashboardCustom;
                     }
                     return GlobalAdminDashboardCustom;
-                case GuiTypes.ToolCribDisplay:
+                case GuiTypes.ToolCrib:
                     if (mEmployeeToolCribDashboardSerialized != null)
                     {
                         return EmployeeToolCribDashboardCustom;
                     }
                     return GlobalToolCribDashboardCustom;
-                case GuiTypes.PortalDeviceDisplay:
-                case GuiTypes.PortalHybridDisplay:
+                case GuiTypes.Portal:
+                case GuiTypes.RotaryTambour:
                     return GlobalPortalDashboardCustom;
-                case GuiTypes.CleaningDisplay:
-                case GuiTypes.CheckInToolsDisplay:
-                case GuiTypes.CheckOutToolsDisplay:
-                case GuiTypes.OrderingDisplay:
+                case GuiTypes.Device:
+                case GuiTypes.LockerHub:
+                case GuiTypes.KeylessEntry:
+                case GuiTypes.ServiceConfig:
                     return null;
                 default:
                     throw new NotImplementedException(guiType.ToString());

@@ -67,7 +67,7 @@ namespace ToolControlGUI.Subscriptions {
         public bool Show {get;}
 
         public LocationSubscriptionsVM(IDisplayManagerInfo info) {
-            this.Show = info.GuiType == GuiTypes.Operations;
+            this.Show = info.GuiType == GuiTypes.AdminClient;
             // Descendants are included, so a report on any location below the selected one is
             // listed too.
             ScheduledReportsEditor = new ScheduledReportsVM(info, 

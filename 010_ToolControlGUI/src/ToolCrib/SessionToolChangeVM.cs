@@ -54,8 +54,8 @@ namespace ToolControlGUI.ToolCrib
             IdCard = new MasterToolIdCardVM(info);
             ReturnModeToggleCommand = new AdvancedCommand(
                 errorHandlerFactory: info.ErrorHandlerFactory,
-                conditions: ConditionLocations.AtInventoryPointOfUse,
-                customHandlerType: HandlerType.DisplayOverlay_Background)
+                location: ConditionLocations.AtInventoryPointOfUse,
+                handlerTypeOverride: HandlerType.DisplayOverlay_Background)
             {
                 ExecuteDelegate = x =>
                 {

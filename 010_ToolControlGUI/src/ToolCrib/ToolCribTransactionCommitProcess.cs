@@ -344,7 +344,7 @@ namespace ToolControlGUI.ToolCrib
                 // A null hook or a null result means the check passes. A failing check is reported
                 // straight to the finished callback and nothing is committed.
                 var preCommitCheck = mPreCommitIsValidHook?.Invoke();
-                if (preCommitCheck != null && preCommitCheck.Condition != ConditionCodes.noError)
+                if (preCommitCheck != null && preCommitCheck.Condition != ConditionCodes.NoError)
                 {
                     mFinishedCallback?.Invoke(new CommitProcessResults()
                     {
@@ -465,7 +465,9 @@ namespace ToolControlGUI.ToolCrib
             new ToolVerificationManager(info,
                                         verificationRequests,
                                         vm => vm.Launch(),
-                                        finish: _ => callback(),
+                                        null,
+                                        null,
+                                        callback: _ => callback(),
                                         previousFinishType: previousFinishType,
                                         processPreviouslyDeclinedWithoutPrompt: processPreviouslyDeclinedWithoutPrompt);
         }
@@ -490,7 +492,9 @@ namespace ToolControlGUI.ToolCrib
             new ToolVerificationManager(info,
                                         verificationRequests,
                                         vm => vm.Launch(),
-                                        finish: callback,
+                                        null,
+                                        null,
+                                        callback: callback,
                                         previousFinishType: previousFinishType);
         }
     }

@@ -252,7 +252,7 @@ namespace ToolControlGUI.Tools
         {
             if (!this.ImageCaptureIsActive || this.ImageCaptureFrozen)
             {
-                this.Info.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.WarningDialog01, Instructions, SoundInfo.PlayOptions.Duplicatable));
+                this.Info.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.WarningDialog01, Instructions, SoundInfo.PlayOptions.Once));
                 return;
             }
         }

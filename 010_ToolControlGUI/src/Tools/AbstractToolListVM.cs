@@ -268,7 +268,7 @@ namespace ToolControlGUI.Tools
                RefreshSpecialHandler(rebuildList);
 
                //Trigger UI Update now...
-               BaseThreadHelper.RefreshOnUIThread(ToolsView, async: true, callback: () =>
+               BaseThreadHelper.RefreshOnUIThread(ToolsView, isAsync: true, callback: () =>
                {
                   // This runs on the UI thread after the view refresh. If anything became pending,
                   // one more refresh is queued on a background thread with the combined rebuild

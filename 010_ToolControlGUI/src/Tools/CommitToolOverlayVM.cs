@@ -333,7 +333,7 @@ namespace ToolControlGUI.Tools
 								Enum.GetValues(typeof(IssueBehavior))
 									.Cast<IssueBehavior>()
 									.Where(ib => IssueBehaviorHelper.ValidToSwapForToolInstance(ib)).ToList()),
-				onScreenSelectedAction: OnNewMasterToolPicked,
+				callback: OnNewMasterToolPicked,
 				info: Info).Launch();
 		}
 

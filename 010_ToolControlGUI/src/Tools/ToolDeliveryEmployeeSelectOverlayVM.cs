@@ -44,17 +44,17 @@ namespace ToolControlGUI.Tools
 			mCallback = callback;
 			// Finish is enabled only when both a recipient and a courier are selected.
 			this.FinishCommand = new ToolControlGUI.Shared.AdvancedCommand(
-				paramErrorHandler: Info.ErrorHandlerFactory,
-				paramClassCode: ConditionLocations.ToolDeliveryEmployeeSelectOverlayVM_FinishCommand,
-				paramAssociatedHandlerType: GuiShared.HandlerType.DisplayOverlay)
+				errorHandlerFactory: Info.ErrorHandlerFactory,
+				location: ConditionLocations.ToolDeliveryEmployeeSelectOverlayVM_FinishCommand,
+				handlerTypeOverride: GuiShared.HandlerType.DisplayOverlay)
 			{
 				CanExecuteDelegate = (x) => { return this.SelectedRecipient != null && this.SelectedCourier != null; },
 				ExecuteDelegate = (x) => { FinishExecute(); }
 			};
 			this.CancelCommand = new ToolControlGUI.Shared.AdvancedCommand(
-				paramErrorHandler: Info.ErrorHandlerFactory,
-				paramClassCode: ConditionLocations.ToolDeliveryEmployeeSelectOverlayVM_CancelCommand,
-				paramAssociatedHandlerType: GuiShared.HandlerType.DisplayOverlay)
+				errorHandlerFactory: Info.ErrorHandlerFactory,
+				location: ConditionLocations.ToolDeliveryEmployeeSelectOverlayVM_CancelCommand,
+				handlerTypeOverride: GuiShared.HandlerType.DisplayOverlay)
 			{
 				CanExecuteDelegate = (x) => { return true; },
 				ExecuteDelegate = (x) => { CancelExecute(); }
@@ -62,9 +62,9 @@ namespace ToolControlGUI.Tools
 			// Diagnostics, settings, help, QR, advance and keyboard are always disabled, and
 			// executing them does nothing.
 			DiagnosticsCommand = new ToolControlGUI.Shared.AdvancedCommand(
-				paramErrorHandler: Info.ErrorHandlerFactory,
-				paramClassCode: ConditionLocations.ToolDeliveryEmployeeSelectOverlayVM_DiagnosticsCommand,
-				paramAssociatedHandlerType: GuiShared.HandlerType.DisplayOverlay)
+				errorHandlerFactory: Info.ErrorHandlerFactory,
+				location: ConditionLocations.ToolDeliveryEmployeeSelectOverlayVM_DiagnosticsCommand,
+				handlerTypeOverride: GuiShared.HandlerType.DisplayOverlay)
 			{
 				CanExecuteDelegate = (_) => { return false; },
 				ExecuteDelegate = (_) => {; }
@@ -72,41 +72,41 @@ namespace ToolControlGUI.Tools
 
 			//not supported:
 			SettingsCommand = new ToolControlGUI.Shared.AdvancedCommand(
-				paramErrorHandler: Info.ErrorHandlerFactory,
-				paramClassCode: ConditionLocations.ToolDeliveryEmployeeSelectOverlayVM_SettingsCommand,
-				paramAssociatedHandlerType: GuiShared.HandlerType.DisplayOverlay)
+				errorHandlerFactory: Info.ErrorHandlerFactory,
+				location: ConditionLocations.ToolDeliveryEmployeeSelectOverlayVM_SettingsCommand,
+				handlerTypeOverride: GuiShared.HandlerType.DisplayOverlay)
 			{
 				CanExecuteDelegate = (_) => { return false; },
 				ExecuteDelegate = (_) => {; }
 			};
 			HelpCommand = new ToolControlGUI.Shared.AdvancedCommand(
-				paramErrorHandler: Info.ErrorHandlerFactory,
-				paramClassCode: ConditionLocations.ToolDeliveryEmployeeSelectOverlayVM_HelpCommand,
-				paramAssociatedHandlerType: GuiShared.HandlerType.DisplayOverlay)
+				errorHandlerFactory: Info.ErrorHandlerFactory,
+				location: ConditionLocations.ToolDeliveryEmployeeSelectOverlayVM_HelpCommand,
+				handlerTypeOverride: GuiShared.HandlerType.DisplayOverlay)
 			{
 				CanExecuteDelegate = (_) => { return false; },
 				ExecuteDelegate = (_) => {; }
 			};
 			QrCommand = new ToolControlGUI.Shared.AdvancedCommand(
-				paramErrorHandler: Info.ErrorHandlerFactory,
-				paramClassCode: ConditionLocations.ToolDeliveryEmployeeSelectOverlayVM_QrCommand,
-				paramAssociatedHandlerType: GuiShared.HandlerType.DisplayOverlay)
+				errorHandlerFactory: Info.ErrorHandlerFactory,
+				location: ConditionLocations.ToolDeliveryEmployeeSelectOverlayVM_QrCommand,
+				handlerTypeOverride: GuiShared.HandlerType.DisplayOverlay)
 			{
 				CanExecuteDelegate = (_) => { return false; },
 				ExecuteDelegate = (_) => {; }
 			};
 			AdvanceCommand = new ToolControlGUI.Shared.AdvancedCommand(
-				paramErrorHandler: Info.ErrorHandlerFactory,
-				paramClassCode: ConditionLocations.ToolDeliveryEmployeeSelectOverlayVM_AdvanceCommand,
-				paramAssociatedHandlerType: GuiShared.HandlerType.DisplayOverlay)
+				errorHandlerFactory: Info.ErrorHandlerFactory,
+				location: ConditionLocations.ToolDeliveryEmployeeSelectOverlayVM_AdvanceCommand,
+				handlerTypeOverride: GuiShared.HandlerType.DisplayOverlay)
 			{
 				CanExecuteDelegate = (_) => { return false; },
 				ExecuteDelegate = (_) => {; }
 			};
 			KeyboardCommand = new ToolControlGUI.Shared.AdvancedCommand(
-				paramErrorHandler: Info.ErrorHandlerFactory,
-				paramClassCode: ConditionLocations.ToolDeliveryEmployeeSelectOverlayVM_KeyboardCommand,
-				paramAssociatedHandlerType: GuiShared.HandlerType.DisplayOverlay)
+				errorHandlerFactory: Info.ErrorHandlerFactory,
+				location: ConditionLocations.ToolDeliveryEmployeeSelectOverlayVM_KeyboardCommand,
+				handlerTypeOverride: GuiShared.HandlerType.DisplayOverlay)
 			{
 				CanExecuteDelegate = (_) => { return false; },
 				ExecuteDelegate = (_) => {; }

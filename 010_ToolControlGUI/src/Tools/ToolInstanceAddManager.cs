@@ -68,7 +68,7 @@ namespace ToolControlGUI.Tools
 
             new TextGetterVM(mInfo,
                     mInfo.ErrorHandlerFactory.Get<string>(x => OnNumberOfNewInstancesEntered(x, selectedLocationId.Value), ConditionLocations.ToolInstanceAddManager_Execute),
-                    $"# {GUIStrings.Instances}", initialValue:  "1", maxLength: 10) { };
+                    $"# {GUIStrings.Instances}", initialValue:  "1", maxTextLength: 10) { };
 		}
 
 		/// <summary>

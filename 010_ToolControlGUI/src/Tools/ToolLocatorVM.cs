@@ -84,17 +84,17 @@ namespace ToolControlGUI.Tools
 
             // Cancel and Touch have opposite CanExecute rules, so exactly one of them is usable
             // for any EnableCommands value.
-            CancelCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.ALWAYS, errorHandlerType: HandlerType.DisplayOverlay, buffersBusyMessage: true)
+            CancelCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.ALWAYS, handlerTypeOverride: HandlerType.DisplayOverlay, writeToLog: true)
             {
                 CanExecuteDelegate = (x) => EnableCommands,
                 ExecuteDelegate = (x) => CancelCommandExecute()
             };
-            TouchCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.ALWAYS | ConditionLocations.RESTRICTED_MODE, errorHandlerType: HandlerType.DisplayOverlay, buffersBusyMessage: true)
+            TouchCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.ALWAYS | ConditionLocations.RESTRICTED_MODE, handlerTypeOverride: HandlerType.DisplayOverlay, writeToLog: true)
             {
                 CanExecuteDelegate = (x) => !EnableCommands,            // SPECIAL!, this is used as a close button only
                 ExecuteDelegate = (x) => CancelCommandExecute()
             };
-            ToggleDisplayModeCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.ALWAYS | ConditionLocations.UNPROTECTED_ONLY, errorHandlerType: HandlerType.DisplayOverlay, buffersBusyMessage: true)
+            ToggleDisplayModeCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.ALWAYS | ConditionLocations.UNPROTECTED_ONLY, handlerTypeOverride: HandlerType.DisplayOverlay, writeToLog: true)
             {
                 CanExecuteDelegate = (x) => SupportsAltDisplay,
                 ExecuteDelegate = (x) => ToggleDisplayModeCommandExecute()

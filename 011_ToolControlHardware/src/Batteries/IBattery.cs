@@ -25,7 +25,7 @@ namespace ToolControlHardware.Batteries
         /// A null status gives false, so a battery that has not reported cannot raise a charge
         /// error.
         /// </summary>
-        public static bool HasChargeError(int? chargingStatus)
+        public static bool HasChargeError(this int? chargingStatus)
         {
             if (chargingStatus.HasValue)
                 return (chargingStatus.Value & (int) ATC_Batt_2_04850A.ChargingStatusFlags.FastChargeTimeoutFault) != 0;
@@ -42,7 +42,7 @@ namespace ToolControlHardware.Batteries
         /// Either undervoltage bit counts as a safety error; both conditions together are not
         /// needed.
         /// </summary>
-        public static bool HasSafetyError(int? safetyStatus)
+        public static bool HasSafetyError(this int? safetyStatus)
         {
             if (safetyStatus.HasValue)
             {

@@ -5,9 +5,7 @@ using System.Xml.Serialization;
 using ToolControlOperations;
 using ToolControlReports.Reports;
 using ToolControlSystem;
-using ToolControlSystem.BusinessObjects;
 using ToolControlSystem.Enums;
-using ToolControlSystem.UserConfig;
 using ToolControlSystem.Wcf;
 
 namespace ToolControlReports.Nodes

@@ -6,7 +6,6 @@ using System.Runtime.Serialization;
 using System.Windows.Input;
 using System.Xml.Serialization;
 using ToolControlOperations;
-using ToolControlReports.ToolControlDAL;
 using ToolControlSystem.Enums;
 using Database;
 

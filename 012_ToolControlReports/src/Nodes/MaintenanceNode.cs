@@ -4,7 +4,6 @@ using System.Windows;
 using ToolControlOperations;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
-using ToolControlSystem.UserConfig;
 using ToolControlSystem.Wcf;
 
 namespace ToolControlReports.Nodes

@@ -5,7 +5,6 @@ using ToolControlOperations;
 using ToolControlReports.Reports;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
-using ToolControlSystem.UserConfig;
 using ToolControlSystem.Wcf;
 
 namespace ToolControlReports.Nodes

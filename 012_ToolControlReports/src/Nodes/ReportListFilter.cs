@@ -11,7 +11,6 @@ using Common.Timers;
 using Database;
 using Database.Getters;
 using Database.Update;
-using Reports.Nodes;
 using ToolControlOperations;
 using ToolControlSystem;
 using ToolControlSystem.Enums;

@@ -5,6 +5,7 @@ using System.Globalization;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Runtime.Serialization;
+using System.Windows.Input;
 using ToolControlOperations;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Wcf;
@@ -41,6 +42,18 @@ namespace ToolControlReports.Nodes
     [KnownType(typeof(ToolTreeNode))]
     [KnownType(typeof(UserDefinedFieldDynamicNode))]
     [KnownType(typeof(UserDefinedFieldNode))]
+    [KnownType(typeof(AutomationActionReportDataConverter))]
+    [KnownType(typeof(AutomationConditionalReportDataConverter))]
+    [KnownType(typeof(BatteryStateReportDataConverter))]
+    [KnownType(typeof(HexStringReportDataConverter))]
+    [KnownType(typeof(IssueBehaviorReportDataConverter))]
+    [KnownType(typeof(IssueRulesRuleReportDataConverter))]
+    [KnownType(typeof(LocationTypesReportDataConverter))]
+    [KnownType(typeof(LogActionsReportDataConverter))]
+    [KnownType(typeof(PendingUpdateTypeReportDataConverter))]
+    [KnownType(typeof(ReportsTypeReportDataConverter))]
+    [KnownType(typeof(SNumberReportDataConverter))]
+    [KnownType(typeof(ToolStatusNotesReportDataConverter))]
     public class ReportTreeNode : INotifyPropertyChanged
     {
         #region Members
@@ -50,6 +63,7 @@ namespace ToolControlReports.Nodes
         private bool mFilterSelected;
         private bool mIsExpanded;
         private string mEditorDisplayName;
+        private Action<bool> mIsChangedCallback;
         #endregion
 
         #region Constructors
@@ -217,14 +231,35 @@ namespace ToolControlReports.Nodes
         public bool EditableColumn { get; set; }
 
         /// <summary>
-        /// Not serialized; set again by the node types that use one.
+        /// Turns the column's values into cell text; null for the default text.
         /// </summary>
+        [DataMember]
         public IReportDataConverter DbDataConverter { get; protected set; }
 
         /// <summary>
         /// Replaces clearing the filter, e.g. to reset it to a default window; not serialized.
         /// </summary>
         public Action<ReportFilterInfo> ClearFilterDefaultOverride { get; set; }
+
+        /// <summary>
+        /// Clears the filter (or applies ClearFilterDefaultOverride) and unsets FilterSelected.
+        /// </summary>
+        public ICommand ClearFilterCommand => new SimpleCommand
+        {
+            CanExecuteDelegate = _ => FilterInfo != null,
+            ExecuteDelegate = _ =>
+            {
+                if (ClearFilterDefaultOverride != null)
+                {
+                    ClearFilterDefaultOverride(FilterInfo);
+                }
+                else
+                {
+                    FilterInfo.ClearFilter();
+                    FilterSelected = false;
+                }
+            }
+        };
 
         public bool IsExpanded
         {
@@ -253,6 +288,14 @@ namespace ToolControlReports.Nodes
             OnPropertyChanged(nameof(DisplayName));
         }
 
+        /// <summary>
+        /// Also told, after FilterSelected, each time the filter changes.
+        /// </summary>
+        public void SetIsChangedCallback(Action<bool> isChangedCallback)
+        {
+            mIsChangedCallback = isChangedCallback;
+        }
+
         public void SetNewParent(ReportTreeNode parent)
         {
             Parent = parent;
@@ -270,11 +313,13 @@ namespace ToolControlReports.Nodes
         }
 
         /// <summary>
-        /// A column that is not selected but carries a set filter is only there to filter.
+        /// A column that is not usable in the report only filters; one that is not selected is only
+        /// there as a required hot-link column and is hidden.
         /// </summary>
         protected void AddFilterInfoToReportHeader(ReportHeader reportHeader, bool supportHotLinks, Dictionary<ReportHeadersEnum, string> columnStringsDictionary)
         {
-            reportHeader.NotForDisplay = !ColumnSelected && !(ColumnRequired && supportHotLinks);
+            reportHeader.NotForDisplay = !UsableInReport;
+            reportHeader.ReportHideColumn = !ColumnSelected;
             if (FilterInfo == null || !FilterSelected)
             {
                 return;
@@ -390,7 +435,11 @@ namespace ToolControlReports.Nodes
         {
             if (mFilterInfo != null)
             {
-                mFilterInfo.OnIsChangedCallback = isSet => FilterSelected = isSet;
+                mFilterInfo.OnIsChangedCallback = isSet =>
+                {
+                    FilterSelected = isSet;
+                    mIsChangedCallback?.Invoke(isSet);
+                };
             }
         }
 

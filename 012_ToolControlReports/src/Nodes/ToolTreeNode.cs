@@ -8,7 +8,6 @@ using Database.Getters;
 using ToolControlOperations;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
-using ToolControlSystem.Helpers;
 using ToolControlSystem.Wcf;
 
 namespace ToolControlReports.Nodes

@@ -1,5 +1,4 @@
 using Database;
-using Database.systemdb;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -119,7 +118,7 @@ namespace ToolControlReports.Reports
                     tree.Descendant = el.LocationSourceID
                     )
                   )
-            AND (el.ActionId = {(int)EventLogActionEnum.Checkout}) {additionalWhereStr}
+            AND (el.ActionId = {(int)LogActions.DeviceUnlocked}) {additionalWhereStr}
             GROUP BY el.LocationSourceID, el.EmployeeID) access");
         }
 

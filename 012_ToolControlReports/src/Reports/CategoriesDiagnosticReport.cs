@@ -6,7 +6,6 @@ using ToolControlSystem.Enums;
 using ToolControlSystem.LocalizedText;
 using ToolControlSystem.Wcf;
 using Database;
-using ToolControlSystem.Notifications;
 using ToolControlSystem.EventLog;
 
 namespace ToolControlReports.Reports

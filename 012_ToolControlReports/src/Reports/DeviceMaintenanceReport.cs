@@ -5,9 +5,7 @@ using System.Linq;
 using Database;
 using ToolControlOperations;
 using ToolControlReports.Nodes;
-using ToolControlSystem.Attributes;
 using ToolControlSystem.Enums;
-using ToolControlSystem.Extensions;
 using ToolControlSystem.LocalizedText;
 using ToolControlSystem.Wcf;
 

@@ -7,9 +7,7 @@ using System.Text;
 using Database;
 using ToolControlOperations;
 using ToolControlReports.Nodes;
-using ToolControlSystem.Attributes;
 using ToolControlSystem.Enums;
-using ToolControlSystem.Extensions;
 using ToolControlSystem.LocalizedText;
 using ToolControlSystem.Wcf;
 

@@ -4,9 +4,7 @@ using System.Data.Common;
 using System.Linq;
 using Database;
 using ToolControlReports.Nodes;
-using ToolControlSystem.Attributes;
 using ToolControlSystem.Enums;
-using ToolControlSystem.Extensions;
 using ToolControlSystem.LocalizedText;
 using ToolControlSystem.Wcf;
 

@@ -3,11 +3,8 @@ using System.Data.Common;
 using Database;
 using ToolControlOperations;
 using ToolControlReports.Nodes;
-using ToolControlSystem.Attributes;
-using ToolControlSystem.Database;
 using ToolControlSystem.Enums;
 using ToolControlSystem.EventLog;
-using ToolControlSystem.Extensions;
 using ToolControlSystem.LocalizedText;
 using ToolControlSystem.Wcf;
 

@@ -2,11 +2,8 @@ using System.Collections.Generic;
 using System.Data.Common;
 using ToolControlOperations;
 using ToolControlReports.Nodes;
-using ToolControlSystem.Attributes;
-using ToolControlSystem.Database;
 using ToolControlSystem.Enums;
 using ToolControlSystem.EventLog;
-using ToolControlSystem.Extensions;
 using ToolControlSystem.LocalizedText;
 using ToolControlSystem.Wcf;
 

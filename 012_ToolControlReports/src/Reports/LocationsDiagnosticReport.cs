@@ -8,7 +8,6 @@ using Reports;
 using ToolControlOperations;
 using ToolControlReports.Nodes;
 using ToolControlSystem;
-using ToolControlSystem.Devices;
 using ToolControlSystem.Enums;
 using ToolControlSystem.LocalizedText;
 using ToolControlSystem.Wcf;

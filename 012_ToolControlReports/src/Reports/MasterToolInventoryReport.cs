@@ -8,15 +8,10 @@ using ToolControlReports;
 using ToolControlReports.Nodes;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
-using ToolControlSystem.Localization;
 using System.Data.Common;
 using Reports;
-using ToolControlSystem.AlarmTones;
-using ToolControlSystem.Extensions;
-using ToolControlSystem.Interactions;
 using ToolControlSystem.LocalizedText;
 using ToolControlSystem.Wcf;
-using Tool = ToolControlSystem.Devices.Tool;
 
 namespace ToolControlReports.Reports
 {
@@ -91,7 +86,7 @@ namespace ToolControlReports.Reports
                                     (
                                         SELECT 
                                             ToolID,
-                                            CASE WHEN MAX(IssueBehavior) = {(int)ToolItemIssueBehaviorTypes.OutOfServiceUntilReturned} THEN 0 ELSE SUM(Quantity) END AS AffectedIssuedQuantity,
+                                            CASE WHEN MAX(IssueBehavior) = {(int)IssueBehavior.ReturnableConsumable} THEN 0 ELSE SUM(Quantity) END AS AffectedIssuedQuantity,
                                             SUM(Quantity) AS TotalIssuedQuantity
                                         FROM IssuedTools
                                         GROUP BY ToolID

@@ -10,7 +10,6 @@ using ToolControlSystem.Enums;
 using ToolControlSystem.LocalizedText;
 using System.Data.Common;
 using Reports;
-using ToolControlSystem.TaskManagement.Updates;
 using ToolControlSystem.Wcf;
 using HeaderEnum = ToolControlSystem.Enums.ReportHeadersEnum;
 

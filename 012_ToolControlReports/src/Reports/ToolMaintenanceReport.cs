@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Data.Common;
 using System.Data.SqlClient;
-using Database.Tables;
 using ToolControlOperations;
 using ToolControlSystem;
 using ToolControlSystem.Wcf;

@@ -6,7 +6,6 @@ using Reports;
 using ToolControlOperations;
 using ToolControlReports.Nodes;
 using ToolControlSystem.Enums;
-using ToolControlSystem.Nodes;
 using ToolControlSystem.Wcf;
 using GUIStrings = ToolControlSystem.LocalizedText.GUIStrings;
 

@@ -7,7 +7,6 @@ using ToolControlOperations;
 using ToolControlReports.Nodes;
 using ToolControlSystem.Enums;
 using ToolControlSystem.LocalizedText;
-using ToolControlSystem.Nodes;
 using ToolControlSystem.Wcf;
 using static ToolControlReports.Nodes.ToolParentNode;
 using static ToolControlReports.Reports.ToolInventoryReport;

@@ -124,7 +124,7 @@ namespace ToolControlReports.Reports
 	                                COUNT(CASE WHEN el.ActionId IS NOT NULL THEN 1 END) AS IssuedCount,
 	                                SUM(CASE WHEN el.ActionId IS NOT NULL THEN el.Quantity ELSE 0 END) AS Quantity
 	                            FROM Tools AS T
-		                            LEFT JOIN EventLog AS el ON el.ActionId = {(int)ActionEnum.Issued} AND el.ToolId = t.ID {filter}
+		                            LEFT JOIN EventLog AS el ON el.ActionId = {(int)LogActions.ToolIssued} AND el.ToolId = t.ID {filter}
 		                            INNER JOIN MasterTools as mt ON t.MasterToolID = mt.ID
 	                            WHERE T.Deactivated = '0' AND
 	                            T.HomeLocationID IN

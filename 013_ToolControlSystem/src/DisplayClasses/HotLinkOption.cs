@@ -13,7 +13,7 @@ namespace ToolControlSystem.DisplayClasses
         public HotLinkMenuGroupTypes GroupMenuType { get; }
         public HotLinkObjectTypes ObjectType { get; } // the object type for the link
 
-        public HotLinkOption(HotLinkMenuGroupTypes groupType, HotLinkObjectTypes objectType,  int id, int homeLocationId) : base(id, homeLocationId)
+        public HotLinkOption(HotLinkMenuGroupTypes groupType, HotLinkObjectTypes objectType,  int id, int homeLocationId = -1) : base(id, homeLocationId)
         {
             GroupMenuType = groupType;
             ObjectType = objectType;

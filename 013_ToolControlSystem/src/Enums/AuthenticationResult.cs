@@ -18,9 +18,7 @@ namespace ToolControlSystem.Enums
         /// </summary>
         Error, //Active Directory authentication Error,
         Failure,
-        MustChangePassword,
         Success,
-        NeedsAdding,
         AuthenticationFailed,
         PasswordNotInUse,
         PasswordBlank,

@@ -30,5 +30,7 @@ namespace ToolControlSystem.Enums
         Detached,
         Removed,
         MalfunctionCharged,
+        BatteryPowerNotGood,
+        MissingPowerNotGood,
     }
 }

@@ -41,7 +41,13 @@ namespace ToolControlSystem.Enums
             }
         }
 
-        public static List<T> ValuesWhereTrue<T>(Func<T, bool> isTrue)
+        public static List<T> GetList<T>()
+            where T : Enum
+        {
+            return Enum.GetValues(typeof(T)).Cast<T>().ToList();
+        }
+
+        public static List<T> ValuesWhereTrue<T>(this Func<T, bool> isTrue)
             where T : Enum
         {
             // Values come in Enum.GetValues order, sorted by underlying value, so the list follows

@@ -55,7 +55,6 @@ namespace ToolControlSystem.Enums
 		GroupID = 39,
 		Files = 40,
 		Identifier = 41,
-		ShiftID = 42,
 		ScanEvent = 43,
 		Employee = 44,
 		Group = 45,

@@ -236,5 +236,6 @@ namespace ToolControlSystem.Enums
 		_ToolMaintenanceLastDate,
 		TrackingBagTag,
 		UdfNumeric,
+		SmtpPassword,
 	}
 }

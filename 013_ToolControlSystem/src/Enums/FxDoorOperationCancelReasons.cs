@@ -107,5 +107,6 @@ namespace ToolControlSystem.Enums
 		ToolReturnedToEmployee = 93,
 		UnableToScanTag = 94,
 		CancelByCustomerManualToolRemoved = 95,
+		NotCancelled = 96,
 	}
 }

@@ -14,7 +14,6 @@ namespace ToolControlSystem.Enums
 		DIAG_BATTERY_STATUS_MONITOR,
 		QRCODE_BATTERY_STATUS,
 		DEFAULT,
-		hmkNone,
 		NotApplicable,
 		InstallRotaryTambourDivider,
 		AddTool,

@@ -55,5 +55,6 @@ namespace ToolControlSystem.Enums
 		IssueNewToolFirst = 28,
 		AllTool = 29,
 		NonReturnable = 30,
+		ForceRecall = 31,
 	}
 }

@@ -1,4 +1,3 @@
-using ToolControlSystem.Helpers;
 using System;
 using System.ComponentModel;
 

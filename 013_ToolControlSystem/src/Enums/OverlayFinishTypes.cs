@@ -53,5 +53,7 @@ namespace ToolControlSystem.Enums
     Invalidate,
     Inactivity,
     None,
+    OverlayCancel,
+    Right,
   }
 }

@@ -180,5 +180,8 @@ namespace ToolControlSystem.Enums
     SessionComplete = 0x4077,
     DefaultToolChanged = 0x4078,
     DrawerTrainingCompleted = 0x4079,
+    DrawerImageAndRois = 0x407A,
+    CustomLabels = 0x407B,
+    FlexibleFields = 0x407C,
   }
 }

@@ -1085,8 +1085,6 @@ namespace ToolControlSystem.Enums
     EditLocationChildren = 0x5F3,
     EditLocationSiblings = 0x5F4,
     ViewLocations = 0x5F5,
-    StatusSetFirst = 0x5F6,
-    StatusClearFirst = 0x5F7,
     CanAddTemplates = 0x5F8,
     LocationViewSub_LockerHubsTask = 0x5F9,
     ToolCribSub_CribStocksTask = 0x5FA,
@@ -1161,5 +1159,6 @@ namespace ToolControlSystem.Enums
     PocketFeaturesAdmin = 0x63F,
     Importer_UpdateMasterToolSigConsts = 0x640,
     ImportToolData_ToolMaintenanceUpdate_14 = 0x641,
+    ToolHomeLocationConfig = 0x642,
   }
 }

@@ -20,10 +20,5 @@ namespace ToolControlSystem.Enums
     Inline = 5,
     Excel = 6,
     QSV = 7,
-    XSLX = 8,
-    FLAT_FILE = 9,
-    EMAIL_BODY = 10,
-    Printable = 11,
-    CHART = 12,
   }
 }

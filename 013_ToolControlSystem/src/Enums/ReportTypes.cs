@@ -106,9 +106,5 @@ namespace ToolControlSystem.Enums
     Notifications,
     PendingUpdates,
     ReportsDiagnostic,
-    REPORT_TOOLMONREORDER,
-    REPORT_TOOLMONRESTOCK,
-    REPORT_TOOLSINPROCESS,
-    REPORT_TOOLSTATUS,
   }
 }

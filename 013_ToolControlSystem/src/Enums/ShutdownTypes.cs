@@ -54,5 +54,7 @@ namespace ToolControlSystem.Enums
     XmlUpdate,
     ShutdownMachine,
     RestartMachine,
+    ForceShutdown,
+    User_Confirmed_Stop,
   }
 }

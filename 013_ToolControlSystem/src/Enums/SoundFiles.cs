@@ -956,5 +956,9 @@ namespace ToolControlSystem.Enums
         CannotSelectThatItem,
         NoSound,
         VRCReturnToolSelectStatusPrompt,
+        PowerLoggerAlarm,
+        kCloseSession,
+        NoAvailableMatches,
+        NotEnoughNonReturnables,
     }//enum
 }//namespace

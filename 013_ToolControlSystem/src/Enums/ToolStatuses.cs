@@ -121,5 +121,6 @@ namespace ToolControlSystem.Enums
         MAINT_WARN = 93,
         SetsNeedsConfirm = 94,
         VerificationNeeded = 95,
+        ToolProc_Delivery = 96,
     }//enum ToolStatuses
 }//namespace

@@ -592,6 +592,128 @@ namespace ToolControlSystem.FileTransfer
                     newDirectory = Path.Combine(targetFileServerDir, FileDirectoryConstants.DEVICE_DATA_DIRECTORY);
                     break;
 
+                case FileTypes.UpgradeMsiLog:
+                    newFileName = "UpgradeMsiLog.log";
+                    newDirectory = Path.Combine(ProgramDataDir, FileDirectoryConstants.LOG_DIRECTORY);
+                    break;
+
+                case FileTypes.AppLogs:
+                    newFileName = AsSingleSegment(fileInfo.FileName);
+                    newDirectory = Path.Combine(ProgramDataDir, FileDirectoryConstants.LOG_DIRECTORY);
+                    break;
+
+                // Kinds without a folder of their own: the file of the given name (or named after
+                // the kind) in a folder per kind under the device's data folder.
+                case FileTypes.AppPersistentDataDontRemove:
+                case FileTypes.AdminCacheAssets:
+                case FileTypes.SQLiteFolder:
+                case FileTypes.ServiceAccess:
+                case FileTypes.ClosedDb:
+                case FileTypes.Database_Local:
+                case FileTypes.InstallerAdminApp:
+                case FileTypes.InstallerAdminAppMsix:
+                case FileTypes.InstallerDeviceApp:
+                case FileTypes.InstallerToolCribApp:
+                case FileTypes.InstallerKioskApp:
+                case FileTypes.InstallerPortalApp:
+                case FileTypes.InstallerKeylessEntryApp:
+                case FileTypes.GuiConfigData:
+                case FileTypes.DeviceConfig:
+                case FileTypes.DeviceConfigLatest:
+                case FileTypes.GuiConfig:
+                case FileTypes.GuiFxConfig:
+                case FileTypes.BuildConfig:
+                case FileTypes.VersionConfig:
+                case FileTypes.Custom_Custom_Custom_Custom_Custom_31:
+                case FileTypes.Custom_Custom_Custom_Custom_Custom_32:
+                case FileTypes.Custom_Custom_Custom_Custom_Custom_33:
+                case FileTypes.Custom_Custom_Custom_Custom_Custom_34:
+                case FileTypes.Custom_Custom_Custom_Custom_Custom_35:
+                case FileTypes.Custom_Custom_Custom_Custom_Custom_36:
+                case FileTypes.Custom_Custom_Custom_Custom_Custom_37:
+                case FileTypes.RS232_DPU_Connections:
+                case FileTypes.Custom_Custom_Custom_Custom_Custom_Custom_:
+                case FileTypes.RS232_Fail_Failsafe_Msg:
+                case FileTypes.Custom_Custom_Custom_Custom_Custom_Custom_SpecialGuiConfig:
+                case FileTypes.Ranging_ASSY_Vrify_Reporting:
+                case FileTypes.AcceptanceDataToICT:
+                case FileTypes.Custom_Custom_Custom_Custom_Custom_Reporting:
+                case FileTypes.ExtendedPositionContinuousBeforeDotContact:
+                case FileTypes.ApplicationBootConfig:
+                case FileTypes.DmcReadLabel:
+                case FileTypes.SerialCommunicationLog:
+                case FileTypes.BM520_S3:
+                case FileTypes.Custom_Custom_Custom_Custom_Custom_SendWindowsEventLog:
+                case FileTypes.Custom_Custom_Custom_Custom_Custom_TestReport:
+                case FileTypes.Diagnostics:
+                case FileTypes.ErrorCodeLists:
+                case FileTypes.RecipeParameters:
+                case FileTypes.Custom_Custom_Custom_Custom_Custom_29:
+                case FileTypes.Custom_Custom_Custom_Custom_Custom_SendGuiDatabase:
+                case FileTypes.Custom_Custom_Custom_Custom_Custom_SendDmcReadLabel:
+                case FileTypes.Custom_Custom_Custom_Custom_Custom_30:
+                case FileTypes.Custom_Custom_Custom_Custom_Custom_39:
+                case FileTypes.Custom_Custom_Custom_Custom_Custom_40:
+                case FileTypes.Custom_Custom_Custom_Custom_Custom_41:
+                case FileTypes.Custom_Custom_Custom_Custom_Custom_42:
+                case FileTypes.Custom_Custom_Custom_Custom_Custom_43:
+                case FileTypes.Custom_Custom_Custom_Custom_Custom_46:
+                case FileTypes.Custom_Custom_Custom_Custom_Custom_47:
+                case FileTypes.Custom_Custom_Custom_Custom_Custom_48:
+                case FileTypes.Custom_Custom_Custom_Custom_Custom_SendDeviceDPU_MasterLog:
+                case FileTypes.Custom_Custom_Custom_Custom_Custom_49:
+                case FileTypes.Custom_Custom_Custom_Custom_Custom_50:
+                case FileTypes.Custom_Custom_Custom_Custom_Custom_51:
+                case FileTypes.Custom_Custom_Custom_Custom_Custom_GuiDatabaseFile_SEND:
+                case FileTypes.Custom_Custom_Custom_Custom_Custom_WindowsTraceFile_SEND:
+                case FileTypes.Custom_Custom_Custom_Custom_Custom_52:
+                case FileTypes.Custom_Custom_Custom_Custom_Custom_53:
+                case FileTypes.Custom_Custom_Custom_Custom_Custom_54:
+                case FileTypes.MaskData:
+                case FileTypes.Custom_Custom_Custom_Custom_Custom_SendGuiTraceLog:
+                case FileTypes.Custom_Custom_Custom_Custom_Custom_ToolTraceLogFile_SEND:
+                case FileTypes.Custom_Custom_Custom_Custom_Custom_SelectCriteria:
+                case FileTypes.Custom_Custom_Custom_Custom_Custom_55:
+                case FileTypes.Custom_Custom_Custom_Custom_Custom_56:
+                case FileTypes.Custom_Custom_Custom_Custom_Custom_57:
+                case FileTypes.Custom_Custom_Custom_Custom_Custom_58:
+                case FileTypes.RhAxisSettingForDot:
+                case FileTypes.PinOperations:
+                case FileTypes.IncrementalBatteryControlBoardAppFirmware:
+                case FileTypes.CameraGoldenImage:
+                case FileTypes.XML_FirmwareVersions:
+                case FileTypes.LockerHubConfig:
+                case FileTypes.RfidTestSingleReader:
+                case FileTypes.ClosedDrawerImage:
+                case FileTypes.HardwareCameraCal:
+                case FileTypes.PocketTrainingPicture:
+                case FileTypes.FoamNorui:
+                case FileTypes.PushMessageFile:
+                case FileTypes.MessageFile:
+                case FileTypes.ConfigScreenFile:
+                case FileTypes.ConfigCardFile:
+                case FileTypes.ConfigTaskFile:
+                case FileTypes.ConfigButtonFile:
+                case FileTypes.CardReaderConfigFile:
+                case FileTypes.KioskPkDisplayPersistentUpdateFile:
+                case FileTypes.WebCamData:
+                case FileTypes.PortalImage:
+                case FileTypes.MasterToolImage:
+                case FileTypes.Verification:
+                case FileTypes.TrayFoamCalibration:
+                case FileTypes.Debug:
+                case FileTypes.XVR:
+                case FileTypes.Binary:
+                case FileTypes.SignaturePad:
+                case FileTypes.ToolImages:
+                case FileTypes.Diag:
+                case FileTypes.DbAttachment:
+                case FileTypes.WebPage:
+                    newFileName = AsSingleSegment(fileInfo.FileName) ?? fileInfo.Type.ToString();
+                    newDirectory = Path.Combine(targetFileServerDir, FileDirectoryConstants.DEVICE_DATA_DIRECTORY,
+                        AsSingleSegment(fileInfo.SerialNumber) ?? string.Empty, fileInfo.Type.ToString());
+                    break;
+
                 // Every FileTypes member needs a case here. A new member throws until one is
                 // added.
                 default:

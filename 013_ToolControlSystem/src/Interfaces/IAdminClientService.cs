@@ -8,10 +8,11 @@ namespace ToolControlSystem.Interfaces
     /// <summary>
     /// The contract inherits every operation of IDropOffDeviceService, and a client must supply an
     /// IAdminClientServiceCallback implementation because the server pushes change notifications
-    /// over that duplex channel.
+    /// over that duplex channel. Being an ICommunicationObject, as every channel made for it is,
+    /// lets callers close the channel and watch it close or fault.
     /// </summary>
     [ServiceContract(CallbackContract = typeof(IAdminClientServiceCallback))]
-    public interface IAdminClientService:IDropOffDeviceService
+    public interface IAdminClientService:IDropOffDeviceService, ICommunicationObject
     {
         /// <summary>
         /// Failures on any operation reach the client as a FaultException of CustomFault, so

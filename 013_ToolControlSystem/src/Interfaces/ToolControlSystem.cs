@@ -419,7 +419,7 @@ namespace ToolControlSystem.Interfaces
     /// streamed operation may carry only that one body parameter.
     /// </summary>
     [ServiceContract]
-    public interface IFileStreamService
+    public interface IFileStreamService : ICommunicationObject
     {
         [OperationContract]
         [FaultContract(typeof(CustomFault))]
@@ -559,7 +559,38 @@ namespace ToolControlSystem.MassEdit
         TagTooLong,
         MasterStillHasInstance,
         UnexpectedValidationError,
-        CanOnlyDeactivateWorkLocations
+        CanOnlyDeactivateWorkLocations,
+        NoChangeAvailable,
+        TargetIsIncorrectType,
+        CannotSave,
+        AlreadyScrapped,
+        ItemInvalid,
+        EntityTypeBlocks,
+        OperationNotApplicable,
+        LocationTypeIsNotWork,
+        LocationInInvalidState,
+        UNKNOWN,
+        NotEditable,
+        ProhibitedByPermissionToLocation,
+        Invalid,
+        ConsumableToolBehavior,
+        ToolInUse,
+        Custom,
+        NoToolProcess,
+        UNKNOWN_TOOL_ID,
+        TOOL_IS_NOT_ISSUED,
+        TOOL_IS_PQS,
+        TOOL_IS_DEACTIVATED,
+        UnableToGenerateTag,
+        KitsNotSupported,
+        ToolAlreadyDeactivated,
+        ToolStillInMachine,
+        ToolNotFound,
+        ToolChangeMustBeFromSelectedAsset,
+        ToolIsAttachedToParent,
+        ToolIsInAPocketChangeHomeLocation,
+        KitIssued,
+        ToolIsNotInventory,
     }
 
     public interface IMassEditItem
@@ -586,6 +617,22 @@ namespace ToolControlSystem.Wcf
         FlexHub_Inventory = 0,
         FlexHub_DropOff = 1,
         RotaryTambour_Inventory = 2,
+        Shadow = 3,
+        VirtualReserved = 4,
+        Tool = 5,
+        TC = 6,
+        Dropoff = 7,
+        Inventory = 8,
+        Cart = 9,
+        Cabinet = 10,
+        Standard = 11,
+        FlexHubTool = 12,
+        Issue = 13,
+        ReturnBin = 14,
+        InventoryBin = 15,
+        Normal = 16,
+        BulkItem = 17,
+        WORKAREA = 18,
     }
 
     public enum AutomationConditionalType
@@ -610,7 +657,13 @@ namespace ToolControlSystem.Wcf
         StatusTypeInactive = 4098,
         NotAssignedToEmp = 4099,
         MaintenanceTypeOverdue = 4100,
-        Category = 4101
+        Category = 4101,
+        ScanEvent = 4102,
+        MasterTool = 4103,
+        ToolManAssigned = 4104,
+        Status_IS = 4105,
+        Status_NOT = 4106,
+        Maintenance_OVERDUE = 4107,
     }
 
     public enum AutomationActionType
@@ -624,7 +677,12 @@ namespace ToolControlSystem.Wcf
         UnassignFromEmp = 2,
         SetStatus = 3,
         ClearStatus = 4,
-        MaintenanceReset = 5
+        MaintenanceReset = 5,
+        EmpAssignToTool = 6,
+        EmpRevokeToTool = 7,
+        AddStatus = 8,
+        RemoveStatus = 9,
+        RecordMaintenance = 10,
     }
 
     /// <summary>
@@ -640,5 +698,13 @@ namespace ToolControlSystem.Wcf
         BagTagDrawer = 6,
         ChutePickupDoor = 7,
         Frame = 8,
+        DropChute = 9,
+        ToolTagReloadDrawer = 10,
+        DropOffLocker = 11,
+        Other = 12,
+        DropChuteAccess = 13,
+        BagTag = 14,
+        FrameBorder = 15,
+        DropChuteDoor = 16,
     }
 }

@@ -15,7 +15,15 @@ namespace ToolControlSystem.Wcf
     [DataContract]
     public class AuthenticationParameters : ILoggable
     {
+        /// <summary>
+        /// The employee whose login is set with this update; null when the login is left as it is.
+        /// </summary>
+        [DataMember] public int? EmployeeId { get; set; }
         [DataMember] public string EmployeeUserName { get; set; }
+        /// <summary>
+        /// The password hash, password or domain that goes with EmployeeUserName, by Mode.
+        /// </summary>
+        [DataMember] public string Login { get; set; }
         [DataMember] public AuthenticationMode Mode { get; set; }
         [DataMember] public string[] UserDomains { get; set; }
 

@@ -21,6 +21,21 @@ namespace ToolControlSystem.Wcf
         [DataMember]
         public long Expires { get; set; }
 
+        /// <summary>
+        /// Set by Delete: the update removes the token instead of storing it.
+        /// </summary>
+        [DataMember]
+        public bool IsDeleted { get; set; }
+
+        public DateTime NotBeforeDateTime => DateTimeOffset.FromUnixTimeSeconds(NotBefore).UtcDateTime;
+
+        public DateTime ExpiresDateTime => DateTimeOffset.FromUnixTimeSeconds(Expires).UtcDateTime;
+
+        public void Delete()
+        {
+            IsDeleted = true;
+        }
+
         public BaseWcfToken(string subject, long issuedAt, long notBefore, long expires)
         {
             Subject = subject;

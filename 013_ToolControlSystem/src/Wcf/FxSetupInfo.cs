@@ -9,7 +9,6 @@ using System.Text;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.LocalizedText;
-using ToolControlSystem.Utilities;
 
 namespace ToolControlSystem.Wcf
 {

@@ -44,6 +44,17 @@ namespace ToolControlSystem.Wcf
         [DataMember] public int ServiceStreamingPort { get; set; }
         [DataMember] public int ServiceThrottling { get; set; }
 
+        public const int DASHBOARD_REFRESH_DELAY_SECONDS_MIN = 3;
+        public const int DASHBOARD_REFRESH_DELAY_SECONDS_MAX = 600;
+
+        /// <summary>
+        /// The delay brought into DASHBOARD_REFRESH_DELAY_SECONDS_MIN..MAX.
+        /// </summary>
+        public static int CoerceDashboardRefreshDelaySeconds(int seconds)
+        {
+            return Math.Min(DASHBOARD_REFRESH_DELAY_SECONDS_MAX, Math.Max(DASHBOARD_REFRESH_DELAY_SECONDS_MIN, seconds));
+        }
+
         public string LogInfo()
         {
             StringBuilder sb = new StringBuilder();

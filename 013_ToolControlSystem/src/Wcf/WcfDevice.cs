@@ -5,7 +5,6 @@ using System.Runtime.Serialization;
 using System.Text;
 using ToolControlSystem.DisplayClasses;
 using ToolControlSystem.Enums;
-using ToolControlSystem.ExtensionMethods;
 using ToolControlSystem.Interfaces;
 
 namespace ToolControlSystem.Wcf

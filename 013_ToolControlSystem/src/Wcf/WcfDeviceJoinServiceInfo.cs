@@ -3,7 +3,6 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Runtime.Serialization;
 using System.Text;
-using ToolControlSystem.Extensions;
 using ToolControlSystem.Interfaces;
 
 namespace ToolControlSystem.Wcf

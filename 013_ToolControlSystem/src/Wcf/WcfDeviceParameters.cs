@@ -5,7 +5,6 @@ using System.Linq.Expressions;
 using System.Text;
 using ToolControlSystem.DisplayClasses;
 using ToolControlSystem.Enums;
-using ToolControlSystem.ExtensionMethods;
 
 namespace ToolControlSystem.Wcf
 {

@@ -3,7 +3,6 @@ using System.Linq.Expressions;
 using System.Runtime.Serialization;
 using System.Text;
 using Newtonsoft.Json;
-using ToolControlSystem.Extensions;
 using ToolControlSystem.Interfaces;
 
 namespace ToolControlSystem.Wcf

@@ -17,8 +17,8 @@ namespace ToolControlSystem.Wcf
     {
         [DataMember] public bool Alerts { get; set; }
         [DataMember] public bool AllStatuses { get; set; }
-        [DataMember] public int DestEmployeeId { get; set; }
-        [DataMember] public int DestGroupId { get; set; }
+        [DataMember] public int? DestEmployeeId { get; set; }
+        [DataMember] public int? DestGroupId { get; set; }
         [DataMember] public bool SendEmail { get; set; }
         [DataMember] public bool SendText { get; set; }
         [DataMember] public int SourceLocationId { get; set; }

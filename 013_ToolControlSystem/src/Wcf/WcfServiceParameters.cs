@@ -26,7 +26,7 @@ namespace ToolControlSystem.Wcf
         [DataMember] public int? IssuedToolsPastDueTimeLength { get; set; }
         [DataMember] public bool? MaintenanceDateLockout { get; set; }
         [DataMember] public SmtpParameters SmtpParams { get; set; }
-        [DataMember] public int? SystemFileUpdateDate { get; set; }
+        [DataMember] public DateTime? SystemFileUpdateDate { get; set; }
         [DataMember] public string ToolDisplayFormattingDetails { get; set; }
         [DataMember] public string ToolDisplayFormattingPrimary { get; set; }
         [DataMember] public bool? TrackingBagsAutoCreate { get; set; }

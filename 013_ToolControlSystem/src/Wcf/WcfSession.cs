@@ -19,6 +19,10 @@ namespace ToolControlSystem.Wcf
         [DataMember] public int LocationID { get; set; }
         [DataMember] public string SerialNumber { get; set; }
         [DataMember] public int SessionID { get; set; }
+        /// <summary>
+        /// The kinds of files kept for the session.
+        /// </summary>
+        [DataMember] public List<FileTypes> FilesAvailable { get; set; }
 
         public WcfSession()
         {

@@ -13,14 +13,10 @@ namespace ToolControlSystem.Wcf
     /// </summary>
     [Serializable]
     [DataContract]
-    public class WcfTemplateGenericJunction : ILoggable
+    public struct WcfTemplateGenericJunction : ILoggable
     {
         [DataMember] public int GenericId { get; set; }
         [DataMember] public bool WorkOrderEnabled { get; set; }
-
-        public WcfTemplateGenericJunction()
-        {
-        }
 
         public WcfTemplateGenericJunction(int genericId, bool workOrderEnabled)
         {

@@ -21,11 +21,13 @@ namespace ToolControlSystem.Wcf
         [DataMember] public int Id { get; set; }
         [DataMember] public string Name { get; set; }
 
+        public string DisplayName => Name;
+
         public string LogInfo()
         {
             StringBuilder sb = new StringBuilder();
             sb.Append($"{nameof(Delete)} = {Delete}; ");
-            sb.Append($"{nameof(Generics)} = [{string.Join(", ", Generics?.Select(x => x?.LogInfo()) ?? new string[0])}]; ");
+            sb.Append($"{nameof(Generics)} = [{string.Join(", ", Generics?.Select(x => x.LogInfo()) ?? new string[0])}]; ");
             sb.Append($"{nameof(Id)} = {Id}; ");
             sb.Append($"{nameof(Name)} = {Name}; ");
             return sb.ToString();

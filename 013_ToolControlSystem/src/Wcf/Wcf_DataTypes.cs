@@ -6,10 +6,8 @@ using System.Linq.Expressions;
 using System.Runtime.Serialization;
 using System.Text;
 using ToolControlSystem.Enums;
-using ToolControlSystem.Extensions;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.DisplayClasses;
-using ToolControlSystem.ExtensionMethods;
 using ToolControlSystem.LocalizedText;
 
 namespace ToolControlSystem.Wcf

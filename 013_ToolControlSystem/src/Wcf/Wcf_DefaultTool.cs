@@ -5,7 +5,6 @@ using System.Linq.Expressions;
 using System.Runtime.Serialization;
 using System.Text;
 using ToolControlSystem.Enums;
-using ToolControlSystem.Extensions;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.LocalizedText;
 

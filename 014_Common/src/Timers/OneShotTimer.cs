@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Threading;
 
 namespace Common.Timers
@@ -9,6 +10,10 @@ namespace Common.Timers
     /// </summary>
     public class OneShotTimer : IDisposable
     {
+        // Started timers are kept here until they fire or stop, so that one nobody else holds
+        // (started and forgotten) is not collected before it fires.
+        private static readonly HashSet<OneShotTimer> sPending = new HashSet<OneShotTimer>();
+
         private readonly Action<OneShotTimer> mAction;
         private readonly object mLock = new object();
         private Timer mTimer;
@@ -54,6 +59,7 @@ namespace Common.Timers
                 Timer timer = null;
                 timer = new Timer(x => OnElapsed(timer), null, Timeout.Infinite, Timeout.Infinite);
                 mTimer = timer;
+                SetPending(true);
                 timer.Change(Math.Max(0, intervalMsecs), Timeout.Infinite);
             }
         }
@@ -73,6 +79,7 @@ namespace Common.Timers
             lock (mLock)
             {
                 Enabled = false;
+                SetPending(false);
                 mTimer?.Dispose();
                 mTimer = null;
             }
@@ -87,6 +94,21 @@ namespace Common.Timers
             }
         }
 
+        private void SetPending(bool pending)
+        {
+            lock (sPending)
+            {
+                if (pending)
+                {
+                    sPending.Add(this);
+                }
+                else
+                {
+                    sPending.Remove(this);
+                }
+            }
+        }
+
         private void OnElapsed(Timer timer)
         {
             lock (mLock)
@@ -97,6 +119,7 @@ namespace Common.Timers
                     return;
                 }
                 Enabled = false;
+                SetPending(false);
             }
 
             try

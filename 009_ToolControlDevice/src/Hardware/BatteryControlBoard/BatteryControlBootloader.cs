@@ -43,16 +43,16 @@ namespace ToolControlDevice.Hardware.BatteryControlBoard
         }
 
         /// <summary>
-        /// This is only allowed from INJECTED. A second Start while a run is in progress throws
+        /// This is only allowed from Idle. A second Start while a run is in progress throws
         /// instead of restarting it.
         /// </summary>
         public override void Start(Action<ToolControlSystem.ConditionInfo> callback)
         {
             mResultsCallback = callback;
-            if (mCurrentState == BootLoaderStates.INJECTED)
+            if (mCurrentState == BootLoaderStates.Idle)
             {
                 SendStatusMessage(ToolControlSystem.LocalizedText.GUIStrings.Connecting);
-                mCurrentState = BootLoaderStates.GET_BL_STATUS;
+                mCurrentState = BootLoaderStates.InitialBootStatusQuery;
                 SendBootStatusCommand();
             }
             else
@@ -68,7 +68,7 @@ namespace ToolControlDevice.Hardware.BatteryControlBoard
         protected override void ChangeDeviceBootMode(BootStatusResponse a)
         {
             string msg;
-            if (mCurrentState == BootLoaderStates.GET_BL_STATUS)
+            if (mCurrentState == BootLoaderStates.InitialBootStatusQuery)
             {
                 msg = ToolControlSystem.LocalizedText.GUIStrings.ResettingDevice + " - " + ToolControlSystem.LocalizedText.GUIStrings.WaitingForBoot;
             }

@@ -17,7 +17,7 @@ public class SetCameraPowerStateCommand : AbstractCommandProvider
         // Switches a single camera. The slot is remapped for the system configuration first.
         mPayload = new[]
         {
-            isOn ? (byte)SetCameraPowerStateDataFields.SetCameraPowerStateMode.On.AsInt() : (byte)SetCameraPowerStateDataFields.SetCameraPowerStateMode.Off.AsInt(),
+            isOn ? (byte)SetCameraPowerStateDataFields.SetCameraPowerStateMode.On : (byte)SetCameraPowerStateDataFields.SetCameraPowerStateMode.Off,
             MapCameraNumberToPowerCommand(camSlot, systemConfiguration)
         };
     }
@@ -30,7 +30,7 @@ public class SetCameraPowerStateCommand : AbstractCommandProvider
     {
         mPayload = new[]
         {
-            isOn ? (byte)SetCameraPowerStateDataFields.SetCameraPowerStateMode.On.AsInt() : (byte)SetCameraPowerStateDataFields.SetCameraPowerStateMode.Off.AsInt(),
+            isOn ? (byte)SetCameraPowerStateDataFields.SetCameraPowerStateMode.On : (byte)SetCameraPowerStateDataFields.SetCameraPowerStateMode.Off,
             (byte)SetCameraPowerStateDataFields.APPLY_TO_ALL_CAMERAS
         };
     }

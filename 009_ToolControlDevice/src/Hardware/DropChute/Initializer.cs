@@ -5,15 +5,12 @@ using ToolControlDevice.Hardware.LockerHub;
 using ToolControlDevice.Hardware.LockerHub.DropChute;
 using ToolControlDevice.Hardware.LockerHub.Scanners;
 using ToolControlGUI;
-using ToolControlHardware.Peripherals.Barcode;
-using ToolControlHardware.Structures;
 using ToolControlSystem;
 using ToolControlSystem.Autofit;
 using ToolControlSystem.Enums;
 using ToolControlSystem.LocalizedEnums;
 using ToolControlSystem.LocalizedText;
 using ToolControlSystem.Wcf;
-using ToolControlHardware.Peripherals.VisualInspection;
 
 namespace ToolControlDevice.Hardware.DropChute
 {

@@ -84,7 +84,7 @@ namespace ToolControlDevice.Hardware.LockBoard
         /// </summary>
         public override void Start(Action<ToolControlSystem.ConditionInfo> callback)
         {
-            if (mCurrentState != BootLoaderStates.NotActive)
+            if (mCurrentState != BootLoaderStates.Idle)
             {
                 throw new InvalidOperationException("Attempt to BootDevice when a boot operation is already active");
             }

@@ -106,7 +106,7 @@ namespace ToolControlDevice.Hardware.LockBoard_PI
 
         public override void Start(Action<ConditionInfo> callback)
         {
-            if (mCurrentState == BootLoaderStates.Inactive)
+            if (mCurrentState == BootLoaderStates.Idle)
             {
                 mResultsCallback = callback;
                 mCurrentState = BootLoaderStates.Identifying;

@@ -22,7 +22,6 @@ using ToolControlGUI;
 using ToolControlGUI.Locker;
 using ToolControlGUI.Shared;
 using ToolControlHardware;
-using ToolControlHardware.Commands;
 using ToolControlHardware.Communication.Commands;
 using ToolControlOperations;
 using ToolControlSystem;

@@ -28,7 +28,6 @@ using ThingMagic;
 using Common;
 using Common.Timers;
 using GuiShared.Device.Hardware.BatteryStatus;
-using ToolControlHardware.Wrench;
 using ToolControlDevice.Hardware.Locker;
 using GuiShared.Device.Hardware.Interfaces;
 using GuiShared.Device.DeviceMonitoring;
@@ -80,7 +79,7 @@ namespace ToolControlDevice.Hardware.Locker
 
         private bool mActiveAuditConfirmationsComplete = false;
 
-        private DeviceOperatingModes mCurrentOperatingMode = DeviceOperatingModes.Default;
+        private DeviceOperatingModes mCurrentOperatingMode = DeviceOperatingModes.Normal;
         public string HwInfo { get { return "RFID Reader: " + HardwareLayer?.TagReaderInterface?.Model; } }
 
         public void SetBatteryEjectMode(bool isEjectMode, bool isUserRequest, Action<ConditionCodes> resultCallback)
@@ -205,7 +204,7 @@ namespace ToolControlDevice.Hardware.Locker
                     mDoorOpenTimer.Reset(UNLOCK_WAIT_FOR_STATE_MSEC);
 
                     HardwareLayer.DoorStatusInterface.UnlockDoor(OnDoorUnlockCommandResponse);
-                    Info.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.Empty, GUIStrings.OpenDoorToCompleteLogin, SoundInfo.PlayOptions.PlayOnce));
+                    Info.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.Empty, GUIStrings.OpenDoorToCompleteLogin, SoundInfo.PlayOptions.Once));
                 }
                 else Info.HardwareLayer.HandleInitializeError(InitializeResult, AdditionalConditions, surpressUserWarning: true, logInCallback: resultCallback);
             }
@@ -689,7 +688,7 @@ namespace ToolControlDevice.Hardware.Locker
             // When the door is open for an audit and all confirmations are done, a scan with no
             // issues and no returns is accepted directly, without verification or the summary
             // screen. Any change still goes through the normal path below.
-            if (mCurrentOperatingMode == DeviceOperatingModes.OpenDoor && mActiveAuditConfirmationsComplete)
+            if (mCurrentOperatingMode == DeviceOperatingModes.Audit && mActiveAuditConfirmationsComplete)
             {
                 //if in this "auditing" mode, then we don't care about the results of the scan (they are normal result) dont block the session.  
                 //if no changes detected then just accept
@@ -715,7 +714,7 @@ namespace ToolControlDevice.Hardware.Locker
                     {
                         var updateList = detectionResults.GetUpdateList(Info.EventInfo, Info.DbConnectionString);
                         new LockerSummaryDisplayVM(Info, updateList, x => OnUserOkResponse(updateList, tagsRead, x), 
-                            doorForAudit: mCurrentOperatingMode == DeviceOperatingModes.OpenDoor, 
+                            doorForAudit: mCurrentOperatingMode == DeviceOperatingModes.Audit, 
                             !mActiveAuditConfirmationsComplete).Launch();
                     });
         }

@@ -336,9 +336,9 @@ namespace ToolControlDevice.Hardware.LockerHub
                     case ConditionCodes.BagRestockRequestSent:
                         //USER_MSG_0: Bag restock request has been sent.
                         DeviceStatusHelper.UpdateDeviceStatusState(
-                                    online: true, status: ToolStatuses.SmartCarousel_Device_Status_UserReturning,
-                                    mInfo: mInfo, mToolId: mInfo.Device.ToolId.Value, logEvent:true,
-                                    logCommentCustom: null);
+                                    currentStateShouldHaveStatus: true, statusType: ToolStatuses.SmartCarousel_Device_Status_UserReturning,
+                                    info: mInfo, deviceToolId: mInfo.Device.ToolId.Value, logCurrentEmployee: true,
+                                    systemNotes: null);
                         mInfo.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.None, "Bag restock reqest submitted"));
                         break;
                     case ConditionCodes.UserCancelled:
@@ -348,9 +348,9 @@ namespace ToolControlDevice.Hardware.LockerHub
                     default:
                         //COM_ERR_0: A system error has occurred. Open door. Remove any tools from the locker. Make a note of the error. Call Technical Support if assistance is needed.
                         DeviceStatusHelper.UpdateDeviceStatusState(
-                            online: true, status: ToolStatuses.SmartCarousel_Device_Status_Error,
-                            mInfo: mInfo, mToolId: mInfo.Device.ToolId.Value, logEvent: true,
-                            logCommentCustom: null);
+                            currentStateShouldHaveStatus: true, statusType: ToolStatuses.SmartCarousel_Device_Status_Error,
+                            info: mInfo, deviceToolId: mInfo.Device.ToolId.Value, logCurrentEmployee: true,
+                            systemNotes: null);
                         mInfo.EventManager.GetEvent<Events.LockerHubUserErrorReportedEvent>().Publish(new object());
                         //USER_MSG_1: Locker Error: 
                         //The system has encountered a problem and cannot complete the request.

@@ -12,7 +12,6 @@ using ToolControlDevice.Hardware.LockerHub.FxLocker;
 using ToolControlDevice.Hardware.LockerHub.DropChute;
 using ToolControlDevice.Hardware.CommandsDralaNix;
 using ToolControlHardware.Communication.Commands;
-using ToolControlHardware.Hardware.Dralanix.DeviceAbstracts;
 using ToolControlOperations;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
@@ -25,7 +24,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Threading;
-using ToolControlHardware.Hardware.Dralanix.Enums;
 using System.Threading.Tasks;
 using System.Windows.Input;
 

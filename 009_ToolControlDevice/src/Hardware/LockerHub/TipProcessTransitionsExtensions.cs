@@ -4,8 +4,6 @@ using Common;
 using Database;
 using Database.DataAccess;
 using Database.Model;
-using ToolControlHardware.DeviceWrappers.RotaryTambour;
-using ToolControlHardware.Structs;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 

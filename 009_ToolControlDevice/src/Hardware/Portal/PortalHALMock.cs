@@ -21,7 +21,6 @@ using ToolControlDevice.Hardware.RfidReaders.ImpinjRfidReader;
 using ToolControlGUI.Answers;
 using ToolControlGUI.Tools.DisplayClasses;
 using ToolControlHardware.Communication.Commands;
-using ToolControlHardware.Hardware.Responses;
 using ToolControlOperations;
 using ToolControlSystem;
 using ToolControlSystem.Enums;

@@ -14,7 +14,6 @@ using ToolControlDevice.Hardware.Network;
 using ToolControlDevice.Hardware.Toolbox.Configuration;
 
 using ToolControlHardware.Communication.Commands;
-using ToolControlHardware.FirmwareUpdates;
 
 using ToolControlSystem;
 using ToolControlSystem.Enums;

@@ -19,7 +19,6 @@ using ToolControlSystem.Wcf;
 using System.Transactions;
 using ToolControlSystem.Wcf.CommonLogic;
 using ToolDetectionMonitor;
-using ToolControlHardware.Tool;
 using ToolControlDevice.Strategy;
 using ToolControlDevice.Hardware.CameraBoard;
 
@@ -117,7 +116,7 @@ namespace ToolControlDevice.Hardware.Toolbox
                             // number.
                             mInfo.EventManager.GetEvent<SoundRequestEvent>()
                                 .Publish(new SoundInfo((SoundFiles)((int)SoundFiles.DrawerScanRed_1 - 1 + ds.Id),
-                                PlayOptions: SoundInfo.PlayOptions.DeviceInitializing | SoundInfo.PlayOptions.NagUntilToolInfoOrMenusDisplayed));
+                                playOption: SoundInfo.PlayOptions.ForceNag));
                         }
 
                         // The property is replaced and then the change is raised, so observers see
@@ -258,7 +257,7 @@ namespace ToolControlDevice.Hardware.Toolbox
                                     mInfo.EventManager.GetEvent<SoundRequestEvent>()
                                         .Publish(new SoundInfo((SoundFiles)((int)SoundFiles.DrawerScanRed_1 - 1 +
                                                                             drawerStateChangeData.DrawerNumber),
-                                        PlayOptions: SoundInfo.PlayOptions.DeviceInitializing | SoundInfo.PlayOptions.NagUntilToolInfoOrMenusDisplayed));
+                                        playOption: SoundInfo.PlayOptions.ForceNag));
                                 }
                                 else
                                 {

@@ -9,7 +9,6 @@ using ToolControlDevice.Hardware.LockBoard_PI;
 using ToolControlDevice.Hardware.Toolbox.ToolboxHal;
 using ToolControlHardware.Communication;
 using ToolControlHardware.Communication.Commands;
-using ToolControlHardware.Communication.HardwareRequests;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Wcf;

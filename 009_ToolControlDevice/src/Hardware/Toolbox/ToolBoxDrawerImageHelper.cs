@@ -10,7 +10,6 @@ using GuiShared.Device.HandlerStuff;
 using ToolControlDevice.Hardware.CameraBoard;
 using ToolControlSystem.Enums;
 using ToolControlHardware.Communication.Commands;
-using ToolControlHardware.Hal;
 using ToolControlSystem.LocalizedEnums;
 using ToolControlSystem.LocalizedText;
 

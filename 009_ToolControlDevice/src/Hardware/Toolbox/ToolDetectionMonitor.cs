@@ -1045,7 +1045,7 @@ namespace ToolControlDevice.Hardware.Toolbox
             {
                 // The sound ids for each drawer come after the drawer 1 entry. For example, drawer
                 // 3 plays Drawer1WrongToolsError + 2.
-                mInfo.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.Drawer1WrongToolsError + drawerNumber - 1, null, SoundInfo.PlayOptions.None));
+                mInfo.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.Drawer1WrongToolsError + drawerNumber - 1, null, SoundInfo.PlayOptions.Once));
                 new ToolboxOverlayEventWrapper(new ToolLocatorVM(mInfo, wrongRoiList, drawerNumber, mInfo.Device.SerialNumber, $"{GUIStrings.Incorrect} {GUIStrings.Tool}", false, true, null, null, false, null), 
                     mInfo, mDrawerChangeEventProvider, null, true, false, false, true, false, true);
                 Log.Write($"Wrong tool summary drawer {drawerNumber}:\n{string.Join("\n", drawerCache.Where(dc => dc.Wrong).Select(dc => $"{dc.Id}/{dc.ToolData.MasterTool.PartNumber}; {dc.DetectionResult.LogInfo()}; {dc.WrongCause}; {(dc.ToolData.ToolInfo.ColorTag.HasValue ? $"expected:{dc.ToolData.ToolInfo.ColorTag.Value:X}" : string.Empty)}"))}");
@@ -1074,7 +1074,7 @@ namespace ToolControlDevice.Hardware.Toolbox
                     if (ve.ValidationErrors.Any(e => e.Field == FieldTypes.Id && e.Type == ValidationErrorTypes.NotFound && e.ItemId < 100000))
                     {
                         new MessageOverlayVM($"{GUIStrings.ToolsUpdatingAfterTraining}\n{string.Format(GUIStrings.OpenAndCloseTargetDrawerPrompt, drawerNumber)}", mInfo, null, 15).Launch();
-                        mInfo.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.Drawer1ToolNotFound + drawerNumber - 1, null, SoundInfo.PlayOptions.None));
+                        mInfo.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.Drawer1ToolNotFound + drawerNumber - 1, null, SoundInfo.PlayOptions.Once));
                     }
                     else
                     {

@@ -208,7 +208,7 @@ namespace ToolControlDevice.Hardware.Toolbox
         /// </summary>
         private void OnChangeDeviceOperatingModeEvent(DeviceOperatingModes newMode)
         {
-            IsTrainingMode = newMode == DeviceOperatingModes.TrainingMode;
+            IsTrainingMode = newMode == DeviceOperatingModes.DrawerTraining;
             TrainingModeStep = DrawerSignatureCollectionModes.AllTools;
         }
 

@@ -33,7 +33,7 @@ namespace ToolControlDevice.Hardware.Toolbox
     {
         Action<ConditionInfo> mInitCallback = null;
 
-        DeviceOperatingModes mCurrentOperatingMode = DeviceOperatingModes.Idle;
+        DeviceOperatingModes mCurrentOperatingMode = DeviceOperatingModes.Normal;
         private ToolboxHalSimulatorWindow mHwSimulatorWindow;
         private readonly bool mTestMode;
         private WcfRoiGetter mRoiGetter = null;

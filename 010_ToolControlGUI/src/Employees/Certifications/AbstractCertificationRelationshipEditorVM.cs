@@ -19,6 +19,7 @@ using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.Wcf;
+using LocalizedText = ToolControlSystem.LocalizedText;
 
 namespace ToolControlGUI.Employees.Certifications
 {

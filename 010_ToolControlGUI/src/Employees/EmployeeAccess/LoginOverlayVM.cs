@@ -86,14 +86,14 @@ namespace ToolControlGUI.Employees.EmployeeAccess
         {
             if (Info.GuiType.DisplayIsLarge())
             {
-                new LoginInfoGetterHiResVM(Info, OnCredentialsProvided, initialUserName:initialUserName,
+                new LoginInfoGetterHiResVM(Info, OnCredentialsProvided, initialUsername:initialUserName,
                     canEditUserName: !(mUserNameIsLocked || isChangePasswordMode), feedbackText:feedbackText,
                     isChangePasswordMode:isChangePasswordMode)
                     .Launch();
             }
             else
             {
-                new LoginInfoGetterLoResVM(Info, OnCredentialsProvided, initialUserName:initialUserName,
+                new LoginInfoGetterLoResVM(Info, OnCredentialsProvided, initialUsername:initialUserName,
                     canEditUserName: !(mUserNameIsLocked || isChangePasswordMode), feedbackText:feedbackText,
                     isChangePasswordMode:isChangePasswordMode)
                     .Launch();

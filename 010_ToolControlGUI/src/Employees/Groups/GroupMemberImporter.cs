@@ -11,6 +11,7 @@ using ToolControlSystem.DisplayClasses;
 using ToolControlSystem.Enums;
 using ToolControlSystem.LocalizedText;
 using ToolControlSystem.Wcf;
+using LocalizedEnums = ToolControlSystem.LocalizedEnums;
 
 namespace ToolControlGUI.Employees.Groups
 {
@@ -37,7 +38,7 @@ namespace ToolControlGUI.Employees.Groups
         {
 
             // With no home location given, permissions are checked at the root location.
-            mHomeLocationId = homeLocationId ?? EventLog.EventLog.ROOT_LOCATION_ID;
+            mHomeLocationId = homeLocationId ?? ToolControlSystem.EventLog.EventLog.ROOT_LOCATION_ID;
         }
 
         protected override int? GetPermissionLocationId()
@@ -45,9 +46,9 @@ namespace ToolControlGUI.Employees.Groups
             return mHomeLocationId;
         }
 
-        protected override List<Enums.Permissions> GetImporterSpecificRequiredPermissions()
+        protected override List<Permissions> GetImporterSpecificRequiredPermissions()
         {
-            return new List<Enums.Permissions>(){Enums.Permissions.EditGroupMembers};
+            return new List<Permissions>(){Permissions.EditGroupMembers};
         }
 
         protected override IEnumerable<NameId> PreLaunchProcessingAndProvideFields()
@@ -101,7 +102,7 @@ namespace ToolControlGUI.Employees.Groups
 
                     try
                     {
-                        int grpId = this.GetRequiredIntField(row, groupIdColumnIndex, Enums.FieldTypes.GroupID,
+                        int grpId = this.GetRequiredIntField(row, groupIdColumnIndex, FieldTypes.GroupID,
                             ImportExecuteLocation);
 
                         // Each group is looked up once, however many rows name it. The first
@@ -114,8 +115,8 @@ namespace ToolControlGUI.Employees.Groups
                             {
                                 throw new ToolControlValidationException(ImportExecuteLocation, new List<ValidationError>()
                                 {
-                                    new ValidationError(grpId, Enums.ValidationErrorTypes.NotFound,
-                                        Enums.FieldTypes.GroupID,
+                                    new ValidationError(grpId, ValidationErrorTypes.NotFound,
+                                        FieldTypes.GroupID,
                                         grpId.ToString(),
                                         $"Group ID ({grpId}) not found"),
                                 });
@@ -146,8 +147,8 @@ namespace ToolControlGUI.Employees.Groups
                         {
                             throw new ToolControlValidationException(ImportExecuteLocation, new List<ValidationError>()
                             {
-                                new ValidationError(grpId, Enums.ValidationErrorTypes.CouldNotConvert,
-                                    Enums.FieldTypes.EmployeeID,
+                                new ValidationError(grpId, ValidationErrorTypes.CouldNotConvert,
+                                    FieldTypes.EmployeeID,
                                     empIdStr,
                                     $"Employee ID ({empIdStr}) is not an integer"),
                             });
@@ -178,8 +179,8 @@ namespace ToolControlGUI.Employees.Groups
                 {
                     throw new ToolControlValidationException(ImportExecuteLocation, new List<ValidationError>()
                     {
-                        new ValidationError(group.Group.Id, Enums.ValidationErrorTypes.BlankWhenShouldHaveValue,
-                            Enums.FieldTypes.EmployeeID,
+                        new ValidationError(group.Group.Id, ValidationErrorTypes.BlankWhenShouldHaveValue,
+                            FieldTypes.EmployeeID,
                             string.Empty,
                             $"Group ID {group.Group.Id}: Cannot have empty employee ID with non-empty employee ID"),
                     });

@@ -14,6 +14,7 @@ using ToolControlSystem.Wcf;
 using Common;
 using Common.EventAggregator.Events;
 using System;
+using LocalizedText = ToolControlSystem.LocalizedText;
 
 namespace ToolControlGUI.Employees.Groups
 {

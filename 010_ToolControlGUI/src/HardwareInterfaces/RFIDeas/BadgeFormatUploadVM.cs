@@ -164,7 +164,7 @@ namespace ToolControlGUI.HardwareInterfaces.RFIDeas
                     {
                         DownloadFromService = false,
                         StartTime = time,
-                        Type = FileTypes.RfIdeasBadgeFormat
+                        Type = FileTypes.BadgeScannerConfig
                     },
                     fileName, Info);
 

@@ -71,7 +71,7 @@ namespace ToolControlGUI.Locations.WorkLocations
             {
                 mActivated = true;
                 if (mSpeakUserPrompt)
-                    Info.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.EnterScrapLocationPrompt, PromptText, SoundInfo.PlayOptions.None));
+                    Info.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.EnterScrapLocationPrompt, PromptText, SoundInfo.PlayOptions.Once));
                 // Clears any pending scan data before subscribing, so a scan made before this
                 // overlay opened is not treated as input to it.
                 Info.EventManager.GetEvent<UserScanClearDataEvent>().Publish(null);
@@ -254,7 +254,7 @@ namespace ToolControlGUI.Locations.WorkLocations
                     // When work order entry is disabled, a valid scan is still rejected, with both
                     // an on-screen message and a sound.
                     ErrorDisplayMessage = GUIStrings.InvalidScanForWorkLocation;
-                    Info.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.InvalidScanForWorkLocationError, GUIStrings.InvalidScanForWorkLocation, SoundInfo.PlayOptions.None));
+                    Info.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.InvalidScanForWorkLocationError, GUIStrings.InvalidScanForWorkLocation, SoundInfo.PlayOptions.Once));
                 }
             }
         }

@@ -16,6 +16,8 @@ using ToolControlSystem.Enums;
 using ToolControlSystem.Excel;
 using ToolControlSystem.Excel.Validators;
 using ToolControlSystem.Wcf;
+using LocalizedText = ToolControlSystem.LocalizedText;
+using LocalizedEnums = ToolControlSystem.LocalizedEnums;
 
 namespace ToolControlGUI.Locations.WorkLocations
 {
@@ -45,7 +47,7 @@ namespace ToolControlGUI.Locations.WorkLocations
 
         protected override int? GetPermissionLocationId()
         {
-            return EventLog.EventLog.ROOT_LOCATION_ID;
+            return ToolControlSystem.EventLog.EventLog.ROOT_LOCATION_ID;
         }
 
         protected override List<Permissions> GetImporterSpecificRequiredPermissions()
@@ -169,7 +171,7 @@ namespace ToolControlGUI.Locations.WorkLocations
                                 {
                                     Id = -1,
                                 },
-                                ParentId = parentId ?? EventLog.EventLog.ROOT_LOCATION_ID
+                                ParentId = parentId ?? ToolControlSystem.EventLog.EventLog.ROOT_LOCATION_ID
                             };
                         }
                         else if (workLocation.ParentId != parentId)

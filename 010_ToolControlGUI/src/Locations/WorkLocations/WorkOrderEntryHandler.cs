@@ -12,6 +12,7 @@ using static GuiShared.Events;
 using Common.EventAggregator.Events;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
+using LocalizedText = ToolControlSystem.LocalizedText;
 
 namespace ToolControlGUI.Locations.WorkLocations
 {

@@ -8,6 +8,7 @@ using GuiShared;
 
 using Database;
 using GuiShared.ViewModels;
+using LocalizedText = ToolControlSystem.LocalizedText;
 
 namespace ToolControlGUI.Locations.WorkLocations
 {

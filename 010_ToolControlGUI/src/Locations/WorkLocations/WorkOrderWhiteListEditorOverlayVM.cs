@@ -1,5 +1,6 @@
 using ToolControlGUI.AdminClient;
 using ToolControlSystem;
+using LocalizedText = ToolControlSystem.LocalizedText;
 
 namespace ToolControlGUI.Locations.WorkLocations
 {

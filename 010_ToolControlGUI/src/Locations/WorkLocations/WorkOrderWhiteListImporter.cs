@@ -16,6 +16,7 @@ using ToolControlSystem.Enums;
 using ToolControlSystem.Excel;
 using ToolControlSystem.Excel.Validators;
 using ToolControlSystem.Wcf;
+using LocalizedText = ToolControlSystem.LocalizedText;
 
 namespace ToolControlGUI.Locations.WorkLocations
 {
@@ -49,7 +50,7 @@ namespace ToolControlGUI.Locations.WorkLocations
 
         protected override int? GetPermissionLocationId()
         {
-            return EventLog.EventLog.ROOT_LOCATION_ID;
+            return ToolControlSystem.EventLog.EventLog.ROOT_LOCATION_ID;
         }
 
         protected override IEnumerable<NameId> PreLaunchProcessingAndProvideFields()

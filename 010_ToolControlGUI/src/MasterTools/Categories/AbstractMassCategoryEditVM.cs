@@ -7,6 +7,7 @@ using ToolControlSystem.EventLog;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.MassEdit;
 using ToolControlSystem.Wcf;
+using LocalizedText = ToolControlSystem.LocalizedText;
 
 namespace ToolControlGUI.MasterTools.Categories
 {

@@ -134,7 +134,7 @@ namespace ToolControlGUI.MasterTools.Categories
 					mInfo.ErrorHandlerFactory,
 					AddMasterToolCommandLocation,
 					HandlerType.DisplayOverlay,
-					canExecuteByDefault: true
+					writeToLog: true
 				)
 			{
 				CanExecuteDelegate = AddCategoryCommonCanExecute,
@@ -154,7 +154,7 @@ namespace ToolControlGUI.MasterTools.Categories
 						GUIStrings.NewItemTypeSelectPrompt,
 						screen,
 						null,
-						selectionCallback: (selection) =>
+						callback: (selection) =>
 						{
 							if (selection != null)
 							{
@@ -194,7 +194,7 @@ namespace ToolControlGUI.MasterTools.Categories
 				mInfo.ErrorHandlerFactory,
 				ConditionLocations.AdministrativeClient_CategoriesTab_AssignedMasterToolsDeleteButton,
 				HandlerType.DisplayOverlay,
-				canExecuteByDefault: true
+				writeToLog: true
 				)
 			{
 				CanExecuteDelegate = DeleteMasterToolCommon_CanExecute,
@@ -249,7 +249,7 @@ namespace ToolControlGUI.MasterTools.Categories
 				mInfo.ErrorHandlerFactory,
 				ConditionLocations.AdministrativeClient_CategoriesTab_AssignedMasterToolsRestoreButton,
 				HandlerType.DisplayOverlay,
-				canExecuteByDefault: true
+				writeToLog: true
 				)
 			{
 				CanExecuteDelegate = RestoreMasterToolCommon_CanExecute,

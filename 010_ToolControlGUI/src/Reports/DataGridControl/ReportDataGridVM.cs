@@ -436,7 +436,7 @@ namespace ToolControlGUI.Reports.DataGridControl
                                 var visibleColumns = ColumnWidthsGetter().Select((Width, Idx) => (Width: Width, Idx: Idx)).Where(x => x.Width >= 0).Select(cw =>
                                 {
                                     var sr = mActiveHeaders[cw.Idx];
-                                    return (Idx: cw.Idx, Width: cw.Width, Name: sr.Name, LocalizedName: sr.GetLocalizedName());
+                                    return (Idx: cw.Idx, Width: cw.Width, Name: sr.Name, LocalizedName: sr.DisplayName);
                                 }).ToList();
     
                                 //Possibly add a column for grouping

@@ -65,7 +65,7 @@ namespace ToolControlGUI.Reports.DataGridControl
                         }
                         else
                         {
-                            column.Header = reportHeader.GetLocalizedName();
+                            column.Header = reportHeader.DisplayName;
                         }
 
                         // Group-by columns stay hidden even when they are marked for display.

@@ -287,7 +287,7 @@ namespace ToolControlGUI.Reports.ReportDisplay
                 var eventLogIds = downloadedReportData
                     .Select(row => row[eventLogIdsHeaderIdx])
                         .Select(idString => new EventHistoryReport.EventLogIds(idString, null, DateTime.UtcNow))
-                        .Select(elids => elids.Items[EventHistoryReport.EventLogIds.EventLogIdColumns.EventLogId])
+                        .Select(elids => elids.Items[EventHistoryReport.EventLogIds.EventLogIdColumns.ID])
                     .ToList();
                 
                 mDownloadedEventLogIdMax = eventLogIds.Where(id => id.HasValue)
@@ -409,16 +409,16 @@ namespace ToolControlGUI.Reports.ReportDisplay
         /// </remarks>
         private WcfSession GetSessionInfo(EventHistoryReport.EventLogIds selectedEventDisplay)
         {
-            if (selectedEventDisplay?.Items[EventHistoryReport.EventLogIds.EventLogIdColumns.SessionId] == null ||
-                selectedEventDisplay?.Items[EventHistoryReport.EventLogIds.EventLogIdColumns.DeviceId] == null)
+            if (selectedEventDisplay?.Items[EventHistoryReport.EventLogIds.EventLogIdColumns.SessionID] == null ||
+                selectedEventDisplay?.Items[EventHistoryReport.EventLogIds.EventLogIdColumns.DeviceID] == null)
             {
                 return null;
             }
             lock(mSessionInfoLock)
             {
                 // Populate global cache if needed.
-                var sessionId = selectedEventDisplay.Items[EventHistoryReport.EventLogIds.EventLogIdColumns.SessionId].Value;
-                var deviceID = selectedEventDisplay.Items[EventHistoryReport.EventLogIds.EventLogIdColumns.DeviceId].Value;
+                var sessionId = selectedEventDisplay.Items[EventHistoryReport.EventLogIds.EventLogIdColumns.SessionID].Value;
+                var deviceID = selectedEventDisplay.Items[EventHistoryReport.EventLogIds.EventLogIdColumns.DeviceID].Value;
                 var sessionInfo = mSessionInfoCache.FirstOrDefault(s => s.SessionID == sessionId && s.LocationID == deviceID);
                 if (sessionInfo == null)
                 {
@@ -552,10 +552,10 @@ namespace ToolControlGUI.Reports.ReportDisplay
                     if (sessionInfo?.FilesAvailable?.Contains(FileTypes.Binary) == true)
                     {
                         options.Add(new EmployeeSignatureHotLinkOption(HotLinkMenuGroupTypes.MultiSelectOptions,
-                            eventLogIds.Items[EventHistoryReport.EventLogIds.EventLogIdColumns.SessionId],
-                                (int)eventLogIds.Items[EventHistoryReport.EventLogIds.EventLogIdColumns.EventType].Value,
-                                    eventLogIds.Items[EventHistoryReport.EventLogIds.EventLogIdColumns.DeviceId],
-                                        (int)eventLogIds.Items[EventHistoryReport.EventLogIds.EventLogIdColumns.ToolType].Value));
+                            eventLogIds.Items[EventHistoryReport.EventLogIds.EventLogIdColumns.SessionID],
+                                (int)eventLogIds.Items[EventHistoryReport.EventLogIds.EventLogIdColumns.ActionID].Value,
+                                    eventLogIds.Items[EventHistoryReport.EventLogIds.EventLogIdColumns.DeviceID],
+                                        (int)eventLogIds.Items[EventHistoryReport.EventLogIds.EventLogIdColumns.DataType].Value));
                     }
                 }
             }

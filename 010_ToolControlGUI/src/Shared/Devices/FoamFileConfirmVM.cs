@@ -65,7 +65,7 @@ namespace ToolControlGUI.Shared.Devices
             mCallback = callback;
             // NavigateCommand is assigned after the first RefreshDisplay call, so nothing it
             // touches may be needed before this point.
-            NavigateCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.ConfirmFoamFileVM_NavigateCommand, handlerType: HandlerType.DisplayOverlay)
+            NavigateCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.ConfirmFoamFileVM_NavigateCommand, handlerTypeOverride: HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = (x) => NavigationCommandCanExecute(),
                 ExecuteDelegate = (x) => NavigateCommandExecute((bool)x),

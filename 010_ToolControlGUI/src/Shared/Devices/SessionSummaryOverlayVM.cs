@@ -233,7 +233,7 @@ namespace ToolControlGUI.Shared.Devices
             // used. This only holds if the enum keeps the count sounds in order.
             SoundFiles sound = (SoundFiles)Math.Max((int)soundOne + (num - 1), (int)soundMore);
 
-            Info.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(sound, string.Format(soundFormat, num), SoundInfo.PlayOptions.None));
+            Info.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(sound, string.Format(soundFormat, num), SoundInfo.PlayOptions.Once));
         }
     }
 }

@@ -15,6 +15,7 @@ using System.Linq;
 using System.IO;
 using System.Data.Common;
 using System.Threading;
+using LocalizedText = ToolControlSystem.LocalizedText;
 
 namespace ToolControlGUI.Shared.Importers
 {

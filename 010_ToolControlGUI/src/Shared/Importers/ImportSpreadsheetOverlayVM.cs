@@ -8,6 +8,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Windows.Input;
+using LocalizedText = ToolControlSystem.LocalizedText;
 
 namespace ToolControlGUI.Shared.Importers
 {

@@ -1,4 +1,5 @@
 using Common;
+using GuiShared;
 using GuiShared.UiComponents;
 using GuiShared.ViewModels;
 using System;

@@ -140,7 +140,7 @@ namespace ToolControlGUI.Subscriptions.Notifications
             var updater = new NotificationGuiUpdater(notification);
             updater.ValidateUpdate(mInfo);
             updater.SendUpdateToService(mInfo);
-            updater.ManageUpdate(new LogInfo(mInfo.DbConnectionString, mInfo.CurrentEmployee.Id, DateTime.UtcNow), mInfo.EventManager);
+            updater.ManageUpdate(new LogInfo(mInfo.DbConnectionString, mInfo.CurrentEmployee.Id, DateTime.UtcNow), mInfo.EventManager, false);
         }
 
         private void OnNotificationUpdate(WcfNotificationUpdate notification)

@@ -88,7 +88,7 @@ namespace ToolControlGUI.Subscriptions.ScheduledReports
                 var updater = new ScheduledReportGuiUpdater(report);
                 updater.ValidateUpdate(mInfo);
                 updater.SendUpdateToService(mInfo);
-                updater.ManageUpdate(new LogInfo(mInfo.DbConnectionString, mInfo.CurrentEmployee.Id, DateTime.UtcNow), mInfo.EventManager);
+                updater.ManageUpdate(new LogInfo(mInfo.DbConnectionString, mInfo.CurrentEmployee.Id, DateTime.UtcNow), mInfo.EventManager, false);
             });
         }
 

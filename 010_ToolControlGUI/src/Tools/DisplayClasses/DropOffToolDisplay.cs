@@ -6,6 +6,7 @@ using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.DisplayClasses;
 using ToolControlSystem.Wcf;
+using LocalizedText = ToolControlSystem.LocalizedText;
 
 namespace ToolControlGUI.Tools.DisplayClasses
 {

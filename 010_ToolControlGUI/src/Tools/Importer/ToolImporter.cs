@@ -279,7 +279,7 @@ namespace ToolControlGUI.Tools.Importer
         /// </summary>
         protected virtual void HandleKitTemplateUpdates(List<WcfToolChangeUpdate> toolUpdates)
         {
-            new KitTemplateUpdateHandler(mInfo, toolUpdates, mParentGetter.TopLevelParentUpdate?.Id, isSilentImport: false).Start();
+            new KitTemplateUpdateHandler(mInfo, toolUpdates, mParentGetter.TopLevelParentUpdate?.Id, suppressUserPrompts: false).Start();
         }
 
         // Creates tool updates based on mapped columns, default values, and location getters

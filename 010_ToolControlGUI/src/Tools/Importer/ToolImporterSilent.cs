@@ -109,7 +109,7 @@ namespace ToolControlGUI.Tools.Importer
         protected override void HandleKitTemplateUpdates(List<WcfToolChangeUpdate> toolUpdates)
         {
             // Passes isSilentImport so the kit template handler runs without prompting.
-            new KitTemplateUpdateHandler(mInfo, toolUpdates, mParentGetter.TopLevelParentUpdate?.Id, isSilentImport: true).Start();
+            new KitTemplateUpdateHandler(mInfo, toolUpdates, mParentGetter.TopLevelParentUpdate?.Id, suppressUserPrompts: true).Start();
         }
 
         /// <summary>

@@ -14,6 +14,7 @@ using ToolControlSystem.DisplayClasses;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.Wcf;
+using LocalizedText = ToolControlSystem.LocalizedText;
 
 namespace ToolControlGUI.Tools.Importer
 {

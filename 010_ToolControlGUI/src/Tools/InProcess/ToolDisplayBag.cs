@@ -7,6 +7,7 @@ using ToolControlSystem;
 using ToolControlSystem.DisplayClasses;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Wcf;
+using LocalizedText = ToolControlSystem.LocalizedText;
 
 namespace ToolControlGUI.Tools.InProcess
 {

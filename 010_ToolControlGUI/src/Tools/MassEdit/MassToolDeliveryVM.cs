@@ -16,6 +16,7 @@ using ToolControlSystem.Enums;
 using ToolControlSystem.EventLog;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.Wcf;
+using LocalizedText = ToolControlSystem.LocalizedText;
 
 namespace ToolControlGUI.Tools.MassEdit
 {

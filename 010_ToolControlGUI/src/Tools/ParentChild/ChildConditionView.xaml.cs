@@ -21,11 +21,11 @@ namespace ToolControlGUI.Tools.ParentChild
             set { SetValue(ToolChangeVmProperty, value); }
         }
 
-        public static DependencyProperty ConditionProperty = DependencyProperty.Register("Condition", typeof(ToolControlSystem.Enums.ChildConditions), typeof(ChildConditionView), new UIPropertyMetadata(null));
+        public static DependencyProperty ConditionProperty = DependencyProperty.Register("Condition", typeof(ChildConditions), typeof(ChildConditionView), new UIPropertyMetadata(null));
 
-        public ToolControlSystem.Enums.ChildConditions Condition
+        public ChildConditions Condition
         {
-            get { return (ToolControlSystem.Enums.ChildConditions)GetValue(ConditionProperty); }
+            get { return (ChildConditions)GetValue(ConditionProperty); }
             set { SetValue(ConditionProperty, value); }
         }
     }

@@ -145,7 +145,7 @@ namespace ToolControlGUI.Tools.Selectors
                 this.Info.ErrorHandlerFactory,
                 ConditionLocations.ToolSelectSelectAll,
                 HandlerType.DisplayOverlay,
-                getCustomLogging: true)
+                writeToLog: true)
                 {
                     CanExecuteDelegate     = x => this.SelectAllEnabled,
                     ExecuteDelegate        = _ => this.SelectAllCommandExecute()
@@ -155,7 +155,7 @@ namespace ToolControlGUI.Tools.Selectors
                 this.Info.ErrorHandlerFactory,
                 ConditionLocations.ToolSelectSelect,
                 HandlerType.DisplayOverlay,
-                getCustomLogging: true)
+                writeToLog: true)
                 {
                     CanExecuteDelegate     = x => canSelectCallback?.Invoke(x as T) ?? true,
                     ExecuteDelegate        = x => this.SelectCommandExecute(x as T)
@@ -165,7 +165,7 @@ namespace ToolControlGUI.Tools.Selectors
                 this.Info.ErrorHandlerFactory,
                 ConditionLocations.ToolSelectClearAll,
                 HandlerType.DisplayOverlay,
-                getCustomLogging: true)
+                writeToLog: true)
                 {
                     CanExecuteDelegate     = x => this.SelectAllEnabled,
                     ExecuteDelegate        = _ => this.ClearAllCommandExecute()
@@ -175,7 +175,7 @@ namespace ToolControlGUI.Tools.Selectors
                 this.Info.ErrorHandlerFactory,
                 ConditionLocations.ToolSelectClear,
                 HandlerType.DisplayOverlay,
-                getCustomLogging: true)
+                writeToLog: true)
                 {
                     CanExecuteDelegate     = x => true,
                     ExecuteDelegate        = x => this.ClearCommandExecute(x as T)
@@ -185,7 +185,7 @@ namespace ToolControlGUI.Tools.Selectors
                 this.Info.ErrorHandlerFactory,
                 ConditionLocations.ToolSelectEditNotSelectedInstance,
                 HandlerType.DisplayOverlay,
-                getCustomLogging: true)
+                writeToLog: true)
                 {
                     CanExecuteDelegate     = x => canSelectCallback?.Invoke(x as T) ?? true,
                     ExecuteDelegate        = x => this.EditNotSelectedInstanceCommandExecute((T)x)
@@ -195,7 +195,7 @@ namespace ToolControlGUI.Tools.Selectors
                 this.Info.ErrorHandlerFactory,
                 ConditionLocations.ToolSelectEditSelectedInstance,
                 HandlerType.DisplayOverlay,
-                getCustomLogging: true)
+                writeToLog: true)
                 {
                     CanExecuteDelegate     = x => canSelectCallback?.Invoke(x as T) ?? true,
                     ExecuteDelegate        = x => this.EditSelectedInstanceCommandExecute(x as T)
@@ -205,7 +205,7 @@ namespace ToolControlGUI.Tools.Selectors
                 this.Info.ErrorHandlerFactory,
                 ConditionLocations.ToolSelectSpecialFunction,
                 HandlerType.DisplayOverlay,
-                getCustomLogging: true)
+                writeToLog: true)
                 {
                     CanExecuteDelegate     = x => !this.DesktopMode && this.SpecialFunctionCommandCanExecute,
                     ExecuteDelegate        = _ => this.SpecialFunctionCommandExecute()
@@ -226,7 +226,7 @@ namespace ToolControlGUI.Tools.Selectors
                 this.Info.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(
                     soundFile : SoundFiles.None,
                     textToSpeak : ItemsIsEmpty ? this.NoItemsToFilter : this.UserInstructions,
-                    playOptions : SoundInfo.PlayOptions.None));
+                    playOption: SoundInfo.PlayOptions.Once));
             }
 
             base.Activate();
@@ -397,7 +397,7 @@ namespace ToolControlGUI.Tools.Selectors
 
                 case ToolDisplay tool:
                 {
-                    new SessionToolOverlayVM(this.Info, this.Info.CurrentEmployee, tool, attemptBind: false, hasBackArrow: true).Launch();
+                    new SessionToolOverlayVM(this.Info, this.Info.CurrentEmployee, tool).Launch();
                     return;
                 }
 

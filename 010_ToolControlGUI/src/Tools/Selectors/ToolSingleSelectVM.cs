@@ -151,7 +151,7 @@ namespace ToolControlGUI.Tools.Selectors
             }
 
             EmphasizeLocationDisplay = emphasizeLocationDisplay;
-            SelectToolAndFinishCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ConditionLocations.ToolRequiredOverlay, download: true)
+            SelectToolAndFinishCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ConditionLocations.ToolRequiredOverlay, writeToLog: true)
             {
                 CanExecuteDelegate = delegate (object x)
                 {
@@ -328,7 +328,7 @@ namespace ToolControlGUI.Tools.Selectors
 
         protected List<ScreenObjectSelectorDisplay> WrapOptionsInCommand(List<ScreenObjectSelectorDisplay> buttonOptions)
         {
-            AdvancedCommand command = new AdvancedCommand(Info.ErrorHandlerFactory, ConditionLocations.ReturnToolOptionsOverlay, download: false)
+            AdvancedCommand command = new AdvancedCommand(Info.ErrorHandlerFactory, ConditionLocations.ReturnToolOptionsOverlay, writeToLog: false)
             {
                 CanExecuteDelegate = delegate (object x) { return true; },
                 ExecuteDelegate = delegate (object x){ SelectionMade(x as ScreenObjectSelectorDisplay); }

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 
-
 namespace ToolControlHardware.LockBoardPi.BoardHardware
 {
     public abstract class AbstractI2cDeviceManager : IDisposable

@@ -1,6 +1,5 @@
 using System;
 using ToolControlSystem.Enums;
-using ToolControlSystem.Interfaces.EventLog.DbChange;
 
 namespace ToolControlSystem.EventLog.DbChange
 {

@@ -120,7 +120,7 @@ internal class BatteryStatusUpdateHandler : IDisposable
                 mBatteryEjectModeForcedByChargeError = true;
                 mProvider.SetBatteryEjectMode(true, false, result =>
                 {
-                    if (result != ToolControlSystem.Enums.ConditionCodes.SUCCESS)
+                    if (result != ToolControlSystem.Enums.ConditionCodes.Success)
                     {
                         Log.Write($"Failed to set BatteryEjectMode: {result}");
                     }
@@ -133,7 +133,7 @@ internal class BatteryStatusUpdateHandler : IDisposable
             {
                 mProvider.SetBatteryEjectMode(false, false, result =>
                 {
-                    if (result == ToolControlSystem.Enums.ConditionCodes.SUCCESS)
+                    if (result == ToolControlSystem.Enums.ConditionCodes.Success)
                     {
                         mBatteryEjectModeForcedByChargeError = false;
                     }

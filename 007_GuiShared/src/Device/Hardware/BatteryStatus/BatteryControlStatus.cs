@@ -7,7 +7,6 @@ using System.Globalization;
 using System.Linq;
 using ToolControlHardware.Batteries;
 using ToolControlHardware.Communication.Commands;
-using ToolControlHardware.Utility;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Wcf;
 using static ToolControlHardware.Communication.Commands.BatteryControlStatusFlags;
@@ -152,11 +151,11 @@ namespace GuiShared.Device.Hardware.BatteryStatus
             return
                 Enumerable.Range(1, 2).Select(slot =>
                     batteries?.FirstOrDefault(b => b.UpsSlot && b.Slot == slot) ??
-                    (new BatteryDisplay(slot, upsSlot: true, config: config))).
+                    (new BatteryDisplay(slot, isUps: true, systemConfig: config))).
                 Concat(
                 Enumerable.Range(1, 6).Select(slot =>
                     batteries?.FirstOrDefault(b => !b.UpsSlot && b.Slot == slot) ??
-                    (new BatteryDisplay(slot, upsSlot: false, config: config)))).
+                    (new BatteryDisplay(slot, isUps: false, systemConfig: config)))).
                 ToArray();
         }
 

@@ -80,7 +80,7 @@ namespace GuiShared.Device.Hardware.BatteryStatus
       protected override void QrCommandExecute()
       {
          new DialogOverlayVM(GUIStrings.SelectOptionPrompt, Info, OnQrOptionSelected,
-                             GUIStrings.Summary, $"{GUIStrings.BatteryDetails}\n{GUIStrings.SelectedItems}", HelpMenuKey.QRCODE_BATTERY_STATUS).Launch();
+                             GUIStrings.Summary, $"{GUIStrings.BatteryDetails}\n{GUIStrings.SelectedItems}").Launch();
       }
 
       private void OnQrOptionSelected(bool isSummarySelected)

@@ -149,7 +149,7 @@ namespace GuiShared.Device.Hardware.BatteryStatus
          {
             // The confirmer is created on first use, so a battery made with the parameterless
             // constructor still works.
-            mChargingStatusConfirmer = new StatusConfirmer<int?>(x => x.HasChargeError(), x => ChargingStatus = x, "ChargingStatus", BatteryDisplay.REQUIRED_CONSECUTIVE_STATUS_FILTER_REPORTS);
+            mChargingStatusConfirmer = new StatusConfirmer<int?>(x => IBatteryExtensions.HasChargeError(x), x => ChargingStatus = x, "ChargingStatus", BatteryDisplay.REQUIRED_CONSECUTIVE_STATUS_FILTER_REPORTS);
          }
 
          mChargingStatusConfirmer.RequestUpdate(value);
@@ -159,7 +159,7 @@ namespace GuiShared.Device.Hardware.BatteryStatus
       {
          if (mSafetyStatusConfirmer == null)
          {
-            mSafetyStatusConfirmer = new StatusConfirmer<int?>(x => x.HasSafetyError(), x => SafetyStatus = x, "SafetyStatus", BatteryDisplay.REQUIRED_CONSECUTIVE_STATUS_FILTER_REPORTS);
+            mSafetyStatusConfirmer = new StatusConfirmer<int?>(x => IBatteryExtensions.HasSafetyError(x), x => SafetyStatus = x, "SafetyStatus", BatteryDisplay.REQUIRED_CONSECUTIVE_STATUS_FILTER_REPORTS);
          }
 
          mSafetyStatusConfirmer.RequestUpdate(value);

@@ -10,7 +10,6 @@ using GuiShared.Device.Hardware.Interfaces;
 using ToolControlSystem.Enums;
 using ToolControlHardware.Communication.Commands;
 using ToolControlHardware.Batteries;
-using ToolControlHardware.Batteries.ATC_Batt_2_04850A;
 
 namespace GuiShared.Device.Hardware.BatteryStatus
 {

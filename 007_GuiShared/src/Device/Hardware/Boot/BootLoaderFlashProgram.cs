@@ -218,7 +218,7 @@ namespace GuiShared.Device.Hardware.Boot
                     default:
                         // Responses other than those above are logged as unexpected only while a
                         // boot process is running.
-                        if (mCurrentState != BootLoaderStates.BootLoadersComplete) //  before bootloader starts, there maybe other more urgent responses, just ignore
+                        if (mCurrentState != BootLoaderStates.Idle) //  before bootloader starts, there maybe other more urgent responses, just ignore
                         {
                             Log.Write(Log.Type.Error, $"Unexpected response during bootloader: {command}");
                         }

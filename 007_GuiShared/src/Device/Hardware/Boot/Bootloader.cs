@@ -42,7 +42,13 @@ namespace GuiShared.Device.Hardware.Boot
             Programming,
             ProgrammingFinalize,
             FinalBootStatusQuery,
-            ManualCommands
+            ManualCommands,
+            InitiateBootMode,
+            Identifying,
+            VerifyingBootMode,
+            StartImageTransfer,
+            Updating,
+            WaitingForSocketReconnect
         }
 
         protected CommunicationRetryer mRetryMonitor;

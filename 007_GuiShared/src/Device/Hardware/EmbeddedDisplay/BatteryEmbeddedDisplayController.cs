@@ -7,7 +7,6 @@ using System.Windows.Input;
 using Common;
 using GuiShared.Device.Hardware.BatteryStatus;
 using ToolControlSystem.Enums;
-using Factories;
 
 
 namespace GuiShared.Device.Hardware.EmbeddedDisplay
@@ -21,7 +20,7 @@ namespace GuiShared.Device.Hardware.EmbeddedDisplay
         readonly BatteryStatusMonitor mBatteryStatusMonitor;
         readonly string mLineFormatString;
         public BatteryEmbeddedDisplayController(BatteryStatusMonitor batteryMonitor, IDisplayManagerBase info, ICommand closeOverlayCommand) : 
-            base(info, closeOverlayCommand, visibleLines: 10, fullscreen: true)
+            base(info, closeOverlayCommand, string.Empty, minimumDisplayTextReservedLines: 10, forceScrollingEnabled: true)
         {
             mBatteryStatusMonitor = batteryMonitor;
             if(mBatteryStatusMonitor != null)
@@ -74,7 +73,7 @@ namespace GuiShared.Device.Hardware.EmbeddedDisplay
 
             switch (button)
             {
-                case EmbeddedDisplayButtons.Enter:
+                case EmbeddedDisplayButtons.OkButton:
                     ToggleSelectedBattery();
                     return true;
                 case EmbeddedDisplayButtons.RightArrow:
@@ -160,13 +159,12 @@ namespace GuiShared.Device.Hardware.EmbeddedDisplay
                     sb.Append(FormatLine($"  {selectedBattery.LastUpdatedTime.ToString("HH:mm:ss", CultureInfo.InvariantCulture)} UTC"));
                 }
 
-                TextUpdated(sb.ToString(), fullscreen: false, replaceExistingInterferenceMessage: true);
+                TextUpdated(sb.ToString());
             }
             else
             {
                 TextUpdated(FormatLine($"Batteries") +
-                    FormatLine($"Please wait"),
-                    fullscreen: false, replaceExistingInterferenceMessage: true);
+                    FormatLine($"Please wait"));
             }
         }
     }

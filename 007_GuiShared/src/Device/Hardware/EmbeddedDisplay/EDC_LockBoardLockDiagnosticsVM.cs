@@ -37,7 +37,7 @@ namespace GuiShared.Device.Hardware.EmbeddedDisplay
 					//MOVE LOCK menu item
 					new MainMenuItem(
 						"Move lock",
-						info.CommandFactory.Create(x => { /* No-op */ }),
+						info.CommandFactory.Create(x => { /* No-op */ }, ToolControlSystem.Enums.ConditionLocations.EDC_LockBoardLockDiagnosticsVM_Placeholder),
 						false),
 
 					//UNLOCK TIME menu item

@@ -309,8 +309,8 @@ namespace GuiShared.Device.Hardware.EmbeddedDisplay
 			{
 				// The close marker and two arrows need three lines.
 				if (mInfo.EmbeddedDisplay.DisplayLines < 3) { throw new NotSupportedException("Assuming at least 3 lines available"); }
-				mEndCapStrings[displayIndex++] = ' ' + mInfo.EmbeddedDisplay.UpArrow;
-				mEndCapStrings[displayIndex++] = ' ' + mInfo.EmbeddedDisplay.DownArrow;
+				mEndCapStrings[displayIndex++] = " " + mInfo.EmbeddedDisplay.UpArrow;
+				mEndCapStrings[displayIndex++] = " " + mInfo.EmbeddedDisplay.DownArrow;
 			}
 
 			//Clear the rear display lines

@@ -3,6 +3,12 @@ namespace GuiShared.Device.Hardware.EmbeddedDisplay
 	/// <summary>Simple text controller for hardware initializer.</summary>
 	public class EmbeddedDisplayControllerHardwareInitializerOverlay : EmbeddedDisplayController
 	{
+		/// <summary>The heading and serial number lines are locked; the status text goes below them.</summary>
+		public EmbeddedDisplayControllerHardwareInitializerOverlay (IDisplayManagerBase info, System.Windows.Input.ICommand closeOverlayCommand, string serialNumber, string initialStatus)
+			: base(info, closeOverlayCommand, initialStatus, 0, FormatInitialDisplayText(serialNumber), true)
+		{
+		}
+
 		/// <summary>
 		/// Two lines: a localized "Initializing" heading and the serial number with a fixed suffix.
 		/// </summary>

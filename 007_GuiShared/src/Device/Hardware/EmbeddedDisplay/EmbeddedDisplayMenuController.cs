@@ -17,8 +17,8 @@ namespace GuiShared.Device.Hardware.EmbeddedDisplay
 		/// <summary>Index of the menu item shown on the first menu line.</summary>
 		private int mFirstVisibleMenuIndex = 0;
 
-		public EmbeddedDisplayMenuController (IDisplayManagerBase info, string title, IReadOnlyList<IMenuButtonProvider> menuItems, ICommand cancelCommand = null)
-			: base(info, cancelCommand, title ?? string.Empty, string.Empty)
+		public EmbeddedDisplayMenuController (IDisplayManagerBase info, string title, IReadOnlyList<IMenuButtonProvider> menuItems, ICommand closeOverlayCommand = null)
+			: base(info, closeOverlayCommand, title ?? string.Empty, string.Empty)
 		{
 			mMenuItems = menuItems ?? new List<IMenuButtonProvider>();
 			UpdateDisplay();

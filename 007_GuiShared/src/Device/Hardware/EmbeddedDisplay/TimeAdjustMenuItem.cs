@@ -60,7 +60,7 @@ namespace GuiShared.Device.Hardware.EmbeddedDisplay
 			mShortDisplayName = formattedName;
 
 			//Create SelectCommand
-			SelectCommand = info.CommandFactory.Create(x => { /* No-op */ });
+			SelectCommand = info.CommandFactory.Create(x => { /* No-op */ }, ToolControlSystem.Enums.ConditionLocations.EDC_LockBoardLockDiagnosticsVM_Placeholder);
 		}
 
 		/// <summary>Formats a display name like so: [<paramref name="baseName"/> ←<paramref name="time"/>→] </summary>

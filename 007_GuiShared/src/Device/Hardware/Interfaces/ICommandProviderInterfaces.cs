@@ -1,6 +1,5 @@
 using System;
 using ToolControlHardware.Communication.Commands;
-using ToolControlHardware.Hardware;
 using ToolControlSystem.Enums;
 
 namespace GuiShared.Device.Hardware.Interfaces

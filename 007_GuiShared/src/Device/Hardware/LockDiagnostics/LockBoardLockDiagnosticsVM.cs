@@ -504,7 +504,7 @@ namespace GuiShared.Device.Hardware.LockDiagnostics
             SendLockRequestCommand = info.CommandFactory.Create<LockBoardLockDiagnosticsVM, bool>(x => SendLockRequestCommandExecute(), this, x => x.LockStateCommandInProcess, y => y == false, ConditionLocations.SendLockAttempt);
             LaunchCycleTestCommand = info.CommandFactory.Create<LockBoardLockDiagnosticsVM, bool>(x => LaunchCycleTestCommandExecute(), this, x => x.LockStateCommandInProcess, y => y == false, ConditionLocations.SendLockAttempt);
             // Audio can be toggled even while a lock command is in process.
-            ToggleAudioFeedbackCommand = info.CommandFactory.Create(x => ToggleAudioFeedbackCommandExecute(), ConditionLocations.ToggleAudioFeedbackAttempt, canExecuteAlwaysTrueIfTesting: true);
+            ToggleAudioFeedbackCommand = info.CommandFactory.Create(x => ToggleAudioFeedbackCommandExecute(), ConditionLocations.ToggleAudioFeedbackAttempt, canExecute: true);
             
 
             mAudioRefreshTimer = new PeriodicTimer(OnAudioRefreshTimerElapsed, AUDIO_INTERVAL_MILLISECONDS);

@@ -33,7 +33,7 @@ namespace GuiShared.Device.Hardware.LockDiagnostics
         private string mCurrentState = "";
 
         public LockCycleTestVM(IDeviceInfoBase deviceInfo, Action<Action<ConditionCodes, bool?>> getIsLockedStateFunction, Action<bool, Action<ConditionCodes>> moveLockWithCallbackFunction, Action<OverlayFinishTypes> closedCallback)
-            : base("Lock Cycle Diagnostics" , deviceInfo, HelpMenuKey.None, closedCallback: closedCallback)
+            : base("Lock Cycle Diagnostics" , deviceInfo, HelpMenuKey.None, onFinishedCallback: closedCallback)
         {
             mGetIsLockedStateFunction = getIsLockedStateFunction;
             mMoveLockWithCallbackFunction = moveLockWithCallbackFunction;
@@ -43,8 +43,8 @@ namespace GuiShared.Device.Hardware.LockDiagnostics
             mPauseTimer = new Common.Timers.OneShotTimer(OnPauseTimerElapsed, mPostUnLockDelayMillisecs);
 
             // Start is only enabled while no test is running; Stop only while one is.
-            StartCommand = Info.CommandFactory.Create(x => StartCommandExecute(), this, x => x.TestActive, x => !x, ConditionLocations.LockCycleTestStart, HandlerType.DisplayOverlay_Background, defaultWriteToFile: true);
-            StopCommand = Info.CommandFactory.Create(x => StopCommandExecute(), this, x => x.TestActive, x => x, ConditionLocations.LockCycleTestStop, HandlerType.DisplayOverlay_Background, defaultWriteToFile: true);
+            StartCommand = Info.CommandFactory.Create(x => StartCommandExecute(), this, x => x.TestActive, x => !x, ConditionLocations.LockCycleTestStart, HandlerType.DisplayOverlay_Background, writeToLog: true);
+            StopCommand = Info.CommandFactory.Create(x => StopCommandExecute(), this, x => x.TestActive, x => x, ConditionLocations.LockCycleTestStop, HandlerType.DisplayOverlay_Background, writeToLog: true);
         }
 
         public override void Activate()
@@ -84,7 +84,7 @@ namespace GuiShared.Device.Hardware.LockDiagnostics
         /// middle of a lock cycle.
         /// </summary>
         protected override ICommand CancelCommandCreate(ConditionLocations defaultLocation, bool defaultWriteToFile, Action defaultExecute, bool defaultCanExecute) =>
-            Info.CommandFactory.Create(x => defaultExecute?.Invoke(), this, x => x.TestActive, x => !x, defaultLocation, HandlerType.DisplayOverlay_Background, defaultWriteToFile: true);
+            Info.CommandFactory.Create(x => defaultExecute?.Invoke(), this, x => x.TestActive, x => !x, defaultLocation, HandlerType.DisplayOverlay_Background, writeToLog: true);
 
         public ICommand StartCommand { get; }
         public ICommand StopCommand { get; }
@@ -372,13 +372,11 @@ namespace GuiShared.Device.Hardware.LockDiagnostics
         private void SetToolStatusToIndicateTestState(bool isInCoolDown)
         {
             DeviceStatusHelper.UpdateDeviceStatusState(
-                            transmitHardwareCommandResult: isInCoolDown, 
-                            state: ToolStatuses.TestInProgress, 
-                            deviceInfo: mDeviceInfo, 
-                            toolId: mDeviceInfo.Device.ToolId.Value,
-                            replacePendingState: true, 
-                            returnToolStatus: null, 
-                            restoreTabletLastReportedToolStatus: true);
+                            currentStateShouldHaveStatus: isInCoolDown, 
+                            statusType: ToolStatuses.TestInProgress, 
+                            info: mDeviceInfo, 
+                            deviceToolId: mDeviceInfo.Device.ToolId.Value,
+                            logCurrentEmployee: true);
         }
 
         private void WriteCycleTestInfoToLog()

@@ -72,11 +72,11 @@ namespace GuiShared.Device.Hardware.LockDiagnostics
 
             // Every action is disabled while a process is active; all but retry also need their
             // Enable flag.
-            RetryCommand = Info.CommandFactory.Create(x => RetryCommandExecute(), this, x => x.ProcessIsActive, y => !y, ConditionLocations.LockFailDialogRetry, HandlerType.DisplayOverlay_Background, defaultWriteToFile: true);
-            CancelCommand = Info.CommandFactory.Create(x => CancelCommandExecute(), this, x => x.ProcessIsActive, y => y.EnableCancel, (x, y) => !x && y, ConditionLocations.LockFailDialogCancel, HandlerType.DisplayOverlay_Background, defaultWriteToFile: true);
-            DiagnosticsCommand = Info.CommandFactory.Create(x => DiagnosticsCommandExecute(), this, x => x.ProcessIsActive, y => y.EnableDiagnostics, (x, y) => !x && y, ConditionLocations.LockFailDialogDiagnostics, HandlerType.DisplayOverlay_Background, defaultWriteToFile: true);
-            ShutdownCommand = Info.CommandFactory.Create(x => ShutdownCommandExecute(), this, x => x.ProcessIsActive, y => y.EnableShutdown, (x, y) => !x && y, ConditionLocations.LockFailDialogShutdown, HandlerType.DisplayOverlay_Background, defaultWriteToFile: true);
-            ContinueCommand = Info.CommandFactory.Create(x => ContinueCommandExecute(), this, x => x.ProcessIsActive, y => y.EnableContinue, (x, y) => !x && y, ConditionLocations.LockFailDialogContinue, HandlerType.DisplayOverlay_Background, defaultWriteToFile: true);
+            RetryCommand = Info.CommandFactory.Create(x => RetryCommandExecute(), this, x => x.ProcessIsActive, y => !y, ConditionLocations.LockFailDialogRetry, HandlerType.DisplayOverlay_Background, writeToLog: true);
+            CancelCommand = Info.CommandFactory.Create(x => CancelCommandExecute(), this, x => x.ProcessIsActive, y => y.EnableCancel, (x, y) => !x && y, ConditionLocations.LockFailDialogCancel, HandlerType.DisplayOverlay_Background, writeToLog: true);
+            DiagnosticsCommand = Info.CommandFactory.Create(x => DiagnosticsCommandExecute(), this, x => x.ProcessIsActive, y => y.EnableDiagnostics, (x, y) => !x && y, ConditionLocations.LockFailDialogDiagnostics, HandlerType.DisplayOverlay_Background, writeToLog: true);
+            ShutdownCommand = Info.CommandFactory.Create(x => ShutdownCommandExecute(), this, x => x.ProcessIsActive, y => y.EnableShutdown, (x, y) => !x && y, ConditionLocations.LockFailDialogShutdown, HandlerType.DisplayOverlay_Background, writeToLog: true);
+            ContinueCommand = Info.CommandFactory.Create(x => ContinueCommandExecute(), this, x => x.ProcessIsActive, y => y.EnableContinue, (x, y) => !x && y, ConditionLocations.LockFailDialogContinue, HandlerType.DisplayOverlay_Background, writeToLog: true);
 
             if (Info.EmbeddedDisplay != null)
             {
@@ -149,7 +149,7 @@ namespace GuiShared.Device.Hardware.LockDiagnostics
             mDiagnosticsLaunchCallback?.Invoke();
             if (mInvokeCancelWhenDiagnosticsLaunched)
             {
-                mItem.Cancel(isContinue: false);
+                mItem.Cancel(continueWithError: false);
             }
         }
 
@@ -162,7 +162,7 @@ namespace GuiShared.Device.Hardware.LockDiagnostics
         private void ContinueCommandExecute()
         {
             ProcessIsActive = true;
-            mItem.Cancel(isContinue: true);
+            mItem.Cancel(continueWithError: true);
         }
 
         /// <summary>

@@ -7,7 +7,6 @@ using Database.Daos;
 using Database.Validators;
 using ToolControlSystem.Enums;
 using ToolControlHardware.Communication.Commands;
-using ToolControlHardware.Components.Drawers;
 using ToolControlHardware.Batteries;
 
 namespace GuiShared.Device.Hardware.Mocks
@@ -394,36 +393,36 @@ namespace GuiShared.Device.Hardware.Mocks
             //byte index variable used for dynamic indexer increments
             int i = 0;
             data[i++] = (byte)id;
-            data[i++] = (byte)PeripheralBatteryInfo.VOLTAGE;
+            data[i++] = (byte)PeripheralHealthCodes.BatteryVoltage;
             data[i++] = ((int)Battery.Voltage).GetByte(0);
             data[i++] = ((int)Battery.Voltage).GetByte(1);
-            data[i++] = (byte)PeripheralBatteryInfo.CURRENT;
+            data[i++] = (byte)PeripheralHealthCodes.BatteryCurrent;
             data[i++] = ((int)Battery.Current).GetByte(0);
             data[i++] = ((int)Battery.Current).GetByte(1);
             // The temperature is sent in tenths of a Kelvin: 77 °F gives 298.15 K, which becomes
             // 2981.
             var tempDegKelvin = (int)((double)(((Battery.TemperatureDegF - 32) * 5d / 9d) + 273.15) * 10);
-            data[i++] = (byte)PeripheralBatteryInfo.QMAX;
+            data[i++] = (byte)PeripheralHealthCodes.Temperature;
             data[i++] = tempDegKelvin.GetByte(0);
             data[i++] = tempDegKelvin.GetByte(1);
-            data[i++] = (byte)PeripheralBatteryInfo.RELSTATEOFCHARGE;
+            data[i++] = (byte)PeripheralHealthCodes.ChargeLevel;
             data[i++] = ((int)Battery.ChargeLevel).GetByte(0);
             data[i++] = ((int)Battery.ChargeLevel).GetByte(1);
-            data[i++] = (byte)PeripheralBatteryInfo.FULLCHARGECAPACITY;
+            data[i++] = (byte)PeripheralHealthCodes.ChargeCapacity;
             data[i++] = ((int)Battery.ChargeCapacity).GetByte(0);
             data[i++] = ((int)Battery.ChargeCapacity).GetByte(1);
             // The date packs as (year - 1980) << 9 | month << 5 | day; for example 2020-03-15
             // gives 40<<9 | 3<<5 | 15 = 20591.
             var manufacturingDate = (Battery.ManufacturingDate.Year - MANUFACTURING_DATE_YEAR_OFFSET) << 9 | Battery.ManufacturingDate.Month << 5 | Battery.ManufacturingDate.Day;
-            data[i++] = (byte)PeripheralBatteryInfo.MANUFACTURINGDATE;
+            data[i++] = (byte)PeripheralHealthCodes.ManufactureDate;
             data[i++] = manufacturingDate.GetByte(0);
             data[i++] = manufacturingDate.GetByte(1);
-            data[i++] = (byte)PeripheralBatteryInfo.SAFETYALERT;
+            data[i++] = (byte)PeripheralHealthCodes.SafetyStatus;
             //battery may have fictitious status values
             data[i++] = Battery.SafetyStatus?.GetByte(0) ?? 0;
             data[i++] = Battery.SafetyStatus?.GetByte(1) ?? 0;
 
-            data[i++] = (byte)PeripheralBatteryInfo.CHARGINGSTATUS;
+            data[i++] = (byte)PeripheralHealthCodes.ChargingStatus;
             data[i++] = Battery.ChargingStatus?.GetByte(0) ?? 0;
             data[i++] = Battery.ChargingStatus?.GetByte(1) ?? 0;
             return data;

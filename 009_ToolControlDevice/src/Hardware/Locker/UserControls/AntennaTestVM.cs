@@ -288,7 +288,7 @@ namespace ToolControlDevice.Hardware.Locker.UserControls
 
         protected override void OnFinished()
         {
-            mDeviceInfo.EventManager.GetEvent<GuiShared.Events.ChangeDeviceOperatingModeEvent>().Publish(GuiShared.DeviceOperatingModes.Opened);
+            mDeviceInfo.EventManager.GetEvent<GuiShared.Events.ChangeDeviceOperatingModeEvent>().Publish(GuiShared.DeviceOperatingModes.Diagnostics);
             base.OnFinished();
             mCallback?.Invoke(null);
         }

@@ -1,15 +1,11 @@
 using System;
 using Common;
 using System.Windows.Input;
-using ToolControlHardware.Hardware;
-using ToolControlHardware.Structures;
 using ToolControlGUI;
 using ToolControlGUI.Shared;
-using ToolControlHardware.Peripherals.OctaneSDK;
 using ToolControlSystem.Enums;
 using ToolControlGUI.Core.Events;
 using GuiShared;
-using ToolControlHardware.PLC;
 using ToolControlGUI.Core.Elements;
 using GuiShared.ViewModels;
 using static GuiShared.Events;
@@ -37,7 +33,7 @@ namespace ToolControlDevice.Hardware.Locker.UserControls
             mCallback = callback;
             // Switches the device into lock-control mode for as long as this screen is open;
             // OnFinished switches it back to None.
-            mDeviceInfo.EventManager.GetEvent<ChangeDeviceOperatingModeEvent>().Publish(DeviceOperatingModes.InitializationMenuLockControl);
+            mDeviceInfo.EventManager.GetEvent<ChangeDeviceOperatingModeEvent>().Publish(DeviceOperatingModes.Diagnostics);
 
             SendUnlockCommand = new AdvancedCommand(base.Info.ErrorHandlerFactory, ConditionLocations.LockControlScreen, HandlerType.DisplayOverlay)
             {
@@ -134,7 +130,7 @@ namespace ToolControlDevice.Hardware.Locker.UserControls
             {
                 mHal.DoorStatusInterface.DoorStatusUpdated -= OnDoorStatusUpdated;
             }
-            mDeviceInfo.EventManager.GetEvent<ChangeDeviceOperatingModeEvent>().Publish(DeviceOperatingModes.None);
+            mDeviceInfo.EventManager.GetEvent<ChangeDeviceOperatingModeEvent>().Publish(DeviceOperatingModes.Normal);
             base.OnFinished();
             mCallback?.Invoke(null);
         }

@@ -2,7 +2,6 @@ using Common;
 using ToolControlDevice.OverlayControls;
 using ToolControlDevice.OverlayControls.Menu;
 using ToolControlGUI;
-using ToolControlHardware.Peripherals.Cameras;
 using ToolControlSystem.Enums;
 using GuiShared;
 using GuiShared.ViewModels;

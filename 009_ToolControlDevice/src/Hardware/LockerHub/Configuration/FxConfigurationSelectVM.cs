@@ -1116,7 +1116,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Configuration
 		protected override void OnFinished()
 		{
 			// Leaving device operation mode
-			Info.EventManager.GetEvent<Events.ChangeDeviceOperatingModeEvent>().Publish(DeviceOperatingModes.Idle);
+			Info.EventManager.GetEvent<Events.ChangeDeviceOperatingModeEvent>().Publish(DeviceOperatingModes.Normal);
 
 			base.OnFinished();
 			mCallback?.Invoke(null);

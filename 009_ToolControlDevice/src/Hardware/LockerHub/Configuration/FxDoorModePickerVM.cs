@@ -64,7 +64,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Configuration
         public ICommand SetAllDropOffModeCommand { get; }
         private void SetAllDropOffModeCommandExecute()
         {
-            mLockerVM.SetAllEligibleItemsCompartmentTypeAndBackground(CompartmentTypes.DropOff);
+            mLockerVM.SetAllEligibleItemsCompartmentTypeAndBackground(CompartmentTypes.Dropoff);
         }
         #endregion
         #region Public
@@ -107,7 +107,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Configuration
             {
                 // Any mode other than Inventory becomes Inventory, so a DropOff door flips to
                 // Inventory and an Inventory door to DropOff.
-                mLockerVM.SetItemCompartmentTypeAndBackground(item, item.WrappedItem.CompartmentType == CompartmentTypes.Inventory ? CompartmentTypes.DropOff : CompartmentTypes.Inventory);
+                mLockerVM.SetItemCompartmentTypeAndBackground(item, item.WrappedItem.CompartmentType == CompartmentTypes.Inventory ? CompartmentTypes.Dropoff : CompartmentTypes.Inventory);
                 Log.Write($"Set door {item.Address} to {item.WrappedItem.CompartmentType}");
             }
         }

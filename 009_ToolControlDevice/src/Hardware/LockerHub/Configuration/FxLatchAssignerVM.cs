@@ -80,14 +80,14 @@ namespace ToolControlDevice.Hardware.LockerHub.Configuration
 		{
 			// Maintenance mode is published before the first task, and OnFinished sets the mode
 			// back to None.
-			mDeviceInfo.EventManager.GetEvent<ChangeDeviceOperatingModeEvent>().Publish( DeviceOperatingModes.MaintenanceAssistant );
+			mDeviceInfo.EventManager.GetEvent<ChangeDeviceOperatingModeEvent>().Publish( DeviceOperatingModes.Configuration );
 			NextTask();
 			base.Activate();
 		}
 
 		protected override void OnFinished()
 		{
-			mDeviceInfo.EventManager.GetEvent<ChangeDeviceOperatingModeEvent>().Publish( DeviceOperatingModes.None );
+			mDeviceInfo.EventManager.GetEvent<ChangeDeviceOperatingModeEvent>().Publish( DeviceOperatingModes.Normal );
 			mFinishCallback?.Invoke( null );
 			// Reinitialize runs after the callback. Whatever the callback does happens before the
 			// hardware restarts.

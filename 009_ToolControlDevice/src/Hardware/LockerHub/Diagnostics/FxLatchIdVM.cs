@@ -45,7 +45,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Diagnostics {
 			DefaultBackground.Freeze();
 			UnassignedBackground.Freeze();
 
-			mDeviceInfo.EventManager.GetEvent<ChangeDeviceOperatingModeEvent>().Publish(DeviceOperatingModes.LockerTest);
+			mDeviceInfo.EventManager.GetEvent<ChangeDeviceOperatingModeEvent>().Publish(DeviceOperatingModes.Diagnostics);
 
 			LockerVM = new FxLockerVM(info, (info.HardwareLayer.HardwareInterface as ILockerHubMainHw)?.FxSetup?.CompartmentDisplays);
 
@@ -112,7 +112,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Diagnostics {
 				mAutoRunTimer.Dispose();
 				mAutoRunTimer = null;
 			}
-			mDeviceInfo.EventManager.GetEvent<ChangeDeviceOperatingModeEvent>().Publish(DeviceOperatingModes.Idle);
+			mDeviceInfo.EventManager.GetEvent<ChangeDeviceOperatingModeEvent>().Publish(DeviceOperatingModes.Normal);
 			base.OnFinished();
 			mCallback?.Invoke(null);
 		}

@@ -803,7 +803,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Diagnostics
 
             mDeviceInfo.SaveEventLogToDatabase(DiagnosticsLogBuilder.DiagnosticsModeEnded(Info.EventInfo, "LockerHub Diagnostics"));
 
-            Info.EventManager.GetEvent<ChangeDeviceOperatingModeEvent>().Publish(DeviceOperatingModes.Run);
+            Info.EventManager.GetEvent<ChangeDeviceOperatingModeEvent>().Publish(DeviceOperatingModes.Normal);
 
             base.OnFinished();
 

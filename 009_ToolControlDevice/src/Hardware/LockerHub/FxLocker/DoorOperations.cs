@@ -12,7 +12,6 @@ using ToolControlDevice.Hardware.CommandsDralaNix;
 using ToolControlGUI;
 using ToolControlGUI.Tools.DisplayClasses;
 using ToolControlGUI.ViewModels;
-using ToolControlHardware.Interfaces;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.LocalizedText;

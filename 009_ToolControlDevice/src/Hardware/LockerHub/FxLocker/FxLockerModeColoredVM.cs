@@ -189,10 +189,10 @@ namespace ToolControlDevice.Hardware.LockerHub.FxLocker
                     }
 
                     break;
-                case CompartmentTypes.DropOff:
+                case CompartmentTypes.Dropoff:
                     if (item.ItemType.SupportsDropOffMode())
                     {
-                        item.WrappedItem.CompartmentType = CompartmentTypes.DropOff;
+                        item.WrappedItem.CompartmentType = CompartmentTypes.Dropoff;
                         var brush = mDropOffBrush;
                         if (mDifferentiateEmptyCompartments)
                         {

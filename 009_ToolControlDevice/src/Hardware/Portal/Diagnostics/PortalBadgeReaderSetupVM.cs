@@ -134,7 +134,7 @@ namespace ToolControlDevice.Hardware.Portal.Diagnostics
             Info.EventManager.GetEvent<UserScanReceivedEvent>().Unsubscribe(OnUserScanReceivedEvent);
 
             // Operational Notification.
-            Info.EventManager.GetEvent<ChangeDeviceOperatingModeEvent>().Publish(DeviceOperatingModes.Operational);
+            Info.EventManager.GetEvent<ChangeDeviceOperatingModeEvent>().Publish(DeviceOperatingModes.Normal);
 
             base.OnFinished();
             mCallback?.Invoke(null);

@@ -45,7 +45,7 @@ namespace ToolControlDevice.Hardware.Portal.Diagnostics
             UpdateTestInfo();
             // The mode change and the start-of-diagnostics log entry happen before any child view
             // model is built, so hardware touched by them is already in diagnostic mode.
-            info.EventManager.GetEvent<ChangeDeviceOperatingModeEvent>().Publish(DeviceOperatingModes.Diagnostic);
+            info.EventManager.GetEvent<ChangeDeviceOperatingModeEvent>().Publish(DeviceOperatingModes.Diagnostics);
             info.SaveEventLogToDatabase(DiagnosticsLogBuilder.DiagnosticsModeStarted(info.EventInfo, "Portal Diagnostics"));
 
             // Null hardware counts as real hardware here; the child view models then get null

@@ -4,7 +4,6 @@ using System.Linq;
 using GuiShared;
 using GuiShared.ViewModels;
 using ToolControlDevice.Hardware.LockerHub;
-using ToolControlHardware.Utility;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.LocalizedText;

@@ -83,7 +83,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Configuration
 
             // Paired with the switch back to Normal in OnWorkFlowCompleted; the callback is
             // invoked after that switch.
-            mDeviceInfo.EventManager.GetEvent<ChangeDeviceOperatingModeEvent>().Publish(DeviceOperatingModes.LongRunning);
+            mDeviceInfo.EventManager.GetEvent<ChangeDeviceOperatingModeEvent>().Publish(DeviceOperatingModes.Configuration);
 
         }
         #endregion

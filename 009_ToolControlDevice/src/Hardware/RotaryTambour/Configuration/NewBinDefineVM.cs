@@ -12,7 +12,6 @@ using ToolControlDevice.Hardware.RotaryTambour.Operations;
 using ToolControlDevice.Hardware.RotaryTambour.UserControls;
 using ToolControlGUI.Shared;
 using ToolControlGUI.Tools.Compartments;
-using ToolControlHardware.Communication.InputData;
 using ToolControlOperations;
 using ToolControlSystem;
 using ToolControlSystem.Enums;

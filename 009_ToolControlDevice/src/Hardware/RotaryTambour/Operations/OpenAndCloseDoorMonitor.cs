@@ -138,7 +138,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Operations
             ExceptionHelper.ExceptionDisplayHandler(ConditionLocations.OpenAndCloseDoorMonitor_OnDeviceOperatingModeChanged,
                 mInfo, () =>
                 {
-                    if (newMode == DeviceOperatingModes.ServiceDiagnostics)
+                    if (newMode == DeviceOperatingModes.ServiceConnectionDiagnostics)
                     {
                         //Entered diagnostics mode, stop polling, cancel any in-progress poll
                         lock (mLockObject)

@@ -15,7 +15,6 @@ using System.Windows.Controls;
 using ToolControlGUI;
 using ToolControlGUI.Tools;
 using ToolControlGUI.Tools.Compartments;
-using ToolControlHardware.Hardware.Exceptions;
 using ToolControlSystem.Enums;
 using ToolControlSystem.LocalizedText;
 using ToolControlSystem.Wcf;

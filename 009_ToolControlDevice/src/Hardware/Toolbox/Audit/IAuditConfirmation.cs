@@ -1,4 +1,3 @@
-using ToolControlHardware.Communication.HardwareRequests;
 using ToolControlSystem;
 
 namespace ToolControlDevice.Hardware.Toolbox.Audit;

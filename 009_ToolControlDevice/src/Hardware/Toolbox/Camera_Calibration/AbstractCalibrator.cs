@@ -126,7 +126,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
         mInfo,
         () =>
         {
-          if (result != null && result.Condition != ConditionCodes.OK)
+          if (result != null && result.Condition != ConditionCodes.Ok)
           {
             Common.Log.Write(result.DevInfo());
 
@@ -252,7 +252,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
       }
 
       mInfo.EventManager.GetEvent<OverlayRequestEvent>().Publish(this);
-      mInfo.EventManager.GetEvent<ChangeDeviceOperatingModeEvent>().Publish(DeviceOperatingModes.UnlockedWorking);
+      mInfo.EventManager.GetEvent<ChangeDeviceOperatingModeEvent>().Publish(DeviceOperatingModes.Calibration);
 
 
       // Order matters: calibration mode must be set before any worker runs, and relocking must

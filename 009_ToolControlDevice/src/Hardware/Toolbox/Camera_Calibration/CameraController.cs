@@ -97,31 +97,31 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
 
             mLedController = ledController;
 
-            StartAnalyzingCommand = new AdvancedCommand(errorHandlerFactory: info.ErrorHandlerFactory, locationCode: ConditionLocations.CameraCalibrationAnalyzingTask) { CanExecuteDelegate = x => StartAnalyzingCommandCanExecute(), ExecuteDelegate = x => StartAnalyzingCommandExecute() };
+            StartAnalyzingCommand = new AdvancedCommand(errorHandlerFactory: info.ErrorHandlerFactory, location: ConditionLocations.CameraCalibrationAnalyzingTask) { CanExecuteDelegate = x => StartAnalyzingCommandCanExecute(), ExecuteDelegate = x => StartAnalyzingCommandExecute() };
             mButtonChoices.Add(new ScreenObjectSelectorDisplay(new NameId(-1, "▶"), StartAnalyzingCommand, null, isVisible: true, " ", GUIStrings.Start));
 
-            PauseCommand = new AdvancedCommand(errorHandlerFactory: info.ErrorHandlerFactory, locationCode: ConditionLocations.CameraCalibrationPauseTask) { CanExecuteDelegate = x => PauseCommandCanExecute(), ExecuteDelegate = x => PauseCommandExecute() };
+            PauseCommand = new AdvancedCommand(errorHandlerFactory: info.ErrorHandlerFactory, location: ConditionLocations.CameraCalibrationPauseTask) { CanExecuteDelegate = x => PauseCommandCanExecute(), ExecuteDelegate = x => PauseCommandExecute() };
             mButtonChoices.Add(new ScreenObjectSelectorDisplay(new NameId(-1, "⏸\uFE0F"), PauseCommand, null, isVisible: true, " ", GUIStrings.Pause));
 
-            StartAutoBrightnessCommand = new AdvancedCommand(errorHandlerFactory: info.ErrorHandlerFactory, locationCode: ConditionLocations.CameraCalibrationAutoStartTask) { CanExecuteDelegate = x => StartAutoBrightnessCommandCanExecute(), ExecuteDelegate = x => StartAutoBrightnessCommandExecute() };
+            StartAutoBrightnessCommand = new AdvancedCommand(errorHandlerFactory: info.ErrorHandlerFactory, location: ConditionLocations.CameraCalibrationAutoStartTask) { CanExecuteDelegate = x => StartAutoBrightnessCommandCanExecute(), ExecuteDelegate = x => StartAutoBrightnessCommandExecute() };
             mButtonChoices.Add(new ScreenObjectSelectorDisplay(new NameId(-1, BRIGHTNESS_SYMBOL), StartAutoBrightnessCommand, null, isVisible: true, GUIStrings.ImageBrightness, $"{GUIStrings.ImageBrightness}: {GUIStrings.AutomaticAbbrev}"));
 
-            IncreaseBrightnessCommand = new AdvancedCommand(errorHandlerFactory: info.ErrorHandlerFactory, locationCode: ConditionLocations.CameraCalibrationBrightKeyTask) { CanExecuteDelegate = x => IncreaseBrightnessCommandCanExecute(), ExecuteDelegate = x => IncreaseBrightnessCommandExecute() };
+            IncreaseBrightnessCommand = new AdvancedCommand(errorHandlerFactory: info.ErrorHandlerFactory, location: ConditionLocations.CameraCalibrationBrightKeyTask) { CanExecuteDelegate = x => IncreaseBrightnessCommandCanExecute(), ExecuteDelegate = x => IncreaseBrightnessCommandExecute() };
             mButtonChoices.Add(new ScreenObjectSelectorDisplay(new NameId(-1, "▲"), IncreaseBrightnessCommand, null, isVisible: true, GUIStrings.ImageBrightness, $"{GUIStrings.ImageBrightness}: {GUIStrings.Increase}"));
 
-            DecreaseBrightnessCommand = new AdvancedCommand(errorHandlerFactory: info.ErrorHandlerFactory, locationCode: ConditionLocations.CameraCalibrationDarkKeyTask) { CanExecuteDelegate = x => DecreaseBrightnessCommandCanExecute(), ExecuteDelegate = x => DecreaseBrightnessCommandExecute() };
+            DecreaseBrightnessCommand = new AdvancedCommand(errorHandlerFactory: info.ErrorHandlerFactory, location: ConditionLocations.CameraCalibrationDarkKeyTask) { CanExecuteDelegate = x => DecreaseBrightnessCommandCanExecute(), ExecuteDelegate = x => DecreaseBrightnessCommandExecute() };
             mButtonChoices.Add(new ScreenObjectSelectorDisplay(new NameId(-1, "▼"), DecreaseBrightnessCommand, null, isVisible: true, GUIStrings.ImageBrightness, $"{GUIStrings.ImageBrightness}: {GUIStrings.Decrease}"));
 
-            ExpandedWindowCommand = new AdvancedCommand(errorHandlerFactory: info.ErrorHandlerFactory, locationCode: ConditionLocations.CameraCalibrationFullTask) { CanExecuteDelegate = x => ExpandedWindowCommandCanExecute(), ExecuteDelegate = x => ExpandedWindowCommandExecute() };
+            ExpandedWindowCommand = new AdvancedCommand(errorHandlerFactory: info.ErrorHandlerFactory, location: ConditionLocations.CameraCalibrationFullTask) { CanExecuteDelegate = x => ExpandedWindowCommandCanExecute(), ExecuteDelegate = x => ExpandedWindowCommandExecute() };
             mButtonChoices.Add(new ScreenObjectSelectorDisplay(new NameId(-1, "⛶"), ExpandedWindowCommand, null, isVisible: true, GUIStrings.Options, GUIStrings.CameraViewFullToggleButton));
 
-            DisplayRawImageToggleCommand = new AdvancedCommand(errorHandlerFactory: info.ErrorHandlerFactory, locationCode: ConditionLocations.CameraCalibrationFlippedUpsideDownTask) { CanExecuteDelegate = x => DisplayRawImageToggleCommandCanExecute(), ExecuteDelegate = x => DisplayRawImageToggleCommandExecute() };
+            DisplayRawImageToggleCommand = new AdvancedCommand(errorHandlerFactory: info.ErrorHandlerFactory, location: ConditionLocations.CameraCalibrationFlippedUpsideDownTask) { CanExecuteDelegate = x => DisplayRawImageToggleCommandCanExecute(), ExecuteDelegate = x => DisplayRawImageToggleCommandExecute() };
             mButtonChoices.Add(new ScreenObjectSelectorDisplay(new NameId(-1, "🎨"), DisplayRawImageToggleCommand, null, isVisible: true, GUIStrings.Options, GUIStrings.CameraViewEnhancedToggleButton));
 
-            ToggleCameraColorTagOutputCommand = new AdvancedCommand(errorHandlerFactory: info.ErrorHandlerFactory, locationCode: ConditionLocations.ColorTrackingDebugOutputTask) { CanExecuteDelegate = x => ToggleCameraColorTagOutputCommandCanExecute(), ExecuteDelegate = x => ToggleCameraColorTagOutputCommandExecute() };
+            ToggleCameraColorTagOutputCommand = new AdvancedCommand(errorHandlerFactory: info.ErrorHandlerFactory, location: ConditionLocations.ColorTrackingDebugOutputTask) { CanExecuteDelegate = x => ToggleCameraColorTagOutputCommandCanExecute(), ExecuteDelegate = x => ToggleCameraColorTagOutputCommandExecute() };
             mButtonChoices.Add(new ScreenObjectSelectorDisplay(new NameId(-1, "🏷"), ToggleCameraColorTagOutputCommand, null, isVisible: true, GUIStrings.Options, $"{GUIStrings.ColorIdTag}: {GUIStrings.Diagnostics}"));
 
-            ToggleMaxLedLightsCommand = new AdvancedCommand(errorHandlerFactory: info.ErrorHandlerFactory, locationCode: ConditionLocations.ColorTrackingPositioningTask) { CanExecuteDelegate = x => ToggleMaxLedLightsCommandCanExecute(), ExecuteDelegate = x => ToggleMaxLedLightsCommandExecute() };
+            ToggleMaxLedLightsCommand = new AdvancedCommand(errorHandlerFactory: info.ErrorHandlerFactory, location: ConditionLocations.ColorTrackingPositioningTask) { CanExecuteDelegate = x => ToggleMaxLedLightsCommandCanExecute(), ExecuteDelegate = x => ToggleMaxLedLightsCommandExecute() };
             // The command always exists, but its button is shown only when an LED controller was
             // supplied.
             if (ledController != null)

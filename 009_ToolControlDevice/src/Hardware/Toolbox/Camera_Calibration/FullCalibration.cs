@@ -5,7 +5,6 @@ using ToolControlSystem;
 using ToolControlSystem.LocalizedText;
 using DeviceParameterEntity = Database.Model.DeviceParameter.DeviceParameterEntity;
 using Common;
-using ToolControlHardware.Functions;
 using GuiShared;
 
 namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Drawing;
-using ToolControlHardware.Camera;
 
 namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration;
 

@@ -10,7 +10,6 @@ using GuiShared.ViewModels;
 using ToolControlDevice.Hardware.Devices;
 using ToolControlGUI;
 using ToolControlGUI.Shared.ViewModels;
-using ToolControlHardware.Toolbox;
 using ToolControlSystem.LocalizedText;
 using ToolControlSystem.Enums;
 

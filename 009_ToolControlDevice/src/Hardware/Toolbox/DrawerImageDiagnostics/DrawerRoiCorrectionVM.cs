@@ -73,7 +73,7 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerImageDiagnostics
         {
             mCallback = callback;
             mDeviceInfo.EventManager.GetEvent<ChangeDeviceOperatingModeEvent>()
-                .Publish(DeviceOperatingModes.DiagnosticsMode);
+                .Publish(DeviceOperatingModes.Diagnostics);
 
             mDeviceInfo.SaveEventLogToDatabase(DiagnosticsLogBuilder.DiagnosticsModeStarted(
                 Info.EventInfo, @"Drawer Image Rectangle Scaling"));

@@ -12,7 +12,6 @@ using ToolControlGUI;
 using ToolControlGUI.Shared;
 using ToolControlGUI.Tools.Pockets;
 using ToolControlSystem.LocalizedText;
-using ToolControlHardware.Definitions;
 using ToolControlDevice.Hardware.CameraBoard;
 
 using Database.Update;

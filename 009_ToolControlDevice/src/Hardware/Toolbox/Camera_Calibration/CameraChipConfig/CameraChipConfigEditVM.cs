@@ -583,7 +583,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration.CameraChipConfig
                         //if save failed, we want to return the toolbox to normal operating mode,
                         //possibly overriding the user's intentions
                         mInfo.EventManager.GetEvent<Events.ChangeDeviceOperatingModeEvent>()
-                            .Publish(DeviceOperatingModes.Operational);
+                            .Publish(DeviceOperatingModes.Normal);
                         //Want to reinitialize since action was drastic, and could bring us in bad state
                         mInfo.HardwareLayer.Reinitialize();
                         RgbGains.ForEach(g =>
@@ -793,7 +793,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration.CameraChipConfig
                     void onRgbComplete()
                     {
                         mInfo.EventManager.GetEvent<Events.ChangeDeviceOperatingModeEvent>()
-                            .Publish(DeviceOperatingModes.Operational);
+                            .Publish(DeviceOperatingModes.Normal);
                         //Want to reinitialize since action was drastic, and could bring us in bad state
                         mInfo.HardwareLayer.Reinitialize();
                         RgbGains.ForEach(g =>
@@ -854,7 +854,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration.CameraChipConfig
                             else
                             {
                                 mInfo.EventManager.GetEvent<Events.ChangeDeviceOperatingModeEvent>()
-                                    .Publish(DeviceOperatingModes.CameraChipConfigEditing);
+                                    .Publish(DeviceOperatingModes.Calibration);
                                 mToolboxHardware.HardwareLayer.SetSystemModeInterface.SendCommandToDevice(
                                     new SetSystemModeCommand(SystemModes.MaintenanceLocked, result =>
                                     {

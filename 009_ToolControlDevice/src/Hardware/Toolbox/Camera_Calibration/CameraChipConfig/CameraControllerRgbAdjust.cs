@@ -5,7 +5,6 @@ using ToolBoxSpecificFunctionality.Camera_Calibration.CameraImages;
 using GuiShared;
 using GuiShared.MVVM;
 using ToolControlSystem;
-using ToolControlHardware.Interfaces.CameraCalibration.CalibrationImages;
 using ToolControlDevice.Hardware.CameraBoard;
 using ToolControlDevice.Hardware.Commands;
 using ToolControlDevice.Hardware.Interfaces;

@@ -1,0 +1,36 @@
+using System;
+using ToolControlSystem.Enums;
+using ToolControlSystem.EventLog.DbChange;
+using ToolControlSystem.Wcf;
+using Xunit;
+
+namespace Tests.ToolControlSystem
+{
+    public class EventLogBuilderTests
+    {
+        [Fact]
+        public void MasterToolChangeGivesEventLogWithActionAndDataFields()
+        {
+            var time = new DateTime(2024, 3, 1, 12, 0, 0, DateTimeKind.Utc);
+
+            WcfEventLog log = MasterToolLogBuilder.DefaultToleranceChanged(time, 7, 42, "0.5", "0.75");
+
+            Assert.Equal(LogActions.MasterToolDefaultToleranceChanged, log.Action);
+            Assert.Equal(time, log.EventTime);
+            Assert.Equal(7, log.EmployeeId);
+            Assert.Equal(EventLogDataTypes.MasterTools, log.DataType);
+            Assert.Equal(42, log.DataIDIs);
+            Assert.Equal(global::ToolControlSystem.EventLog.EventLog.ROOT_LOCATION_ID, log.ParentSourceID);
+            Assert.Equal("0.5" + global::ToolControlSystem.EventLog.EventLog.CHANGE_SYMBOL + "0.75", log.Data);
+        }
+
+        [Fact]
+        public void MissingOldValueIsWrittenAsEmptySymbolAndLongDataIsCutToTheColumn()
+        {
+            WcfEventLog log = MasterToolLogBuilder.DefaultToleranceChanged(null, 7, 42, null, new string('x', 1000));
+
+            Assert.StartsWith(global::ToolControlSystem.EventLog.EventLog.EMPTY_SYMBOL + global::ToolControlSystem.EventLog.EventLog.CHANGE_SYMBOL, log.Data);
+            Assert.Equal(global::ToolControlSystem.EventLog.EventLog.DATA_FIELD_MAX_LENGTH, log.Data.Length);
+        }
+    }
+}

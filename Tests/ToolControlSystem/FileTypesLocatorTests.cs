@@ -1,0 +1,34 @@
+using System;
+using System.IO;
+using ToolControlSystem.Enums;
+using ToolControlSystem.FileTransfer;
+using ToolControlSystem.Wcf;
+using Xunit;
+
+namespace Tests.ToolControlSystem
+{
+    public class FileTypesLocatorTests
+    {
+        [Fact]
+        public void FoamFileOfADrawerIsInTheDeviceDataFolderOfItsSerialNumber()
+        {
+            FileTypesLocator.ConfigForAdminClient("server", 8080);
+
+            var locator = new FileTypesLocator(new WcfFileTransferRequest { Type = FileTypes.FoamFile, SerialNumber = "ZA7AP001", TypeIndex = 3 });
+
+            Assert.Equal("Drawer3.txt", locator.FileName);
+            string expectedEnd = Path.Combine("server", "8080", FileTypesLocator.FileDirectoryConstants.DEVICE_DATA_DIRECTORY,
+                "ZA7AP001", FileTypesLocator.FileDirectoryConstants.FOAM_FILES, "Drawer3.txt");
+            Assert.EndsWith(expectedEnd, locator.FullPath);
+        }
+
+        [Fact]
+        public void SerialNumberThatWouldLeaveItsFolderIsRefused()
+        {
+            FileTypesLocator.ConfigForAdminClient("server", 8080);
+
+            Assert.Throws<ArgumentException>(() =>
+                new FileTypesLocator(new WcfFileTransferRequest { Type = FileTypes.FoamFile, SerialNumber = "..", TypeIndex = 3 }));
+        }
+    }
+}
