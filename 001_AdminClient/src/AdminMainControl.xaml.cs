@@ -244,11 +244,9 @@ namespace AdminClient
                                 (new DialogOverlayVM(
                                     LocalizedText.GUIStrings.FilteredViewWarning,
                                     mMediator,
-                                    forcedSelectionOpposite: false,
-                                    rightButtonContent: LocalizedText.GUIStrings.Continue,
-                                    leftButtonContent: LocalizedText.GUIStrings.Clear,
-                                    numberOfButtons: 2,
-                                    opposite: response => { if (!response) mMediator.CurrentScreenManager.ClearFilters(); })).Launch();
+                                    yesText: LocalizedText.GUIStrings.Continue,
+                                    noText: LocalizedText.GUIStrings.Clear,
+                                    callback: response => { if (!response) mMediator.CurrentScreenManager.ClearFilters(); })).Launch();
                             }
                         }
                     }

@@ -303,7 +303,7 @@ namespace Database
                 DetectionTolerance = 0
             };
 
-            // The parsed serial parts are only used further down, to seed the BatteryConfiguration
+            // The parsed serial parts are only used further down, to seed the RechargeableHardwareConfig
             // parameter.
             var parts = SerialNumberValidator.GetDeviceInfoFromSerialNumber(serialNumber);
 
@@ -323,13 +323,13 @@ namespace Database
 
             // Use some placeholders that can be adjusted as needed.
             //  Ensure the serial is in place
-            pd.UpdateSingleParameter(ParameterNamesDevice.HardwareIdentifier, serialNumber);
+            pd.UpdateSingleParameter(ParameterNamesDevice.SerialNumber, serialNumber);
 
             // Ensure battery config is updated (for test DBs on the dev PC, the values in the HW may be different)
-            pd.UpdateSingleParameter(ParameterNamesDevice.BatteryConfiguration, null, null, (int)parts.BatteryConfig);
+            pd.UpdateSingleParameter(ParameterNamesDevice.RechargeableHardwareConfig, null, null, (int)parts.BatteryConfig);
 
             // A good default for testing scenarios 
-            pd.UpdateSingleParameter(ParameterNamesDevice.SensorMask, null, null, null, null, false);
+            pd.UpdateSingleParameter(ParameterNamesDevice.SecurityCamerasEnabled, null, null, null, null, false);
         }
 
         /// <summary>

@@ -211,7 +211,7 @@ namespace GuiShared
         {
             var fileLocator = new FileTypesLocator(FileTypes.Log);
             fileLocator.CreateDirectoryIfDoesNotExist();
-            fileLocator.Directory.InitializeLog();
+            LogExtensions.InitializeLog(fileLocator.Directory);
         }
 
         private string ServiceAccessBackupFromFile()
@@ -336,8 +336,8 @@ namespace GuiShared
                         Common.Log.Write("Loading device config");
                         // When there is no serial number or no device row, -1 selects the default
                         // config.
-                        var locationId = new WcfDeviceGetter(connection: connection).GetByPrimaryKey(initResults.Parameters?.SerialNumber ?? "")?.InventoryLocationId ?? -1;
-                        initResults.Config = new WcfConfigGetter(connection: connection).GetAppliedConfigForLocationId(locationId);
+                        var locationId = new WcfDeviceGetter(dbConnection: connection).GetByPrimaryKey(initResults.Parameters?.SerialNumber ?? "")?.InventoryLocationId ?? -1;
+                        initResults.Config = new WcfConfigGetter(dbConnection: connection).GetAppliedConfigForLocationId(locationId);
                     };
                 }, ConditionLocations.LocationL15);
             }

@@ -14,6 +14,7 @@ using GuiShared.ServiceInterface;
 using GuiShared.ViewModels;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
+using ToolControlSystem.FileTransfer;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.Wcf;
 

@@ -27,7 +27,7 @@ namespace GuiShared
         {
             var compartments = new WcfCompartmentGetter(dbConnection).GetAll();
             var compartmentPendingUpdates =
-                pendingUpdateDb.GetListOfAll().Where(pu => pu.UpdateType == PendingParameter.UpdateTypes.Compartment).ToList();
+                pendingUpdateDb.GetListOfAll().Where(pu => pu.UpdateType == ToolControlSystem.Enums.PendingUpdateTypes.Compartment).ToList();
             if (compartmentPendingUpdates.Any(cpu => cpu.UpdateId == FullCacheUpdate))
             {
                 ServiceOperationWrapper.FaultExceptionToToolControlWrapper(() =>

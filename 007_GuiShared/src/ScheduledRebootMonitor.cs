@@ -25,7 +25,7 @@ namespace GuiShared
 
             // Start the initial check
             mRebootCheckTimer = new OneShotTimer(RebootCheck, REBOOT_CHECK_TIMER_INITIAL_MSECS);
-            mRebootCheckTimer.Start(null);
+            mRebootCheckTimer.Start();
         }
 
         public void Dispose()

@@ -25,7 +25,7 @@ using GuiShared.ServiceInterface;
 using GuiShared.ViewModels;
 using Microsoft.Win32;
 using Newtonsoft.Json;
-using ToolControlDevice.Events;
+using static ToolControlDevice.Events;
 using ToolControlDevice.Hardware;
 using ToolControlDevice.Login;
 using ToolControlDevice.Printer;

@@ -124,9 +124,13 @@ namespace ToolControlGUI
 
         #region Selection and new items
         /// <summary>
-        /// Location whose permissions apply to the selection; -1 for none.
+        /// Location whose permissions apply to the selection; -1 for none. Editors without a
+        /// list to select from (the settings) do not support it.
         /// </summary>
-        protected abstract int GetLocationIdForNewSelection(IScreenObject newSelection);
+        protected virtual int GetLocationIdForNewSelection(IScreenObject newSelection)
+        {
+            throw new NotSupportedException();
+        }
 
         public virtual void SelectedObjectChanged(IScreenObject newSelection)
         {
@@ -141,9 +145,13 @@ namespace ToolControlGUI
         }
 
         /// <summary>
-        /// Sets up a new item; the result tells the caller whether one was created.
+        /// Sets up a new item; the result tells the caller whether one was created. Not supported
+        /// unless a derived editor creates items.
         /// </summary>
-        public abstract void CreateNewItem(Action<bool> OnCreateNewResult, int? previouslySelectedItemId);
+        public virtual void CreateNewItem(Action<bool> OnCreateNewResult, int? previouslySelectedItemId)
+        {
+            throw new NotSupportedException();
+        }
 
         /// <summary>
         /// Starts a new item homed at homeLocationId: the child editors get CreateNew, unless
@@ -196,9 +204,23 @@ namespace ToolControlGUI
         #endregion
 
         #region Saving
-        public abstract void GetUpdate(Action<IGuiUpdaterManager> callback);
+        /// <summary>
+        /// Hands the update of the edits to the callback; not supported by editors that save
+        /// their own way.
+        /// </summary>
+        public virtual void GetUpdate(Action<IGuiUpdaterManager> callback)
+        {
+            throw new NotSupportedException();
+        }
 
-        public abstract IGuiUpdaterManager GetUpdateForDeleteOrRestore(bool restore);
+        /// <summary>
+        /// The update deleting (or restoring) the item shown; not supported by editors whose
+        /// items cannot be deleted.
+        /// </summary>
+        public virtual IGuiUpdaterManager GetUpdateForDeleteOrRestore(bool restore)
+        {
+            throw new NotSupportedException();
+        }
 
         /// <summary>
         /// Throws the edits away: the child editors reload the selected item.

@@ -22,13 +22,13 @@ namespace ToolControlSystem
         /// </summary>
         [DataMember] public int UniqueOwnerId { get; set; }
 
-        public ValidationError(int itemId, ValidationErrorTypes type, FieldTypes field, string violationValue, string details = null)
+        public ValidationError(int updatedId, ValidationErrorTypes validationErrorType, FieldTypes fieldId, string updatedField = null, string detailMessage = null)
         {
-            ItemId = itemId;
-            Type = type;
-            Field = field;
-            ViolationValue = violationValue;
-            Details = details;
+            ItemId = updatedId;
+            Type = validationErrorType;
+            Field = fieldId;
+            ViolationValue = updatedField;
+            Details = detailMessage;
         }
 
         /// <summary>

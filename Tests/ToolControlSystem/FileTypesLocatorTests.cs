@@ -23,12 +23,12 @@ namespace Tests.ToolControlSystem
         }
 
         [Fact]
-        public void SerialNumberThatWouldLeaveItsFolderIsRefused()
+        public void FileNameThatWouldLeaveItsFolderIsRefused()
         {
             FileTypesLocator.ConfigForAdminClient("server", 8080);
 
             Assert.Throws<ArgumentException>(() =>
-                new FileTypesLocator(new WcfFileTransferRequest { Type = FileTypes.FoamFile, SerialNumber = "..", TypeIndex = 3 }));
+                new FileTypesLocator(new WcfFileTransferRequest { Type = FileTypes.Log, FileName = Path.Combine("..", "other.log") }));
         }
     }
 }

@@ -6,7 +6,6 @@ using static ToolControlSystem.EventLog.DbChange.ConfigLogBuilder;
 using static ToolControlSystem.EventLog.DbChange.LocationLogBuilder;
 using ToolControlSystem.Enums;
 using Database.Getters;
-using ToolControlSystem.Extensions;
 
 namespace Database.ChangeLogging
 {

@@ -3,7 +3,6 @@ using ToolControlSystem.Wcf;
 using static ToolControlSystem.EventLog.EventLog;
 using static ToolControlSystem.EventLog.DbChange.EmployeeAccessLogBuilder;
 using ToolControlSystem.Enums;
-using ToolControlSystem.Attributes;
 
 namespace Database.ChangeLogging
 {

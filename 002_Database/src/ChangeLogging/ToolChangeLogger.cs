@@ -376,7 +376,7 @@ namespace Database.ChangeLogging
                 // The field's display label is read from service parameters only when that field
                 // changed, avoiding the lookup otherwise.
                 var serviceParameterDb = new ServiceParametersDb(info.DbConnection);
-                var fieldParameter = serviceParameterDb.Get(ParameterNamesService.ToolUser01);
+                var fieldParameter = serviceParameterDb.Get(ParameterNamesService.UserDefinedFieldTitleTool01);
                 logEntitiesList.Add(ToolLogBuilder.UserDefinedField01Change(info.LogTime, info.EmployeeId, update.ID, update.HomeLocationID,
                     fieldParameter.ValueText, old.User01, update.User01, parentLocationId));
             }
@@ -384,7 +384,7 @@ namespace Database.ChangeLogging
             if (update.User02 != old.User02)
             {
                 var serviceParameterDb = new ServiceParametersDb(info.DbConnection);
-                var fieldParameter = serviceParameterDb.Get(ParameterNamesService.ToolUser02);
+                var fieldParameter = serviceParameterDb.Get(ParameterNamesService.UserDefinedFieldTitleTool02);
                 logEntitiesList.Add(ToolLogBuilder.UserDefinedField02Change(info.LogTime, info.EmployeeId, update.ID, update.HomeLocationID,
                     fieldParameter.ValueText, old.User02, update.User02, parentLocationId));
             }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
 using Database.Update;
-using ToolControlSystem.Reports;
 
 namespace Database.Getters
 {

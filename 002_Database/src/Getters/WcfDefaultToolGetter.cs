@@ -4,7 +4,6 @@ using System.Data.Common;
 using System.Linq;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Wcf;
-using ToolControlSystem.WcfUtility;
 
 namespace Database.Getters
 {

@@ -5,7 +5,6 @@ using System.Data.Common;
 using System.Linq;
 using ToolControlSystem.EventLog;
 using ToolControlSystem.Wcf;
-using ToolControlSystem.WcfUtility;
 using static ToolControlSystem.Enums.ParameterNamesDevice;
 using ToolControlSystem.Enums;
 

@@ -5,7 +5,6 @@ using System.Data.Common;
 using System.Linq;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Wcf;
-using ToolControlSystem.WcfUtility;
 using Database.Update;
 
 namespace Database.Getters

@@ -1,4 +1,3 @@
-using ToolControlSystem.ArgsAndExceptions;
 using ToolControlSystem.Wcf;
 using System;
 using System.Collections.Generic;

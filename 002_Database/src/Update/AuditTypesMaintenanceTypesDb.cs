@@ -5,9 +5,7 @@ using System.Data.Common;
 using ToolControlSystem.Enums;
 using ToolControlSystem.EventLog;
 using ToolControlSystem.Interfaces;
-using ToolControlSystem.Utils;
 using ToolControlSystem.Wcf;
-using ToolControlSystem.Wcf.EventLog;
 using Database.ChangeLogging;
 using Database.Getters;
 

@@ -194,29 +194,29 @@ namespace Database.Update
                         // value in its place.
                         returnParams.CameraRgbLock = paramToUse.ValueBoolean.GetValueOrDefault();
                         break;
-                    case ParameterNamesDevice.LockState:
+                    case ParameterNamesDevice.DeviceIsLocked:
                         returnParams.Locked = paramToUse.ValueBoolean.Value;
                         break;
-                    case ParameterNamesDevice.LockStateProperlyShutDown:
+                    case ParameterNamesDevice.ProperShutdown:
                         returnParams.ProperShutdown = paramToUse.ValueBoolean.Value;
                         // One row carries three settings: the shutdown flag, the logged-in
                         // employee in ValueLong and the heartbeat time in ValueDateTime.
                         returnParams.LoggedInEmployeeId = paramToUse.ValueLong;
                         returnParams.HeartbeatTime = paramToUse.ValueDateTime.Value;
                         break;
-                    case ParameterNamesDevice.ServiceComputerName:
+                    case ParameterNamesDevice.ServiceConnection:
                         returnParams.ServiceConnectionParams.ComputerName = paramToUse.ValueText;
-                        // Port and UseHttps share the ServiceComputerName row. A cleared row has
+                        // Port and UseHttps share the ServiceConnection row. A cleared row has
                         // no port or HTTPS flag, so they read as 0 and false.
                         returnParams.ServiceConnectionParams.Port = paramToUse.ValueLong.GetValueOrDefault();
                         returnParams.ServiceConnectionParams.UseHttps = paramToUse.ValueBoolean.GetValueOrDefault();
                         break;
 
-                    case ParameterNamesDevice.ServiceHttpsServicePath:
+                    case ParameterNamesDevice.HttpsServicePathOverride:
                         returnParams.ServiceConnectionParams.HttpsServicePath = paramToUse.ValueText;
                         break;
 
-                    case ParameterNamesDevice.ServiceHttpsStreamingPath:
+                    case ParameterNamesDevice.HttpsStreamingPathOverride:
                         returnParams.ServiceConnectionParams.HttpsStreamingPath = paramToUse.ValueText;
                         break;
 
@@ -240,7 +240,7 @@ namespace Database.Update
                         returnParams.RechargeableHardwareConfig = (BatteryControlConfig)paramToUse.ValueLong.Value;
                         break;
 
-                    case ParameterNamesDevice.ResumeJoinServiceCredentialType:
+                    case ParameterNamesDevice.ResumeJoinServiceToken:
                         // The credential type and its token are stored together in one row and are
                         // validated as a pair.
                         returnParams.ResumeJoinServiceCredentialType = paramToUse.ValueLong;
@@ -265,14 +265,14 @@ namespace Database.Update
                         returnParams.UnlockDelayCount = paramToUse.ValueLong.Value;
                         break;
 
-                    case ParameterNamesDevice.PrinterIdLabel:
+                    case ParameterNamesDevice.PrinterLabel:
                         // A printer is set only when an id is stored. With no id the property
                         // keeps its initial value.
                         if(paramToUse.ValueLong.HasValue)
                             returnParams.PrinterLabel = new NameId(paramToUse.ValueLong.Value, paramToUse.ValueText);
                         break;
 
-                    case ParameterNamesDevice.PrinterIdReceipt:
+                    case ParameterNamesDevice.PrinterReceipt:
                         if (paramToUse.ValueLong.HasValue)
                             returnParams.PrinterReceipt = new NameId(paramToUse.ValueLong.Value, paramToUse.ValueText);
                         break;
@@ -298,7 +298,7 @@ namespace Database.Update
                         returnParams.SecurityCamerasEnabled = paramToUse.ValueBoolean.Value;
                         break;
 
-                    case ParameterNamesDevice.DeviceTokenString:
+                    case ParameterNamesDevice.DTS:
                         returnParams.DeviceTokenString = paramToUse.ValueText;
                         break;
                     case ParameterNamesDevice.HasLockerHub:
@@ -385,17 +385,17 @@ namespace Database.Update
             {
                 case ParameterNamesDevice.CameraRgbLock:
                     return parameter.ValueBoolean.HasValue;
-                case ParameterNamesDevice.LockState:
+                case ParameterNamesDevice.DeviceIsLocked:
                     return parameter.ValueBoolean.HasValue;
-                case ParameterNamesDevice.LockStateProperlyShutDown:
+                case ParameterNamesDevice.ProperShutdown:
                     // The default supplies both the flag and the current time, so a reset row
                     // passes this check.
                     return parameter.ValueBoolean.HasValue && parameter.ValueDateTime.HasValue;
-                case ParameterNamesDevice.ServiceComputerName:
+                case ParameterNamesDevice.ServiceConnection:
                     return true;
 
-                case ParameterNamesDevice.ServiceHttpsServicePath:
-                case ParameterNamesDevice.ServiceHttpsStreamingPath:
+                case ParameterNamesDevice.HttpsServicePathOverride:
+                case ParameterNamesDevice.HttpsStreamingPathOverride:
                     return true;
 
                 case ParameterNamesDevice.FileSyncTimeStamp:
@@ -419,7 +419,7 @@ namespace Database.Update
                 // non-blank token in ValueText. The other is no type and a null token, which is
                 // the default. A type without a token is invalid, and so is a token without a
                 // type.
-                case ParameterNamesDevice.ResumeJoinServiceCredentialType:
+                case ParameterNamesDevice.ResumeJoinServiceToken:
                     if(parameter.ValueLong.HasValue)
                     {
                         return parameter.ValueLong.Value >= 0 && parameter.ValueLong.Value <= 1 && !string.IsNullOrWhiteSpace(parameter.ValueText);
@@ -442,8 +442,8 @@ namespace Database.Update
                     // Uses the same bounds as LockDelayCount, 100 to 32767 inclusive.
                     return parameter.ValueLong.HasValue && parameter.ValueLong.Value >= LOCK_DELAY_COUNT_MIN_VALUE && parameter.ValueLong.Value <= LOCK_DELAY_COUNT_MAX_VALUE;
 
-                case ParameterNamesDevice.PrinterIdLabel:
-                case ParameterNamesDevice.PrinterIdReceipt:
+                case ParameterNamesDevice.PrinterLabel:
+                case ParameterNamesDevice.PrinterReceipt:
                     // A printer may be unset, meaning no id. If an id is stored, it needs a
                     // non-empty name in ValueText.
                     return !parameter.ValueLong.HasValue || !string.IsNullOrEmpty(parameter.ValueText);
@@ -462,7 +462,7 @@ namespace Database.Update
                 case ParameterNamesDevice.SecurityCamerasEnabled:
                     return parameter.ValueBoolean.HasValue;
 
-                case ParameterNamesDevice.DeviceTokenString:
+                case ParameterNamesDevice.DTS:
                     return true;
 
                 case ParameterNamesDevice.HasLockerHub:
@@ -490,25 +490,25 @@ namespace Database.Update
                 case ParameterNamesDevice.CameraRgbLock:
                     returnParam.ValueBoolean = false;
                     break;
-                case ParameterNamesDevice.LockState:
+                case ParameterNamesDevice.DeviceIsLocked:
                     returnParam.ValueBoolean = true;
                     break;
-                case ParameterNamesDevice.LockStateProperlyShutDown:
+                case ParameterNamesDevice.ProperShutdown:
                     returnParam.ValueBoolean = true;
                     // The shutdown timestamp defaults to the moment the default is built, not to a
                     // fixed value.
                     returnParam.ValueDateTime = DateTime.UtcNow;
                     returnParam.ValueLong = null;
                     break;
-                case ParameterNamesDevice.ServiceComputerName:
+                case ParameterNamesDevice.ServiceConnection:
                     // The flag is written as false, while the computer name and port are cleared.
                     returnParam.ValueBoolean = false;
                     returnParam.ValueText = null;
                     returnParam.ValueLong = null;
                     break;
 
-                case ParameterNamesDevice.ServiceHttpsStreamingPath:
-                case ParameterNamesDevice.ServiceHttpsServicePath:
+                case ParameterNamesDevice.HttpsStreamingPathOverride:
+                case ParameterNamesDevice.HttpsServicePathOverride:
                     returnParam.ValueText = null;
                     break;
 
@@ -526,7 +526,7 @@ namespace Database.Update
                 case ParameterNamesDevice.RechargeableHardwareConfig:
                     returnParam.ValueLong = (int)BatteryControlConfig.Hardwired;
                     break;
-                case ParameterNamesDevice.ResumeJoinServiceCredentialType:
+                case ParameterNamesDevice.ResumeJoinServiceToken:
                     returnParam.ValueText = null;
                     returnParam.ValueLong = null;
                     break;
@@ -542,8 +542,8 @@ namespace Database.Update
                 case ParameterNamesDevice.UnlockDelayCount:
                     returnParam.ValueLong = LOCK_DELAY_COUNT_DEFAULT_VALUE;
                     break;
-                case ParameterNamesDevice.PrinterIdLabel:
-                case ParameterNamesDevice.PrinterIdReceipt:
+                case ParameterNamesDevice.PrinterLabel:
+                case ParameterNamesDevice.PrinterReceipt:
                     returnParam.ValueLong = null;
                     break;
                 case ParameterNamesDevice.RfidReadTimeMilliSecs:
@@ -563,7 +563,7 @@ namespace Database.Update
                 case ParameterNamesDevice.SecurityCamerasEnabled:
                     returnParam.ValueBoolean = true;
                     break;
-                case ParameterNamesDevice.DeviceTokenString:
+                case ParameterNamesDevice.DTS:
                     returnParam.ValueText = null;
                     break;
                 case ParameterNamesDevice.HasLockerHub:
@@ -581,7 +581,7 @@ namespace Database.Update
                 case ParameterNamesDevice.RfidDiagnosticTag:
                     break;
                 default:
-                    throw new NotImplementedException(string.Format("Device parameter {0} not implemented", returnParam));
+                    throw new NotImplementedException(string.Format("Device parameter {0} not implemented", deviceParameter));
             }
 
             return returnParam;
@@ -602,9 +602,9 @@ namespace Database.Update
         public static void ServiceConnectionParametersClear(this DeviceParametersDb paramsDb, int? clearedPortValue = null)
         {
             // The HTTPS flag is passed as null and reads back as false.
-            paramsDb.UpdateSingleParameter(ParameterNamesDevice.ServiceComputerName, null, null, clearedPortValue, null, null);
-            paramsDb.UpdateSingleParameter(ParameterNamesDevice.ServiceHttpsServicePath, null, (DateTime?)null, null, null, null);
-            paramsDb.UpdateSingleParameter(ParameterNamesDevice.ServiceHttpsStreamingPath, null, (DateTime?)null, null, null, null);
+            paramsDb.UpdateSingleParameter(ParameterNamesDevice.ServiceConnection, null, null, clearedPortValue, null, null);
+            paramsDb.UpdateSingleParameter(ParameterNamesDevice.HttpsServicePathOverride, null, (DateTime?)null, null, null, null);
+            paramsDb.UpdateSingleParameter(ParameterNamesDevice.HttpsStreamingPathOverride, null, (DateTime?)null, null, null, null);
         }
 
         /// <summary>
@@ -613,9 +613,9 @@ namespace Database.Update
         /// </summary>
         public static void ServiceConnectionParametersStore(this DeviceParametersDb paramsDb, ServiceConnectionParameters serviceConnectionParams)
         {
-            paramsDb.UpdateSingleParameter(ParameterNamesDevice.ServiceComputerName, serviceConnectionParams.ComputerName, null, serviceConnectionParams.Port, null, serviceConnectionParams.UseHttps);
-            paramsDb.UpdateSingleParameter(ParameterNamesDevice.ServiceHttpsServicePath, serviceConnectionParams.HttpsServicePath, (DateTime?)null, (int?)null, (double?)null, (bool?)null);
-            paramsDb.UpdateSingleParameter(ParameterNamesDevice.ServiceHttpsStreamingPath, serviceConnectionParams.HttpsStreamingPath, (DateTime?)null, (int?)null, (double?)null, (bool?)null);
+            paramsDb.UpdateSingleParameter(ParameterNamesDevice.ServiceConnection, serviceConnectionParams.ComputerName, null, serviceConnectionParams.Port, null, serviceConnectionParams.UseHttps);
+            paramsDb.UpdateSingleParameter(ParameterNamesDevice.HttpsServicePathOverride, serviceConnectionParams.HttpsServicePath, (DateTime?)null, (int?)null, (double?)null, (bool?)null);
+            paramsDb.UpdateSingleParameter(ParameterNamesDevice.HttpsStreamingPathOverride, serviceConnectionParams.HttpsStreamingPath, (DateTime?)null, (int?)null, (double?)null, (bool?)null);
         }
     }
 

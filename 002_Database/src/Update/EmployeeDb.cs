@@ -9,7 +9,6 @@ using ToolControlSystem;
 using ToolControlSystem.DisplayClasses;
 using ToolControlSystem.Enums;
 using ToolControlSystem.EventLog;
-using ToolControlSystem.Helpers;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.Wcf;
 

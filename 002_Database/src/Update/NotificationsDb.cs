@@ -5,9 +5,7 @@ using System.Data.Common;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Wcf;
-using ToolControlSystem.Globals;
 using System.Linq;
-using Database.Models;
 
 namespace Database.Update
 {

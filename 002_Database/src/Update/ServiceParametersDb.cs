@@ -171,12 +171,12 @@ namespace Database.Update
                             else
                                 r.CardScannerConfig = CardScannerConfig.KeyboardEmulation;
                             break;
-                        case ParameterNamesService.DeviceBannerNumbers:
+                        case ParameterNamesService.DeviceBanner:
                             r.DeviceBanner = p.ValueText;
                             // 28 is the same font size that GetDefaultServiceParameter uses.
                             r.DeviceBannerFontSize = p.ValueLong ?? 28;
                             break;
-                        case ParameterNamesService.DeviceBatteryControlShutdownDelay:
+                        case ParameterNamesService.DeviceBatteryControlShutdownDelaySeconds:
                             r.DeviceBatteryControlShutdownDelaySeconds = p.ValueLong ?? WcfServiceParametersValidator.DEFAULT_BATTERY_CONTROL_SHUTDOWN_DELAY_SECONDS;
                             break;
                         case ParameterNamesService.DeviceServiceAccess:
@@ -194,7 +194,7 @@ namespace Database.Update
                         case ParameterNamesService.IssuedToolsPastDueTimeLength:
                             r.IssuedToolsPastDueTimeLength = p.ValueLong ?? 0;
                             break;
-                        case ParameterNamesService.SmtpHost:
+                        case ParameterNamesService.SmtpFromAddress:
                             r.SmtpParams.FromAddress = p.ValueText;
                             break;
                         case ParameterNamesService.SmtpFromName:
@@ -202,7 +202,7 @@ namespace Database.Update
                             break;
                         // One row holds host name, port and SSL flag in its text, long and boolean
                         // values.
-                        case ParameterNamesService.SmtpHostName:
+                        case ParameterNamesService.SmtpHost:
                             r.SmtpParams.HostName = p.ValueText;
                             r.SmtpParams.HostPort = p.ValueLong.GetValueOrDefault(0);
                             r.SmtpParams.UseSsl = p.ValueBoolean ?? false;
@@ -237,8 +237,11 @@ namespace Database.Update
                         case ParameterNamesService.ToolDisplayFormattingDetails:
                             r.ToolDisplayFormattingDetails = p.ValueText;
                             break;
-                        case ParameterNamesService.BadgeScannerFormat:
+                        case ParameterNamesService.BadgeScannerCustomFormatting:
                             r.BadgeScannerFormat = GetBadgeScannerFormat();
+                            break;
+                        // Kept for the verification sync only; WcfServiceParameters does not carry it.
+                        case ParameterNamesService.ServiceVerificationSyncTransactionIdServiceLast:
                             break;
 
                         // Every enum member needs a case here. Otherwise one stored row of a new
@@ -280,7 +283,7 @@ namespace Database.Update
 
             if (parameters.AllValid || parameters.DeviceBanner != null || parameters.DeviceBannerFontSize != null)
             {
-                UpdateSingleParameter(ParameterNamesService.DeviceBannerNumbers, parameters.DeviceBanner, null, parameters.DeviceBannerFontSize, null);
+                UpdateSingleParameter(ParameterNamesService.DeviceBanner, parameters.DeviceBanner, null, parameters.DeviceBannerFontSize, null);
             }
 
             #endregion
@@ -289,7 +292,7 @@ namespace Database.Update
 
             if (parameters.AllValid || parameters.DeviceBatteryControlShutdownDelaySeconds != null)
             {
-                UpdateSingleParameter(ParameterNamesService.DeviceBatteryControlShutdownDelay, null, null, parameters.DeviceBatteryControlShutdownDelaySeconds.Value, null);
+                UpdateSingleParameter(ParameterNamesService.DeviceBatteryControlShutdownDelaySeconds, null, null, parameters.DeviceBatteryControlShutdownDelaySeconds.Value, null);
             }
 
             #endregion
@@ -328,9 +331,9 @@ namespace Database.Update
 
             if (parameters.AllValid || parameters.SmtpParams != null)
             {
-                UpdateSingleParameter(ParameterNamesService.SmtpHostName, parameters.SmtpParams.HostName, null, parameters.SmtpParams.HostPort, null, parameters.SmtpParams.UseSsl);
+                UpdateSingleParameter(ParameterNamesService.SmtpHost, parameters.SmtpParams.HostName, null, parameters.SmtpParams.HostPort, null, parameters.SmtpParams.UseSsl);
                 UpdateSingleParameter(ParameterNamesService.SmtpFromName, parameters.SmtpParams.FromName);
-                UpdateSingleParameter(ParameterNamesService.SmtpHost, parameters.SmtpParams.FromAddress);
+                UpdateSingleParameter(ParameterNamesService.SmtpFromAddress, parameters.SmtpParams.FromAddress);
                 // The user name is left unchanged if it is null, unless AllValid is true. The
                 // password is written only when smtpPassword is not null, so a null password keeps
                 // the stored one.
@@ -416,11 +419,11 @@ namespace Database.Update
                 // the "not configured" state that IsValidServiceParameter accepts.
                 if (!(parameters.BadgeScannerFormat?.Active ?? false))
                 {
-                    UpdateSingleParameter(ParameterNamesService.BadgeScannerFormat, null, null, null, null, null);
+                    UpdateSingleParameter(ParameterNamesService.BadgeScannerCustomFormatting, null, null, null, null, null);
                     return r;
                 }
 
-                UpdateSingleParameter(ParameterNamesService.BadgeScannerFormat, null,
+                UpdateSingleParameter(ParameterNamesService.BadgeScannerCustomFormatting, null,
                     parameters.BadgeScannerFormat.ConfigFileTimeStamp, null, null,
                     parameters.BadgeScannerFormat.UseStringFormatting);
             }
@@ -448,11 +451,11 @@ namespace Database.Update
                 case ParameterNamesService.CardScannerConfig:
                     r.ValueLong = (int)ToolControlSystem.Enums.CardScannerConfig.KeyboardEmulation;
                     break;
-                case ParameterNamesService.DeviceBannerNumbers:
+                case ParameterNamesService.DeviceBanner:
                     r.ValueText = null;
                     r.ValueLong = 28;
                     break;
-                case ParameterNamesService.DeviceBatteryControlShutdownDelay:
+                case ParameterNamesService.DeviceBatteryControlShutdownDelaySeconds:
                     // Lockout attempts default to 30 and duration to 5. Note that
                     // GetServiceParameters falls back to 50 for both when the value is null.
                     r.ValueLong = 30;
@@ -472,13 +475,13 @@ namespace Database.Update
                 case ParameterNamesService.IssuedToolsPastDueTimeLength:
                     r.ValueLong = 0;
                     break;
-                case ParameterNamesService.SmtpHost:
+                case ParameterNamesService.SmtpFromAddress:
                     r.ValueText = String.Empty;
                     break;
                 case ParameterNamesService.SmtpFromName:
                     r.ValueText = String.Empty;
                     break;
-                case ParameterNamesService.SmtpHostName:
+                case ParameterNamesService.SmtpHost:
                     r.ValueText = String.Empty;
                     r.ValueLong = null;
                     r.ValueBoolean = false;
@@ -518,11 +521,14 @@ namespace Database.Update
                 case ParameterNamesService.ToolDisplayFormattingDetails:
                     r.ValueText = ToolDisplayFormatting.GetDetailsFormattingDefault();
                     break;
-                case ParameterNamesService.BadgeScannerFormat:
+                case ParameterNamesService.BadgeScannerCustomFormatting:
                     r.ValueText = null;
                     r.ValueLong = null;
                     r.ValueDateTime = null;
                     r.ValueBoolean = null;
+                    break;
+                case ParameterNamesService.ServiceVerificationSyncTransactionIdServiceLast:
+                    r.ValueLong = 0;
                     break;
                 default:
                     throw new NotImplementedException($"Value {serviceParameter} not implemented");
@@ -555,9 +561,9 @@ namespace Database.Update
                 case ParameterNamesService.CardScannerConfig:
                     return parameter.ValueLong != null &&
                            Enum.IsDefined(typeof(CardScannerConfig), parameter.ValueLong.Value);
-                case ParameterNamesService.DeviceBannerNumbers:
+                case ParameterNamesService.DeviceBanner:
                     return WcfServiceParametersValidator.ValidateDeviceBannerFontSize(parameter.ValueLong, out _);
-                case ParameterNamesService.DeviceBatteryControlShutdownDelay:
+                case ParameterNamesService.DeviceBatteryControlShutdownDelaySeconds:
                     return WcfServiceParametersValidator.ValidateDeviceBatteryControlShutdownDelay(parameter.ValueLong, out _);
                 case ParameterNamesService.DeviceServiceAccess:
                     return true;
@@ -569,9 +575,9 @@ namespace Database.Update
                     return parameter.ValueBoolean != null;
                 case ParameterNamesService.IssuedToolsPastDueTimeLength:
                     return WcfServiceParametersValidator.ValidateIssuedToolsPastDueTimeLength(parameter.ValueLong, out _);
-                case ParameterNamesService.SmtpHost:
+                case ParameterNamesService.SmtpFromAddress:
                 case ParameterNamesService.SmtpFromName:
-                case ParameterNamesService.SmtpHostName:
+                case ParameterNamesService.SmtpHost:
                 case ParameterNamesService.SmtpUsername:
                 case ParameterNamesService.SmtpPassword:
                     return true;
@@ -595,9 +601,11 @@ namespace Database.Update
                     return ToolDisplayFormatting.Validate(parameter.ValueText).Count == 0;
                 // The timestamp and the flag must be set together or both be null. Null/null means
                 // no badge scanner format is configured.
-                case ParameterNamesService.BadgeScannerFormat:
+                case ParameterNamesService.BadgeScannerCustomFormatting:
                     return (parameter.ValueDateTime != null && parameter.ValueBoolean != null) ||
                            (parameter.ValueDateTime == null && parameter.ValueBoolean == null);
+                case ParameterNamesService.ServiceVerificationSyncTransactionIdServiceLast:
+                    return parameter.ValueLong.HasValue;
 
                 default:
                     throw new NotImplementedException($"Service parameter {paramName} not implemented");
@@ -635,7 +643,7 @@ namespace Database.Update
 
         public WcfBadgeScannerFormat GetBadgeScannerFormat()
         {
-            var bsf = GetByName(ParameterNamesService.BadgeScannerFormat.ToString());
+            var bsf = GetByName(ParameterNamesService.BadgeScannerCustomFormatting.ToString());
 
             return new WcfBadgeScannerFormat(bsf.ValueDateTime, bsf.ValueBoolean);
         }

@@ -9,7 +9,6 @@ using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.Wcf;
-using ToolControlSystem.Wcf.Custom;
 
 namespace Database.UpdateManagers
 {

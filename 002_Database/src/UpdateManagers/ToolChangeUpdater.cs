@@ -10,7 +10,6 @@ using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.Wcf;
-using ToolControlSystem.Wcf.NotWcf;
 
 namespace Database.UpdateManagers
 {

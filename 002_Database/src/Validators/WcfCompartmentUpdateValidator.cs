@@ -1,6 +1,5 @@
 using Common;
 using Database.Getters;
-using Database.SchemaManager;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
@@ -9,7 +8,6 @@ using System.Data.SqlTypes;
 using System.Linq;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
-using ToolControlSystem.Utils;
 using ToolControlSystem.Wcf;
 
 namespace Database.Validators

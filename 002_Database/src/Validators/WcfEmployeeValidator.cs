@@ -7,7 +7,6 @@ using System.Text.RegularExpressions;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;
-using ToolControlSystem.Utility;
 using ToolControlSystem.Wcf;
 
 namespace Database.Validators

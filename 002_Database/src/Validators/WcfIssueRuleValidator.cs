@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Common;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
-using ToolControlSystem.Utility;
 using ToolControlSystem.Wcf;
 
 namespace Database.Validators

@@ -4,7 +4,6 @@ using Common;
 using Database.Getters;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
-using ToolControlSystem.Extensions;
 using ToolControlSystem.Wcf;
 
 namespace Database.Validators

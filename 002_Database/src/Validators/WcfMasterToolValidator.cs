@@ -5,7 +5,6 @@ using Common;
 using Database.Getters;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
-using ToolControlSystem.Extensions;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.LocalizedText;
 using ToolControlSystem.Wcf;

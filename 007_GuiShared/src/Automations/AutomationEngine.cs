@@ -148,7 +148,7 @@ namespace GuiShared.Automations
                 using (DbConnection conn = DalFactory.GetDbConnection(mInfo.DbConnectionString))
                 {
                     conn.Open();
-                    eventLogs = new EventLogDb(conn).GetNextAutomationBatch();
+                    eventLogs = new EventLogDb(conn, false).GetNextAutomationBatch();
                 }
 
                 foreach (WcfEventLog eventLog in eventLogs)
@@ -189,7 +189,7 @@ namespace GuiShared.Automations
                         using (DbConnection conn = DalFactory.GetDbConnection(mInfo.DbConnectionString))
                         {
                             conn.Open();
-                            new EventLogDb(conn).SetAutomationComplete(eventLog.ID);
+                            new EventLogDb(conn, false).SetAutomationComplete(eventLog.ID);
                         }
                     }
                 }
@@ -469,10 +469,10 @@ namespace GuiShared.Automations
                             update.ToolStatusChanges = list.ToArray();
                         break;
                     case AutomationActionType.RemoveStatus:
-                        var bulkRemoveStatus = values.Select( sid => new WcfToolStatusUpdate( new WcfToolStatus( eventLog.ToolId.GetValueOrDefault(-1), sid, DateTime.UtcNow, null, null )
+                        var bulkRemoveStatus = values.Select( sid => new WcfToolStatusUpdate( new WcfToolStatus( eventLog.ToolId.GetValueOrDefault(-1), sid, DateTime.UtcNow, (int?)null, null )
                                                                                                     , null
                                                                                                     , StatusLogReasons.None
-                                                                                                    , removeStatus: true
+                                                                                                    , clearing: true
                                                                                                     ) );
                         if( update.ToolStatusChanges != null )
                             update.ToolStatusChanges = update.ToolStatusChanges.Concat( bulkRemoveStatus ).ToArray();

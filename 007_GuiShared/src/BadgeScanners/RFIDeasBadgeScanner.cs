@@ -7,6 +7,7 @@ using Common.Timers;
 using Database.ChangeLogging;
 using GuiShared.GuiUpdaters;
 using GuiShared.ViewModels;
+using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.FileTransfer;
 using ToolControlSystem.Wcf;
@@ -297,7 +298,7 @@ namespace GuiShared.BadgeScanners
 							Type = FileTypes.BadgeScannerConfig,
 							StartTime = mBadgeFormatInfo.ConfigFileTimeStamp,
 							DownloadFromService = true
-						}).ManageUpdate(new LogInfo(mInfo.DbConnectionString), mInfo.EventManager);
+						}, -1).ManageUpdate(new LogInfo(mInfo.DbConnectionString), mInfo.EventManager);
 						configPath = null;
 						mBadgeFormatter = null; // happens on 2nd+ poll after new format is activated
 					}

@@ -99,7 +99,7 @@ namespace GuiShared.FileManagement
             // get the file from service
             if (getter.StreamInfo?.StreamInterface != null)
             {
-                new ServiceOperationWrapper().TryServiceOp_Exception(ConditionLocations.FileGetter, () =>
+                new ServiceOperationWrapper(null).TryServiceOp_Exception(ConditionLocations.FileGetter, () =>
                 {
                     // The getter's own stream takes precedence; a null result falls back to the
                     // generic service pull.

@@ -14,7 +14,6 @@ using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.Wcf;
-using EventAggregatorExtensions = Database.ChangeLogging.EventAggregatorExtensions;
 
 namespace GuiShared.GuiUpdaters
 {
@@ -83,7 +82,7 @@ namespace GuiShared.GuiUpdaters
         /// logs. FireEvents runs after the lock is released and the transaction has completed, so
         /// listeners see committed data.
         /// </summary>
-        public virtual void ManageUpdate(LogInfo logInfo, IEventAggregator eventAggregator, bool saveEventLogs)
+        public virtual void ManageUpdate(LogInfo logInfo, IEventAggregator eventAggregator, bool saveEventLogs = true)
         {
             List<WcfEventLog> logs = null;
 

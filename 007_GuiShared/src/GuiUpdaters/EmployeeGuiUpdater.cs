@@ -57,7 +57,7 @@ namespace GuiShared.GuiUpdaters
             {
                 // Image upload failures here go to a display overlay instead of failing the
                 // employee save that already succeeded.
-                info.ErrorHandlerFactory(() =>
+                info.ErrorHandlerFactory.Invoke(() =>
                 {
                     new ImagePusher(Update.Employee, mNewImageFilePath, info).Push();
                 }, ConditionLocations.EmployeeNewImageUpload, HandlerType.DisplayOverlay);

@@ -75,7 +75,7 @@ namespace GuiShared.GuiUpdaters
             {
                 // Image upload failures go to a display overlay instead of failing the tool save
                 // that already succeeded.
-                info.ErrorHandlerFactory(() =>
+                info.ErrorHandlerFactory.Invoke(() =>
                 {
                     new ImagePusher(UpdateList[0].MasterTool, mNewImageFilePath, info).Push();
                 }, ConditionLocations.MasterToolNewImageUpload, HandlerType.DisplayOverlay);

@@ -30,7 +30,7 @@ namespace GuiShared.GuiUpdaters
         {
             // Passes createNewChangeId false, so the local updater does not generate a new change
             // id.
-            return new ToolUpdater(Update, mUdfCache, createNewChangeId: false);
+            return new ToolUpdater(Update, mUdfCache, useDbIdentity: false);
         }
 
         protected override void FireEvents(IEventAggregator eventAggregator)

@@ -25,7 +25,7 @@ namespace GuiShared.GuiUpdaters
 
         protected override IDbUpdateManager GetUpdater()
         {
-            return new VerificationUpdater(Update);
+            return new VerificationUpdater(Update, false);
         }
 
         protected override void FireEvents(IEventAggregator eventAggregator)
@@ -53,7 +53,7 @@ namespace GuiShared.GuiUpdaters
                 info.ErrorHandlerFactory.Invoke(() =>
                 {
                     new ImagePusher(Update.Verification, mNewImageFilePath, info).Push();
-                }, ConditionLocations.VerificationGuiUpdater_ImagePusher, handlerType: HandlerType.DisplayOverlay);
+                }, ConditionLocations.VerificationGuiUpdater_ImagePusher, handlerTypeOverride: HandlerType.DisplayOverlay);
             }
         }
     }

@@ -641,7 +641,7 @@ namespace GuiShared.ServiceInterface
                 downloadResult = e, () =>
             {
                 new UpdateFileGetter(mInfo.ApplicationType.GetUpdateFileType(),
-                    new StreamingInfoBasic(mStreamService)).Execute();
+                    new StreamingInfoBasic(mStreamService, mInfo.StreamToken)).Execute();
                 downloadResult = new ConditionInfo(ConditionCodes.Null_0, ConditionLocations.JoinService_DownloadUpdate_1657);
             });
             // Cancellation only stops the wait; the background download task is not stopped.

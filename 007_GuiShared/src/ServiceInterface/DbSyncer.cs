@@ -595,7 +595,7 @@ namespace GuiShared.ServiceInterface
         /// </summary>
         private void MasterToolsDataSync()
         {
-            if (mInfo.GuiType != GuiType.Console)
+            if (mInfo.GuiType != GuiTypes.AdminClient)
             {
                 // Not needed for consoles
                 SynchronizationStatusUpdated(GUIStrings.MasterTool + ": " + GUIStrings.Data);
@@ -819,7 +819,7 @@ namespace GuiShared.ServiceInterface
             SynchronizationStatusUpdated(GUIStrings.Compartments);
             mLog.Append("CompartmentsSync ");
             WriteItemsToDbBulk(DeserializeStreamRequest<List<WcfCompartment>>(DbStreamDataTypes.Compartment),
-                new CompartmentDb(mDbConnection, mUseServiceDb));
+                new CompartmentDb(mDbConnection, mUseServiceDb, mInfo.GuiType.HasDeviceDb()));
         }
 
         protected virtual void PocketsSync()

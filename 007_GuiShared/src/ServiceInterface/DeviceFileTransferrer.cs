@@ -19,7 +19,7 @@ namespace GuiShared.ServiceInterface
         /// </summary>
         public static Action<IEventAggregator> PerformFileTransferRequest(WcfFileTransferRequest request,
                                                                           IStreamingInfo streamInfo,
-                                                                          string localFileServerPath)
+                                                                          string localFileServerPath = null)
         {
             // Validation runs before any branch, so no directory is created and no file is touched
             // for an invalid request.
@@ -63,10 +63,10 @@ namespace GuiShared.ServiceInterface
                 case FileTypes.Custom_Custom_Custom_Custom_Custom_Reporting:
                 case FileTypes.ExtendedPositionContinuousBeforeDotContact:
                 case FileTypes.ApplicationBootConfig:
-                    // verify is false because the target of a download may not exist yet. The same
+                    // No default is restored because the target of a download may not exist yet. The same
                     // flag is used on uploads, so a missing source file only shows up when it is
                     // opened.
-                    string destinationPath = new FileTypesLocator(request, null, verify: false).FullPath;
+                    string destinationPath = new FileTypesLocator(request, null, restoreFromDefaultIfDoesNotExist: false).FullPath;
                     PullFromService(request, streamInfo, destinationPath);
                     return null;
                 case FileTypes.DmcReadLabel:
@@ -119,7 +119,7 @@ namespace GuiShared.ServiceInterface
 
         private static Action<IEventAggregator> SendToService(WcfFileTransferRequest request,
                                                               IStreamingInfo streamInfo,
-                                                              string localFileServerPath)
+                                                              string localFileServerPath = null)
         {
             switch (request.Type)
             {
@@ -133,7 +133,7 @@ namespace GuiShared.ServiceInterface
                     return null;
                 case FileTypes.Custom_Custom_Custom_Custom_Custom_TestReport:
                     // test reports are faster to do file transfer to local file server
-                    FileTypesLocator locator = new FileTypesLocator(request, null, verify: false);
+                    FileTypesLocator locator = new FileTypesLocator(request, null, restoreFromDefaultIfDoesNotExist: false);
                     // A null or empty path means no local file server is configured, and the
                     // report goes to the service instead.
                     if (string.IsNullOrEmpty(localFileServerPath))
@@ -145,7 +145,7 @@ namespace GuiShared.ServiceInterface
                     else
                     {
                         // export to Equipment File Server
-                        FileTypesLocator locator2 = new FileTypesLocator(request, localFileServerPath, verify: false);
+                        FileTypesLocator locator2 = new FileTypesLocator(request, localFileServerPath, restoreFromDefaultIfDoesNotExist: false);
                         // Two locators for the same request: the first resolves the source on the
                         // station, the second the target under the local file server root.
                         SendFileToLocalFileServer(locator.FullPath, locator2.FullPath, locator2.Directory);
@@ -161,7 +161,7 @@ namespace GuiShared.ServiceInterface
                 case FileTypes.BM520_S3:
                     return null;
                 case FileTypes.DmcReadLabel:
-                    locator = new FileTypesLocator(request, null, verify: false);
+                    locator = new FileTypesLocator(request, null, restoreFromDefaultIfDoesNotExist: false);
                     // The service receives a different request type from the one the station was
                     // asked for. Only Type changes, and the other fields are copied across. A new
                     // case of this kind needs both a send type and a matching entry among the
@@ -177,7 +177,7 @@ namespace GuiShared.ServiceInterface
                     }, locator.FullPath, streamInfo);
                     return null;
                 case FileTypes.Custom_Custom_Custom_Custom_Custom_SendGuiDatabase:
-                    locator = new FileTypesLocator(request, null, verify: false);
+                    locator = new FileTypesLocator(request, null, restoreFromDefaultIfDoesNotExist: false);
                     // The zip entry is named after the serial number, so uploads from different
                     // stations stay apart. FileName and the zip entry name must stay equal. For
                     // serial number "A1" both become "A1.db".
@@ -192,7 +192,7 @@ namespace GuiShared.ServiceInterface
                     }, locator.FullPath, request.SerialNumber + ".db", streamInfo);
                     return null;
                 case FileTypes.Custom_Custom_Custom_Custom_Custom_SendGuiTraceLog:
-                    locator = new FileTypesLocator(request, null, verify: false);
+                    locator = new FileTypesLocator(request, null, restoreFromDefaultIfDoesNotExist: false);
                     // Same pattern as the database upload. For serial number "A1" the file and the
                     // zip entry become "A1DeviceConfig.log", with no separator added.
                     SendZippedToStreamService(new WcfFileTransferRequest
@@ -216,7 +216,7 @@ namespace GuiShared.ServiceInterface
                         WindowsEventLogExport.BackupSingleWindowsEventLog(request.SerialNumber, (WindowsEventLogTypes)request.TypeIndex);
                     }
                     catch (Exception ex) { Log.Write(Log.Type.Error, string.Format("Failed to backup windows event logs\n{0}", ex)); }
-                    locator = new FileTypesLocator(request, null, verify: false);
+                    locator = new FileTypesLocator(request, null, restoreFromDefaultIfDoesNotExist: false);
                     SendZippedToStreamService(new WcfFileTransferRequest
                     {
                         Type = FileTypes.Custom_Custom_Custom_Custom_Custom_WindowsTraceFile_SEND,
@@ -228,7 +228,7 @@ namespace GuiShared.ServiceInterface
                     }, locator.FullPath, streamInfo);
                     return null;
                 case FileTypes.Custom_Custom_Custom_Custom_Custom_SendDeviceDPU_MasterLog:
-                    locator = new FileTypesLocator(request, null, verify: false);
+                    locator = new FileTypesLocator(request, null, restoreFromDefaultIfDoesNotExist: false);
                     SendUnzippedToStreamService(request, locator.FullPath, streamInfo);
                     File.Delete(locator.FullPath);
                     return null;
@@ -340,7 +340,7 @@ namespace GuiShared.ServiceInterface
 
         private static void SendUnzippedToStreamService(WcfFileTransferRequest request, IStreamingInfo streamInfo)
         {
-            FileTypesLocator locator = new FileTypesLocator(request, null, verify: false);
+            FileTypesLocator locator = new FileTypesLocator(request, null, restoreFromDefaultIfDoesNotExist: false);
             SendUnzippedToStreamService(request, locator.FullPath, streamInfo);
         }
 
@@ -360,7 +360,7 @@ namespace GuiShared.ServiceInterface
 
         private static void SendZippedToStreamService(WcfFileTransferRequest request, IStreamingInfo streamInfo)
         {
-            FileTypesLocator locator = new FileTypesLocator(request, null, verify: false);
+            FileTypesLocator locator = new FileTypesLocator(request, null, restoreFromDefaultIfDoesNotExist: false);
             SendZippedToStreamService(request, locator.FullPath, streamInfo);
         }
 

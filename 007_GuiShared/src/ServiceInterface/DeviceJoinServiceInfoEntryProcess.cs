@@ -29,7 +29,7 @@ namespace GuiShared.ServiceInterface
             mSupportsTcpLayerConnection = supportsTcpLayerConnection;
             // Without initial values, start from an empty host, port 59008 and TCP with an empty
             // second argument; every step later writes into this one shared instance.
-            mJoinServiceInfo = initialValues ?? new JoinServiceInfo(new ServiceConnectionParameters("", 59008, false), "");
+            mJoinServiceInfo = initialValues ?? new JoinServiceInfo(new ServiceConnectionParameters("", 59008, false, "", ""), "");
         }
 
         public void Start(Action<JoinServiceInfo, ConditionInfo> callback)

@@ -192,7 +192,7 @@ namespace GuiShared.ServiceInterface
 				DisplayName = "Temporary"
 			};
 
-			var employeeDb = new EmployeeDb(dbConnection, notifyServiceOfUpdate: false);
+			var employeeDb = new EmployeeDb(dbConnection, useIdentityPK: false);
 			if (employeeDb.GetById(joiningEmployeeId) == null)
 			{
 				employeeDb.Add(joiningEmployee);

@@ -521,7 +521,7 @@ namespace GuiShared.ServiceInterface
             using (var dbConnection = DalFactory.GetDbConnection(mInfo.DbConnectionString))
             {
                 dbConnection.Open();
-                return new EventLogDb(dbConnection).IsAnyServiceUpdates();
+                return new EventLogDb(dbConnection, false).IsAnyServiceUpdates();
             }
         }
 
@@ -744,8 +744,7 @@ namespace GuiShared.ServiceInterface
             mLastConnectionAttemptResultCode = mInfo.ServiceWrapper.TryServiceOp(ConditionLocations.ConnectToService,
                                                                                  ConnectToService,
                                                                                  out var _,
-                                                                                 mLastConnectionAttemptResultCode,
-                                                                                 logErrorToEventLog: false, reportToLed: false).Condition;
+                                                                                 mLastConnectionAttemptResultCode).Condition;
             if (mLastConnectionAttemptResultCode != ConditionCodes.Good)
             {
                 //Overall diagnostic test failed
@@ -1168,7 +1167,7 @@ namespace GuiShared.ServiceInterface
                                     });
                                     //assume whole tree changed to new creating responsible and insert into the item loggin tool heirarchy
                                     new ToolsParentChildDb(dbConnection).RefreshAllTopParentIds();
-                                    new EventLogDb(logInfo.DbConnection).AddEventLogs(eventLogs);
+                                    new EventLogDb(logInfo.DbConnection, false).AddEventLogs(eventLogs);
                                     pendingUpdateDb.Delete(priorityPendingUpdate);
                                     transaction.Complete();
                                 }

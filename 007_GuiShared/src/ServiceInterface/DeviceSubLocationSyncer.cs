@@ -67,7 +67,7 @@ namespace GuiShared.ServiceInterface
         /// </summary>
         public void RemapSubLocations(DbConnection dbConnection, List<WcfDeviceLocationSyncInfo> remaps)
         {
-            LocationDb locDb = new LocationDb(dbConnection);
+            LocationDb locDb = new LocationDb(dbConnection, false);
             var locationGetter = new WcfLocationGetter(dbConnection);
             var preSyncHandler = new DevicePreServiceJoinPrepper();
 

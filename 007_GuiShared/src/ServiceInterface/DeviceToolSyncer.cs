@@ -127,14 +127,14 @@ namespace GuiShared.ServiceInterface
                                 handleConflictLogs.Add(ToolSyncLogBuilder.InfoClearedDueToConflict(now, problemToolUpdate.Tool.DeviceLocationID, problemToolUpdate.Tool.HomeLocationID, problemToolUpdate.Tool.PocketID != null, problemToolUpdate.ToolID, validationError.UniqueOwnerId, fieldName, validationError.ViolationValue));
                                 // Keeps one Conflict status per tool even when several of its
                                 // fields clash or the tool was already in conflict.
-                                if (problemToolUpdate.ToolStatuses?.Any(s => s.StatusID == (int)ToolStatusTypes.Conflict && s.ToolID == problemToolUpdate.ToolID) != true) //if this tool doesn't already have a conflict status, add one
+                                if (problemToolUpdate.ToolStatuses?.Any(s => s.StatusID == (int)ToolStatuses.InfoConflict && s.ToolID == problemToolUpdate.ToolID) != true) //if this tool doesn't already have a conflict status, add one
                                 {
                                     // ToolStatuses may be null or an array, so it is copied to a
                                     // list, extended, and turned back into an array.
                                     List<WcfToolStatus> toolStatuses = (problemToolUpdate.ToolStatuses?.ToList()) ?? new List<WcfToolStatus>();
-                                    toolStatuses.Add(new WcfToolStatus(problemToolUpdate.ToolID, (int)ToolStatusTypes.Conflict, now, null, null));
+                                    toolStatuses.Add(new WcfToolStatus(problemToolUpdate.ToolID, (int)ToolStatuses.InfoConflict, now, (int?)null, null));
                                     problemToolUpdate.ToolStatuses = toolStatuses.ToArray();
-                                    handleConflictLogs.Add(ToolStatusLogBuilder.Added(null, null, problemToolUpdate.ToolID, problemToolUpdate.Tool.HomeLocationID, null, (int)ToolStatusTypes.Conflict, new EventLogInfo
+                                    handleConflictLogs.Add(ToolStatusLogBuilder.Added(null, null, problemToolUpdate.ToolID, problemToolUpdate.Tool.HomeLocationID, null, (int)ToolStatuses.InfoConflict, new EventLogInfo
                                     {
                                         DeviceLocationId = problemToolUpdate.Tool.DeviceLocationID
                                     }, now));

@@ -206,7 +206,7 @@ namespace GuiShared.ViewModels
                     InactivityTimeoutSecsLeft = mTimerReloadValue;
                     // The timer restarts from a full period, so the first tick after a reset still
                     // comes one second later.
-                    mInactivityTimer.Start(TIMER_PERIOD_MS);
+                    mInactivityTimer.Start();
                 }
             }
         }

@@ -21,4 +21,11 @@ namespace GuiShared.ViewModels
 
         T_CONTENT HeaderContent { get; }
     }
+
+    /// <summary>
+    /// A standard device overlay whose header content is of any type.
+    /// </summary>
+    public interface IStandardDeviceOverlay : IStandardDeviceOverlay<object>
+    {
+    }
 }

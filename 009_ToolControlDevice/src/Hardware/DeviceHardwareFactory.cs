@@ -12,7 +12,7 @@ namespace ToolControlDevice.Hardware
     public static class DeviceHardwareFactory
     {
         /// <summary>
-        /// isTestMode reaches only mock Toolbox, LockerHub, Portal and both RotaryTambour drivers;
+        /// isTestMode reaches only emulator Toolbox, LockerHub, Portal and both RotaryTambour drivers;
         /// real Toolbox, LockerHub and Portal always get false. Rotary tambour drivers take no
         /// device parameters.
         /// </summary>
@@ -28,17 +28,17 @@ namespace ToolControlDevice.Hardware
                     return new LockerHubHardware(info, deviceParameters, false, false);
                 case DeviceHardwareTypes.Portal:
                     return new PortalHardware(info, deviceParameters, false, false);
-                case DeviceHardwareTypes.MockToolbox:
+                case DeviceHardwareTypes.EmulatorToolbox:
                     return new ToolboxHardware(info, deviceParameters, true, isTestMode);
-                case DeviceHardwareTypes.MockLocker:
+                case DeviceHardwareTypes.EmulatorLocker:
                     return new LockerHardware(info, deviceParameters, true);
-                case DeviceHardwareTypes.MockLockerHub:
+                case DeviceHardwareTypes.EmulatorLockerHub:
                     return new LockerHubHardware(info, deviceParameters, true, isTestMode);
-                case DeviceHardwareTypes.MockPortal:
+                case DeviceHardwareTypes.EmulatorPortal:
                     return new PortalHardware(info, deviceParameters, true, isTestMode);
                 case DeviceHardwareTypes.RotaryTambour:
                     return new RotaryTambourHardware(info, false, isTestMode);
-                case DeviceHardwareTypes.MockRotaryTambour:
+                case DeviceHardwareTypes.EmulatorRotaryTambour:
                     return new RotaryTambourHardware(info, true, isTestMode);
             }
             // Any HardwareConfig not listed here throws.

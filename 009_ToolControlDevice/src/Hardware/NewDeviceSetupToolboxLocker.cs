@@ -255,7 +255,7 @@ namespace ToolControlDevice.Hardware
 
         private void OnToolboxHardwareInitialized(ConditionInfo result)
         {
-            if (result.Condition == ConditionCodes.NoErrors)
+            if (result.Condition == ConditionCodes.Success)
             {
                 // The cast holds only for ToolboxHardware; import reaches here only for toolbox
                 // locations. Only the first camera calibration set is used, one spacing per

@@ -6,6 +6,8 @@ using ToolControlOperations;
 using ToolControlSystem;
 using ToolControlSystem.EventLog.Events.Device;
 using static ToolControlOperations.DisplayRotator;
+using LocalizedText = ToolControlSystem.LocalizedText;
+using Enums = ToolControlSystem.Enums;
 
 namespace ToolControlDevice.ITNetworking
 {

@@ -4,6 +4,8 @@ using GuiShared.ViewModels;
 using ToolControlSystem;
 using ToolControlSystem.EventLog.Events.Device;
 using System.Diagnostics;
+using LocalizedText = ToolControlSystem.LocalizedText;
+using Enums = ToolControlSystem.Enums;
 
 namespace ToolControlDevice.ITNetworking
 {

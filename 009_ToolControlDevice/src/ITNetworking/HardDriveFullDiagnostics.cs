@@ -7,6 +7,8 @@ using System.Diagnostics;
 using System.Linq;
 using System.IO;
 using System;
+using LocalizedText = ToolControlSystem.LocalizedText;
+using Enums = ToolControlSystem.Enums;
 
 namespace ToolControlDevice.ITNetworking
 {

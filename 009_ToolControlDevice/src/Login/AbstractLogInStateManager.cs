@@ -216,7 +216,7 @@ namespace ToolControlDevice.Login
 				// The overlay is shown with the same inactivity timeout as the rest of login, and
 				// uses a 28 point font when no font size is given.
 				new DialogOverlayVM(text, mInfo, OnBannerResponse,
-					GUIStrings.Accept, GUIStrings.Logout, INACTIVITY_TIMEOUT_SECS, fontSize: fontSize ?? 28d
+					GUIStrings.Accept, GUIStrings.Logout, INACTIVITY_TIMEOUT_SECS, messageFontSize: fontSize ?? 28d
 				).Launch();
 			}
 			else

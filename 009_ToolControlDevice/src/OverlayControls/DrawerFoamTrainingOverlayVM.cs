@@ -50,6 +50,7 @@ using WcfPallet = ToolControlSystem.Wcf.WcfPallet;
 using WcfPocket = ToolControlSystem.Wcf.WcfPocket;
 using WcfPocketSignature = ToolControlSystem.Wcf.WcfPocketSignature;
 using WcfTool = ToolControlSystem.Wcf.WcfTool;
+using LocalizedText = ToolControlSystem.LocalizedText;
 
 namespace ToolControlDevice.OverlayControls
 {
@@ -602,9 +603,7 @@ namespace ToolControlDevice.OverlayControls
                         OnPromptToContinueTrainingWithNoOldFoamMatchResponse,
                         GUIStrings.Continue,
                         GUIStrings.Cancel,
-                        allowCancel: false,
-                        requireExplicitChoice: true,
-                        fontSize: 28).Launch();
+                        messageFontSize: 28).Launch();
                     
                     return;
                 }
@@ -1337,9 +1336,7 @@ namespace ToolControlDevice.OverlayControls
                         OnUserAutoOrManualDispositionRemovedToolsResponse,
                         GUIStrings.Deactivate,
                         GUIStrings.ToolIssue,
-                        allowCancel: false,
-                        requireExplicitChoice: true,
-                        fontSize: 28).Launch();
+                        messageFontSize: 28).Launch();
 
                     Info.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.Warning));
                 },

@@ -6,13 +6,14 @@ using Database;
 using Database.Update;
 using GuiShared;
 using GuiShared.Printers;
-using ToolControlDevice.Events;
+using static ToolControlDevice.Events;
 using ToolControlGUI.Printer;
 using ToolControlGUI.Shared;
 using ToolControlSystem.DisplayClasses;
 using ToolControlSystem.Enums;
 using ToolControlSystem.LocalizedText;
 using ToolControlSystem.Wcf;
+using static GuiShared.Events;
 
 namespace ToolControlDevice.Printer;
 

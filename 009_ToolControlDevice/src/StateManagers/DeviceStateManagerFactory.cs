@@ -11,26 +11,25 @@ namespace ToolControlDevice.StateManagers
     {   
         public static IStateManager GetHardwareLayer(IDeviceInfo deviceInfo)
         {
-            // Paired G1 and G2 values share a manager. SMCG1 and SMCG2 map to LockerStateManager,
-            // while the underscored SMC_G1 and SMC_G2 map to LockerHubStateManager.
+            // Each hardware type and its emulator share a manager.
             switch (deviceInfo.DeviceParameters.HardwareConfig)
             {
-                case DeviceHardwareTypes.TC_8ROW: 
+                case DeviceHardwareTypes.ToolCrib: 
                     return new ToolCribStateManager(deviceInfo);
-                case DeviceHardwareTypes.C7_DRAWER:
-                case DeviceHardwareTypes.C18_DRAWER:
+                case DeviceHardwareTypes.Toolbox:
+                case DeviceHardwareTypes.EmulatorToolbox:
                     return new ToolboxStateManager(deviceInfo);
-                case DeviceHardwareTypes.SMCG2:
-                case DeviceHardwareTypes.SMCG1:
+                case DeviceHardwareTypes.Locker:
+                case DeviceHardwareTypes.EmulatorLocker:
                     return new LockerStateManager(deviceInfo);
-                case DeviceHardwareTypes.SMCG2:
-                case DeviceHardwareTypes.SMCG1:
+                case DeviceHardwareTypes.LockerHub:
+                case DeviceHardwareTypes.EmulatorLockerHub:
                     return new LockerHubStateManager(deviceInfo);
-                case DeviceHardwareTypes.G2_PORTAL:
-                case DeviceHardwareTypes.G1_PORTAL:
+                case DeviceHardwareTypes.Portal:
+                case DeviceHardwareTypes.EmulatorPortal:
                     return new PortalStateManager(deviceInfo);
-                case DeviceHardwareTypes.ROTARY_TAMBOUR_G1:
-                case DeviceHardwareTypes.ROTARY_TAMBOUR_G2:
+                case DeviceHardwareTypes.RotaryTambour:
+                case DeviceHardwareTypes.EmulatorRotaryTambour:
                     return new RotaryTambourStateManager(deviceInfo);
                 default:
                     // An unlisted hardware type throws NotSupportedException and never falls back

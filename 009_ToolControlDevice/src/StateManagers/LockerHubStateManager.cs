@@ -165,7 +165,7 @@ namespace ToolControlDevice.StateManagers
 
                     resetEvent.WaitOne(60 * 1000);
                 }
-                callback?.Invoke(logOutResult, StateManagerStates.LoggedOUT, DateTime.UtcNow);
+                callback?.Invoke(logOutResult, StateManagerStates.Idle, DateTime.UtcNow);
 
                 ThreadHelper.BackgroundTaskWithExceptionLoggingAsync(
                     UpdateDoorLeds);
@@ -253,7 +253,7 @@ namespace ToolControlDevice.StateManagers
             }
             // Init always ends in the logged-out state. Failures are written into result and
             // reported through the user-error event instead of being thrown.
-            return StateManagerStates.LoggedOUT;
+            return StateManagerStates.Idle;
         }
 
         public override void HandleInitializeError(ConditionInfo result, List<ConditionInfo> additionalConditions,

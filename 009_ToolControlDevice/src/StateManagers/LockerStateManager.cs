@@ -17,6 +17,8 @@ using ToolControlSystem.Wcf;
 using Common.EventAggregator.Events;
 using GuiShared.Device.Hardware;
 using GuiShared.Device.Hardware.BatteryStatus;
+using static GuiShared.Events;
+using LocalizedText = ToolControlSystem.LocalizedText;
 
 namespace ToolControlDevice.StateManagers
 {
@@ -181,8 +183,8 @@ namespace ToolControlDevice.StateManagers
             bool supportedLogout = !SupportsLogout;
             SupportsLogout = false;
 
-            // The state handed back is always LockerInUse.
-            callback?.Invoke(supportedLogout ? ConditionCodes.Pass : ConditionCodes.Locker_DoorsNotClosed, StateManagerStates.LockerInUse, DateTime.UtcNow);
+            // The state handed back is always Idle.
+            callback?.Invoke(supportedLogout ? ConditionCodes.Pass : ConditionCodes.Locker_DoorsNotClosed, StateManagerStates.Idle, DateTime.UtcNow);
         }
 
         private void OnRfidHardwareReadyForLogout(bool hadToolUpdates)
@@ -190,7 +192,7 @@ namespace ToolControlDevice.StateManagers
             // RFID logout is ignored during an audit; OnAuditCompleted requests the logout
             // instead.
             if(!mAuditActive)
-                RequestStateChange(StateManagerStates.DeviceUserLogOut);
+                RequestStateChange(StateManagerStates.ActiveSessionLoggingOut);
         }
 
         protected override StateManagerStates OnInitHardwareResultSpecific(ConditionInfo result)
@@ -210,8 +212,8 @@ namespace ToolControlDevice.StateManagers
                         mAutoLogoutMonitor.DoorStatusUpdatedEvent;
             }
 
-            // Always LockerInUse, even when initialisation failed.
-            return StateManagerStates.LockerInUse;
+            // Always Idle, even when initialisation failed.
+            return StateManagerStates.Idle;
         }
 
         protected override bool CancelShutdownRequest(StateManagerStates currentState)
@@ -225,7 +227,7 @@ namespace ToolControlDevice.StateManagers
         {
             // Delayed start triggers a logout only when the session was hardware-bypassed.
             triggerLogout = SupportsLogout;
-            return (currentState == StateManagerStates.ErrorState);                           //  Only delayed start during error state
+            return (currentState == StateManagerStates.InitHardwareFailed);                           //  Only delayed start during error state
         }
 
         public override ConditionCodes StartAudit()
@@ -250,7 +252,7 @@ namespace ToolControlDevice.StateManagers
         {
             // Cleared before the logout request, so later RFID logout events are handled again.
             mAuditActive = false;
-            RequestStateChange(StateManagerStates.DeviceUserLogOut);
+            RequestStateChange(StateManagerStates.ActiveSessionLoggingOut);
         }
 
         public override bool SupportsAudit => true;

@@ -108,8 +108,8 @@ namespace ToolControlDevice.StateManagers
                 mBypassActiveTimer = null;
             }
 
-            mDeviceInfo.EventManager.GetEvent<Events.FrontDoorUnlockRequestEvent>().Unsubscribe(OnUnlockFrontDoorRequested);
-            mDeviceInfo.EventManager.GetEvent<ToolControlGUI.HotLinkRequestEvent>().Unsubscribe(OnHotLinkRequestEvent);
+            mDeviceInfo.EventManager.GetEvent<GuiShared.Events.FrontDoorUnlockRequestEvent>().Unsubscribe(OnUnlockFrontDoorRequested);
+            mDeviceInfo.EventManager.GetEvent<GuiShared.Events.HotLinkRequestEvent>().Unsubscribe(OnHotLinkRequestEvent);
 
             if (HardwareInterface is PortalHardware hardware)
             {
@@ -155,7 +155,7 @@ namespace ToolControlDevice.StateManagers
             };
             OnPropertyChanged(nameof(WidgetManager));
 
-            mDeviceInfo.EventManager.GetEvent<ToolControlGUI.HotLinkRequestEvent>()
+            mDeviceInfo.EventManager.GetEvent<GuiShared.Events.HotLinkRequestEvent>()
                 .Subscribe(OnHotLinkRequestEvent, ThreadOption.UIThread, true);
 
             if (HardwareInterface is PortalHardware hardware)
@@ -168,7 +168,7 @@ namespace ToolControlDevice.StateManagers
                     }
 
                     // Unlock requests are only subscribed to when portal hardware is present.
-                    mDeviceInfo.EventManager.GetEvent<Events.FrontDoorUnlockRequestEvent>().Subscribe(OnUnlockFrontDoorRequested, true);
+                    mDeviceInfo.EventManager.GetEvent<GuiShared.Events.FrontDoorUnlockRequestEvent>().Subscribe(OnUnlockFrontDoorRequested, true);
                 }
             }
 

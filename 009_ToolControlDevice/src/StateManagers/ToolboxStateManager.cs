@@ -15,6 +15,7 @@ using ToolControlGUI.Tools;
 using ToolControlGUI.Tools.DisplayClasses;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
+using LocalizedText = ToolControlSystem.LocalizedText;
 
 namespace ToolControlDevice.StateManagers
 {
@@ -133,12 +134,12 @@ namespace ToolControlDevice.StateManagers
             }
 
             // Logout always ends in idle, whether or not images were saved.
-            chainedCallback?.Invoke(result, StateManagerStates.eDeviceIdle, logOutCompleteTime);
+            chainedCallback?.Invoke(result, StateManagerStates.Idle, logOutCompleteTime);
         }
 
         protected override bool EnterDeviceReservedMode(StateManagerStates currentState)
         {
-            if(currentState == StateManagerStates.eDeviceIdle)
+            if(currentState == StateManagerStates.Idle)
             {
                 var thbox = (ToolboxHardware)HardwareInterface;
                 if(!thbox.HardwareLayer.SupportsSetSystemMode)
@@ -154,7 +155,7 @@ namespace ToolControlDevice.StateManagers
 
         private void OnLowPowerSwitchCompleted(ConditionCodes result)
         {
-            RequestStateChange(StateManagerStates.eDeviceIdle);
+            RequestStateChange(StateManagerStates.Idle);
         }
 
         #endregion
@@ -214,14 +215,14 @@ namespace ToolControlDevice.StateManagers
             }
 
             // skip Idle if unexpected unlock
-            return unlockedAtStartup ? StateManagerStates.eDeviceLocked : StateManagerStates.eDeviceIdle;
+            return unlockedAtStartup ? StateManagerStates.WaitingForFrontDoorClose : StateManagerStates.Idle;
         }
 
         protected override bool CancelShutdownRequest(StateManagerStates currentState)
         {
             // The shutdown request is cancelled only while a user is logged in, unless shutdown
             // asked for an immediate logout.
-            return !mImmediateLogoutForShutdown && currentState == StateManagerStates.eDeviceReady;
+            return !mImmediateLogoutForShutdown && currentState == StateManagerStates.TerminalSessionActive;
         }
 
         protected override bool SupportsDiagnosticsDelayedStart(StateManagerStates currentState, out bool triggerLogout)
@@ -229,7 +230,7 @@ namespace ToolControlDevice.StateManagers
             // A diagnostics start always asks for a logout. It is delayed only from the ready
             // state, where any pending audit is dropped and the logout alert is suppressed.
             triggerLogout = true;
-            if(currentState == StateManagerStates.eDeviceReady)
+            if(currentState == StateManagerStates.TerminalSessionActive)
             {
                 mAuditLoginData = null;
                 mSuppressNextLogoutAlertWarning = true;

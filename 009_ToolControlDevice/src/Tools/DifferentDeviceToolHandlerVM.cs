@@ -13,6 +13,7 @@ using ToolControlGUI.Tools.ToolResponsibility;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.LocalizedText;
+using Enums = ToolControlSystem.Enums;
 
 namespace ToolControlDevice.Tools;
 

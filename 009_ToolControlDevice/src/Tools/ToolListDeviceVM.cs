@@ -8,7 +8,7 @@ using static GuiShared.Events;
 using GuiShared.ViewModels;
 using ToolControlDevice.Hardware.Locker;
 using ToolControlDevice.Hardware.Locker.Events;
-using ToolControlDevice.Hardware.Toolbox.ToolDetectionMonitor;
+using static ToolControlDevice.Hardware.Toolbox.ToolDetectionMonitor;
 using ToolControlGUI;
 using ToolControlGUI.Shared;
 using ToolControlGUI.Tools;

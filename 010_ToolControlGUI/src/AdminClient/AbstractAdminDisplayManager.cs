@@ -800,7 +800,7 @@ namespace ToolControlGUI.AdminClient {
 
             // The delete update is built before the dialog opens, so the confirmation acts on the
             // item that was selected when Delete was pressed.
-            new DialogOverlayVM(String.Format(GUIStrings.DeleteConfirm, SelectedScreenObject?.DisplayName ?? ""), mInfo, x => DeleteIfTrue(x, deleteUpdate),width: 28).Launch();
+            new DialogOverlayVM(String.Format(GUIStrings.DeleteConfirm, SelectedScreenObject?.DisplayName ?? ""), mInfo, x => DeleteIfTrue(x, deleteUpdate), messageFontSize: 28).Launch();
         }
 
         protected virtual void DeleteIfTrue(bool answer, IGuiUpdaterManager update) {

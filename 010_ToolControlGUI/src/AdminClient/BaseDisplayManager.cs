@@ -220,8 +220,7 @@ namespace ToolControlGUI.AdminClient
                                     }
                                 },
                                 GUIStrings.UpdateWhileEditingYes,
-                                GUIStrings.UpdateWhileEditingNo,
-                                isCancelable: false)
+                                GUIStrings.UpdateWhileEditingNo)
                             .Launch();
                         // Removed from the batch so the remaining updates are applied right away
                         // while the dialog is still open.

@@ -3,7 +3,6 @@ namespace ToolControlGUI.AdminClient
     using System;
     using System.Windows.Input;
 
-    using Interfaces;
     using Common;
     using GuiShared;
     using GuiShared.ViewModels;

@@ -15,7 +15,7 @@ namespace ToolControlGUI.CustomText
 		{
 			CustomText = customText;
 
-			DoneCommand = new AdvancedCommand(mInfo.ErrorHandlerFactory,
+			DoneCommand = new AdvancedCommand(Info.ErrorHandlerFactory,
 				ConditionLocations.GUI__CUSTOM_TEXT__OVERLAY__DONE, HandlerType.DisplayOverlay_UI)
 			{
 				CanExecuteDelegate = x => true,

@@ -740,7 +740,7 @@ namespace ToolControlGUI.Locations
         {
             // Diagnostics need the connection test permission, a device location and the local
             // client.
-            return (mPermissions?[(int)LocationPermissions.RunConnectionTest] ?? false)
+            return (mPermissions?[(int)Permissions.DeviceServiceDiagnostics] ?? false)
                 && InfoEditor.Location?.LocationType.IsDevice() == true
                 && Info.GuiType == GuiTypes.ToolCrib;
         }
@@ -789,7 +789,7 @@ namespace ToolControlGUI.Locations
         private bool ToolCribSeatCommandCanExecute()
         {
             // Seating needs the seating permission, a tool crib and the local client.
-            return (mPermissions?[(int)LocationPermissions.ManageToolCribSeating] ?? false)
+            return (mPermissions?[(int)Permissions.LocationDeviceAttendant] ?? false)
                 && InfoEditor.Location?.LocationType == LocationTypes.ToolCrib
                 && Info.GuiType == GuiTypes.ToolCrib;
         }

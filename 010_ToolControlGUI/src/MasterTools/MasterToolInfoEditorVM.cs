@@ -233,8 +233,8 @@ namespace ToolControlGUI.MasterTools
       private void ApplyPermissions(bool[] permissions)
       {
          // Null permissions deny editing. Both flags read the same permission entry.
-         CanEditInfo = permissions != null && permissions[PermissionItems.EditMasterToolInfo];
-         mCanEditPhoto = permissions != null && permissions[PermissionItems.EditMasterToolInfo];
+         CanEditInfo = permissions != null && permissions[(int)Permissions.MasterToolsEdit];
+         mCanEditPhoto = permissions != null && permissions[(int)Permissions.MasterToolsEdit];
       }
 
       void RefreshDisplay( WcfMasterTool masterTool)

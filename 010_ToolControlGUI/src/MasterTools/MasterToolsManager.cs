@@ -29,6 +29,19 @@ namespace ToolControlGUI.MasterTools
 	{
 		List<IssueBehavior> mBehaviorFilters = new List<IssueBehavior>();
 
+		public MasterToolsManager(IDisplayManagerInfo info, bool allowEdits)
+			: base(info, new AdminDisplayManagerConfig
+			{
+				DetailsControl = new MasterToolMainEditorVM(info, allowEdits),
+				FilterChoices = new List<string> { GUIStrings.PartNumber, GUIStrings.Description, GUIStrings.Tag, GUIStrings.IssueBehavior },
+				AddPermission = Permissions.MasterToolsEdit,
+			}, ConditionLocations.MasterToolsManager_ExecuteSave, ConditionLocations.MasterToolsManager_ExecuteClear, ConditionLocations.MasterToolsManager_ExecuteNew,
+			  ConditionLocations.MasterToolsManager_DeleteIfTrue, ConditionLocations.MasterToolsManager_SelectedObjectChanged, ConditionLocations.MasterToolsManager_RestoreCommand,
+			  null, allowEdits)
+		{
+			((CompositePresentationEvent<(List<int> Created, List<int> Updated)>)mInfo.EventManager.GetEvent<MasterToolUpdateEvent>()).Subscribe(OnMasterToolUpdated, ThreadOption.BackgroundThread, true);
+		}
+
 		/// <summary>
 		/// Only created IDs are forwarded; updated IDs are ignored here.
 		/// </summary>

@@ -65,7 +65,7 @@ namespace ToolControlGUI.Printer
         {
             // Errors thrown in this body are handled by the display's error handler under the
             // printer screen location.
-            info.ErrorHandlerFactory(() =>
+            info.ErrorHandlerFactory.Invoke(() =>
             {
                 // The printer is checked before validation, so a missing printer is reported even
                 // when barcodes are also too long.

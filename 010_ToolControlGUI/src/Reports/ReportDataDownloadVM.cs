@@ -165,7 +165,7 @@ namespace ToolControlGUI.Reports
          
          // Chooses between the local database and the service; both paths share the callback and
          // finish handling.
-         if (RequestSupportsLocalDbAccess(mRequest.ReportType, mInfo.GuiType, mInLocalToolScope) == true)
+         if (RequestSupportsLocalDbAccess(mRequest.ReportType, Info.GuiType, mInLocalToolScope) == true)
          {
             GetReportInBackground(
                ConditionLocations.ReportVM_RequestReportData,
@@ -293,20 +293,20 @@ namespace ToolControlGUI.Reports
          
          try
          {
-            mInfo.ServiceWrapper.TryServiceOp_Exception(
+            Info.ServiceWrapper.TryServiceOp_Exception(
                ConditionLocations.ReportVM_RetrieveReportDataFromService,
                () =>
                {
                   // With no stream interface the result stays null and the connection-failure flag
                   // is passed on through the callback.
-                  if (mInfo.StreamInterface != null)
+                  if (Info.StreamInterface != null)
                   {
                      mServiceConnectionFailure = false;
                      
                      List<String[]> reportData;
-                     using (var str = mInfo.StreamInterface.PullSectionReportData(mRequest, mInfo.StreamToken))
+                     using (var str = Info.StreamInterface.PullSectionReportData(mRequest, Info.StreamToken))
                      {
-                        var streamHelper = new StreamReceiver(mInfo.ServiceInfo);
+                        var streamHelper = new StreamReceiver(Info.ServiceInfo);
                         reportData = streamHelper.ExtractData<List<String[]>>(str);
                      }
 
@@ -318,9 +318,7 @@ namespace ToolControlGUI.Reports
                      Log.Write(Log.Type.Error, "No service connection");
                      mServiceConnectionFailure = true;
                   }
-               },
-               suppressDisplayHandling: false,
-               rethrowException: true);
+               });
          }
          catch (Exception ex)
          {

@@ -33,7 +33,7 @@ namespace ToolControlGUI.ServiceInterface
 
             new PleaseWaitVM(() =>
             {
-                info.ServiceWrapper.TryServiceOp_Exception(location, () => info.ServiceInterface.AdminLogInCheck(), throwException: false);
+                info.ServiceWrapper.TryServiceOp_Exception(location, () => info.ServiceInterface.AdminLogInCheck());
             }, GUIStrings.PleaseWait, info, location, successCallback, exceptionCallback, true).Launch();
 
         }

@@ -34,7 +34,7 @@ namespace ToolControlGUI.Shared
         /// </summary>
         public void OnHotLinkRequestEvent(HotLinkNavigationInfo target, Action<HotLinkNavigationInfo> executeHotLink)
         {
-            this.mInfo.ErrorHandlerFactory(() =>
+            this.mInfo.ErrorHandlerFactory.Invoke(() =>
                 {
                     if (target != null)
                     {
@@ -87,7 +87,7 @@ namespace ToolControlGUI.Shared
         /// </summary>
         private void OnUserUnsavedChangesResponse(TabItem oldTab, HotLinkNavigationInfo target, Action<HotLinkNavigationInfo> executeHotLinkCallback, bool? userSaveChangesChoice)
         {
-            this.mInfo.ErrorHandlerFactory(() =>
+            this.mInfo.ErrorHandlerFactory.Invoke(() =>
             {
                 if (userSaveChangesChoice == true)
                 {
@@ -122,7 +122,7 @@ namespace ToolControlGUI.Shared
                                                    Action<HotLinkNavigationInfo> executeHotLinkCallback, 
                                                    bool? userSaveChangesChoice)
         {
-            this.mInfo.ErrorHandlerFactory(() =>
+            this.mInfo.ErrorHandlerFactory.Invoke(() =>
             {
                 if (userSaveChangesChoice == true)
                 {
@@ -154,7 +154,7 @@ namespace ToolControlGUI.Shared
 
         public void OnTabControlSelectionChanged(object sender, SelectionChangedEventArgs e, Action<TabItem> setTabContentCallback)
         {
-            mInfo.ErrorHandlerFactory(() =>
+            mInfo.ErrorHandlerFactory.Invoke(() =>
             {
                 // Selection changes from controls inside a tab bubble up to this handler as well;
                 // only the tab control's own changes are handled.
@@ -208,7 +208,7 @@ namespace ToolControlGUI.Shared
         /// </summary>
         private void OnUserUnsavedChangesResponse(TabItem oldTab, TabItem newTab, bool? userSaveChangesChoice)
         {
-            this.mInfo.ErrorHandlerFactory(() =>
+            this.mInfo.ErrorHandlerFactory.Invoke(() =>
             {
                 #region User selects neither save or clear
                 if (userSaveChangesChoice == null)

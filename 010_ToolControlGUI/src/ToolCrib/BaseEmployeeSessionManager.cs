@@ -327,7 +327,7 @@ namespace ToolControlGUI.ToolCrib
                                                                                                                      new TrackingBagConfirmContentsVM(toolList, new ToolDisplayBag(trackingBag), mInfo, confirmedTools => mConfirmedTools.AddRange(confirmedTools)).Launch();
                                                                                                                  }
                                                                                                              }
-                                                                                                         }, isSilent: true);
+                                                                                                         });
                                                         }
                                                     });
             return isTrackingTag;

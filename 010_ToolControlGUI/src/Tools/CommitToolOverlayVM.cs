@@ -333,6 +333,7 @@ namespace ToolControlGUI.Tools
 								Enum.GetValues(typeof(IssueBehavior))
 									.Cast<IssueBehavior>()
 									.Where(ib => IssueBehaviorHelper.ValidToSwapForToolInstance(ib)).ToList()),
+				initialSelectedId: null,
 				callback: OnNewMasterToolPicked,
 				info: Info).Launch();
 		}

@@ -42,7 +42,7 @@ namespace ToolControlGUI.Tools
 
          var updateOverlay = new ToolQuantityUpdateOverlayVM(info, tool, newQuantity =>
          {
-            info.ErrorHandlerFactory(() =>
+            info.ErrorHandlerFactory.Invoke(() =>
             {
                // If the quantity did not change, nothing is saved and no change is sent.
                if (newQuantity == tool.ToolInfo.Quantity)

@@ -35,12 +35,12 @@ namespace ToolControlGUI.Tools
         private bool mIssuedTabSelected;
         #endregion
 
-        public ToolChangeVM(IDisplayManagerInfo info, WcfEmployee sessionEmployee, bool showIssuedTab, bool showMaintenanceTab,
-            bool statusEditOnly, bool initiallySelectStatusTab)
+        public ToolChangeVM(IDisplayManagerInfo info, WcfEmployee sessionEmployee, bool searchInstance = true, bool showMaintenanceTab = true,
+            bool statusEditOnly = false, bool initiallySelectStatusTab = false)
         {
             mInfo = info;
             mSessionEmployee = sessionEmployee;
-            ShowIssuedTab = showIssuedTab;
+            SearchInstance = searchInstance;
             ShowMaintenanceTab = showMaintenanceTab;
             StatusEditOnly = statusEditOnly;
             mStatusTabSelected = initiallySelectStatusTab;
@@ -62,7 +62,10 @@ namespace ToolControlGUI.Tools
 
         public ToolChangeStatusVM StatusChange { get; }
 
-        public bool ShowIssuedTab { get; }
+        /// <summary>
+        /// Other instances of the tool may be looked for from the editor.
+        /// </summary>
+        public bool SearchInstance { get; }
 
         public bool ShowMaintenanceTab { get; }
 

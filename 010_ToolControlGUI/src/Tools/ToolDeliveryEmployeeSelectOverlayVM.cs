@@ -35,7 +35,7 @@ namespace ToolControlGUI.Tools
 					List<WcfEmployee> recipients,
 					List<WcfEmployee> couriers,
 					Action<WcfEmployee, WcfEmployee> callback) 
-			: base(info, OverlayControlPanel.ControlMode.Minimized, null)
+			: base(info, 0, null)
 		{
 			this.UserInstructions = ToolControlSystem.LocalizedText.GUIStrings.ToolDeliveryEmployeeSelection;
 			// The lists are kept as given, not copied.

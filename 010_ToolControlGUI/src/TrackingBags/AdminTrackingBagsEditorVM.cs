@@ -17,7 +17,7 @@ namespace ToolControlGUI.TrackingBags
 		/// Reads the edit permission and service parameters up front in one connection, so the
 		/// inner editor skips its own parameter fetch.
 		/// </summary>
-		public AdminTrackingBagsEditorVM(IDisplayManagerInfo info) : base(info, ConditionLocations.UNSET__INVALID, true)
+		public AdminTrackingBagsEditorVM(IDisplayManagerInfo info) : base(info, 0, true)
 		{
 			bool canEdit;
 			WcfServiceParameters parameters;

@@ -244,9 +244,9 @@ namespace ToolControlGUI.UserDefinedFields
                         doUpdate();
                     }
                 },
-                acceptText: acceptText,
-                denyText: denyText,
-                minWidth: 28).Launch();
+                yesText: acceptText,
+                noText: denyText,
+                messageFontSize: 28).Launch();
             }
             else
             {

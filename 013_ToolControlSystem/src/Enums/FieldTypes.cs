@@ -237,5 +237,6 @@ namespace ToolControlSystem.Enums
 		TrackingBagTag,
 		UdfNumeric,
 		SmtpPassword,
+		GroupID,
 	}
 }

@@ -55,5 +55,6 @@ namespace ToolControlSystem.Enums
     None,
     OverlayCancel,
     Right,
+    Hard,
   }
 }

@@ -35,12 +35,6 @@ namespace ToolControlSystem.Enums
     ToolDisplayFormattingPrimary,
     ToolDisplayFormattingDetails,
     BadgeScannerCustomFormatting,
-    ToolUser01,
-    ToolUser02,
-    DeviceBannerNumbers,
-    DeviceBatteryControlShutdownDelay,
-    SmtpHostName,
-    BadgeScannerFormat,
     ServiceVerificationSyncTransactionIdServiceLast,
   }
 }

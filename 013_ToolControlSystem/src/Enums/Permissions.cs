@@ -1160,5 +1160,6 @@ namespace ToolControlSystem.Enums
     Importer_UpdateMasterToolSigConsts = 0x640,
     ImportToolData_ToolMaintenanceUpdate_14 = 0x641,
     ToolHomeLocationConfig = 0x642,
+    EditGroupMembers = 0x643,
   }
 }

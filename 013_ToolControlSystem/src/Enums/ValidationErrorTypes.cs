@@ -128,5 +128,6 @@ namespace ToolControlSystem.Enums
         Missing,
         NumberParseError,
         DecimalParseError,
+        CouldNotConvert,
     }//enum
 }//namespace

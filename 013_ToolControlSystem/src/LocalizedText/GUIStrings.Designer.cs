@@ -1520,6 +1520,18 @@ namespace ToolControlSystem.LocalizedText {
             }
         }
         
+        public static string Column {
+            get {
+                return ResourceManager.GetString("Column", resourceCulture);
+            }
+        }
+        
+        public static string ColumnIdentify {
+            get {
+                return ResourceManager.GetString("ColumnIdentify", resourceCulture);
+            }
+        }
+        
         public static string ColumnNumberOrder {
             get {
                 return ResourceManager.GetString("ColumnNumberOrder", resourceCulture);
@@ -1748,6 +1760,12 @@ namespace ToolControlSystem.LocalizedText {
             }
         }
         
+        public static string CribSeatImageVerificationUploadFailureMessage {
+            get {
+                return ResourceManager.GetString("CribSeatImageVerificationUploadFailureMessage", resourceCulture);
+            }
+        }
+        
         public static string Current {
             get {
                 return ResourceManager.GetString("Current", resourceCulture);
@@ -1769,6 +1787,12 @@ namespace ToolControlSystem.LocalizedText {
         public static string CurrentEmployee {
             get {
                 return ResourceManager.GetString("CurrentEmployee", resourceCulture);
+            }
+        }
+        
+        public static string CurrentInventoryIssuedToYouWarning {
+            get {
+                return ResourceManager.GetString("CurrentInventoryIssuedToYouWarning", resourceCulture);
             }
         }
         
@@ -2372,6 +2396,12 @@ namespace ToolControlSystem.LocalizedText {
             }
         }
         
+        public static string DoubleClick {
+            get {
+                return ResourceManager.GetString("DoubleClick", resourceCulture);
+            }
+        }
+        
         public static string Downloading {
             get {
                 return ResourceManager.GetString("Downloading", resourceCulture);
@@ -2411,6 +2441,12 @@ namespace ToolControlSystem.LocalizedText {
         public static string DropChute {
             get {
                 return ResourceManager.GetString("DropChute", resourceCulture);
+            }
+        }
+        
+        public static string DropDownMenu {
+            get {
+                return ResourceManager.GetString("DropDownMenu", resourceCulture);
             }
         }
         
@@ -3074,6 +3110,12 @@ namespace ToolControlSystem.LocalizedText {
             }
         }
         
+        public static string HeaderRowSelect {
+            get {
+                return ResourceManager.GetString("HeaderRowSelect", resourceCulture);
+            }
+        }
+        
         public static string Hide {
             get {
                 return ResourceManager.GetString("Hide", resourceCulture);
@@ -3275,6 +3317,12 @@ namespace ToolControlSystem.LocalizedText {
         public static string InKitAbbrev {
             get {
                 return ResourceManager.GetString("InKitAbbrev", resourceCulture);
+            }
+        }
+        
+        public static string InProcess {
+            get {
+                return ResourceManager.GetString("InProcess", resourceCulture);
             }
         }
         
@@ -3935,6 +3983,12 @@ namespace ToolControlSystem.LocalizedText {
         public static string LogoutErrorPrompt {
             get {
                 return ResourceManager.GetString("LogoutErrorPrompt", resourceCulture);
+            }
+        }
+        
+        public static string LongTaskProceedConfirmation {
+            get {
+                return ResourceManager.GetString("LongTaskProceedConfirmation", resourceCulture);
             }
         }
         
@@ -4868,6 +4922,12 @@ namespace ToolControlSystem.LocalizedText {
             }
         }
         
+        public static string Pending {
+            get {
+                return ResourceManager.GetString("Pending", resourceCulture);
+            }
+        }
+        
         public static string PendingUpdateReportDescription {
             get {
                 return ResourceManager.GetString("PendingUpdateReportDescription", resourceCulture);
@@ -5774,6 +5834,12 @@ namespace ToolControlSystem.LocalizedText {
             }
         }
         
+        public static string SavePrompt {
+            get {
+                return ResourceManager.GetString("SavePrompt", resourceCulture);
+            }
+        }
+        
         public static string ScanBadge {
             get {
                 return ResourceManager.GetString("ScanBadge", resourceCulture);
@@ -5966,6 +6032,12 @@ namespace ToolControlSystem.LocalizedText {
             }
         }
         
+        public static string SelectedCompartmentContainsInProcessTool {
+            get {
+                return ResourceManager.GetString("SelectedCompartmentContainsInProcessTool", resourceCulture);
+            }
+        }
+        
         public static string SelectedItems {
             get {
                 return ResourceManager.GetString("SelectedItems", resourceCulture);
@@ -6038,6 +6110,12 @@ namespace ToolControlSystem.LocalizedText {
             }
         }
         
+        public static string SelectNewBagTag {
+            get {
+                return ResourceManager.GetString("SelectNewBagTag", resourceCulture);
+            }
+        }
+        
         public static string SelectNewBinDimensions {
             get {
                 return ResourceManager.GetString("SelectNewBinDimensions", resourceCulture);
@@ -6077,6 +6155,12 @@ namespace ToolControlSystem.LocalizedText {
         public static string SelectStatusToApplyToMissingTools {
             get {
                 return ResourceManager.GetString("SelectStatusToApplyToMissingTools", resourceCulture);
+            }
+        }
+        
+        public static string SelectToolDeliveryLocation {
+            get {
+                return ResourceManager.GetString("SelectToolDeliveryLocation", resourceCulture);
             }
         }
         
@@ -6416,6 +6500,18 @@ namespace ToolControlSystem.LocalizedText {
             }
         }
         
+        public static string Spreadsheet {
+            get {
+                return ResourceManager.GetString("Spreadsheet", resourceCulture);
+            }
+        }
+        
+        public static string SpreadsheetSheet {
+            get {
+                return ResourceManager.GetString("SpreadsheetSheet", resourceCulture);
+            }
+        }
+        
         public static string Start {
             get {
                 return ResourceManager.GetString("Start", resourceCulture);
@@ -6479,6 +6575,12 @@ namespace ToolControlSystem.LocalizedText {
         public static string Summary {
             get {
                 return ResourceManager.GetString("Summary", resourceCulture);
+            }
+        }
+        
+        public static string SyncDeviceTimeToService {
+            get {
+                return ResourceManager.GetString("SyncDeviceTimeToService", resourceCulture);
             }
         }
         
@@ -6581,6 +6683,12 @@ namespace ToolControlSystem.LocalizedText {
         public static string TagScanRequired {
             get {
                 return ResourceManager.GetString("TagScanRequired", resourceCulture);
+            }
+        }
+        
+        public static string TambourBinDeleteWarning {
+            get {
+                return ResourceManager.GetString("TambourBinDeleteWarning", resourceCulture);
             }
         }
         
@@ -7328,6 +7436,12 @@ namespace ToolControlSystem.LocalizedText {
             }
         }
         
+        public static string UserCantReturnIssuedToolWarning {
+            get {
+                return ResourceManager.GetString("UserCantReturnIssuedToolWarning", resourceCulture);
+            }
+        }
+        
         public static string UserDefinedFieldDeleteWarning1 {
             get {
                 return ResourceManager.GetString("UserDefinedFieldDeleteWarning1", resourceCulture);
@@ -7547,6 +7661,12 @@ namespace ToolControlSystem.LocalizedText {
         public static string WhiteBalance {
             get {
                 return ResourceManager.GetString("WhiteBalance", resourceCulture);
+            }
+        }
+        
+        public static string WhiteListImportOverwriteWarning {
+            get {
+                return ResourceManager.GetString("WhiteListImportOverwriteWarning", resourceCulture);
             }
         }
         

@@ -13,15 +13,50 @@ namespace ToolControlSystem.Wcf
     /// </summary>
     [Serializable]
     [DataContract]
-    public class SmtpParameters : ILoggable
+    public class SmtpParameters : Common.NotifyPropertyChangedBase, ILoggable
     {
-        [DataMember] public bool Enable { get; set; }
-        [DataMember] public string FromAddress { get; set; }
-        [DataMember] public string FromName { get; set; }
-        [DataMember] public string HostName { get; set; }
-        [DataMember] public int HostPort { get; set; }
-        [DataMember] public bool UseSsl { get; set; }
-        [DataMember] public string UserName { get; set; }
+        private bool mEnable;
+        [DataMember] public bool Enable
+        {
+            get { return mEnable; }
+            set { mEnable = value; OnPropertyChanged(nameof(Enable)); }
+        }
+        private string mFromAddress;
+        [DataMember] public string FromAddress
+        {
+            get { return mFromAddress; }
+            set { mFromAddress = value; OnPropertyChanged(nameof(FromAddress)); }
+        }
+        private string mFromName;
+        [DataMember] public string FromName
+        {
+            get { return mFromName; }
+            set { mFromName = value; OnPropertyChanged(nameof(FromName)); }
+        }
+        private string mHostName;
+        [DataMember] public string HostName
+        {
+            get { return mHostName; }
+            set { mHostName = value; OnPropertyChanged(nameof(HostName)); }
+        }
+        private int mHostPort;
+        [DataMember] public int HostPort
+        {
+            get { return mHostPort; }
+            set { mHostPort = value; OnPropertyChanged(nameof(HostPort)); }
+        }
+        private bool mUseSsl;
+        [DataMember] public bool UseSsl
+        {
+            get { return mUseSsl; }
+            set { mUseSsl = value; OnPropertyChanged(nameof(UseSsl)); }
+        }
+        private string mUserName;
+        [DataMember] public string UserName
+        {
+            get { return mUserName; }
+            set { mUserName = value; OnPropertyChanged(nameof(UserName)); }
+        }
 
         public string LogInfo()
         {

@@ -13,18 +13,63 @@ namespace ToolControlSystem.Wcf
     /// </summary>
     [Serializable]
     [DataContract]
-    public class WcfLocation : ILoggable, IActiveScreenObject, I_IdObject
+    public class WcfLocation : Common.NotifyPropertyChangedBase, ILoggable, IActiveScreenObject, I_IdObject
     {
-        [DataMember] public int? ContactId { get; set; }
-        [DataMember] public string CustomerId { get; set; }
-        [DataMember] public bool Deactivated { get; set; }
+        private int? mContactId;
+        [DataMember] public int? ContactId
+        {
+            get { return mContactId; }
+            set { mContactId = value; OnPropertyChanged(nameof(ContactId)); }
+        }
+        private string mCustomerId;
+        [DataMember] public string CustomerId
+        {
+            get { return mCustomerId; }
+            set { mCustomerId = value; OnPropertyChanged(nameof(CustomerId)); }
+        }
+        private bool mDeactivated;
+        [DataMember] public bool Deactivated
+        {
+            get { return mDeactivated; }
+            set { mDeactivated = value; OnPropertyChanged(nameof(Deactivated)); }
+        }
+        private int mId;
         [ExcludeFromUpdateTest]
-        [DataMember] public int Id { get; set; }
-        [DataMember] public LocationTypes LocationType { get; set; }
-        [DataMember] public string Name { get; set; }
-        [DataMember] public string Notes { get; set; }
-        [DataMember] public string Tag { get; set; }
-        [DataMember] public int? TemplateId { get; set; }
+        [DataMember] public int Id
+        {
+            get { return mId; }
+            set { mId = value; OnPropertyChanged(nameof(Id)); }
+        }
+        private LocationTypes mLocationType;
+        [DataMember] public LocationTypes LocationType
+        {
+            get { return mLocationType; }
+            set { mLocationType = value; OnPropertyChanged(nameof(LocationType)); }
+        }
+        private string mName;
+        [DataMember] public string Name
+        {
+            get { return mName; }
+            set { mName = value; OnPropertyChanged(nameof(Name)); }
+        }
+        private string mNotes;
+        [DataMember] public string Notes
+        {
+            get { return mNotes; }
+            set { mNotes = value; OnPropertyChanged(nameof(Notes)); }
+        }
+        private string mTag;
+        [DataMember] public string Tag
+        {
+            get { return mTag; }
+            set { mTag = value; OnPropertyChanged(nameof(Tag)); }
+        }
+        private int? mTemplateId;
+        [DataMember] public int? TemplateId
+        {
+            get { return mTemplateId; }
+            set { mTemplateId = value; OnPropertyChanged(nameof(TemplateId)); }
+        }
 
         public WcfLocation()
         {

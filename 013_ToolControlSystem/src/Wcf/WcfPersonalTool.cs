@@ -13,16 +13,51 @@ namespace ToolControlSystem.Wcf
     /// </summary>
     [Serializable]
     [DataContract]
-    public class WcfPersonalTool : ILoggable, I_IdObject
+    public class WcfPersonalTool : Common.NotifyPropertyChangedBase, ILoggable, I_IdObject
     {
-        [DataMember] public string Description { get; set; }
+        private string mDescription;
+        [DataMember] public string Description
+        {
+            get { return mDescription; }
+            set { mDescription = value; OnPropertyChanged(nameof(Description)); }
+        }
+        private int mId;
         [ExcludeFromUpdateTest]
-        [DataMember] public int Id { get; set; }
-        [DataMember] public string Notes { get; set; }
-        [DataMember] public string OwnerDisplayName { get; set; }
-        [DataMember] public int OwnerId { get; set; }
-        [DataMember] public string PartNumber { get; set; }
-        [DataMember] public ulong StatusFlags { get; set; }
+        [DataMember] public int Id
+        {
+            get { return mId; }
+            set { mId = value; OnPropertyChanged(nameof(Id)); }
+        }
+        private string mNotes;
+        [DataMember] public string Notes
+        {
+            get { return mNotes; }
+            set { mNotes = value; OnPropertyChanged(nameof(Notes)); }
+        }
+        private string mOwnerDisplayName;
+        [DataMember] public string OwnerDisplayName
+        {
+            get { return mOwnerDisplayName; }
+            set { mOwnerDisplayName = value; OnPropertyChanged(nameof(OwnerDisplayName)); }
+        }
+        private int mOwnerId;
+        [DataMember] public int OwnerId
+        {
+            get { return mOwnerId; }
+            set { mOwnerId = value; OnPropertyChanged(nameof(OwnerId)); }
+        }
+        private string mPartNumber;
+        [DataMember] public string PartNumber
+        {
+            get { return mPartNumber; }
+            set { mPartNumber = value; OnPropertyChanged(nameof(PartNumber)); }
+        }
+        private ulong mStatusFlags;
+        [DataMember] public ulong StatusFlags
+        {
+            get { return mStatusFlags; }
+            set { mStatusFlags = value; OnPropertyChanged(nameof(StatusFlags)); }
+        }
 
         /// <summary>
         /// The statuses whose bits are set in StatusFlags (bit n is the ToolStatuses value n).

@@ -13,20 +13,78 @@ namespace ToolControlSystem.Wcf
     /// </summary>
     [Serializable]
     [DataContract]
-    public class WcfVerification : ILoggable, IScreenObject, I_IdObject
+    public class WcfVerification : Common.NotifyPropertyChangedBase, ILoggable, IScreenObject, I_IdObject, IImagePusherInfo
     {
-        [DataMember] public WcfCustomText CustomText { get; set; }
-        [DataMember] public string Description { get; set; }
-        [DataMember] public bool DualUserVerify { get; set; }
+        private WcfCustomText mCustomText;
+        [DataMember] public WcfCustomText CustomText
+        {
+            get { return mCustomText; }
+            set { mCustomText = value; OnPropertyChanged(nameof(CustomText)); }
+        }
+        private string mDescription;
+        [DataMember] public string Description
+        {
+            get { return mDescription; }
+            set { mDescription = value; OnPropertyChanged(nameof(Description)); }
+        }
+        private bool mDualUserVerify;
+        [DataMember] public bool DualUserVerify
+        {
+            get { return mDualUserVerify; }
+            set { mDualUserVerify = value; OnPropertyChanged(nameof(DualUserVerify)); }
+        }
+        private int mId;
         [ExcludeFromUpdateTest]
-        [DataMember] public int Id { get; set; }
-        [DataMember] public bool ImageCapture { get; set; }
-        [DataMember] public DateTime? ImageUpdated { get; set; }
-        [DataMember] public string Name { get; set; }
-        [DataMember] public VerificationOptions Options { get; set; }
-        [DataMember] public DateTime? SoundUpdated { get; set; }
+        [DataMember] public int Id
+        {
+            get { return mId; }
+            set { mId = value; OnPropertyChanged(nameof(Id)); }
+        }
+        private bool mImageCapture;
+        [DataMember] public bool ImageCapture
+        {
+            get { return mImageCapture; }
+            set { mImageCapture = value; OnPropertyChanged(nameof(ImageCapture)); }
+        }
+        private DateTime? mImageUpdated;
+        [DataMember] public DateTime? ImageUpdated
+        {
+            get { return mImageUpdated; }
+            set { mImageUpdated = value; OnPropertyChanged(nameof(ImageUpdated)); }
+        }
+        private string mName;
+        [DataMember] public string Name
+        {
+            get { return mName; }
+            set { mName = value; OnPropertyChanged(nameof(Name)); }
+        }
+        private VerificationOptions mOptions;
+        [DataMember] public VerificationOptions Options
+        {
+            get { return mOptions; }
+            set { mOptions = value; OnPropertyChanged(nameof(Options)); }
+        }
+        private DateTime? mSoundUpdated;
+        [DataMember] public DateTime? SoundUpdated
+        {
+            get { return mSoundUpdated; }
+            set { mSoundUpdated = value; OnPropertyChanged(nameof(SoundUpdated)); }
+        }
 
         public string DisplayName => Name;
+
+        /// <summary>
+        /// ImageUpdated must have a value; its ticks are the version of the image.
+        /// </summary>
+        public WcfFileTransferRequest GetImageFileTransferInfo()
+        {
+            return new WcfFileTransferRequest()
+            {
+                Type = FileTypes.VerificationImage,
+                TypeIndex = this.Id,
+                TimeStampTicks = this.ImageUpdated.Value.Ticks
+            };
+        }
 
         public string LogInfo()
         {

@@ -31,7 +31,7 @@ namespace GuiShared.Device.Employees
             bool[] permissions = null;
             BadgePermissionCheck(info, info.DeviceConfig, request, (dbConnection, emp) =>
             {
-                permissions = new ProfileDb(dbConnection).GetEmployeeCombinedPermissions(emp.Id, locationId);
+                permissions = new ProfileDb(dbConnection, false).GetEmployeeCombinedPermissions(emp.Id, locationId);
                 // The return value is always false here; callers of this overload use the returned
                 // array instead.
                 return false;
@@ -60,7 +60,7 @@ namespace GuiShared.Device.Employees
             bool[] permissions = null;
             bool badgeVerified = BadgePermissionCheck(info, info.DeviceConfig, request, (dbConnection, emp) =>
             {
-                permissions = new ProfileDb(dbConnection).GetEmployeeCombinedPermissions(emp.Id, locationId);
+                permissions = new ProfileDb(dbConnection, false).GetEmployeeCombinedPermissions(emp.Id, locationId);
                 // Indexes the permissions array by the enum value, so the array must cover every
                 // value requested.
                 return requiredPermissions.All(p => permissions[(int)p]);
@@ -88,7 +88,7 @@ namespace GuiShared.Device.Employees
             using (var dbConnection = DalFactory.GetDbConnection(info.DbConnectionString))
             {
                 dbConnection.Open();
-                employee = new EmployeeDb(dbConnection).GetByBadge(request.ScanValue);
+                employee = new EmployeeDb(dbConnection, false).GetByBadge(request.ScanValue);
 
                 if (employee == null)
                 {

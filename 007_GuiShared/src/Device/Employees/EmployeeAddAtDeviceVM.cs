@@ -174,6 +174,18 @@ namespace GuiShared.Device.Employees
 		}
 
 		/// <summary>
+		/// One button per selectable location, root first; cancelling passes null on, which
+		/// cancels the add.
+		/// </summary>
+		protected virtual void ShowLocationSelect(List<LocationTreeProfilePicker> selectableProfiles)
+		{
+			var choices = selectableProfiles
+				.Select(p => new ScreenObjectSelectorDisplay(p, x => OnLocationSelected(p), Info))
+				.ToList();
+			new DialogMultiButtonVM(Info, GUIStrings.Select + ": " + GUIStrings.Location, choices, true, () => OnLocationSelected(null)).Launch();
+		}
+
+		/// <summary>
 		/// Walks from the device location up through parents while each node has a real grantable
 		/// profile and the supervisor holds the needed rights, then returns the chain root-first.
 		/// </summary>

@@ -18,7 +18,7 @@ public class SetCameraIdCommand : AbstractCommandProvider
         // byte 1: 7-bit cam address, plus 127 for unassigned camera
         // bytes 2 - 5 : 4-byte serial number in Little Endian (Master byte first)
 
-        var writeByte = slotId == CameraHardwareSlots.Unassigned
+        var writeByte = slotId == CameraHardwareSlots.Unconfigured
             ? (byte)127
             : (byte)((int)slotId - 1);
 

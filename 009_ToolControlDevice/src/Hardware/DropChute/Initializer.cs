@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using Common;
+using GuiShared.ViewModels;
 using ToolControlDevice.Hardware.LockerHub;
 using ToolControlDevice.Hardware.LockerHub.DropChute;
 using ToolControlDevice.Hardware.LockerHub.Scanners;
@@ -46,7 +47,7 @@ namespace ToolControlDevice.Hardware.DropChute
             // Cabinets without a drop-chute module report OK right away and create no controllers.
             if (!(mHw?.FxSetup?.SetupInfo.GetListOfModuleItems()?.Any(i => i.ItemType == FxModuleItemTypes.DropChute) == true))
             {
-                mCallback?.Invoke(new ConditionInfo(ConditionCodes.Ok, ConditionLocations.DropChuteZebraScanner));
+                mCallback?.Invoke(new ConditionInfo(ConditionCodes.Success, ConditionLocations.DropChuteZebraScanner));
                 return;
             }
 
@@ -69,7 +70,7 @@ namespace ToolControlDevice.Hardware.DropChute
 
         private void CloseDropChute()
         {
-            DropChuteCommand(mDropChuteDoorInterface.CloseChute, () => FinishProcess(new ConditionInfo(ConditionCodes.Ok, ConditionLocations.DropChuteClose)), ConditionLocations.DropChuteClose, GUIStrings.Closing);
+            DropChuteCommand(mDropChuteDoorInterface.CloseChute, () => FinishProcess(new ConditionInfo(ConditionCodes.Success, ConditionLocations.DropChuteClose)), ConditionLocations.DropChuteClose, GUIStrings.Closing);
         }
 
         private void DropChuteCommand(Action<Action<ConditionInfo>> commandWithCallback, Action successAction, ConditionLocations location, string commandTitle)
@@ -93,7 +94,7 @@ namespace ToolControlDevice.Hardware.DropChute
 
                 // Success moves on to the next step (open then close); failure ends the whole
                 // process with that step's location.
-                if (result.Condition == ConditionCodes.Ok)
+                if (result.Condition == ConditionCodes.Success)
                 {
                     successAction.Invoke();
                 }
@@ -122,7 +123,7 @@ namespace ToolControlDevice.Hardware.DropChute
                     // receives exactly one callback.
                     mResultsSent = true; //flag that this function already sent results to parent
 
-                    if (result.Condition == ConditionCodes.Ok)
+                    if (result.Condition == ConditionCodes.Success)
                     {
                         StatusUpdated?.Invoke(GUIStrings.Success);
                     }
@@ -136,7 +137,7 @@ namespace ToolControlDevice.Hardware.DropChute
 
                     // The controllers are handed to the HAL only on OK or Warning_OperationalMode;
                     // after a failure the HAL keeps its previous interfaces.
-                    if (result.Condition == ConditionCodes.Ok || result.Condition == ConditionCodes.Warning_OperationalMode)
+                    if (result.Condition == ConditionCodes.Success || result.Condition == ConditionCodes.Warning_OperationalMode)
                     {
                         if (mHal != null)
                         {

@@ -1,6 +1,7 @@
 using ToolControlHardware.Communication.Sockets;
 using Common;
 using System.Threading;
+using GuiShared.Device.Hardware.Interfaces;
 
 namespace ToolControlDevice.Hardware.LockBoard
 {
@@ -8,7 +9,7 @@ namespace ToolControlDevice.Hardware.LockBoard
     /// Socket connection to the lock board on a fixed address and port, with a 64 KiB receive
     /// buffer.
     /// </summary>
-    public class HardwareInterface : HardwareSocketInterface
+    public class HardwareInterface : HardwareSocketInterface, IHardwareInterface
     {
         public HardwareInterface()
         {

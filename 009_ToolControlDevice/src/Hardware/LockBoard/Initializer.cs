@@ -93,7 +93,7 @@ namespace ToolControlDevice.Hardware.LockBoard
                     }
 
                     // Publish interface to eventual hal owner
-                    if (result.Condition == ConditionCodes.CommandSucceeded)
+                    if (result.Condition == ConditionCodes.Success)
                     {
                         mHal.CameraPowerControllerInterface = mInitializedInterface;
                         mHal.SetSystemModeInterface = mInitializedInterface;
@@ -112,7 +112,7 @@ namespace ToolControlDevice.Hardware.LockBoard
         private void OnBootloaderResult(ToolControlSystem.ConditionInfo result)
         {
             Log.Write(result);
-            if (result.Condition == ConditionCodes.CommandSucceeded)
+            if (result.Condition == ConditionCodes.Success)
             {
                 mInitializedInterface = new LockBoardHW(mHardwareInterface);
                 var cmd = new GuiShared.Device.Hardware.Commands.SetLockDelayCommand(
@@ -127,7 +127,7 @@ namespace ToolControlDevice.Hardware.LockBoard
 
         private void OnLockSetupResult(CommandResults result)
         {
-            ConditionCodes resultCode = ConditionCodes.CommandSucceeded;
+            ConditionCodes resultCode = ConditionCodes.Success;
             if (result != CommandResults.Success)
             {
                 // Any failure to set lock timing is reported as operator cancellation.

@@ -93,7 +93,7 @@ namespace ToolControlDevice.Hardware.LockBoard_PI
 						this.mBootloader = null;
 					}
 
-					if (result.Condition == ConditionCodes.NoCondition)
+					if (result.Condition == ConditionCodes.Success)
 					{
 						// Only reached after OnLockSetupResult, which runs after
 						// mInitializedInterface is created, so it is non-null here.
@@ -125,7 +125,7 @@ namespace ToolControlDevice.Hardware.LockBoard_PI
 		{
 			Log.Write(result);
 
-			if (result.Condition == ConditionCodes.NoCondition)
+			if (result.Condition == ConditionCodes.Success)
 			{
 				this.mInitializedInterface = new GuiShared.Device.Hardware.LockBoard_PI.LockBoardPiHW(this.mHardwareInterface,mDeviceParameters.RechargeableHardwareConfig);
 				// Success is reported only after the lock delays are acknowledged, not when the
@@ -140,7 +140,7 @@ namespace ToolControlDevice.Hardware.LockBoard_PI
 
 		private void OnLockSetupResult(GuiShared.Device.Hardware.CommandResults result)
         {
-			var responseCode = ConditionCodes.NoCondition;
+			var responseCode = ConditionCodes.Success;
 			// Any result other than OK is reported as a lost connection.
 			if (result != GuiShared.Device.Hardware.CommandResults.Success)
 			{

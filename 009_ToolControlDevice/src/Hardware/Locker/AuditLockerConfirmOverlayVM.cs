@@ -21,7 +21,7 @@ using ToolControlOperations;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Wcf;
 using ToolControlDevice.Audit;
-using ToolControlDevice.Events;
+using static ToolControlDevice.Events;
 using System.Data.Common;
 using ToolControlGUI.Lives;
 

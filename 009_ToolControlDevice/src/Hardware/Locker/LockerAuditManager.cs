@@ -11,7 +11,7 @@ using ToolControlGUI.Tools.DisplayClasses;
 using GuiShared.Device.Hardware;
 using ToolControlSystem.DisplayClasses;
 using ToolControlDevice.Audit;
-using ToolControlDevice.Events;
+using static ToolControlDevice.Events;
 using ToolControlSystem.Wcf;
 using ToolControlSystem.EventLog.Events.Device;
 using ToolControlSystem.Enums;

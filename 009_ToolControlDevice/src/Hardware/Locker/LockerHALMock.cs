@@ -41,7 +41,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Threading;
 using System.Windows.Input;
-using ThingMagic.Entities;
 using ThingMagic.Gen2;
 
 namespace ToolControlDevice.Hardware.Locker
@@ -329,8 +328,8 @@ namespace ToolControlDevice.Hardware.Locker
             {
                 ReadPower = 3000,
                 Session = Session.S0,
-                Tari = Tari.TARI_26_25US,
-                LinkFrequency = LinkFrequency.LF_250KHZ,
+                Tari = Tari.TARI_25US,
+                LinkFrequency = LinkFrequency.LINK250KHZ,
                 UseDynamicQ = true,
                 StaticQ = 7,
                 TagEncoding = TagEncoding.FM0,
@@ -354,7 +353,7 @@ namespace ToolControlDevice.Hardware.Locker
             BaseExceptionHelper.BackgroundTaskWithExceptionLoggingAsync(() =>
             {
                 Thread.Sleep(1000);
-                callback?.Invoke(ConditionCodes.NoErrors);
+                callback?.Invoke(ConditionCodes.Success);
             });
         }
 
@@ -430,7 +429,7 @@ namespace ToolControlDevice.Hardware.Locker
 
         private void OnTagReaderInitializeResult(ConditionInfo result)
         {
-            if (result.Condition == ConditionCodes.NoErrors)
+            if (result.Condition == ConditionCodes.Success)
             {
                 // A successful reader init clears any pending simulated failure and restores the
                 // reader interface.

@@ -9,7 +9,7 @@ using ToolControlDevice.Hardware.Commands;
 using ToolControlDevice.Hardware.Toolbox.ToolDetectionMonitor;
 using ToolControlDevice.Audit;
 using ToolControlSystem.EventLog.Events.Device;
-using ToolControlDevice.Events;
+using static ToolControlDevice.Events;
 using ToolControlDevice.Hardware.RfidReaders;
 using ToolControlDevice.Hardware.Locker.UserControls;
 using ToolControlGUI;
@@ -290,7 +290,7 @@ namespace ToolControlDevice.Hardware.Locker
             if (IsSimulator)
             {
                 HardwareLayer = new LockerHALMock(Info, DeviceParameters.Locked, true);
-                Info.ErrorHandlerFactory(() =>
+                Info.ErrorHandlerFactory.Invoke(() =>
                 {
                     mHwSimulatorWindow = new LockerHalSimulatorWindow((LockerHALMock)HardwareLayer, Info);
                     mHwSimulatorWindow.Show();
@@ -851,7 +851,7 @@ namespace ToolControlDevice.Hardware.Locker
             }
 
             if (mHwSimulatorWindow != null)
-                Info.ErrorHandlerFactory(() =>
+                Info.ErrorHandlerFactory.Invoke(() =>
                 {
                     mHwSimulatorWindow.Dispose();
                     mHwSimulatorWindow.Close();

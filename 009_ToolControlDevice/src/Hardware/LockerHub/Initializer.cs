@@ -82,13 +82,13 @@ namespace ToolControlDevice.Hardware.LockerHub
 
                 // A setup error is recorded in AdditionalConditions rather than failing
                 // initialization.
-                if (firstError.Condition != ConditionCodes.NoError)
+                if (firstError.Condition != ConditionCodes.Success)
                 {
                     AdditionalConditions.Add(firstError);
                 }
                 // This always reports NoError, so callers must check AdditionalConditions for
                 // problems.
-                callback?.Invoke(new ConditionInfo(ConditionCodes.NoError, ConditionLocations.FxSetupInitializer));
+                callback?.Invoke(new ConditionInfo(ConditionCodes.Success, ConditionLocations.FxSetupInitializer));
             }
                                     
             public static ConditionInfo LoadFromParameter(IDeviceInfo deviceInfo, ILockerHubMainHw hardware, LockerHubPreferences preferences)
@@ -122,7 +122,7 @@ namespace ToolControlDevice.Hardware.LockerHub
                         hardware.FxSetup = new ToolControlDevice.Hardware.LockerHub.Configuration.FxSetupDisplay(preferences.FxConfig, compartments);
                     }                  
                     return errors.Count > 0 ? new ConditionInfo(ConditionCodes.FxSetupFormatError, ConditionLocations.FxInitializer) 
-                        : new ConditionInfo(ConditionCodes.NoError, ConditionLocations.FxInitializer);
+                        : new ConditionInfo(ConditionCodes.Success, ConditionLocations.FxInitializer);
                 }
                 catch (ToolControlException tcEx)
                 {
@@ -317,7 +317,7 @@ namespace ToolControlDevice.Hardware.LockerHub
 
 
             // Any non-NoError result ends the workflow and skips the remaining queued tasks.
-            if (result != null && result.Condition != ConditionCodes.NoError)
+            if (result != null && result.Condition != ConditionCodes.Success)
             {
                 Log.Write(result.DevInfo());
 
@@ -424,7 +424,7 @@ namespace ToolControlDevice.Hardware.LockerHub
                         {
                             // When the user reports no error, codeIfSuccess is used, which lets a
                             // successful close carry a chosen condition.
-                            var resultCode = update.UserReportedCondition == ConditionCodes.NoError ? codeIfSuccess : update.UserReportedCondition;
+                            var resultCode = update.UserReportedCondition == ConditionCodes.Success ? codeIfSuccess : update.UserReportedCondition;
 
                             var taskResult = new ConditionInfo(resultCode, location);
                             // An override takes over the continuation, so NextTask is not called
@@ -579,7 +579,7 @@ namespace ToolControlDevice.Hardware.LockerHub
                 DropChuteScannerInterface.Dispose();
                 DropChuteScannerInterface = null;
             }
-            mDisposeCallback?.Invoke(ConditionCodes.NoError);
+            mDisposeCallback?.Invoke(ConditionCodes.Success);
         }
 
         public string CbiVersion { get; set; }

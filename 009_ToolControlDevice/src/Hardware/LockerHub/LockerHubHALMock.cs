@@ -6,7 +6,7 @@ using GuiShared.Device.Hardware.Interfaces;
 using GuiShared.Device.Hardware.Mocks;
 using static GuiShared.Events;
 using GuiShared.ViewModels;
-using ToolControlDevice.Events;
+using static ToolControlDevice.Events;
 using ToolControlDevice.Hardware.LockerHub.Configuration;
 using ToolControlDevice.Hardware.LockerHub.FxLocker;
 using ToolControlDevice.Hardware.LockerHub.DropChute;

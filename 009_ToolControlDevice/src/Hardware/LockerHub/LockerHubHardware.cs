@@ -97,7 +97,7 @@ namespace ToolControlDevice.Hardware.LockerHub
             {
                 this.HardwareLayer = (ILockerHubHAL) new LockerHubHALMock(this.Info, !this.mTestMode);
                 if (!this.mTestMode)
-                    this.Info.ErrorHandlerFactory((Action) (() =>
+                    this.Info.ErrorHandlerFactory.Invoke((Action) (() =>
                     {
                         this.mHwSimulatorWindow = new LockerHubHalSimulatorWindow((LockerHubHALMock) this.HardwareLayer, this.Info);
                         this.mHwSimulatorWindow.Show();
@@ -204,7 +204,7 @@ namespace ToolControlDevice.Hardware.LockerHub
             // Closing the simulator window runs through the error handler factory at the
             // main-window location, as its creation does.
             if (this.mHwSimulatorWindow != null)
-                this.Info.ErrorHandlerFactory((Action) (() =>
+                this.Info.ErrorHandlerFactory.Invoke((Action) (() =>
                 {
                     this.mHwSimulatorWindow.Dispose();
                     this.mHwSimulatorWindow.Close();

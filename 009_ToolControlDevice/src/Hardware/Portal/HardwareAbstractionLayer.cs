@@ -40,7 +40,7 @@ namespace ToolControlDevice.Hardware.Portal
         }
 
         /// <summary>
-        /// Each interface is disposed and cleared in turn; the callback always reports eNoError,
+        /// Each interface is disposed and cleared in turn; the callback always reports Success,
         /// even if the tag reader or camera had failed to start.
         /// </summary>
         public void Shutdown(Action<ConditionCodes> callback)
@@ -69,7 +69,7 @@ namespace ToolControlDevice.Hardware.Portal
                 WebCameraInterface.Dispose();
                 WebCameraInterface = null;
             }
-            mDisposeCallback?.Invoke(ConditionCodes.eNoError);
+            mDisposeCallback?.Invoke(ConditionCodes.Success);
         }
     }
 

@@ -34,7 +34,7 @@ namespace ToolControlDevice.Hardware.Portal
 
             switch (portalHardware.InitializeResult.Condition)
             {
-                case ConditionCodes.eNoError:
+                case ConditionCodes.Success:
                     break;
 
                 case ConditionCodes.eRquiresBadgeScannerSetup:
@@ -91,7 +91,7 @@ namespace ToolControlDevice.Hardware.Portal
             // Re-runs the setup check; hardware is reinitialised only if the check now passes, so
             // an unfinished setup leaves the current state alone.
             PortalHardware.CheckForBadgeReaderSetupRequired(hardware.Info, monitor);
-            if (monitor.Result?.Condition == ConditionCodes.eNoError)
+            if (monitor.Result?.Condition == ConditionCodes.Success)
             {
                 Log.Write("Badge reader setup cleared, re-initializing hardware");
                 hardware.Info.HardwareLayer.Reinitialize();

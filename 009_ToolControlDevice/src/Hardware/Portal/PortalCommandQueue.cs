@@ -60,7 +60,7 @@ namespace ToolControlDevice.Hardware.Portal
         {
             lock (mCommandQueueLock)
             {
-                if (result.Condition != ConditionCodes.eNoError)
+                if (result.Condition != ConditionCodes.Success)
                 {
                     Log.Write(result.DevInfo());
                 }

@@ -148,7 +148,7 @@ namespace ToolControlDevice.Hardware.Portal
             mControlBoardHeartbeatTimer = new OneShotTimer(OnControlBoardHeartbeatTimerElapsed, 60000);
             OnControlBoardHeartbeatTimerElapsed();
 
-            mDeviceInfo.EventManager.GetEvent<Events.SimulatorDrawerTrainingInfoEvent>().Subscribe(OnSimulatorTriggerEvent, ThreadOption.BackgroundThread, true);
+            mDeviceInfo.EventManager.GetEvent<GuiShared.Events.SimulatorDrawerTrainingInfoEvent>().Subscribe(OnSimulatorTriggerEvent, ThreadOption.BackgroundThread, true);
             mDeviceInfo.EventManager.GetEvent<CurrentEmployeeUpdatedEvent>().Subscribe(OnCurrentEmployeeUpdatedEvent, ThreadOption.BackgroundThread, true);
         }
 
@@ -243,7 +243,7 @@ namespace ToolControlDevice.Hardware.Portal
                 mControlBoardHeartbeatTimer = null;
             }
 
-            mDeviceInfo.EventManager.GetEvent<Events.SimulatorDrawerTrainingInfoEvent>().Unsubscribe(OnSimulatorTriggerEvent);
+            mDeviceInfo.EventManager.GetEvent<GuiShared.Events.SimulatorDrawerTrainingInfoEvent>().Unsubscribe(OnSimulatorTriggerEvent);
             mDeviceInfo.EventManager.GetEvent<CurrentEmployeeUpdatedEvent>().Unsubscribe(OnCurrentEmployeeUpdatedEvent);
 
             base.Dispose();

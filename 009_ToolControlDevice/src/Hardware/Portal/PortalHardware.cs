@@ -122,7 +122,7 @@ namespace ToolControlDevice.Hardware.Portal
 
             if (mHwSimulatorWindow != null)
             {
-                Info.ErrorHandlerFactory(() => 
+                Info.ErrorHandlerFactory.Invoke(() => 
                 {
                     mHwSimulatorWindow.Dispose();
                     mHwSimulatorWindow.Close();
@@ -151,7 +151,7 @@ namespace ToolControlDevice.Hardware.Portal
 
                 if (!mTestMode)
                 {
-                    Info.ErrorHandlerFactory(() =>
+                    Info.ErrorHandlerFactory.Invoke(() =>
                     {
                         mHwSimulatorWindow = new HalSimulatorWindow((PortalHALMock) HardwareLayer, Info);
                         mHwSimulatorWindow.Show();
@@ -185,7 +185,7 @@ namespace ToolControlDevice.Hardware.Portal
         {
             InitializeResult = result;
 
-            if (result.Condition == ConditionCodes.Success_No_Error_Found)
+            if (result.Condition == ConditionCodes.Success)
             {
                 // This is set before the timer exists, so the setter's Start call does nothing
                 // through the null check. The explicit Start below begins the 500 ms poll cycle.
@@ -196,7 +196,7 @@ namespace ToolControlDevice.Hardware.Portal
 
             // Login support follows the hardware result only. A badge scanner failure found below
             // does not clear it.
-            SupportsLogin = result.Condition == ConditionCodes.Success_No_Error_Found;
+            SupportsLogin = result.Condition == ConditionCodes.Success;
 
             // When the layer asks for a bypass, the badge check is skipped completely, and the
             // bypass is logged as a fatal error so it stays visible.
@@ -215,7 +215,7 @@ namespace ToolControlDevice.Hardware.Portal
                 badgeScannerCheckResult.Details = badgeScannerCheckTest.DetailInfo;
                 Log.Write(badgeScannerCheckResult.DevInfo());
 
-                if (result.Condition == ConditionCodes.Success_No_Error_Found && badgeScannerCheckResult.Condition != ConditionCodes.Success_No_Error_Found)
+                if (result.Condition == ConditionCodes.Success && badgeScannerCheckResult.Condition != ConditionCodes.Success)
                 {
                     result = badgeScannerCheckResult;
                     InitializeResult = result;
@@ -275,18 +275,18 @@ namespace ToolControlDevice.Hardware.Portal
             }
 
             testMonitor.UpdateDetails($"{GUIStrings.Door}/{GUIStrings.Computer}: {GUIStrings.OK}");
-            testMonitor.Finish(ConditionCodes.Success_No_Error_Found);
+            testMonitor.Finish(ConditionCodes.Success);
         }
 
         public void LogIn(Action<ConditionCodes> resultCallback)
         {
             // With no successful initialization, login is refused with this fixed code.
-            resultCallback?.Invoke(SupportsLogin ? ConditionCodes.Success_No_Error_Found : ConditionCodes.Unknown_Error_Initializing_Pneumatics);
+            resultCallback?.Invoke(SupportsLogin ? ConditionCodes.Success : ConditionCodes.Unknown_Error_Initializing_Pneumatics);
         }
 
         public void LogOut(bool useLowPowerMode, bool wasLoggedInWithErrorState, object hardwareMonitor, Action<ConditionCodes, object> resultCallback, bool suppressAlertWarning = false)
         {
-            resultCallback?.Invoke(ConditionCodes.Success_No_Error_Found, null);
+            resultCallback?.Invoke(ConditionCodes.Success, null);
         }
 
         public void SecureHardware(Action<ConditionCodes> resultCallback)

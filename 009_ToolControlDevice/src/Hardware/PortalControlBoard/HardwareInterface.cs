@@ -14,11 +14,10 @@ namespace ToolControlDevice.Hardware.PortalControlBoard
     /// checksum, scans the receive ring for complete packets, and acknowledges each accepted data
     /// or poll packet.
     /// </summary>
-    public class HardwareInterface : AbstractSerialPortHardware<HardwareCommands>
+    public class HardwareInterface : AbstractSerialPortHardware<HardwareCommands>, IHardwareInterface
     {
         public HardwareInterface(string comPortName) : 
-          base(9600, comPortName, "Portal Control Board", ConditionLocations.ControlBoardInterface, 
-          useDebugMessages: false)
+          base(9600, comPortName, "Portal Control Board", ConditionLocations.ControlBoardInterface)
         {
         }
 
@@ -102,7 +101,7 @@ namespace ToolControlDevice.Hardware.PortalControlBoard
 
             // Walks the ring from the read index to the write index; the mask wraps the position,
             // so the buffer size must be a power of two.
-            for (; position != mPutIndex; position = position + 1 & READ_BUFFER_SIZE_MASK) //Search for next 0x01
+            for (; position != mPutIndex; position = position + 1 & CBUFF_INDEX_MASK) //Search for next 0x01
             {
                 // Parity is stripped before comparing against control codes, so a parity-set SOH
                 // or EOT is still recognised.
@@ -134,8 +133,8 @@ namespace ToolControlDevice.Hardware.PortalControlBoard
                             // the remainder from index 0.
                             if (src > dst)
                             {
-                                Array.Copy(mReadBuffer, src, rawData, offset, READ_BUFFER_SIZE - src);
-                                offset = READ_BUFFER_SIZE - src;
+                                Array.Copy(mReadBuffer, src, rawData, offset, CIRCULAR_BUFFER_SIZE - src);
+                                offset = CIRCULAR_BUFFER_SIZE - src;
                                 src = 0;
                                 rawDataLength -= offset; 
                             }
@@ -164,8 +163,8 @@ namespace ToolControlDevice.Hardware.PortalControlBoard
                     packetLen = 0;
                     // The read index moves past every EOT, so each complete or discarded packet is
                     // consumed once.
-                    mGetIndex = position + 1 & READ_BUFFER_SIZE_MASK;
-                    mBufferedBytes = mPutIndex - 1 - mGetIndex & READ_BUFFER_SIZE_MASK;
+                    mGetIndex = position + 1 & CBUFF_INDEX_MASK;
+                    mBufferedBytes = mPutIndex - 1 - mGetIndex & CBUFF_INDEX_MASK;
                     continue;
                 }
 
@@ -177,8 +176,8 @@ namespace ToolControlDevice.Hardware.PortalControlBoard
 
                 // Bytes outside a packet are dropped by advancing the read index past them.
                 packetLen = 0;
-                mGetIndex = position + 1 & READ_BUFFER_SIZE_MASK;
-                mBufferedBytes = mPutIndex - 1 - mGetIndex & READ_BUFFER_SIZE_MASK;
+                mGetIndex = position + 1 & CBUFF_INDEX_MASK;
+                mBufferedBytes = mPutIndex - 1 - mGetIndex & CBUFF_INDEX_MASK;
                 continue;
             }
         }

@@ -15,6 +15,7 @@ using ToolControlGUI.HardwareInterfaces.WebCam;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Wcf;
+using static GuiShared.Events;
 
 namespace ToolControlDevice.Hardware.RotaryTambour
 {
@@ -62,7 +63,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour
 
             // Reloads the simulated bin contents whenever the simulator sends training info,
             // handled on the UI thread.
-            mDeviceInfo.EventManager.GetEvent<Events.SimulatorDrawerTrainingInfoEvent>().Subscribe(OnSimulatorTriggerEvent, ThreadOption.UIThread, true);
+            mDeviceInfo.EventManager.GetEvent<GuiShared.Events.SimulatorDrawerTrainingInfoEvent>().Subscribe(OnSimulatorTriggerEvent, ThreadOption.UIThread, true);
         }
 
         public override void Dispose()
@@ -71,7 +72,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour
 
             // The unsubscribe matches the subscribe in the constructor, so the handler does not
             // outlive the mock.
-            mDeviceInfo.EventManager.GetEvent<Events.SimulatorDrawerTrainingInfoEvent>().Unsubscribe(OnSimulatorTriggerEvent);
+            mDeviceInfo.EventManager.GetEvent<GuiShared.Events.SimulatorDrawerTrainingInfoEvent>().Unsubscribe(OnSimulatorTriggerEvent);
 
             foreach (var tower in RotaryTambourTowers)
             {

@@ -148,7 +148,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour
             // cleared so a later dispose skips them.
             if (mHwSimulatorWindow != null)
             {
-                Info.ErrorHandlerFactory(() =>
+                Info.ErrorHandlerFactory.Invoke(() =>
                 {
                     mHwSimulatorWindow.Dispose();
                     mHwSimulatorWindow.Close();
@@ -158,7 +158,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour
 
             if (mLockerHubSimulatorWindow != null)
             {
-                Info.ErrorHandlerFactory(() =>
+                Info.ErrorHandlerFactory.Invoke(() =>
                 {
                     mLockerHubSimulatorWindow.Dispose();
                     mLockerHubSimulatorWindow.Close();
@@ -188,7 +188,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour
 
                 if (!mTestMode)
                 {
-                    Info.ErrorHandlerFactory(() =>
+                    Info.ErrorHandlerFactory.Invoke(() =>
                     {
                         if (hwInterface.LockerHubAttached)
                         {

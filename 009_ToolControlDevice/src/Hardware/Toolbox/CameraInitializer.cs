@@ -48,7 +48,7 @@ namespace ToolControlDevice.Hardware.Toolbox
             mCallback = callback;
             mLastReportedCameraStatuses = new List<CameraInitStatus>();
 
-            // Every enum value gets a status entry, including Unassigned, which starts hidden and
+            // Every enum value gets a status entry, including Unconfigured, which starts hidden and
             // is not waited for. Master gets an entry but no initializer yet.
             foreach (CameraHardwareSlots camSlot in Enum.GetValues(typeof(CameraHardwareSlots)).Cast<CameraHardwareSlots>().ToList())
             {
@@ -353,7 +353,7 @@ namespace ToolControlDevice.Hardware.Toolbox
             {
                 switch (slot)
                 {
-                    case CameraHardwareSlots.Unassigned:
+                    case CameraHardwareSlots.Unconfigured:
                         ShowStatus = false;
                         WaitingForResults = false;
                         StatusPrepend = GUIStrings.Camera + " " + GUIStrings.Undefined;

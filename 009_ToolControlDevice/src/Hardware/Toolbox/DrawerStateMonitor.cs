@@ -133,7 +133,7 @@ namespace ToolControlDevice.Hardware.Toolbox
                             true);
                         mInfo.EventManager.GetEvent<CurrentEmployeeUpdatedEvent>().Subscribe(OnCurrentEmployeeUpdated,
                             ThreadOption.BackgroundThread, true);
-                        mInfo.EventManager.GetEvent<Events.DrawerTrainingSignaturesUpdatedEvent>().Subscribe(OnDrawerTrainingSignaturesUpdatedEvent,
+                        mInfo.EventManager.GetEvent<GuiShared.Events.DrawerTrainingSignaturesUpdatedEvent>().Subscribe(OnDrawerTrainingSignaturesUpdatedEvent,
                             ThreadOption.BackgroundThread, true);
                         mInfo.EventManager.GetEvent<Events.ToolDetectionDataProcessingCompleteEvent>().Subscribe(OnToolDetectionDataProcessingCompleteEvent,
                             ThreadOption.BackgroundThread, true);
@@ -161,7 +161,7 @@ namespace ToolControlDevice.Hardware.Toolbox
 
             mInfo.EventManager.GetEvent<ToolUpdateEvent>().Unsubscribe(OnToolUpdateEvent);
             mInfo.EventManager.GetEvent<CurrentEmployeeUpdatedEvent>().Unsubscribe(OnCurrentEmployeeUpdated);
-            mInfo.EventManager.GetEvent<Events.DrawerTrainingSignaturesUpdatedEvent>()
+            mInfo.EventManager.GetEvent<GuiShared.Events.DrawerTrainingSignaturesUpdatedEvent>()
                 .Unsubscribe(OnDrawerTrainingSignaturesUpdatedEvent);
             mInfo.EventManager.GetEvent<Events.ToolDetectionDataProcessingCompleteEvent>().Unsubscribe(OnToolDetectionDataProcessingCompleteEvent);
         }

@@ -153,7 +153,7 @@ namespace ToolControlDevice.Hardware.Toolbox
             DisposeBattery();
 
             // Any non-OK board result is reported as FailedCorrectable, never as a harder failure.
-            ConditionCodes shutdownResult = (result == CommandResults.Success) ? ConditionCodes.Ok : ConditionCodes.FailedCorrectable;
+            ConditionCodes shutdownResult = (result == CommandResults.Success) ? ConditionCodes.Success : ConditionCodes.FailedCorrectable;
             mDisposeCallback?.Invoke(shutdownResult);
         }
 

@@ -104,7 +104,7 @@ namespace ToolControlDevice.Hardware.Toolbox
             }
             else //PI hardware initialized, don't add legacy hardware init, but still need to add cameras
             {
-                if (result.Condition == ConditionCodes.Ok)
+                if (result.Condition == ConditionCodes.Success)
                 {
                     mInitializerQueue.Enqueue(() => new ToolControlDevice.Hardware.CameraBoard.CameraInitializer(mVersionInfo));
                 }
@@ -144,7 +144,7 @@ namespace ToolControlDevice.Hardware.Toolbox
                 return;
             }
             //Delay between subsystem initialization.
-            if (result?.Condition != ConditionCodes.Ok)
+            if (result?.Condition != ConditionCodes.Success)
                 System.Threading.Thread.Sleep(2000);
             else
                 System.Threading.Thread.Sleep(500);
@@ -174,7 +174,7 @@ namespace ToolControlDevice.Hardware.Toolbox
             mHardwareResult.CameraCalibrationDataSet = camInitializer.CameraCalibrationDataSet;
             mHardwareResult.ToolDetectEventProvider = new ToolDetectAggregator(cams);
 
-            if(result.Condition == ConditionCodes.Ok)
+            if(result.Condition == ConditionCodes.Success)
             {
                 //check camera operational options and image storage options are set correctly, correct if needed
                 //the PI Lockboard puts configured options in the registry to be used automatically on intializationf of the cameras but there is no way to set the operational options
@@ -210,7 +210,7 @@ namespace ToolControlDevice.Hardware.Toolbox
             }
             else
             {
-                FinishProcess(new ConditionInfo(ConditionCodes.Ok, ConditionLocations.CameraInitializer_InitializeSecondStep));
+                FinishProcess(new ConditionInfo(ConditionCodes.Success, ConditionLocations.CameraInitializer_InitializeSecondStep));
             }
         }
 
@@ -249,7 +249,7 @@ namespace ToolControlDevice.Hardware.Toolbox
 
         private void OnSendCorrectCameraSettingsResult(ConditionInfo result)
         {
-            if (result.Condition == ConditionCodes.Ok)
+            if (result.Condition == ConditionCodes.Success)
             {
                 SendIdleCommand();
             }
@@ -269,7 +269,7 @@ namespace ToolControlDevice.Hardware.Toolbox
         {
             if (result == CommandResults.Success)
             {
-                FinishProcess(new ConditionInfo(ConditionCodes.Ok, ConditionLocations.CameraInitializer_InitializeSecondStep));
+                FinishProcess(new ConditionInfo(ConditionCodes.Success, ConditionLocations.CameraInitializer_InitializeSecondStep));
             }
             else
             {

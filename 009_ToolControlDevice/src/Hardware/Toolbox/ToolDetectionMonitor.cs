@@ -1097,7 +1097,7 @@ namespace ToolControlDevice.Hardware.Toolbox
             // the database.
             mAllDrawerDataCacheIsValid[drawerNumber - 1] = false;
             var message = string.Format(GUIStrings.OpenAndCloseTargetDrawerPrompt, drawerNumber);
-            new ErrorMessageOverlayVM(new ConditionInfo(ConditionCodes.ToolboxIO, ConditionLocations.SnapStarter, null), mInfo, text: message).Launch();
+            new ErrorMessageOverlayVM(new ConditionInfo(ConditionCodes.ToolboxIO, ConditionLocations.SnapStarter, null), mInfo, titleOverride: message).Launch();
         }
     }
 }

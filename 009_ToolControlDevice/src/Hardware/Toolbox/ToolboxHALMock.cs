@@ -21,7 +21,7 @@ namespace ToolControlDevice.Hardware.Toolbox
     using GuiShared.Device.Hardware.Interfaces;
     using GuiShared.Device.Hardware.LockStatus;
     using GuiShared.Device.Hardware.Mocks;
-    using Events;
+    using static GuiShared.Events;
     using global::ToolControlDevice.Hardware.BatteryControlBoard;
     using global::ToolControlDevice.Hardware.CameraBoard;
     using global::ToolControlDevice.Hardware.Interfaces;
@@ -34,7 +34,7 @@ namespace ToolControlDevice.Hardware.Toolbox
     using global::ToolControlSystem.FileTransfer;
     using global::ToolControlSystem.Wcf;
     using Microsoft.Win32;
-    using Events;
+    using static GuiShared.Events;
     using ToolControlGUI.Shared;
 
     public class ToolboxHALMock : AbstractHALMock, IToolboxHAL, IToolboxHalBatteryControlBoard, IHalLockBoard, IHalLockBoard_PI, IToolboxHalCameraSet, IDrawerStateChangeEventProvider, IToolDetectionSummaryEventProvider, IDisposable, IStitchedImageSetProvider, ILockStatusProvider, IHardwareCommandExecuter

@@ -64,7 +64,7 @@ namespace ToolControlDevice.Hardware.Toolbox
             else
             {
                 Log.Write("HardwareLayer does not support set system mode, invoking callback");
-                CheckForCompletion(ConditionCodes.NoError);
+                CheckForCompletion(ConditionCodes.Success);
             }
         }
 
@@ -87,7 +87,7 @@ namespace ToolControlDevice.Hardware.Toolbox
                 Log.Write("Debug - image set complete");
                 mImageSet = imageSet;
                 mWaitingForImages = false;
-                CheckForCompletion(ConditionCodes.NoError);
+                CheckForCompletion(ConditionCodes.Success);
             }
         }
 
@@ -102,12 +102,12 @@ namespace ToolControlDevice.Hardware.Toolbox
             {
                 if (!mResultsSent) // make sure we haven't finished already
                 {
-                    if (result == ConditionCodes.NoError)
+                    if (result == ConditionCodes.Success)
                     {
                         // only complete if we don't have anything else to wait for
                         if (!mWaitingForImages && !mWaitingForSetModeResponse && !mWaitingForFinalToolDetect)
                         {
-                            CompleteProcess(ConditionCodes.NoError);
+                            CompleteProcess(ConditionCodes.Success);
                         }
                     }
                     else

@@ -81,8 +81,8 @@ public class HardwareInterface : AbstractSerialPortHardware<HardwareCommands>, I
           // come from 250 to 255 and 4 from 0 to 3.
           if (temporaryIndex0 > temporaryIndex1)
           {
-            Array.Copy(mReadBuffer, temporaryIndex0, tmpBuf, put, MAX_BUFFER_SIZE - temporaryIndex0);
-            put = MAX_BUFFER_SIZE - temporaryIndex0;
+            Array.Copy(mReadBuffer, temporaryIndex0, tmpBuf, put, CIRCULAR_BUFFER_SIZE - temporaryIndex0);
+            put = CIRCULAR_BUFFER_SIZE - temporaryIndex0;
             temporaryIndex0 = 0;
             byteCount -= put;
           }
@@ -98,19 +98,19 @@ public class HardwareInterface : AbstractSerialPortHardware<HardwareCommands>, I
         BroadCastReceivedPacket(HardwareCommands.TorqCheckRead, tmpBuf);
 
         temporaryIndex = currentIndex + 1;
-        // Masking wraps the index and works only while MAX_BUFFER_SIZE is a power of two.
-        temporaryIndex &= (MAX_BUFFER_SIZE - 1);
+        // Masking wraps the index and works only while CIRCULAR_BUFFER_SIZE is a power of two.
+        temporaryIndex &= (CIRCULAR_BUFFER_SIZE - 1);
 
         byteCount = 0;         // reset counter
         // The read index moves past the terminator only after the packet has been broadcast.
         mGetIndex = currentIndex + 1;
-        mGetIndex &= (MAX_BUFFER_SIZE - 1);
+        mGetIndex &= (CIRCULAR_BUFFER_SIZE - 1);
         mBufferedBytes = mPutIndex - 1 - mGetIndex;
-        mBufferedBytes &= (MAX_BUFFER_SIZE - 1);
+        mBufferedBytes &= (CIRCULAR_BUFFER_SIZE - 1);
       }
 
       currentIndex++;
-      currentIndex &= (MAX_BUFFER_SIZE - 1);
+      currentIndex &= (CIRCULAR_BUFFER_SIZE - 1);
     }
 
   }

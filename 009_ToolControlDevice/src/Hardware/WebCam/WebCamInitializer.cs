@@ -41,7 +41,7 @@ namespace ToolControlDevice.Hardware.WebCam
                     Log.Write($"{ToolControlSystem.LocalizedText.GUIStrings.Complete}: {ToolControlSystem.LocalizedText.GUIStrings.Camera} {ToolControlSystem.LocalizedText.GUIStrings.Count}: {newWebcam.ActiveCameraCount}");
                     StatusUpdated?.Invoke($"{ToolControlSystem.LocalizedText.GUIStrings.Complete}: {ToolControlSystem.LocalizedText.GUIStrings.Camera} {ToolControlSystem.LocalizedText.GUIStrings.Count}: {newWebcam.ActiveCameraCount}");
                     mHAL.WebCameraInterface = newWebcam;
-                    callback?.Invoke(new ToolControlSystem.ConditionInfo(ConditionCodes.CommandSucceeded, ConditionLocations.HalWebCamera, null));
+                    callback?.Invoke(new ToolControlSystem.ConditionInfo(ConditionCodes.Success, ConditionLocations.HalWebCamera, null));
             }
             );
         }

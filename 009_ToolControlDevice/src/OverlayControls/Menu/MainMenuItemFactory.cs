@@ -53,7 +53,7 @@ namespace ToolControlDevice.OverlayControls.Menu
                 () => TimeSyncer.ConfigureNtpServerClientWithPrompt(info, serverName),
                 ConditionLocations.TimeSyncMenuItem,
                 info,
-                elevated: true);
+                requiresElevation: true);
         }
 
         public static MenuItemWrappedAccess CreateServiceDiagnosticsWrappedAccessMenuItem(

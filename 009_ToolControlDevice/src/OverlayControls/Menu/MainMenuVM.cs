@@ -205,7 +205,7 @@ namespace ToolControlDevice.OverlayControls.Menu
 				info,
 				Permissions.OperatorModeMenu_ChangeServiceConnection,
 				ConditionLocations.MainMenu_ChangeServiceConnection,
-				cb => new JoinServiceOverlayFrameworkVM(info, info.Device.SerialNumber, null, cb).Launch());
+				cb => new JoinServiceOverlayFrameworkVM(info, info.Device.SerialNumber, null, cb, false).Launch());
 		}
 		
 		public static IMenuButtonProvider GetImportToolsMenuButton(IDeviceInfo info)

@@ -20,6 +20,7 @@ using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.Wcf;
 using LocalizedText = ToolControlSystem.LocalizedText;
+using GuiShared.ViewModels;
 
 namespace ToolControlGUI.Employees.Certifications
 {

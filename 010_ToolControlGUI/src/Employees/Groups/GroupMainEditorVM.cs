@@ -28,10 +28,9 @@ namespace ToolControlGUI.Employees.Groups
         #region Constructor
 
         /// <summary>
-        /// LocationTypes.None is passed to the base, so this editor does not bind itself to one
-        /// location type.
+        /// Permissions come from the current employee's profiles at the group's location.
         /// </summary>
-        public GroupMainEditorVM(IDisplayManagerInfo info) : base(info, LocationTypes.None, true)
+        public GroupMainEditorVM(IDisplayManagerInfo info) : base(info, 0, true)
         {
             IdCard = new GroupIdCardVM(info);
             AddChildEditor(IdCard);

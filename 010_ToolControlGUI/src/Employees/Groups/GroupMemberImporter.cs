@@ -148,7 +148,7 @@ namespace ToolControlGUI.Employees.Groups
                             throw new ToolControlValidationException(ImportExecuteLocation, new List<ValidationError>()
                             {
                                 new ValidationError(grpId, ValidationErrorTypes.CouldNotConvert,
-                                    FieldTypes.EmployeeID,
+                                    FieldTypes.EmployeeId,
                                     empIdStr,
                                     $"Employee ID ({empIdStr}) is not an integer"),
                             });
@@ -179,8 +179,8 @@ namespace ToolControlGUI.Employees.Groups
                 {
                     throw new ToolControlValidationException(ImportExecuteLocation, new List<ValidationError>()
                     {
-                        new ValidationError(group.Group.Id, ValidationErrorTypes.BlankWhenShouldHaveValue,
-                            FieldTypes.EmployeeID,
+                        new ValidationError(group.Group.Id, ValidationErrorTypes.FieldCannotBeBlank,
+                            FieldTypes.EmployeeId,
                             string.Empty,
                             $"Group ID {group.Group.Id}: Cannot have empty employee ID with non-empty employee ID"),
                     });

@@ -51,7 +51,7 @@ namespace ToolControlGUI.Employees.Tokens
         }
 
         public ApiTokenEditorVM(IDisplayManagerInfo info)
-            : base(info, TabInfo.Security, true)
+            : base(info, 0, true)
         {
             // Edit permission is read once, from the combined permissions at the root location, so
             // it does not change while the screen stays open.

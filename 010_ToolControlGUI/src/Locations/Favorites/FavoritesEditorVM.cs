@@ -25,6 +25,7 @@ using ToolControlSystem.Enums;
 using ToolControlSystem.LocalizedText;
 using ToolControlSystem.Users;
 using ToolControlSystem.Wcf;
+using GuiShared.ViewModels;
 
 namespace ToolControlGUI.Locations.Favorites
 {

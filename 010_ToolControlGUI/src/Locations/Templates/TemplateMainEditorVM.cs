@@ -41,7 +41,7 @@ namespace ToolControlGUI.Locations.Templates
                 var profileDb = new ProfileDb(dbConnection);
                 // Edit rights are checked once, against the root location, when the editor is
                 // built.
-                CanEditInfo = profileDb.GetEmployeeCombinedPermissions(info.CurrentEmployee.Id, EventLog.ROOT_LOCATION_ID)[(int)CombinedPermissions.CP_EDIT_TEMPLATES];
+                CanEditInfo = profileDb.GetEmployeeCombinedPermissions(info.CurrentEmployee.Id, EventLog.ROOT_LOCATION_ID)[(int)Permissions.TemplateEdit];
             }
 
             EditChildLocationsCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.LOC_C_TEMPLATE_EDIT_CHILD_LOCATIONS_BUTTON,
@@ -161,7 +161,7 @@ namespace ToolControlGUI.Locations.Templates
 
         public override bool CanAddRemoveSelectedItem()
         {
-            return mPermissions != null && mPermissions[(int)CombinedPermissions.CP_EDIT_TEMPLATES];
+            return mPermissions != null && mPermissions[(int)Permissions.TemplateEdit];
         }
 
         private void ChildChangedCallback()

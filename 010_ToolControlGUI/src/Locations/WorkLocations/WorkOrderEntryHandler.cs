@@ -163,7 +163,7 @@ namespace ToolControlGUI.Locations.WorkLocations
             if (workOrderValidationError == null)
                 Finish(finalWorkOrder);
             else
-                new ErrorMessageOverlayVM(LocalizedText.GUIStrings.Invalid + " " + LocalizedText.GUIStrings.WorkOrder, Info, messageDetail: workOrderValidationError.TypeAndValueOnlyString()).Launch();
+                new ErrorMessageOverlayVM(LocalizedText.GUIStrings.Invalid + " " + LocalizedText.GUIStrings.WorkOrder, Info, null, workOrderValidationError.TypeAndValueOnlyString(), null).Launch();
         }
 
         private void OnUserScanReceived(UserScanData data)

@@ -244,7 +244,7 @@ namespace ToolControlGUI.Locations.WorkLocations
                         IsChanged = true;
                     }
                 }
-            }, GUIStrings.Clear, GUIStrings.Cancel, horizontalButtonDistancePadding: 28).Launch();
+            }, GUIStrings.Clear, GUIStrings.Cancel).Launch();
         }
 
         public bool DisableInternalNavigationIfChanged => false;

@@ -424,7 +424,7 @@ namespace ToolControlGUI.Reports.DataGridControl
             {
                 new FilePickerOverlayVM(GUIStrings.FileSavePrompt, fileType, false, filepath =>
                 {
-                    mInfo.ErrorHandlerFactory(() =>
+                    mInfo.ErrorHandlerFactory.Invoke(() =>
                     {
                         if (filepath != null)
                         {

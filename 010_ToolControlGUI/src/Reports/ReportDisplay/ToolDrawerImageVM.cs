@@ -134,7 +134,7 @@ namespace ToolControlGUI.Reports.ReportDisplay
                                         {
                                             ToolRoiIsActive = false;
                                         }
-                                    }, handleExceptionUsingServiceHandler: false, setServiceOnlineOnSuccess: true);
+                                    });
                             }
 
                             ImageActive = true;

@@ -139,13 +139,12 @@ namespace ToolControlGUI.Shared.Importers
 							continueWithImport = ans;
 							resetEvent.Set();
 						},
-						optionTwoText: String.Join(Environment.NewLine, 
+						yesText: String.Join(Environment.NewLine, 
 													WarningContinueLines ?? new List<string>
 													{
 														LocalizedText.GUIStrings.Continue
 													}),
-						optionOneText: LocalizedText.GUIStrings.Cancel,
-						initialOption: 0).Launch();
+						noText: LocalizedText.GUIStrings.Cancel).Launch();
 					// This waits on the calling thread, so it must not be the thread that has to
 					// run the dialog callback or it would never be released.
 					resetEvent.WaitOne();
@@ -244,9 +243,8 @@ namespace ToolControlGUI.Shared.Importers
 				if(dataSet.Tables.Count > 1)
 				{
 					new DialogMultiButtonVM(mInfo,
-						mHelpKey: HelpMenuKey.None,
-						mTitle: LocalizedText.GUIStrings.Select + ": " + LocalizedText.GUIStrings.SpreadsheetSheet,
-						mOptions: dataSet.Tables.Cast<DataTable>()
+						question: LocalizedText.GUIStrings.Select + ": " + LocalizedText.GUIStrings.SpreadsheetSheet,
+						choices: dataSet.Tables.Cast<DataTable>()
 							.Select((dt, idx) =>
 							{
 								string fontColorHexCode = null;

@@ -70,14 +70,14 @@ namespace ToolControlGUI.Shared.Importers
 			GetHeaderRowGuess(mDataSet.Tables[mSheet]);
 			ImportDataView = mDataSet.Tables[mSheet].DefaultView;
 
-			SelectHeaderRowCommand = new AdvancedCommand(mInfo.ErrorHandlerFactory, importer.SelectHeaderRowCommandLocation,
+			SelectHeaderRowCommand = new AdvancedCommand(Info.ErrorHandlerFactory, importer.SelectHeaderRowCommandLocation,
 					HandlerType.DisplayOverlay)
 			{
 				ExecuteDelegate = x => SelectHeaderRowCommandExecute((DataRowView)x),
 				CanExecuteDelegate = x => true
 			};
 
-			HeaderChoiceChangeCommand = new AdvancedCommand(mInfo.ErrorHandlerFactory, importer.HeaderChoiceChangeCommandLocation,
+			HeaderChoiceChangeCommand = new AdvancedCommand(Info.ErrorHandlerFactory, importer.HeaderChoiceChangeCommandLocation,
 					HandlerType.DisplayOverlay)
 			{
 				ExecuteDelegate = x => HeaderChoiceChangeCommandExecute((Object[])x),

@@ -1,10 +1,11 @@
 namespace ToolControlGUI.Shared.SelectorButtons
 {
     /// <summary>
-    /// Currently the only option is the save-changes prompt.
+    /// The prompts DialogOverlayVMFactory builds.
     /// </summary>
     public enum DialogOverlayOptions
     {
-        SaveChangesPrompt
+        SaveChangesPrompt,
+        CancelConfirm
     }
 }

@@ -14,19 +14,20 @@ namespace ToolControlGUI.Shared.SelectorButtons
         {
             switch (option)
             {
-                case DialogOverlayOptions.UnsavedChanges:
+                case DialogOverlayOptions.SaveChangesPrompt:
                     // Affirmative means discard the unsaved changes and negative returns to
                     // editing; the callback receives the user's choice.
                     return new DialogOverlayVM(
-                        message: GUIStrings.UnsavedChangesWarning,
+                        question: GUIStrings.UnsavedChangesWarning,
                         info: info,
                         callback: callback,
-                        affirmativeText: GUIStrings.UnsavedChangesDiscardOption,
-                        negativeText: GUIStrings.UnsavedChangesReturnOption,
-                        flashingDuration: 0,
-                        flipAffirmativeAndNegativeButtons: false,
-                        displayTransparentOverlay: false,
+                        yesText: GUIStrings.UnsavedChangesDiscardOption,
+                        noText: GUIStrings.UnsavedChangesReturnOption,
                         messageFontSize: 28);
+
+                case DialogOverlayOptions.CancelConfirm:
+                    // Affirmative confirms the cancel.
+                    return new DialogOverlayVM(GUIStrings.Cancel + ": " + GUIStrings.AreYouSure, info, callback);
 
                 default:
                     throw new NotImplementedException();

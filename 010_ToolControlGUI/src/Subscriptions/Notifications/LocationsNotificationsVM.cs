@@ -19,6 +19,11 @@ namespace ToolControlGUI.Subscriptions.Notifications
 		protected override ConditionLocations ConditionLocation_OnEditNotificationConfirm => ConditionLocations.LocationsNotificationsVM_OnEditNotificationConfirm;
 		protected override ConditionLocations ConditionLocation_DeleteNotificationCommandExecute => ConditionLocations.LocationsNotificationsVM_DeleteNotificationCommandExecute;
 
+		/// <summary>
+		/// The location selected, source of the notifications listed.
+		/// </summary>
+		public WcfLocation NotificationLocation { get; private set; }
+
 		public LocationsNotificationsVM(IDisplayManagerInfo info) : base(info)
 		{
 			// Reassigns mInfo after the base constructor, so the database lookup below uses the

@@ -150,7 +150,7 @@ namespace ToolControlGUI.Tools.IssuedTools
 			Action<WcfEmployee> callback)
 		{
 			UpdateProgress(userPrompt);
-			mInfo.ErrorHandlerFactory(() =>
+			mInfo.ErrorHandlerFactory.Invoke(() =>
 			{
 				using (var dbConnection = DalFactory.GetDbConnection(mInfo.DbConnectionString))
 				{
@@ -195,7 +195,7 @@ namespace ToolControlGUI.Tools.IssuedTools
 
 		private void LaunchToolPicker(string xfrSummary, IScreenObject xfrFromEmployee, WcfEmployee xfrToEmployee, Action<List<ToolDisplay>> callback)
 		{
-			mInfo.ErrorHandlerFactory(() =>
+			mInfo.ErrorHandlerFactory.Invoke(() =>
 			{
 				var userPrompt = GUIStrings.Confirm + ": " + GUIStrings.CustodyTransfer + " (" + xfrSummary + ")";
 				UpdateProgress(userPrompt);
@@ -325,7 +325,7 @@ namespace ToolControlGUI.Tools.IssuedTools
 			xfrSummaryBuilder.Append(" @ " + xfrLocation.DisplayName);
 
 			var xfrSummary = xfrSummaryBuilder.ToString();
-            mInfo.ErrorHandlerFactory(() =>
+            mInfo.ErrorHandlerFactory.Invoke(() =>
             {
                 try
                 {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using GuiShared;
 using Common;
 using ToolControlGUI.Locations;
 using ToolControlGUI.Shared;

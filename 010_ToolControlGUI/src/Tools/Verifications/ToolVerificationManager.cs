@@ -76,7 +76,7 @@ namespace ToolControlGUI.Tools.Verifications
 
         private void ProcessNext(OverlayFinishTypes lastResult = OverlayFinishTypes.None)
         {
-            mInfo.ErrorHandlerFactory(() =>
+            mInfo.ErrorHandlerFactory.Invoke(() =>
             {
                 // On cancel, every request left is dequeued through HandleResult and logged as
                 // declined, so the queue ends empty before the callback fires.

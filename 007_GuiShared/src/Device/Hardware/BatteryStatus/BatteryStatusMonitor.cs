@@ -492,7 +492,7 @@ namespace GuiShared.Device.Hardware.BatteryStatus
 
             if (shutdownCheck == null) return;
 
-            if (shutdownCheck.Value.ShutdownConditionMet == false)
+            if (shutdownCheck.Value.shutdown == false)
             {
                 // The grace flags are volatile because the power check timer callback also sets
                 // them.
@@ -530,9 +530,9 @@ namespace GuiShared.Device.Hardware.BatteryStatus
                 return;
             }
 
-            // With an internal battery present, BatteryDepleted is published on every call once
-            // grace has expired. LowBattery is published only once, until the condition clears.
-            if (shutdownCheck.Value.InternalBatteryPresent)
+            // In a critical shortage, BatteryDepleted is published on every call once grace has
+            // expired. LowBattery is published only once, until the condition clears.
+            if (shutdownCheck.Value.critical)
             {
                 mInfo.EventManager.GetEvent<ShutdownRequestEvent>().Publish(new ShutdownRequestInfo(
                     ShutdownTypes.BatteryDepleted,

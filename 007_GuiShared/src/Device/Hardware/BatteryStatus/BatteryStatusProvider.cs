@@ -45,7 +45,7 @@ namespace GuiShared.Device.Hardware.BatteryStatus
 
         public bool SupportsBatterySystemReset { get; }
 
-        public BatteryStatusProvider(IHardwareCommandExecuter commandExecutor, BatteryControlConfig batteryConfig, bool supportsReset)
+        public BatteryStatusProvider(IHardwareCommandExecuter commandExecutor, BatteryControlConfig batteryConfig, bool supportsReset = false)
         {
             SupportsBatterySystemReset = supportsReset;
             mCommandExecutor = commandExecutor;

@@ -156,7 +156,7 @@ namespace GuiShared.Device.Hardware.Boot
             catch (System.Exception ex)
             {
                 Log.Write($"{mIdentifier}: {ex}");
-                OnBootProcessFinished(ConditionCodes.SystemException, ConditionLocations.SendNextProgramLineFileException);
+                Finished(ConditionCodes.SystemException, ConditionLocations.SendNextProgramLineFileException);
             }
         }
 

@@ -20,7 +20,7 @@ namespace GuiShared.Device.Hardware.Commands
         private readonly object mMessageHandlersLock = new object();
 
         // ============================================================
-        protected AbstractHardwareCommandExecutor( IHardwareInterface hwInterface, string deviceName, int commandRetryAttempts, int deviceId = 0, bool suppressQueuedLogs = false )
+        protected AbstractHardwareCommandExecutor( IHardwareInterface hwInterface, string deviceName, int commandRetryAttempts = 1, int deviceId = 0, bool suppressQueuedLogs = false )
             : base( hwInterface, deviceName, commandRetryAttempts, deviceId, suppressQueuedLogs )
         {
         }

@@ -5,6 +5,7 @@ using ToolControlGUI;
 using ToolControlGUI.Shared;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
+using LocalizedText = ToolControlSystem.LocalizedText;
 
 namespace ToolControlDevice.Hardware.Locker.UserControls
 {

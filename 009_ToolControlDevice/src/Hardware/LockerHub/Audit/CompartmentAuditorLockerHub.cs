@@ -55,7 +55,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Audit
                                     // final, so monitoring continues.
                                     if (update.TaskSuccessful)
                                     {
-                                        callback?.Invoke(new ConditionInfo(ConditionCodes.NoError, ConditionLocations.Csi30SUnknownException));
+                                        callback?.Invoke(new ConditionInfo(ConditionCodes.Success, ConditionLocations.Csi30SUnknownException));
                                         return false;
                                     }
                                     return true;

@@ -179,7 +179,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Audit
         {
             // Any other condition leaves mDoorClosed false, so the audit stays open until a
             // reopen, cancel or failure is reported.
-            if (result.Condition == ConditionCodes.NoError)
+            if (result.Condition == ConditionCodes.Success)
             {
                 mDoorClosed = true;
                 if (IsChanged)

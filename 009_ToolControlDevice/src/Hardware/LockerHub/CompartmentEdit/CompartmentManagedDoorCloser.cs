@@ -50,7 +50,7 @@ namespace ToolControlDevice.Hardware.LockerHub.CompartmentEdit
                                         // SelectCancelled.
                                         ConditionCodes code = update.UserReportedCondition;
                                         var condition = new ToolControlSystem.ConditionInfo(
-                                            code == ConditionCodes.NoError ? codeIfSuccess : code,
+                                            code == ConditionCodes.Success ? codeIfSuccess : code,
                                             location);
                                         callback?.Invoke(condition);
                                         return false;

@@ -990,7 +990,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Configuration
 			}
 			else
 			{
-				return new ConditionInfo(Enums.ConditionCodes.Ok,
+				return new ConditionInfo(Enums.ConditionCodes.Success,
 										  Enums.ConditionLocations.FlexHub_ConfigurationSelectPreconditionCheck);
 			}
 		}
@@ -1063,7 +1063,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Configuration
 		public override void Activate()
 		{
 			// Entering device operating mode
-			Info.EventManager.GetEvent<Events.ChangeDeviceOperatingModeEvent>().Publish(DeviceOperatingModes.Configuration);
+			Info.EventManager.GetEvent<GuiShared.Events.ChangeDeviceOperatingModeEvent>().Publish(DeviceOperatingModes.Configuration);
 
 			base.Activate();
 			string overlayMessage = GUIStrings.ToolReturnDoorConfiguration + "\n"
@@ -1116,7 +1116,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Configuration
 		protected override void OnFinished()
 		{
 			// Leaving device operation mode
-			Info.EventManager.GetEvent<Events.ChangeDeviceOperatingModeEvent>().Publish(DeviceOperatingModes.Normal);
+			Info.EventManager.GetEvent<GuiShared.Events.ChangeDeviceOperatingModeEvent>().Publish(DeviceOperatingModes.Normal);
 
 			base.OnFinished();
 			mCallback?.Invoke(null);

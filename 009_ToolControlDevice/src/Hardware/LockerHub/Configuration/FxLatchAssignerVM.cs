@@ -41,7 +41,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Configuration
 			if ( layoutItems == null || layoutItems.Count == 0 )
 				return new ConditionInfo( ConditionCodes.NO_COMPARTMENTS_ASSIGNED, ConditionLocations.FX_LATCH_ASSIGNER_VM_PreConditionCheck );
 
-			return new ConditionInfo( ConditionCodes.NoErrors, ConditionLocations.FX_LATCH_ASSIGNER_VM_PreConditionCheck );
+			return new ConditionInfo( ConditionCodes.Success, ConditionLocations.FX_LATCH_ASSIGNER_VM_PreConditionCheck );
 		}
 		#endregion
 
@@ -141,7 +141,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Configuration
 		{
 			// Any failure stops the task chain. The remaining queued actions are left unrun, and
 			// the run is logged as canceled.
-			if ( result != null && result.Condition != ConditionCodes.NoErrors )
+			if ( result != null && result.Condition != ConditionCodes.Success )
 			{
 				Log.Write( result.DevInfo() );
 				mDeviceInfo.SaveEventLogToDatabase( ConfigurationLogBuilder.Canceled( mDeviceInfo.EventInfo, GUIStrings.FxLatchAddressAssignment ) );
@@ -247,7 +247,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Configuration
 
 		private void OnPromptUserToConfirmProcessStartResponse( bool confirmed )
 		{
-			NextTask( new ConditionInfo( confirmed ? ConditionCodes.NoErrors : ConditionCodes.OP_CANCELLED, ConditionLocations.FX_LATCH_ASSIGNER_VM_StartProcessQuestionPrompt ) );
+			NextTask( new ConditionInfo( confirmed ? ConditionCodes.Success : ConditionCodes.OP_CANCELLED, ConditionLocations.FX_LATCH_ASSIGNER_VM_StartProcessQuestionPrompt ) );
 		}
 
 		private void StartProcess()
@@ -425,7 +425,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Configuration
 		{
 			var s = GUIStrings.FxLatchAssignerOpenDoorsWithKeyInstructions;
 			mDeviceInfo.EventManager.GetEvent<SoundRequestEvent>().Publish( new SoundInfo( SoundFiles.Null, s ) );
-			new DialogOverlayVM( $"{s}", mDeviceInfo, confirmed => { NextTask( new ConditionInfo( confirmed ? ConditionCodes.NoErrors : ConditionCodes.OP_CANCELLED, ConditionLocations.FX_LATCH_ASSIGNER_VM_PromptUserToOpenDoorsWithKey ) ); }, GUIStrings.Continue, GUIStrings.Cancel ).Launch();
+			new DialogOverlayVM( $"{s}", mDeviceInfo, confirmed => { NextTask( new ConditionInfo( confirmed ? ConditionCodes.Success : ConditionCodes.OP_CANCELLED, ConditionLocations.FX_LATCH_ASSIGNER_VM_PromptUserToOpenDoorsWithKey ) ); }, GUIStrings.Continue, GUIStrings.Cancel ).Launch();
 		}
 
 		private void GiveUserDoorClosingInstructions()
@@ -581,7 +581,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Configuration
 
 		private void OnCommandResult( CommandResults result, ConditionLocations location )
 		{
-			NextTask( new ConditionInfo( result == CommandResults.Success ? ConditionCodes.NoErrors : ConditionCodes.COMMUNICATIONS_ERROR, location ) );
+			NextTask( new ConditionInfo( result == CommandResults.Success ? ConditionCodes.Success : ConditionCodes.COMMUNICATIONS_ERROR, location ) );
 		}
 
 		/// <summary>
@@ -612,7 +612,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Configuration
 				mRestartRequired = false;
 				// Reinitialize is skipped only when the last hardware initialization reported no
 				// errors, or when reading that result did not throw.
-				if ( mDeviceInfo.HardwareLayer?.HardwareInterface?.InitializeResult?.Condition != ConditionCodes.NoErrors )
+				if ( mDeviceInfo.HardwareLayer?.HardwareInterface?.InitializeResult?.Condition != ConditionCodes.Success )
 					mRestartRequired = true;
 
 				mDeviceInfo.SaveEventLogToDatabase( ConfigurationLogBuilder.Completed( mDeviceInfo.EventInfo, GUIStrings.SkippingLatchAssignment ) );

@@ -89,7 +89,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Diagnostics {
 				if (displays == null || displays.Count == 0) {
 					return new ConditionInfo(ConditionCodes.ConfigurationCorruptOrMissing, ConditionLocations.LatchIdWindow);
 				}
-				return new ConditionInfo(ConditionCodes.Ok, ConditionLocations.LatchIdWindow);
+				return new ConditionInfo(ConditionCodes.Success, ConditionLocations.LatchIdWindow);
 			}
 			return new ConditionInfo(ConditionCodes.HardwareDisabledOrConfiguredIncorrect, ConditionLocations.LatchIdWindow);
 		}

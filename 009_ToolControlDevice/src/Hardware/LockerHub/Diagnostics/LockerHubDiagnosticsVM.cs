@@ -21,6 +21,8 @@ using ToolControlSystem.Enums;
 using ToolControlSystem.EventLog.Events.Device;
 using ToolControlSystem.LocalizedEnums;
 using ToolControlSystem.LocalizedText;
+using GuiShared.ViewModels;
+using static GuiShared.Events;
 
 namespace ToolControlDevice.Hardware.LockerHub.Diagnostics
 {
@@ -613,8 +615,8 @@ namespace ToolControlDevice.Hardware.LockerHub.Diagnostics
                         mIsChuteDoorRunning = false;
                         // On failure the door state becomes unknown (null). Both open and close
                         // then become allowed so the user can recover.
-                        mIsChuteDoorOpen = result.Condition == ConditionCodes.NoError ? true : (bool?)null;
-                        ChuteStatus = result.Condition == ConditionCodes.NoError ? "Open" : "Opening ... ERROR";
+                        mIsChuteDoorOpen = result.Condition == ConditionCodes.Success ? true : (bool?)null;
+                        ChuteStatus = result.Condition == ConditionCodes.Success ? "Open" : "Opening ... ERROR";
                         ThreadHelper.RefreshCommandCanExecute();
                     });
 
@@ -631,8 +633,8 @@ namespace ToolControlDevice.Hardware.LockerHub.Diagnostics
                     mLockerHubHardware.HardwareLayer.DropChuteDoorInterface.CloseChute(result =>
                     {
                         mIsChuteDoorRunning = false;
-                        mIsChuteDoorOpen = result.Condition == ConditionCodes.NoError ? false : (bool?)null;
-                        ChuteStatus = result.Condition == ConditionCodes.NoError ? "Closed" : "Closing ... ERROR";
+                        mIsChuteDoorOpen = result.Condition == ConditionCodes.Success ? false : (bool?)null;
+                        ChuteStatus = result.Condition == ConditionCodes.Success ? "Closed" : "Closing ... ERROR";
                         ThreadHelper.RefreshCommandCanExecute();
                     });
 
@@ -734,7 +736,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Diagnostics
 
         public static ConditionInfo PreConditionCheck()
         {
-            return new ConditionInfo(ConditionCodes.NoError, ConditionLocations.LockerHubDiagnosticsPreCondCheckCatch);
+            return new ConditionInfo(ConditionCodes.Success, ConditionLocations.LockerHubDiagnosticsPreCondCheckCatch);
         }
 
         private bool CbiCommandCanExecute()
@@ -830,8 +832,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Diagnostics
             new DialogOverlayVM("*Advanced commands can alter system setup values.  Are you sure you wish to continue?  Your answer will be logged.", 
                 mDeviceInfo,
                 OnEnableAdvancedCommandAreYouSureResult,
-                initialFocus: FocusType.No,
-                secondsBeforeAutoCancel: 28).Launch();
+                timeoutSeconds: 28).Launch();
         }
 
         private void OnEnableAdvancedCommandAreYouSureResult(bool result)
@@ -1176,10 +1177,9 @@ namespace ToolControlDevice.Hardware.LockerHub.Diagnostics
                         }));
                     }
                 }, 
-                yesLabel: GUIStrings.Continue, 
-                noLabel: GUIStrings.Cancel, 
-                initialFocus: FocusType.No, 
-                secondsBeforeAutoCancel: 28).Launch();
+                yesText: GUIStrings.Continue, 
+                noText: GUIStrings.Cancel, 
+                timeoutSeconds: 28).Launch();
         }
         private void GetLockStatusCommandExecute()
         {

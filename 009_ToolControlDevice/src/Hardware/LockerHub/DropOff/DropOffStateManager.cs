@@ -21,6 +21,7 @@ using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.LocalizedText;
 using ToolControlSystem.Wcf;
+using LocalizedText = ToolControlSystem.LocalizedText;
 using static ToolControlDevice.Hardware.LockerHub.FxLocker.DoorOperations;
 
 namespace ToolControlDevice.Hardware.LockerHub.DropOff

@@ -18,6 +18,7 @@ using ToolControlSystem.Enums;
 using ToolControlSystem.EventLog.Events;
 using ToolControlSystem.LocalizedText;
 using ToolControlSystem.Wcf;
+using GuiShared;
 
 namespace ToolControlDevice.Hardware.LockerHub.Pickup
 {

@@ -44,7 +44,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Restock
                                 case FxDoorOperationCancelReasons.NoOperation:
                                     if (update.TaskSuccessful)
                                     {
-                                        finishMethod(ConditionCodes.Success_NoConditions);
+                                        finishMethod(ConditionCodes.Success);
                                         return false;
                                     } // else keep looking
                                       // Door not yet done and no error reported, so monitoring

@@ -22,6 +22,7 @@ using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Wcf;
 using CommitProcessResults = ToolControlGUI.ToolCrib.CommitProcessResults;
+using LocalizedText = ToolControlSystem.LocalizedText;
 
 namespace ToolControlDevice.Hardware.LockerHub.Return
 {
@@ -526,7 +527,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Return
             // Any non-Ok result, including a null result, is treated as a cancel: the remaining
             // tasks are replaced so the session jumps straight to the summary and cleanup and ends
             // with that result.
-            if (results?.Result?.Condition != ConditionCodes.Ok) //cancel of some form
+            if (results?.Result?.Condition != ConditionCodes.Success) //cancel of some form
             {
                 Log.Write($"User cancelled transaction, altering task list to clean up and show summary");
                 AlterTaskList(new List<Action>

@@ -39,6 +39,7 @@ using ToolControlGUI.HardwareInterfaces;
 using ToolControlGUI.TrackingBags;
 using ToolControlGUI.Tools.DisplayClasses;
 using ToolControlGUI.Tools.InProcess;
+using LocalizedText = ToolControlSystem.LocalizedText;
 
 namespace ToolControlDevice.Hardware.LockerHub.UserControls
 {

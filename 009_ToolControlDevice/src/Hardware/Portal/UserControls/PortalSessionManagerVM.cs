@@ -273,9 +273,9 @@ namespace ToolControlDevice.Hardware.Portal.UserControls
                 // of names.
                 String userNames = lNames.Count > 1 ? GUIStrings.OtherUsers : lNames.First();
                 new DialogOverlayVM(
-                    message: string.Format(GUIStrings.AreYouReturningOtherUsersTool, userNames),
+                    question: string.Format(GUIStrings.AreYouReturningOtherUsersTool, userNames),
                     info: DeviceInfo,
-                    onFinish: (userResponse) => { CompleteHandleScannedTags(toolsIssuedToEmployee, toolsIssuedToOthers, toolsNotIssued, existingOtherEditsList, userResponse); }
+                    callback: (userResponse) => { CompleteHandleScannedTags(toolsIssuedToEmployee, toolsIssuedToOthers, toolsNotIssued, existingOtherEditsList, userResponse); }
                 ).Launch();
             }
             else
@@ -600,7 +600,7 @@ namespace ToolControlDevice.Hardware.Portal.UserControls
                     Thread.Sleep(200);//give it time to hit .CloseAllOverlays()
                     DeviceInfo.EventManager.GetEvent<WindowReinitializeRequestEvent>().Publish(new ReinitCustomInfo());
                 }, GUIStrings.PleaseWait, DeviceInfo).Launch();
-            }, allowButtonPress: false).Launch();
+            }).Launch();
         }
 
         /// <summary>

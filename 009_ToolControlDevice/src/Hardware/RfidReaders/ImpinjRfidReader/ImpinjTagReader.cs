@@ -48,14 +48,14 @@ namespace ToolControlDevice.Hardware.RfidReaders.ImpinjRfidReader
 
         /// <summary>
         /// Connection failures never throw out of this method; they surface only as
-        /// eCouldNotConnect. Calling it when already connected is a no-op that returns eNoError.
+        /// eCouldNotConnect. Calling it when already connected is a no-op that returns Success.
         /// </summary>
         public ConditionCodes Connect(bool writeLogs = true)
         {
             if (mReader.IsConnected)
             {
                 Log.Write("Already connected");
-                return ConditionCodes.eNoError;
+                return ConditionCodes.Success;
             }
 
             if (writeLogs)
@@ -85,7 +85,7 @@ namespace ToolControlDevice.Hardware.RfidReaders.ImpinjRfidReader
                 return ConditionCodes.eCouldNotConnect;
             }
 
-            return ConditionCodes.eNoError;
+            return ConditionCodes.Success;
         }
         /// <summary>
         /// Builds a multi-line summary of GPO modes, GPI enable flags, RF mode, search mode,
@@ -235,17 +235,17 @@ namespace ToolControlDevice.Hardware.RfidReaders.ImpinjRfidReader
                 {
                     mReader.TagsReported -= TagsReported;
                 }
+                void TagsReported(ImpinjReader reader, TagReport report)
+                {
+                    var tagInfo = report.Tags.Select(t => t.Epc.ToHexString()).ToList();
+                    Log.Write($"{report.Tags.Count} Tags reported:\n{string.Join("\n", tagInfo)}");
+                    // Seen count, peak RSSI and antenna port are truncated to int; these fields are
+                    // filled only because ApplyReaderReportModeValues enables them.
+                    result = new RfidReadSet(report.Tags.Select(t => new RfidTagReadInfo(t.Epc.ToHexString(), (int)t.TagSeenCount, (int)t.PeakRssiInDbm, (int)t.AntennaPortNumber)));
+                    resetEvent.Set();
+                }
             }
             return result;
-            void TagsReported(ImpinjReader reader, TagReport report)
-            {
-                var tagInfo = report.Tags.Select(t => t.Epc.ToHexString()).ToList();
-                Log.Write($"{report.Tags.Count} Tags reported:\n{string.Join("\n", tagInfo)}");
-                // Seen count, peak RSSI and antenna port are truncated to int; these fields are
-                // filled only because ApplyReaderReportModeValues enables them.
-                result = new RfidReadSet(report.Tags.Select(t => new RfidTagReadInfo(t.Epc.ToHexString(), (int)t.TagSeenCount, (int)t.PeakRssiInDbm, (int)t.AntennaPortNumber)));
-                resetEvent.Set();
-            }
         }
         #endregion
 

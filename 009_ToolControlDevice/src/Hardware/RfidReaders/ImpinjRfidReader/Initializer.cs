@@ -4,6 +4,7 @@ using ToolControlDevice.Hardware.Portal;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 using GuiShared.ViewModels;
+using LocalizedText = ToolControlSystem.LocalizedText;
 
 namespace ToolControlDevice.Hardware.RfidReaders.ImpinjRfidReader
 {
@@ -73,7 +74,7 @@ namespace ToolControlDevice.Hardware.RfidReaders.ImpinjRfidReader
             while (!connected && mContinueConnecting)
             {
                 var reader = new ImpinjTagReader(mReaderIpAddress);
-                if (reader.Connect(trySetEnableKeepalives) == ConditionCodes.StatusOk)
+                if (reader.Connect(trySetEnableKeepalives) == ConditionCodes.Success)
                 {
                     connected = true;
                     mReader = reader;
@@ -141,7 +142,7 @@ namespace ToolControlDevice.Hardware.RfidReaders.ImpinjRfidReader
                 mPortalHAL.AndonInterface = new ImpinjAndonController(mReader);
 
                 mCallback?.Invoke(new ConditionInfo(
-                                            ConditionCodes.StatusOk,
+                                            ConditionCodes.Success,
                                             ConditionLocations.ImpinjConfigSettings,
                                             null));
             }

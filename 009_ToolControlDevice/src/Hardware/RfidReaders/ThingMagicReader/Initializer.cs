@@ -4,6 +4,7 @@ using ToolControlDevice.Hardware.Locker;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 using GuiShared.ViewModels;
+using LocalizedText = ToolControlSystem.LocalizedText;
 
 namespace ToolControlDevice.Hardware.RfidReaders.ThingMagicReader
 {
@@ -62,7 +63,7 @@ namespace ToolControlDevice.Hardware.RfidReaders.ThingMagicReader
                 // A fresh reader per attempt; a failed one is disposed so its connection is
                 // released before the next try.
                 var reader = new TagReader();
-                if (reader.TryConnect(TAG_READER_IP_ADDRESS) == ConditionCodes.StatusOk)
+                if (reader.TryConnect(TAG_READER_IP_ADDRESS) == ConditionCodes.Success)
                 {
                     connected = true;
                     mReader = reader;
@@ -110,7 +111,7 @@ namespace ToolControlDevice.Hardware.RfidReaders.ThingMagicReader
                 // The HAL only gets the reader after every setting was applied without throwing.
                 mLockerHAL.TagReaderInterface = mReader;
                 mCallback?.Invoke(new ConditionInfo(
-                                            ConditionCodes.StatusOk,
+                                            ConditionCodes.Success,
                                             ConditionLocations.RFIDConfigSettings,
                                             null));
             }

@@ -103,7 +103,7 @@ namespace ToolControlDevice.Hardware.RfidReaders.ThingMagicReader
                     Common.Log.Write(ex);
                 }
 
-                return ConditionCodes.StatusOk;
+                return ConditionCodes.Success;
             }
             catch (Exception)
             { }

@@ -23,6 +23,7 @@ using ToolControlGUI.Tools.DisplayClasses;
 using ToolControlSystem.Enums.ValidationExtensions;
 using GuiShared.ViewModels;
 using Common;
+using static GuiShared.Events;
 
 namespace ToolControlDevice.Hardware.RotaryTambour.Configuration
 {

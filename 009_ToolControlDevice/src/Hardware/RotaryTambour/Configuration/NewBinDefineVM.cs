@@ -263,7 +263,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Configuration
             ExceptionHelper.ExceptionDisplayHandler(ConditionLocations.NewBinVMOnBinFetcherFinished, mDeviceInfo, () =>
             {
                 // Only failures are reported. Success needs no message, and nothing is retried.
-                if (result.Condition != ConditionCodes.NoError)
+                if (result.Condition != ConditionCodes.Success)
                     new ErrorMessageOverlayVM(result, mDeviceInfo).Launch();
             }, null);
         }

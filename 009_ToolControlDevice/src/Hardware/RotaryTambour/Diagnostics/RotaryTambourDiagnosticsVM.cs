@@ -18,6 +18,7 @@ using ToolControlSystem;
 using ToolControlSystem.Enums;
 using static ToolControlSystem.EventLog.Events.Device.DiagnosticsLogBuilder;
 using ToolControlSystem.LocalizedText;
+using LocalizedText = ToolControlSystem.LocalizedText;
 
 namespace ToolControlDevice.Hardware.RotaryTambour.Diagnostics
 {

@@ -191,7 +191,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Issue
                             resetEvent.Set();
                         }
                         catch { }
-                    }, yesNo: false, width: 28).Launch();
+                    }, messageFontSize: 28).Launch();
 
                     resetEvent.WaitOne();
                 }

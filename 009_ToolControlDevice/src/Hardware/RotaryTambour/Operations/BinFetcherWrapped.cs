@@ -4,6 +4,7 @@ using GuiShared;
 using GuiShared.Interfaces;
 using GuiShared.ViewModels;
 using ToolControlSystem;
+using LocalizedText = ToolControlSystem.LocalizedText;
 
 namespace ToolControlDevice.Hardware.RotaryTambour.Operations
 {

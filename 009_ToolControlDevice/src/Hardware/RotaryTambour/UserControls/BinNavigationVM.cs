@@ -340,7 +340,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.UserControls
             {
                 // Subclasses hook ColumnFetchCompletedAction for success; any other condition is
                 // shown as an error overlay.
-                if (result.Condition == ConditionCodes.Ok)
+                if (result.Condition == ConditionCodes.Success)
                 {
                     ColumnFetchCompletedAction();
                 }

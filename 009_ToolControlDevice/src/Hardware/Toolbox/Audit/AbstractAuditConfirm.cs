@@ -18,6 +18,7 @@ using ToolControlSystem.Enums;
 using ToolControlSystem.EventLog.Events.Device;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.Wcf;
+using LocalizedText = ToolControlSystem.LocalizedText;
 using static Database.Tables;
 
 namespace ToolControlDevice.Hardware.Toolbox.Audit

@@ -9,6 +9,7 @@ using ToolControlSystem.Enums;
 using System;
 using System.Collections.Generic;
 using GuiShared.ViewModels;
+using LocalizedText = ToolControlSystem.LocalizedText;
 
 namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
 {
@@ -34,7 +35,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
         return new ConditionInfo(ConditionCodes.Simulator_Mode_Operation_Not_Permitted, ConditionLocations.ToolBoxCalibration, null);
       }
 
-      return new ConditionInfo(ConditionCodes.Ok, ConditionLocations.ToolBoxCalibration, null);
+      return new ConditionInfo(ConditionCodes.Success, ConditionLocations.ToolBoxCalibration, null);
     }
 
     protected IDeviceInfo mInfo;
@@ -126,7 +127,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
         mInfo,
         () =>
         {
-          if (result != null && result.Condition != ConditionCodes.Ok)
+          if (result != null && result.Condition != ConditionCodes.Success)
           {
             Common.Log.Write(result.DevInfo());
 
@@ -205,7 +206,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
     {
       if (mRelockAttempted == true)
       {
-        OnActionComplete(ConditionCodes.Ok);
+        OnActionComplete(ConditionCodes.Success);
         return;
       }
 
@@ -236,7 +237,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
       mActions = new Queue<Action>();
 
       var ci = PreConditionCheck(mToolboxHardware);
-      if (ci.Condition != ConditionCodes.Ok)
+      if (ci.Condition != ConditionCodes.Success)
       {
         Common.Log.Write(ci.DevInfo());
         mErrorCondition = ci;

@@ -346,7 +346,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
 		{
 			// Finish is called only on success. On any other condition the worker is not finished
 			// here.
-			if (result.Condition == ToolControlSystem.Enums.ConditionCodes.NoCondition)
+			if (result.Condition == ToolControlSystem.Enums.ConditionCodes.Success)
 			{
 				mLogInfo.AppendLine("CalStripAnalyzer:");
 				mLogInfo.Append(CalStripAnalyzer.LogInfo().PrependAllLines("\t"));

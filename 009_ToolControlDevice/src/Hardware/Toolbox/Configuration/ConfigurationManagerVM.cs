@@ -37,7 +37,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Configuration
             if (boxHardware?.HardwareLayer?.CameraPowerControllerInterface == null)
                 return new ConditionInfo(Enums.ConditionCodes.ConfigCameraControllerNotFound, Enums.ConditionLocations.HC595_CONFIGURATION_MANAGER);
             else
-                return new ConditionInfo(Enums.ConditionCodes.Ok, Enums.ConditionLocations.HC595_CONFIGURATION_MANAGER);
+                return new ConditionInfo(Enums.ConditionCodes.Success, Enums.ConditionLocations.HC595_CONFIGURATION_MANAGER);
         }
 
         public override void Activate()
@@ -177,7 +177,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Configuration
         /// </summary>
         private void OnShowConfigurationProcessFinished(ConditionInfo result)
         {
-            if (result.Condition == Enums.ConditionCodes.Ok)
+            if (result.Condition == Enums.ConditionCodes.Success)
             {
                 mInfo.SaveEventLogToDatabase(EventLog.Events.Device.ConfigurationLogBuilder.Completed(mInfo.EventInfo, EventLog.Events.Device.ConfigurationLogBuilder.GetDrawerHeightsDataString(mSelectedDrawerConfig)));
                 ReinitHardwareAndFinish();

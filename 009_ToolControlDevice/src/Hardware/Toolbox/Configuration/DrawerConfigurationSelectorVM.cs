@@ -11,6 +11,7 @@ using ToolControlGUI.Shared;
 using ToolControlOperations;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
+using LocalizedText = ToolControlSystem.LocalizedText;
 
 namespace ToolControlDevice.Hardware.Toolbox.Configuration
 {

@@ -67,7 +67,7 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerImageDiagnostics
             int result = -1;
             // Exceptions thrown inside this block go to the error handler, so result stays -1 on
             // any failure.
-            Info.ErrorHandlerFactory(() =>
+            Info.ErrorHandlerFactory.Invoke(() =>
             {
                 if (mCurrentImageIndex < 0 || mCurrentImageIndex >= mImageSetCount)
                 {

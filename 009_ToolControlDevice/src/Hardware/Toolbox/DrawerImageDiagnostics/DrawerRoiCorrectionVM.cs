@@ -91,14 +91,14 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerImageDiagnostics
         }
         public static ConditionInfo PreConditionCheck(ToolboxHardware toolboxHardware)
         {
-            return new ConditionInfo(ConditionCodes.NoError, ConditionLocations.DrawerImageRoiCalibrationVM_PreCondition);
+            return new ConditionInfo(ConditionCodes.Success, ConditionLocations.DrawerImageRoiCalibrationVM_PreCondition);
         }
 
         public override void Activate()
         {
             base.Activate();
             new DialogOverlayVM(GUIStrings.RoiScalingDiagnosticsButton + "\n" + GUIStrings.Warning + "\n" + GUIStrings.OnlyProceedWithTechSupport + "\n" + GUIStrings.ImproperUseWillAffectSystemOperation,
-                mDeviceInfo, OnUserWarningAcknowledged, GUIStrings.Continue, GUIStrings.Cancel, height : 28).Launch();
+                mDeviceInfo, OnUserWarningAcknowledged, GUIStrings.Continue, GUIStrings.Cancel, messageFontSize: 28).Launch();
         }
 
         private void OnUserWarningAcknowledged(bool keepGoing)
@@ -232,7 +232,7 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerImageDiagnostics
             // Stays -1 if the handler catches an error, and that -1 is then passed on as the
             // drawer number for the region lookup.
             int drawer = -1;
-            Info.ErrorHandlerFactory(() =>
+            Info.ErrorHandlerFactory.Invoke(() =>
             {
                 if (mCurrentImageIndex < 0 || mCurrentImageIndex >= mImageSetCount)
                 {

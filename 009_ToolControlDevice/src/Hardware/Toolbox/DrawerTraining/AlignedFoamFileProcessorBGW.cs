@@ -19,6 +19,7 @@ using GuiShared.GuiUpdaters;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;
+using LocalizedText = ToolControlSystem.LocalizedText;
 
 namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
 {

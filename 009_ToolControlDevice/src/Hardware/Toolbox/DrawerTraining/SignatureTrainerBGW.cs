@@ -323,7 +323,7 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
                 // The helper has finished either way, so it is cleared to keep the cancel path
                 // from cancelling it again.
                 mBoxLocker = null;
-                if (result != ConditionCodes.NoError)
+                if (result != ConditionCodes.Success)
                 {
                     Log.Write(result);
                     if (result == ConditionCodes.Cancel)
@@ -365,7 +365,7 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
                 {
                     new CameraMaintenanceCommandSender(mInfo, mHal, () => new List<IHardwareCommandProvider> { new SetAuditImageOptionsCommand(mInfo.DeviceConfig.GetImageStorageOptions()) }, false, true, false, SystemModes.Production).Start(result =>
                     {
-                        if (result.Condition != ConditionCodes.NoError)
+                        if (result.Condition != ConditionCodes.Success)
                         {
                             new ErrorMessageOverlayVM(result, mInfo, UnlockBoxAfterGettingImage).Launch();
                         }
@@ -388,7 +388,7 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
         {
             ExceptionHelper.ExceptionDisplayHandler(ConditionLocations.OptimizedDrawerTrainerUnlock, mInfo, () =>
             {
-                if (result == ConditionCodes.NoError)
+                if (result == ConditionCodes.Success)
                 {
                     AdvanceToNextState();
                     return;
@@ -572,7 +572,7 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
                 case SignatureTrainingSteps.GetPalletAbsentSignatures:
                     {
                         Log.Write("Prompting user to gather pallet absent signatures");
-                        mInfo.EventManager.GetEvent<Events.SimulatorDrawerTrainingInfoEvent>().Publish(DrawerSignatureCollectionModes.PerformPalletAbsentCollection);
+                        mInfo.EventManager.GetEvent<GuiShared.Events.SimulatorDrawerTrainingInfoEvent>().Publish(DrawerSignatureCollectionModes.PerformPalletAbsentCollection);
                         // Full and partial drawers use different prompts; the text shown matches
                         // the sound played.
                         var message = mTrainingRequest.IsFullDrawer ? SoundFiles.TEMP_GetPalletAbsentSignatureFull : SoundFiles.TEMP_GetPalletAbsentSignaturePartial;
@@ -587,12 +587,12 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
                         SoundFiles localizedMessage;
                         if (mIsTrainingPallets)
                         {
-                            mInfo.EventManager.GetEvent<Events.SimulatorDrawerTrainingInfoEvent>().Publish(DrawerSignatureCollectionModes.PerformPalletAndTraditionalAbsentCollection);
+                            mInfo.EventManager.GetEvent<GuiShared.Events.SimulatorDrawerTrainingInfoEvent>().Publish(DrawerSignatureCollectionModes.PerformPalletAndTraditionalAbsentCollection);
                             localizedMessage = mTrainingRequest.IsFullDrawer ? SoundFiles.TEMP_GetAbsentSignatureFull : SoundFiles.TEMP_GetAbsentSignaturePartial;
                         }
                         else
                         {
-                            mInfo.EventManager.GetEvent<Events.SimulatorDrawerTrainingInfoEvent>().Publish(DrawerSignatureCollectionModes.PerformPalletAbsentCollection);
+                            mInfo.EventManager.GetEvent<GuiShared.Events.SimulatorDrawerTrainingInfoEvent>().Publish(DrawerSignatureCollectionModes.PerformPalletAbsentCollection);
                             localizedMessage = mTrainingRequest.IsFullDrawer ? SoundFiles.TEMP_GetAbsentSignatureFullWithExtChargerResetPocket : SoundFiles.TEMP_GetAbsentSignaturePartialWithExternalCharger;
                         }
 
@@ -625,7 +625,7 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
                 case SignatureTrainingSteps.GetPresentSignatures:
                     {
                         Log.Write($"Prompting user to gather present signatures {mCurrentPresentSignatureStep}/{mTrainingRequest.NumPresentsToTrain}");
-                        mInfo.EventManager.GetEvent<Events.SimulatorDrawerTrainingInfoEvent>().Publish(DrawerSignatureCollectionModes.PerformPresentCollection);
+                        mInfo.EventManager.GetEvent<GuiShared.Events.SimulatorDrawerTrainingInfoEvent>().Publish(DrawerSignatureCollectionModes.PerformPresentCollection);
                         SoundFiles localizedMessage;
                         if (mTrainingRequest.IsFullDrawer)
                         {
@@ -709,7 +709,7 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
                 transactionScope.Complete();
             }
             // The event is published after the commit so listeners read the saved signatures.
-            mInfo.EventManager.GetEvent<Events.DrawerTrainingSignaturesUpdatedEvent>().Publish(mTrainingRequest.DrawerNumber);
+            mInfo.EventManager.GetEvent<GuiShared.Events.DrawerTrainingSignaturesUpdatedEvent>().Publish(mTrainingRequest.DrawerNumber);
             AdvanceToNextState();
         }
 
@@ -893,7 +893,7 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
             mImageSettingsNeedRestore = true;
             new CameraMaintenanceCommandSender(mInfo, mHal, () => new List<IHardwareCommandProvider> { new SetAuditImageOptionsCommand(ImageStorageOptions.CloseSaveBaseCompare) }, false, false, true, SystemModes.Production).Start(result =>
             {
-                if (result.Condition != ConditionCodes.NoError)
+                if (result.Condition != ConditionCodes.Success)
                 {
                     new ErrorMessageOverlayVM(result, mInfo, UserPromptGenericError).Launch();
                 }

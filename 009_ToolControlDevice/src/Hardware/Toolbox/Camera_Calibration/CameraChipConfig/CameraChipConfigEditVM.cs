@@ -582,7 +582,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration.CameraChipConfig
                     {
                         //if save failed, we want to return the toolbox to normal operating mode,
                         //possibly overriding the user's intentions
-                        mInfo.EventManager.GetEvent<Events.ChangeDeviceOperatingModeEvent>()
+                        mInfo.EventManager.GetEvent<GuiShared.Events.ChangeDeviceOperatingModeEvent>()
                             .Publish(DeviceOperatingModes.Normal);
                         //Want to reinitialize since action was drastic, and could bring us in bad state
                         mInfo.HardwareLayer.Reinitialize();
@@ -620,7 +620,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration.CameraChipConfig
                                     resetEvent.Set();
                                 }
                             }, GUIStrings.UnsavedChangesDiscardOption,
-                            GUIStrings.UnsavedChangesReturnOption, 0, false, false, buttonWidth: 28)
+                            GUIStrings.UnsavedChangesReturnOption, 0, false, false, messageFontSize: 28)
                         .Launch();
                 }
                 else
@@ -782,7 +782,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration.CameraChipConfig
                             {
                                 onRgbComplete();
                             }
-                        }, GUIStrings.Protected, GUIStrings.Unprotected, 0, false, false, buttonWidth: 28).Launch();
+                        }, GUIStrings.Protected, GUIStrings.Unprotected, 0, false, false, messageFontSize: 28).Launch();
                     }
                     else
                     {
@@ -792,7 +792,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration.CameraChipConfig
 
                     void onRgbComplete()
                     {
-                        mInfo.EventManager.GetEvent<Events.ChangeDeviceOperatingModeEvent>()
+                        mInfo.EventManager.GetEvent<GuiShared.Events.ChangeDeviceOperatingModeEvent>()
                             .Publish(DeviceOperatingModes.Normal);
                         //Want to reinitialize since action was drastic, and could bring us in bad state
                         mInfo.HardwareLayer.Reinitialize();
@@ -839,7 +839,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration.CameraChipConfig
 
                                     resetEvent.Set();
                                 }
-                            }, GUIStrings.Save, GUIStrings.Cancel, 0, false, false, buttonWidth: 28).Launch();
+                            }, GUIStrings.Save, GUIStrings.Cancel, 0, false, false, messageFontSize: 28).Launch();
                         }
 
                         void burnWindows()
@@ -853,7 +853,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration.CameraChipConfig
                             }
                             else
                             {
-                                mInfo.EventManager.GetEvent<Events.ChangeDeviceOperatingModeEvent>()
+                                mInfo.EventManager.GetEvent<GuiShared.Events.ChangeDeviceOperatingModeEvent>()
                                     .Publish(DeviceOperatingModes.Calibration);
                                 mToolboxHardware.HardwareLayer.SetSystemModeInterface.SendCommandToDevice(
                                     new SetSystemModeCommand(SystemModes.MaintenanceLocked, result =>
@@ -1075,7 +1075,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration.CameraChipConfig
             {
                 OnChangeRgbProtectionConfirmResponse(x, false, null);
             }
-                , GUIStrings.Unprotected, GUIStrings.Protected, 0, false, false, buttonWidth: 28).Launch();
+                , GUIStrings.Unprotected, GUIStrings.Protected, 0, false, false, messageFontSize: 28).Launch();
         }
 
         /// <summary>

@@ -1,0 +1,76 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Data;
+using ToolControlDevice.StateManagers;
+using ToolControlDevice.ToolCrib;
+using ToolControlGUI.Shared;
+using ToolControlSystem.Enums;
+
+namespace ToolControlDevice
+{
+    /// <summary>
+    /// Main window of the device application; its data context is the Mediator.
+    /// </summary>
+    public partial class MainWindow : Window, IDeviceMainWindow
+    {
+        public MainWindow(Mediator mediator)
+        {
+            mMediator = mediator;
+            InitializeComponentDisplay();
+            SetDataContext(mediator);
+            ReplaceMainControl();
+        }
+
+        public Mediator mMediator { get; set; }
+
+        public IDeviceMainControl MainControl => MainControlHost.Content as IDeviceMainControl;
+
+        public void InitializeComponentDisplay()
+        {
+            InitializeComponent();
+        }
+
+        public void SetDataContext(object context)
+        {
+            DataContext = context;
+        }
+
+        /// <summary>
+        /// The main control shows the hardware state manager; a tool crib shows its current screen,
+        /// or the employee login screen while there is none.
+        /// </summary>
+        public void ReplaceMainControl()
+        {
+            var mainControl = new DeviceMainControl(mMediator);
+            if (mMediator.GuiType == GuiShared.GuiTypes.ToolCrib)
+            {
+                mainControl.SetBinding(ContentProperty, new Binding(nameof(Mediator.HardwareLayer) + "." + nameof(IToolCribStateManager.CurrentScreenManager))
+                {
+                    Source = mMediator,
+                    TargetNullValue = new EmployeeLoginScreen()
+                });
+            }
+            else
+            {
+                mainControl.SetBinding(ContentProperty, new Binding(nameof(Mediator.HardwareLayer)) { Source = mMediator });
+            }
+
+            MainControlHost.Content = mainControl;
+        }
+
+        /// <summary>
+        /// Hosts the main content in the language the device shows.
+        /// </summary>
+        private class DeviceMainControl : ContentControl, IDeviceMainControl
+        {
+            private readonly Mediator mMediator;
+
+            public DeviceMainControl(Mediator mediator)
+            {
+                mMediator = mediator;
+            }
+
+            public Languages DisplayLanguage => mMediator.SelectedLanguage;
+        }
+    }
+}

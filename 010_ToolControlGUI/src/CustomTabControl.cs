@@ -1,0 +1,11 @@
+using System.Windows.Controls;
+
+namespace ToolControlGUI
+{
+    /// <summary>
+    /// The tab control of the main windows.
+    /// </summary>
+    public class CustomTabControl : TabControl
+    {
+    }
+}

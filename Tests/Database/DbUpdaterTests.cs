@@ -1,0 +1,25 @@
+using Database;
+using Xunit;
+
+namespace Tests.Database
+{
+    public class DbUpdaterTests
+    {
+        [Fact]
+        public void DbUpdateBringsAnOlderDeviceDatabaseToTheCurrentSchema()
+        {
+            using (var db = new TestDatabase())
+            {
+                new TableCreation(db.Connection, TableCreation.DatabaseTargets.Device).NewDeviceTableSetup("ZA7AP001");
+                // An older release lacked the work order white list and the tambour image option.
+                DbModificationHelper.ExecuteSqlString("DROP TABLE WorkOrderWhiteList", db.Connection);
+                DbModificationHelper.ExecuteSqlString("ALTER TABLE Configs DROP COLUMN TambourImage", db.Connection);
+
+                new DbUpdater(db.ConnectionString, false).DbUpdate();
+
+                Assert.True(DbModificationHelper.DbTableExists("WorkOrderWhiteList", db.Connection));
+                Assert.True(DbModificationHelper.DbColumnExists("Configs", "TambourImage", db.Connection));
+            }
+        }
+    }
+}

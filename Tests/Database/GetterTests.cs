@@ -1,0 +1,27 @@
+using System.Linq;
+using Database;
+using Database.Getters;
+using ToolControlSystem.Enums;
+using Xunit;
+
+namespace Tests.Database
+{
+    public class GetterTests
+    {
+        [Fact]
+        public void GettersReadTheRowsOfANewDevice()
+        {
+            using (var db = new TestDatabase())
+            {
+                new TableCreation(db.Connection, TableCreation.DatabaseTargets.Device).NewDeviceTableSetup("ZA7AP001");
+                var device = new WcfDeviceGetter(db.Connection).GetForCurrentDevice();
+
+                var statusType = new WcfStatusTypeGetter(db.Connection).GetByPrimaryKey((int)ToolStatuses.DeviceOffline);
+                Assert.Equal("#", statusType.Background.Substring(0, 1));
+                Assert.Equal(LocationTypes.LockerHub, new WcfLocationGetter(db.Connection).GetByPrimaryKey(device.InventoryLocationId).LocationType);
+                Assert.NotEmpty(new WcfEmployeeGetter(db.Connection).GetAll());
+                Assert.Contains(new WcfToolGetter(db.Connection).GetAll(), t => t.ID == device.ToolId);
+            }
+        }
+    }
+}

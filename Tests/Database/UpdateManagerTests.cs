@@ -1,0 +1,39 @@
+using System;
+using Database.ChangeLogging;
+using Database;
+using Database.Getters;
+using Database.UpdateManagers;
+using ToolControlSystem.Enums;
+using Xunit;
+
+namespace Tests.Database
+{
+    public class UpdateManagerTests
+    {
+        [Fact]
+        public void StatusTypeUpdaterRefusesAMissingNameAndWritesAndLogsAGoodUpdate()
+        {
+            using (var db = new TestDatabase())
+            {
+                new TableCreation(db.Connection, TableCreation.DatabaseTargets.Device).NewDeviceTableSetup("ZA7AP001");
+                var logInfo = new LogInfo(db.Connection, -1, DateTime.UtcNow);
+                var getter = new WcfStatusTypeGetter(db.Connection);
+
+                var bad = getter.GetByPrimaryKey((int)ToolStatuses.Lost);
+                bad.NameText = null;
+                var error = Assert.Single(new StatusTypeUpdater(bad).Validate(logInfo));
+                Assert.Equal(ValidationErrorTypes.MissingRequired, error.Type);
+
+                var good = getter.GetByPrimaryKey((int)ToolStatuses.Lost);
+                good.Background = "#123456";
+                var updater = new StatusTypeUpdater(good);
+                Assert.Empty(updater.Validate(logInfo));
+                updater.ManageUpdate(logInfo);
+
+                Assert.Equal("#123456", getter.GetByPrimaryKey((int)ToolStatuses.Lost).Background);
+                var log = Assert.Single(updater.LogChanges(logInfo));
+                Assert.Equal(LogActions.StatusTypeBackgroundColorChanged, log.Action);
+            }
+        }
+    }
+}
