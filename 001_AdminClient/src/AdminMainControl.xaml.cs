@@ -18,6 +18,7 @@ using ToolControlSystem.DisplayClasses;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.Wcf;
+using LocalizedText = ToolControlSystem.LocalizedText;
 
 namespace AdminClient
 {
@@ -168,7 +169,7 @@ namespace AdminClient
                 case HotLinkTargetTypes.ReportSafeLevel:
                     mExecuteAction = () =>
                     {
-                        var svm = new CustodyBulkTransferVM(mMediator);
+                        var svm = new CustodyBulkTransferVM(mMediator, null);
                         svm.Launch();
                         svm.TransferCustody(target);
                     };

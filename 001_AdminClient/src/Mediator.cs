@@ -224,7 +224,7 @@ namespace AdminClient
             if (results.ScannerInterfaces != null)
             { mListenerList.AddRange(results.ScannerInterfaces); }
 
-            if (results.Result.Condition == ConditionCodes.SuccessAndResultIsGood)
+            if (results.Result.Condition == ConditionCodes.Success)
             {
                 // The channel events are hooked only after a successful initialize; a later closed
                 // or faulted channel logs the user out and starts a reconnect with
@@ -238,7 +238,7 @@ namespace AdminClient
 
                 CompleteLogin(results.UserNameToLogIn, results.Result);
             }
-            else if (results.Result.Condition == ConditionCodes.ReinitForUpdate)
+            else if (results.Result.Condition == ConditionCodes.UpdateAccepted)
             {
                 Shutdown("Software update");
             }
@@ -455,7 +455,7 @@ namespace AdminClient
                 StreamToken = null;
                 Shutdown("Login cancelled");
             }
-            else if (result.Condition == ConditionCodes.SuccessAndResultIsGood)
+            else if (result.Condition == ConditionCodes.Success)
             {
                 Log.Write("User " + userName + " authenticated; verifying stream token and license");
                 Action CompleteRequest = () =>
@@ -480,7 +480,7 @@ namespace AdminClient
         /// </summary>
         private void CompleteLogin(string userName, ConditionInfo result)
         {
-            if (result.Condition == ConditionCodes.SuccessAndResultIsGood)
+            if (result.Condition == ConditionCodes.Success)
             {
                 Log.Write("Logging in username " + userName);
                 WcfEmployee newEmployee = null;
@@ -490,7 +490,7 @@ namespace AdminClient
                 {
                     dbConn.Open();
 
-                    EmployeeDb dbEmployee = new(dbConn);
+                    EmployeeDb dbEmployee = new(dbConn, false);
                     // Runs against the locally synced database, so the user name must already be
                     // in the last sync.
                     int empId = dbEmployee.GetIdForUserName(userName);

@@ -4,8 +4,6 @@ using Database.Update;
 using GuiShared;
 using GuiShared.BadgeScanners;
 using GuiShared.FileManagement;
-using GuiShared.HardwareCommandTemplates;
-using GuiShared.Navigations;
 using GuiShared.ServiceInterface;
 using GuiShared.ViewModels;
 using System;
@@ -331,8 +329,8 @@ namespace AdminClient
 
                     StatusUpdated?.Invoke(GUIStrings.Downloading + ": " + GUIStrings.UpdateVersion );
                     // Download errors are only logged, and the updater is launched even so.
-                    new UpdateFileGetter(fileType, new StreamingInfoBasic(streamInterface)).Execute(); // this will log any errors, but theyre not the end of the world
-                    SoftwareUpdater.Launch(fileType);
+                    new UpdateFileGetter(fileType, new StreamingInfoBasic(streamInterface, mMediator.StreamToken)).Execute(); // this will log any errors, but theyre not the end of the world
+                    SoftwareUpdater.Launch(fileType, false);
                     mCallback?.Invoke(new AdminMediatorServiceResults() { Result = new ConditionInfo(ConditionCodes.UpdateAccepted, ConditionLocations.MediatorInitializer_UpdateResponse) });
                     Finished?.Invoke();
                 }

@@ -26,7 +26,7 @@ namespace AdminClient
         /// <summary>
         /// Port filled in for every new entry and restored whenever New is pressed.
         /// </summary>
-        private const UInt16 DefaultAdminPort = 59008;
+        internal const UInt16 DefaultAdminPort = 59008;
 
         public ObservableCollectionRange<AdminServiceConnectionInfo> ServiceOptions { get; private set; }
 

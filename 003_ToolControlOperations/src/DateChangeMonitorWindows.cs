@@ -2,7 +2,7 @@ using System;
 using System.Timers;
 using Common;
 using Common.EventAggregator;
-using ToolControlSystem.Events;
+using static ToolControlSystem.Events;
 using ToolControlSystem;
 
 namespace ToolControlOperations

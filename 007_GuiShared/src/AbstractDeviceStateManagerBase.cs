@@ -43,6 +43,8 @@ namespace GuiShared
         private Action<ConditionCodes> mPendingDiagnosticsCallback;
         private bool[] mPermissionsBeforeAdminMode;
         private WcfEmployee mEmployeeBeforeAdminMode;
+        private bool mAutoLogoutOverride;
+        private StateManagerStates? mPendingReservedState;
 
         /// <summary>
         /// Set when the hardware login was bypassed, so logout tells the hardware about it.
@@ -225,7 +227,7 @@ namespace GuiShared
                     using (var connection = DalFactory.GetDbConnection(mDeviceInfoBase.DbConnectionString))
                     {
                         connection.Open();
-                        new DeviceParametersDb(connection).UpdateSingleParameter(ParameterNamesDevice.Locked, valueBoolean: !isUnsecured);
+                        new DeviceParametersDb(connection).UpdateSingleParameter(ParameterNamesDevice.DeviceIsLocked, valueBoolean: !isUnsecured);
                     }
                 }
                 catch (Exception ex)
@@ -355,6 +357,11 @@ namespace GuiShared
                     StartLogOutProcess(OnLogOutProcessCompleted);
                     return true;
 
+                case StateManagerStates.eDeviceReserved when currentState == StateManagerStates.TerminalSessionActive:
+                    // The device is reserved once the employee is logged out.
+                    mPendingReservedState = requestedState;
+                    return RequestStateChange(StateManagerStates.ActiveSessionLoggingOut);
+
                 case StateManagerStates.WaitingForFrontDoorClose:
                 case StateManagerStates.eDeviceReserved:
                 case StateManagerStates.eDeviceLowPower:
@@ -371,6 +378,13 @@ namespace GuiShared
 
         private void OnEnteredIdle()
         {
+            if (mPendingReservedState is StateManagerStates reservedState)
+            {
+                mPendingReservedState = null;
+                if (RequestStateChange(reservedState))
+                    return;
+            }
+
             if (PendingLoginEmployee != null)
             {
                 var employee = PendingLoginEmployee;
@@ -512,7 +526,7 @@ namespace GuiShared
             {
                 var diagnosticsCallback = mPendingDiagnosticsCallback;
                 mPendingDiagnosticsCallback = null;
-                diagnosticsCallback(ConditionCodes.Success);
+                diagnosticsCallback(ConditionCodes.None);
             }
 
             if (mPendingShutdown != null)
@@ -525,7 +539,7 @@ namespace GuiShared
 
         private void OnInactivityTimeout()
         {
-            if (mDeviceInfoBase.IsEmployeeLoggedIn)
+            if (mDeviceInfoBase.IsEmployeeLoggedIn && !mAutoLogoutOverride)
             {
                 Log.Write("Inactivity timeout, logging out");
                 LogOutCommandExecute();
@@ -573,12 +587,14 @@ namespace GuiShared
 
         #region diagnostics and admin mode
 
+        // Diagnostics report a start with ConditionCodes.None.
+
         public void StartSpecialDiagnosticsMode(Action<ConditionCodes> callback)
         {
             var currentState = CurrentState;
             if (SupportsDiagnosticsImmediateStart(currentState))
             {
-                callback?.Invoke(ConditionCodes.Success);
+                callback?.Invoke(ConditionCodes.None);
             }
             else if (SupportsDiagnosticsDelayedStart(currentState, out bool triggerLogout))
             {
@@ -589,7 +605,7 @@ namespace GuiShared
                 }
                 else
                 {
-                    callback?.Invoke(ConditionCodes.Success);
+                    callback?.Invoke(ConditionCodes.None);
                 }
             }
             else
@@ -617,12 +633,12 @@ namespace GuiShared
 
         /// <summary>
         /// Lets an administrator act at the device for the employee logged in (or nobody); turning
-        /// it off restores the previous employee.
+        /// it off restores the previous employee and closes the overlays unless keepOverlaysOpen.
+        /// autoLogoutOverride keeps the inactivity timeout from logging out while it is on.
         /// </summary>
         public void SetSpecialAdminMode(WcfEmployee employee, bool isEnabled, bool keepOverlaysOpen = false, bool autoLogoutOverride = false)
         {
-            if (!keepOverlaysOpen)
-                mDeviceInfoBase.CloseAllOverlays(OverlayFinishTypes.CloseForStateTransition);
+            mAutoLogoutOverride = isEnabled && autoLogoutOverride;
 
             if (isEnabled)
             {
@@ -643,17 +659,18 @@ namespace GuiShared
             }
             else if (mEmployeeBeforeAdminMode != null)
             {
+                if (!keepOverlaysOpen)
+                    mDeviceInfoBase.CloseAllOverlays(OverlayFinishTypes.CloseForStateTransition);
                 mDeviceInfoBase.SetLoggedInEmployee(mEmployeeBeforeAdminMode, mPermissionsBeforeAdminMode);
                 mEmployeeBeforeAdminMode = null;
                 mPermissionsBeforeAdminMode = null;
             }
             else
             {
+                if (!keepOverlaysOpen)
+                    mDeviceInfoBase.CloseAllOverlays(OverlayFinishTypes.CloseForStateTransition);
                 mDeviceInfoBase.SetLoggedOutEmployee();
             }
-
-            if (autoLogoutOverride)
-                AbstractLogoutMonitor.Reset(true);
         }
 
         #endregion

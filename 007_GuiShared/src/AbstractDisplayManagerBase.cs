@@ -8,7 +8,6 @@ using Common.EventAggregator;
 using Common.EventAggregator.Events;
 using Common.Timers;
 using GuiShared.Device.Hardware.EmbeddedDisplay;
-using GuiShared.EventsAndDelegates;
 using GuiShared.Printers;
 using GuiShared.ServiceInterface;
 using GuiShared.ViewModels;

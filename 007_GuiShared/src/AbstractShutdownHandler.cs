@@ -1,7 +1,6 @@
 using System;
 using System.Data.Common;
 using ToolControlSystem.Enums;
-using GuiShared.Guis;
 using Database.Update;
 using GuiShared.GuiUpdaters;
 using Database;

@@ -9,7 +9,7 @@ using Database.Getters;
 using GuiShared.GuiUpdaters;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
-using ToolControlSystem.Events;
+using static ToolControlSystem.Events;
 using ToolControlSystem.Wcf;
 
 namespace GuiShared

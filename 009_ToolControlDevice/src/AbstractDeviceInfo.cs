@@ -3,6 +3,7 @@ using GuiShared.Device;
 using ToolControlDevice.StateManagers;
 using ToolControlGUI;
 using ToolControlGUI.Shared;
+using ToolControlSystem.Enums;
 
 namespace ToolControlDevice
 {
@@ -36,6 +37,8 @@ namespace ToolControlDevice
         }
 
         public override IStateManagerBase HardwareLayerBase => HardwareLayer;
+
+        public bool IsDeviceAdmin => IsEmployeeLoggedIn && CurrentEmployeePermissionsAtDevice[(int)Permissions.AdminModeMenu];
 
         public CustomizationManager CustomizationOptions => (mPlatformSpecificOperationsHandler as IDisplayManagerBaseOperationsFramework)?.CustomizationOptions;
 

@@ -2,7 +2,6 @@ using GuiShared;
 using GuiShared.Device.Hardware.Interfaces;
 using ToolControlDevice.StateManagers;
 using ToolControlGUI;
-using ToolControlGUI.Tools.AuditLoading;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.Wcf;
 
@@ -14,6 +13,11 @@ namespace ToolControlDevice
 		/// The hardware state manager; the factories cast its interface to the concrete hardware
 		/// type.
 		/// </summary>
-		IStateManager HardwareLayer {get;}		
+		IStateManager HardwareLayer {get;}
+
+		/// <summary>
+		/// True while the logged-in employee holds the admin mode permission at this device.
+		/// </summary>
+		bool IsDeviceAdmin { get; }
 	}
 }

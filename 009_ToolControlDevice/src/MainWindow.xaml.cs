@@ -1,8 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
-using ToolControlDevice.StateManagers;
-using ToolControlDevice.ToolCrib;
 using ToolControlGUI.Shared;
 using ToolControlSystem.Enums;
 
@@ -36,25 +34,12 @@ namespace ToolControlDevice
         }
 
         /// <summary>
-        /// The main control shows the hardware state manager; a tool crib shows its current screen,
-        /// or the employee login screen while there is none.
+        /// The main control shows the hardware state manager through the window's data templates.
         /// </summary>
         public void ReplaceMainControl()
         {
             var mainControl = new DeviceMainControl(mMediator);
-            if (mMediator.GuiType == GuiShared.GuiTypes.ToolCrib)
-            {
-                mainControl.SetBinding(ContentProperty, new Binding(nameof(Mediator.HardwareLayer) + "." + nameof(IToolCribStateManager.CurrentScreenManager))
-                {
-                    Source = mMediator,
-                    TargetNullValue = new EmployeeLoginScreen()
-                });
-            }
-            else
-            {
-                mainControl.SetBinding(ContentProperty, new Binding(nameof(Mediator.HardwareLayer)) { Source = mMediator });
-            }
-
+            mainControl.SetBinding(ContentProperty, new Binding(nameof(Mediator.HardwareLayer)) { Source = mMediator });
             MainControlHost.Content = mainControl;
         }
 

@@ -15,7 +15,7 @@ namespace ToolControlGUI
     /// the permissions of the current employee at the item's location, and that together build the
     /// update to save.
     /// </summary>
-    public abstract class AbstractMainEditorVM : NotifyPropertyChangedBase, IDisposable
+    public abstract class AbstractMainEditorVM : ToolControlGUI.Shared.AbstractDataErrorInfoProvider, IDisposable
     {
         #region DataMembers
         protected readonly IDisplayManagerInfo mInfo;

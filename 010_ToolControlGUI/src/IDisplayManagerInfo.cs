@@ -2,7 +2,6 @@ using GuiShared;
 using ToolControlGUI.Shared;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;
-using ToolControlSystem.Managers;
 
 namespace ToolControlGUI {
     /// <summary>

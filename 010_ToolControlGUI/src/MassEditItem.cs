@@ -25,7 +25,7 @@ namespace ToolControlGUI
         {
         }
 
-        public MassEditItem(int homeLocationId, int deviceLocationId, T update, bool isReadyToSend)
+        public MassEditItem(int homeLocationId, int deviceLocationId, T update, bool isReadyToSend = false)
         {
             HomeLocationId = homeLocationId;
             DeviceLocationId = deviceLocationId;

@@ -41,11 +41,12 @@ namespace ToolControlGUI
         #region With error display
 
         /// <summary>
-        /// Runs the action as a background task; an exception is shown in an error overlay.
+        /// Runs the action as a background task; an exception is shown in an error overlay, then
+        /// exceptionCallback runs.
         /// </summary>
-        public static void BackgroundTaskWithDisplayHandler(ConditionLocations location, IDisplayManagerBase info, Action action)
+        public static void BackgroundTaskWithDisplayHandler(ConditionLocations location, IDisplayManagerBase info, Action action, Action exceptionCallback = null)
         {
-            BaseExceptionHelper.BackgroundTaskWithExceptionLoggingAsync(() => ExceptionHelper.ExceptionDisplayHandler(location, info, action));
+            BaseExceptionHelper.BackgroundTaskWithExceptionLoggingAsync(() => ExceptionHelper.ExceptionDisplayHandler(location, info, action, exceptionCallback));
         }
 
         /// <summary>

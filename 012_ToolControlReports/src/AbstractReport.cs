@@ -102,11 +102,11 @@ namespace ToolControlReports
 
                             // Employee (AffectedEmployee in report aliasing) related fields.
                             { ReportHeadersEnum.EmployeeID, "e.ID" },
-                            { ReportHeadersEnum.EmployeeDisplayName, "e.DisplayName" },
-                            { ReportHeadersEnum.EmployeeFirstName, "e.FirstName" },
-                            { ReportHeadersEnum.EmployeeLastName, "e.LastName" },
-                            { ReportHeadersEnum.EmployeeMiddleInitial, "e.MiddleInitial"},
-                            { ReportHeadersEnum.EmployeeTitle, "e.Title" },
+                            { ReportHeadersEnum.DisplayName, "e.DisplayName" },
+                            { ReportHeadersEnum.FirstName, "e.FirstName" },
+                            { ReportHeadersEnum.LastName, "e.LastName" },
+                            { ReportHeadersEnum.MiddleName, "e.MiddleInitial"},
+                            { ReportHeadersEnum.Title, "e.Title" },
                             { ReportHeadersEnum.EmployeeCustomerID, "e.CustomerID" },
 
                             // Tool/Location related fields.

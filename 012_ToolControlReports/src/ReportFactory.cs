@@ -49,7 +49,7 @@ namespace ToolControlReports
 
             switch (request.ReportType)
             {
-                case ReportTypes.AccessSummaryReport:
+                case ReportTypes.AccessSummary:
                     report = new AccessSummaryReport(request, rootNode, enableUiFeatures);
                     if (!server)
                     {
@@ -59,175 +59,175 @@ namespace ToolControlReports
                         forwardCompatibleReport = new AccessSummaryReport(request, null, enableUiFeatures);
                     }
                     break;
-                case ReportTypes.AutomationDiagnosticsReport:
+                case ReportTypes.AutomationsDiagnostics:
                     report = new AutomationsDiagnosticsReport(request, rootNode, enableUiFeatures);
                     if (!server)
                     {
                         forwardCompatibleReport = new AutomationsDiagnosticsReport(request, null, enableUiFeatures);
                     }
                     break;
-                case ReportTypes.BatteryReport:
+                case ReportTypes.Battery:
                     report = new BatteryReport(request, rootNode, enableUiFeatures);
                     if (!server)
                     {
                         forwardCompatibleReport = new BatteryReport(request, null, enableUiFeatures);
                     }
                     break;
-                case ReportTypes.CategoriesDiagnosticReport:
+                case ReportTypes.CategoriesDiagnostics:
                     report = new CategoriesDiagnosticReport(request, rootNode, enableUiFeatures);
                     if (!server)
                     {
                         forwardCompatibleReport = new CategoriesDiagnosticReport(request, null, enableUiFeatures);
                     }
                     break;
-                case ReportTypes.DefaultToolsDiagnosticReport:
+                case ReportTypes.DefaultToolsDiagnostics:
                     report = new DefaultToolsDiagnosticReport(request, rootNode, enableUiFeatures);
                     if (!server)
                     {
                         forwardCompatibleReport = new DefaultToolsDiagnosticReport(request, null, enableUiFeatures);
                     }
                     break;
-                case ReportTypes.DeviceDeploymentSummary:
+                case ReportTypes.Device:
                     report = new DeviceReport(request, rootNode, enableUiFeatures);
                     if (!server)
                     {
                         forwardCompatibleReport = new DeviceReport(request, null, enableUiFeatures);
                     }
                     break;
-                case ReportTypes.DeviceAccessReport:
+                case ReportTypes.DeviceAccess:
                     report = new DeviceAccessReport(request, rootNode, enableUiFeatures);
                     if (!server)
                     {
                         forwardCompatibleReport = new DeviceAccessReport(request, null, enableUiFeatures);
                     }
                     break;
-                case ReportTypes.DeviceMaintenanceReport:
+                case ReportTypes.DeviceMaintenance:
                     report = new DeviceMaintenanceReport(request, rootNode, enableUiFeatures);
                     if (!server)
                     {
                         forwardCompatibleReport = new DeviceMaintenanceReport(request, null, enableUiFeatures);
                     }
                     break;
-                case ReportTypes.EmployeeSummary:
+                case ReportTypes.Employees:
                     report = new EmployeeReport(request, rootNode, enableUiFeatures);
                     if (!server)
                     {
                         forwardCompatibleReport = new EmployeeReport(request, null, enableUiFeatures);
                     }
                     break;
-                case ReportTypes.EventHistoryReport:
+                case ReportTypes.EventHistory:
                     report = new EventHistoryReport(request, rootNode, enableUiFeatures);
                     if (!server)
                     {
                         forwardCompatibleReport = new EventHistoryReport(request, null, enableUiFeatures);
                     }
                     break;
-                case ReportTypes.GroupMembershipDiagnosticReport:
+                case ReportTypes.GroupMembershipDiagnostics:
                     report = new GroupMembershipDiagnosticsReport(request, rootNode, enableUiFeatures);
                     if (!server)
                     {
                         forwardCompatibleReport = new GroupMembershipDiagnosticsReport(request, null, enableUiFeatures);
                     }
                     break;
-                case ReportTypes.IssueRulesDiagnosticReport:
+                case ReportTypes.IssueRulesDiagnostics:
                     report = new IssueRulesDiagnosticsReport(request, rootNode, enableUiFeatures);
                     if (!server)
                     {
                         forwardCompatibleReport = new IssueRulesDiagnosticsReport(request, null, enableUiFeatures);
                     }
                     break;
-                case ReportTypes.LocationsDiagnosticReport:
+                case ReportTypes.LocationsDiagnostics:
                     report = new LocationsDiagnosticReport(request, rootNode, enableUiFeatures);
                     if (!server)
                     {
                         forwardCompatibleReport = new LocationsDiagnosticReport(request, null, enableUiFeatures);
                     }
                     break;
-                case ReportTypes.MasterToolInventoryReport:
+                case ReportTypes.MasterToolInventory:
                     report = new MasterToolInventoryReport(request, rootNode, enableUiFeatures);
                     if (!server)
                     {
                         forwardCompatibleReport = new MasterToolInventoryReport(request, null, enableUiFeatures);
                     }
                     break;
-                case ReportTypes.NotificationsDiagnosticReport:
+                case ReportTypes.NotificationDiagnostics:
                     report = new NotificationsDiagnosticReport(request, rootNode, enableUiFeatures);
                     if (!server)
                     {
                         forwardCompatibleReport = new NotificationsDiagnosticReport(request, null, enableUiFeatures);
                     }
                     break;
-                case ReportTypes.PendingUpdateReport:
+                case ReportTypes.PendingUpdate:
                     report = new PendingUpdateReport(request, rootNode, enableUiFeatures);
                     if (!server)
                     {
                         forwardCompatibleReport = new PendingUpdateReport(request, null, enableUiFeatures);
                     }
                     break;
-                case ReportTypes.PocketReport:
+                case ReportTypes.Pocket:
                     report = new PocketReport(request, rootNode, enableUiFeatures);
                     if (!server)
                     {
                         forwardCompatibleReport = new PocketReport(request, null, enableUiFeatures);
                     }
                     break;
-                case ReportTypes.ReportsDiagnosticReport:
+                case ReportTypes.ReportsDiagnostics:
                     report = new ReportsDiagnosticReports(request, rootNode, enableUiFeatures);
                     if (!server)
                     {
                         forwardCompatibleReport = new ReportsDiagnosticReports(request, null, enableUiFeatures);
                     }
                     break;
-                case ReportTypes.ToolInventoryReport:
+                case ReportTypes.ToolInventory:
                     report = new ToolInventoryReport(request, rootNode, enableUiFeatures);
                     if (!server)
                     {
                         forwardCompatibleReport = new ToolInventoryReport(request, null, enableUiFeatures);
                     }
                     break;
-                case ReportTypes.ToolMaintenanceReport:
+                case ReportTypes.ToolMaintenance:
                     report = new ToolMaintenanceReport(request, rootNode, enableUiFeatures);
                     if (!server)
                     {
                         forwardCompatibleReport = new ToolMaintenanceReport(request, null, enableUiFeatures);
                     }
                     break;
-                case ReportTypes.ToolStatusReport:
+                case ReportTypes.ToolStatus:
                     report = new ToolStatusReport(request, rootNode, enableUiFeatures);
                     if (!server)
                     {
                         forwardCompatibleReport = new ToolStatusReport(request, null, enableUiFeatures);
                     }
                     break;
-                case ReportTypes.ToolUsageReport:
+                case ReportTypes.ToolUsage:
                     report = new ToolUsageReport(request, rootNode, enableUiFeatures);
                     if (!server)
                     {
                         forwardCompatibleReport = new ToolUsageReport(request, null, enableUiFeatures);
                     }
                     break;
-                case ReportTypes.ToolsIssuedReport:
+                case ReportTypes.ToolsIssued:
                     report = new ToolsIssuedReport(request, rootNode, enableUiFeatures);
                     if (!server)
                     {
                         forwardCompatibleReport = new ToolsIssuedReport(request, null, enableUiFeatures);
                     }
                     break;
-                case ReportTypes.ToolQuantityMonitorRestockReport:
+                case ReportTypes.ToolQuantityMonitorRestock:
                     report = new ToolQuantityMonitorRestockReport(request, rootNode, enableUiFeatures);
                     if (!server)
                     {
                         forwardCompatibleReport = new ToolQuantityMonitorRestockReport(request, null, enableUiFeatures);
                     }
                     break;
-                case ReportTypes.ToolQuantityMonitorReorderReport:
+                case ReportTypes.ToolQuantityMonitorReOrder:
                     report = new ToolQuantityMonitorReorderReport(request, rootNode, enableUiFeatures);
                     if (!server)
                     {
                         forwardCompatibleReport = new ToolQuantityMonitorReorderReport(request, null, enableUiFeatures);
                     }
                     break;
-                case ReportTypes.ToolsInProcessReport:
+                case ReportTypes.ToolsInProcess:
                     report = new ToolsInProcessReport(request, rootNode, enableUiFeatures);
                     if (!server)
                     {

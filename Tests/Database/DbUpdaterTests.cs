@@ -3,6 +3,7 @@ using Xunit;
 
 namespace Tests.Database
 {
+    [Collection("Database")]
     public class DbUpdaterTests
     {
         [Fact]

@@ -6,6 +6,7 @@ using Xunit;
 
 namespace Tests.Database
 {
+    [Collection("Database")]
     public class GetterTests
     {
         [Fact]

@@ -5,6 +5,7 @@ using Xunit;
 
 namespace Tests.Database
 {
+    [Collection("Database")]
     public class TableCreationTests
     {
         [Fact]

@@ -8,6 +8,7 @@ using Xunit;
 
 namespace Tests.Database
 {
+    [Collection("Database")]
     public class UpdateManagerTests
     {
         [Fact]

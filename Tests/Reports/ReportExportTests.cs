@@ -2,16 +2,19 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
-using System.Data.SQLite;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Database;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Spreadsheet;
 using ToolControlReports;
+using ToolControlReports.Nodes;
 using ToolControlSystem.Enums;
 using ToolControlSystem.EventLog;
 using ToolControlSystem.Wcf;
+using Tests.Database;
 using Xunit;
 
 namespace Tests.Reports
@@ -22,20 +25,20 @@ namespace Tests.Reports
     /// ReportFactory.GetReportData over a database that 002 creates on SQLite. The rows are then
     /// exported through ReportFactory.ExporterFactory.
     /// </summary>
+    [Collection("Database")]
     public class ReportExportTests : IDisposable
     {
         private readonly string mDirectory = Path.Combine(Path.GetTempPath(), "reports-" + Guid.NewGuid().ToString("N"));
-        private readonly SQLiteConnectionStringBuilder mConnectionString;
-        private readonly SQLiteConnection mConnection;
+        private readonly TestDatabase mDatabase = new TestDatabase();
+
+        private readonly CultureInfo mUiCulture = Thread.CurrentThread.CurrentUICulture;
 
         public ReportExportTests()
         {
+            // The admin client runs in a language; the request takes it from the UI culture.
+            Thread.CurrentThread.CurrentUICulture = new CultureInfo("en-US");
             Directory.CreateDirectory(mDirectory);
-            DalFactory.SQLEngine = DalFactory.SQLEngineType.SQLite;
-            mConnectionString = new SQLiteConnectionStringBuilder { DataSource = Path.Combine(mDirectory, "admin.db") };
-            mConnection = new SQLiteConnection(mConnectionString.ToString());
-            mConnection.Open();
-            var tableCreation = new TableCreation(mConnection, TableCreation.DatabaseTargets.Admin);
+            var tableCreation = new TableCreation(mDatabase.Connection, TableCreation.DatabaseTargets.Admin);
             tableCreation.CreateDatabaseTablesFromScratch();
             tableCreation.DefaultTableInitialization(false);
 
@@ -46,8 +49,8 @@ namespace Tests.Reports
 
         public void Dispose()
         {
-            mConnection.Dispose();
-            SQLiteConnection.ClearAllPools();
+            Thread.CurrentThread.CurrentUICulture = mUiCulture;
+            mDatabase.Dispose();
             Directory.Delete(mDirectory, true);
         }
 
@@ -55,7 +58,7 @@ namespace Tests.Reports
         {
             using (DbCommand command = DalFactory.GetDbCommand(
                 @"INSERT INTO Employees (ID, Deactivated, LastName, FirstName, MiddleInitial, Title, DisplayName, HomeLocationID)
-                  VALUES (@id, @deactivated, @lastName, @firstName, '', '', @displayName, @home)", mConnection))
+                  VALUES (@id, @deactivated, @lastName, @firstName, '', '', @displayName, @home)", mDatabase.Connection))
             {
                 command.Parameters.Add(DalFactory.GetDbParameter("@id", SqlDbType.Int, id));
                 command.Parameters.Add(DalFactory.GetDbParameter("@deactivated", SqlDbType.Bit, deactivated));
@@ -68,26 +71,26 @@ namespace Tests.Reports
         }
 
         private WcfReportRequestData Request(string reportXml) =>
-            new WcfReportRequestData(ReportTypes.Employees, mConnectionString, "en-US", TimeZoneInfo.Utc.Id, EventLog.ROOT_LOCATION_ID, reportXml, 0);
+            new WcfReportRequestData(ReportTypes.Employees, mDatabase.ConnectionString, "en-US", TimeZoneInfo.Utc.Id, EventLog.ROOT_LOCATION_ID, reportXml, 0);
 
         [Fact]
         public void EmployeeReportRowsExportToExcelTextAndPdf()
         {
-            // The layout: the employee report with only the first and last name columns chosen.
+            // The layout: the employee report with only the employee's last and first name chosen.
             var report = ReportFactory.CreateReport(Request(null), null, false);
-            report.RootNode.SelectNodeHeaders(new List<ReportHeadersEnum> { ReportHeadersEnum.EmployeeFirstName, ReportHeadersEnum.EmployeeLastName });
+            report.RootNode.Children.OfType<EmployeeTreeNode>().Single().SelectNodeHeaders(new List<ReportHeadersEnum> { ReportHeadersEnum.FirstName, ReportHeadersEnum.LastName });
             var request = Request(report.DataContractSerializeReportNodes());
 
             var headers = report.GetReportHeaders(false, false, out var headerError);
             Assert.Null(headerError);
-            var first = headers.FindIndex(h => h.Name == ReportHeadersEnum.EmployeeFirstName);
-            var last = headers.FindIndex(h => h.Name == ReportHeadersEnum.EmployeeLastName);
+            var first = headers.FindIndex(h => h.Name == ReportHeadersEnum.FirstName);
+            var last = headers.FindIndex(h => h.Name == ReportHeadersEnum.LastName);
             Assert.Equal(2, headers.Count);
 
-            var rows = ReportFactory.GetReportData(request, null, mConnection);
+            var rows = ReportFactory.GetReportData(request, null, mDatabase.Connection);
 
-            // The deactivated employee is left out.
-            Assert.Equal(new[] { "Ada Lovelace", "Alan Turing" }, rows.Select(r => r[first] + " " + r[last]).OrderBy(n => n));
+            // The super user that 002 adds and the two active employees; the deactivated one is left out.
+            Assert.Equal(new[] { " SuperUser", "Ada Lovelace", "Alan Turing" }, rows.Select(r => r[first] + " " + r[last]).OrderBy(n => n));
 
             var headerInfo = headers.Select(h => (h.Name, h.DisplayName)).ToList();
             var widths = headers.Select(h => (double?)h.Width * 60).ToList();
@@ -120,6 +123,19 @@ namespace Tests.Reports
                 Assert.Equal(1, document.PageCount);
                 Assert.Equal(report.Name, document.Info.Title);
             }
+        }
+
+        [Fact]
+        public void ColumnFilterSetByTheUserNarrowsTheRows()
+        {
+            var report = ReportFactory.CreateReport(Request(null), null, false);
+            var employee = report.RootNode.Children.OfType<EmployeeTreeNode>().Single();
+            employee.SelectNodeHeaders(new List<ReportHeadersEnum> { ReportHeadersEnum.LastName });
+            ((ReportStringFilter)employee.GetHeaderNode(ReportHeadersEnum.LastName).FilterInfo).StringFilter = "tur";
+
+            var rows = ReportFactory.GetReportData(Request(report.DataContractSerializeReportNodes()), null, mDatabase.Connection);
+
+            Assert.Equal(new[] { "Turing" }, rows.Select(r => r.Single()));
         }
     }
 }

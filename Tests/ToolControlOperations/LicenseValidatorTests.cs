@@ -41,7 +41,7 @@ namespace Tests.ToolControlOperations
             Assert.Null(missing);
             Assert.Equal(ConditionCodes.COND_NO_LICENSE, LicenseValidator.LicenseValidationCheck(missing, "installation"));
 
-            var unsigned = new LicenseInfo { CompanyName = "Test company", AllowServiceInstallation = true, Signature = "AAAA" };
+            var unsigned = new LicenseInfo { CompanyName = "Test company", Signature = "AAAA" };
             Directory.CreateDirectory(Path.GetDirectoryName(mLicensePath));
             XmlReaderSafe.WriteToXmlFile(unsigned, mLicensePath);
 

@@ -34,12 +34,14 @@ namespace Database.Getters
             {
                 if (mLanguageProperties == null)
                 {
-                    mLanguageProperties = new List<LanguageProperty>();
+                    var languageProperties = new List<LanguageProperty>();
                     foreach (Languages lang in Enum.GetValues(typeof(Languages)))
                     {
                         string str = lang.ToCultureString();
-                        mLanguageProperties.Add(new LanguageProperty(str, typeof(WcfCustomText).GetProperty(str)));
+                        languageProperties.Add(new LanguageProperty(str, typeof(WcfCustomText).GetProperty(str)));
                     }
+                    // Published only once filled, so a concurrent reader never sees a partial list.
+                    mLanguageProperties = languageProperties;
                 }
                 return mLanguageProperties;
             }

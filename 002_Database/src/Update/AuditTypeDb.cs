@@ -11,7 +11,7 @@ namespace Database.Update
     /// <summary>
     /// Keeps audit types together with the custom text each one refers to.
     /// </summary>
-    public class AuditTypeDb : IDbUpdaterFull<WcfAuditType>
+    public class AuditTypeDb : IDbUpdaterFull<WcfAuditType>, IDbUpdaterBulk<WcfAuditType>
     {
         private readonly DbConnection mDbConnection;
         private readonly bool mUseIdentityPK;

@@ -6,7 +6,7 @@ using ToolControlSystem.Wcf;
 
 namespace Database.Update
 {
-    public class AutomationDb : IDbUpdaterFull<WcfAutomation>
+    public class AutomationDb : IDbUpdaterFull<WcfAutomation>, IDbUpdaterBulk<WcfAutomation>
     {
         #region Constructors
         public AutomationDb(DbConnection dbConnection, bool useIdentityPK)

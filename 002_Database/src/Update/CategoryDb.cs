@@ -10,7 +10,7 @@ namespace Database.Update
     /// <summary>
     /// The mUseIdentityPK flag decides whether the database makes the ID or the caller supplies it.
     /// </summary>
-    public class CategoryDb : IDbUpdaterFull<WcfCategory>
+    public class CategoryDb : IDbUpdaterFull<WcfCategory>, IDbUpdaterBulk<WcfCategory>
     {
         private readonly DbConnection mDbConnection;
         private readonly bool mUseIdentityPK;

@@ -11,7 +11,7 @@ namespace Database.Update
     /// When useIdentityPK is true the database assigns the certification ID; otherwise the caller's
     /// ID is inserted.
     /// </summary>
-    public class CertificationDb : IDbUpdaterFull<WcfCertification>
+    public class CertificationDb : IDbUpdaterFull<WcfCertification>, IDbUpdaterBulk<WcfCertification>
     {
         private readonly DbConnection mDbConnection;
         private readonly bool mUseIdentityPK;

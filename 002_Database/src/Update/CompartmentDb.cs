@@ -11,7 +11,7 @@ namespace Database.Update
     /// <summary>
     /// Can be used to update the COMPARTMENTS database.
     /// </summary>
-    public class CompartmentDb : IDbUpdaterFull<WcfCompartment>
+    public class CompartmentDb : IDbUpdaterFull<WcfCompartment>, IDbUpdaterBulk<WcfCompartment>
     {
         private readonly DbConnection mDbConnection;
         private readonly bool mUseIdentityPk;

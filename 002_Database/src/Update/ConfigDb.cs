@@ -13,7 +13,7 @@ namespace Database.Update
     /// dispose the connection, so the caller owns its lifetime and must have it open before any
     /// method runs.
     /// </summary>
-    public class ConfigDb : IDbUpdaterFull<WcfConfig>
+    public class ConfigDb : IDbUpdaterFull<WcfConfig>, IDbUpdaterBulk<WcfConfig>
     {
         private readonly DbConnection mDbConnection;
 

@@ -11,7 +11,7 @@ namespace Database.Update
     /// <summary>
     /// Writes custom text rows holding a localized flag and one column per language.
     /// </summary>
-    public class CustomTextDb : IDbUpdaterFull<WcfCustomText>, IDbDelete<WcfCustomText>
+    public class CustomTextDb : IDbUpdaterFull<WcfCustomText>, IDbUpdaterBulk<WcfCustomText>, IDbDelete<WcfCustomText>
     {
         private readonly DbConnection mDbConnection;
         private readonly bool mUseIdentityPK;

@@ -12,7 +12,7 @@ namespace Database.Update
     /// Writes default tool definitions. When mUseIdentityPK is true the database assigns the ID and
     /// single adds write it back; otherwise the caller's ID is inserted as given.
     /// </summary>
-    public class DefaultToolDb : IDbUpdaterFull<WcfDefaultTool>, IDbDeleteById
+    public class DefaultToolDb : IDbUpdaterFull<WcfDefaultTool>, IDbUpdaterBulk<WcfDefaultTool>, IDbDeleteById
     {
         private readonly DbConnection mDbConnection;
         private bool mUseIdentityPK;

@@ -15,7 +15,7 @@ namespace Database.Update
     /// <summary>
     /// Writes device rows keyed by SerialNumber and reports device counts under a location.
     /// </summary>
-    public class DeviceDb : IDbUpdaterFull<WcfDevice>
+    public class DeviceDb : IDbUpdaterFull<WcfDevice>, IDbUpdaterBulk<WcfDevice>
     {
         private readonly DbConnection mDbConnection;
 

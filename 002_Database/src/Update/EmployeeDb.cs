@@ -17,7 +17,7 @@ namespace Database.Update
     /// <summary>
     /// Implements IEmployeeDb to provide methods to interact with the DATABASE for employees
     /// </summary>
-    public class EmployeeDb : IDbUpdaterFull<WcfEmployee>
+    public class EmployeeDb : IDbUpdaterFull<WcfEmployee>, IDbUpdaterBulk<WcfEmployee>
     {
         private readonly DbConnection mDbConnection;
         private readonly bool mUseIdentityPK;

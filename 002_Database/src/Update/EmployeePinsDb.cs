@@ -11,7 +11,7 @@ namespace Database.Update
     /// Stores one hash and salt row per employee, keyed by EmployeeId; every statement runs on the
     /// connection passed to the constructor.
     /// </summary>
-    public class EmployeePinsDb : IDbUpdaterFull<WcfEmployeePin>
+    public class EmployeePinsDb : IDbUpdaterFull<WcfEmployeePin>, IDbUpdaterBulk<WcfEmployeePin>
     {
         private readonly DbConnection mDbConnection;
 

@@ -13,7 +13,7 @@ namespace Database.Update
     /// Data access for user groups. A log-suppressing instance writes no Event Log or Pending
     /// Updates rows. A logging instance also records home location moves for every active site.
     /// </summary>
-    public class GroupDb : IDbUpdaterFull<WcfGroup>
+    public class GroupDb : IDbUpdaterFull<WcfGroup>, IDbUpdaterBulk<WcfGroup>
     {
         #region [-- Private Members --]
 

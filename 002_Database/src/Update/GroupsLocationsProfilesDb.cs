@@ -738,7 +738,7 @@ ORDER BY Depth, ParentID, LocationID";
      WHERE eg.EmployeeId = @viewingEmployeeId)";
 
             using (DbCommand command = DalFactory.GetDbCommand(string.Format(selectNodes,
-                EventLog.ROOT_LOCATION_ID, employeeGrantableProfiles, PermissionSubQuery(Permissions.View),
+                EventLog.ROOT_LOCATION_ID, employeeGrantableProfiles, PermissionSubQuery(Permissions.LocationInfoView),
                 EventLog.ROOT_LOCATION_ID, (int)LocationTypes.DetailedLocation, EventLog.ROOT_LOCATION_ID,
                 EventLog.ROOT_LOCATION_ID),
                 mDbConnection))

@@ -11,7 +11,7 @@ namespace Database.Update
     /// Reads and writes IssueRules rows keyed by CategoryId, plus per-employee issue statistics for
     /// those categories.
     /// </summary>
-    public class IssueRuleDb : IDbUpdaterFull<WcfIssueRule>, IDbDeleteById
+    public class IssueRuleDb : IDbUpdaterFull<WcfIssueRule>, IDbUpdaterBulk<WcfIssueRule>, IDbDeleteById
     {
         private readonly DbConnection mDbConnection;
 

@@ -14,7 +14,7 @@ namespace Database.Update
     /// Data access for the LocationGenerics table, holding a name and a flags value of
     /// LocationGenericTypes per row.
     /// </summary>
-    public class LocationGenericDb : IDbUpdaterFull<WcfLocationGeneric>
+    public class LocationGenericDb : IDbUpdaterFull<WcfLocationGeneric>, IDbUpdaterBulk<WcfLocationGeneric>
     {
         private readonly DbConnection mDbConnection;
         /// <summary>
@@ -232,7 +232,7 @@ ORDER BY g.Name", mDbConnection))
         /// Lists every Location generic. The template is matched in the join condition rather than
         /// in WHERE so that unlinked rows stay in the result with NULL link columns.
         /// </summary>
-        public List<GenericForTemplateDisplay> GetDisplaySelectableListForTemplateId(int templateId, Action isChangedCallback)
+        public List<GenericForTemplateDisplay> GetDisplaySelectableListForTemplateId(int templateId, Action isChangedCallback = null)
         {
             using (var command = DalFactory.GetDbCommand($@"
 SELECT ID, Name, ltg.WorkOrderEnabled FROM LocationGenerics g

@@ -11,7 +11,7 @@ namespace Database.Update
     /// Writes maintenance types and the custom text each one owns. Every type row points at one
     /// custom text row through CustomTextID, so the text is written first and removed last.
     /// </summary>
-    public class MaintenanceTypeDb : IDbUpdaterFull<WcfMaintenanceType>
+    public class MaintenanceTypeDb : IDbUpdaterFull<WcfMaintenanceType>, IDbUpdaterBulk<WcfMaintenanceType>
     {
         private readonly DbConnection mDbConnection;
         private readonly bool mUseIdentityPK;

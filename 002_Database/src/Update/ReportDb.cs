@@ -10,7 +10,7 @@ namespace Database.Update
     /// Reads and writes saved reports; with useIdentityPK the database assigns IDs, otherwise the
     /// caller's report.Id is inserted.
     /// </summary>
-    public class ReportDb : IDbUpdaterFull<WcfReport>
+    public class ReportDb : IDbUpdaterFull<WcfReport>, IDbUpdaterBulk<WcfReport>
     {
         private readonly DbConnection mDbConnection;
         readonly bool mUseIdentityPK;

@@ -11,7 +11,7 @@ namespace Database.Update
     /// Stores screen regions (X, Y, Width, Height) and finds the regions of tools in a drawer;
     /// isService selects database-assigned IDs.
     /// </summary>
-    public class RoiDb : IDbDeleteById,  IDbUpdaterFull<WcfRoi>
+    public class RoiDb : IDbDeleteById,  IDbUpdaterFull<WcfRoi>, IDbUpdaterBulk<WcfRoi>
     {
         public RoiDb(DbConnection dbConnection, bool isService)
         {

@@ -14,7 +14,7 @@ namespace Database.Update
     /// Writes shifts. Which constructor is used decides two things: whether reassigning employees
     /// records event-log rows, and whether the database or the caller supplies the shift ID.
     /// </summary>
-    public class ShiftsDb : IDbUpdaterFull<WcfShift>
+    public class ShiftsDb : IDbUpdaterFull<WcfShift>, IDbUpdaterBulk<WcfShift>
     {
         private readonly DbConnection mDbConnection;
         private readonly bool mSuppressLogs;

@@ -15,7 +15,7 @@ namespace Database.Update
     /// Persists tools and their single identification tag. Every command runs on the connection
     /// handed in, so any transaction or open state belongs to the caller.
     /// </summary>
-    public class ToolsDb : IDbUpdaterFull<WcfTool>, IDbDeleteById
+    public class ToolsDb : IDbUpdaterFull<WcfTool>, IDbUpdaterBulk<WcfTool>, IDbDeleteById
     {
         private readonly DbConnection mDbConnection;
         /// <summary>

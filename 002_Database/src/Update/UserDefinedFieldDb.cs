@@ -11,7 +11,7 @@ namespace Database.Update
     /// Persists user-defined fields; the field's display name lives in a separate custom text row
     /// referenced by NameTextID, so every write touches both tables.
     /// </summary>
-    public class UserDefinedFieldDb : IDbUpdaterFull<WcfUserDefinedField>, IDbDelete<WcfUserDefinedField>
+    public class UserDefinedFieldDb : IDbUpdaterFull<WcfUserDefinedField>, IDbUpdaterBulk<WcfUserDefinedField>, IDbDelete<WcfUserDefinedField>
     {
         private readonly DbConnection mDbConnection;
         private readonly CustomTextDb mCustomTextDb;

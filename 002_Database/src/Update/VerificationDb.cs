@@ -14,7 +14,7 @@ namespace Database.Update
     /// Persists check steps (verifications) and their custom text, and assigns them to master tools
     /// as issue or return checks.
     /// </summary>
-    public class VerificationDb : IDbUpdaterFull<WcfVerification>, IDbDelete<WcfVerification>
+    public class VerificationDb : IDbUpdaterFull<WcfVerification>, IDbUpdaterBulk<WcfVerification>, IDbDelete<WcfVerification>
     {
         private readonly DbConnection mDbConnection;
 

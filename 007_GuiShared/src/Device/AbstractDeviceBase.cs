@@ -13,7 +13,6 @@ using Common;
 using Common.Timers;
 using GuiShared.GuiUpdaters;
 using GuiShared.ViewModels;
-using GuiShared.VoiceManagement;
 using ToolControlSystem;
 using ToolControlSystem.EventLog.DbChange;
 using ToolControlSystem.EventLog.Events.Device;
@@ -25,7 +24,6 @@ using GuiShared.Device.Tools;
 using System.ServiceModel;
 using ToolControlSystem.FileTransfer;
 using System.IO;
-using ToolControlSystem.Auth;
 using static GuiShared.Events;
 
 namespace GuiShared.Device

@@ -10,7 +10,7 @@ using ToolControlSystem.Enums;
 using ToolControlSystem.EventLog;
 using ToolControlSystem.EventLog.Events;
 using ToolControlSystem.EventLog.Events.Device;
-using ToolControlSystem.Events;
+using static ToolControlSystem.Events;
 using ToolControlSystem.LocalizedText;
 
 namespace GuiShared.Device

@@ -3,7 +3,6 @@ using System.Data.SQLite;
 using Common;
 using Common.EventAggregator;
 using Database.ChangeLogging;
-using GuiShared.Database;
 using GuiShared.ViewModels;
 using ToolControlSystem;
 using ToolControlSystem.Enums;

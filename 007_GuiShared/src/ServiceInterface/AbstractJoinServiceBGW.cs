@@ -477,7 +477,7 @@ namespace GuiShared.ServiceInterface
             {
                 connection.Open();
 
-                new DeviceParametersDb(connection).UpdateSingleParameter(ParameterNamesDevice.DeviceToken,
+                new DeviceParametersDb(connection).UpdateSingleParameter(ParameterNamesDevice.DTS,
                     mServiceJoinResponseInfo.DeviceToken);
             }
 

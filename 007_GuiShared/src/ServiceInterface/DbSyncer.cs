@@ -14,9 +14,7 @@ using Common;
 using System.ServiceModel;
 using Database.Update;
 using Database.Getters;
-using Database.Deleters;
 using ToolControlSystem.ServiceInterface.StreamHelpers;
-using Protocols;
 using Database.DisplayClasses;
 using Database.UserDefinedFields;
 using ToolControlSystem.LocalizedText;
@@ -263,7 +261,7 @@ namespace GuiShared.ServiceInterface
             return StreamDbItems<List<WcfEmployeeToken>>(DbStreamDataTypes.EmployeeToken, ConditionLocations.SYSTEM_CURRENTLY_UNUSED_8);
         }
 
-        public List<WcfToolQuantityMonitor> SyncToolQuantityMonitors(int locationId, int? masterToolId)
+        public List<WcfToolQuantityMonitor> SyncToolQuantityMonitors(int locationId, int? masterToolId = null)
         {
             var request = new WcfDbToolQuantityMonitorStreamRequest()
             {

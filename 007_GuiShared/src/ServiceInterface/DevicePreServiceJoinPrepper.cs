@@ -875,7 +875,7 @@ namespace GuiShared.ServiceInterface
 
 				//Update Serial Number Service Parameter
 				var parametersDb = new DeviceParametersDb(dbConnection);
-				parametersDb.UpdateSingleParameter(ParameterNamesDevice.SerialNumberAssigned, newDeviceSerialNumber, null, null, null);
+				parametersDb.UpdateSingleParameter(ParameterNamesDevice.SerialNumber, newDeviceSerialNumber, null, null, null);
 
 				//Update location
 				var deviceLocation = locationGetter.GetByPrimaryKey(oldDevice.InventoryLocationId);

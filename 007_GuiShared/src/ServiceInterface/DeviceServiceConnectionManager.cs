@@ -638,7 +638,7 @@ namespace GuiShared.ServiceInterface
                                     using (var conn = DalFactory.GetDbConnection(mInfo.DbConnectionString))
                                     {
                                         conn.Open();
-                                        new DeviceParametersDb(conn).UpdateSingleParameter(ParameterNamesDevice.DeviceTokenString, token);
+                                        new DeviceParametersDb(conn).UpdateSingleParameter(ParameterNamesDevice.DTS, token);
                                     }
 
                                     //put it in memory

@@ -36,7 +36,7 @@ namespace GuiShared.ServiceInterface
             parametersDb.ServiceConnectionParametersStore(joinInfo.ServiceConnectionParams);
             // Marks the device to resume the connect workflow, and leaves no earlier restart
             // tokens behind that could be mistaken for a pending restart.
-            parametersDb.UpdateSingleParameter(ParameterNamesDevice.ResumeJoinService, null, null, null, null, true);
+            parametersDb.UpdateSingleParameter(ParameterNamesDevice.InitialServiceConnectionCompleted, null, null, null, null, true);
             // Passing null clears only the DB rows; there is no in-memory parameters object to
             // reset at this point.
             ClearResumeTokens(parametersDb, null);

@@ -1,5 +1,4 @@
 using Common;
-using GuiShared.ToolsShared;
 using System;
 using System.Data.Common;
 using System.Linq;
@@ -7,7 +6,6 @@ using System.ServiceModel;
 using System.ServiceModel.Security;
 using System.Transactions;
 using ToolControlSystem;
-using ToolControlSystem.Device;
 using ToolControlSystem.Enums;
 using ToolControlSystem.FileTransfer;
 using ToolControlSystem.Interfaces;

@@ -15,7 +15,6 @@ using ToolControlSystem;
 using ToolControlSystem.EventLog;
 using ToolControlSystem.EventLog.Events.Device;
 using ToolControlSystem.Interfaces;
-using ToolControlSystem.StateManagement;
 using ToolControlSystem.Wcf;
 using Database;
 using Database.Getters;
@@ -319,7 +318,7 @@ namespace ToolControlDevice.Audit
             // secondary is accepted.
             if (!mDeviceAuditCompleted)
             {
-                if (employeePermissions == null || !employeePermissions[(int)PermittedAction.ApproveAudit])
+                if (employeePermissions == null || !employeePermissions[(int)Permissions.ApproveAudit])
                 {
                     Log.Write("Employee does not have audit permission for secondary auditor badge scan.");
                     new TimedTextOverlayVM(GUIStrings.Audit, GUIStrings.PermissionError, mDeviceInfo, 3).Launch();

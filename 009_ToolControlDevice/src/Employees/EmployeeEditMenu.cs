@@ -4,8 +4,6 @@ using Database.Update;
 using Database.Validators;
 using GuiShared;
 using GuiShared.Device.Employees;
-using GuiShared.Device.Hardware.Readers.Ihf;
-using GuiShared.Device.Vision;
 using GuiShared.GuiUpdaters;
 using GuiShared.ViewModels;
 using ToolControlDevice.Login;

@@ -34,7 +34,7 @@ namespace ToolControlDevice.Hardware
 			this.SendOpenImages = imageStorageOptions.HasFlag(ImageStorageOptions.DrawerOpenImage);
 			this.SendClosedImages = imageStorageOptions.HasFlag(ImageStorageOptions.DrawerClosedImage);
 			// Only the first drawer's resolution setting decides full resolution at start-up.
-			this.SendFullResolution = mockCameraCalData?.DrawerCalData[0].ResolutionSetting == CameraCalibrationData.DrawerCalibrationData.ResolutionSettings.FullResolution;
+			this.SendFullResolution = mockCameraCalData?.DrawerCalData[0].ResolutionSetting == CameraBoard.ImageResolutionSettings.FullResolution;
 		}
 
 		public void Dispose ()

@@ -66,9 +66,36 @@ namespace ToolControlDevice.Hardware
                 PromptUserToEnterNewSerialNumber();
             }
             else {
-                new FilePickerOverlayVM(GUIStrings.Select + ": " + GUIStrings.Data, FilePickerTypes.Folders, true,
+                new FilePickerOverlayVM(GUIStrings.Select + ": " + GUIStrings.Data, FilePickerTypes.LegacyDeviceImportData, true,
                     OnImportDataSelected, mMediator, "sn.bin").Launch();
             }
+        }
+
+        /// <summary>
+        /// No file picked goes back to the new-or-import choice; a failed check shows its error and
+        /// then goes back too.
+        /// </summary>
+        private void OnImportDataSelected(string selectedFile)
+        {
+            if (string.IsNullOrEmpty(selectedFile))
+            {
+                PromptUserToStartNewDeviceProcess();
+                return;
+            }
+
+            ExceptionHelper.ExceptionHandlerErrorCallback(ConditionLocations.ImportLegacyDataSetup,
+                error => new ErrorMessageOverlayVM(error, mInfo, PromptUserToStartNewDeviceProcess).Launch(),
+                () => ImportLegacyDataPreCheck(selectedFile));
+        }
+
+        /// <summary>
+        /// The serial number may already be stored, so the device does not go on: after a failed
+        /// (true) or abandoned (false) import it shuts down.
+        /// </summary>
+        private void ImportLegacyDataFailureRecovery(bool importFailed)
+        {
+            Log.Write(Log.Type.Error, "Legacy data import " + (importFailed ? "failed" : "abandoned"));
+            Shutdown(importFailed ? "Legacy data import failed" : "Legacy data import abandoned");
         }
 
         /// <summary>
@@ -129,7 +156,7 @@ namespace ToolControlDevice.Hardware
                 conn.Open();
                 // First() throws when there are no employees, which fails the import under the
                 // wait screen and runs its recovery.
-                user = new EmployeeDb(conn).GetListOfAll().First();
+                user = new EmployeeDb(conn, false).GetListOfAll().First();
             }
             mMediator.SetCurrentEmployee(user);
 
@@ -209,7 +236,7 @@ namespace ToolControlDevice.Hardware
                             {
                                 // The legacy RFID read time is stored as the smallest RFID read
                                 // time.
-                                deviceParamDb.UpdateSingleParameter(ParameterNamesDevice.SmallestReadTimeRfidMilliS, null, null,
+                                deviceParamDb.UpdateSingleParameter(ParameterNamesDevice.RfidReadTimeMilliSecs, null, null,
                                 legacyData.BoxParameters.RfidReadTimeMilliSecs);
                             }
                             catch (Exception ex)
@@ -264,7 +291,7 @@ namespace ToolControlDevice.Hardware
                 List<float> pixelsPerFidSpacingData = pixelsPerFidSpacing.ToList();
                 // The values are copied first, as the hardware is shut down before the training
                 // import.
-                mToolboxHardware.Shutdown(false, false);
+                mToolboxHardware.Shutdown(false, false, null);
                 
                 new PleaseWaitVM(() => FinishToolboxLegacyImport(pixelsPerFidSpacingData),
                 GUIStrings.Importing, mInfo, ConditionLocations.ImportLegacyDataToolboxHardware, null, true, () => ImportLegacyDataFailureRecovery(true))
@@ -317,7 +344,7 @@ namespace ToolControlDevice.Hardware
             }
             else
             {
-                mToolboxHardware.Shutdown(false, false);
+                mToolboxHardware.Shutdown(false, false, null);
                 // false is passed to the recovery when the user chose to shut down.
                 ImportLegacyDataFailureRecovery(false);
             }

@@ -1,6 +1,5 @@
 using Common;
 using GuiShared;
-using GuiShared.GuiCommands.Command;
 using GuiShared.ViewModels;
 using ToolControlDevice.Hardware;
 using System;

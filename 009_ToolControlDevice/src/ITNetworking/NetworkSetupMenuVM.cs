@@ -1,5 +1,4 @@
 using GuiShared;
-using GuiShared.GuiCommands.Command;
 using GuiShared.ViewModels;
 using System;
 using System.Data.Common;
@@ -103,7 +102,7 @@ namespace ToolControlDevice.ITNetworking
                             {
                                 cn.Open();
                                 Database.Update.DeviceParametersDb d = new Database.Update.DeviceParametersDb(cn);
-                                d.UpdateSingleParameter(ToolControlSystem.Enums.ParameterNamesDevice.ForceLockboardPiNetworkSetup, null, null, null, null, forceSetup);
+                                d.UpdateSingleParameter(ToolControlSystem.Enums.ParameterNamesDevice.ForceWindowsPiNetworkSetup, null, null, null, null, forceSetup);
                             }
 
                             // The in-memory parameter is updated only after the database write

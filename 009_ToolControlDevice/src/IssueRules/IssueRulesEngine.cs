@@ -404,7 +404,8 @@ namespace ToolControlDevice.IssueRules
                                         DateTime.UtcNow, 
                                         overriderId, 
                                         deviceInfo.EventInfo, 
-                                        rule.CategoryId));
+                                        rule.CategoryId,
+                                        null));
                                 }
                                 finally
                                 {

@@ -133,7 +133,7 @@ namespace ToolControlDevice.Login
 		/// <param name="callback">Perform a check on the login info before exiting the UI; Return false to prevent UI exit</param>
 		protected void StartLogIn(LogInCompleteData loginStartData, int processStartIndex, Func<LogInCompleteData, bool> callback)
 		{
-			mInfo.EventManager.GetEvent<LogInScanRouteRequestEvent>().Publish(new LogInScanRouteRequest(true, nameof(AbstractLogInStateManager), nameof(AbstractLogInStateManager)));
+			mInfo.EventManager.GetEvent<LogInScanRouteRequestEvent>().Publish(new LogInScanRouteRequest(true, nameof(AbstractLogInStateManager), nameof(AbstractLogInStateManager), null));
 			mInfo.SetSelectedLanguage(loginStartData.Employee.Language);
 
 			// Any start index is allowed; an index at or past the list count finishes at once with
@@ -165,7 +165,7 @@ namespace ToolControlDevice.Login
 		/// If there is progress left, move to next login step. Otherwise, call callback with GuiStateChange
 		/// </summary>
 		/// <param name="currentResult">result of the current login step</param>
-		protected void AdvanceLogInProcess(ConditionCodes currentResult)
+		protected void AdvanceLogInProcess(ConditionCodes currentResult = ConditionCodes.Success)
 		{
 			if (currentResult == ConditionCodes.Success)
 			{
@@ -187,7 +187,7 @@ namespace ToolControlDevice.Login
 			mLogInData.Result = currentResult;
 			mLogInProcessListIndex = 0;
 			// Closes the scan routing that was opened at the start of StartLogIn.
-			mInfo.EventManager.GetEvent<LogInScanRouteRequestEvent>().Publish(new LogInScanRouteRequest(false, nameof(AbstractLogInStateManager), nameof(AbstractLogInStateManager)));
+			mInfo.EventManager.GetEvent<LogInScanRouteRequestEvent>().Publish(new LogInScanRouteRequest(false, nameof(AbstractLogInStateManager), nameof(AbstractLogInStateManager), null));
 
 			// Perform whatever the custom logic the caller provides
 			if ((mCallback?.Invoke(mLogInData) ?? true) && (currentResult != ConditionCodes.Success && currentResult != ConditionCodes.HwLoginFailFatal))

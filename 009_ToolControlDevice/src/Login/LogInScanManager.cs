@@ -1,6 +1,5 @@
 using GuiShared;
 using GuiShared.BadgeScanners;
-using GuiShared.Controls;
 using GuiShared.Device;
 using GuiShared.Device.Login;
 using ToolControlGUI;

@@ -201,7 +201,7 @@ namespace ToolControlDevice.Login
 		protected override void WorkLocationCheck()
 		{
 			new ToolControlGUI.Locations.WorkLocations.WorkLocationSelectManager(mInfo, mInfo.DeviceLocation.Id, mLogInData.Employee, mInfo.EventInfo.DeviceParentLocationId,
-				OnWorkLocationSelectResponse, true, isBlocking: false).Execute();
+				OnWorkLocationSelectResponse, true);
 		}
 
 		private void OnWorkLocationSelectResponse(ToolControlSystem.Wcf.WcfEmployee employee, int? workLocationParentId, ToolControlSystem.Wcf.WcfLocation workLocation, ToolControlSystem.Wcf.WcfLocationGeneric locationGeneric, string workOrder)

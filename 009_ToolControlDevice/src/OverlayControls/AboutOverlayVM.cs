@@ -8,14 +8,13 @@ using Common.EventAggregator.Events;
 using Database;
 using GuiShared;
 using ToolControlGUI;
-using ToolControlGUI.Localization;
+using ToolControlSystem.LocalizedText;
 using ToolControlGUI.Licensing;
 using ToolControlGUI.Shared;
 using ToolControlOperations;
 using ToolControlSystem.Enums;
 using ToolControlSystem.FileTransfer;
 using ToolControlGUI.Tools.DisplayClasses;
-using ToolControlGUI.Tools.Maintenance;
 
 namespace ToolControlDevice.OverlayControls
 {

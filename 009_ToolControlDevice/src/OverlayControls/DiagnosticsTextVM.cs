@@ -1,7 +1,4 @@
 using GuiShared;
-using GuiShared.Controls;
-using GuiShared.Input;
-using GuiShared.Validation;
 using GuiShared.ViewModels;
 
 namespace ToolControlDevice.OverlayControls

@@ -3,7 +3,6 @@ using GuiShared.Device;
 using GuiShared.Device.Hardware.Interfaces;
 using static GuiShared.Events;
 using GuiShared.GuiUpdaters;
-using GuiShared.Interfaces;
 using GuiShared.ViewModels;
 using System;
 using System.Collections.Generic;
@@ -11,8 +10,8 @@ using Common.EventAggregator.Events;
 using ToolControlDevice.Hardware.Commands;
 using ToolControlDevice.Hardware.Toolbox;
 using ToolControlDevice.Hardware.Toolbox.DrawerTraining;
-using ToolControlDevice.Hardware.Toolbox.DrawerTraining.FoamComparer;
-using ToolControlDevice.Hardware.Toolbox.DrawerTraining.SignatureTrainerBGW;
+using static ToolControlDevice.Hardware.Toolbox.DrawerTraining.FoamComparer;
+using static ToolControlDevice.Hardware.Toolbox.DrawerTraining.SignatureTrainerBGW;
 using ToolControlGUI;
 using ToolControlGUI.OpticalToolBox.FoamFiles;
 using ToolControlGUI.Shared;
@@ -40,11 +39,9 @@ using Common;
 using System.Data.Common;
 using System.Linq;
 using System.Transactions;
-using ToolControlDevice.Hardware.Toolbox.DrawerTraining.FoamComparer.GUI;
 using ToolControlHardware.Communication;
 using AbstractOverlayBaseVM = GuiShared.ViewModels.AbstractOverlayBaseVM;
 using ConditionInfo = ToolControlSystem.ConditionInfo;
-using NamedViewModel = GuiShared.ViewModels.NamedViewModel;
 using ToolControlException = ToolControlSystem.ToolControlException;
 using WcfPallet = ToolControlSystem.Wcf.WcfPallet;
 using WcfPocket = ToolControlSystem.Wcf.WcfPocket;
@@ -85,6 +82,11 @@ namespace ToolControlDevice.OverlayControls
         private readonly object mLockObject = new object();
         private DrawerTrainingSteps mCurrentState;
         private readonly IDeviceInfo mInfo;
+
+        /// <summary>
+        /// The device this overlay trains; the base keeps it only as display info.
+        /// </summary>
+        private new IDeviceInfo Info => mInfo;
         private readonly IToolboxHAL mHal;
 
         private readonly int mTargetDrawer;
@@ -696,7 +698,7 @@ namespace ToolControlDevice.OverlayControls
                     new List<GuiShared.Device.Hardware.Interfaces.IHardwareCommandProvider>
                     {
                         new SetAuditImageOptionsCommand(ImageStorageOptions.BackViews, true)
-                    }, timeOutMs: 100)).ToList());
+                    }, nullSentinelCommandDelayMilliSec: 100)).ToList());
 
             queues.QueuesFinishedWithGatheredErrors(OnSendSetFullResolutionAllCamsCommandResult);
         }
@@ -929,7 +931,7 @@ namespace ToolControlDevice.OverlayControls
                     new List<GuiShared.Device.Hardware.Interfaces.IHardwareCommandProvider>
                     {
                         new SetAuditImageOptionsCommand(originalOptions, false)
-                    }, timeOutMs: 100)).ToList());
+                    }, nullSentinelCommandDelayMilliSec: 100)).ToList());
 
             queues.QueuesFinishedWithGatheredErrors(OnRestoreImageOptionsResult);
         }

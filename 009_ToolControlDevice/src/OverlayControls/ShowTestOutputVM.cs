@@ -4,7 +4,7 @@ using System.Windows.Input;
 using Common;
 using GuiShared;
 using ToolControlGUI;
-using ToolControlGUI.Localization;
+using ToolControlSystem.LocalizedText;
 using ToolControlGUI.Shared;
 using ToolControlOperations;
 using ToolControlSystem.Enums;

@@ -51,7 +51,7 @@ public partial class DevicePrintersEditorVM : AbstractStandardDeviceOverlayVM, I
         // The id and timestamp are exposed as TestInfo, and DisplayTestInfo is always true.
         TestInfo = info.IdAndTimeStamp();
 
-        DeviceLocationType deviceLocationType = info.DeviceLocation.LocationType;
+        LocationTypes deviceLocationType = info.DeviceLocation.LocationType;
 
         mPrintersEditorVM = new PrintersEditorVM(
             info,
@@ -61,6 +61,15 @@ public partial class DevicePrintersEditorVM : AbstractStandardDeviceOverlayVM, I
             SupportedPrinterTypes.Receipt_Zebra.IsSupported(deviceLocationType),
             SupportedPrinterTypes.Receipt_Generic.IsSupported(deviceLocationType),
             ReceiptPrinterTestCallback);
+    }
+
+    /// <summary>
+    /// Prints a receipt without tools, headed Test, on the generic receipt printer.
+    /// </summary>
+    private void ReceiptPrinterTestCallback(string printerName)
+    {
+        new ReceiptMakerGeneric().PrintPortalReceipt(mDeviceInfo, "*** " + GUIStrings.Test + " ***", printerName, GUIStrings.Tool,
+            null, null, mDeviceInfo.CurrentEmployee?.DisplayName, mDeviceInfo.DeviceLocation?.Name, null);
     }
 
     protected override bool FinishCommandCanExecute()

@@ -1,6 +1,5 @@
 using ToolControlSystem.Wcf;
 using ToolControlSystem.Interfaces;
-using ToolControlSystem.ExtensionMethods;
 using ToolControlSystem.Enums;
 using ToolControlSystem;
 using ToolControlSystem.FileTransfer;
@@ -11,7 +10,6 @@ using ToolControlGUI;
 using ToolControlGUI.Tools.DisplayClasses;
 using ToolControlGUI.Shared.Importers;
 using ToolControlGUI.Tools.Importer;
-using ToolControlGUI.Tools.DisplayClasses.ParentChild;
 using ToolControlGUI.ServiceInterface;
 using GuiShared;
 using GuiShared.ServiceInterface;

@@ -12,13 +12,12 @@ using GuiShared;
 namespace ToolControlDevice.ServiceInterface	
 {	
 	/// <summary>
-	/// Join-detail entry for Windows devices; the device restarts after joining, so
-	/// restartsAfterJoining is always true.
+	/// Join-detail entry for Windows devices, which can always connect over the TCP layer.
 	/// </summary>
 	public class DeviceJoinServiceInfoEntryProcessWindows : DeviceJoinServiceInfoEntryProcess	
 	{	
 		public DeviceJoinServiceInfoEntryProcessWindows(JoinServiceInfo initialValues, IDisplayManagerBase info)	
-			: base(initialValues, info, restartsAfterJoining: true)	
+			: base(initialValues, info, supportsTcpLayerConnection: true)	
 		{	
 		}	
 	

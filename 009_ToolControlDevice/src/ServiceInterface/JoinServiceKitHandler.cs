@@ -79,7 +79,7 @@ namespace ToolControlDevice.ServiceInterface
                         child.LocationGenericsId.HasValue ? locGenericGetter.GetByPrimaryKey(child.LocationGenericsId.Value) : null,
                         0,
                         null,
-                        ChildConditions.None,
+                        ChildConditions.OK,
                         cache
                      ));
 
@@ -147,7 +147,7 @@ namespace ToolControlDevice.ServiceInterface
                     Directory.CreateDirectory(kitExportFileLocation.Directory);
                 }
 
-                ToolExporter.ExportToCsv(kitExportFileLocation.FullPath, kitDisplayList);
+                ToolExporter.ExportToCsv(kitExportFileLocation.FullPath, kitDisplayList, null);
             }
             else
             {

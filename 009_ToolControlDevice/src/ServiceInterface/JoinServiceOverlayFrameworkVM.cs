@@ -3,7 +3,6 @@ using System.ComponentModel;
 using GuiShared.ViewModels;
 using GuiShared.ServiceInterface;
 using GuiShared.Diagnostics;
-using GuiShared.Resource;
 using GuiShared;
  
 using System.Windows;

@@ -34,7 +34,7 @@ namespace ToolControlDevice.ServiceInterface
                     //ignore the result since we are already locked down
                     var dParamsDb = new DeviceParametersDb(conn as DbConnection);
                     // The result is ignored because the device is already locked.
-                    dParamsDb.UpdateSingleParameter((ParameterNamesDevice.DeviceLockStatus), null);
+                    dParamsDb.UpdateSingleParameter((ParameterNamesDevice.DeviceIsLocked), null);
                 }
             }
             base.DoWorkErrorHandler(tce);

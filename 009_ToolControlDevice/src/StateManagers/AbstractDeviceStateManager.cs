@@ -8,14 +8,11 @@ using ToolControlDevice.ITNetworking;
 using ToolControlDevice.Login;
 using ToolControlDevice.OverlayControls.Menu;
 using ToolControlDevice.Tools;
-using ToolControlDevice.Training;
 using ToolControlGUI.ServiceInterface;
 using ToolControlGUI.Tools;
 using ToolControlSystem;
-using ToolControlSystem.Behaviors.Inventory.UserManagement;
 using ToolControlSystem.Enums;
 using ToolControlSystem.LocalizedText;
-using ToolControlSystem.SystemMonitors;
 using ToolControlSystem.Wcf;
 
 namespace ToolControlDevice.StateManagers

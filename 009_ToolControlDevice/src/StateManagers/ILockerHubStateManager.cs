@@ -1,11 +1,9 @@
-using GuiShared.Menu;
 using System.Windows.Input;
 using ToolControlDevice.Hardware.BatteryControlBoard;
 using ToolControlDevice.Hardware.LockerHub.FxLocker;
 using ToolControlDevice.Hardware.LockerHub.UserControls;
 using ToolControlDevice.Hardware.RotaryTambour;
 using ToolControlSystem.Enums;
-using ToolControlSystem.Menu;
 using ToolControlDevice.Tools;
 
 namespace ToolControlDevice.StateManagers;

@@ -6,7 +6,6 @@ using System.Threading;
 using ToolControlDevice.Hardware.LockerHub;
 
 using ToolControlDevice.Hardware.CommandsDralaNix;
-using ToolControlDevice.Hardware.LocHub;
 using ToolControlDevice.Hardware.LockerHub.FxLocker;
 using ToolControlDevice.Hardware.LockerHub.UserControls;
 using ToolControlDevice.Tools;
@@ -18,7 +17,6 @@ using ToolControlGUI.Tools.DisplayClasses;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;
-using ToolControlSystem.ViewModels;
 using ToolControlSystem.Wcf;
 
 using Common;
@@ -36,12 +34,9 @@ using Database.Getters;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
-using ToolControlDevice.Screens;
 using ToolControlDevice.StateManagers;
-using ToolControlSystem.Dispatchers;
 using ToolControlSystem.LocalizedEnums;
 using ToolControlSystem.LocalizedText;
-using ToolControlGUI.Overlays;
 
 namespace ToolControlDevice.StateManagers
 {
@@ -481,7 +476,7 @@ namespace ToolControlDevice.StateManagers
                                 // Tools in process are grouped by compartment, so each work area
                                 // is coloured once from its first entry. A destination employee
                                 // means it waits for a worker; otherwise it waits for a courier.
-                                foreach (var cmptGrp in ToolListManager.ToolsInProcess.GroupBy(tip => tip.tip.Compartment))
+                                foreach (var cmptGrp in ToolListManager.ToolsInProcess.GroupBy(tip => tip.Item1.Compartment))
                                 {
                                     if (cmptGrp.Key != null)
                                     {
@@ -490,7 +485,7 @@ namespace ToolControlDevice.StateManagers
                                     }
                                     // This reads cmptGrp.Key.Value even when Key is null, so every
                                     // tool in process is expected to carry a compartment.
-                                    if (cmptGrp.First().tip.DestEmpId != null)
+                                    if (cmptGrp.First().Item1.DestEmpId != null)
                                     {
                                         hasWaitingForEmployee = true;
                                         FxLocContentVM.SetDoorBackgroundBrush(cmptGrp.Key.Value, mWaitingForEmployeeColorBrush);
@@ -571,7 +566,7 @@ namespace ToolControlDevice.StateManagers
                         // null display list, allGood stays false.
                         allGood =
                             displays?.Count(item => item.IsDeliveryCandidate()) > 0
-                            && displays.Count(item => item.IsDeliveryCandidate() && !ToolListManager.ToolsInProcess.Any(tip => tip.tip.Compartment == item.Module.Address)) == 0;
+                            && displays.Count(item => item.IsDeliveryCandidate() && !ToolListManager.ToolsInProcess.Any(tip => tip.Item1.Compartment == item.Module.Address)) == 0;
 #pragma warning restore IDE0075 // Simplify conditional expression
                     }
 
@@ -715,10 +710,10 @@ namespace ToolControlDevice.StateManagers
                             // to Off.
                             var doorStatesToChange =
                                 ToolListManager.ToolsInProcess?.Where(
-                                                   tip => WcfCompartment.IsCompartmentNumberFlexHub(tip.tip
+                                                   tip => WcfCompartment.IsCompartmentNumberFlexHub(tip.Item1
                                                        .Compartment
                                                        .Value))
-                                               .Select(tip => tip.tip.Compartment.Value)
+                                               .Select(tip => tip.Item1.Compartment.Value)
                                                .Distinct()
                                               .Select(
                                                    address => ((int address, LedStatesDralaNix door, LedStatesDralaNix

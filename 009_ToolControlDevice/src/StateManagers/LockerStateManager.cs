@@ -12,13 +12,13 @@ using ToolControlGUI.Tools;
 using ToolControlGUI.Tools.DisplayClasses;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
-using ToolControlSystem.Helpers;
 using ToolControlSystem.Wcf;
 using Common.EventAggregator.Events;
 using GuiShared.Device.Hardware;
 using GuiShared.Device.Hardware.BatteryStatus;
 using static GuiShared.Events;
 using LocalizedText = ToolControlSystem.LocalizedText;
+using static ToolControlDevice.Events;
 
 namespace ToolControlDevice.StateManagers
 {

@@ -23,7 +23,6 @@ using ToolControlDevice.Hardware.Portal.UserControls;
 using ToolControlDevice.Hardware.PortalControlBoard;
 using ToolControlDevice.Hardware.RfidReaders;
 using ToolControlDevice.Login;
-using ToolControlDevice.NewDeviceSpecific.Settings.Dto;
 using ToolControlGUI;
 using ToolControlGUI.Dashboard;
 using ToolControlGUI.Shared;
@@ -363,6 +362,7 @@ namespace ToolControlDevice.StateManagers
                                 },
                                 GUIStrings.PleaseWait,
                                 mDeviceInfo,
+                                ConditionLocations.PleaseWaitVM,
                                 null,
                                 null,
                                 true).Launch();

@@ -3,8 +3,6 @@ using GuiShared.Device;
 using System;
 using System.Windows.Input;
 using GuiShared.ViewModels;
-using Policies;
-using ToolControlDevice.Database;
 using ToolControlDevice.Hardware.LockerHub.UserControls;
 using ToolControlDevice.Hardware.RotaryTambour.UserControls;
 using ToolControlDevice.Login;
@@ -14,23 +12,14 @@ using ToolControlGUI.Dashboard;
 using ToolControlGUI.Tools.DisplayClasses;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
-using ToolControlSystem.Helpers;
 using ToolControlSystem.Wcf;
 using Common.EventAggregator.Events;
 using GuiShared.Device.Hardware.BatteryStatus;
-using ToolControlGUI.Dashboard.Widgets;
 using ToolControlGUI.Tools;
-using ToolControlSystem.Database.Tools;
-using ToolControlSystem.Items.Interfaces;
-using ToolControlSystem.Tools.Details;
 using ToolControlDevice.Hardware;
 using ToolControlDevice.Hardware.Locker;
 using ToolControlDevice.Hardware.Locker.UserControls;
-using ToolControlDevice.StateManagers.StateData;
 using GuiShared.Device.Hardware;
-using GuiShared.ViewModels.Widgets;
-using Policies.Tools;
-using ToolControlDevice.Tools.AutoLogout;
 
 namespace ToolControlDevice.StateManagers
 {

@@ -107,7 +107,7 @@ namespace ToolControlDevice.ToolCrib
             get
             {
                 if (mMasterToolsManager == null)
-                    mMasterToolsManager = new MasterToolsManager(Info, setAllGroups: true);
+                    mMasterToolsManager = new MasterToolsManager(Info, true);
                 return mMasterToolsManager;
             }
         }

@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using ToolControlDevice;
 using ToolControlGUI;
 using ToolControlGUI.AdminClient;
-using ToolControlGUI.CommonPages;
 using ToolControlGUI.Reports.ReportDisplay;
 using ToolControlGUI.Shared;
 using ToolControlSystem;
@@ -57,7 +56,7 @@ namespace ToolControlDevice.ToolCrib
             //The controller has a reference to AdminModeView, so we need to wait until we load the UI to create it
             if (mTabController == null)
             {
-                mTabController = new TabController(AdminModeTabControl, AdminModeManager.Info);
+                mTabController = new TabController(AdminModeTabControl, AdminModeManager.Info, (AdminModeManager.Info as GuiShared.AbstractDisplayManagerBase)?.Overlay);
             }
             mTabController.OnTabControlSelectionChanged(sender, e, SetTabContent);
         }

@@ -1,6 +1,5 @@
 using Common.EventAggregator.Events;
 using Database;
-using Database.Exporter.RawFileTypes;
 using Database.Update;
 using System;
 using Common;
@@ -18,7 +17,6 @@ using ToolControlSystem.DisplayClasses;
 using ToolControlSystem.Enums;
 using ToolControlSystem.LocalizedText;
 using GuiShared;
-using GuiShared.Enums;
 using static GuiShared.Events;
 using GuiShared.ViewModels;
 using ToolControlGUI.ToolCrib;
@@ -145,7 +143,7 @@ namespace ToolControlDevice.ToolCrib
 					toolResponsibilityVM.HandleChildrenWhenParentChanges(mTool);
 					// The whole reloaded list is committed, not only mTool, and an empty list is
 					// passed as the second argument.
-					new ToolCribTransactionCommitProcess(allTools.ToList(), new List<IToolDisplay>(), mDeviceInfo, mDeviceInfo.DeviceLocation.Id, mDeviceInfo.CurrentEmployee, mDeviceInfo.DeviceConfig).Start(OnTransactionProcessCompleted);
+					new ToolCribTransactionCommitProcess(allTools.ToList(), new List<IToolDisplay>(), mDeviceInfo, mDeviceInfo.DeviceLocation.Id, mDeviceInfo.CurrentEmployee, mDeviceInfo.DeviceConfig, null, null).Start(OnTransactionProcessCompleted, OverlayFinishTypes.SaveOrExit);
 				},
 				OnFinished);
 		}

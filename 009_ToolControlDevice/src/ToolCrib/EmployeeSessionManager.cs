@@ -11,7 +11,6 @@ using static GuiShared.Events;
 using GuiShared.ViewModels;
 using ToolControlGUI;
 using ToolControlGUI.ToolCrib;
-using ToolControlGUI.ToolCrib.Sessions;
 using ToolControlOperations;
 using ToolControlSystem;
 using ToolControlSystem.DisplayClasses;
@@ -106,7 +105,7 @@ namespace ToolControlDevice.ToolCrib
         private void ForceLogout()
         {
             var info = mInfo as IDeviceInfo;
-            info?.CloseAllOverlays();
+            info?.CloseAllOverlays(OverlayFinishTypes.LogOut);
 
             // Commits the session as a forced logout, whether the trigger was a timeout or a badge
             // scan. Overlays are closed first so none stays over the next screen.

@@ -2,18 +2,10 @@ using System;
 using ToolControlGUI;
 using ToolControlSystem;
 using ToolControlGUI.AdminClient;
-using ToolControlGUI.Administration;
-using ToolControlGUI.Reporting;
 using GuiShared;
 using GuiShared.ViewModels;
 using ToolControlGUI.Shared;
-using ToolControlGUI.Reporting.ReportRuleOverlays;
-using ToolControlGUI.Reporting.ReportServerOverlays;
-using ToolControlGUI.Reporting.ReportGeneratorOverlays;
-using ToolControlGUI.Reporting.ReportOverlays;
 using ToolControlSystem.Enums;
-using ToolControlGUI.Reporting.ConfigurationChecksOverlays;
-using ToolControlGUI.Reporting.SystemChangeRulesOverlays;
 using ToolControlGUI.ServiceInterface;
 
 namespace ToolControlDevice.ToolCrib

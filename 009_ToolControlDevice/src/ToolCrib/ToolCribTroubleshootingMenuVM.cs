@@ -1,18 +1,10 @@
 using Common;
 using Database;
-using Database.Imports;
-using Database.Procedures;
-using ToolControlDevice.Document;
-using ToolControlDevice.Document.UserGuideCreator;
-using ToolControlDevice.Http;
 using ToolControlDevice.Tools;
 using ToolControlGUI;
-using ToolControlGUI.CloudSyncingSupport;
 using ToolControlGUI.HardwareInterfaces.WebCam;
 using ToolControlGUI.Locations;
-using ToolControlGUI.ModeManager;
 using ToolControlGUI.Tools;
-using ToolControlGUI.Tools.CloudSyncing;
 using ToolControlGUI.Tools.Filters;
 using ToolControlGUI.Tools.ToolResponsibility;
 using ToolControlGUI.Shared;
@@ -21,9 +13,8 @@ using ToolControlSystem.DisplayClasses;
 using ToolControlSystem.Enums;
 using ToolControlSystem.LocalizedText;
 using GuiShared;
-using GuiShared.Enums;
 using GuiShared.ViewModels;
-using IdName = ToolControlSystem.DisplayClasses.IdName;
+using IdName = ToolControlSystem.DisplayClasses.NameId;
 
 namespace ToolControlDevice.ToolCrib
 {

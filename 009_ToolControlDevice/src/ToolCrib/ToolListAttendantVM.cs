@@ -7,15 +7,11 @@ using ThreadHelper = ToolControlGUI.ThreadHelper;
 using ToolControlGUI.Tools.Filters;
 using ExceptionHelper = GuiShared.ExceptionHelper;
 using ToolControlSystem.Enums;
-using ToolControlSystem.SystemMonitors;
 using GuiShared.ViewModels;
 using ToolControlDevice.Tools;
 using System.Windows.Controls;
-using ToolControlGUI.AdminClient.ManagementMenus;
 using ToolControlGUI.ServiceInterface;
 using ToolControlGUI.Shared;
-using ToolControlSystem.DataLayer.Static;
-using Validation;
 using ToolControlSystem.LocalizedText;
 using ToolControlGUI.Tools.DisplayClasses;
 
@@ -56,6 +52,13 @@ namespace ToolControlDevice.ToolCrib
         #region middle layer
 
         /// <summary>
+        /// On-demand verification is requested only at lockers; the attendant list has none.
+        /// </summary>
+        protected override void HandleOnDemandConfirmVerificationRequest()
+        {
+        }
+
+        /// <summary>
         /// Requires returning a list with all items set for IsVerified or IsEmployeeConfirmationPending where
         /// the verification activator should be withheld for the given employee id.  This request is done
         /// while verifying that the employee is for that operation is in the confirmee or starter list.
@@ -88,8 +91,7 @@ namespace ToolControlDevice.ToolCrib
                 {
                     // Any exception thrown while the overlay is built is routed to the
                     // edit-instance condition location for display and does not reach the caller.
-                    mStateManager.OverlayManager.AddOverlay(
-                        new CommitToolOverlayVM(mInfo, mDeviceInfo.SessionEmployee, ToolsView));
+                    new CommitToolOverlayVM(mInfo, mDeviceInfo.SessionEmployee, ToolsView).Launch();
                 });
         }
 

@@ -3,7 +3,6 @@ using Common;
 using GuiShared;
 using GuiShared.Device.Login;
 using static GuiShared.Events;
-using GuiShared.ExceptionHandling;
 using GuiShared.ViewModels;
 using ToolControlDevice.Login;
 using ToolControlGUI;

@@ -1,7 +1,7 @@
+using System.ComponentModel;
 using Common;
 using GuiShared;
 using GuiShared.Device.Login;
-using GuiShared.ExceptionHandling;
 using static GuiShared.Events;
 using GuiShared.ViewModels;
 using ToolControlDevice.Login;
@@ -9,6 +9,7 @@ using ToolControlGUI;
 using ToolControlGUI.Tools;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
+using ToolControlSystem.LocalizedText;
 using ToolControlSystem.Wcf;
 
 namespace ToolControlDevice.Tools
@@ -23,6 +24,18 @@ namespace ToolControlDevice.Tools
         /// and undo stay offered until the admin session is closed.
         /// </summary>
         public override bool IsChanged => mIsQuickEditMode || base.IsChanged;
+
+        public CommitToolOverlayDeviceVM(IDeviceInfo info, WcfEmployee sessionEmployee, ICollectionView toolView, bool statusEditOnly = false)
+            : base(info, sessionEmployee, toolView, statusEditOnly)
+        {
+            mDeviceInfo = info;
+        }
+
+        public CommitToolOverlayDeviceVM(IDeviceInfo info, WcfEmployee sessionEmployee, int? toolId, bool statusEditOnly = false)
+            : base(info, sessionEmployee, toolId, statusEditOnly)
+        {
+            mDeviceInfo = info;
+        }
 
         protected override bool QuickEditCommandCanExecute()
         {

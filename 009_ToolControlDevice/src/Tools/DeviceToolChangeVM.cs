@@ -7,7 +7,6 @@ using Database.Getters;
 using Database.Update;
 using GuiShared;
 using GuiShared.ViewModels;
-using ToolControlDevice.Hardware.Ballistic;
 using ToolControlDevice.Hardware.Toolbox;
 using ToolControlDevice.Hardware.Toolbox.DrawerTraining;
 using ToolControlDevice.Hardware.Toolbox.Pockets;
@@ -62,7 +61,7 @@ namespace ToolControlDevice.Tools
             {
                 if (base.SelectedToolDisplay?.ToolInfo?.PocketID != null)
                 {
-                    if (mPermissions[SecurityPermissions.AccessTQT])
+                    if (mPermissions[(int)Permissions.ToolTrainingSingle])
                         return !(mDeviceInfo.HardwareLayer?.IsNonStandardLogIn ?? true);
                 }
             }
@@ -130,7 +129,7 @@ namespace ToolControlDevice.Tools
                 new LocateToolPrompterVM(
                     mDeviceInfo,
                     SelectedToolDisplay.Drawer.Value,
-                    Info.Device.SerialNumber,
+                    mDeviceInfo.Device.SerialNumber,
                     GUIStrings.PalletChildrenTrainingIncludePrompt,
                     ConditionLocations.DeviceToolChangeVM_OnIncludePalletChildrenInTrainingResponse,
                     ConditionLocations.DeviceToolChangeVM_PromptUserToIncludePalletWise,
@@ -196,7 +195,7 @@ namespace ToolControlDevice.Tools
             new LocateToolPrompterVM(
                 mDeviceInfo,
                 SelectedToolDisplay.Drawer.Value,
-                Info.Device.SerialNumber,
+                mDeviceInfo.Device.SerialNumber,
                 GUIStrings.Confirm + ": " +
                 GUIStrings.Training + " " + SelectedToolDisplay.PrimaryGridData + "/" +
                 SelectedToolDisplay.ToolDescriptionString + " ?",
@@ -240,14 +239,14 @@ namespace ToolControlDevice.Tools
             //only supported for non-audit checkouts
             if (mDeviceInfo.GuiType == GuiTypes.Device)
             {
-                if (Info.IsDeviceAdmin && SelectedToolDisplay?.ToolInfo?.PocketID != null)
+                if (mDeviceInfo.IsDeviceAdmin && SelectedToolDisplay?.ToolInfo?.PocketID != null)
                 {
                     return !(mDeviceInfo.HardwareLayer?.IsNonStandardLogIn ?? true);
                 }
             }
             else if (mDeviceInfo.GuiType == GuiTypes.Ballistic) //hack - for ballisitic we just want to allow this feature if the tool is not checked out
             {
-                if (Info.IsDeviceAdmin && SelectedToolDisplay?.ToolInfo?.PocketID != null)
+                if (mDeviceInfo.IsDeviceAdmin && SelectedToolDisplay?.ToolInfo?.PocketID != null)
                 {
                     return !(mDeviceInfo.HardwareLayer?.IsNonStandardLogIn ?? true);
                 }
@@ -266,7 +265,7 @@ namespace ToolControlDevice.Tools
                 return;
             }
 
-            new ToolReplacementForPocketVM(mDeviceInfo, SelectedToolDisplay)
+            new ToolReplacementForPocketVM(mDeviceInfo, SelectedToolDisplay, null)
                 .Launch();
         }
 

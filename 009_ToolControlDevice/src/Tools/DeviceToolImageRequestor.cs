@@ -33,7 +33,7 @@ namespace ToolControlDevice.Tools
             {
                 conn.Open();
                 allToolImageRequests = new Database.Getters.WcfMasterToolGetter(conn, deviceInfo.UserDefinedFieldCache).FilterByHasActiveInventoryAndImage()
-                    .Select((mt) => new MasterToolImageGetter(mt).FileInfo).ToList();
+                    .Select((mt) => new MasterToolImageGetter(mt, deviceInfo).FileInfo).ToList();
             }
 
             if (allToolImageRequests.Count > 0)

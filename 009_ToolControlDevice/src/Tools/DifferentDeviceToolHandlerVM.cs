@@ -67,7 +67,7 @@ public class DifferentDeviceToolHandlerVM : ToolDisplayWithOptionsVM
             )
         ];
         Options = WrapOptionsInCommand(internalSelectionList);
-        mNumColumns = CalculateNumDisplayedButtonColumns();
+        NumColumns = CalculateNumDisplayedButtonColumns();
         OnPropertyChanged(nameof(NumColumns));
         OnPropertyChanged(nameof(Options));
 

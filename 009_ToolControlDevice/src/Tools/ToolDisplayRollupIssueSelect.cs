@@ -143,7 +143,7 @@ public class ToolDisplayRollupIssueSelect : ToolDisplayRollup
 		// after it passes, later presses skip it.
 		if (!mCertCheckPassed)
 		{
-			mCertChecker.Check(Tool, securityPrompt: CheckCertCode.Issue, chkPassAction: pass =>
+			mCertChecker.Check(Tool, 0, pass =>
 			{
 				if (pass)
 				{

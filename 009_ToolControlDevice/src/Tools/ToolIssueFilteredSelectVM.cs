@@ -41,10 +41,10 @@ namespace ToolControlDevice.Tools
             // to an issuing employee.
             List<AbstractFilterCandidate> filters = new List<AbstractFilterCandidate>
             {
-                new ToolDisplayAlertsFilter(this.UserFilterManager, this.Info, invertImage: false),
-                new ToolDisplayManagedOutOfBoxFilter(this.UserFilterManager, this.Info, invertImage: false),
+                new ToolDisplayAlertsFilter(this.UserFilterManager, this.Info, false),
+                new ToolDisplayManagedOutOfBoxFilter(this.UserFilterManager, this.Info, false),
                 new ToolDisplayStatusFilter(this.UserFilterManager, this.Info, null, false, false),
-                new ToolDisplayAssignedEmployeeFilter(this.UserFilterManager, this.Info), //Tools assigned specifically to particular employees
+                new ToolDisplayAssignedEmployeeFilter(this.UserFilterManager, this.Info, null), //Tools assigned specifically to particular employees
             };
             return filters;
         }

@@ -7,7 +7,7 @@ using GuiShared;
 using static GuiShared.Events;
 using GuiShared.ViewModels;
 using ToolControlDevice.Hardware.Locker;
-using ToolControlDevice.Hardware.Locker.Events;
+using static ToolControlDevice.Hardware.Locker.Events;
 using static ToolControlDevice.Hardware.Toolbox.ToolDetectionMonitor;
 using ToolControlGUI;
 using ToolControlGUI.Shared;
@@ -17,6 +17,7 @@ using ToolControlGUI.Tools.Filters;
 using ToolControlGUI.Tools.Verifications;
 using ToolControlOperations;
 using ToolControlSystem.Enums;
+using static ToolControlDevice.Events;
 
 namespace ToolControlDevice.Tools
 {
@@ -118,7 +119,7 @@ namespace ToolControlDevice.Tools
 		{
 			// Only verified issue results are kept, and ids already present are skipped so the
 			// list stays free of duplicates.
-			mPreVerifiedToolIds.AddRange(requestResults.Where(r => r.Verified.GetValueOrDefault() && r.RequestType == VerificationType.Issue && !mPreVerifiedToolIds.Contains(r.ToolId)).Select(r => r.ToolId));
+			mPreVerifiedToolIds.AddRange(requestResults.Where(r => r.Verified.GetValueOrDefault() && r.RequestType == VerificationType.BeingIssued && !mPreVerifiedToolIds.Contains(r.ToolId)).Select(r => r.ToolId));
 			Refresh();
 		}
 
@@ -195,7 +196,7 @@ namespace ToolControlDevice.Tools
 		protected override void Refresh(bool rebuildList = false)
 		{
 			// Assumes the device has a tool id; Value throws if it is null.
-			AllUsersStats.DeviceHasAlerts = mInfo.IsDeviceStatusAlerted(mDeviceInfo.Device.ToolId.Value);
+			AllUsersStats.DeviceHasAlerts = DeviceStatusHelper.IsDeviceStatusAlerted(mInfo, mDeviceInfo.Device.ToolId.Value);
 			base.Refresh(rebuildList);
 		}
 

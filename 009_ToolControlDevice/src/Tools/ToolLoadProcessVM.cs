@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Database;
+using Database.DisplayClasses;
 using ToolControlDevice.Hardware.Compartments;
 using ToolControlDevice.Hardware.LockerHub.CompartmentEdit;
 using ToolControlGUI;
@@ -13,6 +14,13 @@ namespace ToolControlDevice.Tools
 {
 	public partial class ToolLoadProcessVM : CompartmentEditProcessVM
 	{
+		/// <param name="inventoryToLoad">The tool to load; null lets the user pick it first.</param>
+		public ToolLoadProcessVM(IDeviceInfo info, System.Action<object> callback, ToolDisplay inventoryToLoad, ToolDisplayCache toolDisplayCache)
+			: base(info, toolDisplayCache, callback, null, true, new ToolLoadAddressSelector(info, inventoryToLoad), new CompartmentOperationSelectorToolLoad(info))
+		{
+			mNewInventory = inventoryToLoad;
+		}
+
 		/// <summary>
 		/// The two tool-selection steps run before every step of the base compartment edit process,
 		/// in this order, because the address selector needs the chosen tool.

@@ -44,17 +44,17 @@ namespace ToolControlDevice.Tools
         {
             List<AbstractFilterCandidate> filters = new List<AbstractFilterCandidate>
             {
-                new ToolDisplayAlertsFilter(this.UserFilterManager, this.Info, invertImage: false),
-                new ToolDisplayManagedOutOfBoxFilter(this.UserFilterManager, this.Info, invertImage: false),
+                new ToolDisplayAlertsFilter(this.UserFilterManager, this.Info, false),
+                new ToolDisplayManagedOutOfBoxFilter(this.UserFilterManager, this.Info, false),
                 new ToolDisplayStatusFilter(this.UserFilterManager, this.Info, null, false, false),
-                new ToolDisplayAssignedEmployeeFilter(this.UserFilterManager, this.Info), //Tools assigned specifically to particular employees
+                new ToolDisplayAssignedEmployeeFilter(this.UserFilterManager, this.Info, null), //Tools assigned specifically to particular employees
             };
 
             // The issued-employee filter is only useful when tools issued to other employees can
             // appear in the list.
             if (this.mUserHasPermissionToReturnOtherUsersTools)
             {
-                filters.Add(new ToolDisplayIssuedEmployeeFilter(this.UserFilterManager, this.Info));
+                filters.Add(new ToolDisplayIssuedEmployeeFilter(this.UserFilterManager, this.Info, null));
             }
             return filters;
         }

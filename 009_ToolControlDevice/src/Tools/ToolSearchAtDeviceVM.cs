@@ -4,7 +4,6 @@ namespace ToolControlDevice.Tools
     using ToolControlGUI.Tools;
     using ToolControlGUI.Tools.DisplayClasses;
     using ToolControlGUI.Tools.Filters;
-    using ToolControlGUI.Tools.Only;
     using ToolControlSystem.Enums;
     using ToolControlSystem.LocalizedText;
     using ToolControlSystem.Wcf;
@@ -38,14 +37,14 @@ namespace ToolControlDevice.Tools
             // would have nothing to narrow.
             if (this.mDeviceInfo.DeviceLocation.LocationType.HasDrawers())
             {
-                this.UserFilterManager.AvailableFilters.Add(new ToolDisplayDrawerFilter(this.UserFilterManager, this.mDeviceInfo));
+                this.UserFilterManager.AvailableFilters.Add(new ToolDisplayDrawerFilter(this.UserFilterManager, this.mDeviceInfo, null));
             }
 
             // The assigned-employee filter is added only where the location type supports assigned
             // tools.
             if (this.mDeviceInfo.DeviceLocation.LocationType.SupportsAssignedTools())
             {
-                this.UserFilterManager.AvailableFilters.Add(new ToolDisplayAssignedEmployeeFilter(this.UserFilterManager, this.Info));
+                this.UserFilterManager.AvailableFilters.Add(new ToolDisplayAssignedEmployeeFilter(this.UserFilterManager, this.Info, null));
             }
         }
 

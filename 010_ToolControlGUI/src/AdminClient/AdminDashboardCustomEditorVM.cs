@@ -9,6 +9,7 @@ using GuiShared.ViewModels;
 using ToolControlGUI.Shared;
 using ToolControlSystem;
 using ToolControlSystem.DisplayClasses;
+using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.LocalizedEnums;
 using ToolControlSystem.LocalizedText;

@@ -5,7 +5,6 @@ using Database.ChangeLogging;
 using GuiShared;
 using GuiShared.GuiUpdaters;
 using GuiShared.Printers;
-using ToolControlGUI.NotificationsGUI;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 

@@ -8,7 +8,6 @@ using System.Windows.Input;
 using Common;
 using GuiShared;
 using GuiShared.GuiUpdaters;
-using GuiShared.Interfaces;
 using GuiShared.ViewModels;
 using ToolControlGUI.AdminClient;
 using ToolControlGUI.Employees.Certifications;
@@ -23,13 +22,10 @@ using ToolControlGUI.MasterTools.Verifications;
 using ToolControlGUI.Shared;
 using ToolControlGUI.Tools.StatusTypes;
 using ToolControlSystem;
-using ToolControlSystem.DataTypes;
 using ToolControlSystem.Enums;
 using ToolControlSystem.EventLog;
-using ToolControlSystem.Interfaces.ExpectedVerification;
 using ToolControlSystem.LocalizedEnums;
 using ToolControlSystem.LocalizedText;
-using ToolControlSystem.SoundRecognition;
 using ToolControlSystem.Wcf;
 
 namespace ToolControlGUI.AdminClient

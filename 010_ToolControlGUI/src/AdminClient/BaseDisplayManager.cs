@@ -7,13 +7,11 @@ namespace ToolControlGUI.AdminClient
     using System.ComponentModel;
 
     using Database;
-    using Interfaces;
     using Common;
     using Common.EventAggregator.Events;
     using GuiShared;
     using static GuiShared.Events;
     using GuiShared.ViewModels;
-    using Shared;
     using ToolControlOperations;
     using ToolControlSystem;
     using ToolControlSystem.DisplayClasses;

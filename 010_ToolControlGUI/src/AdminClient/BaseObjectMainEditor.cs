@@ -1,15 +1,12 @@
 using Common;
 using GuiShared;
 using GuiShared.GuiUpdaters;
-using GuiShared.Interfaces;
 using GuiShared.ViewModels;
 using System;
 using System.Windows;
 using ToolControlSystem;
-using ToolControlSystem.DataTypes;
 using ToolControlSystem.Enums;
 using ToolControlSystem.EventLog;
-using ToolControlSystem.SoundRecognition;
 using ToolControlSystem.Wcf;
 using ToolControlGUI.Shared;
 using ToolControlSystem.Interfaces;

@@ -11,7 +11,6 @@ using ToolControlGUI.Diagnostics;
 using ToolControlGUI.HardwareInterfaces.WebCam;
 using ToolControlGUI.Reports;
 using ToolControlGUI.Shared;
-using ToolControlGUI.ViewModels.Employee;
 using ToolControlReports.Reports;
 using ToolControlSystem.Enums;
 using ToolControlSystem.EventLog;

@@ -6,8 +6,8 @@ namespace ToolControlGUI.AdminClient
     using Common;
     using GuiShared;
     using GuiShared.ViewModels;
-    using Shared;
-    using Shared.SelectorButtons;
+    using ToolControlGUI.Shared;
+    using ToolControlGUI.Shared.SelectorButtons;
     using ToolControlSystem.Enums;
     using ToolControlSystem.Interfaces;
 

@@ -9,8 +9,6 @@ using ToolControlGUI.Printer;
 using ToolControlGUI.Shared;
 using ToolControlGUI.TechnicalSupport;
 using ToolControlGUI.UserDefinedFields;
-using ToolControlGUI.UtilitiesScreens;
-using ToolControlGUI.UtilitiesScreens.Printers;
 using ToolControlGUI.ServiceInterface;
 using ToolControlGUI.TrackingBags;
 using System;
@@ -21,7 +19,6 @@ using System.Linq;
 using System.Windows.Data;
 using System.Windows.Input;
 using ToolControlGUI.Locations.Profiles;
-using ToolControlGUI.Devices.Lockers;
 using GuiShared.GuiUpdaters;
 using Common;
 using ToolControlSystem.Wcf;
@@ -205,7 +202,7 @@ namespace ToolControlGUI.AdminClient
                 conn.Open();
                 // The result is indexed by the integer value of the Permissions enum, so the array
                 // must cover every permission that is looked up below.
-                permissions = new Database.Update.ProfileDb(conn).GetEmployeeCombinedPermissions(mInfo.CurrentEmployee.Id, ToolControlSystem.EventLog.EventLog.ROOT_LOCATION_ID);
+                permissions = new Database.Update.ProfileDb(conn, false).GetEmployeeCombinedPermissions(mInfo.CurrentEmployee.Id, ToolControlSystem.EventLog.EventLog.ROOT_LOCATION_ID);
             }
 
             TreeView.Add(new SettingsTreeNode(About, () => new AboutVM(mAdminInfo), null));
@@ -269,7 +266,7 @@ namespace ToolControlGUI.AdminClient
 
             TreeView.Add(new SettingsTreeNode(Import, () => new ImportSelectorVM(mInfo), null));
 
-            var diagnostics = new SettingsTreeNode(Diagnostics, () => new DiagnosticsVM(mInfo), null);
+            var diagnostics = new SettingsTreeNode(ToolControlSystem.LocalizedText.GUIStrings.Diagnostics, () => new DiagnosticsVM(mInfo), null);
             TreeView.Add(diagnostics);
 
             var localSetup = new SettingsTreeNode(LocalSettings, null);

@@ -220,7 +220,7 @@ namespace ToolControlGUI.Dashboard
             // The flag is cleared and the old selection restored only after the view refresh runs
             // on the UI thread; the row is matched by ObjectId because the list now holds new
             // objects, and a vanished row gives a null selection.
-            ThreadHelper.RefreshOnUIThread(StatusItemsView, () =>
+            ThreadHelper.RefreshOnUIThread(StatusItemsView, callback: () =>
             {
                 mIgnoreSelectionChanged = false;
                 if (oldSelectedItem != null)

@@ -66,7 +66,7 @@ namespace ToolControlGUI.Dashboard
       }
       else
       {
-        var selectors = availableReports.Select(r => new ReportSelection(r.Id, r.ReportType, r.Name, r.Description, r.Owner)).ToList();
+        var selectors = availableReports.Select(r => new ReportSelection(r.Id, r.ReportType, r.Name, r.Description, r.Owner, r.Data)).ToList();
         new ListPickerOverlayVM(mInfo, GUIStrings.CustomReportSelectForControl + (isPersonalDashboard ? string.Empty : ("\n" + GUIStrings.CustomReportGlobalDashboardMustBePublic)), selectors, null, (IScreenObject sr) => OnCustomReportSelected(callback, sr)).Launch();
       }
     }

@@ -5,7 +5,6 @@ using Common.EventAggregator.Events;
 using Database;
 using Database.Update;
 using GuiShared;
-using GuiShared.AdminClient;
 using static GuiShared.Events;
 using GuiShared.GuiUpdaters;
 using GuiShared.ServiceInterface;
@@ -402,7 +401,7 @@ namespace ToolControlGUI.Dashboard
             if (hotLink.Id != -1) // Hotlink to a specific customization
             {
                 // Loads the layout of one stored customization by id, for editing.
-                var customization = new DbSyncer(mInfo).StreamCustomizations(id: hotLink.Id).FirstOrDefault();
+                var customization = new DbSyncer(mInfo).StreamCustomizations(customId: hotLink.Id).FirstOrDefault();
                 LoadWidgets(mInfo.CustomizationOptions.GetCustomizedDashboard(customization));
             }
             else // Editing for the current target, either the current employee or all

@@ -3,7 +3,6 @@
 using Common;
 using Database.DisplayClasses;
 using GuiShared;
-using GuiShared.LocalizedText;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.LocalizedText;

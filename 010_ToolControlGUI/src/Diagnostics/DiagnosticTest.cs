@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 
 using ToolControlSystem;
 using ToolControlSystem.Enums;
-using ToolControlSystem.HardwareControlStructures;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.Wcf;
 

@@ -1,9 +1,6 @@
 using Common;
-using Database.Query;
 using Database.Update;
 using GuiShared;
-using GuiShared.ApplicationStates.Helpers;
-using GuiShared.ApplicationStates.SingleNavigatorStates;
 using static GuiShared.Events;
 using GuiShared.GuiUpdaters;
 using GuiShared.ViewModels;
@@ -74,6 +71,63 @@ namespace ToolControlGUI.Diagnostics
         private bool m_IncludeDeviceWindowsEventLogs;
         private bool m_IncludeDeviceDatabase;
         #endregion Fields
+
+        #region Construction
+
+        /// <summary>
+        /// Without a device location only the logs of the service and of this computer can be
+        /// downloaded; with one, the device's logs, data and database too.
+        /// </summary>
+        public DiagnosticsOverlayVM(IDisplayManagerInfo info, int? deviceLocationId = null)
+            : base(GUIStrings.Diagnostics, info)
+        {
+            this.mInfo = info;
+            this.m_LockObject = new object();
+            this.m_DeviceFileTransferQueue = new Queue<WcfFileTransferRequest>();
+            this.m_ProgressLog = new StringBuilder();
+            this.m_DeviceLocationId = deviceLocationId;
+
+            using (DbConnection connection = Database.DalFactory.GetDbConnection(info.DbConnectionString))
+            {
+                connection.Open();
+                var locationGetter = new Database.Getters.WcfLocationGetter(connection);
+                this.m_RootLocation = locationGetter.GetByPrimaryKey(EventLog.ROOT_LOCATION_ID);
+                if (deviceLocationId != null)
+                {
+                    this.m_DeviceLocation = locationGetter.GetByPrimaryKey(deviceLocationId.Value);
+                    this.m_DeviceLocationType = this.m_DeviceLocation?.LocationType ?? default(LocationTypes);
+                    this.m_DeviceSerialNumber = new Database.Getters.WcfDeviceGetter(connection).GetByInventoryLocationId(deviceLocationId.Value)?.SerialNumber;
+                }
+            }
+
+            // The last week, everything of the service and of this computer, and of the device
+            // when there is one.
+            this.m_EndDate = DateTime.Today;
+            this.m_StartDate = DateTime.Today.AddDays(-7);
+            this.m_IncludeServiceLog = info.ServiceInterface != null;
+            this.m_IncludeLocalLog = true;
+            this.m_IncludeDeviceLog = deviceLocationId != null;
+
+            this.StartCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.DiagnosticLogDownload)
+            {
+                CanExecuteDelegate = x => this.ShowInputControls,
+                ExecuteDelegate = x => this.StartExecute()
+            };
+            this.SuccessOkCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.DiagnosticLogDownload)
+            {
+                CanExecuteDelegate = x => true,
+                ExecuteDelegate = x => this.SuccessOkCommandExecute()
+            };
+
+            if (deviceLocationId != null)
+            {
+                this.mInfo.EventManager.GetEvent<FileTransferRequestUpdateEvent>().Subscribe(this.OnFileTransferComplete, Common.EventAggregator.Events.ThreadOption.BackgroundThread, true);
+            }
+
+            this.InputMode();
+        }
+
+        #endregion Construction
 
         #region Properties
 
@@ -581,7 +635,7 @@ namespace ToolControlGUI.Diagnostics
                                     .Select(v => new ValueTuple<ReportHeadersEnum, string>(v.Name, v.DisplayName)).ToList();
 
                                 lastOperation = "Exporting report";
-                                var exporter = ReportFactory.ExporterFactory(ReportAttachmentTypes.Excel, report.Name, FormatHelper.ExportSubTitlesGetter(report, location), selectedHeaders, reportData);
+                                var exporter = ReportFactory.ExporterFactory(ReportAttachmentTypes.Xlsx, report.Name, FormatHelper.ExportSubTitlesGetter(report, location), selectedHeaders, reportData);
                                 exporter.Execute(localTemporaryPendingUpdatesFilePath);
 
                                 lastOperation = "Adding Report to Zip";

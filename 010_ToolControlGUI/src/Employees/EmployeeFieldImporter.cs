@@ -12,6 +12,7 @@ using GuiShared;
 using ToolControlSystem.EventLog;
 using ToolControlSystem.LocalizedText;
 using ToolControlSystem.Wcf;
+using static ToolControlSystem.BaseObjectTarget;
 
 namespace ToolControlGUI.Employees
 {

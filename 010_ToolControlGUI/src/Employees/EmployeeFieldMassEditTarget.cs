@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using ToolControlSystem;
-using ToolControlSystem.Validators;
 using System.Data.Common;
 using ToolControlSystem.Wcf;
 

@@ -72,7 +72,7 @@ namespace ToolControlGUI.Employees
             using (DbConnection conn = DalFactory.GetDbConnection(mInfo.DbConnectionString))
             { 
                 conn.Open();
-                var empDb = new EmployeeDb(conn);
+                var empDb = new EmployeeDb(conn, false);
                 Employee = empDb.GetById(id);
             }
         }

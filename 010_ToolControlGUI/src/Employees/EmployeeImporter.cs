@@ -1,7 +1,6 @@
 using Database;
 using Database.Getters;
 using Database.Update;
-using Database.Update.ValidationHelpers;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -1,6 +1,5 @@
 using Database;
 using Database.Getters;
-using Database.Update.ValidationHelpers;
 using System.Security;
 using System.Windows.Controls;
 using ToolControlSystem;

@@ -17,7 +17,6 @@ using ToolControlGUI.Locations;
 using ToolControlOperations;
 using ToolControlSystem.DisplayClasses;
 using ToolControlSystem.LocalizedText;
-using ToolControlSystem.ObjectFormatter;
 using ToolControlSystem.Wcf;
 
 namespace ToolControlGUI.Employees

@@ -5,7 +5,6 @@ using System.Windows.Input;
 using Database;
 using Database.Getters;
 using Database.Update;
-using Database.Update.Prompts;
 using GuiShared;
 using GuiShared.GuiUpdaters;
 using GuiShared.ViewModels;
@@ -54,7 +53,7 @@ namespace ToolControlGUI.Employees
             CertificationsEditor = new EmployeeCertificationsEditorVM(info);
             AddChildEditor(CertificationsEditor);
 
-            AttachmentsVM = new AttachmentsVM(info, WcfAttachmentInfoTransferRequest.ObjectTypes.Employee);
+            AttachmentsVM = new AttachmentsVM(info, WcfAttachmentInfoTransferRequest.ObjectTypes.Employee, false);
             AddChildEditor(AttachmentsVM);
 
             // Whether the command is enabled depends on the cached permission lookup and on
@@ -255,7 +254,7 @@ namespace ToolControlGUI.Employees
                 }
             }
 
-            var vm = new CustodyBulkTransferVM(Info, currentEmployeeId: null, currentDeviceId: null, defaultLocationTypeId: defaultLocationTypeId);
+            var vm = new CustodyBulkTransferVM(Info, finishedCallback: null, localDeviceId: defaultLocationTypeId);
             vm.Launch();
 
             // The employee shown in this editor is the one who receives the tools.

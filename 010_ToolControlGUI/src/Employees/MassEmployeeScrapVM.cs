@@ -2,6 +2,7 @@ using Database.Getters;
 using Database.Validators;
 using System.Collections.Generic;
 using System.Linq;
+using ToolControlSystem;
 using ToolControlSystem.DisplayClasses;
 using ToolControlSystem.LocalizedText;
 using ToolControlSystem.MassEdit;

@@ -55,7 +55,7 @@ namespace ToolControlGUI.History
                 FileInfo = new WcfFileTransferRequest()
                 {
                     Type = FileTypes.ArchiveImage,
-                    FileName = FileTransfer.ArchiveImageFileOps.GetFileName(mTimeStamp, mSerialNumber, mToolId, FilePrefix),
+                    FileName = ToolControlSystem.FileTransfer.ArchiveImageFileOps.GetFileName(mTimeStamp, mSerialNumber, mToolId, FilePrefix),
                     TimeStampTicks = mTimeStamp.Ticks,
                 };
             }

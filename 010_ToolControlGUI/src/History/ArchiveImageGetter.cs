@@ -44,7 +44,7 @@ namespace ToolControlGUI.History
         {
             if (mSession != null)
             {
-                var fileName = FileTransfer.ArchiveImageFileOps.GetFileName(mSession, mDrawer, mIsClosedImage);
+                var fileName = ToolControlSystem.FileTransfer.ArchiveImageFileOps.GetFileName(mSession, mDrawer, mIsClosedImage);
                 // No TimeStampTicks is set here, unlike the tambour and verification requests.
                 FileInfo = new WcfFileTransferRequest()
                 {

@@ -1,7 +1,6 @@
 using System;
 using ToolControlGUI.Shared;
 using ToolControlSystem;
-using ToolControlSystem.Results;
 using ToolControlSystem.Wcf;
 using System.Collections.Generic;
 using System.Windows;

@@ -50,7 +50,7 @@ namespace ToolControlGUI.History
                 FileInfo = new WcfFileTransferRequest()
                 {
                     Type = FileTypes.ArchiveImage,
-                    FileName = FileTransfer.ArchiveImageFileOps.GetFileName(mTimeStamp, mSerialNumber, mToolId, mVerificationId),
+                    FileName = ToolControlSystem.FileTransfer.ArchiveImageFileOps.GetFileName(mTimeStamp, mSerialNumber, mToolId, mVerificationId),
                     TimeStampTicks = mTimeStamp.Ticks,
                 };
             }

@@ -6,7 +6,6 @@ using Database.Getters;
 using Database.Validators;
 using GuiShared;
 using GuiShared.GuiUpdaters;
-using GuiShared.Interfaces;
 using ToolControlGUI.Shared.Importers;
 using ToolControlSystem;
 using ToolControlSystem.DisplayClasses;

@@ -71,7 +71,7 @@ namespace ToolControlGUI.Licensing
 			string notAllowedMessage = null;
 			bool shuttingDown = false;
 			// Null means no license at all, which is treated the same as an unlicensed GUI type.
-			int? daysUntilExpiration = (null == result) ? (int?)null : DaysUntilExpiration( result, DateTime.Now );
+			int? daysUntilExpiration = (null == result) ? (int?)null : result.DaysUntilExpiration( DateTime.Now );
 			if
 			(
 				( null == daysUntilExpiration ) ||
@@ -127,7 +127,7 @@ namespace ToolControlGUI.Licensing
 			(
 			    ( null != licenseInfo ) &&
 				( IsGuiTypeLicensed( licenseInfo, guiType ) ) &&
-				( DaysUntilExpiration( licenseInfo, DateTime.Now ) > DAYS_OF_WARNING )
+				( licenseInfo.DaysUntilExpiration( DateTime.Now ) > DAYS_OF_WARNING )
 			);
 		}   // IsAllGood
 

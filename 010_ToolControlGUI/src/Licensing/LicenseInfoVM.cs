@@ -125,7 +125,7 @@ namespace ToolControlGUI.Licensing
 			// invalid ID throws and nothing is written.
 			UpdateInstallationIdFromArray();
 
-			List<string> results = Validate( LicenseInfo );
+			List<string> results = LicenseInfo.Validate();
 			if ( 0 < results.Count )
 			{
 				throw new ToolControlException

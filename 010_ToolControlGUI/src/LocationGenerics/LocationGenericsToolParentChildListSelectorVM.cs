@@ -28,7 +28,7 @@ namespace ToolControlGUI.LocationGenerics
             using (var conn = Database.DalFactory.GetDbConnection(dbConnectionString))
             {
                 conn.Open();
-                return new Database.Update.LocationGenericDb(conn).GetListOfAll(LocationGenericTypes.ToolCrib);
+                return new Database.Update.LocationGenericDb(conn, false).GetListOfAll(LocationGenericTypes.ToolCrib);
             }
         }
 

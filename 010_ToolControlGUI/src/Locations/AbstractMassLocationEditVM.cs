@@ -1,4 +1,3 @@
-using Database.DbItemInterfaces;
 using GuiShared.GuiUpdaters;
 using ToolControlGUI.Shared;
 using ToolControlSystem;

@@ -7,21 +7,15 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using Database;
 using Database.Getters;
-using Database.Updaters;
 using Database.Validators;
 using GuiShared;
 using ToolControlGUI.AdminClient;
 using ToolControlGUI.Shared;
-using ToolControlGUI.SharedViews;
-using ToolControlGUI.ToolCribs;
 using ToolControlSystem;
 using ToolControlSystem.DisplayClasses;
 using ToolControlSystem.Enums;
 using ToolControlSystem.EventLog;
 using ToolControlSystem.LocalizedText;
-using ToolControlSystem.Misc;
-using ToolControlSystem.Language;
-using ToolControlSystem.Validation;
 using ToolControlSystem.Wcf;
 
 namespace ToolControlGUI.Locations
@@ -29,6 +23,11 @@ namespace ToolControlGUI.Locations
 	public class LocationConfigEditorVM
 		: AbstractDataErrorInfoProvider, IObjectEditorSubUI, IDisposable, ILocationChildEditor
 	{
+		/// <summary>
+		/// Id a location has before it is first saved (as in LocationInfoEditorVM).
+		/// </summary>
+		private const int NewRecordId = -1;
+
 		private readonly IDisplayManagerInfo mInfo;
 		private int mSelectedLocationId = -1;
 		/// <summary>
@@ -149,7 +148,7 @@ namespace ToolControlGUI.Locations
 				}
 
 				WcfLocation selected = new WcfLocationGetter(conn).GetByPrimaryKey(id);
-				RefreshDisplay(selected, conn, permissions, ToolControlData.IDENTITY_NEW_RECORD_ID);
+				RefreshDisplay(selected, conn, permissions, NewRecordId);
 			}
 		}
 
@@ -187,7 +186,7 @@ namespace ToolControlGUI.Locations
 				conn.Open();
 				// A new location is given the new-record id, so RefreshDisplay loads the config
 				// from homeLocationId.
-				WcfLocation loc = new WcfLocation(type) { Id = ToolControlData.IDENTITY_NEW_RECORD_ID };
+				WcfLocation loc = new WcfLocation(type) { Id = NewRecordId };
 				RefreshDisplay(loc, conn, permissions, homeLocationId);
 			}
 		}
@@ -338,7 +337,7 @@ namespace ToolControlGUI.Locations
 
 				// A new record has no applied config of its own, so its home location's config is
 				// shown instead.
-				int refreshLocation = (location.Id == ToolControlData.IDENTITY_NEW_RECORD_ID) 
+				int refreshLocation = (location.Id == NewRecordId) 
 					? homeLocationId : location.Id;
 
 				IsChanged = false;
@@ -375,7 +374,7 @@ namespace ToolControlGUI.Locations
 					// too. Switching to "inherit" can then display it without another query. With
 					// no parent, the new-record id is used for the lookup. If nothing is found,
 					// the location's own name is shown as the source.
-					int inheritedConfigLocation = locationGetter.GetByChildLocationId(config.LocationId)?.Id ?? ToolControlData.IDENTITY_NEW_RECORD_ID;
+					int inheritedConfigLocation = locationGetter.GetByChildLocationId(config.LocationId)?.Id ?? NewRecordId;
 					mInheritedConfig = configGetter.GetAppliedConfigForLocationId(inheritedConfigLocation);
 					if (mInheritedConfig != null)
 					{ 
@@ -1089,9 +1088,9 @@ namespace ToolControlGUI.Locations
 				case nameof(InactivityTimeoutText):
 					if (int.TryParse(InactivityTimeoutText, out int InactivityTimeout))
 					{
-						// The validator sets retVal through ref only when the value is out of
-						// range. Otherwise it stays null.
-						WcfConfigValidator.ValidateInactivityTimeout(InactivityTimeout, mSelectedLocationId, ref retVal);
+						// The validator gives retVal an error only when the value is out of
+						// range. Otherwise it is null.
+						WcfConfigValidator.ValidateInactivityTimeout(InactivityTimeout, mSelectedLocationId, out retVal);
 					}
 					else
 					{
@@ -1102,7 +1101,7 @@ namespace ToolControlGUI.Locations
 				case nameof(DrawerOpenTimeoutText):
 					if (int.TryParse(DrawerOpenTimeoutText, out int DrawerOpenTimeout))
 					{
-						WcfConfigValidator.ValidateDrawerOpenTimeout(DrawerOpenTimeout, mSelectedLocationId, ref retVal);
+						WcfConfigValidator.ValidateDrawerOpenTimeout(DrawerOpenTimeout, mSelectedLocationId, out retVal);
 					}
 					else
 					{
@@ -1113,7 +1112,7 @@ namespace ToolControlGUI.Locations
 				case nameof(CribSessionTimeoutText):
 					if (int.TryParse(CribSessionTimeoutText, out int CribSessionTimeout))
 					{
-						WcfConfigValidator.ValidateCribSessionTimeout(CribSessionTimeout, mSelectedLocationId, ref retVal);
+						WcfConfigValidator.ValidateCribSessionTimeout(CribSessionTimeout, mSelectedLocationId, out retVal);
 					}
 					else
 					{
@@ -1124,7 +1123,7 @@ namespace ToolControlGUI.Locations
 				case nameof(AdminSessionTimeoutText_Minutes):
 					if (int.TryParse(AdminSessionTimeoutText_Minutes, out int AdminSessionTimeout))
 					{
-						WcfConfigValidator.ValidateAdminSessionTimeout_Minutes(AdminSessionTimeout, mSelectedLocationId, ref retVal);
+						WcfConfigValidator.ValidateAdminSessionTimeout_Minutes(AdminSessionTimeout, mSelectedLocationId, out retVal);
 					}
 					else
 					{
@@ -1135,7 +1134,7 @@ namespace ToolControlGUI.Locations
 				case nameof(PortalSessionTimeoutText):
 					if (int.TryParse(PortalSessionTimeoutText, out int PortalSessionTimeout))
 					{
-						WcfConfigValidator.ValidatePortalSessionTimeout(PortalSessionTimeout, mSelectedLocationId, ref retVal);
+						WcfConfigValidator.ValidatePortalSessionTimeout(PortalSessionTimeout, mSelectedLocationId, out retVal);
 					}
 					else
 					{
@@ -1146,7 +1145,7 @@ namespace ToolControlGUI.Locations
 				case nameof(ArchiveImageQuality):
 					if (int.TryParse(ArchiveImageQuality, out int ArchiveImageQualityInt))
 					{
-						WcfConfigValidator.ValidateArchiveImageQuality(ArchiveImageQualityInt, mSelectedLocationId, ref retVal);
+						WcfConfigValidator.ValidateArchiveImageQuality(ArchiveImageQualityInt, mSelectedLocationId, out retVal);
 					}
 					else
 					{

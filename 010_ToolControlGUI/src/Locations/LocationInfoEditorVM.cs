@@ -458,6 +458,13 @@ namespace ToolControlGUI.Locations {
         public bool CanEditTag => CanEditInfo;
         public string TagGeneratePrefix => "L";
 
+        /// <summary>
+        /// The location shown is the device this client runs on.
+        /// </summary>
+        public bool IsCurrentDeviceLocation() {
+            return mLocation != null && mLocation.Id == mInfo.EventInfo.DeviceLocationId;
+        }
+
         public void PrintTag() {
             // A blank or whitespace tag prints nothing. The label description is the location's
             // display name.

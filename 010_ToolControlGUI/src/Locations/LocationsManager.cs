@@ -22,7 +22,6 @@ using ToolControlSystem.Interfaces;
 using ToolControlSystem.LocalizedText;
 using ToolControlSystem.Wcf;
 using ToolControlOperations;
-using ConfigurationDataObjects;
 
 namespace ToolControlGUI.Locations
 {

@@ -17,7 +17,7 @@ namespace ToolControlGUI.Locations
         /// nodes whose parent is disabled, so a disabled chain is skipped and its enabled
         /// descendants become roots.
         /// </summary>
-        public static ObservableCollectionRange<LocationTreeNode> BuildEnabledNodeTree(IEnumerable<LocationTreeDisplay> treeList, int? initialSelectionId)
+        public static ObservableCollectionRange<LocationTreeNode> BuildEnabledNodeTree(IEnumerable<LocationTreeDisplay> treeList, int? initialSelectionId = null)
         {
             using (var relations = treeList.GetEnumerator())
             {

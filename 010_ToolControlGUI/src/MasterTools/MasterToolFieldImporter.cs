@@ -8,12 +8,12 @@ using Database.Validators;
 using GuiShared;
 using ToolControlGUI.Shared.Importers;
 using ToolControlSystem;
-using ToolControlSystem.BaseObjectDifferencing;
 using ToolControlSystem.DisplayClasses;
 using ToolControlSystem.Enums;
 using ToolControlSystem.EventLog;
 using ToolControlSystem.LocalizedText;
 using ToolControlSystem.Wcf;
+using static ToolControlSystem.BaseObjectTarget;
 
 namespace ToolControlGUI.MasterTools
 {

@@ -11,7 +11,6 @@ using ToolControlGUI.Shared.FileManagement;
 using ToolControlGUI.Tools.Pockets;
 using ToolControlGUI.UserDefinedFields;
 using ToolControlReports;
-using ToolControlReports.Entities;
 using GuiShared;
 using static GuiShared.Events;
 using GuiShared.ViewModels;
@@ -20,9 +19,7 @@ using System.Linq;
 using System.Windows.Input;
 using System.Windows.Media;
 using ToolControlSystem;
-using ToolControlSystem.Entities;
 using ToolControlSystem.Enums;
-using ToolControlSystem.Extensions;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.LocalizedEnums;
 using ToolControlSystem.LocalizedText;
@@ -372,7 +369,7 @@ namespace ToolControlGUI.MasterTools
 
       void ChangePhotoExecute()
       {
-         new FilePickerOverlayVM($"{GUIStrings.SelectNewValue}: {GUIStrings.MasterToolImage}", FilePickerTypes.SupportedImageTypes, true, OnNewPhotoSelected, mInfo).Launch();
+         new FilePickerOverlayVM($"{GUIStrings.SelectNewValue}: {GUIStrings.MasterToolImage}", FilePickerTypes.Image, true, OnNewPhotoSelected, mInfo).Launch();
       }
 
       void OnNewPhotoSelected(string path)

@@ -4,7 +4,6 @@ using Database;
 using Database.Getters;
 using Database.Update;
 using GuiShared;
-using GuiShared.DisplayManagers;
 using static GuiShared.Events;
 using GuiShared.GuiUpdaters;
 using GuiShared.ViewModels;
@@ -166,7 +165,7 @@ namespace ToolControlGUI.MasterTools
 		private bool AddInstanceCommandCanExecute()
 		{
 			// Uses the permissions for the current location, not a tool's home location.
-			return mSelectedId != -1 && mPermissions[(int) EmployeePermissions.ToolEditingWorkflow];
+			return mSelectedId != -1 && mPermissions[(int) Permissions.ToolCanEditInfo];
 		}
 
 		public void AddInstanceCommandExecute()
@@ -210,7 +209,7 @@ namespace ToolControlGUI.MasterTools
 			// never be deactivated or reactivated.
 			return (mToolLocationPermissions?.TryGetValue(tool.ToolInfo.HomeLocationID, out permissions) ?? false)
 			       && permissions != null
-			       && permissions[(int) EmployeePermissions.ToolEditingWorkflow]
+			       && permissions[(int) Permissions.ToolCanEditInfo]
 			       && tool.MasterTool.IssueBehavior != IssueBehavior.Consumable;
 		}
 
@@ -330,7 +329,7 @@ namespace ToolControlGUI.MasterTools
 		{
 			using var db = DalFactory.GetDbConnection(mInfo.DbConnectionString);
 			db.Open();
-			var schedDb = new ProfileDb(db);
+			var schedDb = new ProfileDb(db, false);
 			mPermissions = schedDb.GetEmployeeCombinedPermissions(mInfo.CurrentEmployee.Id, mInfo.CurrentLocation.Id);
 
 			var locations = new LocationTreeDb(db).GetListOfChildrenIds(

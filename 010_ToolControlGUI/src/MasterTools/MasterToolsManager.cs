@@ -17,8 +17,6 @@ using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.LocalizedText;
-using ToolControlSystem.Misc;
-using ToolControlSystem.Terminals;
 using ToolControlSystem.Wcf;
 using Binding = System.Windows.Data.Binding;
 using ToolControlSystem.DisplayClasses;

@@ -1,6 +1,5 @@
 using GuiShared;
 using GuiShared.FileManagement;
-using ToolControlGUI.Shared.Encoders;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.Wcf;

@@ -77,7 +77,7 @@ namespace ToolControlGUI.OpticalToolBox
             // File selection is asynchronous; validation and everything after it continue in
             // OnFoamFilesSelected, and errors thrown there are routed through the error handler
             // factory.
-            new FilePickerOverlayVM($"{GUIStrings.Select}: {GUIStrings.FoamFile}", (FilePickerTypes.TextFile | FilePickerTypes.MultiSelect), Info.ErrorHandlerFactory.Get<string[]>(OnFoamFilesSelected, ConditionLocations.ImportNewFoamFileOverlayVM), Info).Launch();
+            new FilePickerOverlayVM($"{GUIStrings.Select}: {GUIStrings.FoamFile}", FilePickerTypes.FoamFile, Info.ErrorHandlerFactory.Get<string[]>(OnFoamFilesSelected, ConditionLocations.ImportNewFoamFileOverlayVM), Info).Launch();
 
             base.Activate();
         }

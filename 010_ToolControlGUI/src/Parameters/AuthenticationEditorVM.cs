@@ -7,7 +7,6 @@ using Common;
 using GuiShared;
 using GuiShared.ViewModels;
 using ToolControlGUI.Shared;
-using ToolControlGUI.Shared.Plugins;
 using ToolControlOperations;
 using ToolControlSystem;
 using ToolControlSystem.Enums;

@@ -182,22 +182,22 @@ namespace ToolControlGUI.Parameters
 
                     if(!int.TryParse(AllowedAttempts, out int allowedAttempts))
                     {
-                        ve = new ValidationError(ValidationErrorIds.NotInt, ValidationErrorTypes.InvalidType, FieldTypes.IntegerMinAttemptsAllowed, AllowedAttempts);
+                        ve = new ValidationError(-1, ValidationErrorTypes.InvalidType, FieldTypes.IntegerMinAttemptsAllowed, AllowedAttempts);
                     }
                     else
                     {
-                        DeviceServiceLockoutParametersValidator.ValidateDeviceServiceLockoutAttempts(allowedAttempts, ref ve);
+                        DeviceServiceLockoutParametersValidator.ValidateDeviceServiceLockoutAttempts(allowedAttempts, out ve);
                     }   
                     break;
                 case nameof(LockoutDurationMinutes):
 
                     if (!int.TryParse(LockoutDurationMinutes, out int lockoutDurationMinute ))
                     {
-                        ve = new ValidationError(ValidationErrorIds.NotInt, ValidationErrorTypes.InvalidType, FieldTypes.IntegerDeviceLockoutMinutes, LockoutDurationMinutes);
+                        ve = new ValidationError(-1, ValidationErrorTypes.InvalidType, FieldTypes.IntegerDeviceLockoutMinutes, LockoutDurationMinutes);
                     }
                     else
                     {
-                        DeviceServiceLockoutParametersValidator.ValidateDeviceServiceLockoutDuration(lockoutDurationMinute, ref ve);
+                        DeviceServiceLockoutParametersValidator.ValidateDeviceServiceLockoutDuration(lockoutDurationMinute, out ve);
                     }
                     break;
             }

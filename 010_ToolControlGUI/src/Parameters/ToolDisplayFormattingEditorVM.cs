@@ -9,21 +9,15 @@ using System.Data.Common;
 using System.Linq;
 using System.Windows.Input;
 using ToolControlGUI.AdminClient;
-using ToolControlGUI.Parameters.ServicePort;
-using ToolControlGUI.Services;
 using ToolControlGUI.Shared;
-using ToolControlGUI.Settings;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.EventLog;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.LocalizedText;
-using ToolControlSystem.Tools;
 using ToolControlSystem.Wcf;
 using static ToolControlSystem.EventLog.EventLog;
 using static Database.DisplayClasses.ToolDisplayFormatting;
-using ToolControlSystem.Update.DeviceServiceAccess;
-using ToolControlSystem.Devices.Keypads;
 
 namespace ToolControlGUI.Parameters
 {

@@ -10,8 +10,6 @@ using ToolControlGUI.Shared;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;
-using ToolControlSystem.Log;
-using ToolControlSystem.LogEvents;
 using ToolControlSystem.Wcf;
 using LocalizedText = ToolControlSystem.LocalizedText;
 

@@ -10,7 +10,6 @@ using System.Windows.Input;
 using ToolControlReports;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.Enums;
-using ToolControlSystem.BaseClasses;
 
 namespace ToolControlGUI.Reports
 {

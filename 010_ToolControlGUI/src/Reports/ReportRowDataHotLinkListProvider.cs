@@ -107,7 +107,7 @@ namespace ToolControlGUI.Reports
                             using (var con = DalFactory.GetDbConnection(dbConnectionString))
                             {
                                 con.Open();
-                                var masterToolGetter = new WcfMasterToolGetter(con);
+                                var masterToolGetter = new WcfMasterToolGetter(con, null);
                                 masterTool = masterToolGetter.GetByToolId(toolId);
                             }
 
@@ -187,7 +187,7 @@ namespace ToolControlGUI.Reports
                 var toolIds = new List<int>{ ExtractValue(row, ReportHeadersEnum.ToolKeyId) };
                 if (eventLogIds != null)
                 {
-                    if (eventLogIds.Items[EventLogIds.EventLogIdColumns.DataType] == (int)ObjectTypes.ToolCrib)
+                    if (eventLogIds.Items[EventLogIds.EventLogIdColumns.DataType] == (int)EventLogDataTypes.Tools)
                     {
                         toolIds.Add(eventLogIds.Items[EventLogIds.EventLogIdColumns.DataIdIs] ?? -1);
                         toolIds.Add(eventLogIds.Items[EventLogIds.EventLogIdColumns.DataIdWas] ?? -1);
@@ -209,7 +209,7 @@ namespace ToolControlGUI.Reports
                 var locationIds = new List<int> { ExtractValue(row, ReportHeadersEnum.CurrentLocationId) };
                 if (eventLogIds != null)
                 {
-                    if (eventLogIds.Items[EventLogIds.EventLogIdColumns.DataType] == (int)ObjectTypes.Location)
+                    if (eventLogIds.Items[EventLogIds.EventLogIdColumns.DataType] == (int)EventLogDataTypes.Locations)
                     {
                         locationIds.Add(eventLogIds.Items[EventLogIds.EventLogIdColumns.DataIdIs] ?? -1);
                         locationIds.Add(eventLogIds.Items[EventLogIds.EventLogIdColumns.DataIdWas] ?? -1);

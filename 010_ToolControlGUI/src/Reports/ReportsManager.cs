@@ -11,7 +11,6 @@ using GuiShared;
 using static GuiShared.Events;
 using GuiShared.GuiUpdaters;
 using ToolControlGUI.AdminClient;
-using ToolControlReports.GuiUpdaters.DataItems;
 using ToolControlSystem;
 using ToolControlSystem.DisplayClasses;
 using ToolControlSystem.Enums;
@@ -44,8 +43,8 @@ namespace ToolControlGUI.Reports
                 ConditionLocations.AdminDM_ExecuteDeactivate,
                 ConditionLocations.AdminDM_ExecuteClone,
                 ConditionLocations.AdminMainVM_IsVisible,
-                addNewLocation: null,
-                supportsLocalEdit: true)
+                importLocation: null,
+                allowEdits: true)
       {
       }
 
@@ -71,7 +70,7 @@ namespace ToolControlGUI.Reports
          //Add new reports
          WcfReportGetter reportGetter = new WcfReportGetter(dbConnection);
          // Includes reports shared by others as well as the current employee's own.
-         IEnumerable<WcfReport> reports = reportGetter.FilterByOwnerId(mInfo.CurrentEmployee.Id, includeShared: true);
+         IEnumerable<WcfReport> reports = reportGetter.FilterByOwnerId(mInfo.CurrentEmployee.Id, includePublicReports: true);
          
          allReports.AddRange(reports.Select(x => new ReportSelection(x.Id, x.ReportType, x.Name, x.Description, x.Owner, x.Data)));
          

@@ -346,7 +346,7 @@ namespace ToolControlGUI.Reports
 					// Id -1 and the current employee as owner create a new private report, unless
 					// a share is pending.
 					IsNewReport = true;
-					WcfReport report = new WcfReport(-1, data.ReportName, data.ReportDescription, mCurrentReportType.ReportType, Info.CurrentEmployee.Id, CurrentReport.DataContractSerializeReportNodes());
+					WcfReport report = new WcfReport(-1, data.ReportName, data.ReportDescription, mCurrentReportType.ReportType, Info.CurrentEmployee.Id, CurrentReport.DataContractSerializeReportNodes(), false);
 					if (PendingShare)
 					{
 						report.Owner = null;
@@ -382,7 +382,7 @@ namespace ToolControlGUI.Reports
 				IsNewReport = false;
 				// Update keeps the existing id and owner. A pending share replaces the owner with
 				// null.
-				WcfReport report = new WcfReport(mCurrentReportType.Id, name, description, mCurrentReportType.ReportType, mCurrentReportType.Owner, CurrentReport.DataContractSerializeReportNodes());
+				WcfReport report = new WcfReport(mCurrentReportType.Id, name, description, mCurrentReportType.ReportType, mCurrentReportType.Owner, CurrentReport.DataContractSerializeReportNodes(), false);
 				if (PendingShare)
 				{
 					report.Owner = null;
@@ -423,7 +423,8 @@ namespace ToolControlGUI.Reports
 			// The invariant culture is used here so the request data does not depend on the user's
 			// locale.
 			var data = new WcfReportRequestData(mCurrentReportType.ReportType, Info.DbConnectionString, 
-				System.Globalization.CultureInfo.InvariantCulture.Name, TimeZoneInfo.Local.Id, Info.CurrentLocation.Id);
+				System.Globalization.CultureInfo.InvariantCulture.Name, TimeZoneInfo.Local.Id, Info.CurrentLocation.Id,
+				null, mCurrentReportType.IsBuiltInReport ? 0 : mCurrentReportType.Id);
 
 			if (!mCurrentReportType.IsBuiltInReport)
 			{

@@ -62,6 +62,42 @@ namespace ToolControlGUI.Shared
             }
         }
 
+        /// <summary>
+        /// Asks the user to confirm the change of the supported items, naming how many are left
+        /// out; a yes sends the updates, a no cancels. With no supported item there is nothing to
+        /// confirm: the user is told and the operation cancels.
+        /// </summary>
+        protected virtual void PromptUserToConfirmOperation(List<IMassEditItem> massEditItems)
+        {
+            int supportedCount = massEditItems.Count(m => !m.IsUnsupportedRequest);
+            var unsupported = massEditItems.Where(m => m.IsUnsupportedRequest)
+                .GroupBy(m => m.ErrorType)
+                .Select(g => $"{g.Count()} {GUIStrings.Items}: {System.ComponentModel.TypeDescriptor.GetConverter(typeof(ChangeProhibitedReasons)).ConvertToString(g.Key)}")
+                .ToList();
+            unsupported.ForEach(UpdateProgress);
+
+            if (supportedCount == 0)
+            {
+                new MessageOverlayVM(string.Join(Environment.NewLine, unsupported), Info, CancelCommandExecute).Launch();
+                return;
+            }
+
+            string prompt = GetUserPromptToConfirm(supportedCount);
+            string additional = GetAdditionalPromptString(supportedCount);
+            if (additional != null)
+                prompt += Environment.NewLine + additional;
+            if (unsupported.Count > 0)
+                prompt += Environment.NewLine + string.Join(Environment.NewLine, unsupported);
+
+            new DialogOverlayVM(prompt, Info, confirmed =>
+            {
+                if (confirmed)
+                    SendUpdateToService(massEditItems);
+                else
+                    CancelCommandExecute();
+            }).Launch();
+        }
+
         protected virtual bool PerformAdditionalProcessingToListOfUpdates(List<IMassEditItem> massEditItems)
         {
             return true;

@@ -22,6 +22,19 @@ namespace ToolControlGUI.Shared
 	public abstract class AbstractStandardDeviceOverlayVM<T_HEADERCONTENT> : AbstractStandardDeviceOverlayBaseVM<T_HEADERCONTENT, IDisplayManagerInfo>, IStandardDeviceOverlay<T_HEADERCONTENT>
 		where T_HEADERCONTENT : class
 	{
+		/// <summary>
+		/// The commands' enabled state is decided by the CanExecute virtuals below; the flags only
+		/// set the base's initial state.
+		/// </summary>
+		protected AbstractStandardDeviceOverlayVM(string userInstructions, IDisplayManagerInfo info,
+			HelpMenuKey helpMenuKey = HelpMenuKey.None, bool supportsQr = false, int inactivityTimeoutSecs = 0,
+			bool speakUserInstructions = false, bool enableDiagnosticsCommand = false, bool enableCancelCommand = true,
+			bool enableSettingsCommand = false, Action<OverlayFinishTypes> onFinishedCallback = null)
+			: base(userInstructions, info, helpMenuKey, supportsQr, inactivityTimeoutSecs, speakUserInstructions, enableCancelCommand,
+				false, enableDiagnosticsCommand, false, enableSettingsCommand, onFinishedCallback)
+		{
+		}
+
 		protected override ICommand CancelCommandCreate(ConditionLocations defaultLocation, bool defaultWriteToFile, Action defaultExecute, bool defaultCanExecute)
 		{
 			// The defaultCanExecute argument is ignored; the subclass virtual decides instead.

@@ -1,12 +1,9 @@
 using ToolControlGUI.PersonalTools;
 using System.Windows;
 using System.Windows.Controls;
-using GuiShared.Shared.Readers;
 using System.Collections.Generic;
 using GuiShared;
-using GuiShared.PersonalTools;
 using ToolControlSystem.Wcf;
-using ToolControlSystem.LogEvents;
 using Common;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.Enums;

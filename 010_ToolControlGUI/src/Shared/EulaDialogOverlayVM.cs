@@ -10,8 +10,6 @@ using ToolControlSystem.Interfaces;
 using Newtonsoft.Json;
 using ToolControlSystem.LocalizedText;
 using ToolControlSystem.Enums;
-using ToolControlSystem.Interfaces.Static_Functions;
-using ToolControlSystem.StaticFunctions;
 
 namespace ToolControlGUI.Shared
 {

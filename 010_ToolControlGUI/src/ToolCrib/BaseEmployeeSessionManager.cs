@@ -100,7 +100,7 @@ namespace ToolControlGUI.ToolCrib
                 mLocalLocationId = (new WcfDeviceGetter(db).GetForCurrentDevice())?.InventoryLocationId;
             }
 
-            CommitCommand = new AdvancedCommand(info.ErrorHandlerFactory)
+            CommitCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.EmployeeSessionManager_ExecuteCommit)
             {
                 ExecuteDelegate = (x) => ExecuteCommit(),
                 CanExecuteDelegate = (x) => true

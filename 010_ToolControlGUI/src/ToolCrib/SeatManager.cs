@@ -5,7 +5,6 @@ using Database.Getters;
 using GuiShared;
 using GuiShared.Device.Employees;
 using static GuiShared.Events;
-using GuiShared.IsEligibleChecks;
 using GuiShared.ViewModels;
 using System;
 using System.Windows;
@@ -13,24 +12,15 @@ using System.Windows.Input;
 using System.Windows.Media.Imaging;
 using ToolControlGUI.Dashboard;
 using ToolControlGUI.Employees;
-using ToolControlGUI.Employees.Tools;
 using ToolControlGUI.Locations.WorkLocations;
 using ToolControlGUI.Reports;
 using ToolControlGUI.Shared;
 using ToolControlGUI.Shared.SelectorButtons;
-using ToolControlGUI.ToolCrib.Employees;
-using ToolControlGUI.ToolCrib.Geometry;
-using ToolControlGUI.ToolCrib.Inventory;
 using ToolControlGUI.ToolCrib.Signatures;
-using ToolControlGUI.ToolCrib.Tools;
-using ToolControlGUI.Toolkit;
-using ToolControlGUI.Training;
 using ToolControlOperations;
-using ToolControlOperations.ImplicitTrainingUpdates;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Wcf;
-using ToolControlSystem.Wcf.Messages;
 using ToolControlReports;
 
 namespace ToolControlGUI.ToolCrib
@@ -165,7 +155,7 @@ namespace ToolControlGUI.ToolCrib
                     // sound only, so no work location selector opens behind it.
                     if (Info.IsOverlayShowing(this))
                     {
-                        Info.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo());
+                        Info.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.Attention));
                     }
                     else if (perm && TopazSignaturePadHelper.CheckConnection(Info, mConfig))
                     {

@@ -96,7 +96,7 @@ namespace ToolControlGUI.ToolCrib
             {
                 toolInstanceDisplay.GroupingLabel = toolInstanceDisplay.GetGroupingLabel(UseFilterGrouping(toolInstanceDisplay.Tool));
             }
-            RefreshOnUIThread(ToolInstancesCollectionView, true);
+            ThreadHelper.RefreshOnUIThread(ToolInstancesCollectionView, true);
         }
         public void Refresh(ToolDisplay tool)
         {

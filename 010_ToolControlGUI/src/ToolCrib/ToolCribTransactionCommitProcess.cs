@@ -5,7 +5,6 @@ using Database.ChangeLogging;
 using Database.DisplayClasses;
 using GuiShared;
 using static GuiShared.Events;
-using GuiShared.SignaturePad;
 using GuiShared.ViewModels;
 using System;
 using System.Collections.Generic;
@@ -204,7 +203,7 @@ namespace ToolControlGUI.ToolCrib
                 else
                 {
                     if (topPriorityTool is ToolParentDisplay parent && parent.IsInspectionPromptPending)
-                        parent.InspectionRequest(CheckForUserPrompt, previousFinishType, promptIfNotPending: false);
+                        parent.InspectionRequest(CheckForUserPrompt, previousFinishType);
                     else
                     {
                         Log.Write(Log.Type.Warning, $"TopPriorityTool was not null but not handled by any prompt:\n{topPriorityTool.LogInfo()}");
@@ -281,7 +280,7 @@ namespace ToolControlGUI.ToolCrib
                 using (var cn = DalFactory.GetDbConnection(mInfo.DbConnectionString))
                 {
                     cn.Open();
-                    permissions = new Database.Update.ProfileDb(cn, isMainAppConnection: false).GetEmployeeCombinedPermissions(mInfo.CurrentEmployee.Id, mInfo.EventInfo.DeviceLocationId);
+                    permissions = new Database.Update.ProfileDb(cn, useIdentityPK: false).GetEmployeeCombinedPermissions(mInfo.CurrentEmployee.Id, mInfo.EventInfo.DeviceLocationId);
                 }
 
                 var promptList = ClearStatusAtReturnPromptVM.BuildStatusClearPromptListFromReturnedTools(returnedList, permissions);
@@ -393,10 +392,9 @@ namespace ToolControlGUI.ToolCrib
                     SessionSummaryFactory.CreateToolIssueSessionSummaryVM(mUpdates,
                                                                           mInfo,
                                                                           mConfirmedInProcessTools,
-                                                                          autoCloseSeconds: 5,
-                                                                          closeCallback: () => ProcessNextTask(OverlayFinishTypes.Right),
-                                                                          startCallback: printReceiptAction,
-                                                                          latestDestinationChangeVM: null)
+                                                                          timeoutSeconds: 5,
+                                                                          callback: () => ProcessNextTask(OverlayFinishTypes.Right),
+                                                                          printReceiptCallback: printReceiptAction)
                                          .Launch();
                 }
             }, GUIStrings.PleaseWait, mInfo, ConditionLocations.ToolCribTransactionCommitProcess_LN1421,

@@ -10,17 +10,14 @@ using Database;
 using Database.Getters;
 using Database.Update;
 using GuiShared;
-using GuiShared.AutomationProcess;
 using GuiShared.Device.Employees;
 using static GuiShared.Events;
 using GuiShared.ViewModels;
 using ToolControlGUI.HardwareInterfaces.WebCam;
 using ToolControlGUI.Shared;
-using ToolControlGUI.Systems.DisplayManager;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.LocalizedText;
-using ToolControlSystem.ToolClasses;
 using ToolControlSystem.Wcf;
 
 namespace ToolControlGUI.Tools
@@ -33,6 +30,50 @@ namespace ToolControlGUI.Tools
     /// </summary>
     public abstract class AbstractToolDisplayAcceptancePromptVM : AbstractStandardDeviceOverlayVM
     {
+        /// <summary>
+        /// statusExecute, when given, lets the worker change the tool's status from the prompt;
+        /// declineTextOverride replaces the decline button's text.
+        /// </summary>
+        protected AbstractToolDisplayAcceptancePromptVM(IDisplayManagerInfo info, DisplayClasses.ToolDisplay toolDisplay,
+            Action<OverlayFinishTypes> onFinishedCallback, Action statusExecute, string instructions,
+            string declineTextOverride = null, int inactivityTimeoutSecs = 0)
+            : base(instructions, info, HelpMenuKey.None, false, inactivityTimeoutSecs, false, onFinishedCallback)
+        {
+            ToolDisplay = toolDisplay;
+            Instructions = instructions;
+            DeclineButtonText = declineTextOverride ?? GUIStrings.Decline;
+            // Portrait screens stack the tool and the image panel.
+            PanelOrientation = IsPortraitMode ? Orientation.Vertical : Orientation.Horizontal;
+            IdCard = new ToolIdCardVM(info);
+            IdCard.ChangeSelection(toolDisplay, null);
+
+            AcceptCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.AbstractToolDisplayAcceptancePromptVM, HandlerType.DisplayOverlay)
+            {
+                CanExecuteDelegate = x => true,
+                ExecuteDelegate = x => AcceptCommandExecute()
+            };
+            DeclineCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.AbstractToolDisplayAcceptancePromptVM, HandlerType.DisplayOverlay)
+            {
+                CanExecuteDelegate = x => true,
+                ExecuteDelegate = x => DeclineCommandExecute()
+            };
+            ChangeStatusCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.AbstractToolDisplayAcceptancePromptVM, HandlerType.DisplayOverlay)
+            {
+                CanExecuteDelegate = x => statusExecute != null,
+                ExecuteDelegate = x => statusExecute()
+            };
+            ToggleImageStateCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.AbstractToolDisplayAcceptancePromptVM, HandlerType.DisplayOverlay)
+            {
+                CanExecuteDelegate = x => ImageCaptureIsActive && mWebCam != null,
+                ExecuteDelegate = x => ToggleImageStateCommandExecute()
+            };
+            ChangeCameraCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.AbstractToolDisplayAcceptancePromptVM, HandlerType.DisplayOverlay)
+            {
+                CanExecuteDelegate = x => ImageCaptureIsActive && mWebCam?.ActiveCameraCount > 1,
+                ExecuteDelegate = x => ChangeCameraCommandExecute()
+            };
+        }
+
         public Orientation PanelOrientation { get; }
 
         public ICommand AcceptCommand { get; }
@@ -200,7 +241,7 @@ namespace ToolControlGUI.Tools
                 this.UserDefinedFieldTitle02 = fieldTitles[1];
                 this.mConfig = new WcfConfigGetter(dbConnection, null, null).GetAppliedConfigForLocationId(this.Tool.DeviceLocationID);
             }
-            IdCard.ChangeSelection(Tool.ID, locationPath);
+            IdCard.ChangeSelection(ToolDisplay, locationPath);
 
             // Paired with the Publish(false) in OnFinished; every Activate needs a matching finish
             // to undo it.

@@ -1,13 +1,11 @@
 using Common;
 using Database.DisplayClasses;
 using GuiShared;
-using GuiShared.ComboLists;
 using LocalizedText = ToolControlSystem.LocalizedText.GUIStrings;
 using ToolControlGUI.Shared;
 using ToolControlGUI.Tools.DisplayClasses;
 using ToolControlOperations;
 using ToolControlSystem.Enums;
-using ToolControlSystem.Validation;
 using ToolControlSystem.Wcf;
 using System;
 using System.Collections.Generic;
@@ -92,7 +90,7 @@ namespace ToolControlGUI.Tools
          }
 
          EditInstanceCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.AllDialogs,
-            requiredToolControlAccessLevel: HandlerType.DisplayOverlay, showInternalError: true)
+            handlerTypeOverride: HandlerType.DisplayOverlay)
          {
             CanExecuteDelegate = x => supportsEditInstance,
             ExecuteDelegate = EditInstanceCommandExecute

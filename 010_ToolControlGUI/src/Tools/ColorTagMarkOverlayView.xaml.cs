@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using ToolControlSystem.Enums;
-using ToolControlSystem.General;
 
 namespace ToolControlGUI.Tools {
     /// <summary>

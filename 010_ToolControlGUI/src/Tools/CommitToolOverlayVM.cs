@@ -157,7 +157,7 @@ namespace ToolControlGUI.Tools
 		protected override bool SaveChangesCommandExecute()
 		{
 			// This class is special in that the data must be saved through WCF not regular DB Access.
-			return ExceptionHelper.ExceptionDisplayHandler(ConditionLocations.CommitToolHotkeyVM_SaveChangesCommandExecute, Info, () =>
+			return ExceptionHelper.ExceptionDisplayHandler<bool?>(ConditionLocations.CommitToolHotkeyVM_SaveChangesCommandExecute, Info, () =>
 			{
 				SaveChangesWrapped();
 				return true;
@@ -354,7 +354,7 @@ namespace ToolControlGUI.Tools
 						using (var connection = DalFactory.GetDbConnection(Info.DbConnectionString))
 						{
 							connection.Open();
-							var device =  new WcfDeviceGetter(connection, wcfDataExport: null).GetForCurrentDevice();
+							var device =  new WcfDeviceGetter(connection).GetForCurrentDevice();
 							inventoryLocationId = device?.InventoryLocationId;
 						}
 					}

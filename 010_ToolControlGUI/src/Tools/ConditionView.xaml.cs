@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using ToolControlSystem.Enums;
-using ToolControlSystem.ToolVerification;
 
 namespace ToolControlGUI.Tools
 {

@@ -12,10 +12,9 @@ namespace ToolControlGUI.Tools
     {
         public ToolAddOverlayVM(IDisplayManagerInfo info, int masterToolId, WcfEmployee sessionEmployee, int homeLocationId) : base(info, sessionEmployee)
         {
-            // The factory also returns the default tool; both are handed to the change view model
-            // so it can tell edited values from defaults.
-            var newTool = DisplayClasses.ToolDisplayFactory.CreateNewToolDisplay(info.DbConnectionString, masterToolId, homeLocationId, info.UserDefinedFieldCache, out var defaultTool);
-            ToolChangeVM.SelectedToolChanged(newTool, defaultTool);
+            // The factory also returns the default tool, which is not needed here.
+            var newTool = DisplayClasses.ToolDisplayFactory.CreateNewToolDisplay(info.DbConnectionString, masterToolId, homeLocationId, info.UserDefinedFieldCache, out _);
+            ToolChangeVM.SelectedToolChanged(newTool);
             UserInstructions = GUIStrings.Adding + " " + newTool.MasterTool.PartNumber;
         }
 

@@ -1,25 +1,16 @@
 using System;
 using System.Data.Common;
-using ToolControlGUI.Core.Controls;
 using ToolControlGUI.Shared;
 using ToolControlGUI.Tools.DisplayClasses;
 using ToolControlGUI.Tools.Verifications;
 using Database;
 using Database.ChangeLogging;
-using Database.ChangeLogging.ChangeLoggers;
-using Database.DbParameters;
-using Database.Factories;
-using Database.ForeignBindings;
 using Database.Getters;
 using GuiShared;
 using static GuiShared.Events;
 using GuiShared.ViewModels;
 using ToolControlSystem;
-using ToolControlSystem.Authorization;
 using ToolControlSystem.Enums;
-using ToolControlSystem.Exceptions;
-using ToolControlSystem.Factories;
-using ToolControlSystem.ToolVerification;
 using ToolControlSystem.Wcf;
 namespace ToolControlGUI.Tools
 {
@@ -34,7 +25,7 @@ namespace ToolControlGUI.Tools
             // The lambda uses theTool, which is passed in by the caller, not the captured tool.
             tool.IssuedStateChange_VerificationUpdate = (theTool, beingIssued, silentMode) =>
             {
-                theTool.IssuedStateChange(beingIssued, info, silentMode, getterFunc: toolGetter);
+                ToolVerificationExtensionMethods.IssuedStateChange(theTool, beingIssued, info, silentMode, toolGetter);
             };
             // The overlay is always built for the employee who is current when the request fires,
             // not when the callback was added.

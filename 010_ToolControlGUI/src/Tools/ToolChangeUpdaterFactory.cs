@@ -9,7 +9,6 @@ using GuiShared;
 using GuiShared.GuiUpdaters;
 using ToolControlOperations;
 using ToolControlSystem;
-using ToolControlSystem.EventNotification;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.Wcf;
 using Database.ChangeLogging;

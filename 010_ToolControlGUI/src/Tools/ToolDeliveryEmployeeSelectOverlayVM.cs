@@ -4,7 +4,7 @@ namespace ToolControlGUI.Tools
 	using System.Collections.Generic;
 	using System.Windows.Input;
 	using GuiShared.ViewModels;
-	using Shared;
+	using ToolControlGUI.Shared;
 	using ToolControlSystem.Enums;
 	using ToolControlSystem.Wcf;
 

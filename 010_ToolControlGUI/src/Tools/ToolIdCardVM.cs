@@ -16,7 +16,6 @@ using ToolControlGUI.AdminClient;
 using ToolControlGUI.MasterTools;
 using ToolControlGUI.Shared;
 using ToolControlGUI.Tools.DisplayClasses;
-using ToolControlGUI.Tools.DisplayClasses.WorkFlowProcesses;
 
 using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;

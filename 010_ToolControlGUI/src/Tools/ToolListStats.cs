@@ -5,7 +5,6 @@ using Common;
 using Database;
 using Database.DisplayClasses;
 using ToolControlGUI.Tools.DisplayClasses;
-using ToolControlGUI.Tools.EditInUseTool;
 using ToolControlSystem.Wcf;
 
 namespace ToolControlGUI.Tools

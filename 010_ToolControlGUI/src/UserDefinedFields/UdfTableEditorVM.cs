@@ -49,7 +49,7 @@ namespace ToolControlGUI.UserDefinedFields
                 conn.Open();
                 // Only the permission at the root location decides whether add, edit and delete
                 // are enabled.
-                CanEditInfo = new ProfileDb(conn)
+                CanEditInfo = new ProfileDb(conn, false)
                               .GetEmployeeCombinedPermissions(Info.CurrentEmployee.Id,
                                   EventLog.ROOT_LOCATION_ID)[(int)EmployeePermissionTypes.AllowedToCreateEditAndDeleteUserDefinedFields];
             }

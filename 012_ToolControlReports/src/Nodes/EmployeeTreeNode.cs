@@ -54,13 +54,13 @@ namespace ToolControlReports.Nodes
                 , filterInfo: new ReportListFilter(ReportHeadersEnum.EMPLOYEE_BADGE_NO, request, enableUiFeatures)));
             children.Add(new ReportTreeNode(
                   parent: this
-                , header: ReportHeadersEnum.EmployeeLastName
+                , header: ReportHeadersEnum.LastName
                 , isSelected: detailedSelection
                 , widthMultiplier: 1F
                 , filterInfo: new ReportStringFilter()));
             children.Add(new ReportTreeNode(
                   parent: this
-                , header: ReportHeadersEnum.EmployeeFirstName
+                , header: ReportHeadersEnum.FirstName
                 , isSelected: detailedSelection
                 , widthMultiplier: 1F
                 , filterInfo: new ReportStringFilter()));

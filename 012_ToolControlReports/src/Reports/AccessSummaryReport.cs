@@ -14,7 +14,7 @@ namespace ToolControlReports.Reports
 {
     public class AccessSummaryReport : AbstractReport
     {
-        public override ReportTypes ReportType { get; } = ReportTypes.AccessSummaryReport;
+        public override ReportTypes ReportType { get; } = ReportTypes.AccessSummary;
 
         public AccessSummaryReport(WcfReportRequestData request,
                                    ReportTreeNode rootNode,

@@ -117,7 +117,7 @@ namespace ToolControlReports.Reports
             }
         }
 
-        public override ReportTypes ReportType => ReportTypes.AutomationsDiagnosticsReport;
+        public override ReportTypes ReportType => ReportTypes.AutomationsDiagnostics;
 
         protected override string GetQueryFromClause(List<DbParameter> parameters)
         {
@@ -137,7 +137,7 @@ namespace ToolControlReports.Reports
         /// </summary>
         public static AbstractReport CreateDiagnosticReport(DbConnectionStringBuilder dbConnectionString)
         {
-            return CreateDiagnosticReport(ReportTypes.AutomationsDiagnosticsReport, dbConnectionString, EventLog.ROOT_LOCATION_ID, out var _);
+            return CreateDiagnosticReport(ReportTypes.AutomationsDiagnostics, dbConnectionString, EventLog.ROOT_LOCATION_ID, out var _);
         }
     }
 }

@@ -134,7 +134,7 @@ namespace ToolControlReports.Reports
             }
         }
 
-        public override ReportTypes ReportType => ReportTypes.BatteryReport;
+        public override ReportTypes ReportType => ReportTypes.Battery;
 
         protected override string GetQueryFromClause(List<DbParameter> parameters)
         {

@@ -54,7 +54,7 @@ namespace ToolControlReports.Reports
             }
         }
 
-        public override ReportTypes ReportType => ReportTypes.CategoriesDiagnosticsReport;
+        public override ReportTypes ReportType => ReportTypes.CategoriesDiagnostics;
 
         protected override string GetQueryFromClause(List<DbParameter> parameters)
         {
@@ -72,7 +72,7 @@ namespace ToolControlReports.Reports
         /// </summary>
         public static AbstractReport CreateDiagnosticReport(DbConnectionStringBuilder dbConnectionString)
         {
-            return CreateDiagnosticReport(ReportTypes.CategoriesDiagnosticsReport, dbConnectionString, EventLog.ROOT_LOCATION_ID, out var _);
+            return CreateDiagnosticReport(ReportTypes.CategoriesDiagnostics, dbConnectionString, EventLog.ROOT_LOCATION_ID, out var _);
         }
     }
 }

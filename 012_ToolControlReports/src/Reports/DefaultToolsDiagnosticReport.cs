@@ -91,7 +91,7 @@ namespace ToolControlReports.Reports
             }
         }
 
-        public override ReportTypes ReportType => ReportTypes.DefaultToolsDiagnosticsReport;
+        public override ReportTypes ReportType => ReportTypes.DefaultToolsDiagnostics;
 
         protected override string GetQueryFromClause(List<DbParameter> parameters)
         {
@@ -131,7 +131,7 @@ namespace ToolControlReports.Reports
         /// </summary>
         public static AbstractReport CreateDiagnosticReport(DbConnectionStringBuilder dbConnectionString)
         {
-            return CreateDiagnosticReport(ReportTypes.DefaultToolsDiagnosticsReport, dbConnectionString, EventLog.ROOT_LOCATION_ID, out var _);
+            return CreateDiagnosticReport(ReportTypes.DefaultToolsDiagnostics, dbConnectionString, EventLog.ROOT_LOCATION_ID, out var _);
         }
     }
 }

@@ -16,7 +16,7 @@ namespace ToolControlReports.Reports
     /// </summary>
     public class DeviceAccessReport : AbstractReport
     {
-        public override ReportTypes ReportType { get; } = ReportTypes.DeviceAccessReport;
+        public override ReportTypes ReportType { get; } = ReportTypes.DeviceAccess;
 
         public DeviceAccessReport(WcfReportRequestData request, ReportTreeNode rootNode, bool enableUiFeatures)
             : base(request)

@@ -16,7 +16,7 @@ namespace ToolControlReports.Reports {
    /// </summary>
    public class DeviceMaintenanceReport : AbstractReport {
 
-      public override ReportTypes ReportType { get; } = ReportTypes.DeviceMaintenanceReport;
+      public override ReportTypes ReportType { get; } = ReportTypes.DeviceMaintenance;
       public DeviceMaintenanceReport(WcfReportRequestData request, ReportTreeNode rootNode, bool enableUiFeatures) : base(request) {
          Description = GUIStrings.DeviceMaintenanceDescription;
          // A supplied root node already carries its column tree, so it is reused as is and no

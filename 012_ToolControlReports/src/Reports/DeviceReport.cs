@@ -52,7 +52,7 @@ namespace ToolControlReports.Reports {
       /// This report reports itself as the tool inventory instance type, not as a separate device
       /// type.
       /// </summary>
-      public override ReportTypes ReportType => ReportTypes.ToolInventoryInstance;
+      public override ReportTypes ReportType => ReportTypes.Device;
 
       protected override void GetReportDataWrapper(DbConnection dbConnection, Action getData) {
 

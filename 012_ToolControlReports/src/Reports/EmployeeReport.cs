@@ -13,7 +13,7 @@ namespace ToolControlReports.Reports {
    /// Report of employees whose home location lies under the current location.
    /// </summary>
    public class EmployeeReport : AbstractReport{
-      public override ReportTypes ReportType { get; } = ReportTypes.EmployeeReport;
+      public override ReportTypes ReportType { get; } = ReportTypes.Employees;
 
       public EmployeeReport(WcfReportRequestData request, ReportTreeNode rootNode, bool enableUiFeatures) : base(request) {
          Description = GUIStrings.EmployeeReportDescription;

@@ -13,7 +13,7 @@ namespace ToolControlReports.Reports {
    /// Diagnostic listing of groups and their employee memberships.
    /// </summary>
    public class GroupMembershipDiagnosticsReport : AbstractReport {
-      public override ReportTypes ReportType { get; } = ReportTypes.GroupMembershipDiagnosticsReport;
+      public override ReportTypes ReportType { get; } = ReportTypes.GroupMembershipDiagnostics;
 
       public GroupMembershipDiagnosticsReport(WcfReportRequestData request, ReportTreeNode rootNode, bool enableUiFeatures) : base(request) {
          Description = GUIStrings.GroupMembershipDiagnosticsReportDescription;
@@ -51,7 +51,7 @@ namespace ToolControlReports.Reports {
       /// generated request data is discarded.
       /// </summary>
       public static AbstractReport CreateDiagnosticReport(DbConnectionStringBuilder dbConnectionString) {
-         return CreateDiagnosticReport(ReportTypes.GroupMembershipDiagnosticsReport, dbConnectionString, EventLog.ROOT_LOCATION_ID,
+         return CreateDiagnosticReport(ReportTypes.GroupMembershipDiagnostics, dbConnectionString, EventLog.ROOT_LOCATION_ID,
             out WcfReportRequestData dummy);
       }
    }

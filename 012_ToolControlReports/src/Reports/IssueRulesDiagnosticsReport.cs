@@ -12,7 +12,7 @@ namespace ToolControlReports.Reports {
    /// Diagnostic listing of issue rules together with their categories.
    /// </summary>
    public class IssueRulesDiagnosticsReport : AbstractReport {
-      public override ReportTypes ReportType => ReportTypes.IssueRulesDiagnosticsReport;
+      public override ReportTypes ReportType => ReportTypes.IssueRulesDiagnostics;
 
       public IssueRulesDiagnosticsReport(WcfReportRequestData request, ReportTreeNode rootNode, bool enableUiFeatures) : base(request) {
          Description = GUIStrings.IssueRulesDiagnosticReportDescription;
@@ -53,7 +53,7 @@ namespace ToolControlReports.Reports {
       /// output request data is not used.
       /// </summary>
       public static AbstractReport CreateDiagnosticReport(DbConnectionStringBuilder dbConnectionString) {
-         return CreateDiagnosticReport(ReportTypes.IssueRulesDiagnosticsReport, dbConnectionString, EventLog.ROOT_LOCATION_ID,
+         return CreateDiagnosticReport(ReportTypes.IssueRulesDiagnostics, dbConnectionString, EventLog.ROOT_LOCATION_ID,
             out WcfReportRequestData dummy);
       }
    }

@@ -60,7 +60,7 @@ namespace ToolControlReports.Reports
             });
         }
 
-        public override ReportTypes ReportType => ReportTypes.Locations;
+        public override ReportTypes ReportType => ReportTypes.LocationsDiagnostics;
 
         protected override string GetQueryFromClause(List<DbParameter> parameters) => "Locations AS loc";
 
@@ -132,7 +132,7 @@ namespace ToolControlReports.Reports
                 includeDeactivated ? (request) => new LocationsDiagnosticReport(request, null, true, true) : null;
 
             // Always reports from the root location, so the whole location tree is covered.
-            AbstractReport report = CreateDiagnosticReport(ReportTypes.Locations, dbConnectionString, ToolControlSystem.EventLog.EventLog.ROOT_LOCATION_ID,
+            AbstractReport report = CreateDiagnosticReport(ReportTypes.LocationsDiagnostics, dbConnectionString, ToolControlSystem.EventLog.EventLog.ROOT_LOCATION_ID,
                 out _, createReportOverride: createFunc);
 
             if (report is LocationsDiagnosticReport locReport)

@@ -21,7 +21,7 @@ namespace ToolControlReports.Reports
     /// </summary>
     public class MasterToolInventoryReport : AbstractReport
     {
-        public override ReportTypes ReportType { get; } = ReportTypes.MasterTools;
+        public override ReportTypes ReportType { get; } = ReportTypes.MasterToolInventory;
 
         public MasterToolInventoryReport(WcfReportRequestData request, ReportTreeNode rootNode, bool enableUiFeatures) : base(request)
         {

@@ -55,7 +55,7 @@ namespace ToolControlReports.Reports
             });
         }
 
-        public override ReportTypes ReportType => ReportTypes.Notifications;
+        public override ReportTypes ReportType => ReportTypes.NotificationDiagnostics;
 
         protected override string GetQueryFromClause(List<DbParameter> parameters) => "Notifications AS notif";
 
@@ -102,7 +102,7 @@ namespace ToolControlReports.Reports
         /// </summary>
         public static AbstractReport CreateDiagnosticReport(DbConnectionStringBuilder dbConnectionString, int currentLocationId)
         {
-            return CreateDiagnosticReport(ReportTypes.Notifications, dbConnectionString, currentLocationId, out _);
+            return CreateDiagnosticReport(ReportTypes.NotificationDiagnostics, dbConnectionString, currentLocationId, out _);
         }
     }
 }

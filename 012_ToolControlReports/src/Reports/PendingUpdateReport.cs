@@ -51,7 +51,7 @@ namespace ToolControlReports.Reports
             });
         }
 
-        public override ReportTypes ReportType => ReportTypes.PendingUpdates;
+        public override ReportTypes ReportType => ReportTypes.PendingUpdate;
 
         protected override string GetQueryFromClause(List<DbParameter> parameters) => "PendingUpdates AS pu";
 
@@ -101,7 +101,7 @@ namespace ToolControlReports.Reports
         {
             // The report name gets a Diagnostics prefix and a Service suffix, to tell it apart
             // from other diagnostic reports.
-            return CreateDiagnosticReport(ReportTypes.PendingUpdates, dbConnectionString, currentLocationId, out request,
+            return CreateDiagnosticReport(ReportTypes.PendingUpdate, dbConnectionString, currentLocationId, out request,
                 (string reportName) => GUIStrings.Diagnostics + ": " + reportName + " (" + GUIStrings.Service + ")");
         }
     }

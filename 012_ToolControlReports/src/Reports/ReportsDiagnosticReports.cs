@@ -18,7 +18,7 @@ namespace ToolControlReports.Reports
     {
         public override ReportTypes ReportType
         {
-            get { return ReportTypes.ReportsDiagnostic; }
+            get { return ReportTypes.ReportsDiagnostics; }
         }
 
         // define the structure of the report
@@ -93,7 +93,7 @@ namespace ToolControlReports.Reports
             // The request is produced but not needed here; the report is scoped to the root
             // location so every saved report is in range.
             WcfReportRequestData request;
-            AbstractReport report = CreateDiagnosticReport(ReportTypes.ReportsDiagnostic, dbConnectionString, ToolControlSystem.EventLog.EventLog.ROOT_LOCATION_ID, out request);
+            AbstractReport report = CreateDiagnosticReport(ReportTypes.ReportsDiagnostics, dbConnectionString, ToolControlSystem.EventLog.EventLog.ROOT_LOCATION_ID, out request);
             return report;
         }
     }

@@ -718,5 +718,18 @@ namespace ToolControlSystem.Enums
         UnrecoverableErrorSeeBackendLogs_80 = 659,
         ResourceBusy = 660,
         ConfigCameraControllerNotFound = 661,
+        FailedWriteDeviceCommandPreferencesFile = 662,
+        MethodDebugBreak = 663,
+        SetNullObject = 664,
+        InvalidOrObsoleteOperation = 665,
+        ZebraPrinterNotFound = 666,
+        LabelPrintFailed = 667,
+        ErrorWhileChangingToolHomeLocation = 668,
+        NotDeviceExpected = 669,
+        BACKGROUND_PROCESS_ERROR = 670,
+        BackedOut = 671,
+        CommandResponseTimeout = 672,
+        CommandErrorResponse = 673,
+        NoFailure = 674,
     }
 }

@@ -238,5 +238,6 @@ namespace ToolControlSystem.Enums
 		UdfNumeric,
 		SmtpPassword,
 		GroupID,
+		Error,
 	}
 }

@@ -57,8 +57,8 @@ namespace ToolControlSystem.Enums
         /// </summary>
         public static bool IsBackedUpFromDevice(this FileTypes type, DeviceHardwareTypes hardware)
         {
-            bool isToolbox = hardware == DeviceHardwareTypes.Toolbox || hardware == DeviceHardwareTypes.MockToolbox;
-            bool isLockerHub = hardware == DeviceHardwareTypes.LockerHub || hardware == DeviceHardwareTypes.MockLockerHub;
+            bool isToolbox = hardware == DeviceHardwareTypes.Toolbox || hardware == DeviceHardwareTypes.EmulatorToolbox;
+            bool isLockerHub = hardware == DeviceHardwareTypes.LockerHub || hardware == DeviceHardwareTypes.EmulatorLockerHub;
             switch (type)
             {
                 case FileTypes.DeviceParameters:

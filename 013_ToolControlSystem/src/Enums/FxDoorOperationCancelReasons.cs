@@ -108,5 +108,11 @@ namespace ToolControlSystem.Enums
 		UnableToScanTag = 94,
 		CancelByCustomerManualToolRemoved = 95,
 		NotCancelled = 96,
+		DrawerFailedToClose = 97,
+		DrawerFailedToCloseTimeout = 98,
+		CompartmentNotEmpty = 99,
+		FailToStartOpen = 100,
+		FailToStartClose = 101,
+		DrawerTimedOutOpen = 102,
 	}
 }

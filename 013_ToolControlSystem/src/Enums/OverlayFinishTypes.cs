@@ -56,5 +56,7 @@ namespace ToolControlSystem.Enums
     OverlayCancel,
     Right,
     Hard,
+    Escape,
+    Abort,
   }
 }

@@ -33,14 +33,5 @@ namespace ToolControlSystem.Enums
     HasLockerHub,
     MacAddresses,
     ForceWindowsPiNetworkSetup,
-    DeviceTokenString,
-    UNKNOWN_M_P,
-    DeviceToken,
-    SerialNumberAssigned,
-    ResumeJoinService,
-    Locked,
-    SmallestReadTimeRfidMilliS,
-    ForceLockboardPiNetworkSetup,
-    DeviceLockStatus,
   }
 }

@@ -122,5 +122,6 @@ namespace ToolControlSystem.Enums
         SetsNeedsConfirm = 94,
         VerificationNeeded = 95,
         ToolProc_Delivery = 96,
+        ClearRestock = 97,
     }//enum ToolStatuses
 }//namespace

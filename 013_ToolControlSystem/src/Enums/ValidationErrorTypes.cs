@@ -129,5 +129,7 @@ namespace ToolControlSystem.Enums
         NumberParseError,
         DecimalParseError,
         CouldNotConvert,
+        Error,
+        UserInputCheck,
     }//enum
 }//namespace

@@ -706,5 +706,6 @@ namespace ToolControlSystem.Wcf
         BagTag = 14,
         FrameBorder = 15,
         DropChuteDoor = 16,
+        BagTagDepositChute = 17,
     }
 }

@@ -1418,6 +1418,12 @@ namespace ToolControlSystem.LocalizedText {
             }
         }
         
+        public static string ClearRestockStatus {
+            get {
+                return ResourceManager.GetString("ClearRestockStatus", resourceCulture);
+            }
+        }
+        
         public static string ClearStatusAtReturnPrompt {
             get {
                 return ResourceManager.GetString("ClearStatusAtReturnPrompt", resourceCulture);
@@ -1727,6 +1733,12 @@ namespace ToolControlSystem.LocalizedText {
         public static string CorrectDoorStateMeansBadPlungerSensor {
             get {
                 return ResourceManager.GetString("CorrectDoorStateMeansBadPlungerSensor", resourceCulture);
+            }
+        }
+        
+        public static string CorrectErrorAndRestart {
+            get {
+                return ResourceManager.GetString("CorrectErrorAndRestart", resourceCulture);
             }
         }
         
@@ -2258,6 +2270,18 @@ namespace ToolControlSystem.LocalizedText {
             }
         }
         
+        public static string DisabledForEmulator {
+            get {
+                return ResourceManager.GetString("DisabledForEmulator", resourceCulture);
+            }
+        }
+        
+        public static string DisplayRotationEditInstructions {
+            get {
+                return ResourceManager.GetString("DisplayRotationEditInstructions", resourceCulture);
+            }
+        }
+        
         public static string DividerInstallAllInstructions {
             get {
                 return ResourceManager.GetString("DividerInstallAllInstructions", resourceCulture);
@@ -2780,6 +2804,12 @@ namespace ToolControlSystem.LocalizedText {
             }
         }
         
+        public static string ExportComplete {
+            get {
+                return ResourceManager.GetString("ExportComplete", resourceCulture);
+            }
+        }
+        
         public static string ExternalToolUpdate_EditsDiscarded {
             get {
                 return ResourceManager.GetString("ExternalToolUpdate_EditsDiscarded", resourceCulture);
@@ -2825,6 +2855,12 @@ namespace ToolControlSystem.LocalizedText {
         public static string FavoritesDeleteWithInheritance {
             get {
                 return ResourceManager.GetString("FavoritesDeleteWithInheritance", resourceCulture);
+            }
+        }
+        
+        public static string FetchingBin {
+            get {
+                return ResourceManager.GetString("FetchingBin", resourceCulture);
             }
         }
         
@@ -3068,9 +3104,21 @@ namespace ToolControlSystem.LocalizedText {
             }
         }
         
+        public static string GoBack {
+            get {
+                return ResourceManager.GetString("GoBack", resourceCulture);
+            }
+        }
+        
         public static string Group {
             get {
                 return ResourceManager.GetString("Group", resourceCulture);
+            }
+        }
+        
+        public static string Grouping {
+            get {
+                return ResourceManager.GetString("Grouping", resourceCulture);
             }
         }
         
@@ -3089,6 +3137,36 @@ namespace ToolControlSystem.LocalizedText {
         public static string HardDriveCacheSettings {
             get {
                 return ResourceManager.GetString("HardDriveCacheSettings", resourceCulture);
+            }
+        }
+        
+        public static string HardDriveCacheWarning {
+            get {
+                return ResourceManager.GetString("HardDriveCacheWarning", resourceCulture);
+            }
+        }
+        
+        public static string HardDriveClean {
+            get {
+                return ResourceManager.GetString("HardDriveClean", resourceCulture);
+            }
+        }
+        
+        public static string HardDriveCleanWarning {
+            get {
+                return ResourceManager.GetString("HardDriveCleanWarning", resourceCulture);
+            }
+        }
+        
+        public static string HardDriveFreeSpace {
+            get {
+                return ResourceManager.GetString("HardDriveFreeSpace", resourceCulture);
+            }
+        }
+        
+        public static string HardwareErrorPreventsAccess {
+            get {
+                return ResourceManager.GetString("HardwareErrorPreventsAccess", resourceCulture);
             }
         }
         
@@ -3962,6 +4040,12 @@ namespace ToolControlSystem.LocalizedText {
             }
         }
         
+        public static string LoginNotAllowWithOpenDoor {
+            get {
+                return ResourceManager.GetString("LoginNotAllowWithOpenDoor", resourceCulture);
+            }
+        }
+        
         public static string Logout {
             get {
                 return ResourceManager.GetString("Logout", resourceCulture);
@@ -3977,6 +4061,12 @@ namespace ToolControlSystem.LocalizedText {
         public static string LogoutClick {
             get {
                 return ResourceManager.GetString("LogoutClick", resourceCulture);
+            }
+        }
+        
+        public static string LogoutCloseDoor {
+            get {
+                return ResourceManager.GetString("LogoutCloseDoor", resourceCulture);
             }
         }
         
@@ -4532,6 +4622,12 @@ namespace ToolControlSystem.LocalizedText {
             }
         }
         
+        public static string NoPermissionToReturnForUserX {
+            get {
+                return ResourceManager.GetString("NoPermissionToReturnForUserX", resourceCulture);
+            }
+        }
+        
         public static string Normal {
             get {
                 return ResourceManager.GetString("Normal", resourceCulture);
@@ -4772,6 +4868,12 @@ namespace ToolControlSystem.LocalizedText {
             }
         }
         
+        public static string OperationMustBeCompletedLocally {
+            get {
+                return ResourceManager.GetString("OperationMustBeCompletedLocally", resourceCulture);
+            }
+        }
+        
         public static string OpticalToolbox {
             get {
                 return ResourceManager.GetString("OpticalToolbox", resourceCulture);
@@ -4817,6 +4919,12 @@ namespace ToolControlSystem.LocalizedText {
         public static string OverrideRule {
             get {
                 return ResourceManager.GetString("OverrideRule", resourceCulture);
+            }
+        }
+        
+        public static string Owner {
+            get {
+                return ResourceManager.GetString("Owner", resourceCulture);
             }
         }
         
@@ -5732,6 +5840,12 @@ namespace ToolControlSystem.LocalizedText {
             }
         }
         
+        public static string ReturnPendingForDoorX {
+            get {
+                return ResourceManager.GetString("ReturnPendingForDoorX", resourceCulture);
+            }
+        }
+        
         public static string ReturnToCompartmentSoundFormat {
             get {
                 return ResourceManager.GetString("ReturnToCompartmentSoundFormat", resourceCulture);
@@ -5885,6 +5999,12 @@ namespace ToolControlSystem.LocalizedText {
         public static string ScanTag {
             get {
                 return ResourceManager.GetString("ScanTag", resourceCulture);
+            }
+        }
+        
+        public static string ScanTagToContinueReturn {
+            get {
+                return ResourceManager.GetString("ScanTagToContinueReturn", resourceCulture);
             }
         }
         
@@ -6068,6 +6188,18 @@ namespace ToolControlSystem.LocalizedText {
             }
         }
         
+        public static string SelectEmployeeForToolDropOff {
+            get {
+                return ResourceManager.GetString("SelectEmployeeForToolDropOff", resourceCulture);
+            }
+        }
+        
+        public static string SelectForReturn {
+            get {
+                return ResourceManager.GetString("SelectForReturn", resourceCulture);
+            }
+        }
+        
         public static string SelectHomeLocation {
             get {
                 return ResourceManager.GetString("SelectHomeLocation", resourceCulture);
@@ -6185,6 +6317,12 @@ namespace ToolControlSystem.LocalizedText {
         public static string SelectValueAndRestart {
             get {
                 return ResourceManager.GetString("SelectValueAndRestart", resourceCulture);
+            }
+        }
+        
+        public static string SelectWorkFlow {
+            get {
+                return ResourceManager.GetString("SelectWorkFlow", resourceCulture);
             }
         }
         
@@ -6833,6 +6971,12 @@ namespace ToolControlSystem.LocalizedText {
         public static string Title {
             get {
                 return ResourceManager.GetString("Title", resourceCulture);
+            }
+        }
+        
+        public static string To {
+            get {
+                return ResourceManager.GetString("To", resourceCulture);
             }
         }
         
@@ -7574,6 +7718,12 @@ namespace ToolControlSystem.LocalizedText {
             }
         }
         
+        public static string VerificationsPreviouslyDeclinedPrompt {
+            get {
+                return ResourceManager.GetString("VerificationsPreviouslyDeclinedPrompt", resourceCulture);
+            }
+        }
+        
         public static string Verified {
             get {
                 return ResourceManager.GetString("Verified", resourceCulture);
@@ -7661,6 +7811,12 @@ namespace ToolControlSystem.LocalizedText {
         public static string WhiteBalance {
             get {
                 return ResourceManager.GetString("WhiteBalance", resourceCulture);
+            }
+        }
+        
+        public static string WhiteBalancePrestartWarning {
+            get {
+                return ResourceManager.GetString("WhiteBalancePrestartWarning", resourceCulture);
             }
         }
         

@@ -10,7 +10,6 @@ using GuiShared.FileManagement;
 using GuiShared.GuiUpdaters;
 using GuiShared.ServiceInterface;
 using GuiShared.ViewModels;
-using ServerDisplay;
 using ToolControlSystem;
 using ToolControlSystem.DisplayClasses;
 using ToolControlSystem.Enums;

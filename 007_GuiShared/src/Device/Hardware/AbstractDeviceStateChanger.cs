@@ -50,7 +50,7 @@ namespace GuiShared.Device.Hardware
             StartProcess();
         }
 
-        public void Cancel(bool continueWithError)
+        public void Cancel(bool continueWithError = false)
         {
             if (mFailureDialogVM != null)
             {

@@ -5,7 +5,6 @@ using GuiShared.ViewModels;
 using Common;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
-using ToolControlSystem.Hardware.Interfaces;
 using GuiShared.Device.Hardware.Interfaces;
 
 namespace GuiShared.Device.Hardware

@@ -5,7 +5,6 @@ using System.Linq;
 using Common;
 using Common.EventAggregator.Events;
 
-using DataAccess;
 
 using GuiShared.Device.Hardware;
 using GuiShared.Device.Employees;

@@ -1,5 +1,5 @@
 using System;
-using ToolControlSystem.Events;
+using static ToolControlSystem.Events;
 
 namespace GuiShared.Device.LogoutMonitor
 {

@@ -104,7 +104,7 @@ namespace GuiShared.Device.NewDeviceSetup
 				// Unlocked both in memory and in the database so the restored device is usable
 				// without a restart.
 				mInfo.DeviceParameters.Locked = false;
-				new DeviceParametersDb(dbConnection).UpdateSingleParameter(ParameterNamesDevice.UNKNOWN_M_P, null, null, null, null, false);
+				new DeviceParametersDb(dbConnection).UpdateSingleParameter(ParameterNamesDevice.DeviceIsLocked, null, null, null, null, false);
 			}
 
 			// Logged before the base handler continues setup so the restore is recorded first.

@@ -6,7 +6,7 @@ using Common.EventAggregator.Events;
 using Common.Timers;
 using Database;
 using GuiShared.GuiUpdaters;
-using ToolControlSystem.Events;
+using static ToolControlSystem.Events;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.Wcf;
 

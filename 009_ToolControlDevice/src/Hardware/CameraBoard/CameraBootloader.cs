@@ -2,7 +2,6 @@ using System;
 using GuiShared.Device.Hardware;
 using GuiShared.Device.Hardware.Boot;
 using GuiShared.Device.Hardware.Interfaces;
-using ToolControlConfiguration;
 using ToolControlHardware.Communication.Commands;
 using ToolControlSystem;
 using ToolControlSystem.Enums;

@@ -397,7 +397,7 @@ namespace ToolControlDevice.Hardware.CameraBoard
                 return new ConditionInfo(ConditionCodes.CalibrationDataMissing, ConditionLocations.Cameras);
             }
 
-            return new ConditionInfo(ConditionCodes.Pass, ConditionLocations.Cameras);
+            return new ConditionInfo(ConditionCodes.Success, ConditionLocations.Cameras);
         }
 
         /// <summary>
@@ -427,7 +427,7 @@ namespace ToolControlDevice.Hardware.CameraBoard
                 return new ConditionInfo(ConditionCodes.CamInitFail, ConditionLocations.CameraModule, $"Camera: {CameraId}");
             }
 
-            return new ConditionInfo(ConditionCodes.Pass, ConditionLocations.CameraModule);
+            return new ConditionInfo(ConditionCodes.Success, ConditionLocations.CameraModule);
         }
     }
 }

@@ -137,7 +137,7 @@ namespace ToolControlDevice.Hardware.CameraBoard
         {
             Common.Log.Write($"{AssignedCameraSlot}: {result.DevInfo()}");
             mBootLoaderWorking = false;
-            if (result.Condition != ConditionCodes.Pass)
+            if (result.Condition != ConditionCodes.Success)
             {
                 FinishProcess(result);
             }
@@ -173,9 +173,9 @@ namespace ToolControlDevice.Hardware.CameraBoard
                     if (HealthInfo != null)
                     {
                         var result = HealthInfo.CheckForHardInitFailure();
-                        if (result.Condition == ConditionCodes.Pass)
+                        if (result.Condition == ConditionCodes.Success)
                         {
-                            FinishProcess(new ConditionInfo(ConditionCodes.Pass, ConditionLocations.Cameras));
+                            FinishProcess(new ConditionInfo(ConditionCodes.Success, ConditionLocations.Cameras));
                         }
                         else
                         {
@@ -184,7 +184,7 @@ namespace ToolControlDevice.Hardware.CameraBoard
                     }
                     else
                     {
-                        FinishProcess(new ConditionInfo(ConditionCodes.Pass, ConditionLocations.Cameras));
+                        FinishProcess(new ConditionInfo(ConditionCodes.Success, ConditionLocations.Cameras));
                     }
                 }
             }

@@ -11,7 +11,7 @@ namespace ToolControlDevice.Hardware.Commands
     /// </summary>
     public class SetAuditImageOptionsCommand : AbstractCommandProvider
     {
-        public SetAuditImageOptionsCommand(ImageStorageOptions imageOptions, bool isFullResolution, Action<CommandResults> callback = null) : 
+        public SetAuditImageOptionsCommand(ImageStorageOptions imageOptions, bool isFullResolution = false, Action<CommandResults> callback = null) : 
             base(HardwareCommands.SetAuditImageOptions, callback, true, 4000)
         {
             mPayload = new byte[16];

@@ -3,7 +3,6 @@ using GuiShared;
 using GuiShared.Device.Hardware;
 using GuiShared.Device.Hardware.Commands;
 using ToolControlDevice.Hardware.CameraBoard;
-using ToolControlDevice.Hardware.Enumerations;
 using ToolControlHardware.Communication.Commands;
 
 namespace ToolControlDevice.Hardware.Commands;

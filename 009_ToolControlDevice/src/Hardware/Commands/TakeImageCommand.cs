@@ -5,7 +5,6 @@ using GuiShared.Device.Hardware;
 using GuiShared.Device.Hardware.Interfaces;
 using ToolControlDevice.Hardware.CameraBoard.CameraCalibrationData;
 using ToolControlHardware.Communication.Commands;
-using ToolControlOperations.Calibration.HardwareTests.CameraHardwareTest;
 
 namespace ToolControlDevice.Hardware.Commands;
 

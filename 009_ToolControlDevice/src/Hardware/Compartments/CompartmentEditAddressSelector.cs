@@ -99,7 +99,7 @@ namespace ToolControlDevice.Hardware.Compartments
             {
                 ExceptionHelper.ExceptionDisplayHandler(ConditionLocations.CompartmentSelectRotaryTambour, mDeviceInfo, () =>
                 {
-                    new CompartmentEditAddressSelectorRotaryTambour(mDeviceInfo).Start(callback);
+                    new CompartmentEditAddressSelectorRotaryTambour(mDeviceInfo, null).Start(callback);
                 },
                     () => callback?.Invoke(new CompartmentAddressSelection(new ConditionInfo(ConditionCodes.CantUseCompartmentOperation, ConditionLocations.CompartmentSelectRotaryTambour))));
             }

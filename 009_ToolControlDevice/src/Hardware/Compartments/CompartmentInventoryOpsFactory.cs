@@ -5,7 +5,6 @@ using ToolControlDevice.Hardware.RotaryTambour;
 using ToolControlDevice.Hardware.RotaryTambour.Audit;
 using ToolControlDevice.Hardware.RotaryTambour.Configuration;
 using ToolControlGUI.Tools.DisplayClasses;
-using ToolControlSystem.Get;
 using ToolControlSystem.Wcf;
 
 namespace ToolControlDevice.Hardware.Compartments

@@ -1,6 +1,4 @@
 using GuiShared;
-using GuiShared.UserScan;
-using GuiShared.UserScan.Steps;
 using GuiShared.ViewModels;
 using ToolControlGUI;
 using ToolControlGUI.Locations;

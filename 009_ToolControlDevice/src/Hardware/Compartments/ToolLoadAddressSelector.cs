@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Database;
+using Database.Getters;
 using GuiShared;
 using GuiShared.ViewModels;
 using ToolControlGUI;

@@ -1,7 +1,6 @@
 using GuiShared.Device.Hardware.Boot;
 using GuiShared.Device.Hardware.Commands;
 using GuiShared.Device.Hardware.Interfaces;
-using ToolControlDevice.Utilities;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.FileTransfer;

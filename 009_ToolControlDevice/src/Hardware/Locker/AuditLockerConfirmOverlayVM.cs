@@ -23,7 +23,6 @@ using ToolControlSystem.Wcf;
 using ToolControlDevice.Audit;
 using static ToolControlDevice.Events;
 using System.Data.Common;
-using ToolControlGUI.Lives;
 
 namespace ToolControlDevice.Hardware.Locker {
     /// <summary>

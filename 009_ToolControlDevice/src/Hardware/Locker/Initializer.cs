@@ -1,10 +1,8 @@
 using Common;
 using System;
 using ThingMagic;
-using GuiShared.Hardware;
 using ToolControlDevice.Hardware.BatteryControlBoard;
 using ToolControlDevice.Hardware.Locker;
-using ToolControlDevice.Utilities;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 using Database.DisplayClasses;

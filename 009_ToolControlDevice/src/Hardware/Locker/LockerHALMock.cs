@@ -5,7 +5,6 @@ using GuiShared.Device.Hardware.Commands;
 using GuiShared.Device.Hardware.DoorStatus;
 using GuiShared.Device.Hardware.Interfaces;
 using GuiShared.Device.Hardware.Mocks;
-using GuiShared.Device.ViewModels;
 using GuiShared.ViewModels;
 using AndonLights;
 using Common;
@@ -17,22 +16,14 @@ using ToolControlDevice.Hardware.Interfaces;
 using ToolControlDevice.Hardware.Locker;
 using ToolControlDevice.Hardware.RfidReaders;
 using ToolControlDevice.Hardware.RfidReaders.ThingMagicReader;
-using ToolControlDevice.ViewModels;
 using ToolControlGUI;
-using ToolControlGUI.Locker;
 using ToolControlGUI.Shared;
 using ToolControlHardware;
 using ToolControlHardware.Communication.Commands;
 using ToolControlOperations;
 using ToolControlSystem;
-using ToolControlSystem.Database;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;
-using ToolControlSystem.LockerData;
-using ToolControlSystem.LockerData.LockerSensors;
-using ToolControlSystem.Query;
-using ToolControlSystem.ReportsData;
-using ToolControlSystem.Services;
 using ToolControlSystem.Wcf;
 using System;
 using System.Collections.Generic;
@@ -45,7 +36,7 @@ using ThingMagic.Gen2;
 
 namespace ToolControlDevice.Hardware.Locker
 {
-    public class LockerHALMock : AbstractHALMock, ILockerHAL
+    public class LockerHALMock : AbstractHALMock, ILockerHAL, IDoorStatusProvider, IHardwareCommandExecuter, ITagReader
     {
         #region Fields and Autoproperties
 
@@ -345,7 +336,7 @@ namespace ToolControlDevice.Hardware.Locker
             SetDefaultReaderConfig(deviceParameters.RfidReadTimeMilliSecs);
             // ReaderInitError decides whether the simulated tag reader init succeeds or fails; it
             // reports in steps of interval 5.
-            return new HardwareInitializerMock(!ReaderInitError, interval: 5, onInitDone: OnTagReaderInitializeResult, initDoneMessage: "Simulating HW init");
+            return new HardwareInitializerMock(!ReaderInitError, initDelaySeconds: 5, mockUtilityCallback: OnTagReaderInitializeResult, statusBaseMessage: "Simulating HW init");
         }
 
         public void Shutdown(int removePowerSeconds, bool emergencyShutdown, Action<ConditionCodes> callback)

@@ -30,7 +30,6 @@ using Common.Timers;
 using GuiShared.Device.Hardware.BatteryStatus;
 using ToolControlDevice.Hardware.Locker;
 using GuiShared.Device.Hardware.Interfaces;
-using GuiShared.Device.DeviceMonitoring;
 using GuiShared.Device.Login;
 using GuiShared.GuiUpdaters;
 
@@ -206,7 +205,7 @@ namespace ToolControlDevice.Hardware.Locker
                     HardwareLayer.DoorStatusInterface.UnlockDoor(OnDoorUnlockCommandResponse);
                     Info.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.Empty, GUIStrings.OpenDoorToCompleteLogin, SoundInfo.PlayOptions.Once));
                 }
-                else Info.HardwareLayer.HandleInitializeError(InitializeResult, AdditionalConditions, surpressUserWarning: true, logInCallback: resultCallback);
+                else Info.HardwareLayer.HandleInitializeError(InitializeResult, AdditionalConditions, true, resultCallback);
             }
         }
 
@@ -263,11 +262,11 @@ namespace ToolControlDevice.Hardware.Locker
                 // flips, so repeated mode changes do not stack block or unblock requests.
                 if (mCurrentOperatingMode.BlockLoginRequests() && !newMode.BlockLoginRequests())
                 {
-                    Info.EventManager.GetEvent<LogInScanRouteRequestEvent>().Publish(new LogInScanRouteRequest(shouldBlock: false, msg: "special mode block", srcClassName: "LockerHardware"));
+                    Info.EventManager.GetEvent<LogInScanRouteRequestEvent>().Publish(new LogInScanRouteRequest(false, "LockerHardware", "special mode block", x => { }));
                 }
                 else if(!mCurrentOperatingMode.BlockLoginRequests() && newMode.BlockLoginRequests())
                 {
-                    Info.EventManager.GetEvent<LogInScanRouteRequestEvent>().Publish(new LogInScanRouteRequest(shouldBlock: true, msg: "special mode block", srcClassName: "LockerHardware"));
+                    Info.EventManager.GetEvent<LogInScanRouteRequestEvent>().Publish(new LogInScanRouteRequest(true, "LockerHardware", "special mode block", x => { }));
                 }
 
                 mCurrentOperatingMode = newMode;
@@ -531,8 +530,8 @@ namespace ToolControlDevice.Hardware.Locker
                     Info.DeviceParameters.Locked = isLocked;
 
                     new Database.Update.DeviceParametersDb(conn).UpdateSingleParameter(
-                        paramName: ParameterNamesDevice.Locked,
-                        lockedValue: isLocked);
+                        paramName: ParameterNamesDevice.DeviceIsLocked,
+                        valueBoolean: isLocked);
                 }
             }
             catch (Exception ex)
@@ -679,7 +678,7 @@ namespace ToolControlDevice.Hardware.Locker
             using (var conn = Database.DalFactory.GetDbConnection(Info.DbConnectionString))
             {
                 conn.Open();
-                data = new Database.Update.ToolsDb(conn).GetToolTagStateData();
+                data = new Database.Update.ToolsDb(conn, false).GetToolTagStateData();
             }
 
             var detectionResults = ToolProcessor.ProcessTools(tagsRead, data);
@@ -705,12 +704,12 @@ namespace ToolControlDevice.Hardware.Locker
             }
 
             mVerificationManager.ProcessDetectionResults(
-                    managerResults: detectionResults,
-                    rescanAction: () => OnUserOkResponse(
+                    results: detectionResults,
+                    reopenCallback: () => OnUserOkResponse(
                         detectionResults.GetUpdateList(Info.EventInfo, Info.DbConnectionString),
                         tagsRead,
                         LockerSummaryScreenResponses.Reopen),
-                    continueAction: () =>
+                    handledCallback: () =>
                     {
                         var updateList = detectionResults.GetUpdateList(Info.EventInfo, Info.DbConnectionString);
                         new LockerSummaryDisplayVM(Info, updateList, x => OnUserOkResponse(updateList, tagsRead, x), 

@@ -19,7 +19,6 @@ namespace ToolControlDevice.Hardware.Locker
     using ToolControlSystem.Interfaces;
     using ToolControlSystem.LocalizedText;
     using ToolControlSystem.Wcf;
-    using ToolProcessor;
 
     /// <summary>
     /// Runs locker verification flows: returns before issues, then merges the queued status changes
@@ -55,7 +54,7 @@ namespace ToolControlDevice.Hardware.Locker
             };
         }
 
-        public void ProcessDetectionResults(ToolProcessorResults results, Action reopenCallback, Action handledCallback)
+        public void ProcessDetectionResults(ToolProcessor.ToolProcessorResults results, Action reopenCallback, Action handledCallback)
         {
             // Clearing here drops updates from a pass that was reopened and never finalized, so
             // stale changes cannot be merged twice.
@@ -77,7 +76,7 @@ namespace ToolControlDevice.Hardware.Locker
                 .Where(t => !this.mAlreadyVerifiedTools.Any(pv => pv.Key == t.Id && pv.Value == t.MasterTool.IssueVerify)) // not already verified
                 .Select(t => { t.VerificationUpdate_ToolIssued(); return t; }) // simulate properties being updated by wcf update for member check
                 .Where(t => t.IsVerificationBeingIssuedCandidate()) // any additional member checks with the updated tool wcf data
-                .Select(t => new VerificationRequest(t, VerificationType.Issue))
+                .Select(t => new VerificationRequest(t, VerificationType.BeingIssued))
                 .ToList();
 
             var verificationManager = new ToolVerificationManager(this.mInfo, toolsNeedingIssueVerification, mOverlayEventWrapper, 
@@ -194,10 +193,10 @@ namespace ToolControlDevice.Hardware.Locker
         public void OnDemandToolsVerification(IEnumerable<int> toolIds, int? empId, Action<List<VerificationRequest>> resultsCallback)
         {
             var tools = this.mToolDisplayGetter.FilterByPrimaryKeys(this.mInfo.DbConnectionString, toolIds).ToList();
-            var requests = tools.GetVerificationRequests(new List<VerificationType> { VerificationType.CheckIn, VerificationType.Location, VerificationType.Usage }, empId);
+            var requests = tools.GetVerificationRequests(new List<VerificationType> { VerificationType.Preverify_Return, VerificationType.Location, VerificationType.Usage }, empId);
             // Tools left pending by a confirmed return for other users get an extra CheckIn
             // request on top of the generic ones.
-            requests.AddRange(tools.Where(c => this.mPendingReturnsForOtherUsersRequiringVerification?.Contains(c.Id) ?? false).Select(c => new VerificationRequest(c, VerificationType.CheckIn)));
+            requests.AddRange(tools.Where(c => this.mPendingReturnsForOtherUsersRequiringVerification?.Contains(c.Id) ?? false).Select(c => new VerificationRequest(c, VerificationType.Preverify_Return)));
             new ToolVerificationManager(
                 this.mInfo,
                 requests,
@@ -216,7 +215,7 @@ namespace ToolControlDevice.Hardware.Locker
                     {
                         switch (request.RequestType)
                         {
-                            case VerificationType.CheckIn:
+                            case VerificationType.Preverify_Return:
                                 if (request.VerificationId != null)
                                 {
                                     this.mAlreadyVerifiedTools.Add(new KeyValuePair<int, int>(request.ToolId, (int)request.VerificationId));
@@ -232,8 +231,8 @@ namespace ToolControlDevice.Hardware.Locker
                                 break;
                             // Issue and Return are handled only by the detection flow and are
                             // rejected here.
-                            case VerificationType.Issue:
-                            case VerificationType.Return:
+                            case VerificationType.BeingIssued:
+                            case VerificationType.BeingReturned:
                                 throw new NotSupportedException(request.RequestType.ToString());
                             default:
                                 throw new NotImplementedException(request.RequestType.ToString());
@@ -243,7 +242,7 @@ namespace ToolControlDevice.Hardware.Locker
                 // Once all verifications are completed, hand back flow.
                 (_) =>
                 {
-                    var preverifies = requests.Where(r => r.RequestType == VerificationType.CheckIn && r.Verified == true).Select(r => r.ToolId);
+                    var preverifies = requests.Where(r => r.RequestType == VerificationType.Preverify_Return && r.Verified == true).Select(r => r.ToolId);
                     // Tools whose CheckIn succeeded leave the pending list. The list is then
                     // republished, even when unchanged.
                     this.mPendingReturnsForOtherUsersRequiringVerification.RemoveAll(tId => preverifies.Contains(tId));

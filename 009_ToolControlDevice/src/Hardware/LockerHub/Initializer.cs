@@ -5,22 +5,15 @@ using System.Linq;
 using System.Threading;
 using Common;
 using Database;
-using Database.Definitions;
 using Database.Getters;
-using Database.Setters;
 using GuiShared;
 using GuiShared.Device.Hardware;
 using GuiShared.Device.Hardware.Interfaces;
-using GuiShared.Device.Preferences;
-using GuiShared.Device.Preferences.Downloaders;
 using static GuiShared.Events;
 using GuiShared.ViewModels;
-using SmartCarousel.Helpers;
-using ToolControlDevice.Hardware.LockerHub.Communication;
 using ToolControlDevice.Hardware.LockerHub.Configuration;
 using ToolControlDevice.Hardware.LockerHub.DropChute;
 using ToolControlDevice.Hardware.LockerHub.FxLocker;
-using ToolControlDevice.Hardware.LockerHub.SmartCarousel;
 using ToolControlDevice.Hardware.RotaryTambour;
 using ToolControlGUI.Tools.DisplayClasses;
 using ToolControlHardware.Communication;
@@ -381,7 +374,7 @@ namespace ToolControlDevice.Hardware.LockerHub
 
         protected virtual void RestoreDeviceToDefaultState(Action callback)
         {
-            ErrorHandlerFactory.BackgroundTaskWithDisplayHandler(ConditionLocations.FxRestoreDefaultStateAfterTransaction, mInfo, work: () =>
+            ErrorHandlerFactory.BackgroundTaskWithDisplayHandler(ConditionLocations.FxRestoreDefaultStateAfterTransaction, mInfo, action: () =>
             {
                 if (this.mInfo.HardwareLayer?.HardwareInterface is RotaryTambourHardware tambour)
                 {
@@ -390,7 +383,7 @@ namespace ToolControlDevice.Hardware.LockerHub
                 }
                 DoorOperations.TurnOffAllLeds(mInfo, callback);
             }, 
-            failure: callback);
+            exceptionCallback: callback);
         }
 
         protected virtual void OnWorkFlowCompleted()
@@ -401,7 +394,7 @@ namespace ToolControlDevice.Hardware.LockerHub
 
         protected virtual void GeneralTaskLaunchErrorHandler()
         {
-            NextTask(new ConditionInfo(ConditionCodes.UserCancelled));
+            NextTask(new ConditionInfo(ConditionCodes.UserCancelled, ConditionLocations.AbstractToolReturnWorkFlow_GeneralTaskLaunchErrorHandler));
         }
 
         protected void AlterTaskList(List<Action> newTaskList)
@@ -420,7 +413,7 @@ namespace ToolControlDevice.Hardware.LockerHub
                     {
                         // The callback keeps monitoring, returning true, until the task succeeds
                         // or the user reports an error. Returning false stops the monitor.
-                        if (update.TaskSuccessful || update.UserReportedError != FxDoorOperationCancelReasons.None)
+                        if (update.TaskSuccessful || update.UserReportedError != FxDoorOperationCancelReasons.NoError)
                         {
                             // When the user reports no error, codeIfSuccess is used, which lets a
                             // successful close carry a chosen condition.
@@ -441,8 +434,8 @@ namespace ToolControlDevice.Hardware.LockerHub
                             return false;
                         }
                         return true;
-                    }, expectedDoors: new() { FxDoorOperationCancelReasons.DoorNotOpened, FxDoorOperationCancelReasons.DoorNotClosed },
-                    mAssociatedItem: associatedTool);
+                    }, selectableErrors: new() { FxDoorOperationCancelReasons.DoorNotOpened, FxDoorOperationCancelReasons.DoorNotClosed },
+                    associatedTool: associatedTool);
             });
         }
 
@@ -463,9 +456,9 @@ namespace ToolControlDevice.Hardware.LockerHub
         private void UnexpectedOpenDoorCheck()
         {
             ErrorHandlerFactory.BackgroundTaskWithErrorCallback(
-                loc: ConditionLocations.FxOpenDoorCheckAtDeliveryStart,
-                errorHandler: (r) => NextTask(r),
-                work: () =>
+                location: ConditionLocations.FxOpenDoorCheckAtDeliveryStart,
+                errorCallback: (r) => NextTask(r),
+                action: () =>
                 {
                     if (this.mInfo.HardwareLayer.HardwareInterface is ILockerHubMainHw main && main.FxSetup != null
                              && main.HardwareLayer.DoorControlInterface != null)
@@ -497,9 +490,9 @@ namespace ToolControlDevice.Hardware.LockerHub
         private void OnDoorOpenCheckStatusResponse(CommandResults results, List<int> list)
         {
             ErrorHandlerFactory.BackgroundTaskWithErrorCallback(
-                                loc: ConditionLocations.FxOpenDoorCheckAtDeliveryStartResults,
-                                errorHandler: (r) => NextTask(r),
-                                work: () =>
+                                location: ConditionLocations.FxOpenDoorCheckAtDeliveryStartResults,
+                                errorCallback: (r) => NextTask(r),
+                                action: () =>
                                 {
                                     if (results == CommandResults.Success)
                                     {
@@ -551,7 +544,7 @@ namespace ToolControlDevice.Hardware.LockerHub
         public IFxDoorStateChangeProvider DoorStateChangeInterface { get; set; }
         public IHardwareInitializer GetInitializer(IDeviceInfo deviceInfo, ILockerHubMainHw hw)
         {
-            return new Initializer(deviceInfo, hw);
+            return new Initializer(deviceInfo, hw, null);
         }
 
         public IHardwareInitializer GetDoorControlRecoveryInitializer(Configuration.FxSetupDisplay setupInfo, bool bypassOpenDoorCheck)

@@ -17,7 +17,6 @@ using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlGUI;
 using ToolControlGUI.Shared;
-using ToolControlSystem.Types;
 using ToolControlSystem.Wcf;
 using System;
 using System.Collections.Generic;

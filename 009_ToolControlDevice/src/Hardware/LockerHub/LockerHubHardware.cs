@@ -8,7 +8,7 @@ using GuiShared.Device.Hardware.Interfaces;
 using static GuiShared.Events;
 using GuiShared.ViewModels;
 using ToolControlDevice.Hardware.LockerHub.Configuration;
-using ToolControlDevice.Hardware.LockerHub.Events;
+using static ToolControlDevice.Hardware.LockerHub.Events;
 using ToolControlDevice.Hardware.LockerHub.UserControls;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
@@ -107,7 +107,7 @@ namespace ToolControlDevice.Hardware.LockerHub
                 this.HardwareLayer = (ILockerHubHAL) new HwAbstractionLayer();
             // Test mode runs the initializer directly with no overlay; otherwise the overlay
             // drives it and reports back to the same completion handler.
-            IHardwareInitializer initializer = this.HardwareLayer.GetInitializer(this.Info, (IMainHwInterface) this);
+            IHardwareInitializer initializer = this.HardwareLayer.GetInitializer(this.Info, (ILockerHubMainHw) this);
             if (this.mTestMode)
                 initializer.Start(new Action<ConditionInfo>(this.OnInitializeComplete));
             else

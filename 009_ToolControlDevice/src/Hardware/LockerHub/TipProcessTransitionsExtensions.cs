@@ -2,8 +2,6 @@ using System;
 using System.Timers;
 using Common;
 using Database;
-using Database.DataAccess;
-using Database.Model;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 

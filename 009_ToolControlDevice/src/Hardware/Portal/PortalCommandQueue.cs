@@ -4,6 +4,7 @@ using Common;
 using ToolControlDevice.Hardware.Interfaces;
 using ToolControlDevice.Hardware.PortalControlBoard;
 using ToolControlSystem;
+using ToolControlSystem.Enums;
 
 namespace ToolControlDevice.Hardware.Portal
 {

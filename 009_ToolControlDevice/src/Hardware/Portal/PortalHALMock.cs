@@ -11,14 +11,12 @@ using Common.EventAggregator.Events;
 using Common.Timers;
 using Database;
 using GuiShared;
-using GuiShared.Commands;
 using static GuiShared.Events;
 using ToolControlGUI.Shared;
 using ToolControlDevice.Hardware.Interfaces;
 using ToolControlDevice.Hardware.PortalControlBoard;
 using ToolControlDevice.Hardware.RfidReaders;
 using ToolControlDevice.Hardware.RfidReaders.ImpinjRfidReader;
-using ToolControlGUI.Answers;
 using ToolControlGUI.Tools.DisplayClasses;
 using ToolControlHardware.Communication.Commands;
 using ToolControlOperations;
@@ -31,7 +29,7 @@ using GuiShared.Device.Hardware.Interfaces;
 
 namespace ToolControlDevice.Hardware.Portal
 {
-    public class PortalHALMock : AbstractHALMockWithWebCam, IPortalHAL
+    public class PortalHALMock : AbstractHALMockWithWebCam, IPortalHAL, IPortalControlCommandExecutor, ITagReader, IPortalAndonController, INumPadInputEventProvider, IPortalSwitchReadEventProvider, IHardwareCommandExecuter
     {
         private readonly PortalCommandQueue mPortalCommandQueue;
         private string mConfigurationString;

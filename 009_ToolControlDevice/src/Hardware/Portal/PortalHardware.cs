@@ -10,7 +10,6 @@ using Common.Timers;
 using ToolControlSystem;
 using ToolControlDevice.Hardware.Portal.UserControls;
 using ToolControlSystem.LocalizedText;
-using ToolControlSystem.Utils;
 using ToolControlSystem.Wcf;
 using ToolControlSystem.Enums;
 using ToolControlDevice.Hardware.PortalControlBoard;

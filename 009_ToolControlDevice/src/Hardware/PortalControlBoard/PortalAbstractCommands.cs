@@ -6,7 +6,6 @@ using ToolControlHardware.Communication.Commands;
 using ToolControlSystem.Enums;
 using GuiShared.Device.Hardware.Commands;
 using GuiShared.Device.Hardware.Interfaces;
-using GuiShared.Device.Hardware.LCD;
 using ToolControlSystem.Wcf;
 using Common;
 

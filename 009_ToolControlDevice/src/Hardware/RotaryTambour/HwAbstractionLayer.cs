@@ -114,7 +114,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour
 
             if (callback != null)
             {
-                callback(ConditionCodes.OperationSuccessful);
+                callback(ConditionCodes.Success);
             }
         }
 

@@ -190,7 +190,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour
             // control board.
             boardInfo.Board.SendCommandToDevice(new GetVersionCommand((result, response) =>
             {
-                if (result == ConditionCodes.OperationSuccessful)
+                if (result == ConditionCodes.Success)
                 {
                     if (mTower != null)
                     {

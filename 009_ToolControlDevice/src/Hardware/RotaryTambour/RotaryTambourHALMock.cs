@@ -3,10 +3,6 @@ using System;
 using System.Collections.Generic;
 using Common;
 using Common.EventAggregator.Events;
-using GuiShared.Device.CustomMarshals;
-using GuiShared.Device.DataTypes;
-using GuiShared.Device.Hardware.RequestComplete;
-using GuiShared.DisplayContent;
 using GuiShared.ViewModels;
 using ToolControlDevice.Hardware.LockerHub.Configuration;
 using ToolControlDevice.Hardware.LockerHub;
@@ -50,7 +46,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour
 
             if (LockerHubAttached)
             {
-                LockerHubHardwareMock = new LockerHubHALMock(deviceInfo);
+                LockerHubHardwareMock = new LockerHubHALMock(deviceInfo, simulateInitWithWait);
             }
 
             RotaryTambourTowers = new RotaryTambourTowerMock[NumRotaryTambourTowers];

@@ -4,54 +4,29 @@ using GuiShared.Device.Hardware.Interfaces;
 using System.Windows;
 
 using ToolControlDevice.Hardware.LockerHub;
-using ToolControlDevice.Hardware.RotaryTambour.Models;
 using ToolControlDevice.Hardware.RotaryTambour.UserControls;
-using ToolControlDevice.Hardware.RotaryTambour.Events;
-using ToolControlDevice.Hardware.RotaryTambour.Operations.FirmwareUpdater;
-using ToolControlDevice.Operations.Login;
 using ToolControlGUI;
-using ToolControlGUI.Tools.Login.DrawerPinEntry;
-using ToolControlGUI.Tools.ToolMaintenance.Sealed;
-using ToolControlGUI.Tools.ToolSealed;
-using ToolControlOperations.Login;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
-using ToolControlSystem.Errors;
-using ToolControlSystem.Handlers.Operation.Async.Event.HW;
 using ToolControlSystem.LocalizedText;
-using ToolControlSystem.Models.LogModels;
-using ToolControlSystem.Models.ToolStatusLogModels;
 using ToolControlSystem.Wcf;
 
-using ToolControlGUI.UserControls;
 using Common;
-using ToolControlSystem.Handlers.Operation.ToolStatus;
-using ToolControlGUI.Tools.SurplusItems.SurplusToolCounted;
-using ToolControlSystem.Models.ToolEventLogModels;
-using ToolControlSystem.Handlers.Operation.Async.Event;
 
 using ToolControlDevice.Hardware.LockerHub.UserControls;
 using GuiShared.ViewModels;
 using ToolControlDevice.Hardware.LockerHub.Configuration;
-using Database.Configuration;
 using Common.EventAggregator.Events;
 using System.Linq;
-using ToolControlGUI.Features;
 using System;
-using ToolControlDevice.Hardware.LockerHub.Events;
+using static ToolControlDevice.Hardware.LockerHub.Events;
 using System.Windows.Controls;
 using SWM = System.Windows.Media;
 using System.Reflection;
-using GuiShared.DisplayClasseis;
-using ToolControlGUI.Tools.SurplusItems.SurplusToolAllocationRequest;
-using ToolControlOperations.UseLicenses;
 using System.Collections.Concurrent;
 using GuiShared;
 using ToolControlDevice.Hardware.RotaryTambour.Operations.BinFetcher;
-using ToolControlDevice.Hardware.RotaryTambour.Operations.Heartbeat;
-using GuiShared.EventManager.Events;
 using static GuiShared.Events;
-using ToolControlDevice.Hardware.RotaryTambour.Models.Models;
 
 namespace ToolControlDevice.Hardware.RotaryTambour
 {

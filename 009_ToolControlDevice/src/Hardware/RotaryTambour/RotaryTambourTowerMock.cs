@@ -1,6 +1,6 @@
+using GuiShared;
 using GuiShared.Device.Hardware.Interfaces;
 using GuiShared.Device.Hardware.Mocks;
-using GuiShared.Interfaces;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -8,14 +8,11 @@ using System.Text;
 using System.Threading;
 using System.Windows.Controls;
 using System.Windows.Input;
-using ToolControlDevice.Commands;
 using ToolControlDevice.Hardware.CommandsDralaNix;
 using ToolControlDevice.Hardware.LockerHub.FxLocker;
-using ToolControlDevice.Hardware.LockerHub.MechanicalVertical;
 using ToolControlDevice.Hardware.RotaryTambour.Commands;
 using ToolControlDevice.Hardware.RotaryTambour.Operations;
 using ToolControlDevice.Hardware.RotaryTambour.UserControls;
-using ToolControlDevice.Hardware.TambourEmulator;
 using ToolControlGUI.HardwareInterfaces.WebCam;
 using ToolControlGUI.Shared;
 using ToolControlGUI.Tools.Compartments;
@@ -25,7 +22,7 @@ using ToolControlSystem.Enums;
 
 namespace ToolControlDevice.Hardware.RotaryTambour
 {
-    internal class RotaryTambourTowerMock : AbstractHALMock, IRotaryTambourTower, IColumnDisplayIndicatorBinding
+    internal class RotaryTambourTowerMock : AbstractHALMock, IRotaryTambourTower, IColumnDisplayIndicatorBinding, IRotaryTambourController
     {
         public string BoardVersion { get; set; } = "Emulator";
 

@@ -1,8 +1,5 @@
 using Common;
 using GuiShared;
-using GuiShared.Device.Hardware.RequestComplete;
-using GuiShared.DisplayContent;
-using GuiShared.StaticHelpers;
 using GuiShared.ViewModels;
 using ToolControlDevice.Hardware.LockerHub.FxLocker;
 using ToolControlDevice.Hardware.RotaryTambour.Commands;
@@ -75,14 +72,14 @@ namespace ToolControlDevice.Hardware.RotaryTambour
                     // A user-reported error takes priority over the hardware result and skips the
                     // error overlay.
                     var uiError = diagnosticsHandler.GetUserReportedError(true);
-                    if (uiError != FxDoorOperationCancelReasons.None)
+                    if (uiError != FxDoorOperationCancelReasons.NoError)
                     {
                         result = FxUserErrorReportingVM.ConvertFxDoorOperationCancelReasonToConditionCode(uiError);
                     }
                     else
                     {
                         result = finalResult.Condition;
-                        if (finalResult.Condition != ConditionCodes.OperationSuccessful)
+                        if (finalResult.Condition != ConditionCodes.Success)
                         {
                             // On a hardware failure the wait is released only when the user closes
                             // the error overlay, not right away.

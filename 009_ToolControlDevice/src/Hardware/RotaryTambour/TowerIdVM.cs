@@ -221,7 +221,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour
                         // are updated only under the lock.
                         mTowerRemainingResponseCount--;
 
-                        if (result != ConditionCodes.Successful)
+                        if (result != ConditionCodes.Success)
                         {
                             mProblemResponseList.Add(new ConditionInfo(result,
                                                                        ConditionLocations.StepByStepTwrIdOnTwrResponse,
@@ -338,7 +338,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour
             if (mFoundTowerBoards.Count == 0)
             {
                 // success, exit
-                TurnOffAllTowersAndExit(new ConditionInfo(ConditionCodes.Successful, ConditionLocations.StepByStepTwrIdOnAccept));
+                TurnOffAllTowersAndExit(new ConditionInfo(ConditionCodes.Success, ConditionLocations.StepByStepTwrIdOnAccept));
             }
             else
             {

@@ -23,7 +23,7 @@ namespace ToolControlDevice.Hardware.Toolbox
         private readonly FirmwareVersions mFirmwareVersions;
         private readonly object mResultsLock = new object();
         private volatile bool mResultsSent;
-        private readonly List<Initializer> mCameraInitializers = new List<Initializer>();
+        private readonly List<CameraBoard.Initializer> mCameraInitializers = new List<CameraBoard.Initializer>();
         
         // We have to keep track of these while some of the cameras are still polling
         private List<CameraInitStatus> mLastReportedCameraStatuses;
@@ -68,7 +68,7 @@ namespace ToolControlDevice.Hardware.Toolbox
 
         private void AddInitializer(CameraHardwareSlots camSlot)
         {
-            var i = new Initializer(mFirmwareVersions, new HardwareInterface(camSlot));
+            var i = new CameraBoard.Initializer(mFirmwareVersions, new HardwareInterface(camSlot), false);
             mCameraInitializers.Add(i);
             i.StatusUpdatedAlt += OnCameraInitializerStatusUpdated;
             i.Start(OnCameraInitializerResultReported);
@@ -109,7 +109,7 @@ namespace ToolControlDevice.Hardware.Toolbox
         /// Receives result notifications from each camera initializer and
         /// waits for all of them to finish before reporting its results.
         /// </summary>
-        private void OnCameraInitializerResultReported(ConditionInfo result, Initializer sender)
+        private void OnCameraInitializerResultReported(ConditionInfo result, CameraBoard.Initializer sender)
         {
             // Events coming out of order
             // Breaks control flow and causes problems
@@ -130,7 +130,7 @@ namespace ToolControlDevice.Hardware.Toolbox
             stat.WaitingForResults = false;
         }
 
-        private void ProcessInitResult(ConditionInfo result, Initializer sender)
+        private void ProcessInitResult(ConditionInfo result, CameraBoard.Initializer sender)
         {
             var camStatus = mLastReportedCameraStatuses.First(s => s.CameraSlot == sender.AssignedCameraSlot);
 
@@ -138,7 +138,7 @@ namespace ToolControlDevice.Hardware.Toolbox
             camStatus.WaitingForResults = false;
             camStatus.ReportedResult = result;
 
-            if (result.Condition == ConditionCodes.Nominal)
+            if (result.Condition == ConditionCodes.Success)
             {
                 mSuccessfulCamerasReported++;
                 if (mFirstReportedCalibrationData == null)
@@ -183,7 +183,7 @@ namespace ToolControlDevice.Hardware.Toolbox
                 }
                 else if (mSuccessfulCamerasReported == mFirstReportedCalibrationData?.NumSystemCameras)
                 {
-                    FinishProcess(new ConditionInfo(ConditionCodes.Nominal, ConditionLocations.CameraInitialization));
+                    FinishProcess(new ConditionInfo(ConditionCodes.Success, ConditionLocations.CameraInitialization));
                 }
                 else
                 {
@@ -193,7 +193,7 @@ namespace ToolControlDevice.Hardware.Toolbox
                         mLastReportedCameraStatuses.Where(s =>
                                                               s.ShowStatus && s.ReportedResult != null &&
                                                               s.ReportedResult.Condition !=
-                                                              ConditionCodes.Nominal)
+                                                              ConditionCodes.Success)
                             .Select(s => s.StatusPrepend + ": " + s.ReportedResult.ShortDisplay));
                     FinishProcess(new ConditionInfo(ConditionCodes.CamerasFailedSetup, ConditionLocations.CameraInitialization, mergedString));
                 }
@@ -233,18 +233,18 @@ namespace ToolControlDevice.Hardware.Toolbox
                 Log.Write(CameraCalibrationData.LogInfo(CameraCalibrationDataSet));
 
                 // Reports any errors with the camera's connectivity/hardware
-                if (result.Condition == ConditionCodes.Nominal)
+                if (result.Condition == ConditionCodes.Success)
                 {
                     // The health check replaces the Nominal result entirely, so its condition
                     // decides the branches that follow.
                     result = CameraHealthInfo.CheckForInitializeFailures(healthDataSet);
-                    if (result.Condition != ConditionCodes.Nominal)
+                    if (result.Condition != ConditionCodes.Success)
                         Log.Write(result.DevInfo());
                 }
 
                 // We NEED these to be the same value
                 // We double check here since we don't want to blow up from bad config
-                if (result.Condition == ConditionCodes.Nominal || result.Condition == ConditionCodes.CameraHealthWarning)
+                if (result.Condition == ConditionCodes.Success || result.Condition == ConditionCodes.CameraHealthWarning)
                 {
                     foreach (var calData in CameraCalibrationDataSet)
                     {
@@ -260,7 +260,7 @@ namespace ToolControlDevice.Hardware.Toolbox
                 bool systemHasCaboose;
                 // CalibrationDataInconsistent and CameraHealthWarning skip target alignment here,
                 // which selects raw slot numbering below.
-                if (result.Condition == ConditionCodes.Nominal || result.Condition == ConditionCodes.CameraFirmwareWarning)
+                if (result.Condition == ConditionCodes.Success || result.Condition == ConditionCodes.CameraFirmwareWarning)
                 {
                     systemHasCaboose = true;
                     // Index 0 is the lowest-slot camera with calibration data, which need not be

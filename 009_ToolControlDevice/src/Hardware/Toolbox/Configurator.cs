@@ -10,7 +10,6 @@ using GuiShared.ViewModels;
 using ToolControlDevice.Hardware;
 using ToolControlDevice.Hardware.CameraBoard;
 using ToolControlDevice.Hardware.Commands;
-using ToolControlDevice.Hardware.Network;
 using ToolControlDevice.Hardware.Toolbox.Configuration;
 
 using ToolControlHardware.Communication.Commands;
@@ -18,7 +17,6 @@ using ToolControlHardware.Communication.Commands;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.LocalizedText;
-using ToolControlSystem.Models.ModelSettings;
 
 using DrawerStates = Database.GlobalNames.DrawerStates;
 
@@ -224,10 +222,10 @@ namespace ToolControlDevice.Hardware.Toolbox
                 this.mTimeoutTimer.StopTimer();
                 this.mInitializeInProgress = true;
                 this.mCurrentActiveHardwareInterface = sender as HardwareInterface;
-                Initializer firmwareUpdateProcess = new Initializer( this.mFirmwareVersions,
+                CameraBoard.Initializer firmwareUpdateProcess = new CameraBoard.Initializer( this.mFirmwareVersions,
                                                                      mCurrentActiveHardwareInterface,
-                                                                     performDarcViaProxy: false,
-                                                                     setIpTimeout: 20 );
+                                                                     false,
+                                                                     20 );
                 firmwareUpdateProcess.StatusUpdatedAlt += this.OnCameraInitializerStatusUpdated;
                 firmwareUpdateProcess.Start( this.OnCameraInitializationResult );
             }
@@ -238,7 +236,7 @@ namespace ToolControlDevice.Hardware.Toolbox
             this.StatusUpdated?.Invoke( status );
         }
 
-        private void OnCameraInitializationResult( ConditionInfo result, Initializer sender )
+        private void OnCameraInitializationResult( ConditionInfo result, CameraBoard.Initializer sender )
         {
             this.mInitializeInProgress = false;
             sender.StatusUpdatedAlt -= ( this.OnCameraInitializerStatusUpdated );

@@ -14,12 +14,9 @@ using ToolControlGUI.OpticalToolBox.FoamFiles;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.EventLog.Events.Device;
-using ToolControlSystem.Utils;
 using ToolControlSystem.Wcf;
 using System.Transactions;
-using ToolControlSystem.Wcf.CommonLogic;
-using ToolDetectionMonitor;
-using ToolControlDevice.Strategy;
+using static ToolControlDevice.Hardware.Toolbox.ToolDetectionMonitor;
 using ToolControlDevice.Hardware.CameraBoard;
 
 namespace ToolControlDevice.Hardware.Toolbox

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using ToolControlSystem.TicketSupport;
 using ToolControlDevice.Hardware.LockBoard_PI;
-using GuiShared.Config;
 using GuiShared.Device.Hardware;
 using GuiShared.Device.Hardware.Commands;
 using GuiShared.Device.Hardware.DrawerState;
@@ -23,7 +21,6 @@ using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Wcf;
 using GuiShared.Device.Hardware.BatteryStatus;
-using GuiShared.Device.Hardware.Interfaces.Coordinator;
 
 namespace ToolControlDevice.Hardware.Toolbox
 {

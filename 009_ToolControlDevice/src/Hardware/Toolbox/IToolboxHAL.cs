@@ -6,7 +6,6 @@ using ToolControlDevice.Hardware.CameraBoard;
 using ToolControlDevice.Hardware.Interfaces;
 using ToolControlDevice.Hardware.LockBoard;
 using ToolControlDevice.Hardware.LockBoard_PI;
-using ToolControlDevice.Hardware.Toolbox.ToolboxHal;
 using ToolControlHardware.Communication;
 using ToolControlHardware.Communication.Commands;
 using ToolControlSystem;

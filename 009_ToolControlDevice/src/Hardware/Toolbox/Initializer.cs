@@ -106,7 +106,7 @@ namespace ToolControlDevice.Hardware.Toolbox
             {
                 if (result.Condition == ConditionCodes.Success)
                 {
-                    mInitializerQueue.Enqueue(() => new ToolControlDevice.Hardware.CameraBoard.CameraInitializer(mVersionInfo));
+                    mInitializerQueue.Enqueue(() => new CameraInitializer(mVersionInfo));
                 }
             }
 

@@ -65,10 +65,8 @@ namespace ToolControlDevice.Hardware.Toolbox
             mOverlayWrapper = new ToolboxOverlayEventWrapper(toolLocator, 
                 info, drawerChangeEventProvider, 
                 OnOverlayCancelledEvent, 
-                playExitSound: true, 
-                allowHome: false,
-                allowCancel: false,
-                cancelOnToolResults: cancelOnToolResults);
+                true,
+                cancelOnToolDetectFinish: cancelOnToolResults);
 
             info.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.AttentionRequired));
         }

@@ -12,8 +12,6 @@ using ToolControlGUI;
 using ToolControlGUI.MasterTools.Verifications;
 using ToolControlGUI.OpticalToolBox;
 using ToolControlGUI.Shared.Images;
-using ToolControlGUI.Shared.MVVM;
-using ToolControlGUI.Shared.SubWindows;
 using ToolControlGUI.Tools;
 using ToolControlGUI.Tools.DisplayClasses;
 using ToolControlGUI.Tools.Verifications;
@@ -366,7 +364,7 @@ namespace ToolControlDevice.Hardware.Toolbox
             }
             // The entry with null data adds the unknown choice, so the operator can always pick it
             // even when no listed tool matches.
-            loadableIds.Add(new ToolDetectDataNeedsConfirmClear(null, false, null, null)); //This is to force the unknown option in the list
+            loadableIds.Add(new ToolDetectDataNeedsConfirmClear(null, false, null, null, null)); //This is to force the unknown option in the list
 
             //Get rid of any duplicate names
             var distinct = loadableIds.GroupBy(s => s.DisplayName).Select(g => g.First()).ToList();
@@ -559,7 +557,7 @@ namespace ToolControlDevice.Hardware.Toolbox
         /// <summary>
         /// Lazily instantiates the drawer images
         /// </summary>
-        private ImageSource DrawerImageSource => mDrawerImageSource ?? (mDrawerImageSource = new TrainedDrawerImageGetter(mDrawerNumber, mInfo.Device.SerialNumber).ImageSource);
+        private ImageSource DrawerImageSource => mDrawerImageSource ?? (mDrawerImageSource = new TrainedDrawerImageGetter(mDrawerNumber, mInfo.Device.SerialNumber, null).ImageSource);
 
         private void OnUserOptionSelected(List<IScreenObject> selectedUsers)
         {

@@ -3,11 +3,10 @@ using Common;
 using ToolControlGUI.Tools.DisplayClasses;
 using ToolControlSystem.LocalizedText;
 using GuiShared;
-using GuiShared.Device.HandlerStuff;
 using ToolControlGUI.Shared.SelectorLists;
 using ToolControlSystem;
 using ToolControlSystem.EventLog.Events.Device;
-using ToolDetectionMonitor;
+using static ToolControlDevice.Hardware.Toolbox.ToolDetectionMonitor;
 
 namespace ToolControlDevice.Hardware.Toolbox
 {

@@ -2,14 +2,13 @@ using System.Collections.Generic;
 using System.Linq;
 using GuiShared;
 using static GuiShared.Events;
-using GuiShared.SoundData;
 using ToolControlGUI.Shared.SelectorLists;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.LocalizedEnums;
 using ToolControlSystem.Wcf;
-using ToolDetectionMonitor;
+using static ToolControlDevice.Hardware.Toolbox.ToolDetectionMonitor;
 
 namespace ToolControlDevice.Hardware.Toolbox
 {

@@ -7,11 +7,6 @@ using Database;
 using Database.Getters;
 using GuiShared;
 using GuiShared.Device.Hardware.DrawerState;
-using GuiShared.Device.Hardware.Toolboxes;
-using GuiShared.Device.Hardware.Toolboxes.PowerLoggerSleepWake;
-using GuiShared.Device.Hardware.VisionSystems.CameraInfo;
-using GuiShared.ViewModels.AnimationVM;
-using SmcG2.Commands;
 using ToolControlDevice.Hardware.Interfaces;
 using ToolControlDevice.Hardware.Toolbox.UserControls;
 using ToolControlGUI;
@@ -20,15 +15,12 @@ using ToolControlGUI.Shared.Images;
 using ToolControlGUI.Tools;
 using ToolControlGUI.Tools.DisplayClasses;
 using ToolControlHardware.Communication.Commands;
-using ToolControlOperations.ToolCreation.ToolPositionAssignment;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.EventLog.Events.Device;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.LocalizedText;
-using ToolControlSystem.Sql.Dal.Generic;
 using ToolControlSystem.Wcf;
-using UsbWrapper;
 
 namespace ToolControlDevice.Hardware.Toolbox
 {
@@ -91,7 +83,7 @@ namespace ToolControlDevice.Hardware.Toolbox
                     string.Format(GUIStrings.AreYouReturningOtherUsersTool, userName), true, true, null, userFunctions, false);
 
             mOverlayWrapper = new ToolboxOverlayEventWrapper(locatorVM, info, drawerChangeEventProvider,
-                OnOverlayCancelled);
+                OnOverlayCancelled, true);
 
             // The alarm sound is published off the calling thread so the constructor returns
             // without waiting on the event publish.

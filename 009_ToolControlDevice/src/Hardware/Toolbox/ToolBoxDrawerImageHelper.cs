@@ -6,7 +6,6 @@ using System.Threading;
 using Common;
 using GuiShared;
 using GuiShared.Device.Hardware;
-using GuiShared.Device.HandlerStuff;
 using ToolControlDevice.Hardware.CameraBoard;
 using ToolControlSystem.Enums;
 using ToolControlHardware.Communication.Commands;
@@ -35,7 +34,7 @@ namespace ToolControlDevice.Hardware.Toolbox
       private readonly SoundFiles mUserPromptSound;
 
       public ToolBoxDrawerImageHelper(int targetDrawer, int requiredBackLineScan, IDeviceInfo deviceInfo, Action<ConditionCodes, Bitmap> callback,
-         string userPromptText = null, SoundFiles? userSoundPrompt = null):base(SystemModes.Production, deviceInfo)
+         string userPromptText = null, SoundFiles? userSoundPrompt = null):base(SystemModes.Production, deviceInfo, false, false, true)
       {
          mCallback = callback;
          mTargetDrawer = targetDrawer;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Common;
 using GuiShared.ViewModels;
-using SmcG2.AbstractCommandExecutor;
 using ToolControlDevice.Hardware.Interfaces;
 using ToolControlHardware.Communication.Commands;
 using ToolControlSystem;

@@ -1,12 +1,12 @@
 using System;
 using System.Threading;
 using Common;
+using GuiShared;
 using GuiShared.Device.Hardware;
 using GuiShared.ViewModels;
 using ToolControlSystem.LocalizedText;
 using ToolControlGUI.Tools.DisplayClasses;
 using ToolControlSystem.Enums;
-using ToolControlSystem.Tools;
 using ToolControlSystem.Wcf;
 using ToolControlHardware.Communication.Commands;
 
@@ -24,6 +24,25 @@ namespace ToolControlDevice.Hardware.Toolbox
         private readonly Action<ConditionCodes> mCallback;
 
         private MessageOverlayVM mUserMessageOverlay;
+
+        private readonly bool mLogTransaction;
+
+        /// <summary>
+        /// Changes the system mode to newMode once all drawers are closed. The failure dialog
+        /// offers shutdown and continue-with-error only when allowed; with logTransaction the
+        /// request and its result are written to the log.
+        /// </summary>
+        public ToolBoxSecureHelper(IDeviceInfoBase deviceInfo, SystemModes newMode, Action<ConditionCodes> callback, bool allowShutdown = false,
+            bool allowContinueWithError = false, bool logTransaction = false)
+            : base(newMode, deviceInfo, allowShutdown, allowContinueWithError, true)
+        {
+            mCallback = callback;
+            mLogTransaction = logTransaction;
+            if (mLogTransaction)
+            {
+                Log.Write($"Toolbox mode change to {newMode} requested");
+            }
+        }
 
         protected override void Setup()
         {
@@ -62,6 +81,10 @@ namespace ToolControlDevice.Hardware.Toolbox
         protected override void ResultReceived(ConditionCodes result)
         {
             mFinished = true;
+            if (mLogTransaction)
+            {
+                Log.Write($"Toolbox mode change result: {result}");
+            }
             mCallback?.Invoke(result);
         }
 

@@ -3,21 +3,16 @@ using Common;
 using GuiShared.Device.Hardware;
 using GuiShared.ViewModels;
 using ToolControlSystem.LocalizedText;
-using ToolControlDevice.ViewModels;
 using ToolControlGUI.Tools.DisplayClasses;
 using ToolControlHardware.Communication.Commands;
 using ToolControlSystem;
 using ToolControlSystem.DisplayClasses;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;
-using ToolControlSystem.Plugins;
-using ToolControlSystem.Tools.Transfers.Operations;
 using ToolControlSystem.Wcf;
 using ToolControlGUI.Tools.Pockets;
-using ToolControlOperations.Tools.Pockets;
 using System.Linq;
 using ToolControlDevice.Hardware.CameraBoard;
-using ToolControlSystem.Data.Security;
 
 namespace ToolControlDevice.Hardware.Toolbox
 {

@@ -56,7 +56,7 @@ namespace ToolControlDevice.Hardware.Toolbox
                     // returning employee is listed.
                     if (needsConfirm.ToolStatus.Info != null)
                     {
-                        var xactIssueUserDb = new EmployeeDb(dbConnection);
+                        var xactIssueUserDb = new EmployeeDb(dbConnection, false);
                         WcfEmployee issueEmployee = xactIssueUserDb.GetById(needsConfirm.ToolStatus.Info.Value);
                         if (issueEmployee != null)
                         {

@@ -2,8 +2,6 @@ using Common;
 using Database;
 using Database.Getters;
 using Database.Update;
-using Database.User.DataCache;
-using GuiShared.SideScreens.SlideInSubScreens;
 using System;
 using System.Collections.Generic;
 using System.Data.Common;
@@ -27,12 +25,11 @@ using GuiShared.Device.Hardware.DrawerState;
 using static GuiShared.Events;
 using GuiShared.GuiUpdaters;
 using GuiShared.ViewModels;
-using ToolControlDevice.Hardware.Toolbox.Events;
 using ToolControlGUI.Shared;
 using ToolControlSystem.EventLog.Events.Device;
 using ToolControlSystem.Interfaces;
-using ToolControlSystem.Util;
 using ToolControlSystem.DisplayClasses;
+using static ToolControlDevice.Events;
 
 namespace ToolControlDevice.Hardware.Toolbox
 {

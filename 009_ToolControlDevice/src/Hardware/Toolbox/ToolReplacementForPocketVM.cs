@@ -13,7 +13,6 @@ using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.LocalizedEnums;
 using ToolControlSystem.LocalizedText;
-using ToolControlSystem.Util;
 using ToolControlSystem.Wcf;
 
 namespace ToolControlDevice.Hardware.Toolbox
@@ -185,7 +184,7 @@ namespace ToolControlDevice.Hardware.Toolbox
 
         private static System.Windows.Media.ImageSource GetDrawerImage(int drawerNumber, string serialNumber)
         {
-            return new TrainedDrawerImageGetter(drawerNumber, serialNumber).ImageSource;
+            return new TrainedDrawerImageGetter(drawerNumber, serialNumber, null).ImageSource;
         }
 
         protected override void SelectItemCommandExecute(ReplacementCandidate selectedChoice)

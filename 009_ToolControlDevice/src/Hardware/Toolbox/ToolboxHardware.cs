@@ -20,12 +20,10 @@ using ToolControlGUI;
 using ToolControlGUI.Shared;
 using ToolControlGUI.Tools;
 using ToolControlHardware.Communication.Commands;
-using ToolControlDevice.Hardware.Toolbox.Tab_Views;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.LocalizedText;
 using ToolControlSystem.Wcf;
-using Database.TableDefinitions;
 
 namespace ToolControlDevice.Hardware.Toolbox
 {
@@ -699,7 +697,7 @@ namespace ToolControlDevice.Hardware.Toolbox
         {
             LogOutPending = true;
 
-            if (!supressAlertWarning && Info.DeviceConfig.LogOutAlertWarning != ToolBoxLogOutAlert.NoAlert)
+            if (!supressAlertWarning && Info.DeviceConfig.LogOutAlertWarning != 0)
             {
                 List<string> messages = new List<string>();
                 DrawerStateMonitor dsm = hardwareMonitor as DrawerStateMonitor;

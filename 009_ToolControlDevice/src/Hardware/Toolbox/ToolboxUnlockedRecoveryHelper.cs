@@ -1,9 +1,9 @@
 using System;
 using Common;
+using GuiShared.Device.Hardware;
 using GuiShared.Device.Hardware.Interfaces;
 using GuiShared.Device.Hardware.LockDiagnostics;
 using GuiShared.ViewModels;
-using SmcG2.AbstractCommandExecutor;
 using ToolControlDevice.Hardware.Interfaces;
 using ToolControlHardware.Communication.Commands;
 using ToolControlSystem;

@@ -1,4 +1,3 @@
-using ToolControlGUI.Common;
 using ToolControlSystem.Enums;
 namespace ToolControlDevice.Hardware.TorqCheck;
 

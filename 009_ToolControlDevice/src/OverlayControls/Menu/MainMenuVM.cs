@@ -4,15 +4,11 @@ using System.Windows;
 using System.Windows.Input;
 using Common;
 using Database;
-using Database.Procedures;
-using ToolControlDevice.Document;
-using ToolControlDevice.Document.UserGuideCreator;
 using ToolControlDevice.Employees;
 using ToolControlDevice.ITNetworking;
 using ToolControlDevice.ServiceInterface;
 using ToolControlDevice.Tools;
 using ToolControlGUI;
-using ToolControlGUI.HardwareInterfaces.LMSHardware;
 using ToolControlGUI.HardwareInterfaces.WebCam;
 using ToolControlGUI.Locations;
 using ToolControlGUI.Shared;
@@ -27,11 +23,10 @@ using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.LocalizedText;
 using GuiShared;
-using GuiShared.Enums;
 using static GuiShared.Events;
 using GuiShared.ViewModels;
 using NameId = ToolControlSystem.DisplayClasses.NameId;
-using IdName = ToolControlSystem.DisplayClasses.IdName;
+using IdName = ToolControlSystem.DisplayClasses.NameId;
 
 namespace ToolControlDevice.OverlayControls.Menu
 {
@@ -74,7 +69,7 @@ namespace ToolControlDevice.OverlayControls.Menu
 			}
 			if (info.HardwareLayer.SupportsAudit)
 			{
-				mMenuOptionsCollection.Add(new MainMenuItem(GUIStrings.Audit, RolePermissions.AuditGlobal, info,
+				mMenuOptionsCollection.Add(new MainMenuItem(GUIStrings.Audit, Permissions.DeviceAudit, info,
 					() => LaunchAudit(info), ConditionLocations.MainMenu_Audit));
 			}
 			

@@ -9,7 +9,6 @@ using System.Windows.Input;
 using Common;
 using Database;
 using Database.Getters;
-using Database.Insert;
 using Database.Update;
 using GuiShared;
 using ToolControlGUI.AdminClient;

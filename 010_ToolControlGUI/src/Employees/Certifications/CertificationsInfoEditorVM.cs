@@ -1,10 +1,8 @@
 using System;
 
     using ToolControlSystem.Enums;
-    using ToolControlSystem.Extensions;
     using ToolControlSystem.LocalizedText;
     using ToolControlSystem.Wcf;
-    using ToolControlSystem.Wcf.Extensions;
 
     using Database;
     using GuiShared;

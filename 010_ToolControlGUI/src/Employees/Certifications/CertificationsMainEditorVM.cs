@@ -98,7 +98,7 @@ namespace ToolControlGUI.Employees.Certifications
         public override bool CanAddRemoveSelectedItem()
         {
             // With no permissions loaded, adding and removing stay disabled.
-            return mPermissions != null && mPermissions[CAN_EDIT_PERMISSION];
+            return mPermissions != null && mPermissions[(int)CAN_EDIT_PERMISSION];
         }
     }
 }

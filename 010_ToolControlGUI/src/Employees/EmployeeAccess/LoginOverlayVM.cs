@@ -87,14 +87,14 @@ namespace ToolControlGUI.Employees.EmployeeAccess
             if (Info.GuiType.DisplayIsLarge())
             {
                 new LoginInfoGetterHiResVM(Info, OnCredentialsProvided, initialUsername:initialUserName,
-                    canEditUserName: !(mUserNameIsLocked || isChangePasswordMode), feedbackText:feedbackText,
+                    userNameCanEdit: !(mUserNameIsLocked || isChangePasswordMode), feedbackText:feedbackText,
                     isChangePasswordMode:isChangePasswordMode)
                     .Launch();
             }
             else
             {
                 new LoginInfoGetterLoResVM(Info, OnCredentialsProvided, initialUsername:initialUserName,
-                    canEditUserName: !(mUserNameIsLocked || isChangePasswordMode), feedbackText:feedbackText,
+                    userNameCanEdit: !(mUserNameIsLocked || isChangePasswordMode), feedbackText:feedbackText,
                     isChangePasswordMode:isChangePasswordMode)
                     .Launch();
             }
@@ -104,13 +104,13 @@ namespace ToolControlGUI.Employees.EmployeeAccess
         {
             if (credentials.name == null)//The user has cancelled
             {
-                Finish(null, new ConditionInfo(ConditionCodes.CancelConditionFaulted, ConditionLocations.Overlay));
+                Finish(null, new ConditionInfo(ConditionCodes.UserCancelled, ConditionLocations.Overlay));
                 return;
             }
 
             var (result, resultText, conditionResult) = Authenticate(credentials.name, credentials.current, credentials.@new);
 
-            if(conditionResult.Condition== ConditionCodes.Succeeded)
+            if(conditionResult.Condition== ConditionCodes.Success)
             {
                 if(result == AuthenticationResult.Success)
                     Finish(resultText, conditionResult);
@@ -153,7 +153,7 @@ namespace ToolControlGUI.Employees.EmployeeAccess
                 if (!string.IsNullOrWhiteSpace(newPassword))
                 {
                     if (newPassword.Length < 6)
-                        return (AuthenticationResult.PasswordTooShort, logInUserName, new ConditionInfo(ConditionCodes.Succeeded, ConditionLocations.Overlay));
+                        return (AuthenticationResult.PasswordTooShort, logInUserName, new ConditionInfo(ConditionCodes.Success, ConditionLocations.Overlay));
                     newPasswordHash = SaltedHasher.GetHash(newPassword, "<password-salt>");
                 }
                 password = passwordHash;
@@ -168,7 +168,7 @@ namespace ToolControlGUI.Employees.EmployeeAccess
                     {
                         authenticationResult = mServiceInterface.AdminLogIn(logInUserName, password, newPassword);
                         Common.Log.Write($"Result {authenticationResult}");
-                        conditionInfo = new ConditionInfo(ConditionCodes.Succeeded, ConditionLocations.Overlay);
+                        conditionInfo = new ConditionInfo(ConditionCodes.Success, ConditionLocations.Overlay);
                     });
             }
             catch (ToolControlException ex)

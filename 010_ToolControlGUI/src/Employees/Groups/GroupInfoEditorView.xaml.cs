@@ -1,5 +1,4 @@
 using System.Windows.Controls;
-using ToolControlGUI.GuiStyle;
 
 namespace ToolControlGUI.Employees.Groups
 {

@@ -10,7 +10,6 @@ using Database.DisplayClasses;
 using Database.Update;
 using GuiShared;
 using static GuiShared.Events;
-using GuiShared.Struct;
 using GuiShared.ViewModels;
 using ToolControlGUI.AdminClient;
 using ToolControlGUI.Locations;

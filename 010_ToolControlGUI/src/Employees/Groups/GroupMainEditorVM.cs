@@ -132,7 +132,7 @@ namespace ToolControlGUI.Employees.Groups
                     // The picker answers later, so OnCreateNewResult is invoked from
                     // OnHomeLocationPicked and not here. The connection is already disposed by
                     // then, and the callback does not use it.
-                    var overlayVm = new LocationTreePickerOverlayVM(Info, Permissions.GroupsAdd, GUIStrings.SelectHomeLocation, callback: (selection) =>
+                    var overlayVm = new LocationTreePickerOverlayVM(Info, Permissions.GroupsAdd, GUIStrings.SelectHomeLocation, initialSelectedId: null, callback: (selection) =>
                     {
                         OnHomeLocationPicked(selection, OnCreateNewResult);
                     });
@@ -144,7 +144,7 @@ namespace ToolControlGUI.Employees.Groups
         public override bool CanAddRemoveSelectedItem()
         {
             // Without loaded permissions this returns false, so adding and removing stay disabled.
-            return mPermissions?[Permissions.GroupsAdd] ?? false;
+            return mPermissions?[(int)Permissions.GroupsAdd] ?? false;
         }
         
         /// <summary>

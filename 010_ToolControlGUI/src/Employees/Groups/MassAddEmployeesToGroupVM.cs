@@ -45,7 +45,7 @@ namespace ToolControlGUI.Employees.Groups
                 .Concat(groupToAddTo.Employees).Distinct().ToList();
 
             //make sure our results can pass validation anyway
-            if (WcfGroupUpdateValidator.Validate(updateForGroup, dbConnection).Any())
+            if (WcfGroupUpdateValidator.Validate(updateForGroup, dbConnection, false).Any())
             {
                 // If the merged group fails validation, nothing is added to it; the edit is
                 // reported as unable to save.

@@ -8,23 +8,16 @@ using ToolControlGUI.Shared;
 using Database;
 using Database.Update;
 using GuiShared;
-using GuiShared.ErrorHandling;
-using GuiShared.FileGetter;
 using GuiShared.GuiUpdaters;
 using GuiShared.ServiceInterface;
 using GuiShared.ViewModels;
 using ToolControlGUI.Employees.Groups;
-using ToolControlGUI.Security.OperatorConfig;
-using ToolControlGUI.Shared.Grids.PanToResize;
-using ToolControlGUI.Utility;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.EventLog;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.LocalizedText;
-using ToolControlSystem.LocalizedText.EvLogMessages;
 using ToolControlSystem.Wcf;
-using ToolControlSystem.Wcf.HelperTypes;
 using System.ComponentModel;
 using System.Windows.Data;
 // ReSharper disable InconsistentNaming
@@ -58,7 +51,7 @@ namespace ToolControlGUI.Employees.Tokens
             using (var dbConnection = DalFactory.GetDbConnection(Info.DbConnectionString))
             {
                 dbConnection.Open();
-                var tempDbGetter = new ProfileDb(dbConnection);
+                var tempDbGetter = new ProfileDb(dbConnection, false);
                 // The indexer reads one permission flag from the combined set; which permission
                 // 512 selects is defined by the profile layer.
                 CanEditInfo =

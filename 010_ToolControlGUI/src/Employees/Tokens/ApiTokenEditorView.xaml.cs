@@ -1,18 +1,14 @@
 using System.Windows;
 using System.Windows.Controls;
 using GuiShared.ViewModels;
-using ToolControlSystem.CommandProviders;
 using ToolControlSystem.DisplayClasses;
 using Database.DisplayClasses;
-using GuiShared.Filters;
 using ToolControlSystem.Enums;
 using ToolControlSystem.LocalizedText;
-using ToolControlSystem.ObjectFormatter;
 using Database;
 using Database.Update;
 using GuiShared;
 using Common;
-using GuiShared.Printing;
 using ToolControlOperations;
 
 namespace ToolControlGUI.Employees.Tokens

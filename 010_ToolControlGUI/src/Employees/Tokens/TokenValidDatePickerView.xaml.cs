@@ -2,11 +2,9 @@ using System.Windows;
 using System.Windows.Controls;
 
 using GuiShared;
-using GuiShared.Converters;
 
 using ToolControlSystem.DisplayClasses;
 using ToolControlSystem.Enums;
-using ToolControlSystem.Filters;
 
 namespace ToolControlGUI.Employees.Tokens
 {

@@ -10,7 +10,6 @@ using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.LocalizedText;
-using ToolControlSystem.OutputDirecter;
 using ToolControlSystem.Wcf;
 
 namespace ToolControlGUI.Locations.AuditTypes

@@ -8,18 +8,13 @@ using Database;
 using Database.Getters;
 using Database.Update;
 using GuiShared;
-using GuiShared.Reports;
 using ToolControlGUI.AdminClient;
-using ToolControlGUI.Helpers;
 using ToolControlGUI.Shared;
 using ToolControlGUI.Shared.SelectorLists;
-using ToolControlGUI.Shared.Tables;
-using ToolControlGUI.Shared.YesNoDialogs;
 using ToolControlOperations;
 using ToolControlSystem;
 using ToolControlSystem.DisplayClasses;
 using ToolControlSystem.Enums;
-using ToolControlSystem.Helpers;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.Wcf;
 

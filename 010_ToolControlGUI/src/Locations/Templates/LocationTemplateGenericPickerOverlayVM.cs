@@ -3,7 +3,6 @@ using System.Linq;
 using System.Windows.Input;
 using Database;
 using GuiShared.ViewModels;
-using ToolControlGUI.Adapters.Buttons;
 using ToolControlGUI.Locations.WorkLocations;
 using ToolControlGUI.Shared;
 using ToolControlGUI.Shared.SelectorButtons;

@@ -20,7 +20,6 @@ using ToolControlSystem;
 using ToolControlSystem.DisplayClasses;
 using ToolControlSystem.Enums;
 using ToolControlOperations;
-using ToolControlSystem.OutputDirecter;
 
 using ToolControlSystem.Wcf;
 
@@ -127,7 +126,7 @@ namespace ToolControlGUI.Locations.Templates
             using (dbConnection = DalFactory.GetDbConnection(Info.DbConnectionString))
             {
                 dbConnection.Open();
-                var locationGenericDb = new LocationGenericDb(dbConnection);
+                var locationGenericDb = new LocationGenericDb(dbConnection, false);
                 items = locationGenericDb.GetDisplaySelectableListForTemplateId(templateId);
             }
 
@@ -203,7 +202,7 @@ namespace ToolControlGUI.Locations.Templates
             {
                 dbConnection.Open();
 
-                var locationGenericDb = new LocationGenericDb(dbConnection);
+                var locationGenericDb = new LocationGenericDb(dbConnection, false);
                 updated = locationGenericDb.GetById(id);
             }
 
@@ -326,7 +325,7 @@ namespace ToolControlGUI.Locations.Templates
             {
                 dbConnection.Open();
 
-                var locationGenericDb = new LocationGenericDb(dbConnection);
+                var locationGenericDb = new LocationGenericDb(dbConnection, false);
                 int foundId = locationGenericDb.GetIdByName(NewChildName);
                 if (foundId != -1
                  && locationGenericDb.GetById(foundId).Deactivated)

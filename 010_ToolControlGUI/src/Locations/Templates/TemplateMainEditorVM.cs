@@ -14,7 +14,6 @@ using ToolControlSystem.Enums;
 using ToolControlGUI.AdminClient;
 using ToolControlGUI.Shared;
 using ToolControlSystem.Interfaces;
-using ToolControlSystem.OutputDirecter;
 using ToolControlSystem.Wcf;
 using System.Windows.Input;
 using ToolControlSystem.LocalizedText;
@@ -38,7 +37,7 @@ namespace ToolControlGUI.Locations.Templates
             using (dbConnection = DalFactory.GetDbConnection(info.DbConnectionString))
             {
                 dbConnection.Open();
-                var profileDb = new ProfileDb(dbConnection);
+                var profileDb = new ProfileDb(dbConnection, false);
                 // Edit rights are checked once, against the root location, when the editor is
                 // built.
                 CanEditInfo = profileDb.GetEmployeeCombinedPermissions(info.CurrentEmployee.Id, EventLog.ROOT_LOCATION_ID)[(int)Permissions.TemplateEdit];
@@ -137,11 +136,11 @@ namespace ToolControlGUI.Locations.Templates
             {
                 dbConnection.Open();
 
-                var templateDb = new LocationTemplateDb(dbConnection);
+                var templateDb = new LocationTemplateDb(dbConnection, false);
                 var item = templateDb.GetById(newId);
                 mName = item?.DisplayName ?? string.Empty;
 
-                var locationGenericDb = new LocationGenericDb(dbConnection);
+                var locationGenericDb = new LocationGenericDb(dbConnection, false);
                 // The callback lets edits inside a child mark the whole template changed.
                 mChildren = locationGenericDb.GetDisplayListForTemplateId(newId, ChildChangedCallback);
             }

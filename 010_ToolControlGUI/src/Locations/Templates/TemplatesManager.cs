@@ -3,16 +3,11 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
 using System.Linq;
-using Database.Accessors;
-using Database.DbAccessors;
-using Database.Read;
 using Database.Update;
-using Database.Users;
 using GuiShared;
 using static GuiShared.Events;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;
-using ToolControlSystem.Tools;
 using ToolControlGUI.AdminClient;
 
 namespace ToolControlGUI.Locations.Templates
@@ -36,7 +31,7 @@ namespace ToolControlGUI.Locations.Templates
             ObjectUpdateEvent = info.EventManager.GetEvent<TemplateUpdateEvent>(),
             SupportsDeactivate = false,
         }, ConditionLocations.TemplatesAddButton, ConditionLocations.AddTemplateOverlay, ConditionLocations.EditTemplateOverlay,
-        ConditionLocations.TemplatesFilterByList, ConditionLocations.TemplatesFilter, ConditionLocations.TemplatesUpdateAll, canLogEvents: true)
+        ConditionLocations.TemplatesFilterByList, ConditionLocations.TemplatesFilter, ConditionLocations.TemplatesUpdateAll)
         {
         }
 
@@ -46,7 +41,7 @@ namespace ToolControlGUI.Locations.Templates
         /// </summary>
         protected override List<IScreenObject> GetAllVisibleToCurrentEmployee(DbConnection dbConnection)
         {
-            return new LocationTemplateDb(dbConnection).GetListOfAllTemplatesOnly().Cast<IScreenObject>().ToList();
+            return new LocationTemplateDb(dbConnection, false).GetListOfAllTemplatesOnly().Cast<IScreenObject>().ToList();
         }
 
 
@@ -56,7 +51,8 @@ namespace ToolControlGUI.Locations.Templates
         /// </summary>
         protected override IScreenObject GetItemFromDb(DbConnection dbConnection, int itemId)
         {
-            return new LocationTemplateDb(dbConnection).GetById(itemId);
+            var template = new LocationTemplateDb(dbConnection, false).GetById(itemId);
+            return template == null ? null : new ToolControlSystem.Wcf.WcfTemplate(template.Id, template.Name);
         }
     }
 }

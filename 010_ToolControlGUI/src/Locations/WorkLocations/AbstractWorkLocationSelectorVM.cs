@@ -3,24 +3,16 @@ using System.Windows.Input;
 using Common;
 using GuiShared;
 using static GuiShared.Events;
-using GuiShared.Events.UserScreenEvents;
 using GuiShared.ViewModels;
 using ToolControlGUI.Shared;
 using ToolControlGUI.Shared.SelectorButtons;
 using ToolControlOperations;
-using ToolControlOperations.Enums;
-using ToolControlOperations.PartsHandling;
-using ToolControlSystem.Devices;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.LocalizedText;
 using ToolControlSystem.Wcf;
 using Common.EventAggregator.Events;
-using GuiShared.Events.CartTypeScanEvents;
-using ToolControlSystem.Container;
 using ToolControlSystem.DisplayClasses;
-using ToolControlSystem.InternalMessages;
-using ToolControlSystem.WorkLocations;
 
 namespace ToolControlGUI.Locations.WorkLocations
 {

@@ -1,13 +1,9 @@
 using System.Collections.Generic;
 using System.Linq;
 using Database;
-using Database.Enums;
-using Database.EventManaging;
 using Database.Getters;
-using Database.Setters;
 using Database.Validators;
 using GuiShared;
-using ToolControlOperations.MassEdit;
 using ToolControlSystem;
 using ToolControlSystem.DisplayClasses;
 using ToolControlSystem.Enums;

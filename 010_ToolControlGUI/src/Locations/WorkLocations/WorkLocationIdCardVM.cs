@@ -29,7 +29,7 @@ namespace ToolControlGUI.Locations.WorkLocations
                 conn.Open();
                 // If nothing matches, Location may be null, and DisplayName then shows nothing.
                 Location = new WcfLocationGetter(conn).GetByPrimaryKey(id);
-                Generic = genericId.HasValue ? new LocationGenericDb(conn).GetById(genericId.Value) : null;
+                Generic = genericId.HasValue ? new LocationGenericDb(conn, false).GetById(genericId.Value) : null;
             }
 
             AdditionalInfo = workOrder;

@@ -13,8 +13,6 @@ using ToolControlGUI.Shared.Importers;
 using ToolControlSystem;
 using ToolControlSystem.DisplayClasses;
 using ToolControlSystem.Enums;
-using ToolControlSystem.Excel;
-using ToolControlSystem.Excel.Validators;
 using ToolControlSystem.Wcf;
 using LocalizedText = ToolControlSystem.LocalizedText;
 

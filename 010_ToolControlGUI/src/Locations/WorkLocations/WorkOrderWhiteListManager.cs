@@ -66,7 +66,7 @@ namespace ToolControlGUI.Locations.WorkLocations
                 using (var sqlConnection = DalFactory.GetDbConnection(mInfo.DbConnectionString))
                 {
                     sqlConnection.Open();
-                    userHasPermissions = new LocationTreeDb(sqlConnection).PermissionCheck(mInfo.CurrentEmployee.Id, EventLog.ROOT_LOCATION_ID, Permissions.Update);
+                    userHasPermissions = new LocationTreeDb(sqlConnection).PermissionCheck(mInfo.CurrentEmployee.Id, EventLog.ROOT_LOCATION_ID, Permissions.LocationWorkEdit);
                 }
 
                 NewCommand = new AdvancedCommand(mInfo.ErrorHandlerFactory, ConditionLocations.GUI_WorkOrderWhitelist_BtnNewItem, HandlerType.DisplayOverlay_UI)

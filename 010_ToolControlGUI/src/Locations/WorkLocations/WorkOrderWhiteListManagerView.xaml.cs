@@ -1,8 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using ToolControlGUI.DataSource;
-using ToolControlGUI.Properties;
-using ToolControlSystem.Operations.Utility;
 
 namespace ToolControlGUI.Locations.WorkLocations
 {

@@ -12,22 +12,16 @@ using System.ComponentModel;
 using Common;
 using GuiShared;
 using GuiShared.ViewModels;
-using GuiShared.Utilities;
-using GuiShared.Utilities.CustomControls.ColumnHeader;
 using Database;
 using Database.Getters;
-using Database.Helpers;
-using Database.Setters;
 using Database.Update;
 
 using ToolControlGUI.Shared;
 using ToolControlGUI.AdminClient;
-using ToolControlGUI.MasterTools.EditTools;
 
 using ToolControlOperations;
 
 using ToolControlSystem;
-using ToolControlSystem.System;
 using ToolControlSystem.Wcf;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.Enums;
@@ -115,7 +109,7 @@ namespace ToolControlGUI.MasterTools.Categories
 			{
 				dbCon.Open();
 
-				var getter = new ProfileDb(dbCon);
+				var getter = new ProfileDb(dbCon, false);
 				var perms = getter.GetEmployeeCombinedPermissions(mInfo.CurrentEmployee.Id, 1);
 				// Null permissions deny editing. The flag is read only here, so later selections
 				// do not change it.

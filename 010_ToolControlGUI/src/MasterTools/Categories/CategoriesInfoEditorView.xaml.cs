@@ -5,16 +5,13 @@ using System.Windows.Threading;
 
 using Common;
 using GuiShared;
-using GuiShared.Utilities;
 using Database;
 using Database.Update;
-using Database.Setters;
 using Database.Getters;
 
 using ToolControlGUI.AdminClient;
 
 using ToolControlSystem;
-using ToolControlSystem.System;
 using ToolControlSystem.Wcf;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;

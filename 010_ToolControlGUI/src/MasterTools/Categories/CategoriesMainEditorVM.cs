@@ -2,7 +2,6 @@ using GuiShared.GuiUpdaters;
 using System;
 using System.Linq;
 using ToolControlGUI.AdminClient;
-using ToolControlGUI.MasterTools.Shared;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;

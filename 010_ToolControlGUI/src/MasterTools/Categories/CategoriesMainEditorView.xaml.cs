@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using Common;
 using GuiShared;
 using GuiShared.ViewModels;
-using GuiShared.Utilities;
 
 using ToolControlGUI.AdminClient;
 

@@ -1,6 +1,5 @@
 using System.Windows.Controls;
 using GuiShared;
-using GuiShared.Permissions;
 
 namespace ToolControlGUI.MasterTools.MaintenanceTypes
 {

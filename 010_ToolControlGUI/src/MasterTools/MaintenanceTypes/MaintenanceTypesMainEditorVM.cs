@@ -3,7 +3,6 @@ using System.Data.Common;
 using System.Windows.Input;
 using Database;
 using Database.Getters;
-using Database.Getters.DbJoiners;
 using ToolControlGUI.AdminClient;
 using ToolControlGUI.Shared;
 using ToolControlGUI.Tools.ToolMaintenances;

@@ -5,7 +5,6 @@ using Database;
 using Database.Getters;
 using static GuiShared.Events;
 using ToolControlGUI.AdminClient;
-using ToolControlGUI.Tools.ToolVerification;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.Wcf;

@@ -7,7 +7,6 @@ using Database.Update;
 using GuiShared;
 using ToolControlGUI.LocationGenerics;
 using ToolControlGUI.Shared;
-using ToolControlGUI.Shared.ViewModels;
 using ToolControlOperations;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
@@ -219,7 +218,7 @@ namespace ToolControlGUI.MasterTools.ParentChild
             // Units stays null when the master tool has no issue unit.
             if(mMasterTool.IssueUnit.HasValue == true)
                 mUnits = new Database.Getters.WcfUnitGetter(dbConnection).GetByPrimaryKey(mMasterTool.IssueUnit.Value).DisplayName;
-            mLocationGeneric = kitTemplateTool.LocationGenericsId == null ? null : new LocationGenericDb(dbConnection).GetById(kitTemplateTool.LocationGenericsId.Value);
+            mLocationGeneric = kitTemplateTool.LocationGenericsId == null ? null : new LocationGenericDb(dbConnection, false).GetById(kitTemplateTool.LocationGenericsId.Value);
         }
 
         public MasterKitToolDisplay(int parentMasterToolId, int childMasterToolId, WcfMasterTool masterTool, WcfLocationGeneric locationGeneric, System.Data.Common.DbConnectionStringBuilder dbConnectionString)

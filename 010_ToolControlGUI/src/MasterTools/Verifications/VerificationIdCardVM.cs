@@ -2,7 +2,6 @@ using ToolControlGUI.AdminClient;
 using ToolControlGUI.Shared;
 using Database;
 using Database.Getters;
-using Database.Inserters;
 using Database.Update;
 using GuiShared;
 using ToolControlSystem.Wcf;

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ToolControlSystem.Enums.OpticalTool;
-using ToolControlSystem.Interfaces.OpticalTool;
 using Common;
 using ToolControlSystem.Wcf;
 using ToolControlSystem.Enums;

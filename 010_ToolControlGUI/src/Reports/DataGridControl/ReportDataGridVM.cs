@@ -10,17 +10,14 @@ using System.Globalization;
 using System.Linq;
 using System.Windows.Data;
 using ToolControlGUI.Shared;
-using ToolControlGUI.Shared.Direction;
 using ToolControlGUI.Shared.FileManagement;
 using ToolControlReports;
 using ToolControlReports.Nodes;
 using ToolControlSystem;
-using ToolControlSystem.AssociateActivities;
 using ToolControlSystem.DisplayClasses;
 using ToolControlSystem.Enums;
 using ToolControlSystem.LocalizedText;
 using ToolControlSystem.Wcf;
-using Utilities;
 
 namespace ToolControlGUI.Reports.DataGridControl
 {
@@ -33,7 +30,7 @@ namespace ToolControlGUI.Reports.DataGridControl
         private DataRowView mCurrentSelection;
         private int mFrozenColumnCount;
 
-        public Func<IEnumerable<DataRowView>, (DataRowView, IEnumerable<DataRowView>, bool)> PreRefreshInfoCallback;
+        public Func<IEnumerable<DataRowView>, (DataRowView startingSelection, IEnumerable<DataRowView> startingSelections, bool focus)> PreRefreshInfoCallback;
 
         private readonly object mReportDataLock = new object();
         private List<ReportHeader> mActiveHeaders;
@@ -42,7 +39,7 @@ namespace ToolControlGUI.Reports.DataGridControl
 
         public ReportDataGridVM(IDisplayManagerInfo info,
                                 Func<List<DataRowView>, bool, IEnumerable<HotLinkOption>> additionalHotLinkCallback = null,
-                                Func<IEnumerable<DataRowView>, (DataRowView, IEnumerable<DataRowView>, bool)> preRefreshInfoCallback = null) : base(info)
+                                Func<IEnumerable<DataRowView>, (DataRowView startingSelection, IEnumerable<DataRowView> startingSelections, bool focus)> preRefreshInfoCallback = null) : base(info)
         {
             mAdditionalHotLinkCallback = additionalHotLinkCallback;
             PreRefreshInfoCallback = preRefreshInfoCallback;
@@ -372,7 +369,7 @@ namespace ToolControlGUI.Reports.DataGridControl
 
         protected override void OnFilterRefresh()
         {
-            OnPropertyChanged(nameof(DataGridView));
+            OnPropertyChanged(nameof(ReportDataView));
             ThreadHelper.LaunchOnUIThreadWithExceptionLoggingAsync(() =>
                                                                    {
                                                                        ReportDataView.RowFilter = RowFilter;
@@ -405,7 +402,7 @@ namespace ToolControlGUI.Reports.DataGridControl
             var subTitles = FormatHelper.ExportSubTitlesGetter(CurrentReport, mInfo.CurrentLocation, mInfo.CurrentEmployee, FilterDisplaysGetter());
             switch (exportType)
             {
-                case ReportAttachmentTypes.Excel:
+                case ReportAttachmentTypes.Xlsx:
                     ExportToFile(FilePickerTypes.Spreadsheet);
                     break;
                 case ReportAttachmentTypes.Pdf:

@@ -1,4 +1,3 @@
-using CommonTE.WPF;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -57,7 +56,7 @@ namespace ToolControlGUI.Reports.DataGridControl
 
                     if(reportHeader != null)
                     {
-                        if(reportHeader.Name == ReportHeaders.Condition)
+                        if(reportHeader.Name == ReportHeadersEnum.ConditionView)
                         {
                             // The condition column shows its state through a cell template, so its
                             // header is left blank.
@@ -137,7 +136,7 @@ namespace ToolControlGUI.Reports.DataGridControl
         {
             DataContextWrapper((vm) =>
             {
-                if(vm.GetReportHeader(e.PropertyName)?.Name == ReportHeaders.Condition)
+                if(vm.GetReportHeader(e.PropertyName)?.Name == ReportHeadersEnum.ConditionView)
                 {
                     // Template columns have no sort path of their own, so SortMemberPath keeps the
                     // condition column sortable by its underlying field.
@@ -160,6 +159,17 @@ namespace ToolControlGUI.Reports.DataGridControl
                 // rows that were added or removed.
                 vm.CurrentSelections = (ReportDataGrid.SelectedItems).Cast<DataRowView>();
             });
+        }
+
+        /// <summary>
+        /// The width of each grid column, in the grid's column order (the order of the table's
+        /// columns); a hidden column gives -1.
+        /// </summary>
+        private List<double> GetColumnWidth()
+        {
+            return ReportDataGrid.Columns
+                .Select(c => c.Visibility == Visibility.Visible ? c.ActualWidth : -1d)
+                .ToList();
         }
 
         private void ReportDataGrid_GotFocus(object sender, RoutedEventArgs e)

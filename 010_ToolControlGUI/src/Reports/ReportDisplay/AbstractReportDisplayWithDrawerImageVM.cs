@@ -1,5 +1,4 @@
 using System.Data;
-using ToolControlGUI.Reports.ReportDisplay.Drawer;
 using ToolControlReports;
 using ToolControlSystem.Enums;
 

@@ -7,7 +7,6 @@ using Common;
 using Common.EventAggregator.Events;
 using GuiShared;
 using static GuiShared.Events;
-using GuiShared.ProcessedScanHandlers;
 using GuiShared.ViewModels;
 using ToolControlSystem.Enums;
 
@@ -19,7 +18,7 @@ namespace ToolControlGUI.Shared.Devices
         {
             private string mSoundCustomFormat;
 
-            public SummaryBlockInfo(string title, SoundFiles soundOne, SoundFiles soundMore, int totalCount, int? durableCount, int? consumableCount, int? personalCount, string soundCustomFormat = null)
+            public SummaryBlockInfo(string title, SoundFiles soundOne, SoundFiles soundMore, int totalCount, int? durableCount = null, int? consumableCount = null, int? personalCount = null, string soundCustomFormat = null)
             {
                 Title = title;
                 SoundOne = soundOne;

@@ -7,7 +7,7 @@ using System.Windows.Data;
 using System.Windows.Input;
 using Common;
 using Common.Timers;
-using GuiShared.DisplayCommon;
+using GuiShared;
 using GuiShared.ViewModels;
 using ToolControlOperations;
 using ToolControlSystem;

@@ -3,7 +3,6 @@ using System.Windows.Input;
 using Common;
 using GuiShared;
 using GuiShared.ViewModels;
-using ToolControlSpecific;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 
@@ -60,13 +59,13 @@ namespace ToolControlGUI.Shared.SelectorButtons
 
             // The command parameter must be a bool: true means diagnostics, false means continue;
             // anything else throws on the cast.
-            AnswerCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocationsServerRemote.DiagnosticsDialog_AnswerCommand, HandlerType.DisplayOverlay_Background, false)
+            AnswerCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.DiagnosticsDialog_AnswerCommand, HandlerType.DisplayOverlay_Background, false)
             {
                 CanExecuteDelegate = x => true,
                 ExecuteDelegate = x => Answered((bool) x)
             };
 
-            CancelCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocationsServerRemote.DiagnosticsDialog_CancelCommand)
+            CancelCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.DiagnosticsDialog_CancelCommand)
             {
                 CanExecuteDelegate = x => CancelIsEnabled,
                 ExecuteDelegate = x => CancelExecute()

@@ -1,4 +1,3 @@
-using ToolControlGUI.Shared.Views;
 using GuiShared;
 
 namespace ToolControlGUI.Shared.SelectorButtons

@@ -10,7 +10,6 @@ using Common;
 using Common.Timers;
 using GuiShared;
 using ToolControlOperations;
-using ToolControlSpecific;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;

@@ -5,20 +5,15 @@ using System.Linq;
 using System.Windows.Data;
 using System.Windows.Input;
 using GuiShared;
-using GuiShared.UiComponents;
 using GuiShared.ViewModels;
-using ToolControlGUI.Shared.Interfaces;
 using ToolControlOperations;
 using ToolControlSystem;
 using Common;
-using ToolControlGUI.Shared.Enums;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;
 using BaseThreadHelper = ToolControlOperations.BaseThreadHelper;
-using DisplayMode = GuiShared.ViewModels.DisplayMode;
 using GUIStrings = ToolControlSystem.LocalizedText.GUIStrings;
 using IScreenObject = ToolControlSystem.Interfaces.IScreenObject;
-using MessageBox = GuiShared.UiComponents.MessageBox;
 
 namespace ToolControlGUI.Shared.SelectorLists
 {

@@ -1,6 +1,5 @@
 using Common;
 using GuiShared;
-using GuiShared.UiComponents;
 using GuiShared.ViewModels;
 using System;
 using System.Collections.Generic;
@@ -8,20 +7,13 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using ToolControlGUI.Shared.Enums;
-using ToolControlGUI.Shared.Interfaces;
 using ToolControlOperations;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;
 using BaseThreadHelper = ToolControlOperations.BaseThreadHelper;
-using DisplayMode = GuiShared.ViewModels.DisplayMode;
 using GUIStrings = ToolControlSystem.LocalizedText.GUIStrings;
-using ILogControl = ToolControlGUI.Shared.Interfaces.ILogControl;
 using IScreenObject = ToolControlSystem.Interfaces.IScreenObject;
-using MessageBox = GuiShared.UiComponents.MessageBox;
-using ScreenObjectType = ToolControlSystem.Enums.ScreenObjectType;
-using StartMode = ToolControlSystem.Enums.StartMode;
 
 namespace ToolControlGUI.Shared.SelectorLists
 {

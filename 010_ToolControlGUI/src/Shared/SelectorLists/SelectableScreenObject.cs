@@ -1,7 +1,6 @@
 using Common;
 using ToolControlSystem.DisplayClasses;
 using ToolControlSystem.Interfaces;
-using ToolControlSystem.JsonPersistable;
 
 namespace ToolControlGUI.Shared.SelectorLists
 {

@@ -218,7 +218,7 @@ namespace ToolControlGUI.Subscriptions.Notifications
 						dbConnection.Open();
 						// Validation uses its own short-lived connection, opened and disposed
 						// around this one call.
-						errors = WcfNotificationUpdateValidator.Validate(notification, dbConnection);
+						errors = WcfNotificationUpdateValidator.Validate(notification, dbConnection, false);
 					}
 
 					if(errors.Count > 0)

@@ -8,7 +8,6 @@ using ToolControlSystem.DisplayClasses;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.Wcf;
-using ToolControlSystem.Wcf.Employees;
 
 namespace ToolControlGUI.Subscriptions.Notifications
 {

@@ -407,7 +407,7 @@ namespace ToolControlGUI.Subscriptions.ScheduledReports
 				using (var conn = DalFactory.GetDbConnection(Info.DbConnectionString))
 				{
 					conn.Open();
-					errors = Database.Validators.WcfScheduledReportValidator.Validate(scheduledReport, conn);
+					errors = Database.Validators.WcfScheduledReportValidator.Validate(scheduledReport, conn, false);
 				}
 
 				if (errors.Count > 0)

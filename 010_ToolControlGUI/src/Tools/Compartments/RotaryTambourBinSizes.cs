@@ -5,6 +5,7 @@ namespace ToolControlGUI.Tools.Compartments
     /// </summary>
     public enum RotaryTambourBinSizes
     {
-        ExtraLarge, Large, Medium, Small, TriangleFiller
+        ExtraLarge, Large, Medium, Small, TriangleFiller,
+        PendingXl, DoubleDeep
     }
 }

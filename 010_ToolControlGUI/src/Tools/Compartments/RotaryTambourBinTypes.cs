@@ -5,6 +5,7 @@ namespace ToolControlGUI.Tools.Compartments
     /// </summary>
     public enum RotaryTambourBinTypes
     {
-        EmptyBin, AssignedTool, FreeSpace, Reserved, XlBackHalf, DropOff, NewOrSelected
+        EmptyBin, AssignedTool, FreeSpace, Reserved, XlBackHalf, DropOff, NewOrSelected,
+        Shelf, Lcp, SliderToolBoard, StandardSubCompartment, SliderStorage
     }
 }

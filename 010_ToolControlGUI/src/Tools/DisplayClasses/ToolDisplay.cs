@@ -8,10 +8,8 @@ using System.Windows.Controls;
 using ToolControlSystem;
 using ToolControlSystem.DisplayClasses;
 using ToolControlSystem.Wcf;
-using Reports.Utilities;
 using ToolControlSystem.Enums;
 using ToolControlSystem.EventLog.Events.Device;
-using ToolControlSystem.Helpers;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.LocalizedText;
 

@@ -477,13 +477,13 @@ namespace ToolControlGUI.Tools.DisplayClasses
         public static void RefreshCanClear(this IEnumerable<ToolStatusDisplay> statuses, bool[] permissions, int? currentEmpId)
         {
             // A null permissions array denies every permission.
-            bool overwritePermission = permissions?[(int)ToolPermissions.OverwriteToolStatus] ?? false;
+            bool overwritePermission = permissions?[(int)Permissions.ToolStatusCanChangeForOtherUserIssuedTool] ?? false;
 
             foreach (var statusDisplay in statuses)
             {
                 // Per-status permissions start at StatusStart and are indexed by status type id
                 // minus one; for example, id 3 reads StatusStart + 2.
-                bool statusPermission = permissions?[(int) ToolPermissions.StatusStart + statusDisplay.StatusType.Id - 1] ?? false;
+                bool statusPermission = permissions?[(int) Permissions.ToolStatusClear01 + statusDisplay.StatusType.Id - 1] ?? false;
                 // A user may clear a status they applied, or anyone's status with the overwrite
                 // permission, but always needs the permission for that status type.
                 statusDisplay.CanClear = statusPermission &&

@@ -5,6 +5,7 @@ namespace ToolControlGUI.Tools.Filters
     /// </summary>
     public enum FilterInventoryPreActivateModes
     {
-        NoFilter, Alerts, IssuedTools, IssuedConsumables, ManagedOutOfBox, NeedsVerifyOrConfirm, ShowAllToolStatuses, ShowDeviceStatus
+        NoFilter, Alerts, IssuedTools, IssuedConsumables, ManagedOutOfBox, NeedsVerifyOrConfirm, ShowAllToolStatuses, ShowDeviceStatus,
+        NoUser, AllIn, AllModes, ShowAll
     }
 }

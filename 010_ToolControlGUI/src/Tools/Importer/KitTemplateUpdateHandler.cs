@@ -10,7 +10,6 @@ using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.LocalizedEnums;
 using ToolControlSystem.LocalizedText;
-using ToolControlSystem.Validation;
 using ToolControlSystem.Wcf;
 
 namespace ToolControlGUI.Tools.Importer;
@@ -85,7 +84,8 @@ class KitTemplateUpdateHandler(
                         if (allowTemplateUpdates == null)
                         {
                             CreatePromptAndWaitForResult(EnumStrings.ToolStatuses_KitTemplateMismatch, [($"{GUIStrings.Update}: {GUIStrings.MasterTemplate}", () => { allowTemplateUpdates = true; }),
-                                                                                                        (GUIStrings.Ignore, () => { allowTemplateUpdates = false; })]);
+                                                                                                        (GUIStrings.Ignore, () => { allowTemplateUpdates = false; })],
+                                                        ConditionLocations.KitTemplateUpdaterHandler_SearchForTemplateMismatches);
                             // Ignore stops only this level's loop. Outer levels continue, but each
                             // nested call returns at its first check.
                             if (allowTemplateUpdates == false)

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Collections.Generic;
 using ToolControlSystem.DisplayClasses;
 using ToolControlGUI.Shared.Importers;
-using ToolControlGUI.SmartAccess;
 using ToolControlSystem.Enums;
 using ToolControlSystem;
 using ToolControlSystem.LocalizedEnums;

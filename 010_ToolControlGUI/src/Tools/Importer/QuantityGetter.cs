@@ -57,7 +57,7 @@ namespace ToolControlGUI.Tools.Importer
                     else
                     {
                         // Cancel throws FunctionAborted out of the prompt, which stops the import.
-                        CreatePromptAndWaitForResult(GUIStrings.Quantity+": "+GUIStrings.CannotBeBlank, new List<(string, System.Action)>{(GUIStrings.BlankQuantityAssumeOne, delegate(){qty=1; mSetBlankQtyToOne = true;}),(GUIStrings.Cancel, delegate{throw new ToolControlException(new ConditionInfo(ConditionCodes.FunctionAborted, ConditionLocations.ToolImporterGUI, null), null);})}, ConditionLocations.ToolImporterGUI);                    
+                        CreatePromptAndWaitForResult(GUIStrings.Quantity+": "+GUIStrings.CannotBeBlank, new List<(string, System.Action)>{(GUIStrings.BlankQuantityAssumeOne, delegate(){qty=1; mSetBlankQtyToOne = true;}),(GUIStrings.Cancel, delegate{throw new ToolControlException(new ConditionInfo(ConditionCodes.Aborted, ConditionLocations.ToolImporterGUI, null), null);})}, ConditionLocations.ToolImporterGUI);                    
                     }
                 }
                 else if(cell.GetType() == typeof(double))
@@ -81,7 +81,7 @@ namespace ToolControlGUI.Tools.Importer
                 {
                     // Range validation runs only when the cell converted cleanly, so at most one
                     // error is thrown.
-                    Database.Validators.WcfToolValidator.ValidateQuantity(issueBehavior, qty, -1, ref validationError);
+                    Database.Validators.WcfToolValidator.ValidateQuantity(issueBehavior, qty, -1, out validationError);
                 }
 
                 if(validationError != null)

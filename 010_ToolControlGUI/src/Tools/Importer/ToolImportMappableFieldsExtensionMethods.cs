@@ -1,5 +1,4 @@
 using Database;
-using GuiShared.ResourceDictionaries;
 using GuiShared.ViewModels;
 using System;
 using System.Data.OleDb;
@@ -7,16 +6,12 @@ using Common;
 using Database.Getters;
 using GuiShared;
 using ToolControlGUI.Shared;
-using ToolControlGUI.Shared.Viewers;
 using ToolControlSystem;
 using ToolControlSystem.EventLog;
-using ToolControlSystem.GUIHelpers;
 using ToolControlSystem.LocalizedText;
 using ToolControlSystem.Wcf;
 using GuiShared.GuiUpdaters;
 using ToolControlSystem.Enums;
-using GuiShared.GuiUpdaters.LoanBoxUpdaters;
-using Help = GuiShared.ResourceDictionaries.Help;
 
 namespace ToolControlGUI.Tools.Importer
 {

@@ -1,5 +1,4 @@
 using Database;
-using GuiShared.ResourceDictionaries;
 using GuiShared.ViewModels;
 using System;
 using System.Collections.Generic;
@@ -10,17 +9,13 @@ using Common;
 using Database.Getters;
 using GuiShared;
 using ToolControlGUI.Shared;
-using ToolControlGUI.Shared.Viewers;
 using ToolControlSystem;
 using ToolControlSystem.EventLog;
-using ToolControlSystem.GUIHelpers;
 using ToolControlSystem.LocalizedText;
 using ToolControlSystem.Wcf;
 using GuiShared.GuiUpdaters;
 using ToolControlSystem.Enums;
 using System.Data;
-using GuiShared.GuiUpdaters.LoanBoxUpdaters;
-using Help = GuiShared.ResourceDictionaries.Help;
 using ToolControlSystem.LocalizedEnums;
 using ToolControlGUI.Shared.Importers;
 using ToolControlSystem.DisplayClasses;
@@ -336,27 +331,27 @@ namespace ToolControlGUI.Tools.Importer
                 .Select(_ =>
                     new WcfToolChangeUpdate(
                         id: -1,
-                        toolChange:
+                        tool:
                             new WcfTool(
-                                parentId: -1,
-                                isKit: false,
-                                toolState: -1,
-                                consumableStatusId: -1,
-                                masterId: homeLocationID,
-                                locationId: mDeviceLocationId,
-                                overrideTagId: null,
-                                issuedTo: null,
+                                id: -1,
+                                deactivated: false,
+                                masterToolId: -1,
+                                defaultToolId: -1,
+                                homeLocationId: homeLocationID,
+                                deviceLocationId: mDeviceLocationId,
+                                pocketId: null,
+                                parentToolId: null,
                                 customerId: customerID,
                                 serialNumber: serialNumber,
-                                userDefinedField01: udf01,
-                                userDefinedField02: udf02,
+                                user01: udf01,
+                                user02: udf02,
                                 quantity: toolInstanceQty,
-                                quantityOut: null,
-                                nonPooledBENumberId: null,
+                                quantityThreshold: null,
+                                colorTag: null,
                                 tag: tag),
                         issuedTool: null,
-                        toolStatusChangeList: null,
-                        toolMaintenanceChangeList: null,
+                        toolStatuses: null,
+                        toolMaintenances: null,
                         newToolMasterInfo: new WcfNewToolMasterInfo(
                             id: -1,
                             partNumber: partNumber,
@@ -364,8 +359,8 @@ namespace ToolControlGUI.Tools.Importer
                             homeDepartmentId: -1,
                             issueBehavior: issueBehavior,
                             unitsId: unitsId),
-                        eventLogs: null,
-                        compartmentId: compartment))
+                        extraEventLogs: null,
+                        newCompartmentId: compartment))
                 .ToList();
 
             return toolUpdates;

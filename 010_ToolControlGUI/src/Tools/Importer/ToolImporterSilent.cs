@@ -1,5 +1,4 @@
 using Database;
-using GuiShared.ResourceDictionaries;
 using GuiShared.ViewModels;
 using System;
 using System.Collections.Generic;
@@ -9,18 +8,14 @@ using Common;
 using Database.Getters;
 using GuiShared;
 using ToolControlGUI.Shared;
-using ToolControlGUI.Shared.Viewers;
 using ToolControlSystem;
 using ToolControlSystem.EventLog;
-using ToolControlSystem.GUIHelpers;
 using ToolControlSystem.LocalizedText;
 using ToolControlSystem.Wcf;
 using GuiShared.GuiUpdaters;
 using ToolControlSystem.Enums;
 using System.Data;
-using GuiShared.GuiUpdaters.LoanBoxUpdaters;
 using ToolControlSystem.DisplayClasses;
-using Help = GuiShared.ResourceDictionaries.Help;
 
 namespace ToolControlGUI.Tools.Importer
 {

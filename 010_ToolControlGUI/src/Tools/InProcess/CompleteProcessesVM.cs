@@ -1,6 +1,7 @@
+using System;
+using System.Collections.Generic;
 using System.Linq;
 using GuiShared;
-using GuiShared.Constants;
 using GuiShared.ViewModels;
 using ToolControlGUI.Tools.Selectors;
 using ToolControlGUI.Tools.DisplayClasses;
@@ -24,6 +25,17 @@ namespace ToolControlGUI.Tools.InProcess
         /// current employee.
         /// </summary>
         private readonly bool mIsLoggedIntoServiceInterface;
+
+        /// <summary>
+        /// The tools start unselected; the ones the user selects get their processes completed.
+        /// </summary>
+        public CompleteProcessesVM(IDisplayManagerInfo info, List<ToolDisplay> tools, Action<OverlayFinishTypes> onFinishedCallback,
+            bool isLoggedIntoServiceInterface = true)
+            : base(info, GUIStrings.Complete + ": " + GUIStrings.Process, GUIStrings.Tools, GUIStrings.Complete, GUIStrings.Finished, tools,
+                selectAllEnabled: true, onFinishedCallback: onFinishedCallback)
+        {
+            mIsLoggedIntoServiceInterface = isLoggedIntoServiceInterface;
+        }
 
         protected override void AcceptResults()
         {

@@ -4,7 +4,6 @@ using System.Linq;
 using Common;
 using GuiShared;
 using GuiShared.ViewModels;
-using ToolControlGUI.Filtering;
 using ToolControlGUI.PersonalTools;
 using ToolControlGUI.Reports;
 using ToolControlGUI.Reports.DataGridControl;

@@ -158,7 +158,7 @@ namespace ToolControlGUI.Tools.InProcess
             using (var conn = Database.DalFactory.GetDbConnection(Info.DbConnectionString))
             {
                 conn.Open();
-                permissions = new ProfileDb(conn).GetEmployeeCombinedPermissions(Info.CurrentEmployee.Id, SelectedToolDisplay.ToolInfo.HomeLocationID);
+                permissions = new ProfileDb(conn, false).GetEmployeeCombinedPermissions(Info.CurrentEmployee.Id, SelectedToolDisplay.ToolInfo.HomeLocationID);
             }
 
             StatusChange.ChangeTool(SelectedToolDisplay, permissions);

@@ -5,7 +5,6 @@ using System.Windows;
 using Common;
 using Database.DisplayClasses;
 using GuiShared;
-using GuiShared.Constants;
 using static GuiShared.Events;
 using GuiShared.ViewModels;
 using ToolControlGUI.Shared.SelectorLists;

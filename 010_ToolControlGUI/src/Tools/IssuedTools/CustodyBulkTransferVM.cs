@@ -9,7 +9,6 @@ using Database;
 using Database.Getters;
 using Database.Update;
 using GuiShared;
-using GuiShared.HelperMethods;
 using GuiShared.ViewModels;
 using ToolControlGUI.Shared;
 using ToolControlGUI.Shared.SelectorLists;
@@ -100,10 +99,10 @@ namespace ToolControlGUI.Tools.IssuedTools
 				dbConnection =>
 				{
 					var homeLocationIds = toolsToTransfer.Select(t => t.HomeLocation.Id).Distinct().ToList();
-					// The recipient must hold the listed permissions at every distinct home
+					// The recipient must hold device access at every distinct home
 					// location of the selected tools. The current holder is excluded. When
 					// xfrFromEmployee is null, nobody is excluded.
-					var employees = new WcfEmployeeGetter(dbConnection).FilterByPermissionAtAllLocations(Permissions.Employees | Permissions.Display | Permissions.Read | Permissions.Update,
+					var employees = new WcfEmployeeGetter(dbConnection).FilterByPermissionAtAllLocations(Permissions.DeviceAccess,
 						homeLocationIds).Where(e => e.Id != xfrFromEmployee?.Id).ToList();
 					if (employees.Any() && requiredCertIds.Any())
 					{
@@ -171,7 +170,7 @@ namespace ToolControlGUI.Tools.IssuedTools
 						employees.Select(e => new SelectableScreenObject(e)).OrderBy(e => e.DisplayName),
 						items =>
 						{
-							mInfo.ExceptionDisplayHandler(conditionLocation, () =>
+							ExceptionHelper.ExceptionDisplayHandler(conditionLocation, mInfo, () =>
 							{
 								// A cancelled or empty selection is treated as cancelling the
 								// whole transfer. When several employees are selected, only the
@@ -188,7 +187,7 @@ namespace ToolControlGUI.Tools.IssuedTools
 								}
 							});
 						},
-						displayIsLarge: mInfo.GuiType.DisplayIsLarge())).Launch();
+						allowSearchBar: mInfo.GuiType.DisplayIsLarge())).Launch();
 				}
 			}, conditionLocation);
 		}
@@ -208,13 +207,13 @@ namespace ToolControlGUI.Tools.IssuedTools
 					{
 						dbConnection.Open();
 						var locationTreeDb = new LocationTreeDb(dbConnection);
-						// A candidate tool can be chosen only if the current employee holds Tools,
-						// Read, Update and IssueAndReturn permission at the tool's home location.
+						// A candidate tool can be chosen only if the current employee may change the
+						// issued state of tools at the tool's home location.
 						// The remaining tools are passed as the first list and are refused by the
 						// selection predicate below.
 						canAdvanceHomeLocationIds.AddRange(mToolTransferCandidates.Select(t => t.HomeLocation.Id).Distinct().Where(
 							locId => locationTreeDb.PermissionCheck(mInfo.CurrentEmployee.Id, locId,
-								Permissions.Tools | Permissions.Read | Permissions.Update | Permissions.IssueAndReturn)));
+								Permissions.AdminOverrideToolIssuedState)));
 					}
 				}
 				(new ToolSelectVM<ToolDisplay>(mInfo, userPrompt,
@@ -224,7 +223,7 @@ namespace ToolControlGUI.Tools.IssuedTools
 					mToolTransferCandidates.Where(tc => canAdvanceHomeLocationIds.Contains(tc.HomeLocation.Id)),
 					(selectedItems) =>
 					{
-						mInfo.ExceptionDisplayHandler(ConditionLocations.BulkTransferCustodyToolSelection, () => 
+						ExceptionHelper.ExceptionDisplayHandler(ConditionLocations.BulkTransferCustodyToolSelection, mInfo, () => 
 						{
 							// A null selection means the user cancelled. An empty list is not null
 							// and is passed on to the callback.
@@ -379,7 +378,7 @@ namespace ToolControlGUI.Tools.IssuedTools
                                     var issuedTool = t.IssuedTool.IssuedTool.Copy();
                                     issuedTool.EmployeeId = xfrToEmployee.Id;
                                     issuedTool.IssuedTime = logTime;
-                                    return new WcfToolChangeUpdate(t.Id, issuedToolUpdate: new WcfIssuedToolUpdate(issuedTool, mInfo.CurrentEmployee.Id));
+                                    return new WcfToolChangeUpdate(t.Id, issuedTool: new WcfIssuedToolUpdate(issuedTool, mInfo.CurrentEmployee.Id));
                                 }).ToList();
                                 // Each group is sent in one call, with its DeviceLocationID as the
                                 // target. If the call throws, every tool in that group lands in

@@ -7,14 +7,12 @@ using System.Data.Common;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using ToolControlGUI.StartupStuff;
 using ToolControlSystem;
 using ToolControlSystem.DisplayClasses;
 using ToolControlSystem.Enums;
 using ToolControlSystem.LocalizedText;
 using ToolControlSystem.MassEdit;
 using ToolControlSystem.Wcf;
-using ToolControlSystem.WorkInProcessStuff;
 using GuiShared;
 using Common;
 

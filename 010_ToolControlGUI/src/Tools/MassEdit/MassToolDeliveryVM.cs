@@ -4,8 +4,6 @@ using System;
 using System.Data.Common;
 using System.Linq;
 using ToolControlGUI.Locations;
-using ToolControlGUI.Operation.Buttons;
-using ToolControlGUI.Settings_Administration;
 using Database;
 using Database.Getters;
 using GuiShared;

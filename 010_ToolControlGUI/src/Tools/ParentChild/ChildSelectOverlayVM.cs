@@ -11,7 +11,6 @@ using Database.Getters;
 using GuiShared;
 using ToolControlGUI.Shared;
 using ToolControlGUI.Tools.DisplayClasses;
-using ToolControlGUI.Visibility;
 using ToolControlGUI.WpfResources.Converters;
 using ToolControlOperations;
 using ToolControlSystem;

@@ -3,7 +3,6 @@ using Database;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Wcf;
 using GuiShared;
-using GuiShared.MessageControls;
 using GuiShared.ViewModels;
 using System;
 using System.Collections.Generic;

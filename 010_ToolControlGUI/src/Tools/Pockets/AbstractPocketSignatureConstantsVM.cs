@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Windows.Input;
 using Common;
 using ToolControlSystem.Enums;
-using ToolControlSystem.GeneratedInterfaces;
 
 namespace ToolControlGUI.Tools.Pockets
 {

@@ -1,4 +1,7 @@
+using System;
 using System.ComponentModel;
+using GuiShared;
+using ToolControlSystem.Enums;
 using System.Windows.Input;
 using ToolControlGUI.Shared;
 
@@ -10,6 +13,11 @@ namespace ToolControlGUI.Tools.Selectors
     /// </summary>
     public abstract class AbstractToolSelectVM : AbstractStandardDeviceOverlayVM, IToolGridDevice, IFilteredDataGridColumns
     {
+        protected AbstractToolSelectVM(string title, IDisplayManagerInfo info, Action<OverlayFinishTypes> onFinishedCallback, int inactivityTimeoutSeconds)
+            : base(title, info, HelpMenuKey.None, false, inactivityTimeoutSeconds, false, onFinishedCallback)
+        {
+        }
+
         #region selection grid
 
         public abstract bool DesktopMode { get; }

@@ -225,7 +225,7 @@ namespace ToolControlGUI.Tools.Selectors
                 // asked for them.
                 this.Info.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(
                     soundFile : SoundFiles.None,
-                    textToSpeak : ItemsIsEmpty ? this.NoItemsToFilter : this.UserInstructions,
+                    customText : ItemsIsEmpty ? this.NoItemsToFilter : this.UserInstructions,
                     playOption: SoundInfo.PlayOptions.Once));
             }
 

@@ -4,8 +4,6 @@ using GuiShared;
 using GuiShared.GuiUpdaters;
 using GuiShared.ViewModels;
 using ToolControlGUI.AdminClient;
-using ToolControlGUI.AdminClient.Interfaces;
-using ToolControlGUI.AdminClient.ScreenObjects;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;

@@ -1,9 +1,7 @@
 using System.Windows;
-using ToolControlGUI.Tools.ToolStatusChange;
 using System.Windows.Controls;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.Wcf;
-using GuiShared.WindowHelpers;
 using Common;
 using ToolControlSystem.LocalizedText;
 using System.Windows.Media;

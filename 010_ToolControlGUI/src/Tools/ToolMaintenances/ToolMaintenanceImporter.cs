@@ -22,6 +22,11 @@ namespace ToolControlGUI.Tools.ToolMaintenances
    {
       private readonly WcfMaintenanceType mMaintType;
 
+      /// <summary>
+      /// The columns this importer can map; the values are the ids of the offered header choices.
+      /// </summary>
+      private enum ToolMaintenanceImportMappableFields { HeaderChoice_ToolID, HeaderChoice_DueDate, HeaderChoice_MaintenanceLastDate }
+
       public ToolMaintenanceImporter(IDisplayManagerInfo info, WcfMaintenanceType maintType) : base(info)
       {
          mMaintType = maintType;
@@ -41,9 +46,9 @@ namespace ToolControlGUI.Tools.ToolMaintenances
       protected override IEnumerable<NameId> PreLaunchProcessingAndProvideFields()
       {
          return new List<NameId> {
-                    new NameId( (int)Fields.HeaderChoice_ToolID, GUIStrings.ToolID),
-                    new NameId( (int)Fields.HeaderChoice_DueDate, GUIStrings.DueDate),
-                    new NameId((int)Fields.HeaderChoice_MaintenanceLastDate, GUIStrings.MaintenanceLastDate)
+                    new NameId( (int)ToolMaintenanceImportMappableFields.HeaderChoice_ToolID, GUIStrings.ToolID),
+                    new NameId( (int)ToolMaintenanceImportMappableFields.HeaderChoice_DueDate, GUIStrings.DueDate),
+                    new NameId((int)ToolMaintenanceImportMappableFields.HeaderChoice_MaintenanceLastDate, GUIStrings.MaintenanceLastDate)
                 };
       }
 
@@ -63,9 +68,9 @@ namespace ToolControlGUI.Tools.ToolMaintenances
       /// </summary>
       protected override void ExecuteImport(DataTable table, int startingRow, NameId[] mappedColumns)
       {
-         int toolIdColumn = FindMappedColumn((int)Fields.HeaderChoice_ToolID, mappedColumns);
-         int dueDateColumn = FindMappedColumn((int)Fields.HeaderChoice_DueDate, mappedColumns);
-         int maintDateColumn = FindMappedColumn((int)Fields.HeaderChoice_MaintenanceLastDate, mappedColumns);
+         int toolIdColumn = FindMappedColumn((int)ToolMaintenanceImportMappableFields.HeaderChoice_ToolID, mappedColumns);
+         int dueDateColumn = FindMappedColumn((int)ToolMaintenanceImportMappableFields.HeaderChoice_DueDate, mappedColumns);
+         int maintDateColumn = FindMappedColumn((int)ToolMaintenanceImportMappableFields.HeaderChoice_MaintenanceLastDate, mappedColumns);
 
          // Only the tool id is mandatory to map; at least one of the two date columns must also be
          // mapped, otherwise the import would change nothing.
@@ -139,13 +144,13 @@ namespace ToolControlGUI.Tools.ToolMaintenances
          }
 
          WcfToolGetter toolGetter;
-         ToolChangeUpdater.PermissionChecker permissionChecker;
+         Importer.ToolChangeUpdater.PermissionChecker permissionChecker;
          List<ToolChangeUpdateMassEditTarget> existingToolUpdateTargets;
          using (var dbCon = DalFactory.GetDbConnection(mInfo.DbConnectionString))
          {
             dbCon.Open();
             toolGetter = new WcfToolGetter(dbCon);
-            permissionChecker = new ToolChangeUpdater.PermissionChecker(dbCon, this);
+            permissionChecker = new Importer.ToolChangeUpdater.PermissionChecker(dbCon, this);
             // ToList forces the lambda to run while the connection is still open, since
             // GetToolHomeLocation reads through the getter and checker tied to it.
             existingToolUpdateTargets = importedMaints.Select(tm =>

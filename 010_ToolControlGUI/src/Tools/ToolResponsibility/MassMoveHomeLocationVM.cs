@@ -10,15 +10,11 @@ using Database.Getters;
 using static GuiShared.Events;
 using ToolControlGUI.Locations;
 using ToolControlGUI.Shared;
-using ToolControlGUI.Tools.HotLink;
 using ToolControlGUI.Tools.MassEdit;
-using ToolControlGUI.Tools.ToolSearch;
 using ToolControlSystem;
 using ToolControlSystem.DisplayClasses;
 using ToolControlSystem.LocalizedText;
-using Database.Reports;
 using ToolControlSystem.Wcf;
-using ToolControlGUI.Security;
 using ToolControlSystem.Enums;
 using ToolControlSystem.MassEdit;
 using Database.DisplayClasses;
@@ -47,6 +43,19 @@ namespace ToolControlGUI.Tools.ToolResponsibility
         public override void Execute()
         {
             new ToolHomeLocationPickerOverlayVM(mInfo, null, OnHomeLocationPicked).Launch();
+        }
+
+        private void OnHomeLocationPicked(LocationTreeDisplay location)
+        {
+            // Cancelling the picker ends the operation without changing anything.
+            if (location == null)
+            {
+                OnFinished();
+                return;
+            }
+
+            mNewHomeLocation = location;
+            base.Execute();
         }
         /// <summary>
         /// Decides per tool whether the home move is refused, sent as a direct tool update, or

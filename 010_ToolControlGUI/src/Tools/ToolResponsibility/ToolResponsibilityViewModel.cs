@@ -14,7 +14,6 @@ using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.LocalizedText;
 using ToolControlSystem.Wcf;
-using static ToolControlSystem.Procedures.ToolProceduresFacade;
 
 namespace ToolControlGUI.Tools.ToolResponsibility
 {

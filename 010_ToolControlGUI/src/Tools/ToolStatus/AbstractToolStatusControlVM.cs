@@ -176,7 +176,7 @@ public abstract class AbstractToolStatusControlVM : NotifyPropertyChangedBase
             mStatusTypes.Where(st => IsStatusTypeSupported(st)
                                   && !st.Protected
                                   && GetStatusPermission(st.Id))
-                        .Select(st => new ScreenObjectSelectorDisplay(st, OnStatusTypeSelected, mInfo, st.Background))
+                        .Select(st => new ScreenObjectSelectorDisplay(st, OnStatusTypeSelected, mInfo, ToBrush(st.Background)))
                         .ToList());
 
         // refresh to get correct visibility
@@ -311,6 +311,31 @@ public abstract class AbstractToolStatusControlVM : NotifyPropertyChangedBase
     /// </summary>
     /// <param name="screenObjectDisplay">THhe screen object</param>
     protected abstract void OnStatusTypeSelected(IScreenObject screenObjectDisplay);
+
+    /// <summary>
+    /// The main info class, under the name the derived view models use.
+    /// </summary>
+    protected IDisplayManagerInfo Info => mInfo;
+
+    /// <summary>
+    /// A status type keeps its colour as a text code such as "#FF8000"; null or an unreadable
+    /// code gives no brush (the button's default background).
+    /// </summary>
+    private static System.Windows.Media.Brush ToBrush(string colorCode)
+    {
+        if (string.IsNullOrWhiteSpace(colorCode))
+        {
+            return null;
+        }
+        try
+        {
+            return (System.Windows.Media.Brush)new System.Windows.Media.BrushConverter().ConvertFromString(colorCode);
+        }
+        catch (System.FormatException)
+        {
+            return null;
+        }
+    }
 
     /// <summary>
     /// Refreshes the tool statuses collection

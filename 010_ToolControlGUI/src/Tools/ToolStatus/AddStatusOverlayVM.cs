@@ -3,7 +3,6 @@ using Common.EventAggregator.Events;
 using GuiShared;
 using GuiShared.Diagnostics;
 using static GuiShared.Events;
-using GuiShared.Tools.ToolStatus;
 using GuiShared.ViewModels;
 using System;
 using System.Collections.Generic;
@@ -11,7 +10,6 @@ using System.Linq;
 using System.Windows.Input;
 using ToolControlGUI.Shared;
 using ToolControlGUI.Tools.DisplayClasses;
-using ToolControlGUI.Tools.Steps;
 using ToolControlSystem.Enums;
 using ToolControlSystem.LocalizedText;
 

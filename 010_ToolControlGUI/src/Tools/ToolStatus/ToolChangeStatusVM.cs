@@ -1,8 +1,6 @@
 using Common;
 using GuiShared;
 using GuiShared.Diagnostics;
-using GuiShared.Interfaces;
-using GuiShared.Tools.ToolStatus;
 using GuiShared.ViewModels;
 using System;
 using System.Collections.ObjectModel;

@@ -9,7 +9,6 @@ using ToolControlGUI.Tools.MassEdit;
 using System.Windows.Input;
 using System.Windows;
 using ToolControlSystem.LocalizedText;
-using ToolControlSystem.DrawerMap;
 using ToolControlSystem.DisplayClasses;
 using ToolControlSystem;
 using ToolControlSystem.Wcf;

@@ -16,7 +16,6 @@ using ToolControlGUI.Tools.DisplayClasses;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.LocalizedText;
-using ToolControlSystem.Wcf.Verifications;
 
 namespace ToolControlGUI.Tools.Verifications
 {

@@ -5,6 +5,7 @@ namespace ToolControlGUI.Tools.Verifications
     /// </summary>
     public enum VerificationType
     {
-        Preverify_Return, BeingIssued, BeingReturned, PreviouslyDeclined_Issue, PreviouslyDeclined_Return
+        Preverify_Return, BeingIssued, BeingReturned, PreviouslyDeclined_Issue, PreviouslyDeclined_Return,
+        Location, Usage, None
     }
 }

@@ -5,7 +5,7 @@ using System.Linq;
 using ToolControlSystem;
 using ToolControlSystem.Wcf;
 using ToolControlSystem.Enums;
-using ToolControlSystem.Events;
+using static ToolControlSystem.Events;
 
 namespace GuiShared.Device.Hardware.BatteryStatus
 {

@@ -1,5 +1,4 @@
 using GuiShared.Device.Hardware.Interfaces;
-using GuiShared.Enums;
 using static GuiShared.Events;
 using GuiShared.ViewModels;
 using Common;
@@ -690,14 +689,8 @@ namespace GuiShared.Device.Hardware.BatteryStatus
                 {
                     var errors = WcfBatteryValidator.Validate(battery);
                     string data = "";
-                    if (battery.LoadPercent != null)
-                    {
-                        data += $"\r\nLoadPercent: {battery.LoadPercent}";
-                    }
-                    if (battery.ExternalBattery != null)
-                    {
-                        data += $"\r\nExternalBattery: {battery.ExternalBattery}";
-                    }
+                    data += $"\r\nLoadPercent: {battery.ChargePercentage}";
+                    data += $"\r\nExternalBattery: {!battery.UpsSlot}";
                     if (battery.UsableChargePercentage != null)
                     {
                         data += $"\r\nUsableChargePercentage: {battery.UsableChargePercentage}";

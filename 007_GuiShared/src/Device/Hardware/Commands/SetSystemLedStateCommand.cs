@@ -6,7 +6,7 @@ namespace GuiShared.Device.Hardware.Commands
     public class SetSystemLedStateCommand : AbstractCommandProvider
     {
         /// <summary>   Constructor. </summary>
-        public SetSystemLedStateCommand( bool isFrontLeds, bool isOn, Action<CommandResults> callback )
+        public SetSystemLedStateCommand( bool isFrontLeds, bool isOn, Action<CommandResults> callback = null )
           : base( ToolControlHardware.Communication.Commands.HardwareCommands.SetSystemLEDs, callback )
         {
             // The first byte is the on or off state and the second selects the LED group: 0x41

@@ -1,4 +1,3 @@
-using ControlThread;
 using GuiShared.Device.Hardware.BatteryStatus;
 using GuiShared.Device.Hardware.EmbeddedDisplay;
 using GuiShared.ViewModels;

@@ -2,7 +2,6 @@ using GuiShared.Device.Hardware.BatteryStatus;
 using GuiShared.Device.Hardware.Commands;
 using GuiShared.Device.Hardware.Interfaces;
 using GuiShared.Device.Hardware.DrawerState;
-using GuiShared.Device.Hardware.LockLatchMessageHandler.ControlBoard;
 using GuiShared.Device.Hardware.LockStatus;
 using ToolControlSystem.Enums;
 

@@ -8,7 +8,6 @@ using Common.Timers;
 using Database;
 using Database.Update;
 using static GuiShared.Events;
-using GuiShared.Device.Extensions;
 using GuiShared.Device.Hardware.Commands;
 using GuiShared.Device.Hardware.EmbeddedDisplay;
 using GuiShared.Device.Hardware.Interfaces;

@@ -1,6 +1,4 @@
-using ControlThread;
 using GuiShared.ViewModels;
-using GuiShared.InfoStructs;
 using GuiShared.Device.Hardware.EmbeddedDisplay;
 using Common;
 using System;
@@ -9,7 +7,6 @@ using System.Linq.Expressions;
 using System.Windows.Input;
 using ToolControlSystem.Enums;
 using ToolControlSystem.LocalizedText;
-using Factories;
 
 namespace GuiShared.Device.Hardware.LockDiagnostics
 {

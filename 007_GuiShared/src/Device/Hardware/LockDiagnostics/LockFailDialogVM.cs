@@ -1,6 +1,4 @@
-using ControlThread;
 using GuiShared.ViewModels;
-using GuiShared.InfoStructs;
 using Common;
 using GuiShared.Device.Hardware.Interfaces;
 using System;

@@ -22,7 +22,7 @@ namespace GuiShared.Device.Hardware.Mocks
         private readonly bool mSimulateInitWithWait;
         private readonly List<ConditionCodes> mSelectedInitAdditionalConditions;
 
-        protected AbstractHALMock(IDeviceInfoBase deviceInfo, bool simulateInitWithWait = true, ConditionCodes initializeResult = ConditionCodes.NO_CONDITIONS, List<ConditionCodes> initializeAdditionalResults = null, AbstractBatterySystemSimulatorVM batterySystem = null)
+        protected AbstractHALMock(IDeviceInfoBase deviceInfo, bool simulateInitWithWait = true, ConditionCodes initializeResult = ConditionCodes.Success, List<ConditionCodes> initializeAdditionalResults = null, AbstractBatterySystemSimulatorVM batterySystem = null)
         {
             mDeviceInfo = deviceInfo;
             mSimulateInitWithWait = simulateInitWithWait;
@@ -45,7 +45,7 @@ namespace GuiShared.Device.Hardware.Mocks
         }
         protected virtual List<ConditionCodes> GetAvailableInitializeConditions()
         {
-            return new List<ConditionCodes>() { ConditionCodes.NO_CONDITIONS, ConditionCodes.UPS_BATTERY_ERROR, ConditionCodes.EXT_BATTERY_ERROR };
+            return new List<ConditionCodes>() { ConditionCodes.Success, ConditionCodes.UPS_BATTERY_ERROR, ConditionCodes.EXT_BATTERY_ERROR };
         }
         public bool IsInitializing
         {
@@ -110,7 +110,7 @@ namespace GuiShared.Device.Hardware.Mocks
             SuccessfulInit = InitializeResultWasSuccess();
             return SelectedInitResult;
         }
-        protected virtual bool InitializeResultWasSuccess() => SelectedInitResult == ConditionCodes.NO_CONDITIONS;
+        protected virtual bool InitializeResultWasSuccess() => SelectedInitResult == ConditionCodes.Success;
 
         private List<ConditionCodes> InitializeAdditionalConditionsResult()
         {
@@ -146,7 +146,7 @@ namespace GuiShared.Device.Hardware.Mocks
             {
                 if (ShutdownMockDelayMilliSecs > 0)
                     Thread.Sleep(ShutdownMockDelayMilliSecs);
-                callback(ConditionCodes.NO_CONDITIONS);
+                callback(ConditionCodes.Success);
             });
         }
 

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Windows.Input;
 using GuiShared.Device.Hardware.BatteryStatus;
 using Common;
-using Database.Daos;
 using Database.Validators;
 using ToolControlSystem.Enums;
 using ToolControlHardware.Communication.Commands;

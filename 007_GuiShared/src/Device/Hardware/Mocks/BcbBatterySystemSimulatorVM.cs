@@ -2,7 +2,6 @@ using System.Linq;
 using ToolControlSystem.Enums;
 using ToolControlHardware.Communication.Commands;
 using Common;
-using GuiShared.Behavior;
 using ToolControlHardware.Batteries;
 
 namespace GuiShared.Device.Hardware.Mocks

@@ -10,7 +10,6 @@ using System.Collections.Generic;
 using Database;
 using Database.Update;
 using ToolControlSystem.EventLog.DbChange;
-using GuiShared.TimeSynchronization;
 using System.Data.Common;
 
 namespace ToolControlDevice.Hardware.Locker.UserControls

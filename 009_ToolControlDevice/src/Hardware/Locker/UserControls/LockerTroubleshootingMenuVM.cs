@@ -5,7 +5,6 @@ using ToolControlGUI;
 using ToolControlSystem.Enums;
 using GuiShared;
 using GuiShared.ViewModels;
-using GuiShared.Cameras;
 using ToolControlSystem.LocalizedText;
 using ToolControlSystem.LocalizedEnums;
 

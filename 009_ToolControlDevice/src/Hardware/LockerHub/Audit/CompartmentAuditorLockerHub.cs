@@ -38,10 +38,10 @@ namespace ToolControlDevice.Hardware.LockerHub.Audit
             var setLedData = (mDeviceInfo.HardwareLayer as LockerHubStateManager).GetDoorLedState(mTargetCompartmentAddress, mCompartmentInventory, keepGreenOn: true);
             // The door is opened only after the LEDs have been set, from within the SetLeds
             // completion handler.
-            DoorOperations.SetLeds(mDeviceInfo, [setLedData], handler: () =>
+            DoorOperations.SetLeds(mDeviceInfo, [setLedData], callback: () =>
             {
                 DoorOperations.OpenDoorAndMonitor(mDeviceInfo, mTargetCompartmentAddress, mDiagnosticsHandler,
-                    cb: (DoorMonitorUpdateInfo update, ItemHighlighterVM _) =>
+                    updateCallback: (DoorMonitorUpdateInfo update, ItemHighlighterVM _) =>
                     {
                         // Returning true keeps monitoring the door and false ends it; the
                         // exception handler's fallback reports NotDeviceExpected, and a null
@@ -50,7 +50,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Audit
                         {
                             switch (update.UserReportedError)
                             {
-                                case FxDoorOperationCancelReasons.None:
+                                case FxDoorOperationCancelReasons.NoError:
                                     // An unsuccessful update without a user-reported error is not
                                     // final, so monitoring continues.
                                     if (update.TaskSuccessful)

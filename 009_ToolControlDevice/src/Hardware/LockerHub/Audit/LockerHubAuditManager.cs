@@ -13,9 +13,8 @@ using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.LocalizedText;
-using ToolControlSystem.Observers;
 using ToolControlSystem.Wcf;
-using static ToolControlDevice.Hardware.Compartments.CompartmentAuditMatchChecker;
+using static ToolControlDevice.Hardware.LockerHub.Audit.CompartmentAuditMatchChecker;
 using static ToolControlSystem.Helpers.AbstractEventLogHelper;
 
 namespace ToolControlDevice.Hardware.LockerHub.Audit
@@ -95,7 +94,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Audit
                 compartments = new Database.Getters.WcfCompartmentGetter(connection).GetAll();
             }
             var deviceStateManager = mDeviceInfo.HardwareLayer as LockerHubStateManager;
-            return ToolControlDevice.Hardware.Compartments.CompartmentAuditMatchChecker.GetCompartmentsNeedingAudit(compartments,
+            return ToolControlDevice.Hardware.LockerHub.Audit.CompartmentAuditMatchChecker.GetCompartmentsNeedingAudit(compartments,
                                                         compartmentEvents,
                                                         deviceStateManager.ToolListManager.ToolInventory.ToList(),
                                                         selectedAudits,

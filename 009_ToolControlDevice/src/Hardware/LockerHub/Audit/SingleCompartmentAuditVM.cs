@@ -14,11 +14,11 @@ using ToolControlDevice.Hardware.Locker;
 using ToolControlDevice.Hardware.LockerHub.FxLocker;
 using ToolControlGUI;
 using ToolControlGUI.HardwareInterfaces;
+using ToolControlGUI.Shared;
 using ToolControlGUI.Tools;
 using ToolControlGUI.Tools.DisplayClasses;
 using ToolControlGUI.Tools.Selectors;
 using ToolControlGUI.Tools.Verifications;
-using ToolControlGUI.UserControls;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.EventLog.Events.Device;
@@ -51,6 +51,55 @@ namespace ToolControlDevice.Hardware.LockerHub.Audit
         private readonly WcfCompartment mTargetCompartment;
         private bool mCompartmentAuditCompleted;
         private volatile bool mVerificationPromptActive;
+        /// <summary>
+        /// Audits one compartment: opens its door, runs the audits that apply to it and its tool,
+        /// and calls back with true once every audit is answered and the door is closed.
+        /// </summary>
+        public SingleCompartmentAuditVM(IDeviceInfo deviceInfo, WcfCompartment targetCompartment, List<AuditScreenObject> auditList,
+            ToolAuditMatchChecker toolAuditMatchChecker, Action<bool> callback)
+            : base(deviceInfo, deviceInfo.CurrentEmployee, targetCompartment.ToolID)
+        {
+            mDeviceInfo = deviceInfo;
+            mTargetCompartment = targetCompartment;
+            mAuditList = auditList;
+            mToolAuditMatchChecker = toolAuditMatchChecker;
+            mCallback = callback;
+            mScanProcessLock = new object();
+            mResultsLock = new object();
+            mAssumeConfirmAllowed = true;
+            HasInventoryTool = targetCompartment.ToolID != null;
+            AltMessage = $"{GUIStrings.Compartment} {targetCompartment.CompartmentNumber}";
+
+            mDiagnosticsHandler = new FxUserErrorReportingVM(deviceInfo, new List<FxDoorOperationCancelReasons>
+            {
+                FxDoorOperationCancelReasons.Reopen,
+                FxDoorOperationCancelReasons.Cancel,
+                FxDoorOperationCancelReasons.Assume,
+                FxDoorOperationCancelReasons.Door_Failed,
+                FxDoorOperationCancelReasons.Door_Jammed,
+                FxDoorOperationCancelReasons.Door_Prop_Blocked
+            });
+            mDiagnosticsHandler.ErrorCallback = OnUserErrorReported;
+
+            ConfirmCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.SingleCompartmentAuditVM_ConfirmCommand, HandlerType.DisplayOverlay)
+            {
+                CanExecuteDelegate = x => ConfirmCommandCanExecute(),
+                ExecuteDelegate = x => ConfirmCommandExecute()
+            };
+            ExceptionCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.SingleCompartmentAuditVM_ExceptionCommand, HandlerType.DisplayOverlay)
+            {
+                CanExecuteDelegate = x => ExceptionCommandCanExecute(),
+                ExecuteDelegate = x => ExceptionCommandExecute()
+            };
+            DiagnosticsCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.SingleCompartmentAuditVM_DiagnosticsCommand, HandlerType.DisplayOverlay)
+            {
+                CanExecuteDelegate = x => DiagnosticsCommandCanExecute(),
+                ExecuteDelegate = x => DiagnosticsCommandExecute()
+            };
+
+            OpenDoorAndMonitor();
+        }
+
 
         public override void Activate()
         {
@@ -154,7 +203,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Audit
                     mWaitingForTagConfirm = false;
                     mHardwareError = true;
                     break;
-                case FxDoorOperationCancelReasons.None:
+                case FxDoorOperationCancelReasons.NoError:
                     break;
                 default:
                     Log.Write(Log.Type.Error, $"unexpected error result reported: {userReport}");
@@ -167,12 +216,12 @@ namespace ToolControlDevice.Hardware.LockerHub.Audit
 
         private void OpenDoorAndMonitor()
         {
-            new CompartmentInventoryOpsFactory(mDeviceInfo)
+            new CompartmentInventoryOpsFactory(mDeviceInfo, null)
                 .CreateCompartmentAuditor(
                     mTargetCompartment.CompartmentNumber,
                     ToolChangeVM.SelectedToolDisplay,
                     mDiagnosticsHandler)
-                .Start(OnCompartmentAccessCompleted);
+                .Start(OnCompartmentAccessCompleted, true);
         }
 
         private void OnCompartmentAccessCompleted(ConditionInfo result)
@@ -269,14 +318,14 @@ namespace ToolControlDevice.Hardware.LockerHub.Audit
                     if (ToolChangeVM.SelectedToolDisplay.MasterTool.IssueVerify.HasValue)
                     {
                         ToolChangeVM.SelectedToolDisplay.VerificationInfo |= VerificationStatusInfo.IssueVerificationNeeded;
-                        verificationType |= VerificationType.Issue;
+                        verificationType |= VerificationType.BeingIssued;
                         usesVerification = true;
                     }
 
                     if (ToolChangeVM.SelectedToolDisplay.MasterTool.ReturnVerify.HasValue)
                     {
                         ToolChangeVM.SelectedToolDisplay.VerificationInfo |= VerificationStatusInfo.ReturnVerificationNeeded;
-                        verificationType |= VerificationType.Return;
+                        verificationType |= VerificationType.BeingReturned;
                         usesVerification = true;
                     }
 

@@ -101,7 +101,7 @@ namespace ToolControlDevice.Hardware.LockerHub.BagReload
 		{
 			// Two nested ifs: the question is shown only when the employee holds the permission
 			// and the device carries the ClearRestock status.
-			mInfo.ExceptionDisplayHandler(ConditionLocations.BagReloadManagerStatusRelevant_854,
+			ExceptionHelper.ExceptionDisplayHandler(ConditionLocations.BagReloadManagerStatusRelevant_854, mInfo,
 			                              delegate
 			                              {
 				                              // Records whether the dialog now owns the next step.
@@ -144,7 +144,7 @@ namespace ToolControlDevice.Hardware.LockerHub.BagReload
 		/// </summary>
 		private void OnClearStatusAnswer(bool answer)
 		{
-			mInfo.ExceptionDisplayHandler(ConditionLocations.BagReloadManagerSetStatus_855,
+			ExceptionHelper.ExceptionDisplayHandler(ConditionLocations.BagReloadManagerSetStatus_855, mInfo,
 			                              delegate
 			                              {
 				                              try

@@ -2,18 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Common;
-using GuiShared.ExtensionMethods;
 using ToolControlDevice.Hardware.Compartments;
 using ToolControlDevice.Hardware.LockerHub.CompartmentEdit;
 using ToolControlDevice.Hardware.LockerHub.Configuration;
-using ToolControlDevice.Hardware.LockerHub.Database;
 using ToolControlDevice.Hardware.LockerHub.FxLocker;
 using ToolControlGUI.Tools.DisplayClasses;
-using ToolControlOperations.DatabaseServices;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.LocalizedText;
-using ToolControlSystem.Schedule.Verification;
 using ToolControlSystem.Wcf;
 using static ToolControlSystem.LocalizedText.GUIStrings;
 

@@ -13,7 +13,6 @@ using ToolControlDevice.Hardware.Compartments;
 using ToolControlDevice.LockerHub;
 using ToolControlGUI;
 using ToolControlGUI.Shared.Devices;
-using ToolControlGUI.Shared.Messaging;
 using ToolControlGUI.Tools.DisplayClasses;
 using ToolControlGUI.Tools.Selectors;
 using ToolControlSystem;

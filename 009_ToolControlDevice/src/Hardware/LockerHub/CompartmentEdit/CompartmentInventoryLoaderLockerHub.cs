@@ -4,7 +4,6 @@ using ToolControlGUI.Tools.DisplayClasses;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.LocalizedText;
-using ToolControlSystem.Schedule.Verification;
 using static ToolControlDevice.Hardware.LockerHub.FxLocker.DoorOperations;
 using static GuiShared.ExceptionHelper;
 

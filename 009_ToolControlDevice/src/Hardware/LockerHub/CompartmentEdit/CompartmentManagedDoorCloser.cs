@@ -42,7 +42,7 @@ namespace ToolControlDevice.Hardware.LockerHub.CompartmentEdit
                                     // Returning true keeps monitoring going, while returning false
                                     // ends it after the callback has fired, so the callback runs
                                     // once per watch.
-                                    if (update.TaskSuccessful || update.UserReportedError != FxDoorOperationCancelReasons.None)
+                                    if (update.TaskSuccessful || update.UserReportedError != FxDoorOperationCancelReasons.NoError)
                                     {
                                         // NoError means a plain close, which reports
                                         // codeIfSuccess. Any other code reported by the user

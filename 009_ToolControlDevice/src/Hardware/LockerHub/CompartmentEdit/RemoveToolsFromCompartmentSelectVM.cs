@@ -1,10 +1,10 @@
+using System;
+using System.Collections.Generic;
 using GuiShared;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Wcf;
 using ToolControlGUI.Tools.DisplayClasses;
-using ToolControlOperations.DatabaseServices;
 using ToolControlSystem.LocalizedText;
-using ToolControlSystem.Schedule.Verification;
 using static GuiShared.Events;
 using ToolControlDevice.Hardware.LockerHub.UserControls;
 
@@ -14,7 +14,13 @@ namespace ToolControlDevice.Hardware.LockerHub.CompartmentEdit
     /// Tool selection screen for removing tools from a compartment.
     /// </summary>
     class RemoveToolsFromCompartmentSelectVM : AbstractLockerHubToolSelectVM
-    {
+    {        public RemoveToolsFromCompartmentSelectVM(IDeviceInfo info, List<ToolDisplay> tools, Action<List<ToolDisplay>> acceptCallback, bool selectAllEnabled,
+            int inactivityTimeoutSeconds)
+            : base(info, $"{GUIStrings.Remove}: {GUIStrings.Tools}", tools, null, acceptCallback, selectAllEnabled, true, true, inactivityTimeoutSeconds)
+        {
+        }
+
+
         /// <summary>
         /// Plays the confirmation sound before a scanned tool is selected, so the user gets audible
         /// feedback that the scan was accepted.

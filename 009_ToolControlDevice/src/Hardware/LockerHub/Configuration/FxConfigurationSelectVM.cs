@@ -5,11 +5,9 @@ using System.Windows.Input;
 using Common;
 using Database;
 using Database.ChangeLogging;
-using Database.DataAccessLayers;
 using Database.DisplayClasses;
 using Database.Getters;
 using GuiShared;
-using GuiShared.DisplayClasses;
 using GuiShared.GuiUpdaters;
 using GuiShared.ViewModels;
 using ToolControlDevice.Hardware.LockerHub.FxLocker;
@@ -970,7 +968,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Configuration
 			// configure the next screen
 			var compartmentDisplaysFromLockerVM = GetCompartmentDisplaysFromLockerVM();
 			new FxLatchAssignerVM(mDeviceInfo,
-			                      compartmentDisplaysFromLockerVM, mLockerHubHardware).Launch();
+			                      compartmentDisplaysFromLockerVM, mLockerHubHardware, null, false).Launch();
 		}
 
 		internal static FxModuleItem Clone(FxModuleItem oldItem, FxModuleItemTypes newType)

@@ -85,7 +85,7 @@ namespace ToolControlDevice.Hardware.LockerHub.DeletePersonalTools
 
 		private void SelectDeleteTools()
 		{
-			mInfo.BackgroundTaskWithDisplayHandler(ConditionLocations.DeletePeronalToolManagerUserSelect_882,
+			ThreadHelper.BackgroundTaskWithDisplayHandler(ConditionLocations.DeletePeronalToolManagerUserSelect_882, mInfo,
 			                                       delegate
 			                                       {
 				                                       new DeletePersonalToolsSelectVM(mDeleteCandidates,
@@ -128,7 +128,7 @@ namespace ToolControlDevice.Hardware.LockerHub.DeletePersonalTools
 
 		private void FinalUserFeedback()
 		{
-			mInfo.BackgroundTaskWithDisplayHandler(ConditionLocations.DeletePersonalToolManagerSummary_881,
+			ThreadHelper.BackgroundTaskWithDisplayHandler(ConditionLocations.DeletePersonalToolManagerSummary_881, mInfo,
 			                                       delegate
 			                                       {
 				                                       try

@@ -77,10 +77,10 @@ namespace ToolControlDevice.Hardware.LockerHub.Delivery
                     {
                         mDeliveryCandidates = service.ToolsInProcessFilterByDestLocationId(mInfo.DeviceLocation.Id).
                             Where(tip =>
-                                 tip.ToolInProcess.DestEmpId != null
-                                 && tip.ToolInProcess.Compartment == null //release tools already from a compartment are not deliverable by employee
-                                 && tip.ToolInProcess.RespEmpId == mInfo.CurrentEmployee.Id)
-                            .Select(x => (x.ToolInProcess, x.ToolDisplay == null ? (IDropOffToolDisplay)new DropOffPersonalTool(x.PersonalTool, mToolDisplayCache) : ToolDisplayFactory.CreateDropOffToolDisplay(x.ToolDisplay, mToolDisplayCache))).ToList();
+                                 tip.process.DestEmpId != null
+                                 && tip.process.Compartment == null //release tools already from a compartment are not deliverable by employee
+                                 && tip.process.RespEmpId == mInfo.CurrentEmployee.Id)
+                            .Select(x => (x.process, x.tool == null ? (IDropOffToolDisplay)new DropOffPersonalTool(x.personalTool, mToolDisplayCache) : ToolDisplayFactory.CreateDropOffToolDisplay(x.tool, mToolDisplayCache))).ToList();
                     }
                     else
                     {
@@ -213,11 +213,11 @@ namespace ToolControlDevice.Hardware.LockerHub.Delivery
             DoorOperations.LedIndicateOpenDoor(mInfo, mCompartmentAddress, () =>
             {
                 DoorOperations.OpenDoorAndMonitor(
-                    displayInfo: mInfo,
+                    info: mInfo,
                     doorAddress: mCompartmentAddress,
-                    title: GUIStrings.SecureToolToDeliver,
-                    cancelReasons: new List<FxDoorOperationCancelReasons> { FxDoorOperationCancelReasons.Alarm, FxDoorOperationCancelReasons.OpenStatusMismatch, FxDoorOperationCancelReasons.WaitAndCloseTimeOut, FxDoorOperationCancelReasons.SessionCanceled },
-                    onCancel: r =>
+                    waitMessage: GUIStrings.SecureToolToDeliver,
+                    selectableErrors: new List<FxDoorOperationCancelReasons> { FxDoorOperationCancelReasons.Alarm, FxDoorOperationCancelReasons.OpenStatusMismatch, FxDoorOperationCancelReasons.WaitAndCloseTimeOut, FxDoorOperationCancelReasons.SessionCanceled },
+                    callback: r =>
                     {
                         // If the door was already open before the operation started, compartment
                         // selection and the door step are queued to run again once the user has
@@ -230,7 +230,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Delivery
                             AlterTaskList(taskList);
                             // AllGood lets the workflow continue into the re-inserted steps
                             // instead of ending it.
-                            MakeUserCloseDoorThenProceed(mCompartmentAddress, GUIStrings.CloseDoor, ConditionCodes.AllGood, ConditionLocations.LockerHubDeliveryOpenDoor_1PopulateTask);
+                            MakeUserCloseDoorThenProceed(mCompartmentAddress, GUIStrings.CloseDoor, ConditionCodes.Success, ConditionLocations.LockerHubDeliveryOpenDoor_1PopulateTask);
                         }
                         else if(r == ConditionCodes.UserCanceled)
                         {

@@ -31,7 +31,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Diagnostics
         /// Shared with the Initializer, which fills in Hardware when it succeeds.
         /// OnInitializeResult reads the result from here, not from the condition passed in.
         /// </summary>
-        private readonly Initializer.HardwareWrapper mHardwareWrapper = new Initializer.HardwareWrapper();
+        private readonly CbiBoard.Initializer.HardwareWrapper mHardwareWrapper = new CbiBoard.Initializer.HardwareWrapper();
 
         public LockerHubCbiDiagnosticsConnectorVM( string startingIpAddress, Action<IHardwareCommandExecuter> callback, IDeviceInfo deviceInfo ) : base( GUIStrings.Error + ": " + GUIStrings.ControlBoard + " " + GUIStrings.Start + ". " + GUIStrings.CbiRetryConnectInstructions + " " + GUIStrings.PressCancelToExit, deviceInfo, HelpMenuKey.Undefined, false  )
             {
@@ -55,7 +55,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Diagnostics
         /// </summary>
         protected override void FinishCommandExecute()
             {
-            new HardwareInitializerOverlayVM( new Initializer( CbiIpAddress, mHardwareWrapper ), OnInitializeResult, GUIStrings.Initializing + ": " + GUIStrings.ControlBoard + " (" + GUIStrings.Diagnostics + ")", mDeviceInfo.Device.SerialNumber, Info ).Launch();
+            new HardwareInitializerOverlayVM( new CbiBoard.Initializer( CbiIpAddress, mHardwareWrapper ), OnInitializeResult, GUIStrings.Initializing + ": " + GUIStrings.ControlBoard + " (" + GUIStrings.Diagnostics + ")", mDeviceInfo.Device.SerialNumber, Info ).Launch();
             }
 
         /// <summary>

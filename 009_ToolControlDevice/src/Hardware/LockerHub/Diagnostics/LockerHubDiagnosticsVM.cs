@@ -980,7 +980,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Diagnostics
         {
             SendCommand(TargetAllAddresses ? 
                 new GetDoorOpenStatusCommand(mLastReportedLatchNumbers, IntListResultsCallback) :
-                new GetDoorOpenStatusCommand(IndividualAddressTarget, resultsAsList: false, BoolResultsCallback) 
+                new GetDoorOpenStatusCommand(IndividualAddressTarget, allCombined: false, BoolResultsCallback) 
             );
         }
 
@@ -1185,7 +1185,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Diagnostics
         {
             SendCommand(TargetAllAddresses ?
                 new GetDoorLockEnergizedStatusCommand(mLastReportedLatchNumbers, IntListResultsCallback) :
-                new GetDoorLockEnergizedStatusCommand(IndividualAddressTarget, resultsAsList: false, BoolResultsCallback)
+                new GetDoorLockEnergizedStatusCommand(IndividualAddressTarget, allCombined: false, BoolResultsCallback)
             );
         }
 
@@ -1193,7 +1193,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Diagnostics
         {
             SendCommand(TargetAllAddresses ?
                 new GetExternalSwitchStatusCommand(mLastReportedLatchNumbers, IntListResultsCallback) :
-                new GetExternalSwitchStatusCommand(IndividualAddressTarget, resultsAsList: false, BoolResultsCallback)
+                new GetExternalSwitchStatusCommand(IndividualAddressTarget, allCombined: false, BoolResultsCallback)
             );
         }
 

@@ -5,7 +5,6 @@ using Common;
 using Common.Timers;
 using ToolControlGUI.HardwareInterfaces.Zebra;
 using ToolControlSystem;
-using ToolControlSystem.Devices;
 
 #endregion
 

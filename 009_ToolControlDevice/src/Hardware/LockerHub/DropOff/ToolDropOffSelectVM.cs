@@ -7,6 +7,7 @@ using ToolControlGUI.Tools.Selectors;
 using ToolControlGUI.Tools.ToolStatus;
 using GuiShared.ViewModels;
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using ToolControlSystem;
 using ToolControlSystem.LocalizedText;
@@ -35,6 +36,26 @@ namespace ToolControlDevice.Hardware.LockerHub.DropOff
         private readonly int mInactivityTimeoutSeconds;
 
         #endregion //Member Variables
+        #region <Constructor>
+
+        /// <summary>
+        /// Lists the tools the employee may drop off; the callback gets the tools chosen, or null
+        /// when the user cancels.
+        /// </summary>
+        public ToolDropOffSelectVM(List<IDropOffToolDisplay> dropOffCandidates, WcfEmployee targetEmployee, ToolDisplayCache toolDisplayCache,
+            WcfDropOffDeviceLogInInfo dropOffInfo, IDeviceInfo info, Action<List<IDropOffToolDisplay>> acceptCallback, int inactivityTimeoutSeconds = 0)
+            : base(info, GUIStrings.DropOffLabel, GUIStrings.Available, GUIStrings.SelectedItems, GUIStrings.Continue,
+                dropOffCandidates, null, acceptCallback, null, false, false, null, null, false, inactivityTimeoutSeconds)
+        {
+            mDeviceInfo = info;
+            mTargetEmployee = targetEmployee;
+            mToolDisplayCache = toolDisplayCache;
+            mDropOffInfo = dropOffInfo;
+            mInactivityTimeoutSeconds = inactivityTimeoutSeconds;
+        }
+
+        #endregion //Constructor
+
 
         #region <Properties>
 

@@ -190,7 +190,7 @@ namespace ToolControlDevice.Hardware.LockerHub.FxLocker
         /// <param name="taskSuccessful">indicates all required doors are closed and stable</param>
         /// <param name="openDoors">list of open doors returned by the current poll command</param>
         /// <param name="userReportedError">user reported error, indicates cancellation after custom logic executes</param>
-        public DoorMonitorUpdateInfo(bool taskSuccessful, List<int> openDoors, FxDoorOperationCancelReasons userReportedError)
+        public DoorMonitorUpdateInfo(bool taskSuccessful, List<int> openDoors, FxDoorOperationCancelReasons userReportedError = FxDoorOperationCancelReasons.NoError)
         {
             TaskSuccessful = taskSuccessful;
             OpenDoors = openDoors;

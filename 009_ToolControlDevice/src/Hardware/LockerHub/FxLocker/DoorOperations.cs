@@ -11,7 +11,6 @@ using GuiShared.ViewModels;
 using ToolControlDevice.Hardware.CommandsDralaNix;
 using ToolControlGUI;
 using ToolControlGUI.Tools.DisplayClasses;
-using ToolControlGUI.ViewModels;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.LocalizedText;
@@ -72,7 +71,7 @@ namespace ToolControlDevice.Hardware.LockerHub.FxLocker
                     // returning false then stops monitoring, while plain progress updates keep it
                     // running.
                     if (update.TaskSuccessful ||
-                        update.UserReportedCondition != ConditionCodes.Nothing)
+                        update.UserReportedCondition != ConditionCodes.Success)
                     {
                         callback(update.UserReportedCondition);
                         return false;
@@ -143,7 +142,7 @@ namespace ToolControlDevice.Hardware.LockerHub.FxLocker
             }
         }
 
-        public static void OpenDoors(IDeviceInfo info, List<int> addressesToOpen, Action<DoorMonitorUpdateInfo> updateCallback, string doorOpenGiveUpText)
+        public static void OpenDoors(IDeviceInfo info, List<int> addressesToOpen, Action<DoorMonitorUpdateInfo> updateCallback, string doorOpenGiveUpText = null)
         {
             // Doors open one at a time in ascending address order; each OpenLatchCommand calls
             // back into SendOpenCommand with its result, which drives the next step.

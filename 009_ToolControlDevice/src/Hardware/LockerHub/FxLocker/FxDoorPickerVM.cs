@@ -32,6 +32,31 @@ namespace ToolControlDevice.Hardware.LockerHub.FxLocker
         
         #endregion
 
+        #region constructor
+
+        /// <summary>
+        /// Shows the locker and calls back once with the address of the door the user picked by
+        /// touch, scan or keypad, or null when the picker is left without a pick. Doors in
+        /// notAvailableAddresses are shown grey and cannot be picked; without compartment
+        /// displays the device's own setup is shown.
+        /// </summary>
+        public FxDoorPickerVM(IDeviceInfo info, Action<int?> doorSelectedCallback, string userInstructions, bool speakUserInstructions,
+            List<int> notAvailableAddresses = null, List<CompartmentDisplay> compartmentDisplays = null, bool supportsQr = false,
+            int inactivityTimeoutSeconds = 0)
+            : base(userInstructions, info, supportsQr: supportsQr, inactivityTimeoutSecs: inactivityTimeoutSeconds, speakUserInstructions: speakUserInstructions)
+        {
+            this.TestInfo = info.IdAndTimeStamp();
+            mDoorSelectedCallback = doorSelectedCallback;
+            mNotSelectableAddresses = notAvailableAddresses;
+            mInactivityTimeoutSeconds = inactivityTimeoutSeconds;
+            mLockerVM = new FxLockerVM(info, compartmentDisplays ?? (info.HardwareLayer.HardwareInterface as ILockerHubMainHw)?.FxSetup?.CompartmentDisplays,
+                notSelectableAddresses: notAvailableAddresses);
+            mLockerVM.DoorSelectedEvent += this.OnDoorSelected;
+            this.Info.EventManager.GetEvent<ProcessedScanEvent>().Subscribe(this.OnProcessedScanEvent, Common.EventAggregator.Events.ThreadOption.BackgroundThread, true);
+        }
+
+        #endregion
+
         #region private methods
 
         /// <summary>

@@ -7,7 +7,6 @@ using System.Windows.Media;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.LocalizedText;
 using ToolControlSystem.Wcf;
-using ToolControlSystem.Wcf.LockerHubMain;
 
 namespace ToolControlDevice.Hardware.LockerHub.FxLocker
 {

@@ -2,7 +2,6 @@ namespace ToolControlDevice.Hardware.LockerHub.FxLocker
 {
     using Common;
     using GuiShared;
-    using MercuryAPI;
     using System;
     using System.Collections.Generic;
     using System.Diagnostics.CodeAnalysis;
@@ -62,7 +61,7 @@ namespace ToolControlDevice.Hardware.LockerHub.FxLocker
         public ICommand ToggleEnableSelectCommand { get; }
         public ICommand ClearSelectedCommand { get; }
 
-        public FxLockerVM(IDisplayManagerInfo info, List<CompartmentDisplay> compartmentDisplays, bool createTestMockObjects = false, List<int> notSelectableAddresses = null, List<LegendItem> legendItems = null, int minimumReservedFrameSpace = 0)
+        public FxLockerVM(IDisplayManagerInfo info, List<CompartmentDisplay> compartmentDisplays, bool createTestMockObjects = false, List<int> notSelectableAddresses = null, List<LegendItem> legendItems = null, int minimumReservedFrameSpace = 0, bool displayGroupSelectors = true)
         {
             mNotSelectableAddresses = notSelectableAddresses ?? new List<int>(0);
             Legend = legendItems;
@@ -205,7 +204,7 @@ namespace ToolControlDevice.Hardware.LockerHub.FxLocker
             }
 
             Items = new List<FxLockerItemVM>(itemList);
-            DisplayGroupSelectors = itemGroupList.Count > 1;
+            DisplayGroupSelectors = displayGroupSelectors && itemGroupList.Count > 1;
 
             // ItemGroups is created and its first group selected on the UI thread, because the
             // view binds to this observable collection.

@@ -130,7 +130,7 @@ namespace ToolControlDevice.Hardware.LockerHub.FxLocker
                 case FxDoorOperationCancelReasons.OpenConditionTimeout:
                 case FxDoorOperationCancelReasons.CloseConditionTimeout:
                 case FxDoorOperationCancelReasons.ForceTimeout:
-                    return ConditionCodes.Good;
+                    return ConditionCodes.Success;
                 case FxDoorOperationCancelReasons.CloseInterlockEvenFailure:
                     return ConditionCodes.Door_Failed_To_Close;
                 case FxDoorOperationCancelReasons.LightCurtain:

@@ -8,9 +8,6 @@ using ToolControlDevice.IssueRules;
 using ToolControlGUI;
 using ToolControlGUI.HardwareInterfaces;
 using ToolControlGUI.Locations.WorkLocations;
-using ToolControlGUI.Locker.Base;
-using ToolControlGUI.OptionBuilders;
-using ToolControlGUI.Pages.Base;
 using ToolControlGUI.Printer;
 using ToolControlGUI.Shared.Devices;
 using ToolControlGUI.ToolCrib;
@@ -26,7 +23,6 @@ using Database.DisplayClasses;
 using GuiShared.ViewModels;
 using System.Windows;
 using static GuiShared.Events;
-using ToolControlSystem.Wcf.WcfClient;
 using System.Drawing;
 
 namespace ToolControlDevice.Hardware.LockerHub.Issue

@@ -5,7 +5,6 @@ using System.Linq;
 using ToolControlGUI.Tools;
 using GuiShared;
 using Common;
-using GuiShared.Tools.DisplayClasses;
 using System.Collections.Generic;
 using GuiShared.ViewModels;
 

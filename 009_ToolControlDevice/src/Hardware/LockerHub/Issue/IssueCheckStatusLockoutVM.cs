@@ -5,15 +5,11 @@ using Common;
 using Database;
 using Database.DisplayClasses;
 using GuiShared;
-using GuiShared.ViewModels.ViewManagement;
 using GuiShared.ViewModels;
 using ToolControlGUI;
-using ToolControlGUI.Enums;
 using ToolControlGUI.Tools.DisplayClasses;
 using ToolControlSystem.LocalizedText;
-using GuiShared.ViewModels.ViewManagement.ScreenPanes;
 using ToolControlSystem;
-using ToolControlGUI.Providers;
 using ToolControlSystem.Enums;
 
 namespace ToolControlDevice.Hardware.LockerHub.Issue

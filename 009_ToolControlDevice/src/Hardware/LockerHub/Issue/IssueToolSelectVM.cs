@@ -18,6 +18,20 @@ namespace ToolControlDevice.Hardware.LockerHub.Issue
         private readonly IssuedToolCertificationChecker mCertificationChecker;
         // AC2 needs this as a constructor provided as IToolListProvider does not ensure this data member
         private readonly List<ToolControlGUI.Tools.DisplayClasses.ToolDisplay> mFullToolList;
+        /// <summary>
+        /// Each tool selected passes the certification check first; without a checker one is made
+        /// for the employee at the device.
+        /// </summary>
+        public IssueToolSelectVM(IDeviceInfo info, List<ToolDisplay> candidateTools, List<ToolDisplay> selectedTools, List<ToolDisplay> fullToolList,
+            bool selectAllEnabled, System.Action<List<ToolDisplay>> acceptCallback, string userInstructions, int inactivityTimeoutSeconds = 0,
+            IssuedToolCertificationChecker certChecker = null)
+            : base(info, userInstructions, candidateTools, selectedTools, acceptCallback, selectAllEnabled, true, true, inactivityTimeoutSeconds)
+        {
+            mInactivityTimeoutSeconds = inactivityTimeoutSeconds;
+            mCertificationChecker = certChecker ?? new IssuedToolCertificationChecker(info, info.CurrentEmployee.Id);
+            mFullToolList = fullToolList;
+        }
+
 
         /// <summary>
         /// The inactivity timer is paused while the certification check runs, then reset once the

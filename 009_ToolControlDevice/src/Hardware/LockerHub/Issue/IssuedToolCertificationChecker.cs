@@ -6,7 +6,6 @@ using ToolControlGUI.Tools;
 using ToolControlGUI.Tools.DisplayClasses;
 using ToolControlSystem.Wcf;
 using GuiShared.ViewModels;
-using GuiShared.Tools.DisplayClasses;
 using Database.DisplayClasses;
 using System;
 using System.Collections.Generic;

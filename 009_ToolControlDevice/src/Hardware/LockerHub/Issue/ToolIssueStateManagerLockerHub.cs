@@ -7,7 +7,6 @@ using System.Windows.Media;
 using Common;
 using GuiShared;
 using static GuiShared.Events;
-using GuiShared.HardwareLayoutParams;
 using GuiShared.ViewModels;
 using ToolControlDevice.Hardware.CommandsDralaNix;
 using ToolControlDevice.Hardware.LockerHub.FxLocker;
@@ -207,7 +206,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Issue
                     // through this method again.
                     DoorOperations.OpenDoors(mInfo, mDoorAddressesToOpen, (u) =>
                     {
-                        if (u.UserReportedError != FxDoorOperationCancelReasons.None)
+                        if (u.UserReportedError != FxDoorOperationCancelReasons.NoError)
                         {
                             // Forward into the monitor for proper handling
                             mDoorMonitor.UserErrorReporter.UserError = u.UserReportedError;
@@ -239,7 +238,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Issue
                 case FxDoorOperationCancelReasons.DuplicateTagPresented:
                     ReportUnscannableTag(false);
                     break;
-                case FxDoorOperationCancelReasons.None:
+                case FxDoorOperationCancelReasons.NoError:
                 case FxDoorOperationCancelReasons.CloseDoorManuallyPrompt:
                 case FxDoorOperationCancelReasons.NoSensorData:
                 case FxDoorOperationCancelReasons.CommunicationError:

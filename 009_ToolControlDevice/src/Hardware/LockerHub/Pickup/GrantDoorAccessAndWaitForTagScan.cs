@@ -39,8 +39,8 @@ namespace ToolControlDevice.Hardware.LockerHub.Pickup
         private readonly object mFinishLockObject = new();
         private bool mIsFinished;
         private List<int> mOpenedDoors = [];
-        private ConditionCodes mDoorError = ConditionCodes.Normal;
-        private ConditionCodes mScannerError = ConditionCodes.Normal;
+        private ConditionCodes mDoorError = ConditionCodes.Success;
+        private ConditionCodes mScannerError = ConditionCodes.Success;
         private readonly WcfDropOffDeviceLogInInfo mDropOffInfo;
         private readonly Brush mDoorClosedAndScannedBrush;
         private readonly Brush mDoorOpenAndScannedBrush;
@@ -139,15 +139,15 @@ namespace ToolControlDevice.Hardware.LockerHub.Pickup
 
                 mInfo.EventManager.GetEvent<UserScanReceivedEvent>().Unsubscribe(OnUserScanReceived);
 
-                var conditionCode = ConditionCodes.Normal;
+                var conditionCode = ConditionCodes.Success;
                 // Priority of the reported outcome: user cancel, then door error, then scanner
                 // error, otherwise Normal. Only one code reaches the callback even when several
                 // errors were recorded.
                 if (isCancelled)
                     conditionCode = ConditionCodes.UserCancelled;
-                else if (mDoorError != ConditionCodes.Normal)
+                else if (mDoorError != ConditionCodes.Success)
                     conditionCode = mDoorError;
-                else if (mScannerError != ConditionCodes.Normal)
+                else if (mScannerError != ConditionCodes.Success)
                     conditionCode = mScannerError;
 
                 // The lists are passed by reference, and they are the same lists the error
@@ -203,7 +203,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Pickup
                 if (mDoorMonitor == null)
                     return false;
 
-                return (mDoorError != ConditionCodes.Normal || mDoorMonitor.AllDoorsClosedAndStable) &&
+                return (mDoorError != ConditionCodes.Success || mDoorMonitor.AllDoorsClosedAndStable) &&
                        AreAllBagsScanned;
             }
         }

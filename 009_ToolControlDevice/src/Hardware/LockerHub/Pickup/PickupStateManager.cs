@@ -2,7 +2,6 @@ using Database.DisplayClasses;
 using System;
 using System.Collections.Generic;
 using GuiShared;
-using GuiShared.Enums;
 using static GuiShared.Events;
 using GuiShared.ViewModels;
 using Common;

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using GuiShared;
 using static GuiShared.Events;
 using System.Windows.Input;
@@ -12,6 +13,18 @@ namespace ToolControlDevice.Hardware.LockerHub.Pickup
     public class ToolPickUpSelectVM : ToolSelectVM<ToolDisplayBag>
     {
         public override string PrimaryHeader { get; }
+
+        /// <summary>
+        /// Lists the bags waiting for pickup; the callback gets the bags chosen, or null when the
+        /// user cancels.
+        /// </summary>
+        public ToolPickUpSelectVM(List<ToolDisplayBag> bags, IDeviceInfo info, Action<List<ToolDisplayBag>> acceptCallback,
+            bool speakUserInstructions, int inactivityTimeoutSeconds)
+            : base(info, GUIStrings.PickUpLabel, GUIStrings.Available, GUIStrings.SelectedItems, GUIStrings.Continue,
+                bags, null, acceptCallback, null, true, speakUserInstructions, null, null, false, inactivityTimeoutSeconds)
+        {
+            PrimaryHeader = GUIStrings.TrackingBag;
+        }
 
         /// <summary>
         /// Tapping an unselected bag selects it and tapping a selected bag clears it, so a single

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ToolControlDevice.Hardware.LockerHub.Retrieval;
 using ToolControlDevice.Tools;
 using ToolControlGUI;
 using ToolControlGUI.Tools.DisplayClasses;

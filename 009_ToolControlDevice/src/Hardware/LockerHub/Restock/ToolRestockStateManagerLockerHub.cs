@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Threading;
 using Common;
-using Database.AlertsServiceReference;
 using Database.DisplayClasses;
 using ToolControlDevice.Hardware.LockerHub.FxLocker;
 using ToolControlGUI.Tools.DisplayClasses;

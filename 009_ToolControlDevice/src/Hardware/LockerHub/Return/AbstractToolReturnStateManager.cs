@@ -221,7 +221,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Return
                             .Select(t => t.CompartmentInfo.CompartmentNumber).ToList();
 
                         // Opportunity to signal the user which doors are available
-                        DoorOperations.SetLeds(mInfo, flexHubsInList, LedStatesDralaNix.AmberSlowBlink, LedStatesDralaNix.AmberSolid);
+                        DoorOperations.SetLeds(mInfo, flexHubsInList, LedStatesDralaNix.AmberSlowBlink, LedStatesDralaNix.AmberSolid, null);
 
                         if (mAllowMultiSelectReturn)
                         {
@@ -768,13 +768,10 @@ namespace ToolControlDevice.Hardware.LockerHub.Return
                             mUpdateList,
                             mInfo, 
                             new List<IToolDisplay>(),
-                            5, x.action, printReceiptCallback, x.canceller,
-                            collapseBelowTimeout: false, 
-                            blackout: false, 
-                            focusOOB: true,
-                            allowScan: scanCallback,
-                            overrideUserText: userStatusText,
-                            overrideUserBrush: userStatusBackground));
+                            5, x.ContinueDelivery, printReceiptCallback, x.PostRetrieveComplete,
+                            scanCallback: scanCallback,
+                            customText: userStatusText,
+                            customTextBackground: userStatusBackground));
                 }
                 finally
                 {

@@ -4,23 +4,15 @@ using System.Linq;
 using Common;
 using Database;
 using Database.DisplayClasses;
-using Database.Models;
 using GuiShared;
 using static GuiShared.Events;
 using GuiShared.ViewModels;
-using ToolControlDevice.Hardware.GenericDevice;
 using ToolControlDevice.Hardware.LockerHub.FxLocker;
 using ToolControlDevice.Hardware.LockerHub.UserControls;
-using ToolControlGUI.Overlays;
-using ToolControlGUI.Overlays.Instance;
 using ToolControlGUI.Tools.DisplayClasses;
-using ToolControlGUI.Tools.ToolReturn;
 using ToolControlSystem;
-using ToolControlSystem.AsyncOperations;
 using ToolControlSystem.Enums;
-using ToolControlSystem.Extensions;
 using ToolControlSystem.LocalizedText;
-using ToolControlSystem.StatusChangeTaskExecutors.Background;
 using ToolControlSystem.Wcf;
 
 namespace ToolControlDevice.Hardware.LockerHub.Return
@@ -52,6 +44,16 @@ namespace ToolControlDevice.Hardware.LockerHub.Return
         /// other tools.
         /// </summary>
         private readonly List<ToolDisplay> mFullToolsInCompartmentsList;
+        /// <summary>
+        /// fullToolsInCompartmentsList is searched when a scanned tool is not in the list.
+        /// </summary>
+        public ReturnToolSelectVM(IDeviceInfo info, List<ToolDisplay> candidateTools, List<ToolDisplay> selectedTools, List<ToolDisplay> fullToolsInCompartmentsList,
+            bool selectAllEnabled, Action<List<ToolDisplay>> acceptCallback, int inactivityTimeoutSeconds = 0)
+            : base(info, $"{GUIStrings.Select}: {GUIStrings.Tools}", candidateTools, selectedTools, acceptCallback, selectAllEnabled, true, true, inactivityTimeoutSeconds)
+        {
+            mFullToolsInCompartmentsList = fullToolsInCompartmentsList;
+        }
+
 
         /// <summary>
         /// The tool was not in the list, do overrides, etc. for this machine.

@@ -5,17 +5,12 @@ using System;
 using System.Threading;
 using System.Transactions;
 using ToolControlDevice.Hardware.LockerHub.FxLocker;
-using ToolControlGUI.Overlays;
-using ToolControlGUI.Overlays.DisplayClasses;
-using ToolControlGUI.Overlays.Instance;
 using ToolControlGUI.Shared;
 using ToolControlGUI.Tools.DisplayClasses;
 using ToolControlGUI.Tools.ToolStatus;
 using ToolControlSystem;
-using ToolControlSystem.AsyncOperations;
 using ToolControlSystem.Enums;
 using ToolControlSystem.LocalizedText;
-using ToolControlSystem.StatusChangeTaskExecutors.Background;
 using ToolControlSystem.Wcf;
 
 namespace ToolControlDevice.Hardware.LockerHub.Return
@@ -112,7 +107,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Return
                             {
                                 // None means no user-reported error. Monitoring keeps going until
                                 // the task reports success.
-                                case FxDoorOperationCancelReasons.None:
+                                case FxDoorOperationCancelReasons.NoError:
                                 {
                                     // Signalling first lets the waiting caller record the success
                                     // to the database. The status screen is then closed here, from

@@ -19,7 +19,6 @@ using ToolControlGUI.Printer;
 using ToolControlGUI.Shared.Devices;
 
 using ToolControlDevice.LockerHub;
-using ToolControlDevice.Hardware.__LocalHardware__;
 using ToolControlDevice.Hardware.LockerHub.FxLocker;
 
 namespace ToolControlDevice.Hardware.LockerHub.ToolReceive
@@ -166,7 +165,7 @@ namespace ToolControlDevice.Hardware.LockerHub.ToolReceive
                         }
                     }
                     // Check the update state and decide how to proceed
-                    if (update.UserReportedError != FxDoorOperationCancelReasons.None)
+                    if (update.UserReportedError != FxDoorOperationCancelReasons.NoError)
                     {
                         // Go to the next task to handle the user reported problem
                         NextTask(new ConditionInfo(update.UserReportedCondition, ConditionLocations.ToolReceive_GrantAccessToToolsAndWaitForDoorClose));

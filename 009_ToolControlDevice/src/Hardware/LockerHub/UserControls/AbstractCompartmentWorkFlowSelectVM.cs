@@ -8,7 +8,6 @@ using Database.Getters;
 using Database.Update;
 using GuiShared;
 using static GuiShared.Events;
-using GuiShared.SelectorLists;
 using GuiShared.ViewModels;
 using ToolControlDevice.Hardware.LockerHub.Audit;
 using ToolControlDevice.Hardware.LockerHub.Delivery;

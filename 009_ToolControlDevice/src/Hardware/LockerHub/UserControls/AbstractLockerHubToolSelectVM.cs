@@ -2,11 +2,11 @@ using Common;
 using Common.EventAggregator.Events;
 using GuiShared;
 using static GuiShared.Events;
-using GuiShared.MVVMFramework;
 using ToolControlGUI.HardwareInterfaces;
 using ToolControlGUI.Tools.DisplayClasses;
 using ToolControlGUI.Tools.Selectors;
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Input;
 using ToolControlSystem;
@@ -36,6 +36,23 @@ namespace ToolControlDevice.Hardware.LockerHub.UserControls
 		private readonly bool mSupportsTagScanToSelect;
 
 		protected readonly IDeviceInfo mDeviceInfo;
+		/// <summary>
+		/// Scans select from the list while the selector is open: a compartment scan selects the
+		/// tool assigned to it, a tool tag scan selects that tool, each only when supported.
+		/// </summary>
+		protected AbstractLockerHubToolSelectVM(IDeviceInfo info, string title, IEnumerable<ToolDisplay> notSelectedTools, IEnumerable<ToolDisplay> selectedTools,
+			Action<List<ToolDisplay>> acceptCallback, bool selectAllEnabled, bool supportsCompartmentScanToSelect, bool supportsTagScanToSelect,
+			int inactivityTimeoutSeconds = 0)
+			: base(info, title, GUIStrings.Available, GUIStrings.SelectedItems, GUIStrings.Continue, notSelectedTools, selectedTools, acceptCallback,
+				null, selectAllEnabled, false, null, null, false, inactivityTimeoutSeconds)
+		{
+			mDeviceInfo = info;
+			mScannerLock = new object();
+			mSupportsCompartmentScanToSelect = supportsCompartmentScanToSelect;
+			mSupportsTagScanToSelect = supportsTagScanToSelect;
+			Info.EventManager.GetEvent<ProcessedScanEvent>().Subscribe(OnProcessedScanEvent, ThreadOption.BackgroundThread, true);
+		}
+
 
 		protected override void OnFinished()
 		{

@@ -1,6 +1,4 @@
 using Database.DisplayClasses;
-using GuiShared.MVVMFramework;
-using GuiShared.UserControls;
 using ToolControlDevice.Hardware.LockerHub.Issue;
 using ToolControlDevice.Hardware.LockerHub.Restock;
 using System;
@@ -8,8 +6,6 @@ using System.Collections.Generic;
 using ToolControlDevice.Hardware.LockerHub.UserControls;
 using ToolControlDevice.Hardware.LockerHub.Verifications;
 using ToolControlGUI.Tools.DisplayClasses;
-using ToolControlGUI.Tools.Operations;
-using ToolControlGUI.Tools.ReturnOverride;
 using ToolControlGUI.Tools.Selectors;
 using ToolControlSystem.Wcf;
 

@@ -1,6 +1,5 @@
 using Database;
 using Database.DisplayClasses;
-using DataGridSpace.CellsTemplates;
 using GuiShared.ViewModels;
 using ToolControlDevice.OverlayControls.Menu;
 using ToolControlDevice.Hardware.Compartments;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using Common;
-using Database.DAL;
 using GuiShared;
 using GuiShared.ViewModels;
 using ToolControlDevice.Hardware.LockerHub.FxLocker;

@@ -1,4 +1,3 @@
-using AndonLights.Devices;
 using Common;
 using Database;
 using Database.Update;
@@ -18,7 +17,6 @@ using ToolControlDevice.Hardware.RfidReaders.ImpinjRfidReader;
 using ToolControlGUI;
 using ToolControlGUI.Shared;
 using ToolControlGUI.Shared.SelectorLists;
-using ToolControlOperations.Widgets;
 using ToolControlSystem.Enums;
 using ToolControlSystem.EventLog;
 using ToolControlSystem.EventLog.DbChange;

@@ -195,7 +195,7 @@ namespace ToolControlDevice.Hardware.Portal.Diagnostics
                 mCurrentMonitor.UpdateDetails(GUIStrings.CannotCompleteProcess);
             }
             else if (monitor.Result.Condition == ConditionCodes.SelectionRequired
-                || monitor.Result.Condition == ConditionCodes.Pass)
+                || monitor.Result.Condition == ConditionCodes.Success)
             {
                 mMenuOptionsCollection = mStartProcessMenu;
                 OnPropertyChanged(nameof(MenuOptionsCollection));
@@ -316,15 +316,15 @@ namespace ToolControlDevice.Hardware.Portal.Diagnostics
                                                 string.Format("Saving {0} of {1} to database", ParameterNamesDevice.SecondaryBadgeReaderDeviceID, secondarySensorDeviceId));
                                             dbDeviceParameters.UpdateSingleParameter(
                                                 ParameterNamesDevice.SecondaryBadgeReaderDeviceID,
-                                                integerVal: secondarySensorDeviceId);
+                                                valueLong: secondarySensorDeviceId);
                                         }
                                         // Log secondary badge scanner Id change
                                         mDeviceInfo.SaveEventLogToDatabase(
-                                            eventType: ToolControlSystem.EventLog.DbChange.ParameterLogBuilder.SecondaryBadgeScannerIdChanged(
-                                                info: mDeviceInfo.EventInfo,
-                                                oldId: mDeviceInfo.DeviceParameters.SecondaryBadgeReaderDeviceID,
-                                                newId: secondarySensorDeviceId,
-                                                timestamp: null));
+                                            log: ToolControlSystem.EventLog.DbChange.ParameterLogBuilder.SecondaryBadgeScannerIdChanged(
+                                                deviceInfo: mDeviceInfo.EventInfo,
+                                                idWas: mDeviceInfo.DeviceParameters.SecondaryBadgeReaderDeviceID,
+                                                idIs: secondarySensorDeviceId,
+                                                eventTime: null));
 
                                         // The cached parameter is updated only after the database
                                         // write returns, so a failed write leaves the cache
@@ -336,7 +336,7 @@ namespace ToolControlDevice.Hardware.Portal.Diagnostics
                                         mCurrentMonitor.UpdateDetails(GUIStrings.NoChange);
                                     }
 
-                                    mCurrentMonitor.Finish(ConditionCodes.Pass);
+                                    mCurrentMonitor.Finish(ConditionCodes.Success);
                                     success = true;
                                 }
                             }
@@ -363,7 +363,7 @@ namespace ToolControlDevice.Hardware.Portal.Diagnostics
                             AddNewTestHeader(GUIStrings.Setup + ": " + GUIStrings.Complete);
                             // This Finish is on the new "Setup: Complete" header, not on the
                             // monitor already finished above.
-                            mCurrentMonitor.Finish(ConditionCodes.Pass);
+                            mCurrentMonitor.Finish(ConditionCodes.Success);
 
                             Successful = true;
                             // Marking the process successful and inactive lets the base class

@@ -371,7 +371,7 @@ namespace ToolControlDevice.Hardware.Portal.Diagnostics
         private void StandardCommandCompleteCallback(ConditionInfo result)
         {
             // Only failures are added to Results; a PASS leaves the screen unchanged.
-            if (result.Condition != ConditionCodes.Pass)
+            if (result.Condition != ConditionCodes.Success)
             {
                 Results += result.DevInfo() + "\n";
             }

@@ -21,7 +21,7 @@ namespace ToolControlDevice.Hardware.Portal.Diagnostics
     /// </summary>
     public class PortalDiagnosticsVM : AbstractStandardDeviceOverlayVM
     {
-        private AbstractTimer mStatusUpdateTimer;
+        private PeriodicTimer mStatusUpdateTimer;
         private readonly Action<object> mCallback;
         private readonly IDeviceInfo mDeviceInfo;
 

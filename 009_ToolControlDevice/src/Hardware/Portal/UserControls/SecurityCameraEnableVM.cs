@@ -91,7 +91,7 @@ namespace ToolControlDevice.Hardware.Portal.UserControls
                 con.Open();
                 // The database is written first; if this throws, the in-memory value and the
                 // displayed text keep the old setting.
-                new DeviceParametersDb(con).UpdateSingleParameter(SecurityCamerasEnabled, boolVal: val);
+                new DeviceParametersDb(con).UpdateSingleParameter(SecurityCamerasEnabled, valueBoolean: val);
             }
             mDeviceInfo.DeviceParameters.SecurityCamerasEnabled = val;
             mDeviceInfo.SaveEventLogToDatabase(ParameterLogBuilder.CamerasEnabledChanged(mDeviceInfo.EventInfo, val));

@@ -27,7 +27,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Audit
             ErrorHandlerFactory.BackgroundTaskWithDisplayHandler(
                 ConditionLocations.FxTambourCompartmentAuditor, 
                 mDeviceInfo,
-                work: () => {
+                action: () => {
                     // Metadata, notifications, image mode and the door-close proceed flag are all
                     // left at their defaults. Only the door address and the hardware matter here.
                     TambourOperationsResult openResult = TambourOperations.DoorTransactionWaitForResult(
@@ -43,7 +43,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Audit
                     // succeeded or not.
                     callback?.Invoke(new ConditionInfo(openResult.Result, ConditionLocations.FxTambourCompartmentAuditor));
                 },
-                failure: () => callback?.Invoke(new ConditionInfo(ConditionCodes.ErrorHW, ConditionLocations.FxTambourCompartmentAuditor)));
+                exceptionCallback: () => callback?.Invoke(new ConditionInfo(ConditionCodes.ErrorHW, ConditionLocations.FxTambourCompartmentAuditor)));
         }                        
     }
 }

@@ -28,7 +28,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Commands
         /// Half inch slots to light in range: [0-119]
         /// </summary>
         public LedsOnCommand(Action<ConditionCodes, string> callback, List<int> halfInchSlotsToLight) : 
-            base(callback: callback, needsUSBIsOpen: true, needsInit: true, canQueue: true, mTimeoutMsec: 1000)
+            base(callback, timeoutMillisecs: 1000)
         {
             // The filler runs before SetPayload, so an out-of-range slot throws from the
             // constructor and no payload is set.
@@ -55,7 +55,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Commands
         /// <param name="shelfHeightInches"></param>
         /// <param name="binHeightInches"></param>
         public LedsOnCommand(Action<ConditionCodes, string> callback, int shelfHeightInches, int binHeightInches) : 
-            base(callback: callback, needsUSBIsOpen: true, needsInit: true, canQueue: true, mTimeoutMsec: 1000)
+            base(callback, timeoutMillisecs: 1000)
         {
             SetPayloadUsingIntegerArray(arrayFiller: (intArray) =>
             {
@@ -84,7 +84,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Commands
         /// <param name="callback"></param>
         /// <param name="listOfBinsToLight"></param>
         public LedsOnCommand(Action<ConditionCodes, string> callback, List<(int shelfHeightInches, int binHeightInches)> listOfBinsToLight) : 
-            base(callback: callback, needsUSBIsOpen: true, needsInit: true, canQueue: true, mTimeoutMsec: 1000)
+            base(callback, timeoutMillisecs: 1000)
         {
 
             SetPayloadUsingIntegerArray(arrayFiller: (intArray) =>
@@ -115,7 +115,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Commands
         /// </summary>
         /// <param name="callback"></param>
         public LedsOnCommand(Action<ConditionCodes, string> callback) : 
-            base(callback: callback, needsUSBIsOpen: true, needsInit: true, canQueue: true, mTimeoutMsec: 1000)
+            base(callback, timeoutMillisecs: 1000)
         {
             // Every digit is set to 'F', so all 120 bits come out set.
             char[] requestedDigits = new char[TOTAL_LED_DIGITS] ;

@@ -15,7 +15,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Commands
 
 
         public MoveDoorLatchCommand(Action<ConditionCodes, string> callback, bool isLocking) : 
-            base(callback: callback, needsUSBIsOpen: true, needsInit: true, canQueue: true, mTimeoutMsec: 1000)
+            base(callback, timeoutMillisecs: 1000)
         {
             IsLocking = isLocking;
             // The payload is fixed by the constructor and cannot change later, because IsLocking

@@ -9,7 +9,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Commands
     internal class SetPlatterLockCommand : AbstractRotaryTambourCommand
     {
         public SetPlatterLockCommand(Action<ConditionCodes, string> callback, bool isLocking) : 
-            base(callback: callback, needsUSBIsOpen: true, needsInit: true, canQueue: true, mTimeoutMsec: 1000)
+            base(callback, timeoutMillisecs: 1000)
         {
             IsLocking = isLocking;
             // "MLK" locks the platter and "MUL" leaves it free to remove.

@@ -20,7 +20,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Commands
         /// <param name="callback">Callback function.</param>
         /// <param name="mode">See: <see cref="TestModes"/></param>
         internal TestCommand(TestModes mode, Action<ConditionCodes, string> callback) :
-            base(callback: callback, needsUSBIsOpen: true, needsInit: true, mTimeoutMsec: 14000)
+            base(callback, timeoutMillisecs: 14000)
         {
             Mode = mode;
             // The mode letters are "L" for Stacks and "S" for Columns.

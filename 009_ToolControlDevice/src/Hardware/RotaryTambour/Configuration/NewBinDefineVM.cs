@@ -1,6 +1,5 @@
 using GuiShared;
 using GuiShared.Device.Hardware.Interfaces;
-using GuiShared.DeviceManager;
 using GuiShared.ViewModels;
 using System;
 using System.Collections.Generic;
@@ -101,7 +100,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Configuration
                     selectedFreeSpaceBinForAdd.ColumnAddress,
                     selectedFreeSpaceBinForAdd.ShelfHeight,
                     newBinHeight,
-                    RotaryTambourBinTypes.NewOrMerged,
+                    RotaryTambourBinTypes.NewOrSelected,
                     selectedFreeSpaceBinForAdd.BinSize,
                     selectedFreeSpaceBinForAdd.DeviceIndex,
                     AbstractLegendManager.NewOrSelectedBrush);
@@ -441,7 +440,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Configuration
                         var lastBinColumnAddress = mCurrentAddingBins.Last().ColumnAddress;
                         var lastShelfHeight = mCurrentAddingBins.Last().ShelfHeight + mCurrentAddingBins.Last().BinHeight;
                         var lastBinHeight = CurrentBinHeight;
-                        var type = RotaryTambourBinTypes.NewOrMerged;
+                        var type = RotaryTambourBinTypes.NewOrSelected;
                         var size = mOriginalBinSize;
 
                         var newBin = new BinDisplay(

@@ -6,11 +6,9 @@ using GuiShared.Device.Hardware.Interfaces;
 using GuiShared.ViewModels;
 using ToolControlDevice.Hardware.RotaryTambour.Commands;
 using ToolControlDevice.Hardware.RotaryTambour.Operations;
-using ToolControlGUI.Overlays;
 using ToolControlGUI.Tools.Compartments;
 using ToolControlHardware.Communication.Commands;
 using ToolControlSystem;
-using ToolControlSystem.ActiveUsers;
 using ToolControlSystem.Enums;
 using ToolControlSystem.LocalizedText;
 using ToolControlDevice.Hardware.RotaryTambour.UserControls;
@@ -23,6 +21,16 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Configuration
     private bool mSkipEmptyColumnsMode;
     private bool mSkipEmptyColumnsModeIsAnswered;
     private Action<object> mCallback;
+    /// <summary>
+    /// Steps through the columns (in the given order, or the tower's own) to install shelves;
+    /// the callback runs when the overlay ends.
+    /// </summary>
+    public ShelfInstallBinNavigationVM(IDeviceInfo info, Action<object> callback, IRotaryTambourTower tower, List<ColumnDisplay> columnDisplays, string title)
+      : base(info, title, tower, null, columnDisplays)
+    {
+      this.mCallback = callback;
+    }
+
 
     protected override void OnFinished()
     {

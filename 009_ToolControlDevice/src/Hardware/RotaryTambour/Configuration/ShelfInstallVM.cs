@@ -6,7 +6,6 @@ using System.Windows.Media;
 using Database.Validators;
 using GuiShared;
 using GuiShared.Device.Hardware.Interfaces;
-using GuiShared.ExceptionHandling;
 using GuiShared.ViewModels;
 using ToolControlDevice.Hardware.LockerHub.FxLocker;
 using ToolControlDevice.Hardware.RotaryTambour.Commands;
@@ -665,7 +664,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Configuration
             // This is stored before the asynchronous fetch so the result callback knows which
             // target was reached.
             mCommandedColumnTarget = target;
-            new BinFetcherWrapped(mDeviceInfo, mTowerController, new BinFetcher.RotaryTambourBin(mStackAddress, (int)target), x => OnBinFetcherResult(x, openDoor)).Start();
+            new BinFetcherWrapped(mDeviceInfo, mTowerController, new BinFetcher.RotaryTambourBin(mStackAddress, (int)target, 0, 0), x => OnBinFetcherResult(x, openDoor)).Start();
         }
 
         private void OnBinFetcherResult(ConditionInfo result, bool openDoor)

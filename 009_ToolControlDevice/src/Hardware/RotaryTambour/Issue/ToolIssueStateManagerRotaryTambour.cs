@@ -13,7 +13,6 @@ using ToolControlGUI.Tools.ToolStatus;
 using ToolControlGUI.ToolCrib;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
-using ToolControlSystem.ExtensionMethods;
 using ToolControlSystem.LocalizedText;
 using ToolControlSystem.Wcf;
 using Database.DisplayClasses;
@@ -122,16 +121,16 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Issue
                 // Returning the tool to the employee turns into a cancel, and an unscannable tag
                 // is cleared so the issue still proceeds as Okay.
                 var result2 = diagnosticsHandler.GetUserReportedError(true);
-                if (result2 != FxDoorOperationCancelReasons.None)
+                if (result2 != FxDoorOperationCancelReasons.NoError)
                 {
                     switch (result2)
                     {
                         case FxDoorOperationCancelReasons.ToolReturnedToEmployee:
                             isCancel = true;
-                            result2 = FxDoorOperationCancelReasons.None;
+                            result2 = FxDoorOperationCancelReasons.NoError;
                             break;
                         case FxDoorOperationCancelReasons.UnableToScanTag:
-                            result2 = FxDoorOperationCancelReasons.None;
+                            result2 = FxDoorOperationCancelReasons.NoError;
                             break;
                         default:
                             break;

@@ -3,7 +3,6 @@ using System.Windows.Media.Imaging;
 using Common;
 using GuiShared;
 using GuiShared.Device.Hardware.Interfaces;
-using GuiShared.Interfaces;
 using ToolControlDevice.Hardware.RotaryTambour.Commands;
 using ToolControlHardware.Communication.Commands;
 using ToolControlSystem;

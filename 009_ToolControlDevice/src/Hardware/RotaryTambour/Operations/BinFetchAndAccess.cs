@@ -1,6 +1,5 @@
 using System;
 using GuiShared;
-using GuiShared.Interfaces;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 

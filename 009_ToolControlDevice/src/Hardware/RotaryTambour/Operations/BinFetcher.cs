@@ -1,7 +1,6 @@
 using System;
 using GuiShared;
 using GuiShared.Device.Hardware.Interfaces;
-using GuiShared.Interfaces;
 using ToolControlDevice.Hardware.RotaryTambour.Commands;
 using ToolControlHardware.Communication.Commands;
 using ToolControlSystem;

@@ -1,7 +1,6 @@
 using System;
 using System.Threading;
 using GuiShared;
-using GuiShared.Interfaces;
 using GuiShared.ViewModels;
 using ToolControlSystem;
 using LocalizedText = ToolControlSystem.LocalizedText;

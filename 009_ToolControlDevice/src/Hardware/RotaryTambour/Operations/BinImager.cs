@@ -2,7 +2,6 @@ using System;
 using System.Windows.Media.Imaging;
 using GuiShared;
 using GuiShared.Device.Hardware.Interfaces;
-using GuiShared.Interfaces;
 using ToolControlDevice.Hardware.RotaryTambour.Commands;
 using ToolControlHardware.Communication.Commands;
 using ToolControlSystem;

@@ -92,7 +92,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Operations
             ExceptionHelper.ExceptionDisplayHandler(ConditionLocations.CallBack_RTT_Calibrator_GetStatus, mDeviceInfo,
             () =>
             {
-                if (result == ConditionCodes.Commands_Success)
+                if (result == ConditionCodes.Success)
                 {
                     mLastOperationFailed = false;
                     // A successful status clears the failure flag so that a later calibrate step
@@ -179,7 +179,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Operations
             else
             {
                 // All steps completed, send final callback
-                Completed(new ConditionInfo(ConditionCodes.Commands_Success, ConditionLocations.CallBack_RTT_Calibrator_FinalTerminate_CalibrateCommand));
+                Completed(new ConditionInfo(ConditionCodes.Success, ConditionLocations.CallBack_RTT_Calibrator_FinalTerminate_CalibrateCommand));
             }
         }
 
@@ -188,7 +188,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Operations
             ExceptionHelper.ExceptionDisplayHandler(ConditionLocations.CallBack_RTT_Calibrator_CalibrateCommand, mDeviceInfo,
             () =>
             {
-                if (result == ConditionCodes.Commands_Success)
+                if (result == ConditionCodes.Success)
                 {
                     mLastOperationFailed = false;
                     StartNextCalStep();

@@ -101,7 +101,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Operations
                 {
                     // With LEDs disabled, a closed door completes at once through the same path as
                     // a successful LEDs-off reply.
-                    OnLedOffResult(ConditionCodes.Commands_Success, string.Empty);
+                    OnLedOffResult(ConditionCodes.Success, string.Empty);
                 }
             }
         }
@@ -160,7 +160,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Operations
         {
             // An LEDs-on failure only shows an error overlay; the transaction continues and still
             // waits for the door to close.
-            if (result != ConditionCodes.Commands_Success)
+            if (result != ConditionCodes.Success)
             {
                 var condition = new ConditionInfo(result, ConditionLocations.CallBack_RotaryTambour_DoorTransaction_LedsOnCommand, info);
                 new ErrorMessageOverlayVM(condition, mDeviceInfo).Launch();
@@ -173,7 +173,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Operations
             () =>
             {
                 // Completion reports success whatever the LEDs-off result was.
-                Completed(new ConditionInfo(ConditionCodes.Commands_Success, ConditionLocations.CallBack_DoorTransaction_LedsOffCommand));
+                Completed(new ConditionInfo(ConditionCodes.Success, ConditionLocations.CallBack_DoorTransaction_LedsOffCommand));
             }, 
             () =>
             {

@@ -1,13 +1,10 @@
 using System;
 using System.Collections.Generic;
 
-using Database.Configuration;
 using Database.DisplayClasses;
-using GuiShared.DisplayClasseis;
-using ToolControlDevice.Hardware.LockerHub.Events;
+using static ToolControlDevice.Hardware.LockerHub.Events;
 using ToolControlDevice.Hardware.LockerHub.Restock;
 using ToolControlGUI.Tools.ToolStatus;
-using ToolControlOperations.Diagnostics;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.LocalizedText;
@@ -52,7 +49,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Restock
             // None is accepted as well as manual removal; both ask the user to empty the bin and
             // close the door.
             if (reason == FxDoorOperationCancelReasons.CancelByCustomerManualToolRemoved || 
-                reason == FxDoorOperationCancelReasons.None)
+                reason == FxDoorOperationCancelReasons.NoError)
             {
                 displayOverlay.SecondaryInstructions = GUIStrings.RemoveItemsAndCloseDoor;
                 displayOverlay.ShowOverlayMessage(GUIStrings.RemoveItemsAndCloseDoor);

@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.LocalizedText;
@@ -9,7 +11,17 @@ namespace ToolControlDevice.Hardware.RotaryTambour.UserControls
     /// Provides a configured version of <b>BinNavigationVM</b> for use on editing displays.
     /// </summary>
     public class AddBinNavigationVM : BinNavigationVM
-    {
+    {        /// <summary>
+        /// Picks the free space for a new bin; the selection goes back through the callback, and
+        /// the picker opens on the column of the previously chosen bin.
+        /// </summary>
+        public AddBinNavigationVM(IDeviceInfo info, IRotaryTambourTower tower, List<ColumnDisplay> columnDisplays,
+            Action<BinDisplay, ColumnDisplay> selectedBinCallback, BinDisplay preselectedBin = null)
+            : base(info, GUIStrings.BinAddMenuText, tower, null, columnDisplays, selectedBinCallback, preselectedBin, new BinAddLegendManager())
+        {
+        }
+
+
         /// <summary>
         /// In add mode only a slider tool board selection finishes at once; other bin types and a
         /// null selection do nothing.

@@ -45,7 +45,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.UserControls
             // Update which ones are shown.
             mReservedLegendItem.IsHidden = !bins.Any(b => b.BinType == RotaryTambourBinTypes.Reserved);
 
-            mFreeSpaceLegendItem.IsHidden = !bins.Any(b => b.BinType == RotaryTambourBinTypes.Free);
+            mFreeSpaceLegendItem.IsHidden = !bins.Any(b => b.BinType == RotaryTambourBinTypes.FreeSpace);
 
             mNewBinsLegendItem.IsHidden = !bins.Any(b => b.BinType == RotaryTambourBinTypes.NewOrSelected);
 
@@ -53,7 +53,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.UserControls
             // with no item of its own falls under the existing-bins entry.
             mExistingBinsLegendItem.IsHidden = !bins.Any(b =>
                 b.BinType != RotaryTambourBinTypes.Reserved && 
-                b.BinType != RotaryTambourBinTypes.Free &&
+                b.BinType != RotaryTambourBinTypes.FreeSpace &&
                 b.BinType != RotaryTambourBinTypes.NewOrSelected);
         }
     }

@@ -21,6 +21,8 @@ using ToolControlHardware.Communication.Commands;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;
+using ToolControlSystem.LocalizedText;
+using ToolControlGUI.Shared;
 
 namespace ToolControlDevice.Hardware.RotaryTambour.UserControls
 {
@@ -39,6 +41,84 @@ namespace ToolControlDevice.Hardware.RotaryTambour.UserControls
         /// callback instead of opening their own editors.
         /// </summary>
         private readonly Action<BinDisplay, ColumnDisplay> mSelectedBinCallback;
+        /// <summary>
+        /// Shows the tower's columns (or the given ones, in their order), watching the door so a
+        /// column is fetched only while it is closed. With a selected-bin callback, edit and add
+        /// finish the overlay and hand back the selection instead of opening their editors;
+        /// finishedCallback runs when the overlay ends.
+        /// </summary>
+        public BinNavigationVM(IDeviceInfo info, string title, IRotaryTambourTower tower, Action<object> finishedCallback = null,
+            List<ColumnDisplay> columnDisplays = null, Action<BinDisplay, ColumnDisplay> selectedBinCallback = null,
+            BinDisplay preselectedBin = null, AbstractLegendManager legendManager = null)
+            : base(title, info, enableFinishCommand: selectedBinCallback != null,
+                onFinishedCallback: finishType => finishedCallback?.Invoke(null))
+        {
+            mDeviceInfo = info;
+            mTowerInterface = tower;
+            mSelectedBinCallback = selectedBinCallback;
+            mLegendManager = legendManager ?? new MiddleDividersLegendManager();
+            Legend = mLegendManager.Legend;
+            DoorOpenRequiresMoveOptionText = GUIStrings.OpenDoorForFitCheck;
+
+            EditBinCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.BinNavigationVM_EditBinCommand, HandlerType.DisplayOverlay)
+            {
+                CanExecuteDelegate = x => SelectedBin != null,
+                ExecuteDelegate = x => EditBinCommandExecute()
+            };
+            AddBinCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.BinNavigationVM_AddBinCommand, HandlerType.DisplayOverlay)
+            {
+                CanExecuteDelegate = x => SelectedColumnDisplay != null,
+                ExecuteDelegate = x => AddBinCommandExecute()
+            };
+            CustomCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.BinNavigationVM_CustomCommand, HandlerType.DisplayOverlay)
+            {
+                CanExecuteDelegate = x => CustomCommandCanExecute(),
+                ExecuteDelegate = x => CustomCommandExecute()
+            };
+            NextColumnCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.BinNavigationVM_NextColumnCommand, HandlerType.DisplayOverlay)
+            {
+                CanExecuteDelegate = x => ColumnDisplays?.Count > 1,
+                ExecuteDelegate = x => NextColumnCommandExecute()
+            };
+            PreviousColumnCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.BinNavigationVM_PreviousColumnCommand, HandlerType.DisplayOverlay)
+            {
+                CanExecuteDelegate = x => ColumnDisplays?.Count > 1,
+                ExecuteDelegate = x => PreviousColumnCommandExecute()
+            };
+            XlBinHelpCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.BinNavigationVM_MenuItem, HandlerType.DisplayOverlay)
+            {
+                CanExecuteDelegate = x => true,
+                ExecuteDelegate = x => XlBinHelpCommandExecute()
+            };
+
+            if (tower?.RotaryControlInterface != null)
+            {
+                mDoorMonitor = new OpenAndCloseDoorMonitor(info, tower.RotaryControlInterface);
+                mDoorMonitor.DoorStateChangedEvent += OnDoorStateChanged;
+                mDoorMonitor.HardwareErrorEvent += OnDoorMonitorHardwareError;
+                DoorIsClosed = mDoorMonitor.DoorIsOpen == false;
+            }
+
+            if (columnDisplays != null)
+            {
+                ColumnDisplays = columnDisplays;
+            }
+            else
+            {
+                LoadTambourBins();
+            }
+            PaintColumnDisplayBackgrounds();
+
+            // Opens on the column of the preselected bin when there is one, otherwise on the first.
+            int preselectedColumnIndex = preselectedBin == null ? -1
+                : ColumnDisplays.FindIndex(cd => cd.StackAddress == preselectedBin.StackAddress && cd.ColumnAddress == preselectedBin.ColumnAddress);
+            mSelectedColumnDisplayIndex = Math.Max(0, preselectedColumnIndex);
+            if (ColumnDisplays.Count > 0)
+            {
+                SelectedColumnDisplay = ColumnDisplays[mSelectedColumnDisplayIndex];
+            }
+        }
+
 
         public override void Activate()
         {
@@ -480,7 +560,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.UserControls
                     {
                         bin.BackgroundBrush = AbstractLegendManager.ReservedSpaceBrush;
                     }
-                    else if (bin.BinType == RotaryTambourBinTypes.Free)
+                    else if (bin.BinType == RotaryTambourBinTypes.FreeSpace)
                     {
                         bin.BackgroundBrush = AbstractLegendManager.FreeSpaceBrush;
                     }
@@ -505,7 +585,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.UserControls
                     {
                         bin.BackgroundBrush = AbstractLegendManager.ReservedSpaceBrush;
                     }
-                    else if (bin.BinType == RotaryTambourBinTypes.Free)
+                    else if (bin.BinType == RotaryTambourBinTypes.FreeSpace)
                     {
                         bin.BackgroundBrush = AbstractLegendManager.FreeSpaceBrush;
                     }

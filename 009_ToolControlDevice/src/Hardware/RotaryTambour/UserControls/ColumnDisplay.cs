@@ -208,7 +208,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.UserControls
                 // so every column covers the full height.
                 var bins = FillInBinGaps(bdByColumn, bdByColumn.Key.StackAddress, bdByColumn.Key.ColumnAddress,
                     deviceIndex,
-                    RotaryTambourBinTypes.Free,
+                    RotaryTambourBinTypes.FreeSpace,
                     BinDisplay.GetBinSize(bdByColumn.Key.StackAddress, bdByColumn.Key.ColumnAddress));
                 var columnDisplay = new ColumnDisplay(bdByColumn.Key.StackAddress, bdByColumn.Key.ColumnAddress,
                     deviceIndex, bins);
@@ -330,13 +330,13 @@ namespace ToolControlDevice.Hardware.RotaryTambour.UserControls
             for (int index = 0; index < frontColumnBins.Count; index++)
             {
                 var fb = frontColumnBins[index];
-                if (fb.BinType != RotaryTambourBinTypes.Free)
+                if (fb.BinType != RotaryTambourBinTypes.FreeSpace)
                 {
                     continue;
                 }
 
                 var frontBinTop = fb.ShelfHeight + fb.BinHeight;
-                foreach (var bb in backColumnBins.Where(bb => bb.BinType == RotaryTambourBinTypes.Free && bb.ShelfHeight < frontBinTop && bb.ShelfHeight + bb.BinHeight > fb.ShelfHeight))
+                foreach (var bb in backColumnBins.Where(bb => bb.BinType == RotaryTambourBinTypes.FreeSpace && bb.ShelfHeight < frontBinTop && bb.ShelfHeight + bb.BinHeight > fb.ShelfHeight))
                 {
                     // The usable space is where the two ranges overlap; for example, a front bin
                     // spanning 10 to 20 and a back bin spanning 15 to 30 give 15 to 20, a height
@@ -349,7 +349,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.UserControls
                     if (newBinHeight >= 2)
                     {
                         bins.Add(new BinDisplay(frontColumn.StackAddress, frontColumn.ColumnAddress, newBinBottom,
-                            newBinTop - newBinBottom, RotaryTambourBinTypes.Free, default(RotaryTambourBinSizes), frontColumn.DeviceIndex,
+                            newBinTop - newBinBottom, RotaryTambourBinTypes.FreeSpace, default(RotaryTambourBinSizes), frontColumn.DeviceIndex,
                             AbstractLegendManager.FreeSpaceBrush));
                     }
                 }
@@ -376,11 +376,11 @@ namespace ToolControlDevice.Hardware.RotaryTambour.UserControls
         /// <returns></returns>
         public static ColumnDisplay InsertBackSideShelvesForXlBins(List<BinDisplay> newXlBins, ColumnDisplay backColumn,
             Brush backgroundBrush,
-            RotaryTambourBinTypes binType = RotaryTambourBinTypes.ExistingBackHalfBin)
+            RotaryTambourBinTypes binType = RotaryTambourBinTypes.XlBackHalf)
         {
             // Existing free bins are removed so that only real bins and the new XL back halves
             // decide where the gaps are.
-            var bins = backColumn.Bins.Where(b => b.BinType != RotaryTambourBinTypes.Free).ToList();
+            var bins = backColumn.Bins.Where(b => b.BinType != RotaryTambourBinTypes.FreeSpace).ToList();
             foreach (var xlBin in newXlBins)
             {
                 // Take the info from the old bin, but set it to the given bin type and brush
@@ -394,7 +394,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.UserControls
             }
 
             var filledIn = FillInBinGaps(bins, backColumn.StackAddress, backColumn.ColumnAddress, backColumn.DeviceIndex,
-                RotaryTambourBinTypes.Free, RotaryTambourBinSizes.Small, AbstractLegendManager.FreeSpaceBrush);
+                RotaryTambourBinTypes.FreeSpace, RotaryTambourBinSizes.Small, AbstractLegendManager.FreeSpaceBrush);
 
             return new ColumnDisplay(backColumn.StackAddress, backColumn.ColumnAddress, backColumn.DeviceIndex, filledIn);
         }
@@ -407,7 +407,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.UserControls
         public static ColumnDisplay CreateFilledInColumnDisplay(ColumnDisplay column)
         {
             var filledInBins = FillInBinGaps(column.Bins, column.StackAddress, column.ColumnAddress, column.DeviceIndex,
-                                             RotaryTambourBinTypes.Free,
+                                             RotaryTambourBinTypes.FreeSpace,
                                              BinDisplay.GetBinSize(column.StackAddress, column.ColumnAddress),
                                              AbstractLegendManager.FreeSpaceBrush);
             return new ColumnDisplay(column.StackAddress, column.ColumnAddress, column.DeviceIndex, filledInBins);

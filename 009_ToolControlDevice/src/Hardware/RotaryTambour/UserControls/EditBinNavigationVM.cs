@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using ToolControlGUI.Tools.Compartments;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
@@ -10,7 +12,13 @@ namespace ToolControlDevice.Hardware.RotaryTambour.UserControls
     /// Provides a configured version of <b>BinNavigationVM</b> for use on editing displays.
     /// </summary>
     public class EditBinNavigationVM : BinNavigationVM
-    {
+    {        public EditBinNavigationVM(IDeviceInfo info, string title, IRotaryTambourTower tower, List<ColumnDisplay> columnDisplays,
+            Action<BinDisplay, ColumnDisplay> selectedBinCallback)
+            : base(info, title, tower, null, columnDisplays, selectedBinCallback)
+        {
+        }
+
+
         /// <summary>
         /// Selecting a standard sub-compartment or slider storage bin finishes the selection at
         /// once; other bin types and a null selection do nothing.

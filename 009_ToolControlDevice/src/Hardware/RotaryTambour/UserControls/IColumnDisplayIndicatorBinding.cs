@@ -6,7 +6,6 @@ using ToolControlGUI;
 using ToolControlGUI.Shared;
 using ToolControlGUI.Tools.Compartments;
 using ToolControlGUI.Tools.DisplayClasses;
-using ToolControlGUI.Utils;
 
 namespace ToolControlDevice.Hardware.RotaryTambour.UserControls;
 

@@ -1,12 +1,8 @@
 using GuiShared;
-using GuiShared.IsAliveManager;
-using GuiShared.Keyboards.ScreenBorder;
 using GuiShared.ViewModels;
 using Common;
 using Common.EventAggregator.Events;
 using ToolControlGUI.Tools.DisplayClasses;
-using ToolControlOperations.ImportDatabaseMigration;
-using ToolControlOperations.ToolManagement;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,14 +1,10 @@
 using ToolControlDevice.Hardware.LockerHub.UserControls;
 using GuiShared;
-using GuiShared.IsAliveManager;
-using GuiShared.Keyboards.ScreenBorder;
 using GuiShared.ViewModels;
-using ToolControlOperations.ToolManagement;
 using System.Linq;
 using ToolControlGUI;
 using ToolControlSystem.Enums;
 using ToolControlSystem.LocalizedText;
-using ToolControlSystem.Tools;
 using System.Collections.Generic;
 using ToolControlDevice.Hardware.RotaryTambour.Diagnostics;
 using ToolControlDevice.OverlayControls.Menu;

@@ -1,19 +1,12 @@
 using Common;
-using Database.Configuration;
 
-using GuiShared.DisplayClasseis;
-using ToolControlDevice.Hardware.Lis23;
 using ToolControlDevice.Hardware.LockerHub.Verifications;
-using ToolControlDevice.Hardware.LockerHub.Events;
+using static ToolControlDevice.Hardware.LockerHub.Events;
 using ToolControlDevice.Hardware.RotaryTambour.Operations;
 using ToolControlDevice.Hardware.RotaryTambour.Operations.BinFetcher;
-using ToolControlOperations.Diagnostics;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.LocalizedText;
-using ToolControlSystem.Models.LogModels;
-using ToolControlSystem.Models.ToolEventLogModels;
-using ToolControlSystem.Models.ToolStatusLogModels;
 using ToolControlSystem.Wcf;
 
 namespace ToolControlDevice.Hardware.RotaryTambour.Verifications

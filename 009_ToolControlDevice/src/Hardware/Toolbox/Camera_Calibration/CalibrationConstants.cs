@@ -1,4 +1,3 @@
-using ToolControlSystem.Enums.ToolData;
 using ToolControlSystem.LocalizedText;
 
 namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration

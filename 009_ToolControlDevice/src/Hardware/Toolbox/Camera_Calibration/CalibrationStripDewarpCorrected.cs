@@ -1,4 +1,3 @@
-using ToolControlDevice.Hardware.Toolbox.GUI;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,18 +1,15 @@
 using Common;
 using GuiShared;
-using GuiShared.Calibration;
 using GuiShared.Device.Hardware.Interfaces;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using ToolControlDevice.Hardware.CameraBoard;
 using ToolControlDevice.Hardware.Commands;
-using ToolControlDevice.Hardware.Toolbox.Camera_Calibration.CalExceptions;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.LocalizedEnums;
 using ToolControlSystem.LocalizedText;
-using ToolControlSystem.Tracking;
 
 namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
 {

@@ -2,7 +2,6 @@ using System;
 using System.Text;
 using System.Windows.Input;
 using ToolControlDevice.Hardware.Commands;
-using ToolControlDevice.Shared.Commands;
 
 namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
 {

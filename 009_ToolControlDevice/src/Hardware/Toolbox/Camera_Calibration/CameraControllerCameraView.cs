@@ -1,4 +1,3 @@
-using GuiShared.Calibration;
 using ToolControlDevice.Hardware.CameraBoard;
 using ToolControlDevice.Hardware.Commands;
 

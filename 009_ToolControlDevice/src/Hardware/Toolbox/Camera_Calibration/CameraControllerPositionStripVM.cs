@@ -5,15 +5,12 @@ using System;
 using System.Windows.Input;
 using ToolControlDevice.Hardware.Commands;
 using ToolControlDevice.Hardware.CameraBoard.CameraCalibrationData;
-using ToolControlDevice.Hardware.Common.CalibrationImageProcessing;
-using ToolControlDevice.Hardware.Toolbox.GUI;
 using ToolControlGUI;
 using ToolControlGUI.Shared;
 using ToolControlSystem.DisplayClasses;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.LocalizedText;
-using ToolControlDevice.Processor;
 
 namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
 {

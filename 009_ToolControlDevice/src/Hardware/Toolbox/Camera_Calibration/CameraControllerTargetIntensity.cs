@@ -1,6 +1,5 @@
 using System;
 using ToolControlDevice.Hardware.Commands;
-using ToolControlSystem.Commands;
 
 namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
 {

@@ -3,7 +3,6 @@ using System;
 using ToolControlDevice.Hardware.Commands;
 using ToolControlDevice.Hardware.CameraBoard.CameraCalibrationData;
 using ToolControlGUI;
-using ToolControlDevice.Processor;
 
 namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
 {

@@ -5,14 +5,9 @@ using System.Linq;
 using System.Media;
 using System.Text;
 using ToolControlDevice.Hardware.Commands;
-using ToolControlGUI.Shared.Display;
-using ToolControlLocalization.LocalizedText;
 using ToolControlSystem.Enums;
-using ToolControlGUI.Shared.ViewModels;
 using GuiShared.ViewModels;
 using Common.EventAggregator.Events;
-using ToolControlGUI.Operations;
-using ToolControlOperations.Enums;
 using ToolControlGUI;
 using GuiShared;
 

@@ -5,11 +5,8 @@ using Common;
 using Common.EventAggregator.Events;
 using GuiShared;
 using static GuiShared.Events;
-using GuiShared.SettingsKeys;
 using GuiShared.ViewModels;
-using ToolControlDevice.Hardware.Devices;
 using ToolControlGUI;
-using ToolControlGUI.Shared.ViewModels;
 using ToolControlSystem.LocalizedText;
 using ToolControlSystem.Enums;
 

@@ -1,4 +1,3 @@
-using GuiShared.SettingsKeys;
 using GuiShared.ViewModels;
 using ToolControlGUI.Shared.Images;
 using System;
@@ -8,7 +7,6 @@ using ToolControlSystem.Enums;
 using ToolControlSystem.LocalizedText;
 using ToolControlDevice;
 using GuiShared;
-using SmcG2.Helpers;
 using static GuiShared.Events;
 using Common;
 using ToolControlGUI;

@@ -7,7 +7,6 @@ using static ToolControlDevice.Hardware.Toolbox.Camera_Calibration.FidCandidateE
 using ToolControlSystem.LocalizedText;
 using ToolControlGUI.Shared.Images;
 using System.Windows;
-using ToolControlSystem.Util;
 using ToolControlDevice.Hardware.Commands;
 using System.Text;
 using Point = System.Windows.Point;

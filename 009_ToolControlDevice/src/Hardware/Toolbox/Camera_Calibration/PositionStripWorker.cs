@@ -1,7 +1,5 @@
 using GuiShared;
 using GuiShared.Device.Hardware.Interfaces;
-using GuiShared.Dialogs;
-using GuiShared.Drawers;
 using GuiShared.ViewModels;
 using System;
 using System.Collections.Generic;
@@ -10,8 +8,6 @@ using ToolControlDevice.Hardware.CameraBoard;
 using ToolControlDevice.Hardware.CameraBoard.CameraCalibrationData;
 using ToolControlDevice.Hardware.Commands;
 using ToolControlDevice.Hardware.Interfaces;
-using ToolControlDevice.Hardware.Toolbox.HardwareLayer;
-using ToolControlDevice.Hardware.Toolbox.Toolboxes.NGTCs;
 using ToolControlGUI.Shared.Images;
 using ToolControlSystem;
 using ToolControlSystem.Enums;

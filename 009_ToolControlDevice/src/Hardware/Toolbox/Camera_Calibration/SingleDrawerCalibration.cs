@@ -1,11 +1,8 @@
-using GuiShared.Drawers;
-using GuiShared.IO;
 using GuiShared.ViewModels;
 using System;
 using System.Collections.Generic;
 using ToolControlDevice.Hardware.Commands;
 using ToolControlDevice.Hardware.Interfaces;
-using ToolControlDevice.Hardware.Toolbox.Toolboxes.NGTCs;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 

@@ -1,11 +1,9 @@
 using System.Drawing;
 using System.Linq;
 using System.Windows;
-using GuiShared.IO;
 using GuiShared.ViewModels;
 using ToolControlGUI;
 using ToolControlGUI.Shared.Images;
-using ToolControlSystem.Images;
 using ToolControlSystem.LocalizedText;
 
 namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration

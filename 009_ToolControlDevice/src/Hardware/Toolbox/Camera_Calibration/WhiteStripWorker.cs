@@ -3,16 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using GuiShared;
 using GuiShared.Device.Hardware.Interfaces;
-using GuiShared.Dialogs;
-using GuiShared.Drawers;
 using GuiShared.ViewModels;
 using ToolControlDevice.Hardware.CameraBoard;
 using ToolControlDevice.Hardware.CameraBoard.CameraCalibrationData;
 using ToolControlDevice.Hardware.Commands;
 using ToolControlDevice.Hardware.Interfaces;
-using ToolControlDevice.Hardware.Toolbox.HardwareLayer;
-using ToolControlDevice.Hardware.Toolbox.Toolboxes.NGTCs;
-using ToolControlSystem.Device.ErrorHandling;
 using ToolControlSystem.Enums;
 using ToolControlSystem.LocalizedEnums;
 using ToolControlSystem.LocalizedText;
@@ -147,7 +142,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
                 };
                 // Sensor crop goes first so the window data and cut-ins that follow apply to the
                 // new crop.
-                camCmd.Commands.Enqueue(new SendCalDataCommand(cameraChipConfig, null, saveToDevice: true));
+                camCmd.Commands.Enqueue(new SendCalDataCommand(cameraChipConfig, null));
 
                 // second burn danger and slow zone into camera
                 camCmd.Commands.Enqueue(new BurnCameraWindowDataCommand(null));

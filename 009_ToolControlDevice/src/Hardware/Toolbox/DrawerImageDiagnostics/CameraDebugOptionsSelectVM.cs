@@ -3,7 +3,6 @@ using GuiShared;
 using GuiShared.ViewModels;
 using ToolControlGUI;
 using ToolControlGUI.Shared;
-using ToolControlGUI.Shared.Top;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.EventLog.Events;

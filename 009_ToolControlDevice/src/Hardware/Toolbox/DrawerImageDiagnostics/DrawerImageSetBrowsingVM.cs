@@ -17,16 +17,11 @@ using ToolControlGUI.Shared;
 using ToolControlGUI.Shared.FileManagement;
 using ToolControlOperations;
 using ToolControlSystem;
-using ToolControlSystem.DataClasses;
-using ToolboxData;
 using ToolControlSystem.Enums;
-using ToolControlSystem.Utilities;
 using ToolControlSystem.Wcf;
 using Common;
-using GuiShared.Device.Hardware.Tool_Verification;
 using ToolControlSystem.LocalizedText;
 using GuiShared.Device.Hardware;
-using GuiShared.Database;
 using ToolControlHardware.Communication.Commands;
 using ToolControlDevice.Hardware.Commands;
 using ToolControlDevice.Hardware.Toolbox.Camera_Calibration;
@@ -128,7 +123,7 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerImageDiagnostics
         }
         protected override void SaveImageCommandExecute()
         {
-            new FilePickerOverlayVM(GUIStrings.FileSavePrompt, FilePickerTypes.SAVE, false, OnExportImagePathSelected, Info, GUIStrings.ArchiveImage)
+            new FilePickerOverlayVM(GUIStrings.FileSavePrompt, FilePickerTypes.Image, false, OnExportImagePathSelected, Info, GUIStrings.ArchiveImage)
                 .Launch();
         }
         private void OnExportImagePathSelected(string path)

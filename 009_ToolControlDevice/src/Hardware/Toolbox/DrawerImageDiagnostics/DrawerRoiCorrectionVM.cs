@@ -8,11 +8,9 @@ using Common;
 using GuiShared;
 using static GuiShared.Events;
 using GuiShared.ViewModels;
-using ToolControlDevice.Hardware.Exceptions;
 using ToolControlGUI;
 using ToolControlGUI.OpticalToolBox;
 using ToolControlGUI.Shared;
-using ToolControlGUI.Shared.Top;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.EventLog.Events.Device;
@@ -243,7 +241,7 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerImageDiagnostics
                 }
                 drawer = mValidDrawerNumbers[mCurrentImageIndex];
                 UpdateUserText($@"{GUIStrings.DrawerAbbrev} {drawer}");
-                DrawerImage = new TrainedDrawerImageGetter(drawer, mDeviceInfo.Device.SerialNumber).ImageSource;
+                DrawerImage = new TrainedDrawerImageGetter(drawer, mDeviceInfo.Device.SerialNumber, null).ImageSource;
             }, ConditionLocations.DrawerRoiCalibrationVM_UpdateImage);
             return drawer;
         }

@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Linq;
 using Database;
 using System.Threading;
-using FoamComparer;
 using Common;
 using ToolControlDevice.Hardware.CameraBoard.CameraCalibrationData;
 using GuiShared.Device.Hardware.Interfaces;

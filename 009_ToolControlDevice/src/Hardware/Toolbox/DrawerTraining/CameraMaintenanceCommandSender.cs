@@ -4,7 +4,6 @@ using System.Linq;
 using GuiShared;
 using GuiShared.Device.Hardware.Interfaces;
 using ToolControlDevice.Hardware.Commands;
-using ToolBoxSpecificFunctionality.Camera_Calibration.CameraImages;
 using ToolControlSystem.Enums;
 using ToolControlHardware.Communication.Commands;
 using ToolControlSystem;

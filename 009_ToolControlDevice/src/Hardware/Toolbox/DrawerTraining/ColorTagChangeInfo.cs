@@ -1,4 +1,3 @@
-using ToolControlSystem.ControllerCommands.Hardware;
 using ToolControlSystem.Wcf;
 
 namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining

@@ -273,7 +273,7 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
             // it and SetupSelectedItem shows it in the summary text.
             TotalItems = tagChangeList.Count;
 
-            DrawerImageSource = new TrainedDrawerImageGetter(drawerNumber, info.Device.SerialNumber).ImageSource;
+            DrawerImageSource = new TrainedDrawerImageGetter(drawerNumber, info.Device.SerialNumber, null).ImageSource;
 
             // Option order matters: SetupOptionTextForItem writes descriptions by index 0 to 3 in
             // exactly this order.

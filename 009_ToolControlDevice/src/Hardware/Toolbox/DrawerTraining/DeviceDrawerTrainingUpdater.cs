@@ -5,13 +5,9 @@ using Database;
 using Database.ChangeLogging;
 using Database.Getters;
 using Database.Update;
-using Database.Update.Rollbacks;
-using Database.Update.Rollbacks.Pockets;
-using Database.Update.UpdateChangeLog;
 using Database.UpdateManagers;
 using Database.Validators;
 using ToolControlGUI.OpticalToolBox.FoamFiles;
-using ToolControlSystem.Encapsulation;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.Wcf;
@@ -78,18 +74,18 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
             var toolGetter = new WcfToolGetter(logInfo.DbConnection);
             var statusGetter = new WcfToolStatusGetter(logInfo.DbConnection);
 
-            var toolDb = new ToolsDb(logInfo.DbConnection, manageOwnTransactions: true);
+            var toolDb = new ToolsDb(logInfo.DbConnection, false);
 
             // Update default tools
             var defaultToolDb = new DefaultToolDb(logInfo.DbConnection, false);
             var defaultToolGetter = new WcfDefaultToolGetter(logInfo.DbConnection);
 
             // Update pockets that are to be added or deleted
-            var pocketDb = new PocketsDb(logInfo.DbConnection);
+            var pocketDb = new PocketsDb(logInfo.DbConnection, false);
             var pocketGetter = new WcfPocketGetter(logInfo.DbConnection);
 
             var palletDb = new PalletsDb(logInfo.DbConnection);
-            var roiDb = new RoiDb(logInfo.DbConnection);
+            var roiDb = new RoiDb(logInfo.DbConnection, false);
             var roiGetter = new WcfRoiGetter(logInfo.DbConnection);
             var pocketSignatureDb = new PocketSignaturesDb(logInfo.DbConnection, mDeviceLocationId);
 

@@ -2,7 +2,6 @@ using Common;
 using Database;
 using Database.ChangeLogging;
 using Database.Update;
-using Database.Update.ChangeRequestSupport;
 using GuiShared.GuiUpdaters;
 using MigrationLegacy.LegacyClasses;
 using System;
@@ -580,7 +579,7 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
 
                     // Training dates are set only after the tool updates, inside the same
                     // transaction.
-                    drawerData.UpdateTrainingDates(drawerNumber, true, true);
+                    drawerData.UpdateTrainingDates(drawerNumber, true, true, false, null);
                 }
 
                 // Complete must be the last step in the try; if an exception is thrown before it,

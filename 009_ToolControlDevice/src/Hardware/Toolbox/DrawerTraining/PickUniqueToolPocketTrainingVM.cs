@@ -10,7 +10,6 @@ using Database;
 using Database.ChangeLogging;
 using Database.Getters;
 using GuiShared.GuiUpdaters;
-using ToolControlDevice.Hardware.Toolbox.ToolPocketLinking;
 using ToolControlGUI.Tools.DisplayClasses;
 using ToolControlSystem;
 using ToolControlSystem.LocalizedText;

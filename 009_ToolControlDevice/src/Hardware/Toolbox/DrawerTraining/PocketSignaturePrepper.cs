@@ -1,4 +1,3 @@
-using AlignedFoamFileProcessorBGW;
 using Database.Getters;
 using System;
 using System.Collections.Generic;

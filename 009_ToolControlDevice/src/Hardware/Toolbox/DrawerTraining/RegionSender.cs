@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using AlignedFoamFileProcessorBGW;
 using GuiShared.Device.Hardware;
 using GuiShared.Device.Hardware.Interfaces;
 using ToolControlDevice.Hardware.Commands;

@@ -6,7 +6,6 @@ using ToolControlSystem.Wcf;
 using ToolControlSystem.Interfaces;
 using System.Data.Common;
 using static PickUniqueToolPocketTrainingVM;
-using FoamComparer;
 using ToolControlGUI.OpticalToolBox.FoamFiles;
 
 namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining

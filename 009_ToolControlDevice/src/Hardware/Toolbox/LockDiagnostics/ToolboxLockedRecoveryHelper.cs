@@ -1,7 +1,6 @@
 using GuiShared.Device.Hardware.Commands;
 using GuiShared.Device.Hardware.Interfaces;
 using GuiShared.Device.Hardware.LockDiagnostics;
-using GuiShared.LockDiagnostics;
 using GuiShared.ViewModels;
 using System;
 using ToolControlGUI;

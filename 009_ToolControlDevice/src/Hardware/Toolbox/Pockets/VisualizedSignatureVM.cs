@@ -2,7 +2,6 @@ using Common;
 using Database;
 using Database.Getters;
 using Database.Update;
-using Events;
 using GuiShared;
 using MigrationLegacy;
 using System;
@@ -13,9 +12,9 @@ using System.Windows.Media;
 using ToolControlDevice.Hardware.CameraBoard;
 using ToolControlGUI.Shared;
 using ToolControlSystem.Enums;
-using ToolControlSystem.Enums.Device;
 using ToolControlSystem.Wcf;
 using static ToolControlSystem.LocalizedText.GUIStrings;
+using static ToolControlDevice.Events;
 
 namespace ToolControlDevice.Hardware.Toolbox.Pockets
 {
@@ -35,7 +34,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Pockets
                 mPocket = new WcfPocketGetter(con).GetByPrimaryKey(pocketId);
                 PocketInfo = mPocket?.LogInfo()?.Replace(";", Environment.NewLine) ?? "not found";
 
-                sigFromDb = new PocketSignaturesDb(con, Info.Device.InventoryLocationId).GetByPocketId(pocketId);
+                sigFromDb = new PocketSignaturesDb(con, ((IDeviceInfo)Info).Device.InventoryLocationId).GetByPocketId(pocketId);
             }
 
             if (sigFromDb == null)

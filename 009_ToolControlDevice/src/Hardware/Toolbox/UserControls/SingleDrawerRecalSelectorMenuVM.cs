@@ -1,20 +1,14 @@
 using GuiShared;
 using GuiShared.Device.Hardware.DrawerState;
 using ToolControlSystem.LocalizedText;
-using GuiShared.Device.OverlayControls.Scanner;
 using static GuiShared.Events;
 using GuiShared.ViewModels;
 using Path = System.IO.Path;
 using System;
 using ToolControlDevice.OverlayControls;
 using ToolControlGUI;
-using ToolControlGUI.Hardware.Toolbox;
-using ToolControlGUI.OverlayControls.Scanner;
 using ToolControlGUI.Shared;
-using ToolControlGUI.Tools.Components;
 using ToolControlGUI.Tools.DisplayClasses;
-using ToolControlGUI.WpfResources.ValueConverters;
-using ToolControlGUI.WpfResources.ValueConverters.EnumConverterModes;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 

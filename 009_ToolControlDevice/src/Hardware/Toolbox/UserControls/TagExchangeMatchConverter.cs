@@ -3,7 +3,6 @@ using System.Windows;
 using ToolControlGUI.Tools.DisplayClasses;
 using System.Windows.Data;
 using System.Windows.Controls;
-using ToolControlGUI.WpfResources.ValueConverters;
 using ToolControlGUI.WpfResources.Converters;
 
 namespace ToolControlDevice.Hardware.Toolbox.UserControls

@@ -5,7 +5,6 @@ using GuiShared.Device.Hardware;
 using GuiShared.Device.Hardware.DrawerState;
 using static GuiShared.Events;
 using ToolControlDevice.Hardware.CameraBoard;
-using ToolControlGUI.Hardware.Toolbox;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 

@@ -4,10 +4,8 @@ using GuiShared.Device.Hardware.LockDiagnostics;
 using ToolControlSystem.LocalizedText;
 using GuiShared.ViewModels;
 using ToolControlDevice.OverlayControls.Menu;
-using ToolControlGUI.Hardware.Toolbox;
 using ToolControlDevice.Hardware.Toolbox.DrawerImageDiagnostics;
 using ToolControlGUI.Shared.Devices;
-using ToolControlGUI.Tools.Components;
 using ToolControlSystem.Enums;
 using MainMenuItem = GuiShared.ViewModels.MainMenuItem;
 

@@ -20,7 +20,6 @@ using ToolControlSystem.Enums;
 using ToolControlSystem.LocalizedText;
 using ToolControlSystem.Wcf;
 using Common;
-using GuiShared.ViewModels.OverlayViewModels;
 
 namespace ToolControlGUI.Shared.FileManagement.Attachments
 {

@@ -1,7 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using GuiShared.FileManagement.FolderManagement;
-using ToolControlGUI.FileManagement.Folders;
 using SortDescriptionCollection = System.ComponentModel.SortDescriptionCollection;
 
 namespace ToolControlGUI.Shared.FileManagement.Attachments {

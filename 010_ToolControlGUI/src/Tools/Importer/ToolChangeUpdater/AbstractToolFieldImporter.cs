@@ -12,7 +12,7 @@ using System.Windows;
 using ToolControlGUI.Shared.Importers;
 using ToolControlGUI.Tools.MassEdit;
 using ToolControlSystem;
-using ToolControlSystem.BaseObjectTarget;
+using static ToolControlSystem.BaseObjectTarget;
 using ToolControlSystem.DisplayClasses;
 using ToolControlSystem.Enums;
 using ToolControlSystem.LocalizedText;
@@ -179,7 +179,7 @@ namespace ToolControlGUI.Tools.Importer.ToolChangeUpdater
     internal class PermissionChecker
     {
         private readonly List<Permissions> mRequiredPermissions;
-        private readonly Update.LocationTreeDb mLocTreeDb;
+        private readonly Database.Update.LocationTreeDb mLocTreeDb;
         private readonly WcfLocationGetter mLocationGetter;
         private readonly List<int> mLocationsChecked;
 
@@ -187,7 +187,7 @@ namespace ToolControlGUI.Tools.Importer.ToolChangeUpdater
         {
             mRequiredPermissions = importer.GetRequiredPermissions();
 
-            mLocTreeDb = new Update.LocationTreeDb(dbConnection);
+            mLocTreeDb = new Database.Update.LocationTreeDb(dbConnection);
             mLocationGetter = new WcfLocationGetter(dbConnection);
             mLocationsChecked = new List<int>();
         }

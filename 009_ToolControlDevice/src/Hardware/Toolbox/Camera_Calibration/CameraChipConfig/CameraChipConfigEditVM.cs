@@ -1,7 +1,6 @@
 using Common;
 using GuiShared;
 using GuiShared.Device.Hardware;
-using GuiShared.Device.Hardware.CommandExecutors;
 using GuiShared.Device.Hardware.Commands;
 using GuiShared.Device.Hardware.Interfaces;
 using GuiShared.ViewModels;
@@ -834,7 +833,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration.CameraChipConfig
                                 else
                                 {
                                     Log.Write("User cancelled");
-                                    errorInfo = new ConditionInfo(ConditionCodes.USER_CANCELLED,
+                                    errorInfo = new ConditionInfo(ConditionCodes.UserCancelled,
                                         ConditionLocations.CameraChipConfig_SaveVerifyDialog);
 
                                     resetEvent.Set();
@@ -912,8 +911,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration.CameraChipConfig
                                             ConditionLocations.CameraChipConfig_SendCalData,
                                             currentCamera.DeviceId);
                                     }
-                                },
-                                skipWaitForIdle: true));
+                                }));
                             }
                         }
 
@@ -1104,7 +1102,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration.CameraChipConfig
                     using var dbConnection = Database.DalFactory.GetDbConnection(mInfo.DbConnectionString);
                     dbConnection.Open();
                     var deviceParamDb = new Database.Update.DeviceParametersDb(dbConnection);
-                    deviceParamDb.UpdateSingleParameter(ParameterNamesDevice.CameraRgbLock, value_boolean: newState);
+                    deviceParamDb.UpdateSingleParameter(ParameterNamesDevice.CameraRgbLock, valueBoolean: newState);
 
                     mInfo.DeviceParameters.CameraRgbLock = newState;
                     RgbGainsLocked = newState;

@@ -1,15 +1,11 @@
 using System;
 using System.Windows.Input;
 using Common;
-using ToolBoxSpecificFunctionality.Camera_Calibration.CameraImages;
 using GuiShared;
-using GuiShared.MVVM;
 using ToolControlSystem;
 using ToolControlDevice.Hardware.CameraBoard;
 using ToolControlDevice.Hardware.Commands;
 using ToolControlDevice.Hardware.Interfaces;
-using ToolControlDevice.Hardware.ToolConfig;
-using ToolControlGUI.UserControls.CameraCalibration;
 
 namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration.CameraChipConfig
 {

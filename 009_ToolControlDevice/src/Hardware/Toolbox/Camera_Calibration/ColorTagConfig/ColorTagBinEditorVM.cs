@@ -13,7 +13,6 @@ using ToolControlSystem.LocalizedText;
 using ToolControlDevice.Hardware.CameraBoard;
 using ToolControlDevice.Hardware.Commands;
 using ToolControlDevice.Hardware.Interfaces;
-using ToolControlDevice.Hardware.Toolbox.CameraViews;
 using System;
 using System.Collections.Generic;
 using System.Linq;
