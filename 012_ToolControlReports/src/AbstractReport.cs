@@ -96,7 +96,7 @@ namespace ToolControlReports
             // object-grouping entries are plain names used for tree nodes, not columns.
             var dict = new Dictionary<ReportHeadersEnum, string>
                         {
-                            { ReportHeadersEnum.IssuedHistoryId, "it.WorkOrder" },
+                            { ReportHeadersEnum.WorkOrder, "it.WorkOrder" },
                             { ReportHeadersEnum.IssuedTime, "it.IssuedTime"},
                             { ReportHeadersEnum.IssuedQuantity, "it.Quantity"},
 
@@ -111,11 +111,11 @@ namespace ToolControlReports
 
                             // Tool/Location related fields.
                             { ReportHeadersEnum.ToolCustomerID, "t.CustomerID" },
-                            { ReportHeadersEnum.ToolSerialNumber, "t.SerialNumber" },
-                            { ReportHeadersEnum.ToolUser01, "t.User01" },
-                            { ReportHeadersEnum.ToolUser02, "t.User02" },
-                            { ReportHeadersEnum.ToolLocationDrawer, $"COALESCE(pkt.Drawer, parent.Drawer, compt.CompartmentNumber)" },
-                            { ReportHeadersEnum.ToolColorTag, "t.ColorTag" },
+                            { ReportHeadersEnum.SerialNumber, "t.SerialNumber" },
+                            { ReportHeadersEnum.User01New, "t.User01" },
+                            { ReportHeadersEnum.User02New, "t.User02" },
+                            { ReportHeadersEnum.Drawer, $"COALESCE(pkt.Drawer, parent.Drawer, compt.CompartmentNumber)" },
+                            { ReportHeadersEnum.ColorTag, "t.ColorTag" },
 
                             // ToolQuantities are not fully supported yet, will need to create new objects for them.
                             { ReportHeadersEnum.TotalQuantity, $"COALESCE(t.Quantity, 0)" },
@@ -123,134 +123,134 @@ namespace ToolControlReports
                             { ReportHeadersEnum.TotalIssuedQuantity, $"COALESCE(itq.TotalIssuedQuantity, 0)" },
 
                             // MasterTools
-                            { ReportHeadersEnum.MasterToolsPartNumber, "mt.PartNumber"},
-                            { ReportHeadersEnum.MasterToolQuantity, "t.ID"}, // Don't actually need to display this.
-                            { ReportHeadersEnum.MasterToolsDescription, "mt.Description"},
-                            { ReportHeadersEnum.MasterToolsIssueBehavior, "mt.IssueBehavior"},
-                            { ReportHeadersEnum.MasterToolsImageUrl, $"ct.{culture.TwoLetterISOLanguageName}"},
-                            { ReportHeadersEnum.MasterToolsCategoryCustomerId, $"stl.CustomerID"},
-                            { ReportHeadersEnum.MasterToolsCategoryName, $"stl.Name"},
-                            { ReportHeadersEnum.MasterToolsCategoryNotes, $"stl.Notes"},
+                            { ReportHeadersEnum.PartNumber, "mt.PartNumber"},
+                            { ReportHeadersEnum.ToolID, "t.ID"}, // Don't actually need to display this.
+                            { ReportHeadersEnum.Description, "mt.Description"},
+                            { ReportHeadersEnum.IssueBehavior, "mt.IssueBehavior"},
+                            { ReportHeadersEnum.Units, $"ct.{culture.TwoLetterISOLanguageName}"},
+                            { ReportHeadersEnum.DeviceCustomerID, $"stl.CustomerID"},
+                            { ReportHeadersEnum.DeviceName, $"stl.Name"},
+                            { ReportHeadersEnum.DeviceNotes, $"stl.Notes"},
 
-                            { ReportHeadersEnum.ToolLocationCustomerId, $"tl.CustomerID"},
-                            { ReportHeadersEnum.ToolLocationHierarchicalPath,"ln.thePath"},
-                            { ReportHeadersEnum.ToolLocationNotes, $"tl.Notes"},
+                            { ReportHeadersEnum.ToolStorageCustomerID, $"tl.CustomerID"},
+                            { ReportHeadersEnum.ToolStorageLocationName,"ln.thePath"},
+                            { ReportHeadersEnum.ToolStorageLocationNotes, $"tl.Notes"},
 
                             // Current EventLog for a tool
-                            { ReportHeadersEnum.CurrentEventToolLocationName, "l.Name" },
-                            { ReportHeadersEnum.CurrentEventEventStatus, "lg.Name" },
-                            { ReportHeadersEnum.CurrentEventEventTime, "el.EventTime" },
-                            { ReportHeadersEnum.CurrentEventActionName, $"ela.{culture.TwoLetterISOLanguageName}" },
-                            { ReportHeadersEnum.CurrentEventDrawer, "el.Drawer" },
-                            { ReportHeadersEnum.CurrentEventWorkOrder, "el.WorkOrder" },
-                            { ReportHeadersEnum.CurrentEventDataType, "el.DataType" },
-                            { ReportHeadersEnum.CurrentEventDataIdWas, "el.DataIDWas" },
-                            { ReportHeadersEnum.CurrentEventDataIdIs, "el.DataIDIs" },
-                            { ReportHeadersEnum.CurrentEventData, "el.Data" },
-                            { ReportHeadersEnum.CurrentEventToolStatus, $"st_ct.{culture}" },
-                            { ReportHeadersEnum.CurrentEventProcessId, $"el.ProcessID" },
+                            { ReportHeadersEnum.WorkLocationName, "l.Name" },
+                            { ReportHeadersEnum.SubLocationName, "lg.Name" },
+                            { ReportHeadersEnum.EventTime, "el.EventTime" },
+                            { ReportHeadersEnum.EventAction, $"ela.{culture.TwoLetterISOLanguageName}" },
+                            { ReportHeadersEnum.EventDrawer, "el.Drawer" },
+                            { ReportHeadersEnum.EventWorkOrder, "el.WorkOrder" },
+                            { ReportHeadersEnum.DataType, "el.DataType" },
+                            { ReportHeadersEnum.DataWas, "el.DataIDWas" },
+                            { ReportHeadersEnum.DataIs, "el.DataIDIs" },
+                            { ReportHeadersEnum.Data, "el.Data" },
+                            { ReportHeadersEnum.EventLogInfo, $"st_ct.{culture}" },
+                            { ReportHeadersEnum.ProcessId, $"el.ProcessID" },
 
                             // PersonResponsible
-                            { ReportHeadersEnum.AffectedByPersonResponsibleId, "ae.ID" },
-                            { ReportHeadersEnum.AffectedByPersonResponsibleDisplayName, "ae.DisplayName" },
-                            { ReportHeadersEnum.AffectedByPersonResponsibleFirstName, "ae.FirstName" },
-                            { ReportHeadersEnum.AffectedByPersonResponsibleLastName, "ae.LastName" },
-                            { ReportHeadersEnum.AffectedByPersonResponsibleMiddleInitial, "ae.MiddleInitial"},
-                            { ReportHeadersEnum.AffectedByPersonResponsibleTitle, "ae.Title" },
-                            { ReportHeadersEnum.AffectedByPersonResponsibleCustomerId, "ae.CustomerID" },
+                            { ReportHeadersEnum.AffectedEmployeeID, "ae.ID" },
+                            { ReportHeadersEnum.AffectedDisplayName, "ae.DisplayName" },
+                            { ReportHeadersEnum.AffectedFirstName, "ae.FirstName" },
+                            { ReportHeadersEnum.AffectedLastName, "ae.LastName" },
+                            { ReportHeadersEnum.AffectedMiddleName, "ae.MiddleInitial"},
+                            { ReportHeadersEnum.AffectedTitle, "ae.Title" },
+                            { ReportHeadersEnum.AffectedEmployeeCustomerID, "ae.CustomerID" },
 
-                            { ReportHeadersEnum.ToolResponsibleEmployeeId, "re.ID" },
-                            { ReportHeadersEnum.ToolResponsibleEmployeeDisplayName, "re.DisplayName" },
-                            { ReportHeadersEnum.ToolResponsibleEmployeeFirstName, "re.FirstName" },
-                            { ReportHeadersEnum.ToolResponsibleEmployeeLastName, "re.LastName" },
-                            { ReportHeadersEnum.ToolResponsibleEmployeeMiddleInitial, "re.MiddleInitial"},
-                            { ReportHeadersEnum.ToolResponsibleEmployeeTitle, "re.Title" },
-                            { ReportHeadersEnum.ToolResponsibleEmployeeCustomerId, "re.CustomerID" },
+                            { ReportHeadersEnum.ResponsibleEmployeeID, "re.ID" },
+                            { ReportHeadersEnum.ResponsibleDisplayName, "re.DisplayName" },
+                            { ReportHeadersEnum.ResponsibleFirstName, "re.FirstName" },
+                            { ReportHeadersEnum.ResponsibleLastName, "re.LastName" },
+                            { ReportHeadersEnum.ResponsibleMiddleName, "re.MiddleInitial"},
+                            { ReportHeadersEnum.ResponsibleTitle, "re.Title" },
+                            { ReportHeadersEnum.ResponsibleEmployeeCustomerID, "re.CustomerID" },
 
                             // Profiles
-                            { ReportHeadersEnum.AuthorizedPersonnelProfilesName, "psl.Name"},  //Personnel Profile
-                            { ReportHeadersEnum.AccessProfilesName, "sl.Name"}, //Storage profile and the all_profiles view combine for "Access Profiles" in the tool collection report
-                            { ReportHeadersEnum.AlertProfilesName, "pdl.Name"},
-                            { ReportHeadersEnum.NotificationProfilesName, "dl.Name"},  //Diagnostic profile
-                            { ReportHeadersEnum.LocationGroupProfilesName, "lg.Name"},
-                            { ReportHeadersEnum.PersonnelAssignmentProfilesName, "pael.Name"},
-                            { ReportHeadersEnum.ToolStatusProfilesName, "pgl.Name"}, // Status Profile
-                            { ReportHeadersEnum.ToolStatusGroupProfilesName, "g.Name"}, // For Merged Grid views
-                            { ReportHeadersEnum.AlertNotifications, "access.cnt"}, // Personnel Assignment Manager Drop Request Bin Notifications
+                            { ReportHeadersEnum.ParentSourceLocation, "psl.Name"},  //Personnel Profile
+                            { ReportHeadersEnum.SourceLocation, "sl.Name"}, //Storage profile and the all_profiles view combine for "Access Profiles" in the tool collection report
+                            { ReportHeadersEnum.ParentDestLocation, "pdl.Name"},
+                            { ReportHeadersEnum.DestLocation, "dl.Name"},  //Diagnostic profile
+                            { ReportHeadersEnum.GenericLocation, "lg.Name"},
+                            { ReportHeadersEnum.ParentAffectedEmployee, "pael.Name"},
+                            { ReportHeadersEnum.ParentGroupLocation, "pgl.Name"}, // Status Profile
+                            { ReportHeadersEnum.GroupName, "g.Name"}, // For Merged Grid views
+                            { ReportHeadersEnum.Accesses, "access.cnt"}, // Personnel Assignment Manager Drop Request Bin Notifications
 
                             // Devices
                             { ReportHeadersEnum.DeviceSerialNumber, "d.SerialNumber"},
-                            { ReportHeadersEnum.AccessView, "all_profiles.ProfileName" },
-                            { ReportHeadersEnum.AccessSource, "all_profiles.SourceName" },
+                            { ReportHeadersEnum.ProfileName, "all_profiles.ProfileName" },
+                            { ReportHeadersEnum.ProfileSource, "all_profiles.SourceName" },
 
                             // Maintenance
-                            { ReportHeadersEnum.MaintenanceTypeTypeName, $"ct.{culture.TwoLetterISOLanguageName}"},
+                            { ReportHeadersEnum.MaintenanceType, $"ct.{culture.TwoLetterISOLanguageName}"},
                             { ReportHeadersEnum.MaintenanceTypeID, $"mm.MaintenanceTypeID"},
-                            { ReportHeadersEnum.MaintenanceLastDateMaintenance, "tm.DateLastMaintenance"},
-                            { ReportHeadersEnum.MaintenanceCycles, "tm.Cycles"},
-                            { ReportHeadersEnum.MaintenanceUses, "tm.Uses"},
-                            { ReportHeadersEnum.MaintenanceIssues, "tm.Issues"},
+                            { ReportHeadersEnum.DateLastMaintenance, "tm.DateLastMaintenance"},
+                            { ReportHeadersEnum.Cycles, "tm.Cycles"},
+                            { ReportHeadersEnum.Uses, "tm.Uses"},
+                            { ReportHeadersEnum.Issues, "tm.Issues"},
 
-                            { ReportHeadersEnum.MaintenanceDueDate, "tm.DueDate"},
-                            { ReportHeadersEnum.MaintenanceWarningCycles, "mm.WarningMaintCycles"},
-                            { ReportHeadersEnum.MaintenanceWarningUses, "mm.WarningUses"},
-                            { ReportHeadersEnum.MaintenanceWarningIssues, "mm.WarningIssues"},
-                            { ReportHeadersEnum.MaintenanceWarningDays, "mm.WarningDays"}, //Scheduled Maintenance:WarningDays
-                            { ReportHeadersEnum.MaintenanceOverdueMaintCycles, "mm.OverdueMaintCycles"},
-                            { ReportHeadersEnum.MaintenanceOverdueUses, "mm.OverdueUses"},
-                            { ReportHeadersEnum.MaintenanceOverdueIssues, "mm.OverdueIssues"},
-                            { ReportHeadersEnum.MaintenanceOverdueDays, "mm.OverdueDays"},
+                            { ReportHeadersEnum.DueDate, "tm.DueDate"},
+                            { ReportHeadersEnum.WarningMaintCycles, "mm.WarningMaintCycles"},
+                            { ReportHeadersEnum.WarningUses, "mm.WarningUses"},
+                            { ReportHeadersEnum.WarningIssues, "mm.WarningIssues"},
+                            { ReportHeadersEnum.WarningDays, "mm.WarningDays"}, //Scheduled Maintenance:WarningDays
+                            { ReportHeadersEnum.OverdueMaintCycles, "mm.OverdueMaintCycles"},
+                            { ReportHeadersEnum.OverdueUses, "mm.OverdueUses"},
+                            { ReportHeadersEnum.OverdueIssues, "mm.OverdueIssues"},
+                            { ReportHeadersEnum.OverdueDays, "mm.OverdueDays"},
 
                             // PartsMaintenance
-                            { ReportHeadersEnum.PartsMaintenanceMaintenanceType, "mt.ID"},
-                            { ReportHeadersEnum.PartsMaintenanceMaintenanceTypeName, "vr.Name"},
-                            { ReportHeadersEnum.PartsMaintenanceInventoryLevel, "vi.Name"},
+                            { ReportHeadersEnum.MasterToolID, "mt.ID"},
+                            { ReportHeadersEnum.ReturnVerificationName, "vr.Name"},
+                            { ReportHeadersEnum.IssueVerificationName, "vi.Name"},
 
                             // MasterToolQuantity aliases
-                            { ReportHeadersEnum.QuantityTotalQuantity, "COALESCE(TotalQuantity, 0)" },
-                            { ReportHeadersEnum.QuantityCheckedInQuantity, "COALESCE(AvailableQuantity, 0)"},
-                            { ReportHeadersEnum.QuantityIssuedQuantity, "COALESCE(TotalIssuedQuantity, 0)"},
+                            { ReportHeadersEnum.MasterTotalQuantity, "COALESCE(TotalQuantity, 0)" },
+                            { ReportHeadersEnum.MasterAvailableQuantity, "COALESCE(AvailableQuantity, 0)"},
+                            { ReportHeadersEnum.MasterTotalIssuedQuantity, "COALESCE(TotalIssuedQuantity, 0)"},
 
                             // ToolStatus
-                            { ReportHeadersEnum.ToolStatusDateApplied, $"ts.DateApplied" },
-                            { ReportHeadersEnum.ToolStatusName, $"ct.{culture.TwoLetterISOLanguageName}" }, // Tool Status Name
-                            { ReportHeadersEnum.ToolStatusGenerateWarning, $"st.GenerateWarning" },
-                            { ReportHeadersEnum.ToolStatusGenerateAlert, $"st.GenerateAlert" },
-                            { ReportHeadersEnum.ToolStatusHideAssignedTool, $"st.HideIssuedTool" },
-                            { ReportHeadersEnum.ToolStatusId, $"st.ID" },
-                            { ReportHeadersEnum.ToolStatusIssuedCount, $"cnt.IssuedCount" },
+                            { ReportHeadersEnum.DateApplied, $"ts.DateApplied" },
+                            { ReportHeadersEnum.StatusName, $"ct.{culture.TwoLetterISOLanguageName}" }, // Tool Status Name
+                            { ReportHeadersEnum.GenerateWarning, $"st.GenerateWarning" },
+                            { ReportHeadersEnum.GenerateAlert, $"st.GenerateAlert" },
+                            { ReportHeadersEnum.HideIssuedTool, $"st.HideIssuedTool" },
+                            { ReportHeadersEnum.StatusTypeId, $"st.ID" },
+                            { ReportHeadersEnum.TimesIssued, $"cnt.IssuedCount" },
 
-                            { ReportHeadersEnum.EventLogQuantity, $"el.Quantity"},
-                            { ReportHeadersEnum.QuantityHistoryQuantity, $"cnt.Quantity"},
+                            { ReportHeadersEnum.EventQuantity, $"el.Quantity"},
+                            { ReportHeadersEnum.UsageQuantity, $"cnt.Quantity"},
 
                             // Tags
-                            { ReportHeadersEnum.ToolTagTag, $"tag.Tag"},
-                            { ReportHeadersEnum.ToolTagMasterTag, $"mastertag.Tag"},
-                            { ReportHeadersEnum.ToolTagStatusId, $"ts.StatusID"},
+                            { ReportHeadersEnum.Tag, $"tag.Tag"},
+                            { ReportHeadersEnum.MasterTag, $"mastertag.Tag"},
+                            { ReportHeadersEnum.ToolStatusId, $"ts.StatusID"},
 
-                            { ReportHeadersEnum.IssuedHistoryToolID, $"it.ToolID"},
+                            { ReportHeadersEnum.IssuedToolId, $"it.ToolID"},
 
-                            { ReportHeadersEnum.DevicePairedDetectionTolerance, $"d.DetectionTolerance"},
-                            { ReportHeadersEnum.DevicePairedPcInfo, $"d.PcInfo" },
-                            { ReportHeadersEnum.DevicePairedOperatingSystemVersion, $"d.OsVersion" },
-                            { ReportHeadersEnum.DevicePairedHardwareInfo, $"d.HwInfo" },
-                            { ReportHeadersEnum.DevicePairedSoftwareVersion, $"d.SoftwareVersion" },
-                            { ReportHeadersEnum.DevicePairedLastConnectTime, $"d.LastConnect" },
+                            { ReportHeadersEnum.DeviceTolerance, $"d.DetectionTolerance"},
+                            { ReportHeadersEnum.DevicePcInfo, $"d.PcInfo" },
+                            { ReportHeadersEnum.DeviceOsVersion, $"d.OsVersion" },
+                            { ReportHeadersEnum.DeviceHwInfo, $"d.HwInfo" },
+                            { ReportHeadersEnum.DeviceSoftwareVersion, $"d.SoftwareVersion" },
+                            { ReportHeadersEnum.DeviceLastServiceConnect, $"d.LastConnect" },
 
 
-                            { ReportHeadersEnum.MasterToolIndividualTolerance, $"mt.DefaultTolerance"},
-                            { ReportHeadersEnum.ToolIndividualTolerance,$"pkt.Tolerance"},
-                            { ReportHeadersEnum.QuantityMinimum, "tqm.Minimum"},
-                            { ReportHeadersEnum.QuantityMaximum, "tqm.Maximum"},
-                            { ReportHeadersEnum.QuantityTheshold, "tqm_q.Quantity"},
-                            { ReportHeadersEnum.QuantityReorderPoint, "tqm.ReorderPoint"},
-                            { ReportHeadersEnum.QuantityReorderQuantity, "tqm.ReorderQuantity"},
+                            { ReportHeadersEnum.MasterTolerance, $"mt.DefaultTolerance"},
+                            { ReportHeadersEnum.PocketTolerance,$"pkt.Tolerance"},
+                            { ReportHeadersEnum.ToolQtyMonitorMinimum, "tqm.Minimum"},
+                            { ReportHeadersEnum.ToolQtyMonitorMaximum, "tqm.Maximum"},
+                            { ReportHeadersEnum.ToolQtyMonitorQty, "tqm_q.Quantity"},
+                            { ReportHeadersEnum.ToolQtyMonitorReorderPoint, "tqm.ReorderPoint"},
+                            { ReportHeadersEnum.ToolQtyMonitorReorderQty, "tqm.ReorderQuantity"},
 
                             // Object groupings
                             { ReportHeadersEnum.RootObject, "RootObject"},
                             { ReportHeadersEnum.EmployeeObject, "EmployeeObject"},
                             { ReportHeadersEnum.ToolObject, "ToolObject"},
-                            { ReportHeadersEnum.StorageLocationObject, nameof(ReportHeadersEnum.StorageLocationObject) },
+                            { ReportHeadersEnum.DeviceLocationObject, nameof(ReportHeadersEnum.DeviceLocationObject) },
                             { ReportHeadersEnum.ToolLocationObject, nameof(ReportHeadersEnum.ToolLocationObject) },
                             { ReportHeadersEnum.IssuedQuantityObject, nameof(ReportHeadersEnum.IssuedQuantityObject) },
                             { ReportHeadersEnum.ToolQuantityObject, nameof(ReportHeadersEnum.ToolQuantityObject) },
@@ -260,76 +260,76 @@ namespace ToolControlReports
                             { ReportHeadersEnum.MasterToolQuantityObject, nameof(ReportHeadersEnum.MasterToolQuantityObject) },
                             { ReportHeadersEnum.MasterToolObject, $"MasterToolObject" },
 
-                            { ReportHeadersEnum.Unsupported, $"Unsupported" },
+                            { ReportHeadersEnum.UnsupportedColumn, $"Unsupported" },
 
 
-                            { ReportHeadersEnum.ToolParentUser01, "t.User01" }, // Currently uses the same fields even though it points to a different object.
-                            { ReportHeadersEnum.ToolParentUser02, "t.User02" },
+                            { ReportHeadersEnum.User01, "t.User01" }, // Currently uses the same fields even though it points to a different object.
+                            { ReportHeadersEnum.User02, "t.User02" },
 
-                            { ReportHeadersEnum.GroupByParentPartNumber, $"ParentPartNumber"},
-                            { ReportHeadersEnum.GroupByParentPartDescription, $"ParentDescription"},
-                            { ReportHeadersEnum.GroupByParentPartCustomerId, $"ParentCustomerID"},
-                            { ReportHeadersEnum.GroupByParentSerialNumber, $"ParentSerialNumber" },
-                            { ReportHeadersEnum.GroupByParentToolID, $"ParentToolID" },
-                            { ReportHeadersEnum.GroupByParentTag, $"ParentTag" },
-                            { ReportHeadersEnum.GroupByParentUser01, $"ParentUser01New" },
-                            { ReportHeadersEnum.GroupByParentUser02, $"ParentUser02New" },
-                            { ReportHeadersEnum.GroupByParentLocation, $"ParentLocation" },
+                            { ReportHeadersEnum.ParentPartNumber, $"ParentPartNumber"},
+                            { ReportHeadersEnum.ParentDescription, $"ParentDescription"},
+                            { ReportHeadersEnum.ParentCustomerID, $"ParentCustomerID"},
+                            { ReportHeadersEnum.ParentSerialNumber, $"ParentSerialNumber" },
+                            { ReportHeadersEnum.ParentToolID, $"ParentToolID" },
+                            { ReportHeadersEnum.ParentTag, $"ParentTag" },
+                            { ReportHeadersEnum.ParentUser01New, $"ParentUser01New" },
+                            { ReportHeadersEnum.ParentUser02New, $"ParentUser02New" },
+                            { ReportHeadersEnum.ParentLocation, $"ParentLocation" },
                             { ReportHeadersEnum.GroupByObject, $"GroupByObject" },
 
                             { ReportHeadersEnum.GroupByParentToolPartNumber, $"GroupByParentToolPartNumber"},
                             { ReportHeadersEnum.GroupByParentToolDescription, $"GroupByParentToolDescription"},
                             { ReportHeadersEnum.GroupByParentToolCustomerID, $"GroupByParentToolCustomerID"},
-                            { ReportHeadersEnum.GroupByParentToolSerialNumber, $"GroupByParentSerialNumber" },
-                            { ReportHeadersEnum.GroupByParentToolToolId, $"GroupByParentToolID" },
-                            { ReportHeadersEnum.GroupByParentToolUser01, $"GroupByParentUser01" },
-                            { ReportHeadersEnum.GroupByParentToolUser02, $"GroupByParentUser02" },
-                            { ReportHeadersEnum.GroupByParentToolTag, $"GroupByParentTag" },
+                            { ReportHeadersEnum.GroupByParentSerialNumber, $"GroupByParentSerialNumber" },
+                            { ReportHeadersEnum.GroupByParentToolID, $"GroupByParentToolID" },
+                            { ReportHeadersEnum.GroupByParentUser01, $"GroupByParentUser01" },
+                            { ReportHeadersEnum.GroupByParentUser02, $"GroupByParentUser02" },
+                            { ReportHeadersEnum.GroupByParentTag, $"GroupByParentTag" },
 
                             { ReportHeadersEnum.DeviceParentLocationObject, $"DeviceParentLocationObject" },
                             { ReportHeadersEnum.PocketObject, $"PocketObject" },
-                            { ReportHeadersEnum.ToolLocationDrawerNumber, $"CASE WHEN COALESCE(pkt.Drawer, parent.Drawer) IS NOT NULL THEN {DalFactory.CONCAT("'" + drawerLiteral + "'", "COALESCE(pkt.Drawer, parent.Drawer)")} ELSE NULL END" },
-                            { ReportHeadersEnum.ToolLocationHierarchicalPathView,"ln.thePath"},
-                            { ReportHeadersEnum.ToolLocationCustomerIdView, $"tl.CustomerID"},
+                            { ReportHeadersEnum.GroupByDrawer, $"CASE WHEN COALESCE(pkt.Drawer, parent.Drawer) IS NOT NULL THEN {DalFactory.CONCAT("'" + drawerLiteral + "'", "COALESCE(pkt.Drawer, parent.Drawer)")} ELSE NULL END" },
+                            { ReportHeadersEnum.GroupByStorageLocationName,"ln.thePath"},
+                            { ReportHeadersEnum.GroupByStorageLocationCustomerID, $"tl.CustomerID"},
 
                             { ReportHeadersEnum.GroupByParentChildLocation, $"GroupByParentChildLocation"}, // ParentLocation is the location of the parent.
                             { ReportHeadersEnum.ToolParentObject, $"ToolParentObject"},
 
                             { ReportHeadersEnum.TipResponsibleEmployeeObject, $"TipResponsibleEmployeeObject"},
                             { ReportHeadersEnum.TipResponsibleEmployeeID, $"tipre.ID"},
-                            { ReportHeadersEnum.TipResponsibleEmployeeDisplayName, $"tipre.DisplayName"},
-                            { ReportHeadersEnum.TipResponsibleEmployeeFirstName, $"tipre.FirstName"},
-                            { ReportHeadersEnum.TipResponsibleEmployeeLastName, $"tipre.LastName"},
-                            { ReportHeadersEnum.TipResponsibleEmployeeMiddleInitial, $"tipre.MiddleInitial"},
-                            { ReportHeadersEnum.TipResponsibleEmployeeTitle, $"tipre.Title"},
-                            { ReportHeadersEnum.TipResponsibleEmployeeCustomerId, $"tipre.CustomerID"},
+                            { ReportHeadersEnum.TipResponsibleDisplayName, $"tipre.DisplayName"},
+                            { ReportHeadersEnum.TipResponsibleFirstName, $"tipre.FirstName"},
+                            { ReportHeadersEnum.TipResponsibleLastName, $"tipre.LastName"},
+                            { ReportHeadersEnum.TipResponsibleMiddleName, $"tipre.MiddleInitial"},
+                            { ReportHeadersEnum.TipResponsibleTitle, $"tipre.Title"},
+                            { ReportHeadersEnum.TipResponsibleCustomerID, $"tipre.CustomerID"},
 
                             { ReportHeadersEnum.TipOriginatorEmployeeObject, $"TipOriginatorEmployeeObject"},
                             { ReportHeadersEnum.TipOriginatorEmployeeID, $"tipoe.ID"},
-                            { ReportHeadersEnum.TipOriginatorEmployeeDisplayName, $"tipoe.DisplayName"},
-                            { ReportHeadersEnum.TipOriginatorEmployeeFirstName, $"tipoe.FirstName"},
-                            { ReportHeadersEnum.TipOriginatorEmployeeLastName, $"tipoe.LastName"},
-                            { ReportHeadersEnum.TipOriginatorEmployeeMiddleInitial, $"tipoe.MiddleInitial"},
-                            { ReportHeadersEnum.TipOriginatorEmployeeTitle, $"tipoe.Title"},
-                            { ReportHeadersEnum.TipOriginatorEmployeeCustomerId, $"tipoe.CustomerID"},
+                            { ReportHeadersEnum.TipOriginatorDisplayName, $"tipoe.DisplayName"},
+                            { ReportHeadersEnum.TipOriginatorFirstName, $"tipoe.FirstName"},
+                            { ReportHeadersEnum.TipOriginatorLastName, $"tipoe.LastName"},
+                            { ReportHeadersEnum.TipOriginatorMiddleName, $"tipoe.MiddleInitial"},
+                            { ReportHeadersEnum.TipOriginatorTitle, $"tipoe.Title"},
+                            { ReportHeadersEnum.TipOriginatorCustomerID, $"tipoe.CustomerID"},
 
                             { ReportHeadersEnum.TipStartTime, $"tip.StartTime"},
-                            { ReportHeadersEnum.TipEstCompletionTime, $"tip.EstCompletionTime"},
+                            { ReportHeadersEnum.TipEstCompleteTime, $"tip.EstCompletionTime"},
 
                             { ReportHeadersEnum.PersonalToolsObject, $"PersonalToolsObject"},
-                            { ReportHeadersEnum.PersonalToolsEmployeeObject, $"PersonalToolOwnerObject"},
-                            { ReportHeadersEnum.PersonalToolsEmployeeId, $"pto.ID" },
-                            { ReportHeadersEnum.PersonalToolsEmployeeDisplayName, $"pto.DisplayName" },
-                            { ReportHeadersEnum.PersonalToolsEmployeeFirstName, $"pto.FirstName" },
-                            { ReportHeadersEnum.PersonalToolsEmployeeLastName, $"pto.LastName" },
-                            { ReportHeadersEnum.PersonalToolsEmployeeMiddleInitial, $"pto.MiddleInitial" },
-                            { ReportHeadersEnum.PersonalToolsEmployeeTitle, $"pto.Title" },
-                            { ReportHeadersEnum.PersonalToolsEmployeeCustomerId, $"pto.CustomerID" },
+                            { ReportHeadersEnum.PersonalToolOwnerObject, $"PersonalToolOwnerObject"},
+                            { ReportHeadersEnum.PersonalToolOwnerEmployeeID, $"pto.ID" },
+                            { ReportHeadersEnum.PersonalToolOwnerDisplayName, $"pto.DisplayName" },
+                            { ReportHeadersEnum.PersonalToolOwnerFirstName, $"pto.FirstName" },
+                            { ReportHeadersEnum.PersonalToolOwnerLastName, $"pto.LastName" },
+                            { ReportHeadersEnum.PersonalToolOwnerMiddleName, $"pto.MiddleInitial" },
+                            { ReportHeadersEnum.PersonalToolOwnerTitle, $"pto.Title" },
+                            { ReportHeadersEnum.PersonalToolOwnerCustomerID, $"pto.CustomerID" },
 
-                            { ReportHeadersEnum.PersonalToolsMasterToolPartNumber, $"pt.PartNumber" },
-                            { ReportHeadersEnum.PersonalToolsMasterToolDescription, $"pt.Description" },
-                            { ReportHeadersEnum.PersonalToolsMasterToolNotes, $"pt.Notes" },
-                            { ReportHeadersEnum.PersonalToolsMasterToolId, $"pt.ID" },
+                            { ReportHeadersEnum.PersonalToolsPartNumber, $"pt.PartNumber" },
+                            { ReportHeadersEnum.PersonalToolsDescription, $"pt.Description" },
+                            { ReportHeadersEnum.PersonalToolsNotes, $"pt.Notes" },
+                            { ReportHeadersEnum.PersonalToolsID, $"pt.ID" },
 
 
                             { ReportHeadersEnum.TipLocationObject, $"TipLocationObject"},
@@ -337,16 +337,16 @@ namespace ToolControlReports
                             { ReportHeadersEnum.TipLocationCustomerID, $"tiploc.CustomerID"},
                             { ReportHeadersEnum.TipLocationNotes, $"tiploc.Notes"},
 
-                            { ReportHeadersEnum.TransferredTag, $"trTag.Tag" },
+                            { ReportHeadersEnum.TipTrackingTag, $"trTag.Tag" },
 
-                            { ReportHeadersEnum.HideAssignedTool, $"(CASE WHEN hideIssuedTool.ToolID IS NULL THEN 0 ELSE 1 END)" },
-                            { ReportHeadersEnum.ToolHomeLocation, "t.HomeLocationID" },
+                            { ReportHeadersEnum.ManagedOutOfBox, $"(CASE WHEN hideIssuedTool.ToolID IS NULL THEN 0 ELSE 1 END)" },
+                            { ReportHeadersEnum.ToolHomeLocationID, "t.HomeLocationID" },
 
-                            { ReportHeadersEnum.MasterToolsRecordChildEvents, $"mt.RecordChildEvents"},
-                            { ReportHeadersEnum.MasterToolsTemplateMismatchResults, $"mt.StatusOnTemplateMismatch"},
+                            { ReportHeadersEnum.MasterRecordChildEvents, $"mt.RecordChildEvents"},
+                            { ReportHeadersEnum.MasterStatusOnKitMismatch, $"mt.StatusOnTemplateMismatch"},
 
-                            { ReportHeadersEnum.ToolStatusCategoryId,$"stl.ID"},
-                            { ReportHeadersEnum.ToolStatusCategoryName, $"stl.Name"},
+                            { ReportHeadersEnum.DeviceID,$"stl.ID"},
+                            { ReportHeadersEnum.Device, $"stl.Name"},
 
                             { ReportHeadersEnum.TipDestLocationObject, $"TipDestLocationObject"},
                             { ReportHeadersEnum.TipDestLocationName, $"tipdestloc.Name"},
@@ -358,55 +358,55 @@ namespace ToolControlReports
                             { ReportHeadersEnum.TipDestEmployeeDisplayName, $"tipdestemp.DisplayName"},
                             { ReportHeadersEnum.TipDestEmployeeFirstName, $"tipdestemp.FirstName"},
                             { ReportHeadersEnum.TipDestEmployeeLastName, $"tipdestemp.LastName"},
-                            { ReportHeadersEnum.TipDestEmployeeMiddleInitial, $"tipdestemp.MiddleInitial"},
+                            { ReportHeadersEnum.TipDestEmployeeMiddleName, $"tipdestemp.MiddleInitial"},
                             { ReportHeadersEnum.TipDestEmployeeTitle, $"tipdestemp.Title"},
                             { ReportHeadersEnum.TipDestEmployeeCustomerID, $"tipdestemp.CustomerID"},
 
-                            { ReportHeadersEnum.TipDestEmployeeImageUrl, $"ct.{culture.TwoLetterISOLanguageName}"},
+                            { ReportHeadersEnum.TipStatusName, $"ct.{culture.TwoLetterISOLanguageName}"},
 
-                            { ReportHeadersEnum.ToolUdfBit, $"udfb" },
-                            { ReportHeadersEnum.ToolUdfDateTime, $"udfd" },
-                            { ReportHeadersEnum.ToolUdfString, $"udfs" },
-                            { ReportHeadersEnum.ToolUdfNumeric, $"udfi" },
-                            { ReportHeadersEnum.ToolUdfDecimal, $"udfdec" },
+                            { ReportHeadersEnum.UserDefinedBool, $"udfb" },
+                            { ReportHeadersEnum.UserDefinedDate, $"udfd" },
+                            { ReportHeadersEnum.UserDefinedString, $"udfs" },
+                            { ReportHeadersEnum.UserDefinedInt, $"udfi" },
+                            { ReportHeadersEnum.UserDefinedDecimal, $"udfdec" },
 
                             // Hidden columns after here
-                            { ReportHeadersEnum.EventLogActionId, "el.ActionID" },
+                            { ReportHeadersEnum.EventActionID, "el.ActionID" },
                             { ReportHeadersEnum.ToolDeactivated, "t.Deactivated" },
 
-                            { ReportHeadersEnum.ToolStatusAny, $"ts_Grp.StatusIdList" },
-                            { ReportHeadersEnum.ToolStatusAnyString, "0" },
+                            { ReportHeadersEnum.ToolStatuses, $"ts_Grp.StatusIdList" },
+                            { ReportHeadersEnum.ToolCondition, "0" },
                             { ReportHeadersEnum.ToolStatusIssuedId, $"it.ToolId"},
 
-                            { ReportHeadersEnum.MaintenanceTransferInfo, $"tip.Compartment"},
+                            { ReportHeadersEnum.TipCompartment, $"tip.Compartment"},
 
                             { ReportHeadersEnum.Badge, $"bdg.Badge" },
-                            { ReportHeadersEnum.TemporaryBadge, $"bdgTmp.Badge" },
-                            { ReportHeadersEnum.TemporaryBadgeExpirationTime, $"bdgTmp.EndTime" },
+                            { ReportHeadersEnum.BadgeTemp, $"bdgTmp.Badge" },
+                            { ReportHeadersEnum.BadgeTempEndTime, $"bdgTmp.EndTime" },
 
-                            { ReportHeadersEnum.EmployeeUsername, $"e.UserName" },
-                            { ReportHeadersEnum.EmployeeEmail, $"e.Email" },
-                            { ReportHeadersEnum.EmployeePhone, $"e.CellPhone" },
+                            { ReportHeadersEnum.UserName, $"e.UserName" },
+                            { ReportHeadersEnum.Email, $"e.Email" },
+                            { ReportHeadersEnum.CellPhone, $"e.CellPhone" },
 
-                            {ReportHeadersEnum.EventId, EventHistoryReport.EventLogIds.GetSelectClause("el") },
+                            {ReportHeadersEnum.EventLogIds, EventHistoryReport.EventLogIds.GetSelectClause("el") },
 
                             {ReportHeadersEnum.EventForensics, "EventForensics" },
 
-                            { ReportHeadersEnum.ToolStatusList, $"ts_Grp.StatusIdList"},
-                            { ReportHeadersEnum.TransactionsToolStatus, $"ts_Grp.StatusIdList"},
-                            { ReportHeadersEnum.TransactionsIssuedEmployeeName, $"it_emp.DisplayName"},
+                            { ReportHeadersEnum.ToolStatusesStacked, $"ts_Grp.StatusIdList"},
+                            { ReportHeadersEnum.DeviceStatusesStacked, $"ts_Grp.StatusIdList"},
+                            { ReportHeadersEnum.IssuedToolEmployeeName, $"it_emp.DisplayName"},
 
-                            { ReportHeadersEnum.StorageLocationCustomerId, $"dpl.CustomerID"},
-                            { ReportHeadersEnum.StorageLocationName, $"dpl.Name"},
-                            { ReportHeadersEnum.StorageLocationNotes, $"dpl.Notes"},
-                            { ReportHeadersEnum.ToolDeviceLocation, $"t.DeviceLocationID"},
+                            { ReportHeadersEnum.DeviceParentCustomerID, $"dpl.CustomerID"},
+                            { ReportHeadersEnum.DeviceParentLocationName, $"dpl.Name"},
+                            { ReportHeadersEnum.DeviceParentNotes, $"dpl.Notes"},
+                            { ReportHeadersEnum.ToolDeviceID, $"t.DeviceLocationID"},
 
-                            { ReportHeadersEnum.DeviceLocationIssuedCount, $"dst_issuedQuery.issuedCount"},
-                            { ReportHeadersEnum.DeviceLocationEmployeesWithIssuedCount, $"dst_issuedQuery.employeesWithIssuedCount"},
+                            { ReportHeadersEnum.DeviceIssuedToolCount, $"dst_issuedQuery.issuedCount"},
+                            { ReportHeadersEnum.DeviceIssuedUserCount, $"dst_issuedQuery.employeesWithIssuedCount"},
 
                             //Drop Alerts - DeviceAlerts + DropAlertsToolCount. Reports Only Drop Alerts, not all device alerts
-                            { ReportHeadersEnum.DeviceLocationAlertCount, $"{getAlertString()}"},
-                            { ReportHeadersEnum.DeviceLocationOutOfBoxCount, $"dst_outofBoxQuery.issuedCount"},
+                            { ReportHeadersEnum.DeviceAlertsCount, $"{getAlertString()}"},
+                            { ReportHeadersEnum.DeviceToolManagedOutOfBoxCount, $"dst_outofBoxQuery.issuedCount"},
 
 
                             {ReportHeadersEnum.BatterySerialNumber, $"b.SerialNumber"},
@@ -414,32 +414,32 @@ namespace ToolControlReports
                             {ReportHeadersEnum.BatteryChargeLevel, $"b.ChargeLevel"},
                             {ReportHeadersEnum.BatteryChargeCapacity, $"b.ChargeCapacity"},
                             {ReportHeadersEnum.BatteryState, $"b.BatteryState"},
-                            {ReportHeadersEnum.LastUpdatedTime, $"b.LastUpdatedTime"},
+                            {ReportHeadersEnum.BatteryLastUpdatedTime, $"b.LastUpdatedTime"},
                             {ReportHeadersEnum.BatteryManufacturingDate, $"b.ManufacturingDate"},
-                            {ReportHeadersEnum.BatteryTemperature, $"ROUND(b.TemperatureDegF,2)"},
-                            {ReportHeadersEnum.BatteryChargePercent, $"COALESCE((b.ChargeLevel * 100) / NULLIF(b.ChargeCapacity,0), 0)"},
+                            {ReportHeadersEnum.BatteryTemp, $"ROUND(b.TemperatureDegF,2)"},
+                            {ReportHeadersEnum.BatteryChargePercentage, $"COALESCE((b.ChargeLevel * 100) / NULLIF(b.ChargeCapacity,0), 0)"},
 
                             // Pending updates
                             { ReportHeadersEnum.PendingUpdateID, "pu.ID" },
-                            { ReportHeadersEnum.PendingUpdateUpdateType, "pu.UpdateType" },
+                            { ReportHeadersEnum.PendingUpdateType, "pu.UpdateType" },
                             { ReportHeadersEnum.PendingUpdateUpdateID, "pu.UpdateID" },
                             { ReportHeadersEnum.PendingUpdateSecondaryID, "pu.SecondaryId" },
                             { ReportHeadersEnum.PendingUpdateToolID, "pu.ToolID" },
                             { ReportHeadersEnum.PendingUpdateTimeUpdated, "pu.TimeUpdated" },
 
                             // Notifications
-                            { ReportHeadersEnum.NotificationId, "notif.ID" },
-                            { ReportHeadersEnum.NotificationAllStatuses, "notif.AllStatuses" },
-                            { ReportHeadersEnum.NotificationAlerts, "notif.Alerts" },
-                            { ReportHeadersEnum.NotificationSendEmail, "notif.SendEmail" },
-                            { ReportHeadersEnum.NotificationSendText, "notif.SendText" },
+                            { ReportHeadersEnum.NotificationsId, "notif.ID" },
+                            { ReportHeadersEnum.NotificationsAllStatuses, "notif.AllStatuses" },
+                            { ReportHeadersEnum.NotificationsAlerts, "notif.Alerts" },
+                            { ReportHeadersEnum.NotificationsSendEmail, "notif.SendEmail" },
+                            { ReportHeadersEnum.NotificationsSendText, "notif.SendText" },
 
                             // Saved reports
-                            { ReportHeadersEnum.SavedReportId, "rpt.ID" },
-                            { ReportHeadersEnum.SavedReportName, "rpt.Name" },
-                            { ReportHeadersEnum.SavedReportDescription, "rpt.Description" },
-                            { ReportHeadersEnum.SavedReportType, "rpt.ReportType" },
-                            { ReportHeadersEnum.SavedReportData, "rpt.Data" },
+                            { ReportHeadersEnum.ReportsId, "rpt.ID" },
+                            { ReportHeadersEnum.ReportsName, "rpt.Name" },
+                            { ReportHeadersEnum.ReportsDescription, "rpt.Description" },
+                            { ReportHeadersEnum.ReportsType, "rpt.ReportType" },
+                            { ReportHeadersEnum.ReportsData, "rpt.Data" },
 
                             // Default tools
                             { ReportHeadersEnum.DefaultToolId, "dt.ID" },
@@ -447,19 +447,19 @@ namespace ToolControlReports
                             { ReportHeadersEnum.DefaultToolDescription, "dt.Description" },
                             { ReportHeadersEnum.DefaultToolIssueBehavior, "dt.IssueBehavior" },
                             { ReportHeadersEnum.DefaultToolMasterIdDefault, "dt.MasterIdDefault" },
-                            { ReportHeadersEnum.DefaultToolCount, "COALESCE(dt_qty.ToolCount, 0)" },
+                            { ReportHeadersEnum.DefaultToolToolCount, "COALESCE(dt_qty.ToolCount, 0)" },
 
                             // Automations
-                            { ReportHeadersEnum.AutomationId, "auto.ID" },
-                            { ReportHeadersEnum.AutomationName, "auto.Name" },
-                            { ReportHeadersEnum.AutomationTriggerAction, "auto.TriggerAction" },
-                            { ReportHeadersEnum.AutomationTriggerActionName, "auto.TriggerAction" },
-                            { ReportHeadersEnum.AutomationConditional, "auto.ConditionalSerialized" },
-                            { ReportHeadersEnum.AutomationConditionalSerialized, "auto.ConditionalSerialized" },
-                            { ReportHeadersEnum.AutomationAction, "auto.ActionSerialized" },
-                            { ReportHeadersEnum.AutomationActionSerialized, "auto.ActionSerialized" },
+                            { ReportHeadersEnum.AutomationsId, "auto.ID" },
+                            { ReportHeadersEnum.AutomationsName, "auto.Name" },
+                            { ReportHeadersEnum.AutomationsTriggerId, "auto.TriggerAction" },
+                            { ReportHeadersEnum.AutomationsTrigger, "auto.TriggerAction" },
+                            { ReportHeadersEnum.AutomationsConditionalString, "auto.ConditionalSerialized" },
+                            { ReportHeadersEnum.AutomationsConditionalInfo, "auto.ConditionalSerialized" },
+                            { ReportHeadersEnum.AutomationsActionString, "auto.ActionSerialized" },
+                            { ReportHeadersEnum.AutomationsActionInfo, "auto.ActionSerialized" },
                             {
-                                ReportHeadersEnum.BatteryIssues,
+                                ReportHeadersEnum.BatteryError,
                                 @"
     case 
 		when (b.BatteryState = 5 OR b.BatteryState = 6) then '!: POWER FAULT' 
@@ -471,36 +471,36 @@ namespace ToolControlReports
 		else ''
 		end"
                             },
-                            {ReportHeadersEnum.PendingLocationDevice, $"d.InventoryLocationID"},
+                            {ReportHeadersEnum.DeviceLocationID, $"d.InventoryLocationID"},
 
-                            { ReportHeadersEnum.TipDestChosenPocket,"pkt.ID"},
+                            { ReportHeadersEnum.PocketID,"pkt.ID"},
                             { ReportHeadersEnum.PocketDrawer,"pkt.Drawer"}, // Provides full sequence of drawer/slot to the report, should be used in most environments
                             { ReportHeadersEnum.PocketRoiID,"pkt.RoiID"},
-                            { ReportHeadersEnum.ToolFoamPartNumber,"pkt.FoamFilePartNumber"},
-                            { ReportHeadersEnum.ToolFoamSerialNumber,"pkt.FoamFileSNumber"},
+                            { ReportHeadersEnum.PocketFoamFilePartNumber,"pkt.FoamFilePartNumber"},
+                            { ReportHeadersEnum.PocketSNumber,"pkt.FoamFileSNumber"},
 
                             // Alert Rules
-                            { ReportHeadersEnum.AlertRuleName, "ir.Name" },
-                            { ReportHeadersEnum.AlertRuleConditionalSerialized, "ir.RuleSerialized" },
-                            { ReportHeadersEnum.AlertRuleActionSerialized, "ir.RuleSerialized" },
-                            { ReportHeadersEnum.AlertRuleCategoryId, "ir.CategoryId" },
+                            { ReportHeadersEnum.IssueRulesName, "ir.Name" },
+                            { ReportHeadersEnum.IssueRulesRuleString, "ir.RuleSerialized" },
+                            { ReportHeadersEnum.IssueRulesRuleInfo, "ir.RuleSerialized" },
+                            { ReportHeadersEnum.IssueRulesId, "ir.CategoryId" },
 
                             // Extra information
-                            { ReportHeadersEnum.ActionEmployeeName, "at_emp.DisplayName" },
+                            { ReportHeadersEnum.AssignedEmployeeName, "at_emp.DisplayName" },
                             { ReportHeadersEnum.EmployeeDeactivated, "e.Deactivated" },
-                            { ReportHeadersEnum.ToolStatusGroupId, $"g.ID" },
-                            { ReportHeadersEnum.ToolStatusCategoryStatusName, $"cat.Name" },
-                            { ReportHeadersEnum.ToolStatusCategoryStatusId, $"cat.ID" },
-                            { ReportHeadersEnum.StorageLocationId, $"loc.ID"},
-                            { ReportHeadersEnum.StorageLocationLocationName, $"loc.Name"},
-                            { ReportHeadersEnum.StorageLocationLocationType, $"loc.LocationType"},
-                            { ReportHeadersEnum.StorageLocationLocationCustomerId, $"loc.CustomerID"},
-                            { ReportHeadersEnum.StorageLocationLocationNotes, $"loc.Notes"},
-                            { ReportHeadersEnum.ParentStorageLocationId, $"loc_prt.ID"},
-                            { ReportHeadersEnum.ParentStorageLocationName, $"loc_prt.Name"},
-                            { ReportHeadersEnum.ParentStorageLocationCustomerId, $"loc_prt.CustomerID"},
-                            { ReportHeadersEnum.StorageLocationLocationDeactivated, $"loc.Deactivated"},
-                            { ReportHeadersEnum.ToolStatusDataSerialized, $"ts.DataSerialized"},
+                            { ReportHeadersEnum.GroupID, $"g.ID" },
+                            { ReportHeadersEnum.CategoryName, $"cat.Name" },
+                            { ReportHeadersEnum.CategoryId, $"cat.ID" },
+                            { ReportHeadersEnum.LocationId, $"loc.ID"},
+                            { ReportHeadersEnum.LocationName, $"loc.Name"},
+                            { ReportHeadersEnum.LocationType, $"loc.LocationType"},
+                            { ReportHeadersEnum.LocationCustomerId, $"loc.CustomerID"},
+                            { ReportHeadersEnum.LocationNotes, $"loc.Notes"},
+                            { ReportHeadersEnum.ParentLocationId, $"loc_prt.ID"},
+                            { ReportHeadersEnum.ParentLocationName, $"loc_prt.Name"},
+                            { ReportHeadersEnum.ParentLocationCustomerId, $"loc_prt.CustomerID"},
+                            { ReportHeadersEnum.LocationDeactivated, $"loc.Deactivated"},
+                            { ReportHeadersEnum.ToolStatusNotes, $"ts.DataSerialized"},
                         };
             return dict;
 
@@ -591,7 +591,7 @@ namespace ToolControlReports
                     {
                         // Unsupported leaves are skipped even when selected. They never reach the
                         // SELECT list.
-                        if (node.ColumnHeader != ReportHeadersEnum.Unsupported)
+                        if (node.ColumnHeader != ReportHeadersEnum.UnsupportedColumn)
                         {
                             headers.Add(header);
                         }

@@ -56,7 +56,7 @@ namespace ToolControlReports
             };
             // Clearing this column's filter resets it to the default window, not to an empty
             // filter, so the report never falls back to an unbounded time range.
-            var eventTimeColumn = new ReportTreeNode(RootNode, ReportHeadersEnum.eEventTime, true, 1.6f, filt, true, null, true, null, null, null, false, true)
+            var eventTimeColumn = new ReportTreeNode(RootNode, ReportHeadersEnum.EventTime, true, 1.6f, filt, true, null, true, null, null, null, false, true)
             {
                 ClearFilterDefaultOverride = (rhf) =>
                 {
@@ -68,35 +68,36 @@ namespace ToolControlReports
                 }
             };
             ToolTreeNode toolRoot = new ToolTreeNode(RootNode, true, null, request, enableUiFeatures, false, false);
-            // The tool group adds its own columns, and Barcode is deselected by default here.
-            // First() throws if that group has no Barcode child.
-            toolRoot.Children.First(t => t.ColumnHeader == ReportHeadersEnum.Barcode).ColumnSelected = false;
+            // The tool group adds its own columns, and the tool's drawer is deselected by default
+            // here (the event's own drawer is a column of its own). First() throws if that group
+            // has no Drawer child.
+            toolRoot.Children.First(t => t.ColumnHeader == ReportHeadersEnum.Drawer).ColumnSelected = false;
 
             var childList = new List<ReportTreeNode>
             {
                 eventTimeColumn,
-                new ReportTreeNode(RootNode, ReportHeadersEnum.Event, true, 1f, new ReportListFilter(ReportHeadersEnum.Event, request, enableUiFeatures), true, null, true),
+                new ReportTreeNode(RootNode, ReportHeadersEnum.EventAction, true, 1f, new ReportListFilter(ReportHeadersEnum.EventAction, request, enableUiFeatures), true, null, true),
                 toolRoot,
                 new EmployeeTreeNode(RootNode, true, null, request, enableUiFeatures),
                 new AffectedEmployeeTreeNode(RootNode, true, null, request, enableUiFeatures),
-                new ReportTreeNode(RootNode, ReportHeadersEnum.eLocationParent, false, HeaderWidthSmall, new ReportStringFilter(), true),
-                new ReportTreeNode(RootNode, ReportHeadersEnum.eLocationSource, true, HeaderWidthSmall, new ReportStringFilter(), true),
-                new ReportTreeNode(RootNode, ReportHeadersEnum.eLocationDestination, false, HeaderWidthSmall, new ReportStringFilter(), true),
-                new ReportTreeNode(RootNode, ReportHeadersEnum.eLocationDestinationParent, true, HeaderWidthSmall, new ReportStringFilter(), true),
-                new ReportTreeNode(RootNode, ReportHeadersEnum.eEmpLocation, false, HeaderWidthSmall, new ReportStringFilter(), true),
-                new ReportTreeNode(RootNode, ReportHeadersEnum.eLocationGroup, false, HeaderWidthSmall, new ReportStringFilter(), true),
-                new ReportTreeNode(RootNode, ReportHeadersEnum.eGroup, false, HeaderWidthSmall, new ReportStringFilter(), true),
-                new ReportTreeNode(RootNode, ReportHeadersEnum.RoiBatch, true, 0.5f, new ReportStringFilter(), true),
-                new ReportTreeNode(RootNode, ReportHeadersEnum.eItemsInRoi, true, 0.5f, new ReportIntFilter(), true),
-                new ReportTreeNode(RootNode, ReportHeadersEnum.WorkOrder, false, HeaderWidthSmall, new ReportStringFilter(), true),
-                new ReportTreeNode(RootNode, ReportHeadersEnum.Cost, false, 1f, new ReportFloatFilter(), true),
-                new ReportTreeNode(RootNode, ReportHeadersEnum.StatusWas, false, HeaderWidthSmall, new ReportIntFilter(), true),
-                new ReportTreeNode(RootNode, ReportHeadersEnum.StatusIs, false, HeaderWidthSmall, new ReportIntFilter(), true),
-                new ReportTreeNode(RootNode, ReportHeadersEnum.StatusNow, false, HeaderWidthSmall, new ReportIntFilter(), true),
-                new ReportTreeNode(RootNode, ReportHeadersEnum.UserData, true, HeaderWidthSmall, new ReportStringFilter(), true),
-                new ReportTreeNode(RootNode, ReportHeadersEnum.Counter, true, HeaderWidthSmall, new ReportStringFilter(), true),
-                new ReportTreeNode(RootNode, ReportHeadersEnum.OwningStation, false, HeaderWidthSmall, new ReportIntFilter(), true),
-                new ReportTreeNode(RootNode, ReportHeadersEnum.CustomerLot, false, HeaderWidthSmall, new ReportStringFilter(), true, null, true, null, null, null, false, false, true)
+                new ReportTreeNode(RootNode, ReportHeadersEnum.ParentSourceLocation, false, HeaderWidthSmall, new ReportStringFilter(), true),
+                new ReportTreeNode(RootNode, ReportHeadersEnum.SourceLocation, true, HeaderWidthSmall, new ReportStringFilter(), true),
+                new ReportTreeNode(RootNode, ReportHeadersEnum.ParentDestLocation, false, HeaderWidthSmall, new ReportStringFilter(), true),
+                new ReportTreeNode(RootNode, ReportHeadersEnum.DestLocation, true, HeaderWidthSmall, new ReportStringFilter(), true),
+                new ReportTreeNode(RootNode, ReportHeadersEnum.ParentAffectedEmployee, false, HeaderWidthSmall, new ReportStringFilter(), true),
+                new ReportTreeNode(RootNode, ReportHeadersEnum.ParentGroupLocation, false, HeaderWidthSmall, new ReportStringFilter(), true),
+                new ReportTreeNode(RootNode, ReportHeadersEnum.GroupName, false, HeaderWidthSmall, new ReportStringFilter(), true),
+                new ReportTreeNode(RootNode, ReportHeadersEnum.GenericLocation, true, 0.5f, new ReportStringFilter(), true),
+                new ReportTreeNode(RootNode, ReportHeadersEnum.EventDrawer, true, 0.5f, new ReportIntFilter(), true),
+                new ReportTreeNode(RootNode, ReportHeadersEnum.EventWorkOrder, false, HeaderWidthSmall, new ReportStringFilter(), true),
+                new ReportTreeNode(RootNode, ReportHeadersEnum.EventQuantity, false, 1f, new ReportFloatFilter(), true),
+                new ReportTreeNode(RootNode, ReportHeadersEnum.DataType, false, HeaderWidthSmall, new ReportIntFilter(), true),
+                new ReportTreeNode(RootNode, ReportHeadersEnum.DataWas, false, HeaderWidthSmall, new ReportIntFilter(), true),
+                new ReportTreeNode(RootNode, ReportHeadersEnum.DataIs, false, HeaderWidthSmall, new ReportIntFilter(), true),
+                new ReportTreeNode(RootNode, ReportHeadersEnum.Data, true, HeaderWidthSmall, new ReportStringFilter(), true),
+                new ReportTreeNode(RootNode, ReportHeadersEnum.EventLogInfo, true, HeaderWidthSmall, new ReportStringFilter(), true),
+                new ReportTreeNode(RootNode, ReportHeadersEnum.ProcessId, false, HeaderWidthSmall, new ReportIntFilter(), true),
+                new ReportTreeNode(RootNode, ReportHeadersEnum.EventLogIds, false, HeaderWidthSmall, new ReportStringFilter(), true, null, true, null, null, null, false, false, true)
             };
             childList.Add(new EventForensicsNode(RootNode));
 

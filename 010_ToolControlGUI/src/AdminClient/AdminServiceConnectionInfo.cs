@@ -39,7 +39,7 @@ namespace ToolControlGUI.AdminClient
         /// </summary>
         [ExcludeFromUpdateTest]
         [ExcludeFromMatchTest]
-        public string DisplayUri { get { return this.GetUri().ToString(); } }
+        public string DisplayUri { get { return this.GetUri(false).ToString(); } }
 
         public override string LogInfo()
         {

@@ -31,7 +31,7 @@ namespace ToolControlGUI.CustomText
 		{
 			// The result is copied into DisplayName before closing, so a listener on Finished
 			// already sees it.
-			CustomText.DisplayName = CustomText.GetResult();
+			CustomText.DisplayName = CustomText.GetResult().ToString();
 			OnFinished();
 		}
 	}

@@ -379,12 +379,12 @@ namespace ToolControlGUI.History
                         getImagesDelegate = (serialNumber) =>
                         {
                             EventImageLabel = GUIStrings.VerificationImage;
-                            // Verification captures exist only for verification personnel with a
+                            // Verification captures exist only for verification events with a
                             // tool and a verification id. Otherwise null is returned, and the UI
                             // shows "could not load" rather than "not associated".
                             if (selectedEvent.ToolID == null ||
                                 selectedEvent.Items[EventLogIds.EventLogIdColumns.DataType] !=
-                                (int)UserTypes.VerificationPersonnel ||
+                                (int)EventLogDataTypes.Verifications ||
                                 selectedEvent.Items[EventLogIds.EventLogIdColumns.DataIdIs] == null)
                             {
                                 return null;

@@ -20,6 +20,12 @@ namespace ToolControlGUI.LocationGenerics
     {
         private readonly Action<WcfLocationGeneric> mSelectedCallback;
 
+        public LocationGenericsToolParentChildListSelectorVM(IDisplayManagerInfo info, Action<WcfLocationGeneric> selectedCallback, bool showInstructionsInControl, int? initialSelectionId)
+            : base(info, GetListOfItems(info.DbConnectionString), ToolControlSystem.LocalizedText.GUIStrings.Location, initialSelectionId, showInstructionsInControl)
+        {
+            mSelectedCallback = selectedCallback;
+        }
+
         /// <summary>
         /// Only tool crib locations are loaded.
         /// </summary>

@@ -402,7 +402,7 @@ namespace ToolControlGUI.Locations {
                 case LocationTypes.MachineTool:
                 case LocationTypes.Employee:
                 case LocationTypes.Robot:
-                    return new LocationTreePickerOverlayVM(info, requiredPermission, GUIStrings.SelectHomeLocation, currentHomeLocationId, locationId, selectedCallback);
+                    return new LocationTreePickerOverlayVM(info, requiredPermission, GUIStrings.SelectHomeLocation, currentHomeLocationId, locationId, selectedCallback, false);
                 default:
                     throw new NotImplementedException($"location type {locationType} not implemented");
             }

@@ -8,6 +8,7 @@ using System.Linq;
 using ToolControlSystem.LocalizedText;
 using ToolControlSystem.EventLog;
 using ToolControlGUI.Shared;
+using GuiShared;
 using GuiShared.GuiUpdaters;
 using System.Data;
 
@@ -80,7 +81,7 @@ namespace ToolControlGUI.MasterTools
             // The cast assumes every item was produced by MassEditItemsGetter as
             // MassEditItem<WcfMasterToolUpdate>.
             new MasterToolGuiUpdater(updates.Select(u => ((MassEditItem<WcfMasterToolUpdate>)u).Update).ToList(), 
-                                     userDefinedFieldCacheProvider: Info.UserDefinedFieldCache).SendUpdateToService(Info);
+                                     Info.GuiType.HasDeviceDb() ? (int?)Info.EventInfo.DeviceLocationId : null, Info.UserDefinedFieldCache).SendUpdateToService(Info);
         }
     }
 }

@@ -24,7 +24,6 @@ using ToolControlSystem.Interfaces;
 using ToolControlSystem.LocalizedEnums;
 using ToolControlSystem.LocalizedText;
 using ToolControlSystem.Wcf;
-using Tag = ToolControlSystem.Entities.Tag;
 
 namespace ToolControlGUI.MasterTools
 {

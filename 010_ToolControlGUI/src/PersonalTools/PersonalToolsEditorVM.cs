@@ -208,7 +208,7 @@ namespace ToolControlGUI.PersonalTools
             var success = false;
             mInfo.ErrorHandlerFactory.Invoke(() =>
             {
-                var updater = new PersonalToolGuiUpdater(new List<WcfPersonalTool>() { PersonalTool });
+                var updater = new PersonalToolGuiUpdater(new List<WcfPersonalTool>() { PersonalTool }, false);
                 updater.SendUpdateToService(mInfo);
 
                 mSavedCallback?.Invoke(updater.Update.First());

@@ -9,7 +9,7 @@ namespace ToolControlGUI.Shared {
         /// </summary>
         /// <param name="value">the securestring</param>
         /// <returns>A readable string</returns>
-        public static string SecureStringToString(SecureString value) {
+        public static string SecureStringToString(this SecureString value) {
             // The BSTR is freed in finally, even if the conversion throws.
             IntPtr valuePtr = Marshal.SecureStringToBSTR(value);
             try {

@@ -54,8 +54,8 @@ namespace ToolControlGUI.ToolCrib
                                               int? localLocationId,
                                               WcfEmployee responsibleEmployee,
                                               WcfConfig config,
-                                              Func<ConditionInfo> preCommitIsValidHook,
-                                              Action commitFailedHook,
+                                              Func<ConditionInfo> preCommitIsValidHook = null,
+                                              Action commitFailedHook = null,
                                               bool skipSignatureStep = false,
                                               bool suppressSummaryScreen = false,
                                               bool userCancelAbortsTransaction = true,
@@ -94,7 +94,7 @@ namespace ToolControlGUI.ToolCrib
             mTaskQueue = new Queue<Action<OverlayFinishTypes>>(taskList);
         }
 
-        public void Start(Action<CommitProcessResults> callback, OverlayFinishTypes startingFinishType)
+        public void Start(Action<CommitProcessResults> callback, OverlayFinishTypes startingFinishType = default(OverlayFinishTypes))
         {
             mFinishedCallback = callback;
             ProcessNextTask(startingFinishType);

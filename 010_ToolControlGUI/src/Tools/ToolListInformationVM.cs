@@ -36,7 +36,7 @@ namespace ToolControlGUI.Tools
         /// </summary>
         public ToolListInformationVM(IDisplayManagerInfo info, string information, List<WcfToolDisplay> issuedTools, System.Action callback,
             int timeoutSeconds = 0)
-            : base(information, info, timeoutSeconds: timeoutSeconds)
+            : base(information, info, inactivityTimeoutSecs: timeoutSeconds)
 		{
 		    mInfo = info;
 		    Information = information;

@@ -102,7 +102,7 @@ namespace ToolControlGUI.Tools
             // It is assigned after the commands are built, but CanExecute reads it only when
             // called, so the ordering is safe.
             EnableCommands = enableCommands;
-            var file = new FileTypesLocator(new WcfFileTransferRequest { Type = FileTypes.TrainedDrawerImage, TypeIndex = DrawerNumber, SerialNumber = mDeviceSerialNumber }, optional: false).FullPath;
+            var file = new FileTypesLocator(new WcfFileTransferRequest { Type = FileTypes.TrainedDrawerImage, TypeIndex = DrawerNumber, SerialNumber = mDeviceSerialNumber }).FullPath;
             // Alternate display is offered only when the drawer's foam file exists at
             // construction. The toggle checks again, in case the file has gone missing since.
             SupportsAltDisplay = File.Exists(file);
@@ -123,7 +123,7 @@ namespace ToolControlGUI.Tools
             // The silhouette is built once and cached. Later toggles only flip the visibility.
             if (SilhouetteImageSource == null)
             {
-                var file = new FileTypesLocator(new WcfFileTransferRequest { Type = FileTypes.TrainedDrawerImage, TypeIndex = DrawerNumber, SerialNumber = mDeviceSerialNumber }, optional: false).FullPath;
+                var file = new FileTypesLocator(new WcfFileTransferRequest { Type = FileTypes.TrainedDrawerImage, TypeIndex = DrawerNumber, SerialNumber = mDeviceSerialNumber }).FullPath;
                 if (File.Exists(file))
                 {
                     var parsedFile = FoamFileParser.ParseFoamFile(file);

@@ -51,7 +51,7 @@ namespace ToolControlGUI.UserDefinedFields
                 // are enabled.
                 CanEditInfo = new ProfileDb(conn, false)
                               .GetEmployeeCombinedPermissions(Info.CurrentEmployee.Id,
-                                  EventLog.ROOT_LOCATION_ID)[(int)EmployeePermissionTypes.AllowedToCreateEditAndDeleteUserDefinedFields];
+                                  EventLog.ROOT_LOCATION_ID)[(int)Permissions.ToolSettings_UserDefinedFields];
             }
 
             // The collection and its view are created on the UI thread because WPF views must

@@ -35,7 +35,7 @@ namespace ToolControlReports.Nodes
 
                 : base(
                       parent
-                    , ReportHeadersEnum.AFFECTED_EMPLOYEE
+                    , ReportHeadersEnum.AffectedEmployeeObject
                     , isSelected
                     , 0
                     , filterInfo
@@ -46,39 +46,39 @@ namespace ToolControlReports.Nodes
             // request, with UI features when enabled.
             children.Add(new ReportTreeNode(
                   parent: this
-                , header: ReportHeadersEnum.AFFECTED_EMPLOYEE_BADGE_NUMBER
+                , header: ReportHeadersEnum.AffectedDisplayName
                 , isSelected: true
                 , widthMultiplier: 2.5F
-                , filterInfo: new ReportListFilter(ReportHeadersEnum.AFFECTED_EMPLOYEE_BADGE_NUMBER, request, enableUiFeatures)));
+                , filterInfo: new ReportListFilter(ReportHeadersEnum.AffectedDisplayName, request, enableUiFeatures)));
             // The remaining name, shift, company and department columns use plain text filters and
             // start off.
             children.Add(new ReportTreeNode(
                   parent: this
-                , header: ReportHeadersEnum.AFFECTED_EMPLOYEE_LAST_NAME
+                , header: ReportHeadersEnum.AffectedLastName
                 , isSelected: false
                 , widthMultiplier: 1F
                 , filterInfo: new ReportStringFilter()));
             children.Add(new ReportTreeNode(
                   parent: this
-                , header: ReportHeadersEnum.AFFECTED_EMPLOYEE_FIRST_NAME
+                , header: ReportHeadersEnum.AffectedFirstName
                 , isSelected: false
                 , widthMultiplier: 1F
                 , filterInfo: new ReportStringFilter()));
             children.Add(new ReportTreeNode(
                   parent: this
-                , header: ReportHeadersEnum.AFFECTED_EMPLOYEE_SHIFT
+                , header: ReportHeadersEnum.AffectedMiddleName
                 , isSelected: false
                 , widthMultiplier: 1F
                 , filterInfo: new ReportStringFilter()));
             children.Add(new ReportTreeNode(
                   parent: this
-                , header: ReportHeadersEnum.AFFECTED_EMPLOYEE_COMPANY
+                , header: ReportHeadersEnum.AffectedTitle
                 , isSelected: false
                 , widthMultiplier: 1F
                 , filterInfo: new ReportStringFilter()));
             children.Add(new ReportTreeNode(
                   parent: this
-                , header: ReportHeadersEnum.AFFECTED_EMPLOYEE_DEPARTMENT
+                , header: ReportHeadersEnum.AffectedEmployeeCustomerID
                 , isSelected: false
                 , widthMultiplier: 1F
                 , filterInfo: new ReportStringFilter()));

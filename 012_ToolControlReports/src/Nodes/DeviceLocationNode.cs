@@ -28,7 +28,7 @@ namespace ToolControlReports.Nodes
             bool preselectDeviceNameColumn = false,
             bool deviceFocusedPreselect = false) : base(
                 parent: parent,
-                header: ReportHeadersEnum.DeviceLocation,
+                header: ReportHeadersEnum.DeviceLocationObject,
                 isSelected: isSelected,
                 widthMultiplier: 0,
                 filterInfo: filterInfo,
@@ -48,10 +48,10 @@ namespace ToolControlReports.Nodes
             // is built from the request, and enableUiFeatures is passed on.
             children.Add(new ReportTreeNode(
                 parent: this,
-                header: ReportHeadersEnum.DeviceLocationList,
+                header: ReportHeadersEnum.Device,
                 isSelected: true,
                 widthMultiplier: 2.5f,
-                filterInfo: new ReportListFilter(ReportHeadersEnum.DeviceLocationList, request, enableUiFeatures),
+                filterInfo: new ReportListFilter(ReportHeadersEnum.Device, request, enableUiFeatures),
                 isTreeNodeAvailable: false,
                 isChildrenAvailable: null,
                 isColumnAvailable: true,
@@ -60,7 +60,7 @@ namespace ToolControlReports.Nodes
 
             children.Add(new ReportTreeNode(
                 parent: this,
-                header: ReportHeadersEnum.DeviceRFIDTag,
+                header: ReportHeadersEnum.DeviceCustomerID,
                 isSelected: deviceFocusedPreselect,
                 widthMultiplier: 1,
                 filterInfo: new ReportStringFilter(),
@@ -107,7 +107,7 @@ namespace ToolControlReports.Nodes
 
             children.Add(new ReportTreeNode(
                 parent: this,
-                header: ReportHeadersEnum.DeviceInventoryNumber,
+                header: ReportHeadersEnum.DeviceNotes,
                 isSelected: false,
                 widthMultiplier: 2,
                 filterInfo: new ReportStringFilter(),
@@ -126,7 +126,7 @@ namespace ToolControlReports.Nodes
 
             children.Add(new ReportTreeNode(
                 parent: this,
-                header: ReportHeadersEnum.DeviceQuantity,
+                header: ReportHeadersEnum.DeviceTolerance,
                 isSelected: false,
                 widthMultiplier: 1,
                 filterInfo: new ReportIntFilter(),
@@ -140,7 +140,7 @@ namespace ToolControlReports.Nodes
             // and 1.25f and 1.6f fall between.
             children.Add(new ReportTreeNode(
                 parent: this,
-                header: ReportHeadersEnum.DeviceCohort,
+                header: ReportHeadersEnum.DeviceSoftwareVersion,
                 isSelected: false,
                 widthMultiplier: 1.25f,
                 filterInfo: new ReportStringFilter(),
@@ -152,7 +152,7 @@ namespace ToolControlReports.Nodes
 
             children.Add(new ReportTreeNode(
                 parent: this,
-                header: ReportHeadersEnum.ToolDesignation,
+                header: ReportHeadersEnum.DevicePcInfo,
                 isSelected: false,
                 widthMultiplier: 3,
                 filterInfo: new ReportStringFilter(),
@@ -164,7 +164,7 @@ namespace ToolControlReports.Nodes
 
             children.Add(new ReportTreeNode(
                 parent: this,
-                header: ReportHeadersEnum.ElementTolerance,
+                header: ReportHeadersEnum.DeviceOsVersion,
                 isSelected: false,
                 widthMultiplier: 3,
                 filterInfo: new ReportStringFilter(),
@@ -176,7 +176,7 @@ namespace ToolControlReports.Nodes
 
             children.Add(new ReportTreeNode(
                 parent: this,
-                header: ReportHeadersEnum.DeviceTraceabilityTag,
+                header: ReportHeadersEnum.DeviceHwInfo,
                 isSelected: false,
                 widthMultiplier: 3,
                 filterInfo: new ReportStringFilter(),
@@ -190,7 +190,7 @@ namespace ToolControlReports.Nodes
             // no preset date.
             children.Add(new ReportTreeNode(
                 parent: this,
-                header: ReportHeadersEnum.DeviceExpirationTime,
+                header: ReportHeadersEnum.DeviceLastServiceConnect,
                 isSelected: false,
                 widthMultiplier: 1.6f,
                 filterInfo: new ReportDateTimeFilter(false, false),

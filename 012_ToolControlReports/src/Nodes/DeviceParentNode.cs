@@ -19,7 +19,7 @@ namespace ToolControlReports.Nodes
             ReportFilterInfo reportInfo)
             : base(
                 parent,
-                ReportHeadersEnum.Device_Parent_Information,
+                ReportHeadersEnum.DeviceParentLocationObject,
                 isSelected,
                 0f,
                 reportInfo,
@@ -31,21 +31,21 @@ namespace ToolControlReports.Nodes
                 {
                     new ReportTreeNode(
                         this,
-                        ReportHeadersEnum.DeviceParent,
+                        ReportHeadersEnum.DeviceParentLocationName,
                         false,
                         2f,
                         new ReportStringFilter(),
                         true),
                     new ReportTreeNode(
                         this,
-                        ReportHeadersEnum.Device_Parent_PartNumber,
+                        ReportHeadersEnum.DeviceParentCustomerID,
                         false,
                         1f,
                         new ReportStringFilter(),
                         true),
                     new ReportTreeNode(
                         this,
-                        ReportHeadersEnum.Device_Parent_Description,
+                        ReportHeadersEnum.DeviceParentNotes,
                         false,
                         2f,
                         new ReportStringFilter(),

@@ -23,7 +23,7 @@ namespace ToolControlReports.Nodes
             bool enableUiFeatures)
         : base(
              parent,
-             ReportHeadersEnum.Employee_Personal_Tool_Owner,
+             ReportHeadersEnum.PersonalToolOwnerObject,
              isSelected,
              0f,
              reportInfo,
@@ -35,45 +35,45 @@ namespace ToolControlReports.Nodes
                 {
                     new ReportTreeNode(
                         this,
-                        ReportHeadersEnum.Employee_Personal_Tool_Owner_Id,
+                        ReportHeadersEnum.PersonalToolOwnerDisplayName,
                         true,
                         2.5f,
                         new ReportListFilter(
-                            ReportHeadersEnum.Employee_Personal_Tool_Owner_Id,
+                            ReportHeadersEnum.PersonalToolOwnerDisplayName,
                             request,
                             enableUiFeatures),
                         true),
                     new ReportTreeNode(
                         this,
-                        ReportHeadersEnum.Employee_Personal_Tool_Owner_FirstName,
+                        ReportHeadersEnum.PersonalToolOwnerFirstName,
                         false,
                         1f,
                         new ReportStringFilter(),
                         true),
                     new ReportTreeNode(
                         this,
-                        ReportHeadersEnum.Employee_Personal_Tool_Owner_LastName,
+                        ReportHeadersEnum.PersonalToolOwnerLastName,
                         false,
                         1f,
                         new ReportStringFilter(),
                         true),
                     new ReportTreeNode(
                         this,
-                        ReportHeadersEnum.Employee_Personal_Tool_Owner_Pin,
+                        ReportHeadersEnum.PersonalToolOwnerMiddleName,
                         false,
                         1f,
                         new ReportStringFilter(),
                         true),
                     new ReportTreeNode(
                         this,
-                        ReportHeadersEnum.Employee_Personal_Tool_Owner_Company_EmployeeNumber,
+                        ReportHeadersEnum.PersonalToolOwnerCustomerID,
                         false,
                         1f,
                         new ReportStringFilter(),
                         true),
                     new ReportTreeNode(
                         this,
-                        ReportHeadersEnum.Employee_Personal_Tool_Owner_Job_Title,
+                        ReportHeadersEnum.PersonalToolOwnerTitle,
                         false,
                         1f,
                         new ReportStringFilter(),

@@ -23,7 +23,7 @@ namespace ToolControlReports.Nodes
             bool enableUiFeatures)
         : base(
              parent,
-             ReportHeadersEnum.Employee_TIP_Originator,
+             ReportHeadersEnum.TipOriginatorEmployeeObject,
              isSelected,
              0f,
              reportInfo,
@@ -35,45 +35,45 @@ namespace ToolControlReports.Nodes
                 {
                     new ReportTreeNode(
                         this,
-                        ReportHeadersEnum.Employee_TIP_Requestor_Id,
+                        ReportHeadersEnum.TipOriginatorDisplayName,
                         true,
                         2.5f,
                         new ReportListFilter(
-                            ReportHeadersEnum.Employee_TIP_Requestor_Id,
+                            ReportHeadersEnum.TipOriginatorDisplayName,
                             request,
                             enableUiFeatures),
                         true),
                     new ReportTreeNode(
                         this,
-                        ReportHeadersEnum.Employee_TIP_Requestor_First_Name,
+                        ReportHeadersEnum.TipOriginatorFirstName,
                         false,
                         1f,
                         new ReportStringFilter(),
                         true),
                     new ReportTreeNode(
                         this,
-                        ReportHeadersEnum.Employee_TIP_Requestor_Last_Name,
+                        ReportHeadersEnum.TipOriginatorLastName,
                         false,
                         1f,
                         new ReportStringFilter(),
                         true),
                     new ReportTreeNode(
                         this,
-                        ReportHeadersEnum.Employee_TIP_Requestor_Badge_Number,
+                        ReportHeadersEnum.TipOriginatorMiddleName,
                         false,
                         1f,
                         new ReportStringFilter(),
                         true),
                     new ReportTreeNode(
                         this,
-                        ReportHeadersEnum.Employee_TIP_Requestor_Pin,
+                        ReportHeadersEnum.TipOriginatorTitle,
                         false,
                         1f,
                         new ReportStringFilter(),
                         true),
                     new ReportTreeNode(
                         this,
-                        ReportHeadersEnum.Employee_TIP_Requestor_Company_Employee_Number,
+                        ReportHeadersEnum.TipOriginatorCustomerID,
                         false,
                         1f,
                         new ReportStringFilter(),

@@ -37,7 +37,7 @@ namespace ToolControlReports.Nodes
 
                 : base(
                       parent
-                    , ReportHeadersEnum.EMPLOYEE
+                    , ReportHeadersEnum.EmployeeObject
                     , isSelected
                     , 0
                     , filterInfo
@@ -48,10 +48,10 @@ namespace ToolControlReports.Nodes
             // enabled.
             children.Add(new ReportTreeNode(
                   parent: this
-                , header: ReportHeadersEnum.EMPLOYEE_BADGE_NO
+                , header: ReportHeadersEnum.DisplayName
                 , isSelected: !detailedSelection
                 , widthMultiplier: 2.5F
-                , filterInfo: new ReportListFilter(ReportHeadersEnum.EMPLOYEE_BADGE_NO, request, enableUiFeatures)));
+                , filterInfo: new ReportListFilter(ReportHeadersEnum.DisplayName, request, enableUiFeatures)));
             children.Add(new ReportTreeNode(
                   parent: this
                 , header: ReportHeadersEnum.LastName
@@ -66,19 +66,19 @@ namespace ToolControlReports.Nodes
                 , filterInfo: new ReportStringFilter()));
             children.Add(new ReportTreeNode(
                   parent: this
-                , header: ReportHeadersEnum.EMPLOYEE_SHIFT
+                , header: ReportHeadersEnum.MiddleName
                 , isSelected: detailedSelection
                 , widthMultiplier: 1F
                 , filterInfo: new ReportStringFilter()));
             children.Add(new ReportTreeNode(
                   parent: this
-                , header: ReportHeadersEnum.EMPLOYEE_COMPANY
+                , header: ReportHeadersEnum.Title
                 , isSelected: detailedSelection
                 , widthMultiplier: 1F
                 , filterInfo: new ReportStringFilter()));
             children.Add(new ReportTreeNode(
                   parent: this
-                , header: ReportHeadersEnum.EMPLOYEE_DEPARTMENT
+                , header: ReportHeadersEnum.EmployeeCustomerID
                 , isSelected: detailedSelection
                 , widthMultiplier: 1F
                 , filterInfo: new ReportStringFilter()));

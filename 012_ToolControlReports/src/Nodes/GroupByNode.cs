@@ -21,7 +21,7 @@ namespace ToolControlReports.Nodes
                            bool isSelected,
                            ReportFilterInfo filterInfo)
             : base(parent,
-                   ReportHeadersEnum.GroupBy,
+                   ReportHeadersEnum.GroupByObject,
                    isSelected,
                    0F,
                    filterInfo,

@@ -24,7 +24,7 @@ namespace ToolControlReports.Nodes
                               ReportFilterInfo filterInfo,
                               bool enableUiFeatures)
             : base(parent,
-                   ReportHeadersEnum.MasterTool,
+                   ReportHeadersEnum.MasterToolObject,
                    isSelected,
                    widthMultiplier: 0F,
                    filterInfo: filterInfo,
@@ -44,51 +44,51 @@ namespace ToolControlReports.Nodes
                                    isColumnAvailable: true),
 
                 new ReportTreeNode(this,
-                                   ReportHeadersEnum.MasterToolName,
+                                   ReportHeadersEnum.PartNumber,
                                    isSelected: true,
                                    widthMultiplier: 1.5F,
                                    filterInfo:new ReportStringFilter(),
                                    editableColumn: true,
                                    isColumnAvailable:true),
                 new ReportTreeNode(this,
-                                   ReportHeadersEnum.Sku,
+                                   ReportHeadersEnum.Description,
                                    isSelected: true,
                                    widthMultiplier: 2.0F,
                                    filterInfo:new ReportStringFilter(),
                                    editableColumn: true,
                                    isColumnAvailable:true),
                 new ReportTreeNode(this,
-                                   ReportHeadersEnum.Issuance,
+                                   ReportHeadersEnum.IssueBehavior,
                                    false,
                                    1.0F,
-                                   new ReportListFilter(ReportHeadersEnum.Issuance, request, enableUiFeatures),
+                                   new ReportListFilter(ReportHeadersEnum.IssueBehavior, request, enableUiFeatures),
                                    editableColumn: true,
                                    converter: new IssueBehaviorReportDataConverter()),
                 new ReportTreeNode(this,
-                                   ReportHeadersEnum.AlternateName,
+                                   ReportHeadersEnum.ReturnVerificationName,
                                    filterInfo:new ReportStringFilter(),
                                    editableColumn: true),
                 new ReportTreeNode(this,
-                                   ReportHeadersEnum.Group,
+                                   ReportHeadersEnum.IssueVerificationName,
                                    filterInfo: new ReportStringFilter(),
                                    editableColumn: true),
                 new ReportTreeNode(this,
-                                   ReportHeadersEnum.UOM,
+                                   ReportHeadersEnum.Units,
                                    widthMultiplier: 1.5F,
                                    filterInfo:new ReportStringFilter(),
                                    editableColumn: true),
 
                 new ReportTreeNode(this,
-                                   ReportHeadersEnum.Category,
+                                   ReportHeadersEnum.MasterTolerance,
                                    widthMultiplier: 1.25F,
                                    filterInfo:new ReportIntFilter(),
                                    editableColumn: true),
                 new ReportTreeNode(this,
-                                   ReportHeadersEnum.MultiLayerLabelNameAndPartNumber,
+                                   ReportHeadersEnum.MasterRecordChildEvents,
                                    filterInfo:new ReportStringFilter(),
                                    editableColumn: true),
                 new ReportTreeNode(this,
-                                   ReportHeadersEnum.MultiLayerLabelComment,
+                                   ReportHeadersEnum.MasterStatusOnKitMismatch,
                                    filterInfo:new ReportStringFilter(),
                                    editableColumn: true)
             };
@@ -105,14 +105,14 @@ namespace ToolControlReports.Nodes
         {
             switch (col)
             {
-                case ReportHeadersEnum.MasterToolName:
-                case ReportHeadersEnum.Sku:
-                case ReportHeadersEnum.Issuance:
+                case ReportHeadersEnum.PartNumber:
+                case ReportHeadersEnum.Description:
+                case ReportHeadersEnum.IssueBehavior:
                 case ReportHeadersEnum.MasterToolID:
-                case ReportHeadersEnum.AlternateName:
-                case ReportHeadersEnum.Group:
-                case ReportHeadersEnum.UOM:
-                case ReportHeadersEnum.Category:
+                case ReportHeadersEnum.ReturnVerificationName:
+                case ReportHeadersEnum.IssueVerificationName:
+                case ReportHeadersEnum.Units:
+                case ReportHeadersEnum.MasterTolerance:
                     return true;
                 default:
                     return false;
@@ -129,7 +129,7 @@ namespace ToolControlReports.Nodes
                               WcfReportRequestData request,
                               ReportFilterInfo filterInfo)
             : base(parent,
-                   ReportHeadersEnum.MasterTool,
+                   ReportHeadersEnum.MasterToolObject,
                    isSelected,
                    widthMultiplier: 0F,
                    filterInfo: filterInfo,

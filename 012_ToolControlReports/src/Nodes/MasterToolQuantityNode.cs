@@ -23,7 +23,7 @@ namespace ToolControlReports.Nodes
                                       bool isSelected,
                                       ReportFilterInfo filterInfo)
             : base(parent,
-                   ReportHeadersEnum.Quantity,
+                   ReportHeadersEnum.MasterToolQuantityObject,
                    isSelected: isSelected,
                    widthMultiplier: 0F,
                    filterInfo: filterInfo,
@@ -36,26 +36,26 @@ namespace ToolControlReports.Nodes
             ObservableCollectionRange<ReportTreeNode> children = new ObservableCollectionRange<ReportTreeNode>
             {
                 new ReportTreeNode(this,
-                                   ReportHeadersEnum.Min,
+                                   ReportHeadersEnum.MasterTotalQuantity,
                                    isSelected: true,
                                    filterInfo:new ReportFloatFilter(),
                                    editableColumn: true,
                                    isColumnAvailable:true),
 
                 new ReportTreeNode(this,
-                                   ReportHeadersEnum.Max,
+                                   ReportHeadersEnum.MasterAvailableQuantity,
                                    filterInfo:new ReportFloatFilter(),
                                    editableColumn: true,
                                    isColumnAvailable:true),
 
                 new ReportTreeNode(this,
-                                   ReportHeadersEnum.Action,
+                                   ReportHeadersEnum.MasterTotalIssuedQuantity,
                                    filterInfo:new ReportFloatFilter(),
                                    editableColumn: true,
                                    isColumnAvailable:true),
 
                 new ReportTreeNode(this,
-                                   ReportHeadersEnum.DrawerQty,
+                                   ReportHeadersEnum.MasterTag,
                                    isSelected: true,
                                    filterInfo: new ReportStringFilter(),
                                    editableColumn: true)

@@ -26,7 +26,7 @@ namespace ToolControlReports.Nodes
             bool basicInfoOnly,
             bool enableUiFeatures) : base(
                 parent: parent,
-                header: ReportHeadersEnum.PersonalToolRecord,
+                header: ReportHeadersEnum.PersonalToolsObject,
                 isSelected: isSelected,
                 widthMultiplier: 0,
                 filterInfo: reportInfo,
@@ -43,7 +43,7 @@ namespace ToolControlReports.Nodes
 
             children.Add(new ReportTreeNode(
                 parent: this,
-                header: ReportHeadersEnum.PersonalToolSerialNumber,
+                header: ReportHeadersEnum.PersonalToolsPartNumber,
                 isSelected: true,
                 widthMultiplier: 1,
                 filterInfo: new ReportStringFilter(),
@@ -57,7 +57,7 @@ namespace ToolControlReports.Nodes
             // starts unchecked, while serial number and model stay preselected.
             children.Add(new ReportTreeNode(
                 parent: this,
-                header: ReportHeadersEnum.PersonalToolName,
+                header: ReportHeadersEnum.PersonalToolsDescription,
                 isSelected: !basicInfoOnly,
                 widthMultiplier: 1,
                 filterInfo: new ReportStringFilter(),
@@ -69,7 +69,7 @@ namespace ToolControlReports.Nodes
 
             children.Add(new ReportTreeNode(
                 parent: this,
-                header: ReportHeadersEnum.PersonalToolModel,
+                header: ReportHeadersEnum.PersonalToolsNotes,
                 isSelected: true,
                 widthMultiplier: 1,
                 filterInfo: new ReportStringFilter(),
@@ -82,7 +82,7 @@ namespace ToolControlReports.Nodes
             // Pocket capacity is numeric, so it gets an int filter and starts unselected.
             children.Add(new ReportTreeNode(
                 parent: this,
-                header: ReportHeadersEnum.PersonalToolPocketCapacity,
+                header: ReportHeadersEnum.PersonalToolsID,
                 isSelected: false,
                 widthMultiplier: 1,
                 filterInfo: new ReportIntFilter(),

@@ -25,7 +25,7 @@ namespace ToolControlReports.Nodes
             ReportFilterInfo filterInfo,
             bool enableUiFeatures) : base(
                 parent: parent,
-                header: ReportHeadersEnum.Pocket,
+                header: ReportHeadersEnum.PocketObject,
                 isSelected: isSelected,
                 widthMultiplier: 0,
                 filterInfo: filterInfo,
@@ -59,7 +59,7 @@ namespace ToolControlReports.Nodes
             // for numeric comparison.
             children.Add(new ReportTreeNode(
                 parent: this,
-                header: ReportHeadersEnum.PocketCapacity,
+                header: ReportHeadersEnum.PocketID,
                 isSelected: true,
                 widthMultiplier: 1,
                 filterInfo: new ReportIntFilter(),
@@ -71,7 +71,7 @@ namespace ToolControlReports.Nodes
 
             children.Add(new ReportTreeNode(
                 parent: this,
-                header: ReportHeadersEnum.PocketLength,
+                header: ReportHeadersEnum.PocketDrawer,
                 isSelected: true,
                 widthMultiplier: 1,
                 filterInfo: new ReportIntFilter(),
@@ -83,7 +83,7 @@ namespace ToolControlReports.Nodes
 
             children.Add(new ReportTreeNode(
                 parent: this,
-                header: ReportHeadersEnum.PocketWidth,
+                header: ReportHeadersEnum.PocketRoiID,
                 isSelected: true,
                 widthMultiplier: 1,
                 filterInfo: new ReportIntFilter(),
@@ -95,7 +95,7 @@ namespace ToolControlReports.Nodes
 
             children.Add(new ReportTreeNode(
                 parent: this,
-                header: ReportHeadersEnum.PocketHeight,
+                header: ReportHeadersEnum.PocketTolerance,
                 isSelected: true,
                 widthMultiplier: 1,
                 filterInfo: new ReportIntFilter(),
@@ -107,7 +107,7 @@ namespace ToolControlReports.Nodes
 
             children.Add(new ReportTreeNode(
                 parent: this,
-                header: ReportHeadersEnum.PocketName,
+                header: ReportHeadersEnum.PocketFoamFilePartNumber,
                 isSelected: true,
                 widthMultiplier: 1,
                 filterInfo: new ReportStringFilter(),

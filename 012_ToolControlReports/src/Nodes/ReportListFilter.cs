@@ -203,8 +203,8 @@ namespace ToolControlReports.Nodes
                     // Deactivated groups cannot be picked.
                     filterItemList.AddRange(groups.Where(g => !g.Deactivated).Select(g => new ReportFilterItem(g.Id, g.DisplayName)));
                     break;
-                case ReportHeadersEnum.IssueBehaviorType:
-                case ReportHeadersEnum.CheckOutBehavior:
+                case ReportHeadersEnum.IssueBehavior:
+                case ReportHeadersEnum.DefaultToolIssueBehavior:
                     var issueBehaviorConverter = System.ComponentModel.TypeDescriptor.GetConverter(typeof(IssueBehavior));
                     filterItemList = new List<ReportFilterItem>();
                     foreach (var _ibVal in Enum.GetValues(typeof(IssueBehavior)))
@@ -212,13 +212,13 @@ namespace ToolControlReports.Nodes
                         filterItemList.Add(new ReportFilterItem((int)_ibVal, issueBehaviorConverter.ConvertToString(null, System.Globalization.CultureInfo.CurrentUICulture, _ibVal)));
                     }
                     break;
-                case ReportHeadersEnum.KittingEmployeeCreator:
-                case ReportHeadersEnum.KittingEmployeeCompleted:
-                case ReportHeadersEnum.CheckedOutBy_EmployeeName: 
-                case ReportHeadersEnum.CheckedOutSigninEmployeeId:
-                case ReportHeadersEnum.CheckedInBy_EmployeeName:
-                case ReportHeadersEnum.CheckedInEmployeeId:
-                case ReportHeadersEnum.CheckedInSignout_EmployeeName:
+                case ReportHeadersEnum.AffectedDisplayName:
+                case ReportHeadersEnum.TipOriginatorDisplayName:
+                case ReportHeadersEnum.ResponsibleDisplayName: 
+                case ReportHeadersEnum.TipDestEmployeeDisplayName:
+                case ReportHeadersEnum.DisplayName:
+                case ReportHeadersEnum.TipResponsibleDisplayName:
+                case ReportHeadersEnum.PersonalToolOwnerDisplayName:
                     List<WcfEmployee> employees;
                     using (var dbConnection = DalFactory.GetDbConnection(dbConnectionString))
                     {
@@ -227,14 +227,14 @@ namespace ToolControlReports.Nodes
                     }
                     filterItemList.AddRange(employees.Select(x => new ReportFilterItem(x.Id, x.DisplayName)));
                     break;
-                case ReportHeadersEnum.LogActionType:
+                case ReportHeadersEnum.EventAction:
                     var logActionConverter = System.ComponentModel.TypeDescriptor.GetConverter(typeof(LogActions));
                     foreach (var _laVal in Enum.GetValues(typeof(LogActions)))
                     {
                         filterItemList.Add(new ReportFilterItem((int)_laVal, logActionConverter.ConvertToString(null, System.Globalization.CultureInfo.CurrentUICulture, _laVal)));
                     }
                     break;
-                case ReportHeadersEnum.MaintenanceTypeID:
+                case ReportHeadersEnum.MaintenanceType:
                     List<WcfMaintenanceType> mTypes;
                     using (var dbConnection4 = DalFactory.GetDbConnection(dbConnectionString))
                     {
@@ -243,15 +243,15 @@ namespace ToolControlReports.Nodes
                     }
                     filterItemList.AddRange(mTypes.Select(x => new ReportFilterItem(x.Id, x.DisplayName)));
                     break;
-                case ReportHeadersEnum.Status:
-                case ReportHeadersEnum.SortceStatus:
+                case ReportHeadersEnum.StatusName:
+                case ReportHeadersEnum.TipStatusName:
                     List<WcfStatusType> statuses;
                     using (var dbConnection5 = DalFactory.GetDbConnection(dbConnectionString))
                     {
                         dbConnection5.Open();
                         statuses = new WcfStatusTypeGetter(dbConnection5).GetAll();
                     }
-                    if (FilterColumn == ReportHeadersEnum.SortceStatus)
+                    if (FilterColumn == ReportHeadersEnum.TipStatusName)
                     {
                         // Only statuses whose id, read as ToolStatuses, is a tool process status
                         // are offered.
@@ -262,16 +262,16 @@ namespace ToolControlReports.Nodes
                         filterItemList.AddRange(statuses.Select(x => new ReportFilterItem(x.Id, x.DisplayName)));
                     }
                     break;
-                case ReportHeadersEnum.Quarantined:
-                case ReportHeadersEnum.IsAssemblyTool:
-                case ReportHeadersEnum.CkoBehaviorbool:
-                case ReportHeadersEnum.KittingUsedStatement:
+                case ReportHeadersEnum.NotificationsAllStatuses:
+                case ReportHeadersEnum.NotificationsAlerts:
+                case ReportHeadersEnum.NotificationsSendEmail:
+                case ReportHeadersEnum.NotificationsSendText:
 
                     // The ids 0 and 1 become the int parameter values compared against the column.
                     filterItemList.Add(new ReportFilterItem(0, GUIStrings.False));
                     filterItemList.Add(new ReportFilterItem(1, GUIStrings.True));
                     break;
-                case ReportHeadersEnum.ToolStorageLocationName:
+                case ReportHeadersEnum.Device:
                     using (var dbConnection8 = DalFactory.GetDbConnection(dbConnectionString))
                     {
                         dbConnection8.Open();
@@ -282,7 +282,7 @@ namespace ToolControlReports.Nodes
                        
                     }
                     break;
-                case ReportHeadersEnum.LiBatteryCondition:
+                case ReportHeadersEnum.BatteryState:
                     var batteryStateConverter = System.ComponentModel.TypeDescriptor.GetConverter(typeof(BatteryState));
                     filterItemList = new List<ReportFilterItem>();
                     foreach (var _batteryVal in Enum.GetValues(typeof(BatteryState)))
@@ -290,7 +290,7 @@ namespace ToolControlReports.Nodes
                         filterItemList.Add(new ReportFilterItem((int)_batteryVal, batteryStateConverter.ConvertToString(null, System.Globalization.CultureInfo.CurrentUICulture, _batteryVal)));
                     }
                     break;
-                case ReportHeadersEnum.UpdateType:
+                case ReportHeadersEnum.PendingUpdateType:
                     var pendingUpdateTypeEnumConverter = System.ComponentModel.TypeDescriptor.GetConverter(typeof(PendingUpdateTypes));
                     filterItemList = new List<ReportFilterItem>();
                     foreach (var _putVal in Enum.GetValues(typeof(PendingUpdateTypes)))
@@ -298,7 +298,7 @@ namespace ToolControlReports.Nodes
                         filterItemList.Add(new ReportFilterItem((int)_putVal, pendingUpdateTypeEnumConverter.ConvertToString(null, System.Globalization.CultureInfo.CurrentUICulture, _putVal)));
                     }
                     break;
-                case ReportHeadersEnum.ReportType:
+                case ReportHeadersEnum.ReportsType:
                     var reportTypeEnumConverter = System.ComponentModel.TypeDescriptor.GetConverter(typeof(ReportTypes));
                     filterItemList = new List<ReportFilterItem>();
                     foreach (var _reportType in Enum.GetValues(typeof(ReportTypes)))
@@ -306,7 +306,7 @@ namespace ToolControlReports.Nodes
                         filterItemList.Add(new ReportFilterItem((int)_reportType, reportTypeEnumConverter.ConvertToString(null, System.Globalization.CultureInfo.CurrentUICulture, _reportType)));
                     }
                     break;
-                case ReportHeadersEnum.FromLocationType:
+                case ReportHeadersEnum.LocationType:
                     var locationTypeEnumConverter = System.ComponentModel.TypeDescriptor.GetConverter(typeof(LocationTypes));
                     filterItemList = new List<ReportFilterItem>();
                     foreach (var _locationType in Enum.GetValues(typeof(LocationTypes)))
@@ -484,28 +484,28 @@ namespace ToolControlReports.Nodes
             // status column. Unmapped columns compare against themselves.
             switch (displayColumnName)
             {
-                case ReportHeadersEnum.CheckedInBy_EmployeeName:
-                    return ReportHeadersEnum.CheckedInEmployeeId;
-                case ReportHeadersEnum.ToolStorageLocationName:
-                    return ReportHeadersEnum.ToolStorageLocationId;
-                case ReportHeadersEnum.KittingEmployeeCreator:
-                    return ReportHeadersEnum.KittingCreatedSigninEId;
-                case ReportHeadersEnum.CheckedOutBy_EmployeeName:
-                    return ReportHeadersEnum.CheckedOutSigninEmployeeId;
-                case ReportHeadersEnum.CheckedOutEmployeeName:
-                    return ReportHeadersEnum.CheckedOutEmployeeId;
-                case ReportHeadersEnum.MaintenanceTypeID:
-                    return ReportHeadersEnum.MaintenanceCreationEvent;
-                case ReportHeadersEnum.KittingEmployeeCompleted:
-                    return ReportHeadersEnum.KittingCompletedSignoffEId;
-                case ReportHeadersEnum.LogActionType:
-                    return ReportHeadersEnum.LogAction;
-                case ReportHeadersEnum.CheckedInSignout_EmployeeName:
-                    return ReportHeadersEnum.CheckedInSignoutEmployeeId;
-                case ReportHeadersEnum.Status:
-                    return ReportHeadersEnum.ToolStatusEnum;
-                case ReportHeadersEnum.SortceStatus:
-                    return ReportHeadersEnum.ToolStatusEnum;
+                case ReportHeadersEnum.DisplayName:
+                    return ReportHeadersEnum.EmployeeID;
+                case ReportHeadersEnum.Device:
+                    return ReportHeadersEnum.ToolDeviceID;
+                case ReportHeadersEnum.AffectedDisplayName:
+                    return ReportHeadersEnum.AffectedEmployeeID;
+                case ReportHeadersEnum.ResponsibleDisplayName:
+                    return ReportHeadersEnum.ResponsibleEmployeeID;
+                case ReportHeadersEnum.TipResponsibleDisplayName:
+                    return ReportHeadersEnum.TipResponsibleEmployeeID;
+                case ReportHeadersEnum.MaintenanceType:
+                    return ReportHeadersEnum.MaintenanceTypeID;
+                case ReportHeadersEnum.TipOriginatorDisplayName:
+                    return ReportHeadersEnum.TipOriginatorEmployeeID;
+                case ReportHeadersEnum.EventAction:
+                    return ReportHeadersEnum.EventActionID;
+                case ReportHeadersEnum.PersonalToolOwnerDisplayName:
+                    return ReportHeadersEnum.PersonalToolOwnerEmployeeID;
+                case ReportHeadersEnum.StatusName:
+                    return ReportHeadersEnum.StatusTypeId;
+                case ReportHeadersEnum.TipStatusName:
+                    return ReportHeadersEnum.StatusTypeId;
                 default:
                     return displayColumnName;
             }

@@ -24,7 +24,7 @@ namespace ToolControlReports.Nodes
             WcfReportRequestData request,
             bool enableUiFeatures) : base(
                 parent: parent,
-                header: ReportHeadersEnum.ResponsibleEmployeeTitle,
+                header: ReportHeadersEnum.ResponsibleEmployeeObject,
                 isSelected: isSelected,
                 widthMultiplier: 0,
                 filterInfo: reportInfo,
@@ -44,10 +44,10 @@ namespace ToolControlReports.Nodes
             // list columns.
             children.Add(new ReportTreeNode(
                 parent: this,
-                header: ReportHeadersEnum.EmployeeRespList,
+                header: ReportHeadersEnum.ResponsibleDisplayName,
                 isSelected: false,
                 widthMultiplier: 2.5f,
-                filterInfo: new ReportListFilter(ReportHeadersEnum.EmployeeRespList, request, enableUiFeatures),
+                filterInfo: new ReportListFilter(ReportHeadersEnum.ResponsibleDisplayName, request, enableUiFeatures),
                 isTreeNodeAvailable: true,
                 isChildrenAvailable: null,
                 isColumnAvailable: true,
@@ -56,7 +56,7 @@ namespace ToolControlReports.Nodes
 
             children.Add(new ReportTreeNode(
                 parent: this,
-                header: ReportHeadersEnum.EmployeeRespRFIDTag,
+                header: ReportHeadersEnum.ResponsibleTitle,
                 isSelected: false,
                 widthMultiplier: 1,
                 filterInfo: new ReportStringFilter(),
@@ -68,7 +68,7 @@ namespace ToolControlReports.Nodes
 
             children.Add(new ReportTreeNode(
                 parent: this,
-                header: ReportHeadersEnum.EmployeeRespInventoryNumber,
+                header: ReportHeadersEnum.ResponsibleEmployeeCustomerID,
                 isSelected: false,
                 widthMultiplier: 1,
                 filterInfo: new ReportStringFilter(),
@@ -82,7 +82,7 @@ namespace ToolControlReports.Nodes
             // string filter.
             children.Add(new ReportTreeNode(
                 parent: this,
-                header: ReportHeadersEnum.EmployeeRespLastName,
+                header: ReportHeadersEnum.ResponsibleLastName,
                 isSelected: false,
                 widthMultiplier: 1,
                 filterInfo: new ReportStringFilter(),
@@ -94,7 +94,7 @@ namespace ToolControlReports.Nodes
 
             children.Add(new ReportTreeNode(
                 parent: this,
-                header: ReportHeadersEnum.EmployeeRespFirstName,
+                header: ReportHeadersEnum.ResponsibleFirstName,
                 isSelected: false,
                 widthMultiplier: 1,
                 filterInfo: new ReportStringFilter(),
@@ -106,7 +106,7 @@ namespace ToolControlReports.Nodes
 
             children.Add(new ReportTreeNode(
                 parent: this,
-                header: ReportHeadersEnum.EmployeeRespMiddleName,
+                header: ReportHeadersEnum.ResponsibleMiddleName,
                 isSelected: false,
                 widthMultiplier: 1,
                 filterInfo: new ReportStringFilter(),

@@ -25,7 +25,7 @@ namespace ToolControlReports.Nodes
             WcfReportRequestData request,
             bool enableUiFeatures) : base(
                 parent: parent,
-                header: ReportHeadersEnum.TipDestEmployee,
+                header: ReportHeadersEnum.TipDestEmployeeObject,
                 isSelected: isSelected,
                 widthMultiplier: 0,
                 filterInfo: reportInfo,
@@ -44,10 +44,10 @@ namespace ToolControlReports.Nodes
             // receives its own header, so it is tied to this column.
             children.Add(new ReportTreeNode(
                 parent: this,
-                header: ReportHeadersEnum.EmployeeTipDestList,
+                header: ReportHeadersEnum.TipDestEmployeeDisplayName,
                 isSelected: true,
                 widthMultiplier: 2.5f,
-                filterInfo: new ReportListFilter(ReportHeadersEnum.EmployeeTipDestList, request, enableUiFeatures),
+                filterInfo: new ReportListFilter(ReportHeadersEnum.TipDestEmployeeDisplayName, request, enableUiFeatures),
                 isTreeNodeAvailable: true,
                 isChildrenAvailable: null,
                 isColumnAvailable: true,
@@ -57,7 +57,7 @@ namespace ToolControlReports.Nodes
             // Identifier and name columns start unselected; each has its own string filter.
             children.Add(new ReportTreeNode(
                 parent: this,
-                header: ReportHeadersEnum.EmployeeTipDestRFIDTag,
+                header: ReportHeadersEnum.TipDestEmployeeTitle,
                 isSelected: false,
                 widthMultiplier: 1,
                 filterInfo: new ReportStringFilter(),
@@ -69,7 +69,7 @@ namespace ToolControlReports.Nodes
 
             children.Add(new ReportTreeNode(
                 parent: this,
-                header: ReportHeadersEnum.EmployeeTipDestInventoryNumber,
+                header: ReportHeadersEnum.TipDestEmployeeCustomerID,
                 isSelected: false,
                 widthMultiplier: 1,
                 filterInfo: new ReportStringFilter(),
@@ -81,7 +81,7 @@ namespace ToolControlReports.Nodes
 
             children.Add(new ReportTreeNode(
                 parent: this,
-                header: ReportHeadersEnum.EmployeeTipDestLastName,
+                header: ReportHeadersEnum.TipDestEmployeeLastName,
                 isSelected: false,
                 widthMultiplier: 1,
                 filterInfo: new ReportStringFilter(),
@@ -93,7 +93,7 @@ namespace ToolControlReports.Nodes
 
             children.Add(new ReportTreeNode(
                 parent: this,
-                header: ReportHeadersEnum.EmployeeTipDestFirstName,
+                header: ReportHeadersEnum.TipDestEmployeeFirstName,
                 isSelected: false,
                 widthMultiplier: 1,
                 filterInfo: new ReportStringFilter(),
@@ -105,7 +105,7 @@ namespace ToolControlReports.Nodes
 
             children.Add(new ReportTreeNode(
                 parent: this,
-                header: ReportHeadersEnum.EmployeeTipDestMiddleName,
+                header: ReportHeadersEnum.TipDestEmployeeMiddleName,
                 isSelected: false,
                 widthMultiplier: 1,
                 filterInfo: new ReportStringFilter(),

@@ -23,7 +23,7 @@ namespace ToolControlReports.Nodes
             ReportFilterInfo reportInfo,
             WcfReportRequestData request) : base(
                 parent: parent,
-                header: ReportHeadersEnum.TipDestLocation,
+                header: ReportHeadersEnum.TipDestLocationObject,
                 isSelected: isSelected,
                 widthMultiplier: 0,
                 filterInfo: reportInfo,
@@ -41,7 +41,7 @@ namespace ToolControlReports.Nodes
             // Only the queue column is preselected; all three columns use string filters.
             children.Add(new ReportTreeNode(
                 parent: this,
-                header: ReportHeadersEnum.ToolTipDestQueue,
+                header: ReportHeadersEnum.TipDestLocationName,
                 isSelected: true,
                 widthMultiplier: 2,
                 filterInfo: new ReportStringFilter(),
@@ -55,7 +55,7 @@ namespace ToolControlReports.Nodes
             // number.
             children.Add(new ReportTreeNode(
                 parent: this,
-                header: ReportHeadersEnum.ToolTipDestSequence,
+                header: ReportHeadersEnum.TipDestLocationCustomerID,
                 isSelected: false,
                 widthMultiplier: 1,
                 filterInfo: new ReportStringFilter(),
@@ -67,7 +67,7 @@ namespace ToolControlReports.Nodes
 
             children.Add(new ReportTreeNode(
                 parent: this,
-                header: ReportHeadersEnum.ToolTipDestLocation,
+                header: ReportHeadersEnum.TipDestLocationNotes,
                 isSelected: false,
                 widthMultiplier: 2,
                 filterInfo: new ReportStringFilter(),

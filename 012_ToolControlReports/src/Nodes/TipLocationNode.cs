@@ -23,7 +23,7 @@ namespace ToolControlReports.Nodes
             ReportFilterInfo reportInfo,
             WcfReportRequestData request) : base(
                 parent: parent,
-                header: ReportHeadersEnum.TipLocation,
+                header: ReportHeadersEnum.TipLocationObject,
                 isSelected: isSelected,
                 widthMultiplier: 0,
                 filterInfo: reportInfo,
@@ -42,7 +42,7 @@ namespace ToolControlReports.Nodes
             // unselected.
             children.Add(new ReportTreeNode(
                 parent: this,
-                header: ReportHeadersEnum.TipSerialNumber,
+                header: ReportHeadersEnum.TipLocationName,
                 isSelected: true,
                 widthMultiplier: 2,
                 filterInfo: new ReportStringFilter(),
@@ -54,7 +54,7 @@ namespace ToolControlReports.Nodes
 
             children.Add(new ReportTreeNode(
                 parent: this,
-                header: ReportHeadersEnum.TipCellNumber,
+                header: ReportHeadersEnum.TipLocationCustomerID,
                 isSelected: false,
                 widthMultiplier: 1,
                 filterInfo: new ReportStringFilter(),
@@ -66,7 +66,7 @@ namespace ToolControlReports.Nodes
 
             children.Add(new ReportTreeNode(
                 parent: this,
-                header: ReportHeadersEnum.TipInventoryNumber,
+                header: ReportHeadersEnum.TipLocationNotes,
                 isSelected: false,
                 widthMultiplier: 2,
                 filterInfo: new ReportStringFilter(),
@@ -80,7 +80,7 @@ namespace ToolControlReports.Nodes
             // numeric.
             children.Add(new ReportTreeNode(
                 parent: this,
-                header: ReportHeadersEnum.TipName,
+                header: ReportHeadersEnum.TipCompartment,
                 isSelected: true,
                 widthMultiplier: 1,
                 filterInfo: new ReportIntFilter(),

@@ -32,7 +32,7 @@ namespace ToolControlReports.Nodes
 
                 : base(
                       parent
-                    , ReportHeadersEnum.STORAGE_LOCATION
+                    , ReportHeadersEnum.ToolLocationObject
                     , isSelected
                     , 0
                     , filterInfo
@@ -43,19 +43,19 @@ namespace ToolControlReports.Nodes
             var children = new ObservableCollectionRange<ReportTreeNode>();
             children.Add(new ReportTreeNode(
                   parent: this
-                , header: ReportHeadersEnum.DEVICE_SERIAL_NO
+                , header: ReportHeadersEnum.ToolStorageLocationName
                 , isSelected: true
                 , widthMultiplier: 2F
                 , filterInfo: new ReportStringFilter()));
             children.Add(new ReportTreeNode(
                   parent: this
-                , header: ReportHeadersEnum.TOOL_CATEGORY
+                , header: ReportHeadersEnum.ToolStorageCustomerID
                 , isSelected: false
                 , widthMultiplier: 1F
                 , filterInfo: new ReportStringFilter()));
             children.Add(new ReportTreeNode(
                   parent: this
-                , header: ReportHeadersEnum.TOOL_MANUFACTURER
+                , header: ReportHeadersEnum.ToolStorageLocationNotes
                 , isSelected: false
                 , widthMultiplier: 2F
                 , filterInfo: new ReportStringFilter()));

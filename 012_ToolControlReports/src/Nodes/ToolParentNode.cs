@@ -35,7 +35,7 @@ namespace ToolControlReports.Nodes
 
                 : base(
                       parent
-                    , ReportHeadersEnum.TOOL_PARENT
+                    , ReportHeadersEnum.ToolParentObject
                     , isSelected
                     , 0
                     , filterInfo
@@ -45,25 +45,25 @@ namespace ToolControlReports.Nodes
             var children = new ObservableCollectionRange<ReportTreeNode>();
             children.Add(new ReportTreeNode(
                   parent: this
-                , header: ReportHeadersEnum.PARENT_TOOL_PART_NUMBER
+                , header: ReportHeadersEnum.ParentPartNumber
                 , isSelected: false
                 , widthMultiplier: 1F
                 , filterInfo: new ReportStringFilter()));
             children.Add(new ReportTreeNode(
                   parent: this
-                , header: ReportHeadersEnum.PARENT_TOOL_DESCRIPTION
+                , header: ReportHeadersEnum.ParentDescription
                 , isSelected: false
                 , widthMultiplier: 1F
                 , filterInfo: new ReportStringFilter()));
             children.Add(new ReportTreeNode(
                   parent: this
-                , header: ReportHeadersEnum.PARENT_TOOL_CUSTOMER_ID
+                , header: ReportHeadersEnum.ParentCustomerID
                 , isSelected: false
                 , widthMultiplier: 1F
                 , filterInfo: new ReportStringFilter()));
             children.Add(new ReportTreeNode(
                   parent: this
-                , header: ReportHeadersEnum.PARENT_TOOL_SERIAL_NUMBER
+                , header: ReportHeadersEnum.ParentSerialNumber
                 , isSelected: false
                 , widthMultiplier: 1F
                 , filterInfo: new ReportStringFilter()));
@@ -77,23 +77,23 @@ namespace ToolControlReports.Nodes
             // instead of a fixed header.
             children.Add(new UserDefinedFieldNode(
                   parent: this
-                , columnHeader: ReportHeadersEnum.PARENT_UDF1
+                , columnHeader: ReportHeadersEnum.ParentUser01New
                 , isSelected: false
                 , request: request));
             children.Add(new UserDefinedFieldNode(
                   parent: this
-                , columnHeader: ReportHeadersEnum.PARENT_UDF2
+                , columnHeader: ReportHeadersEnum.ParentUser02New
                 , isSelected: false
                 , request: request));
             children.Add(new ReportTreeNode(
                   parent: this
-                , header: ReportHeadersEnum.PARENT_TOOL_TAG
+                , header: ReportHeadersEnum.ParentTag
                 , isSelected: false
                 , widthMultiplier: 1F
                 , filterInfo: new ReportStringFilter()));
             children.Add(new ReportTreeNode(
                   parent: this
-                , header: ReportHeadersEnum.PARENT_TOOL_LOCATION
+                , header: ReportHeadersEnum.ParentLocation
                 , isSelected: false
                 , widthMultiplier: 1F
                 , filterInfo: new ReportStringFilter()));

@@ -21,7 +21,6 @@ namespace ToolControlReports.Nodes
                 new ReportTreeNode(this, ReportHeadersEnum.TotalQuantity, false, 1f, new ReportFloatFilter()),
                 new ReportTreeNode(this, ReportHeadersEnum.AvailableQuantity, false, 1f, new ReportFloatFilter()),
                 new ReportTreeNode(this, ReportHeadersEnum.TotalIssuedQuantity, false, 1f, new ReportFloatFilter()),
-                new ReportTreeNode(this, ReportHeadersEnum.ToolAlarmQuantity, false, 1f, new ReportFloatFilter()),
             });
         }
     }

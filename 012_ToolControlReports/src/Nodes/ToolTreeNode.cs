@@ -35,39 +35,39 @@ namespace ToolControlReports.Nodes
                              Boolean includeAssignedToolEmployee = true,
                              Boolean basicInfoOnly = false,
                              List<WcfUserDefinedField> userDefinedFieldInfo = null )
-            : base( parent, ReportHeadersEnum.Tool, isSelected, 0, filterInfo, true, null, true, null, null, null, true )
+            : base( parent, ReportHeadersEnum.ToolObject, isSelected, 0, filterInfo, true, null, true, null, null, null, true )
         {
             var newChildren = new ObservableCollectionRange<ReportTreeNode>();
-            newChildren.Add( new ReportTreeNode( this, ReportHeadersEnum.CribName, true, 1,    new ReportStringFilter() ) );
+            newChildren.Add( new ReportTreeNode( this, ReportHeadersEnum.PartNumber, true, 1,    new ReportStringFilter() ) );
             // With basicInfoOnly set, tool code, equipment type and asset number start unselected,
             // leaving crib name as the only preselected column.
-            newChildren.Add( new ReportTreeNode( this, ReportHeadersEnum.ToolCode, !basicInfoOnly, 1,    new ReportStringFilter() ) );
-            newChildren.Add( new ReportTreeNode( this, ReportHeadersEnum.ToolType, false, 1,    new ReportStringFilter() ) );
-            newChildren.Add( new ReportTreeNode( this, ReportHeadersEnum.MfgCode, false, 1,    new ReportStringFilter() ) );
-            newChildren.Add( new ReportTreeNode( this, ReportHeadersEnum.EquipmentType, !basicInfoOnly, 1,    new ReportIntFilter() ) );
-            newChildren.Add( new ReportTreeNode( this, ReportHeadersEnum.AssetNumber, !basicInfoOnly, 1,    new ReportIntFilter() ) );
-            newChildren.Add( new ReportTreeNode( this, ReportHeadersEnum.WarehouseId, false, 1,    new ReportIntFilter() ) );
-            newChildren.Add( new ReportTreeNode( this, ReportHeadersEnum.LocationId, false, 1,    new ReportIntFilter(), true, null, true, null, null, null, false, false, true ) );
-            newChildren.Add( new UserDefinedFieldNode( this, ReportHeadersEnum.UserDefinedFieldV, false, request ) );
-            newChildren.Add( new UserDefinedFieldNode( this, ReportHeadersEnum.UserDefinedFieldW, false, request ) );
+            newChildren.Add( new ReportTreeNode( this, ReportHeadersEnum.Description, !basicInfoOnly, 1,    new ReportStringFilter() ) );
+            newChildren.Add( new ReportTreeNode( this, ReportHeadersEnum.ToolCustomerID, false, 1,    new ReportStringFilter() ) );
+            newChildren.Add( new ReportTreeNode( this, ReportHeadersEnum.SerialNumber, false, 1,    new ReportStringFilter() ) );
+            newChildren.Add( new ReportTreeNode( this, ReportHeadersEnum.Drawer, !basicInfoOnly, 1,    new ReportIntFilter() ) );
+            newChildren.Add( new ReportTreeNode( this, ReportHeadersEnum.ToolID, !basicInfoOnly, 1,    new ReportIntFilter() ) );
+            newChildren.Add( new ReportTreeNode( this, ReportHeadersEnum.MasterToolID, false, 1,    new ReportIntFilter() ) );
+            newChildren.Add( new ReportTreeNode( this, ReportHeadersEnum.ToolHomeLocationID, false, 1,    new ReportIntFilter(), true, null, true, null, null, null, false, false, true ) );
+            newChildren.Add( new UserDefinedFieldNode( this, ReportHeadersEnum.User01New, false, request ) );
+            newChildren.Add( new UserDefinedFieldNode( this, ReportHeadersEnum.User02New, false, request ) );
             newChildren.Add( new ReportTreeNode( this, ReportHeadersEnum.IssueBehavior, false, 1,    new ReportListFilter( ReportHeadersEnum.IssueBehavior, request, enableUiFeatures ), false, true, true, null, null, new IssueBehaviorReportDataConverter() ) );
-            newChildren.Add( new ReportTreeNode( this, ReportHeadersEnum.ChecksumOrUniqueID, false, 1,    null, true, null, false, null, null, new HexStringReportDataConverter() ) );
-            newChildren.Add( new ReportTreeNode( this, ReportHeadersEnum.RoughCribLocation, false, 1,    new ReportStringFilter() ) );
-            newChildren.Add( new ReportTreeNode( this, ReportHeadersEnum.XLocation, false, 1.25f, new ReportIntFilter() ) );
-            newChildren.Add( new ReportTreeNode( this, ReportHeadersEnum.YLocation, false, 1.25f, new ReportIntFilter() ) );
+            newChildren.Add( new ReportTreeNode( this, ReportHeadersEnum.Tag, false, 1,    null, true, null, false, null, null, new HexStringReportDataConverter() ) );
+            newChildren.Add( new ReportTreeNode( this, ReportHeadersEnum.Units, false, 1,    new ReportStringFilter() ) );
+            newChildren.Add( new ReportTreeNode( this, ReportHeadersEnum.PocketTolerance, false, 1.25f, new ReportIntFilter() ) );
+            newChildren.Add( new ReportTreeNode( this, ReportHeadersEnum.MasterTolerance, false, 1.25f, new ReportIntFilter() ) );
             newChildren.Add( new ToolParentNode( this, false, null, request ) );
             // The collection is filled before assignment, so Children is replaced once rather than
             // growing item by item.
             this.Children = newChildren;
 
             if( includeStackedToolStatus )
-                Children.Add( new ReportTreeNode( this, ReportHeadersEnum.IssueStatus, false, 1.25f, null, true, null, false ) );
+                Children.Add( new ReportTreeNode( this, ReportHeadersEnum.ToolStatusesStacked, false, 1.25f, null, true, null, false ) );
             
             if( includeIssuedToolEmployee )
-                Children.Add( new ReportTreeNode( this, ReportHeadersEnum.IssuedToolEmployee, false, 2.5f,    new ReportStringFilter(), true, null, true ) );
+                Children.Add( new ReportTreeNode( this, ReportHeadersEnum.IssuedToolEmployeeName, false, 2.5f,    new ReportStringFilter(), true, null, true ) );
 
             if( includeAssignedToolEmployee ) 
-                this.Children.Add( new ReportTreeNode( this, ReportHeadersEnum.AssignedToolEmployee, false, 1, new ReportStringFilter(), true, null, true ) );
+                this.Children.Add( new ReportTreeNode( this, ReportHeadersEnum.AssignedEmployeeName, false, 1, new ReportStringFilter(), true, null, true ) );
 
             // Null means the caller supplied no field list, so one is read from the database using
             // the request's connection string. An empty list is treated as already loaded and

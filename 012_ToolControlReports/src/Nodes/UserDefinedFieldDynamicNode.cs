@@ -90,7 +90,7 @@ namespace ToolControlReports.Nodes
             }
             if (mUserDefinedFieldInfo is null)
             {
-                ColumnHeader = ReportHeadersEnum.EMPLOYEE_NOTFOUND;
+                ColumnHeader = ReportHeadersEnum.UnsupportedColumn;
                 mDisplayName = GUIStrings.NotFound;
                 FilterInfo = null;
             }

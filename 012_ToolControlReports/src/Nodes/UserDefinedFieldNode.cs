@@ -69,8 +69,8 @@ namespace ToolControlReports.Nodes
             , DbConnectionStringBuilder dbConnectionString)
         {
             var isFirstField =
-                (columnHeader == ReportHeadersEnum.EMPLOYEE_UDF1) ||
-                (columnHeader == ReportHeadersEnum.PARENT_UDF1);
+                (columnHeader == ReportHeadersEnum.User01New) ||
+                (columnHeader == ReportHeadersEnum.ParentUser01New);
             using (var connection = DalFactory.GetDbConnection(dbConnectionString))
             {
                 connection.Open();
@@ -91,8 +91,8 @@ namespace ToolControlReports.Nodes
                 }
                 // Parent columns get a localized "Parent " prefix so they can be told apart from
                 // the employee fields with the same title.
-                if ((columnHeader == ReportHeadersEnum.PARENT_UDF1) ||
-                    (columnHeader == ReportHeadersEnum.PARENT_UDF2)
+                if ((columnHeader == ReportHeadersEnum.ParentUser01New) ||
+                    (columnHeader == ReportHeadersEnum.ParentUser02New)
                     )
                 {
                     return ToolControlSystem.LocalizedText.GUIStrings.Parent + " " + udfTitle;

@@ -38,21 +38,21 @@ namespace ToolControlReports.Reports
                 List<ReportTreeNode> childList = new List<ReportTreeNode>
                 {
                     new ReportTreeNode(RootNode,
-                                       ReportHeadersEnum.AutomationsDiagnosticsReport_PLCAddress,
+                                       ReportHeadersEnum.AutomationsId,
                                        true,
                                        1.0F,
                                        new ReportIntFilter(),
                                        true),
 
                     new ReportTreeNode(RootNode,
-                                       ReportHeadersEnum.AutomationsDiagnosticsReport_ComPort,
+                                       ReportHeadersEnum.AutomationsName,
                                        true,
                                        1.0F,
                                        new ReportStringFilter(),
                                        true),
 
                     new ReportTreeNode(RootNode,
-                                       ReportHeadersEnum.AutomationsDiagnosticsReport_Busy,
+                                       ReportHeadersEnum.AutomationsTrigger,
                                        true,
                                        1.0F,
                                        new ReportStringFilter(),
@@ -64,14 +64,14 @@ namespace ToolControlReports.Reports
                                        new LogActionsReportDataConverter()),
 
                     new ReportTreeNode(RootNode,
-                                       ReportHeadersEnum.AutomationsDiagnosticsReport_ID,
+                                       ReportHeadersEnum.AutomationsTriggerId,
                                        true,
                                        1.0F,
                                        new ReportIntFilter(),
                                        true),
 
                     new ReportTreeNode(RootNode,
-                                       ReportHeadersEnum.AutomationsDiagnosticsReport_Manufacturer,
+                                       ReportHeadersEnum.AutomationsConditionalString,
                                        true,
                                        1.0F,
                                        new ReportStringFilter(),
@@ -83,14 +83,14 @@ namespace ToolControlReports.Reports
                                        new AutomationConditionalReportDataConverter()),
 
                     new ReportTreeNode(RootNode,
-                                       ReportHeadersEnum.AutomationsDiagnosticsReport_Model,
+                                       ReportHeadersEnum.AutomationsConditionalInfo,
                                        true,
                                        1.0F,
                                        new ReportStringFilter(),
                                        true),
 
                     new ReportTreeNode(RootNode,
-                                       ReportHeadersEnum.AutomationsDiagnosticsReport_Action,
+                                       ReportHeadersEnum.AutomationsActionString,
                                        true,
                                        1.0F,
                                        new ReportStringFilter(),
@@ -102,7 +102,7 @@ namespace ToolControlReports.Reports
                                        new AutomationActionReportDataConverter()),
 
                     new ReportTreeNode(RootNode,
-                                       ReportHeadersEnum.AutomationsDiagnosticsReport_Status,
+                                       ReportHeadersEnum.AutomationsActionInfo,
                                        true,
                                        1.0F,
                                        new ReportStringFilter(),

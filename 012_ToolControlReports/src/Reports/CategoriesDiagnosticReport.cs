@@ -33,14 +33,14 @@ namespace ToolControlReports.Reports
                 List<ReportTreeNode> childList = new List<ReportTreeNode>
                 {
                     new ReportTreeNode(RootNode,
-                                       ReportHeadersEnum.CategoriesReport_ID,
+                                       ReportHeadersEnum.CategoryId,
                                        true,
                                        1.0F,
                                        new ReportIntFilter(),
                                        true),
 
                     new ReportTreeNode(RootNode,
-                                       ReportHeadersEnum.CategoriesReport_Name,
+                                       ReportHeadersEnum.CategoryName,
                                        true,
                                        1.0F,
                                        new ReportStringFilter(),

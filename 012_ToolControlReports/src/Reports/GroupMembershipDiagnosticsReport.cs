@@ -25,9 +25,9 @@ namespace ToolControlReports.Reports {
          // The default root node's children are extended in place, with no UI-thread dispatch.
          var children = RootNode.Children;
          var childList = new List<ReportTreeNode> {
-            new ReportTreeNode(RootNode, ReportHeadersEnum.Name, true, 1.0f, new ReportStringFilter(), true),
+            new ReportTreeNode(RootNode, ReportHeadersEnum.GroupName, true, 1.0f, new ReportStringFilter(), true),
             new ReportTreeNode(RootNode, ReportHeadersEnum.GroupID, true, 1.0f, new ReportIntFilter(), true),
-            new ReportTreeNode(RootNode, ReportHeadersEnum.IsPrimaryGroupMembership, true, 1.0f, new ReportListFilter(ReportHeadersEnum.IsPrimaryGroupMembership, request, enableUiFeatures), true),
+            new ReportTreeNode(RootNode, ReportHeadersEnum.EmployeeDeactivated, true, 1.0f, new ReportListFilter(ReportHeadersEnum.EmployeeDeactivated, request, enableUiFeatures), true),
             new ReportTreeNode(RootNode, ReportHeadersEnum.EmployeeID, true, 1.0f, new ReportIntFilter(), true),
          };
          children.AddRange(childList, false);

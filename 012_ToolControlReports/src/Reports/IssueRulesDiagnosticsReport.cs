@@ -22,11 +22,11 @@ namespace ToolControlReports.Reports {
          }
          var childList = new List<ReportTreeNode> {
             new ReportTreeNode(RootNode, ReportHeadersEnum.CategoryId, true, 1.0f, new ReportIntFilter(), true),
-            new ReportTreeNode(RootNode, ReportHeadersEnum.IssueRestriction, true, 1.0f, new ReportStringFilter(), true),
+            new ReportTreeNode(RootNode, ReportHeadersEnum.IssueRulesName, true, 1.0f, new ReportStringFilter(), true),
             new ReportTreeNode(RootNode, ReportHeadersEnum.CategoryName, true, 1.0f, new ReportStringFilter(), true),
-            new ReportTreeNode(RootNode, ReportHeadersEnum.CategoryRule, true, 1.0f, new ReportStringFilter(), true, default(bool?), true, default(bool?), default(bool?), 
+            new ReportTreeNode(RootNode, ReportHeadersEnum.IssueRulesRuleString, true, 1.0f, new ReportStringFilter(), true, default(bool?), true, default(bool?), default(bool?), 
                new IssueRulesRuleReportDataConverter()),
-            new ReportTreeNode(RootNode, ReportHeadersEnum.CategoryPath, true, 1.0f, new ReportStringFilter(), true),
+            new ReportTreeNode(RootNode, ReportHeadersEnum.IssueRulesRuleInfo, true, 1.0f, new ReportStringFilter(), true),
             
          };
          // Children are assigned on the UI thread because the tree is bound to the UI; exceptions

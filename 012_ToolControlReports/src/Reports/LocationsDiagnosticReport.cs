@@ -40,16 +40,16 @@ namespace ToolControlReports.Reports
             // true, and BuildWhereList reads that selection.
             List<ReportTreeNode> childList =
             [
-                new(RootNode, ReportHeadersEnum.TLocationID,           true, 1.0F, new ReportIntFilter()),
-                new(RootNode, ReportHeadersEnum.TLocationType,         true, 1.0F, new ReportListFilter(ReportHeadersEnum.TLocationType, request, enableUiFeatures), true,
+                new(RootNode, ReportHeadersEnum.LocationId,           true, 1.0F, new ReportIntFilter()),
+                new(RootNode, ReportHeadersEnum.LocationType,         true, 1.0F, new ReportListFilter(ReportHeadersEnum.LocationType, request, enableUiFeatures), true,
                     null, true, null, null, new LocationTypesReportDataConverter()),
-                new(RootNode, ReportHeadersEnum.TLocationName,         true, 1.0F, new ReportStringFilter()),
-                new(RootNode, ReportHeadersEnum.TLocationSystemID,     true, 1.0F, new ReportStringFilter()),
-                new(RootNode, ReportHeadersEnum.TLocationParentName,   true, 1.0F, new ReportStringFilter()),
-                new(RootNode, ReportHeadersEnum.TLocationSystemUsedID, true, 1.0F, new ReportIntFilter()),
-                new(RootNode, ReportHeadersEnum.TLocationDisplayDir,   true, 1.0F, new ReportStringFilter()),
-                new(RootNode, ReportHeadersEnum.TLocationExcelDir,     true, 1.0F, new ReportStringFilter()),
-                new(RootNode, ReportHeadersEnum.TLocationDeactivated,  includeDeactivated, 1.0F, null, true, null, false),
+                new(RootNode, ReportHeadersEnum.LocationName,         true, 1.0F, new ReportStringFilter()),
+                new(RootNode, ReportHeadersEnum.LocationCustomerId,     true, 1.0F, new ReportStringFilter()),
+                new(RootNode, ReportHeadersEnum.ParentLocationName,   true, 1.0F, new ReportStringFilter()),
+                new(RootNode, ReportHeadersEnum.ParentLocationId, true, 1.0F, new ReportIntFilter()),
+                new(RootNode, ReportHeadersEnum.LocationNotes,   true, 1.0F, new ReportStringFilter()),
+                new(RootNode, ReportHeadersEnum.ParentLocationCustomerId,     true, 1.0F, new ReportStringFilter()),
+                new(RootNode, ReportHeadersEnum.LocationDeactivated,  includeDeactivated, 1.0F, null, true, null, false),
             ];
 
             // Children are assigned on the UI thread because the tree is bound to the UI.
@@ -76,7 +76,7 @@ namespace ToolControlReports.Reports
 
         protected override IEnumerable<string> BuildWhereList(List<ReportHeader> headers, List<DbParameter> parameters)
         {
-            ReportTreeNode? node = RootNode.GetHeaderNode(ReportHeadersEnum.TLocationDeactivated);
+            ReportTreeNode? node = RootNode.GetHeaderNode(ReportHeadersEnum.LocationDeactivated);
             // Selecting the Deactivated column drops the active-only condition, so both active and
             // deactivated locations are listed.
             if (node?.ColumnSelected ?? false)
@@ -97,7 +97,7 @@ namespace ToolControlReports.Reports
             if (includedTypes == null)
                 return;
 
-            ReportTreeNode? locTypeNode = RootNode.GetHeaderNode(ReportHeadersEnum.TLocationType);
+            ReportTreeNode? locTypeNode = RootNode.GetHeaderNode(ReportHeadersEnum.LocationType);
             if (locTypeNode == null)
             {
                 Log.Write(Log.Type.Debug, "LocationType node unexpectedly missing");

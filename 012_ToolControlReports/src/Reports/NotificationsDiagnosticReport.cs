@@ -36,15 +36,15 @@ namespace ToolControlReports.Reports
 
             List<ReportTreeNode> childList =
             [
-                new(RootNode, HeaderEnum.NotificationLocationId,  true, 1.0f, new ReportIntFilter()),
-                new(RootNode, HeaderEnum.NotificationMessageText, true, 1.0f, new ReportStringFilter()),
-                new(RootNode, HeaderEnum.NotificationAlarmText,   true, 1.0f, new ReportStringFilter()),
+                new(RootNode, HeaderEnum.NotificationsId,  true, 1.0f, new ReportIntFilter()),
+                new(RootNode, HeaderEnum.SourceLocation, true, 1.0f, new ReportStringFilter()),
+                new(RootNode, HeaderEnum.GroupName,   true, 1.0f, new ReportStringFilter()),
                 new EmployeeTreeNode(RootNode, true, null, request, enableUiFeatures, false),
-                new(RootNode, HeaderEnum.NotificationLocationSource,      true, 1.0f, new ReportListFilter(HeaderEnum.NotificationLocationSource, request, enableUiFeatures)),
-                new(RootNode, HeaderEnum.NotificationLocationDestination, true, 1.0f, new ReportListFilter(HeaderEnum.NotificationLocationDestination, request, enableUiFeatures)),
-                new(RootNode, HeaderEnum.NotificationType,                true, 1.0f, new ReportListFilter(HeaderEnum.NotificationType, request, enableUiFeatures)),
-                new(RootNode, HeaderEnum.NotificationStatus,              true, 1.0f, new ReportListFilter(HeaderEnum.NotificationStatus, request, enableUiFeatures)),
-                new(RootNode, HeaderEnum.NotificationReceivedTime,        true, 1.0f, new ReportListFilter(HeaderEnum.NotificationReceivedTime, request, enableUiFeatures)),
+                new(RootNode, HeaderEnum.StatusName,      true, 1.0f, new ReportListFilter(HeaderEnum.StatusName, request, enableUiFeatures)),
+                new(RootNode, HeaderEnum.NotificationsAllStatuses, true, 1.0f, new ReportListFilter(HeaderEnum.NotificationsAllStatuses, request, enableUiFeatures)),
+                new(RootNode, HeaderEnum.NotificationsAlerts,                true, 1.0f, new ReportListFilter(HeaderEnum.NotificationsAlerts, request, enableUiFeatures)),
+                new(RootNode, HeaderEnum.NotificationsSendEmail,              true, 1.0f, new ReportListFilter(HeaderEnum.NotificationsSendEmail, request, enableUiFeatures)),
+                new(RootNode, HeaderEnum.NotificationsSendText,        true, 1.0f, new ReportListFilter(HeaderEnum.NotificationsSendText, request, enableUiFeatures)),
             ];
 
             // The tree is bound to the UI, so Children is replaced on the UI thread. Exceptions

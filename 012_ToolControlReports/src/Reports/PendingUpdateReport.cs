@@ -33,12 +33,12 @@ namespace ToolControlReports.Reports
 
             List<ReportTreeNode> childList =
             [
-                new(RootNode, HeaderEnum.UpdateID,            true, 1.0f, new ReportIntFilter()),
-                new(RootNode, HeaderEnum.UpdateType,          true, 1.0f, new ReportListFilter(HeaderEnum.UpdateType, request, enableUiFeatures),          true, null, true, null, null, new PendingUpdateTypeReportDataConverter()),
-                new(RootNode, HeaderEnum.UpdateLocationID,    true, 1.0f, new ReportIntFilter()),
-                new(RootNode, HeaderEnum.UpdateDeviceID,      true, 1.0f, new ReportIntFilter()),
-                new(RootNode, HeaderEnum.UpdateItemID,        true, 1.0f, new ReportIntFilter()),
-                new(RootNode, HeaderEnum.UpdateDeactivatedAt, true, 1.0f, new ReportDateTimeFilter(false, false)),
+                new(RootNode, HeaderEnum.PendingUpdateID,            true, 1.0f, new ReportIntFilter()),
+                new(RootNode, HeaderEnum.PendingUpdateType,          true, 1.0f, new ReportListFilter(HeaderEnum.PendingUpdateType, request, enableUiFeatures),          true, null, true, null, null, new PendingUpdateTypeReportDataConverter()),
+                new(RootNode, HeaderEnum.PendingUpdateUpdateID,    true, 1.0f, new ReportIntFilter()),
+                new(RootNode, HeaderEnum.PendingUpdateSecondaryID,      true, 1.0f, new ReportIntFilter()),
+                new(RootNode, HeaderEnum.PendingUpdateToolID,        true, 1.0f, new ReportIntFilter()),
+                new(RootNode, HeaderEnum.PendingUpdateTimeUpdated, true, 1.0f, new ReportDateTimeFilter(false, false)),
 
                 new DeviceLocationNode(RootNode, true, null, request, enableUiFeatures, false, true),
 

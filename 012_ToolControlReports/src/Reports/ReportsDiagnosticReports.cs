@@ -38,27 +38,27 @@ namespace ToolControlReports.Reports
                 // Report ID
                 List<Nodes.ReportTreeNode> childList = new List<Nodes.ReportTreeNode>
                 {
-                    new Nodes.ReportTreeNode(RootNode, ReportHeadersEnum.ReportID, true, 1f,
+                    new Nodes.ReportTreeNode(RootNode, ReportHeadersEnum.ReportsId, true, 1f,
                         new Nodes.ReportIntFilter(), true, null, true),
 
                     // Report Name
-                    new Nodes.ReportTreeNode(RootNode, ReportHeadersEnum.ReportName, true, 1f,
+                    new Nodes.ReportTreeNode(RootNode, ReportHeadersEnum.ReportsName, true, 1f,
                         new Nodes.ReportStringFilter(), true, null, true),
                     
                     // Report Description
-                    new Nodes.ReportTreeNode(RootNode, ReportHeadersEnum.ReportDescription, true, 1f,
+                    new Nodes.ReportTreeNode(RootNode, ReportHeadersEnum.ReportsDescription, true, 1f,
                         new Nodes.ReportStringFilter(), true, null, true),
 
                     // Report Type
-                    new Nodes.ReportTreeNode(RootNode, ReportHeadersEnum.ReportType, true, 1f,
-                        new Nodes.ReportListFilter(ReportHeadersEnum.ReportType, request, enableUiFeatures), true, null, true,
+                    new Nodes.ReportTreeNode(RootNode, ReportHeadersEnum.ReportsType, true, 1f,
+                        new Nodes.ReportListFilter(ReportHeadersEnum.ReportsType, request, enableUiFeatures), true, null, true,
                         converter: new ReportsTypeReportDataConverter()),
 
                     // Report Owner
                     new Nodes.EmployeeTreeNode(RootNode, true, null, request, enableUiFeatures),
 
                     // Report Created On
-                    new Nodes.ReportTreeNode(RootNode, ReportHeadersEnum.ReportCreatedOnDateTime, true, 1f,
+                    new Nodes.ReportTreeNode(RootNode, ReportHeadersEnum.ReportsData, true, 1f,
                         new Nodes.ReportStringFilter(), true, null, true),
                 };
 

@@ -38,31 +38,31 @@ namespace ToolControlReports.Reports
             }
             else
             {
-                var quantityHeaders = new List<ReportHeadersEnum>()
+                var groupByHeaders = new List<ReportHeadersEnum>()
                 {
-                    ReportHeadersEnum.ToolQuantity,
-                    ReportHeadersEnum.ToolStorageQuantity,
-                    ReportHeadersEnum.ToolPocketQuantity,
-                    ReportHeadersEnum.ToolCompartmentQuantity,
-                    ReportHeadersEnum.ToolAvailableStorageQuantity,
-                    ReportHeadersEnum.ToolAvailablePocketQuantity,
-                    ReportHeadersEnum.ToolAvailableCompartmentQuantity,
-                    ReportHeadersEnum.ToolTransferQuantity,
-                    ReportHeadersEnum.ToolAvailableTransferQuantity,
-                    ReportHeadersEnum.ToolIssuedQuantity,
-                    ReportHeadersEnum.ToolAccountableQuantity,
-                    ReportHeadersEnum.ToolAvailableQuantity
+                    ReportHeadersEnum.GroupByParentToolPartNumber,
+                    ReportHeadersEnum.GroupByParentToolDescription,
+                    ReportHeadersEnum.GroupByParentToolCustomerID,
+                    ReportHeadersEnum.GroupByParentSerialNumber,
+                    ReportHeadersEnum.GroupByParentToolID,
+                    ReportHeadersEnum.GroupByParentUser01,
+                    ReportHeadersEnum.GroupByParentUser02,
+                    ReportHeadersEnum.GroupByParentTag,
+                    ReportHeadersEnum.GroupByParentChildLocation,
+                    ReportHeadersEnum.GroupByDrawer,
+                    ReportHeadersEnum.GroupByStorageLocationName,
+                    ReportHeadersEnum.GroupByStorageLocationCustomerID
                 };
                 
                 var quantityNode = new Nodes.ToolQuantityNode(this.RootNode);
-                // Alarm quantity is selected by default; First throws if ToolQuantityNode ever
+                // Total quantity is selected by default; First throws if ToolQuantityNode ever
                 // lacks that header.
-                quantityNode.Children.First(x => x.ColumnHeader == ReportHeadersEnum.ToolAlarmQuantity).ColumnSelected = true;
+                quantityNode.Children.First(x => x.ColumnHeader == ReportHeadersEnum.TotalQuantity).ColumnSelected = true;
 
                 this.RootNode.Children.AddRange(new List<Nodes.ReportTreeNode>()
                 {
                     // Group By
-                    new Nodes.GroupByNode(this.RootNode, quantityHeaders, false, null),				
+                    new Nodes.GroupByNode(this.RootNode, groupByHeaders, false, null),				
 
                     // Storage Locations
                     new Nodes.ToolLocationNode(this.RootNode, false, null),
@@ -77,14 +77,14 @@ namespace ToolControlReports.Reports
                     quantityNode,
 
                     // Deleted Items
-                    new Nodes.ReportTreeNode(this.RootNode, ReportHeadersEnum.DeletedItems, false, 1f, null, true, null, false)
+                    new Nodes.ReportTreeNode(this.RootNode, ReportHeadersEnum.ToolDeactivated, false, 1f, null, true, null, false)
                 }, false);
             }
 
             // This runs for supplied trees too, so the deleted-items entry always shows its own
             // label when it is present.
             this.RootNode.Children
-                .FirstOrDefault(c => c.ColumnHeader == ReportHeadersEnum.DeletedItems)
+                .FirstOrDefault(c => c.ColumnHeader == ReportHeadersEnum.ToolDeactivated)
                 ?.OverrideEditorDisplayName(GUIStrings.DeletedItemsShow);
         }
 
@@ -160,8 +160,8 @@ namespace ToolControlReports.Reports
         /// </summary>
         public static string GetToolStatusesJoinClause(Nodes.ReportTreeNode rootNode, string joinOnToolIdString = "t.ID")
         {
-            if (!rootNode.ContainsHeader(ReportHeadersEnum.ToolStatus) && !rootNode.ContainsHeader(ReportHeadersEnum.GroupByToolStatus) &&
-                rootNode.Children.FirstOrDefault(c => c.ColumnHeader == ReportHeadersEnum.ToolStatusByDuration) == null)
+            if (!rootNode.ContainsHeader(ReportHeadersEnum.ToolStatuses) && !rootNode.ContainsHeader(ReportHeadersEnum.ToolStatusesStacked) &&
+                rootNode.Children.FirstOrDefault(c => c.ColumnHeader == ReportHeadersEnum.ToolCondition) == null)
             {
                 return string.Empty;
             }
@@ -214,7 +214,7 @@ LEFT JOIN
         {
             // Only direct children of the root's children are searched, so a DeviceParent header
             // nested deeper does not add the join.
-            var exists = rootNode.Children.FirstOrDefault(c => c.Children.Any(c1 => c1.ColumnHeader == ReportHeadersEnum.DeviceParent && c1.ColumnSelected));
+            var exists = rootNode.Children.FirstOrDefault(c => c.Children.Any(c1 => c1.ColumnHeader == ReportHeadersEnum.DeviceParentLocationName && c1.ColumnSelected));
             if (exists == null)
             {
                 return string.Empty;
@@ -246,7 +246,7 @@ LEFT JOIN Locations dpl ON dpl.ID = dplc.Ancestor
 
             // Deactivated tools are filtered out unless the deleted-items header is among the
             // requested headers.
-            if (!headers.Any(h => h.Name == ReportHeadersEnum.DeletedItems))
+            if (!headers.Any(h => h.Name == ReportHeadersEnum.ToolDeactivated))
             {
                 conditions.Add($"t.Deactivated = 0");
             }
@@ -258,7 +258,7 @@ LEFT JOIN Locations dpl ON dpl.ID = dplc.Ancestor
         {
             // First throws when there is no GroupBy child, as in a supplied tree without one; only
             // selected group-by headers become ORDER BY columns, in tree order.
-            IEnumerable<Nodes.ReportTreeNode> groupByNodes = from node in RootNode.Children.Where(x => x.ColumnHeader == ReportHeadersEnum.GroupBy).First().Children
+            IEnumerable<Nodes.ReportTreeNode> groupByNodes = from node in RootNode.Children.Where(x => x.ColumnHeader == ReportHeadersEnum.GroupByObject).First().Children
                                                        where node.ColumnHeader.IsGroupByHeader() && node.ColumnSelected
                                                        select node;
             return from node in groupByNodes select ColumnStrings[node.ColumnHeader];

@@ -2638,5 +2638,9 @@ namespace ToolControlSystem.Enums
         ColorCalFinishCameraWrite,
         TransitionColorBinsLiveView,
         TransitionColorGodsView,
+        BagStatusSelect_AddStatusCommand,
+        BagStatusSelect_DiagnosticsCommand,
+        BagStatusSelect_EditCommand,
+        CompartmentEditAddressSelectorRotaryTambourStart,
     }
 }

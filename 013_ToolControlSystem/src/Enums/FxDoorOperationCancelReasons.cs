@@ -114,5 +114,6 @@ namespace ToolControlSystem.Enums
 		FailToStartOpen = 100,
 		FailToStartClose = 101,
 		DrawerTimedOutOpen = 102,
+		DoorNotOpened = 103,
 	}
 }

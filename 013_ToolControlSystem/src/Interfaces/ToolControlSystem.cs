@@ -633,6 +633,7 @@ namespace ToolControlSystem.Wcf
         Normal = 16,
         BulkItem = 17,
         WORKAREA = 18,
+        NotInUse = 19,
     }
 
     public enum AutomationConditionalType

@@ -45,7 +45,7 @@ namespace ToolControlDevice.Hardware.Compartments
             // A preselected address skips all prompts and hardware checks.
             if (mPreselectedCompartmentAddress != null)
             {
-                callback?.Invoke(new CompartmentAddressSelection(mPreselectedCompartmentAddress.Value));
+                callback?.Invoke(new CompartmentAddressSelection(mPreselectedCompartmentAddress.Value, false));
                 return;
             }
             // Null compartment list counts as no doors, since a null Count compares false.

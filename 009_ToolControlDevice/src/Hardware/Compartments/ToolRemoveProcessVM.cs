@@ -36,6 +36,11 @@ namespace ToolControlDevice.Hardware.Compartments
         LocationTreeDisplay mTransferLocation;
         int mRemovedCount;
         int mIssuedCount;
+        public ToolRemoveProcessVM(IDeviceInfo info, Database.DisplayClasses.ToolDisplayCache toolDisplayCache, Action<object> callback)
+            : base(info, toolDisplayCache, callback)
+        {
+        }
+
 
         /// <summary>
         /// A null queue means no selection has been made yet, so the first pass asks for tools;
@@ -201,10 +206,10 @@ namespace ToolControlDevice.Hardware.Compartments
                 if (mWillTransferTools)
                 {
                     if (mTransferToolList?.Count > 0)
-                        blocks.Add(new SessionSummaryOverlayVM.SummaryBlockInfo(GUIStrings.Transfer, SoundFiles.BeginMaintenance, SoundFiles.EndMaintenance, mTransferToolList.Count, messageFormat: "Transferred {0}"));
+                        blocks.Add(new SessionSummaryOverlayVM.SummaryBlockInfo(GUIStrings.Transfer, SoundFiles.BeginMaintenance, SoundFiles.EndMaintenance, mTransferToolList.Count, soundCustomFormat: "Transferred {0}"));
                 }
                 if (mRemovedCount > 0)
-                    blocks.Add(new SessionSummaryOverlayVM.SummaryBlockInfo("Removed", SoundFiles.BeginMaintenance, SoundFiles.EndMaintenance, mRemovedCount, messageFormat: "Removed {0}"));
+                    blocks.Add(new SessionSummaryOverlayVM.SummaryBlockInfo("Removed", SoundFiles.BeginMaintenance, SoundFiles.EndMaintenance, mRemovedCount, soundCustomFormat: "Removed {0}"));
                 if (mIssuedCount > 0)
                     blocks.Add(new SessionSummaryOverlayVM.SummaryBlockInfo(GUIStrings.Issued, SoundFiles.ToolReturned, SoundFiles.IncorrectBarcode, mIssuedCount));
 

@@ -45,12 +45,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour
             List<AbstractComPortDeviceInitializer.PortSearchInfo> orderedTowerBoards,
             IDeviceInfo deviceInfo,
             Action<ConditionInfo> callback)
-            : base(GUIStrings.AuxTowerSetup,
-            deviceManagerInfo: deviceInfo,
-            initialHelpMenuKey: HelpMenuKey.RotaryTambourID,
-            isPopup: false,
-            querySecond: 0,
-            defaultRadioButtonValue: false)
+            : base(GUIStrings.AuxTowerSetup, deviceInfo, HelpMenuKey.RotaryTambourID)
         {
             // The expected count is fixed here from the boards found at start and does not change
             // as boards move between the two lists.

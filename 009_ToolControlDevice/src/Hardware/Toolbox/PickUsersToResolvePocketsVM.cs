@@ -20,10 +20,10 @@ namespace ToolControlDevice.Hardware.Toolbox
       private readonly List<ToolConfirmSet> mSetsNeedingManualConfirm;
 
       public PickUsersToResolvePocketsVM(List<WcfEmployee> userCandidates, List<ToolConfirmSet> setsNeedingManualConfirm, IDeviceInfo info, System.Action<List<IScreenObject>> callback)
-         :base(info, EnumStrings.SoundFiles_PickUsersForReturn, userCandidates.Select((uc)=>new SelectableScreenObject(uc)), callback, selectIfOnlyOneCandidate: false, autoCancelOnFinish: false)
+         :base(info, EnumStrings.SoundFiles_PickUsersForReturn, userCandidates.Select((uc)=>new SelectableScreenObject(uc)), callback)
       {
          mSetsNeedingManualConfirm = setsNeedingManualConfirm;
-         mInfo.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.ScanYourEmployeeIdCardOnTheLeftsideReader));
+         Info.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.ScanYourEmployeeIdCardOnTheLeftsideReader));
       }
 
       /// <summary>

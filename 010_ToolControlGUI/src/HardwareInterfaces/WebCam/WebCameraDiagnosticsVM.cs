@@ -20,7 +20,7 @@ namespace ToolControlGUI.HardwareInterfaces.WebCam
     /// </summary>
     public class WebCameraDiagnosticsVM : AbstractStandardDeviceOverlayVM
     {
-        public WebCameraDiagnosticsVM(IDisplayManagerInfo info, Action<object> callback, IWebCameraProvider cameraInterface, bool combineAllCameraImages, bool useHighResolution) :
+        public WebCameraDiagnosticsVM(IDisplayManagerInfo info, Action<object> callback = null, IWebCameraProvider cameraInterface = null, bool combineAllCameraImages = false, bool useHighResolution = false) :
             base(GUIStrings.Camera + " " + GUIStrings.Diagnostics, info)
         {
             mCallback = callback;

@@ -2,11 +2,16 @@ using System;
 using System.Linq;
 using System.Windows.Input;
 using Database;
+using Database.Getters;
+using Database.Update;
+using GuiShared;
 using GuiShared.ViewModels;
 using ToolControlGUI.Locations.WorkLocations;
 using ToolControlGUI.Shared;
 using ToolControlGUI.Shared.SelectorButtons;
 using ToolControlSystem;
+using ToolControlSystem.Enums;
+using ToolControlSystem.Interfaces;
 using ToolControlSystem.Wcf;
 
 namespace ToolControlGUI.Locations.Templates
@@ -20,6 +25,35 @@ namespace ToolControlGUI.Locations.Templates
         private readonly Action<WcfTemplateGenericJunction?> mGenericCallback;
 
         private readonly WcfTemplateUpdate mTemplate;
+
+        /// <summary>
+        /// Offers the generics of the work location's template. Work order scans are taken when
+        /// the location's applied config enables work order entry.
+        /// </summary>
+        public LocationTemplateGenericPickerOverlayVM(IDisplayManagerInfo info, int workLocationId, string promptText, Action<WcfTemplateGenericJunction?> genericCallback,
+            Action<string> workOrderCallback, WorkOrderUiOptions workOrderUiType, bool speakUserPrompt, int inactivityTimeoutSecs)
+            : base(info, promptText, speakUserPrompt, false, workOrderCallback, workOrderUiType,
+                  ConditionLocations.LocationTemplateGenericUpCommand, ConditionLocations.LocationTemplateGenericPickerOverlayVM_HomeCommand,
+                  ConditionLocations.LocationTemplateGenericSelectCommand, inactivityTimeoutSecs)
+        {
+            mGenericCallback = genericCallback;
+
+            using (var conn = DalFactory.GetDbConnection(info.DbConnectionString))
+            {
+                conn.Open();
+                mWorkOrderEntryEnabled = new WcfConfigGetter(conn).GetAppliedConfigForLocationId(workLocationId)?.WorkOrderEntryEnabled ?? false;
+
+                var templateId = new WcfLocationGetter(conn).GetByPrimaryKey(workLocationId)?.TemplateId;
+                mTemplate = templateId == null ? null : new LocationTemplateDb(conn, false).GetById(templateId.Value);
+
+                var genericDb = new LocationGenericDb(conn, false);
+                Choices.ClearAndAddRange((mTemplate?.Generics ?? new WcfTemplateGenericJunction[0])
+                    .Select(g => genericDb.GetById(g.GenericId))
+                    .Where(g => g != null && !g.Deactivated)
+                    .Cast<IScreenObject>()
+                    .ToList());
+            }
+        }
 
         protected override void CancelCommandExecute()
         {

@@ -215,7 +215,7 @@ namespace ToolControlGUI.Locations.Templates
             }
             if (child == null && updated != null)
             {
-                Children.Add(new GenericForTemplateDisplay(updated.Id, updated.Name, false, false));
+                Children.Add(new GenericForTemplateDisplay(updated.Id, updated.Name, false, false, null));
             }
             RefreshCollections();
         }

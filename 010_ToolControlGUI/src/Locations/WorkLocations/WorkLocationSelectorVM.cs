@@ -54,6 +54,21 @@ namespace ToolControlGUI.Locations.WorkLocations
             }
         }
 
+        public WorkLocationSelectorVM(IDisplayManagerInfo info, WcfEmployee employee, int initialLocationId, string promptText, bool selectableWorkLocationsExist,
+            bool workOrderEntryEnabled, Action<LocationTreeDisplay> workLocationCallback, Action<string> workOrderCallback,
+            WorkLocationPromptOptions workLocationPromptOptions, WorkOrderUiOptions workOrderUiType, bool speakUserPrompt, int inactivityTimeoutSecs)
+            : base(info, promptText, speakUserPrompt, workOrderEntryEnabled, workOrderCallback, workOrderUiType,
+                  ConditionLocations.WorkLocationSelectorUpExecute, ConditionLocations.WorkLocationSelectorLocation_HomeCommand,
+                  ConditionLocations.WorkLocationSelectorSelectExecute, inactivityTimeoutSecs)
+        {
+            mEmployee = employee;
+            mInitialLocationId = initialLocationId;
+            mSelectableWorkLocationsExist = selectableWorkLocationsExist;
+            mWorkLocationCallback = workLocationCallback;
+            mWorkLocationPromptOptions = workLocationPromptOptions;
+            Refresh(mInitialLocationId);
+        }
+
         protected override void SelectCommandExecute(object obj)
         {
             // Assumes every choice is a WorkLocationSelectorLocation; any other object makes secl

@@ -72,7 +72,7 @@ namespace ToolControlGUI.Locations.WorkLocations
         private static bool IsNotBlankValidator(string input)
         {
             return !(string.IsNullOrWhiteSpace(input)
-                || input.Length > LocationExtensions.WORK_ORDER_MAX_STRING_LENGTH);
+                || input.Length > Database.Update.EventLogDb.WORK_ORDER_MAX_LENGTH);
         }
         /// <summary>
         /// Final check before a work order is accepted. Input is trimmed first, so the length limit
@@ -87,7 +87,7 @@ namespace ToolControlGUI.Locations.WorkLocations
 
             var workOrderTrimmed = input.Trim();
 
-            if (workOrderTrimmed.Length > LocationExtensions.WORK_ORDER_MAX_STRING_LENGTH)
+            if (workOrderTrimmed.Length > Database.Update.EventLogDb.WORK_ORDER_MAX_LENGTH)
                 return new ValidationError(-1, ValidationErrorTypes.DataTooLarge, FieldTypes.WorkOrder, workOrderTrimmed);
 
             if (uiOption == WorkOrderUiOptions.ScanAndKeyboardNumeric && !workOrderTrimmed.All(c => char.IsDigit(c)))
@@ -135,7 +135,7 @@ namespace ToolControlGUI.Locations.WorkLocations
             WorkOrderUiOptions woUiOption, Action<string> callback, Func<string, bool> validator = null,
             Func<string, bool> byCharValidator = null, int inactivityTimeoutSeconds = 0) :
             base(info, keySet, LocalizedText.GUIStrings.EnterWorkOrder, string.Empty, callback,
-                LocationExtensions.WORK_ORDER_MAX_STRING_LENGTH, validator, byCharValidator, inactivityTimeoutSeconds)
+                Database.Update.EventLogDb.WORK_ORDER_MAX_LENGTH, validator, byCharValidator, inactivityTimeoutSeconds)
         {
             mWoUiOption = woUiOption;
 

@@ -30,7 +30,7 @@ namespace ToolControlGUI.Locations.WorkLocations
                 return false;
             }
 
-            if (validateLength && scanData.ScanValue.Length > LocationExtensions.WORK_ORDER_MAX_STRING_LENGTH)
+            if (validateLength && scanData.ScanValue.Length > Database.Update.EventLogDb.WORK_ORDER_MAX_LENGTH)
             {
                 var exception = new ToolControlException(new ConditionInfo(ConditionCodes.ObjectExceedsMaximumLengthType, ConditionLocations.UserScanRequestWorkLocationValidatorValidate,
                     LocalizedText.GUIStrings.WorkOrder + ": " + LocalizedText.GUIStrings.ExceedsMaxLength));

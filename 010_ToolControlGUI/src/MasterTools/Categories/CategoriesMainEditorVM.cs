@@ -5,6 +5,7 @@ using ToolControlGUI.AdminClient;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;
+using ToolControlSystem.Wcf;
 
 namespace ToolControlGUI.MasterTools.Categories
 {

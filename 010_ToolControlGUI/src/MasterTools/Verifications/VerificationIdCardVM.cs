@@ -43,7 +43,7 @@ namespace ToolControlGUI.MasterTools.Verifications
 
         protected override ImageSource GetImage()
         {
-            return new VerificationImageGetter(Verification, mInfo, default(ImageSource)).ImageSource;
+            return new VerificationImageGetter(Verification, mInfo, null).ImageSource;
         }
 
         protected override ImageSource GetMiniImage()

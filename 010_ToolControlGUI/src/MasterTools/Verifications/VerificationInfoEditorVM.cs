@@ -246,7 +246,7 @@ namespace ToolControlGUI.MasterTools.Verifications
         {
             // Null permissions mean read-only. A non-null array must be long enough to be indexed
             // by the permission group value.
-            CanEditInfo = permissions != null && permissions[(int)PermissionGroups.ModifyHeldItemInformation];
+            CanEditInfo = permissions != null && permissions[(int)Permissions.VerificationsEdit];
         }
 
         #region Commands

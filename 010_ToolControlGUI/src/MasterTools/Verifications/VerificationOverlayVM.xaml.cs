@@ -65,7 +65,7 @@ namespace ToolControlGUI.MasterTools.Verifications
 
         protected override ImageSource GetImage()
         {
-            return new VerificationImageGetter(Verification, Info, default(ImageSource)).ImageSource;
+            return new VerificationImageGetter(Verification, Info, null).ImageSource;
         }
 
         /// <summary>

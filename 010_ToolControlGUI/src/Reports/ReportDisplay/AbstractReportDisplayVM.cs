@@ -679,7 +679,7 @@ namespace ToolControlGUI.Reports.ReportDisplay
             protected AbstractReportDisplayInfo(IDisplayManagerInfo info, ReportTypes reportType, string serializedRootNode = null)
             {
                 Request = new WcfReportRequestData(reportType, info.DbConnectionString, System.Globalization.CultureInfo.InvariantCulture.Name, TimeZoneInfo.Local.Id,
-                                                   info.CurrentLocation.Id, serializedRootNode);
+                                                   info.CurrentLocation.Id, serializedRootNode, 0);
             }
 
             public WcfReportRequestData Request { get; set; }

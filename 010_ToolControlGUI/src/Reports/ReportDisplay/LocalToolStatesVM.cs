@@ -110,7 +110,7 @@ namespace ToolControlGUI.Reports.ReportDisplay
             lock (mUpdateReportDataLock)
             {
                 var request = new WcfReportRequestData(ReportTypes.ToolInventory, mInfo.DbConnectionString,
-                    CultureInfo.InvariantCulture.Name, TimeZoneInfo.Local.Id, locationId);
+                    CultureInfo.InvariantCulture.Name, TimeZoneInfo.Local.Id, locationId, null, 0);
 
                 CurrentLocationId = locationId;
                 ReportTreeNode rootNode;

@@ -6,6 +6,7 @@ using System.Windows.Media;
 using Common;
 using GuiShared.FileManagement;
 using ToolControlSystem;
+using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.Wcf;
 

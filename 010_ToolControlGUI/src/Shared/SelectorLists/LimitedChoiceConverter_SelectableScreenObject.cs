@@ -66,7 +66,7 @@ namespace ToolControlGUI.Shared.SelectorLists
             // A text filter is the only filter offered here.
             UserFilterManager.SetAvailableFilters(new List<Tools.Filters.AbstractFilterCandidate>()
             {
-                new Employees.Filters.EmployeeTextFilter(UserFilterManager, Info)
+                new Employees.Filters.EmployeeTextFilter(UserFilterManager, Info, false)
             });
         }
 

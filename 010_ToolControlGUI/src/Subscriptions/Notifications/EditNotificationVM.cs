@@ -162,9 +162,9 @@ namespace ToolControlGUI.Subscriptions.Notifications
 			TextAlerts = update.TextAlerts;
 			// Email and text filters are separate instances so each keeps its own selection;
 			// preselection converts ToolStatuses to their int ids.
-			EmailStatusTypesFilter = new StatusTypesFilterVM(info);
+			EmailStatusTypesFilter = new StatusTypesFilterVM(info, null);
 			EmailStatusTypesFilter.Preselect((from e in update.EmailEvents select (int)e).ToList());
-			TextStatusTypesFilter = new StatusTypesFilterVM(info);
+			TextStatusTypesFilter = new StatusTypesFilterVM(info, null);
 			TextStatusTypesFilter.Preselect((from te in update.TextEvents select (int)te).ToList());
 
 			// The command parameter must be a bool; a null or non-bool argument throws on the cast

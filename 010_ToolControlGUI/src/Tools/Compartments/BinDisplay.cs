@@ -32,11 +32,11 @@ namespace ToolControlGUI.Tools.Compartments
         public BinDisplay(int address, ToolDisplay assignedTool = null)
         {
             var decoded = WcfCompartment.DecodeTambourAddress(address);
-            StackAddress = decoded.stack;
-            ColumnAddress = decoded.column;
-            ShelfHeight = decoded.shelf;
-            BinHeight = decoded.height;
-            DeviceIndex = decoded.device;
+            StackAddress = decoded.CabinetStackAddress;
+            ColumnAddress = decoded.CabinetColumnQuadAddress;
+            ShelfHeight = decoded.ShelfHeightAddress;
+            BinHeight = decoded.BinHeightAddress;
+            DeviceIndex = decoded.TambourDeviceNumber;
             AssignedTool = assignedTool;
             BinType = assignedTool == null
                 ? RotaryTambourBinTypes.EmptyBin

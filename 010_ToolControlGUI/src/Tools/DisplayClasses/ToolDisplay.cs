@@ -494,7 +494,7 @@ namespace ToolControlGUI.Tools.DisplayClasses
                 }
                 else
                 {
-                    AddExtraEventLog(ToolConfirmationLogBuilder.ToolIssueVerificationImageError(eventInfo, timeStamp, Id, ToolInfo.HomeLocationID, Drawer, MasterTool.IssueVerify));
+                    AddExtraEventLog(ToolConfirmationLogBuilder.ToolIssueVerificationImageError(eventInfo, timeStamp, Id, ToolInfo.HomeLocationID, Drawer, MasterTool.IssueVerify, null));
                 }
             }
             else
@@ -505,7 +505,7 @@ namespace ToolControlGUI.Tools.DisplayClasses
                 }
                 else
                 {
-                    AddExtraEventLog(ToolConfirmationLogBuilder.ToolReturnVerificationImageError(eventInfo, timeStamp, Id, ToolInfo.HomeLocationID, Drawer, MasterTool.ReturnVerify));
+                    AddExtraEventLog(ToolConfirmationLogBuilder.ToolReturnVerificationImageError(eventInfo, timeStamp, Id, ToolInfo.HomeLocationID, Drawer, MasterTool.ReturnVerify, null));
                 }
             }
         }

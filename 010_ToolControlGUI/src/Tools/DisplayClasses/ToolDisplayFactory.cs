@@ -134,7 +134,7 @@ namespace ToolControlGUI.Tools.DisplayClasses
                                      homeLocation,
                                      locationPath,
                                      new List<ToolStatusDisplay>(),
-                                     locationDevice.LocationType.GetStatusTypeSupportedDevices(),
+                                     locationDevice.LocationType.GetStatusTypeSupportedDevices(locationDevice.LocationType.IsDevice()),
                                      toolDisplayCache,
                                      null,   // issued tool display
                                      null,   // issue unit

@@ -82,9 +82,9 @@ namespace ToolControlGUI.Tools.DisplayClasses
         public List<ToolDisplay> GetAll(Int32 offset, Int32 limit, out Int32 count)
         {
             Int32 countOfAll = 0;
-            // The total is passed by ref through the lambda and copied out afterward, because an
+            // The total comes out of the lambda through a local and is copied afterward, because an
             // out parameter cannot be captured in a lambda.
-            List<ToolDisplay> itemlist = Get(getter => getter.GetAll(offset, limit, ref countOfAll)).ToList();
+            List<ToolDisplay> itemlist = Get(getter => getter.GetAll(offset, limit, out countOfAll)).ToList();
             count = countOfAll;
             return itemlist;
         }

@@ -85,7 +85,7 @@ class KitTemplateUpdateHandler(
                         {
                             CreatePromptAndWaitForResult(EnumStrings.ToolStatuses_KitTemplateMismatch, [($"{GUIStrings.Update}: {GUIStrings.MasterTemplate}", () => { allowTemplateUpdates = true; }),
                                                                                                         (GUIStrings.Ignore, () => { allowTemplateUpdates = false; })],
-                                                        ConditionLocations.KitTemplateUpdaterHandler_SearchForTemplateMismatches);
+                                                        ConditionLocations.ToolImporter_KitTemplateUpdaterHandler_SearchForTemplateMismatches);
                             // Ignore stops only this level's loop. Outer levels continue, but each
                             // nested call returns at its first check.
                             if (allowTemplateUpdates == false)

@@ -50,7 +50,7 @@ namespace ToolControlGUI.Tools.InProcess
         /// The title depends on whether the process has a completion time, so a finished process
         /// reads as complete rather than in process.
         /// </summary>
-        public StandardOverlayVM LaunchInOverlay(Action overlayCallback)
+        public StandardOverlayVM LaunchInOverlay(Action overlayCallback = null)
         {
             var overlayTitle = ToolProcessHistory.CompletionTime.HasValue
                 ? $"{GUIStrings.Process}: {GUIStrings.Complete}"
@@ -284,7 +284,7 @@ namespace ToolControlGUI.Tools.InProcess
             if (processIdRow.FilterInfo is ToolControlReports.Nodes.ReportIntFilter processFilter)
             {
                 processFilter.FilterValue = ToolProcessHistory.Id;
-                processFilter.ReportComparator = ReportComparator.Equals;
+                processFilter.ReportComparator = (int)ReportComparatorOptions.Equal;
             }
             else
             {

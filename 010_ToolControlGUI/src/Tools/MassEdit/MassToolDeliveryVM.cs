@@ -129,7 +129,7 @@ namespace ToolControlGUI.Tools.MassEdit
             using (var dbConnection = DalFactory.GetDbConnection(mInfo.DbConnectionString))
             {
                 dbConnection.Open();
-                var tree = new DataModifier(dbConnection);
+                var tree = new Database.Update.LocationTreeDb(dbConnection);
 
                 var locationId = location.Id;
 

@@ -80,7 +80,7 @@ namespace ToolControlGUI.Tools.MassEdit
                      // Valid items are swapped for one item per label returned by the prompts,
                      // each carrying its field value; unsupported items are kept.
                      massEditItems.RemoveAll(item => !item.IsUnsupportedRequest);
-                     massEditItems.AddRange(labelData.Select(ld => new PrintTagMassEditItem(ld.tool, ld.masterTool, ld.fieldValue)));
+                     massEditItems.AddRange(labelData.Select(ld => new PrintTagMassEditItem(ld.tool, ld.masterTool, ld.headerData)));
                      success = true;
                   }
                   finally

@@ -8,7 +8,7 @@ namespace ToolControlGUI.WpfResources.Converters
     /// </summary>
     public static class ConverterUtils
     {
-        public static bool ArrayHasBadBinding(object[] values)
+        public static bool ArrayHasBadBinding(this object[] values)
         {
             // A null array counts as bad, and one bad entry makes the whole array bad.
             if (values == null || values == DependencyProperty.UnsetValue) return true;

@@ -22,7 +22,7 @@ namespace ToolControlDevice.Hardware.LockerHub.CompartmentEdit
             // Any compartment whose type is not NotInUse is blocked, so only unused compartments
             // stay selectable.
             return ((mDeviceInfo.HardwareLayer.HardwareInterface as ILockerHubMainHw)?.FxSetup.CompartmentDisplays
-                ?.Where(cd => cd.Compartment != null && cd.Compartment.Type != CompartmentType.NotInUse)
+                ?.Where(cd => cd.Compartment != null && cd.Compartment.Type != CompartmentTypes.NotInUse)
                 .Select(cd => cd.Compartment.CompartmentNumber)).ToList();
         }
     }

@@ -126,7 +126,7 @@ namespace ToolControlDevice.Hardware.LockerHub.DropOff
             // Compartments with address 0 are never excluded. Others are blocked when they are not
             // drop-off candidates or already hold a tool in process here. mToolsInProcess is
             // assumed non-null; the service step must have filled it.
-            var notSelectableAddresses = hardwareLayer?.FxSetup.CompartmentDisplays.Where((cd) => cd.Module.Address > 0 && (!cd.IsDropOffCandidate() ||
+            var notSelectableAddresses = hardwareLayer?.FxSetup.CompartmentDisplays.Where((cd) => cd.Module.Address > 0 && (!cd.Module.ItemType.IsDropOffCandidate() ||
                      mToolsInProcess.Any((tip) => tip.Compartment == cd.Module.Address))).Select((cd) => cd.Module.Address)
                     .ToList();
 

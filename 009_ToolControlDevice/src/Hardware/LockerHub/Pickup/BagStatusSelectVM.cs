@@ -1,3 +1,4 @@
+using ToolControlSystem.Enums;
 using System;
 using System.Linq;
 using System.Collections.Generic;

@@ -536,7 +536,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Pickup
                                                 selectedTypes.Select(st => new WcfToolStatusUpdate(
                                                     new WcfToolStatus(tip.ToolID!.Value,
                                                         st.Id, statusTime,
-                                                        UserID: mInfo.CurrentEmployee?.Id),
+                                                        employeeId: mInfo.CurrentEmployee?.Id),
                                                     mInfo.CurrentEmployee?.Id))));
 
                                     if (!AllTasksCompleted)

@@ -28,17 +28,15 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Audit
                 ConditionLocations.FxTambourCompartmentAuditor, 
                 mDeviceInfo,
                 action: () => {
-                    // Metadata, notifications, image mode and the door-close proceed flag are all
-                    // left at their defaults. Only the door address and the hardware matter here.
+                    // No overlay or diagnostics callback and the default image mode; only the door address
+                    // and the hardware matter here.
                     TambourOperationsResult openResult = TambourOperations.DoorTransactionWaitForResult(
-                        doorAddress: mTargetCompartmentAddress,
+                        binAddress: mTargetCompartmentAddress,
                         deviceInfo: mDeviceInfo,
                         hardware: ((mDeviceInfo)?.HardwareLayer?.HardwareInterface as RotaryTambourHardware),
                         diagnosticsHandler: mDiagnosticsHandler,
-                        metadata: default(TambourCommandMetadata),
-                        notificationCallback: default(Action<PendingTransactionUpdate>),
-                        imageMode: default(TambourImageModes),
-                        userProceedWhenDoorCloses: default);
+                        displayOverlay: null,
+                        diagnosticsCallback: null);
                     // The callback receives the door transaction's condition code whether it
                     // succeeded or not.
                     callback?.Invoke(new ConditionInfo(openResult.Result, ConditionLocations.FxTambourCompartmentAuditor));

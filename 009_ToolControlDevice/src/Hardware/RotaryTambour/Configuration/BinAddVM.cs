@@ -1,5 +1,6 @@
 using Database;
 using GuiShared;
+using ToolControlGUI.Shared.Devices;
 using GuiShared.GuiUpdaters;
 using System.Collections.Generic;
 using ToolControlGUI.Tools.Compartments;

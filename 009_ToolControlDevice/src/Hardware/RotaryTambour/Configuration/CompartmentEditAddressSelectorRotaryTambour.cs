@@ -52,7 +52,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Configuration
                         {
                             // Closing the bin navigation without choosing a bin is reported as an
                             // exception condition, not as a separate cancel result.
-                            callback?.Invoke(new CompartmentAddressSelection(new ConditionInfo(ConditionCodes.EXCEPTION,
+                            callback?.Invoke(new CompartmentAddressSelection(new ConditionInfo(ConditionCodes.Exception,
                                 ConditionLocations.CompartmentEditAddressSelectorRotaryTambourStart)));
                         }
                     })

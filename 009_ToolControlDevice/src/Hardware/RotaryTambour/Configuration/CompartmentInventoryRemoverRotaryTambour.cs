@@ -74,9 +74,9 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Configuration
                 .DoorTransactionWaitForResult(mTargetCompartmentAddress,
                                               mDeviceInfo,
                                               mHardware,
-                                              userErrorReportingVM: userErrorReporting,
-                                              toolDisplayVM: displayOverlay,
-                                              diagnosticsCallBackAction: DiagnosticsCallbackHandler);
+                                              diagnosticsHandler: userErrorReporting,
+                                              displayOverlay: displayOverlay,
+                                              diagnosticsCallback: DiagnosticsCallbackHandler);
 
             // The callback receives the transaction result whether it succeeded or not; a null
             // callback just drops the result.

@@ -111,7 +111,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Configuration
 
             if (columnDisplays == null)
             {
-                mColumnDisplays = ColumnDisplay.RotaryTambourDisplayBuilder(Info, mDeviceIndex);
+                mColumnDisplays = ColumnDisplay.RotaryTambourDisplayBuilder(Info, mDeviceIndex, null);
             }
             else
             {

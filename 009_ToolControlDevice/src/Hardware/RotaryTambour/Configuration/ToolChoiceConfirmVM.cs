@@ -57,7 +57,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Configuration
             , System.Collections.Generic.List<ToolDisplay> toolDisplays
             , IDeviceInfo deviceInfo
             , Action<ToolDisplay> callback
-            , int inactivityTimeoutSeconds
+            , int inactivityTimeoutSeconds = 0
         ) : base(userInstructions, toolDisplays, deviceInfo, inactivityTimeoutSeconds)
         {
             mCallback = callback;

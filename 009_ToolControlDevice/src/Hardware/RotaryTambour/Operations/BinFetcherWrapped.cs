@@ -1,3 +1,4 @@
+using ToolControlSystem.Enums;
 using System;
 using System.Threading;
 using GuiShared;
@@ -29,7 +30,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Operations
 
         public void Start()
         {
-            new PleaseWaitVM(FetchTheBin, LocalizedText.GUIStrings.FetchingBin, mDeviceInfo, ConditionLocations.BinFetcherWrapped_Start, null, true).Launch();
+            new PleaseWaitVM(FetchTheBin, LocalizedText.GUIStrings.FetchingBin, mDeviceInfo, ConditionLocations.BinFetcherWrapped_Start, null, displayError: true).Launch();
         }
 
         private void FetchTheBin()

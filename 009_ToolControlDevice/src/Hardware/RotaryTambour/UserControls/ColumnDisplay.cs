@@ -209,7 +209,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.UserControls
                 var bins = FillInBinGaps(bdByColumn, bdByColumn.Key.StackAddress, bdByColumn.Key.ColumnAddress,
                     deviceIndex,
                     RotaryTambourBinTypes.FreeSpace,
-                    BinDisplay.GetBinSize(bdByColumn.Key.StackAddress, bdByColumn.Key.ColumnAddress));
+                    BinDisplay.GetBinSize(bdByColumn.Key.StackAddress, bdByColumn.Key.ColumnAddress, false));
                 var columnDisplay = new ColumnDisplay(bdByColumn.Key.StackAddress, bdByColumn.Key.ColumnAddress,
                     deviceIndex, bins);
                 ret.Add(columnDisplay);
@@ -408,7 +408,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.UserControls
         {
             var filledInBins = FillInBinGaps(column.Bins, column.StackAddress, column.ColumnAddress, column.DeviceIndex,
                                              RotaryTambourBinTypes.FreeSpace,
-                                             BinDisplay.GetBinSize(column.StackAddress, column.ColumnAddress),
+                                             BinDisplay.GetBinSize(column.StackAddress, column.ColumnAddress, false),
                                              AbstractLegendManager.FreeSpaceBrush);
             return new ColumnDisplay(column.StackAddress, column.ColumnAddress, column.DeviceIndex, filledInBins);
         }

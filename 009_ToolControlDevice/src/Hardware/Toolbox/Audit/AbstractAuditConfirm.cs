@@ -164,7 +164,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Audit
 
             mToolLocator = new ToolLocatorVM(mDeviceInfo, tools, mDrawer,
                 mDeviceInfo.Device.SerialNumber, mAudit.CustomText.ToString(), true, 
-                genericActions: UserFunctions);
+                specialFunctions: UserFunctions);
             mToolLocator.Launch();
         }
 

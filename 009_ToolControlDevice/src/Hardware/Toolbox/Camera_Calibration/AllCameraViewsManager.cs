@@ -25,7 +25,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
             {
                 new MultiCameraControllerVM(null,
                         mHardwareLayer.CameraSetInterface
-                        .Select((c, idx) => (CameraController)new CameraControllerCameraView(c, camCalData[idx], mInfo, null, null, null, null)).ToList(),
+                        .Select((c, idx) => (CameraController)new CameraControllerCameraView(c, camCalData[idx], mInfo)).ToList(),
                         mInfo, GUIStrings.AllCameras, (_result, _cntrlr) => { Finish(); }, null, false).Launch();
             }, false, false));
         }

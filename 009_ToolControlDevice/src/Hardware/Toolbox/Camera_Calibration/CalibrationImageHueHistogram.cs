@@ -166,7 +166,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
                         },
                         64,
                         NUM_HISTOGRAM_BINS,
-                        height:4);
+                        indicatorHeight:4);
                 case IndicatorModes.BinTransitionMarkers:
                     // This branch needs bin transitions. A null array throws here.
                     return PaintIndicatorsAtHistogramTop(histogramDisplay,
@@ -174,7 +174,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
                         mBinTransitions.Select(bt => (bt,WHITE_COLOR)).ToList(),
                         64,
                         NUM_HISTOGRAM_BINS,
-                        height: 4);
+                        indicatorHeight: 4);
                 default:
                     throw new System.NotImplementedException(mIndicatorMode.ToString());
             }

@@ -22,6 +22,38 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
         /// </summary>
         public override bool IsValid => mWhiteBalanceIterations == 0 && base.IsValid;
 
+        /// <summary>
+        /// Without a column start and size the window is the default one widened by
+        /// WINDOW_COLUMN_EXPANSION columns, half on each side. A last exposure of 0 keeps the
+        /// default shutter width. With white balance the gains are adjusted for
+        /// WHITE_BALANCE_ITERATIONS images before the result counts as valid.
+        /// </summary>
+        public CameraControllerCalibrationStripVM(GuiShared.Device.Hardware.Interfaces.IHardwareCommandExecuter camera, double expectedFidSpacing,
+            ToolControlGUI.IDisplayManagerInfo info, bool containsStripStart, bool containsStripEnd, bool doWhiteBalance, int lastExposure,
+            int? rowStart, int? rowSize, int? columnStart, int? columnSize)
+            : base(camera, info, new CameraBoard.CameraCalibrationData.CameraChipConfigData
+            {
+                ShutterWidth = lastExposure > 0 ? lastExposure : mConfigDefaults.ShutterWidth,
+                RowStartImageSpace = rowStart,
+                RowSize = rowSize,
+                ColumnStart = columnStart ?? mConfigDefaults.ColumnStart - WINDOW_COLUMN_EXPANSION / 2,
+                ColumnSize = columnSize ?? mConfigDefaults.ColumnSize + WINDOW_COLUMN_EXPANSION
+            })
+        {
+            mExpectedFidSpacing = expectedFidSpacing;
+            mContainsStripStart = containsStripStart;
+            mContainsStripEnd = containsStripEnd;
+            mWhiteBalanceIterations = doWhiteBalance ? WHITE_BALANCE_ITERATIONS : 0;
+            LaunchFidSearchOvelayCommand = new ToolControlGUI.Shared.AdvancedCommand(info.ErrorHandlerFactory,
+                ToolControlSystem.Enums.ConditionLocations.CameraControllerCalibrationStrip_LaunchFidSearcherOverlay, GuiShared.HandlerType.DisplayOverlay, true)
+            {
+                CanExecuteDelegate = x => LaunchFidSearchOvelayCommandCanExecute(),
+                ExecuteDelegate = x => LaunchFidSearchOvelayCommandExecute()
+            };
+            mButtonChoices.Add(new GuiShared.ViewModels.ScreenObjectSelectorDisplay(new ToolControlSystem.DisplayClasses.NameId(-1, "⬤"), LaunchFidSearchOvelayCommand,
+                null, true, ToolControlSystem.LocalizedText.GUIStrings.EngineeringData, ToolControlSystem.LocalizedText.GUIStrings.EngineeringData));
+        }
+
         protected override IFinder GetFinder(CalibrationImage calImage)
         {
             return new CalibrationStripFinder(calImage, mExpectedFidSpacing, mContainsStripStart, mContainsStripEnd);

@@ -1,5 +1,8 @@
+using GuiShared.Device.Hardware.Interfaces;
 using ToolControlDevice.Hardware.CameraBoard;
 using ToolControlDevice.Hardware.Commands;
+using ToolControlGUI;
+using ToolControlSystem.LocalizedText;
 
 namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
 {
@@ -16,6 +19,34 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
         /// </summary>
         private int mActiveDrawer = 0;
         private readonly CameraCalibrationData mCamCalData;
+
+        #endregion
+
+        #region Constructor
+
+        /// <summary>
+        /// Live view of one camera with a button per drawer; a chosen drawer has its limits drawn
+        /// from the stored calibration data.
+        /// </summary>
+        public CameraControllerCameraView(IHardwareCommandExecuter camera, CameraCalibrationData camCalData, IDisplayManagerInfo info,
+            CameraCalibrationData.CameraChipConfigData chipConfigDataOverride = null, TakeImageCommandDebugInfo cameraDebugInfo = null,
+            IHardwareCommandExecuter ledController = null)
+            : base(camera, info, chipConfigDataOverride, camCalData, cameraDebugInfo, ledController)
+        {
+            mCamCalData = camCalData;
+            for (int drawer = 1; drawer <= (camCalData?.NumToolboxDrawers ?? 0); drawer++)
+            {
+                GuiShared.ViewModels.ScreenObjectSelectorDisplay drawerButton = null;
+                var selectCommand = new ToolControlGUI.Shared.AdvancedCommand(info.ErrorHandlerFactory, ToolControlSystem.Enums.ConditionLocations.CameraControllerCameraView_Selectcommand)
+                {
+                    CanExecuteDelegate = x => true,
+                    ExecuteDelegate = x => OnDrawerButtonClicked(drawerButton)
+                };
+                drawerButton = new GuiShared.ViewModels.ScreenObjectSelectorDisplay(new ToolControlSystem.DisplayClasses.NameId(drawer, $"{GUIStrings.DrawerAbbrev} {drawer}"),
+                    selectCommand, null, true, GUIStrings.Drawer);
+                mButtonChoices.Add(drawerButton);
+            }
+        }
 
         #endregion
 

@@ -1,5 +1,9 @@
 using System;
+using GuiShared.Device.Hardware.Interfaces;
+using ToolControlDevice.Hardware.CameraBoard;
 using ToolControlDevice.Hardware.Commands;
+using ToolControlGUI;
+using ToolControlSystem.LocalizedText;
 
 namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
 {
@@ -8,6 +12,18 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
         private readonly Action<(int camId, ExposureMonitor exposureController)> mCallback;
 
         private readonly ExposureMonitor mExposureController;
+
+        /// <summary>
+        /// The callback gets the camera id and the exposure monitor when the view finishes.
+        /// </summary>
+        public CameraControllerTargetIntensity(IHardwareCommandExecuter camera, IDisplayManagerInfo info, CameraCalibrationData.CameraChipConfigData chipConfigDataOverride,
+            CameraCalibrationData camCalData, ExposureMonitor exposureController, Action<(int camId, ExposureMonitor exposureController)> callback,
+            IHardwareCommandExecuter ledController = null)
+            : base(camera, info, chipConfigDataOverride, GUIStrings.ImageBrightness, ledController)
+        {
+            mExposureController = exposureController;
+            mCallback = callback;
+        }
         protected override bool LogConfigDataChanges => false;
 
         protected override void StartAutoBrightness()

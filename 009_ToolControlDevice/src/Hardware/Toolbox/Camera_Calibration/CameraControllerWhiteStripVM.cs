@@ -15,6 +15,24 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
 
         readonly int mDrawerPosition;
         readonly WhiteStripFinder.Settings mWhiteStripFinderSettings;
+
+        /// <summary>
+        /// The image window is the default one grown by WINDOW_ROW_EXPANSION rows, with the
+        /// columns of the left, inner or right camera position.
+        /// </summary>
+        public CameraControllerWhiteStripVM(IHardwareCommandExecuter camera, int drawerPosition, IDisplayManagerInfo info,
+            WhiteStripFinder.Settings whiteStripFinderSettings, bool isLeft, bool isRight)
+            : base(camera, info, new CameraChipConfigData
+            {
+                RowSize = mConfigDefaults.RowSize + WINDOW_ROW_EXPANSION,
+                RowStartImageSpace = mConfigDefaults.RowStartImageSpace,
+                ColumnStart = GetColumnStart(isLeft),
+                ColumnSize = GetColumnSize(isLeft || isRight)
+            })
+        {
+            mDrawerPosition = drawerPosition;
+            mWhiteStripFinderSettings = whiteStripFinderSettings;
+        }
        
         protected override IFinder GetFinder(CalibrationImage calImage)
         {

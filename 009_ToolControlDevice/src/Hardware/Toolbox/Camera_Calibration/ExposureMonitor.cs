@@ -42,13 +42,13 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
             StartingIntensity = startingShutterWidth;
             CurrentShutterWidth = startingShutterWidth;
 
-            IncreaseTargetIntensityCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, location: ConditionLocations.Camera_Controller_ExposureMonitor_IncreaseTargetIntensity, failureHandler: HandlerType.DisplayOverlay_UI)
+            IncreaseTargetIntensityCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, location: ConditionLocations.Camera_Controller_ExposureMonitor_IncreaseTargetIntensity, handlerTypeOverride: HandlerType.DisplayOverlay_UI)
             {
                 CanExecuteDelegate = o => true,
                 ExecuteDelegate = o => IncreaseTargetIntensityCommandExecute()
             };
 
-            DecreaseTargetIntensityCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, location: ConditionLocations.Camera_Controller_ExposureMonitor_DecreaseTargetIntensity, failureHandler: HandlerType.DisplayOverlay_UI)
+            DecreaseTargetIntensityCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, location: ConditionLocations.Camera_Controller_ExposureMonitor_DecreaseTargetIntensity, handlerTypeOverride: HandlerType.DisplayOverlay_UI)
             {
                 CanExecuteDelegate = o => true,
                 ExecuteDelegate = o => DecreaseTargetIntensityCommandExecute()

@@ -141,10 +141,10 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
                                 // Log summary note since popup may be ignored
                                 Common.Log.Write(message);
                                 ((CompositePresentationEvent<SoundInfo>)mInfo.EventManager.GetEvent<SoundRequestEvent>()).Publish(new SoundInfo(SoundFiles.None));
-                                new ErrorMessageOverlayVM(GUIStrings.Summary, mInfo, () =>
+                                new MessageOverlayVM($"{GUIStrings.Summary}{Environment.NewLine}{message}", mInfo, () =>
                                 {
                                     mVerifiedCallback?.Invoke(ConditionCodes.Success);
-                                }, message).Launch();
+                                }).Launch();
                             }
                             else mVerifiedCallback?.Invoke(ConditionCodes.Success);
                         }

@@ -34,6 +34,37 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
 
         private bool[] mValidatedCameras;
         private bool[] mVerifiedCamerasReported;
+
+        /// <summary>
+        /// Shows the camera views side by side. With the start button the cameras are validated and
+        /// then verified together, and verifiedCallback gets Success once all are verified, or
+        /// CalibrationVerificationCancelled on cancel. Additional buttons are shown beside it.
+        /// </summary>
+        public MultiCameraControllerVM(string title, List<CameraController> cameraControllers, IDisplayManagerInfo info, string instructions,
+            Action<ConditionCodes, MultiCameraControllerVM> verifiedCallback = null, List<ScreenObjectSelectorDisplay> additionalButtons = null,
+            bool showStartButton = false)
+            : base(cameraControllers, info, Math.Max(1, cameraControllers.Count))
+        {
+            mLockObject = new object();
+            CameraControllers = cameraControllers;
+            mVerifiedCallback = verifiedCallback == null ? (Action<ConditionCodes>)null : code => verifiedCallback(code, this);
+            mInitialInstructions = string.IsNullOrEmpty(title) ? instructions : $"{title}{Environment.NewLine}{instructions}";
+            UserInstructions = mInitialInstructions;
+
+            StartCommand = new ToolControlGUI.Shared.AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.MultiCameraController_Start, HandlerType.DisplayOverlay)
+            {
+                CanExecuteDelegate = x => StartCommandCanExecute(),
+                ExecuteDelegate = x => StartCommandExecute()
+            };
+            mStartButton = new ScreenObjectSelectorDisplay(new ToolControlSystem.DisplayClasses.NameId(-1, GUIStrings.Start), StartCommand, null, showStartButton);
+            mRestartButton = new ScreenObjectSelectorDisplay(new ToolControlSystem.DisplayClasses.NameId(-1, GUIStrings.Restart), StartCommand, null, false);
+            mButtonChoices.Add(mStartButton);
+            mButtonChoices.Add(mRestartButton);
+            if (additionalButtons != null)
+            {
+                mButtonChoices.AddRange(additionalButtons);
+            }
+        }
         private void WriteToLog(string message)
         {
             Common.Log.Write($"{mInitialInstructions}: {message}");

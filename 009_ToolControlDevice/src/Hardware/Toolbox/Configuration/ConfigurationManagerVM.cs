@@ -64,7 +64,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Configuration
                 return;
             }
             mSelectedDrawerConfig = drawerConfig;
-            CheckForAbandonedDrawers();
+            ConfirmAbandonedDrawers();
         }
 
 		private void CleanupAbandonedDrawers(List<int> abandonedDrawerNumbers)
@@ -97,7 +97,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Configuration
                                 // each update is created from the tool as it is now.
                                 drawerTrainingUpdater.OrphanedTools.ForEach(ot => ot.Deactivated = true);  // set them as Deactivatedt first, then save those updated
                                 new GuiShared.GuiUpdaters.ToolChangeLocalUpdater(
-                                    drawerTrainingUpdater.OrphanedTools.Select(t => new Wcf.WcfToolChangeUpdate(t.ID, initialTool: t)).ToList(),
+                                    drawerTrainingUpdater.OrphanedTools.Select(t => new Wcf.WcfToolChangeUpdate(t.ID, tool: t)).ToList(),
                                     mInfo.EventInfo, mInfo.UserDefinedFieldCache).Execute(li);
                             }
                         }

@@ -99,7 +99,7 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
             }
         }
         /// <summary>
-        /// Any option other than the two accept values counts as declined, including NoOption, e.g.
+        /// Any option other than the two accept values counts as declined, including NotSelected, e.g.
         /// 5 changes with 3 accepted gives "Accept 3" and "Decline 2" lines.
         /// </summary>
         private void ShowUserConfirmPrompt()
@@ -452,12 +452,12 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
         }
 
         /// <summary>
-        /// Next stays disabled until the current item has a choice other than NoOption, so the
+        /// Next stays disabled until the current item has a choice other than NotSelected, so the
         /// summary can only be reached with every item answered.
         /// </summary>
         private bool NavigateForwardCommandCanExecute()
         {
-            return mChangeList[mCurrentItemNumber - 1].UserSelectedOption != ColorTagChangeUserOptions.NoOption;
+            return mChangeList[mCurrentItemNumber - 1].UserSelectedOption != ColorTagChangeUserOptions.NotSelected;
         }
 
         private void NavigateForwardCommandExecute()

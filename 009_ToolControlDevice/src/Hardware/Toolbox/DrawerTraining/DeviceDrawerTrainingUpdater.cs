@@ -317,7 +317,7 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
                         wcfToolRestore.PocketID = pocketId;
                         Log.Write(Log.Type.Information, "Auto restoring deactivated tool in pocket:\n" + wcfTool.LogInfo());
                     }
-                    ToolUpdatesNeeded.Add(new WcfToolChangeUpdate(toolId, wcfToolRestore, pocketId: pocketId));
+                    ToolUpdatesNeeded.Add(new WcfToolChangeUpdate(toolId, wcfToolRestore, newPocketId: pocketId));
 
                     // Check if the tool was orphaned - if so remove from the orphaned list
                     var orphanedTool = OrphanedTools.FirstOrDefault(ot => ot.ID == toolId);

@@ -598,21 +598,22 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
             // The -1 IDs and null fields leave identity and placement to the updater. Only user
             // data, color tag and tag come from the legacy tool, and the quantity is always 1.
             return new WcfTool(
-                Id: -1,
-                Checkedout: false,
-                IdTapLibrary: -1,
-                ToolInventoryId: -1,
-                DrawerId: -1,
-                AccessPointId: -1,
-                PocketNumber: null,
-                PartQty: null,
-                PartNumber: null,
-                SerialNumber: null,
-                UserData01: legacyTool.UserDefined01,
-                UserData02: legacyTool.UserDefined02,
-                Quantity: 1,
-                ColorTag: legacyTool.ColorTag,
-                Tag: legacyTool.Tag
+                id: -1,
+                deactivated: false,
+                masterToolId: -1,
+                defaultToolId: -1,
+                homeLocationId: -1,
+                deviceLocationId: -1,
+                pocketId: null,
+                parentToolId: null,
+                customerId: null,
+                serialNumber: null,
+                user01: legacyTool.UserDefined01,
+                user02: legacyTool.UserDefined02,
+                quantity: 1,
+                quantityThreshold: null,
+                colorTag: legacyTool.ColorTag,
+                tag: legacyTool.Tag
             );
         }
         /// <summary>

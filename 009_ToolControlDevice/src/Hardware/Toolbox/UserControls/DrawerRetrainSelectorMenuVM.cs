@@ -62,11 +62,11 @@ namespace ToolControlDevice.Hardware.Toolbox.UserControls
             }
             else
             {
-                // Absent drives both the absent flag and gotAbsent, Present maps to
-                // HighSensitivity mode, and TrainingImage controls image capture.
+                // Absent drives the absent training, Present trains three present samples per pocket
+                // (none otherwise), and TrainingImage controls image capture.
                 new DrawerFoamTrainingOverlayVM(new SignatureTrainerBGW.PocketSignatureTrainingRequest(drawerNumber, selectedMode.HasFlag(DrawerRetrainModes.Absent),
-                    selectedMode.HasFlag(DrawerRetrainModes.Present) ? SignatureTrainerBGW.PocketSignatureTrainingRequest.SignatureTrainingModes.HighSensitivity : SignatureTrainerBGW.PocketSignatureTrainingRequest.SignatureTrainingModes.None, selectedMode.HasFlag(DrawerRetrainModes.TrainingImage), 
-                    drawerSecure: true, gotAbsent: selectedMode.HasFlag(DrawerRetrainModes.Absent)), mToolboxHardware.HardwareLayer, mDeviceInfo).Launch();
+                    selectedMode.HasFlag(DrawerRetrainModes.Present) ? 3 : 0, selectedMode.HasFlag(DrawerRetrainModes.TrainingImage),
+                    true, false, null), mToolboxHardware.HardwareLayer, mDeviceInfo).Launch();
             }
             
             //End this screen stack

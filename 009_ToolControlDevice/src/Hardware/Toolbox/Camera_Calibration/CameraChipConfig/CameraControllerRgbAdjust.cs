@@ -21,6 +21,61 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration.CameraChipConfig
         private Action<(int deviceId, int? redGain, int? grenGain, int? blueGain, int? analogGain)> mCallback;
 
         /// <summary>
+        /// With rgbAdjustEnabled the gain commands are offered and the final gains go to the
+        /// callback when the view finishes.
+        /// </summary>
+        public CameraControllerRgbAdjust(GuiShared.Device.Hardware.Interfaces.IHardwareCommandExecuter camera, ToolControlGUI.IDisplayManagerInfo info,
+            CameraCalibrationData.CameraChipConfigData chipConfigDataOverride, CameraCalibrationData camCalData,
+            Action<(int deviceId, int? redGain, int? grenGain, int? blueGain, int? analogGain)> callback,
+            GuiShared.Device.Hardware.Interfaces.IHardwareCommandExecuter ledController, bool rgbAdjustEnabled)
+            : base(camera, info, chipConfigDataOverride, camCalData, null, ledController)
+        {
+            mCallback = callback;
+            mRgbAdjustEnabled = rgbAdjustEnabled;
+
+            IncreaseRedGainCommand = new ToolControlGUI.Shared.AdvancedCommand(info.ErrorHandlerFactory, ToolControlSystem.Enums.ConditionLocations.CameraControllerRgbAdjust_IncreaseRedGain)
+            {
+                CanExecuteDelegate = x => mRgbAdjustEnabled && IncreaseRedGainCommandCanExecute(),
+                ExecuteDelegate = x => IncreaseRedGainCommandExecute()
+            };
+            DecreaseRedGainCommand = new ToolControlGUI.Shared.AdvancedCommand(info.ErrorHandlerFactory, ToolControlSystem.Enums.ConditionLocations.CameraControllerRgbAdjust_DecreaseRedGain)
+            {
+                CanExecuteDelegate = x => mRgbAdjustEnabled && DecreaseRedGainCommandCanExecute(),
+                ExecuteDelegate = x => DecreaseRedGainCommandExecute()
+            };
+            IncreaseGreenGainCommand = new ToolControlGUI.Shared.AdvancedCommand(info.ErrorHandlerFactory, ToolControlSystem.Enums.ConditionLocations.CameraControllerRgbAdjust_IncreaseGreenGain)
+            {
+                CanExecuteDelegate = x => mRgbAdjustEnabled && IncreaseGreenGainCommandCanExecute(),
+                ExecuteDelegate = x => IncreaseGreenGainCommandExecute()
+            };
+            DecreaseGreenGainCommand = new ToolControlGUI.Shared.AdvancedCommand(info.ErrorHandlerFactory, ToolControlSystem.Enums.ConditionLocations.CameraControllerRgbAdjust_DecreaseGreenGain)
+            {
+                CanExecuteDelegate = x => mRgbAdjustEnabled && DecreaseGreenGainCommandCanExecute(),
+                ExecuteDelegate = x => DecreaseGreenGainCommandExecute()
+            };
+            IncreaseBlueGainCommand = new ToolControlGUI.Shared.AdvancedCommand(info.ErrorHandlerFactory, ToolControlSystem.Enums.ConditionLocations.CameraControllerRgbAdjust_IncreaseBlueGain)
+            {
+                CanExecuteDelegate = x => mRgbAdjustEnabled && IncreaseBlueGainCommandCanExecute(),
+                ExecuteDelegate = x => IncreaseBlueGainCommandExecute()
+            };
+            DecreaseBlueGainCommand = new ToolControlGUI.Shared.AdvancedCommand(info.ErrorHandlerFactory, ToolControlSystem.Enums.ConditionLocations.CameraControllerRgbAdjust_DecreaseBlueGain)
+            {
+                CanExecuteDelegate = x => mRgbAdjustEnabled && DecreaseBlueGainCommandCanExecute(),
+                ExecuteDelegate = x => DecreaseBlueGainCommandExecute()
+            };
+            IncreaseGlobalAnalogGainCommand = new ToolControlGUI.Shared.AdvancedCommand(info.ErrorHandlerFactory, ToolControlSystem.Enums.ConditionLocations.CameraControllerRgbAdjust_IncreaseAnalogGain)
+            {
+                CanExecuteDelegate = x => mRgbAdjustEnabled && IncreaseGlobalAnalogGainCommandCanExecute(),
+                ExecuteDelegate = x => IncreaseGlobalAnalogGainCommandExecute()
+            };
+            DecreaseGlobalAnalogGainCommand = new ToolControlGUI.Shared.AdvancedCommand(info.ErrorHandlerFactory, ToolControlSystem.Enums.ConditionLocations.CameraControllerRgbAdjust_DecreaseAnalogGain)
+            {
+                CanExecuteDelegate = x => mRgbAdjustEnabled && DecreaseGlobalAnalogGainCommandCanExecute(),
+                ExecuteDelegate = x => DecreaseGlobalAnalogGainCommandExecute()
+            };
+        }
+
+        /// <summary>
         /// Getter has a side effect: only the first read returns true, so only the first config
         /// change is logged and every later read returns false.
         /// </summary>

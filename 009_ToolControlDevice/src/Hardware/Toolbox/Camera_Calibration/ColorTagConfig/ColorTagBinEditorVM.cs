@@ -44,6 +44,17 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration.ColorTagConfig
         /// </summary>
         private const int MaxColorBinDist = 50;
 
+        /// <summary>
+        /// The six colour transitions edited on screen; one full hue turn is the three colour
+        /// centre spans (252), so each bin is ideally 42 wide.
+        /// </summary>
+        public const int NUM_BINS = 6;
+        public const int DESIRED_BIN_WIDTH = NumberOfPixelsCenter * 3 / NUM_BINS;
+        /// <summary>
+        /// Neighbouring transitions may move together only until they would meet.
+        /// </summary>
+        public const int MIN_BIN_TO_BIN_DISTANCE = 1;
+
         public event Action UpdateInfoRequested;
 
         private readonly IDeviceInfo mInfo;
