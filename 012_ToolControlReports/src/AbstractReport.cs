@@ -376,7 +376,7 @@ namespace ToolControlReports
 
                             { ReportHeadersEnum.ToolStatuses, $"ts_Grp.StatusIdList" },
                             { ReportHeadersEnum.ToolCondition, "0" },
-                            { ReportHeadersEnum.ToolStatusIssuedId, $"it.ToolId"},
+                            { ReportHeadersEnum.Group, $"it.ToolId"},
 
                             { ReportHeadersEnum.TipCompartment, $"tip.Compartment"},
 
@@ -501,6 +501,7 @@ namespace ToolControlReports
                             { ReportHeadersEnum.ParentLocationCustomerId, $"loc_prt.CustomerID"},
                             { ReportHeadersEnum.LocationDeactivated, $"loc.Deactivated"},
                             { ReportHeadersEnum.ToolStatusNotes, $"ts.DataSerialized"},
+                            { ReportHeadersEnum.DeviceDeactivated, $"stl.Deactivated"},
                         };
             return dict;
 

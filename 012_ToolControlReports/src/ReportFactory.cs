@@ -315,7 +315,7 @@ namespace ToolControlReports
                     return new PdfExporter(
                         title,
                         subTitles,
-                        headerInfo.Select((ci, idx) => (ci.SpanishName, (float)columnWidthsPdf[idx], ci.Name.IsGroupByHeader() || ci.Name == ReportHeadersEnum.Quantity)).ToList(),
+                        headerInfo.Select((ci, idx) => (ci.SpanishName, (float)columnWidthsPdf[idx], ci.Name.IsGroupByHeader() || ci.Name == ReportHeadersEnum.TotalQuantity)).ToList(),
                         rowData,
                         GUIStrings.ReportGroupingTotal);
             }

@@ -205,12 +205,12 @@ namespace ToolControlGUI.AdminClient
 			LocationTypes locationType,
 			ConditionLocations location)
 		{
-			// Both location reports are gated by the single LocationDiagnostics report type, so a
+			// Both location reports are gated by the single LocationsDiagnostics report type, so a
 			// user can run either both or neither.
 			bool canExecute = ReportHelpers.CanRunReport(
 				Info,
 				locTreeDb,
-				ReportTypes.LocationDiagnostics,
+				ReportTypes.LocationsDiagnostics,
 				EventLog.ROOT_LOCATION_ID);
 
 			// The report is produced only after the user answers whether to include deactivated

@@ -14,7 +14,7 @@ using ToolControlGUI.Shared.FileManagement;
 using ToolControlGUI.Shared.Images;
 using ToolControlGUI.Tools;
 using ToolControlGUI.Tools.DisplayClasses;
-using ToolControlReports.EventHistoryReport;
+using static ToolControlReports.EventHistoryReport;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.FileTransfer;

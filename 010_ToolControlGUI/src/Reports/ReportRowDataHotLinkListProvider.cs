@@ -5,7 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using ToolControlReports.EventHistoryReport;
+using static ToolControlReports.EventHistoryReport;
 using ToolControlSystem.DisplayClasses;
 using ToolControlSystem.Enums;
 using ToolControlSystem.EventLog;

@@ -155,19 +155,19 @@ namespace ToolControlGUI.Reports
 				case ReportTypes.EventHistory:
 					displayVM = new EventHistoryVM(Info, CurrentReport);
 					break;
-				case ReportTypes.ToolInventoryStates:
+				case ReportTypes.ToolInventory:
 					displayVM = new ToolInventoryStatesVM(Info, CurrentReport);
 					break;
-				case ReportTypes.InProcessStates:
+				case ReportTypes.ToolsInProcess:
 					displayVM = new InProcessStatesVM(Info, CurrentReport);
 					break;
-				case ReportTypes.MaintenanceStates:
+				case ReportTypes.ToolMaintenance:
 					displayVM = new MaintenanceStatesVM(Info, CurrentReport);
 					break;
-				case ReportTypes.Tool_Issued_States:
+				case ReportTypes.ToolsIssued:
 					displayVM = new ToolIssuedStatesVM(Info, CurrentReport);
 					break;
-				case ReportTypes.Tool_Status_States:
+				case ReportTypes.ToolStatus:
 					displayVM = new ToolStatusStatesVM(Info, CurrentReport);
 					break;
 				default:

@@ -24,7 +24,7 @@ namespace ToolControlReports.Nodes
         : ReportTreeNode
     {
         /// <summary>
-        /// request and enableUiFeatures only feed the badge-number list filter.
+        /// request and enableUiFeatures only feed the display-name list filter.
         /// </summary>
         public AffectedEmployeeTreeNode(
               ReportTreeNode parent
@@ -42,7 +42,7 @@ namespace ToolControlReports.Nodes
                     , true)
         {
             var children = new ObservableCollectionRange<ReportTreeNode>();
-            // Only the badge number starts selected; its list filter draws its values through the
+            // Only the display name starts selected; its list filter draws its values through the
             // request, with UI features when enabled.
             children.Add(new ReportTreeNode(
                   parent: this
@@ -50,7 +50,7 @@ namespace ToolControlReports.Nodes
                 , isSelected: true
                 , widthMultiplier: 2.5F
                 , filterInfo: new ReportListFilter(ReportHeadersEnum.AffectedDisplayName, request, enableUiFeatures)));
-            // The remaining name, shift, company and department columns use plain text filters and
+            // The remaining name, middle initial, title and customer id columns use plain text filters and
             // start off.
             children.Add(new ReportTreeNode(
                   parent: this

@@ -17,15 +17,15 @@ namespace ToolControlReports.Nodes
 {
     /// <summary>
     /// Column group for the employee, with an option to start from name details instead of the
-    /// badge number.
+    /// display name.
     /// </summary>
     [DataContract]
     public class EmployeeTreeNode
         : ReportTreeNode
     {
         /// <summary>
-        /// detailedSelection flips the defaults: false selects only the badge number, true selects
-        /// name, shift, company and department and leaves the badge off.
+        /// detailedSelection flips the defaults: false selects only the display name, true selects
+        /// the name, middle initial, title and customer id columns and leaves the display name off.
         /// </summary>
         public EmployeeTreeNode(
               ReportTreeNode parent
@@ -44,7 +44,7 @@ namespace ToolControlReports.Nodes
                     , true)
         {
             var children = new ObservableCollectionRange<ReportTreeNode>();
-            // The badge's list filter takes its values through the request, with UI features when
+            // The display name's list filter takes its values through the request, with UI features when
             // enabled.
             children.Add(new ReportTreeNode(
                   parent: this

@@ -52,7 +52,7 @@ namespace ToolControlReports.Nodes
             newChildren.Add( new UserDefinedFieldNode( this, ReportHeadersEnum.User02New, false, request ) );
             newChildren.Add( new ReportTreeNode( this, ReportHeadersEnum.IssueBehavior, false, 1,    new ReportListFilter( ReportHeadersEnum.IssueBehavior, request, enableUiFeatures ), false, true, true, null, null, new IssueBehaviorReportDataConverter() ) );
             newChildren.Add( new ReportTreeNode( this, ReportHeadersEnum.Tag, false, 1,    null, true, null, false, null, null, new HexStringReportDataConverter() ) );
-            newChildren.Add( new ReportTreeNode( this, ReportHeadersEnum.Units, false, 1,    new ReportStringFilter() ) );
+            newChildren.Add( new ReportTreeNode( this, ReportHeadersEnum.ColorTag, false, 1,    new ReportStringFilter() ) );
             newChildren.Add( new ReportTreeNode( this, ReportHeadersEnum.PocketTolerance, false, 1.25f, new ReportIntFilter() ) );
             newChildren.Add( new ReportTreeNode( this, ReportHeadersEnum.MasterTolerance, false, 1.25f, new ReportIntFilter() ) );
             newChildren.Add( new ToolParentNode( this, false, null, request ) );

@@ -61,7 +61,7 @@ namespace ToolControlReports.Nodes
         }
 
         /// <summary>
-        /// EMPLOYEE_UDF1 and PARENT_UDF1 read title 0; every other header reads title 1, so
+        /// User01New and ParentUser01New read title 0; every other header reads title 1, so
         /// GetUserDefinedFieldTitles must return at least two entries.
         /// </summary>
         private static string GetUserDefinedFieldTitle(

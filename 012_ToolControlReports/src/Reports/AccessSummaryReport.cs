@@ -39,13 +39,13 @@ namespace ToolControlReports.Reports
                 {
                     new ReportTreeNode(
                         RootNode,
-                        ReportHeadersEnum.CheckOutAccessDate,
+                        ReportHeadersEnum.EventTime,
                         true,
                         1.6f,
                         daysFilter,
                         false,
                         null,
-                        true,
+                        false,
                         null,
                         true,
                         null,
@@ -56,7 +56,7 @@ namespace ToolControlReports.Reports
                     new EmployeeTreeNode(RootNode, true, null, request, enableUiFeatures),
                     new ReportTreeNode(
                         RootNode,
-                        ReportHeadersEnum.AccessCount,
+                        ReportHeadersEnum.Accesses,
                         true,
                         1.5f,
                         new ReportIntFilter(),
@@ -79,9 +79,9 @@ namespace ToolControlReports.Reports
 
         protected override string GetQueryFromClause(List<DbParameter> parameters)
         {
-            // First throws if the tree has no CheckOutAccessDate node, so stored layouts must keep
+            // First throws if the tree has no EventTime node, so stored layouts must keep
             // that column.
-            var ctlNode = RootNode.Children.First(x => x.ColumnHeader == ReportHeadersEnum.CheckOutAccessDate);
+            var ctlNode = RootNode.Children.First(x => x.ColumnHeader == ReportHeadersEnum.EventTime);
 
             // The date filter goes inside the grouped subquery, so counts cover only matching
             // events. BuildWhereList drops it from the outer WHERE to avoid applying it twice.
@@ -136,7 +136,7 @@ namespace ToolControlReports.Reports
 
         protected override IEnumerable<string> BuildWhereList(List<ReportHeader> headers, List<DbParameter> parameters)
         {
-            var strippedOutDateTime = headers.Where(x => x.Name != ReportHeadersEnum.CheckOutAccessDate).ToList();
+            var strippedOutDateTime = headers.Where(x => x.Name != ReportHeadersEnum.EventTime).ToList();
             return base.BuildWhereList(strippedOutDateTime, parameters);
         }
         protected override IEnumerable<string> BuildOrderByList()

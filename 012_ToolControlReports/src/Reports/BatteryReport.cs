@@ -34,21 +34,21 @@ namespace ToolControlReports.Reports
                 List<ReportTreeNode> childList = new List<ReportTreeNode>();
 
                 childList.Add(new ReportTreeNode(RootNode,
-                                                        ReportHeadersEnum.BatteryReport_ComputerName,
+                                                        ReportHeadersEnum.BatterySerialNumber,
                                                         true,
                                                         1.0F,
                                                         new ReportStringFilter(),
                                                         true));
 
                 childList.Add(new ReportTreeNode(RootNode,
-                                                        ReportHeadersEnum.BatteryReport_IPAddress,
+                                                        ReportHeadersEnum.BatterySlot,
                                                         true,
                                                         1.0F,
                                                         new ReportStringFilter(),
                                                         true));
 
                 childList.Add(new ReportTreeNode(RootNode,
-                                                        ReportHeadersEnum.BatteryReport_Count,
+                                                        ReportHeadersEnum.BatteryChargeLevel,
                                                         true,
                                                         1.0F,
                                                         new ReportIntFilter(),
@@ -56,14 +56,14 @@ namespace ToolControlReports.Reports
 
                 // Model and Manufacturer start hidden but stay available for the user to show.
                 childList.Add(new ReportTreeNode(RootNode,
-                                                        ReportHeadersEnum.BatteryReport_Model,
+                                                        ReportHeadersEnum.BatteryChargeCapacity,
                                                         false,
                                                         1.0F,
                                                         new ReportIntFilter(),
                                                         true));
 
                 childList.Add(new ReportTreeNode(RootNode,
-                                                        ReportHeadersEnum.BatteryReport_Manufacturer,
+                                                        ReportHeadersEnum.BatteryChargePercentage,
                                                         false,
                                                         1.0F,
                                                         new ReportIntFilter(),
@@ -72,10 +72,10 @@ namespace ToolControlReports.Reports
                 // State uses a list filter built from the request, so the choices follow the
                 // caller's context; the converter maps stored states to display text.
                 childList.Add(new ReportTreeNode(RootNode,
-                                                        ReportHeadersEnum.BatteryReport_State,
+                                                        ReportHeadersEnum.BatteryState,
                                                         true,
                                                         1.0F,
-                                                        new ReportListFilter(ReportHeadersEnum.BatteryReport_State, request, enableUiFeatures),
+                                                        new ReportListFilter(ReportHeadersEnum.BatteryState, request, enableUiFeatures),
                                                         true,
                                                         null, 
                                                         true, 
@@ -84,14 +84,14 @@ namespace ToolControlReports.Reports
                                                         new BatteryStateReportDataConverter()));
 
                 childList.Add(new ReportTreeNode(RootNode,
-                                                        ReportHeadersEnum.BatteryReport_Serial_Number,
+                                                        ReportHeadersEnum.BatteryError,
                                                         true,
                                                         1.0F,
                                                         new ReportStringFilter(),
                                                         true));
 
                 childList.Add(new ReportTreeNode(RootNode,
-                                                        ReportHeadersEnum.BatteryReport_Manufacturing_Date,
+                                                        ReportHeadersEnum.BatteryManufacturingDate,
                                                         true,
                                                         1.0F,
                                                         new ReportDateTimeFilter(false, false),
@@ -100,14 +100,14 @@ namespace ToolControlReports.Reports
                 // Only the last charge date filter includes time of day; manufacturing date
                 // filters by date alone.
                 childList.Add(new ReportTreeNode(RootNode,
-                                                        ReportHeadersEnum.BatteryReport_Last_Charge_Date,
+                                                        ReportHeadersEnum.BatteryLastUpdatedTime,
                                                         true,
                                                         1.0F,
                                                         new ReportDateTimeFilter(false, false),
                                                         true));
 
                 childList.Add(new ReportTreeNode(RootNode,
-                                                        ReportHeadersEnum.BatteryReport_Voltage,
+                                                        ReportHeadersEnum.BatteryTemp,
                                                         true,
                                                         1.0F,
                                                         new ReportFloatFilter(),
@@ -119,7 +119,7 @@ namespace ToolControlReports.Reports
 
                 // Devices has no filter and no sorting.
                 childList.Add(new ReportTreeNode(RootNode,
-                                                        ReportHeadersEnum.BatteryReport_Devices,
+                                                        ReportHeadersEnum.DeviceStatusesStacked,
                                                         false,
                                                         1.0F,
                                                         null,

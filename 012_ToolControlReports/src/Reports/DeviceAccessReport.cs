@@ -39,13 +39,13 @@ namespace ToolControlReports.Reports
                 new EmployeeTreeNode(this.RootNode, true, null, request, enableUiFeatures),
 
                 new ReportTreeNode(this.RootNode,
-                                   ReportHeadersEnum.DeviceAccessReport_ProfileSource,
+                                   ReportHeadersEnum.ProfileSource,
                                    true,
                                    2.0F,
                                    new ReportStringFilter()),
 
                 new ReportTreeNode(this.RootNode,
-                                   ReportHeadersEnum.DeviceAccessReport_ProfileName,
+                                   ReportHeadersEnum.ProfileName,
                                    true,
                                    2.0F,
                                    new ReportStringFilter())

@@ -35,11 +35,11 @@ namespace ToolControlReports.Reports {
             new DeviceLocationNode(RootNode, true, null, request, enableUiFeatures, false, true)
          };
 
-         childList.Add(new ReportTreeNode(RootNode, ReportHeadersEnum.AlertedDevice, false, 1.0f, new ReportIntFilter(), true));
-         childList.Add(new ReportTreeNode(RootNode, ReportHeadersEnum.IssuedNumber, false, 1.0f, new ReportIntFilter(), true));
-         childList.Add(new ReportTreeNode(RootNode, ReportHeadersEnum.AgedToolNumber, false, 1.0f, new ReportIntFilter(), true));
-         childList.Add(new ReportTreeNode(RootNode, ReportHeadersEnum.OutOfBoxDevice, false, 1.0f, new ReportIntFilter(), true));
-         childList.Add(new ReportTreeNode(RootNode, ReportHeadersEnum.ID, false, 1.25f, null, true, default(bool?), false));
+         childList.Add(new ReportTreeNode(RootNode, ReportHeadersEnum.DeviceAlertsCount, false, 1.0f, new ReportIntFilter(), true));
+         childList.Add(new ReportTreeNode(RootNode, ReportHeadersEnum.DeviceIssuedToolCount, false, 1.0f, new ReportIntFilter(), true));
+         childList.Add(new ReportTreeNode(RootNode, ReportHeadersEnum.DeviceIssuedUserCount, false, 1.0f, new ReportIntFilter(), true));
+         childList.Add(new ReportTreeNode(RootNode, ReportHeadersEnum.DeviceToolManagedOutOfBoxCount, false, 1.0f, new ReportIntFilter(), true));
+         childList.Add(new ReportTreeNode(RootNode, ReportHeadersEnum.DeviceLocationID, false, 1.25f, null, true, default(bool?), false));
          childList.Add(new ReportTreeNode(RootNode, ReportHeadersEnum.DeviceDeactivated, false, 1.0f, null, true, default(bool?), true, default(bool?), default(bool?), null, false, false, true));
 
          BaseThreadHelper.LaunchOnUIThreadWithExceptionsOnCallingThread(() => {
@@ -58,10 +58,10 @@ namespace ToolControlReports.Reports {
 
          // The temporary issued-tool data is built only when a count column is present, so plain
          // device listings skip that cost.
-         if(RootNode.ContainsHeader(ReportHeadersEnum.IssuedNumber)
-            || RootNode.ContainsHeader(ReportHeadersEnum.AgedToolNumber)
-            || RootNode.ContainsHeader(ReportHeadersEnum.AlertedDevice)
-            || RootNode.ContainsHeader(ReportHeadersEnum.OutOfBoxDevice)) {
+         if(RootNode.ContainsHeader(ReportHeadersEnum.DeviceIssuedToolCount)
+            || RootNode.ContainsHeader(ReportHeadersEnum.DeviceIssuedUserCount)
+            || RootNode.ContainsHeader(ReportHeadersEnum.DeviceAlertsCount)
+            || RootNode.ContainsHeader(ReportHeadersEnum.DeviceToolManagedOutOfBoxCount)) {
 
             // The query must run inside this callback, because the count subqueries refer to data
             // that exists only for its duration. The field is cleared afterwards, but not if
@@ -92,7 +92,7 @@ namespace ToolControlReports.Reports {
             if(mIssuedToolTempDb != null) {
                // Issued and aged counts share one subquery, so it is joined once when either
                // header is present.
-               if(RootNode.ContainsHeader(ReportHeadersEnum.IssuedNumber) || RootNode.ContainsHeader(ReportHeadersEnum.AgedToolNumber)) {
+               if(RootNode.ContainsHeader(ReportHeadersEnum.DeviceIssuedToolCount) || RootNode.ContainsHeader(ReportHeadersEnum.DeviceIssuedUserCount)) {
                   stateCountsJoinClauses.AppendLine($@"
                             LEFT JOIN ({mIssuedToolTempDb.DeviceIssuedCountQuery()}) AS dst_issuedQuery 
                                 ON dst_issuedQuery.InventoryLocationID = d.InventoryLocationID
@@ -100,7 +100,7 @@ namespace ToolControlReports.Reports {
                }
 
                // Alert counts need both the alert and the drop-off alert subqueries.
-               if(RootNode.ContainsHeader(ReportHeadersEnum.AlertedDevice)) {
+               if(RootNode.ContainsHeader(ReportHeadersEnum.DeviceAlertsCount)) {
                   stateCountsJoinClauses.AppendLine($@"
                             LEFT JOIN ({mIssuedToolTempDb.DeviceAlertsToolCountQuery()}) AS dst_alertsCount
                                 ON dst_alertsCount.InventoryLocationID = d.InventoryLocationID
@@ -109,7 +109,7 @@ namespace ToolControlReports.Reports {
                             ");
                }
 
-               if(RootNode.ContainsHeader(ReportHeadersEnum.OutOfBoxDevice)) {
+               if(RootNode.ContainsHeader(ReportHeadersEnum.DeviceToolManagedOutOfBoxCount)) {
                   stateCountsJoinClauses.AppendLine($@"
                             LEFT JOIN ({mIssuedToolTempDb.DeviceOutOfBoxToolQuery()}) AS dst_outofBoxQuery
                                 ON dst_outofBoxQuery.InventoryLocationID = d.InventoryLocationID

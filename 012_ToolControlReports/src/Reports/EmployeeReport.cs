@@ -27,20 +27,20 @@ namespace ToolControlReports.Reports {
                new EmployeeTreeNode(RootNode, true, null, request, enableUiFeatures, true),
             };
 
-            childList.Add(new ReportTreeNode(RootNode, ReportHeadersEnum.FirstName, false, 1.5f, new ReportStringFilter(), true));
-            childList.Add(new ReportTreeNode(RootNode, ReportHeadersEnum.LastName, false, 1.5f, new ReportStringFilter(), true));
-            childList.Add(new ReportTreeNode(RootNode, ReportHeadersEnum.ApproximateBirthDate, false, 1.5f, new ReportDateTimeFilter(true, false), true));
-            childList.Add(new ReportTreeNode(RootNode, ReportHeadersEnum.Initials, false, 1.0f, new ReportStringFilter(), true));
-            childList.Add(new ReportTreeNode(RootNode, ReportHeadersEnum.Description, false, 2.0f, new ReportStringFilter(), true));
-            childList.Add(new ReportTreeNode(RootNode, ReportHeadersEnum.PersonnelNumber, false, 1.0f, new ReportStringFilter(), true));
-            childList.Add(new ReportTreeNode(RootNode, ReportHeadersEnum.Deactivated, false, 1.0f, null, true, default(bool?), false));
+            childList.Add(new ReportTreeNode(RootNode, ReportHeadersEnum.Badge, false, 1.5f, new ReportStringFilter(), true));
+            childList.Add(new ReportTreeNode(RootNode, ReportHeadersEnum.BadgeTemp, false, 1.5f, new ReportStringFilter(), true));
+            childList.Add(new ReportTreeNode(RootNode, ReportHeadersEnum.BadgeTempEndTime, false, 1.5f, new ReportDateTimeFilter(true, false), true));
+            childList.Add(new ReportTreeNode(RootNode, ReportHeadersEnum.UserName, false, 1.0f, new ReportStringFilter(), true));
+            childList.Add(new ReportTreeNode(RootNode, ReportHeadersEnum.Email, false, 2.0f, new ReportStringFilter(), true));
+            childList.Add(new ReportTreeNode(RootNode, ReportHeadersEnum.CellPhone, false, 1.0f, new ReportStringFilter(), true));
+            childList.Add(new ReportTreeNode(RootNode, ReportHeadersEnum.EmployeeDeactivated, false, 1.0f, null, true, default(bool?), false));
             // The second argument of AddRange is passed as false; its meaning is defined by
             // ObservableCollectionRange.
             children.AddRange(childList, false);
          }
          // Runs for both supplied and default trees, so the Deactivated column is always shown
          // under the deleted-items label when present.
-         var deactivatedHeader = RootNode.Children.FirstOrDefault(c => c.ColumnHeader == ReportHeadersEnum.Deactivated);
+         var deactivatedHeader = RootNode.Children.FirstOrDefault(c => c.ColumnHeader == ReportHeadersEnum.EmployeeDeactivated);
          deactivatedHeader?.OverrideEditorDisplayName(GUIStrings.DeletedItemsShow);
       }
 
@@ -74,7 +74,7 @@ namespace ToolControlReports.Reports {
 
          // Deactivated employees are hidden unless the Deactivated column is selected, which lets
          // a user opt in to seeing deleted records.
-         if(headers.All(h => h.Name != ReportHeadersEnum.Deactivated)) {
+         if(headers.All(h => h.Name != ReportHeadersEnum.EmployeeDeactivated)) {
             whereList.Add($"e.Deactivated = 0");
          }
 

@@ -41,22 +41,22 @@ namespace ToolControlReports.Reports
 
                 deviceLocationNode.SelectNodeHeaders(new List<ReportHeadersEnum>
                 {
-                    ReportHeadersEnum.PocketDevName,
-                    ReportHeadersEnum.PocketDevStationNum,
-                    ReportHeadersEnum.PocketDevStation
+                    ReportHeadersEnum.DeviceName,
+                    ReportHeadersEnum.DeviceSerialNumber,
+                    ReportHeadersEnum.DeviceCustomerID
                 });
 
-                // Device-level state columns are removed from the tool branch because the pocket
-                // and device nodes already describe where the tool sits.
+                // Master tool and drawer columns are removed from the tool branch because the
+                // pocket node and its master tool node already describe them.
                 Nodes.ToolTreeNode toolNode = new Nodes.ToolTreeNode(this.RootNode, true, null, request, enableUiFeatures, true, true);
                 toolNode.RemoveNodeHeaders(new List<ReportHeadersEnum>
                 {
-                    ReportHeadersEnum.ToolDescription,
-                    ReportHeadersEnum.ToolCrib,
-                    ReportHeadersEnum.ToolForceState,
-                    ReportHeadersEnum.ToolGageState,
-                    ReportHeadersEnum.ToolToolState,
-                    ReportHeadersEnum.ToolDevState
+                    ReportHeadersEnum.Description,
+                    ReportHeadersEnum.PartNumber,
+                    ReportHeadersEnum.IssueBehavior,
+                    ReportHeadersEnum.MasterToolID,
+                    ReportHeadersEnum.MasterTolerance,
+                    ReportHeadersEnum.Drawer
                 });
 
                 this.RootNode.Children.AddRange(new List<Nodes.ReportTreeNode>

@@ -51,12 +51,12 @@ namespace ToolControlReports.Reports
             {
                 new MasterToolNode(RootNode, true, request, null, enableUiFeatures),
                 new ToolLocationNode(RootNode, false, null),
-                new ReportTreeNode(RootNode, ReportHeadersEnum.HEADER_QTONHAND, true, 0.75f, new ReportFloatFilter()),
-                new ReportTreeNode(RootNode, ReportHeadersEnum.HEADER_QTTORESTOCKMIN, showRestockMin, 0.75f, new ReportFloatFilter()),
-                new ReportTreeNode(RootNode, ReportHeadersEnum.HEADER_QTARRIVED, false, 0.75f, new ReportFloatFilter()),
-                new ReportTreeNode(RootNode, ReportHeadersEnum.HEADER_QTTOREORDER, showReorderPoint, 0.75f, new ReportFloatFilter()),
-                new ReportTreeNode(RootNode, ReportHeadersEnum.HEADER_QTYONORDER, false, 0.75f, new ReportFloatFilter()),
-                new ReportTreeNode(RootNode, ReportHeadersEnum.HEADER_ACCOUNTNUMBER, true, 0.5f, new ReportStringFilter()),
+                new ReportTreeNode(RootNode, ReportHeadersEnum.ToolQtyMonitorQty, true, 0.75f, new ReportFloatFilter()),
+                new ReportTreeNode(RootNode, ReportHeadersEnum.ToolQtyMonitorMinimum, showRestockMin, 0.75f, new ReportFloatFilter()),
+                new ReportTreeNode(RootNode, ReportHeadersEnum.ToolQtyMonitorMaximum, false, 0.75f, new ReportFloatFilter()),
+                new ReportTreeNode(RootNode, ReportHeadersEnum.ToolQtyMonitorReorderPoint, showReorderPoint, 0.75f, new ReportFloatFilter()),
+                new ReportTreeNode(RootNode, ReportHeadersEnum.ToolQtyMonitorReorderQty, false, 0.75f, new ReportFloatFilter()),
+                new ReportTreeNode(RootNode, ReportHeadersEnum.Units, true, 0.5f, new ReportStringFilter()),
             });
         }
         #endregion Constructors

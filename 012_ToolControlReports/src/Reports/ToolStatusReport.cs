@@ -43,15 +43,15 @@ namespace ToolControlReports.Reports
                 new ToolLocationNode(RootNode, false, null),
                 new DeviceLocationNode(RootNode, false, null, request, enableUiFeatures),
                 new ToolTreeNode(RootNode, false, null, request, enableUiFeatures, false, false),
-                new ReportTreeNode(RootNode, ReportHeadersEnum.HEADER_TOOLSTATUSID, false, 1.0f, new ReportIntFilter()),
-                new ReportTreeNode(RootNode, ReportHeadersEnum.HEADER_STATUSNAME, true, 1.0f, new ReportListFilter(ReportHeadersEnum.HEADER_STATUSNAME, request, enableUiFeatures)),
+                new ReportTreeNode(RootNode, ReportHeadersEnum.ToolStatusId, false, 1.0f, new ReportIntFilter()),
+                new ReportTreeNode(RootNode, ReportHeadersEnum.StatusName, true, 1.0f, new ReportListFilter(ReportHeadersEnum.StatusName, request, enableUiFeatures)),
                 new EmployeeTreeNode(RootNode, false, null, request, enableUiFeatures),
-                new ReportTreeNode(RootNode, ReportHeadersEnum.HEADER_DATEAPPLIED, true, 1.6f, new ReportDateTimeFilter(false, true)),
-                new ReportTreeNode(RootNode, ReportHeadersEnum.HEADER_TOOLSTATUSNOTES, true, 1.0f, null, true, null, false,
+                new ReportTreeNode(RootNode, ReportHeadersEnum.DateApplied, true, 1.6f, new ReportDateTimeFilter(false, true)),
+                new ReportTreeNode(RootNode, ReportHeadersEnum.ToolStatusNotes, true, 1.0f, null, true, null, false,
                     converter: new ToolStatusNotesReportDataConverter()),
-                new ReportTreeNode(RootNode, ReportHeadersEnum.HEADER_GROUPNAME, false, 1.0f, new ReportListFilter(ReportHeadersEnum.HEADER_GROUPNAME, request, enableUiFeatures)),
-                new ReportTreeNode(RootNode, ReportHeadersEnum.HEADER_PARTPURCHGROUP, false, 1.0f, new ReportListFilter(ReportHeadersEnum.HEADER_PARTPURCHGROUP, request, enableUiFeatures)),
-                new ReportTreeNode(RootNode, ReportHeadersEnum.HEADER_TOOLSTATUSTYPE, false, 1.0f, new ReportListFilter(ReportHeadersEnum.HEADER_TOOLSTATUSTYPE, request, enableUiFeatures))
+                new ReportTreeNode(RootNode, ReportHeadersEnum.GroupName, false, 1.0f, new ReportListFilter(ReportHeadersEnum.GroupName, request, enableUiFeatures)),
+                new ReportTreeNode(RootNode, ReportHeadersEnum.GenerateWarning, false, 1.0f, new ReportListFilter(ReportHeadersEnum.GenerateWarning, request, enableUiFeatures)),
+                new ReportTreeNode(RootNode, ReportHeadersEnum.GenerateAlert, false, 1.0f, new ReportListFilter(ReportHeadersEnum.GenerateAlert, request, enableUiFeatures))
             });
         }
         #endregion Constructors

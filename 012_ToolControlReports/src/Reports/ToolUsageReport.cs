@@ -30,20 +30,21 @@ namespace ToolControlReports.Reports
             }
             else
             {
-                // Default column tree used when no saved tree is supplied; the Date_Range node is
-                // applied only inside the join, not as a normal column filter.
+                // Default column tree used when no saved tree is supplied; the event time node is
+                // applied only inside the join, not as a normal column filter, and is no column of the
+                // rows, which are totals.
                 RootNode.Children.AddRange(
                     new List<ReportTreeNode>
                         {
                             new ReportTreeNode(
                                 RootNode,
-                                ReportHeadersEnum.Date_Range,
+                                ReportHeadersEnum.EventTime,
                                 true,
                                 1.6f,
                                 new ReportDateTimeFilter(false, true) { ReportInterval = 1, Days = 7.ToString() },
                                 false,
                                 null,
-                                true,
+                                false,
                                 null,
                                 true,
                                 null,
@@ -51,35 +52,35 @@ namespace ToolControlReports.Reports
                                 true),
                             new ReportTreeNode(
                                 RootNode,
-                                ReportHeadersEnum.Tool_Number,
+                                ReportHeadersEnum.PartNumber,
                                 true,
                                 1f,
                                 new ReportStringFilter(),
                                 true),
                             new ReportTreeNode(
                                 RootNode,
-                                ReportHeadersEnum.ToolDescription,
+                                ReportHeadersEnum.Description,
                                 true,
                                 2f,
                                 new ReportStringFilter(),
                                 true),
                             new ReportTreeNode(
                                 RootNode,
-                                ReportHeadersEnum._Issued,
+                                ReportHeadersEnum.UsageQuantity,
                                 true,
                                 1f,
                                 new ReportFloatFilter(),
                                 true),
                             new ReportTreeNode(
                                 RootNode,
-                                ReportHeadersEnum.IssueQuantity,
+                                ReportHeadersEnum.Units,
                                 true,
                                 1f,
                                 new ReportStringFilter(),
                                 true),
                             new ReportTreeNode(
                                 RootNode,
-                                ReportHeadersEnum.Issued_Count,
+                                ReportHeadersEnum.TimesIssued,
                                 true,
                                 1f,
                                 new ReportIntFilter(),
@@ -99,7 +100,7 @@ namespace ToolControlReports.Reports
         protected override string GetQueryTableJoinsClause(List<DbParameter> parameters)
         {
             // @formatter:off
-            var filter = this.RootNode.Children.First(x => x.ColumnHeader == ReportHeadersEnum.Date_Range)
+            var filter = this.RootNode.Children.First(x => x.ColumnHeader == ReportHeadersEnum.EventTime)
                 .GetSqlFilterStringDirectly(ColumnStrings) ?? string.Empty;
             // @formatter:on
             if (!string.IsNullOrEmpty(filter))
@@ -140,12 +141,12 @@ namespace ToolControlReports.Reports
         }
 
         /// <summary>
-        /// Date_Range is removed here because its condition is already in the join; leaving it in
+        /// EventTime is removed here because its condition is already in the join; leaving it in
         /// would also filter the outer query.
         /// </summary>
         protected override IEnumerable<string> BuildWhereList(List<ReportHeader> headers, List<DbParameter> parameters)
         {
-            var newHeaders = headers.Where(x => x.Name != ReportHeadersEnum.Date_Range).ToList();
+            var newHeaders = headers.Where(x => x.Name != ReportHeadersEnum.EventTime).ToList();
             return base.BuildWhereList(newHeaders, parameters);
         }
 

@@ -41,13 +41,13 @@ namespace ToolControlReports.Reports
             // date-time filter settings as the status report.
             var col = new ObservableCollectionRange<ReportTreeNode>
             {
-                new ReportTreeNode(RootNode, ReportHeadersEnum.HEADER_TIPID, true, 1.0f, new ReportListFilter(ReportHeadersEnum.HEADER_TIPID, request, enableUiFeatures)),
+                new ReportTreeNode(RootNode, ReportHeadersEnum.TipStatusName, true, 1.0f, new ReportListFilter(ReportHeadersEnum.TipStatusName, request, enableUiFeatures)),
                 new ToolLocationNode(RootNode, false, null),
                 new DeviceLocationNode(RootNode, false, null, request, enableUiFeatures),
                 new ToolTreeNode(RootNode, false, null, request, enableUiFeatures, false, false),
                 new PersonalToolNode(RootNode, false, null, request, false, enableUiFeatures),
-                new ReportTreeNode(RootNode, ReportHeadersEnum.HEADER_TIPDATETIME, true, 1.6f, new ReportDateTimeFilter(false, true)),
-                new ReportTreeNode(RootNode, ReportHeadersEnum.HEADER_GROUPNAME, false, 1.0f, new ReportStringFilter()),
+                new ReportTreeNode(RootNode, ReportHeadersEnum.TipStartTime, true, 1.6f, new ReportDateTimeFilter(false, true)),
+                new ReportTreeNode(RootNode, ReportHeadersEnum.GroupName, false, 1.0f, new ReportStringFilter()),
                 new EmployeeTIPOriginatorNode(RootNode, false, null, request, enableUiFeatures),
                 new EmployeeTIPResponsibleNode(RootNode, false, null, request, enableUiFeatures),
                 new TipLocationNode(RootNode, false, null, request),

@@ -37,7 +37,7 @@ namespace ToolControlReports.Reports
             }
             else
             {
-                // Default column set; DeviceLocationNode and the Toolbox_ column start unselected.
+                // Default column set; DeviceLocationNode and the Device column start unselected.
                 var nodes =
                     new List<ReportTreeNode>
                         {
@@ -46,21 +46,21 @@ namespace ToolControlReports.Reports
                             new ToolTreeNode(RootNode, true, null, request, enableUiFeatures, true, false, true),
                             new ReportTreeNode(
                                 RootNode,
-                                ReportHeadersEnum.Date_Issued,
+                                ReportHeadersEnum.IssuedTime,
                                 true,
                                 1.6f,
                                 new ReportDateTimeFilter(false, true),
                                 true),
                             new ReportTreeNode(
                                 RootNode,
-                                ReportHeadersEnum.Days_Issued,
+                                ReportHeadersEnum.IssuedQuantity,
                                 true,
                                 1f,
                                 new ReportIntFilter(),
                                 true),
                             new ReportTreeNode(
                                 RootNode,
-                                ReportHeadersEnum.IssueQuantity,
+                                ReportHeadersEnum.WorkOrder,
                                 true,
                                 1f,
                                 new ReportStringFilter(),
@@ -68,21 +68,21 @@ namespace ToolControlReports.Reports
                             new EmployeeTreeNode(RootNode, true, null, request, enableUiFeatures),
                             new ReportTreeNode(
                                 RootNode,
-                                ReportHeadersEnum.Toolbox_,
+                                ReportHeadersEnum.Device,
                                 false,
                                 2.5f,
-                                new ReportListFilter(ReportHeadersEnum.Toolbox_, request, enableUiFeatures),
+                                new ReportListFilter(ReportHeadersEnum.Device, request, enableUiFeatures),
                                 false),
                             new ReportTreeNode(
                                 RootNode,
-                                ReportHeadersEnum.Issue_Comment,
+                                ReportHeadersEnum.WorkLocationName,
                                 true,
                                 1.25f,
                                 new ReportStringFilter(),
                                 true),
                             new ReportTreeNode(
                                 RootNode,
-                                ReportHeadersEnum.Return_Comment,
+                                ReportHeadersEnum.SubLocationName,
                                 true,
                                 1.25f,
                                 new ReportStringFilter(),
@@ -96,10 +96,10 @@ namespace ToolControlReports.Reports
                                 true),
                             new ReportTreeNode(
                                 RootNode,
-                                ReportHeadersEnum.Unit,
+                                ReportHeadersEnum.Units,
                                 true,
                                 1f,
-                                new ReportListFilter(ReportHeadersEnum.Unit, request, enableUiFeatures),
+                                new ReportListFilter(ReportHeadersEnum.Units, request, enableUiFeatures),
                                 true)
                         };
 

@@ -18,7 +18,5 @@ namespace ToolControlSystem.Enums
     [Obsolete("No longer supported, maintain for backwards compatibility")]
     Tiff = 4,
     Inline = 5,
-    Excel = 6,
-    QSV = 7,
   }
 }

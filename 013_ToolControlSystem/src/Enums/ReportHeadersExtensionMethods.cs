@@ -336,6 +336,59 @@ namespace ToolControlSystem.Enums
                 case ReportHeadersEnum.ToolStatusNotes:
                     return false;
 
+                // Columns added after ToolStatusNotes.
+                case ReportHeadersEnum.InTime:
+                case ReportHeadersEnum.OutTime:
+                case ReportHeadersEnum.Timestamp:
+                case ReportHeadersEnum.UDF_Date1:
+                case ReportHeadersEnum.EventId:
+                case ReportHeadersEnum.DrawerNum:
+                case ReportHeadersEnum.WcfToolId:
+                case ReportHeadersEnum.GageId:
+                case ReportHeadersEnum.CurrentLocationId:
+                case ReportHeadersEnum.CheckInOutLogId:
+                case ReportHeadersEnum.ToolKeyId:
+                case ReportHeadersEnum.NewLocationId:
+                case ReportHeadersEnum.PersonnelId:
+                case ReportHeadersEnum.CurrentToolStatusLogId:
+                case ReportHeadersEnum.SubLocationIndex:
+                case ReportHeadersEnum.EventLogItemIds:
+                case ReportHeadersEnum.ToolPartNumber:
+                case ReportHeadersEnum.ToolSerialNumber:
+                case ReportHeadersEnum.UDF_Employee1:
+                case ReportHeadersEnum.UDF_Budget1:
+                case ReportHeadersEnum.ToolProcessStatus:
+                case ReportHeadersEnum.ToolProcessWorkOrder:
+                case ReportHeadersEnum.Duration:
+                case ReportHeadersEnum.DeviceDeactivated:
+                case ReportHeadersEnum.UpdateValueAsReportText:
+                case ReportHeadersEnum.SubLocation:
+                case ReportHeadersEnum.AvailableStatus:
+                case ReportHeadersEnum.ValueMatch:
+                case ReportHeadersEnum.ValueThresh:
+                case ReportHeadersEnum.DPParameterCustomStatus:
+                case ReportHeadersEnum.States:
+                case ReportHeadersEnum.ConditionView:
+                case ReportHeadersEnum.Grouping:
+                case ReportHeadersEnum.ToolHeader:
+                case ReportHeadersEnum.KitHeader:
+                case ReportHeadersEnum.InProcessColumnStatesHeader:
+                case ReportHeadersEnum.InProcessFilterHeaderColumn:
+                case ReportHeadersEnum.AuditResultsHeader:
+                case ReportHeadersEnum.WorkerHeader:
+                case ReportHeadersEnum.PoOuterHeader:
+                case ReportHeadersEnum.PrefixHeader:
+                case ReportHeadersEnum.PoMiddleHeader:
+                case ReportHeadersEnum.OuterPrefixHeader:
+                case ReportHeadersEnum.None:
+                case ReportHeadersEnum.MaintenanceColumnStatesHeader:
+                case ReportHeadersEnum.MaintenancePrefixHeader:
+                case ReportHeadersEnum.DueDateHeaderColumn:
+                case ReportHeadersEnum.ColumnStatesHeader:
+                case ReportHeadersEnum.FilterHeaderColumn:
+                case ReportHeadersEnum.Configuration:
+                    return false;
+
                 // A value outside the listed members, including an integer cast to the enum type,
                 // throws here; the message carries header.ToString(), which is the bare number
                 // when no member matches.
@@ -650,6 +703,65 @@ namespace ToolControlSystem.Enums
                 case ReportHeadersEnum.LocationDeactivated:
                 case ReportHeadersEnum.ToolStatusNotes:
                     return typeof(string);
+
+                // Columns added after ToolStatusNotes.
+                case ReportHeadersEnum.InTime:
+                case ReportHeadersEnum.OutTime:
+                case ReportHeadersEnum.Timestamp:
+                case ReportHeadersEnum.UDF_Date1:
+                    return typeof(System.DateTime);
+
+                case ReportHeadersEnum.EventId:
+                case ReportHeadersEnum.DrawerNum:
+                case ReportHeadersEnum.WcfToolId:
+                case ReportHeadersEnum.GageId:
+                case ReportHeadersEnum.CurrentLocationId:
+                case ReportHeadersEnum.CheckInOutLogId:
+                case ReportHeadersEnum.ToolKeyId:
+                case ReportHeadersEnum.NewLocationId:
+                case ReportHeadersEnum.PersonnelId:
+                case ReportHeadersEnum.CurrentToolStatusLogId:
+                case ReportHeadersEnum.SubLocationIndex:
+                    return typeof(int);
+
+                case ReportHeadersEnum.EventLogItemIds:
+                case ReportHeadersEnum.ToolPartNumber:
+                case ReportHeadersEnum.ToolSerialNumber:
+                case ReportHeadersEnum.UDF_Employee1:
+                case ReportHeadersEnum.UDF_Budget1:
+                case ReportHeadersEnum.ToolProcessStatus:
+                case ReportHeadersEnum.ToolProcessWorkOrder:
+                case ReportHeadersEnum.Duration:
+                case ReportHeadersEnum.DeviceDeactivated:
+                case ReportHeadersEnum.UpdateValueAsReportText:
+                case ReportHeadersEnum.SubLocation:
+                case ReportHeadersEnum.AvailableStatus:
+                case ReportHeadersEnum.ValueMatch:
+                case ReportHeadersEnum.ValueThresh:
+                case ReportHeadersEnum.DPParameterCustomStatus:
+                case ReportHeadersEnum.States:
+                case ReportHeadersEnum.ConditionView:
+                case ReportHeadersEnum.Grouping:
+                    return typeof(string);
+
+                case ReportHeadersEnum.ToolHeader:
+                case ReportHeadersEnum.KitHeader:
+                case ReportHeadersEnum.InProcessColumnStatesHeader:
+                case ReportHeadersEnum.InProcessFilterHeaderColumn:
+                case ReportHeadersEnum.AuditResultsHeader:
+                case ReportHeadersEnum.WorkerHeader:
+                case ReportHeadersEnum.PoOuterHeader:
+                case ReportHeadersEnum.PrefixHeader:
+                case ReportHeadersEnum.PoMiddleHeader:
+                case ReportHeadersEnum.OuterPrefixHeader:
+                case ReportHeadersEnum.None:
+                case ReportHeadersEnum.MaintenanceColumnStatesHeader:
+                case ReportHeadersEnum.MaintenancePrefixHeader:
+                case ReportHeadersEnum.DueDateHeaderColumn:
+                case ReportHeadersEnum.ColumnStatesHeader:
+                case ReportHeadersEnum.FilterHeaderColumn:
+                case ReportHeadersEnum.Configuration:
+                    return null;
 
                 // Null marks a column whose value is not a primitive, such as an object or group
                 // column; callers must handle null, and null never compares equal to string or int
@@ -1011,6 +1123,59 @@ namespace ToolControlSystem.Enums
                 case ReportHeadersEnum.ToolStatusNotes:
                     return false;
 
+                // Columns added after ToolStatusNotes.
+                case ReportHeadersEnum.InTime:
+                case ReportHeadersEnum.OutTime:
+                case ReportHeadersEnum.Timestamp:
+                case ReportHeadersEnum.UDF_Date1:
+                case ReportHeadersEnum.EventId:
+                case ReportHeadersEnum.DrawerNum:
+                case ReportHeadersEnum.WcfToolId:
+                case ReportHeadersEnum.GageId:
+                case ReportHeadersEnum.CurrentLocationId:
+                case ReportHeadersEnum.CheckInOutLogId:
+                case ReportHeadersEnum.ToolKeyId:
+                case ReportHeadersEnum.NewLocationId:
+                case ReportHeadersEnum.PersonnelId:
+                case ReportHeadersEnum.CurrentToolStatusLogId:
+                case ReportHeadersEnum.SubLocationIndex:
+                case ReportHeadersEnum.EventLogItemIds:
+                case ReportHeadersEnum.ToolPartNumber:
+                case ReportHeadersEnum.ToolSerialNumber:
+                case ReportHeadersEnum.UDF_Employee1:
+                case ReportHeadersEnum.UDF_Budget1:
+                case ReportHeadersEnum.ToolProcessStatus:
+                case ReportHeadersEnum.ToolProcessWorkOrder:
+                case ReportHeadersEnum.Duration:
+                case ReportHeadersEnum.DeviceDeactivated:
+                case ReportHeadersEnum.UpdateValueAsReportText:
+                case ReportHeadersEnum.SubLocation:
+                case ReportHeadersEnum.AvailableStatus:
+                case ReportHeadersEnum.ValueMatch:
+                case ReportHeadersEnum.ValueThresh:
+                case ReportHeadersEnum.DPParameterCustomStatus:
+                case ReportHeadersEnum.States:
+                case ReportHeadersEnum.ConditionView:
+                case ReportHeadersEnum.Grouping:
+                case ReportHeadersEnum.ToolHeader:
+                case ReportHeadersEnum.KitHeader:
+                case ReportHeadersEnum.InProcessColumnStatesHeader:
+                case ReportHeadersEnum.InProcessFilterHeaderColumn:
+                case ReportHeadersEnum.AuditResultsHeader:
+                case ReportHeadersEnum.WorkerHeader:
+                case ReportHeadersEnum.PoOuterHeader:
+                case ReportHeadersEnum.PrefixHeader:
+                case ReportHeadersEnum.PoMiddleHeader:
+                case ReportHeadersEnum.OuterPrefixHeader:
+                case ReportHeadersEnum.None:
+                case ReportHeadersEnum.MaintenanceColumnStatesHeader:
+                case ReportHeadersEnum.MaintenancePrefixHeader:
+                case ReportHeadersEnum.DueDateHeaderColumn:
+                case ReportHeadersEnum.ColumnStatesHeader:
+                case ReportHeadersEnum.FilterHeaderColumn:
+                case ReportHeadersEnum.Configuration:
+                    return false;
+
                 // Throws for any header not listed above, matching the other switches.
                 default:
                     throw new System.ArgumentOutOfRangeException(nameof(header), header.ToString());
@@ -1360,6 +1525,61 @@ namespace ToolControlSystem.Enums
                 case ReportHeadersEnum.ParentLocationCustomerId:
                 case ReportHeadersEnum.LocationDeactivated:
                 case ReportHeadersEnum.ToolStatusNotes:
+                    return false;
+
+                // Columns added after ToolStatusNotes.
+                case ReportHeadersEnum.WcfToolId:
+                case ReportHeadersEnum.GageId:
+                case ReportHeadersEnum.CurrentLocationId:
+                case ReportHeadersEnum.EventLogItemIds:
+                case ReportHeadersEnum.CheckInOutLogId:
+                case ReportHeadersEnum.ToolKeyId:
+                case ReportHeadersEnum.NewLocationId:
+                case ReportHeadersEnum.PersonnelId:
+                case ReportHeadersEnum.CurrentToolStatusLogId:
+                    return true;
+
+                case ReportHeadersEnum.InTime:
+                case ReportHeadersEnum.OutTime:
+                case ReportHeadersEnum.Timestamp:
+                case ReportHeadersEnum.UDF_Date1:
+                case ReportHeadersEnum.EventId:
+                case ReportHeadersEnum.DrawerNum:
+                case ReportHeadersEnum.SubLocationIndex:
+                case ReportHeadersEnum.ToolPartNumber:
+                case ReportHeadersEnum.ToolSerialNumber:
+                case ReportHeadersEnum.UDF_Employee1:
+                case ReportHeadersEnum.UDF_Budget1:
+                case ReportHeadersEnum.ToolProcessStatus:
+                case ReportHeadersEnum.ToolProcessWorkOrder:
+                case ReportHeadersEnum.Duration:
+                case ReportHeadersEnum.DeviceDeactivated:
+                case ReportHeadersEnum.UpdateValueAsReportText:
+                case ReportHeadersEnum.SubLocation:
+                case ReportHeadersEnum.AvailableStatus:
+                case ReportHeadersEnum.ValueMatch:
+                case ReportHeadersEnum.ValueThresh:
+                case ReportHeadersEnum.DPParameterCustomStatus:
+                case ReportHeadersEnum.States:
+                case ReportHeadersEnum.ConditionView:
+                case ReportHeadersEnum.Grouping:
+                case ReportHeadersEnum.ToolHeader:
+                case ReportHeadersEnum.KitHeader:
+                case ReportHeadersEnum.InProcessColumnStatesHeader:
+                case ReportHeadersEnum.InProcessFilterHeaderColumn:
+                case ReportHeadersEnum.AuditResultsHeader:
+                case ReportHeadersEnum.WorkerHeader:
+                case ReportHeadersEnum.PoOuterHeader:
+                case ReportHeadersEnum.PrefixHeader:
+                case ReportHeadersEnum.PoMiddleHeader:
+                case ReportHeadersEnum.OuterPrefixHeader:
+                case ReportHeadersEnum.None:
+                case ReportHeadersEnum.MaintenanceColumnStatesHeader:
+                case ReportHeadersEnum.MaintenancePrefixHeader:
+                case ReportHeadersEnum.DueDateHeaderColumn:
+                case ReportHeadersEnum.ColumnStatesHeader:
+                case ReportHeadersEnum.FilterHeaderColumn:
+                case ReportHeadersEnum.Configuration:
                     return false;
 
                 // Throws for headers missing from this switch, consistent with the other lookups

@@ -3,7 +3,7 @@ using System.Drawing;
 using System.Linq;
 using GuiShared.Device.Hardware;
 using GuiShared.Device.Hardware.Interfaces;
-using ToolControlDevice.Hardware.CameraBoard.CameraCalibrationData;
+using static ToolControlDevice.Hardware.CameraBoard.CameraCalibrationData;
 using ToolControlHardware.Communication.Commands;
 
 namespace ToolControlDevice.Hardware.Commands;

@@ -4,7 +4,7 @@ using System.Linq;
 using Common.EventAggregator;
 using GuiShared.Device.Hardware;
 using ToolControlDevice.Hardware.CbiBoard;
-using ToolControlDevice.Hardware.LockerHub.FxLocker.DoorOperations;
+using static ToolControlDevice.Hardware.LockerHub.FxLocker.DoorOperations;
 
 namespace ToolControlDevice.Hardware.CommandsDralaNix
 {

@@ -6,7 +6,7 @@ using static GuiShared.Events;
 using GuiShared.Device.Hardware;
 using GuiShared.ViewModels;
 using ToolControlDevice.Hardware.Commands;
-using ToolControlDevice.Hardware.Toolbox.ToolDetectionMonitor;
+using static ToolControlDevice.Hardware.Toolbox.ToolDetectionMonitor;
 using ToolControlDevice.Audit;
 using ToolControlSystem.EventLog.Events.Device;
 using static ToolControlDevice.Events;

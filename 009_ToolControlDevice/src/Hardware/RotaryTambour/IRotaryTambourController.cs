@@ -1,6 +1,6 @@
 using System;
 using GuiShared.Device.Hardware.Interfaces;
-using ToolControlDevice.Hardware.RotaryTambour.Operations.BinFetcher;
+using static ToolControlDevice.Hardware.RotaryTambour.Operations.BinFetcher;
 
 namespace ToolControlDevice.Hardware.RotaryTambour
 {

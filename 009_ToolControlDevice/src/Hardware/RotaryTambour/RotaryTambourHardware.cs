@@ -25,7 +25,7 @@ using SWM = System.Windows.Media;
 using System.Reflection;
 using System.Collections.Concurrent;
 using GuiShared;
-using ToolControlDevice.Hardware.RotaryTambour.Operations.BinFetcher;
+using static ToolControlDevice.Hardware.RotaryTambour.Operations.BinFetcher;
 using static GuiShared.Events;
 
 namespace ToolControlDevice.Hardware.RotaryTambour

@@ -88,7 +88,7 @@ namespace ToolControlDevice.Hardware.Toolbox
 
             return new LockFailDialogVM(mDeviceInfoBase, 
                 GUIStrings.Error + ": " + c.ShortDisplay + "\n" + GUIStrings.UnlockedUnexpectedly + "\n" + GUIStrings.CloseDrawersWarning + "\n" +GUIStrings.CheckKeyWarning,
-                GUIStrings.Retry + ": " + GUIStrings.Lock, this, GetDiagnosticsLaunchCallback(), InvokeCancelOnDiagnosticsLaunch: InvokeCancelOnDiagnosticsLaunch);
+                GUIStrings.Retry + ": " + GUIStrings.Lock, this, GetDiagnosticsLaunchCallback(), invokeCancelWhenDiagnosticsLaunched: InvokeCancelOnDiagnosticsLaunch);
         }
 
         #endregion

@@ -408,7 +408,6 @@ namespace ToolControlGUI.Reports.DataGridControl
                 case ReportAttachmentTypes.Pdf:
                     ExportToFile(FilePickerTypes.Pdf);
                     break;
-                case ReportAttachmentTypes.QSV:
                 case ReportAttachmentTypes.Txt:
                     ExportToFile(FilePickerTypes.Txt);
                     break;

@@ -8,7 +8,7 @@ namespace ToolControlGUI.Reports.ReportDisplay
 {
     public class InProcessStatesVM : AbstractReportDisplayVM
     {
-        public InProcessStatesVM(IDisplayManagerInfo info) : base(info, ReportTypes.InProcessStates)
+        public InProcessStatesVM(IDisplayManagerInfo info) : base(info, ReportTypes.ToolsInProcess)
         {
         }
 

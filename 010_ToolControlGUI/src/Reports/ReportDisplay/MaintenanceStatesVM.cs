@@ -8,7 +8,7 @@ namespace ToolControlGUI.Reports.ReportDisplay
 {
     public class MaintenanceStatesVM : AbstractReportDisplayWithDrawerImageVM
     {
-        public MaintenanceStatesVM(IDisplayManagerInfo info) : base(info, ReportTypes.MaintenanceStates)
+        public MaintenanceStatesVM(IDisplayManagerInfo info) : base(info, ReportTypes.ToolMaintenance)
         {
         }
 

@@ -8,7 +8,7 @@ namespace ToolControlGUI.Reports.ReportDisplay
 {
     public class ToolInventoryStatesVM : AbstractReportDisplayWithDrawerImageVM
     {
-        public ToolInventoryStatesVM(IDisplayManagerInfo info) : base(info, ReportTypes.ToolInventoryStates)
+        public ToolInventoryStatesVM(IDisplayManagerInfo info) : base(info, ReportTypes.ToolInventory)
         {
         }
 

@@ -10,7 +10,7 @@ namespace ToolControlGUI.Reports.ReportDisplay
     /// </summary>
     public class ToolIssuedStatesVM : AbstractReportDisplayWithDrawerImageVM
     {
-        public ToolIssuedStatesVM(IDisplayManagerInfo info) : base(info, ReportTypes.Tool_Issued_States)
+        public ToolIssuedStatesVM(IDisplayManagerInfo info) : base(info, ReportTypes.ToolsIssued)
         {
         }
 

@@ -10,7 +10,7 @@ namespace ToolControlGUI.Reports.ReportDisplay
     /// </summary>
     public class ToolStatusStatesVM : AbstractReportDisplayWithDrawerImageVM
     {
-        public ToolStatusStatesVM(IDisplayManagerInfo info) : base(info, ReportTypes.Tool_Status_States)
+        public ToolStatusStatesVM(IDisplayManagerInfo info) : base(info, ReportTypes.ToolStatus)
         {
         }
 

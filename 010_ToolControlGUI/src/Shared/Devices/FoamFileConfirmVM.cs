@@ -10,7 +10,6 @@ using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.LocalizedText;
 using ToolControlSystem.Wcf;
-using WcfMethods = ToolControlGUI.Tags.WcfMethods;
 using ToolControlGUI.OpticalToolBox.FoamFiles;
 using System.Windows.Media;
 using System.Windows;
@@ -40,7 +39,7 @@ namespace ToolControlGUI.Shared.Devices
         #region Constructor
 
         public FoamFileConfirmVM(WcfLocation deviceLocation, List<(int, ImageSource, FoamFileInfo)> foamFileInfoList, IDisplayManagerInfo info, Action<bool> callback)
-            : base(instructions: "", info)
+            : base(userInstructions: "", info)
         {
             mDeviceLocation = deviceLocation;
             // The list is sorted by drawer number, so paging runs in drawer order whatever order

@@ -455,7 +455,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Diagnostics
         {
             mDeviceInfo = info;
 
-            TestInfo = mDeviceInfo.IdAndTimeStamp(Gui: true);
+            TestInfo = mDeviceInfo.IdAndTimeStamp();
 
             Log.Write("Launching locker hub diagnostics");
 

@@ -1,5 +1,6 @@
 using ToolControlGUI.Tools.DisplayClasses;
 using ToolControlSystem;
+using ToolControlSystem.Enums;
 using System;
 using System.Linq;
 using ToolControlGUI.Tools;

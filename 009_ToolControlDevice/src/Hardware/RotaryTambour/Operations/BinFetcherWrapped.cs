@@ -30,7 +30,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Operations
 
         public void Start()
         {
-            new PleaseWaitVM(FetchTheBin, LocalizedText.GUIStrings.FetchingBin, mDeviceInfo, ConditionLocations.BinFetcherWrapped_Start, null, displayError: true).Launch();
+            new PleaseWaitVM(FetchTheBin, LocalizedText.GUIStrings.FetchingBin, mDeviceInfo, ConditionLocations.BinFetcherWrapped_Start, null, true).Launch();
         }
 
         private void FetchTheBin()

@@ -3,7 +3,7 @@ using Common;
 using ToolControlDevice.Hardware.LockerHub.Verifications;
 using static ToolControlDevice.Hardware.LockerHub.Events;
 using ToolControlDevice.Hardware.RotaryTambour.Operations;
-using ToolControlDevice.Hardware.RotaryTambour.Operations.BinFetcher;
+using static ToolControlDevice.Hardware.RotaryTambour.Operations.BinFetcher;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.LocalizedText;

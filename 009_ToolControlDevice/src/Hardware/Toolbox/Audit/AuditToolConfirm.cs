@@ -116,7 +116,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Audit
                         () => { OnConfirmed(true); }),
                     mDeviceInfo,
                     ConditionLocations.ToolLocate,
-                    handlerType: HandlerType.DisplayOverlay_Background));
+                    handlerTypeOverride: HandlerType.DisplayOverlay_Background));
 
             genericUserFunctions.Add(
                 new GenericUserCommandVM(
@@ -127,7 +127,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Audit
                         () => { OnConfirmed(false); }),
                     mDeviceInfo,
                     ConditionLocations.ToolLocate,
-                    handlerType: HandlerType.DisplayOverlay_Background));
+                    handlerTypeOverride: HandlerType.DisplayOverlay_Background));
 
             mToolLocator = new ToolLocatorVM(
                 mDeviceInfo,

@@ -6,7 +6,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Input;
 using ToolControlDevice.Hardware.Commands;
-using ToolControlDevice.Hardware.CameraBoard.CameraCalibrationData;
+using static ToolControlDevice.Hardware.CameraBoard.CameraCalibrationData;
 using ToolControlGUI;
 using ToolControlGUI.Shared;
 using ToolControlGUI.Shared.Images;

@@ -4,7 +4,7 @@ using GuiShared.ViewModels;
 using System;
 using System.Windows.Input;
 using ToolControlDevice.Hardware.Commands;
-using ToolControlDevice.Hardware.CameraBoard.CameraCalibrationData;
+using static ToolControlDevice.Hardware.CameraBoard.CameraCalibrationData;
 using ToolControlGUI;
 using ToolControlGUI.Shared;
 using ToolControlSystem.DisplayClasses;

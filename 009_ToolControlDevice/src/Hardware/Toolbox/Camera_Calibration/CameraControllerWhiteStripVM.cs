@@ -1,7 +1,7 @@
 using GuiShared.Device.Hardware.Interfaces;
 using System;
 using ToolControlDevice.Hardware.Commands;
-using ToolControlDevice.Hardware.CameraBoard.CameraCalibrationData;
+using static ToolControlDevice.Hardware.CameraBoard.CameraCalibrationData;
 using ToolControlGUI;
 
 namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration

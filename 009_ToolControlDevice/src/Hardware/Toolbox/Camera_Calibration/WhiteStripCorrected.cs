@@ -1,4 +1,4 @@
-using ToolControlDevice.Hardware.CameraBoard.CameraCalibrationData;
+using static ToolControlDevice.Hardware.CameraBoard.CameraCalibrationData;
 
 namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
 {

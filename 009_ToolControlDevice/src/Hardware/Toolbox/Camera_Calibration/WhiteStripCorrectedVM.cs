@@ -17,7 +17,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
         /// override.
         /// </summary>
         public WhiteStripCorrectedVM(WhiteStripCorrected corrected, IDisplayManagerInfo info, string titleText = null)
-            : base(GetTitleText(titleText, corrected), info, useClosingSpan: true)
+            : base(GetTitleText(titleText, corrected), info)
         {
             mCorrected = corrected;
 

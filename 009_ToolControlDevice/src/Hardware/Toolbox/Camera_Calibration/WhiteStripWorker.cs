@@ -5,7 +5,7 @@ using GuiShared;
 using GuiShared.Device.Hardware.Interfaces;
 using GuiShared.ViewModels;
 using ToolControlDevice.Hardware.CameraBoard;
-using ToolControlDevice.Hardware.CameraBoard.CameraCalibrationData;
+using static ToolControlDevice.Hardware.CameraBoard.CameraCalibrationData;
 using ToolControlDevice.Hardware.Commands;
 using ToolControlDevice.Hardware.Interfaces;
 using ToolControlSystem.Enums;

@@ -5,7 +5,7 @@ using System.Linq;
 using Database;
 using System.Threading;
 using Common;
-using ToolControlDevice.Hardware.CameraBoard.CameraCalibrationData;
+using static ToolControlDevice.Hardware.CameraBoard.CameraCalibrationData;
 using GuiShared.Device.Hardware.Interfaces;
 using ToolControlGUI.OpticalToolBox.FoamFiles;
 using ToolControlGUI.Tools.DisplayClasses;

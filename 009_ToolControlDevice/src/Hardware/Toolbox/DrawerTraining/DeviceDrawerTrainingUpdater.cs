@@ -11,7 +11,6 @@ using ToolControlGUI.OpticalToolBox.FoamFiles;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.Wcf;
-using ChangeLogger = ToolControlSystem.Encapsulation.ChangeLogger;
 
 namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
 {
@@ -280,7 +279,7 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
                         pocketSignatureDb.Add(fileItem.ImportedSignature);
                         // The tolerance is set only if it passes validation. A failed check leaves
                         // it null and records the error without stopping the run.
-                        if (fileItem.ImportedTolerance.HasValue && WcfPocketValidator.ValidateTolerance(fileItem.ImportedTolerance, pocketId, ref validationError))
+                        if (fileItem.ImportedTolerance.HasValue && WcfPocketValidator.ValidateTolerance(fileItem.ImportedTolerance, pocketId, out validationError))
                         {
                             newWcfPocket.Tolerance = fileItem.ImportedTolerance.Value;
                             pocketDb.Update(newWcfPocket);

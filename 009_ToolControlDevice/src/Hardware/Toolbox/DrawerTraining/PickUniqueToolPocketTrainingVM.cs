@@ -29,7 +29,7 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
             IDeviceInfo deviceInfo, ImageSource drawerImage, List<int> orphanToolIds, bool deleteRemainingOrphans,
             Action<bool> callback) :
             base(selectionData[0].ToolCandidates.Select(tc => new ToolReplacementForPocketVM.ReplacementCandidate(tc)).ToList(),
-                drawerImage, deviceInfo, GUIStrings.SelectToolForDisplayedPocket, selectionDataId : selectionData[0].Pockets[0].ID, callback : callback)
+                drawerImage, deviceInfo, GUIStrings.SelectToolForDisplayedPocket, GUIStrings.Cancel, initialPocketId : selectionData[0].Pockets[0].ID, callback : callback)
         {
             mSelectionData = selectionData;
             mOrphanToolIds = orphanToolIds;

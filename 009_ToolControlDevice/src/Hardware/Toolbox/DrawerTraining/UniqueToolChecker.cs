@@ -5,7 +5,7 @@ using ToolControlGUI.Tools.DisplayClasses;
 using ToolControlSystem.Wcf;
 using ToolControlSystem.Interfaces;
 using System.Data.Common;
-using static PickUniqueToolPocketTrainingVM;
+using static ToolControlDevice.Hardware.Toolbox.DrawerTraining.PickUniqueToolPocketTrainingVM;
 using ToolControlGUI.OpticalToolBox.FoamFiles;
 
 namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining

@@ -73,8 +73,8 @@ namespace ToolControlDevice.Hardware.Toolbox.UserControls
         }
 
         /// <summary>
-        /// Takes IDeviceInfoBase so it can be used outside this menu; chainedCallback is forwarded
-        /// to the wrapped item.
+        /// Takes IDeviceInfoBase so it can be used outside this menu; chainedCallback runs after
+        /// the lock diagnostics screen closes.
         /// </summary>
         public static IMenuButtonProvider GetLockDiagnosticsMenuButton(
             IDeviceInfoBase info,
@@ -90,10 +90,13 @@ namespace ToolControlDevice.Hardware.Toolbox.UserControls
                     info, 
                     toolboxHardware?.HardwareLayer?.SetSystemModeInterface, 
                     toolboxHardware?.HardwareLayer?.HwInfo, 
-                    cb,
+                    x =>
+                    {
+                        cb?.Invoke(x);
+                        chainedCallback?.Invoke();
+                    },
                     true).Launch(),
-                () => LockBoardLockDiagnosticsVM.PreConditionCheck(toolboxHardware?.HardwareLayer?.SetSystemModeInterface),
-                chainedCallback);
+                () => LockBoardLockDiagnosticsVM.PreConditionCheck(toolboxHardware?.HardwareLayer?.SetSystemModeInterface));
         }
     }
 }

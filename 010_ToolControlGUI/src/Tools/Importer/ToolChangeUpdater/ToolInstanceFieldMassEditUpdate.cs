@@ -1,6 +1,6 @@
 using ToolControlGUI.Tools.MassEdit;
 using ToolControlSystem;
-using ToolControlSystem.BaseObjectTarget;
+using static ToolControlSystem.BaseObjectTarget;
 using ToolControlSystem.Wcf;
 
 namespace ToolControlGUI.Tools.Importer.ToolChangeUpdater
