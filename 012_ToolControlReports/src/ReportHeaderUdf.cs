@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using Database.UserDefinedFields;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Wcf;
 
@@ -15,5 +17,13 @@ namespace ToolControlReports
         }
 
         public WcfUserDefinedField UserDefinedField { get; }
+
+        /// <summary>
+        /// A tool field's values are kept in its own column of the Tools table (alias t).
+        /// </summary>
+        public override string GetSqlColumnSelectString(Dictionary<ReportHeadersEnum, string> columnStringsDictionary)
+        {
+            return "t." + UserDefinedField.GetUserDefinedColumnName();
+        }
     }
 }

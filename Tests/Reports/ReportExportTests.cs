@@ -7,6 +7,8 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using Database;
+using Database.Update;
+using Database.UserDefinedFields;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Spreadsheet;
 using ToolControlReports;
@@ -70,8 +72,29 @@ namespace Tests.Reports
             }
         }
 
+        private void AddTool(int id, string partNumber, string description, decimal quantity)
+        {
+            using (DbCommand command = DalFactory.GetDbCommand(
+                @"INSERT INTO MasterTools (ID, Deactivated, PartNumber, Description, IssueBehavior, RecordChildEvents, StatusOnTemplateMismatch)
+                  VALUES (@id, 0, @partNumber, @description, 0, 0, 0);
+                  INSERT INTO DefaultTools (ID, PartNumber, Description, MasterIdDefault, IssueBehavior) VALUES (@id, @partNumber, @description, @id, 0);
+                  INSERT INTO Tools (ID, Deactivated, MasterToolID, DefaultToolID, HomeLocationID, DeviceLocationID, Quantity)
+                  VALUES (@id, 0, @id, @id, @home, @home, @quantity)", mDatabase.Connection))
+            {
+                command.Parameters.Add(DalFactory.GetDbParameter("@id", SqlDbType.Int, id));
+                command.Parameters.Add(DalFactory.GetDbParameter("@partNumber", SqlDbType.NVarChar, partNumber));
+                command.Parameters.Add(DalFactory.GetDbParameter("@description", SqlDbType.NVarChar, description));
+                command.Parameters.Add(DalFactory.GetDbParameter("@home", SqlDbType.Int, EventLog.ROOT_LOCATION_ID));
+                command.Parameters.Add(DalFactory.GetDbParameter("@quantity", SqlDbType.Decimal, quantity));
+                command.ExecuteNonQuery();
+            }
+        }
+
         private WcfReportRequestData Request(string reportXml) =>
-            new WcfReportRequestData(ReportTypes.Employees, mDatabase.ConnectionString, "en-US", TimeZoneInfo.Utc.Id, EventLog.ROOT_LOCATION_ID, reportXml, 0);
+            Request(ReportTypes.Employees, reportXml);
+
+        private WcfReportRequestData Request(ReportTypes type, string reportXml) =>
+            new WcfReportRequestData(type, mDatabase.ConnectionString, "en-US", TimeZoneInfo.Utc.Id, EventLog.ROOT_LOCATION_ID, reportXml, 0);
 
         [Fact]
         public void EmployeeReportRowsExportToExcelTextAndPdf()
@@ -136,6 +159,89 @@ namespace Tests.Reports
             var rows = ReportFactory.GetReportData(Request(report.DataContractSerializeReportNodes()), null, mDatabase.Connection);
 
             Assert.Equal(new[] { "Turing" }, rows.Select(r => r.Single()));
+        }
+
+        [Fact]
+        public void ToolInventoryReportFromItsDefaultColumnsListsTheTools()
+        {
+            AddTool(701, "PN-701", "Torque wrench", 2m);
+            AddTool(702, "PN-702", "Caliper", 1m);
+
+            var report = ReportFactory.CreateReport(Request(ReportTypes.ToolInventory, null), null, false);
+            var request = Request(ReportTypes.ToolInventory, report.DataContractSerializeReportNodes());
+            var headers = report.GetReportHeaders(false, false, out var headerError);
+            Assert.Null(headerError);
+
+            var rows = ReportFactory.GetReportData(request, null, mDatabase.Connection);
+
+            int Column(ReportHeadersEnum header) => headers.FindIndex(h => h.Name == header);
+            Assert.Equal(new[] { "PN-701 Torque wrench 2 Top Level", "PN-702 Caliper 1 Top Level" },
+                rows.Select(r => $"{r[Column(ReportHeadersEnum.PartNumber)]} {r[Column(ReportHeadersEnum.Description)]} {r[Column(ReportHeadersEnum.TotalQuantity)]} {r[Column(ReportHeadersEnum.Device)]}").OrderBy(r => r));
+        }
+
+        [Fact]
+        public void EventHistoryReportShowsANewEventWithItsToolAndEmployee()
+        {
+            AddTool(701, "PN-701", "Torque wrench", 1m);
+
+            // The admin client shows events it is told about through the report's update wrapper.
+            var report = (EventHistoryReport)ReportFactory.CreateReport(Request(ReportTypes.EventHistory, null), null, false);
+            var request = Request(ReportTypes.EventHistory, report.DataContractSerializeReportNodes());
+            var headers = report.GetReportHeaders(false, false, out var headerError);
+            Assert.Null(headerError);
+            var newEvent = new WcfEventLog { ID = 1, EventTime = DateTime.UtcNow, Action = LogActions.ToolIssued, ToolId = 701, EmployeeId = 601, LocationSourceID = EventLog.ROOT_LOCATION_ID };
+
+            var rows = new List<string[]>();
+            report.EventLogUpdateWrapper(new[] { newEvent }, () => rows.AddRange(ReportFactory.GetReportData(request, report, mDatabase.Connection)));
+
+            var row = rows.Single();
+            Assert.Equal("PN-701", row[headers.FindIndex(h => h.Name == ReportHeadersEnum.PartNumber)]);
+            Assert.Equal("Ada Lovelace", row[headers.FindIndex(h => h.Name == ReportHeadersEnum.DisplayName)]);
+            Assert.Equal("Top Level", row[headers.FindIndex(h => h.Name == ReportHeadersEnum.SourceLocation)]);
+        }
+
+        [Fact]
+        public void ToolFieldColumnReadsAndFiltersTheFieldsOwnColumn()
+        {
+            AddTool(701, "PN-701", "Torque wrench", 1m);
+            AddTool(702, "PN-702", "Caliper", 1m);
+            var field = new WcfUserDefinedField { ID = 42, TargetTable = UserDefinedFieldTargets.Tool, DataType = UserDefinedFieldDataTypes.Text, NameText = new WcfCustomText(9042, "Lab") };
+            new UserDefinedFieldDb(mDatabase.Connection, false).Add(field);
+            field.AddColumn(mDatabase.Connection);
+            using (var command = DalFactory.GetDbCommand("UPDATE Tools SET User000042 = 'Lab A' WHERE ID = 701", mDatabase.Connection))
+            {
+                command.ExecuteNonQuery();
+            }
+
+            var report = ReportFactory.CreateReport(Request(ReportTypes.ToolInventory, null), null, false);
+            var fieldNode = report.RootNode.Children.OfType<ToolTreeNode>().Single().Children.OfType<UserDefinedFieldDynamicNode>().Single();
+            fieldNode.ColumnSelected = true;
+            ((ReportStringFilter)fieldNode.FilterInfo).StringFilter = "lab";
+            var headers = report.GetReportHeaders(false, false, out _);
+
+            var rows = ReportFactory.GetReportData(Request(ReportTypes.ToolInventory, report.DataContractSerializeReportNodes()), null, mDatabase.Connection);
+
+            Assert.Equal("Lab A", rows.Single()[headers.FindIndex(h => h is ReportHeaderUdf)]);
+        }
+
+        // The quantity-monitor reports use SQL that only SQL Server runs; event history on SQLite
+        // runs through its update wrapper (test above).
+        public static IEnumerable<object[]> ReportTypesRunOnSQLite() =>
+            Enumerable.Range((int)ReportTypes.ToolsIssued, (int)ReportTypes.LocationsDiagnostics + 1).Select(t => (ReportTypes)t)
+                .Except(new[] { ReportTypes.ToolQuantityMonitorReOrder, ReportTypes.ToolQuantityMonitorRestock, ReportTypes.EventHistory })
+                .Select(t => new object[] { t });
+
+        [Theory]
+        [MemberData(nameof(ReportTypesRunOnSQLite))]
+        public void EveryReportRunsFromItsDefaultColumns(ReportTypes type)
+        {
+            var report = ReportFactory.CreateReport(Request(type, null), null, false);
+            var headers = report.GetReportHeaders(false, true, out var headerError);
+            Assert.Null(headerError);
+            // The PDF exporter and the hot links ask every column these questions.
+            Assert.All(headers, h => { h.Name.IsGroupByHeader(); h.Name.IsHotlink(); h.Name.GetColumnDataType(); });
+
+            ReportFactory.GetReportData(Request(type, report.DataContractSerializeReportNodes()), null, mDatabase.Connection);
         }
     }
 }

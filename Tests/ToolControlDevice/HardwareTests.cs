@@ -4,6 +4,7 @@ using GuiShared.Device.Hardware;
 using GuiShared.Device.Hardware.Commands;
 using GuiShared.Device.Hardware.Interfaces;
 using ToolControlDevice.Hardware.Commands;
+using ToolControlDevice.Hardware.LockerHub;
 using ToolControlDevice.Hardware.RfidReaders.ImpinjRfidReader;
 using ToolControlDevice.Hardware.TorqCheck;
 using ToolControlHardware.Communication.Commands;
@@ -72,6 +73,14 @@ namespace Tests.ToolControlDevice
 
             Assert.Equal(ConditionCodes.eCouldNotConnect, reader.Connect(false));
             Assert.Null(reader.ReadTags(10));
+        }
+
+        [Fact]
+        public void TipProcessContinueAndLogoutCompleteButStartedDoesNot()
+        {
+            Assert.True(TipProcessTransitions.Continue.IsComplete());
+            Assert.True(TipProcessTransitions.Logout.IsComplete());
+            Assert.False(TipProcessTransitions.Started.IsComplete());
         }
     }
 }

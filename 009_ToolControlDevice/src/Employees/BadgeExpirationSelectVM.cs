@@ -29,7 +29,7 @@ namespace ToolControlDevice.Employees
 		/// <param name="info"></param>
 		/// <param name="callback"></param>
 		public BadgeExpirationSelectVM(IDisplayManagerBase info, Action<DateTime?> callback) :
-			base($"{GUIStrings.Select}: {GUIStrings.EmployeeTemporaryBadge} {GUIStrings.Duration}", info, inactivityResetSeconds:0, hideBackButton:true, hideCancelButton:false)
+			base($"{GUIStrings.Select}: {GUIStrings.EmployeeTemporaryBadge} {GUIStrings.Duration}", info, inactivityTimeoutSecs: 0, enableCancelCommand: true)
 		{
 			mCallback = callback;
 
@@ -165,7 +165,7 @@ namespace ToolControlDevice.Employees
 			mCallback?.Invoke(date);
 			// Closes straight away, without the Days or Hours validation applied by the finish
 			// command.
-			Finish();
+			OnFinished();
 		}
 
 		/// <summary>

@@ -11,6 +11,7 @@ using ToolControlDevice;
 using ToolControlGUI.Tools.DisplayClasses;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
+using ToolControlSystem.Interfaces;
 using ToolControlSystem.EventLog.DbChange;
 using ToolControlSystem.LocalizedText;
 using ToolControlSystem.Wcf;
@@ -98,7 +99,7 @@ namespace ToolControlDevice.IssueRules
                                         // The result is written back into the parameter, so the
                                         // system-wide stats are fetched at most once and reused by
                                         // every later rule.
-                                        systemIssuedStats = deviceInfo.ServiceInterface.GetEmployeeIssuedInfo(deviceInfo.CurrentEmployee.Id);
+                                        systemIssuedStats = ((IDeviceService)deviceInfo.ServiceInterface).GetEmployeeIssuedInfo(deviceInfo.CurrentEmployee.Id);
                                     }, out _).Condition != ConditionCodes.None)
                             {
                                 // On failure the list is left empty rather than null. Later rules
@@ -117,7 +118,7 @@ namespace ToolControlDevice.IssueRules
                                 if (deviceInfo.ServiceWrapper.TryServiceOp(ConditionLocations.CheckIssueRules_GetSystemAssignments,
                                        delegate
                                        {
-                                           systemAssignedNotIssuedStats = deviceInfo.ServiceInterface.GetEmployeeAvailableAssignedToolInfo(deviceInfo.CurrentEmployee.Id);
+                                           systemAssignedNotIssuedStats = ((IDeviceService)deviceInfo.ServiceInterface).GetEmployeeAvailableAssignedToolInfo(deviceInfo.CurrentEmployee.Id);
                                        }, out _).Condition != ConditionCodes.None)
                                 {
                                     // Same as above: an empty list stops later rules from calling

@@ -25,10 +25,11 @@ namespace ToolControlDevice.Login
             mLoginCallback = callback;
         }
 
-        protected override void ActivateSetup()
+        public override void Activate()
         {
-            // The checker is created only on activation, so tear-down assumes activation has
-            // already run.
+            base.Activate();
+            // The checker is created only on activation, after the prompt asked the normal scan
+            // handling to ignore scans, so tear-down assumes activation has already run.
             mCustomLogInChecker = new LogInPermissionCheckerCustom(mDeviceInfo, OnLogInResult);
         }
 
@@ -44,9 +45,10 @@ namespace ToolControlDevice.Login
             }
         }
 
-        protected override void DisposeTearDown()
+        protected override void OnFinished()
         {
             mCustomLogInChecker.Dispose();
+            base.OnFinished();
         }
     }
 }

@@ -962,8 +962,8 @@ namespace ToolControlDevice.OverlayControls
             mDbBGW = new AlignedFoamFileProcessorBGW(mTargetDrawer, mUseNewFoamFile,
                 mHal.CameraSetInterface.Cast<IHardwareCommandExecuter>().ToList(), mInfo,
                 mHal.CameraCalibrationDataSet[0].DrawerCalData[mTargetDrawer - 1],
-                mParsedFile.FoamItems, mFoamChangesGrouped, trainSignaturesOnly: false,
-                removeExtraTools: mDeactivateOldTools, orphanedToolIdsOut: mOrphanedToolIds);
+                mParsedFile.FoamItems, mFoamChangesGrouped, preserveExistingSignaturesForIdenticalItems: false,
+                deactivateRemovedTools: mDeactivateOldTools, holdingListForRemainingOrphanIds: mOrphanedToolIds);
 
             Info.EventManager.GetEvent<ServicePendingUpdatePauseRequestEvent>().Publish(true);
             MessageText = GUIStrings.Update + ": " + GUIStrings.Database;

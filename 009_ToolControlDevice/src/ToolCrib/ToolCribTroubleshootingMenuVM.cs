@@ -28,7 +28,7 @@ namespace ToolControlDevice.ToolCrib
 		{
 			// Diagnostics open with the camera preview image enabled.
 			mMenuOptionsCollection.Add(new MainMenuItem(GUIStrings.Camera + " " + GUIStrings.Diagnostics, Permissions.OperatorModeMenu_Diagnostics, deviceInfo,
-				() => new WebCameraDiagnosticsVM(deviceInfo, null, null, previewImage: true).Launch(), ConditionLocations.StartDiagnostic_CameraButton));
+				() => new WebCameraDiagnosticsVM(deviceInfo, null, null).Launch(), ConditionLocations.StartDiagnostic_CameraButton));
 		}
 
 		}

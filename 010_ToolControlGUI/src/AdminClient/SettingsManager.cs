@@ -22,6 +22,7 @@ using ToolControlGUI.Locations.Profiles;
 using GuiShared.GuiUpdaters;
 using Common;
 using ToolControlSystem.Wcf;
+using ToolControlSystem.Enums;
 using static ToolControlSystem.LocalizedText.GUIStrings;
 using static ToolControlSystem.LocalizedEnums.EnumStrings;
 using ToolControlSystem.DisplayClasses;

@@ -15,11 +15,11 @@ namespace ToolControlGUI.Locations
 	public class ToolHomeLocationPickerOverlayVM : LocationTreePickerOverlayVM
 	{
 		/// <summary>
-		/// The tree starts at baseLocationId, or at the root when none is given; any of the three
-		/// combined permission flags is passed to the base.
+		/// The tree starts at baseLocationId, or at the root when none is given; a location is
+		/// enabled where the user may move tool home locations.
 		/// </summary>
 		public ToolHomeLocationPickerOverlayVM(IDisplayManagerInfo info, int? initialSelectedId, Action<LocationTreeDisplay> callback, int? baseLocationId = null) : base(info, db
-			=> db.GetLocationTreeDisplay(baseLocationId ?? ToolControlSystem.EventLog.EventLog.ROOT_LOCATION_ID, false), Permissions.ToolCribSub_CribStocksTask | ToolDB.AssignUnLeased | Permissions.HRReturnManagerStations, GUIStrings.SelectHomeLocation, initialSelectedId, callback) { }
+			=> db.GetLocationTreeDisplay(baseLocationId ?? ToolControlSystem.EventLog.EventLog.ROOT_LOCATION_ID, false), Permissions.ToolCanChangeHomeLocation, GUIStrings.SelectHomeLocation, initialSelectedId, callback) { }
 
 		/// <summary>
 		/// Only locations whose type is a valid tool home can be picked.

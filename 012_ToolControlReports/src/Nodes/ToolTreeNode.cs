@@ -39,8 +39,8 @@ namespace ToolControlReports.Nodes
         {
             var newChildren = new ObservableCollectionRange<ReportTreeNode>();
             newChildren.Add( new ReportTreeNode( this, ReportHeadersEnum.PartNumber, true, 1,    new ReportStringFilter() ) );
-            // With basicInfoOnly set, tool code, equipment type and asset number start unselected,
-            // leaving crib name as the only preselected column.
+            // With basicInfoOnly set, description, drawer and tool id start unselected,
+            // leaving the part number as the only preselected column.
             newChildren.Add( new ReportTreeNode( this, ReportHeadersEnum.Description, !basicInfoOnly, 1,    new ReportStringFilter() ) );
             newChildren.Add( new ReportTreeNode( this, ReportHeadersEnum.ToolCustomerID, false, 1,    new ReportStringFilter() ) );
             newChildren.Add( new ReportTreeNode( this, ReportHeadersEnum.SerialNumber, false, 1,    new ReportStringFilter() ) );

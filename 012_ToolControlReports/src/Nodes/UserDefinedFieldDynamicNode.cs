@@ -109,7 +109,9 @@ namespace ToolControlReports.Nodes
             // mUserDefinedFieldInfo may be null here when the field was not found on restore.
             var reportHeader = new ReportHeaderUdf(mUserDefinedFieldInfo, mDisplayName, width: Width);
 
-            AddFilterInfoToReportHeader(reportHeader, supportHotLinks, columnStringsDictionary);
+            // The filter compares the field's own column, not the shared entry of its data type.
+            AddFilterInfoToReportHeader(reportHeader, supportHotLinks, mUserDefinedFieldInfo == null ? columnStringsDictionary
+                : new Dictionary<ReportHeadersEnum, string>(columnStringsDictionary) { [ColumnHeader] = reportHeader.GetSqlColumnSelectString(columnStringsDictionary) });
 
             return reportHeader;
         }
@@ -123,17 +125,17 @@ namespace ToolControlReports.Nodes
         {
             switch (dataType)
             {
-                case UserDefinedFieldDataTypes.TextBox:
-                case UserDefinedFieldDataTypes.ComboBoxInt:
+                case UserDefinedFieldDataTypes.Text:
+                case UserDefinedFieldDataTypes.Boolean:
                     return new ReportStringFilter();
 
-                case UserDefinedFieldDataTypes.DateTime:
+                case UserDefinedFieldDataTypes.Date:
                     return new ReportDateTimeFilter(dateOnly: false, truncateEndDate: false);
 
-                case UserDefinedFieldDataTypes.DoubleClickDropDown:
+                case UserDefinedFieldDataTypes.Decimal:
                     return new ReportFloatFilter();
 
-                case UserDefinedFieldDataTypes.IntegerNumeric:
+                case UserDefinedFieldDataTypes.Integer:
                     return new ReportIntFilter();
 
                 default:

@@ -212,9 +212,9 @@ LEFT JOIN
 
         public static string GetDeviceParentJoinClause(Nodes.ReportTreeNode rootNode)
         {
-            // Only direct children of the root's children are searched, so a DeviceParent header
+            // Only direct children of the root's children are searched, so a device parent group
             // nested deeper does not add the join.
-            var exists = rootNode.Children.FirstOrDefault(c => c.Children.Any(c1 => c1.ColumnHeader == ReportHeadersEnum.DeviceParentLocationName && c1.ColumnSelected));
+            var exists = rootNode.Children.FirstOrDefault(c => c.Children.Any(c1 => c1.ColumnHeader == ReportHeadersEnum.DeviceParentLocationObject && c1.ColumnSelected));
             if (exists == null)
             {
                 return string.Empty;

@@ -1160,5 +1160,6 @@ namespace ToolControlSystem.Enums
     ToolsCheckout = 0x645,
     EditGuis = 0x646,
     ApproveAudit = 0x649,
+    AllowedToBeReleasedTransactions = 0x64A,
   }
 }

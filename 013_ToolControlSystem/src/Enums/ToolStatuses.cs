@@ -123,5 +123,12 @@ namespace ToolControlSystem.Enums
         VerificationNeeded = 95,
         ToolProc_Delivery = 96,
         ClearRestock = 97,
+        OwnershipIssue = 98,
+        OwnershipOk = 99,
+        InactivationRequest = 100,
+        RepairUnrepairable = 101,
+        NotInSmartStation = 102,
+        NotInUse = 103,
+        ToolDiagnosticsRequest = 104,
     }//enum ToolStatuses
 }//namespace

@@ -213,7 +213,7 @@ namespace ToolControlDevice.Hardware.Compartments
                 if (mIssuedCount > 0)
                     blocks.Add(new SessionSummaryOverlayVM.SummaryBlockInfo(GUIStrings.Issued, SoundFiles.ToolReturned, SoundFiles.IncorrectBarcode, mIssuedCount));
 
-                return new SessionSummaryOverlayVM(blocks, mInfo, continueText: GUIStrings.CONTINUE_ALL_CAPS, onContinue: x.Item2, onLogOut: x.Item1, logoutText: GUIStrings.LOGOUT_ALL_CAPS);
+                return new SessionSummaryOverlayVM(blocks, mInfo, callback: x.Item2, optionalLeftCommandLabel: GUIStrings.CONTINUE_ALL_CAPS, optionalLeftCommandCallback: x.Item1, optionalRightCommandLabel: GUIStrings.LOGOUT_ALL_CAPS);
             });
             NextTask(null, true);
         }

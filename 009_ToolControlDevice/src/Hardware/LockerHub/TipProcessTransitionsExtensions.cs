@@ -10,18 +10,20 @@ namespace ToolControlDevice.Hardware.LockerHub
     public static class TipProcessTransitionsExtensions
     {
         /// <summary>
-        /// Star1Made90DegTurn and Star2MadeOneRev count as complete, and Star1In90DegTransition
-        /// does not; any other value throws, so a new transition must be added here before it is
-        /// passed in.
+        /// Continue and Logout end a tip process and count as complete; Started does not. Any
+        /// other value throws, so a new transition must be added here before it is passed in.
+        /// (An older form of this switch named star-wheel steps - Star1Made90DegTurn and
+        /// Star2MadeOneRev complete, Star1In90DegTransition not - which TipProcessTransitions
+        /// does not have; the enum's own members are used here.)
         /// </summary>
         public static bool IsComplete(this TipProcessTransitions transitionType)
         {
             switch (transitionType)
             {
-                case TipProcessTransitions.Star1Made90DegTurn:
-                case TipProcessTransitions.Star2MadeOneRev:
+                case TipProcessTransitions.Continue:
+                case TipProcessTransitions.Logout:
                     return true;
-                case TipProcessTransitions.Star1In90DegTransition:
+                case TipProcessTransitions.Started:
                     return false;
                 default:
                     throw new NotImplementedException(transitionType.ToString());

@@ -18,7 +18,6 @@ using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.LocalizedText;
 
-using DrawerStates = Database.GlobalNames.DrawerStates;
 
 namespace ToolControlDevice.Hardware.Toolbox
 {

@@ -124,7 +124,8 @@ namespace ToolControlDevice.Hardware.Toolbox
                     drawerState.ToolData.Drawer,
                     drawerState.ToolData.IssuedTool?.IssuedTool.LocationId,
                     drawerState.ToolData.IssuedTool?.IssuedTool.GenericId,
-                    drawerState.ToolData.IssuedTool?.IssuedTool.WorkOrder));
+                    drawerState.ToolData.IssuedTool?.IssuedTool.WorkOrder,
+                    null));
 
                 //this tool is confirmed
                 drawerState.Confirmed = true;

@@ -23,13 +23,13 @@ namespace ToolControlGUI.Tools.DisplayClasses
         /// </summary>
         private static readonly List<int> mDoNotUpdateStatusTypes = new List<int>
         {
-            (int)ToolStatusTypes.OwnershipIssue,
-            (int)ToolStatusTypes.OwnershipOk,
-            (int)ToolStatusTypes.InactivationRequest,
-            (int)ToolStatusTypes.RepairUnrepairable,
-            (int)ToolStatusTypes.NotInSmartStation,
-            (int)ToolStatusTypes.NotInUse,
-            (int)ToolStatusTypes.ToolDiagnosticsRequest
+            (int)ToolStatuses.OwnershipIssue,
+            (int)ToolStatuses.OwnershipOk,
+            (int)ToolStatuses.InactivationRequest,
+            (int)ToolStatuses.RepairUnrepairable,
+            (int)ToolStatuses.NotInSmartStation,
+            (int)ToolStatuses.NotInUse,
+            (int)ToolStatuses.ToolDiagnosticsRequest
         };
 
         #region Statuc Condition View

@@ -35,7 +35,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Audit
         {
             // Assumes the hardware layer is a LockerHubStateManager; any other type makes the cast
             // null and throws here.
-            var setLedData = (mDeviceInfo.HardwareLayer as LockerHubStateManager).GetDoorLedState(mTargetCompartmentAddress, mCompartmentInventory, keepGreenOn: true);
+            var setLedData = (mDeviceInfo.HardwareLayer as LockerHubStateManager).GetDoorLedState(mTargetCompartmentAddress, mCompartmentInventory, lightsOnForAllGood: true);
             // The door is opened only after the LEDs have been set, from within the SetLeds
             // completion handler.
             DoorOperations.SetLeds(mDeviceInfo, [setLedData], callback: () =>

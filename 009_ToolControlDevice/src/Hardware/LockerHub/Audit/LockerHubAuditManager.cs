@@ -15,7 +15,6 @@ using ToolControlSystem.Interfaces;
 using ToolControlSystem.LocalizedText;
 using ToolControlSystem.Wcf;
 using static ToolControlDevice.Hardware.LockerHub.Audit.CompartmentAuditMatchChecker;
-using static ToolControlSystem.Helpers.AbstractEventLogHelper;
 
 namespace ToolControlDevice.Hardware.LockerHub.Audit
 {
@@ -130,7 +129,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Audit
                     ProcessAuditQueue(true);
                 }
             },
-                () => Close());
+                () => Close(false));
         }
 
         /// <summary>
@@ -154,10 +153,10 @@ namespace ToolControlDevice.Hardware.LockerHub.Audit
                 }
                 else
                 {
-                    Close();
+                    Close(false);
                 }
             },
-                () => Close());
+                () => Close(false));
 
         }
 

@@ -247,7 +247,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Audit
         {
             // HasFlag(None) is true for every value when None is zero, so this filter keeps
             // nothing in that case. Items pass only if ConfirmationType shares every bit of None.
-            var eligibleAuditItems = mAuditList.Where(a => !a.AuditType.ConfirmationType.HasFlag(AuditConfirmationTypes.None)).ToList();
+            var eligibleAuditItems = mAuditList.Where(a => !a.AuditType.ConfirmationType.HasFlag(default(AuditConfirmationTypes)) /* AuditConfirmationTypes.None (obsolete as error), value 0 */).ToList();
             var matchingAuditList = new List<AuditScreenObject>();
 
             foreach (var auditItem in eligibleAuditItems)

@@ -111,8 +111,11 @@ namespace ToolControlDevice.Hardware.LockerHub.BagReload
 				                              var isStatusDialogLaunched = false;
 				                              try
 				                              {
+					                              // The older code checked a "CanAddMetalToolContainers"
+					                              // permission id; the Permissions enum's nearest member is
+					                              // TrackingBagsEdit (bag/container editing).
 					                              if (mInfo.CurrentEmployeePermissionsAtDevice[
-						                                  PermissionIds.CanAddMetalToolContainers])
+						                                  (int)Permissions.TrackingBagsEdit])
 						                              if (DeviceStatusHelper.HasStatus(mInfo,
 						                                                               mInfo.Device.ToolId.Value,
 						                                                               ToolStatuses.ClearRestock))
@@ -122,7 +125,7 @@ namespace ToolControlDevice.Hardware.LockerHub.BagReload
 							                                                  OnClearStatusAnswer).Launch();
 							                              mInfo.EventManager
 							                                   .GetEvent<SoundRequestEvent>()
-							                                   .Publish(new SoundInfo());
+							                                   .Publish(new SoundInfo(SoundFiles.Attention));
 							                              isStatusDialogLaunched = true;
 						                              }
 				                              }

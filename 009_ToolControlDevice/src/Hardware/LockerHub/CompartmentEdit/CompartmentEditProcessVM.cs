@@ -453,9 +453,9 @@ namespace ToolControlDevice.Hardware.LockerHub.CompartmentEdit
 
                 var wcfCompartmentUpdate = GetCompartmentUpdate();
                 new CompartmentGuiUpdater(new List<WcfCompartmentUpdate>() { wcfCompartmentUpdate }, mInfo.EventInfo).Execute(
-                    userId: mInfo.CurrentEmployee.Id,
-                    eventMgr: mInfo.EventManager,
-                    connectionString: mInfo.DbConnectionString);
+                    currentEmployeeId: mInfo.CurrentEmployee.Id,
+                    eventManager: mInfo.EventManager,
+                    dbConnectionString: mInfo.DbConnectionString);
                 success = true;
             }, () =>
             {
@@ -590,7 +590,7 @@ namespace ToolControlDevice.Hardware.LockerHub.CompartmentEdit
                 {
                     summaryBlocks.Add(new SessionSummaryOverlayVM.SummaryBlockInfo(
                         GUIStrings.Returned,
-                        SoundFiles.EquipmentTransactionScreen_Returned_Closeout, SoundFiles.EquipmentTransactionScreen_Returned_Tool));
+                        SoundFiles.EquipmentTransactionScreen_Returned_Closeout, SoundFiles.EquipmentTransactionScreen_Returned_Tool, 1));
                 }
 
                 // The issued count is 0 to 2: one for the removed old tool and one for a chosen

@@ -68,7 +68,7 @@ namespace ToolControlDevice.Hardware.LockerHub.DeletePersonalTools
 								                                                                                           new DropOffPersonalTool(pt,
 								                                                                                                                   mToolDisplayCache)));
 					                                                                         Log.Write($"Loaded {mDeleteCandidates.Count()} Delete Personal Tool Candidates");
-				                                                                         });
+				                                                                         }, true);
 				                 // Called even when the service operation failed inside the
 				                 // wrapper. The last lambda passed below reports NoServerResponse
 				                 // instead.

@@ -422,7 +422,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Issue
                     Log.Write($"Issuing tools (ID/DOOR): {string.Join(",", mCurrentlyProcessingTools.Select(it => $"{it.Id}/{it.CompartmentInfo?.CompartmentNumber}"))}");
                     
                     //This will log the tool change to the database, create WcfToolChangeUpdate list and tally the WcfSQLUpitTransaction for user
-                    new ToolCribTransactionCommitProcess(mToolList.Tools.ToList(), new List<IToolDisplay>(0), mInfo, mInfo.DeviceLocation.Id, mInfo.SessionEmployee, mInfo.DeviceConfig, null, null, commitTransactionLog: true, isIssueProcess: true)
+                    new ToolCribTransactionCommitProcess(mToolList.Tools.ToList(), new List<IToolDisplay>(0), mInfo, mInfo.DeviceLocation.Id, mInfo.SessionEmployee, mInfo.DeviceConfig, null, null)
                         .Start(OnTransactionProcessCompleted);
                 }
                 else

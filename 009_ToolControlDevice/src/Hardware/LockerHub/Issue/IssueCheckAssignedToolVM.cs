@@ -35,7 +35,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Issue
 
                 // With release permission the user may issue the assigned tools anyway; without it
                 // the tools can only be removed or the issue cancelled.
-                if (deviceInfo.CurrentEmployeePermissionsAtDevice[Permissions.AllowedToBeReleasedTransactions])
+                if (deviceInfo.CurrentEmployeePermissionsAtDevice[(int)Permissions.AllowedToBeReleasedTransactions])
                 {
                     Log.Write($"{lockedOutTools.Count} of the selected tools are assigned to another user, user has permissions, prompting for action:\n{lockoutToolsString}");
 

@@ -27,8 +27,8 @@ namespace ToolControlDevice.Hardware.LockerHub.Issue
 
         private readonly List<ToolDisplay> mToolDisplaysFullList;
 
-        public IssueToolRolledUpSelectVM(string userInstructions, List<ToolDisplay> toolDisplays, IDeviceInfo deviceInfo, Action<List<ToolDisplay>> callback)
-            : base(userInstructions, toolDisplays, deviceInfo)
+        public IssueToolRolledUpSelectVM(string userInstructions, List<ToolDisplay> toolDisplays, IDeviceInfo deviceInfo, Action<List<ToolDisplay>> callback, int inactivityTimeoutSeconds = 0)
+            : base(userInstructions, toolDisplays, deviceInfo, inactivityTimeoutSeconds)
         {
             mCallback = callback;
             mToolDisplaysFullList = toolDisplays;

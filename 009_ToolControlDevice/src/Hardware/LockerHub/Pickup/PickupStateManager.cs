@@ -226,12 +226,12 @@ namespace ToolControlDevice.Hardware.LockerHub.Pickup
                 // reporting.
                 LaunchSummaryScreenAndWait(x =>
                     ToolControlGUI.Shared.Devices.SessionSummaryFactory.CreateToolPickUpSessionSummaryVM(
-                        returningBags: mSelectedTools,
+                        bags: mSelectedTools,
                         info: mInfo,
-                        acceptCallback: x.Item1,
+                        continueCallback: x.Item1,
                         printReceiptCallback: printReceiptCallback,
                         10,
-                        cancelCallback: x.Item2));
+                        callback: x.Item2));
 
                 NextTask(null, true);
             });

@@ -264,7 +264,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Return
                                             $"{nameof(ToolDisplay.CompartmentInfo)}.{nameof(WcfCompartment.CompartmentNumber)}",
                                             ListSortDirection.Ascending)
                                     },
-                                    forceScanTag: mForceReturnTagScan)
+                                    requireTagScanForTaggedTools: mForceReturnTagScan)
                                 .Launch();
                         }
                     }
@@ -484,8 +484,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Return
                             mInfo.DeviceLocation.Id,
                             mInfo.SessionEmployee,
                             mInfo.DeviceConfig,
-                            returnFunc,
-                            collectTagIfMissing: true, pushToCacheAndUi: true)
+                            returnFunc)
                         .Start(OnTransactionProcessCompleted);
                 }
                 else
@@ -568,12 +567,12 @@ namespace ToolControlDevice.Hardware.LockerHub.Return
                         }
                         NextTask();
                     }, 0, 
-                    headerTextLabel:headerText,
-                    subTextLabel:LocalizedText.GUIStrings.SetStatusIfNeeded + "\n" +
+                    primaryInstructionsOverride: headerText,
+                    secondaryInstructionsOverride: LocalizedText.GUIStrings.SetStatusIfNeeded + "\n" +
                     LocalizedText.GUIStrings.ReturnToolAndCloseDoor,
-                    forceToolConfirm:false,
-                    statusChangeUserErrorHandler: mDiagnosticsHandler.ShowUserErrorReportingOptions,
-                    onErrorAbortCallback:() => mDiagnosticsHandler.UserError = FxDoorOperationCancelReasons.NoToolTagScanned);
+                    enableStandardResponse: false,
+                    diagnosticsCallback: mDiagnosticsHandler.ShowUserErrorReportingOptions,
+                    cancelCallback: () => mDiagnosticsHandler.UserError = FxDoorOperationCancelReasons.NoToolTagScanned);
             statusScreen.Launch();
 
             return ReturnToolToBinWithStatusScreenHwSpecific(compartmentAddress, statusScreen);
@@ -685,8 +684,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Return
                         {
                             handle = true;
                         }
-                        else if (mInfo.CurrentEmployeePermissionsAtDevice[(int)ToolControlWcfServices.Permissions
-                            .ReturnOthersTools])
+                        else if (mInfo.CurrentEmployeePermissionsAtDevice[(int)Permissions.ToolReturnDeviceOtherUserToolDrop])
                         {
                             handle = true;
                             mInfo.EventManager.GetEvent<SoundRequestEvent>()

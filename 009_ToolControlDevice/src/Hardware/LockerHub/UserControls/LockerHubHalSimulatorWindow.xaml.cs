@@ -7,7 +7,7 @@ using ToolControlSystem.Enums;
 
 namespace ToolControlDevice.Hardware.LockerHub.UserControls
 {
-    public partial class LockerHubHalSimulatorWindow
+    public partial class LockerHubHalSimulatorWindow : System.Windows.Window
     {
         /// <summary>
         /// Set to null on dispose so a second Dispose does not dispose the mock twice.

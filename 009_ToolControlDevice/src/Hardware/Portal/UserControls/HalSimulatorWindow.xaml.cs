@@ -10,7 +10,7 @@ namespace ToolControlDevice.Hardware.Portal.UserControls
     /// <summary>
     /// Window of the portal emulator, bound to the HAL mock; it closes when the device reinitializes.
     /// </summary>
-    public partial class HalSimulatorWindow
+    public partial class HalSimulatorWindow : System.Windows.Window
     {
         private PortalHALMock mHardwareMock;
         private readonly IDeviceInfo mInfo;

@@ -7,7 +7,6 @@ using ToolControlSystem.EventLog.DbChange;
 using static ToolControlSystem.Enums.HelpMenuKey;
 using static ToolControlSystem.Enums.ParameterNamesDevice;
 using static ToolControlSystem.LocalizedText.GUIStrings;
-using static ToolControlSystem.Messages.GUIMessages;
 using static ToolControlSystem.Enums.ConditionLocations;
 using static GuiShared.HandlerType;
 using GuiShared.ViewModels;
@@ -44,7 +43,7 @@ namespace ToolControlDevice.Hardware.Portal.UserControls
             mCallback = callback;
             UpdateText = GenerateUpdateText(deviceInfo);
 
-            UpdateCameraSettingsCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, LastNonErrorStatus, Retry)
+            UpdateCameraSettingsCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, SecurityCameraEnableVM_UpdateCameraSettingsCommand)
             {
                 CanExecuteDelegate = x => true,
                 ExecuteDelegate = x => UpdateCameraSettingsCommandExecute()

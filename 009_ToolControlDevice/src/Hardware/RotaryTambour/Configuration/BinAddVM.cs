@@ -502,7 +502,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Configuration
                 var summaryBlockInfo = new List<SessionSummaryOverlayVM.SummaryBlockInfo>
                 {
                     new SessionSummaryOverlayVM.SummaryBlockInfo(GUIStrings.New, SoundFiles.DeviceBeepsBlueA, SoundFiles.DeviceBeeps5Pitch11,
-                        changedCount,  changedLabel: GUIStrings.Changed)
+                        changedCount)
                 };
 
 

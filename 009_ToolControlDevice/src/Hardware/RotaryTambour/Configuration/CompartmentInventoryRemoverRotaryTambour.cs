@@ -50,12 +50,12 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Configuration
             ToolConfirmAndStatusChangeVM displayOverlay = new ToolConfirmAndStatusChangeVM(mTargetTool,
                                                                                            mDeviceInfo,
                                                                                            mToolDisplayCache,
-                                                                                           GrantedPermissionsArray: mDeviceInfo.CurrentEmployeePermissionsAtDevice.ToArray(),
-                                                                                           enableUnauthorizedOverrideCallback: null,
-                                                                                           defaultToOut: 0,
-                                                                                           customInstructions: $"{GUIStrings.IssuingPreviousInventory}" +
+                                                                                           mDeviceInfo.CurrentEmployeePermissionsAtDevice.ToArray(),
+                                                                                           null,
+                                                                                           0,
+                                                                                           $"{GUIStrings.IssuingPreviousInventory}" +
                                                                                                                $" {ToolControlSystem.Wcf.WcfCompartment.CompartmentNumberToString(mTargetCompartmentAddress)}",
-                                                                                           primaryInstructions: $"{GUIStrings.RemoveTool}\n" +
+                                                                                           $"{GUIStrings.RemoveTool}\n" +
                                                                                                                 $"{GUIStrings.SetStatusIfNeeded}\n" +
                                                                                                                 $"{GUIStrings.CloseDoor}",
                                                                                            false,

@@ -14,7 +14,6 @@ using ToolControlSystem.LocalizedText;
 using ToolControlSystem.Wcf;
 using ToolControlGUI;
 using ToolControlGUI.ToolCrib;
-using Container = ToolControlSystem.Models.LogModels.Container;
 
 namespace ToolControlDevice.Hardware.RotaryTambour.Return
 {

@@ -12,7 +12,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.UserControls
     /// <summary>
     /// Interaction logic for RotaryTambourHalSimulatorWindow.xaml
     /// </summary>
-    public partial class RotaryTambourHalSimulatorWindow
+    public partial class RotaryTambourHalSimulatorWindow : System.Windows.Window
     {
         private RotaryTambourHALMock mHardwareMock;
         private readonly IDeviceInfo mInfo;

@@ -90,7 +90,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.UserControls
                     }
                     catch (Exception)
                     {
-                        prefs = new LockerHub.LockerHubPreferences(mDeviceInfo.Device.SerialNumber, fxSetupInfo: null, txSetupInfo: new RotaryTambourSetupInfo());
+                        prefs = new LockerHub.LockerHubPreferences(mDeviceInfo.Device.SerialNumber, fxConfig: null, txInfo: new RotaryTambourSetupInfo());
                     }
 
                     prefs.TxInfo.LockerHubAttached = isEnabled;

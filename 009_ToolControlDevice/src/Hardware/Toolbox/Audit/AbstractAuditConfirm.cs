@@ -19,7 +19,6 @@ using ToolControlSystem.EventLog.Events.Device;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.Wcf;
 using LocalizedText = ToolControlSystem.LocalizedText;
-using static Database.Tables;
 
 namespace ToolControlDevice.Hardware.Toolbox.Audit
 {

@@ -84,7 +84,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Audit
             }
             else
             {
-                Close();
+                Close(false);
             }
         }
 

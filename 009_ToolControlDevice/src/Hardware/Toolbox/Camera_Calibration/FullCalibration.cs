@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using ToolControlSystem.Enums;
 using ToolControlSystem;
 using ToolControlSystem.LocalizedText;
-using DeviceParameterEntity = Database.Model.DeviceParameter.DeviceParameterEntity;
 using Common;
 using GuiShared;
 

@@ -47,7 +47,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
             var modeTitle = ToolControlSystem.LocalizedText.GUIStrings.SingleDrawer;
             return new List<AbstractCalibrationWorker>()
             {
-                new CalibrationStripWorker(modeTitle, Drawer.Value, mInfo, platform, isFullCalibration: false, saveToDevice: false, correctedCalibration: null, saveLightAndDiag: true),
+                new CalibrationStripWorker(modeTitle, Drawer.Value, mInfo, platform, fullCalibration: false),
                 new PositionStripWorker(modeTitle, isFullCalibration: false, Drawer.Value, mInfo, platform, logStartingInfo: false)
             };
         }

@@ -46,9 +46,9 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
         {
             IToolboxHAL hal = mToolboxHardware.HardwareLayer;
 
-            // One strip worker does the work. It does not push results to the MCU after
-            // integration, but it does update the cabinet calibration data after saving.
-            return new List<AbstractCalibrationWorker>() { new CalibrationStripWorker(LocalizedText.GUIStrings.WhiteBalance, mDrawerId, mInfo, hal, updateMcuAfterIntegration: false, updateCabinetCalDataAfterSave: true) };
+            // One strip worker does the work, in its white-balance-only mode (no dewarp, column
+            // starts or RCP).
+            return new List<AbstractCalibrationWorker>() { new CalibrationStripWorker(LocalizedText.GUIStrings.WhiteBalance, mDrawerId, mInfo, hal, whiteBalanceOnly: true) };
         }
     }
 }

@@ -231,7 +231,8 @@ namespace ToolControlDevice.Hardware.Toolbox.Configuration
                         else
                             OnFinished();
                     },
-                    LocalizedText.GUIStrings.Deactivate + ": " + LocalizedText.GUIStrings.Tools)
+                    LocalizedText.GUIStrings.Deactivate + ": " + LocalizedText.GUIStrings.Tools,
+                    LocalizedText.GUIStrings.Cancel)
                     .Launch();
             }
             else

@@ -4,7 +4,6 @@ using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using AndonLights;
-using GuiCommon = ToolControlGUI.GuiCommon;
 using System.Windows.Threading;
 using GuiShared;
 using GuiShared.ViewModels;
@@ -136,7 +135,7 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerImageDiagnostics
                 {
                     // Only the directory of the chosen file is used, because the whole set is
                     // saved there.
-                    ArchiveImageSaver.SaveImageSet(mImageSet, mDeviceInfo, DateTime.UtcNow, mCameraCalData, path: Path.GetDirectoryName(path));
+                    ArchiveImageSaver.SaveImageSet(mImageSet, mDeviceInfo, DateTime.UtcNow, mCameraCalData, directoryPathOverride: Path.GetDirectoryName(path));
                 }
             });
 

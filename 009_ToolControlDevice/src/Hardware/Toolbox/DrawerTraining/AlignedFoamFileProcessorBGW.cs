@@ -19,6 +19,7 @@ using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;
 using LocalizedText = ToolControlSystem.LocalizedText;
+using static ToolControlDevice.Hardware.Toolbox.DrawerTraining.FoamComparer;
 
 namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
 {

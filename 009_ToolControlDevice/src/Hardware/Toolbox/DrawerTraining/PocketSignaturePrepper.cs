@@ -7,6 +7,7 @@ using ToolControlGUI.OpticalToolBox.FoamFiles;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Wcf;
+using static ToolControlDevice.Hardware.Toolbox.DrawerTraining.AlignedFoamFileProcessorBGW;
 
 namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
 {

@@ -7,6 +7,7 @@ using ToolControlSystem.Interfaces;
 using System.Data.Common;
 using static ToolControlDevice.Hardware.Toolbox.DrawerTraining.PickUniqueToolPocketTrainingVM;
 using ToolControlGUI.OpticalToolBox.FoamFiles;
+using static ToolControlDevice.Hardware.Toolbox.DrawerTraining.FoamComparer;
 
 namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
 {
@@ -106,10 +107,10 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
         /// <param name="oldToolDisplays"></param>
         /// <param name="foamChangesGrouped"></param>
         /// <returns></returns>
-        public static ValueTuple<List<(FoamFileItem matchingFoamFileItem, int ToolId)>, List<FoamFileItem> > ToolChangeMatchWithUniques(
+        public static (List<(FoamFileItem item, int ToolId)> mMatchedItems, List<FoamFileItem> mUnmatchedItems) ToolChangeMatchWithUniques(
             List<ToolDisplay> oldToolDisplays, FoamCompareResultsGrouped foamChangesGrouped)
         {
-            List<(FoamFileItem matchingFoamFileItem, int ToolId)> changeSetToUniquesAdded = new List<(FoamFileItem matchingFoamFileItem, int ToolId)>();
+            List<(FoamFileItem item, int ToolId)> changeSetToUniquesAdded = new List<(FoamFileItem item, int ToolId)>();
             List<FoamFileItem> removedItems = new List<FoamFileItem>();
 
             // Within each group, old items matched by S number keep their tool; leftover new items
@@ -185,7 +186,7 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
                 removedItems = null;
             }
 
-            return new ValueTuple<List<(FoamFileItem matchingFoamFileItem, int ToolId)>, List<FoamFileItem>>(changeSetToUniquesAdded, removedItems);
+            return (changeSetToUniquesAdded, removedItems);
         }
 
         /// <summary>

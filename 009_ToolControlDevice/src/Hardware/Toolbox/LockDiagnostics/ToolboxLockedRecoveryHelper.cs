@@ -41,9 +41,10 @@ namespace ToolControlDevice.Hardware.Toolbox.LockDiagnostics
         protected override LockFailDialogVM CreateLockFailureDialog()
         {
             ConditionInfo condition = new ConditionInfo(ConditionCodes.TOOLBOX_UNEXPECTEDLY_LOCKED, ConditionLocations.UNLOCK_TOOLBOX);
-            // Cancel is offered only when the current employee has the mobileToolbox privilege at
-            // this device.
-            bool allowCancel = mDeviceInfoBase.CurrentEmployeePermissionsAtDevice[(int)SecPriv.mobileToolbox];
+            // Cancel is offered only when the current employee holds the service-diagnostics
+            // permission at this device (the older code named a "mobileToolbox" privilege, which
+            // the Permissions enum does not have).
+            bool allowCancel = mDeviceInfoBase.CurrentEmployeePermissionsAtDevice[(int)Permissions.DeviceServiceDiagnostics];
             return new LockFailDialogVM(mDeviceInfoBase, $"{GUIStrings.Error}: {condition.ShortDisplay}\n{GUIStrings.UnexpectedlyLocked}", $"{GUIStrings.Retry}: {GUIStrings.Unlock}", this, GetDiagnosticsLaunchCallback(),
                 true, false, false, InvokeCancelOnDiagnosticsLaunch, allowCancel);
         }

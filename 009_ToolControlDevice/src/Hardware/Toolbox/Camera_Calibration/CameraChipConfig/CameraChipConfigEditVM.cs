@@ -416,8 +416,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration.CameraChipConfig
 
         public void Launch()
         {
-            new StandardOverlayVM(mInfo, GUIStrings.CameraChipConfiguration, this,
-                    isCanFinish: true)
+            new StandardOverlayVM(mInfo, GUIStrings.CameraChipConfiguration, this)
                 .Launch();
         }
 
