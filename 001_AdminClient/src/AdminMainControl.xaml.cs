@@ -120,22 +120,22 @@ namespace AdminClient
             TabItem tabItem = null;
             switch (target.Type)
             {
-                case HotLinkTargetTypes.Dashboard:
+                case HotLinkTargetTypes.DashboardTab:
                     tabItem = DashboardPage;
                     break;
-                case HotLinkTargetTypes.Employee:
+                case HotLinkTargetTypes.EmployeesTab:
                     tabItem = EmployeesPage;
                     break;
-                case HotLinkTargetTypes.Group:
+                case HotLinkTargetTypes.GroupsTab:
                     tabItem = GroupsPage;
                     break;
-                case HotLinkTargetTypes.Location:
+                case HotLinkTargetTypes.LocationsTab:
                     tabItem = LocationsPage;
                     break;
-                case HotLinkTargetTypes.ReportCustody:
+                case HotLinkTargetTypes.ToolsOverlay:
                     mExecuteAction = () => new CommitToolOverlayVM(mMediator, mMediator.CurrentEmployee, target.Id).Launch();
                     break;
-                case HotLinkTargetTypes.ReportPersonalProperty:
+                case HotLinkTargetTypes.PersonalToolsOverlay:
                     mExecuteAction = () =>
                     {
                         var showActiveVM = PersonalToolsEditorVM.LoadDataFromService(mMediator, target.Id);
@@ -149,24 +149,24 @@ namespace AdminClient
                         }
                     };
                     break;
-                case HotLinkTargetTypes.Test:
+                case HotLinkTargetTypes.EmployeeSignature:
                     // If the target is not a signature hot link, the device id falls back to -1.
                     mExecuteAction = () => new SignaturePadVM(mMediator, (target as EmployeeSignatureHotLinkNavigationInfo)?.DeviceId ?? -1, target.Id).Launch();
                     break;
-                case HotLinkTargetTypes.ToolHistory:
+                case HotLinkTargetTypes.HistoryTabForensics:
                     tabItem = HistoryPage;
                     break;
-                case HotLinkTargetTypes.Asset:
-                case HotLinkTargetTypes.Tool:
+                case HotLinkTargetTypes.ToolsTabMaintenanceSubTab:
+                case HotLinkTargetTypes.ToolsTab:
                     tabItem = ToolsPage;
                     break;
-                case HotLinkTargetTypes.ToolState:
+                case HotLinkTargetTypes.ToolStatesIssuedSubTabMgdOut:
                     // This stops SetTabContent from showing the filtered-view warning when the
                     // selection change comes from this hot link.
                     mExecutingHotLink = true;
                     tabItem = ToolStatesPage;
                     break;
-                case HotLinkTargetTypes.ReportSafeLevel:
+                case HotLinkTargetTypes.IssuedToolCustodyTransferFromEmployee:
                     mExecuteAction = () =>
                     {
                         var svm = new CustodyBulkTransferVM(mMediator, null);
@@ -174,7 +174,7 @@ namespace AdminClient
                         svm.TransferCustody(target);
                     };
                     break;
-                case HotLinkTargetTypes.ReportTransaction:
+                case HotLinkTargetTypes.ToolQuantityUpdate:
                     mExecuteAction = () => FullToolQuantityUpdateLauncher.Launch(mMediator, target.Id, -1);
                     break;
                 default:
@@ -185,7 +185,7 @@ namespace AdminClient
             // action set by the switch is replaced by tab navigation.
             if (target.Type.IsTabTarget())
             {
-                mMediator?.Overlay?.ClearAllOverlays(OverlayFinishTypes.Dismissed);
+                mMediator?.Overlay?.ClearAllOverlays(OverlayFinishTypes.UserCancel);
                 mExecuteAction = () =>
                 {
                     // The hot link is passed to the tab's data context before the tab is selected.

@@ -397,7 +397,7 @@ namespace AdminClient
 
             // Open overlays are closed before the logout check, so a dialog cannot keep the
             // session open after the timeout.
-            Overlay?.ClearAllOverlays(OverlayFinishTypes.Other);
+            Overlay?.ClearAllOverlays(OverlayFinishTypes.HardCancel);
 
             if (LogoutCommand.CanExecute(null))
             { LogoutCommand.Execute(null); }
@@ -592,7 +592,7 @@ namespace AdminClient
         /// </summary>
         private void LogoutExecute(bool showLoginAfter)
         {
-            Overlay?.ClearAllOverlays(OverlayFinishTypes.Other);
+            Overlay?.ClearAllOverlays(OverlayFinishTypes.HardCancel);
             ResetManagers();
             SetCurrentEmployee(EmployeeDefaults.EmployeeLocked);
             SetCurrentLocation(EmployeeDefaults.LocationLocked);

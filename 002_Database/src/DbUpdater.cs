@@ -1414,7 +1414,7 @@ CONSTRAINT CheckDeviceDetectionTolerance
                 this.mLogs.AppendLine($"{this.mStopWatch.ElapsedMilliseconds}(ms): Pend updates for changing master/default Issue Behaviors");
                 // These pending updates are queued before the UPDATE statements below change the
                 // issue behaviors, because the inserts select the tools whose behavior is not yet
-                // Controlled. Existing updates of the same type are deleted first, so each master
+                // Device. Existing updates of the same type are deleted first, so each master
                 // or default tool on a device gets one fresh row for each device location.
                 // GETUTCDATE makes this script specific to SQL Server.
                 DbModificationHelper.ExecuteSqlString(
@@ -1424,14 +1424,14 @@ CONSTRAINT CheckDeviceDetectionTolerance
 	                        SELECT 1 FROM Devices
 	                        INNER JOIN Tools ON Tools.ID = Devices.ToolID
 	                        INNER JOIN MasterTools ON MasterTools.ID = Tools.MasterToolID
-	                        WHERE MasterTools.IssueBehavior <> {(int)IssueBehavior.Controlled} AND Tools.MasterToolID = PendingUpdates.UpdateID
+	                        WHERE MasterTools.IssueBehavior <> {(int)IssueBehavior.Device} AND Tools.MasterToolID = PendingUpdates.UpdateID
                         );
 
                         INSERT INTO PendingUpdates (UpdateType, UpdateID, ToolID, LocationID, TimeUpdated)
                         SELECT {(int)PendingUpdateTypes.UpdateMasterTool}, ID, 0, Devices.InventoryLocationID, GETUTCDATE()
                         FROM MasterTools
                         CROSS JOIN Devices
-                        WHERE MasterTools.IssueBehavior <> {(int)IssueBehavior.Controlled} AND EXISTS (
+                        WHERE MasterTools.IssueBehavior <> {(int)IssueBehavior.Device} AND EXISTS (
 	                        SELECT 1 FROM Devices
 	                        INNER JOIN Tools ON Tools.ID = Devices.ToolID
 	                        WHERE Tools.MasterToolID = MasterTools.ID
@@ -1442,14 +1442,14 @@ CONSTRAINT CheckDeviceDetectionTolerance
 	                        SELECT 1 FROM Devices
 	                        INNER JOIN Tools ON Tools.ID = Devices.ToolID
 	                        INNER JOIN DefaultTools ON DefaultTools.ID = Tools.DefaultToolID
-	                        WHERE DefaultTools.IssueBehavior <> {(int)IssueBehavior.Controlled} AND Tools.DefaultToolID = PendingUpdates.UpdateID
+	                        WHERE DefaultTools.IssueBehavior <> {(int)IssueBehavior.Device} AND Tools.DefaultToolID = PendingUpdates.UpdateID
                         );
 
                         INSERT INTO PendingUpdates (UpdateType, UpdateID, ToolID, LocationID, TimeUpdated)
                         SELECT {(int)PendingUpdateTypes.UpdateDefaultTool}, ID, 0, Devices.InventoryLocationID, GETUTCDATE()
                         FROM DefaultTools
                         CROSS JOIN Devices
-                        WHERE DefaultTools.IssueBehavior <> {(int)IssueBehavior.Controlled} AND EXISTS (
+                        WHERE DefaultTools.IssueBehavior <> {(int)IssueBehavior.Device} AND EXISTS (
 	                        SELECT 1 FROM Devices
 	                        INNER JOIN Tools ON Tools.ID = Devices.ToolID
 	                        WHERE Tools.DefaultToolID = DefaultTools.ID
@@ -1459,27 +1459,27 @@ CONSTRAINT CheckDeviceDetectionTolerance
 
             this.mLogs.AppendLine($"{this.mStopWatch.ElapsedMilliseconds}(ms): Check Device Tool Issue Behaviors");
             // Any master tool, default tool or issued tool that belongs to a device is forced to
-            // Controlled.
+            // Device.
             if (this.mIsServiceDb)
             {
                 DbModificationHelper.ExecuteSqlString(
                     $@" UPDATE MasterTools
-                        SET IssueBehavior = {(int)IssueBehavior.Controlled}
-                        WHERE IssueBehavior <> {(int)IssueBehavior.Controlled} AND EXISTS (
+                        SET IssueBehavior = {(int)IssueBehavior.Device}
+                        WHERE IssueBehavior <> {(int)IssueBehavior.Device} AND EXISTS (
 	                        SELECT 1 FROM Devices 
 	                        INNER JOIN Tools ON Devices.ToolID = Tools.ID
 	                        WHERE Tools.MasterToolID = MasterTools.ID);
 
                         UPDATE DefaultTools
-                        SET IssueBehavior = {(int)IssueBehavior.Controlled}
-                        WHERE IssueBehavior <> {(int)IssueBehavior.Controlled} AND EXISTS (
+                        SET IssueBehavior = {(int)IssueBehavior.Device}
+                        WHERE IssueBehavior <> {(int)IssueBehavior.Device} AND EXISTS (
 	                        SELECT 1 FROM Devices
 	                        INNER JOIN Tools ON Devices.ToolID = Tools.ID
 	                        WHERE Tools.DefaultToolID = DefaultTools.ID);
 
                         UPDATE IssuedTools
-                        SET IssueBehavior = {(int)IssueBehavior.Controlled}
-                        WHERE IssueBehavior <> {(int)IssueBehavior.Controlled} AND EXISTS (
+                        SET IssueBehavior = {(int)IssueBehavior.Device}
+                        WHERE IssueBehavior <> {(int)IssueBehavior.Device} AND EXISTS (
 	                        SELECT 1 FROM Devices
 	                        WHERE Devices.ToolID = IssuedTools.ToolID);",
                     dbConnection);
@@ -1497,20 +1497,20 @@ CONSTRAINT CheckDeviceDetectionTolerance
                         INNER JOIN Tools ON Devices.ToolID = Tools.ID;
 
                         UPDATE MasterTools
-                        SET IssueBehavior = {(int)IssueBehavior.Controlled}
-                        WHERE IssueBehavior <> {(int)IssueBehavior.Controlled} AND EXISTS (
+                        SET IssueBehavior = {(int)IssueBehavior.Device}
+                        WHERE IssueBehavior <> {(int)IssueBehavior.Device} AND EXISTS (
 	                        SELECT 1 FROM temp_device_tools 
 	                        WHERE temp_device_tools.MasterToolID = MasterTools.ID);
 
                         UPDATE DefaultTools
-                        SET IssueBehavior = {(int)IssueBehavior.Controlled}
-                        WHERE IssueBehavior <> {(int)IssueBehavior.Controlled} AND EXISTS (
+                        SET IssueBehavior = {(int)IssueBehavior.Device}
+                        WHERE IssueBehavior <> {(int)IssueBehavior.Device} AND EXISTS (
 	                        SELECT 1 FROM temp_device_tools 
 	                        WHERE temp_device_tools.DefaultToolID = DefaultTools.ID);
 
                         UPDATE IssuedTools
-                        SET IssueBehavior = {(int)IssueBehavior.Controlled}
-                        WHERE IssueBehavior <> {(int)IssueBehavior.Controlled} AND EXISTS (
+                        SET IssueBehavior = {(int)IssueBehavior.Device}
+                        WHERE IssueBehavior <> {(int)IssueBehavior.Device} AND EXISTS (
 	                        SELECT 1 FROM temp_device_tools 
 	                        WHERE temp_device_tools.ToolID = IssuedTools.ToolID);
 

@@ -539,7 +539,7 @@ namespace Database
         private void InsertRootLocation()
         {
             var locationDb = new LocationDb(mDbConnection, mIsServiceDb);
-            locationDb.Add(new WcfLocation(LocationTypes.Group)
+            locationDb.Add(new WcfLocation(LocationTypes.OrgLocation)
             {
                 Id = EventLog.ROOT_LOCATION_ID,
                 Name = "Top Level",

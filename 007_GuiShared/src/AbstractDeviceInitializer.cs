@@ -270,7 +270,7 @@ namespace GuiShared
                 SerialNumber = null,
                 ServiceConnectionParams = new ServiceConnectionParameters(),
                 FileSyncTimeStamp = null,
-                HardwareConfig = DeviceHardwareTypes.Unknown,
+                HardwareConfig = DeviceHardwareTypes.Unrecognized,
                 LockDelayCount = 5000,
                 Locked = true,
                 ProperShutdown = true,

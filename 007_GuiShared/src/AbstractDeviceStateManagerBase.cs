@@ -660,7 +660,7 @@ namespace GuiShared
             else if (mEmployeeBeforeAdminMode != null)
             {
                 if (!keepOverlaysOpen)
-                    mDeviceInfoBase.CloseAllOverlays(OverlayFinishTypes.CloseForStateTransition);
+                    mDeviceInfoBase.CloseAllOverlays(OverlayFinishTypes.HardCancel);
                 mDeviceInfoBase.SetLoggedInEmployee(mEmployeeBeforeAdminMode, mPermissionsBeforeAdminMode);
                 mEmployeeBeforeAdminMode = null;
                 mPermissionsBeforeAdminMode = null;
@@ -668,7 +668,7 @@ namespace GuiShared
             else
             {
                 if (!keepOverlaysOpen)
-                    mDeviceInfoBase.CloseAllOverlays(OverlayFinishTypes.CloseForStateTransition);
+                    mDeviceInfoBase.CloseAllOverlays(OverlayFinishTypes.HardCancel);
                 mDeviceInfoBase.SetLoggedOutEmployee();
             }
         }

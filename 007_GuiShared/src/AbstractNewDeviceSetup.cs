@@ -250,7 +250,7 @@ namespace GuiShared
         protected void Shutdown(string reason)
         {
             // The shutdown request is published only after the user dismisses the warning.
-            new ViewModels.MessageOverlayVM(GUIStrings.SystemShutdownWarning, mInfo, () => mInfo.EventManager.GetEvent<ShutdownRequestEvent>().Publish(new ShutdownRequestInfo(ShutdownTypes.ForceShutdown, reason))).Launch();
+            new ViewModels.MessageOverlayVM(GUIStrings.SystemShutdownWarning, mInfo, () => mInfo.EventManager.GetEvent<ShutdownRequestEvent>().Publish(new ShutdownRequestInfo(ShutdownTypes.ShutdownOS, reason))).Launch();
         }
     }
 }

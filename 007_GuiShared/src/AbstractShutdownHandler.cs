@@ -119,18 +119,18 @@ namespace GuiShared
             bool shouldOverride = false;
 
             // Only these two override modes can cancel; any other incoming mode never overrides.
-            if (overrideInfo.ShutdownMode == ShutdownTypes.ForcedOverrideGracefulShutdown)
+            if (overrideInfo.ShutdownMode == ShutdownTypes.BatteryShutdownCancel)
             {
                 //Forced Shutdown overrides Shutdown only. It should never override anything else
-                if (mShutdownInfo.ShutdownMode == ShutdownTypes.ShutdownFromGuiService)
+                if (mShutdownInfo.ShutdownMode == ShutdownTypes.BatteryLow)
                 {
                     shouldOverride = true;
                 }
             }
-            else if (overrideInfo.ShutdownMode == ShutdownTypes.ForcedShutdownFromGuiService)
+            else if (overrideInfo.ShutdownMode == ShutdownTypes.BatteryCritical)
             {
                 //A forced shutdown overrides everything that isn't itself a forced shutdown
-                if (mShutdownInfo.ShutdownMode != ShutdownTypes.ForcedShutdownFromGuiService)
+                if (mShutdownInfo.ShutdownMode != ShutdownTypes.BatteryCritical)
                 {
                     shouldOverride = true;
                 }
@@ -181,7 +181,7 @@ namespace GuiShared
 
             // Clearing connection values is best effort; the warning and restart still happen if
             // the database call throws.
-            if (mShutdownInfo.ShutdownMode == ShutdownTypes.DeactivateSystem)
+            if (mShutdownInfo.ShutdownMode == ShutdownTypes.DeactivatedFromService)
             {
                 Log.Write("Clearing service connection information due to requested deactivation.");
                 try
@@ -201,7 +201,7 @@ namespace GuiShared
                 Thread.Sleep(3000); 
             }
 
-            if (mShutdownInfo.ShutdownMode == ShutdownTypes.UpdateSoftwareAndRestart)
+            if (mShutdownInfo.ShutdownMode == ShutdownTypes.SoftwareUpdate)
             {
                 //the software update triggers a restart after swapping out the software, and cleaning old versions.
                 mDeviceInfo.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.ManufacturingUpgradeInProgress));
@@ -210,13 +210,13 @@ namespace GuiShared
             }
             // Each warning block below plays a sound and shows a message, then waits 3 s so the
             // user can notice before the device shuts down.
-            if (mShutdownInfo.ShutdownMode == ShutdownTypes.ShutdownFromGuiService || mShutdownInfo.ShutdownMode == ShutdownTypes.ForcedShutdownFromGuiService)
+            if (mShutdownInfo.ShutdownMode == ShutdownTypes.BatteryLow || mShutdownInfo.ShutdownMode == ShutdownTypes.BatteryCritical)
             {
                 mDeviceInfo.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.ToolCribPowerOff));
                 new MessageOverlayVM(GUIStrings.SystemShutdownWarning ?? "", mDeviceInfo).Launch();
                 Thread.Sleep(3000);
             }
-            if(mShutdownInfo.ShutdownMode == ShutdownTypes.RestartAndClearGuiQueues)
+            if(mShutdownInfo.ShutdownMode == ShutdownTypes.RestartOS)
             {
                 mDeviceInfo.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.ManufacturingSystemRestart));
                 new MessageOverlayVM(GUIStrings.SystemRestartWarning, mDeviceInfo).Launch();
@@ -320,15 +320,15 @@ namespace GuiShared
                 
                 switch (mShutdownInfo.ShutdownMode)
                 {
-                    case ShutdownTypes.GracefulShutdown:
-                    case ShutdownTypes.ShutdownFromGuiService:
-                    case ShutdownTypes.ForcedShutdownFromGuiService:
-                    case ShutdownTypes.ForcedOverrideForcedShutdown:
+                    case ShutdownTypes.ShutdownOS:
+                    case ShutdownTypes.BatteryLow:
+                    case ShutdownTypes.BatteryCritical:
+                    case ShutdownTypes.HardwareFailShutdown:
                         //immediate OS shutdown
                         ShutdownOS(false);
                         break;
 
-                    case ShutdownTypes.UpdateSoftwareAndRestart:
+                    case ShutdownTypes.SoftwareUpdate:
                         //the software update triggers a restart after swapping out the software, and cleaning old versions.
                         Log.Write("Updating software to " + mShutdownInfo.SoftwareUpdateVersion);
                         // The second argument is true only on real hardware whose GUI type
@@ -336,8 +336,8 @@ namespace GuiShared
                         SoftwareUpdater.Launch(mShutdownInfo.SoftwareUpdateFileType.Value, mGuiType.DoesGuiTypeSoftwareControlOS() && !mIsSimulator); //SoftwareUpdater handles which shutdown file to install, and to restart afterwards
                         break;
 
-                    case ShutdownTypes.RestartAndClearGuiQueuesGuiService:
-                    case ShutdownTypes.DeactivateSystem:
+                    case ShutdownTypes.ScheduledReboot:
+                    case ShutdownTypes.DeactivatedFromService:
                         //restart OS system, only when this GUI type controls the OS
                         if (mGuiType.DoesGuiTypeSoftwareControlOS())
                         {
@@ -345,16 +345,16 @@ namespace GuiShared
                         }
                         break;
 
-                    case ShutdownTypes.RestartSystem:
-                    case ShutdownTypes.RestartAndClearGuiQueues:
+                    case ShutdownTypes.ErrorRecovery:
+                    case ShutdownTypes.RestartOS:
                         //restart OS system - immediately
                         ShutdownOS(true);
                         break;
 
                     // Returns before the platform action: the requester's callback finishes
                     // stopping the service on a background task.
-                    case ShutdownTypes.StopSystemService:
-                    case ShutdownTypes.StopSystemServiceAndClearGuiQueue:
+                    case ShutdownTypes.WindowsSessionEnding:
+                    case ShutdownTypes.Reinitialize:
                         //Let the requester finish stopping the service through its callback
                         BaseExceptionHelper.BackgroundTaskWithExceptionLoggingAsync(() =>
                         {
@@ -362,7 +362,7 @@ namespace GuiShared
                         });
                         return;
 
-                    case ShutdownTypes.ExitApplication:
+                    case ShutdownTypes.HardAppClose:
                         //nothing to do at the OS level
                         break;
 

@@ -23,25 +23,25 @@ namespace GuiShared
             switch (shutdownType)
             {
                 //Debuggable Actions
-                case ShutdownTypes.Restart:
-                case ShutdownTypes.Shutdown:
-                case ShutdownTypes.ExitApp:
-                case ShutdownTypes.InstantExit:
-                case ShutdownTypes.PriletiaShareWare:
-                case ShutdownTypes.LowBattery:
-                case ShutdownTypes.FailedBattery:
-                case ShutdownTypes.ShutdownWithNoLogout:
-                case ShutdownTypes.ShutdownWindowsSession:
-                case ShutdownTypes.ExitAppForUpdate:
-                case ShutdownTypes.ExitAppForSevereUpdate:
+                case ShutdownTypes.RestartOS:
+                case ShutdownTypes.ShutdownOS:
+                case ShutdownTypes.HardAppClose:
+                case ShutdownTypes.Reinitialize:
+                case ShutdownTypes.BatteryShutdownCancel:
+                case ShutdownTypes.BatteryLow:
+                case ShutdownTypes.BatteryCritical:
+                case ShutdownTypes.ScheduledReboot:
+                case ShutdownTypes.WindowsSessionEnding:
+                case ShutdownTypes.SoftwareUpdate:
+                case ShutdownTypes.HardwareFailShutdown:
                     // These types let a debugging session keep running instead of carrying out the
                     // shutdown.
                     return true;
 
-                case ShutdownTypes.RestartServiceConnectionLost:
-                case ShutdownTypes.FailedBatteryWithNoLogout:
-                    // Service-connection-lost restarts and no-logout battery failures are still
-                    // carried out under a debugger.
+                case ShutdownTypes.ErrorRecovery:
+                case ShutdownTypes.DeactivatedFromService:
+                    // Error-recovery restarts and deactivations are still carried out under a
+                    // debugger.
                     return false;
 
                 default:
@@ -55,26 +55,26 @@ namespace GuiShared
         /// </summary>
         public static bool BypassShutdownActionWhenSimulator(this ShutdownTypes shutdownType)
         {
-            // Same grouping as the debugger check except InstantExit, which is bypassed under a
+            // Same grouping as the debugger check except Reinitialize, which is bypassed under a
             // debugger but still carried out in simulator mode.
             switch (shutdownType)
             {
                 //Debuggable Actions
-                case ShutdownTypes.Restart:
-                case ShutdownTypes.Shutdown:
-                case ShutdownTypes.ExitApp:
-                case ShutdownTypes.LowBattery:
-                case ShutdownTypes.FailedBattery:
-                case ShutdownTypes.PriletiaShareWare:
-                case ShutdownTypes.ShutdownWithNoLogout:
-                case ShutdownTypes.ShutdownWindowsSession:
-                case ShutdownTypes.ExitAppForUpdate:
-                case ShutdownTypes.ExitAppForSevereUpdate:
+                case ShutdownTypes.RestartOS:
+                case ShutdownTypes.ShutdownOS:
+                case ShutdownTypes.HardAppClose:
+                case ShutdownTypes.BatteryLow:
+                case ShutdownTypes.BatteryCritical:
+                case ShutdownTypes.BatteryShutdownCancel:
+                case ShutdownTypes.ScheduledReboot:
+                case ShutdownTypes.WindowsSessionEnding:
+                case ShutdownTypes.SoftwareUpdate:
+                case ShutdownTypes.HardwareFailShutdown:
                     return true;
 
-                case ShutdownTypes.InstantExit:
-                case ShutdownTypes.RestartServiceConnectionLost:
-                case ShutdownTypes.FailedBatteryWithNoLogout:
+                case ShutdownTypes.Reinitialize:
+                case ShutdownTypes.ErrorRecovery:
+                case ShutdownTypes.DeactivatedFromService:
                     return false;
 
                 default:
@@ -89,25 +89,24 @@ namespace GuiShared
         /// </summary>
         public static bool IsEmergencyShutdownWithNoLogout(this ShutdownTypes shutdownType)
         {
-            // Only FailedBattery, RestartServiceConnectionLost and ExitAppForSevereUpdate skip the
-            // usual logout; FailedBatteryWithNoLogout returns false here despite its name.
+            // Only BatteryCritical, ErrorRecovery and HardwareFailShutdown skip the usual logout.
             switch (shutdownType)
             {
-                case ShutdownTypes.FailedBattery:
-                case ShutdownTypes.RestartServiceConnectionLost:
-                case ShutdownTypes.ExitAppForSevereUpdate:
+                case ShutdownTypes.BatteryCritical:
+                case ShutdownTypes.ErrorRecovery:
+                case ShutdownTypes.HardwareFailShutdown:
                     return true;
 
-                case ShutdownTypes.Restart:
-                case ShutdownTypes.Shutdown:
-                case ShutdownTypes.ExitApp:
-                case ShutdownTypes.InstantExit:
-                case ShutdownTypes.LowBattery:
-                case ShutdownTypes.PriletiaShareWare:
-                case ShutdownTypes.ShutdownWithNoLogout:
-                case ShutdownTypes.ShutdownWindowsSession:
-                case ShutdownTypes.FailedBatteryWithNoLogout:
-                case ShutdownTypes.ExitAppForUpdate:
+                case ShutdownTypes.RestartOS:
+                case ShutdownTypes.ShutdownOS:
+                case ShutdownTypes.HardAppClose:
+                case ShutdownTypes.Reinitialize:
+                case ShutdownTypes.BatteryLow:
+                case ShutdownTypes.BatteryShutdownCancel:
+                case ShutdownTypes.ScheduledReboot:
+                case ShutdownTypes.WindowsSessionEnding:
+                case ShutdownTypes.DeactivatedFromService:
+                case ShutdownTypes.SoftwareUpdate:
                     return false;
 
                 default:
@@ -122,25 +121,25 @@ namespace GuiShared
         /// </summary>
         public static bool RemoveHardwarePowerAfterShutdown(this ShutdownTypes shutdownType)
         {
-            // True only for full shutdowns, both battery shutdowns with logout, and severe-update
-            // exits; restarts and ordinary app exits keep hardware power on.
+            // True only for OS shutdowns, both battery shutdowns and hardware-failure shutdowns;
+            // restarts and ordinary app exits keep hardware power on.
             switch (shutdownType)
             {
-                case ShutdownTypes.Shutdown:
-                case ShutdownTypes.LowBattery:
-                case ShutdownTypes.FailedBattery:
-                case ShutdownTypes.ExitAppForSevereUpdate:
+                case ShutdownTypes.ShutdownOS:
+                case ShutdownTypes.BatteryLow:
+                case ShutdownTypes.BatteryCritical:
+                case ShutdownTypes.HardwareFailShutdown:
                     return true;
 
-                case ShutdownTypes.Restart:
-                case ShutdownTypes.ExitApp:
-                case ShutdownTypes.InstantExit:
-                case ShutdownTypes.PriletiaShareWare:
-                case ShutdownTypes.ShutdownWithNoLogout:
-                case ShutdownTypes.RestartServiceConnectionLost:
-                case ShutdownTypes.ShutdownWindowsSession:
-                case ShutdownTypes.FailedBatteryWithNoLogout:
-                case ShutdownTypes.ExitAppForUpdate:
+                case ShutdownTypes.RestartOS:
+                case ShutdownTypes.HardAppClose:
+                case ShutdownTypes.Reinitialize:
+                case ShutdownTypes.BatteryShutdownCancel:
+                case ShutdownTypes.ScheduledReboot:
+                case ShutdownTypes.ErrorRecovery:
+                case ShutdownTypes.WindowsSessionEnding:
+                case ShutdownTypes.DeactivatedFromService:
+                case ShutdownTypes.SoftwareUpdate:
                     return false;
 
                 default:
@@ -153,25 +152,25 @@ namespace GuiShared
         /// </summary>
         public static bool ImmediatelyEndUserSession(this ShutdownTypes shutdownType)
         {
-            // ExitAppForUpdate returns false while ExitAppForSevereUpdate returns true, so the two
-            // update exits are routed differently.
+            // SoftwareUpdate returns false while HardwareFailShutdown returns true, so the two are
+            // routed differently.
             switch (shutdownType)
             {
-                case ShutdownTypes.Restart:
-                case ShutdownTypes.Shutdown:
-                case ShutdownTypes.ExitApp:
-                case ShutdownTypes.FailedBattery:
-                case ShutdownTypes.ShutdownWithNoLogout:
-                case ShutdownTypes.ShutdownWindowsSession:
-                case ShutdownTypes.FailedBatteryWithNoLogout:
-                case ShutdownTypes.RestartServiceConnectionLost:
-                case ShutdownTypes.ExitAppForSevereUpdate:
+                case ShutdownTypes.RestartOS:
+                case ShutdownTypes.ShutdownOS:
+                case ShutdownTypes.HardAppClose:
+                case ShutdownTypes.BatteryCritical:
+                case ShutdownTypes.ScheduledReboot:
+                case ShutdownTypes.WindowsSessionEnding:
+                case ShutdownTypes.DeactivatedFromService:
+                case ShutdownTypes.ErrorRecovery:
+                case ShutdownTypes.HardwareFailShutdown:
                     return true;
 
-                case ShutdownTypes.ExitAppForUpdate:
-                case ShutdownTypes.InstantExit:
-                case ShutdownTypes.PriletiaShareWare:
-                case ShutdownTypes.LowBattery:
+                case ShutdownTypes.SoftwareUpdate:
+                case ShutdownTypes.Reinitialize:
+                case ShutdownTypes.BatteryShutdownCancel:
+                case ShutdownTypes.BatteryLow:
                     return false;
 
                 default:
@@ -188,27 +187,27 @@ namespace GuiShared
             // record the enum name through ToString, so renaming a member changes the logged text.
             switch (shutdownType)
             {
-                case ShutdownTypes.FailedBattery:
+                case ShutdownTypes.BatteryCritical:
                     return EventLog.Events.Device.PowerLogBuilder.FailedEmergencyBattery(eventInfo, employeeId);
 
-                case ShutdownTypes.LowBattery:
+                case ShutdownTypes.BatteryLow:
                     return EventLog.Events.Device.PowerLogBuilder.CompletedLowBattery(eventInfo, employeeId);
 
-                case ShutdownTypes.ShutdownWindowsSession:
+                case ShutdownTypes.WindowsSessionEnding:
                     return EventLog.Events.Device.PowerLogBuilder.CompletedWindowsSession(eventInfo, employeeId);
 
-                case ShutdownTypes.Shutdown:
-                case ShutdownTypes.Restart:
-                case ShutdownTypes.ExitApp:
-                case ShutdownTypes.InstantExit:
-                case ShutdownTypes.ExitAppForUpdate:
-                case ShutdownTypes.ExitAppForSevereUpdate:
-                case ShutdownTypes.PriletiaShareWare:
+                case ShutdownTypes.ShutdownOS:
+                case ShutdownTypes.RestartOS:
+                case ShutdownTypes.HardAppClose:
+                case ShutdownTypes.Reinitialize:
+                case ShutdownTypes.SoftwareUpdate:
+                case ShutdownTypes.HardwareFailShutdown:
+                case ShutdownTypes.BatteryShutdownCancel:
                     return EventLog.Events.Device.PowerLogBuilder.Completed(eventInfo, employeeId, shutdownType.ToString());
 
-                case ShutdownTypes.ShutdownWithNoLogout:
-                case ShutdownTypes.FailedBatteryWithNoLogout:
-                case ShutdownTypes.RestartServiceConnectionLost:
+                case ShutdownTypes.ScheduledReboot:
+                case ShutdownTypes.DeactivatedFromService:
+                case ShutdownTypes.ErrorRecovery:
                     // Callers must handle null: these three types produce no event log.
                     return null;
 
@@ -235,7 +234,7 @@ namespace GuiShared
         /// This is the result of calling the method WcfLocation.FromLocation(locationToPassIn, LockMode.Locked);
         /// It will have an ID of 1, a field so it can be instantiated in the Gui.Location assembly.
         /// </summary>
-        public static readonly WcfLocation LocationLocked = new WcfLocation(LocationTypes.Container) { Id = 1, Name = LocalizedText.GUIStrings.Locked };
+        public static readonly WcfLocation LocationLocked = new WcfLocation(LocationTypes.OrgLocation) { Id = 1, Name = LocalizedText.GUIStrings.Locked };
     }
 
 

@@ -49,37 +49,31 @@ namespace GuiShared
         {
             switch (hardwareType)
             {
-            case DeviceHardwareTypes.AfidSensorCanMasterRfidWithDeviceDoors:
-            case DeviceHardwareTypes.AfidSensorCanMasterRfidNoDeviceDoors:
+            case DeviceHardwareTypes.LockerHub:
+            case DeviceHardwareTypes.EmulatorLockerHub:
                 return GuiTypes.LockerHub;
 
-            case DeviceHardwareTypes.DeviceSickSensorMasterUncontrolledDoor:
-            case DeviceHardwareTypes.DeviceSickSensorMasterControlledDoor:
-            case DeviceHardwareTypes.DeviceRuckCtrlSickMaster:
-            // This portal engine model is grouped with the vending devices, not with
-            // GuiTypes.Portal.
-            case DeviceHardwareTypes.PortalEngineRotaryDoorWithRfid:
-            case DeviceHardwareTypes.Generic931:
+            case DeviceHardwareTypes.Toolbox:
+            case DeviceHardwareTypes.Locker:
+            case DeviceHardwareTypes.RfidToolbox:
+            case DeviceHardwareTypes.EmulatorToolbox:
+            case DeviceHardwareTypes.EmulatorLocker:
                 return GuiTypes.Device;
 
-            case DeviceHardwareTypes.ToolCribNew:
+            case DeviceHardwareTypes.ToolCrib:
                 return GuiTypes.ToolCrib;
 
-            case DeviceHardwareTypes.PortalFastChieftain:
-            case DeviceHardwareTypes.PortalFastTower:
+            case DeviceHardwareTypes.Portal:
+            case DeviceHardwareTypes.EmulatorPortal:
                 return GuiTypes.Portal;
 
-            case DeviceHardwareTypes.KeylessEntryFastChieftain:
-            case DeviceHardwareTypes.KeylessEntryFastTower:
+            case DeviceHardwareTypes.KeylessEntry:
+            case DeviceHardwareTypes.EmulatorKeylessEntry:
                 return GuiTypes.KeylessEntry;
 
-            case DeviceHardwareTypes.RotaryTambourFastTower:
-            case DeviceHardwareTypes.RotaryTambourProtoTower:
+            case DeviceHardwareTypes.RotaryTambour:
+            case DeviceHardwareTypes.EmulatorRotaryTambour:
                 return GuiTypes.RotaryTambour;
-
-            // Kept as its own case although it gives the same result as the group above.
-            case DeviceHardwareTypes.DeviceProto:
-                return GuiTypes.Device;
 
             default:
                 throw new NotImplementedException(hardwareType.ToString());
@@ -95,22 +89,22 @@ namespace GuiShared
             switch (guiType)
             {
             case GuiTypes.Device:
-                return new WcfLocation(LocationTypes.WcfDevice);
+                return new WcfLocation(LocationTypes.OpticalToolBox);
 
             case GuiTypes.LockerHub:
-                return new WcfLocation(LocationTypes.WcfLockerHubDevice);
+                return new WcfLocation(LocationTypes.LockerHub);
 
             case GuiTypes.Portal:
-                return new WcfLocation(LocationTypes.WcfPortalDevice);
+                return new WcfLocation(LocationTypes.Portal);
 
             case GuiTypes.ToolCrib:
-                return new WcfLocation(LocationTypes.WcfToolCribDevice);
+                return new WcfLocation(LocationTypes.ToolCrib);
 
             case GuiTypes.KeylessEntry:
-                return new WcfLocation(LocationTypes.WcfKeylessEntryDevice);
+                return new WcfLocation(LocationTypes.KeylessEntry);
 
             case GuiTypes.RotaryTambour:
-                return new WcfLocation(LocationTypes.WcfRotaryTambourDevice);
+                return new WcfLocation(LocationTypes.RotaryTambour);
 
             case GuiTypes.AdminClient:
             case GuiTypes.ServiceConfig:
@@ -126,38 +120,37 @@ namespace GuiShared
 
         /// <summary>
         /// Reverse of GetDummyDeviceLocationForGuiType, except that two location kinds map to
-        /// Device: WcfDevice and WcfHopperDevice. So Device turns into WcfDevice and never back
-        /// into WcfHopperDevice.
+        /// Device: OpticalToolBox and RfidCabinet. So Device turns into OpticalToolBox and never back
+        /// into RfidCabinet.
         /// </summary>
         public static GuiTypes GetGuiTypeFromLocationType(this LocationTypes locationType)
         {
             switch (locationType)
             {
-            case LocationTypes.WcfLockerHubDevice:
+            case LocationTypes.LockerHub:
                 return GuiTypes.LockerHub;
 
-            case LocationTypes.WcfDevice:
-            case LocationTypes.WcfHopperDevice:
+            case LocationTypes.OpticalToolBox:
+            case LocationTypes.RfidCabinet:
                 return GuiTypes.Device;
 
-            case LocationTypes.WcfToolCribDevice:
+            case LocationTypes.ToolCrib:
                 return GuiTypes.ToolCrib;
 
-            case LocationTypes.WcfPortalDevice:
+            case LocationTypes.Portal:
                 return GuiTypes.Portal;
 
-            case LocationTypes.WcfKeylessEntryDevice:
+            case LocationTypes.KeylessEntry:
                 return GuiTypes.KeylessEntry;
 
-            case LocationTypes.WcfRotaryTambourDevice:
+            case LocationTypes.RotaryTambour:
                 return GuiTypes.RotaryTambour;
 
             // Known location kinds that belong to no station screen throw NotSupportedException;
             // unknown ones fall to the default and throw NotImplementedException.
-            case LocationTypes.WcfComputerMultipleDurations:
-            case LocationTypes.WcfComputer:
-            case LocationTypes.WcfRegularLockerBank:
-            case LocationTypes.WcfControlCabinet:
+            case LocationTypes.OrgLocation:
+            case LocationTypes.WorkLocation:
+            case LocationTypes.ToolCribSub:
                 throw new NotSupportedException(locationType.ToString());
 
             default:

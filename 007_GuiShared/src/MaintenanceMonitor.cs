@@ -15,7 +15,7 @@ using ToolControlSystem.Wcf;
 namespace GuiShared
 {
     /// <summary>
-    /// Keeps the MaintenanceRequired and MaintenanceExpired statuses of tools in line with what the
+    /// Keeps the MaintenancePending and MaintenanceOverdue statuses of tools in line with what the
     /// maintenance schedule says at the current local time. Status changes are only ever added or
     /// cleared through ToolChangeLocalUpdater, never written directly.
     /// </summary>
@@ -90,29 +90,29 @@ namespace GuiShared
                     // No Distinct here, so a tool holding the status twice stays duplicated in
                     // this list. Except removes duplicates from its result, so it still yields one
                     // update per tool.
-                    List<int> maintenanceRequiredTools = statusGetter.FilterByStatusType(ToolStatuses.MaintenanceRequired).Select(ts => ts.ToolID).ToList();
+                    List<int> maintenanceRequiredTools = statusGetter.FilterByStatusType(ToolStatuses.MaintenancePending).Select(ts => ts.ToolID).ToList();
                     foreach (int toolId in warnedTools.Except(maintenanceRequiredTools))
                     {
                         // isClearing is false, so the status is added.
-                        statusUpdates.Add(CreateToolStatusUpdate(toolId, ToolStatuses.MaintenanceRequired, false, utcTime));
+                        statusUpdates.Add(CreateToolStatusUpdate(toolId, ToolStatuses.MaintenancePending, false, utcTime));
                     }
                     foreach (int toolId in maintenanceRequiredTools.Except(warnedTools))
                     {
                         // isClearing is true, so the status is cleared because the maintenance is
                         // no longer in its warning window.
-                        statusUpdates.Add(CreateToolStatusUpdate(toolId, ToolStatuses.MaintenanceRequired, true, utcTime));
+                        statusUpdates.Add(CreateToolStatusUpdate(toolId, ToolStatuses.MaintenancePending, true, utcTime));
                     }
 
                     // Get all tools with an expired maintenance status and check if they still need it
                     List<int> overdueTools = maintenanceGetter.FilterByOverdueMaintenances(localTime).Select(tm => tm.ToolId).Distinct().ToList();
-                    List<int> maintenanceExpiredTools = statusGetter.FilterByStatusType(ToolStatuses.MaintenanceExpired).Select(ts => ts.ToolID).ToList();
+                    List<int> maintenanceExpiredTools = statusGetter.FilterByStatusType(ToolStatuses.MaintenanceOverdue).Select(ts => ts.ToolID).ToList();
                     foreach (int toolId in overdueTools.Except(maintenanceExpiredTools))
                     {
-                        statusUpdates.Add(CreateToolStatusUpdate(toolId, ToolStatuses.MaintenanceExpired, false, utcTime));
+                        statusUpdates.Add(CreateToolStatusUpdate(toolId, ToolStatuses.MaintenanceOverdue, false, utcTime));
                     }
                     foreach (int toolId in maintenanceExpiredTools.Except(overdueTools))
                     {
-                        statusUpdates.Add(CreateToolStatusUpdate(toolId, ToolStatuses.MaintenanceExpired, true, utcTime));
+                        statusUpdates.Add(CreateToolStatusUpdate(toolId, ToolStatuses.MaintenanceOverdue, true, utcTime));
                     }
                 }
 
@@ -196,21 +196,21 @@ namespace GuiShared
                             .FilterByToolId(toolId);
 
                         // Determine if the tool still has a maintenance required status and needs it
-                        bool maintenanceRequired = currentStatuses.Any(s => s.StatusID == (int)ToolStatuses.MaintenanceRequired);
+                        bool maintenanceRequired = currentStatuses.Any(s => s.StatusID == (int)ToolStatuses.MaintenancePending);
                         bool maintenanceResultsRequired = maintenanceGetter.FilterByWarnedMaintenances(localTime).Any(tm => tm.ToolId == toolId);
                         if (maintenanceRequired != maintenanceResultsRequired)
                         {
                             // Passing the current state as isClearing clears a status that is
                             // present and adds one that is absent.
-                            statusUpdates.Add(CreateToolStatusUpdate(toolId, ToolStatuses.MaintenanceRequired, maintenanceRequired, utcTime));
+                            statusUpdates.Add(CreateToolStatusUpdate(toolId, ToolStatuses.MaintenancePending, maintenanceRequired, utcTime));
                         }
 
                         // Determine if the tool still has an expired maintenance status and needs it
-                        bool maintenanceExpired = currentStatuses.Any(s => s.StatusID == (int)ToolStatuses.MaintenanceExpired);
+                        bool maintenanceExpired = currentStatuses.Any(s => s.StatusID == (int)ToolStatuses.MaintenanceOverdue);
                         bool expirationResultsRequired = maintenanceGetter.FilterByOverdueMaintenances(localTime).Any(tm => tm.ToolId == toolId);
                         if (maintenanceExpired != expirationResultsRequired)
                         {
-                            statusUpdates.Add(CreateToolStatusUpdate(toolId, ToolStatuses.MaintenanceExpired, maintenanceExpired, utcTime));
+                            statusUpdates.Add(CreateToolStatusUpdate(toolId, ToolStatuses.MaintenanceOverdue, maintenanceExpired, utcTime));
                         }
                     }
 

@@ -76,7 +76,7 @@ namespace GuiShared
                 {
                     // If activation fails, the overlay is cancelled so its Finished handler
                     // removes it from the stack before the error reaches the handler.
-                    control.HardCancel(OverlayFinishTypes.Invalid);
+                    control.HardCancel(OverlayFinishTypes.HardCancel);
                     throw;
                 }
             }, ConditionLocations.OverlayManager_OnOverlayRequested);
@@ -165,7 +165,7 @@ namespace GuiShared
             }
         }
 
-        public void ClearAllOverlays(OverlayFinishTypes finishType = OverlayFinishTypes.Invalid)
+        public void ClearAllOverlays(OverlayFinishTypes finishType = OverlayFinishTypes.HardCancel)
         {
             foreach (AbstractOverlayBaseVM control in Items)
             {

@@ -32,7 +32,7 @@ namespace GuiShared
         }
 
         public ShutdownRequestInfo(string sourceName, string softwareUpdateVersion, FileTypes updateFileType, Action shutdownCompleteCallback = null) :
-            this(ShutdownTypes.XmlUpdate, sourceName, softwareUpdateVersion, updateFileType, false, shutdownCompleteCallback)
+            this(ShutdownTypes.SoftwareUpdate, sourceName, softwareUpdateVersion, updateFileType, false, shutdownCompleteCallback)
         {
         }
 

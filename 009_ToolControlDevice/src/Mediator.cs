@@ -382,17 +382,17 @@ public class Mediator : AbstractDeviceInfo
         switch (nav.Type)
         {
             // These target types are accepted and logged but do nothing on this device.
-            case HotLinkTargetTypes.Unknown:
-            case HotLinkTargetTypes.Workflow:
-            case HotLinkTargetTypes.Tool:
-            case HotLinkTargetTypes.TrackType:
-            case HotLinkTargetTypes.Global:
-            case HotLinkTargetTypes.ToolBoxId:
+            case HotLinkTargetTypes.LocationsTab:
+            case HotLinkTargetTypes.GroupsTab:
+            case HotLinkTargetTypes.ToolsTab:
+            case HotLinkTargetTypes.EmployeesTab:
+            case HotLinkTargetTypes.HistoryTabForensics:
+            case HotLinkTargetTypes.ToolsTabMaintenanceSubTab:
                 break;
-            case HotLinkTargetTypes.ToolGroup:
+            case HotLinkTargetTypes.ToolsOverlay:
                 new CommitToolOverlayVM(this, CurrentEmployee, nav.Id).Launch();
                 break;
-            case HotLinkTargetTypes.PersonalTool:
+            case HotLinkTargetTypes.PersonalToolsOverlay:
                 var personalToolsEditorVm = PersonalToolsEditorVM.LoadDataFromService(this, nav.Id);
                 if (personalToolsEditorVm is null)
                 {
@@ -402,19 +402,19 @@ public class Mediator : AbstractDeviceInfo
 
                 personalToolsEditorVm.LaunchInOverlay();
                 break;
-            case HotLinkTargetTypes.Employee:
+            case HotLinkTargetTypes.EmployeeSignature:
 
                 // A navigation that is not an employee signature link passes -1 as the device id.
                 new SignaturePadVM(this, (nav as EmployeeSignatureHotLinkNavigationInfo)?.DeviceId ?? -1, nav.Id).Launch();
                 break;
-            case HotLinkTargetTypes.Transfer:
+            case HotLinkTargetTypes.IssuedToolCustodyTransferFromEmployee:
                 var transferVm = new CustodyBulkTransferVM(this, null, null, DeviceLocation.Id);
                 transferVm.Launch();
                 // The navigation object itself is handed over as the screen object, so Transfer
                 // links must carry a type implementing IScreenObject or this cast throws.
                 transferVm.TransferCustody((IScreenObject)nav);
                 break;
-            case HotLinkTargetTypes.QuantityTool:
+            case HotLinkTargetTypes.ToolQuantityUpdate:
                 FullToolQuantityUpdateLauncher.Launch(this, nav.Id, DeviceLocation.Id);
                 break;
             default:
@@ -436,7 +436,7 @@ public class Mediator : AbstractDeviceInfo
         // Cancelling keeps Windows from ending the process abruptly; the application's own
         // shutdown path runs on a background task instead.
         e.Cancel = true; // don't want to kill ourselves here just force a shutdown
-        ThreadHelper.BackgroundTaskWithExceptionLoggingAsync(() => OnShutdownRequest(new ShutdownRequestInfo(ShutdownTypes.User_Confirmed_Stop, "Windows session ending", false)));
+        ThreadHelper.BackgroundTaskWithExceptionLoggingAsync(() => OnShutdownRequest(new ShutdownRequestInfo(ShutdownTypes.WindowsSessionEnding, "Windows session ending", false)));
     }
 }
 

@@ -224,11 +224,12 @@ namespace Tests.Reports
             Assert.Equal("Lab A", rows.Single()[headers.FindIndex(h => h is ReportHeaderUdf)]);
         }
 
-        // The quantity-monitor reports use SQL that only SQL Server runs; event history on SQLite
-        // runs through its update wrapper (test above).
+        // The quantity-monitor reports use SQL that only SQL Server runs; tools in process reads tables
+        // that only the service database has; event history on SQLite runs through its update wrapper
+        // (test above).
         public static IEnumerable<object[]> ReportTypesRunOnSQLite() =>
             Enumerable.Range((int)ReportTypes.ToolsIssued, (int)ReportTypes.LocationsDiagnostics + 1).Select(t => (ReportTypes)t)
-                .Except(new[] { ReportTypes.ToolQuantityMonitorReOrder, ReportTypes.ToolQuantityMonitorRestock, ReportTypes.EventHistory })
+                .Except(new[] { ReportTypes.ToolQuantityMonitorReOrder, ReportTypes.ToolQuantityMonitorRestock, ReportTypes.EventHistory, ReportTypes.ToolsInProcess })
                 .Select(t => new object[] { t });
 
         [Theory]

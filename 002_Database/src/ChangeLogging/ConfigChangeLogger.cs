@@ -258,7 +258,7 @@ namespace Database.ChangeLogging
             {
                 // With no old config, Off is used as the previous mode.
                 eventLogs.AddRange(TambourImageChanged(info.LogTime, info.EmployeeId, locationId, parentLocationId,
-                    old == null ? TambourImageModes.Off : old.TambourImage, update.TambourImage));
+                    old == null ? TambourImageModes.Disabled : old.TambourImage, update.TambourImage));
             }
 
             // The order of entries follows the order of the checks above.

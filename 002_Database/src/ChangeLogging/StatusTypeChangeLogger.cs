@@ -120,9 +120,9 @@ namespace Database.ChangeLogging
                         ret.Add(StatusTypeLogBuilder.ToolboxDeviceEnabled(info.LogTime, info.EmployeeId, update.Id));
                     }
                 }
-                if ((change & StatusTypeSupportedDevices.Locker) != 0)
+                if ((change & StatusTypeSupportedDevices.RfidLocker) != 0)
                 {
-                    if ((update.SupportedDevices & StatusTypeSupportedDevices.Locker) == 0)
+                    if ((update.SupportedDevices & StatusTypeSupportedDevices.RfidLocker) == 0)
                     {
                         ret.Add(StatusTypeLogBuilder.LockerDeviceDisabled(info.LogTime, info.EmployeeId, update.Id));
                     }
@@ -142,9 +142,9 @@ namespace Database.ChangeLogging
                         ret.Add(StatusTypeLogBuilder.ToolCribDeviceEnabled(info.LogTime, info.EmployeeId, update.Id));
                     }
                 }
-                if ((change & StatusTypeSupportedDevices.LockerHub) != 0)
+                if ((change & StatusTypeSupportedDevices.LockerHub_RotaryTambour) != 0)
                 {
-                    if ((update.SupportedDevices & StatusTypeSupportedDevices.LockerHub) == 0)
+                    if ((update.SupportedDevices & StatusTypeSupportedDevices.LockerHub_RotaryTambour) == 0)
                     {
                         ret.Add(StatusTypeLogBuilder.LockerHubDeviceDisabled(info.LogTime, info.EmployeeId, update.Id));
                     }
@@ -175,9 +175,9 @@ namespace Database.ChangeLogging
                         ret.Add(StatusTypeLogBuilder.KeylessEntryDeviceEnabled(info.LogTime, info.EmployeeId, update.Id));
                     }
                 }
-                if ((change & StatusTypeSupportedDevices.ToolboxTools) != 0)
+                if ((change & StatusTypeSupportedDevices.ToolboxTool) != 0)
                 {
-                    if ((update.SupportedDevices & StatusTypeSupportedDevices.ToolboxTools) == 0)
+                    if ((update.SupportedDevices & StatusTypeSupportedDevices.ToolboxTool) == 0)
                     {
                         ret.Add(StatusTypeLogBuilder.ToolboxToolDisabled(info.LogTime, info.EmployeeId, update.Id));
                     }
@@ -186,9 +186,9 @@ namespace Database.ChangeLogging
                         ret.Add(StatusTypeLogBuilder.ToolboxToolEnabled(info.LogTime, info.EmployeeId, update.Id));
                     }
                 }
-                if ((change & StatusTypeSupportedDevices.LockerTools) != 0)
+                if ((change & StatusTypeSupportedDevices.RfidLockerTool) != 0)
                 {
-                    if ((update.SupportedDevices & StatusTypeSupportedDevices.LockerTools) == 0)
+                    if ((update.SupportedDevices & StatusTypeSupportedDevices.RfidLockerTool) == 0)
                     {
                         ret.Add(StatusTypeLogBuilder.LockerToolDisabled(info.LogTime, info.EmployeeId, update.Id));
                     }
@@ -197,9 +197,9 @@ namespace Database.ChangeLogging
                         ret.Add(StatusTypeLogBuilder.LockerToolEnabled(info.LogTime, info.EmployeeId, update.Id));
                     }
                 }
-                if ((change & StatusTypeSupportedDevices.ToolCribTools) != 0)
+                if ((change & StatusTypeSupportedDevices.ToolCribTool) != 0)
                 {
-                    if ((update.SupportedDevices & StatusTypeSupportedDevices.ToolCribTools) == 0)
+                    if ((update.SupportedDevices & StatusTypeSupportedDevices.ToolCribTool) == 0)
                     {
                         ret.Add(StatusTypeLogBuilder.ToolCribToolDisabled(info.LogTime, info.EmployeeId, update.Id));
                     }
@@ -208,9 +208,9 @@ namespace Database.ChangeLogging
                         ret.Add(StatusTypeLogBuilder.ToolCribToolEnabled(info.LogTime, info.EmployeeId, update.Id));
                     }
                 }
-                if ((change & StatusTypeSupportedDevices.LockerHubTools) != 0)
+                if ((change & StatusTypeSupportedDevices.LockerHub_RotaryTambourTool) != 0)
                 {
-                    if ((update.SupportedDevices & StatusTypeSupportedDevices.LockerHubTools) == 0)
+                    if ((update.SupportedDevices & StatusTypeSupportedDevices.LockerHub_RotaryTambourTool) == 0)
                     {
                         ret.Add(StatusTypeLogBuilder.LockerHubToolDisabled(info.LogTime, info.EmployeeId, update.Id));
                     }
@@ -230,9 +230,9 @@ namespace Database.ChangeLogging
                         ret.Add(StatusTypeLogBuilder.LockerHubToolDropOffEnabled(info.LogTime, info.EmployeeId, update.Id));
                     }
                 }
-                if ((change & StatusTypeSupportedDevices.PortalTools) != 0)
+                if ((change & StatusTypeSupportedDevices.PortalTool) != 0)
                 {
-                    if ((update.SupportedDevices & StatusTypeSupportedDevices.PortalTools) == 0)
+                    if ((update.SupportedDevices & StatusTypeSupportedDevices.PortalTool) == 0)
                     {
                         ret.Add(StatusTypeLogBuilder.PortalToolDisabled(info.LogTime, info.EmployeeId, update.Id));
                     }

@@ -292,7 +292,7 @@ namespace Database.ChangeLogging
 
             // if the issued tool is a parent kit, and it's logging child history,
             // add issued tool events for each child tool & kit component that is becoming issued
-            if (master.IssueBehavior == IssueBehavior.ByKit && master.RecordChildEvents)
+            if (master.IssueBehavior == IssueBehavior.Kit && master.RecordChildEvents)
             {
                 // Each child whose master is not durable, or that already has its own issued
                 // record, is skipped.

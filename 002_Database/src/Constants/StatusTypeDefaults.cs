@@ -8,8 +8,8 @@ namespace Database.Constants
 {
     /// <summary>
     /// Supplies the built-in status types and nine blank user-defined slots. The Id on each entry
-    /// is the stable key, and together the Ids cover 1 through 47 with no gaps and no repeats.
-    /// Before adding a status, pick an unused Id above 47 and check it against every factory below.
+    /// is the stable key, and together the Ids cover 1 through 48 with no gaps and no repeats.
+    /// Before adding a status, pick an unused Id above 48 and check it against every factory below.
     /// </summary>
     public class StatusTypeDefaults
     {
@@ -73,6 +73,7 @@ namespace Database.Constants
             WaitingForEmployeeDefault(),
             NoCompartmentsAvailableDefault(),
             RestockBagTagDrawerDefault(),
+            TagScanCompleteAtDeviceDefault(),
             UserCustomDefault(1),
             UserCustomDefault(2),
             UserCustomDefault(3),
@@ -95,7 +96,7 @@ namespace Database.Constants
             ReturnClearPrompt = false,
             Protected = false,
             UndefinedState = false,
-            SupportedDevices = StatusTypeSupportedDevices.All & ~StatusTypeSupportedDevices.crib,
+            SupportedDevices = StatusTypeSupportedDevices.All & ~StatusTypeSupportedDevices.ToolCribTool,
             IssueLockOut = StatusTypeSupportedDevices.None
         };
 
@@ -125,7 +126,7 @@ namespace Database.Constants
             ReturnClearPrompt = true,
             Protected = false,
             UndefinedState = false,
-            SupportedDevices = StatusTypeSupportedDevices.All & ~StatusTypeSupportedDevices.crib,
+            SupportedDevices = StatusTypeSupportedDevices.All & ~StatusTypeSupportedDevices.ToolCribTool,
             IssueLockOut = StatusTypeSupportedDevices.None
         };
 
@@ -200,7 +201,7 @@ namespace Database.Constants
             ReturnClearPrompt = true,
             Protected = false,
             UndefinedState = false,
-            SupportedDevices = StatusTypeSupportedDevices.All & ~StatusTypeSupportedDevices.crib,
+            SupportedDevices = StatusTypeSupportedDevices.All & ~StatusTypeSupportedDevices.ToolCribTool,
             IssueLockOut = StatusTypeSupportedDevices.None
         };
 
@@ -216,7 +217,7 @@ namespace Database.Constants
             Protected = true,
             UndefinedState = false,
             SupportedDevices = StatusTypeSupportedDevices.All,
-            IssueLockOut = StatusTypeSupportedDevices.toolControl
+            IssueLockOut = StatusTypeSupportedDevices.All
         };
 
         private static WcfStatusType MaintenancePendingDefault() => new WcfStatusType()
@@ -245,7 +246,7 @@ namespace Database.Constants
             ReturnClearPrompt = false,
             Protected = true,
             UndefinedState = false,
-            SupportedDevices = StatusTypeSupportedDevices.magazine,
+            SupportedDevices = StatusTypeSupportedDevices.ToolboxTool,
             IssueLockOut = StatusTypeSupportedDevices.None
         };
 
@@ -275,7 +276,7 @@ namespace Database.Constants
             ReturnClearPrompt = false,
             Protected = false,
             UndefinedState = false,
-            SupportedDevices = StatusTypeSupportedDevices.All & ~StatusTypeSupportedDevices.crib,
+            SupportedDevices = StatusTypeSupportedDevices.All & ~StatusTypeSupportedDevices.ToolCribTool,
             IssueLockOut = StatusTypeSupportedDevices.None
         };
 
@@ -290,7 +291,7 @@ namespace Database.Constants
             ReturnClearPrompt = false,
             Protected = false,
             UndefinedState = false,
-            SupportedDevices = StatusTypeSupportedDevices.All & ~StatusTypeSupportedDevices.crib,
+            SupportedDevices = StatusTypeSupportedDevices.All & ~StatusTypeSupportedDevices.ToolCribTool,
             IssueLockOut = StatusTypeSupportedDevices.None
         };
 
@@ -335,9 +336,9 @@ namespace Database.Constants
             ReturnClearPrompt = false,
             Protected = true,
             UndefinedState = false,
-            SupportedDevices = StatusTypeSupportedDevices.toolChest | StatusTypeSupportedDevices.insizeMimBlade |
-                StatusTypeSupportedDevices.Toolbox | StatusTypeSupportedDevices.wall |
-                StatusTypeSupportedDevices.vendingMachine | StatusTypeSupportedDevices.cabinet,
+            SupportedDevices = StatusTypeSupportedDevices.RfidLocker | StatusTypeSupportedDevices.Portal |
+                StatusTypeSupportedDevices.Toolbox | StatusTypeSupportedDevices.LockerHub_RotaryTambour |
+                StatusTypeSupportedDevices.ToolCrib | StatusTypeSupportedDevices.KeylessEntry,
             IssueLockOut = StatusTypeSupportedDevices.None
         };
 
@@ -352,7 +353,7 @@ namespace Database.Constants
             ReturnClearPrompt = false,
             Protected = true,
             UndefinedState = false,
-            SupportedDevices = StatusTypeSupportedDevices.toolChest,
+            SupportedDevices = StatusTypeSupportedDevices.RfidLocker,
             IssueLockOut = StatusTypeSupportedDevices.None
         };
 
@@ -367,9 +368,9 @@ namespace Database.Constants
             ReturnClearPrompt = false,
             Protected = true,
             UndefinedState = false,
-            SupportedDevices = StatusTypeSupportedDevices.toolChest | StatusTypeSupportedDevices.insizeMimBlade |
-                StatusTypeSupportedDevices.Toolbox | StatusTypeSupportedDevices.wall |
-                StatusTypeSupportedDevices.vendingMachine | StatusTypeSupportedDevices.cabinet,
+            SupportedDevices = StatusTypeSupportedDevices.RfidLocker | StatusTypeSupportedDevices.Portal |
+                StatusTypeSupportedDevices.Toolbox | StatusTypeSupportedDevices.LockerHub_RotaryTambour |
+                StatusTypeSupportedDevices.ToolCrib | StatusTypeSupportedDevices.KeylessEntry,
             IssueLockOut = StatusTypeSupportedDevices.None
         };
 
@@ -384,8 +385,8 @@ namespace Database.Constants
             ReturnClearPrompt = false,
             Protected = true,
             UndefinedState = false,
-            SupportedDevices = StatusTypeSupportedDevices.toolChest | StatusTypeSupportedDevices.insizeMimBlade |
-                StatusTypeSupportedDevices.cabinet,
+            SupportedDevices = StatusTypeSupportedDevices.RfidLocker | StatusTypeSupportedDevices.Portal |
+                StatusTypeSupportedDevices.KeylessEntry,
             IssueLockOut = StatusTypeSupportedDevices.None
         };
 
@@ -400,7 +401,7 @@ namespace Database.Constants
             ReturnClearPrompt = false,
             Protected = true,
             UndefinedState = false,
-            SupportedDevices = StatusTypeSupportedDevices.toolChest | StatusTypeSupportedDevices.cabinet,
+            SupportedDevices = StatusTypeSupportedDevices.RfidLocker | StatusTypeSupportedDevices.KeylessEntry,
             IssueLockOut = StatusTypeSupportedDevices.None
         };
 
@@ -415,8 +416,8 @@ namespace Database.Constants
             ReturnClearPrompt = false,
             Protected = true,
             UndefinedState = false,
-            SupportedDevices = StatusTypeSupportedDevices.toolChest | StatusTypeSupportedDevices.insizeMimBlade |
-                StatusTypeSupportedDevices.cabinet,
+            SupportedDevices = StatusTypeSupportedDevices.RfidLocker | StatusTypeSupportedDevices.Portal |
+                StatusTypeSupportedDevices.KeylessEntry,
             IssueLockOut = StatusTypeSupportedDevices.None
         };
 
@@ -436,8 +437,8 @@ namespace Database.Constants
             ReturnClearPrompt = false,
             Protected = true,
             UndefinedState = false,
-            SupportedDevices = StatusTypeSupportedDevices.toolChest | StatusTypeSupportedDevices.insizeMimBlade |
-                StatusTypeSupportedDevices.cabinet,
+            SupportedDevices = StatusTypeSupportedDevices.RfidLocker | StatusTypeSupportedDevices.Portal |
+                StatusTypeSupportedDevices.KeylessEntry,
             IssueLockOut = StatusTypeSupportedDevices.None
         };
 
@@ -452,9 +453,9 @@ namespace Database.Constants
             ReturnClearPrompt = false,
             Protected = true,
             UndefinedState = false,
-            SupportedDevices = StatusTypeSupportedDevices.toolChest | StatusTypeSupportedDevices.insizeMimBlade |
-                StatusTypeSupportedDevices.Toolbox | StatusTypeSupportedDevices.wall |
-                StatusTypeSupportedDevices.vendingMachine | StatusTypeSupportedDevices.cabinet,
+            SupportedDevices = StatusTypeSupportedDevices.RfidLocker | StatusTypeSupportedDevices.Portal |
+                StatusTypeSupportedDevices.Toolbox | StatusTypeSupportedDevices.LockerHub_RotaryTambour |
+                StatusTypeSupportedDevices.ToolCrib | StatusTypeSupportedDevices.KeylessEntry,
             IssueLockOut = StatusTypeSupportedDevices.None
         };
 
@@ -469,8 +470,8 @@ namespace Database.Constants
             ReturnClearPrompt = false,
             Protected = true,
             UndefinedState = false,
-            SupportedDevices = StatusTypeSupportedDevices.toolChest | StatusTypeSupportedDevices.insizeMimBlade |
-                StatusTypeSupportedDevices.cabinet,
+            SupportedDevices = StatusTypeSupportedDevices.RfidLocker | StatusTypeSupportedDevices.Portal |
+                StatusTypeSupportedDevices.KeylessEntry,
             IssueLockOut = StatusTypeSupportedDevices.None
         };
 
@@ -537,9 +538,9 @@ namespace Database.Constants
             ReturnClearPrompt = false,
             Protected = true,
             UndefinedState = false,
-            SupportedDevices = StatusTypeSupportedDevices.toolChest | StatusTypeSupportedDevices.insizeMimBlade |
-                StatusTypeSupportedDevices.Toolbox | StatusTypeSupportedDevices.wall |
-                StatusTypeSupportedDevices.vendingMachine | StatusTypeSupportedDevices.cabinet,
+            SupportedDevices = StatusTypeSupportedDevices.RfidLocker | StatusTypeSupportedDevices.Portal |
+                StatusTypeSupportedDevices.Toolbox | StatusTypeSupportedDevices.LockerHub_RotaryTambour |
+                StatusTypeSupportedDevices.ToolCrib | StatusTypeSupportedDevices.KeylessEntry,
             IssueLockOut = StatusTypeSupportedDevices.None
         };
 
@@ -659,7 +660,7 @@ namespace Database.Constants
             ReturnClearPrompt = false,
             Protected = true,
             UndefinedState = false,
-            SupportedDevices = StatusTypeSupportedDevices.wall,
+            SupportedDevices = StatusTypeSupportedDevices.LockerHub_RotaryTambour,
             IssueLockOut = StatusTypeSupportedDevices.None
         };
 
@@ -674,7 +675,22 @@ namespace Database.Constants
             ReturnClearPrompt = false,
             Protected = true,
             UndefinedState = false,
-            SupportedDevices = StatusTypeSupportedDevices.wall,
+            SupportedDevices = StatusTypeSupportedDevices.LockerHub_RotaryTambour,
+            IssueLockOut = StatusTypeSupportedDevices.None
+        };
+
+        private static WcfStatusType TagScanCompleteAtDeviceDefault() => new WcfStatusType()
+        {
+            Id = 48,
+            NameText = new WcfCustomText(EnumStrings.ResourceManager, "ToolStatuses_TagScanCompleteAtDevice"),
+            AbbrevText = new WcfCustomText(EnumStrings.ResourceManager, "ToolStatuses_TagScanCompleteAtDevice"),
+            Background = CYAN_HEX_CODE,
+            Behavior = StatusTypeBehaviors.none,
+            BlockSetPresent = false,
+            ReturnClearPrompt = false,
+            Protected = true,
+            UndefinedState = false,
+            SupportedDevices = StatusTypeSupportedDevices.LockerHub_RotaryTambourTool,
             IssueLockOut = StatusTypeSupportedDevices.None
         };
 

@@ -10,7 +10,7 @@ namespace Database.DisplayClasses
     {
         #region Constructors
 
-        public BarChartEntry(int itemId, string itemName, int itemHomeLocId, int value, int maxValue, HotLinkTargetTypes type = HotLinkTargetTypes.Location) :
+        public BarChartEntry(int itemId, string itemName, int itemHomeLocId, int value, int maxValue, HotLinkTargetTypes type = HotLinkTargetTypes.LocationsTab) :
             this(itemId, itemName, itemHomeLocId, value, maxValue, new List<HotLinkTargetTypes> {type})
         { }
 

@@ -10,7 +10,7 @@ namespace Database.DisplayClasses
   public class DashboardStatusDisplay : HotLinkListProviderBase
   {
     public DashboardStatusDisplay(int id, string name, int issued, int users, int alerts,
-      bool deviceHasManagedOutStatus, int managedOutOfBoxCount, int deviceCount, HotLinkTargetTypes type = HotLinkTargetTypes.Location) : base(
+      bool deviceHasManagedOutStatus, int managedOutOfBoxCount, int deviceCount, HotLinkTargetTypes type = HotLinkTargetTypes.LocationsTab) : base(
       type, id, name, id)
     {
       IssuedCount = issued;

@@ -36,16 +36,16 @@ namespace Database.DisplayClasses
             {
                 switch (type)
                 {
-                    case HotLinkTargetTypes.Employee:
+                    case HotLinkTargetTypes.EmployeesTab:
                         options.Add(new HotLinkOption(HotLinkMenuGroupTypes.JumpLink, HotLinkObjectTypes.Employee, ObjectId, HomeLocationId));
                         break;
-                    case HotLinkTargetTypes.Group:
+                    case HotLinkTargetTypes.GroupsTab:
                         options.Add(new HotLinkOption(HotLinkMenuGroupTypes.JumpLink, HotLinkObjectTypes.Group, ObjectId, HomeLocationId));
                         break;
-                    case HotLinkTargetTypes.Location:
+                    case HotLinkTargetTypes.LocationsTab:
                         options.Add(new LocationHotLinkOption(HotLinkMenuGroupTypes.JumpLink, ObjectId, HomeLocationId));
                         break;
-                    case HotLinkTargetTypes.Tool:
+                    case HotLinkTargetTypes.ToolsTab:
                         options.Add(new HotLinkOption(HotLinkMenuGroupTypes.JumpLink, HotLinkObjectTypes.Tool, ObjectId, HomeLocationId));
                         break;
                 }

@@ -613,7 +613,7 @@ namespace Database.Getters
                     case UserDefinedFieldDataTypes.Integer:
                         nextUdf = this.ReadNullableInt(dr, columnName);
                         break;
-                    case UserDefinedFieldDataTypes.String:
+                    case UserDefinedFieldDataTypes.Text:
                         nextUdf = this.ReadString(dr, columnName);
                         break;
                     case UserDefinedFieldDataTypes.Boolean:
@@ -624,7 +624,7 @@ namespace Database.Getters
                     case UserDefinedFieldDataTypes.Decimal:
                         nextUdf = this.ReadNullableDecimal(dr, columnName);
                         break;
-                    case UserDefinedFieldDataTypes.DateTime:
+                    case UserDefinedFieldDataTypes.Date:
                         nextUdf = this.ReadNullableDateTime(dr, columnName);
                         break;
                     default:

@@ -212,7 +212,7 @@ namespace Database.Update
             using (var command = DalFactory.GetDbCommand(
             string.Format(@"UPDATE Batteries
             SET BatteryState = {0}
-            WHERE Batteries.LocationID = @locationId", (int) BatteryState.Unknown), mDbConnection))
+            WHERE Batteries.LocationID = @locationId", (int) BatteryState.Disconnected), mDbConnection))
             {
                 command.Parameters.Add(DalFactory.GetDbParameter("@locationId", SqlDbType.Int, locationId));
                 command.ExecuteNonQuery();

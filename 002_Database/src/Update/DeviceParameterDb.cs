@@ -517,8 +517,8 @@ namespace Database.Update
                     break;
 
                 case ParameterNamesDevice.HardwareConfig:
-                    // A missing or unknown hardware configuration falls back to DuetNearFar.
-                    returnParam.ValueLong = (int)DeviceHardwareTypes.DuetNearFar;
+                    // A missing or unknown hardware configuration falls back to Unrecognized.
+                    returnParam.ValueLong = (int)DeviceHardwareTypes.Unrecognized;
                     break;
                 case ParameterNamesDevice.LockDelayCount:
                     returnParam.ValueLong = LOCK_DELAY_COUNT_DEFAULT_VALUE;

@@ -554,7 +554,7 @@ WHERE loc.Deactivated = 0", mDbConnection))
                         retList.Add(new ObjectProfilePicker(Convert.ToInt32(reader[0]),
                     Convert.ToString(reader[1]),
                     Convert.ToInt32(reader[0]),
-                    new NameId(Convert.ToInt32(reader[2]), Convert.ToString(reader[3])), callback, HotLinkTargetTypes.Location));
+                    new NameId(Convert.ToInt32(reader[2]), Convert.ToString(reader[3])), callback, HotLinkTargetTypes.LocationsTab));
                     }
                 }
 
@@ -704,7 +704,7 @@ ORDER BY Depth, ParentID, LocationID", ToolControlSystem.EventLog.EventLog.ROOT_
        INNER JOIN Employees_Groups eg ON eg.GroupId = glp.GroupId
        INNER JOIN Profiles p ON p.ID = glp.ProfileId
      WHERE eg.EmployeeId = @viewingEmployeeId)", QueryStrings.PermissionSubQuery(Permissions.AdministerProfiles), 
-	                        ToolControlSystem.EventLog.EventLog.ROOT_LOCATION_ID, (int)LocationTypes.Mobile, ToolControlSystem.EventLog.EventLog.ROOT_LOCATION_ID, ToolControlSystem.EventLog.EventLog.ROOT_LOCATION_ID
+	                        ToolControlSystem.EventLog.EventLog.ROOT_LOCATION_ID, (int)LocationTypes.WorkLocation, ToolControlSystem.EventLog.EventLog.ROOT_LOCATION_ID, ToolControlSystem.EventLog.EventLog.ROOT_LOCATION_ID
                     ), mDbConnection))
             {
                 command.Parameters.Add(DalFactory.GetDbParameter("@targetEmployeeId", SqlDbType.Int, treeEmployeeId));
@@ -963,7 +963,7 @@ ORDER BY empId",
                             objectProfilePicker = new ObjectProfilePicker(exEmployeeId,
                                 Convert.ToString(reader[1]),
                                 Convert.ToInt32(reader[2]),
-                                new NameId(Convert.ToInt32(reader[3]), Convert.ToString(reader[4])), isChangedCallback, HotLinkTargetTypes.Employee);
+                                new NameId(Convert.ToInt32(reader[3]), Convert.ToString(reader[4])), isChangedCallback, HotLinkTargetTypes.EmployeesTab);
                             // Column 5 is the visibility of the employee's home location to the
                             // viewer, with 0 when no permission row matched.
                             enabled = Convert.ToBoolean(reader[5]);

@@ -490,7 +490,7 @@ WHERE emp.Deactivated = 0", mDbConnection))
                             !Convert.IsDBNull(dr[3]),
                             Convert.ToBoolean(dr[4]),
                             empCanChangeGroupMembers,
-                            HotLinkTargetTypes.Employee,
+                            HotLinkTargetTypes.EmployeesTab,
                             isChangedCallback));
                     }
                 }
@@ -566,7 +566,7 @@ WHERE g.Deactivated = 0", mDbConnection))
                             !Convert.IsDBNull(dr[3]),
                             Convert.ToBoolean(dr[4]),
                             Convert.ToBoolean(dr[5]),
-                            HotLinkTargetTypes.Group,
+                            HotLinkTargetTypes.GroupsTab,
                             isChangedCallback));
                     }
                 }

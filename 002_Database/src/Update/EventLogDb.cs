@@ -335,7 +335,7 @@ INSERT INTO EventLog
             {
                 log.ProcessID = GetDbClass().GetIdForToolEvent(log.ToolId.Value, log.EventTime);
             }
-            else if (log.DataType == EventLogDataTypes.PersonalToolKitItem)
+            else if (log.DataType == EventLogDataTypes.PersonalTool)
             {
                 log.ProcessID = GetDbClass().GetIdForPersonalToolEvent(
                     log.DataIDIs ?? log.DataIDWas ?? -1, log.EventTime);
@@ -717,7 +717,7 @@ FROM EventLog evts
   LEFT JOIN Groups ON Groups.ID = evts.GroupID
   LEFT JOIN StatusTypes st ON evts.DataType = {3} AND st.ID = evts.DataIdIs
   LEFT JOIN CustomText st_ct ON st_ct.ID = st.NameTextID",
-            culture, culture, (int)EventLogDataTypes.MasterToolId, (int)EventLogDataTypes.ToolStatusType);
+            culture, culture, (int)EventLogDataTypes.MasterTools, (int)EventLogDataTypes.StatusTypes);
         }
 
         //---------------------------------------------------------------------------
@@ -834,15 +834,15 @@ ORDER BY evts.EventTime DESC";
 
             // Each object type adds its own match followed by OR, joined below to the DataType
             // match; unknown types rely on the DataType match alone.
-            if (request.ObjectType == EventLogDataTypes.EmployeeId)
+            if (request.ObjectType == EventLogDataTypes.Employees)
             {
                 filteredEventClause = "(evts.EmployeeID = @filterID OR evts.AffectedEmployeeID = @filterID) OR";
             }
-            else if (request.ObjectType == EventLogDataTypes.LocationId)
+            else if (request.ObjectType == EventLogDataTypes.Locations)
             {
                 filteredEventClause = "(evts.LocationSourceID = @filterID OR evts.LocationDestID = @filterID) OR";
             }
-            else if (request.ObjectType == EventLogDataTypes.ToolSourceKey)
+            else if (request.ObjectType == EventLogDataTypes.Tools)
             {
                 // Matching by action, device and drawer is only added when both the device
                 // location and target action are supplied.
@@ -864,11 +864,11 @@ ORDER BY evts.EventTime DESC";
                     filteredEventClause = "(evts.ToolID = @filterID) OR";
                 }
             }
-            else if (request.ObjectType == EventLogDataTypes.GroupID)
+            else if (request.ObjectType == EventLogDataTypes.Groups)
             {
                 filteredEventClause = "(evts.GroupID = @filterID) OR";
             }
-            else if (request.ObjectType == EventLogDataTypes.MasterToolId)
+            else if (request.ObjectType == EventLogDataTypes.MasterTools)
             {
                 filteredEventClause = "(mt.ID = @filterID) OR";
             }
@@ -1064,7 +1064,7 @@ FROM
 
   LEFT JOIN Tools ON Tools.ID = evts.ToolID
   LEFT JOIN MasterTools mt ON mt.ID = Tools.MasterToolID
-  LEFT JOIN MasterTools mt_mt ON evts.DataType = {(int)EventLogDataTypes.MasterToolId} AND mt_mt.ID = COALESCE(evts.DataIdIs, evts.DataIdWas)
+  LEFT JOIN MasterTools mt_mt ON evts.DataType = {(int)EventLogDataTypes.MasterTools} AND mt_mt.ID = COALESCE(evts.DataIdIs, evts.DataIdWas)
   LEFT JOIN Locations locSource ON locSource.ID = evts.LocationSourceID
   LEFT JOIN Locations locDest ON locDest.ID = evts.LocationDestID
   LEFT JOIN LocationGenerics locGen ON locGen.ID = evts.LocationGenericID
@@ -1075,7 +1075,7 @@ FROM
   LEFT JOIN Locations locSourceParent ON locSourceParent.ID = evts.parentSourceID
   LEFT JOIN Locations locDestParent ON locDestParent.ID = evts.parentDestID
   LEFT JOIN Locations locGroupParent ON locGroupParent.ID = evts.parentGroupID
-  LEFT JOIN StatusTypes st ON evts.DataType = {(int)EventLogDataTypes.ToolStatusType} AND st.ID = evts.DataIdIs
+  LEFT JOIN StatusTypes st ON evts.DataType = {(int)EventLogDataTypes.StatusTypes} AND st.ID = evts.DataIdIs
   LEFT JOIN CustomText st_ct ON st_ct.ID = st.NameTextID";
 
             // The same filter is applied, so null is returned when the event would not appear in

@@ -739,7 +739,7 @@ ORDER BY Depth, ParentID, LocationID";
 
             using (DbCommand command = DalFactory.GetDbCommand(string.Format(selectNodes,
                 EventLog.ROOT_LOCATION_ID, employeeGrantableProfiles, PermissionSubQuery(Permissions.LocationInfoView),
-                EventLog.ROOT_LOCATION_ID, (int)LocationTypes.DetailedLocation, EventLog.ROOT_LOCATION_ID,
+                EventLog.ROOT_LOCATION_ID, (int)LocationTypes.WorkLocation, EventLog.ROOT_LOCATION_ID,
                 EventLog.ROOT_LOCATION_ID),
                 mDbConnection))
             {
@@ -971,7 +971,7 @@ ORDER BY groupId";
                             se = true;
                             currentPick = new ObjectProfilePicker(newLocationId, Convert.ToString(dr[1]),
                                 Convert.ToInt32(dr[2]), new NameId(Convert.ToInt32(dr[3]), Convert.ToString(dr[4])),
-                                isChangedCallback, HotLinkTargetTypes.Group);
+                                isChangedCallback, HotLinkTargetTypes.GroupsTab);
                             loaded = Convert.ToBoolean(dr[5]);
                         }
 

@@ -266,9 +266,9 @@ ORDER BY total DESC
                             // index 2.
                             largestVal = Convert.ToInt32(reader[3]);
                         }
-                        // Entries carry Employee and DetractingChart hot-link targets, which the
+                        // Entries carry employee and issued-tools hot-link targets, which the
                         // location charts do not set.
-                        retVal.Add(new BarChartEntry(Convert.ToInt32(reader[0]), Convert.ToString(reader[1]), Convert.ToInt32(reader[2]), Convert.ToInt32(reader[3]), largestVal, new List<HotLinkTargetTypes> { HotLinkTargetTypes.Employee, HotLinkTargetTypes.DetractingChart }));
+                        retVal.Add(new BarChartEntry(Convert.ToInt32(reader[0]), Convert.ToString(reader[1]), Convert.ToInt32(reader[2]), Convert.ToInt32(reader[3]), largestVal, new List<HotLinkTargetTypes> { HotLinkTargetTypes.EmployeesTab, HotLinkTargetTypes.ToolStatesIssuedSubTabMgdOut }));
                     }
 
                 }

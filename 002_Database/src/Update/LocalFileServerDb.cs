@@ -209,7 +209,7 @@ LEFT JOIN LocationsClosure tree ON tree.Descendant = loc.Id AND tree.Depth = 1";
                     eventCommand.Parameters.Add(DalFactory.GetDbParameter("@time", SqlDbType.DateTime, mLogTime));
                     eventCommand.Parameters.Add(DalFactory.GetDbParameter("@logActionId", SqlDbType.Int, 4119));
                     eventCommand.Parameters.Add(DalFactory.GetDbParameter("@employeeId", SqlDbType.Int, mResponsibleEmployeeId));
-                    eventCommand.Parameters.Add(DalFactory.GetDbParameter("@dataType", SqlDbType.Int, EventLogDataTypes.Files));
+                    eventCommand.Parameters.Add(DalFactory.GetDbParameter("@dataType", SqlDbType.Int, EventLogDataTypes.LocalFileServers));
                     eventCommand.Parameters.Add(DalFactory.GetDbParameter("@oldLFSId", SqlDbType.Int, oldLocalFileServerId));
                     eventCommand.Parameters.Add(DalFactory.GetDbParameter("@newLFSId", SqlDbType.Int, newLocalFileServerId.HasValue ? newLocalFileServerId.Value : (object)System.DBNull.Value));
                     eventCommand.Parameters.Add(DalFactory.GetDbParameter("@changeSymbol", SqlDbType.NVarChar, EventLog.CHANGE_SYMBOL));

@@ -289,7 +289,7 @@ INNER JOIN LocationGenerics generic ON generic.Id = temp.GenericId", mDbConnecti
                         command.Parameters.Add(DalFactory.GetDbParameter("@time", SqlDbType.DateTime, mLogTime));
                         command.Parameters.Add(DalFactory.GetDbParameter("@employeeId", SqlDbType.Int, mResponsibleEmployeeId));
                         command.Parameters.Add(DalFactory.GetDbParameter("@parentSourceId", SqlDbType.Int, 1));
-                        command.Parameters.Add(DalFactory.GetDbParameter("@dataType", SqlDbType.Int, EventLogDataTypes.Identifier));
+                        command.Parameters.Add(DalFactory.GetDbParameter("@dataType", SqlDbType.Int, EventLogDataTypes.LocationTemplates));
                         command.Parameters.Add(DalFactory.GetDbParameter("@addActionId", SqlDbType.Int, LogActions.LocationTemplateWorkOrderEnabledAdded));
                         command.Parameters.Add(DalFactory.GetDbParameter("@deleteActionId", SqlDbType.Int, LogActions.LocationTemplateWorkOrderEnabledDeleted));
                         command.Parameters.Add(DalFactory.GetDbParameter("@woEnabledActionId", SqlDbType.Int, LogActions.LocationTemplateWorkOrderEnabledToTrue));
@@ -459,7 +459,7 @@ INNER JOIN LocationGenerics generic ON generic.Id = @genericId", mDbConnection))
                         command.Parameters.Add(DalFactory.GetDbParameter("@time", SqlDbType.DateTime, mLogTime));
                         command.Parameters.Add(DalFactory.GetDbParameter("@employeeId", SqlDbType.Int, mResponsibleEmployeeId));
                         command.Parameters.Add(DalFactory.GetDbParameter("@parentSourceId", SqlDbType.Int, 1));
-                        command.Parameters.Add(DalFactory.GetDbParameter("@dataType", SqlDbType.Int, EventLogDataTypes.Identifier));
+                        command.Parameters.Add(DalFactory.GetDbParameter("@dataType", SqlDbType.Int, EventLogDataTypes.LocationTemplates));
                         command.Parameters.Add(DalFactory.GetDbParameter("@addActionId", SqlDbType.Int, LogActions.LocationTemplateWorkOrderEnabledAdded));
                         command.Parameters.Add(DalFactory.GetDbParameter("@deleteActionId", SqlDbType.Int, LogActions.LocationTemplateWorkOrderEnabledDeleted));
                         command.Parameters.Add(DalFactory.GetDbParameter("@woEnabledActionId", SqlDbType.Int, LogActions.LocationTemplateWorkOrderEnabledToTrue));

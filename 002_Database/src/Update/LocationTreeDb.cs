@@ -420,7 +420,7 @@ DELETE FROM LocationsClosure Where Ancestor = @nodeId AND Descendant <> @nodeId"
                     ORDER BY depthTree.Depth, prtTree.Ancestor";
 
             // The root row is added first because the parent join excludes it. It is its own
-            // parent and is always typed Global, whatever is stored. The reader's depth column is
+            // parent and is always typed OrgLocation, whatever is stored. The reader's depth column is
             // selected but not used.
             using (var cmd = DalFactory.GetDbCommand(query, mDbConnection))
             {
@@ -429,7 +429,7 @@ DELETE FROM LocationsClosure Where Ancestor = @nodeId AND Descendant <> @nodeId"
                 WcfLocation locRoot = new Getters.WcfLocationGetter(mDbConnection, null, null).GetByPrimaryKey(EventLog.ROOT_LOCATION_ID);
                 if (locRoot != null)
                 {
-                    ret.Add(new LocationTreeDisplay(locRoot.Id, locRoot.DisplayName, locRoot.Id, LocationTypes.Global, locRoot.CustomerId, false));
+                    ret.Add(new LocationTreeDisplay(locRoot.Id, locRoot.DisplayName, locRoot.Id, LocationTypes.OrgLocation, locRoot.CustomerId, false));
                 }
 
                 using (var rdr = cmd.ExecuteReader())
@@ -451,13 +451,13 @@ DELETE FROM LocationsClosure Where Ancestor = @nodeId AND Descendant <> @nodeId"
 
         public List<LocationTreeDisplay> GetOrgLocationTreeExcludeTargetBranch(int targetId, bool includeToolCribAndSubLocations)
         {
-            // Direct children only (tree.Depth = 1), of type Global, optionally together with crib
+            // Direct children only (tree.Depth = 1), of type OrgLocation, optionally together with crib
             // types through the static snippet. Anything in the target's subtree, target included,
             // is dropped. This stops a node from being offered as a parent inside its own branch.
             string query = $@"SELECT tree.Descendant, loc.Name, tree.Ancestor, loc.LocationType, loc.CustomerId FROM LocationsClosure tree
                 INNER JOIN Locations AS loc ON Id = tree.Descendant
                 INNER JOIN LocationsClosure AS depthTree ON depthTree.Descendant = tree.Descendant AND depthTree.Ancestor = {EventLog.ROOT_LOCATION_ID}
-                WHERE tree.Depth = 1 AND (loc.LocationType = {(int)LocationTypes.Global} {(includeToolCribAndSubLocations ? includeToolCribSnippet : string.Empty)})
+                WHERE tree.Depth = 1 AND (loc.LocationType = {(int)LocationTypes.OrgLocation} {(includeToolCribAndSubLocations ? includeToolCribSnippet : string.Empty)})
                   AND loc.Deactivated = 0
                   AND tree.Descendant NOT IN (SELECT Descendant FROM LocationsClosure WHERE Ancestor = @targetLocationId)
                 ORDER BY depthTree.Depth, tree.Ancestor";
@@ -471,7 +471,7 @@ DELETE FROM LocationsClosure Where Ancestor = @nodeId AND Descendant <> @nodeId"
                 WcfLocation locRoot = new Getters.WcfLocationGetter(mDbConnection, null, null).GetByPrimaryKey(EventLog.ROOT_LOCATION_ID);
                 if (locRoot != null)
                 {
-                    ret.Add(new LocationTreeDisplay(locRoot.Id, locRoot.DisplayName, locRoot.Id, LocationTypes.Global, locRoot.CustomerId, false));
+                    ret.Add(new LocationTreeDisplay(locRoot.Id, locRoot.DisplayName, locRoot.Id, LocationTypes.OrgLocation, locRoot.CustomerId, false));
                 }
 
                 using (var rdr = cmd.ExecuteReader())
@@ -499,7 +499,7 @@ DELETE FROM LocationsClosure Where Ancestor = @nodeId AND Descendant <> @nodeId"
             string query = @"SELECT tree.Descendant, loc.Name, tree.Ancestor, loc.LocationType, loc.CustomerId FROM LocationsClosure tree
                 INNER JOIN Locations AS loc ON Id = tree.Descendant
                 INNER JOIN LocationsClosure AS depthTree ON depthTree.Descendant = tree.Descendant AND depthTree.Ancestor = @toolCribLocationId
-                WHERE tree.Depth = 1 AND " + GenerateLocationTypesSqlFilter("loc", lt => LocationTypes.ToolRoom.IsParentTypeValid(lt)) + @"
+                WHERE tree.Depth = 1 AND " + GenerateLocationTypesSqlFilter("loc", lt => LocationTypes.ToolCribSub.IsParentTypeValid(lt)) + @"
                   AND loc.Deactivated = 0
                   " + (excludeTargetSubBranch ? "AND tree.Descendant NOT IN (SELECT Descendant FROM LocationsClosure WHERE Ancestor = @targetLocationId)" : string.Empty) + @"
                 ORDER BY depthTree.Depth, tree.Ancestor";
@@ -533,11 +533,11 @@ DELETE FROM LocationsClosure Where Ancestor = @nodeId AND Descendant <> @nodeId"
 
         public List<LocationTreeDisplay> GetOrgLocationTreeForLockerHub()
         {
-            // Only Global and ToolAnnex locations are listed, each with its direct parent.
+            // Only OrgLocation and ToolCribSub locations are listed, each with its direct parent.
             string query = $@"SELECT tree.Descendant, loc.Name, tree.Ancestor, loc.LocationType, loc.CustomerId FROM LocationsClosure tree
                 INNER JOIN Locations AS loc ON Id = tree.Descendant
                 INNER JOIN LocationsClosure AS depthTree ON depthTree.Descendant = tree.Descendant AND depthTree.Ancestor = {EventLog.ROOT_LOCATION_ID}
-                WHERE tree.Depth = 1 AND (loc.LocationType = {(int)LocationTypes.Global} OR loc.LocationType = {(int)LocationTypes.ToolAnnex}) AND loc.Deactivated = 0
+                WHERE tree.Depth = 1 AND (loc.LocationType = {(int)LocationTypes.OrgLocation} OR loc.LocationType = {(int)LocationTypes.ToolCribSub}) AND loc.Deactivated = 0
                 ORDER BY depthTree.Depth, tree.Ancestor";
 
             using (var cmd = DalFactory.GetDbCommand(query, mDbConnection))
@@ -547,7 +547,7 @@ DELETE FROM LocationsClosure Where Ancestor = @nodeId AND Descendant <> @nodeId"
                 WcfLocation locRoot = new Getters.WcfLocationGetter(mDbConnection, null, null).GetByPrimaryKey(EventLog.ROOT_LOCATION_ID);
                 if (locRoot != null)
                 {
-                    ret.Add(new LocationTreeDisplay(locRoot.Id, locRoot.DisplayName, locRoot.Id, LocationTypes.Global, locRoot.CustomerId, false));
+                    ret.Add(new LocationTreeDisplay(locRoot.Id, locRoot.DisplayName, locRoot.Id, LocationTypes.OrgLocation, locRoot.CustomerId, false));
                 }
 
                 using (var rdr = cmd.ExecuteReader())
@@ -592,7 +592,7 @@ DELETE FROM LocationsClosure Where Ancestor = @nodeId AND Descendant <> @nodeId"
                         ret.Add(new LocationTreeDisplay(locRoot.Id, 
                                                         locRoot.DisplayName, 
                                                         locRoot.Id, 
-                                                        LocationTypes.Global, 
+                                                        LocationTypes.OrgLocation, 
                                                         locRoot.CustomerId, 
                                                         false));
                     }
@@ -617,12 +617,12 @@ DELETE FROM LocationsClosure Where Ancestor = @nodeId AND Descendant <> @nodeId"
 
         public int GetCountOfWorkLocationsUnderLocationId(int locId)
         {
-            // Counts active InventoryAndMaintenance nodes at any depth under locId, the location
+            // Counts active WorkLocation nodes at any depth under locId, the location
             // itself included.
             string query = $@"SELECT COUNT(*) FROM
 LocationsClosure tree
 INNER JOIN Locations loc ON loc.ID = tree.Descendant
-WHERE tree.Ancestor = @locId AND loc.LocationType = {(int)LocationTypes.InventoryAndMaintenance} AND loc.Deactivated = 0";
+WHERE tree.Ancestor = @locId AND loc.LocationType = {(int)LocationTypes.WorkLocation} AND loc.Deactivated = 0";
 
             using (var cmd = DalFactory.GetDbCommand(query, mDbConnection))
             {
@@ -786,7 +786,7 @@ WHERE lc.Ancestor = @locId AND lc.Depth = 1";
 
         public int GetAdminAncestorId(int id)
         {
-            // Finds the nearest Global ancestor, the node itself included, by taking the smallest
+            // Finds the nearest OrgLocation ancestor, the node itself included, by taking the smallest
             // depth. Returns -1 when there is none.
             string query = DalFactory.SelectTop(@"tree.Ancestor FROM LocationsClosure tree
                 INNER JOIN Locations AS loc ON Id = Ancestor
@@ -796,7 +796,7 @@ WHERE lc.Ancestor = @locId AND lc.Depth = 1";
             using (var cmd = DalFactory.GetDbCommand(query, mDbConnection))
             {
                 cmd.Parameters.Add(DalFactory.GetDbParameter("@id", SqlDbType.Int, id));
-                cmd.Parameters.Add(DalFactory.GetDbParameter("@adminType", SqlDbType.Int, (int)LocationTypes.Global));
+                cmd.Parameters.Add(DalFactory.GetDbParameter("@adminType", SqlDbType.Int, (int)LocationTypes.OrgLocation));
 
                 int idRet = -1;
                 using (var rdr = cmd.ExecuteReader())
@@ -926,7 +926,7 @@ WHERE eg.EmployeeId = @employeeId AND p.{1} = 1
             // as a single valid column name or the SQL fails.
             const Permissions info = Permissions.LocationInfoView | Permissions.LocationWorkIssueAllowed | Permissions.VerifyLocations;
             // Checks whether the employee's profile on any ancestor grants the flag over at least
-            // one active InventoryAndMaintenance location anywhere in the tree.
+            // one active WorkLocation location anywhere in the tree.
             string query = string.Format(@"SELECT MAX(perm) FROM (
             SELECT COALESCE(Max(P.{0}+0), 0) AS perm
             FROM LocationsClosure tree
@@ -946,7 +946,7 @@ WHERE eg.EmployeeId = @employeeId AND p.{1} = 1
 			INNER JOIN Locations L ON tree.Descendant = L.ID
             WHERE L.LocationType = {3} AND L.Deactivated = 0 AND
             eg.EmployeeId = @employeeId
-            ) q", info, (int)LocationTypes.InventoryAndMaintenance, info, (int)LocationTypes.InventoryAndMaintenance);
+            ) q", info, (int)LocationTypes.WorkLocation, info, (int)LocationTypes.WorkLocation);
             using (var cmd = DalFactory.GetDbCommand(query, mDbConnection))
             {
                 cmd.Parameters.Add(DalFactory.GetDbParameter("@employeeId", SqlDbType.Int, employeeId));
@@ -985,7 +985,7 @@ WHERE eg.EmployeeId = @employeeId AND p.{1} = 1
                 L.LocationType = {3}
                 AND L.Deactivated = 0
                 AND eg.EmployeeId = @employeeId
-            ) q", info, (int)LocationTypes.InventoryAndMaintenance, info, (int)LocationTypes.InventoryAndMaintenance);
+            ) q", info, (int)LocationTypes.WorkLocation, info, (int)LocationTypes.WorkLocation);
             using (var cmd = DalFactory.GetDbCommand(query, mDbConnection))
             {
                 cmd.Parameters.Add(DalFactory.GetDbParameter("@employeeId", SqlDbType.Int, employeeId));
@@ -1168,7 +1168,7 @@ ORDER BY Depth ASC", "1");
             //the outer select subquery is for concatenating values from a single column into a single string
             switch (DalFactory.SQLEngine)
             {
-                // Excludes Global and InventoryAndMaintenance ancestors from the path. FOR XML
+                // Excludes OrgLocation and WorkLocation ancestors from the path. FOR XML
                 // PATH joins names deepest-ancestor-first, and STUFF drops the leading slash. When
                 // every ancestor is excluded, the node's own name is used.
                 case DalFactory.SQLEngineType.SQLServer:
@@ -1186,7 +1186,7 @@ COALESCE(STUFF((	SELECT '/' + aLoc.Name
 FROM Locations as loc
 	INNER JOIN LocationsClosure as tree on tree.Descendant = loc.ID
 WHERE tree.Ancestor = @locationId
-GROUP BY tree.Descendant, loc.Name", (int)LocationTypes.Global, (int)LocationTypes.InventoryAndMaintenance);
+GROUP BY tree.Descendant, loc.Name", (int)LocationTypes.OrgLocation, (int)LocationTypes.WorkLocation);
                 // The same result built with GROUP_CONCAT. SQLite does not guarantee that the
                 // inner ORDER BY sets the concatenation order.
                 case DalFactory.SQLEngineType.SQLite:
@@ -1209,7 +1209,7 @@ FROM (
     ORDER BY ancestor.Depth DESC
 ) as data
 
-GROUP BY ID", (int)LocationTypes.Global, (int)LocationTypes.InventoryAndMaintenance);
+GROUP BY ID", (int)LocationTypes.OrgLocation, (int)LocationTypes.WorkLocation);
             }
 
             // Only SqlServer and SQLite have a query form.
@@ -1218,12 +1218,12 @@ GROUP BY ID", (int)LocationTypes.Global, (int)LocationTypes.InventoryAndMaintena
 
         public static List<LocationTypes> GetNonMoveableLocationTypes()
         {
-            return new List<LocationTypes>() { LocationTypes.Global, LocationTypes.ToolCrib, LocationTypes.VirtualHome };
+            return new List<LocationTypes>() { LocationTypes.OrgLocation, LocationTypes.ToolCrib, LocationTypes.ToolCribSub };
         }
 
         public static List<LocationTypes> GetGeneralHomeLocationTypes()
         {
-            return new List<LocationTypes>() { LocationTypes.Global, LocationTypes.ToolCrib, LocationTypes.VirtualHome };
+            return new List<LocationTypes>() { LocationTypes.OrgLocation, LocationTypes.ToolCrib, LocationTypes.ToolCribSub };
         }
 
         public static List<LocationTypes> GetToolStorageQueryFilterLocationTypes()
@@ -1231,11 +1231,7 @@ GROUP BY ID", (int)LocationTypes.Global, (int)LocationTypes.InventoryAndMaintena
             return new List<LocationTypes>()
             {
                 LocationTypes.ToolCrib,
-                LocationTypes.Standard,
-                LocationTypes.TransferPoint,
-                LocationTypes.VirtualHome,
-                LocationTypes.ToolAnnex,
-                LocationTypes.Unknown,
+                LocationTypes.ToolCribSub,
             };
         }
 
@@ -1250,10 +1246,10 @@ GROUP BY ID", (int)LocationTypes.Global, (int)LocationTypes.InventoryAndMaintena
         }
 
         /// <summary>
-        /// Added to the Global type check by GetOrgLocationTreeExcludeTargetBranch. It starts with
+        /// Added to the OrgLocation type check by GetOrgLocationTreeExcludeTargetBranch. It starts with
         /// OR so that it sits inside the same parentheses.
         /// </summary>
-        private static readonly string includeToolCribSnippet = $"OR loc.LocationType = {(int)LocationTypes.ToolCrib} OR loc.LocationType = {(int)LocationTypes.ToolRoom}";
+        private static readonly string includeToolCribSnippet = $"OR loc.LocationType = {(int)LocationTypes.ToolCrib} OR loc.LocationType = {(int)LocationTypes.ToolCribSub}";
 
         private static string GenerateLocationTypesSqlFilter(string locationTableAlias, Func<LocationTypes, bool> condition)
         {

@@ -26,7 +26,7 @@ namespace Database.Update
 
         public MasterToolDb(DbConnection dbConnection, bool useIdentityPK,
             ToolControlSystem.Interfaces.IUserDefinedFieldCacheProvider udfCache) :
-            base(dbConnection, UserDefinedFieldTargets.MasterToolsTable, udfCache)
+            base(dbConnection, UserDefinedFieldTargets.MasterTool, udfCache)
         {
             mUseIdentityPK = useIdentityPK;
         }

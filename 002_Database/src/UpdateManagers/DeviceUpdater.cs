@@ -229,14 +229,14 @@ namespace Database.UpdateManagers
             string partNumber = deviceInfo.DefaultPartNumber;
             var defaultToolDb = new DefaultToolDb(dbConnection, mIsService);
             var defaultToolGetter = new WcfDefaultToolGetter(logInfo.DbConnection);
-            var defaultTool = defaultToolGetter.GetByPartNumberAndIssueBehavior(partNumber, IssueBehavior.Regular);
+            var defaultTool = defaultToolGetter.GetByPartNumberAndIssueBehavior(partNumber, IssueBehavior.Device);
             if (defaultTool == null)
             {
                 if (mUpdate.DefaultTool == null)
                 {
                     // -1 on the service database lets the database assign the ID; a client uses
                     // the next free local ID.
-                    mUpdate.DefaultTool = new WcfDefaultTool(mIsService ? -1 : defaultToolGetter.GetNextAvailableLocalId(), partNumber, deviceInfo.DefaultDescription, -1, IssueBehavior.Regular);
+                    mUpdate.DefaultTool = new WcfDefaultTool(mIsService ? -1 : defaultToolGetter.GetNextAvailableLocalId(), partNumber, deviceInfo.DefaultDescription, -1, IssueBehavior.Device);
                 }
 
                 //create a master tool entry to go with default tool
@@ -250,7 +250,7 @@ namespace Database.UpdateManagers
                         Deactivated = false,
                         Description = mUpdate.DefaultTool.Description,
                         PartNumber = mUpdate.DefaultTool.PartNumber,
-                        IssueBehavior = IssueBehavior.Regular
+                        IssueBehavior = IssueBehavior.Device
                     };
                 }
 

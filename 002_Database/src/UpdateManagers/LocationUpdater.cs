@@ -286,9 +286,9 @@ namespace Database.UpdateManagers
 						// 9. Location Tree stuff
 						if (!mPreviousItem.LocationType.IsLeafOnly())
 						{
-							// For an Area, its children move up one level before home locations
+							// For an OrgLocation, its children move up one level before home locations
 							// migrate to the parent.
-							if (mPreviousItem.LocationType == LocationTypes.Area)
+							if (mPreviousItem.LocationType == LocationTypes.OrgLocation)
 							{
 								locTreeDb.MoveChildrenUpOneLevel(mUpdate.Location.Id);
 							}
@@ -621,9 +621,9 @@ namespace Database.UpdateManagers
 				// If this is the client, just insert a temporary location so the rest of the requests can succeed.
 				//	When the requests come from the service, the temporary location will be updated to the real location
 				Log.Write("Inserting temporary location for parent");
-				// The placeholder is an Area, so it can hold children of any type. A later update
+				// The placeholder is an OrgLocation, so it can hold children of any type. A later update
 				// from the service with this id overwrites it.
-				locDb.Add(new WcfLocation(LocationTypes.Area)
+				locDb.Add(new WcfLocation(LocationTypes.OrgLocation)
 				{
 					Id = locId,
 					Name = GetTempLocationName(locId)

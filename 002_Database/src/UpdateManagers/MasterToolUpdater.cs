@@ -76,7 +76,7 @@ namespace Database.UpdateManagers
 				Certifications = new MasterTools_CertificationsGetter(dbConnection).FilterByMasterToolId(id).Select(c => c.Id2).ToArray()
 			};
 
-			if (masterTool.IssueBehavior == IssueBehavior.Kits)
+			if (masterTool.IssueBehavior == IssueBehavior.Kit)
 			{
 				var partsGetter = new WcfMasterToolParentChildGetter(dbConnection);
 				update.KitTemplate = partsGetter.FilterByParentId(masterTool.Id).ToArray();
@@ -329,7 +329,7 @@ namespace Database.UpdateManagers
 					// stored one; for a new tool sent without MasterTool both are null and the kit
 					// template is ignored.
 					var toolType = update.MasterTool?.IssueBehavior ?? mPreviousItem?.IssueBehavior;
-					if (toolType == IssueBehavior.Kits)
+					if (toolType == IssueBehavior.Kit)
 					{
 						var events = new List<WcfEventLog>();
 						

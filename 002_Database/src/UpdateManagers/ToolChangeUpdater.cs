@@ -719,7 +719,7 @@ namespace Database.UpdateManagers
                     // A first issue records the net quantity, meaning issued minus returned.
                     if (update.IssuedToolChange.QuantityToIssue > 0)
                     {
-                        if (issueBehavior == IssueBehavior.Phantom)
+                        if (issueBehavior == IssueBehavior.ReturnableConsumable)
                         {
                             update.IssuedToolChange.IssuedTool.Quantity = update.IssuedToolChange.QuantityToIssue - update.IssuedToolChange.QuantityToReturn;
                             if (update.IssuedToolChange.IssuedTool.Quantity > 0)
@@ -766,7 +766,7 @@ namespace Database.UpdateManagers
 
                 // Expect issue to be completely returned. Must process possible phantom issue removal and logging
 
-                if (issueBehavior == IssueBehavior.Phantom)
+                if (issueBehavior == IssueBehavior.ReturnableConsumable)
                 {
                     var issuedToolPrevious = previousTool.IssuedTool;
                     var sourceLocationId = new WcfToolGetter(logInfo.DbConnection).GetByPrimaryKey(issuedToolPrevious.ToolId).HomeLocationID;
@@ -1024,19 +1024,18 @@ namespace Database.UpdateManagers
             }
 
             List<ToolStatuses> toolStatusUpdatesRequired = new List<ToolStatuses>();
-            // Template lines left unmatched also count as incomplete. The status enum values are
-            // set when the condition fails, despite their names.
+            // Template lines left unmatched also count as a template mismatch.
             if (missing || masterKitTemplateTools.Count > 0)
             {
-                toolStatusUpdatesRequired.Add(ToolStatuses.KitTemplateComplete);
+                toolStatusUpdatesRequired.Add(ToolStatuses.KitTemplateMismatch);
             }
             if (quantityFail)
             {
-                toolStatusUpdatesRequired.Add(ToolStatuses.KitQuantityGood);
+                toolStatusUpdatesRequired.Add(ToolStatuses.KitLowQuantity);
             }
             if (deactivated)
             {
-                toolStatusUpdatesRequired.Add(ToolStatuses.KitNotDeactivated);
+                toolStatusUpdatesRequired.Add(ToolStatuses.KitIncomplete);
             }
 
             IEnumerable<ToolStatuses> kitToolStatuses = (updateCache.PreviousTool?.ToolStatuses ?? new WcfToolStatus[0]).Select(ts => (ToolStatuses) ts.StatusID).Where(ts => ts.IsKitStatus());

@@ -123,7 +123,7 @@ namespace Database.UserDefinedFields
             {
                 case UserDefinedFieldDataTypes.Boolean:
                     return typeof(bool);
-                case UserDefinedFieldDataTypes.DateTime:
+                case UserDefinedFieldDataTypes.Date:
                     return typeof(DateTime);
                 case UserDefinedFieldDataTypes.Decimal:
                     return typeof(decimal);
@@ -142,7 +142,7 @@ namespace Database.UserDefinedFields
             {
                 case UserDefinedFieldDataTypes.Boolean:
                     return SqlDbType.Bit;
-                case UserDefinedFieldDataTypes.DateTime:
+                case UserDefinedFieldDataTypes.Date:
                     return SqlDbType.DateTime;
                 case UserDefinedFieldDataTypes.Decimal:
                     return SqlDbType.Decimal;
@@ -278,7 +278,7 @@ namespace Database.UserDefinedFields
                     // 9999999.99.
                     return "decimal(9,2)";
 
-                case UserDefinedFieldDataTypes.DateTime:
+                case UserDefinedFieldDataTypes.Date:
                     return "datetime";
 
                 case UserDefinedFieldDataTypes.Text:
@@ -331,7 +331,7 @@ namespace Database.UserDefinedFields
                 case UserDefinedFieldDataTypes.Integer:
                     return ((int?)a).Equals((int?)b);
 
-                case UserDefinedFieldDataTypes.DateTime:
+                case UserDefinedFieldDataTypes.Date:
                     return ((DateTime?)a).Equals((DateTime?)b);
 
                 case UserDefinedFieldDataTypes.Text:

@@ -130,7 +130,7 @@ namespace Database.Validators
                                 FieldTypes.UserDefinedFieldValue, "Value is not date", udf.NameText.ToString()));
                         }
                         break;
-                    case UserDefinedFieldDataTypes.StringMax:
+                    case UserDefinedFieldDataTypes.Text:
                         // nullable. otherwise must be string
                         if (udfValue == null) continue;
                         if (udfValue is string stringUdf)
@@ -154,7 +154,7 @@ namespace Database.Validators
                                 FieldTypes.UserDefinedFieldValue, "Value is not string", udf.NameText.ToString()));
                         }
                         break;
-                    case UserDefinedFieldDataTypes.TrueFalse:
+                    case UserDefinedFieldDataTypes.Boolean:
                         // nullable. otherwise must be bool
                         if (udfValue == null || udfValue is bool) continue;
                         validationErrors.Add(new ValidationError(objectId, ValidationErrorTypes.InvalidFormat,

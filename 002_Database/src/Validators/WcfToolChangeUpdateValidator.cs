@@ -186,9 +186,9 @@ namespace Database.Validators
                             currentLocation = new WcfLocationGetter(dbConnection).GetByPrimaryKey(deviceLocationId.Value);
                         }
 
-                        // On ATC devices only 0 or quantityPerPuck (1) is accepted, e.g. 2 or 0.5
+                        // On locker hubs only 0 or quantityPerPuck (1) is accepted, e.g. 2 or 0.5
                         // fails.
-                        if ((currentLocation != null) && (currentLocation.LocationType == LocationTypes.ATC_TYPE))
+                        if ((currentLocation != null) && (currentLocation.LocationType == LocationTypes.LockerHub))
                         {
                             if ((updatedQuantity != 0) && (updatedQuantity != quantityPerPuck))
                             {
@@ -275,7 +275,7 @@ namespace Database.Validators
                 {
                     currentLocation = new WcfLocationGetter(dbConnection).GetByPrimaryKey(deviceLocationId.Value);
                 }
-                if ((currentLocation == null) || (currentLocation.LocationType != LocationTypes.ATC_TYPE))
+                if ((currentLocation == null) || (currentLocation.LocationType != LocationTypes.LockerHub))
                 {
                     validationErrors.Add(new ValidationError(deviceLocationId.Value, ValidationErrorTypes.OutOfRange, FieldTypes.CompartmentNumber, "", "Device does not support compartment creation"));
                 }

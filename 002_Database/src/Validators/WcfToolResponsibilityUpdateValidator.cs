@@ -104,7 +104,7 @@ namespace Database.Validators
       if (update.IsReleasing)
       {
         // Check the admin location is an org (and allowed to release if thats what you are doing)
-        if( LocationTypes.Organization != locationGetter.GetByPrimaryKey(update.AdminLocationId)?.LocationType)
+        if( LocationTypes.OrgLocation != locationGetter.GetByPrimaryKey(update.AdminLocationId)?.LocationType)
         {
           // Releasing requires an existing Organization admin location; a missing location also
           // fails, since the null-conditional yields null.
@@ -138,7 +138,7 @@ namespace Database.Validators
         errors.AddRange(    
           update.ToolIds
                            .Select(id => new { toolId = id, loc = locationGetter.GetByPrimaryKey(tools.FirstOrDefault(t => t.ID == id)?.DeviceLocationID ?? -1) })
-                           .Where( org => org.loc?.Deactivated == false && org.loc?.LocationType != LocationTypes.Organization )
+                           .Where( org => org.loc?.Deactivated == false && org.loc?.LocationType != LocationTypes.OrgLocation )
                            .Select( org => new ValidationError( org.toolId, ValidationErrorTypes.NotFound, FieldTypes.ToolId, org.loc?.Id.ToString(), "Cannot request tool from non-admin location" )) );
       }
       // Errors from every check are collected together, so one tool ID can appear several times

@@ -44,9 +44,9 @@ namespace Database.Validators
                         // GetByPrimaryKey on the location is dereferenced below without a null
                         // check, so the tool's DeviceLocationID is assumed to exist.
                         WcfLocation currentLocation = new WcfLocationGetter(dbConnection, null, null).GetByPrimaryKey(tool.DeviceLocationID);
-                        // A tool at a deactivated location or at a central tools location may be
+                        // A tool at a deactivated location or at a tool crib may be
                         // updated by any source; otherwise only its own location may change it.
-                        if (!currentLocation.Deactivated && currentLocation.Id != updateSourceLocationId && currentLocation.LocationType != LocationTypes.CentralTools)
+                        if (!currentLocation.Deactivated && currentLocation.Id != updateSourceLocationId && currentLocation.LocationType != LocationTypes.ToolCrib)
                         {
                             Errors.Add(new ValidationError(update.ToolID, ValidationErrorTypes.ValueCannotBeChanged, FieldTypes.ToolLocation, currentLocation.Id.ToString(), "The tool is the responsibility of another device. " + currentLocation.DisplayName));
                         }

@@ -58,7 +58,7 @@ namespace Database.Validators
             var masterTool = new WcfMasterToolGetter(dbConnection, udfCache, null, null).GetByPrimaryKey(item.MasterToolID);
             // A missing master tool falls back to Tracked, which makes the quantity check pass for
             // any value.
-            IssueBehavior issueBehavior = masterTool?.IssueBehavior ?? IssueBehavior.Tracked;
+            IssueBehavior issueBehavior = masterTool?.IssueBehavior ?? IssueBehavior.Durable;
             if (!ValidateQuantity(issueBehavior, item.Quantity, item.ID, out error))
                 errors.Add(error);
 
@@ -202,9 +202,9 @@ namespace Database.Validators
         {
             error = null;
 
-            // Tracked tools are never quantity-checked, so any value, including a negative one,
+            // Durable tools are never quantity-checked, so any value, including a negative one,
             // passes.
-            if (issueBehavior == IssueBehavior.Tracked)
+            if (issueBehavior == IssueBehavior.Durable)
                 return true;
 
             // Zero passes despite the "> 0" hint in the message; only negatives are rejected.
@@ -214,9 +214,9 @@ namespace Database.Validators
                 return false;
             }
 
-            // Permanent consumption must be counted in whole units: 3.0 passes, 2.5 fails because
+            // Consumables must be counted in whole units: 3.0 passes, 2.5 fails because
             // 2.5 % 1 is 0.5.
-            if (issueBehavior == IssueBehavior.ConsumablePermanentConsumption && quantity % 1 != 0)
+            if (issueBehavior == IssueBehavior.Consumable && quantity % 1 != 0)
             {
                 error = new ValidationError(toolId, ValidationErrorTypes.QuantityMustBeWholeNumber, FieldTypes.Quantity, quantity.ToString());
                 return false;

@@ -311,7 +311,7 @@ namespace GuiShared.Automations
             var conditionalTypeLookup = conditionals.ToLookup(c => c.ConditionalType);
 
             SetIsTrue(AutomationConditionalType.ScanEvent, item =>
-                                                            eventLog.DataIDIs.HasValue && eventLog.DataType == EventLogDataTypes.ScanEvent
+                                                            eventLog.DataIDIs.HasValue && eventLog.DataType == EventLogDataTypes.UserScanSources
                                                             && item.ValuesInt.Contains(eventLog.DataIDIs.Value));
 
             int masterToolId;

@@ -212,7 +212,7 @@ namespace GuiShared.Device
                 // requests an immediate shutdown.
                 new ErrorMessageOverlayVM(error, this, () =>
                 {
-                    OnShutdownRequest(new ShutdownRequestInfo(ShutdownTypes.Immediate, @"Initialization error"));
+                    OnShutdownRequest(new ShutdownRequestInfo(ShutdownTypes.HardAppClose, @"Initialization error"));
                 }).Launch();
             };
 
@@ -481,7 +481,7 @@ namespace GuiShared.Device
 
             // A diagnostics session leaves open overlays in place and publishes no log-out event.
             if (!isDiagnosticsSession)
-                Overlay?.ClearAllOverlays(OverlayFinishTypes.LogOut);
+                Overlay?.ClearAllOverlays(OverlayFinishTypes.HardCancel);
 
             if (SupportsDbAccess)
             {
@@ -718,7 +718,7 @@ namespace GuiShared.Device
             if (mCurrentShutdownHandler == null)
             {
                 // Cancel requests are ignored when no shutdown is in process
-                if (requestInfo.ShutdownMode == ShutdownTypes.Cancel)
+                if (requestInfo.ShutdownMode == ShutdownTypes.BatteryShutdownCancel)
                 {
                     return;
                 }

@@ -43,7 +43,7 @@ namespace GuiShared.Device
 			// Flushed before the shutdown request so the warning is on disk even if the process
 			// ends quickly.
 			Log.Flush();
-			mDeviceInfo.EventManager.GetEvent<Events.ShutdownRequestEvent>().Publish(new ShutdownRequestInfo(ShutdownTypes.ExitApplication, "Corrupt Db Recovery", false, null));
+			mDeviceInfo.EventManager.GetEvent<Events.ShutdownRequestEvent>().Publish(new ShutdownRequestInfo(ShutdownTypes.ErrorRecovery, "Corrupt Db Recovery", false, null));
 		}
 
 		/// <summary>

@@ -123,7 +123,7 @@ namespace GuiShared.Device
 						// The previous overlay is always cancelled, so a drive that recovered
 						// clears the warning and a still low drive gets one fresh overlay, not a
 						// stack.
-						mLastOverlay?.HardCancel(OverlayFinishTypes.INTERRUPTED_BY_ERROR);
+						mLastOverlay?.HardCancel(OverlayFinishTypes.HardCancel);
 						mLastOverlay = null;
 					}
 					catch (Exception e)

@@ -77,8 +77,8 @@ namespace GuiShared.Diagnostics
             }
         }
 
-        public ServiceConnectDiagnosticsVM(IDisplayManagerBase info, Action settingsCallback, string systemIdOverride = null, Action<object> callback = null, ToolStatuses targetStatus = ToolStatuses.Diagnostics) : 
-            base(GUIStrings.Diagnostics + ": " + (targetStatus == ToolStatuses.CommunicationErrorCau ? GUIStrings.CommunicationFailure : GUIStrings.ServiceConnection), info, systemIdOverride)
+        public ServiceConnectDiagnosticsVM(IDisplayManagerBase info, Action settingsCallback, string systemIdOverride = null, Action<object> callback = null, ToolStatuses targetStatus = ToolStatuses.DeviceOffline) : 
+            base(GUIStrings.Diagnostics + ": " + (targetStatus == ToolStatuses.CommunicationError ? GUIStrings.CommunicationFailure : GUIStrings.ServiceConnection), info, systemIdOverride)
         {
             mTargetStatus = targetStatus;
             mCallback = callback;

@@ -53,7 +53,7 @@ namespace GuiShared.GuiUpdaters
             if (mIsCalledFromDevice && Update.Location?.Id == mMatchingDeviceLocationId && Update.Location.Deactivated)
             {
                 Common.Log.Write("Rerouting location update that would have deactivated this device");
-                eventAggregator.GetEvent<ShutdownRequestEvent>().Publish(new ShutdownRequestInfo(ShutdownTypes.Deactivation, "LocationGuiUpdater", false, null));
+                eventAggregator.GetEvent<ShutdownRequestEvent>().Publish(new ShutdownRequestInfo(ShutdownTypes.DeactivatedFromService, "LocationGuiUpdater", false, null));
             }
             else
             {

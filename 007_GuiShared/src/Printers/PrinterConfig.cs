@@ -118,7 +118,7 @@ namespace GuiShared.Printers
 
         /// <summary>
         /// Each printer type is allowed at exactly one location type. For example, Receipt_Generic
-        /// is supported only at SmartCabinet.
+        /// is supported only at RfidCabinet.
         /// </summary>
         public static bool IsSupported(this SupportedPrinterTypes type, LocationTypes locType)
         {
@@ -128,21 +128,21 @@ namespace GuiShared.Printers
                 case SupportedPrinterTypes.Label_Zebra:
                     ret = new List<LocationTypes>
                     {
-                        LocationTypes.Triton_Handheld,
+                        LocationTypes.ToolCrib,
                     };
                     break;
 
                 case SupportedPrinterTypes.Receipt_Zebra:
                     ret = new List<LocationTypes>
                     {
-                        LocationTypes.Triton_ToolControl,
+                        LocationTypes.LockerHub,
                     };
                     break;
 
                 case SupportedPrinterTypes.Receipt_Generic:
                     ret = new List<LocationTypes>
                     {
-                        LocationTypes.SmartCabinet,
+                        LocationTypes.RfidCabinet,
                     };
                     break;
 

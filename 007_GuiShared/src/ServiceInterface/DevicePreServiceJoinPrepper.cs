@@ -90,7 +90,7 @@ namespace GuiShared.ServiceInterface
                     {
                         MasterMaintenances = new WcfMasterMaintenance[0],
                         Certifications = new int[0],
-                        KitTemplate = serviceMasterTool.IssueBehavior == IssueBehavior.IssueKit ? new WcfMasterToolParentChild[0] : null,
+                        KitTemplate = serviceMasterTool.IssueBehavior == IssueBehavior.Kit ? new WcfMasterToolParentChild[0] : null,
                     }
                 };
 
@@ -112,7 +112,7 @@ namespace GuiShared.ServiceInterface
                 {
                     MasterMaintenances = new WcfMasterMaintenance[0],
                     Certifications = new int[0],
-                    KitTemplate = deviceMasterTool.IssueBehavior == IssueBehavior.IssueKit ? new WcfMasterToolParentChild[0] : null
+                    KitTemplate = deviceMasterTool.IssueBehavior == IssueBehavior.Kit ? new WcfMasterToolParentChild[0] : null
                 };
 
                 devicePartNumberSyncDb.RemapMasterTool(oldId, masterToolUpdate);

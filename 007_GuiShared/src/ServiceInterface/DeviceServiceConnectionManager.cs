@@ -54,7 +54,7 @@ namespace GuiShared.ServiceInterface
         volatile bool mPendingUpdatePauseRequested;
         readonly Dictionary<ConditionLocations, ConditionInfo> mCommunicationErrors = new Dictionary<ConditionLocations, ConditionInfo>();
         readonly object mCommErrorLockObject = new object();
-        ToolStatuses mDiagnosticsTargetStatus = ToolStatuses.DeviceNotConnectedToService;
+        ToolStatuses mDiagnosticsTargetStatus = ToolStatuses.DeviceOffline;
 
         readonly DuplexChannelFactory<IDeviceService> mChannelFactory;
         private ChannelFactory<IFileStreamService> mStreamChannelFactory;
@@ -112,7 +112,7 @@ namespace GuiShared.ServiceInterface
                     bool negate = !value;
                     // The status flag is set when disconnected and cleared when connected, which
                     // is why the value is negated.
-                    DeviceStatusHelper.UpdateDeviceStatusState(negate, ToolStatuses.DeviceNotConnectedToService, mInfo, mInfo.Device.ToolId.Value);
+                    DeviceStatusHelper.UpdateDeviceStatusState(negate, ToolStatuses.DeviceOffline, mInfo, mInfo.Device.ToolId.Value);
                 }
                 catch (Exception e)
                 {
@@ -759,7 +759,7 @@ namespace GuiShared.ServiceInterface
             {
                 Log.Write(Log.Type.Information, "Service connection attempt notified device of deactivation. Requesting shutdown.");
                 mCancel = true;
-                mInfo.EventManager.GetEvent<ShutdownRequestEvent>().Publish(new ShutdownRequestInfo(ShutdownTypes.DeviceDeactivated, $"{nameof(ConnectToServiceWrapConditions)}"));
+                mInfo.EventManager.GetEvent<ShutdownRequestEvent>().Publish(new ShutdownRequestInfo(ShutdownTypes.DeactivatedFromService, $"{nameof(ConnectToServiceWrapConditions)}"));
             }
             else if (!mInitialConnectionAttemptMade && mLastConnectionAttemptResultCode != ConditionCodes.Good)
             {
@@ -1864,7 +1864,7 @@ namespace GuiShared.ServiceInterface
                     if (mCommunicationErrorIsActive != true)
                     {
                         //Change communication error state from inactive to active
-                        DeviceStatusHelper.UpdateDeviceStatusState(true, ToolStatuses.ServiceCommunication, mInfo, mInfo.Device.ToolId.Value);
+                        DeviceStatusHelper.UpdateDeviceStatusState(true, ToolStatuses.CommunicationError, mInfo, mInfo.Device.ToolId.Value);
                         mCommunicationErrorIsActive = true;
                     }
                 }
@@ -1873,7 +1873,7 @@ namespace GuiShared.ServiceInterface
                     if (mCommunicationErrorIsActive != false)
                     {
                         //Change communication error state from active to inactive
-                        DeviceStatusHelper.UpdateDeviceStatusState(false, ToolStatuses.ServiceCommunication, mInfo, mInfo.Device.ToolId.Value);
+                        DeviceStatusHelper.UpdateDeviceStatusState(false, ToolStatuses.CommunicationError, mInfo, mInfo.Device.ToolId.Value);
                         mCommunicationErrorIsActive = false;
                     }
                 }
@@ -1886,7 +1886,7 @@ namespace GuiShared.ServiceInterface
         {
             // The lock is re-entrant, so this can be called both from inside
             // UpdateCommunicationError and from outside it.
-            if (mDiagnosticsCallback != null && mDiagnosticsTargetStatus == ToolStatuses.ServiceCommunication)
+            if (mDiagnosticsCallback != null && mDiagnosticsTargetStatus == ToolStatuses.CommunicationError)
             {
                 lock (mCommErrorLockObject)
                 {
@@ -1934,7 +1934,7 @@ namespace GuiShared.ServiceInterface
                      .Publish(DeviceOperatingModes.Normal);
             }
 
-            if (mDiagnosticsTargetStatus == ToolStatuses.DeviceNotConnectedToService) //service connect diagnostics
+            if (mDiagnosticsTargetStatus == ToolStatuses.DeviceOffline) //service connect diagnostics
             {
                 if (IsConnected)
                 {
@@ -1985,7 +1985,7 @@ namespace GuiShared.ServiceInterface
                     KickBackgroundProcess();
                 }
             }
-            else if (mDiagnosticsTargetStatus == ToolStatuses.ServiceCommunication)
+            else if (mDiagnosticsTargetStatus == ToolStatuses.CommunicationError)
             {
                 SendCommDiagnosticsInfo();
             }

@@ -110,7 +110,7 @@ namespace GuiShared.ServiceInterface
                                         problemToolUpdate.Tool.Tag = null;
                                         fieldName = GUIStrings.Tag;
                                         break;
-                                    case FieldTypes.ColorId:
+                                    case FieldTypes.ColorIdTag:
                                         problemToolUpdate.Tool.ColorTag = null;
                                         fieldName = GUIStrings.ColorIdTag;
                                         break;
@@ -118,7 +118,7 @@ namespace GuiShared.ServiceInterface
                                         problemToolUpdate.Tool.CustomerID = null;
                                         fieldName = GUIStrings.CustomerId;
                                         break;
-                                    // Only Tag, ColorId and CustomerId can be cleared; a NotUnique
+                                    // Only Tag, ColorIdTag and CustomerId can be cleared; a NotUnique
                                     // on any other field cannot be fixed here.
                                     default:
                                         Log.Write(Log.Type.Error, "Unexpected field identified as NotUnique");

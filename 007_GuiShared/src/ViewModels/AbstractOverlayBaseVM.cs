@@ -76,14 +76,14 @@ namespace GuiShared.ViewModels
         protected OverlayFinishTypes FinishType
         {
             get => mFinishType;
-            // Once the result is Complete or Timedout it is fixed, so a later cancel cannot
+            // Once the result is Accept or OverlayInactivityTimeout it is fixed, so a later cancel cannot
             // overwrite it.
             set
             {
                 lock (mFinishTypeLockObject)
                 {
-                    if (mFinishType != OverlayFinishTypes.Complete &&
-                        mFinishType != OverlayFinishTypes.Timedout)
+                    if (mFinishType != OverlayFinishTypes.Accept &&
+                        mFinishType != OverlayFinishTypes.OverlayInactivityTimeout)
                     {
                         mFinishType = value;
                     }
@@ -148,9 +148,9 @@ namespace GuiShared.ViewModels
         }
 
         /// <summary>
-        /// Ends the overlay from code, defaulting the result to Complete.
+        /// Ends the overlay from code, defaulting the result to HardCancel.
         /// </summary>
-        public void HardCancel(OverlayFinishTypes finishType = OverlayFinishTypes.Complete)
+        public void HardCancel(OverlayFinishTypes finishType = OverlayFinishTypes.HardCancel)
         {
             FinishType = finishType;
             OnFinished();
@@ -226,7 +226,7 @@ namespace GuiShared.ViewModels
 
         protected virtual void OnInactivityTimerExpired()
         {
-            FinishType = OverlayFinishTypes.Timedout;
+            FinishType = OverlayFinishTypes.OverlayInactivityTimeout;
             OnFinished();
         }
     }

@@ -103,12 +103,12 @@ namespace GuiShared.ViewModels
 
         /// <summary>
         /// On timeout this goes through CancelCommandExecute so subclass cancel handling runs.
-        /// Setting Timedout first keeps that value, because the setter ignores the later Cancelled.
+        /// Setting OverlayInactivityTimeout first keeps that value, because the setter ignores the later UserCancel.
         /// </summary>
         protected override void OnInactivityTimerExpired()
         {
             Log.Write("Inactivity timeout (" + GetType().Name + ")");
-            FinishType = OverlayFinishTypes.Timedout;
+            FinishType = OverlayFinishTypes.OverlayInactivityTimeout;
             CancelCommandExecute();
         }
 
@@ -133,12 +133,12 @@ namespace GuiShared.ViewModels
                 }, defaultLocation, HandlerType.DisplayOverlay_Background, defaultWriteToFile, defaultCanExecute);
 
         /// <summary>
-        /// Cancelled does not replace a result that is already Complete or Timedout.
+        /// UserCancel does not replace a result that is already Accept or OverlayInactivityTimeout.
         /// </summary>
         protected virtual void CancelCommandExecute()
         {
             Log.Write("User input " + GetType().Name);
-            FinishType = OverlayFinishTypes.Cancelled;
+            FinishType = OverlayFinishTypes.UserCancel;
             OnFinished();
         }
 

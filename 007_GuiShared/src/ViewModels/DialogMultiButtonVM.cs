@@ -68,7 +68,7 @@ namespace GuiShared.ViewModels
         }
         mSelectionMade = true;
       }
-      FinishType = OverlayFinishTypes.UserCancelled;
+      FinishType = OverlayFinishTypes.UserCancel;
 
       OnFinished();
     }

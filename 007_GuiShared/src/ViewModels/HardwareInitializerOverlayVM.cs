@@ -64,7 +64,7 @@ namespace GuiShared.ViewModels
         private void OnInitializerFinished(ConditionInfo result)
         {
             mInitializer.StatusUpdated -= OnStatusUpdated;
-            FinishType = result?.Condition == ConditionCodes.Success ? OverlayFinishTypes.Complete : OverlayFinishTypes.Invalid;
+            FinishType = result?.Condition == ConditionCodes.Success ? OverlayFinishTypes.Accept : OverlayFinishTypes.HardCancel;
             OnFinished();
             mCallback?.Invoke(result);
         }

@@ -13,7 +13,7 @@ namespace GuiShared.ViewModels
             HelpKey = helpKey;
             CancelCommand = info.CommandFactory.Create(x =>
             {
-                FinishType = OverlayFinishTypes.Cancelled;
+                FinishType = OverlayFinishTypes.UserCancel;
                 OnFinished();
             }, ConditionLocations.HelpOverlayVM_CancelCommand);
         }

@@ -53,7 +53,7 @@ namespace GuiShared.ViewModels
         /// </summary>
         protected override void AdvanceCommandExecute()
         {
-            FinishType = OverlayFinishTypes.Complete;
+            FinishType = OverlayFinishTypes.Accept;
             FinishCommandExecute();
         }
 

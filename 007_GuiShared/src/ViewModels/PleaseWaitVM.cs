@@ -111,7 +111,7 @@ namespace GuiShared.ViewModels
             }
 
             // The wait message closes before any callback so a callback may open the next overlay.
-            FinishType = failure == null ? OverlayFinishTypes.Complete : OverlayFinishTypes.Invalid;
+            FinishType = failure == null ? OverlayFinishTypes.Accept : OverlayFinishTypes.HardCancel;
             OnFinished();
 
             if (failure == null)

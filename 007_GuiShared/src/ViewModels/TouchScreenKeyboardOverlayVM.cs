@@ -120,7 +120,7 @@ namespace GuiShared.ViewModels
         /// </summary>
         protected void Finish(string result)
         {
-            FinishType = result == null ? OverlayFinishTypes.Cancelled : OverlayFinishTypes.Complete;
+            FinishType = result == null ? OverlayFinishTypes.UserCancel : OverlayFinishTypes.Accept;
             OnFinished();
 
             var callback = mCallback;
@@ -130,7 +130,7 @@ namespace GuiShared.ViewModels
 
         protected override void OnInactivityTimerExpired()
         {
-            FinishType = OverlayFinishTypes.Timedout;
+            FinishType = OverlayFinishTypes.OverlayInactivityTimeout;
             Finish(null);
         }
 

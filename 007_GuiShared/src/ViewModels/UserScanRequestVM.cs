@@ -48,13 +48,13 @@ namespace GuiShared.ViewModels
                 return;
             }
 
-            FinishType = OverlayFinishTypes.Complete;
+            FinishType = OverlayFinishTypes.Accept;
             Finish(data.ScanValue);
         }
 
         protected override void CancelCommandExecute()
         {
-            FinishType = OverlayFinishTypes.Cancelled;
+            FinishType = OverlayFinishTypes.UserCancel;
             Finish(null);
         }
 

@@ -36,7 +36,7 @@ public class WcfBatteryToFillBrushConverter : IValueConverter
             double fillLevel = wcfBattery.ChargeCapacity == 0 ? 0 : (double)wcfBattery.ChargeLevel / wcfBattery.ChargeCapacity;
             double redLevel;
             double greenLevel;
-            if (wcfBattery.BatteryState == BatteryState.MalfunctionCharged)
+            if (wcfBattery.BatteryState == BatteryState.PowerFault)
             {
                 greenLevel = 0;
                 redLevel = 1;

@@ -38,7 +38,7 @@ namespace ToolControlDevice.Hardware
  
         public void CloseOverlay()
         {
-            mOverlay.HardCancel(OverlayFinishTypes.Cancel);
+            mOverlay.HardCancel(OverlayFinishTypes.UserCancel);
         }
 
         private void OnCurrentEmployeeUpdatedEvent(WcfEmployee emp)
@@ -59,7 +59,7 @@ namespace ToolControlDevice.Hardware
                 // Once the overlay has finished, a later employee change leaves it untouched.
                 if (!OverlayFinished)
                 {
-                    mOverlay.HardCancel(OverlayFinishTypes.Cancel);
+                    mOverlay.HardCancel(OverlayFinishTypes.UserCancel);
                     mCancelCallback?.Invoke();
                     mCancelCallback = null;
                 }

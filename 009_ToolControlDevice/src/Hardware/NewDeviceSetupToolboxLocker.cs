@@ -168,13 +168,13 @@ namespace ToolControlDevice.Hardware
             // Toolbox training needs the drawer calibration, so the hardware must start first and
             // the import goes on in its callbacks; the data and path are kept in fields until
             // then.
-            if (mInfo.DeviceLocation.LocationType == LocationTypes.Toolbox)
+            if (mInfo.DeviceLocation.LocationType == LocationTypes.OpticalToolBox)
             {
                 mToolboxLegacyData = legacyData;
                 mImportDataPath = importPath;
                 new MessageOverlayVM(GUIStrings.HardwareInitRequiredForImport, mInfo, CreateToolboxHardware, 5).Launch();
             } 
-            else if (mInfo.DeviceLocation.LocationType == LocationTypes.Locker)
+            else if (mInfo.DeviceLocation.LocationType == LocationTypes.RfidCabinet)
             {
                 statusResult = LegacyToolImporter.ImportTrainingData(legacyData, mMediator);
                 ShowLegacyImportDataResults(statusResult);

@@ -104,7 +104,7 @@ namespace ToolControlDevice.Login
 			}
 
 			// Known-offline tools skip the remote query and go straight to the offline rules.
-			if (GuiShared.DeviceStatusHelper.HasStatus(mInfo, mInfo.Device.ToolId.Value, ToolControlSystem.Enums.ToolStatuses.Offline))
+			if (GuiShared.DeviceStatusHelper.HasStatus(mInfo, mInfo.Device.ToolId.Value, ToolControlSystem.Enums.ToolStatuses.DeviceOffline))
 			{
 				ProcessOfflineState(ToolControlSystem.Enums.ConditionCodes.LmdToolsAreOffline);
 				return;

@@ -49,12 +49,12 @@ namespace ToolControlDevice.ServiceInterface
         {
             var cache = new ToolDisplayCache(dbConnection, udfCache);
             var tools = new WcfToolDisplayGetter(dbConnection, udfCache, cache.StatusTypes.ToList()).GetAll();
-            // A kit is a KeepOut tool; pocketed kits are exported one file per pocket, keyed by
+            // A kit is a Kit tool; pocketed kits are exported one file per pocket, keyed by
             // drawer and foam s-number.
-            var kitsInPockets = tools.Where(t => t.MasterTool.IssueBehavior == ToolControlSystem.Enums.IssueBehavior.KeepOut && t.Tool.PocketID != null).ToList();
-            // Only top-level pocketless kits are taken here; nested KeepOut kits are reached
+            var kitsInPockets = tools.Where(t => t.MasterTool.IssueBehavior == ToolControlSystem.Enums.IssueBehavior.Kit && t.Tool.PocketID != null).ToList();
+            // Only top-level pocketless kits are taken here; nested kits are reached
             // through their parents' children.
-            var kitsWithoutPockets = tools.Where(t => t.MasterTool.IssueBehavior == ToolControlSystem.Enums.IssueBehavior.KeepOut && t.Tool.PocketID == null && t.Tool.ParentToolID == null).ToList();
+            var kitsWithoutPockets = tools.Where(t => t.MasterTool.IssueBehavior == ToolControlSystem.Enums.IssueBehavior.Kit && t.Tool.PocketID == null && t.Tool.ParentToolID == null).ToList();
             var childTools = tools.Where(c => c.Tool.ParentToolID != null).ToList();
 
             var kitChildrenGetter = new WcfToolsParentChildGetter(dbConnection);
@@ -83,7 +83,7 @@ namespace ToolControlDevice.ServiceInterface
                         cache
                      ));
 
-                    if (childWcfTool.MasterTool.IssueBehavior == ToolControlSystem.Enums.IssueBehavior.KeepOut)
+                    if (childWcfTool.MasterTool.IssueBehavior == ToolControlSystem.Enums.IssueBehavior.Kit)
                     {
                         AddKitChildrenToList(childList, childWcfTool.Tool.ID);
                     }

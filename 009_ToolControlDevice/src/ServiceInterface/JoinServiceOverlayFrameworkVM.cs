@@ -80,10 +80,10 @@ namespace ToolControlDevice.ServiceInterface
                 case ToolControlSystem.Enums.LocationTypes.RotaryTambour: return new RotaryTambourJoinServiceBGW(info, deviceSerialNumber, joinInfo, restartRequired);
                 // These location types are never devices that can join, so they throw
                 // NotSupportedException.
-                case ToolControlSystem.Enums.LocationTypes.None:
-                case ToolControlSystem.Enums.LocationTypes.SERVER:
-                case ToolControlSystem.Enums.LocationTypes.TEST:
-                case ToolControlSystem.Enums.LocationTypes.INVENTORY:
+                case ToolControlSystem.Enums.LocationTypes.OrgLocation:
+                case ToolControlSystem.Enums.LocationTypes.WorkLocation:
+                case ToolControlSystem.Enums.LocationTypes.ToolCribSub:
+                case ToolControlSystem.Enums.LocationTypes.KeylessEntry:
                     throw new NotSupportedException(info.DeviceLocation.LocationType.ToString());
                 default: throw new NotImplementedException(info.DeviceLocation.LocationType.ToString());
             }

@@ -217,12 +217,12 @@ namespace ToolControlDevice.StateManagers
 
                 // check for locked state
                 bool hasAlertError = result.Condition != ConditionCodes.Success;
-                DeviceStatusHelper.UpdateDeviceStatusState(hasAlertError, ToolStatuses.DeviceStatus_IsAlerted,
+                DeviceStatusHelper.UpdateDeviceStatusState(hasAlertError, ToolStatuses.DeviceHardwareError,
                     mDeviceInfo, mDeviceInfo.Device.ToolId.Value, false, hasAlertError ? result.ShortDisplay : null);
 
                 if (result.Condition == ConditionCodes.Success)
                 {
-                    DeviceStatusHelper.UpdateDeviceStatusState(false, ToolStatuses.DeviceStatus_InvalidConditionCode,
+                    DeviceStatusHelper.UpdateDeviceStatusState(false, ToolStatuses.DeviceHardwareError,
                         mDeviceInfo, mDeviceInfo.Device.ToolId.Value, true);
 
                     if (!mDeviceInfo.DeviceParameters.Locked)
@@ -407,7 +407,7 @@ namespace ToolControlDevice.StateManagers
                                             FxLocContentVM.SetDoorBackgroundBrush(m.Module.Address, mIsAlertedColorBrush);
                                         }
                                         else if (NeedsVerification || tool
-                                                     .GetToolStatusDisplay(ToolStatuses.ToolProc_WaitingForMerge) != null)
+                                                     .GetToolStatusDisplay(ToolStatuses.NeedsVerification) != null)
                                         {
                                             hasNeedsVerify = true;
                                             FxLocContentVM.SetDoorBackgroundBrush(m.Module.Address, mNeedsVerificationColorBrush);
@@ -573,7 +573,7 @@ namespace ToolControlDevice.StateManagers
                     // UpdateDeviceStatusState returns true when the status changed; in that path
                     // the LEDs are refreshed elsewhere. The LEDs are updated here only when the
                     // status did not change, so they are not driven twice.
-                    if (!DeviceStatusHelper.UpdateDeviceStatusState(allGood, ToolStatuses.ToolProc_Delivery, mDeviceInfo, mDeviceInfo.Device.ToolId.Value, false))
+                    if (!DeviceStatusHelper.UpdateDeviceStatusState(allGood, ToolStatuses.WaitingForCourier, mDeviceInfo, mDeviceInfo.Device.ToolId.Value, false))
                     {
                         // don't requery the LEDs if the status actually changed since in the status changed
                         // path the LEDS WILL BE UPDATED.
@@ -605,7 +605,7 @@ namespace ToolControlDevice.StateManagers
                 isAlerted = isAlerted || children.Any(child => child.IsStatusAlerted);
 
                 // PBI 446652 - Also flag if any tools in the kit need verification
-                needsVerification = needsVerification || children.Any(child => child.GetToolStatusDisplay(ToolStatuses.ToolProc_WaitingForMerge) != null);
+                needsVerification = needsVerification || children.Any(child => child.GetToolStatusDisplay(ToolStatuses.NeedsVerification) != null);
                 foreach (ToolDisplay child in children)
                 {
                     // The walk stops early once both flags are set, because nothing deeper can

@@ -1064,11 +1064,11 @@ namespace ToolControlDevice.StateManagers
         // Admin Panel hotlinks to the dashboard via path navigation
         private void OnHotLinkRequestEvent(HotLinkNavigationInfo target)
         {
-            if (target.Type == HotLinkTargetTypes.Dashboard && WidgetManager != null)
+            if (target.Type == HotLinkTargetTypes.DashboardTab && WidgetManager != null)
             {
                 WidgetManager.ExecuteHotLink(target);
                 mDeviceInfo.CloseAllOverlays(
-                    OverlayFinishTypes.CloseForStateTransition);
+                    OverlayFinishTypes.HardCancel);
             }
         }
 

@@ -143,7 +143,7 @@ namespace ToolControlDevice.ToolCrib
 					toolResponsibilityVM.HandleChildrenWhenParentChanges(mTool);
 					// The whole reloaded list is committed, not only mTool, and an empty list is
 					// passed as the second argument.
-					new ToolCribTransactionCommitProcess(allTools.ToList(), new List<IToolDisplay>(), mDeviceInfo, mDeviceInfo.DeviceLocation.Id, mDeviceInfo.CurrentEmployee, mDeviceInfo.DeviceConfig, null, null).Start(OnTransactionProcessCompleted, OverlayFinishTypes.SaveOrExit);
+					new ToolCribTransactionCommitProcess(allTools.ToList(), new List<IToolDisplay>(), mDeviceInfo, mDeviceInfo.DeviceLocation.Id, mDeviceInfo.CurrentEmployee, mDeviceInfo.DeviceConfig, null, null).Start(OnTransactionProcessCompleted, OverlayFinishTypes.Continue);
 				},
 				OnFinished);
 		}

@@ -105,7 +105,7 @@ namespace ToolControlDevice.ToolCrib
         private void ForceLogout()
         {
             var info = mInfo as IDeviceInfo;
-            info?.CloseAllOverlays(OverlayFinishTypes.LogOut);
+            info?.CloseAllOverlays(OverlayFinishTypes.HardCancel);
 
             // Commits the session as a forced logout, whether the trigger was a timeout or a badge
             // scan. Overlays are closed first so none stays over the next screen.

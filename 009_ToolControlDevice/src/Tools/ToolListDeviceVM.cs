@@ -108,7 +108,7 @@ namespace ToolControlDevice.Tools
 		{
 			// On-demand verification is only requested at lockers; other station types do nothing
 			// here.
-			if (mDeviceInfo.DeviceLocation.LocationType == LocationTypes.Locker)
+			if (mDeviceInfo.DeviceLocation.LocationType == LocationTypes.RfidCabinet)
 			{
 				mInfo.EventManager.GetEvent<OnDemandConfirmVerificationRequestEvent>()
 					.Publish(new Tuple<List<ToolDisplay>, int?, Action<List<VerificationRequest>>>(VerificationOnDemandCandidates().ToList(), GetShownEmployeeId(), HandleOnDemandConfirmVerificationResults));
@@ -187,7 +187,7 @@ namespace ToolControlDevice.Tools
 		protected override void LaunchConfirmVerifyWizard()
 		{
 			// Toolbox stations never open the wizard; pending drawers are counted instead.
-			if (mDeviceInfo.DeviceLocation.LocationType != LocationTypes.Toolbox)
+			if (mDeviceInfo.DeviceLocation.LocationType != LocationTypes.OpticalToolBox)
 			{
 				base.LaunchConfirmVerifyWizard();
 			}
@@ -209,7 +209,7 @@ namespace ToolControlDevice.Tools
 		{
 			return mAlternativeNeedsConfirmCount + Tools.Where(t =>
 			{
-				var ts = t.GetToolStatusDisplay(ToolStatuses.Active);
+				var ts = t.GetToolStatusDisplay(ToolStatuses.NeedsVerification);
 				// A null employee id counts active tools for every employee.
 				return ts?.IsActive == true && (employeeId == null || employeeId.Equals(ts?.ToolStatus.EmployeeID));
 			}).Concat(VerificationOnDemandCandidates(employeeId)).Select(t =>t.Id).Distinct().Count();
@@ -226,7 +226,7 @@ namespace ToolControlDevice.Tools
 		{
 			switch (locationType)
 			{
-				case LocationTypes.Toolbox:
+				case LocationTypes.OpticalToolBox:
 				{
 					// Preverify return candidates need a logged-in user and pocket info;
 					// previously declined issues or returns qualify regardless.
@@ -234,22 +234,22 @@ namespace ToolControlDevice.Tools
                         || t.IsVerificationPreviouslyDeclinedIssueCandidate(targetEmployeeId)
                         || t.IsVerificationPreviouslyDeclinedReturnCandidate(targetEmployeeId));
 				}
-				case LocationTypes.Locker:
+				case LocationTypes.RfidCabinet:
 				{
 					return allTools.OnDemandVerificationCandidates_Locker(targetEmployeeId, isEmployeeLoggedIn, preVerifiedToolIdList, pendingReturnsForOtherUsersRequiringVerificationIdList);
 				}
-				case LocationTypes.ChargingStation:
-				case LocationTypes.InventoryCart:
-				case LocationTypes.InventoryLocation:
+				case LocationTypes.LockerHub:
+				case LocationTypes.Portal:
+				case LocationTypes.RotaryTambour:
 				{
 					// These station types have no on-demand verification.
 					return new List<ToolDisplay>();
 				}
-				case LocationTypes.Crib:
-				case LocationTypes.Other:
-				case LocationTypes.KitCart:
-				case LocationTypes.KitRoom:
-				case LocationTypes.Lab:
+				case LocationTypes.OrgLocation:
+				case LocationTypes.WorkLocation:
+				case LocationTypes.ToolCrib:
+				case LocationTypes.ToolCribSub:
+				case LocationTypes.KeylessEntry:
 				{
 					// Listed types are rejected on purpose; any type not listed falls to the
 					// default and throws NotImplementedException.

@@ -233,26 +233,26 @@ namespace ToolControlGUI.Dashboard
     }
 
     /// <summary>
-    /// configSetting is used only by the custom report tile, as its report id. Standard report
+    /// configSetting is used only by the custom report tile, as its report id. Device tool status
     /// tiles are rejected, and unknown types throw.
     /// </summary>
     public virtual AbstractDashboardWidget MakeCustomWidget(ToolControlSystem.Enums.DashboardWidgetTypes widgetType, int? currentLocationIdOverride, int configSetting)
     {
       switch (widgetType)
       {
-        case ToolControlSystem.Enums.DashboardWidgetTypes.DevicesWithIssuedTools:
+        case ToolControlSystem.Enums.DashboardWidgetTypes.DeviceIssuedToolsBarGraph:
           return new DevicesWithIssuedToolsVM(mInfo, currentLocationIdOverride);
-        case ToolControlSystem.Enums.DashboardWidgetTypes.DeviceStatus:
+        case ToolControlSystem.Enums.DashboardWidgetTypes.DeviceStatusList:
           return new DeviceStatusListVM(mInfo, currentLocationIdOverride);
-        case ToolControlSystem.Enums.DashboardWidgetTypes.EmployeesWithIssuedTools:
+        case ToolControlSystem.Enums.DashboardWidgetTypes.EmployeeIssuedToolsBarGraph:
           return new EmployeesWithIssuedToolsVM(mInfo, currentLocationIdOverride);
         case ToolControlSystem.Enums.DashboardWidgetTypes.RecentEvents:
           return new RecentEventsWidgetVM(mInfo, currentLocationIdOverride);
         case ToolControlSystem.Enums.DashboardWidgetTypes.SystemStatus:
           return new SystemStatusWidgetVM(mInfo, currentLocationIdOverride);
-        case ToolControlSystem.Enums.DashboardWidgetTypes.WorkLocationsWithIssuedTools:
+        case ToolControlSystem.Enums.DashboardWidgetTypes.WorkLocationsIssuedToolsBarGraph:
           return new WorkLocationsWithIssuedToolsVM(mInfo, currentLocationIdOverride);
-        case ToolControlSystem.Enums.DashboardWidgetTypes.WorkLocationStatus:
+        case ToolControlSystem.Enums.DashboardWidgetTypes.WorkLocationStatusList:
           // On a device GUI with no override, the work location status list is rooted at the root
           // location instead of following the current location.
           int? retLocId = currentLocationIdOverride;
@@ -263,7 +263,7 @@ namespace ToolControlGUI.Dashboard
           return new WorkLocationStatusListVM(mInfo, retLocId);
         case ToolControlSystem.Enums.DashboardWidgetTypes.CustomReport:
           return new CustomReportWidget(mInfo, currentLocationIdOverride, configSetting);
-        case ToolControlSystem.Enums.DashboardWidgetTypes.StandardReport:
+        case ToolControlSystem.Enums.DashboardWidgetTypes.DeviceToolStatus:
           throw new NotSupportedException(widgetType.ToString());
         default:
           throw new NotImplementedException(widgetType.ToString());
@@ -278,18 +278,18 @@ namespace ToolControlGUI.Dashboard
     {
       switch (widgetType)
       {
-        case ToolControlSystem.Enums.DashboardWidgetTypes.None:
-        case ToolControlSystem.Enums.DashboardWidgetTypes.DevicesWithIssuedTools:
-        case ToolControlSystem.Enums.DashboardWidgetTypes.DeviceStatus:
-        case ToolControlSystem.Enums.DashboardWidgetTypes.EmployeesWithIssuedTools:
+        case ToolControlSystem.Enums.DashboardWidgetTypes.Undefined:
+        case ToolControlSystem.Enums.DashboardWidgetTypes.DeviceIssuedToolsBarGraph:
+        case ToolControlSystem.Enums.DashboardWidgetTypes.DeviceStatusList:
+        case ToolControlSystem.Enums.DashboardWidgetTypes.EmployeeIssuedToolsBarGraph:
         case ToolControlSystem.Enums.DashboardWidgetTypes.RecentEvents:
         case ToolControlSystem.Enums.DashboardWidgetTypes.SystemStatus:
-        case ToolControlSystem.Enums.DashboardWidgetTypes.WorkLocationsWithIssuedTools:
-        case ToolControlSystem.Enums.DashboardWidgetTypes.WorkLocationStatus:
+        case ToolControlSystem.Enums.DashboardWidgetTypes.WorkLocationsIssuedToolsBarGraph:
+        case ToolControlSystem.Enums.DashboardWidgetTypes.WorkLocationStatusList:
           return false;
         case ToolControlSystem.Enums.DashboardWidgetTypes.CustomReport:
           return true;
-        case ToolControlSystem.Enums.DashboardWidgetTypes.StandardReport:
+        case ToolControlSystem.Enums.DashboardWidgetTypes.DeviceToolStatus:
           return false;
         default:
           throw new NotImplementedException($"{nameof(NewWidgetRequiresConfiguration)} not implemented for {widgetType}");

@@ -1103,7 +1103,7 @@ namespace ToolControlGUI.Diagnostics
         {
             Common.Log.Write("User input");
 
-            this.FinishType = OverlayFinishTypes.Cancelled;
+            this.FinishType = OverlayFinishTypes.UserCancel;
             this.m_Cancelled = true;
             this.ProgressLog = string.Concat(GUIStrings.Cancelled);
             new MessageOverlayVM(GUIStrings.Cancelled, this.mInfo)

@@ -204,11 +204,11 @@ namespace ToolControlGUI.History
 
                 var deviceId = selectedEvent.Items[EventLogIds.EventLogIdColumns.DeviceID];
 
-                // Drawer images need a panel, a person and a device whose location is a physical
-                // metered station. Only the location type decides between this branch and the
+                // Drawer images need a panel, a person and a device whose location is an optical
+                // toolbox. Only the location type decides between this branch and the
                 // tambour branch.
                 if (selectedEvent.Items[EventLogIds.EventLogIdColumns.Drawer] > 0 && selectedEvent.Items[EventLogIds.EventLogIdColumns.EmployeeID] != null && deviceId != null &&
-                    GetDeviceLocation(deviceId.Value)?.LocationType == LocationTypes.PhysicalMeteredStation)
+                    GetDeviceLocation(deviceId.Value)?.LocationType == LocationTypes.OpticalToolBox)
                 {
                     ShowEventImage = false;
                     EventImageSource = null;
@@ -279,7 +279,7 @@ namespace ToolControlGUI.History
                          selectedEvent.Items[EventLogIds.EventLogIdColumns.ActionID] == (int)LogActions.ToolCharged ||
                          selectedEvent.Items[EventLogIds.EventLogIdColumns.ActionID] == (int)LogActions.ToolAssignmentActionTimeout) &&
                          selectedEvent.ToolID != null && deviceId != null &&
-                         GetDeviceLocation(deviceId.Value)?.LocationType == LocationTypes.Tambour)
+                         GetDeviceLocation(deviceId.Value)?.LocationType == LocationTypes.RotaryTambour)
                 {
                     ShowEventImage = false;
                     EventImageSource = null;

@@ -11,7 +11,7 @@ namespace ToolControlGUI.Locations
 		/// <summary>
 		/// Root is the fallback when no location is selected or the selection is cleared.
 		/// </summary>
-		LocationTypes mLocationType = LocationTypes.Root;
+		LocationTypes mLocationType = LocationTypes.OrgLocation;
 		public override Permissions EditPermission => mLocationType.GetCanEditInfoPermission();
 
 		public LocationAttachmentsVM(IDisplayManagerInfo info) : base(info, WcfAttachmentInfoTransferRequest.ObjectTypes.Location, false) { }
@@ -43,7 +43,7 @@ namespace ToolControlGUI.Locations
 		public void SelectedObjectChanged(LocationTreeDisplay selectedObject)
 		{
 			// A null selection resets the type to Root.
-			mLocationType = selectedObject?.LocationType ?? LocationTypes.Root;
+			mLocationType = selectedObject?.LocationType ?? LocationTypes.OrgLocation;
 		}
 	}
 }

@@ -144,7 +144,7 @@ namespace ToolControlGUI.Locations
 				{
 					List<LocationTypes> deviceTypes = new WcfDeviceGetter(conn).GetAll().Select(d => SerialNumberValidator.GetDeviceInfoFromSerialNumber(d.SerialNumber).Type).Distinct().ToList();
 					ShowRotaryTambourOptions = deviceTypes.Any(dt => dt == LocationTypes.RotaryTambour);
-					ShowKeylessEntryOptions = deviceTypes.Any(dt => dt == LocationTypes.KEYLESSENTRYCABINET);
+					ShowKeylessEntryOptions = deviceTypes.Any(dt => dt == LocationTypes.KeylessEntry);
 				}
 
 				WcfLocation selected = new WcfLocationGetter(conn).GetByPrimaryKey(id);
@@ -262,16 +262,16 @@ namespace ToolControlGUI.Locations
 		{
 			switch (locType)
 			{
-				case LocationTypes.CONFIG:
+				case LocationTypes.OrgLocation:
 					return Permissions.EditCompanyConfiguration;
-				case LocationTypes.TOOLORGANIZER:
-				case LocationTypes.KEYLESSENTRYCABINET:
+				case LocationTypes.OpticalToolBox:
+				case LocationTypes.KeylessEntry:
 				case LocationTypes.RotaryTambour:
-				case LocationTypes.POWERSERVER:
-				case LocationTypes.STACK:
-				case LocationTypes.TOOLBOARD:
-				case LocationTypes.SINGLEDRAWER:
-				case LocationTypes.TOOLCART:
+				case LocationTypes.WorkLocation:
+				case LocationTypes.LockerHub:
+				case LocationTypes.Portal:
+				case LocationTypes.RfidCabinet:
+				case LocationTypes.ToolCribSub:
 					return Permissions.EditWorkArea;
 				case LocationTypes.ToolCrib:
 					return Permissions.EditToolCrib;

@@ -215,23 +215,23 @@ namespace ToolControlGUI.Locations {
         }
 
         /// <summary>
-        /// Only Robot locations can allow tag editing, and only with EditTag. Any location type not
+        /// Only RfidCabinet locations can allow tag editing, and only with EditTag. Any location type not
         /// listed throws, so a new LocationTypes value must be added here and in
         /// GetNewHomeLocationPickerVM.
         /// </summary>
         public static bool GetCanEditTag(LocationTypes locType, bool[] permissions) {
             switch (locType) {
-                case LocationTypes.Company:
-                case LocationTypes.Department:
+                case LocationTypes.OrgLocation:
+                case LocationTypes.WorkLocation:
                 case LocationTypes.ToolCrib:
                 case LocationTypes.ToolCribSub:
-                case LocationTypes.Subdepartment:
-                case LocationTypes.CribStockLocation:
-                case LocationTypes.ManufacturingLine:
-                case LocationTypes.MachineTool:
-                case LocationTypes.Employee:
+                case LocationTypes.OpticalToolBox:
+                case LocationTypes.LockerHub:
+                case LocationTypes.Portal:
+                case LocationTypes.KeylessEntry:
+                case LocationTypes.RotaryTambour:
                     return false;
-                case LocationTypes.Robot:
+                case LocationTypes.RfidCabinet:
                     return permissions[(int)Permissions.EditTag];
                 default:
                     throw new NotImplementedException($"Location type {locType} not implemented");
@@ -393,15 +393,15 @@ namespace ToolControlGUI.Locations {
             switch (locationType) {
                 case LocationTypes.ToolCribSub:
                     return new ToolCribSubHomeLocationChangePickerOverlayVM(info, requiredPermission, GUIStrings.SelectHomeLocation, currentHomeLocationId, locationId == -1 ? currentHomeLocationId : locationId, locationId == -1, selectedCallback);
-                case LocationTypes.Company:
-                case LocationTypes.Department:
+                case LocationTypes.OrgLocation:
+                case LocationTypes.WorkLocation:
                 case LocationTypes.ToolCrib:
-                case LocationTypes.Subdepartment:
-                case LocationTypes.CribStockLocation:
-                case LocationTypes.ManufacturingLine:
-                case LocationTypes.MachineTool:
-                case LocationTypes.Employee:
-                case LocationTypes.Robot:
+                case LocationTypes.OpticalToolBox:
+                case LocationTypes.LockerHub:
+                case LocationTypes.Portal:
+                case LocationTypes.KeylessEntry:
+                case LocationTypes.RotaryTambour:
+                case LocationTypes.RfidCabinet:
                     return new LocationTreePickerOverlayVM(info, requiredPermission, GUIStrings.SelectHomeLocation, currentHomeLocationId, locationId, selectedCallback, false);
                 default:
                     throw new NotImplementedException($"location type {locationType} not implemented");

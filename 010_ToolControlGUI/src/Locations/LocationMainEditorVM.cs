@@ -258,37 +258,37 @@ namespace ToolControlGUI.Locations
             var toReturn = new List<LocationTypes>();
 
             var treeDb = new Database.Update.LocationTreeDb(dbConnection);
-            // Workplace parents can yield zero, one or two types depending on the two permission
+            // OrgLocation parents can yield zero, one or two types depending on the two permission
             // checks; every other known type yields at most one, and an unknown type throws.
             switch (locType)
             {
                 case LocationTypes.ToolCrib:
-                case LocationTypes.Group:
-                case LocationTypes.ToolCabinet:
+                case LocationTypes.ToolCribSub:
+                case LocationTypes.Portal:
                     if (treeDb.PermissionCheck(employeeId, locationId, Permissions.CreateGroup))
                     {
-                        // Groups can be made inside these locations, depending on the permission.
-                        toReturn.Add(LocationTypes.Group);
+                        // Sub-cribs can be made inside these locations, depending on the permission.
+                        toReturn.Add(LocationTypes.ToolCribSub);
                     }
                     break;
-                case LocationTypes.Workplace:
+                case LocationTypes.OrgLocation:
                     if (treeDb.PermissionCheck(employeeId, locationId, Permissions.CreateOrgLocation))
                     {
-                        // Org location with create permission.
-                        toReturn.Add(LocationTypes.Organization);
+                        // Work location with create permission.
+                        toReturn.Add(LocationTypes.WorkLocation);
                     }
                     if (treeDb.PermissionCheck(employeeId, locationId, Permissions.CreateWorkplace))
                     {
-                        // Workplace location with create permission.
-                        toReturn.Add(LocationTypes.Workplace);
+                        // Org location with create permission.
+                        toReturn.Add(LocationTypes.OrgLocation);
                     }
                     break;
-                case LocationTypes.Organization:
+                case LocationTypes.WorkLocation:
                 case LocationTypes.OpticalToolBox:
-                case LocationTypes.Tool:
-                case LocationTypes.CoQOptical:
-                case LocationTypes.Device:
-                case LocationTypes.ToolDrawer:
+                case LocationTypes.RfidCabinet:
+                case LocationTypes.LockerHub:
+                case LocationTypes.KeylessEntry:
+                case LocationTypes.RotaryTambour:
                     break;
                 default:
                     throw new NotImplementedException(locType.ToString());
@@ -336,10 +336,10 @@ namespace ToolControlGUI.Locations
             }
             else if (possibleCreateTypes.Count == 2)
             {
-                // Two types are only ever returned for a Workplace parent, as Organization and
-                // Workplace, so the dialog maps true to Workplace and false to Organization.
+                // Two types are only ever returned for an OrgLocation parent, as WorkLocation and
+                // OrgLocation, so the dialog maps true to OrgLocation and false to WorkLocation.
                 new DialogOverlayVM(LocalizedText.GUIStrings.NewItemTypeSelectPrompt, Info,
-                    x => OnLocationTypePicked(x ? LocationTypes.Workplace : LocationTypes.Organization,
+                    x => OnLocationTypePicked(x ? LocationTypes.OrgLocation : LocationTypes.WorkLocation,
                     previouslySelectedItemId.Value, OnCreateNewResult),
                     LocalizedEnums.EnumStrings.LocationTypes_OrgLocation,
                     LocalizedEnums.EnumStrings.LocationTypes_WorkLocation).Launch();
@@ -426,24 +426,24 @@ namespace ToolControlGUI.Locations
 
 
         /// <summary>
-        /// Organization and Device locations hide the audit and quantity tabs; an unknown type
+        /// Work locations and keyless entries hide the audit and quantity tabs; an unknown type
         /// throws.
         /// </summary>
         public static bool GetShowAuditAndQtyTabsForLocationType(LocationTypes locType)
         {
             switch (locType)
             {
-                case LocationTypes.Organization:
-                case LocationTypes.Device:
+                case LocationTypes.WorkLocation:
+                case LocationTypes.KeylessEntry:
                     return false;
-                case LocationTypes.Group:
-                case LocationTypes.Tool:
-                case LocationTypes.CoQOptical:
+                case LocationTypes.ToolCribSub:
+                case LocationTypes.RfidCabinet:
+                case LocationTypes.LockerHub:
                 case LocationTypes.OpticalToolBox:
                 case LocationTypes.ToolCrib:
-                case LocationTypes.ToolCabinet:
-                case LocationTypes.ToolDrawer:
-                case LocationTypes.Workplace:
+                case LocationTypes.Portal:
+                case LocationTypes.RotaryTambour:
+                case LocationTypes.OrgLocation:
                     return true;
                 default:
                     throw new NotImplementedException(locType.ToString());
@@ -457,18 +457,18 @@ namespace ToolControlGUI.Locations
         {
             switch (locType)
             {
-                case LocationTypes.Group:
-                case LocationTypes.Organization:
-                case LocationTypes.Workplace:
-                case LocationTypes.Device:
+                case LocationTypes.ToolCribSub:
+                case LocationTypes.WorkLocation:
+                case LocationTypes.OrgLocation:
+                case LocationTypes.KeylessEntry:
                     return string.Empty;
                 case LocationTypes.OpticalToolBox:
                     return $"{LocalizedText.GUIStrings.Import}: {LocalizedText.GUIStrings.FoamFile}";
-                case LocationTypes.Tool:
-                case LocationTypes.CoQOptical:
+                case LocationTypes.RfidCabinet:
+                case LocationTypes.LockerHub:
                 case LocationTypes.ToolCrib:
-                case LocationTypes.ToolCabinet:
-                case LocationTypes.ToolDrawer:
+                case LocationTypes.Portal:
+                case LocationTypes.RotaryTambour:
                     return $"{LocalizedText.GUIStrings.Import}: {LocalizedText.GUIStrings.Tools}";
                 default:
                     throw new NotImplementedException(locType.ToString());
@@ -538,12 +538,12 @@ namespace ToolControlGUI.Locations
         private void InventoryDisplayRefreshForChangedSelection(int locationId, LocationTypes locationType)
         {
             // The inventory shows only for locations that can hold tools, and then only on the
-            // local client, on the device location the client was opened in, or on a Group whose
+            // local client, on the device location the client was opened in, or on a sub-crib whose
             // device ancestor is that device.
             ShowInventoryDisplay = locationType.IsValidToolHome() && (
                 Info.GuiType == GuiTypes.ToolCrib // if it's the local gui
                 || Info.EventInfo?.DeviceLocationId == locationId // or the location we opened in is this location
-                || (locationType == LocationTypes.Group && LocationIdIsChildOfId(locationId, Info.EventInfo?.DeviceLocationId ?? -2))); // or its a group and this is a child group
+                || (locationType == LocationTypes.ToolCribSub && LocationIdIsChildOfId(locationId, Info.EventInfo?.DeviceLocationId ?? -2))); // or its a group and this is a child group
             // Data is only fetched while the tab is visible and selected; otherwise it is cleared
             // so stale rows from the last location are not shown.
             if (InventoryTabSelected && ShowInventoryDisplay)

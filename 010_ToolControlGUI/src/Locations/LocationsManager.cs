@@ -549,7 +549,7 @@ namespace ToolControlGUI.Locations
                                                                         HandlerType.DisplayOverlay),
                                     0, false).Launch();
             }
-            else if (location.LocationType == LocationTypes.SubLocation)
+            else if (location.LocationType == LocationTypes.ToolCribSub)
             {
                 var tools = new List<WcfTool>();
                 using (DbConnection connection = Database.DalFactory.GetDbConnection(mInfo.DbConnectionString))

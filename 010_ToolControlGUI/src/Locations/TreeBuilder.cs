@@ -144,7 +144,7 @@ namespace ToolControlGUI.Locations
                         if (currentParent.Id != relation.ParentId)
                             break;
 
-                        if (relation.LocationType == LocationTypes.ASSIGNMENT || relation.LocationType == LocationTypes.Root)
+                        if (relation.LocationType == LocationTypes.WorkLocation || relation.LocationType == LocationTypes.OrgLocation)
                         {
                             relation.Enabled = true;
                             nodes.Add(relation);
@@ -168,14 +168,14 @@ namespace ToolControlGUI.Locations
                         parents.Add(relation);
                         if (!currentParent.Enabled && relation.Enabled)
                         {
-                            if (relation.LocationType == LocationTypes.Root)
+                            if (relation.LocationType == LocationTypes.OrgLocation)
                             {
                                 // Marking the parent enabled makes later siblings pass the enabled
                                 // check above, so the parent is added at most once.
                                 currentParent.Enabled = true;
                                 nodes.Add(currentParent);
                             }
-                            else if (relation.LocationType == LocationTypes.ASSIGNMENT)
+                            else if (relation.LocationType == LocationTypes.WorkLocation)
                             {
                                 nodes.Add(relation);
                             }

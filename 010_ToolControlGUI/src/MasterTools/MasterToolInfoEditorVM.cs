@@ -264,7 +264,7 @@ namespace ToolControlGUI.MasterTools
          ApplyPermissions(permissions);
          // Id -1 marks a record not yet stored. New tools require a unit to be selected at issue
          // by default.
-         var resultWcfMasterTool = new WcfMasterTool{Id = -1, IssueBehavior = IssueBehavior.RequireUnitSelection};
+         var resultWcfMasterTool = new WcfMasterTool{Id = -1, IssueBehavior = IssueBehavior.Durable};
          resultWcfMasterTool.UserDefinedFields = GetUdfDefaultsForNewObject();
          var result =  resultWcfMasterTool;
          RefreshDisplay(result);

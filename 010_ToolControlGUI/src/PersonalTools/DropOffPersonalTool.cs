@@ -60,9 +60,9 @@ namespace ToolControlGUI.PersonalTools
                 var buildingBlocks = false;
                 var defectiveMaterial = false;
                 // Broken maps to the needs-repair flag.
-                var needsRepair = PersonalTool.Statuses.Any(s => s == ToolStatuses.Broken);
-                var badlySharpened = PersonalTool.Statuses.Any(s => s == ToolStatuses.BadlySharpened);
-                var damaged = PersonalTool.Statuses.Any(s => s == ToolStatuses.Damaged);
+                var needsRepair = PersonalTool.Statuses.Any(s => s == ToolStatuses.RepairRequested);
+                var badlySharpened = PersonalTool.Statuses.Any(s => s == ToolStatuses.InspectionRequested);
+                var damaged = PersonalTool.Statuses.Any(s => s == ToolStatuses.ReplacementRequested);
 
                 return ConditionViewHelper.UpdateConditionView(needsSharpening, stretched, missingTip, brokenTip,
                                                                buildingBlocks, defectiveMaterial,

@@ -139,7 +139,7 @@ namespace ToolControlGUI.Reports
                ThreadHelper.BackgroundTaskWithExceptionLoggingAsync(
                   () =>
                   {
-                     HardCancel(OverlayFinishTypes.Cancel);
+                     HardCancel(OverlayFinishTypes.UserCancel);
                   });
                return;
             }

@@ -289,14 +289,14 @@ namespace ToolControlGUI.Shared
             {
                 case GuiTypes.Portal:
                 case GuiTypes.RotaryTambour:
-                    // Widgets are given as type, column, row, width and height. Users covers
-                    // columns 0-7 and rows 0-11; Instruction and LocationOrganizer share rows
+                    // Widgets are given as type, column, row, width and height. DeviceToolStatus covers
+                    // columns 0-7 and rows 0-11; SystemStatus and RecentEvents share rows
                     // 12-15 with widths 3 and 5, filling 8 columns.
                     return new List<CustomDashboardWidget>
                     {
-                        new CustomDashboardWidget(DashboardWidgetTypes.Users, 0, 0, 8, 12),
-                        new CustomDashboardWidget(DashboardWidgetTypes.Instruction, 0, 12, 3, 4),
-                        new CustomDashboardWidget(DashboardWidgetTypes.LocationOrganizer, 3, 12, 5, 4),
+                        new CustomDashboardWidget(DashboardWidgetTypes.DeviceToolStatus, 0, 0, 8, 12),
+                        new CustomDashboardWidget(DashboardWidgetTypes.SystemStatus, 0, 12, 3, 4),
+                        new CustomDashboardWidget(DashboardWidgetTypes.RecentEvents, 3, 12, 5, 4),
                     };
                 case GuiTypes.AdminClient:
                 case GuiTypes.ToolCrib:
@@ -304,13 +304,13 @@ namespace ToolControlGUI.Shared
                     // second 3+3+3+7, each totalling 16.
                     return new List<CustomDashboardWidget>
                     {
-                        new CustomDashboardWidget(DashboardWidgetTypes.Tools, 0, 0, 4, 4),
-                        new CustomDashboardWidget(DashboardWidgetTypes.Consumables, 4, 0, 6, 4),
-                        new CustomDashboardWidget(DashboardWidgetTypes.Storage, 10, 0, 6, 4),
-                        new CustomDashboardWidget(DashboardWidgetTypes.Instruction, 0, 4, 3, 4),
-                        new CustomDashboardWidget(DashboardWidgetTypes.Denied, 3, 4, 3, 4),
-                        new CustomDashboardWidget(DashboardWidgetTypes.Missing, 6, 4, 3, 4),
-                        new CustomDashboardWidget(DashboardWidgetTypes.LocationOrganizer, 9, 4, 7, 4),
+                        new CustomDashboardWidget(DashboardWidgetTypes.DeviceStatusList, 0, 0, 4, 4),
+                        new CustomDashboardWidget(DashboardWidgetTypes.EmployeeIssuedToolsBarGraph, 4, 0, 6, 4),
+                        new CustomDashboardWidget(DashboardWidgetTypes.WorkLocationsIssuedToolsBarGraph, 10, 0, 6, 4),
+                        new CustomDashboardWidget(DashboardWidgetTypes.SystemStatus, 0, 4, 3, 4),
+                        new CustomDashboardWidget(DashboardWidgetTypes.WorkLocationStatusList, 3, 4, 3, 4),
+                        new CustomDashboardWidget(DashboardWidgetTypes.DeviceIssuedToolsBarGraph, 6, 4, 3, 4),
+                        new CustomDashboardWidget(DashboardWidgetTypes.RecentEvents, 9, 4, 7, 4),
                     };
                 case GuiTypes.Device:
                 case GuiTypes.LockerHub:

@@ -114,7 +114,7 @@ namespace ToolControlGUI.Shared
                             case LocationHotLinkOption locationOption:
                                 // GetByPrimaryKey is called once per location option, so large
                                 // selections make one query each.
-                                locationOption.LocationType = wlUpdater.GetByPrimaryKey(option.Id)?.LocationType ?? LocationTypes.NA;
+                                locationOption.LocationType = wlUpdater.GetByPrimaryKey(option.Id)?.LocationType ?? LocationTypes.OrgLocation;
                                 break;
                         }
                     }
@@ -165,7 +165,7 @@ namespace ToolControlGUI.Shared
                                                 // The direct cast assumes that every Location option
                                                 // in these groups is a LocationHotLinkOption, which
                                                 // is the only kind given a LocationType above.
-                                                if (permMatrix[(int)Permissions.Update_location_update] && ((LocationHotLinkOption)option).LocationType == LocationTypes.Area) // Only areas are offered here
+                                                if (permMatrix[(int)Permissions.Update_location_update] && ((LocationHotLinkOption)option).LocationType == LocationTypes.WorkLocation) // Only work locations are offered here
                                                     goodHotLinks.Add(option);
                                                 break;
                                         }
@@ -286,8 +286,8 @@ namespace ToolControlGUI.Shared
                                             var employee = new WcfEmployeeGetter(dbConnection).GetByPrimaryKey(jumpTarget.Id);
                                             if (employee != null)
                                             {
-                                                furtherItems.Add(new HotLinkMenuItemVM(employee.DisplayName, HotLinkTargetTypes.Employee, jumpTarget.Id, true));
-                                                forensicItems.Add(new HotLinkMenuItemVM(employee.DisplayName, jumpTarget.Id, true, EventLogDataTypes.Employee));
+                                                furtherItems.Add(new HotLinkMenuItemVM(employee.DisplayName, HotLinkTargetTypes.EmployeesTab, jumpTarget.Id, true));
+                                                forensicItems.Add(new HotLinkMenuItemVM(employee.DisplayName, jumpTarget.Id, true, EventLogDataTypes.Employees));
                                             }
                                             break;
 
@@ -304,20 +304,20 @@ namespace ToolControlGUI.Shared
                                             var group = new WcfGroupGetter(dbConnection).GetByPrimaryKey(jumpTarget.Id);
                                             if (group != null)
                                             {
-                                                furtherItems.Add(new HotLinkMenuItemVM(group.DisplayName, HotLinkTargetTypes.Group, jumpTarget.Id, true));
-                                                forensicItems.Add(new HotLinkMenuItemVM(group.DisplayName, jumpTarget.Id, true, EventLogDataTypes.Group));
+                                                furtherItems.Add(new HotLinkMenuItemVM(group.DisplayName, HotLinkTargetTypes.GroupsTab, jumpTarget.Id, true));
+                                                forensicItems.Add(new HotLinkMenuItemVM(group.DisplayName, jumpTarget.Id, true, EventLogDataTypes.Groups));
                                             }
                                             break;
                                         case HotLinkObjectTypes.Location:
                                             var location = new WcfLocationGetter(dbConnection).GetByPrimaryKey(jumpTarget.Id);
                                             if (location != null)
                                             {
-                                                furtherItems.Add(new HotLinkMenuItemVM(location.DisplayName, HotLinkTargetTypes.Location, jumpTarget.Id, true));
+                                                furtherItems.Add(new HotLinkMenuItemVM(location.DisplayName, HotLinkTargetTypes.LocationsTab, jumpTarget.Id, true));
 
                                                 // Locations are logged under the device event type
                                                 // in the forensics list, whatever their location
                                                 // type.
-                                                forensicItems.Add(new HotLinkMenuItemVM(location.DisplayName, jumpTarget.Id, true, EventLogDataTypes.Device));
+                                                forensicItems.Add(new HotLinkMenuItemVM(location.DisplayName, jumpTarget.Id, true, EventLogDataTypes.Locations));
 
                                                 // If device, we want to add a tool menu item.
                                                 if (location.LocationType.IsDevice())
@@ -328,7 +328,7 @@ namespace ToolControlGUI.Shared
                                                     var deviceToolId = new WcfDeviceGetter(dbConnection).GetByInventoryLocationId(jumpTarget.Id)?.ToolId;
                                                     if (deviceToolId != null)
                                                     {
-                                                        furtherItems.Add(new HotLinkMenuItemVM(location.DisplayName, HotLinkTargetTypes.Tool, deviceToolId.Value, true));
+                                                        furtherItems.Add(new HotLinkMenuItemVM(location.DisplayName, HotLinkTargetTypes.ToolsTab, deviceToolId.Value, true));
 
                                                         // ALSO, add master tool item:
                                                         var masterTool = new WcfMasterToolGetter(dbConnection, info.UserDefinedFieldCache).GetByToolId(deviceToolId.Value);
@@ -352,14 +352,14 @@ namespace ToolControlGUI.Shared
                                             var toolDisplay = new WcfToolDisplayGetter(dbConnection, info.UserDefinedFieldCache, statusTypeList).GetByPrimaryKey(jumpTarget.Id);
                                             if (toolDisplay != null)
                                             {
-                                                furtherItems.Add(new HotLinkMenuItemVM(toolDisplay.MasterTool.PartNumber, HotLinkTargetTypes.Tool, toolDisplay.Tool.ID, true));
+                                                furtherItems.Add(new HotLinkMenuItemVM(toolDisplay.MasterTool.PartNumber, HotLinkTargetTypes.ToolsTab, toolDisplay.Tool.ID, true));
                                                 furtherItems.Add(new HotLinkMenuItemVM(toolDisplay.MasterTool.PartNumber, HotLinkTargetTypes.MasterTool, toolDisplay.MasterTool.Id, true));
 
                                                 // When the tool's device location is not found,
-                                                // Areas is used as the location type for the
+                                                // OrgLocation is used as the location type for the
                                                 // forensics entry. A tool with no pocket passes
                                                 // drawer -1.
-                                                var locationType = new WcfLocationGetter(dbConnection).GetByPrimaryKey(toolDisplay.Tool.DeviceLocationID)?.LocationType ?? LocationTypes.Areas;
+                                                var locationType = new WcfLocationGetter(dbConnection).GetByPrimaryKey(toolDisplay.Tool.DeviceLocationID)?.LocationType ?? LocationTypes.OrgLocation;
                                                 forensicItems.Add(new HotLinkMenuItemVM(toolDisplay.MasterTool.PartNumber, toolDisplay.Tool.ID, true, toolDisplay.Tool.DeviceLocationID, locationType, toolDisplay.Pocket?.Drawer ?? -1));
 
                                                 // For an issued tool, the jump to its holder is
@@ -372,13 +372,13 @@ namespace ToolControlGUI.Shared
                                                     if (toolDisplay.IssuedTool.Employee != null)
                                                     {
                                                         var allowJump = lt.PermissionCheck(info.CurrentEmployee.Id, toolDisplay.IssuedTool.Employee.HomeLocationId, Permissions.Conditions_employee);
-                                                        furtherItems.Add(new HotLinkMenuItemVM(toolDisplay.IssuedTool.Employee.DisplayName, HotLinkTargetTypes.Employee, toolDisplay.IssuedTool.Employee.Id, allowJump));
+                                                        furtherItems.Add(new HotLinkMenuItemVM(toolDisplay.IssuedTool.Employee.DisplayName, HotLinkTargetTypes.EmployeesTab, toolDisplay.IssuedTool.Employee.Id, allowJump));
                                                     }
 
                                                     if (toolDisplay.IssuedTool.Location != null)
                                                     {
                                                         var allowJump = lt.PermissionCheck(info.CurrentEmployee.Id, toolDisplay.IssuedTool.Location.Id, Permissions.Conditions_location);
-                                                        furtherItems.Add(new HotLinkMenuItemVM(toolDisplay.IssuedTool.Location.DisplayName, HotLinkTargetTypes.Location, toolDisplay.IssuedTool.Location.Id, allowJump));
+                                                        furtherItems.Add(new HotLinkMenuItemVM(toolDisplay.IssuedTool.Location.DisplayName, HotLinkTargetTypes.LocationsTab, toolDisplay.IssuedTool.Location.Id, allowJump));
                                                     }
                                                 }
                                                 else if (!IssueBehaviorHelper.IsDurable(toolDisplay.MasterTool.IssueBehavior)) // Only show for non durable tools.
@@ -414,7 +414,7 @@ namespace ToolControlGUI.Shared
                                                 // A personal tool entry is shown as "description -
                                                 // owner name", and only when the service lookup
                                                 // succeeds.
-                                                furtherItems.Add(new HotLinkMenuItemVM(item.Description + " - " + item.OwnerDisplayName, HotLinkTargetTypes.PersonalTool, item.Id, true));
+                                                furtherItems.Add(new HotLinkMenuItemVM(item.Description + " - " + item.OwnerDisplayName, HotLinkTargetTypes.PersonalToolsOverlay, item.Id, true));
                                             }
                                             break;
                                         case HotLinkObjectTypes.MasterPersonalTool:
@@ -497,8 +497,8 @@ namespace ToolControlGUI.Shared
                             {
                                 dbConnection.Open();
 
-                                // Delivering is only offered when the installation has an active device location.
-                                var hasDevices = new LocationDb(dbConnection, false).HasActiveLocationType(LocationTypes.Device);
+                                // Delivering is only offered when the installation has an active locker hub.
+                                var hasDevices = new LocationDb(dbConnection, false).HasActiveLocationType(LocationTypes.LockerHub);
 
                                 if (!hasDevices)
                                 {

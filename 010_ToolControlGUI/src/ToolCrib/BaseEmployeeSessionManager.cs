@@ -175,7 +175,7 @@ namespace ToolControlGUI.ToolCrib
                                                                      CommitFailedAction);
 
             // A hard cancel takes the Cancel finish path; any other call saves and exits.
-            commitProcess.Start(OnProcessorFinished, hardCancel ? OverlayFinishTypes.Cancel : OverlayFinishTypes.SaveOrExit);
+            commitProcess.Start(OnProcessorFinished, hardCancel ? OverlayFinishTypes.UserCancel : OverlayFinishTypes.Continue);
         }
 
         /// <summary>

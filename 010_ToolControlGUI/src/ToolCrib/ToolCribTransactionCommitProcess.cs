@@ -108,7 +108,7 @@ namespace ToolControlGUI.ToolCrib
         /// </summary>
         private void ProcessNextTask(OverlayFinishTypes previousFinishType = default(OverlayFinishTypes))
         {
-            if (previousFinishType == OverlayFinishTypes.Cancel && mUserCancelAbortsTransaction)
+            if (previousFinishType == OverlayFinishTypes.UserCancel && mUserCancelAbortsTransaction)
             {
                 Log.Write("User Cancelled - aborting commit");
                 mFinishedCallback?.Invoke(new CommitProcessResults() { Result = new ConditionInfo(ConditionCodes.Cancelled, ConditionLocations.ToolCribTransactionCommitProcess_LN1420) });
@@ -167,7 +167,7 @@ namespace ToolControlGUI.ToolCrib
         /// </summary>
         private void CheckForUserPrompt(OverlayFinishTypes previousFinishType)
         {
-            if (previousFinishType == OverlayFinishTypes.Cancel)
+            if (previousFinishType == OverlayFinishTypes.UserCancel)
             {
                 ProcessNextTask(previousFinishType);
                 return;
@@ -382,7 +382,7 @@ namespace ToolControlGUI.ToolCrib
                 {
                     // Without a summary screen, Right is passed on so that the end result is
                     // reported as noError.
-                    ProcessNextTask(OverlayFinishTypes.Right);
+                    ProcessNextTask(OverlayFinishTypes.Continue);
                 }
                 else
                 {
@@ -393,7 +393,7 @@ namespace ToolControlGUI.ToolCrib
                                                                           mInfo,
                                                                           mConfirmedInProcessTools,
                                                                           timeoutSeconds: 5,
-                                                                          callback: () => ProcessNextTask(OverlayFinishTypes.Right),
+                                                                          callback: () => ProcessNextTask(OverlayFinishTypes.Continue),
                                                                           printReceiptCallback: printReceiptAction)
                                          .Launch();
                 }

@@ -259,7 +259,7 @@ namespace ToolControlGUI.Tools
         {
             this.Info.EventManager.GetEvent<UserScanReceivedEvent>().Unsubscribe(OnUserScanReceived);
             this.Info.EventManager.GetEvent<UserScanIgnoreEvent>().Publish(false);
-            if ((this.ImageCaptureFrozen && (this.FinishType == OverlayFinishTypes.Approved))
+            if ((this.ImageCaptureFrozen && (this.FinishType == OverlayFinishTypes.Accept))
                 && ((mWebCam.ActiveCameraCount > 1) && (CameraPreferences.PreferredCamIndex != this.mSelectedWebCamIndex)))
             {
                 CameraPreferences.PreferredCamIndex = mSelectedWebCamIndex;
@@ -300,7 +300,7 @@ namespace ToolControlGUI.Tools
 
         protected virtual void DeclineCommandExecute()
         {
-            FinishType = OverlayFinishTypes.Declined;
+            FinishType = OverlayFinishTypes.Decline;
             this.Info.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.WarningDialog02));
             OnFinished();
         }
@@ -355,7 +355,7 @@ namespace ToolControlGUI.Tools
             {
                 if (employee.Id == Info.CurrentEmployee.Id)
                 {
-                    this.FinishType = OverlayFinishTypes.Approved;
+                    this.FinishType = OverlayFinishTypes.Accept;
                     this.OnFinished();
                     return;
                 }

@@ -115,7 +115,7 @@ namespace ToolControlGUI.Tools
 				// suppressed when this client itself asked for the transfer.
 				if (Info.GuiType.IsDevice() && selectedToolDisplay.ToolInfo.DeviceLocationID != Info.EventInfo.DeviceLocationId)
 				{
-					HardCancel(OverlayFinishTypes.Cancel);
+					HardCancel(OverlayFinishTypes.UserCancel);
 
 					// If the tool transferred event was already posted, then we don't need to throw this exception
 					if (ToolChangeVM?.ToolResponsibilityTransferRequested != true)
@@ -218,7 +218,7 @@ namespace ToolControlGUI.Tools
 							}
 						}
 					},
-					() => { HardCancel(OverlayFinishTypes.Cancel); });
+					() => { HardCancel(OverlayFinishTypes.UserCancel); });
 		}
 
 		private void OnToolUpdate(List<int> toolIds)
@@ -264,7 +264,7 @@ namespace ToolControlGUI.Tools
 							OnFinished();
 						}
 					},
-					() => { HardCancel(OverlayFinishTypes.Cancel); });
+					() => { HardCancel(OverlayFinishTypes.UserCancel); });
 			}
 			else
 			{

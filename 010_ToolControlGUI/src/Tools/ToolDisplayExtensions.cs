@@ -28,7 +28,7 @@ namespace ToolControlGUI.Tools
 				if (!finishType.IsCancelled())
 				 toolCommit.SaveChangesCommand.Execute(null);
 
-				toolCommit.HardCancel(OverlayFinishTypes.Hard);
+				toolCommit.HardCancel(OverlayFinishTypes.HardCancel);
 			});
 		}
 
@@ -57,11 +57,11 @@ namespace ToolControlGUI.Tools
             });
         }
 	    /// <summary>
-	    /// True only for an AllTool master whose instance has no parent tool id.
+	    /// True only for a Kit master whose instance has no parent tool id.
 	    /// </summary>
 	    public static bool IsTopParent(this ToolDisplay toolDisplay)
 	    {
-	        return toolDisplay.MasterTool.IssueBehavior == IssueBehavior.AllTool && !toolDisplay.ToolInfo.ParentToolID.HasValue;
+	        return toolDisplay.MasterTool.IssueBehavior == IssueBehavior.Kit && !toolDisplay.ToolInfo.ParentToolID.HasValue;
 	    }
 
         /// <summary>

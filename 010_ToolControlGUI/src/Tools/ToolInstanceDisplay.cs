@@ -239,7 +239,7 @@ namespace ToolControlGUI.Tools
         /// </summary>
         private bool QuantityReturnedUpCommandCanExecute()
         {
-            return ((Tool.MasterTool.IssueBehavior == ToolControlSystem.Enums.IssueBehavior.NonReturnable)
+            return ((Tool.MasterTool.IssueBehavior == ToolControlSystem.Enums.IssueBehavior.ReturnableConsumable)
                     && (Tool.AdjustedIssuedQuantity > Tool.QuantityToReturn));
         }
 
@@ -259,7 +259,7 @@ namespace ToolControlGUI.Tools
         /// </summary>
         private bool QuantityReturnedDownCommandCanExecute()
         {
-            return ((Tool.MasterTool.IssueBehavior == ToolControlSystem.Enums.IssueBehavior.NonReturnable)
+            return ((Tool.MasterTool.IssueBehavior == ToolControlSystem.Enums.IssueBehavior.ReturnableConsumable)
                     && (Tool.QuantityToReturn > 0));
         }
 

@@ -25,15 +25,15 @@ namespace ToolControlGUI.UserDefinedFields
             {
                 switch (field.DataType)
                 {
-                    case UserDefinedFieldDataTypes.String:
+                    case UserDefinedFieldDataTypes.Text:
                         return StringTemplate;
                     case UserDefinedFieldDataTypes.Decimal:
                         return DecimalTemplate;
                     case UserDefinedFieldDataTypes.Date:
                         return DateTemplate;
-                    case UserDefinedFieldDataTypes.Checkbox:
+                    case UserDefinedFieldDataTypes.Boolean:
                         return CheckBoxTemplate;
-                    case UserDefinedFieldDataTypes.Number:
+                    case UserDefinedFieldDataTypes.Integer:
                         return NumberTemplate;
                     default:
                         throw new System.NotImplementedException(field.DataType.ToString());

@@ -25,7 +25,7 @@ namespace ToolControlGUI.UserDefinedFields
 
         public bool IsNew { get; }
 
-        private UserDefinedFieldDataTypes mSelectedDataType = UserDefinedFieldDataTypes.String;
+        private UserDefinedFieldDataTypes mSelectedDataType = UserDefinedFieldDataTypes.Text;
 
         public UserDefinedFieldDataTypes SelectedDataType
         {

@@ -87,7 +87,7 @@ namespace ToolControlGUI.UserDefinedFields
                 mFieldValueString = value;
                 switch (DataType)
                 {
-                    case UserDefinedFieldDataTypes.Number:
+                    case UserDefinedFieldDataTypes.Integer:
                         int intValue;
                         // Text that fails to parse, including empty text, keeps the last valid
                         // value in the array.
@@ -123,7 +123,7 @@ namespace ToolControlGUI.UserDefinedFields
 
                 switch (DataType)
                 {
-                    case UserDefinedFieldDataTypes.Number:
+                    case UserDefinedFieldDataTypes.Integer:
                         int intValue;
                         if (!Int32.TryParse(mFieldValueString, out intValue))
                         {
@@ -150,16 +150,16 @@ namespace ToolControlGUI.UserDefinedFields
         {
             switch (udf.DataType)
             {
-                case UserDefinedFieldDataTypes.Number:
+                case UserDefinedFieldDataTypes.Integer:
                     // Nullable types let an unset field hold null.
                     return new UserDefinedFieldDisplayNumeric<int?>(udf, index);
-                case UserDefinedFieldDataTypes.String:
+                case UserDefinedFieldDataTypes.Text:
                     return new UserDefinedFieldDisplay<string>(udf, index);
                 case UserDefinedFieldDataTypes.Date:
                     return new UserDefinedFieldDisplay<DateTime?>(udf, index);
                 case UserDefinedFieldDataTypes.Decimal:
                     return new UserDefinedFieldDisplayNumeric<decimal?>(udf, index);
-                case UserDefinedFieldDataTypes.Checkbox:
+                case UserDefinedFieldDataTypes.Boolean:
                     return new UserDefinedFieldDisplay<bool?>(udf, index);
                 default:
                     throw new NotImplementedException(udf.DataType.ToString());

@@ -70,14 +70,14 @@ namespace ToolControlReports.Nodes
             mDrawer = null;
             mDeviceLocationType = null;
 
-            // Device and drawer are kept only for tools in a cabinet or res cabinet; any other
+            // Device and drawer are kept only for tools in an optical toolbox or RFID cabinet; any other
             // location leaves them null and the filter matches by tool ID alone.
-            if (deviceLocationType == LocationTypes.Cabinet || 
-                deviceLocationType == LocationTypes.ResCabinet)
+            if (deviceLocationType == LocationTypes.OpticalToolBox || 
+                deviceLocationType == LocationTypes.RfidCabinet)
             {
                 switch (type)
                 {
-                    case EventLogDataTypes.Tool:
+                    case EventLogDataTypes.Tools:
                         mDeviceLocationID = deviceLocationId;
                         mDrawer = drawer;
                         mDeviceLocationType = deviceLocationType;
@@ -132,21 +132,21 @@ namespace ToolControlReports.Nodes
             // these roles.
             switch (mType)
             {
-                case EventLogDataTypes.Employee:
+                case EventLogDataTypes.Employees:
                     strings.Add("(" + eventLogTableAlias + ".EmployeeID = @filterID)");
                     strings.Add("(" + eventLogTableAlias + ".AffectedEmployeeID = @filterID)");
                     break;
-                case EventLogDataTypes.Group:
+                case EventLogDataTypes.Groups:
                     strings.Add("(" + eventLogTableAlias + ".GroupID = @filterID)");
                     break;
-                case EventLogDataTypes.Location:
+                case EventLogDataTypes.Locations:
                     strings.Add("(" + eventLogTableAlias + ".LocationSourceID = @filterID)");
                     strings.Add("(" + eventLogTableAlias + ".LocationDestID = @filterID)");
                     break;
-                case EventLogDataTypes.MasterTool:
+                case EventLogDataTypes.MasterTools:
                     strings.Add("(" + masterToolTableAlias + ".ID = @filterID)");
                     break;
-                case EventLogDataTypes.Tool:
+                case EventLogDataTypes.Tools:
                     strings.Add("(" + eventLogTableAlias + ".ToolID = @filterID)");
                     if (mDeviceLocationID.HasValue)
                     {
@@ -165,9 +165,9 @@ namespace ToolControlReports.Nodes
                                               eventLogTableAlias + ".DeviceID = @deviceId)");
                         }
 
-                        // Any cabinet type other than Cabinet maps to the res-drawer action; only
-                        // those two types reach here.
-                        LogActions targetAction = mDeviceLocationType == LocationTypes.Cabinet
+                        // Only the optical toolbox maps to the drawer action; the RFID cabinet maps
+                        // to the res-drawer action.
+                        LogActions targetAction = mDeviceLocationType == LocationTypes.OpticalToolBox
                                                 ? LogActions.DrawerToolMovement
                                                 : LogActions.ResDrawerToolMovement;
                         parameters.Add(DalFactory.GetDbParameter("@targetAction", SqlDbType.Int, (int)targetAction));

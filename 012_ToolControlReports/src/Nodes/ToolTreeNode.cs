@@ -84,11 +84,11 @@ namespace ToolControlReports.Nodes
             // case adds no custom field nodes.
             if( userDefinedFieldInfo != null && userDefinedFieldInfo.Count > 0 )
             {
-                // Only fields targeting tools or tool item groups belong in this section; fields
+                // Only fields targeting tools belong in this section; fields
                 // for other tables are left out. ToList builds all nodes before any is added to
                 // Children.
                 foreach( var toolFieldNode in userDefinedFieldInfo
-                    .Where( udf => udf.TargetTable == UserDefinedFieldTargets.Tool || udf.TargetTable == UserDefinedFieldTargets.ToolItemGroup )
+                    .Where( udf => udf.TargetTable == UserDefinedFieldTargets.Tool )
                     .Select( udf => new UserDefinedFieldDynamicNode( this, udf, false ) )
                     .ToList() )
                 {

@@ -15,22 +15,6 @@ namespace ToolControlSystem.Enums
         Disconnected,
         Idle,
         PowerFault,
-        PowerFaultDisconnected,
-        Unknown,
-        NoBattery,
-        PowerFaultDischarging,
-        PowerFaultDisconnect,
-        PowerOn,
-        NotInstalled,
-        ErrorOn,
-        PowerUp,
-        NotCharging,
-        RemovedPowerNotGood,
-        FullyCharged,
-        Detached,
-        Removed,
-        MalfunctionCharged,
-        BatteryPowerNotGood,
-        MissingPowerNotGood,
+        PowerFaultDisconnected
     }
 }

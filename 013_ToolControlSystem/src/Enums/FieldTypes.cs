@@ -205,7 +205,6 @@ namespace ToolControlSystem.Enums
 		VerificationCustomText,
 		BatterySerialNumber,
 		WholeObject,
-		ColorId,
 		BadgeExpirationTimeUTC,
 		IntegerNumber,
 		InvalidValue,

@@ -24,6 +24,8 @@ namespace ToolControlSystem.Enums
                 case HotLinkTargetTypes.ToolsTabMaintenanceSubTab:
                 case HotLinkTargetTypes.HistoryTabForensics:
                 case HotLinkTargetTypes.ToolStatesIssuedSubTabMgdOut:
+                case HotLinkTargetTypes.MasterTool:
+                case HotLinkTargetTypes.IssuedDeviceLocation:
                     {
                         return true;
                     }
@@ -33,6 +35,9 @@ namespace ToolControlSystem.Enums
                 case HotLinkTargetTypes.EmployeeSignature:
                 case HotLinkTargetTypes.IssuedToolCustodyTransferFromEmployee:
                 case HotLinkTargetTypes.ToolQuantityUpdate:
+                case HotLinkTargetTypes.OpenLedger:
+                case HotLinkTargetTypes.MasterPersonalTool:
+                case HotLinkTargetTypes.RequestDelivery:
                     {
                         return false;
                     }

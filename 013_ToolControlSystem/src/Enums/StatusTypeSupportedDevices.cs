@@ -34,21 +34,5 @@ namespace ToolControlSystem.Enums
         /// </summary>
         All = ToolboxTool | Toolbox | RfidLockerTool | RfidLocker | ToolCribTool | ToolCrib | LockerHub_RotaryTambourTool | LockerHub_RotaryTambour | PortalTool | Portal | LockerHubToolDropOff | KeylessEntry,
 
-        Locker = 4096,
-        LockerHub = 8192,
-        ToolboxTools = 16384,
-        LockerTools = 32768,
-        ToolCribTools = 65536,
-        LockerHubTools = 131072,
-        PortalTools = 262144,
-        crib = 524288,
-        toolControl = 1048576,
-        magazine = 2097152,
-        toolChest = 4194304,
-        insizeMimBlade = 8388608,
-        wall = 16777216,
-        vendingMachine = 33554432,
-        cabinet = 67108864,
-        Drop_Off = 134217728,
     }//enum
 }//namespace

@@ -23,13 +23,5 @@ namespace ToolControlSystem.Enums
         BeforeSingle = 0x0001,
         AfterSingle = 0x0002,
 
-        Off = 0x4,
-        IssuePreNoToolImageMove = 0x8,
-        IssuePostNoToolImageMove = 0x10,
-        IssueDoorAssumedSecured = 0x20,
-        BeforeOpen = 0x40,
-        AfterClose = 0x80,
-        Return = 0x100,
-        ColorOnly = 0x200,
     }//enum
 }//namespace

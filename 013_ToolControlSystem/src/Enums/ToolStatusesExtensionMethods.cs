@@ -68,6 +68,14 @@ namespace ToolControlSystem.Enums
                     case ToolStatuses.UserCustom8:
                     case ToolStatuses.UserCustom9:
                     case ToolStatuses.BatteryError:
+                    case ToolStatuses.TagScanCompleteAtDevice:
+                    case ToolStatuses.OwnershipIssue:
+                    case ToolStatuses.OwnershipOk:
+                    case ToolStatuses.InactivationRequest:
+                    case ToolStatuses.RepairUnrepairable:
+                    case ToolStatuses.NotInSmartStation:
+                    case ToolStatuses.NotInUse:
+                    case ToolStatuses.ToolDiagnosticsRequest:
                     {
                         return false;
                     }
@@ -140,6 +148,14 @@ namespace ToolControlSystem.Enums
                     case ToolStatuses.UserCustom8:
                     case ToolStatuses.UserCustom9:
                     case ToolStatuses.BatteryError:
+                    case ToolStatuses.TagScanCompleteAtDevice:
+                    case ToolStatuses.OwnershipIssue:
+                    case ToolStatuses.OwnershipOk:
+                    case ToolStatuses.InactivationRequest:
+                    case ToolStatuses.RepairUnrepairable:
+                    case ToolStatuses.NotInSmartStation:
+                    case ToolStatuses.NotInUse:
+                    case ToolStatuses.ToolDiagnosticsRequest:
                     {
                         return false;
                     }
@@ -212,6 +228,14 @@ namespace ToolControlSystem.Enums
                     case ToolStatuses.UserCustom8:
                     case ToolStatuses.UserCustom9:
                     case ToolStatuses.BatteryError:
+                    case ToolStatuses.TagScanCompleteAtDevice:
+                    case ToolStatuses.OwnershipIssue:
+                    case ToolStatuses.OwnershipOk:
+                    case ToolStatuses.InactivationRequest:
+                    case ToolStatuses.RepairUnrepairable:
+                    case ToolStatuses.NotInSmartStation:
+                    case ToolStatuses.NotInUse:
+                    case ToolStatuses.ToolDiagnosticsRequest:
                     {
                         return false;
                     }
@@ -284,6 +308,14 @@ namespace ToolControlSystem.Enums
 					case ToolStatuses.UserCustom8:
 					case ToolStatuses.UserCustom9:
 					case ToolStatuses.BatteryError:
+					case ToolStatuses.TagScanCompleteAtDevice:
+					case ToolStatuses.OwnershipIssue:
+					case ToolStatuses.OwnershipOk:
+					case ToolStatuses.InactivationRequest:
+					case ToolStatuses.RepairUnrepairable:
+					case ToolStatuses.NotInSmartStation:
+					case ToolStatuses.NotInUse:
+					case ToolStatuses.ToolDiagnosticsRequest:
 					{
 						return false;
 					}
@@ -356,6 +388,14 @@ namespace ToolControlSystem.Enums
                     case ToolStatuses.UserCustom8:
                     case ToolStatuses.UserCustom9:
                     case ToolStatuses.BatteryError:
+                    case ToolStatuses.TagScanCompleteAtDevice:
+                    case ToolStatuses.OwnershipIssue:
+                    case ToolStatuses.OwnershipOk:
+                    case ToolStatuses.InactivationRequest:
+                    case ToolStatuses.RepairUnrepairable:
+                    case ToolStatuses.NotInSmartStation:
+                    case ToolStatuses.NotInUse:
+                    case ToolStatuses.ToolDiagnosticsRequest:
                     {
                         return false;
                     }

@@ -14,18 +14,6 @@ namespace ToolControlSystem.Enums
         Decimal = 2,
         Date = 3,
         Text = 4,
-        Boolean = 5,
-        String = 6,
-        DateTime = 7,
-        StringMax = 8,
-        TrueFalse = 9,
-        Checkbox = 10,
-        Number = 11,
-        TextBox = 12,
-        ComboBoxInt = 13,
-        DoubleClickDropDown = 14,
-        IntegerNumeric = 15,
-        Int = 16,
-        ValueList = 17,
+        Boolean = 5
     }//enum
 }//namespace

@@ -7,9 +7,6 @@ namespace ToolControlSystem.Enums
         /// Starts at 1; 0 is not a valid target.
         /// </summary>
         MasterTool = 1,
-        Tool = 2,
-        MasterToolsTable = 3,
-        Tools = 4,
-        ToolItemGroup = 5,
+        Tool = 2
     }//enum
 }//namespace

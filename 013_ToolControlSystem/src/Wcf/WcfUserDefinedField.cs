@@ -52,9 +52,9 @@ namespace ToolControlSystem.Wcf
                 case UserDefinedFieldDataTypes.Boolean:
                     return false;
                 case UserDefinedFieldDataTypes.Decimal:
-                case UserDefinedFieldDataTypes.Int:
-                case UserDefinedFieldDataTypes.String:
-                case UserDefinedFieldDataTypes.ValueList:
+                case UserDefinedFieldDataTypes.Integer:
+                case UserDefinedFieldDataTypes.Text:
+                case UserDefinedFieldDataTypes.Date:
                     return null;
                 default:
                     // Any data type not listed throws, so a new UserDefinedFieldDataTypes value

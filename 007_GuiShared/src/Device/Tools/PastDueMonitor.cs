@@ -13,7 +13,7 @@ using Common;
 namespace GuiShared.Device.Tools
 {
 	/// <summary>
-	/// Sets PAST_DUE on issued tools held longer than the configured minutes and clears it when no
+	/// Sets IssuedPastDue on issued tools held longer than the configured minutes and clears it when no
 	/// longer due; zero minutes turns the feature off.
 	/// </summary>
 	public class PastDueMonitor : AbstractToolStatusMonitor
@@ -88,22 +88,22 @@ namespace GuiShared.Device.Tools
 				foreach (var issuedTool in issuedDb.GetListOfIssuedToolsNeedingPastDueStatusSet(pastDueTime))
 				{
 					// The final flag false adds the status; true in the other branches removes it.
-					updateList.Add(new WcfToolStatusUpdate(new WcfToolStatus(issuedTool.ToolId, (int) ToolStatuses.PAST_DUE, now, (int?)null, issuedTool.EmployeeId, null), null, StatusLogReasons.None, false));
+					updateList.Add(new WcfToolStatusUpdate(new WcfToolStatus(issuedTool.ToolId, (int) ToolStatuses.IssuedPastDue, now, (int?)null, issuedTool.EmployeeId, null), null, StatusLogReasons.None, false));
 				}
 
 				//second check for not past due, by time setting, but has past due status
 				foreach (var toolId in issuedDb.GetToolIdsNeedingPastDueStatusCleared(pastDueTime))
 				{
-					updateList.Add(new WcfToolStatusUpdate(new WcfToolStatus(toolId, (int)ToolStatuses.PAST_DUE, now, (int?)null, null, null), null, StatusLogReasons.None, true));
+					updateList.Add(new WcfToolStatusUpdate(new WcfToolStatus(toolId, (int)ToolStatuses.IssuedPastDue, now, (int?)null, null, null), null, StatusLogReasons.None, true));
 				}
 			}
 			else
 			{
 				//check for pastdue status that is no longer needed, by any past due
-				var pastDueStatusIds = new WcfToolStatusGetter(dbConnection).FilterByStatusType(ToolStatuses.PAST_DUE).Select(ts => ts.ToolID);
+				var pastDueStatusIds = new WcfToolStatusGetter(dbConnection).FilterByStatusType(ToolStatuses.IssuedPastDue).Select(ts => ts.ToolID);
 				foreach (var toolId in pastDueStatusIds)
 				{
-					updateList.Add(new WcfToolStatusUpdate(new WcfToolStatus(toolId, (int)ToolStatuses.PAST_DUE, now, (int?)null, null, null), null, StatusLogReasons.None, true));
+					updateList.Add(new WcfToolStatusUpdate(new WcfToolStatus(toolId, (int)ToolStatuses.IssuedPastDue, now, (int?)null, null, null), null, StatusLogReasons.None, true));
 				}
 			}
 

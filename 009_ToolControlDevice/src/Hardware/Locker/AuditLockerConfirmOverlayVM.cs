@@ -218,7 +218,7 @@ namespace ToolControlDevice.Hardware.Locker {
         /// </summary>
         private void OnRfidHardwareReadyForLogout(bool hasToolChanges) {
             Log.Write(Log.Type.Warning, "Closing audit confirm window due to unexpected door close");
-            HardCancel(OverlayFinishTypes.DoorClosed);
+            HardCancel(OverlayFinishTypes.Continue);
         }
         /// <summary>
         /// Only tools already in this audit's list are reloaded; IDs that are not listed are still

@@ -17,7 +17,7 @@ namespace ToolControlDevice.Hardware.Locker
         /// </summary>
         public static string ImportTrainingData(LegacyData legacyData, IDeviceInfo info)
         {
-            var issueBehavior = IssueBehavior.Bulk;
+            var issueBehavior = IssueBehavior.Consumable;
             var toolList = new List<WcfToolChangeUpdate>();
             foreach (var t in legacyData.ToolList)
             {

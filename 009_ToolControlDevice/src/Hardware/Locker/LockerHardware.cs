@@ -111,7 +111,7 @@ namespace ToolControlDevice.Hardware.Locker
             {
                 // Constructing while the device is recorded as unlocked marks the locker as in use
                 // straight away.
-                DeviceStatusHelper.UpdateDeviceStatusState(true, ToolStatuses.LockerUsed, Info, Info.Device.ToolId.Value);
+                DeviceStatusHelper.UpdateDeviceStatusState(true, ToolStatuses.NotAvailable, Info, Info.Device.ToolId.Value);
             }
 
             Info.EventManager.GetEvent<ChangeDeviceOperatingModeEvent>().Subscribe(OnChangeDeviceOperatingModeEvent, true);
@@ -425,8 +425,8 @@ namespace ToolControlDevice.Hardware.Locker
                             else
                             {
                                 Info.SaveEventLogToDatabase(AccessLogBuilder.UnlockedStartedSpontaneous(Info.EventInfo));
-                                DeviceStatusHelper.UpdateDeviceStatusState(true, ToolStatuses.SpontaneousUnlockInProgress, Info, Info.Device.ToolId.Value);
-                                DeviceStatusHelper.UpdateDeviceStatusState(true, ToolStatuses.LockerUsed, Info, Info.Device.ToolId.Value);
+                                DeviceStatusHelper.UpdateDeviceStatusState(true, ToolStatuses.UnlockedWithKey, Info, Info.Device.ToolId.Value);
+                                DeviceStatusHelper.UpdateDeviceStatusState(true, ToolStatuses.NotAvailable, Info, Info.Device.ToolId.Value);
                                 MarkDeviceLockedStateToDb(false);
 
                                 Info.EventManager
@@ -489,7 +489,7 @@ namespace ToolControlDevice.Hardware.Locker
                         // Locked and closed with no unlock pending clears the spontaneous-unlock
                         // status. With someone logged in, this also starts the tag scan, but only
                         // once per session and only after the door was opened.
-                        DeviceStatusHelper.UpdateDeviceStatusState(false, ToolStatuses.SpontaneousUnlockInProgress, Info, Info.Device.ToolId.Value, true);
+                        DeviceStatusHelper.UpdateDeviceStatusState(false, ToolStatuses.UnlockedWithKey, Info, Info.Device.ToolId.Value, true);
                         if (Info.IsEmployeeLoggedIn)
                         {
                             if (!mLogOutProcessStarted && mReadyForRFIDScan)
@@ -759,7 +759,7 @@ namespace ToolControlDevice.Hardware.Locker
             new ToolChangeLocalUpdater(updateList, Info.EventInfo,Info.UserDefinedFieldCache).Execute(Info.CurrentEmployee.Id,Info.EventManager, Info.DbConnectionString, true);
             
             // Clears the in-use status after the local tool updates have been written.
-            DeviceStatusHelper.UpdateDeviceStatusState(false, ToolStatuses.LockerUsed, Info, Info.Device.ToolId.Value, true);
+            DeviceStatusHelper.UpdateDeviceStatusState(false, ToolStatuses.NotAvailable, Info, Info.Device.ToolId.Value, true);
 
             //we may have detected tools in the locker and then rescan and don't find them if person took them.  so we need to push lock state asap
             Info.EventManager.GetEvent<ToolDetectionDataProcessingCompleteEvent>().Publish(null);

@@ -120,7 +120,7 @@ namespace ToolControlDevice.Hardware.Locker
                 ExecuteDelegate = x =>
                 {
                     mResponse = response();
-                    FinishType = OverlayFinishTypes.Complete;
+                    FinishType = OverlayFinishTypes.Accept;
                     OnFinished();
                 }
             };

@@ -126,7 +126,7 @@ namespace ToolControlDevice.Hardware.Locker
                         WorkOrder = info.WorkOrder,
                         GenericId = info.LocationGeneric?.Id,
                         IssuedTime = updateDate,
-                        IssueBehavior = IssueBehavior.Undefined,
+                        IssueBehavior = IssueBehavior.Durable,
                         Quantity = (decimal)1,
                     };
 

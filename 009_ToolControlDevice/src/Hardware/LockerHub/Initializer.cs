@@ -330,7 +330,7 @@ namespace ToolControlDevice.Hardware.LockerHub
                     case ConditionCodes.BagRestockRequestSent:
                         //USER_MSG_0: Bag restock request has been sent.
                         DeviceStatusHelper.UpdateDeviceStatusState(
-                                    currentStateShouldHaveStatus: true, statusType: ToolStatuses.SmartCarousel_Device_Status_UserReturning,
+                                    currentStateShouldHaveStatus: true, statusType: ToolStatuses.RestockBagTagDrawer,
                                     info: mInfo, deviceToolId: mInfo.Device.ToolId.Value, logCurrentEmployee: true,
                                     systemNotes: null);
                         mInfo.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.None, "Bag restock reqest submitted"));
@@ -342,7 +342,7 @@ namespace ToolControlDevice.Hardware.LockerHub
                     default:
                         //COM_ERR_0: A system error has occurred. Open door. Remove any tools from the locker. Make a note of the error. Call Technical Support if assistance is needed.
                         DeviceStatusHelper.UpdateDeviceStatusState(
-                            currentStateShouldHaveStatus: true, statusType: ToolStatuses.SmartCarousel_Device_Status_Error,
+                            currentStateShouldHaveStatus: true, statusType: ToolStatuses.DeviceHardwareError,
                             info: mInfo, deviceToolId: mInfo.Device.ToolId.Value, logCurrentEmployee: true,
                             systemNotes: null);
                         mInfo.EventManager.GetEvent<Events.LockerHubUserErrorReportedEvent>().Publish(new object());
@@ -389,7 +389,7 @@ namespace ToolControlDevice.Hardware.LockerHub
 
         protected virtual void OnWorkFlowCompleted()
         {
-            mBackgroundOverlay?.HardCancel(OverlayFinishTypes.Deactivate);
+            mBackgroundOverlay?.HardCancel(OverlayFinishTypes.HardCancel);
             mInfo.EventManager.GetEvent<Events.TipProcessTransitionEvent>().Publish(mEndOfProcessType);
         }
 

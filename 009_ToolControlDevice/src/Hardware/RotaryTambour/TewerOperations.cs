@@ -50,7 +50,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour
             FxUserErrorReportingVM diagnosticsHandler,
             ToolConfirmAndStatusChangeVM displayOverlay,
             Action<FxDoorOperationCancelReasons, ToolConfirmAndStatusChangeVM> diagnosticsCallback,
-            TambourImageModes imageMode = TambourImageModes.ColorOnly,
+            TambourImageModes imageMode = TambourImageModes.Default,
             bool closeDisplayOverlay = true)
         {
             // The error callback is only replaced when one is given; otherwise any earlier handler
@@ -111,7 +111,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour
                 if (closeDisplayOverlay)
                 {
                     diagnosticsHandler.ErrorCallback = null;
-                    displayOverlay.HardCancel(OverlayFinishTypes.EscapeKeyPress);
+                    displayOverlay.HardCancel(OverlayFinishTypes.UserCancel);
                 }
 
                 // The image callback is handed back so the caller decides when the images are

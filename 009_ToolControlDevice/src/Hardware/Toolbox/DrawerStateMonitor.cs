@@ -293,7 +293,7 @@ namespace ToolControlDevice.Hardware.Toolbox
                             // it, so clearing one drawer does not clear the status while another
                             // drawer is bad.
                             DeviceStatusHelper.UpdateDeviceStatusState(DrawerStates.Any(ds => ds.GeneratesBadDrawerStateStatus),
-                            ToolStatuses.ToolDrawerBadScanStatus,
+                            ToolStatuses.BadDrawerState,
                             mInfo, mInfo.Device.ToolId.Value, true);
                         
                         }
@@ -395,7 +395,7 @@ namespace ToolControlDevice.Hardware.Toolbox
                                     }
 
                                     DeviceStatusHelper.UpdateDeviceStatusState(DrawerStates.Any(ds => ds.GeneratesBadDrawerStateStatus),
-                                    ToolStatuses.ToolDrawerBadScanStatus,
+                                    ToolStatuses.BadDrawerState,
                                     mInfo, mInfo.Device.ToolId.Value, true);
                                 }
                                 catch (System.Data.SQLite.SQLiteException e)
@@ -505,7 +505,7 @@ namespace ToolControlDevice.Hardware.Toolbox
                 ds.Refresh();
             }
 
-            DeviceStatusHelper.UpdateDeviceStatusState(true, ToolStatuses.ToolDrawerBadScanStatus, mInfo,
+            DeviceStatusHelper.UpdateDeviceStatusState(true, ToolStatuses.BadDrawerState, mInfo,
             mInfo.Device.ToolId.Value, true);
 
             UpdateBadScanInDb();

@@ -279,7 +279,7 @@ namespace ToolControlDevice.Hardware.Toolbox
             {
                 //First take all the not issued tools that have a needs verify status and aren't in the existing verifies and add them in
                 var othersWithNeedVerifyStatus = mForcedValidateCache
-                                            .Where(t => t.ToolData.GetToolStatusDisplay(ToolStatuses.NeedsVerifyBeforeReturn) != null && !t.ToolData.IsIssued && 
+                                            .Where(t => t.ToolData.GetToolStatusDisplay(ToolStatuses.NeedsVerification) != null && !t.ToolData.IsIssued && 
                                                         !mVerifies.Any(v => v.ToolData.Id == t.ToolData.Id))
                                             .ToList();
                 int countBefore = mVerifies.Count;
@@ -293,7 +293,7 @@ namespace ToolControlDevice.Hardware.Toolbox
                 {
                     // When the flow was per user, only tools whose needs-verify status belongs to
                     // the current employee are added.
-                    mVerifies.AddRange(othersWithNeedVerifyStatus.Where(t => t.ToolData.GetToolStatusDisplay(ToolStatuses.NeedsVerifyBeforeReturn)?.Employee.Id == mInfo.CurrentEmployee.Id));
+                    mVerifies.AddRange(othersWithNeedVerifyStatus.Where(t => t.ToolData.GetToolStatusDisplay(ToolStatuses.NeedsVerification)?.Employee.Id == mInfo.CurrentEmployee.Id));
                 }
                 int countAfter = mVerifies.Count;
                 Common.Log.Write($"Added {countAfter - countBefore} extra tools with needs verify status to list");

@@ -94,7 +94,7 @@ namespace ToolControlDevice.Hardware.Toolbox
 
                 // The employee is read before Clear is called, so the event log still records who
                 // the confirmation was for.
-                var statusDisplay = drawerState.ToolData.GetToolStatusDisplay(ToolStatuses.NeedsConfirmation);
+                var statusDisplay = drawerState.ToolData.GetToolStatusDisplay(ToolStatuses.NeedsConfirm);
                 if (statusDisplay != null)
                 {
                     setForEmployeeId = statusDisplay.Employee.Id;

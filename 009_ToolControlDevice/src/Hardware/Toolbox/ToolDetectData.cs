@@ -169,7 +169,7 @@ namespace ToolControlDevice.Hardware.Toolbox
             otherPocket.ToolData.NewPocketId = otherPocket.PocketData.Cache.PocketID;
             // Swaps these statuses between the two tools, which clears the wrong and needs-confirm
             // marks on both.
-            ToolData.SwapStatus(otherPocket.ToolData, ToolStatuses.NotInPocket); // Clear wrong out on both
+            ToolData.SwapStatus(otherPocket.ToolData, ToolStatuses.WrongTool); // Clear wrong out on both
             ToolData.SwapStatus(otherPocket.ToolData, ToolStatuses.NeedsConfirm); // Clear NeedsConfirm on both
 
             Log.Write($"Swapping pockets (pId/tId): {otherPocket.Id}/{otherPocket.ToolData.Id} <=> {Id}/{ToolData.Id} {ToolData.MasterTool.PartNumber}");

@@ -139,7 +139,7 @@ namespace ToolControlDevice.Hardware.Toolbox
             // An untrained pocket keeps every flag false and has no tag.
             if (detectData.ToolData != null)
             {
-                mIsWrong = detectData.ToolData.GetToolStatusDisplay(ToolStatuses.NotInPocket) != null;
+                mIsWrong = detectData.ToolData.GetToolStatusDisplay(ToolStatuses.WrongTool) != null;
                 mIsAbsent = detectData.ToolData.IsIssued && !mIsWrong;
                 mFlowReturnToChildren = false;
                 mReportedColorTagData = detectData.ToolData.ToolInfo.ColorTag;

@@ -196,7 +196,7 @@ namespace ToolControlDevice.Hardware.Toolbox
         /// <summary>
         /// This runs once, when the queue is empty after a finalize request. Every tool still
         /// issued but not settled gets a forced return so the session leaves nothing pending. A
-        /// tool that was never confirmed also gets a NotConfirmed status, so it can be resolved
+        /// tool that was never confirmed also gets a NeedsConfirm status, so it can be resolved
         /// later.
         /// </summary>
         private void CompleteFinalizeSessionToolDetection()
@@ -239,7 +239,7 @@ namespace ToolControlDevice.Hardware.Toolbox
                                     reason = StatusLogReasons.WrongSlotMultipleChoice;
                                 }
 
-                                det.ToolData.ActivateStatus(ToolStatuses.NotConfirmed, mInfo.CurrentEmployee, det.ToolData.IssuedTool.Employee.Id, reason);
+                                det.ToolData.ActivateStatus(ToolStatuses.NeedsConfirm, mInfo.CurrentEmployee, det.ToolData.IssuedTool.Employee.Id, reason);
                                 det.NotConfirmedReturnForOtherUser = false;
                                 det.MultipleOptionsNotSelected = false;
                             }
@@ -531,7 +531,7 @@ namespace ToolControlDevice.Hardware.Toolbox
                     else
                     {
                         // Declining leaves the tool unconfirmed and flagged. Finalize later
-                        // records it as NotConfirmed with the ReturnOtherUserTool reason.
+                        // records it as NeedsConfirm with the ReturnOtherUserTool reason.
                         tool.Confirmed = false;
                         tool.OtherUserToolReConfirm = true;
                         tool.NotConfirmedReturnForOtherUser = true;
@@ -740,7 +740,7 @@ namespace ToolControlDevice.Hardware.Toolbox
                         sig.ToolData = detectTools.First(t => t.PocketInfo.ID == sig.PocketData.Cache.PocketID);
                         ToolCallbacks.AddCallbacks(mInfo, sig.ToolData, null);
                         sig.Issued = sig.ToolData.IsIssued;
-                        sig.Wrong = sig.ToolData.GetToolStatusDisplay(ToolStatuses.WrongLocation) != null;
+                        sig.Wrong = sig.ToolData.GetToolStatusDisplay(ToolStatuses.WrongTool) != null;
                     }
                     catch (Exception ex)
                     {
@@ -967,12 +967,12 @@ namespace ToolControlDevice.Hardware.Toolbox
                         if (!dpc.ToolData.IsIssued)
                         {
                             toolIssuedOrReturned = true;
-                            // After a NotConfirmed status is cleared, the tool is issued to the
+                            // After a NeedsConfirm status is cleared, the tool is issued to the
                             // employee stored in that status, falling back to the current user
                             // when none is stored.
                             if (dpc.ClearNeedsConfirmIfIssued)
                             {
-                                var tsd = dpc.ToolData.GetToolStatusDisplay(ToolStatuses.NotConfirmed);
+                                var tsd = dpc.ToolData.GetToolStatusDisplay(ToolStatuses.NeedsConfirm);
                                 if (tsd != null)
                                 {
                                     var employeeId = tsd.ToolStatus.Info ?? mInfo.CurrentEmployee.Id;
@@ -1001,7 +1001,7 @@ namespace ToolControlDevice.Hardware.Toolbox
                             if (!dpc.RequiresVerifyToReturn || dpc.ReturnVerified)
                             {
                                 dpc.ToolData.Return(dpc.ReturnVerified);
-                                dpc.ToolData.GetToolStatusDisplay(ToolStatuses.NotConfirmed)?.Clear();
+                                dpc.ToolData.GetToolStatusDisplay(ToolStatuses.NeedsConfirm)?.Clear();
                                 dpc.ReturnVerified = false;
                                 dpc.RequiresVerifyToReturn = false;
                             }
@@ -1021,12 +1021,12 @@ namespace ToolControlDevice.Hardware.Toolbox
                     if (dpc.Wrong)
                     {
                         unexpectedItems = true;
-                        dpc.ToolData.ActivateStatus(ToolStatuses.WrongLocation, mInfo.CurrentEmployee, null);
+                        dpc.ToolData.ActivateStatus(ToolStatuses.WrongTool, mInfo.CurrentEmployee, null);
                         wrongRoiList.Add(roiGetter.GetByPrimaryKey(dpc.ToolData.PocketInfo.ROIID));
                     }
                     else
                     {
-                        dpc.ToolData.GetToolStatusDisplay(ToolStatuses.WrongLocation)?.Clear();
+                        dpc.ToolData.GetToolStatusDisplay(ToolStatuses.WrongTool)?.Clear();
                     }
 
                     // ClearNeedsConfirmIfIssued is kept while the drawer is open and dropped on

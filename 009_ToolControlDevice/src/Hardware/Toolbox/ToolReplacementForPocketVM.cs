@@ -197,7 +197,7 @@ namespace ToolControlDevice.Hardware.Toolbox
         {
             // The replacement takes the pocketed status and the pocket. The old tool's pocket id
             // is set to -1, which leaves it out of any pocket.
-            mToolInPocket.SwapStatus(replacementTool, ToolStatuses.Pocketed);
+            mToolInPocket.SwapStatus(replacementTool, ToolStatuses.WrongTool);
             replacementTool.NewPocketId = mToolInPocket.PocketInfo.ID;
             mToolInPocket.NewPocketId = -1;
 

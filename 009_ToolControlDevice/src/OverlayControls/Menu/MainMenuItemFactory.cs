@@ -73,7 +73,7 @@ namespace ToolControlDevice.OverlayControls.Menu
                         () => new NetworkSetupMenuVM(info, false, null, null).Launch(),
                         null,
                         cb,
-                        ToolStatuses.Diagnostics)
+                        ToolStatuses.DeviceOffline)
                     .Launch()
             );
         }

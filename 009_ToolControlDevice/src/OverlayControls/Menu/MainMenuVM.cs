@@ -162,12 +162,12 @@ namespace ToolControlDevice.OverlayControls.Menu
 		{
 			// Shutdown is requested through the event manager rather than performed here, so
 			// whoever handles ShutdownRequestEvent decides how the machine stops.
-			mDeviceInfo.EventManager.GetEvent<ShutdownRequestEvent>().Publish(new ShutdownRequestInfo(ShutdownTypes.ShutdownMachine, "Main Menu Shutdown Command"));
+			mDeviceInfo.EventManager.GetEvent<ShutdownRequestEvent>().Publish(new ShutdownRequestInfo(ShutdownTypes.ShutdownOS, "Main Menu Shutdown Command"));
 		}
 		
 		private void RestartCommandExecute()
 		{
-			mDeviceInfo.EventManager.GetEvent<ShutdownRequestEvent>().Publish(new ShutdownRequestInfo(ShutdownTypes.RestartMachine, "Main Menu Restart Command"));
+			mDeviceInfo.EventManager.GetEvent<ShutdownRequestEvent>().Publish(new ShutdownRequestInfo(ShutdownTypes.RestartOS, "Main Menu Restart Command"));
 		}
 
 		/// <summary>

@@ -84,7 +84,7 @@ namespace ToolControlGUI.Employees.EmployeeAccess
             // Cancel reports all three values as null, which lets the caller tell it apart from a
             // confirmed entry.
             mCallback?.Invoke((null, null, null));
-            FinishType = OverlayFinishTypes.CancelButton;
+            FinishType = OverlayFinishTypes.UserCancel;
             OnFinished();
         }
 
@@ -163,7 +163,7 @@ namespace ToolControlGUI.Employees.EmployeeAccess
                         // The passwords are copied into locals before the boxes are cleared,
                         // because clearing first would lose the values passed to the callback.
                         ClearAllPasswords();
-                        FinishType = OverlayFinishTypes.Confirmed;
+                        FinishType = OverlayFinishTypes.Accept;
                         // The overlay closes first and the callback then runs as a background
                         // task, so slow credential checks do not block the UI thread.
                         ErrorHandlerFactory.BackgroundTaskWithDisplayHandler(ConditionLocations.ToolControlGuiEmployeesEmployeeAccessLoginInfoGetterHiResVm2, Info, () =>

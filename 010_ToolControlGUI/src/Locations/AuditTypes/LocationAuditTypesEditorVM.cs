@@ -165,19 +165,19 @@ namespace ToolControlGUI.Locations.AuditTypes
 		{
 			switch (type)
 			{
-				case LocationTypes.Hub:
+				case LocationTypes.LockerHub:
 					return permissions[(int)Permissions.HubEditAuditTypes];
-				case LocationTypes.Carousel:
-				case LocationTypes.Robot:
-				case LocationTypes.TSM:
-				case LocationTypes.SPD:
-				case LocationTypes.Jetstream:
-				case LocationTypes.XLPTSM:
-				case LocationTypes.ATC:
+				case LocationTypes.OpticalToolBox:
+				case LocationTypes.RfidCabinet:
+				case LocationTypes.ToolCrib:
+				case LocationTypes.ToolCribSub:
+				case LocationTypes.WorkLocation:
+				case LocationTypes.Portal:
+				case LocationTypes.KeylessEntry:
 					return permissions[(int)Permissions.StorageEditAuditTypes];
-				case LocationTypes.Toolbin:
+				case LocationTypes.RotaryTambour:
 					return permissions[(int)Permissions.ToolBinEditAuditTypes];
-				case LocationTypes.Cabinet:
+				case LocationTypes.OrgLocation:
 					return false;
 				default:
 					throw new NotImplementedException($"Location type {type} not implemented");
@@ -188,17 +188,17 @@ namespace ToolControlGUI.Locations.AuditTypes
 		{
 			switch (type)
 			{
-				case LocationTypes.Hub:
-				case LocationTypes.Toolbin:
-				case LocationTypes.Carousel:
-				case LocationTypes.Robot:
-				case LocationTypes.TSM:
-				case LocationTypes.SPD:
-				case LocationTypes.XLPTSM:
-				case LocationTypes.ATC:
+				case LocationTypes.LockerHub:
+				case LocationTypes.RotaryTambour:
+				case LocationTypes.OpticalToolBox:
+				case LocationTypes.RfidCabinet:
+				case LocationTypes.ToolCrib:
+				case LocationTypes.ToolCribSub:
+				case LocationTypes.Portal:
+				case LocationTypes.KeylessEntry:
 					return true;
-				case LocationTypes.Cabinet:
-				case LocationTypes.Jetstream:
+				case LocationTypes.OrgLocation:
+				case LocationTypes.WorkLocation:
 					return false;
 				default:
 					throw new NotImplementedException($"Location type {type} not implemented");

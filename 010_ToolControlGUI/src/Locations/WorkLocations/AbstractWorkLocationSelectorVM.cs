@@ -163,7 +163,7 @@ namespace ToolControlGUI.Locations.WorkLocations
                 // Pauses the timer before the timeout check, so the timeout cannot fire while the
                 // keyboard is open. If the overlay already timed out, nothing is launched.
                 PauseInactivityTimer();
-                if (FinishType == OverlayFinishTypes.InactivityTimeout)
+                if (FinishType == OverlayFinishTypes.OverlayInactivityTimeout)
                     return;
                 // While this is set, OnScanEvent ignores scans, so a scan cannot finish the
                 // overlay while keyboard entry is in progress.

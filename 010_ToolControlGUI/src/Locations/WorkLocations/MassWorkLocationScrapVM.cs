@@ -37,7 +37,7 @@ namespace ToolControlGUI.Locations.WorkLocations
 							return new MassEditItem<WcfLocationUpdate>(ChangeProhibitedReasons.OperationNotApplicable);
 						}
 
-						if (target.LocationType != LocationTypes.WORK)
+						if (target.LocationType != LocationTypes.WorkLocation)
 						{
 							return new MassEditItem<WcfLocationUpdate>(ChangeProhibitedReasons.LocationTypeIsNotWork);
 						}

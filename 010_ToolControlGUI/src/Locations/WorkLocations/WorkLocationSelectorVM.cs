@@ -255,7 +255,7 @@ namespace ToolControlGUI.Locations.WorkLocations
                 {
                     switch (ltd.LocationType)
                     {
-                        case LocationTypes.Location:
+                        case LocationTypes.OrgLocation:
                             // When downward navigation is blocked, plain locations are left out,
                             // so only work locations can be picked.
                             if (!blockDownwardNavigation)

@@ -44,7 +44,7 @@ namespace ToolControlGUI.MasterTools.ParentChild
                 return false;
             }
 
-            return masterTool.IssueBehavior == IssueBehavior.KitIssued;
+            return masterTool.IssueBehavior == IssueBehavior.Kit;
         }
 
         protected override IEnumerable<MasterKitToolDisplay> GetMasterKitToolDisplay(DbConnection dbConnection, int id)

@@ -27,7 +27,7 @@ namespace ToolControlGUI.Reports.ReportDisplay
     /// </summary>
     public class LocalToolStatesVM : NotifyPropertyChangedBase, IDisposable
     {
-        private LocationTypes mCurrentLocationType = LocationTypes.Invalid;
+        private LocationTypes mCurrentLocationType = default(LocationTypes);
         private readonly object mUpdateReportDataLock = new object();
         private AbstractReport mReport;
         private readonly IDisplayManagerInfo mInfo;

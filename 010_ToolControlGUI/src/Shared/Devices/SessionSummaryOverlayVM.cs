@@ -221,7 +221,7 @@ namespace ToolControlGUI.Shared.Devices
             // Every path closed by the user, including scans and the optional buttons, ends here
             // as Cancel.
             Log.Write(@"User input");
-            FinishType = OverlayFinishTypes.Cancel;
+            FinishType = OverlayFinishTypes.UserCancel;
             OnFinished();
         }
 

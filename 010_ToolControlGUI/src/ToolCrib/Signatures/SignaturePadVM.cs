@@ -55,7 +55,7 @@ namespace ToolControlGUI.ToolCrib.Signatures
         public void SignatureAccepted(string sigString)
         {
             mSigString = sigString;
-            FinishType = OverlayFinishTypes.Finished;
+            FinishType = OverlayFinishTypes.Accept;
             OnFinished();
         }
 

@@ -25,7 +25,7 @@ namespace ToolControlGUI.Tools.DisplayClasses
             // The needs-inventory flag is cleared before the base update is built, so that the
             // cleared state goes out in the same update. If the tool has no such status, nothing
             // is cleared.
-            var ar = GetToolStatusDisplay(ToolStatuses.NeedsInventory);
+            var ar = GetToolStatusDisplay(ToolStatuses.ToolQuantityLow);
             ar?.Clear();
             return base.WcfUpdate(logTime, responsibleEmployee);
         }

@@ -67,7 +67,7 @@ namespace ToolControlGUI.Tools.DisplayClasses
 							var tmpDate = IssuedTool.IssuedTime.ToLocalTime();
 							// On a handcart the employee holding the tool is shown; in every other
 							// case the root of the home location path is shown instead.
-							var tmpIssuedTo = ToolProcessStatus?.StatusType.Id == (int)ToolStatuses.Handcart ? IssuedTool.Employee.DisplayName : HomeLocationPathRoot;
+							var tmpIssuedTo = ToolProcessStatus?.StatusType.Id == (int)ToolStatuses.InTransit ? IssuedTool.Employee.DisplayName : HomeLocationPathRoot;
 							mIssuedToolDescriptionString = tmpIssuedTo + " " + tmpDate.ToShortDateString() + " " + tmpDate.ToShortTimeString();
 						}
 					}
@@ -93,7 +93,7 @@ namespace ToolControlGUI.Tools.DisplayClasses
 			{
 				// Only statuses that are both changed and active appear, and a return to the home
 				// location is left out of the list.
-				return string.Join(", ", ToolStatusesCollection.Where(ts => ts.IsChanged && ts.IsActive && ts.StatusType.Id != (int)ToolStatuses.HomeLocation)
+				return string.Join(", ", ToolStatusesCollection.Where(ts => ts.IsChanged && ts.IsActive && ts.StatusType.Id != (int)ToolStatuses.WaitingForCourier)
 					.Select(ts => ts.StatusType.DisplayName));
 			}
 		}
@@ -110,13 +110,13 @@ namespace ToolControlGUI.Tools.DisplayClasses
 			// back to the alert and out-of-box flags.
 			switch ((ToolStatuses?)ToolProcessStatus?.StatusType.Id)
 			{
-				case ToolStatuses.HomeLocation:
+				case ToolStatuses.WaitingForCourier:
 					ConditionViewCondition = ConditionViewTypes.CheckedIn;
 					break;
-				case ToolStatuses.Handcart:
+				case ToolStatuses.InTransit:
 					ConditionViewCondition = ConditionViewTypes.Handcart;
 					break;
-				case ToolStatuses.Issued:
+				case ToolStatuses.WaitingForEmployee:
 					ConditionViewCondition = ConditionViewTypes.Issued;
 					break;
 				default:

@@ -31,7 +31,7 @@ namespace ToolControlGUI.Tools.DisplayClasses
 		{
 			//Clear the exchanged status so we do not have a frustrating double update where the exchanged status is not cleared
 			//until the second time we update the GUI. Instead, we will clear it here.
-			GetToolStatusDisplay(ToolStatuses.Exchange)?.Clear();
+			GetToolStatusDisplay(ToolStatuses.ReplacementRequested)?.Clear();
 			// The exchange status has to be cleared before the base builds the update, so the
 			// update already carries the cleared state.
 			return base.WcfUpdate(logTime, responsibleEmployee);

@@ -59,9 +59,9 @@ namespace ToolControlGUI.Tools.DisplayClasses
         public string HomeLocationPathRoot => HomeLocationPath?.Split('/')[0] ?? HomeLocation.Name;
 
         /// <summary>
-        /// True only when an earlier issue is still outstanding and the master tool uses Behavior3.
+        /// True only when an earlier issue is still outstanding and the master tool is a returnable consumable.
         /// </summary>
-        public bool IsPhantomTool => (IssuedTool?.IssuedTool?.Quantity ?? decimal.Zero) > decimal.Zero && MasterTool.IssueBehavior == IssueBehavior.Behavior3;
+        public bool IsPhantomTool => (IssuedTool?.IssuedTool?.Quantity ?? decimal.Zero) > decimal.Zero && MasterTool.IssueBehavior == IssueBehavior.ReturnableConsumable;
 
         /// <summary>
         /// IsChanged is recomputed from every pending-edit source, and the callbacks run even when
@@ -94,7 +94,7 @@ namespace ToolControlGUI.Tools.DisplayClasses
         {
             List<WcfToolStatusUpdate> statuses = ToolStatusesCollection.Where((s) => s.IsChanged && (s.ToolStatus.ToolID == Id)).Select((s) => s.WcfUpdate).ToList();
 
-            ToolStatusDisplay statusSdisplay = GetToolStatusDisplay(ToolStatuses.REQUIRES_VERIFICATION);
+            ToolStatusDisplay statusSdisplay = GetToolStatusDisplay(ToolStatuses.NeedsVerification);
             if (VerificationInfo.IsVerificationNeeded())
             {
                 VerificationStatusInfo info = (VerificationStatusInfo)(((int)VerificationInfo) & (int)(VerificationStatusInfo.NEEDS_ATTENTION | VerificationStatusInfo.NEEDS_CLEARING));
@@ -102,13 +102,13 @@ namespace ToolControlGUI.Tools.DisplayClasses
                 VerificationStatusInfo statusInfo = info;
                 if (CanHaveNeedsVerificationStatus)
                 {
-                    // A new REQUIRES_VERIFICATION status is sent when none exists, when its Info
+                    // A new NeedsVerification status is sent when none exists, when its Info
                     // differs from the masked flags, or when it has no employee. Any pending
                     // update of that type is replaced so only one goes out.
                     if ((statusSdisplay == null) || !statusSdisplay.ToolStatus.Info.Equals((int)statusInfo) || (statusSdisplay.ToolStatus.EmployeeID == null))
                     {
-                        WcfToolStatus newWcfStatus = new WcfToolStatus(Id, (int)ToolStatuses.REQUIRES_VERIFICATION, statusSdisplay?.ToolStatus.DateApplied ?? logTime, (int)statusInfo, responsibleEmployee?.Id);
-                        statuses.RemoveAll((ts) => ts.ToolStatus.StatusID == (int)ToolStatuses.REQUIRES_VERIFICATION);
+                        WcfToolStatus newWcfStatus = new WcfToolStatus(Id, (int)ToolStatuses.NeedsVerification, statusSdisplay?.ToolStatus.DateApplied ?? logTime, (int)statusInfo, responsibleEmployee?.Id);
+                        statuses.RemoveAll((ts) => ts.ToolStatus.StatusID == (int)ToolStatuses.NeedsVerification);
                         statuses.Add(new WcfToolStatusUpdate(newWcfStatus, responsibleEmployee?.Id));
                     }
                 }
@@ -182,9 +182,9 @@ namespace ToolControlGUI.Tools.DisplayClasses
             });
 
             // A loaded NEEDS_ATTENTION flag also adds TOOLID_NEEDS_REVERIFICATION, and
-            // NEEDS_CLEARING adds TOOLID_NEEDS_RECLEARING. With no REQUIRES_VERIFICATION status
+            // NEEDS_CLEARING adds TOOLID_NEEDS_RECLEARING. With no NeedsVerification status
             // the value stays null and ends up as the enum's zero value.
-            VerificationStatusInfo? verificationInfo = GetToolStatusDisplay(ToolStatuses.REQUIRES_VERIFICATION)?.ToolStatus.Info is int info ? (VerificationStatusInfo)info : (VerificationStatusInfo?)null;
+            VerificationStatusInfo? verificationInfo = GetToolStatusDisplay(ToolStatuses.NeedsVerification)?.ToolStatus.Info is int info ? (VerificationStatusInfo)info : (VerificationStatusInfo?)null;
             verificationInfo =
                 verificationInfo.GetValueOrDefault().HasFlag(VerificationStatusInfo.NEEDS_ATTENTION) ?
                     verificationInfo | VerificationStatusInfo.TOOLID_NEEDS_REVERIFICATION
@@ -427,8 +427,8 @@ namespace ToolControlGUI.Tools.DisplayClasses
         public ReadOnlyObservableCollection<ToolMaintenanceDisplay> ToolMaintenances { get; set; }
 
         /// <summary>
-        /// Alerted takes precedence over warned, so the two are never both set. MAINT_REQ and
-        /// MAINT_WARN are kept in step with them and are activated only when no active one exists.
+        /// Alerted takes precedence over warned, so the two are never both set. MaintenanceOverdue and
+        /// MaintenancePending are kept in step with them and are activated only when no active one exists.
         /// </summary>
         public void MaintenanceChange()
         {
@@ -436,25 +436,25 @@ namespace ToolControlGUI.Tools.DisplayClasses
             IsMaintenanceWarned = !IsMaintenanceAlerted && mToolMaintenancesSource.Any((tm) => tm.IsMaintenanceWarned);
             if (IsMaintenanceAlerted)
             {
-                if (!ToolStatusesCollection.Any(s => (s.ToolStatus.StatusID == (int)ToolStatuses.MAINT_REQ) && s.IsActive))
+                if (!ToolStatusesCollection.Any(s => (s.ToolStatus.StatusID == (int)ToolStatuses.MaintenanceOverdue) && s.IsActive))
                 {
-                    ActivateStatus(ToolStatuses.MAINT_REQ);
+                    ActivateStatus(ToolStatuses.MaintenanceOverdue);
                 }
             }
             else
             {
-                ToolStatusesCollection.Where(s => s.ToolStatus.StatusID == (int)ToolStatuses.MAINT_REQ).ToList().ForEach((s) => s.Clear());
+                ToolStatusesCollection.Where(s => s.ToolStatus.StatusID == (int)ToolStatuses.MaintenanceOverdue).ToList().ForEach((s) => s.Clear());
             }
             if (IsMaintenanceWarned)
             {
-                if (!ToolStatusesCollection.Any(s => (s.ToolStatus.StatusID == (int)ToolStatuses.MAINT_WARN) && s.IsActive))
+                if (!ToolStatusesCollection.Any(s => (s.ToolStatus.StatusID == (int)ToolStatuses.MaintenancePending) && s.IsActive))
                 {
-                    ActivateStatus(ToolStatuses.MAINT_WARN);
+                    ActivateStatus(ToolStatuses.MaintenancePending);
                 }
             }
             else
             {
-                ToolStatusesCollection.Where(s => s.ToolStatus.StatusID == (int)ToolStatuses.MAINT_WARN).ToList().ForEach((s) => s.Clear());
+                ToolStatusesCollection.Where(s => s.ToolStatus.StatusID == (int)ToolStatuses.MaintenancePending).ToList().ForEach((s) => s.Clear());
             }
             OnPropertyChanged("ToolMaintenances");
             RefreshIsChanged();
@@ -1033,7 +1033,7 @@ namespace ToolControlGUI.Tools.DisplayClasses
         }
 
         /// <summary>
-        /// Recomputes availability, issued flags, the cached description and PAST_DUE. Every
+        /// Recomputes availability, issued flags, the cached description and IssuedPastDue. Every
         /// quantity or issued-record change runs through here.
         /// </summary>
         private void IssuedRefresh()
@@ -1058,14 +1058,14 @@ namespace ToolControlGUI.Tools.DisplayClasses
                 }
             }
             IsIssued = AdjustedIssuedQuantity > decimal.Zero;
-            IsIssuedReturnable = IsIssued && (MasterTool.IssueBehavior != IssueBehavior.Behavior2);
-            IsIssuedNonReturnable = IsIssued && (MasterTool.IssueBehavior == IssueBehavior.Behavior2);
+            IsIssuedReturnable = IsIssued && (MasterTool.IssueBehavior != IssueBehavior.Consumable);
+            IsIssuedNonReturnable = IsIssued && (MasterTool.IssueBehavior == IssueBehavior.Consumable);
             RefreshIsChanged();
             mIssuedToolDescriptionString = null;
             OnPropertyChanged("IssuedToolDescriptionString");
             OnPropertyChanged("IssuedTool");
             var pastDueTime = mInfoCache.IssuedToolsPastDueTimeMinutes;
-            var pastDueStatus = GetToolStatusDisplay(ToolStatuses.PAST_DUE);
+            var pastDueStatus = GetToolStatusDisplay(ToolStatuses.IssuedPastDue);
             // A past-due time of 0 turns past-due handling off. Otherwise, with 60 minutes, a tool
             // issued at 09:00 UTC is past due at 10:30 UTC.
             if (pastDueTime != 0)
@@ -1075,13 +1075,13 @@ namespace ToolControlGUI.Tools.DisplayClasses
                 {
                     if (pastDueStatus == null)
                     {
-                        ActivateStatus(ToolStatuses.PAST_DUE, IssuedTool?.Employee);
+                        ActivateStatus(ToolStatuses.IssuedPastDue, IssuedTool?.Employee);
                     }
                     else
                     {
                         pastDueStatus.Reactivate();
                     }
-                    // Returning here keeps the PAST_DUE status from being cleared below.
+                    // Returning here keeps the IssuedPastDue status from being cleared below.
                     return;
                 }
                 pastDueStatus?.Clear();

@@ -28,14 +28,14 @@ namespace ToolControlGUI.Tools.DisplayClasses
                 case IssueBehavior.Consumable:
                     return new ConsumableDisplay(tool, masterTool, homeLocation, homeLocationPath, toolStatuses, toolType, toolDisplayCache, issuedToolDisplay, issueUnit, toolMaintenances, kitParent, compartment, assignedEmployeeIds);
 
-                // Durable and pooled tools share one view; they are the only kinds besides kits
+                // Durable and device tools share one view; they are the only kinds besides kits
                 // that take a pocket.
                 case IssueBehavior.Durable:
-                case IssueBehavior.Pooled:
+                case IssueBehavior.Device:
                     return new DurableDisplay(tool, masterTool, homeLocation, homeLocationPath, toolStatuses, toolType, 
                         toolDisplayCache, issuedToolDisplay, issueUnit, toolMaintenances, kitParent, pocket, compartment, assignedEmployeeIds);
 
-                case IssueBehavior.ToolParent:
+                case IssueBehavior.Kit:
                     return new ToolParentDisplay(tool, masterTool, homeLocation, homeLocationPath, toolStatuses, toolType, 
                         toolDisplayCache, issuedToolDisplay, issueUnit, toolMaintenances, kitParent, 
                         pocket, compartment, assignedEmployeeIds);
@@ -78,7 +78,7 @@ namespace ToolControlGUI.Tools.DisplayClasses
                                           toolDisplay.HomeLocation,
                                           toolDisplay.HomeLocationPath,
                                           toolDisplay.Status?.Select(s => new ToolStatusDisplay(s, false, StatusLogReasons.Generic)),
-                                          StatusTypeSupportedDevices.Drop_Off,
+                                          StatusTypeSupportedDevices.LockerHubToolDropOff,
                                           toolDisplayCache,
                                           toolDisplay.IssuedTool == null ? null : new IssuedToolDisplay(toolDisplay.IssuedTool),
                                           toolDisplay.IssueUnit,

@@ -76,7 +76,7 @@ namespace ToolControlGUI.Tools.DisplayClasses
                 {
                     // Continuing with tools in an unaccepted condition records false; a cancelled
                     // session leaves Inspected as it was.
-                    if (result == OverlayFinishTypes.ContinuedWhileToolsInConditionNotAccepted)
+                    if (result == OverlayFinishTypes.Continue)
                     {
                         Inspected = false;
                     }

@@ -390,9 +390,9 @@ namespace ToolControlGUI.Tools.Importer
                 // Alter parent's issue behavior or else it cannot be properly returned with a non-Default issue bahavior
                 if (parentUpdate.NewToolMasterInfo != null) // Any updates that add a new tool will have this, parents just created won't, but those don't go through here as they have no col headers or data to look up issue behaviors, etc.
                 {
-                    // A parent that gains children is forced to Default issue behavior, overriding
+                    // A parent that gains children is forced to Kit issue behavior, overriding
                     // whatever its own row gave.
-                    parentUpdate.NewToolMasterInfo.IssueBehavior = IssueBehavior.Default;
+                    parentUpdate.NewToolMasterInfo.IssueBehavior = IssueBehavior.Kit;
                 }
             }
         }

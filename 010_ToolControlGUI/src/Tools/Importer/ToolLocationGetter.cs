@@ -84,7 +84,7 @@ namespace ToolControlGUI.Tools.Importer
 
                     if( mCanAddLocations )
                     {
-                        var locationUpdate = new WcfLocationUpdate() { ParentId = homeLocationId, Location = new WcfLocation( LocationTypes.OperationalLocation ) { Name = subPath } };
+                        var locationUpdate = new WcfLocationUpdate() { ParentId = homeLocationId, Location = new WcfLocation( LocationTypes.ToolCribSub ) { Name = subPath } };
                         var guiUpdater = new LocationGuiUpdater( locationUpdate, false, mInfo.UserDefinedFieldCache, -2 );
                         guiUpdater.Execute( mInfo );
 

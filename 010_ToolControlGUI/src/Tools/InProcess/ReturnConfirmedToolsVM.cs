@@ -57,7 +57,7 @@ namespace ToolControlGUI.Tools.InProcess
             if (toolReturnCandidates.Count > 0)
                 new ReturnConfirmedToolsVM(info, toolReturnCandidates, callback).Launch();
             else
-                callback?.Invoke(OverlayFinishTypes.UserCanceled);
+                callback?.Invoke(OverlayFinishTypes.UserCancel);
         }
     }
 }

@@ -34,9 +34,9 @@ namespace ToolControlGUI.Tools.MassEdit
                   case HotLinkObjectTypes.Employee:
                      return new MassEmployeeScrapVM(editRequest, info);
                   case HotLinkObjectTypes.Location:
-                     // Only DuesinWIP locations can be scrapped in bulk; any other location type
+                     // Only work locations can be scrapped in bulk; any other location type
                      // is rejected as unsupported.
-                     return ((LocationHotLinkOption) editRequest.EditTargets[0]).LocationType == LocationTypes.DuesinWIP ? 
+                     return ((LocationHotLinkOption) editRequest.EditTargets[0]).LocationType == LocationTypes.WorkLocation ? 
                         (ILaunchAndExecute) new MassWorkLocationScrapVM(editRequest, info) : 
                         throw new NotSupportedException(editRequest.EditType.ToString());
                   case HotLinkObjectTypes.MasterTool:

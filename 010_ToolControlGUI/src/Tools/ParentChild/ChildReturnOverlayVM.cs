@@ -13,8 +13,8 @@ using ToolControlSystem.Enums;
 namespace ToolControlGUI.Tools.ParentChild
 {
     /// <summary>
-    /// Yes/no overlay listing the kit's contained tools. Yes finishes as ScanOk and No as
-    /// RejectDialog.
+    /// Yes/no overlay listing the kit's contained tools. Yes finishes as Accept and No as
+    /// Decline.
     /// </summary>
     public class ChildReturnOverlayVM : AbstractStandardDeviceOverlayVM
     {
@@ -63,7 +63,7 @@ namespace ToolControlGUI.Tools.ParentChild
         /// </summary>
         private void Answered(bool finish)
         {
-            FinishType = finish ? OverlayFinishTypes.ScanOk : OverlayFinishTypes.RejectDialog;
+            FinishType = finish ? OverlayFinishTypes.Accept : OverlayFinishTypes.Decline;
             OnFinished();
         }
 

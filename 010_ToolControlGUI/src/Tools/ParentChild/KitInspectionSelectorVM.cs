@@ -217,12 +217,12 @@ namespace ToolControlGUI.Tools.ParentChild
 
         public AdvancedCommand InspectAllLocationsCommand { get; }
         /// <summary>
-        /// Finishes the overlay with ContinueWorkflow, leaving the inspection to the next workflow
+        /// Finishes the overlay with Continue, leaving the inspection to the next workflow
         /// step.
         /// </summary>
         private void InspectAllLocationsCommandExecute()
         {
-            FinishType = OverlayFinishTypes.ContinueWorkflow;
+            FinishType = OverlayFinishTypes.Continue;
             OnFinished();
         }
 

@@ -133,12 +133,12 @@ namespace ToolControlGUI.Tools.ParentChild
         #region Private method
 
         /// <summary>
-        /// RejectDialog means the user asked to walk the locations one by one. Any other result
+        /// Decline means the user asked to walk the locations one by one. Any other result
         /// checks all remaining children in one pass instead of showing per-location overlays.
         /// </summary>
         private void PostKitInspectionSelectorCallback(OverlayFinishTypes finishType)
         {
-            if (finishType == OverlayFinishTypes.RejectDialog)
+            if (finishType == OverlayFinishTypes.Decline)
             {
                 ProcessLocationQueue(finishType);
             }
@@ -157,11 +157,11 @@ namespace ToolControlGUI.Tools.ParentChild
         /// queue drains one location at a time until it is empty, then the outer callback fires.
         /// The default of ScanCancel skips inspection overlays.
         /// </summary>
-        private void ProcessLocationQueue(OverlayFinishTypes previousFinishType = OverlayFinishTypes.ScanCancel)
+        private void ProcessLocationQueue(OverlayFinishTypes previousFinishType = OverlayFinishTypes.UserCancel)
         {
             // A rejected scan stops processing at once. Any remaining locations are left in the
             // queue and never reported.
-            if (previousFinishType == OverlayFinishTypes.ScanIdReject)
+            if (previousFinishType == OverlayFinishTypes.Decline)
             {
                 //The scan was rejected, return a Scan Id Reject.
                 mPostInspectionCallback.Invoke(previousFinishType);
@@ -193,7 +193,7 @@ namespace ToolControlGUI.Tools.ParentChild
                                                               // A rejected scan inside the overlay ends the whole
                                                               // kit through the reject branch above, without
                                                               // verifying this batch.
-                                                              if (finishType == OverlayFinishTypes.ScanIdReject)
+                                                              if (finishType == OverlayFinishTypes.Decline)
                                                               {
                                                                   ProcessLocationQueue(finishType);
                                                               }
@@ -252,7 +252,7 @@ namespace ToolControlGUI.Tools.ParentChild
         /// </summary>
         public static void CheckForChildInspections(OverlayFinishTypes finishType, List<ToolInstanceDisplay> children, Action<OverlayFinishTypes> callback, bool? issuing, bool skipInspections)
         {
-            if (finishType != OverlayFinishTypes.ScanIdReject)
+            if (finishType != OverlayFinishTypes.Decline)
             {
                 var uninspectedChildParent = children
                                                 .FirstOrDefault(t => t.Tool is ToolParentDisplay parent

@@ -18,7 +18,7 @@ namespace ToolControlGUI.Tools.ParentChild
 {
     /// <summary>
     /// Overlay that lists one location's children for the user to inspect physically. Finishing
-    /// always counts as ScanOk.
+    /// always counts as Accept.
     /// </summary>
     public class ParentLocationInspectionOverlayVM : AbstractStandardDeviceOverlayVM
     {
@@ -84,7 +84,7 @@ namespace ToolControlGUI.Tools.ParentChild
 
         protected override void FinishCommandExecute()
         {
-            FinishType = OverlayFinishTypes.ScanOk;
+            FinishType = OverlayFinishTypes.Accept;
             base.FinishCommandExecute();
         }
 

@@ -89,7 +89,7 @@ namespace ToolControlGUI.Tools.Pockets
 
                         // Part numbers with no default tool are collected and skipped rather than
                         // failing the import, so one unknown row does not stop the rest.
-                        var defaultToolForPartNumber = defaultToolGetter.GetByPartNumberAndIssueBehavior(defaultPartNumber, IssueBehavior.IssueNewToolFirst);
+                        var defaultToolForPartNumber = defaultToolGetter.GetByPartNumberAndIssueBehavior(defaultPartNumber, IssueBehavior.Durable);
                         if (defaultToolForPartNumber == null)
                         {
                             missingPartNumbers.Add(defaultPartNumber);

@@ -76,7 +76,7 @@ namespace ToolControlGUI.Tools.Selectors
                     {
                         // A scan confirms the tool, so an active needs-confirm status is cleared
                         // before the tool is handed back.
-                        ToolStatusDisplay actualScanStatusDisplayOnTool = selectedTool.GetToolStatusDisplay(ToolStatuses.SetsNeedsConfirm);
+                        ToolStatusDisplay actualScanStatusDisplayOnTool = selectedTool.GetToolStatusDisplay(ToolStatuses.NeedsConfirm);
                         if (actualScanStatusDisplayOnTool != null)
                         {
                             actualScanStatusDisplayOnTool.Clear();
@@ -103,7 +103,7 @@ namespace ToolControlGUI.Tools.Selectors
                             lock (mScanLock)
                             {
                                 //Put the tool "needs confirm"
-                                selectedTool.ActivateStatus(ToolStatuses.SetsNeedsConfirm, Info.CurrentEmployee);
+                                selectedTool.ActivateStatus(ToolStatuses.NeedsConfirm, Info.CurrentEmployee);
                                 //Make sure the device is closed correctly before sending a result to the caller.
                                 base.FinishCommandExecute();
                                 mCallback?.Invoke(selectedTool);
@@ -219,7 +219,7 @@ namespace ToolControlGUI.Tools.Selectors
                         {
                             // Any open bypass prompt is closed first, so the new scan replaces it
                             // instead of stacking a second prompt.
-                            mScanPromptVM?.HardCancel(OverlayFinishTypes.InternalError);
+                            mScanPromptVM?.HardCancel(OverlayFinishTypes.HardCancel);
                         }
 
                         //Note: this method will handle whether the user can check this tool out and whether the tool is actually
@@ -244,7 +244,7 @@ namespace ToolControlGUI.Tools.Selectors
             //If we were showing the confirm screen, close it down because the user selected a tool from the grid
             if (mShowingScanPrompt)
             {
-                mScanPromptVM?.HardCancel(OverlayFinishTypes.InternalError);
+                mScanPromptVM?.HardCancel(OverlayFinishTypes.HardCancel);
             }
             Info.EventManager.GetEvent<ProcessedScanEvent>().Unsubscribe(OnProcessedScanEvent);
             base.OnFinished();

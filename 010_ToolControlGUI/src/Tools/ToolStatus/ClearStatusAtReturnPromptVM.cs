@@ -146,7 +146,7 @@ namespace ToolControlGUI.Tools.ToolStatus
             }, null);
 
             // The overlay closes even if the handler above caught an exception.
-            FinishType = OverlayFinishTypes.Close;
+            FinishType = OverlayFinishTypes.Continue;
             OnFinished();
         }
         #endregion

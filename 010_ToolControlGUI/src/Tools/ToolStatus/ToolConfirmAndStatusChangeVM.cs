@@ -163,7 +163,7 @@ namespace ToolControlGUI.Tools.ToolStatus
             mTool.ChangedCallbacks.Remove(nameof(ToolConfirmAndStatusChangeVM));
             lock (mMessageOverlayLock)
             {
-                mMessageOverlay?.HardCancel(OverlayFinishTypes.Invalidate);
+                mMessageOverlay?.HardCancel(OverlayFinishTypes.HardCancel);
             }
             base.OnFinished();
         }
@@ -224,7 +224,7 @@ namespace ToolControlGUI.Tools.ToolStatus
         protected override void OnInactivityTimerExpired()
         {
             Log.Write($"Inactivity timeout ({GetType().Name})");
-            FinishType = OverlayFinishTypes.Inactivity;
+            FinishType = OverlayFinishTypes.OverlayInactivityTimeout;
             UndoChangesCommandExecute();
         }
 

@@ -73,7 +73,7 @@ namespace ToolControlGUI.Tools.Verifications
 			return tool.VerificationInfo.IsIssueVerificationNeeded() &&
 				!tool.IsManagedOutOfBox &&
 				tool.VerificationInfo.HasFlag(VerificationStatusInfo.Employee_Previously_Declined_Issue_Verification) &&
-				(employeeId == null || (!tool.IsIssued && tool.GetToolStatusDisplay(ToolStatuses.VerificationNeeded)?.ToolStatus.EmployeeID == employeeId) || tool.IsIssuedForEmployee(employeeId));
+				(employeeId == null || (!tool.IsIssued && tool.GetToolStatusDisplay(ToolStatuses.NeedsVerification)?.ToolStatus.EmployeeID == employeeId) || tool.IsIssuedForEmployee(employeeId));
 		}
 
 		/// <summary>
@@ -84,7 +84,7 @@ namespace ToolControlGUI.Tools.Verifications
 			return tool.VerificationInfo.IsReturnVerificationNeeded() &&
 				!tool.IsManagedOutOfBox &&
 				tool.VerificationInfo.HasFlag(VerificationStatusInfo.Employee_Previously_Declined_Return_Verification) &&
-				(employeeId == null || (!tool.IsIssued && tool.GetToolStatusDisplay(ToolStatuses.VerificationNeeded)?.ToolStatus.EmployeeID == employeeId) || tool.IsIssuedForEmployee(employeeId));
+				(employeeId == null || (!tool.IsIssued && tool.GetToolStatusDisplay(ToolStatuses.NeedsVerification)?.ToolStatus.EmployeeID == employeeId) || tool.IsIssuedForEmployee(employeeId));
 		}
 
 		/// <summary>
@@ -121,7 +121,7 @@ namespace ToolControlGUI.Tools.Verifications
 			{
 				VerificationDeclined(tool, verificationPerformedId);
 			}
-			// Runs even with no answer, so the VerificationNeeded status always matches the flags
+			// Runs even with no answer, so the NeedsVerification status always matches the flags
 			// as they are after this call.
 			UpdateVerificationStatus(tool, responsibleEmployee);
 		}
@@ -133,7 +133,7 @@ namespace ToolControlGUI.Tools.Verifications
 		/// <param name="responsibleEmployee">Passed along in case a new status needs to be added</param>
 		public static void UpdateVerificationStatus(this ToolDisplay tool, WcfEmployee responsibleEmployee)
 		{
-			var verificationStatus = tool.GetToolStatusDisplay(ToolStatuses.VerificationNeeded);
+			var verificationStatus = tool.GetToolStatusDisplay(ToolStatuses.NeedsVerification);
 
 			if (tool.VerificationInfo.IsVerificationNeeded())
 			{
@@ -141,7 +141,7 @@ namespace ToolControlGUI.Tools.Verifications
 				{
 					// A new status gets the full flag value as its info, while the reactivation
 					// branch keeps only the low two bits.
-					tool.ActivateStatus(ToolStatuses.VerificationNeeded, responsibleEmployee, (int?)tool.VerificationInfo);
+					tool.ActivateStatus(ToolStatuses.NeedsVerification, responsibleEmployee, (int?)tool.VerificationInfo);
 				}
 				else
 				{

@@ -36,7 +36,7 @@ namespace ToolControlGUI.Tools.Verifications
         #endregion
         #region Constructor
 
-        public ToolVerificationManager(IDisplayManagerInfo info, List<VerificationRequest> requests, Action<AbstractOverlayBaseVM> overlayRequester, Action<ToolDisplay> statusOverlayRequester, Action<VerificationRequest, Boolean?> verificationResultHandler, Action<OverlayFinishTypes> callback, OverlayFinishTypes previousFinishType = OverlayFinishTypes.None, Boolean processPreviouslyDeclinedWithoutPrompt = false)
+        public ToolVerificationManager(IDisplayManagerInfo info, List<VerificationRequest> requests, Action<AbstractOverlayBaseVM> overlayRequester, Action<ToolDisplay> statusOverlayRequester, Action<VerificationRequest, Boolean?> verificationResultHandler, Action<OverlayFinishTypes> callback, OverlayFinishTypes previousFinishType = OverlayFinishTypes.Continue, Boolean processPreviouslyDeclinedWithoutPrompt = false)
         {
             mInfo = info;
             mRequestList = requests.ToList();
@@ -73,7 +73,7 @@ namespace ToolControlGUI.Tools.Verifications
         #endregion
         #region Helper Methods
 
-        private void ProcessNext(OverlayFinishTypes lastResult = OverlayFinishTypes.None)
+        private void ProcessNext(OverlayFinishTypes lastResult = OverlayFinishTypes.Continue)
         {
             mInfo.ErrorHandlerFactory.Invoke(() =>
             {
@@ -83,7 +83,7 @@ namespace ToolControlGUI.Tools.Verifications
                 {
                     // Escape records the remaining requests as declined (false); any other cancel
                     // leaves them unanswered (null).
-                    Boolean isIssueVerification = lastResult == OverlayFinishTypes.Escape;
+                    Boolean isIssueVerification = lastResult == OverlayFinishTypes.UserCancel;
                     while (mRequestQueue.Count > 0)
                     {
                         VerificationRequest pendingRequest = mRequestQueue.Peek();
@@ -103,7 +103,7 @@ namespace ToolControlGUI.Tools.Verifications
 
                 if (mRequestQueue.Count == 0)
                 {
-                    mCallback?.Invoke(OverlayFinishTypes.None);
+                    mCallback?.Invoke(OverlayFinishTypes.Continue);
                     return;
                 }
 
@@ -139,7 +139,7 @@ namespace ToolControlGUI.Tools.Verifications
                         }
                         else
                         {
-                            ProcessNext(OverlayFinishTypes.Abort);
+                            ProcessNext(OverlayFinishTypes.HardCancel);
                         }
                     }));
                     return;
@@ -150,7 +150,7 @@ namespace ToolControlGUI.Tools.Verifications
                     Boolean? triStateResult = result.ToTriStateResponse();
                     // A null escape response would leave the request pending; forcing false
                     // records it as declined.
-                    if (result == OverlayFinishTypes.Escape) //If they escape, it can't go back to the doom loop, so it should be declined, which is the default state.
+                    if (result == OverlayFinishTypes.UserCancel) //If they escape, it can't go back to the doom loop, so it should be declined, which is the default state.
                     {
                         triStateResult = false;
                     }

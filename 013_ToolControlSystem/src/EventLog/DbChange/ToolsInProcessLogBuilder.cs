@@ -35,7 +35,7 @@ namespace ToolControlSystem.EventLog.DbChange
                 EmployeeId = respEmployeeId,
                 ToolId = toolId,
                 DeviceID = toolDeviceId,
-                DataType = personalToolId != null ? EventLogDataTypes.PersonalTools : EventLogDataTypes.Tools,
+                DataType = personalToolId != null ? EventLogDataTypes.PersonalTool : EventLogDataTypes.Tools,
                 DataIDIs = personalToolId,
                 LocationSourceID = toolHomeLocationId,
                 ParentSourceID = toolHomeLocationParentId,

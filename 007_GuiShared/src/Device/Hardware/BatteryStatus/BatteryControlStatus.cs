@@ -460,7 +460,7 @@ namespace GuiShared.Device.Hardware.BatteryStatus
 
         /// <summary>
         /// Reads bit 0 as "battery connected" and bit 8 as "discharging". A clear bit 0 always
-        /// means NoBattery, whatever bit 8 holds.
+        /// means Disconnected, whatever bit 8 holds.
         /// </summary>
         private BatteryState HealthValueLsbitsToBatteryState(ushort healthValue)
         {
@@ -469,7 +469,7 @@ namespace GuiShared.Device.Hardware.BatteryStatus
 
             if ((healthValue & BATT_NO_CONN_MASK) == 0)
             {
-                return BatteryState.NoBattery;
+                return BatteryState.Disconnected;
             }
             else if ((healthValue & BATT_DISCHARGING_MASK) != 0)
             {
@@ -513,13 +513,13 @@ namespace GuiShared.Device.Hardware.BatteryStatus
         {
             switch (state)
             {
-                case BatteryState.NoBattery: return "Dcn";
+                case BatteryState.Disconnected: return "Dcn";
                 case BatteryState.Connected: return "Con";
                 case BatteryState.Discharging: return "Dcg";
                 case BatteryState.Charging: return "Chg";
                 case BatteryState.Idle: return "Idl";
                 case BatteryState.PowerFault: return "PwF";
-                case BatteryState.PowerFaultDischarging: return "PfD";
+                case BatteryState.PowerFaultDisconnected: return "PfD";
                 default: throw new NotImplementedException(state.ToString());
             }
         }

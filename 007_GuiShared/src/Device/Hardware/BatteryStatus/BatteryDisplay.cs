@@ -123,7 +123,7 @@ namespace GuiShared.Device.Hardware.BatteryStatus
       {
          Slot = slot;
          UpsSlot = isUps;
-         BatteryState = BatteryState.Unknown;
+         BatteryState = BatteryState.Disconnected;
          ShowInUserDisplay = ShouldShowInUserDisplay(systemConfig);
       }
 
@@ -189,13 +189,13 @@ namespace GuiShared.Device.Hardware.BatteryStatus
          {
             if (BatteryState.IsBatteryPresent())
             {
-               BatteryState = BatteryState.BatteryPowerNotGood;
+               BatteryState = BatteryState.PowerFault;
             }
             else
             {
                // We don't have to worry if the battery is present but marked missing because if it's missing, and we cause problems
                // it falls right back to ready in the next update
-               BatteryState = BatteryState.MissingPowerNotGood;
+               BatteryState = BatteryState.PowerFaultDisconnected;
             }
          }
          return PowerNotGoodFiltered;

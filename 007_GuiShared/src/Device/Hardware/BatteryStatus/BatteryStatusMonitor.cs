@@ -268,7 +268,7 @@ namespace GuiShared.Device.Hardware.BatteryStatus
         // Called at GUI startup
         private BatteryStatusStates DetermineBatteryStatusStateFromDb()
         {
-            // The database stores states as tool statuses. EmptyBattery means critical and
+            // The database stores states as tool statuses. BatteryCritical means critical and
             // LowBattery means low. A tool with both is read as critical, and the stale LowBattery
             // status is cleared below, after the connection is closed.
             bool powerFaultPreviouslyDetected = false;
@@ -283,7 +283,7 @@ namespace GuiShared.Device.Hardware.BatteryStatus
                 // yields Ok. The clearing step still dereferences ToolId.Value.
                 var toolStatuses = new WcfToolStatusGetter(dbConn).FilterByToolId(mInfo.Device.ToolId ?? -1);
                 bool hasPowerFault = toolStatuses.Any(s => s.StatusID == (int)ToolStatuses.LowBattery);
-                if (toolStatuses.Any(s => s.StatusID == (int)ToolStatuses.EmptyBattery))
+                if (toolStatuses.Any(s => s.StatusID == (int)ToolStatuses.BatteryCritical))
                 {
                     state = BatteryStatusStates.Critical;
                     if (hasPowerFault) powerFaultPreviouslyDetected = true;
@@ -499,13 +499,13 @@ namespace GuiShared.Device.Hardware.BatteryStatus
                 mShutdownGraceExpired = false;
 
                 // A low-battery shutdown was requested earlier and the condition has now cleared.
-                // An AllBatteriesMissing shutdown is published here, once, and the pending flag is
+                // A BatteryShutdownCancel request is published here, once, and the pending flag is
                 // cleared.
                 if (mLowBatteryShutdownPending)
                 {
                     mLowBatteryShutdownPending = false;
                     mInfo.EventManager.GetEvent<ShutdownRequestEvent>().Publish(new ShutdownRequestInfo(
-                        ShutdownTypes.AllBatteriesMissing,
+                        ShutdownTypes.BatteryShutdownCancel,
                         "BatteryStatusMonitor"
                     ));
                 }
@@ -529,12 +529,12 @@ namespace GuiShared.Device.Hardware.BatteryStatus
                 return;
             }
 
-            // In a critical shortage, BatteryDepleted is published on every call once grace has
-            // expired. LowBattery is published only once, until the condition clears.
+            // In a critical shortage, BatteryCritical is published on every call once grace has
+            // expired. BatteryLow is published only once, until the condition clears.
             if (shutdownCheck.Value.critical)
             {
                 mInfo.EventManager.GetEvent<ShutdownRequestEvent>().Publish(new ShutdownRequestInfo(
-                    ShutdownTypes.BatteryDepleted,
+                    ShutdownTypes.BatteryCritical,
                     "BatteryStatusMonitor"
                 ));
             }
@@ -544,7 +544,7 @@ namespace GuiShared.Device.Hardware.BatteryStatus
                 {
                     mLowBatteryShutdownPending = true;
                     mInfo.EventManager.GetEvent<ShutdownRequestEvent>().Publish(new ShutdownRequestInfo(
-                        ShutdownTypes.LowBattery,
+                        ShutdownTypes.BatteryLow,
                         "BatteryStatusMonitor"
                     ));
                 }
@@ -558,7 +558,7 @@ namespace GuiShared.Device.Hardware.BatteryStatus
             switch (state)
             {
                 case BatteryStatusStates.Critical:
-                    return new List<ToolStatuses> { ToolStatuses.EmptyBattery };
+                    return new List<ToolStatuses> { ToolStatuses.BatteryCritical };
                 case BatteryStatusStates.Low:
                     return new List<ToolStatuses> { ToolStatuses.LowBattery };
                 case BatteryStatusStates.Ok:
@@ -637,7 +637,7 @@ namespace GuiShared.Device.Hardware.BatteryStatus
 
             DeviceStatusHelper.UpdateDeviceStatusState(
                 errorBatteries.Any(),
-                ToolStatuses.BatterySelfTestError,
+                ToolStatuses.BatteryError,
                 mInfo, mInfo.Device.ToolId.Value,
                 false,
                 String.Join(Environment.NewLine, errorBatteries.Select(b => $"{(b.UpsSlot ? "UPS" : null)}{b.Slot}: {b.BatteryStateDisplay}")),

@@ -101,7 +101,7 @@ namespace GuiShared.Device.Hardware.EmbeddedDisplay
                 // the display.
                 StringBuilder sb = new StringBuilder(FormatLine($"Batt {selectedBattery.Slot}  ◀▶"));
 
-                if(selectedBattery.BatteryState == BatteryState.PowerFaultDisconnect)
+                if(selectedBattery.BatteryState == BatteryState.PowerFaultDisconnected)
                 {
                     sb.Append(FormatLine("PW FAULT-DISCON"));
                 }

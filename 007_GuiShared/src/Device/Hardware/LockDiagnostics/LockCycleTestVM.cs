@@ -370,7 +370,7 @@ namespace GuiShared.Device.Hardware.LockDiagnostics
         {
             DeviceStatusHelper.UpdateDeviceStatusState(
                             currentStateShouldHaveStatus: isInCoolDown, 
-                            statusType: ToolStatuses.TestInProgress, 
+                            statusType: ToolStatuses.DeviceLockedDown, 
                             info: mDeviceInfo, 
                             deviceToolId: mDeviceInfo.Device.ToolId.Value,
                             logCurrentEmployee: true);

@@ -154,7 +154,7 @@ namespace GuiShared.Device.Hardware.LockDiagnostics
         private void ShutdownCommandExecute()
         {
             ProcessIsActive = true;
-            Info.EventManager.GetEvent<ShutdownRequestEvent>().Publish(new ShutdownRequestInfo(ShutdownTypes.CommunicationFault, "Lock fail dialog", true));
+            Info.EventManager.GetEvent<ShutdownRequestEvent>().Publish(new ShutdownRequestInfo(ShutdownTypes.HardwareFailShutdown, "Lock fail dialog", true));
         }
 
         private void ContinueCommandExecute()

@@ -365,7 +365,7 @@ namespace GuiShared.Device.Hardware.Mocks
 			// reads as not installed, with zeroed stats.
 			battery.ChargeLevel = isValidBattery ? 5000 : 0;
 			battery.ChargeCapacity = isValidBattery ? 5000 : 0;
-			battery.BatteryState = isValidBattery ? BatteryState.PowerOn : BatteryState.NotInstalled;
+			battery.BatteryState = isValidBattery ? BatteryState.Connected : BatteryState.Disconnected;
 			battery.TemperatureDegF = isValidBattery ? 85.0 : 0.0;
 			if (isValidBattery)
 			{
@@ -456,14 +456,14 @@ namespace GuiShared.Device.Hardware.Mocks
 									((Batteries[7].Battery.BatteryState.IsBatteryPresent()) ? 32 : 0) |
 									((Batteries[0].Battery.BatteryState.IsBatteryPresent()) ? 64 : 0) |
 									((Batteries[1].Battery.BatteryState.IsBatteryPresent()) ? 128 : 0) |
-									((Batteries[2].Battery.BatteryState == BatteryState.ErrorOn) ? 256 : 0) |
-									((Batteries[3].Battery.BatteryState == BatteryState.ErrorOn) ? 512 : 0) |
-									((Batteries[4].Battery.BatteryState == BatteryState.ErrorOn) ? 1024 : 0) |
-									((Batteries[5].Battery.BatteryState == BatteryState.ErrorOn) ? 2048 : 0) |
-									((Batteries[6].Battery.BatteryState == BatteryState.ErrorOn) ? 4096 : 0) |
-									((Batteries[7].Battery.BatteryState == BatteryState.ErrorOn) ? 8192 : 0) |
-									((Batteries[0].Battery.BatteryState == BatteryState.ErrorOn) ? 16384 : 0) |
-									((Batteries[1].Battery.BatteryState == BatteryState.ErrorOn) ? 32768 : 0);
+									((Batteries[2].Battery.BatteryState == BatteryState.PowerFault) ? 256 : 0) |
+									((Batteries[3].Battery.BatteryState == BatteryState.PowerFault) ? 512 : 0) |
+									((Batteries[4].Battery.BatteryState == BatteryState.PowerFault) ? 1024 : 0) |
+									((Batteries[5].Battery.BatteryState == BatteryState.PowerFault) ? 2048 : 0) |
+									((Batteries[6].Battery.BatteryState == BatteryState.PowerFault) ? 4096 : 0) |
+									((Batteries[7].Battery.BatteryState == BatteryState.PowerFault) ? 8192 : 0) |
+									((Batteries[0].Battery.BatteryState == BatteryState.PowerFault) ? 16384 : 0) |
+									((Batteries[1].Battery.BatteryState == BatteryState.PowerFault) ? 32768 : 0);
 			highPowerStatus[index] = highStatusBitsCommand;
 			index++;
 			highPowerStatus[index] = Common.ExtensionMethods.GetByte(highPowerStatusData, 0);
@@ -475,14 +475,14 @@ namespace GuiShared.Device.Hardware.Mocks
 			// are the external flags 1-3 and bit 15 is the UPS flag; the flag bits are sent only
 			// when ReportPowerNotGoodBits is true. Example: mains only, nothing powering up gives
 			// 256, sent as bytes 0x00, 0x01.
-			lowPowerStatusData = ((Batteries[2].Battery.BatteryState == BatteryState.PowerUp) ? 1 : 0) |
-									((Batteries[3].Battery.BatteryState == BatteryState.PowerUp) ? 2 : 0) |
-									((Batteries[4].Battery.BatteryState == BatteryState.PowerUp) ? 4 : 0) |
-									((Batteries[5].Battery.BatteryState == BatteryState.PowerUp) ? 8 : 0) |
-									((Batteries[6].Battery.BatteryState == BatteryState.PowerUp) ? 16 : 0) |
-									((Batteries[7].Battery.BatteryState == BatteryState.PowerUp) ? 32 : 0) |
-									((Batteries[0].Battery.BatteryState == BatteryState.PowerUp) ? 64 : 0) |
-									((Batteries[1].Battery.BatteryState == BatteryState.PowerUp) ? 128 : 0) |
+			lowPowerStatusData = ((Batteries[2].Battery.BatteryState == BatteryState.Discharging) ? 1 : 0) |
+									((Batteries[3].Battery.BatteryState == BatteryState.Discharging) ? 2 : 0) |
+									((Batteries[4].Battery.BatteryState == BatteryState.Discharging) ? 4 : 0) |
+									((Batteries[5].Battery.BatteryState == BatteryState.Discharging) ? 8 : 0) |
+									((Batteries[6].Battery.BatteryState == BatteryState.Discharging) ? 16 : 0) |
+									((Batteries[7].Battery.BatteryState == BatteryState.Discharging) ? 32 : 0) |
+									((Batteries[0].Battery.BatteryState == BatteryState.Discharging) ? 64 : 0) |
+									((Batteries[1].Battery.BatteryState == BatteryState.Discharging) ? 128 : 0) |
 									(AC_PluggedIn ? 256 : 0) |
 									(ReportPowerNotGoodBits && mPwrNotGood[0] ? 32768 : 0) |
 									(ReportPowerNotGoodBits && mPwrNotGood[1] ? 4096 : 0) |

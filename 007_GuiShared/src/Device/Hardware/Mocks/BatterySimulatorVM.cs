@@ -194,11 +194,11 @@ namespace GuiShared.Device.Hardware.Mocks
             {
                 if (IsInserted)
                 {
-                    Battery.BatteryState = BatteryState.NotCharging;
+                    Battery.BatteryState = BatteryState.Idle;
                 }
                 else
                 {
-                    Battery.BatteryState = BatteryState.RemovedPowerNotGood;
+                    Battery.BatteryState = BatteryState.PowerFaultDisconnected;
                 }
             }
             else if (IsInserted)
@@ -212,12 +212,12 @@ namespace GuiShared.Device.Hardware.Mocks
                     }
                     else
                     {
-                        Battery.BatteryState = BatteryState.FullyCharged;
+                        Battery.BatteryState = BatteryState.Connected;
                     }
                 }
                 else if (mChargerDisabled)
                 {
-                    Battery.BatteryState = BatteryState.Detached;
+                    Battery.BatteryState = BatteryState.Disconnected;
                 }
                 else
                 {
@@ -226,7 +226,7 @@ namespace GuiShared.Device.Hardware.Mocks
             }
             else if (!IsInserted)
             {
-                Battery.BatteryState = BatteryState.Removed;
+                Battery.BatteryState = BatteryState.Disconnected;
             }
         }
 
@@ -237,16 +237,16 @@ namespace GuiShared.Device.Hardware.Mocks
             if (Battery.BatteryState.IsBatteryPresent())
             {
                 UpdateChargeLevel(0);
-                Battery.BatteryState = mPowerNotGood ? BatteryState.RemovedPowerNotGood : BatteryState.Removed;
+                Battery.BatteryState = mPowerNotGood ? BatteryState.PowerFaultDisconnected : BatteryState.Disconnected;
                 Battery.ManufacturingDate = DateTime.MinValue;
             }
             else
             {
                 UpdateChargeLevel(100);
-                if (Battery.BatteryState == BatteryState.RemovedPowerNotGood)
-                    Battery.BatteryState = BatteryState.NotCharging;
+                if (Battery.BatteryState == BatteryState.PowerFaultDisconnected)
+                    Battery.BatteryState = BatteryState.Idle;
                 else
-                    Battery.BatteryState = BatteryState.FullyCharged;
+                    Battery.BatteryState = BatteryState.Connected;
                 ChangeSerialNumberIfChangeModeIsActive();
                 // The date is read again from the serial number, which may have just changed, and
                 // falls back to MinValue when none can be extracted.

@@ -189,7 +189,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Audit
                     }
                     else
                     {
-                        ToolChangeVM.SelectedToolDisplay.ActivateStatus(ToolStatuses.Tagged, mDeviceInfo.CurrentEmployee);
+                        ToolChangeVM.SelectedToolDisplay.ActivateStatus(ToolStatuses.TagScanCompleteAtDevice, mDeviceInfo.CurrentEmployee);
                         SaveChangesCommandExecute();
                         mWaitingForTagConfirm = false;
                     }
@@ -378,7 +378,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Audit
             {
                 // Any earlier incorrect-tool overlay is closed on each new scan, so at most one is
                 // shown.
-                mIncorrectTagOverlay?.HardCancel(OverlayFinishTypes.Timeout);
+                mIncorrectTagOverlay?.HardCancel(OverlayFinishTypes.OverlayInactivityTimeout);
                 mIncorrectTagOverlay = null;
 
                 if (processedData is BarCodeScanData<ToolDisplay> scannedToolData)

@@ -100,7 +100,7 @@ namespace ToolControlDevice.Hardware.LockerHub.BagReload
 		private void CheckOnClearingRestockStatus()
 		{
 			// Two nested ifs: the question is shown only when the employee holds the permission
-			// and the device carries the ClearRestock status.
+			// and the device carries the RestockBagTagDrawer status.
 			ExceptionHelper.ExceptionDisplayHandler(ConditionLocations.BagReloadManagerStatusRelevant_854, mInfo,
 			                              delegate
 			                              {
@@ -118,7 +118,7 @@ namespace ToolControlDevice.Hardware.LockerHub.BagReload
 						                                  (int)Permissions.TrackingBagsEdit])
 						                              if (DeviceStatusHelper.HasStatus(mInfo,
 						                                                               mInfo.Device.ToolId.Value,
-						                                                               ToolStatuses.ClearRestock))
+						                                                               ToolStatuses.RestockBagTagDrawer))
 						                              {
 							                              new DialogOverlayVM(GUIStrings.ClearRestockStatus,
 							                                                  mInfo,
@@ -142,7 +142,7 @@ namespace ToolControlDevice.Hardware.LockerHub.BagReload
 		}
 
 		/// <summary>
-		/// Callback from the dialog. A yes answer sends a change for the ClearRestock status; a no
+		/// Callback from the dialog. A yes answer sends a change for the RestockBagTagDrawer status; a no
 		/// answer changes nothing.
 		/// </summary>
 		private void OnClearStatusAnswer(bool answer)
@@ -158,7 +158,7 @@ namespace ToolControlDevice.Hardware.LockerHub.BagReload
 						                                                        mInfo.Device.ToolId.Value,
 						                                                        new List<ToolStatuses>
 						                                                        {
-							                                                        ToolStatuses.ClearRestock
+							                                                        ToolStatuses.RestockBagTagDrawer
 						                                                        });
 				                              }
 				                              finally

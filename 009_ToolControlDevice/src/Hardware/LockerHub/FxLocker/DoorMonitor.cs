@@ -146,7 +146,7 @@ namespace ToolControlDevice.Hardware.LockerHub.FxLocker
                     else
                     {
                         //hard cancel highlighter animation
-                        DoorHighlighterVM?.HardCancel(OverlayFinishTypes.OverlayCancel);
+                        DoorHighlighterVM?.HardCancel(OverlayFinishTypes.UserCancel);
 
                         //cancel user error reporter as well to prevent polling after the operation has ended
                         UserErrorReporter?.Cancel();

@@ -95,7 +95,7 @@ namespace ToolControlDevice.Hardware.LockerHub.FxLocker
         /// </summary>
         public void Cancel()
         {
-            this.mUserDialogVM?.HardCancel(OverlayFinishTypes.OverlayCanceled);
+            this.mUserDialogVM?.HardCancel(OverlayFinishTypes.UserCancel);
             mUserDialogVM = null;
             UserError = FxDoorOperationCancelReasons.NoError;
         }
@@ -104,7 +104,7 @@ namespace ToolControlDevice.Hardware.LockerHub.FxLocker
         {
             // Only one reason dialog is open at a time; a previous one is hard-cancelled before
             // the new one is shown.
-            this.mUserDialogVM?.HardCancel(OverlayFinishTypes.OverlayCanceled);
+            this.mUserDialogVM?.HardCancel(OverlayFinishTypes.UserCancel);
 
             var fxDoorOperationCancelReasonsConverter = TypeDescriptor.GetConverter(typeof(FxDoorOperationCancelReasons));
             // Each option's Id is the enum's integer value, which OnUserErrorSelected casts back,

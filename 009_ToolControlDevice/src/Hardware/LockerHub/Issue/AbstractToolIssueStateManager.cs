@@ -556,7 +556,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Issue
 
                 mCurrentlyProcessingTools.ForEach(t =>
                 {
-                    t.ActivateStatus(ToolStatuses.Defect_UnknownTag, mInfo.CurrentEmployee);
+                    t.ActivateStatus(ToolStatuses.InfoConflict, mInfo.CurrentEmployee);
                 });
 
                 mWaitingForTagScan = false;
@@ -618,7 +618,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Issue
                             {
                                 // The unknown-tag defect set by an earlier unscannable report is
                                 // cleared once the right tag is read.
-                                currentTool.GetToolStatusDisplay(ToolStatuses.Defect_UnknownTag)?.Clear();
+                                currentTool.GetToolStatusDisplay(ToolStatuses.InfoConflict)?.Clear();
                             }
                         }
                         else

@@ -146,7 +146,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Return
                                         condition => { result = FxUserErrorReportingVM.ConvertFxDoorOperationCancelReasonToConditionCode(update.UserReportedError); resetEvent.Set(); });
                                     // This runs before the close-door prompt finishes, so the
                                     // status overlay does not stay on top of it.
-                                    statusConfirmVM.HardCancel(OverlayFinishTypes.DisplayManagerReverted);
+                                    statusConfirmVM.HardCancel(OverlayFinishTypes.HardCancel);
                                     return false; // No overlays to dispose
                                 }
                                 // Any other cancel reason, such as a comms loss or no removal
@@ -166,7 +166,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Return
                             {
                                 result = finalResult;
                                 resetEvent.Set();
-                                statusConfirmVM.HardCancel(OverlayFinishTypes.DisplayManagerReverted);
+                                statusConfirmVM.HardCancel(OverlayFinishTypes.HardCancel);
                             }
                         }
                         catch (Exception e)
@@ -174,7 +174,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Return
                             Log.Write(e);
                             result = ConditionCodes.Exception;
                             resetEvent.Set();
-                            statusConfirmVM.HardCancel(OverlayFinishTypes.DisplayManagerReverted);
+                            statusConfirmVM.HardCancel(OverlayFinishTypes.HardCancel);
                             return false; // No overlays to dispose
                         }
                     });

@@ -13,9 +13,9 @@ namespace ToolControlDevice.Hardware.LockerHub.Verifications
 		/// <summary>Return a list of tools which can/need verify on LockerHub devices</summary>
 		public static IEnumerable<ToolDisplay> GetNeedsVerificationForLockerHub(this IEnumerable<ToolDisplay> tools)
 		{
-			// A tool qualifies only when its VerificationDue status is active and it is not in
+			// A tool qualifies only when its NeedsVerification status is active and it is not in
 			// process; a missing status counts as not due.
-			return tools.Where(t => t.GetToolStatusDisplay(ToolStatuses.VerificationDue)?.IsActive == true && t.IsInProcess == false);
+			return tools.Where(t => t.GetToolStatusDisplay(ToolStatuses.NeedsVerification)?.IsActive == true && t.IsInProcess == false);
 		}
 	}
 }

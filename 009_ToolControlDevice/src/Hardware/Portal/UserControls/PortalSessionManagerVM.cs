@@ -124,7 +124,7 @@ namespace ToolControlDevice.Hardware.Portal.UserControls
                 return;
             }
 
-            DeviceInfo.CloseAllOverlays(this.mCommitIsCheckOut ? OverlayFinishTypes.FinishedPortalCheckOut : OverlayFinishTypes.FinishedPortalCheckIn);
+            DeviceInfo.CloseAllOverlays(this.mCommitIsCheckOut ? OverlayFinishTypes.Continue : OverlayFinishTypes.Continue);
         }
 
         public IDeviceInfo DeviceInfo { get; }

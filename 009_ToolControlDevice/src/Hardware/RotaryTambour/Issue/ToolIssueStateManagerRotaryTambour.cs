@@ -249,19 +249,19 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Issue
             {
                 if (mPostCommitAction2 != null)
                 {
-                    mPostCommitAction?.Invoke(mIssueCancelTimeStamp, mTargetTool.Id, TambourImageModes.IssuePreNoToolImageMove);
-                    mPostCommitAction2?.Invoke(mIssueCancelTimeStamp, mTargetTool.Id, TambourImageModes.IssuePostNoToolImageMove);
+                    mPostCommitAction?.Invoke(mIssueCancelTimeStamp, mTargetTool.Id, TambourImageModes.BeforeSingle);
+                    mPostCommitAction2?.Invoke(mIssueCancelTimeStamp, mTargetTool.Id, TambourImageModes.AfterSingle);
                 }
                 else
                 {
-                    mPostCommitAction?.Invoke(mIssueCancelTimeStamp, mTargetTool.Id, TambourImageModes.IssueDoorAssumedSecured);
+                    mPostCommitAction?.Invoke(mIssueCancelTimeStamp, mTargetTool.Id, TambourImageModes.Default);
                 }
             }
             else
             {
                 // Uses the commit log time when it is available, so the image matches the logged
                 // transaction; otherwise it falls back to the current UTC time.
-                mPostCommitAction?.Invoke(results?.UpdaterLogInfo.LogTime ?? DateTime.UtcNow, mTargetTool.Id, TambourImageModes.IssueDoorAssumedSecured);
+                mPostCommitAction?.Invoke(results?.UpdaterLogInfo.LogTime ?? DateTime.UtcNow, mTargetTool.Id, TambourImageModes.Default);
             }
 
             // Both actions are cleared after use so images are never saved twice when the manager

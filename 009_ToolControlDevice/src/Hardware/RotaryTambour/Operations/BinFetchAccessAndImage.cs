@@ -49,7 +49,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Operations
             ExceptionHelper.ExceptionDisplayHandler(ConditionLocations.BinFetchAccessAndImage_Start, mDeviceInfo, () =>
             {
                 // If imaging before opening, do the image first, then fetch the bin
-                if (mImageOptions.HasFlag(TambourImageModes.BeforeOpen))
+                if (mImageOptions.HasFlag(TambourImageModes.BeforeSingle))
                 {
                     // The before-image run turns the LEDs on and they stay on through the door
                     // transaction, so the door must not toggle them.
@@ -112,7 +112,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Operations
 
                 // Only after a successful access is the after image taken; otherwise the caller
                 // gets the access result directly.
-                if (mImageOptions.HasFlag(TambourImageModes.AfterClose))
+                if (mImageOptions.HasFlag(TambourImageModes.AfterSingle))
                 {
                     new BinImager(mDeviceInfo, mTowerInterface, mTargetBin, OnAfterImageResult).Start();
                 }
@@ -167,14 +167,14 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Operations
                 // 100000 is arbitrary but should account for all tools and bins with 99999 listed
                 if (toolId >= 100000)
                 {
-                    if (mBeforeOpenImage is not null && modeSelect.HasFlag(TambourImageModes.BeforeOpen))
+                    if (mBeforeOpenImage is not null && modeSelect.HasFlag(TambourImageModes.BeforeSingle))
                     {
-                        TambourImageSaver.SaveImage(mBeforeOpenImage, toolId, TambourImageModes.BeforeOpen, mDeviceInfo, timeStamp);
+                        TambourImageSaver.SaveImage(mBeforeOpenImage, toolId, TambourImageModes.BeforeSingle, mDeviceInfo, timeStamp);
                     }
 
-                    if (mAfterOpenImage is not null && modeSelect.HasFlag(TambourImageModes.AfterClose))
+                    if (mAfterOpenImage is not null && modeSelect.HasFlag(TambourImageModes.AfterSingle))
                     {
-                        TambourImageSaver.SaveImage(mAfterOpenImage, toolId, TambourImageModes.AfterClose, mDeviceInfo, timeStamp);
+                        TambourImageSaver.SaveImage(mAfterOpenImage, toolId, TambourImageModes.AfterSingle, mDeviceInfo, timeStamp);
                     }
                 }
                 else if (mBeforeOpenImage is not null || mAfterOpenImage is not null)

@@ -76,7 +76,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Operations
         /// </summary>
         private void Completed(ConditionInfo result)
         {
-            mBackgroundOverlay?.HardCancel(OverlayFinishTypes.CancelHard);
+            mBackgroundOverlay?.HardCancel(OverlayFinishTypes.HardCancel);
 
             mCallback?.Invoke(result);
         }

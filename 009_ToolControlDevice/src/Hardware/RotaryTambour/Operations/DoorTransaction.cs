@@ -137,7 +137,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Operations
         {
             if (mBackgroundOverlay != null)
             {
-                mBackgroundOverlay.HardCancel(OverlayFinishTypes.CancelHard);
+                mBackgroundOverlay.HardCancel(OverlayFinishTypes.HardCancel);
                 mBackgroundOverlay = null;
             }
 

@@ -77,7 +77,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Return
         {
             // If no log time is available, the current UTC time is used. Runs before the base
             // commit, and is cleared so one image is saved only once.
-            mPostCommitAction?.Invoke(results?.UpdaterLogInfo?.LogTime ?? DateTime.UtcNow, mCurrentReturnSelection.Id, TambourImageModes.Return);
+            mPostCommitAction?.Invoke(results?.UpdaterLogInfo?.LogTime ?? DateTime.UtcNow, mCurrentReturnSelection.Id, TambourImageModes.Default);
 
             mPostCommitAction = null;
 

@@ -103,7 +103,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Audit
            
             if (needClosing)
             {
-                mToolLocator?.HardCancel(OverlayFinishTypes.Closed);
+                mToolLocator?.HardCancel(OverlayFinishTypes.HardCancel);
                 mToolLocator = null;
             }
           
@@ -183,7 +183,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Audit
 
             // The locator is closed after the result is reported, so the overlay is gone whether
             // the answer was confirm or exception.
-            mToolLocator?.HardCancel(OverlayFinishTypes.Closed);
+            mToolLocator?.HardCancel(OverlayFinishTypes.HardCancel);
             mToolLocator = null;
         }
 

@@ -191,7 +191,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Audit
 
             // The locator must be cancelled and cleared before the next one is created, or two
             // locators would be open at once.
-            mToolLocator.HardCancel(OverlayFinishTypes.Auto);
+            mToolLocator.HardCancel(OverlayFinishTypes.Continue);
 
             mToolLocator = null;
 

@@ -73,7 +73,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Audit
         /// </summary>
         private void OnAllDrawersAudited(bool success)
         {
-            mToolboxAuditVM.HardCancel(OverlayFinishTypes.Auto);
+            mToolboxAuditVM.HardCancel(OverlayFinishTypes.Continue);
             mToolboxAuditVM = null;
 
             if (success)

@@ -144,8 +144,8 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
             // Add and update Master tools, Pockets, Tools as needed
             foreach (var (fileItem, toolId) in mAddedOrUpdatedItems)
             {
-                // Every lookup and new record in this loop uses Standard issue behavior.
-                var requiredIssueBehavior = IssueBehavior.Standard;
+                // Every lookup and new record in this loop uses Durable issue behavior.
+                var requiredIssueBehavior = IssueBehavior.Durable;
                 var wcfRoi = fileItem.Silhouette.GetWcfRoi();
                 var roiChanged = true;
 

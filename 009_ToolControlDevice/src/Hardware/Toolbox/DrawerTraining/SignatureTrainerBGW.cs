@@ -1031,8 +1031,8 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
 
                                 // Both status swaps are needed: one gives the new tool the removed
                                 // status and the other keeps the old tool issued.
-                                existingToolCache.SwapStatus(newToolInfo, ToolStatuses.ConfirmedRemove);
-                                existingToolCache.SwapStatus(newToolInfo, ToolStatuses.ConfirmedRemainIssued);
+                                existingToolCache.SwapStatus(newToolInfo, ToolStatuses.WrongTool);
+                                existingToolCache.SwapStatus(newToolInfo, ToolStatuses.NeedsConfirm);
                                 updatedTools.Add(existingToolCache);
                                 updatedTools.Add(newToolInfo);
                             }
