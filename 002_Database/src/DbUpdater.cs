@@ -955,7 +955,7 @@ CONSTRAINT CheckDeviceDetectionTolerance
                 // The service side discards maintenance issues outright and keeps nothing to
                 // rebuild them.
                 DbModificationHelper.ExecuteSqlString(
-                    $@"DELETE it FROM IssuedTools it WHERE it.IssueBehavior = {(int)IssueBehavior.Maintenance}",
+                    $@"DELETE it FROM IssuedTools it WHERE it.IssueBehavior = {(int)IssueBehavior.Device}",
                     dbConnection);
 
                 // On SQL Server, constraint names are unique within the schema. The old names must
@@ -993,10 +993,10 @@ CONSTRAINT CheckDeviceDetectionTolerance
                 var issuedToolDb = new IssuedToolDb(dbConnection);
                 // The device side reads its maintenance issues before deleting them, so each can
                 // be re-created below against its own tool.
-                maintenanceBorrows = issuedToolDb.GetListOfByIssueBehavior(IssueBehavior.Maintenance, true);
+                maintenanceBorrows = issuedToolDb.GetListOfByIssueBehavior(IssueBehavior.Device, true);
 
                 DbModificationHelper.ExecuteSqlString(
-                    $@"DELETE FROM IssuedTools WHERE IssueBehavior = {(int)IssueBehavior.Maintenance}",
+                    $@"DELETE FROM IssuedTools WHERE IssueBehavior = {(int)IssueBehavior.Device}",
                     dbConnection);
             }
 

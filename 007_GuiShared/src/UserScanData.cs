@@ -31,7 +31,7 @@ namespace GuiShared
         /// </summary>
         public string LogInfo()
         {
-            var value = ScanSource == UserScanSources.Rfid ? "CENSORED" : ScanValue;
+            var value = ScanSource == UserScanSources.RfIdeasBadgeReader ? "CENSORED" : ScanValue;
             return $"Scan: {value} from {ScanSource} ({SourceId})";
         }
     }

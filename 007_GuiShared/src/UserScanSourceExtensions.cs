@@ -38,12 +38,12 @@ namespace GuiShared
             switch (scanSource)
             {
                 // On standard GUIs both main scanner sources show as the same barcode entry.
-                case UserScanSources.Main:
-                case UserScanSources.MainHighRes:
+                case UserScanSources.Keyboard:
+                case UserScanSources.Zebra:
                     return UserScanSourceDisplay.MainBarcode;
-                case UserScanSources.Aux:
+                case UserScanSources.BadgeReaderSecondary:
                     return UserScanSourceDisplay.AuxBarcode;
-                case UserScanSources.Rfid:
+                case UserScanSources.RfIdeasBadgeReader:
                     return UserScanSourceDisplay.RfidCard;
                 default:
                     throw new NotImplementedException(scanSource.ToString());
@@ -54,15 +54,15 @@ namespace GuiShared
         {
             switch (scanSource)
             {
-                // On the portal, Main and MainHighRes are told apart as keyboard-emulation and HID
+                // On the portal, Keyboard and Zebra are told apart as keyboard-emulation and HID
                 // serial-port modes.
-                case UserScanSources.Main:
+                case UserScanSources.Keyboard:
                     return UserScanSourceDisplay.MainBarcodeKeyboardEmulationMode;
-                case UserScanSources.MainHighRes:
+                case UserScanSources.Zebra:
                     return UserScanSourceDisplay.MainBarcodeHidSerialPortMode;
-                case UserScanSources.Aux:
+                case UserScanSources.BadgeReaderSecondary:
                     return UserScanSourceDisplay.AuxBarcode;
-                case UserScanSources.Rfid:
+                case UserScanSources.RfIdeasBadgeReader:
                     return UserScanSourceDisplay.RfidCard;
                 default:
                     throw new NotImplementedException(scanSource.ToString());

@@ -53,8 +53,8 @@ namespace Database.Validators
                 {
                     if (oldTool == null)
                     {
-                        // A create is refused when its issue behavior is NotTracked.
-                        if (GetIssueBehavior() == IssueBehavior.NotTracked)
+                        // A create is refused when its issue behavior is Device.
+                        if (GetIssueBehavior() == IssueBehavior.Device)
                         {
                             validationErrors.Add(new ValidationError(u.Id, ValidationErrorTypes.ValueShouldNotChange, FieldTypes.IssueBehavior, GetIssueBehavior().ToString(), "Cannot create new instance"));
                         }

@@ -496,7 +496,7 @@ namespace GuiShared.BadgeScanners
 					var badgeData = CheckForBadgeData();
 					if (badgeData != null)
 					{
-						var sourceInfo = (mActiveDeviceIndex == mSecondaryScannerIndex) ? UserScanSources.WorkingDirectory : UserScanSources.Normal;
+						var sourceInfo = (mActiveDeviceIndex == mSecondaryScannerIndex) ? UserScanSources.BadgeReaderSecondary : UserScanSources.RfIdeasBadgeReader;
 						mInfo.EventManager.GetEvent<Events.UserScanReceivedEvent>().Publish(
 							new UserScanData(badgeData, sourceInfo, mDeviceIdList[mActiveDeviceIndex], badgeData == mLastBadgeData));
 						handledEvent = true;

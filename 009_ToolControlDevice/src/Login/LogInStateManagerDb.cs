@@ -14,7 +14,7 @@ namespace ToolControlDevice.Login
 		{
 			// Front badge reader scans publish a front-door unlock instead of the normal login
 			// broadcast.
-			if (request.ScanSource == ToolControlSystem.Enums.UserScanSources.FrontBadgeReader)
+			if (request.ScanSource == ToolControlSystem.Enums.UserScanSources.BadgeReaderSecondary)
 				mInfo.EventManager.GetEvent<GuiShared.Events.FrontDoorUnlockRequestEvent>().Publish(employee);
 			else
 				base.BroadcastLogInEvent(request, employee);

@@ -665,7 +665,7 @@ namespace ToolControlDevice.OverlayControls
         private void OnToolBoxSecureHelperMaintUnlockResult(ConditionCodes result)
         {
             mBoxModeChanger = null;
-            if (result == ConditionCodes.General_Success)
+            if (result == ConditionCodes.Success)
             {
                 SendSetFullResolutionCommand();
             }
@@ -705,7 +705,7 @@ namespace ToolControlDevice.OverlayControls
 
         private void OnSendSetFullResolutionAllCamsCommandResult(ConditionInfo result)
         {
-            if (result.Condition == ConditionCodes.General_Success)
+            if (result.Condition == ConditionCodes.Success)
             {
                 SendEnterProductionModeCommand();
                 return;
@@ -734,7 +734,7 @@ namespace ToolControlDevice.OverlayControls
 
         private void OnSendEnterProductionModeResult(ConditionCodes result)
         {
-            if (result == ConditionCodes.General_Success)
+            if (result == ConditionCodes.Success)
             {
                 AdvanceCurrentState();
                 return;
@@ -782,7 +782,7 @@ namespace ToolControlDevice.OverlayControls
         {
             mImageGrabber.StatusUpdated -= OnImageGrabberStatusUpdated;
             mImageGrabber = null;
-            if (result == ConditionCodes.General_Success)
+            if (result == ConditionCodes.Success)
             {
                 mDrawerImage = image;
                 mDrawerImageSource = ConvertBitImageToImageSource(mDrawerImage, forceHalfRes: true);
@@ -901,7 +901,7 @@ namespace ToolControlDevice.OverlayControls
 
         private void OnPutCamerasInMaintenanceLockedResult(ConditionCodes result)
         {
-            if (result == ConditionCodes.General_Success)
+            if (result == ConditionCodes.Success)
             {
                 AdvanceCurrentState();
                 return;
@@ -942,7 +942,7 @@ namespace ToolControlDevice.OverlayControls
         /// </summary>
         private void OnRestoreImageOptionsResult(ConditionInfo result)
         {
-            if (result.Condition == ConditionCodes.General_Success)
+            if (result.Condition == ConditionCodes.Success)
             {
                 mRequiresImageOptionsRestore = false;
                 AdvanceCurrentState();
@@ -1074,7 +1074,7 @@ namespace ToolControlDevice.OverlayControls
 
         private void OnReturnToProductionModeResult(ConditionCodes result)
         {
-            if (result == ConditionCodes.General_Success)
+            if (result == ConditionCodes.Success)
             {
                 AdvanceCurrentState();
                 return;
@@ -1184,7 +1184,7 @@ namespace ToolControlDevice.OverlayControls
         private void OnReturnToMaintenanceModeForOptionRestoreAfterCancelResult(ConditionCodes result)
         {
             mBoxModeChangerDuringCancel = null;
-            if (result == ConditionCodes.General_Success)
+            if (result == ConditionCodes.Success)
             {
                 Log.Write("Entered maintenance unlocked successfully, about to restore image options");
                 RestoreImageOptions();

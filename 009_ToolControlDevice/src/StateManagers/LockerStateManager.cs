@@ -116,7 +116,7 @@ namespace ToolControlDevice.StateManagers
         }
 
         /// <summary>
-        /// Returns true only for Pass. Every other code leaves a retry possible.
+        /// Returns true only for Success. Every other code leaves a retry possible.
         /// </summary>
         protected override bool DeviceHandleLogInCompleteResult(LogInCompleteData logInData)
         {
@@ -126,7 +126,7 @@ namespace ToolControlDevice.StateManagers
 
             switch (logInData.Result)
                    {
-                case ConditionCodes.Pass:
+                case ConditionCodes.Success:
                     attemptRetry = false;
                     SupportsLogout = logInData.HardwareBypassed;
                     break;
@@ -184,7 +184,7 @@ namespace ToolControlDevice.StateManagers
             SupportsLogout = false;
 
             // The state handed back is always Idle.
-            callback?.Invoke(supportedLogout ? ConditionCodes.Pass : ConditionCodes.Locker_DoorsNotClosed, StateManagerStates.Idle, DateTime.UtcNow);
+            callback?.Invoke(supportedLogout ? ConditionCodes.Success : ConditionCodes.Locker_DoorsNotClosed, StateManagerStates.Idle, DateTime.UtcNow);
         }
 
         private void OnRfidHardwareReadyForLogout(bool hadToolUpdates)
@@ -198,13 +198,13 @@ namespace ToolControlDevice.StateManagers
         protected override StateManagerStates OnInitHardwareResultSpecific(ConditionInfo result)
         {
             // The monitor and the RFID subscription are created for every init result. The door
-            // status hook for auto logout is attached only on Pass and when the interface exists.
+            // status hook for auto logout is attached only on Success and when the interface exists.
             HardwareMonitorSmall = new DoorStateMonitor(mDeviceInfo);
             OnPropertyChanged(nameof(HardwareMonitorSmall));
 
             mDeviceInfo.EventManager.GetEvent<RfidHardwareReadyForLogout>().Subscribe(OnRfidHardwareReadyForLogout);
 
-            if (result.Condition == ConditionCodes.Pass)
+            if (result.Condition == ConditionCodes.Success)
             {
                 ((DoorStateMonitor)HardwareMonitorSmall).HardwareLayerInitialized(((LockerHardware) HardwareInterface).HardwareLayer);
                 if(((LockerHardware)HardwareInterface).HardwareLayer.DoorStatusInterface != null)
@@ -245,7 +245,7 @@ namespace ToolControlDevice.StateManagers
             // before.
             ToolListManager.ToggleCurrentUserAllUsersCommand.Execute(null);
             new LockerAuditManager(mDeviceInfo, OnAuditCompleted).Launch(); 
-            return ConditionCodes.Pass;
+            return ConditionCodes.Success;
         }
 
         private void OnAuditCompleted()

@@ -194,7 +194,7 @@ namespace ToolControlDevice.StateManagers
             // The drawer monitor is created on every result, but it is wired to the hardware layer
             // only on success or an open-at-startup warning. Spontaneous lock events are processed
             // only in that case.
-            if(result.Condition == ConditionCodes.eSuccess || result.Condition == ConditionCodes.eDevice_UnexpectedOpenAtStartupWarning)
+            if(result.Condition == ConditionCodes.Success || result.Condition == ConditionCodes.eDevice_UnexpectedOpenAtStartupWarning)
             {
                 var hardware = (ToolboxHardware)HardwareInterface;
                 unlockedAtStartup = hardware.HardwareLayer.LockStatusInterface.WasUnlockedAtStartupSticky;
@@ -266,7 +266,7 @@ namespace ToolControlDevice.StateManagers
             // then returns to idle and the stored audit login starts from there.
             RequestStateChange(StateManagerStates.eDeviceReserved);
 
-            return ConditionCodes.eSuccess;
+            return ConditionCodes.Success;
         }
 
         private void OnAuditCompleted()

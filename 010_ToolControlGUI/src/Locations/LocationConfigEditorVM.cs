@@ -46,7 +46,7 @@ namespace ToolControlGUI.Locations
 			RebootDayTimeSetup();
 			// Edits in the scan-source filter report through SetChanged, so they mark this editor
 			// changed like any other field.
-			UserScanSourcesFilter = new UserScanSourcesFilterVM(info, SetChanged, new List<UserScanSources>() { UserScanSources.CardReader });
+			UserScanSourcesFilter = new UserScanSourcesFilterVM(info, SetChanged, new List<UserScanSources>() { UserScanSources.RfIdeasBadgeReader });
 		}
 
 		public bool IsChanged { get; set; }

@@ -29,10 +29,7 @@ namespace ToolControlSystem.Enums
 		/// </summary>
 		Device = 4,
 
-		Maintenance = 6,
-		NotTracked = 11,
 		MasterTool = 21,
-		IsPQS = 27,
 		ForceRecall = 31,
 	}
 }

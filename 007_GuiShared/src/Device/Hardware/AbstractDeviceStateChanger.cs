@@ -84,7 +84,7 @@ namespace GuiShared.Device.Hardware
                         mFailureDialogVM = null;
                     }
 
-                    ResultReceived(ConditionCodes.ConditionGood);
+                    ResultReceived(ConditionCodes.Success);
                 }
             }
             else

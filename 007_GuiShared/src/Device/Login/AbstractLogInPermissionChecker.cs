@@ -198,10 +198,10 @@ namespace GuiShared.Device.Login
 
         protected virtual void OnUserAccessDenied(WcfEmployee employee, UserScanData request)
         {
-            // The raw scan value is logged only when no employee was found and the source is not a
-            // personal key; otherwise the id is recorded instead.
+            // The raw scan value is logged only when no employee was found and the source is not the
+            // keyboard; otherwise the id is recorded instead.
             mInfo.SaveEventLogToDatabase(AccessLogBuilder.UnlockedFailedUnauthorizedUser(mInfo.EventInfo, employee?.Id, request.ScanSource.GetDataIdValueForScanSource(mInfo.GuiType),
-                                        employee != null ? null : (request.ScanSource == UserScanSources.PersonalKey ? null : request.ScanValue)));
+                                        employee != null ? null : (request.ScanSource == UserScanSources.Keyboard ? null : request.ScanValue)));
 
             mInfo.EventManager.GetEvent<SoundRequestEvent>().Publish( new SoundInfo(SoundFiles.AccessDenied) );
         }

@@ -162,7 +162,7 @@ namespace ToolControlDevice.Hardware.Locker
             lock (mLockObject)
             {
 
-                if (InitializeResult.Condition == ConditionCodes.Passed)
+                if (InitializeResult.Condition == ConditionCodes.Success)
                 {
                     mLogInCallback = resultCallback;
 
@@ -402,12 +402,12 @@ namespace ToolControlDevice.Hardware.Locker
                             mDoorOpenTimer.Stop();
 
                             // The door was opened as part of a pending login, so the login is
-                            // completed as Passed and the session is armed for a scan when the
+                            // completed as Success and the session is armed for a scan when the
                             // door closes.
                             if (mUnlockInProcess && !Info.IsEmployeeLoggedIn)
                             {
                                 mDoorOpenDetectedDuringSession = true;
-                                CompleteDoorUnlockRequest(ConditionCodes.Passed);
+                                CompleteDoorUnlockRequest(ConditionCodes.Success);
                                 Info.SaveEventLogToDatabase(AccessLogBuilder.DoorStarted(Info.EventInfo));
                                 mUnlockInProcess = false;
                                 mReadyForRFIDScan = true;
@@ -792,7 +792,7 @@ namespace ToolControlDevice.Hardware.Locker
         void OnLoginResultAfterUserSessionContinue(ConditionCodes result, List<WcfToolChangeUpdate> updateList)
         {
             //unlock failed, finalize the scan results and log out (the purpose of the unlock was to allow the user to continue session
-            if (result != ConditionCodes.Passed)
+            if (result != ConditionCodes.Success)
             {
                 Log.Write(Log.Type.Error, $"Request to re-login and continue session failed with result {result}.\nFinalizing suspended tool updates and logging user out.");
 

@@ -925,7 +925,7 @@ namespace ToolControlDevice.Hardware.Portal
             // Earlier scan data is cleared before the new badge scan is published. The text box is
             // emptied afterwards, which also disables this command through its CanExecute.
             mDeviceInfo.EventManager.GetEvent<UserScanClearDataEvent>().Publish(false);
-            mDeviceInfo.EventManager.GetEvent<UserScanReceivedEvent>().Publish(new UserScanData(barcodeData, UserScanSources.EmployeeBadge, 0, false));
+            mDeviceInfo.EventManager.GetEvent<UserScanReceivedEvent>().Publish(new UserScanData(barcodeData, UserScanSources.RfIdeasBadgeReader, 0, false));
 
             FrontDoorBadgeScannerText = string.Empty;
         }   

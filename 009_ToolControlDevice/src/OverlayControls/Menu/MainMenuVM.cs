@@ -171,13 +171,13 @@ namespace ToolControlDevice.OverlayControls.Menu
 		}
 
 		/// <summary>
-		/// Starts an audit on the hardware layer. Any code other than NoErrors is logged and shown
+		/// Starts an audit on the hardware layer. Any code other than Success is logged and shown
 		/// as an error overlay, and no exception is thrown to the caller.
 		/// </summary>
 		private void LaunchAudit(IDeviceInfo info)
 		{
 			var err = info.HardwareLayer.StartAudit();
-			if (err != ConditionCodes.NoErrors)
+			if (err != ConditionCodes.Success)
 			{
 				Log.Write(err);
 				var emsg = new ErrorMessageOverlayVM(

@@ -168,9 +168,9 @@ namespace ToolControlGUI.Locations.WorkLocations
 
         private void OnUserScanReceived(UserScanData data)
         {
-            // Only Scanner scans are taken here; other scan sources are ignored while the keyboard
+            // Only Zebra scans are taken here; other scan sources are ignored while the keyboard
             // is open.
-            if (data.ScanSource == UserScanSources.Scanner)
+            if (data.ScanSource == UserScanSources.Zebra)
                 FinalValidation(data.ScanValue);
         }
     }

@@ -44,18 +44,18 @@ namespace ToolControlGUI.Locations.WorkLocations
         }
 
         /// <summary>
-        /// Barcode wand and QR code scans are not accepted for work orders. A new scan source
+        /// Badge reader scans are not accepted for work orders. A new scan source
         /// throws until it is listed here.
         /// </summary>
         internal static bool IsValidWorkOrderWorkLocationScan(this UserScanSources scanSource)
         {
             switch (scanSource)
             {
-                case UserScanSources.BarcodeWand:
-                case UserScanSources.QrCode:
+                case UserScanSources.RfIdeasBadgeReader:
+                case UserScanSources.BadgeReaderSecondary:
                     return false;
-                case UserScanSources.Scanner:
-                case UserScanSources.ScanIDCard:
+                case UserScanSources.Zebra:
+                case UserScanSources.Keyboard:
                     return true;
                 default:
                     throw new NotImplementedException(scanSource.ToString());

@@ -76,7 +76,7 @@ namespace ToolControlGUI.Tools.MassEdit
             var tool = toolGetter.GetByPrimaryKey(target.Id);
 
             // Order of outcomes: missing tool gives UNKNOWN_TOOL_ID, deactivated gives
-            // TOOL_IS_DEACTIVATED, PQS master tool gives TOOL_IS_PQS.
+            // TOOL_IS_DEACTIVATED, device master tool gives TOOL_IS_PQS.
             if (tool != null && !tool.Deactivated)
             {
                 var masterToolGetter = new WcfMasterToolGetter(dbConnection, mInfo.UserDefinedFieldCache);
@@ -84,7 +84,7 @@ namespace ToolControlGUI.Tools.MassEdit
 
                 // masterTool is used without a null check, so a tool whose master record is
                 // missing throws here.
-                if (masterTool.IssueBehavior == IssueBehavior.IsPQS)
+                if (masterTool.IssueBehavior == IssueBehavior.Device)
                 {
                     return new MassEditItem<int>(ChangeProhibitedReasons.TOOL_IS_PQS);
                 }

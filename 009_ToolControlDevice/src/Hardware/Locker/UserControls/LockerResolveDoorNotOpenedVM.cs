@@ -96,10 +96,10 @@ namespace ToolControlDevice.Hardware.Locker.UserControls
         }
 
         private void OnLogInAttemptComplete(ConditionCodes result) {
-            // A successful unlock unhooks the monitor before the caller hears NONE.
-            if (result == ConditionCodes.None) {
+            // A successful unlock unhooks the monitor before the caller hears Success.
+            if (result == ConditionCodes.Success) {
                 OnFinished();
-                mCallback?.Invoke(ConditionCodes.None);
+                mCallback?.Invoke(ConditionCodes.Success);
             }
             else {
                 // On failure the flag is cleared and commands are requeried so Unlock and Cancel
@@ -114,7 +114,7 @@ namespace ToolControlDevice.Hardware.Locker.UserControls
             // time.
             if (!UnlockCommandInProcess && !TheDoorStateMonitor.IsClosed) {
                 UnlockCommandInProcess = true;
-                OnLogInAttemptComplete(ConditionCodes.None);
+                OnLogInAttemptComplete(ConditionCodes.Success);
                 mHardwareInterface.MarkDoorOpenedAltLogin();
             }
             else {

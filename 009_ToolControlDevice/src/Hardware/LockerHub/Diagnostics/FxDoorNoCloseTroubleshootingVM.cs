@@ -283,7 +283,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Diagnostics
             {
             mCurrentMonitor.UpdateDetails(GUIStrings.CyclingSolenoid);
             // Monitoring stops on the door closing, an error or a cancel. The outcome comes back
-            // as a condition code, where NONE_0 means the door was closed.
+            // as a condition code, where Success means the door was closed.
             DoorOperations.OpenDoorAndMonitor( mDeviceInfo, mProblemAddress.Value, userInstructions, new List<FxDoorOperationCancelReasons>()
                 {
                     FxDoorOperationCancelReasons.DoorClosed,
@@ -294,7 +294,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Diagnostics
 
         private void OnOpenDoorAndWaitForCloseResult( ConditionCodes result )
             {
-            if( result == ConditionCodes.NONE_0 ) // = Door was closed
+            if( result == ConditionCodes.Success ) // = Door was closed
                 {
                 mCurrentMonitor.UpdateDetails(GUIStrings.FxDoorPlungerSensor + ": " + GUIStrings.Closed );
                 mCurrentMonitor.UpdateDetails(GUIStrings.UserPrompt + ": " + GUIStrings.DidDoorStayClosedPrompt);

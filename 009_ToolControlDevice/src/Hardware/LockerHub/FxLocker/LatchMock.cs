@@ -255,8 +255,8 @@ namespace ToolControlDevice.Hardware.LockerHub.FxLocker
         {
             Log.Write($"Broadcasting mock door scan for address {Address}");
             // This publishes the same payload a real door barcode scan would, with the door prefix
-            // followed by the decimal address, but marks the source as MockData.
-            mInfo.EventManager.GetEvent<UserScanReceivedEvent>().Publish(new UserScanData(BarCodeScanProcessor.DoorCodePrefix + Address, UserScanSources.MockData));
+            // followed by the decimal address, and marks the source as Zebra.
+            mInfo.EventManager.GetEvent<UserScanReceivedEvent>().Publish(new UserScanData(BarCodeScanProcessor.DoorCodePrefix + Address, UserScanSources.Zebra));
         }
 
         private bool mIsKeyUnlocked;

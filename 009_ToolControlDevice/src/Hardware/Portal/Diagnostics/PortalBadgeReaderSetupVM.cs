@@ -239,9 +239,9 @@ namespace ToolControlDevice.Hardware.Portal.Diagnostics
             {
                 case UserScanSources.Keyboard:
                     return GUIStrings.Keyboard;
-                case UserScanSources.Rfid:
+                case UserScanSources.Zebra:
                     return GUIStrings.BarCodeScanner;
-                case UserScanSources.BadgeReader:
+                case UserScanSources.RfIdeasBadgeReader:
                     // R3 MKS 473
                     // Distinguish between the terminal badge scanner and the front door badge scanner
                     // Originally the terminal badge scanner was intended to be connected to the comtuer 
@@ -250,7 +250,7 @@ namespace ToolControlDevice.Hardware.Portal.Diagnostics
                     // so that it doesn't cause problems with .NET triggers or other backend tools that depend on the
                     // badge reader id.
                     return $"{GUIStrings.BadgeScanner} ({(badgeReadersConfigured ? GUIStrings.Computer : GUIStrings.Unconfigured)})";
-                case UserScanSources.FrontDoorBadgeReader:
+                case UserScanSources.BadgeReaderSecondary:
                     return $"{GUIStrings.BadgeScanner} ({(badgeReadersConfigured ? GUIStrings.Door : GUIStrings.Unconfigured)})";
                 default:
                     throw new NotImplementedException(source.ToString());
@@ -283,7 +283,7 @@ namespace ToolControlDevice.Hardware.Portal.Diagnostics
 
                         var success = false;
 
-                        if (scan.ScanSource == UserScanSources.BadgeReader || scan.ScanSource == UserScanSources.FrontDoorBadgeReader)
+                        if (scan.ScanSource == UserScanSources.RfIdeasBadgeReader || scan.ScanSource == UserScanSources.BadgeReaderSecondary)
                         {
                             // The terminal and door badge scanners have unique Ids. Make sure the Id from the computer is
                             // expected by the software so that the scanner is correctly identified.

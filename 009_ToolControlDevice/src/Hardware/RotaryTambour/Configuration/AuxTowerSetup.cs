@@ -82,7 +82,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Configuration
             new RotaryTambourCbiGroupInitializer(mInfo, mFoundTowerBoards)
                 .Start(result =>
                 {
-                    if (result.Condition == ConditionCodes.None)
+                    if (result.Condition == ConditionCodes.Success)
                     {
                         var numberTowersFound = mFoundTowerBoards.Count();
                         // A count mismatch is reported as an action the user has to take, with the

@@ -91,13 +91,13 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Issue
 
             var isCancel = false;
 
-            // The door transaction reports a user cancel as ToolRequested. It is turned into Okay
+            // The door transaction reports a user cancel as ToolRequested. It is turned into Success
             // so the caller continues normally, and the cancel is tracked separately in isCancel.
             if (result == ConditionCodes.ToolRequested)
             {
                 // This is a cancel operation.
                 isCancel = true;
-                result = ConditionCodes.Okay;
+                result = ConditionCodes.Success;
             }
 
             // Tambour door transactions do not report whether the tool was detected, so issue
@@ -119,7 +119,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Issue
 
                 // A problem the user reported during the scan wait overrides the door result.
                 // Returning the tool to the employee turns into a cancel, and an unscannable tag
-                // is cleared so the issue still proceeds as Okay.
+                // is cleared so the issue still proceeds as Success.
                 var result2 = diagnosticsHandler.GetUserReportedError(true);
                 if (result2 != FxDoorOperationCancelReasons.NoError)
                 {

@@ -181,7 +181,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Operations
             ExceptionHelper.ExceptionDisplayHandler(ConditionLocations.OpenAndCloseDoorMonitor_OnCheckInitialDoorStatusResponse,
                 mInfo, () =>
                 {
-                    if (result == ConditionCodes.None)
+                    if (result == ConditionCodes.Success)
                     {
                         mLastCommandFailed = false;
                         SetDoorIsOpenState(isOpen);
@@ -229,7 +229,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Operations
             ExceptionHelper.ExceptionDisplayHandler(ConditionLocations.OpenAndCloseDoorMonitor_OnUnlockResponse,
                 mInfo, () =>
                 {
-                    if (result == ConditionCodes.None)
+                    if (result == ConditionCodes.Success)
                     {
                         mLastCommandFailed = false;
                         mRemainingExpectedResponsesToRead = REQUIRED_CONSECUTIVE_DOOR_OPEN_RESPONSES;
@@ -278,7 +278,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Operations
                             return;
                         }
                     }
-                    if (result == ConditionCodes.None)
+                    if (result == ConditionCodes.Success)
                     {
                         mLastCommandFailed = false;
                         if (isOpen)
@@ -344,7 +344,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Operations
             ExceptionHelper.ExceptionDisplayHandler(ConditionLocations.OpenAndCloseDoorMonitor_OnDoorLockedResult,
                 mInfo, () =>
                 {
-                    if (result == ConditionCodes.None)
+                    if (result == ConditionCodes.Success)
                     {
                         mLastCommandFailed = false;
                         mLogNextPollFlag = true;
@@ -387,7 +387,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Operations
                             return;
                         }
                     }
-                    if (result == ConditionCodes.None)
+                    if (result == ConditionCodes.Success)
                     {
                         mLastCommandFailed = false;
                         if (!isOpen)

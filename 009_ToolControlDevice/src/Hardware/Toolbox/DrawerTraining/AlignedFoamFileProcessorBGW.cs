@@ -270,9 +270,9 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
                 }
             }
 
-            // A null condition or NoActionTaken counts as success. Any other result is logged with
+            // A null condition or Success counts as success. Any other result is logged with
             // each item's region ids and then raised.
-            if (mCallbackCondition != null && mCallbackCondition.Condition != ConditionCodes.NoActionTaken)
+            if (mCallbackCondition != null && mCallbackCondition.Condition != ConditionCodes.Success)
             {
                 Log.Write(string.Join("\n", newProcessedFoamItems.Select(pi => pi.Item.LogInfo() +
                                                                                "\nAssigned regions camera ids: " +

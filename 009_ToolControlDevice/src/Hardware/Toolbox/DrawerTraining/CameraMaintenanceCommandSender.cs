@@ -63,7 +63,7 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
         {
             mHal.SetSystemModeManaged(new ToolBoxSecureHelper(mDeviceInfo, newMode, result =>
             {
-                if (result == ConditionCodes.NoFailure)
+                if (result == ConditionCodes.Success)
                 {
                     successCallback?.Invoke();
                 }

@@ -106,7 +106,7 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
 			bool failedOrDone = false;
 			lock (mLockObject)
 			{
-				if (result.Condition != ConditionCodes.None)
+				if (result.Condition != ConditionCodes.Success)
 				{
 					if (mFirstErrorResponse == null)
 					{
@@ -129,7 +129,7 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
 			{
 				// The callback is invoked outside the lock. It can run more than once if several
 				// senders finish after all are already finished.
-				mCallback?.Invoke(mFirstErrorResponse ?? new ConditionInfo(ConditionCodes.None, ConditionLocations.REGION_SENDER));
+				mCallback?.Invoke(mFirstErrorResponse ?? new ConditionInfo(ConditionCodes.Success, ConditionLocations.REGION_SENDER));
 			}
 		}
 	}
@@ -212,7 +212,7 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
 					mCameraInterface.SendCommandToDevice(new DrawerTrainingStateToggleCommand(mDrawerNumber, false, OnCameraSendDataResult));
 					break;
 				case CurrentStates.Finished:
-					Finished(new ConditionInfo(ConditionCodes.None, ConditionLocations.REGION_SENDER));
+					Finished(new ConditionInfo(ConditionCodes.Success, ConditionLocations.REGION_SENDER));
 					break;
 			}
 		}

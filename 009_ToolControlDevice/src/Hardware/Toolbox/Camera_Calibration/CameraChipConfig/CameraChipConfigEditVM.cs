@@ -1157,7 +1157,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration.CameraChipConfig
                             ConditionLocations.CameraChipConfig_LiveView_LaunchCameraViews,
                             mInfo, () =>
                             {
-                                if (result == ConditionCodes.NO_REGISTERED_ERROR)
+                                if (result == ConditionCodes.Success)
                                 {
                                     // Stays true for the rest of this screen. Save and cancel then
                                     // skip the chip-config mode request and return the system to
