@@ -35,7 +35,7 @@ namespace AdminClient
             {
                 fileConfigException = e;
             }
-            LogExtensions.InitializeLog(new FileTypesLocator(ToolControlSystem.Enums.FileTypes.AppPersistentDataDontRemove).Directory);
+            LogExtensions.InitializeLog(new FileTypesLocator(ToolControlSystem.Enums.FileTypes.Log).Directory);
             if (fileConfigException != null)
                 throw fileConfigException;
             if (FileTypesLocator.ProgramDataFolderOverride != null)

@@ -450,7 +450,7 @@ namespace AdminClient
         /// </summary>
         private void LogInCallback(string userName, ConditionInfo result, Action<string, ConditionInfo> logInCompleteCallback)
         {
-            if (result.Condition == ConditionCodes.UserCancelled)
+            if (result.Condition == ConditionCodes.ProcessCancelled)
             {
                 StreamToken = null;
                 Shutdown("Login cancelled");

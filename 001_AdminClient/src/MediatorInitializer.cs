@@ -233,7 +233,7 @@ namespace AdminClient
             }
             else
             {
-                String cacheDir = new FileTypesLocator(new WcfFileTransferRequest() { Type = FileTypes.AdminCacheAssets, FileName = CacheFileName}).FullPath;
+                String cacheDir = new FileTypesLocator(new WcfFileTransferRequest() { Type = FileTypes.DatabaseFile, FileName = CacheFileName}).FullPath;
                 // The folder is created only when no file exists, since an existing file implies
                 // the folder already exists.
                 if (File.Exists(cacheDir))

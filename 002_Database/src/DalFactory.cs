@@ -698,7 +698,7 @@ namespace Database
         {
             // The file name "Device" is handled as a special case by FileTypesLocator, and the
             // comparison is case-sensitive.
-            var device = new FileTypesLocator(new WcfFileTransferRequest { Type = FileTypes.SQLiteFolder, FileName = fileName }, null, fileName.Equals("Device"));
+            var device = new FileTypesLocator(new WcfFileTransferRequest { Type = FileTypes.DatabaseFile, FileName = fileName }, null, fileName.Equals("Device"));
 
             return new SQLiteConnectionStringBuilder
             {

@@ -53,68 +53,68 @@ namespace Database
                         // which makes four runs in all, with no pause between them.
                         if (retryAttempts-- <= 0)
                         {
-                            throw new ToolControlException(new ConditionInfo(ConditionCodes.StorageCorrupt, location));
+                            throw new ToolControlException(new ConditionInfo(ConditionCodes.DatabaseDeadlock, location));
                         }
                     }
                     else if (e.Number == -2)
                     {
-                        throw new ToolControlException(new ConditionInfo(ConditionCodes.SQLTimeout, location));
+                        throw new ToolControlException(new ConditionInfo(ConditionCodes.DatabaseTimeout, location));
                     }
                     else if (e.Number == -1)
                     {
-                        throw new ToolControlException(new ConditionInfo(ConditionCodes.SQLNoConnect, location));
+                        throw new ToolControlException(new ConditionInfo(ConditionCodes.DatabaseFailureServerConnect, location));
                     }
                     // Login failed
                     else if (e.Number == 18456)
                     {
-                        throw new ToolControlException(new ConditionInfo(ConditionCodes.SQLBadAuthorization, location));
+                        throw new ToolControlException(new ConditionInfo(ConditionCodes.DatabaseFailureLogin, location));
                     }
                     // Cannot open database
                     else if (e.Number == 4060)
                     {
-                        throw new ToolControlException(new ConditionInfo(ConditionCodes.SQLCannotOpenDatabase, location));
+                        throw new ToolControlException(new ConditionInfo(ConditionCodes.DatabaseFailureDbConnect, location));
                     }
                     // Permissions are incorrect
                     else if (e.Number == 229 || e.Number == 262)
                     {
-                        throw new ToolControlException(new ConditionInfo(ConditionCodes.SQLBadPermissions, location));
+                        throw new ToolControlException(new ConditionInfo(ConditionCodes.DatabasePermissionsFailure, location));
                     }
                     else if (e.Number == 15116)
                     {
-                        throw new ToolControlException(new ConditionInfo(ConditionCodes.NotEnoughData, location));
+                        throw new ToolControlException(new ConditionInfo(ConditionCodes.PasswordDoesNotMeetRequirements, location));
                     }
                     else if (e.Number == 3201)
                     {
-                        throw new ToolControlException(new ConditionInfo(ConditionCodes.SQLBadPermissions, location, e.Message));
+                        throw new ToolControlException(new ConditionInfo(ConditionCodes.DatabasePermissionsFailure, location, e.Message));
                     }
                     // Foreign key failure
                     else if (e.Number == 547)
                     {                        
-                        throw new ToolControlException(new ConditionInfo(ConditionCodes.SqlForeignKeyFailure, location, e.Message));
+                        throw new ToolControlException(new ConditionInfo(ConditionCodes.DbConstraintViolation, location, e.Message));
                     }
                     else
                     {
                         Log.Write(Log.Type.Debug, $"New database failure number {e.Number}");
                         // Unmapped numbers keep the raw number as the condition's text.
-                        throw new ToolControlException(new ConditionInfo(ConditionCodes.DatabaseOperationFailed, location, e.Number.ToString()));
+                        throw new ToolControlException(new ConditionInfo(ConditionCodes.DatabaseFailure, location, e.Number.ToString()));
                     }
                 }
                 catch (ToolControlException)
                 {
                     // Rethrown as is, so a ToolControlException raised inside the operation keeps
                     // its own condition instead of being caught below and rewrapped as
-                    // InternalError. This clause must stay ahead of the Exception clause.
+                    // UnhandledException. This clause must stay ahead of the Exception clause.
                     throw;
                 }
                 catch (OutOfMemoryException oom)
                 {
                     Log.Write(oom);
-                    throw new ToolControlException(new ConditionInfo(ConditionCodes.OutOfMemory, location));
+                    throw new ToolControlException(new ConditionInfo(ConditionCodes.OutOfMemoryException, location));
                 }
                 catch (Exception e)
                 {
                     Log.Write(e);
-                    throw new ToolControlException(new ConditionInfo(ConditionCodes.InternalError, location, e.Message));
+                    throw new ToolControlException(new ConditionInfo(ConditionCodes.UnhandledException, location, e.Message));
                 }
             }
         }

@@ -80,24 +80,24 @@ namespace ToolControlOperations
         public static ConditionCodes LicenseValidationCheck(LicenseInfo license, string installationId)
         {
             if (license == null)
-                return ConditionCodes.COND_NO_LICENSE;
+                return ConditionCodes.LicenseNotInstalled;
 
             if (LicensingHelper.VerifyLicenseSignature(license))
             {
                 if (!license.AllowServiceInstallation)
                 {
                     if (license.IsServiceDemoExpired)
-                        return ConditionCodes.COND_DEMO_EXPIRED;
+                        return ConditionCodes.ServiceDemoLicenseExpired;
                     else
-                        return ConditionCodes.COND_INVALID_INSTALLATION_ID;
+                        return ConditionCodes.LicenseInstallationIdNoMatch;
                 }
                 
                 var daysLeft = LicensingHelper.DaysUntilExpiration(license, DateTime.Now);
                 if (daysLeft < 0)
-                    return ConditionCodes.COND_EXPIRED;
-                return ConditionCodes.COND_OPERATION_OK;
+                    return ConditionCodes.LicenseExpired;
+                return ConditionCodes.Success;
             }
-            return ConditionCodes.COND_INVALID_LICENSE;
+            return ConditionCodes.LicenseSignatureInvalid;
         }
     }
 }

@@ -220,7 +220,7 @@ namespace GuiShared
             {
                 // Only the first line of the file is used as the shared folder path; an empty line
                 // or any read error gives null.
-                using (var reader = new StreamReader(new FileTypesLocator(FileTypes.ServiceAccess).FullPath))
+                using (var reader = new StreamReader(new FileTypesLocator(FileTypes.DeviceServiceAccessCode).FullPath))
                 {
                     var sharedFileFolder = reader.ReadLine();
                     if (string.IsNullOrEmpty(sharedFileFolder))
@@ -359,7 +359,7 @@ namespace GuiShared
 
             var locator = new FileTypesLocator(new WcfFileTransferRequest()
             {
-                Type = FileTypes.ClosedDb,
+                Type = FileTypes.DatabaseFile,
                 FileName = "Device",
             });
 
@@ -388,7 +388,7 @@ namespace GuiShared
                         // anything else is treated as corruption.
                         if (!String.Equals(executeResult, "ok", StringComparison.OrdinalIgnoreCase))
                         {
-                            return ConditionCodes.DbCorruptedL132;
+                            return ConditionCodes.DatabaseCorrupted;
                         }
                     }
                 }
@@ -396,7 +396,7 @@ namespace GuiShared
             catch (Exception e)
             {
                 Common.Log.Write(LogType.Error, $"Database integrity check failed:{Environment.NewLine}{e}");
-                return ConditionCodes.DbCorruptedL132;
+                return ConditionCodes.DatabaseCorrupted;
             }
 
             return ConditionCodes.Success;

@@ -139,7 +139,7 @@ namespace GuiShared
             if (IsSuccess(logInData.Result))
                 return true;
 
-            if (logInData.Result != ConditionCodes.LogInCancelled && logInData.Result != ConditionCodes.UIRequest)
+            if (logInData.Result != ConditionCodes.ProcessCancelled && logInData.Result != ConditionCodes.UIRequest)
                 new ErrorMessageOverlayVM(new ConditionInfo(logInData.Result, ConditionLocations.AbstractDeviceStateManagerBase_LoginHwFailed, null), mDeviceInfoBase).Launch();
 
             return false;
@@ -526,7 +526,7 @@ namespace GuiShared
             {
                 var diagnosticsCallback = mPendingDiagnosticsCallback;
                 mPendingDiagnosticsCallback = null;
-                diagnosticsCallback(ConditionCodes.None);
+                diagnosticsCallback(ConditionCodes.Success);
             }
 
             if (mPendingShutdown != null)
@@ -587,14 +587,14 @@ namespace GuiShared
 
         #region diagnostics and admin mode
 
-        // Diagnostics report a start with ConditionCodes.None.
+        // Diagnostics report a start with ConditionCodes.Success.
 
         public void StartSpecialDiagnosticsMode(Action<ConditionCodes> callback)
         {
             var currentState = CurrentState;
             if (SupportsDiagnosticsImmediateStart(currentState))
             {
-                callback?.Invoke(ConditionCodes.None);
+                callback?.Invoke(ConditionCodes.Success);
             }
             else if (SupportsDiagnosticsDelayedStart(currentState, out bool triggerLogout))
             {
@@ -605,7 +605,7 @@ namespace GuiShared
                 }
                 else
                 {
-                    callback?.Invoke(ConditionCodes.None);
+                    callback?.Invoke(ConditionCodes.Success);
                 }
             }
             else
@@ -734,12 +734,9 @@ namespace GuiShared
 
         #endregion
 
-        /// <summary>
-        /// The hardware layers report success under several codes.
-        /// </summary>
         protected static bool IsSuccess(ConditionCodes code)
         {
-            return code == ConditionCodes.Success || code == ConditionCodes.Pass || code == ConditionCodes.eSuccess || code == ConditionCodes.ConditionGood;
+            return code == ConditionCodes.Success;
         }
     }
 }

@@ -198,11 +198,11 @@ namespace GuiShared
             // is false.
             var errInfo = (ConditionInfo)result;
             Log.Write("Result = " + errInfo?.DevInfo());
-            if (errInfo?.Condition == ConditionCodes.NoError)
+            if (errInfo?.Condition == ConditionCodes.Success)
             {
                 OnServiceJoinSuccess();
             }
-            else if (errInfo?.Condition == ConditionCodes.RestartingApplication)
+            else if (errInfo?.Condition == ConditionCodes.RestartRequired)
             {
                 // Nothing more happens here; the application restart takes over.
                 Log.Write("Service join requested restart, assuming it has things handled");

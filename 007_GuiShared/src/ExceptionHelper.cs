@@ -57,7 +57,7 @@ namespace GuiShared
             {
                 // Out-of-memory gets its own code and a message-free condition, avoiding building
                 // text from the exception.
-                var condition = new ConditionInfo(ConditionCodes.OutOfMemory, location);
+                var condition = new ConditionInfo(ConditionCodes.OutOfMemoryException, location);
                 Log.Write(Log.Type.Error, $"{condition.DevInfo()}: {ex}");
                 new ErrorMessageOverlayVM(condition, info, exceptionCallback).Launch();
             }
@@ -102,7 +102,7 @@ namespace GuiShared
             }
             catch (OutOfMemoryException ex)
             {
-                var condition = new ConditionInfo(ConditionCodes.OutOfMemory, location);
+                var condition = new ConditionInfo(ConditionCodes.OutOfMemoryException, location);
                 Log.Write(Log.Type.Error, $"{condition.DevInfo()}: {ex}");
                 errorCallback?.Invoke(condition);
             }

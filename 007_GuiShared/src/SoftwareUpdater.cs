@@ -33,7 +33,7 @@ namespace GuiShared
 
                 // write log to new file
                 // always add new log files
-                string logFilePath = Path.GetFullPath(new FileTypesLocator(FileTypes.UpgradeMsiLog).FullPath);
+                string logFilePath = Path.GetFullPath(new FileTypesLocator(FileTypes.InstallerLog).FullPath);
                 if (!silentUpdate)
                 {
                     updateProcess.StartInfo.Arguments = @" /i """ + msiPath + @""" /L*V """ + logFilePath + @"""";

@@ -22,7 +22,7 @@ namespace ToolControlSystem
         /// </summary>
         public string DevInfo()
         {
-            if (Condition == ConditionCodes.NoCondition)
+            if (Condition == ConditionCodes.Success)
             {
                 return string.Format("{0} @ {1}", Condition, Location);
             }

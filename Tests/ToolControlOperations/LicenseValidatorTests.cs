@@ -39,14 +39,14 @@ namespace Tests.ToolControlOperations
             Assert.False(File.Exists(mLicensePath));
             var missing = LicenseValidator.GetCurrent();
             Assert.Null(missing);
-            Assert.Equal(ConditionCodes.COND_NO_LICENSE, LicenseValidator.LicenseValidationCheck(missing, "installation"));
+            Assert.Equal(ConditionCodes.LicenseNotInstalled, LicenseValidator.LicenseValidationCheck(missing, "installation"));
 
             var unsigned = new LicenseInfo { CompanyName = "Test company", Signature = "AAAA" };
             Directory.CreateDirectory(Path.GetDirectoryName(mLicensePath));
             XmlReaderSafe.WriteToXmlFile(unsigned, mLicensePath);
 
             Assert.Null(LicenseValidator.GetCurrent());
-            Assert.Equal(ConditionCodes.COND_INVALID_LICENSE, LicenseValidator.LicenseValidationCheck(unsigned, "installation"));
+            Assert.Equal(ConditionCodes.LicenseSignatureInvalid, LicenseValidator.LicenseValidationCheck(unsigned, "installation"));
         }
     }
 }

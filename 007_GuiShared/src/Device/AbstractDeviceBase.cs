@@ -234,7 +234,7 @@ namespace GuiShared.Device
 
         protected virtual void HandleInitCondition(ToolControlException initCondition)
         {
-            if (initCondition.Condition.Condition == ConditionCodes.SqlCorruptDatabase)
+            if (initCondition.Condition.Condition == ConditionCodes.DatabaseCorrupted)
             {
                 CorruptDbRecovery recoveryHelper = new CorruptDbRecovery(this);
                 recoveryHelper.PromptUserForOptions(initCondition.Condition);

@@ -60,7 +60,7 @@ namespace GuiShared.Device
 
 		private void RenameCorruptDbFile()
 		{
-			FileTypesLocator locator = new FileTypesLocator(new ToolControlSystem.Wcf.WcfFileTransferRequest { Type = FileTypes.Database_Local, FileName = "Device" });
+			FileTypesLocator locator = new FileTypesLocator(new ToolControlSystem.Wcf.WcfFileTransferRequest { Type = FileTypes.DatabaseFile, FileName = "Device" });
 			if (File.Exists(locator.FullPath))
 			{
 				// The UTC timestamp keeps successive backups apart, e.g. "Device" becomes

@@ -74,7 +74,7 @@ namespace GuiShared.Diagnostics
             if (CurrentState != DiagnosticsTestStateValues.InfoOnly)
             {
                 // default behavior
-                if (result != null && result.Condition == ConditionCodes.Good)
+                if (result != null && result.Condition == ConditionCodes.Success)
                 {
                     CurrentState = DiagnosticsTestStateValues.Success;
                 }

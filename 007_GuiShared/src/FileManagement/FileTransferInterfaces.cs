@@ -200,7 +200,7 @@ namespace GuiShared.FileManagement
                     }
                 }
 
-                return new ConditionInfo(ConditionCodes.Good, ConditionLocations.UpdateToFileVersionString);
+                return new ConditionInfo(ConditionCodes.Success, ConditionLocations.UpdateToFileVersionString);
             }
             catch (System.Exception ex)
             {
@@ -235,19 +235,19 @@ namespace GuiShared.FileManagement
             // Each installer type has its own service download; other types are refused.
             switch (FileInfo.Type)
             {
-                case FileTypes.InstallerAdminApp:
+                case FileTypes.UpdateAdminClient:
                     return StreamInfo.StreamInterface.DownloadAdminUpdate();
-                case FileTypes.InstallerAdminAppMsix:
+                case FileTypes.UpdateAdminClientLocalUser:
                     return StreamInfo.StreamInterface.DownloadAdminUpdateLocalUser();
-                case FileTypes.InstallerDeviceApp:
+                case FileTypes.UpdateDevice:
                     return StreamInfo.StreamInterface.DownloadDeviceUpdate();
-                case FileTypes.InstallerToolCribApp:
+                case FileTypes.UpdateToolCrib:
                     return StreamInfo.StreamInterface.DownloadToolCribUpdate();
-                case FileTypes.InstallerKioskApp:
+                case FileTypes.UpdateLockerHub:
                     return StreamInfo.StreamInterface.DownloadKioskUpdate();
-                case FileTypes.InstallerPortalApp:
+                case FileTypes.UpdatePortal:
                     return StreamInfo.StreamInterface.DownloadPortalUpdate();
-                case FileTypes.InstallerKeylessEntryApp:
+                case FileTypes.UpdateKeylessEntry:
                     return StreamInfo.StreamInterface.DownloadKeylessEntryUpdate();
                 default:
                     throw new System.NotSupportedException();

@@ -85,11 +85,11 @@ namespace GuiShared.ServiceInterface
         {
             var conditionInfo = mInfo.ServiceWrapper.TryServiceOp(ConditionLocations.JoinService_387,
                 JoinService, out var ex);
-            if (conditionInfo.Condition == ConditionCodes.OperationCancelled_11)
+            if (conditionInfo.Condition == ConditionCodes.ProcessCancelled)
             {
                 e.Cancel = true;
             }
-            else if (conditionInfo.Condition != ConditionCodes.Null_0)
+            else if (conditionInfo.Condition != ConditionCodes.Success)
             {
                 // The wrapper may return a condition without an exception; a ToolControlException
                 // is built from the condition so the error handler always receives one.
@@ -173,7 +173,7 @@ namespace GuiShared.ServiceInterface
             if (mRestartRequired)
             {
                 RestartToLeaveOldService();
-                throw new ToolControlException(new ConditionInfo(ConditionCodes.Restart_90, ConditionLocations.Join_ExceptionOccurred_23));
+                throw new ToolControlException(new ConditionInfo(ConditionCodes.RestartRequired, ConditionLocations.Join_ExceptionOccurred_23));
             }
 
             GetStreamingToken(serviceInterface);
@@ -181,7 +181,7 @@ namespace GuiShared.ServiceInterface
             // A null licence or any non-access error counts as no licence and aborts the join.
             if (!DownloadLicenseFile())
             {
-                throw new ToolControlException(new ConditionInfo(ConditionCodes.NoLicense_83, ConditionLocations.Join_ExceptionOccurred_23));
+                throw new ToolControlException(new ConditionInfo(ConditionCodes.ServiceNotLicensed, ConditionLocations.Join_ExceptionOccurred_23));
             }
 
             // Removed before the backup choice is made; it is only restored by DownloadFromService
@@ -200,7 +200,7 @@ namespace GuiShared.ServiceInterface
             if (cancelled)
             {
                 // Uses the same condition code that OnDoWork turns into e.Cancel.
-                throw new ToolControlException(new ConditionInfo(ConditionCodes.OperationCancelled_11, ConditionLocations.JoinService_387));
+                throw new ToolControlException(new ConditionInfo(ConditionCodes.ProcessCancelled, ConditionLocations.JoinService_387));
             }
 
             // Runs only after the backup decision, so a cancelled join never stores the device
@@ -423,7 +423,7 @@ namespace GuiShared.ServiceInterface
                                                                                             serviceJoinResponse.ConnectionInfo.SoftwareVersion,
                                                                                             mInfo);
             // A null result or a Null condition means the versions can be upgraded between.
-            if (updateCompatibility != null && updateCompatibility.Condition != ConditionCodes.Null_0)
+            if (updateCompatibility != null && updateCompatibility.Condition != ConditionCodes.Success)
             {
                 throw new ToolControlException(updateCompatibility);
             }
@@ -642,7 +642,7 @@ namespace GuiShared.ServiceInterface
             {
                 new UpdateFileGetter(mInfo.ApplicationType.GetUpdateFileType(),
                     new StreamingInfoBasic(mStreamService, mInfo.StreamToken)).Execute();
-                downloadResult = new ConditionInfo(ConditionCodes.Null_0, ConditionLocations.JoinService_DownloadUpdate_1657);
+                downloadResult = new ConditionInfo(ConditionCodes.Success, ConditionLocations.JoinService_DownloadUpdate_1657);
             });
             // Cancellation only stops the wait; the background download task is not stopped.
             while (downloadResult is null)
@@ -657,7 +657,7 @@ namespace GuiShared.ServiceInterface
                 }
                 mCallbackWaitHandle.WaitOne(1000);
             }
-            if (downloadResult.Condition != ConditionCodes.Null_0)
+            if (downloadResult.Condition != ConditionCodes.Success)
             {
                 throw new ToolControlException(downloadResult);
             }
@@ -702,12 +702,12 @@ namespace GuiShared.ServiceInterface
 
             if (updateAccepted.Value)
             {
-                throw new ToolControlException(new ConditionInfo(ConditionCodes.Restart_90, ConditionLocations.Join_ExceptionOccurred_23));
+                throw new ToolControlException(new ConditionInfo(ConditionCodes.RestartRequired, ConditionLocations.Join_ExceptionOccurred_23));
             }
             else
             {
                 Report(ReportProgressGroupingIds.StopMessages, GUIStrings.Downloading + ": " + GUIStrings.SoftwareUpdate + " (" + newSoftwareVersion + ") " + GUIStrings.Cancelled);
-                throw new ToolControlException(new ConditionInfo(ConditionCodes.SoftwareUpdateCancelled_61, ConditionLocations.JoinService_UpdateCancelled_1659, GUIStrings.SoftwareUpdate + ": " + GUIStrings.Cancelled));
+                throw new ToolControlException(new ConditionInfo(ConditionCodes.IncorrectSoftwareVersion, ConditionLocations.JoinService_UpdateCancelled_1659, GUIStrings.SoftwareUpdate + ": " + GUIStrings.Cancelled));
             }
         }
 
@@ -726,7 +726,7 @@ namespace GuiShared.ServiceInterface
             catch (UnauthorizedAccessException e)
             {
                 Log.Write(e);
-                throw new ToolControlException(new ConditionInfo(ConditionCodes.ExecuteWriteFileError_51, ConditionLocations.Join_ExceptionOccurred_23));
+                throw new ToolControlException(new ConditionInfo(ConditionCodes.FilePermissionsError, ConditionLocations.Join_ExceptionOccurred_23));
             }
             catch (Exception ex)
             {
@@ -823,7 +823,7 @@ namespace GuiShared.ServiceInterface
             {
                 // A file missing at the service is only logged, so a partial backup still
                 // restores; any other failure aborts.
-                if (ex.Condition.Condition == ConditionCodes.GetFileNotFound_54)
+                if (ex.Condition.Condition == ConditionCodes.FileDoesNotExist)
                 {
                     Log.Write(Log.Type.Warning,
                         $"{fileInfo.Type} ({fileInfo.TypeIndex}): File does not exist at service");

@@ -35,79 +35,30 @@ namespace GuiShared.ServiceInterface
         {
             switch (request.Type)
             {
-                case FileTypes.GuiConfigData:
-                    // This path is relative to the process working directory, so where the data
-                    // lands depends on how the application was started.
-                    string extractFolder = @"..\tempzip";
-                    PullFromService(request, streamInfo, extractFolder);
-                    return null;
-                case FileTypes.DeviceConfig:
-                case FileTypes.DeviceConfigLatest:
-                case FileTypes.GuiConfig:
-                case FileTypes.GuiFxConfig:
-                case FileTypes.BuildConfig:
-                case FileTypes.VersionConfig:
-                case FileTypes.Custom_Custom_Custom_Custom_Custom_31:
-                case FileTypes.Custom_Custom_Custom_Custom_Custom_32:
-                case FileTypes.Custom_Custom_Custom_Custom_Custom_33:
-                case FileTypes.Custom_Custom_Custom_Custom_Custom_34:
-                case FileTypes.Custom_Custom_Custom_Custom_Custom_35:
-                case FileTypes.Custom_Custom_Custom_Custom_Custom_36:
-                case FileTypes.Custom_Custom_Custom_Custom_Custom_37:
-                case FileTypes.RS232_DPU_Connections:
-                case FileTypes.Custom_Custom_Custom_Custom_Custom_Custom_:
-                case FileTypes.RS232_Fail_Failsafe_Msg:
-                case FileTypes.Custom_Custom_Custom_Custom_Custom_Custom_SpecialGuiConfig:
-                case FileTypes.Ranging_ASSY_Vrify_Reporting:
-                case FileTypes.AcceptanceDataToICT:
-                case FileTypes.Custom_Custom_Custom_Custom_Custom_Reporting:
-                case FileTypes.ExtendedPositionContinuousBeforeDotContact:
-                case FileTypes.ApplicationBootConfig:
+                case FileTypes.DeviceKey:
+                case FileTypes.BadgeScannerConfig:
+                case FileTypes.DeviceParameters:
+                case FileTypes.CameraCalibrationData:
+                case FileTypes.LockerHubPreferences:
+                case FileTypes.FoamFile:
+                case FileTypes.FoamFileAligned:
+                case FileTypes.FoamFileNew:
+                case FileTypes.TrainedDrawerImage:
+                case FileTypes.DrawerData:
                     // No default is restored because the target of a download may not exist yet. The same
                     // flag is used on uploads, so a missing source file only shows up when it is
                     // opened.
                     string destinationPath = new FileTypesLocator(request, null, restoreFromDefaultIfDoesNotExist: false).FullPath;
                     PullFromService(request, streamInfo, destinationPath);
                     return null;
-                case FileTypes.DmcReadLabel:
-                case FileTypes.SerialCommunicationLog:
-                case FileTypes.BM520_S3:
-                case FileTypes.Custom_Custom_Custom_Custom_Custom_SendWindowsEventLog:
-                case FileTypes.Custom_Custom_Custom_Custom_Custom_TestReport:
-                case FileTypes.Diagnostics:
-                case FileTypes.ErrorCodeLists:
-                case FileTypes.RecipeParameters:
-                case FileTypes.Custom_Custom_Custom_Custom_Custom_29:
-                case FileTypes.Custom_Custom_Custom_Custom_Custom_SendGuiDatabase:
-                case FileTypes.Custom_Custom_Custom_Custom_Custom_SendDmcReadLabel:
-                case FileTypes.Custom_Custom_Custom_Custom_Custom_30:
-                case FileTypes.Custom_Custom_Custom_Custom_Custom_39:
-                case FileTypes.Custom_Custom_Custom_Custom_Custom_40:
-                case FileTypes.Custom_Custom_Custom_Custom_Custom_41:
-                case FileTypes.Custom_Custom_Custom_Custom_Custom_42:
-                case FileTypes.Custom_Custom_Custom_Custom_Custom_43:
-                case FileTypes.Custom_Custom_Custom_Custom_Custom_46:
-                case FileTypes.Custom_Custom_Custom_Custom_Custom_47:
-                case FileTypes.Custom_Custom_Custom_Custom_Custom_48:
-                case FileTypes.Custom_Custom_Custom_Custom_Custom_SendDeviceDPU_MasterLog:
-                case FileTypes.Custom_Custom_Custom_Custom_Custom_49:
-                case FileTypes.Custom_Custom_Custom_Custom_Custom_50:
-                case FileTypes.Custom_Custom_Custom_Custom_Custom_51:
-                case FileTypes.Custom_Custom_Custom_Custom_Custom_GuiDatabaseFile_SEND:
-                case FileTypes.Custom_Custom_Custom_Custom_Custom_WindowsTraceFile_SEND:
-                case FileTypes.Custom_Custom_Custom_Custom_Custom_52:
-                case FileTypes.Custom_Custom_Custom_Custom_Custom_53:
-                case FileTypes.Custom_Custom_Custom_Custom_Custom_54:
-                case FileTypes.MaskData:
-                case FileTypes.Custom_Custom_Custom_Custom_Custom_SendGuiTraceLog:
-                case FileTypes.Custom_Custom_Custom_Custom_Custom_ToolTraceLogFile_SEND:
-                case FileTypes.Custom_Custom_Custom_Custom_Custom_SelectCriteria:
-                case FileTypes.Custom_Custom_Custom_Custom_Custom_55:
-                case FileTypes.Custom_Custom_Custom_Custom_Custom_56:
-                case FileTypes.Custom_Custom_Custom_Custom_Custom_57:
-                case FileTypes.Custom_Custom_Custom_Custom_Custom_58:
-                case FileTypes.RhAxisSettingForDot:
-                case FileTypes.PinOperations:
+                case FileTypes.Log:
+                case FileTypes.WindowsEventsLog:
+                case FileTypes.DatabaseFile:
+                case FileTypes.DeviceConfigLog:
+                case FileTypes.UploadedDeviceLog:
+                case FileTypes.UploadedDeviceDb:
+                case FileTypes.UploadedWindowsEventLog:
+                case FileTypes.UploadedDeviceConfigLog:
                     // These types are known but only flow the other way. Any type not listed in
                     // either group falls to default and throws NotImplementedException, so a new
                     // FileTypes value must be placed in both switches.
@@ -123,52 +74,25 @@ namespace GuiShared.ServiceInterface
         {
             switch (request.Type)
             {
-                case FileTypes.DeviceConfig:
-                case FileTypes.DeviceConfigLatest:
-                case FileTypes.Custom_Custom_Custom_Custom_Custom_Custom_:
-                case FileTypes.Custom_Custom_Custom_Custom_Custom_Custom_SpecialGuiConfig:
-                case FileTypes.AcceptanceDataToICT:
-                case FileTypes.MaskData:
+                case FileTypes.DeviceParameters:
+                case FileTypes.CameraCalibrationData:
+                case FileTypes.LockerHubPreferences:
+                case FileTypes.FoamFile:
+                case FileTypes.FoamFileAligned:
+                case FileTypes.FoamFileNew:
+                case FileTypes.TrainedDrawerImage:
+                case FileTypes.DrawerData:
                     SendUnzippedToStreamService(request, streamInfo);
                     return null;
-                case FileTypes.Custom_Custom_Custom_Custom_Custom_TestReport:
-                    // test reports are faster to do file transfer to local file server
+                case FileTypes.Log:
                     FileTypesLocator locator = new FileTypesLocator(request, null, restoreFromDefaultIfDoesNotExist: false);
-                    // A null or empty path means no local file server is configured, and the
-                    // report goes to the service instead.
-                    if (string.IsNullOrEmpty(localFileServerPath))
-                    {
-                        // export to service file server
-                        SendUnzippedToStreamService(request, locator.FullPath, streamInfo);
-                        
-                    }
-                    else
-                    {
-                        // export to Equipment File Server
-                        FileTypesLocator locator2 = new FileTypesLocator(request, localFileServerPath, restoreFromDefaultIfDoesNotExist: false);
-                        // Two locators for the same request: the first resolves the source on the
-                        // station, the second the target under the local file server root.
-                        SendFileToLocalFileServer(locator.FullPath, locator2.FullPath, locator2.Directory);
-                    }
-                    // Removes the station copy of the report whichever branch ran. If the upload
-                    // or copy throws, this line is never reached and the file stays on the station
-                    // for a later attempt.
-                    File.Delete(locator.FullPath);
-                    return null;
-                // These types are accepted for upload but nothing is sent. The caller gets null,
-                // the same result as a successful transfer.
-                case FileTypes.GuiConfigData:
-                case FileTypes.BM520_S3:
-                    return null;
-                case FileTypes.DmcReadLabel:
-                    locator = new FileTypesLocator(request, null, restoreFromDefaultIfDoesNotExist: false);
                     // The service receives a different request type from the one the station was
                     // asked for. Only Type changes, and the other fields are copied across. A new
                     // case of this kind needs both a send type and a matching entry among the
                     // unsupported types below.
                     SendZippedToStreamService(new WcfFileTransferRequest
                     {
-                        Type = FileTypes.Custom_Custom_Custom_Custom_Custom_SendDmcReadLabel,
+                        Type = FileTypes.UploadedDeviceLog,
                         TypeIndex = request.TypeIndex,
                         SerialNumber = request.SerialNumber,
                         StartTime = request.StartTime,
@@ -176,14 +100,14 @@ namespace GuiShared.ServiceInterface
                         FileName = request.FileName
                     }, locator.FullPath, streamInfo);
                     return null;
-                case FileTypes.Custom_Custom_Custom_Custom_Custom_SendGuiDatabase:
+                case FileTypes.DatabaseFile:
                     locator = new FileTypesLocator(request, null, restoreFromDefaultIfDoesNotExist: false);
                     // The zip entry is named after the serial number, so uploads from different
                     // stations stay apart. FileName and the zip entry name must stay equal. For
                     // serial number "A1" both become "A1.db".
                     SendZippedToStreamService(new WcfFileTransferRequest
                     {
-                        Type = FileTypes.Custom_Custom_Custom_Custom_Custom_GuiDatabaseFile_SEND,
+                        Type = FileTypes.UploadedDeviceDb,
                         TypeIndex = request.TypeIndex,
                         SerialNumber = request.SerialNumber,
                         StartTime = request.StartTime,
@@ -191,13 +115,13 @@ namespace GuiShared.ServiceInterface
                         FileName = request.SerialNumber + ".db"
                     }, locator.FullPath, request.SerialNumber + ".db", streamInfo);
                     return null;
-                case FileTypes.Custom_Custom_Custom_Custom_Custom_SendGuiTraceLog:
+                case FileTypes.DeviceConfigLog:
                     locator = new FileTypesLocator(request, null, restoreFromDefaultIfDoesNotExist: false);
                     // Same pattern as the database upload. For serial number "A1" the file and the
                     // zip entry become "A1DeviceConfig.log", with no separator added.
                     SendZippedToStreamService(new WcfFileTransferRequest
                     {
-                        Type = FileTypes.Custom_Custom_Custom_Custom_Custom_ToolTraceLogFile_SEND,
+                        Type = FileTypes.UploadedDeviceConfigLog,
                         TypeIndex = request.TypeIndex,
                         SerialNumber = request.SerialNumber,
                         StartTime = request.StartTime,
@@ -205,7 +129,7 @@ namespace GuiShared.ServiceInterface
                         FileName = request.SerialNumber + "DeviceConfig.log"
                     }, locator.FullPath, request.SerialNumber + "DeviceConfig.log", streamInfo);
                     return null;
-                case FileTypes.Custom_Custom_Custom_Custom_Custom_SendWindowsEventLog:
+                case FileTypes.WindowsEventsLog:
                     // A failed event log backup is only logged. The upload still runs and sends
                     // whatever file already sits at the located path, which may be a backup from
                     // an earlier run.
@@ -219,7 +143,7 @@ namespace GuiShared.ServiceInterface
                     locator = new FileTypesLocator(request, null, restoreFromDefaultIfDoesNotExist: false);
                     SendZippedToStreamService(new WcfFileTransferRequest
                     {
-                        Type = FileTypes.Custom_Custom_Custom_Custom_Custom_WindowsTraceFile_SEND,
+                        Type = FileTypes.UploadedWindowsEventLog,
                         TypeIndex = request.TypeIndex,
                         SerialNumber = request.SerialNumber,
                         StartTime = request.StartTime,
@@ -227,60 +151,12 @@ namespace GuiShared.ServiceInterface
                         FileName = request.FileName
                     }, locator.FullPath, streamInfo);
                     return null;
-                case FileTypes.Custom_Custom_Custom_Custom_Custom_SendDeviceDPU_MasterLog:
-                    locator = new FileTypesLocator(request, null, restoreFromDefaultIfDoesNotExist: false);
-                    SendUnzippedToStreamService(request, locator.FullPath, streamInfo);
-                    File.Delete(locator.FullPath);
-                    return null;
-
-                case FileTypes.GuiConfig:
-                case FileTypes.SerialCommunicationLog:
-                case FileTypes.GuiFxConfig:
-                case FileTypes.BuildConfig:
-                case FileTypes.VersionConfig:
-                case FileTypes.Custom_Custom_Custom_Custom_Custom_31:
-                case FileTypes.Custom_Custom_Custom_Custom_Custom_32:
-                case FileTypes.Custom_Custom_Custom_Custom_Custom_33:
-                case FileTypes.Custom_Custom_Custom_Custom_Custom_34:
-                case FileTypes.Custom_Custom_Custom_Custom_Custom_35:
-                case FileTypes.Custom_Custom_Custom_Custom_Custom_36:
-                case FileTypes.Custom_Custom_Custom_Custom_Custom_37:
-                case FileTypes.Diagnostics:
-                case FileTypes.RS232_DPU_Connections:
-                case FileTypes.ErrorCodeLists:
-                case FileTypes.RecipeParameters:
-                case FileTypes.Custom_Custom_Custom_Custom_Custom_29:
-                case FileTypes.Custom_Custom_Custom_Custom_Custom_SendDmcReadLabel:
-                case FileTypes.Custom_Custom_Custom_Custom_Custom_30:
-                case FileTypes.Custom_Custom_Custom_Custom_Custom_39:
-                case FileTypes.Custom_Custom_Custom_Custom_Custom_40:
-                case FileTypes.Custom_Custom_Custom_Custom_Custom_41:
-                case FileTypes.Custom_Custom_Custom_Custom_Custom_42:
-                case FileTypes.Custom_Custom_Custom_Custom_Custom_43:
-                case FileTypes.Custom_Custom_Custom_Custom_Custom_46:
-                case FileTypes.Custom_Custom_Custom_Custom_Custom_47:
-                case FileTypes.Custom_Custom_Custom_Custom_Custom_48:
-                case FileTypes.RS232_Fail_Failsafe_Msg:
-                case FileTypes.Custom_Custom_Custom_Custom_Custom_49:
-                case FileTypes.Ranging_ASSY_Vrify_Reporting:
-                case FileTypes.Custom_Custom_Custom_Custom_Custom_50:
-                case FileTypes.Custom_Custom_Custom_Custom_Custom_51:
-                case FileTypes.Custom_Custom_Custom_Custom_Custom_GuiDatabaseFile_SEND:
-                case FileTypes.Custom_Custom_Custom_Custom_Custom_WindowsTraceFile_SEND:
-                case FileTypes.Custom_Custom_Custom_Custom_Custom_Reporting:
-                case FileTypes.Custom_Custom_Custom_Custom_Custom_52:
-                case FileTypes.Custom_Custom_Custom_Custom_Custom_53:
-                case FileTypes.Custom_Custom_Custom_Custom_Custom_54:
-                case FileTypes.Custom_Custom_Custom_Custom_Custom_ToolTraceLogFile_SEND:
-                case FileTypes.Custom_Custom_Custom_Custom_Custom_SelectCriteria:
-                case FileTypes.Custom_Custom_Custom_Custom_Custom_55:
-                case FileTypes.ExtendedPositionContinuousBeforeDotContact:
-                case FileTypes.Custom_Custom_Custom_Custom_Custom_56:
-                case FileTypes.Custom_Custom_Custom_Custom_Custom_57:
-                case FileTypes.ApplicationBootConfig:
-                case FileTypes.Custom_Custom_Custom_Custom_Custom_58:
-                case FileTypes.RhAxisSettingForDot:
-                case FileTypes.PinOperations:
+                case FileTypes.DeviceKey:
+                case FileTypes.BadgeScannerConfig:
+                case FileTypes.UploadedDeviceLog:
+                case FileTypes.UploadedDeviceDb:
+                case FileTypes.UploadedWindowsEventLog:
+                case FileTypes.UploadedDeviceConfigLog:
                     // Types listed here are only ever pulled to the station, or are sent under one
                     // of the retyped requests above.
                     throw new NotSupportedException(string.Format("Type {0} not supported for sending to service from device", request.Type));

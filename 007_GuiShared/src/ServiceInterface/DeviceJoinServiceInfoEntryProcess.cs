@@ -310,7 +310,7 @@ namespace GuiShared.ServiceInterface
             if (NetworkHelper.IsLocalIpAddress(mJoinServiceInfo.ServiceConnectionParams.ComputerName) || !SupportsTimeSync())
             {
                 Log.Write("Using server for time sync not valid, continuing");
-                Finish(mJoinServiceInfo, new ConditionInfo(ConditionCodes.OperationSuccessful, ConditionLocations.DeviceJoinServiceInfoEntryProcess4, null));
+                Finish(mJoinServiceInfo, new ConditionInfo(ConditionCodes.Success, ConditionLocations.DeviceJoinServiceInfoEntryProcess4, null));
             }
             else
             {
@@ -326,21 +326,21 @@ namespace GuiShared.ServiceInterface
                         Log.Write("PromptForTimeServer: GetTimeServerTime returned an unexpected error so assuming the service is not configured as a time server.  " + ex.Message);
                         // A failed time server check is not an error for the join, which still
                         // finishes successfully with the entered data.
-                        Finish(mJoinServiceInfo, new ConditionInfo(ConditionCodes.OperationSuccessful, ConditionLocations.DeviceJoinServiceInfoEntryProcess4, null));
+                        Finish(mJoinServiceInfo, new ConditionInfo(ConditionCodes.Success, ConditionLocations.DeviceJoinServiceInfoEntryProcess4, null));
                         return;
                     }
 
                     if (serviceTimeNow == null)
                     {
                         Log.Write("Time sync server not configured");
-                        Finish(mJoinServiceInfo, new ConditionInfo(ConditionCodes.OperationSuccessful, ConditionLocations.DeviceJoinServiceInfoEntryProcess4, null));
+                        Finish(mJoinServiceInfo, new ConditionInfo(ConditionCodes.Success, ConditionLocations.DeviceJoinServiceInfoEntryProcess4, null));
                         return;
                     }
 
                     Log.Write("Prompting user if they would like to elevate to make the service url a time server for this device");
                     DialogOverlayVM prompt = new DialogOverlayVM(GUIStrings.SyncDeviceTimeToService + "\n(🛡" + GUIStrings.Elevated + ")", mInfo, OnTimeServerResponse);
                     prompt.Launch();
-                }, GUIStrings.CheckingFor + ": " + GUIStrings.TimeServer, mInfo, ConditionLocations.DeviceJoinServiceInfoEntryProcessTimeServerCheck, null, true, () => Finish(mJoinServiceInfo, new ConditionInfo(ConditionCodes.OperationSuccessful, ConditionLocations.DeviceJoinServiceInfoEntryProcessTimeServerCheck, null)));
+                }, GUIStrings.CheckingFor + ": " + GUIStrings.TimeServer, mInfo, ConditionLocations.DeviceJoinServiceInfoEntryProcessTimeServerCheck, null, true, () => Finish(mJoinServiceInfo, new ConditionInfo(ConditionCodes.Success, ConditionLocations.DeviceJoinServiceInfoEntryProcessTimeServerCheck, null)));
                 wait.Launch();
             }
         }
@@ -366,7 +366,7 @@ namespace GuiShared.ServiceInterface
             {
                 if (useService)
                     ConfigureTimeSync(mJoinServiceInfo);
-                Finish(mJoinServiceInfo, new ConditionInfo(ConditionCodes.OperationSuccessful, ConditionLocations.DeviceJoinServiceInfoEntryProcessWritingTimeServer, null));
+                Finish(mJoinServiceInfo, new ConditionInfo(ConditionCodes.Success, ConditionLocations.DeviceJoinServiceInfoEntryProcessWritingTimeServer, null));
             });
         }
     }

@@ -242,7 +242,7 @@ namespace GuiShared.ServiceInterface
         {
             // Clearing the last result means a condition that persists across a log rollover is
             // logged again in the new file.
-            mLastConnectionAttemptResultCode = ConditionCodes.Good;  // Reset the last status condition error>  Will get logged again if it hasn't recovered.
+            mLastConnectionAttemptResultCode = ConditionCodes.Success;  // Reset the last status condition error>  Will get logged again if it hasn't recovered.
         }
 
         /// <summary>
@@ -574,7 +574,7 @@ namespace GuiShared.ServiceInterface
                 DeviceService.Closed += OnChannelClosed;
                 DeviceService.Faulted += OnChannelClosed;
 
-                FinishDiagnostics(ConditionCodes.Good);
+                FinishDiagnostics(ConditionCodes.Success);
 
                 // The extra diagnostic tests run only while a diagnostics screen is subscribed, so
                 // normal reconnects skip the pings.
@@ -662,7 +662,7 @@ namespace GuiShared.ServiceInterface
                         }
                     }
 
-                    FinishDiagnostics(ConditionCodes.Good); //test all good
+                    FinishDiagnostics(ConditionCodes.Success); //test all good
 
                     //set up the stream channel regardless of sw mismatch b/c may need it for a download
                     mStreamChannelFactory = mServiceConnector.MakeStreamChannelFactory(mServiceConnectionParams,
@@ -685,7 +685,7 @@ namespace GuiShared.ServiceInterface
                             mCurrentDiagnosticsMonitor.UpdateDetails(LocalizedText.GUIStrings.Restart + " " + LocalizedText.GUIStrings.Pending);
                         }
 
-                        FinishDiagnostics(ConditionCodes.Good);
+                        FinishDiagnostics(ConditionCodes.Success);
                     }
                     else
                     {
@@ -745,7 +745,7 @@ namespace GuiShared.ServiceInterface
                                                                                  ConnectToService,
                                                                                  out var _,
                                                                                  mLastConnectionAttemptResultCode).Condition;
-            if (mLastConnectionAttemptResultCode != ConditionCodes.Good)
+            if (mLastConnectionAttemptResultCode != ConditionCodes.Success)
             {
                 //Overall diagnostic test failed
                 FinishDiagnostics(mLastConnectionAttemptResultCode);
@@ -761,7 +761,7 @@ namespace GuiShared.ServiceInterface
                 mCancel = true;
                 mInfo.EventManager.GetEvent<ShutdownRequestEvent>().Publish(new ShutdownRequestInfo(ShutdownTypes.DeactivatedFromService, $"{nameof(ConnectToServiceWrapConditions)}"));
             }
-            else if (!mInitialConnectionAttemptMade && mLastConnectionAttemptResultCode != ConditionCodes.Good)
+            else if (!mInitialConnectionAttemptMade && mLastConnectionAttemptResultCode != ConditionCodes.Success)
             {
                 mInitialConnectionAttemptMade = true;
                 IsConnected = false;
@@ -779,7 +779,7 @@ namespace GuiShared.ServiceInterface
                                                                                    newSoftwareVersion,
                                                                                    mInfo);
 
-            if (compatConditionInfo != null && compatConditionInfo.Condition != ConditionCodes.Good)
+            if (compatConditionInfo != null && compatConditionInfo.Condition != ConditionCodes.Success)
             {
                 throw new ToolControlException(compatConditionInfo);
             }
@@ -1510,7 +1510,7 @@ namespace GuiShared.ServiceInterface
                 {
                     var moreFileTransfersPending = FlushFileTransfer(dbConnection);
                     // Each successful block clears any earlier file-transfer communication error.
-                    UpdateCommunicationError(ConditionLocations.FileTransferRequests, new ConditionInfo(ConditionCodes.Good, ConditionLocations.FileTransferRequests));
+                    UpdateCommunicationError(ConditionLocations.FileTransferRequests, new ConditionInfo(ConditionCodes.Success, ConditionLocations.FileTransferRequests));
                     return moreFileTransfersPending;
                 }
 
@@ -1707,13 +1707,13 @@ namespace GuiShared.ServiceInterface
                             }
                             else
                             {
-                                UpdateCommunicationError(ConditionLocations.EventLogAndPendingUpdates, new ConditionInfo(ConditionCodes.Good, ConditionLocations.EventLogAndPendingUpdates));
+                                UpdateCommunicationError(ConditionLocations.EventLogAndPendingUpdates, new ConditionInfo(ConditionCodes.Success, ConditionLocations.EventLogAndPendingUpdates));
                                 return;
                             }
                         }
 
                         UpdateCommunicationError(ConditionLocations.EventLogAndPendingUpdates,
-                                                 new ConditionInfo(ConditionCodes.Good, ConditionLocations.EventLogAndPendingUpdates));
+                                                 new ConditionInfo(ConditionCodes.Success, ConditionLocations.EventLogAndPendingUpdates));
                     }
                 }
                 catch (CommunicationObjectFaultedException)
@@ -1835,7 +1835,7 @@ namespace GuiShared.ServiceInterface
         }
 
         /// <summary>
-        /// Tracks at most one error per location. A Good condition clears it. The device status
+        /// Tracks at most one error per location. A Success condition clears it. The device status
         /// only flips on a change between none and some errors, and starts with a null state so the
         /// first call always sets it.
         /// </summary>
@@ -1845,7 +1845,7 @@ namespace GuiShared.ServiceInterface
             {
                 if (mCommunicationErrors.ContainsKey(cLocation))
                 {
-                    if (cInfo.Condition == ConditionCodes.Good)
+                    if (cInfo.Condition == ConditionCodes.Success)
                     {
                         mCommunicationErrors.Remove(cLocation);
                     }
@@ -1854,7 +1854,7 @@ namespace GuiShared.ServiceInterface
                         mCommunicationErrors[cLocation] = cInfo;
                     }
                 }
-                else if (cInfo.Condition != ConditionCodes.Good)
+                else if (cInfo.Condition != ConditionCodes.Success)
                 {
                     mCommunicationErrors.Add(cLocation, cInfo);
                 }

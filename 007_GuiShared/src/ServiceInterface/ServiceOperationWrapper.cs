@@ -142,7 +142,7 @@ namespace GuiShared.ServiceInterface
                 catch (OperationCanceledException ex)
                 {
                     Common.Log.Write(ex);
-                    conditionCode = ConditionCodes.UserCanceled;
+                    conditionCode = ConditionCodes.ProcessCancelled;
                 }
                 catch (TimeoutException)
                 {

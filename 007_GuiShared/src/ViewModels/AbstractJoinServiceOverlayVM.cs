@@ -148,7 +148,7 @@ namespace GuiShared.ViewModels
                 ChangeCredentialsCommandExecute();
                 return;
             }
-            OnJoinInfoAcquired(JoinInfo, new ConditionInfo(ConditionCodes.Normal, ConditionLocations.ServiceJoin));
+            OnJoinInfoAcquired(JoinInfo, new ConditionInfo(ConditionCodes.Success, ConditionLocations.ServiceJoin));
         }
 
         /// <summary>
@@ -213,7 +213,7 @@ namespace GuiShared.ViewModels
             // Complete stored info starts the join straight away; otherwise credentials are
             // requested first.
             if (JoinInfo != null && JoinInfo.IsCompleteInfoForJoin())
-                OnJoinInfoAcquired(JoinInfo, new ConditionInfo(ConditionCodes.Normal, ConditionLocations.ServiceJoinRequest));
+                OnJoinInfoAcquired(JoinInfo, new ConditionInfo(ConditionCodes.Success, ConditionLocations.ServiceJoinRequest));
             else
                 ChangeCredentialsCommandExecute();
         }
@@ -365,14 +365,14 @@ namespace GuiShared.ViewModels
             }
             else if (e.Cancelled)
             {
-                FinishCondition = new ConditionInfo(ConditionCodes.Cancelled, ConditionLocations.ServiceJoinInvalidException);
-                ShowFinalDiagnosticsMessage(ConditionCodes.Cancelled);
+                FinishCondition = new ConditionInfo(ConditionCodes.ProcessCancelled, ConditionLocations.ServiceJoinInvalidException);
+                ShowFinalDiagnosticsMessage(ConditionCodes.ProcessCancelled);
             }
             else
             {
-                FinishCondition = new ConditionInfo(ConditionCodes.Normal, ConditionLocations.ServiceJoinInvalidException);
+                FinishCondition = new ConditionInfo(ConditionCodes.Success, ConditionLocations.ServiceJoinInvalidException);
                 Successful = true;
-                ShowFinalDiagnosticsMessage(ConditionCodes.Normal);
+                ShowFinalDiagnosticsMessage(ConditionCodes.Success);
             }
 
             // A failed join may still have moved the device to another location on the server, so
@@ -411,7 +411,7 @@ namespace GuiShared.ViewModels
             mCurrentMonitor?.Finish(condition, true);
             // Adds a final Complete or Failed line and finishes the overall join line with the
             // same condition.
-            SetupDiagnosticMonitor(DiagnosticTests.StatusMessage, conditionCode == ConditionCodes.Normal
+            SetupDiagnosticMonitor(DiagnosticTests.StatusMessage, conditionCode == ConditionCodes.Success
                 ? GUIStrings.Complete
                 : GUIStrings.Failed);
             mCurrentMonitor.ReplaceDetails(condition.Details);
@@ -430,7 +430,7 @@ namespace GuiShared.ViewModels
             {
                 if (mCurrentMonitor.SubKey != e.ProgressPercentage)
                 {
-                    mCurrentMonitor.Finish(ConditionCodes.Normal, null, true);
+                    mCurrentMonitor.Finish(ConditionCodes.Success, null, true);
                     SetupDiagnosticMonitor(DiagnosticTests.StatusMessage, (string) e.UserState);
                     mCurrentMonitor.SubKey = e.ProgressPercentage;
                 }
@@ -462,7 +462,7 @@ namespace GuiShared.ViewModels
             base.OnFinished();
             // When no result was recorded, such as closing before any join finished, the caller is
             // told the join was cancelled.
-            mCallback?.Invoke(FinishCondition ?? new ConditionInfo(ConditionCodes.Cancelled, ConditionLocations.ServiceJoin));
+            mCallback?.Invoke(FinishCondition ?? new ConditionInfo(ConditionCodes.ProcessCancelled, ConditionLocations.ServiceJoin));
         }
     }
 }

@@ -136,7 +136,7 @@ namespace GuiShared.ViewModels
     {
       lock(mLockObject)
       {
-        if(result == ConditionCodes.None)
+        if(result == ConditionCodes.Success)
         {
           // On success the diagnostics employee becomes the logged-in employee before the access
           // action runs; the action receives CleanupAfterAccessAction to undo this.
@@ -171,9 +171,9 @@ namespace GuiShared.ViewModels
     public override void Activate()
     {
       var preCheckResult = mPreCheckCall?.Invoke();
-      // A null result or a None condition counts as passed; on failure the scan route and employee
+      // A null result or a Success condition counts as passed; on failure the scan route and employee
       // subscription are never set up.
-      if(preCheckResult != null && preCheckResult.Condition != ToolControlSystem.Enums.ConditionCodes.None)
+      if(preCheckResult != null && preCheckResult.Condition != ToolControlSystem.Enums.ConditionCodes.Success)
       {
         PreCheckPassed = false;
         Common.Log.Write(preCheckResult.DevInfo());

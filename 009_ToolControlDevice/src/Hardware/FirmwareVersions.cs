@@ -62,7 +62,7 @@ namespace ToolControlDevice.Hardware
             try {
                 // Defaults are set first so any tag missing from the file keeps its default.
                 AssignDefaultValues();
-                var typeLocator = new FileTypesLocator(new WcfFileTransferRequest() { Type = FileTypes.XML_FirmwareVersions }, null, false);
+                var typeLocator = new FileTypesLocator(new WcfFileTransferRequest() { Type = FileTypes.FirmwareConfig }, null, false);
                 XmlTextReader reader = new XmlTextReader(typeLocator.FullPath);
                 // DTDs are turned off and no resolver is set, so the file cannot pull in outside
                 // entities.

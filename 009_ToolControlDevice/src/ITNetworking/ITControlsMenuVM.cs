@@ -122,7 +122,7 @@ namespace ToolControlDevice.ITNetworking
                 FileName = currentLog == null ? "" : currentLog.Name,
                 DefaultExt = ".log",
                 Filter = "Log files (.log)|*.log",
-                InitialDirectory = currentLog == null ? new ToolControlSystem.FileTransfer.FileTypesLocator(FileTypes.AppLogs, false).Directory : currentLog.DirectoryName,
+                InitialDirectory = currentLog == null ? new ToolControlSystem.FileTransfer.FileTypesLocator(FileTypes.Log, false).Directory : currentLog.DirectoryName,
                 Multiselect = false,
                 RestoreDirectory = true
             };

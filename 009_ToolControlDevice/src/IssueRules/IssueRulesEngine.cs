@@ -100,7 +100,7 @@ namespace ToolControlDevice.IssueRules
                                         // system-wide stats are fetched at most once and reused by
                                         // every later rule.
                                         systemIssuedStats = ((IDeviceService)deviceInfo.ServiceInterface).GetEmployeeIssuedInfo(deviceInfo.CurrentEmployee.Id);
-                                    }, out _).Condition != ConditionCodes.None)
+                                    }, out _).Condition != ConditionCodes.Success)
                             {
                                 // On failure the list is left empty rather than null. Later rules
                                 // then skip the call because the list is no longer null, and count
@@ -119,7 +119,7 @@ namespace ToolControlDevice.IssueRules
                                        delegate
                                        {
                                            systemAssignedNotIssuedStats = ((IDeviceService)deviceInfo.ServiceInterface).GetEmployeeAvailableAssignedToolInfo(deviceInfo.CurrentEmployee.Id);
-                                       }, out _).Condition != ConditionCodes.None)
+                                       }, out _).Condition != ConditionCodes.Success)
                                 {
                                     // Same as above: an empty list stops later rules from calling
                                     // the service again.

@@ -239,7 +239,7 @@ namespace ToolControlDevice.Login
 			else
 			{
 				Log.Write("Banner NOT acknowledged, cancelling login");
-				AdvanceLogInProcess(ConditionCodes.LogInCancelled);
+				AdvanceLogInProcess(ConditionCodes.ProcessCancelled);
 			}
 		}
 

@@ -81,7 +81,7 @@ namespace ToolControlDevice.Login
 		/// </summary>
 		protected override void IssuedToolLockOutCheck()
 		{
-			if (mInfo.DeviceLocation.LocationType != ToolControlSystem.Enums.LocationTypes.EmployeeBased ||
+			if (mInfo.DeviceLocation.LocationType != ToolControlSystem.Enums.LocationTypes.RfidCabinet ||
 				mInfo.DeviceConfig.IssuedToolLockOut == ToolControlSystem.Enums.IssuedToolLockOutMode.None || mLoginPermissions[(int)GuiShared.Device.Hardware.Interfaces.LoginPermissionType.IssuedToolsLockoutOverride])
 			{
 				AdvanceLogInProcess();
@@ -168,7 +168,7 @@ namespace ToolControlDevice.Login
 			Common.Log.Write($"Employee {mLogInData.Employee.Id} ({mLogInData.Employee.DisplayName}) denied access due to service error attempting to check for issued tools");
 		}
 
-		private void OnCancelAcknowledged() => AdvanceLogInProcess(ToolControlSystem.Enums.ConditionCodes.LogInCancelled);
+		private void OnCancelAcknowledged() => AdvanceLogInProcess(ToolControlSystem.Enums.ConditionCodes.ProcessCancelled);
 
 		protected override void BiometricCheck()
 		{
@@ -177,7 +177,7 @@ namespace ToolControlDevice.Login
 			if (!mLoginPermissions[(int)GuiShared.Device.Hardware.Interfaces.LoginPermissionType.BioInformationRequest])
 			{
 				mInfo.EventManager.GetEvent<GuiShared.Events.SoundRequestEvent>().Publish(new GuiShared.SoundInfo(ToolControlSystem.Enums.SoundFiles.EquipmentError, "Biometrics is not implemented"));
-				AdvanceLogInProcess(ToolControlSystem.Enums.ConditionCodes.LogInCancelled);
+				AdvanceLogInProcess(ToolControlSystem.Enums.ConditionCodes.ProcessCancelled);
 				return;
 			}
 
@@ -208,7 +208,7 @@ namespace ToolControlDevice.Login
 		{
 			// A null employee means the selection was cancelled.
 			if (employee == null)
-				AdvanceLogInProcess(ToolControlSystem.Enums.ConditionCodes.LogInCancelled);
+				AdvanceLogInProcess(ToolControlSystem.Enums.ConditionCodes.ProcessCancelled);
 			else
 			{
 				mLogInData.WorkLocation = workLocation;

@@ -627,7 +627,7 @@ namespace ToolControlDevice.OverlayControls
                     }
                     else
                     {
-                        throw new ToolControlException(new ConditionInfo(ConditionCodes.UserEnteredCancel, ConditionLocations.DrawerFoamTraining_ParseOldFoam));
+                        throw new ToolControlException(new ConditionInfo(ConditionCodes.ProcessCancelled, ConditionLocations.DrawerFoamTraining_ParseOldFoam));
                     }
                 },
                 () => { RecoverAfterError(); });
@@ -669,7 +669,7 @@ namespace ToolControlDevice.OverlayControls
             {
                 SendSetFullResolutionCommand();
             }
-            else if(result == ConditionCodes.UserEnteredCancel)
+            else if(result == ConditionCodes.ProcessCancelled)
             {
                 AdvanceCurrentState();
             }
@@ -1023,7 +1023,7 @@ namespace ToolControlDevice.OverlayControls
         {
             var transferRequest = new WcfFileTransferRequest
             {
-                Type = FileTypes.FoamNorui,
+                Type = FileTypes.FoamFileAligned,
                 TypeIndex = mTargetDrawer,
                 SerialNumber = Info.Device.SerialNumber,
             };

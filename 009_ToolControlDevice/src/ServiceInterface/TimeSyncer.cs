@@ -113,7 +113,7 @@ namespace ToolControlDevice.ServiceInterface
                         // success   (not checking the server match, because it's circular)
                         if (timesAreOK)
                         {
-                            monitor.Finish(ConditionCodes.ResultOKContinue, DiagnosticsTestStateValues.Success, monitor.DetailInfo);
+                            monitor.Finish(ConditionCodes.Success, DiagnosticsTestStateValues.Success, monitor.DetailInfo);
                         }
                         else
                         {

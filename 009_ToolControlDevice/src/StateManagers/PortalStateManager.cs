@@ -274,12 +274,12 @@ namespace ToolControlDevice.StateManagers
             bool tagReaderAvailable = hardware.HardwareLayer?.TagReaderInterface != null;
             int userMessageTimeoutMs = 0;
 
-            // Without a tag reader the login is reported as HardwareUnavailable straight away, and
+            // Without a tag reader the login is reported as HardwareNotAvailable straight away, and
             // neither the database leg nor the gate is started.
             if (!tagReaderAvailable)
             {
                 // Simulate the user abandoning the login request
-                callback?.Invoke(new LogInCompleteData() { Result = ConditionCodes.HardwareUnavailable });
+                callback?.Invoke(new LogInCompleteData() { Result = ConditionCodes.HardwareNotAvailable });
                 mInternalDoorState = PortalDoorState.Inactive;
                 return;
             }

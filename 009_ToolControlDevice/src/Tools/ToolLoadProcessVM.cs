@@ -78,7 +78,7 @@ namespace ToolControlDevice.Tools
 		/// </summary>
 		protected override void HandleNoInventorySelection ()
 		{
-			NextTask(new ConditionInfo(ConditionCodes.OperationCancelled,ConditionLocations.ToolLoadProcess_NoNewInventoryWasSelected),true);
+			NextTask(new ConditionInfo(ConditionCodes.ProcessCancelled,ConditionLocations.ToolLoadProcess_NoNewInventoryWasSelected),true);
 		}
 
 		/// <summary>

@@ -353,11 +353,11 @@ namespace ToolControlGUI.Diagnostics
 
         #region Command Methods
         /// <summary>
-        /// Builds the list of device data files for a location type. Floorplan adds push message
-        /// and message files plus indices 1 to 14 of five config kinds, which is 2 + 14 × 5 = 72
-        /// requests. The other device types add one or none, and all of them end at the Kiosk case,
-        /// which returns the list. Root, Tower and Cabinet are not devices and throw; any other
-        /// type throws NotImplementedException.
+        /// Builds the list of device data files for a location type. OpticalToolBox adds its camera
+        /// calibration and device parameters plus indices 1 to 14 of the five drawer files, which is
+        /// 2 + 14 × 5 = 72 requests. The other device types add one or two or none, and all of them
+        /// end at the ToolCrib case, which returns the list. OrgLocation, WorkLocation and
+        /// ToolCribSub are not devices and throw; any other type throws NotImplementedException.
         /// </summary>
         public static List<WcfFileTransferRequest> GetDeviceDataList(LocationTypes locationType, string deviceSerialNumber)
         {
@@ -365,15 +365,15 @@ namespace ToolControlGUI.Diagnostics
 
             switch (locationType)
             {
-                case LocationTypes.Floorplan:
+                case LocationTypes.OpticalToolBox:
                     ret.Add(new WcfFileTransferRequest()
                     {
-                        Type = FileTypes.PushMessageFile,
+                        Type = FileTypes.CameraCalibrationData,
                         SerialNumber = deviceSerialNumber
                     });
                     ret.Add(new WcfFileTransferRequest()
                     {
-                        Type = FileTypes.MessageFile,
+                        Type = FileTypes.DeviceParameters,
                         SerialNumber = deviceSerialNumber
                     });
 
@@ -381,73 +381,73 @@ namespace ToolControlGUI.Diagnostics
                     {
                         ret.Add(new WcfFileTransferRequest()
                         {
-                            Type = FileTypes.ConfigScreenFile,
+                            Type = FileTypes.FoamFile,
                             TypeIndex = i,
                             SerialNumber = deviceSerialNumber
                         });
                         ret.Add(new WcfFileTransferRequest()
                         {
-                            Type = FileTypes.ConfigCardFile,
+                            Type = FileTypes.FoamFileAligned,
                             TypeIndex = i,
                             SerialNumber = deviceSerialNumber
                         });
                         ret.Add(new WcfFileTransferRequest()
                         {
-                            Type = FileTypes.ConfigTaskFile,
+                            Type = FileTypes.FoamFileNew,
                             TypeIndex = i,
                             SerialNumber = deviceSerialNumber
                         });
                         ret.Add(new WcfFileTransferRequest()
                         {
-                            Type = FileTypes.ConfigButtonFile,
+                            Type = FileTypes.TrainedDrawerImage,
                             TypeIndex = i,
                             SerialNumber = deviceSerialNumber
                         });
                         ret.Add(new WcfFileTransferRequest()
                         {
-                            Type = FileTypes.CardReaderConfigFile,
+                            Type = FileTypes.DrawerData,
                             TypeIndex = i,
                             SerialNumber = deviceSerialNumber
                         });
                     }
 
-                    // This jumps past the ToolBox case so that Floorplan's list is not given a
-                    // second message file.
-                    goto case LocationTypes.Kiosk;
-                case LocationTypes.Toolbox:
+                    // This jumps past the RfidCabinet case so that OpticalToolBox's list is not
+                    // given a second device parameters file.
+                    goto case LocationTypes.ToolCrib;
+                case LocationTypes.RfidCabinet:
                     ret.Add(new WcfFileTransferRequest()
                     {
-                        Type = FileTypes.MessageFile,
+                        Type = FileTypes.DeviceParameters,
                         SerialNumber = deviceSerialNumber
                     });
-                    goto case LocationTypes.Kiosk;
-                case LocationTypes.VerificationStation:
+                    goto case LocationTypes.ToolCrib;
+                case LocationTypes.Portal:
                     ret.Add(new WcfFileTransferRequest()
                     {
-                        Type = FileTypes.MessageFile,
+                        Type = FileTypes.DeviceParameters,
                         SerialNumber = deviceSerialNumber
                     });
-                    goto case LocationTypes.Kiosk;
-                case LocationTypes.KioskPkDisplay:
+                    goto case LocationTypes.ToolCrib;
+                case LocationTypes.LockerHub:
                     ret.Add(new WcfFileTransferRequest()
                     {
-                        Type = FileTypes.KioskPkDisplayPersistentUpdateFile,
+                        Type = FileTypes.LockerHubPreferences,
                         SerialNumber = deviceSerialNumber
                     });
-                    goto case LocationTypes.Kiosk;
-                case LocationTypes.SingleNavigator:
+                    goto case LocationTypes.RfidCabinet;
+                case LocationTypes.KeylessEntry:
                     ret.Add(new WcfFileTransferRequest()
                     {
-                        Type = FileTypes.MessageFile,
+                        Type = FileTypes.DeviceParameters,
                         SerialNumber = deviceSerialNumber
                     });
-                    goto case LocationTypes.Kiosk;
-                case LocationTypes.Kiosk:
-                case LocationTypes.Interbox:
+                    goto case LocationTypes.ToolCrib;
+                case LocationTypes.ToolCrib:
+                case LocationTypes.RotaryTambour:
                     return ret;
-                case LocationTypes.Root:
-                case LocationTypes.Tower:
-                case LocationTypes.Cabinet:
+                case LocationTypes.OrgLocation:
+                case LocationTypes.WorkLocation:
+                case LocationTypes.ToolCribSub:
                     throw new NotSupportedException(locationType.ToString());
                 default:
                     throw new NotImplementedException(locationType.ToString());
@@ -542,7 +542,7 @@ namespace ToolControlGUI.Diagnostics
 
                             var requestDeviceLogUpdater = new FileTransferGuiRequester(new WcfFileTransferRequest()
                             {
-                                Type = FileTypes.Diag,
+                                Type = FileTypes.Log,
                                 StartTime = serverStartTime,
                                 EndTime = serverEndTime
                             }, this.m_DeviceLocationId.Value);
@@ -780,7 +780,7 @@ namespace ToolControlGUI.Diagnostics
                             Common.Log.Write(($"Requesting device database for {filePath}"));
                             WcfFileTransferRequest reqDeviceDbFile = new WcfFileTransferRequest()
                             {
-                                Type = FileTypes.DbAttachment,
+                                Type = FileTypes.DatabaseFile,
                                 FileName = "Device"
                             };
                             var requestDeviceDbFileUpdater = new FileTransferGuiRequester(reqDeviceDbFile, this.m_DeviceLocationId.Value);
@@ -809,7 +809,7 @@ namespace ToolControlGUI.Diagnostics
 
                             WcfFileTransferRequest reqDeviceConfigLogFile = new WcfFileTransferRequest()
                                 {
-                                    Type = FileTypes.WebPage,
+                                    Type = FileTypes.DeviceConfigLog,
                                     FileName = "DeviceConfig.log"
                                 };
 
@@ -995,7 +995,7 @@ namespace ToolControlGUI.Diagnostics
                                     }
                                     break;
 
-                                case FileTypes.DeviceConfigLog:
+                                case FileTypes.UploadedDeviceConfigLog:
                                     if (expectedDeviceConfigLog
                                      && string.Equals(this.m_DeviceConfigLogRequest.SerialNumber, request.SerialNumber))
                                     {

@@ -54,7 +54,7 @@ namespace ToolControlGUI.History
             {
                 FileInfo = new WcfFileTransferRequest
                 {
-                    Type = FileTypes.PortalImage,
+                    Type = FileTypes.ArchiveImage,
                     FileName = ArchiveImageFileOps.GetFileName(mTimeStamp, mSerialNumber),
                     TimeStampTicks = mTimeStamp.Ticks,
                 };

@@ -191,7 +191,7 @@ namespace ToolControlGUI.MasterTools
             {
                 this.FileInfo = new WcfFileTransferRequest()
                 {
-                    Type = ToolControlSystem.Enums.FileTypes.MasterToolImage,
+                    Type = ToolControlSystem.Enums.FileTypes.InventoryImage,
                     TypeIndex = masterTool.Id,
                     TimeStampTicks = masterTool.ImageUpdated.HasValue ? masterTool.ImageUpdated.Value.Ticks : 0,
                     DownloadFromService = true

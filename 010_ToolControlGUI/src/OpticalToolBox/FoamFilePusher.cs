@@ -13,7 +13,7 @@ namespace ToolControlGUI.OpticalToolBox
     /// </summary>
     public class FoamFilePusher : BaseFilePusher
     {
-        public FoamFilePusher(string filePath, int drawer, string serialNumber, IStreamingInfo streamInfo) : base(new WcfFileTransferRequest {Type = FileTypes.TrayFoamCalibration, TypeIndex = drawer, SerialNumber = serialNumber} , filePath, streamInfo)
+        public FoamFilePusher(string filePath, int drawer, string serialNumber, IStreamingInfo streamInfo) : base(new WcfFileTransferRequest {Type = FileTypes.FoamFile, TypeIndex = drawer, SerialNumber = serialNumber} , filePath, streamInfo)
         {
         }
     }

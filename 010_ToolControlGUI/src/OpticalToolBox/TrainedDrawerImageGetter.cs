@@ -55,7 +55,7 @@ namespace ToolControlGUI.OpticalToolBox
             // Asks for the XVR file, using the drawer number as the type index.
             FileInfo = new WcfFileTransferRequest
             {
-                Type = FileTypes.XVR,
+                Type = FileTypes.TrainedDrawerImage,
                 TypeIndex = mDrawer,
                 SerialNumber = mSerialNumber
             };

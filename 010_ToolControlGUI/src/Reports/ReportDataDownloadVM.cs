@@ -229,22 +229,22 @@ namespace ToolControlGUI.Reports
       {
          switch (reportType)
          {
-            case ReportTypes.MonthlySpecial:
-            case ReportTypes.Utilization:
-            case ReportTypes.Custom:
-            case ReportTypes.ActivityAndChanges:
-            case ReportTypes.TransactionByEmployee:
-            case ReportTypes.EmployeeStandards:
-            case ReportTypes.ToolControlAdministration:
-            case ReportTypes.ToolControlAdministration_RevisionHistory:
-            case ReportTypes.ToolControlAdministration_IssueNotes:
-            case ReportTypes.ToolControlAdministration_ReportHistory:
-            case ReportTypes.ToolControlAdministration_UserActions:
-            case ReportTypes.ToolControlAdministration_UserActions_Users:
-            case ReportTypes.ToolControlAdministration_UserActions_PresetTransactions:
-            case ReportTypes.Tors:
-            case ReportTypes.ToorPerformanceReportsEmployee:
-            case ReportTypes.ToorPerformanceReportsTool:
+            case ReportTypes.ToolInventory:
+            case ReportTypes.MasterToolInventory:
+            case ReportTypes.ToolStatus:
+            case ReportTypes.AccessSummary:
+            case ReportTypes.DeviceMaintenance:
+            case ReportTypes.ToolMaintenance:
+            case ReportTypes.EventHistory:
+            case ReportTypes.DeviceAccess:
+            case ReportTypes.ToolQuantityMonitorReOrder:
+            case ReportTypes.ToolQuantityMonitorRestock:
+            case ReportTypes.ToolsInProcess:
+            case ReportTypes.Employees:
+            case ReportTypes.Device:
+            case ReportTypes.Battery:
+            case ReportTypes.PendingUpdate:
+            case ReportTypes.Pocket:
                // A physical client reads its own database for these types whatever the location
                // scope.
                if (guiType == GuiTypes.ToolCrib)
@@ -253,19 +253,19 @@ namespace ToolControlGUI.Reports
                }
                return localToolScopeIsOk;
                
-            case ReportTypes.IssueTransaction:
-            case ReportTypes.TransactionByTool:
+            case ReportTypes.ToolsIssued:
+            case ReportTypes.ToolUsage:
                //We want to prevent a server call, even if the report includes remote info
                return true;
             // These types always go to the service, whatever the client type or scope.
-            case ReportTypes.CompleteToolHistory:
-            case ReportTypes.HistoryByTag:
-            case ReportTypes.BatchCompleteToolHistory:
-            case ReportTypes.InventorySnapshot:
-            case ReportTypes.ServiceCenterReceipt:
-            case ReportTypes.Template:
-            case ReportTypes.ToorPerformanceReportsGroup:
-            case ReportTypes.Quality:
+            case ReportTypes.NotificationDiagnostics:
+            case ReportTypes.ReportsDiagnostics:
+            case ReportTypes.DefaultToolsDiagnostics:
+            case ReportTypes.AutomationsDiagnostics:
+            case ReportTypes.IssueRulesDiagnostics:
+            case ReportTypes.GroupMembershipDiagnostics:
+            case ReportTypes.CategoriesDiagnostics:
+            case ReportTypes.LocationsDiagnostics:
                return false;
             default:
                throw new NotImplementedException(reportType.ToString());

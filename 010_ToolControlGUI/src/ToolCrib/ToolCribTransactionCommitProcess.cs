@@ -111,7 +111,7 @@ namespace ToolControlGUI.ToolCrib
             if (previousFinishType == OverlayFinishTypes.UserCancel && mUserCancelAbortsTransaction)
             {
                 Log.Write("User Cancelled - aborting commit");
-                mFinishedCallback?.Invoke(new CommitProcessResults() { Result = new ConditionInfo(ConditionCodes.Cancelled, ConditionLocations.ToolCribTransactionCommitProcess_LN1420) });
+                mFinishedCallback?.Invoke(new CommitProcessResults() { Result = new ConditionInfo(ConditionCodes.ProcessCancelled, ConditionLocations.ToolCribTransactionCommitProcess_LN1420) });
                 return;
             }
 
@@ -130,7 +130,7 @@ namespace ToolControlGUI.ToolCrib
             {
                 mFinishedCallback?.Invoke(new CommitProcessResults()
                 {
-                    Result = new ConditionInfo(previousFinishType.IsCancelled() ? ConditionCodes.Cancelled : ConditionCodes.NoError,
+                    Result = new ConditionInfo(previousFinishType.IsCancelled() ? ConditionCodes.ProcessCancelled : ConditionCodes.Success,
                                                ConditionLocations.ToolCribTransactionCommitProcess_LN1420),
                     SignatureString = mSignatureString,
                     UpdateList = mUpdates,
@@ -343,7 +343,7 @@ namespace ToolControlGUI.ToolCrib
                 // A null hook or a null result means the check passes. A failing check is reported
                 // straight to the finished callback and nothing is committed.
                 var preCommitCheck = mPreCommitIsValidHook?.Invoke();
-                if (preCommitCheck != null && preCommitCheck.Condition != ConditionCodes.NoError)
+                if (preCommitCheck != null && preCommitCheck.Condition != ConditionCodes.Success)
                 {
                     mFinishedCallback?.Invoke(new CommitProcessResults()
                     {

@@ -18,18 +18,5 @@ namespace ToolControlSystem.Enums
 		Portal = 8,
 		KeylessEntry = 9,
 		RotaryTambour = 10,
-		Toolbox = 41,
-		EmployeeBased = 43,
-		Floorplan = 56,
-		Kiosk = 57,
-		VerificationStation = 58,
-		KioskPkDisplay = 59,
-		SingleNavigator = 60,
-		Interbox = 61,
-		Root = 62,
-		Tower = 63,
-		Cabinet = 64,
-		LoanBox = 104,
-		LoanReport = 105,
 	}
 }

@@ -35,7 +35,7 @@ namespace ToolControlDevice.Hardware.BatteryControlBoard
                 hardwareInterface, 
                 firmwareVersions.BatteryControlVersion, 
                 firmwareVersions.BatteryControlChecksum, 
-                new FileTypesLocator(new WcfFileTransferRequest() {  Type = FileTypes.IncrementalBatteryControlBoardAppFirmware }).FullPath,
+                new FileTypesLocator(new WcfFileTransferRequest() {  Type = FileTypes.BatteryFirmware }).FullPath,
                 COMMAND_RETRY_TIMEOUT_MILLISECONDS, 
                 DELAY_AFTER_BOOT_BEFORE_STATUS_QUERY_MILLISECONDS, 
                 COMMAND_RETRY_ATTEMPTS)

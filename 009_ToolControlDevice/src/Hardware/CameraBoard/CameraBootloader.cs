@@ -34,7 +34,7 @@ namespace ToolControlDevice.Hardware.CameraBoard
         private int mUnexpectedBootStatusAttempts = 3;
 
         public CameraBootloader(HardwareInterface hardwareInterface, FirmwareVersions firmwareVersions)
-            : base(hardwareInterface.CameraSlot.ToString(), hardwareInterface, firmwareVersions.CameraVersion, firmwareVersions.CameraChecksum, new FileTypesLocator(new WcfFileTransferRequest {Type = FileTypes.CameraGoldenImage}, null, false).FullPath, COMMAND_RETRY_TIMEOUT_MILLISECONDS, ERASE_RETRY_TIMEOUT_MILLISECONDS, COMMAND_RETRY_ATTEMPTS)
+            : base(hardwareInterface.CameraSlot.ToString(), hardwareInterface, firmwareVersions.CameraVersion, firmwareVersions.CameraChecksum, new FileTypesLocator(new WcfFileTransferRequest {Type = FileTypes.CameraFirmware}, null, false).FullPath, COMMAND_RETRY_TIMEOUT_MILLISECONDS, ERASE_RETRY_TIMEOUT_MILLISECONDS, COMMAND_RETRY_ATTEMPTS)
         {
             mTimeoutTimer = new TimerWithStatusUpdate();
         }

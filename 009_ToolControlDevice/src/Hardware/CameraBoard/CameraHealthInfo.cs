@@ -373,7 +373,7 @@ namespace ToolControlDevice.Hardware.CameraBoard
         /// <summary>
         /// Checks in priority order and returns only the first problem it finds: camera 1 sync
         /// failure, then camera 1 system status, then missing calibration on any camera, and
-        /// otherwise Pass. A null list throws.
+        /// otherwise Success. A null list throws.
         /// </summary>
         public static ConditionInfo CheckForInitializeFailures(IEnumerable<CameraHealthInfo> allHealthInfo)
         {

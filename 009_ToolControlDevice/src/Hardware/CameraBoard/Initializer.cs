@@ -30,7 +30,7 @@ namespace ToolControlDevice.Hardware.CameraBoard
         private volatile bool mResultsSent;
 
         /// <summary>
-        /// The timeout is counted from the point the bootloader reports Pass, not from power-up.
+        /// The timeout is counted from the point the bootloader reports Success, not from power-up.
         /// </summary>
         public const int INITIAL_STATUS_AFTER_BOOT_TIMEOUT_MASTER_SECS = 20;  // Real-world experience has shown that the master may take up to ~18 seconds for its first status response
         public const int INITIAL_STATUS_AFTER_BOOT_TIMEOUT_OTHERS_SECS = 10;  // Real-world experience has shown that the others may take up to ~7 seconds for their first status response
@@ -131,7 +131,7 @@ namespace ToolControlDevice.Hardware.CameraBoard
         }
 
         /// <summary>
-        /// A failed boot ends the process. A Pass starts the wait for the first status report.
+        /// A failed boot ends the process. A Success starts the wait for the first status report.
         /// </summary>
         private void OnBootloaderFinished(ConditionInfo result)
         {

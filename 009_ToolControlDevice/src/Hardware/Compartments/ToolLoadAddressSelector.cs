@@ -103,7 +103,7 @@ namespace ToolControlDevice.Hardware.Compartments
 					                             // reports through the option that was picked.
 					                             if (finishType.IsCancelled())
 					                             {
-						                             callback?.Invoke(new CompartmentAddressSelection(new ConditionInfo(ConditionCodes.OperationCancelled, ConditionLocations.CompartmentSelectMethodChooseOptionScreen)));
+						                             callback?.Invoke(new CompartmentAddressSelection(new ConditionInfo(ConditionCodes.ProcessCancelled, ConditionLocations.CompartmentSelectMethodChooseOptionScreen)));
 					                             }
 				                             }).Launch();
 		}

@@ -40,7 +40,7 @@ namespace ToolControlDevice.Hardware.LockBoard
         public void Dispose()
         {
             // In case Dispose called before normal finish
-            FinishProcess(new ToolControlSystem.ConditionInfo(ConditionCodes.OperatorCanceled, ConditionLocations.HalLockBoard, null));
+            FinishProcess(new ToolControlSystem.ConditionInfo(ConditionCodes.ProcessCancelled, ConditionLocations.HalLockBoard, null));
             mHardwareInterface = null;
         }
 
@@ -65,7 +65,7 @@ namespace ToolControlDevice.Hardware.LockBoard
             catch (Exception ex)
             {
                 Log.Write(ex);
-                FinishProcess(new ToolControlSystem.ConditionInfo(ConditionCodes.OperatorCanceled, ConditionLocations.HalLockBoard, null));
+                FinishProcess(new ToolControlSystem.ConditionInfo(ConditionCodes.ProcessCancelled, ConditionLocations.HalLockBoard, null));
             }
         }
 
@@ -131,7 +131,7 @@ namespace ToolControlDevice.Hardware.LockBoard
             if (result != CommandResults.Success)
             {
                 // Any failure to set lock timing is reported as operator cancellation.
-                resultCode = ConditionCodes.OperatorCanceled;
+                resultCode = ConditionCodes.ProcessCancelled;
             }
             FinishProcess(new ToolControlSystem.ConditionInfo(resultCode, ConditionLocations.HalLockBoard, null));
         }

@@ -25,7 +25,7 @@ namespace ToolControlDevice.Hardware.LockerHub
 
             switch (initializeResult.Condition)
             {
-                case ConditionCodes.None:
+                case ConditionCodes.Success:
                 {
                     return false;
                 }
@@ -58,7 +58,7 @@ namespace ToolControlDevice.Hardware.LockerHub
                     diagnosticsMenuItem.SelectCommand.Execute(null);
                     // After jumping to door configuration the pending operation is still reported
                     // as cancelled, because the user left it for the setup screen.
-                    resultCallback?.Invoke(ConditionCodes.UserCancelled);
+                    resultCallback?.Invoke(ConditionCodes.ProcessCancelled);
                 }
                 else
                 {
@@ -69,7 +69,7 @@ namespace ToolControlDevice.Hardware.LockerHub
             }
             else
             {
-                resultCallback?.Invoke(ConditionCodes.UserCancelled);
+                resultCallback?.Invoke(ConditionCodes.ProcessCancelled);
             }
         }
     }

@@ -80,7 +80,7 @@ namespace ToolControlDevice.Hardware.LockerHub
                 {
                     AdditionalConditions.Add(firstError);
                 }
-                // This always reports NoError, so callers must check AdditionalConditions for
+                // This always reports Success, so callers must check AdditionalConditions for
                 // problems.
                 callback?.Invoke(new ConditionInfo(ConditionCodes.Success, ConditionLocations.FxSetupInitializer));
             }
@@ -287,7 +287,7 @@ namespace ToolControlDevice.Hardware.LockerHub
             {
                 // Continue endings are reported as a user cancel. Otherwise the user is forced
                 // through a cart sync.
-                NextTask(new ConditionInfo(ConditionCodes.UserCancelled, location, null));
+                NextTask(new ConditionInfo(ConditionCodes.ProcessCancelled, location, null));
             }
             else
             {
@@ -310,7 +310,7 @@ namespace ToolControlDevice.Hardware.LockerHub
             }
 
 
-            // Any non-NoError result ends the workflow and skips the remaining queued tasks.
+            // Any non-Success result ends the workflow and skips the remaining queued tasks.
             if (result != null && result.Condition != ConditionCodes.Success)
             {
                 Log.Write(result.DevInfo());
@@ -335,7 +335,7 @@ namespace ToolControlDevice.Hardware.LockerHub
                                     systemNotes: null);
                         mInfo.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.None, "Bag restock reqest submitted"));
                         break;
-                    case ConditionCodes.UserCancelled:
+                    case ConditionCodes.ProcessCancelled:
                         break;
                     case ConditionCodes.NoBagAvailable:
                     case ConditionCodes.DoorOpenAtStart:
@@ -395,7 +395,7 @@ namespace ToolControlDevice.Hardware.LockerHub
 
         protected virtual void GeneralTaskLaunchErrorHandler()
         {
-            NextTask(new ConditionInfo(ConditionCodes.UserCancelled, ConditionLocations.AbstractToolReturnWorkFlow_GeneralTaskLaunchErrorHandler));
+            NextTask(new ConditionInfo(ConditionCodes.ProcessCancelled, ConditionLocations.AbstractToolReturnWorkFlow_GeneralTaskLaunchErrorHandler));
         }
 
         protected void AlterTaskList(List<Action> newTaskList)

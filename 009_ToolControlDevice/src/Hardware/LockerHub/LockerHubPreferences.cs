@@ -59,7 +59,7 @@ namespace ToolControlDevice.Hardware.LockerHub
         {
             return new FileTypesLocator(new WcfFileTransferRequest
             {
-                Type = FileTypes.LockerHubConfig,
+                Type = FileTypes.LockerHubPreferences,
                 SerialNumber = serialNumber
             });
         }

@@ -37,7 +37,7 @@ namespace ToolControlDevice.Hardware.Portal
                 case ConditionCodes.Success:
                     break;
 
-                case ConditionCodes.eRquiresBadgeScannerSetup:
+                case ConditionCodes.SetupRequired:
                     new DiagnosticsButtonDialogVM(portalHardware.Info,
                                 portalHardware.InitializeResult,
                                 GUIStrings.ConfigurationProcessRequired + " (" + GUIStrings.BadgeScanner + ")",
@@ -68,13 +68,13 @@ namespace ToolControlDevice.Hardware.Portal
                 if (response.Value == true)
                 {
                     diagnosticsMenuItem.SelectCommand.Execute(null);
-                    resultCallback?.Invoke(ConditionCodes.eCancelOperation);
+                    resultCallback?.Invoke(ConditionCodes.ProcessCancelled);
                 }
                 else
-                    resultCallback?.Invoke(ConditionCodes.eHardwareNotAvailable);
+                    resultCallback?.Invoke(ConditionCodes.HardwareNotAvailable);
             }
             else
-                resultCallback?.Invoke(ConditionCodes.eCancelOperation);
+                resultCallback?.Invoke(ConditionCodes.ProcessCancelled);
         }
 
         

@@ -240,7 +240,7 @@ namespace ToolControlDevice.Hardware.Portal
 
             if (rfideasBadgeReader == null)
             {
-                testMonitor.Finish(ConditionCodes.Failure_No_Component, GUIStrings.BadgeScanner + ": " + GUIStrings.NotAvailable);
+                testMonitor.Finish(ConditionCodes.HardwareNotAvailable, GUIStrings.BadgeScanner + ": " + GUIStrings.NotAvailable);
                 return;
             }
 
@@ -248,7 +248,7 @@ namespace ToolControlDevice.Hardware.Portal
 
             if (rfideasBadgeReader.NumScannersAvailable < 2)
             {
-                testMonitor.Finish(ConditionCodes.Communications_Failure_Initializing_Hardware);
+                testMonitor.Finish(ConditionCodes.MissingBadgeReadersOnDualReader);
                 return;
             }
 

@@ -286,7 +286,7 @@ namespace ToolControlDevice.Hardware.RfidReaders
             {
                 SerialNumber = this.mDeviceInfo.Device.SerialNumber,
                 StartTime = new DateTime?(now),
-                Type = FileTypes.RfidTestSingleReader
+                Type = FileTypes.RfidTestData
             }, (string)null, false).FullPath);
             this.mStreamWriter = new StreamWriter((Stream)this.mFileStream, Encoding.UTF8);
             // The header row records the run settings, and a column header for the tag rows

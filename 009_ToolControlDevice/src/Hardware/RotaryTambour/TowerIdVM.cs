@@ -147,7 +147,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour
 
         protected override void CancelCommandExecute()
         {
-            Completed(new ConditionInfo(ConditionCodes.OperationCanceled, ConditionLocations.StepByStepTwrIdCancel));
+            Completed(new ConditionInfo(ConditionCodes.ProcessCancelled, ConditionLocations.StepByStepTwrIdCancel));
         }
 
         /// <summary>

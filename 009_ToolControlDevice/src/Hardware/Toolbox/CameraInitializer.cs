@@ -144,7 +144,7 @@ namespace ToolControlDevice.Hardware.Toolbox
                 if (mFirstReportedCalibrationData == null)
                 {
                     mFirstReportedCalibrationData = sender.CalibrationInfo;
-                    // The first Nominal camera decides the system size. In a four-camera system,
+                    // The first Success camera decides the system size. In a four-camera system,
                     // Camera4 and Camera5 are never waited for or shown, and Caboose is labelled
                     // as camera 4.
                     if (mFirstReportedCalibrationData.NumSystemCameras == 4)
@@ -187,7 +187,7 @@ namespace ToolControlDevice.Hardware.Toolbox
                 }
                 else
                 {
-                    // Only visible cameras with a non-Nominal result are listed in the failure
+                    // Only visible cameras with a non-Success result are listed in the failure
                     // details, one per line, as "prefix: short display".
                     var mergedString = string.Join("\n",
                         mLastReportedCameraStatuses.Where(s =>
@@ -235,7 +235,7 @@ namespace ToolControlDevice.Hardware.Toolbox
                 // Reports any errors with the camera's connectivity/hardware
                 if (result.Condition == ConditionCodes.Success)
                 {
-                    // The health check replaces the Nominal result entirely, so its condition
+                    // The health check replaces the Success result entirely, so its condition
                     // decides the branches that follow.
                     result = CameraHealthInfo.CheckForInitializeFailures(healthDataSet);
                     if (result.Condition != ConditionCodes.Success)

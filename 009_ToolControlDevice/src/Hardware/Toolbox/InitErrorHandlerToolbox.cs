@@ -58,7 +58,7 @@ namespace ToolControlDevice.Hardware.Toolbox
                         //offer the user the option to hit the diaglogue start button
                         Action continueCallback = null;
                         // A login attempt gets no continue path, so declining only reports
-                        // UserCancel and does not re-run the handler.
+                        // ProcessCancelled and does not re-run the handler.
                         if (!isLogInAttempt)
                         {
                             //if not a login attempt, allow them to just ignore it
@@ -151,10 +151,10 @@ namespace ToolControlDevice.Hardware.Toolbox
                 }
                 else
                 {
-                    // UserCancel is reported before continueCallback runs, so the caller sees the
+                    // ProcessCancelled is reported before continueCallback runs, so the caller sees the
                     // cancel before any re-entry into the handler.
                     if (resultCallback != null)
-                        resultCallback.Invoke(ConditionCodes.UserCancel);
+                        resultCallback.Invoke(ConditionCodes.ProcessCancelled);
 
                     if(continueCallback != null)
                     {

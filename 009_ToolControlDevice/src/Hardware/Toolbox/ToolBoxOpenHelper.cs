@@ -50,9 +50,9 @@ namespace ToolControlDevice.Hardware.Toolbox
 
         private void OnCameraHardwareErrorEvent(ConditionInfo error)
         {
-            // Only FastBootInactive errors whose Details parse as an integer camera id are
+            // Only FastBootLineInactive errors whose Details parse as an integer camera id are
             // collected. Others are ignored here.
-            if (error.Condition == ConditionCodes.FastBootInactive
+            if (error.Condition == ConditionCodes.FastBootLineInactive
                 && int.TryParse(error.Details, out int id))
             {
                 mCamerasWithFastBootFailures.Add(id);
@@ -78,7 +78,7 @@ namespace ToolControlDevice.Hardware.Toolbox
                 var formattedIds = mCamerasWithFastBootFailures.OrderBy(c => c).ToList();
                 Log.Write($"Fast boot inactive failures reported: {string.Join(",", formattedIds)}");
 
-                var c = new ConditionInfo(ConditionCodes.FastBootInactive, ConditionLocations.CameraBringup, GUIStrings.Camera +": "+string.Join(",", formattedIds));
+                var c = new ConditionInfo(ConditionCodes.FastBootLineInactive, ConditionLocations.CameraBringup, GUIStrings.Camera +": "+string.Join(",", formattedIds));
                 mDeviceInfoBase.SaveEventLogToDatabase(
                     PowerLogBuilder.FastBootWakeFromSleepError(mDeviceInfoBase.EventInfo, formattedIds));
                 new MessageOverlayVM(GUIStrings.CameraWakeFromSleepErrorDisplay +"\n" + $"({c.DevInfo()})", mDeviceInfoBase).Launch();

@@ -710,7 +710,7 @@ namespace ToolControlDevice.Hardware.Toolbox
                             // drawer number and serial number.
                             string filePath = new FileTypesLocator(new WcfFileTransferRequest()
                             {
-                                Type = FileTypes.ToolImages,
+                                Type = FileTypes.TrainedDrawerImage,
                                 TypeIndex = drawerNumber,
                                 DownloadFromService = false, // doesn't matter for local files
                                 SerialNumber = mSerialNumber,

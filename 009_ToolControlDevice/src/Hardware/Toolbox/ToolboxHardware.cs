@@ -414,7 +414,7 @@ namespace ToolControlDevice.Hardware.Toolbox
                             // After a local rewrite, the calibration file is pushed through the
                             // file transfer path so the stored copy matches what the hardware
                             // reports.
-                            var requester = new FileTransferGuiRequester(new WcfFileTransferRequest() { Type = FileTypes.HardwareCameraCal }, -1);
+                            var requester = new FileTransferGuiRequester(new WcfFileTransferRequest() { Type = FileTypes.CameraCalibrationData }, -1);
                             requester.ManageUpdate(new Database.ChangeLogging.LogInfo(Info.DbConnectionString), Info.EventManager, false);
                         }
                         catch (Exception e)
@@ -753,7 +753,7 @@ namespace ToolControlDevice.Hardware.Toolbox
                 {
                     // A cancel skips the hardware logout entirely and goes straight to the final
                     // callback with Cancel, which also clears LogOutPending.
-                    OnToolDetectorSessionFinalized(new ToolboxLogoutData(ConditionCodes.Cancel, null), resultCallback);
+                    OnToolDetectorSessionFinalized(new ToolboxLogoutData(ConditionCodes.ProcessCancelled, null), resultCallback);
                 }
                 else
                 {

@@ -23,7 +23,7 @@ namespace ToolControlDevice.Hardware.Toolbox
 
         /// <summary>
         /// Starts the logout as soon as it is constructed and reports through resultCallback at
-        /// most once. With no system-mode support it completes immediately with NoError and no
+        /// most once. With no system-mode support it completes immediately with Success and no
         /// images.
         /// </summary>
         public ToolboxLogoutHelper(IToolboxHAL hal, IDeviceInfo deviceInfo, bool useLowPowerLogout, bool wasLoggedInWithErrorState, bool alreadyLoggedOut, bool ignoreToolDetectData, Action<ToolboxLogoutData> resultCallback)
@@ -93,7 +93,7 @@ namespace ToolControlDevice.Hardware.Toolbox
 
         /// <summary>
         /// Any error code completes at once, even while images or the mode response are pending;
-        /// NoError completes only when every wait flag is clear. mResultsSent makes later calls
+        /// Success completes only when every wait flag is clear. mResultsSent makes later calls
         /// no-ops.
         /// </summary>
         private void CheckForCompletion(ConditionCodes result)

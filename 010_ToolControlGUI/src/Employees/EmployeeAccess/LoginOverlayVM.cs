@@ -104,7 +104,7 @@ namespace ToolControlGUI.Employees.EmployeeAccess
         {
             if (credentials.name == null)//The user has cancelled
             {
-                Finish(null, new ConditionInfo(ConditionCodes.UserCancelled, ConditionLocations.Overlay));
+                Finish(null, new ConditionInfo(ConditionCodes.ProcessCancelled, ConditionLocations.Overlay));
                 return;
             }
 

@@ -31,7 +31,7 @@ namespace ToolControlGUI.HardwareInterfaces.WebCam
             // is stored in the database so the file is queued for upload.
             WcfFileTransferRequest fileTransferRequest = new WcfFileTransferRequest()
             {
-                Type = FileTypes.WebCamData,
+                Type = FileTypes.ArchiveImage,
                 FileName = fileName,
                 DownloadFromService = false,
                 TimeStampTicks = timeStamp.Ticks

@@ -68,7 +68,7 @@ namespace ToolControlGUI.OpticalToolBox.FoamFiles
 
                 FileTypesLocator testLoc = new FileTypesLocator(new WcfFileTransferRequest()
                 {
-                    Type = FileTypes.Debug,
+                    Type = FileTypes.DrawerTrainingDiagnostics,
                     TypeIndex = drawerNumber,
                     FileName = string.Format("Group {0} Mask.bmp", debugIdNumber)
                 }, null, false);
@@ -80,7 +80,7 @@ namespace ToolControlGUI.OpticalToolBox.FoamFiles
 
                 testLoc = new FileTypesLocator(new WcfFileTransferRequest()
                 {
-                    Type = FileTypes.Debug,
+                    Type = FileTypes.DrawerTrainingDiagnostics,
                     TypeIndex = drawerNumber, 
                     FileName = string.Format("Group {0} Score.bmp", debugIdNumber)
                 }, null, false);

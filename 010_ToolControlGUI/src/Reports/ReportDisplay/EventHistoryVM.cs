@@ -549,7 +549,7 @@ namespace ToolControlGUI.Reports.ReportDisplay
                 {
                     var eventLogIds = ExtractEventLogIds(drv);
                     var sessionInfo = GetSessionInfo(eventLogIds);
-                    if (sessionInfo?.FilesAvailable?.Contains(FileTypes.Binary) == true)
+                    if (sessionInfo?.FilesAvailable?.Contains(FileTypes.EmployeeSignature) == true)
                     {
                         options.Add(new EmployeeSignatureHotLinkOption(HotLinkMenuGroupTypes.MultiSelectOptions,
                             eventLogIds.Items[EventHistoryReport.EventLogIds.EventLogIdColumns.SessionID],

@@ -35,7 +35,7 @@ namespace ToolControlGUI.ToolCrib.Signatures
             // requested separately.
             return new WcfFileTransferRequest()
             {
-                Type = FileTypes.SignaturePad,
+                Type = FileTypes.EmployeeSignature,
                 TypeIndex = sessionId,
                 SerialNumber = serialNumber
             };

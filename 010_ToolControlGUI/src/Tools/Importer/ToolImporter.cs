@@ -249,9 +249,8 @@ namespace ToolControlGUI.Tools.Importer
                 }
                 switch (deviceLocationType)
                 {
-                    case LocationTypes.LoanBox:
-                    case LocationTypes.LoanReport:
-                        // No message about printing tags for Loanboxes, this appears on the loanboxes loc tree node import only
+                    case LocationTypes.LockerHub:
+                        // No message about printing tags for locker hubs, this appears on the locker hub loc tree node import only
                         break;
                     default:
                         message = $"{GUIStrings.Success}: {GUIStrings.PostImportTagPrintMessage}";

@@ -239,12 +239,12 @@ namespace ToolControlGUI.Tools.InProcess
         #region UI Methods
 
         /// <summary>
-        /// Builds a ToolProcessLog report limited to this process: leaf columns are selected only
+        /// Builds a ToolsInProcess report limited to this process: leaf columns are selected only
         /// if they are listed below, and ProcessID is filtered to equal this history entry's Id.
         /// </summary>
         private void RequestReportData()
         {
-            var reportRequestData = new WcfReportRequestData(ReportTypes.ToolProcessLog, mInfo.DbConnectionString, System.Globalization.CultureInfo.InvariantCulture.Name, TimeZoneInfo.Local.Id, ToolControlSystem.EventLog.EventLog.ROOT_LOCATION_ID, null, 0, true);
+            var reportRequestData = new WcfReportRequestData(ReportTypes.ToolsInProcess, mInfo.DbConnectionString, System.Globalization.CultureInfo.InvariantCulture.Name, TimeZoneInfo.Local.Id, ToolControlSystem.EventLog.EventLog.ROOT_LOCATION_ID, null, 0, true);
             var currentReport = ReportFactory.CreateReport(reportRequestData);
             var desiredColumns = new List<ReportHeadersEnum>
             {

@@ -124,7 +124,7 @@ namespace ToolControlGUI.Tools.ToolResponsibility
 						catch (Exception ex)
 						{
 								Log.Write(ex);
-								ToolControlException error = new ToolControlException(new ConditionInfo(ConditionCodes.GeneralException_2, ConditionLocations.TransferTools_0), null);
+								ToolControlException error = new ToolControlException(new ConditionInfo(ConditionCodes.UnhandledException, ConditionLocations.TransferTools_0), null);
 								UpdateProgress(error.Message);
 								LaunchFailureScreen(error);
 						}
@@ -174,7 +174,7 @@ namespace ToolControlGUI.Tools.ToolResponsibility
 						catch (Exception ex)
 						{
 								Log.Write(ex);
-								ToolControlException error = new ToolControlException(new ConditionInfo(ConditionCodes.GeneralException_2, ConditionLocations.RequestTools_0), null);
+								ToolControlException error = new ToolControlException(new ConditionInfo(ConditionCodes.UnhandledException, ConditionLocations.RequestTools_0), null);
 								Log.Write(error);
 								UpdateProgress(error.Message);
 								// Only attempt reverting if user isn't going to a device to do the checkout
@@ -224,7 +224,7 @@ namespace ToolControlGUI.Tools.ToolResponsibility
 						catch (Exception ex)
 						{
 								Log.Write(ex);
-								ToolControlException error = new ToolControlException(new ConditionInfo(ConditionCodes.GeneralException_2, ConditionLocations.RevertTools_1), null);
+								ToolControlException error = new ToolControlException(new ConditionInfo(ConditionCodes.UnhandledException, ConditionLocations.RevertTools_1), null);
 								UpdateProgress(error.Message);
 								LaunchFailureScreen(error);
 						}

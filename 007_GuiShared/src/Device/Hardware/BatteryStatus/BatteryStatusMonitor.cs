@@ -232,7 +232,7 @@ namespace GuiShared.Device.Hardware.BatteryStatus
             if (mHwInterface != null)
             {
                 // Asks for the opposite of the current mode. IsEjectMode is flipped only when the
-                // result is Normal_Generic, and the command stays disabled while
+                // result is Success, and the command stays disabled while
                 // EjectCommandExecuting is true.
                 mHwInterface.SetBatteryEjectMode(!mIsEjectMode, true, OnHwSetBatteryEjectModeResult);
             }
@@ -245,7 +245,7 @@ namespace GuiShared.Device.Hardware.BatteryStatus
 
         private void OnHwSetBatteryEjectModeResult(ConditionCodes result)
         {
-            if (result != ConditionCodes.Normal_Generic)
+            if (result != ConditionCodes.Success)
             {
                 new ErrorMessageOverlayVM(new ConditionInfo(result, ConditionLocations.INVALID_LOCATION), mInfo).Launch();
             }

@@ -119,7 +119,7 @@ namespace GuiShared.Device.Hardware.Boot
         /// </summary>
         public void CancelBootProcess()
         {
-            Finished( ConditionCodes.ProcessCanceled );
+            Finished( ConditionCodes.ProcessCancelled );
         }
 
         protected virtual string LogCurrentState()

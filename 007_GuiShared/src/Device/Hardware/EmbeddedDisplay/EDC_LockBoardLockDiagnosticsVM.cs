@@ -81,9 +81,9 @@ namespace GuiShared.Device.Hardware.EmbeddedDisplay
 
 					//Replace text in the second line of the display with the Status or StatusDevInfo property
 					//If there are display codes, show the exception from the controller, otherwise show the status
-					if (mLockBoardDiagnosticsVM.StatusInfo != null && mLockBoardDiagnosticsVM.StatusInfo.Condition != ToolControlSystem.Enums.ConditionCodes.None)
+					if (mLockBoardDiagnosticsVM.StatusInfo != null && mLockBoardDiagnosticsVM.StatusInfo.Condition != ToolControlSystem.Enums.ConditionCodes.Success)
 					{
-						// A non-None condition code takes priority over the plain status text.
+						// A non-Success condition code takes priority over the plain status text.
 						newStatus = mInfo.EmbeddedDisplay.TrimLineToFit(mLockBoardDiagnosticsVM.StatusInfo.ShortDisplay);
 					}
 					else

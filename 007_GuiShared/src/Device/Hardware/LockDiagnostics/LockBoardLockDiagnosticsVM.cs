@@ -305,15 +305,15 @@ namespace GuiShared.Device.Hardware.LockDiagnostics
         }
 
         /// <summary>
-        /// Used only by the cycle test callbacks. Success maps to Normal, so the test can check for
-        /// failure against Normal.
+        /// Used only by the cycle test callbacks. CommandResults.Success maps to Success, so the test can check for
+        /// failure against Success.
         /// </summary>
         private ConditionCodes TranslateCommandResultToConditionCode(CommandResults result)
         {
             switch (result)
             {
                 case CommandResults.Success:
-                    return ConditionCodes.Normal;
+                    return ConditionCodes.Success;
                 case CommandResults.Timeout:
                     return ConditionCodes.MotorTimeout;
                 case CommandResults.LockFailure:
@@ -464,7 +464,7 @@ namespace GuiShared.Device.Hardware.LockDiagnostics
                 return new ConditionInfo(ConditionCodes.LockerPowerFailure, ConditionLocations.LockController | ConditionLocations.PreConAttempt, null);
             }
 
-            return new ConditionInfo(ConditionCodes.Normal,
+            return new ConditionInfo(ConditionCodes.Success,
                 ConditionLocations.LockController | ConditionLocations.PreConAttempt, null);
         }
 
@@ -715,7 +715,7 @@ namespace GuiShared.Device.Hardware.LockDiagnostics
                     if (updateOnSuccess)
                     {
                         IsStatusError = false;
-                        StatusInfo = new ConditionInfo(ConditionCodes.Normal, operationAttempted, null);
+                        StatusInfo = new ConditionInfo(ConditionCodes.Success, operationAttempted, null);
                     }
                     break;
                 case CommandResults.Timeout:

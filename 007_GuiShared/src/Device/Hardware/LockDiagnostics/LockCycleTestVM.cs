@@ -208,7 +208,7 @@ namespace GuiShared.Device.Hardware.LockDiagnostics
         private void OnGetSensorStateInitialResult(ConditionCodes result, bool? isLocked)
         {
             // write the initial sensor, start timer, and begin cycling
-            if (result == ConditionCodes.NoError && isLocked.HasValue)
+            if (result == ConditionCodes.Success && isLocked.HasValue)
             {
                 // Local time is kept for the elapsed time, while the start and stop timestamps on
                 // screen use UTC.
@@ -292,7 +292,7 @@ namespace GuiShared.Device.Hardware.LockDiagnostics
                     return;
                 }
 
-                if (result == ConditionCodes.NoError)
+                if (result == ConditionCodes.Success)
                 {
                     // success, reset lock command failure state
                     mLastCommandFailed = false;
@@ -415,7 +415,7 @@ namespace GuiShared.Device.Hardware.LockDiagnostics
                     return;
                 }
 
-                if (result != ConditionCodes.NoError)
+                if (result != ConditionCodes.Success)
                 {
                     Log.Write($"Get lock status failed: {result}");
                     PollingFailureCount++;

@@ -144,7 +144,7 @@ namespace GuiShared.Device.Hardware.Mocks
 				Thread.Sleep(5000);
 				Log.Write("Completed simulated battery reset");
 				BatteryResetActive = false;
-				resultCallback?.Invoke(new ConditionInfo(ConditionCodes.MC_ConditionSuccess, ConditionLocations.Server));
+				resultCallback?.Invoke(new ConditionInfo(ConditionCodes.Success, ConditionLocations.Server));
 				GenerateBatteryUpdates = true;
 				SendBatteryStatus();
 			});
@@ -164,7 +164,7 @@ namespace GuiShared.Device.Hardware.Mocks
 				Thread.Sleep(10);
 				mBatteryEjectModeActive = isEjectMode;
 				UpdateAdditionalInfoDisplay();
-				resultCallback?.Invoke(ConditionCodes.MC_ConditionSuccess);
+				resultCallback?.Invoke(ConditionCodes.Success);
 			});
 		}
 		#region  AppConfig managed Properties

@@ -29,8 +29,8 @@ namespace ToolControlDevice.Hardware.Locker.UserControls
             mCallback = callback;
             mHardwareInterface = hardwareInterface;
             // A null condition also passes this test, so mErrorCondition stays null and
-            // ErrorDisplay is null. Only a NONE condition is dropped.
-            if (errorCondition?.Condition != ConditionCodes.None) {
+            // ErrorDisplay is null. Only a Success condition is dropped.
+            if (errorCondition?.Condition != ConditionCodes.Success) {
                 mErrorCondition = errorCondition;
             }
             TheDoorStateMonitor = doorStateMonitor;
@@ -61,7 +61,7 @@ namespace ToolControlDevice.Hardware.Locker.UserControls
 
         protected override void CancelCommandExecute() {
             base.CancelCommandExecute();
-            mCallback?.Invoke(ConditionCodes.LoginCancel);
+            mCallback?.Invoke(ConditionCodes.ProcessCancelled);
         }
 
         private String mLockSensorState;

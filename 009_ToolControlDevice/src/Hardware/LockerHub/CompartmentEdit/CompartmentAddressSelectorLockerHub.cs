@@ -52,10 +52,10 @@ namespace ToolControlDevice.Hardware.LockerHub.CompartmentEdit
                         {
                             Log.Write($"selected door address: {selectedDoorAddress}");
                             // A null selection means the picker was dismissed, so it is mapped to
-                            // -1 and reported as SelectCancelled rather than as an address.
+                            // -1 and reported as ProcessCancelled rather than as an address.
                             int highlightedAddress = selectedDoorAddress ?? -1;
                             callback(highlightedAddress == -1
-                                    ? new CompartmentAddressSelection(new ToolControlSystem.ConditionInfo(ConditionCodes.SelectCancelled, ConditionLocations.CompartmentAddressSelectorLockerHub1))
+                                    ? new CompartmentAddressSelection(new ToolControlSystem.ConditionInfo(ConditionCodes.ProcessCancelled, ConditionLocations.CompartmentAddressSelectorLockerHub1))
                                     : new CompartmentAddressSelection(highlightedAddress, validToChangeToDropOff, false));
                                 },
                             Select + ": " + Compartment,

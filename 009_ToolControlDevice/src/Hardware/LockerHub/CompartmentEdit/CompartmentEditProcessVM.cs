@@ -183,7 +183,7 @@ namespace ToolControlDevice.Hardware.LockerHub.CompartmentEdit
                                     }
                                     else
                                     {
-                                        NextTask(new ConditionInfo(ConditionCodes.UserCanceled, ConditionLocations.CompartmentEditProcessVM_SelectCompartmentOperation_130));
+                                        NextTask(new ConditionInfo(ConditionCodes.ProcessCancelled, ConditionLocations.CompartmentEditProcessVM_SelectCompartmentOperation_130));
                                     }
                                 }, GeneralTaskLaunchErrorHandler);
                             }, GUIStrings.SelectNewValue, GUIStrings.Cancel, 0).Launch();
@@ -233,7 +233,7 @@ namespace ToolControlDevice.Hardware.LockerHub.CompartmentEdit
                    if (mAddressWasPreSelected)
                    {
                        Log.Write("Treating result as cancel since address was pre-selected");
-                       NextTask(new ConditionInfo(ConditionCodes.UserCanceled, ConditionLocations.CompartmentEditProcessVM_OnCompartmentOperationSelected_150));
+                       NextTask(new ConditionInfo(ConditionCodes.ProcessCancelled, ConditionLocations.CompartmentEditProcessVM_OnCompartmentOperationSelected_150));
                    }
                    else
                    {
@@ -275,7 +275,7 @@ namespace ToolControlDevice.Hardware.LockerHub.CompartmentEdit
             {
                 // A physical removal that was not canceled is recorded as issued, whatever other
                 // result it carried. The original result code is passed on to the next task.
-                if(result?.Condition == ConditionCodes.UserCanceled)
+                if(result?.Condition == ConditionCodes.ProcessCancelled)
                 {
                     NextTask(result);
                 }
@@ -393,7 +393,7 @@ namespace ToolControlDevice.Hardware.LockerHub.CompartmentEdit
                     }
                     else
                     {
-                        NextTask(new ConditionInfo(ConditionCodes.UserCanceled, ConditionLocations.CompartmentEditProcessVM_HandleNoInventorySelection_150));
+                        NextTask(new ConditionInfo(ConditionCodes.ProcessCancelled, ConditionLocations.CompartmentEditProcessVM_HandleNoInventorySelection_150));
                     }
                 }, GeneralTaskLaunchErrorHandler);
             }, GUIStrings.LeaveEmpty, GUIStrings.Cancel, 15).Launch();
@@ -475,7 +475,7 @@ namespace ToolControlDevice.Hardware.LockerHub.CompartmentEdit
                         // itself was not saved.
                         if (r.Condition == ConditionCodes.Success)
                         {
-                            r.Condition = ConditionCodes.UserCanceled;
+                            r.Condition = ConditionCodes.ProcessCancelled;
                         }
                         NextTask(new ConditionInfo(r.Condition, ConditionLocations.CompartmentEditProcessVM_UpdateCompartment_150));
 

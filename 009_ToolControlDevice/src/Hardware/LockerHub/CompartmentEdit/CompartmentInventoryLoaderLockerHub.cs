@@ -56,10 +56,10 @@ namespace ToolControlDevice.Hardware.LockerHub.CompartmentEdit
                                 {
                                     // When the user cancels, the door may still be open. The
                                     // result is reported only after the door closer sees it shut,
-                                    // and the code passed on stays SelectCancelled.
-                                    if (r == ConditionCodes.SelectCancelled)
+                                    // and the code passed on stays ProcessCancelled.
+                                    if (r == ConditionCodes.ProcessCancelled)
                                     {
-                                        new CompartmentManagedDoorCloser(mDeviceInfo).Start(mTargetCompartmentAddress, GUIStrings.CloseDoor, ConditionCodes.SelectCancelled, ConditionLocations.CompartmentInventoryLoaderLockerHub3, callback);
+                                        new CompartmentManagedDoorCloser(mDeviceInfo).Start(mTargetCompartmentAddress, GUIStrings.CloseDoor, ConditionCodes.ProcessCancelled, ConditionLocations.CompartmentInventoryLoaderLockerHub3, callback);
                                     }
                                     else if (r == ConditionCodes.UserReportedProblemWithItem)
                                     {

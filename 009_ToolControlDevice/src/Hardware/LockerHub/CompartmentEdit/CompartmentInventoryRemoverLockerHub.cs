@@ -53,9 +53,9 @@ namespace ToolControlDevice.Hardware.LockerHub.CompartmentEdit
                                 {
                                     // A reported problem is not routed through the door closer
                                     // here and goes straight to the callback.
-                                    if (r == ConditionCodes.SelectCancelled)
+                                    if (r == ConditionCodes.ProcessCancelled)
                                     {
-                                        new CompartmentManagedDoorCloser(mDeviceInfo).Start(mTargetCompartmentAddress, GUIStrings.CloseDoor, ConditionCodes.SelectCancelled, ConditionLocations.CompartmentInventoryRemoverLockerHub2, callback);
+                                        new CompartmentManagedDoorCloser(mDeviceInfo).Start(mTargetCompartmentAddress, GUIStrings.CloseDoor, ConditionCodes.ProcessCancelled, ConditionLocations.CompartmentInventoryRemoverLockerHub2, callback);
                                     }
                                     else
                                     {

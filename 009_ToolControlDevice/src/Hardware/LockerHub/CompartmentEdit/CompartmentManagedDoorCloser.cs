@@ -47,7 +47,7 @@ namespace ToolControlDevice.Hardware.LockerHub.CompartmentEdit
                                         // NoError means a plain close, which reports
                                         // codeIfSuccess. Any other code reported by the user
                                         // replaces it, for example a problem report instead of
-                                        // SelectCancelled.
+                                        // ProcessCancelled.
                                         ConditionCodes code = update.UserReportedCondition;
                                         var condition = new ToolControlSystem.ConditionInfo(
                                             code == ConditionCodes.Success ? codeIfSuccess : code,

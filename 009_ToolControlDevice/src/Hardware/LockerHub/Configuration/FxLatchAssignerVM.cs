@@ -150,7 +150,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Configuration
 				// A cancel before StartProcess has changed the hardware closes quietly. Once
 				// mRestartRequired is set, even a cancel shows the error overlay and then the
 				// diagnostic offer.
-				if ( result.Condition == ConditionCodes.OP_CANCELLED && !mRestartRequired)
+				if ( result.Condition == ConditionCodes.ProcessCancelled && !mRestartRequired)
 				{
 					OnFinished();
 				}
@@ -245,7 +245,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Configuration
 
 		private void OnPromptUserToConfirmProcessStartResponse( bool confirmed )
 		{
-			NextTask( new ConditionInfo( confirmed ? ConditionCodes.Success : ConditionCodes.OP_CANCELLED, ConditionLocations.FX_LATCH_ASSIGNER_VM_StartProcessQuestionPrompt ) );
+			NextTask( new ConditionInfo( confirmed ? ConditionCodes.Success : ConditionCodes.ProcessCancelled, ConditionLocations.FX_LATCH_ASSIGNER_VM_StartProcessQuestionPrompt ) );
 		}
 
 		private void StartProcess()
@@ -423,7 +423,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Configuration
 		{
 			var s = GUIStrings.FxLatchAssignerOpenDoorsWithKeyInstructions;
 			mDeviceInfo.EventManager.GetEvent<SoundRequestEvent>().Publish( new SoundInfo( SoundFiles.Null, s ) );
-			new DialogOverlayVM( $"{s}", mDeviceInfo, confirmed => { NextTask( new ConditionInfo( confirmed ? ConditionCodes.Success : ConditionCodes.OP_CANCELLED, ConditionLocations.FX_LATCH_ASSIGNER_VM_PromptUserToOpenDoorsWithKey ) ); }, GUIStrings.Continue, GUIStrings.Cancel ).Launch();
+			new DialogOverlayVM( $"{s}", mDeviceInfo, confirmed => { NextTask( new ConditionInfo( confirmed ? ConditionCodes.Success : ConditionCodes.ProcessCancelled, ConditionLocations.FX_LATCH_ASSIGNER_VM_PromptUserToOpenDoorsWithKey ) ); }, GUIStrings.Continue, GUIStrings.Cancel ).Launch();
 		}
 
 		private void GiveUserDoorClosingInstructions()
@@ -573,7 +573,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Configuration
 			}
 			else
 			{
-				NextTask( new ConditionInfo( ConditionCodes.OP_CANCELLED, location ) );
+				NextTask( new ConditionInfo( ConditionCodes.ProcessCancelled, location ) );
 			}
 		}
 

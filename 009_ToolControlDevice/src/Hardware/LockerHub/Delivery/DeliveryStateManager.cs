@@ -94,7 +94,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Delivery
             {
                 // A resync cancels the workflow instead of advancing it, so later steps never see
                 // unloaded candidate data.
-                NextTask(new ConditionInfo(ConditionCodes.OperationCanceled, ConditionLocations.LockerHubDeliveryGetServiceInfo));
+                NextTask(new ConditionInfo(ConditionCodes.ProcessCancelled, ConditionLocations.LockerHubDeliveryGetServiceInfo));
             }).Launch();  //Request Data from service
         }
 
@@ -128,7 +128,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Delivery
                          else
                          {
                              Log.Write("User canceled selection");
-                             NextTask(new ConditionInfo(ConditionCodes.UserCanceled, ConditionLocations.LockerHubDeliverySelectEmployee));
+                             NextTask(new ConditionInfo(ConditionCodes.ProcessCancelled, ConditionLocations.LockerHubDeliverySelectEmployee));
                          }
 
                      }, true, false, false, 3, 2, false, GUIStrings.NoToolsAvaliableForDelivery, HorizontalAlignment.Center, VerticalAlignment.Top, 15).Launch();
@@ -179,7 +179,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Delivery
                         mSelectedTools = t;
                         // If no tools are selected, or the result is null, the workflow is
                         // cancelled. mSelectedTools is assigned before that check either way.
-                        NextTask(count == 0 ? new ConditionInfo(ConditionCodes.UserCanceled, ConditionLocations.LockerHubDeliveryToolSelect) : null);
+                        NextTask(count == 0 ? new ConditionInfo(ConditionCodes.ProcessCancelled, ConditionLocations.LockerHubDeliveryToolSelect) : null);
                     }, 15).Launch();
             });
         }
@@ -203,7 +203,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Delivery
                         // A null pick is mapped to -1, and -1 is then treated as a user
                         // cancellation.
                         mCompartmentAddress = selectedDoorAddress ?? -1;
-                        NextTask(mCompartmentAddress == -1 ? new ConditionInfo(ConditionCodes.UserCanceled, ConditionLocations.LockerHubDeliveryDoorSelect) : null);
+                        NextTask(mCompartmentAddress == -1 ? new ConditionInfo(ConditionCodes.ProcessCancelled, ConditionLocations.LockerHubDeliveryDoorSelect) : null);
                     }, GUIStrings.Select + ": " + GUIStrings.DeliveryCompartment, true, notAvailableAddresses: notSelectableAddresses, null, false, 15).Launch();  //set selectable locations
             });
         }
@@ -228,15 +228,15 @@ namespace ToolControlDevice.Hardware.LockerHub.Delivery
                             taskList.Insert(0, SelectDeliveryCompartment);
                             taskList.Insert(1, SecureTool);
                             AlterTaskList(taskList);
-                            // AllGood lets the workflow continue into the re-inserted steps
+                            // Success lets the workflow continue into the re-inserted steps
                             // instead of ending it.
                             MakeUserCloseDoorThenProceed(mCompartmentAddress, GUIStrings.CloseDoor, ConditionCodes.Success, ConditionLocations.LockerHubDeliveryOpenDoor_1PopulateTask);
                         }
-                        else if(r == ConditionCodes.UserCanceled)
+                        else if(r == ConditionCodes.ProcessCancelled)
                         {
                             // A user cancel still requires the door to be closed before the
                             // workflow ends.
-                            MakeUserCloseDoorThenProceed(mCompartmentAddress, GUIStrings.CloseDoor, ConditionCodes.UserCanceled, ConditionLocations.LockerHubDeliveryCloseDoor_2Canceled);
+                            MakeUserCloseDoorThenProceed(mCompartmentAddress, GUIStrings.CloseDoor, ConditionCodes.ProcessCancelled, ConditionLocations.LockerHubDeliveryCloseDoor_2Canceled);
                         }
                         else
                         {

@@ -49,12 +49,12 @@ namespace ToolControlDevice.Hardware.LockerHub.Diagnostics
             }
 
         /// <summary>
-        /// Fails with ADDD_82 when the hub, its hardware layer or its door control interface is
+        /// Fails with InitializationErrorPreventsOperation when the hub, its hardware layer or its door control interface is
         /// null, since every step below sends commands through that interface.
         /// </summary>
         public static ConditionInfo PreConditionCheck(ILockerHubMainHw lockerHubHardware)
             {
-            return lockerHubHardware?.HardwareLayer?.DoorControlInterface == null ? new ConditionInfo(ConditionCodes.ADDD_82, ConditionLocations.LOCG_945) : new ConditionInfo(ConditionCodes.NONE_0, ConditionLocations.LOCG_945);
+            return lockerHubHardware?.HardwareLayer?.DoorControlInterface == null ? new ConditionInfo(ConditionCodes.InitializationErrorPreventsOperation, ConditionLocations.LOCG_945) : new ConditionInfo(ConditionCodes.Success, ConditionLocations.LOCG_945);
             }
 
         /// <summary>
@@ -105,7 +105,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Diagnostics
             }
 
         /// <summary>
-        /// A null address means the picker was cancelled, and the flow ends with UTIL_11 without
+        /// A null address means the picker was cancelled, and the flow ends with ProcessCancelled without
         /// touching hardware.
         /// </summary>
         private void OnProblemDoorSelected( int? problemDoorAddress )
@@ -120,7 +120,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Diagnostics
                 {
                 Log.Write("User did not select stuck door latch");
                 AddNewTestHeader( ConditionLocations.LOCG_948, GUIStrings.Cancelled, GUIStrings.UserSelected + ": " + GUIStrings.None );
-                mCurrentMonitor.Finish( ConditionCodes.UTIL_11 );
+                mCurrentMonitor.Finish( ConditionCodes.ProcessCancelled );
                 ProcessActive = false;
                 }
             }
@@ -152,13 +152,13 @@ namespace ToolControlDevice.Hardware.LockerHub.Diagnostics
                     }
                 else
                     {
-                    // A closed reading ends the flow with ADDD_116. The sensor row is finished
+                    // A closed reading ends the flow with SensorReportingWrongValue. The sensor row is finished
                     // first, then a Complete row repeats the reading with hints: wrong door
                     // chosen, plunger not moving through its full range, or a faulty sensor if the
                     // door really is open.
                     mCurrentMonitor.UpdateDetails(GUIStrings.FxDoorPlungerSensor + ": " + GUIStrings.Closed );
                     mCurrentMonitor.UpdateDetails(GUIStrings.TestAssumesDoorIsOpen);
-                    mCurrentMonitor.Finish( ConditionCodes.ADDD_116 );
+                    mCurrentMonitor.Finish( ConditionCodes.SensorReportingWrongValue );
                     AddNewTestHeader( mCurrentMonitor.Location, GUIStrings.Complete );
                     mCurrentMonitor.ReplaceDetails( GUIStrings.FxDoorPlungerSensor + ": " + GUIStrings.Closed );
                     mCurrentMonitor.UpdateDetails(GUIStrings.TestAssumesDoorIsOpen);
@@ -166,16 +166,16 @@ namespace ToolControlDevice.Hardware.LockerHub.Diagnostics
                     mCurrentMonitor.UpdateDetails(GUIStrings.CheckPlungerFullRange);
                     mCurrentMonitor.UpdateDetails(GUIStrings.MakeSureDoorIsOpen);
                     mCurrentMonitor.UpdateDetails(GUIStrings.CorrectDoorStateMeansBadPlungerSensor);
-                    mCurrentMonitor.Finish( ConditionCodes.ADDD_116 );
+                    mCurrentMonitor.Finish( ConditionCodes.SensorReportingWrongValue );
                     ProcessActive = false;
                     }
                 }
             else
                 {
                 mCurrentMonitor.UpdateDetails( GUIStrings.Error + ": " + GUIStrings.FxDoorPlungerSensor);
-                // FatalError maps to ADDD_81 and any other non-success result maps to ADDD_80. The
+                // FatalError maps to HardwareCommandTimeout and any other non-success result maps to HardwareCommandFailed. The
                 // same code finishes both the sensor row and the Complete row.
-                var condition = result == GuiShared.Device.Hardware.CommandResults.FatalError ? ConditionCodes.ADDD_81 : ConditionCodes.ADDD_80;
+                var condition = result == GuiShared.Device.Hardware.CommandResults.FatalError ? ConditionCodes.HardwareCommandTimeout : ConditionCodes.HardwareCommandFailed;
                 mCurrentMonitor.Finish( condition );
                 AddNewTestHeader( mCurrentMonitor.Location, GUIStrings.Complete, GUIStrings.Error + ": " + GUIStrings.FxDoorPlungerSensor);
                 mCurrentMonitor.Finish( condition );
@@ -207,10 +207,10 @@ namespace ToolControlDevice.Hardware.LockerHub.Diagnostics
             else
                 {
                 // Cancelling after being told to lock with the key ends the flow as a user cancel
-                // (UTIL_11) on both rows.
-                mCurrentMonitor.Finish( ConditionCodes.UTIL_11 );
+                // (ProcessCancelled) on both rows.
+                mCurrentMonitor.Finish( ConditionCodes.ProcessCancelled );
                 AddNewTestHeader( mCurrentMonitor.Location, GUIStrings.Complete, GUIStrings.LockWithKeyPrompt );
-                mCurrentMonitor.Finish( ConditionCodes.UTIL_11 );
+                mCurrentMonitor.Finish( ConditionCodes.ProcessCancelled );
                 ProcessActive = false;
                 }
             }
@@ -229,9 +229,9 @@ namespace ToolControlDevice.Hardware.LockerHub.Diagnostics
             if( cancelIfTrue )
                 {
                     mCurrentMonitor.UpdateDetails(GUIStrings.UserSelected + ": " + GUIStrings.Cancel);
-                    mCurrentMonitor.Finish( ConditionCodes.UTIL_11 );
+                    mCurrentMonitor.Finish( ConditionCodes.ProcessCancelled );
                     AddNewTestHeader( mCurrentMonitor.Location, GUIStrings.Complete, GUIStrings.Cancelled );
-                    mCurrentMonitor.Finish( ConditionCodes.UTIL_11 );
+                    mCurrentMonitor.Finish( ConditionCodes.ProcessCancelled );
                     ProcessActive = false;
                 }
             else
@@ -255,14 +255,14 @@ namespace ToolControlDevice.Hardware.LockerHub.Diagnostics
                 mCurrentMonitor.UpdateDetails(GUIStrings.FxDoorPlungerSensor + ": " + ( isOpen ? GUIStrings.Open : GUIStrings.Closed) );
 
                 // An open reading while the door is held shut points at the plunger sensor
-                // (ADDD_109), and the flow stops before cycling the latch.
+                // (DoorCloseNotRead), and the flow stops before cycling the latch.
                 if( isOpen )
                     {
-                    mCurrentMonitor.Finish( ConditionCodes.ADDD_109 );
+                    mCurrentMonitor.Finish( ConditionCodes.DoorCloseNotRead );
                     AddNewTestHeader( mCurrentMonitor.Location, GUIStrings.Complete, GUIStrings.FxDoorPlungerSensor + ": " + GUIStrings.Open );
                     mCurrentMonitor.UpdateDetails(GUIStrings.HoldDoorClosedReminder);
                     mCurrentMonitor.UpdateDetails(GUIStrings.Options + ": " + GUIStrings.Retry + ", " + GUIStrings.Troubleshoot + " " + GUIStrings.FxDoorPlungerSensor);
-                    mCurrentMonitor.Finish( ConditionCodes.ADDD_109 );
+                    mCurrentMonitor.Finish( ConditionCodes.DoorCloseNotRead );
                     ProcessActive = false;
                     }
                 else
@@ -271,7 +271,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Diagnostics
             else
                 {
                 mCurrentMonitor.ReplaceDetails( GUIStrings.Error + ": " + GUIStrings.FxDoorPlungerSensor);
-                var condition = result == GuiShared.Device.Hardware.CommandResults.FatalError ? ConditionCodes.ADDD_81: ConditionCodes.ADDD_80;
+                var condition = result == GuiShared.Device.Hardware.CommandResults.FatalError ? ConditionCodes.HardwareCommandTimeout: ConditionCodes.HardwareCommandFailed;
                 mCurrentMonitor.Finish( condition );
                 AddNewTestHeader( mCurrentMonitor.Location, GUIStrings.Complete, GUIStrings.Error);
                 mCurrentMonitor.Finish( condition );
@@ -302,15 +302,15 @@ namespace ToolControlDevice.Hardware.LockerHub.Diagnostics
                 }
             else
                 {
-                // ADDD_74 is reported as a failure to open the latch, with a reminder to release
+                // LockerDoorNotOpened is reported as a failure to open the latch, with a reminder to release
                 // the door. Any other code is reported as a door-closing error.
-                if( result == ConditionCodes.ADDD_74 )
+                if( result == ConditionCodes.LockerDoorNotOpened )
                     mCurrentMonitor.UpdateDetails(GUIStrings.Error + ": " + GUIStrings.Opening + " " + GUIStrings.Latch);
                 else
                     mCurrentMonitor.UpdateDetails(GUIStrings.Error + ": " + GUIStrings.Closing + " " + GUIStrings.Door);
                 mCurrentMonitor.Finish( result );
                 AddNewTestHeader( mCurrentMonitor.Location, GUIStrings.Complete );
-                if( result == ConditionCodes.ADDD_74 )
+                if( result == ConditionCodes.LockerDoorNotOpened )
                     mCurrentMonitor.UpdateDetails(GUIStrings.ReleaseDoorReminder);
                 mCurrentMonitor.UpdateDetails(GUIStrings.CheckPlungerFullRange);
                 mCurrentMonitor.UpdateDetails(GUIStrings.Options + ": " + GUIStrings.Retry + ", " + GUIStrings.Troubleshoot + " " + GUIStrings.FxDoorPlungerSensor + ", " + GUIStrings.Troubleshoot + " " + GUIStrings.Latch);
@@ -325,12 +325,12 @@ namespace ToolControlDevice.Hardware.LockerHub.Diagnostics
                 mCurrentMonitor.UpdateDetails(GUIStrings.UserSelected + ": " + GUIStrings.IssueResolved);
             else
                 mCurrentMonitor.UpdateDetails(GUIStrings.UserSelected + ": " + GUIStrings.FxDoorWontCloseDiagnosticsTitle);
-            // The final answer is the technician's own report: resolved gives NONE_0, otherwise
-            // ADDD_108. The summary row uses LOCG_950 instead of the previous row's location.
-            mCurrentMonitor.Finish( isSuccess ? ConditionCodes.NONE_0 : ConditionCodes.ADDD_108);
+            // The final answer is the technician's own report: resolved gives Success, otherwise
+            // DoorWillNotClose. The summary row uses LOCG_950 instead of the previous row's location.
+            mCurrentMonitor.Finish( isSuccess ? ConditionCodes.Success : ConditionCodes.DoorWillNotClose);
             AddNewTestHeader( ConditionLocations.LOCG_950, GUIStrings.Complete );
             mCurrentMonitor.UpdateDetails(isSuccess ? GUIStrings.IssueResolved + ": " + (mUserReportedUnlockedWithKey ? GUIStrings.Locking + " " + GUIStrings.Door + " / " : string.Empty) + GUIStrings.CyclingSolenoid : GUIStrings.ErrorNotCleared);
-            mCurrentMonitor.Finish( isSuccess ? ConditionCodes.NONE_0 : ConditionCodes.ADDD_108);
+            mCurrentMonitor.Finish( isSuccess ? ConditionCodes.Success : ConditionCodes.DoorWillNotClose);
             ProcessActive = false;
             }
         }

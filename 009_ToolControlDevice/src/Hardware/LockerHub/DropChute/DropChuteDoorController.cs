@@ -139,7 +139,7 @@ namespace ToolControlDevice.Hardware.LockerHub.DropChute
 								                                                                                                                        ? ConditionCodes
 									                                                                                                                        .Success
 								                                                                                                                        : ConditionCodes
-									                                                                                                                        .UnrecoverableErrorSeeBackendLogs_80,
+									                                                                                                                        .HardwareCommandFailed,
 							                                                                                                                       ConditionLocations
 								                                                                                                                       .DropChuteController_929));
 						                                                                                        });

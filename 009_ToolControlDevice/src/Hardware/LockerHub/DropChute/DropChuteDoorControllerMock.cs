@@ -42,7 +42,7 @@ namespace ToolControlDevice.Hardware.LockerHub.DropChute
 					                                                            System.Threading.Thread.Sleep(5 * 1000);
 					                                                            finishedCallback?.Invoke(new ConditionInfo(reportError
 						                                                                                                       ? ConditionCodes
-							                                                                                                       .UnrecoverableErrorSeeBackendLogs_80
+							                                                                                                       .HardwareCommandFailed
 						                                                                                                       : ConditionCodes
 							                                                                                                       .Success,
 					                                                                                                       ConditionLocations

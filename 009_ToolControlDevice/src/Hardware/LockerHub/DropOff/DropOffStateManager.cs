@@ -113,10 +113,10 @@ namespace ToolControlDevice.Hardware.LockerHub.DropOff
                     int selectDropOffToolsCount = t?.Count ?? 0;
                     Log.Write($"User selected {selectDropOffToolsCount} tools");
                     mSelectedTools = t;
-                    // An empty or null selection ends the workflow as UserCanceled.
+                    // An empty or null selection ends the workflow as ProcessCancelled.
                     NextTask(selectDropOffToolsCount > 0
                         ? null
-                        : new ConditionInfo(ConditionCodes.UserCanceled, ConditionLocations.DropOffService_SelectTool));
+                        : new ConditionInfo(ConditionCodes.ProcessCancelled, ConditionLocations.DropOffService_SelectTool));
                 }).Launch();
             });
         }
@@ -158,7 +158,7 @@ namespace ToolControlDevice.Hardware.LockerHub.DropOff
                     }
                     else
                     {
-                        NextTask(new ConditionInfo(ConditionCodes.UserCanceled, ConditionLocations.DropOffService_SelectCompartment));
+                        NextTask(new ConditionInfo(ConditionCodes.ProcessCancelled, ConditionLocations.DropOffService_SelectCompartment));
                     }
                 }, $"{GUIStrings.Select}: {GUIStrings.DropOffCompartment}", true, notSelectableAddresses).Launch();
             });
@@ -225,7 +225,7 @@ namespace ToolControlDevice.Hardware.LockerHub.DropOff
                         }
                         else
                         {
-                            NextTask(new ConditionInfo(ConditionCodes.UserCanceled, ConditionLocations.DropOffService_ExternalTagScan));
+                            NextTask(new ConditionInfo(ConditionCodes.ProcessCancelled, ConditionLocations.DropOffService_ExternalTagScan));
                         }
                     }, GUIStrings.Continue, GUIStrings.Cancel, 0, true).Launch();
                 }
@@ -276,12 +276,12 @@ namespace ToolControlDevice.Hardware.LockerHub.DropOff
                         if (mIsDropChute)
                         {
                             // Cancelling still requires the chute to be emptied and closed before
-                            // the flow ends as UserCanceled.
-                            MakeUserCloseDoorThenProceed(mCompartmentAddress, GUIStrings.RemoveItemsAndCloseDoor, ConditionCodes.UserCanceled, ConditionLocations.DropOffService_ValidateTag_SelectNewTag);
+                            // the flow ends as ProcessCancelled.
+                            MakeUserCloseDoorThenProceed(mCompartmentAddress, GUIStrings.RemoveItemsAndCloseDoor, ConditionCodes.ProcessCancelled, ConditionLocations.DropOffService_ValidateTag_SelectNewTag);
                         }
                         else
                         {
-                            NextTask(new ConditionInfo(ConditionCodes.UserCanceled, ConditionLocations.DropOffService_ValidateTag));
+                            NextTask(new ConditionInfo(ConditionCodes.ProcessCancelled, ConditionLocations.DropOffService_ValidateTag));
                         }
                     }
                 }, GUIStrings.SelectNewBagTag, GUIStrings.Cancel).Launch();
@@ -347,9 +347,9 @@ namespace ToolControlDevice.Hardware.LockerHub.DropOff
                             // list runs; Success lets the flow continue rather than end.
                             MakeUserCloseDoorThenProceed(mCompartmentAddress, GUIStrings.RemoveItemsAndCloseDoor, ConditionCodes.Success, ConditionLocations.DropOffService_SecureTool_Cancel);
                         }
-                        else if (r == ConditionCodes.UserCanceled)
+                        else if (r == ConditionCodes.ProcessCancelled)
                         {
-                            MakeUserCloseDoorThenProceed(mCompartmentAddress, GUIStrings.RemoveItemsAndCloseDoor, ConditionCodes.UserCanceled, ConditionLocations.DropOffService_SecureTool);
+                            MakeUserCloseDoorThenProceed(mCompartmentAddress, GUIStrings.RemoveItemsAndCloseDoor, ConditionCodes.ProcessCancelled, ConditionLocations.DropOffService_SecureTool);
                         }
                         else if (r != ConditionCodes.Success)
                         {

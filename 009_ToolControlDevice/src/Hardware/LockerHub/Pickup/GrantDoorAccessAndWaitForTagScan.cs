@@ -144,7 +144,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Pickup
                 // error, otherwise Normal. Only one code reaches the callback even when several
                 // errors were recorded.
                 if (isCancelled)
-                    conditionCode = ConditionCodes.UserCancelled;
+                    conditionCode = ConditionCodes.ProcessCancelled;
                 else if (mDoorError != ConditionCodes.Success)
                     conditionCode = mDoorError;
                 else if (mScannerError != ConditionCodes.Success)

@@ -78,9 +78,9 @@ namespace ToolControlDevice.Hardware.LockerHub.Pickup
             false,
             () =>
             {
-                // Cancelling the wait screen ends the workflow with OperationCancelled instead of
+                // Cancelling the wait screen ends the workflow with ProcessCancelled instead of
                 // going on to selection.
-                NextTask(new ConditionInfo(ConditionCodes.OperationCancelled, ConditionLocations.DownloadingInfoFromDropOffDevice), true);
+                NextTask(new ConditionInfo(ConditionCodes.ProcessCancelled, ConditionLocations.DownloadingInfoFromDropOffDevice), true);
             }).Launch();
         }
 
@@ -101,7 +101,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Pickup
                     NextTask(
                         selectedToolCount != 0
                         ? null
-                        : new ConditionInfo(ConditionCodes.CancelTask, ConditionLocations.SelectReturningToolsUI),
+                        : new ConditionInfo(ConditionCodes.ProcessCancelled, ConditionLocations.SelectReturningToolsUI),
                         true);
                 }, true, 15).Launch();
             }, null);
@@ -134,7 +134,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Pickup
 
                     switch (condition)
                     {
-                        case ConditionCodes.CancelTask:
+                        case ConditionCodes.ProcessCancelled:
                             nextCondition = condition;
                             break;
 

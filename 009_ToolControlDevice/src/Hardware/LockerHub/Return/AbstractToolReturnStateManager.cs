@@ -523,7 +523,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Return
             // quantities.
             mToolList.ReloadAllChangedTools();  //Updated toolrequestlist because a some inventory quantity was changed successfully - this is required because the tool counts are cached - updating inventory to the database does NOT invalidate the tool cache - subsequently used cached tool data could cause failures in the next transactions.
             
-            // Any non-Ok result, including a null result, is treated as a cancel: the remaining
+            // Any non-Success result, including a null result, is treated as a cancel: the remaining
             // tasks are replaced so the session jumps straight to the summary and cleanup and ends
             // with that result.
             if (results?.Result?.Condition != ConditionCodes.Success) //cancel of some form

@@ -90,12 +90,12 @@ namespace ToolControlDevice.Hardware.LockerHub.ToolReceive
                 new CompartmentToolSelectVM(mToolReceiveCandidates, mInfo, t =>
                 {
                     // A null or empty selection counts as zero, and zero ends the workflow as
-                    // UserCanceled.
+                    // ProcessCancelled.
                     int toolCount = t?.Count() ?? 0;
                     Log.Write($"User selected {toolCount} tools");
 
                     mSelectedTools = t;
-                    NextTask(toolCount != 0 ? null : new ConditionInfo(ConditionCodes.UserCanceled, ConditionLocations.ToolReceive_SelectCompartmentToolsToReceive));
+                    NextTask(toolCount != 0 ? null : new ConditionInfo(ConditionCodes.ProcessCancelled, ConditionLocations.ToolReceive_SelectCompartmentToolsToReceive));
                 }, true)
                 .Launch();
             });

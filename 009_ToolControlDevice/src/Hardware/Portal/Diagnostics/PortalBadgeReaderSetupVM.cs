@@ -182,7 +182,7 @@ namespace ToolControlDevice.Hardware.Portal.Diagnostics
 
             // When setup cannot proceed, the menu is left as it was. On first entry that is the
             // empty menu; after a cancel it is whatever menu was showing before.
-            if (monitor.Result.Condition == ConditionCodes.DuplicateInstalledDevice)
+            if (monitor.Result.Condition == ConditionCodes.HardwareNotAvailable)
             {
                 AddNewTestHeader($"{GUIStrings.BadgeScanner}: {GUIStrings.NotAvailable}");
                 // mCurrentMonitor is the header just added above, so the details go under that
@@ -194,12 +194,12 @@ namespace ToolControlDevice.Hardware.Portal.Diagnostics
                 AddNewTestHeader(GUIStrings.DualBadgeScannersRequired);
                 mCurrentMonitor.UpdateDetails(GUIStrings.CannotCompleteProcess);
             }
-            else if (monitor.Result.Condition == ConditionCodes.SelectionRequired
+            else if (monitor.Result.Condition == ConditionCodes.SetupRequired
                 || monitor.Result.Condition == ConditionCodes.Success)
             {
                 mMenuOptionsCollection = mStartProcessMenu;
                 OnPropertyChanged(nameof(MenuOptionsCollection));
-                if (monitor.Result.Condition == ConditionCodes.SelectionRequired)
+                if (monitor.Result.Condition == ConditionCodes.SetupRequired)
                 {
                     AddNewTestHeader(
                         START_SETUP_BUTTON_TEXT + ": "

@@ -28,7 +28,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
         public static ConditionInfo PreConditionCheck(ToolboxHardware toolboxHardware)
         {
             ConditionInfo baseCheck = AbstractCalibrator.PreConditionCheck(toolboxHardware);
-            if(baseCheck.Condition != ConditionCodes.C0)
+            if(baseCheck.Condition != ConditionCodes.Success)
             {
                 return baseCheck;
             }
@@ -40,7 +40,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
                 return new ConditionInfo(ConditionCodes.Devices_Protected_Object, ConditionLocations.Toolbox_White_Balance_PreConditionCheck, LocalizedText.GUIStrings.CameraRgbGainValuesProtected);
             }
 
-            return new ConditionInfo(ConditionCodes.C0, ConditionLocations.Toolbox_White_Balance_PreConditionCheck, null);
+            return new ConditionInfo(ConditionCodes.Success, ConditionLocations.Toolbox_White_Balance_PreConditionCheck, null);
         }
         protected override List<AbstractCalibrationWorker> GetWorkers()
         {

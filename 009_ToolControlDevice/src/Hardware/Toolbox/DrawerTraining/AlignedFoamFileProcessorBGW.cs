@@ -93,7 +93,7 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
                     Log.Write(Log.Type.Error, "User cancelled process");
                     // Cancellation during slicing throws before anything touches the database, so
                     // nothing needs to be rolled back.
-                    throw new ToolControlException(new ConditionInfo(ConditionCodes.OperationCancelled, ConditionLocations.BackgroundWorkerWhileSendingRegionsToCameras));
+                    throw new ToolControlException(new ConditionInfo(ConditionCodes.ProcessCancelled, ConditionLocations.BackgroundWorkerWhileSendingRegionsToCameras));
                 }
 
                 try

@@ -77,7 +77,7 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
 			{
 				// This goes through the same path as a camera error, so every sender is cancelled
 				// and the callback fires once all have finished.
-				OnCameraRegionSenderResult(new ConditionInfo(ConditionCodes.Cancelled, ConditionLocations.REGION_SENDER_CANCEL));
+				OnCameraRegionSenderResult(new ConditionInfo(ConditionCodes.ProcessCancelled, ConditionLocations.REGION_SENDER_CANCEL));
 			}
 		}
 
@@ -191,7 +191,7 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
 			if (CurrentState != CurrentStates.Finished && CurrentState != CurrentStates.Failed)
 			{
 				CurrentState = CurrentStates.Failed;
-				Finished(new ConditionInfo(ConditionCodes.Cancelled, ConditionLocations.REGION_SENDER));
+				Finished(new ConditionInfo(ConditionCodes.ProcessCancelled, ConditionLocations.REGION_SENDER));
 			}
 		}
 

@@ -270,7 +270,7 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
                             mBoxLocker.Cancel(false);
                         }
                         throw new ToolControlException(new ConditionInfo(
-                            ConditionCodes.Cancel,
+                            ConditionCodes.ProcessCancelled,
                             ConditionLocations.PocketSignatureTraining,
                             $"{mCurrentState}"), null);
                     }
@@ -323,7 +323,7 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
                 if (result != ConditionCodes.Success)
                 {
                     Log.Write(result);
-                    if (result == ConditionCodes.Cancel)
+                    if (result == ConditionCodes.ProcessCancelled)
                     {
                         CancelAsync();
                     }
@@ -391,7 +391,7 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
                     return;
                 }
                 Log.Write(result);
-                if (result == ConditionCodes.Cancel)
+                if (result == ConditionCodes.ProcessCancelled)
                 {
                     CancelAsync();
                 }
@@ -433,7 +433,7 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
             var uploadAt = DateTime.UtcNow;
             var request = new WcfFileTransferRequest
             {
-                Type = FileTypes.ClosedDrawerImage,
+                Type = FileTypes.TrainedDrawerImage,
                 TypeIndex = mTrainingRequest.DrawerNumber,
                 SerialNumber = mInfo.Device.SerialNumber,
                 DownloadFromService = false,

@@ -94,7 +94,7 @@ namespace ToolControlDevice.Hardware.Toolbox.UserControls
             var locator = new FileTypesLocator(new WcfFileTransferRequest
                                                         {
                                                             //Doesn't matter which type we pick since there is no substitution, using picture since we can fall back to something else
-                                                            Type = FileTypes.PocketTrainingPicture,
+                                                            Type = FileTypes.TrainedDrawerImage,
                                                             TypeIndex = drawerNumber,
                                                             SerialNumber = mDeviceInfo.Device.SerialNumber
                                                         }, null);

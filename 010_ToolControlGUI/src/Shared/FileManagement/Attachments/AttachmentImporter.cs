@@ -123,7 +123,7 @@ namespace ToolControlGUI.Shared.FileManagement.Attachments
                         // starts after every row has parsed.
                         if (processCancelled)
                         {
-                            throw new ToolControlException(new ConditionInfo(ConditionCodes.UserCanceled, ConditionLocations.AttachmentImporter_DataParsing), null);
+                            throw new ToolControlException(new ConditionInfo(ConditionCodes.ProcessCancelled, ConditionLocations.AttachmentImporter_DataParsing), null);
                         }
                     }
 

@@ -82,7 +82,7 @@ namespace ToolControlGUI.Tools.Importer.ToolChangeUpdater
 
             if(mDeviceLocationId == -1)
             {
-                throw new ToolControlException(new ConditionInfo(ConditionCodes.UserCancelled, ImportExecuteLocation, "User cancelled at device selection"));
+                throw new ToolControlException(new ConditionInfo(ConditionCodes.ProcessCancelled, ImportExecuteLocation, "User cancelled at device selection"));
             }
 
             return mDeviceLocationId;
@@ -193,7 +193,7 @@ namespace ToolControlGUI.Tools.Importer.ToolChangeUpdater
                 }
                 else
                 {
-                    throw new ToolControlException(new ConditionInfo(ConditionCodes.UserCancelled, ImportExecuteLocation, errMsg));
+                    throw new ToolControlException(new ConditionInfo(ConditionCodes.ProcessCancelled, ImportExecuteLocation, errMsg));
                 }
             }
 

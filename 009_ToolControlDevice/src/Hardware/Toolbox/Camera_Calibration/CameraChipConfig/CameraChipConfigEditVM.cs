@@ -432,7 +432,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration.CameraChipConfig
                     ConditionLocations.CameraChipConfig_Edit_PreCondition);
             }
 
-            return new ConditionInfo(ConditionCodes.NO_REGISTERED_ERROR,
+            return new ConditionInfo(ConditionCodes.Success,
                 ConditionLocations.CameraChipConfig_Edit_PreCondition);
         }
 
@@ -610,7 +610,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration.CameraChipConfig
                             {
                                 if (discardChanges)
                                 {
-                                    onResetResponse(ConditionCodes.NO_REGISTERED_ERROR);
+                                    onResetResponse(ConditionCodes.Success);
                                 }
                                 else
                                 {
@@ -623,7 +623,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration.CameraChipConfig
                 }
                 else
                 {
-                    onResetResponse(ConditionCodes.NO_REGISTERED_ERROR);
+                    onResetResponse(ConditionCodes.Success);
                 }
 
                 resetEvent.WaitOne();
@@ -640,7 +640,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration.CameraChipConfig
         /// Builds a config that holds only the shared fields that are valid and changed. Unchanged
         /// or invalid fields stay null. Invalid entries are reverted in the form. The first error
         /// code is kept, and details for each invalid field are appended while that code is
-        /// FW_CALIBRATION_DATA_INVALID. Returns NO_REGISTERED_ERROR when everything is valid.
+        /// FW_CALIBRATION_DATA_INVALID. Returns Success when everything is valid.
         /// </summary>
         private ConditionInfo ValidateUserInputs(ConditionLocations requestSource,
             out CameraCalibrationData.CameraChipConfigData updatedConfig)
@@ -678,7 +678,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration.CameraChipConfig
                 }
             }
 
-            return validationError ?? new ConditionInfo(ConditionCodes.NO_REGISTERED_ERROR, requestSource);
+            return validationError ?? new ConditionInfo(ConditionCodes.Success, requestSource);
 
             // Local function so it can set validationError in the enclosing method. An unchanged
             // valid value returns null, and only invalid input records an error.
@@ -810,7 +810,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration.CameraChipConfig
                             ConditionLocations.CameraChipConfig_SaveVerifyDialog,
                             out var updatedConfig);
 
-                    if (errorInfo.Condition == ConditionCodes.NO_REGISTERED_ERROR)
+                    if (errorInfo.Condition == ConditionCodes.Success)
                     {
                         OnUserVerify();
 
@@ -832,7 +832,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration.CameraChipConfig
                                 else
                                 {
                                     Log.Write("User cancelled");
-                                    errorInfo = new ConditionInfo(ConditionCodes.UserCancelled,
+                                    errorInfo = new ConditionInfo(ConditionCodes.ProcessCancelled,
                                         ConditionLocations.CameraChipConfig_SaveVerifyDialog);
 
                                     resetEvent.Set();
@@ -989,7 +989,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration.CameraChipConfig
                                                 else
                                                 {
                                                     //Maintenance sensors are normally off, there is no need to notify customers to close drawers
-                                                    onResetResponse(ConditionCodes.NO_REGISTERED_ERROR);
+                                                    onResetResponse(ConditionCodes.Success);
                                                 }
                                             }
                                         }
@@ -1028,13 +1028,13 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration.CameraChipConfig
 
                 resetEvent.WaitOne();
                 ConditionInfo endInfo = errorInfo;
-                // errorInfo stays as the NO_REGISTERED_ERROR result of validation unless a later
+                // errorInfo stays as the Success result of validation unless a later
                 // step replaced it.
-                if (endInfo.Condition == ConditionCodes.NO_REGISTERED_ERROR)
+                if (endInfo.Condition == ConditionCodes.Success)
                 {
                     Log.Write("Success");
                 }
-                else if (endInfo.Condition == ConditionCodes.UserCancelled)
+                else if (endInfo.Condition == ConditionCodes.ProcessCancelled)
                 {
                     CanCancel = true;
                     allowFinish = false;
@@ -1132,7 +1132,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration.CameraChipConfig
                     ? ConditionLocations.CameraChipConfig_ExposureMonitorDialog
                     : ConditionLocations.CameraChipConfig_CameraLiveViewDialog, out var updatedConfig);
 
-            if (errorInfo.Condition != ConditionCodes.NO_REGISTERED_ERROR)
+            if (errorInfo.Condition != ConditionCodes.Success)
             {
                 throw new ToolControlException(errorInfo);
             }

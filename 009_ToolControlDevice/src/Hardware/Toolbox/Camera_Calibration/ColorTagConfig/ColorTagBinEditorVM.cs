@@ -309,7 +309,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration.ColorTagConfig
                             return;
                         }
                         Log.Write("User cancelled");
-                        errorInfo = new ConditionInfo(ConditionCodes.UserCancel, ConditionLocations.ColorIdBinChangeUserCancel);
+                        errorInfo = new ConditionInfo(ConditionCodes.ProcessCancelled, ConditionLocations.ColorIdBinChangeUserCancel);
                         resetEvent.Set();
                     }, GUIStrings.Save, GUIStrings.Cancel).Launch();
                 }
@@ -420,7 +420,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration.ColorTagConfig
             resetEvent.WaitOne();
 
             //RESULTS	 
-            if (errorInfo?.Condition == ConditionCodes.UserCancel)
+            if (errorInfo?.Condition == ConditionCodes.ProcessCancelled)
             {
                 CanCancel = true;
                 finished = false;
