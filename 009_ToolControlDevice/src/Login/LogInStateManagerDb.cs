@@ -82,7 +82,7 @@ namespace ToolControlDevice.Login
 		protected override void IssuedToolLockOutCheck()
 		{
 			if (mInfo.DeviceLocation.LocationType != ToolControlSystem.Enums.LocationTypes.RfidCabinet ||
-				mInfo.DeviceConfig.IssuedToolLockOut == ToolControlSystem.Enums.IssuedToolLockOutMode.None || mLoginPermissions[(int)GuiShared.Device.Hardware.Interfaces.LoginPermissionType.IssuedToolsLockoutOverride])
+				mInfo.DeviceConfig.IssuedToolLockOut == ToolControlSystem.Enums.IssuedToolLockOutMode.Off || mLoginPermissions[(int)GuiShared.Device.Hardware.Interfaces.LoginPermissionType.IssuedToolsLockoutOverride])
 			{
 				AdvanceLogInProcess();
 				return;

@@ -11,6 +11,5 @@ namespace ToolControlSystem.Enums
 		Off = 0,
 		Normal,
 		High,
-		None,
 	}
 }

@@ -1086,8 +1086,6 @@ namespace ToolControlSystem.Enums
     ViewLocations = 0x5F5,
     CanAddTemplates = 0x5F8,
     LocationViewSub_LockerHubsTask = 0x5F9,
-    ToolCribSub_CribStocksTask = 0x5FA,
-    HRReturnManagerStations = 0x5FB,
     Modify = 0x5FC,
     LocationToolControlAccess = 0x5FD,
     EditToolQuantityMonitors = 0x5FE,
