@@ -190,12 +190,12 @@ namespace ToolControlDevice.Login
 			mInfo.EventManager.GetEvent<LogInScanRouteRequestEvent>().Publish(new LogInScanRouteRequest(false, nameof(AbstractLogInStateManager), nameof(AbstractLogInStateManager), null));
 
 			// Perform whatever the custom logic the caller provides
-			if ((mCallback?.Invoke(mLogInData) ?? true) && (currentResult != ConditionCodes.Success && currentResult != ConditionCodes.HwLoginFailFatal))
+			if ((mCallback?.Invoke(mLogInData) ?? true) && (currentResult != ConditionCodes.Success && currentResult != ConditionCodes.HardwareNotAvailable))
 			{
 				//If an error occurs, play the error sound
 				mInfo.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.ErrorTone));
 				// The error tone and language reset happen only when the callback allows the exit
-				// and the result is neither Success nor HwLoginFailFatal; a callback returning
+				// and the result is neither Success nor HardwareNotAvailable; a callback returning
 				// false suppresses both.
 				mInfo.SetSelectedLanguage(null);
 			}
@@ -258,9 +258,9 @@ namespace ToolControlDevice.Login
 		/// <param name="result">result of login</param>
 		private void OnHwLogInResponse(ConditionCodes result)
 		{
-			if (result == ConditionCodes.HwLoginFailFatal)
+			if (result == ConditionCodes.HardwareNotAvailable)
 			{
-				// A fatal hardware failure does not block login: the session goes on without the
+				// Logging in without hardware access does not block login: the session goes on without the
 				// hardware and is reported as Success with HardwareBypassed set.
 				mLogInData.HardwareBypassed = true;
 				AdvanceLogInProcess(ConditionCodes.Success);

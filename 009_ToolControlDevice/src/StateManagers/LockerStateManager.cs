@@ -91,12 +91,12 @@ namespace ToolControlDevice.StateManagers
 
         /// <summary>
         /// Returns false while the door resolution dialog is open. The dialog's result re-enters
-        /// here, so the dialog opens again for as long as ClosePreviouslyOpenedDoor comes back. The
+        /// here, so the dialog opens again for as long as LockerDoorNotOpened comes back. The
         /// final callback runs once, with the first other code.
         /// </summary>
         private bool OnSpecialLockerLogInCompleted(LogInCompleteData logInData, Action<LogInCompleteData> finalCallback)
         {
-            if (logInData.Result == ConditionCodes.ClosePreviouslyOpenedDoor)
+            if (logInData.Result == ConditionCodes.LockerDoorNotOpened)
             {
                 // Silences any playing sound before the resolution dialog is shown.
                 mDeviceInfo.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.None));

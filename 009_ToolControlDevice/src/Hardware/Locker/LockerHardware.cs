@@ -186,7 +186,7 @@ namespace ToolControlDevice.Hardware.Locker
                     // starts from a closed door.
                     if (!mLastDoorStatus.IsClosed)
                     {
-                        mLogInCallback?.Invoke(ConditionCodes.InvalidDoorStatus);
+                        mLogInCallback?.Invoke(ConditionCodes.Locker_LoginNotAllowedDoorOpen);
                         mLogInCallback = null;
                         return;
                     }
@@ -579,12 +579,12 @@ namespace ToolControlDevice.Hardware.Locker
                         if (!Info.IsEmployeeLoggedIn)
                         {
                             Log.Write("Locker door unlocked, but not yet opened.  Reporting status.");
-                            CompleteDoorUnlockRequest(ConditionCodes.DoorUnlockedDoorNotOpened);
+                            CompleteDoorUnlockRequest(ConditionCodes.LockerDoorNotOpenedStillUnlocked);
                         }
                     }
-                    else if (!mLockEnergizeDetected) CompleteDoorUnlockRequest(ConditionCodes.DoorLockNotEnergized);
-                    else if (!mUnlockDetected) CompleteDoorUnlockRequest(ConditionCodes.DoorLockedNotUnlocked);
-                    else CompleteDoorUnlockRequest(ConditionCodes.DoorOpenTimeOutExpired);
+                    else if (!mLockEnergizeDetected) CompleteDoorUnlockRequest(ConditionCodes.LockerFailedToEnergize);
+                    else if (!mUnlockDetected) CompleteDoorUnlockRequest(ConditionCodes.LockerDidNotUnlock);
+                    else CompleteDoorUnlockRequest(ConditionCodes.LockerDoorNotOpened);
                 }
                 else CompleteDoorUnlockRequest(ConditionCodes.CommandFailure);
 

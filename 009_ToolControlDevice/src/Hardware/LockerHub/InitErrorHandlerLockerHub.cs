@@ -62,9 +62,9 @@ namespace ToolControlDevice.Hardware.LockerHub
                 }
                 else
                 {
-                    // Choosing the second button reports LoginIncomplete rather than success,
-                    // since setup is still outstanding.
-                    resultCallback?.Invoke(ConditionCodes.LoginIncomplete);
+                    // Choosing the second button (log in without hardware access) reports
+                    // HardwareNotAvailable rather than success, since setup is still outstanding.
+                    resultCallback?.Invoke(ConditionCodes.HardwareNotAvailable);
                 }
             }
             else

@@ -435,7 +435,7 @@ namespace ToolControlDevice.Hardware.LockerHub
                             return false;
                         }
                         return true;
-                    }, selectableErrors: new() { FxDoorOperationCancelReasons.DoorNotOpened, FxDoorOperationCancelReasons.DoorNotClosed },
+                    }, selectableErrors: new() { FxDoorOperationCancelReasons.DoorWontOpen, FxDoorOperationCancelReasons.DoorWontClose },
                     associatedTool: associatedTool);
             });
         }

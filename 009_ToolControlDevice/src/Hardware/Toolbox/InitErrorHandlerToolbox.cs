@@ -58,7 +58,7 @@ namespace ToolControlDevice.Hardware.Toolbox
                         //offer the user the option to hit the diaglogue start button
                         Action continueCallback = null;
                         // A login attempt gets no continue path, so declining only reports
-                        // ProcessCancelled and does not re-run the handler.
+                        // HardwareNotAvailable and does not re-run the handler.
                         if (!isLogInAttempt)
                         {
                             //if not a login attempt, allow them to just ignore it
@@ -151,10 +151,10 @@ namespace ToolControlDevice.Hardware.Toolbox
                 }
                 else
                 {
-                    // ProcessCancelled is reported before continueCallback runs, so the caller sees the
-                    // cancel before any re-entry into the handler.
+                    // HardwareNotAvailable (go on without the hardware) is reported before continueCallback
+                    // runs, so the caller sees it before any re-entry into the handler.
                     if (resultCallback != null)
-                        resultCallback.Invoke(ConditionCodes.ProcessCancelled);
+                        resultCallback.Invoke(ConditionCodes.HardwareNotAvailable);
 
                     if(continueCallback != null)
                     {

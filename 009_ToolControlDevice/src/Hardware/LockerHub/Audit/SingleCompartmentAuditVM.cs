@@ -72,8 +72,8 @@ namespace ToolControlDevice.Hardware.LockerHub.Audit
 
             mDiagnosticsHandler = new FxUserErrorReportingVM(deviceInfo, new List<FxDoorOperationCancelReasons>
             {
-                FxDoorOperationCancelReasons.Reopen,
-                FxDoorOperationCancelReasons.Cancel,
+                FxDoorOperationCancelReasons.ReopenDoors,
+                FxDoorOperationCancelReasons.CancelProcess,
                 FxDoorOperationCancelReasons.Assume,
                 FxDoorOperationCancelReasons.Door_Failed,
                 FxDoorOperationCancelReasons.Door_Jammed,
@@ -131,7 +131,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Audit
         {
             switch (userReport)
             {
-                case FxDoorOperationCancelReasons.Reopen:
+                case FxDoorOperationCancelReasons.ReopenDoors:
                     lock (mResultsLock)
                     {
                         // A reopen counts only after the door has closed. It clears mDoorClosed
@@ -144,7 +144,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Audit
                     }
 
                     break;
-                case FxDoorOperationCancelReasons.Cancel:
+                case FxDoorOperationCancelReasons.CancelProcess:
                     lock (mResultsLock)
                     {
                         // A cancel clears the current audit and any pending tag scan, so
@@ -210,7 +210,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Audit
                     break;
             }
 
-            // Every report, including None and unknown values, goes on to a completion check.
+            // Every report, including NoError and unknown values, goes on to a completion check.
             CheckForCompletion();
         }
 

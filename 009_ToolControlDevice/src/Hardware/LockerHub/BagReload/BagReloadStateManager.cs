@@ -59,9 +59,9 @@ namespace ToolControlDevice.Hardware.LockerHub.BagReload
 					                                                                     GUIStrings.ReloadBagsInBagDrawer,
 					                                                                     new List<FxDoorOperationCancelReasons>
 					                                                                     {
-						                                                                     FxDoorOperationCancelReasons.DoorClosed,
+						                                                                     FxDoorOperationCancelReasons.DoorsClosedNotReading,
 						                                                                     FxDoorOperationCancelReasons.DoorTimeout,
-						                                                                     FxDoorOperationCancelReasons.UserCancelled
+						                                                                     FxDoorOperationCancelReasons.CancelProcess
 					                                                                     },
 					                                                                     r =>
 					                                                                     {

@@ -32,7 +32,7 @@ namespace ToolControlDevice.Hardware.LockerHub.CompartmentEdit
             // Door-already-open is offered here but not when removing a tool.
             var selectableErrors = new System.Collections.Generic.List<FxDoorOperationCancelReasons>
             {
-                FxDoorOperationCancelReasons.UserCancelled,
+                FxDoorOperationCancelReasons.CancelProcess,
                 FxDoorOperationCancelReasons.Incomplete_DoorAlreadyOpen,
                 FxDoorOperationCancelReasons.ManualDoorOpen,
                 FxDoorOperationCancelReasons.UserReportedProblem
@@ -41,7 +41,7 @@ namespace ToolControlDevice.Hardware.LockerHub.CompartmentEdit
             // can still report a problem or a manual door open.
             if (!allowUserManualCancel)
             {
-                selectableErrors.Remove(FxDoorOperationCancelReasons.UserCancelled);
+                selectableErrors.Remove(FxDoorOperationCancelReasons.CancelProcess);
             }
             // The target door is lit before it is unlocked, so the user sees which door to go to.
             LedIndicateOpenDoor(mDeviceInfo, mTargetCompartmentAddress,

@@ -31,13 +31,13 @@ namespace ToolControlDevice.Hardware.LockerHub.CompartmentEdit
             // Door-already-open is not offered here, unlike loading.
             var selectableErrors = new System.Collections.Generic.List<FxDoorOperationCancelReasons>
             {
-                FxDoorOperationCancelReasons.UserCancelled,
+                FxDoorOperationCancelReasons.CancelProcess,
                 FxDoorOperationCancelReasons.ManualDoorOpen,
                 FxDoorOperationCancelReasons.UserReportedProblem
             };
             if (!allowUserManualCancel)
             {
-                selectableErrors.Remove(FxDoorOperationCancelReasons.UserCancelled);
+                selectableErrors.Remove(FxDoorOperationCancelReasons.CancelProcess);
             }
             LedIndicateOpenDoor(mDeviceInfo, mTargetCompartmentAddress,
                 () =>

@@ -216,7 +216,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Delivery
                     info: mInfo,
                     doorAddress: mCompartmentAddress,
                     waitMessage: GUIStrings.SecureToolToDeliver,
-                    selectableErrors: new List<FxDoorOperationCancelReasons> { FxDoorOperationCancelReasons.Alarm, FxDoorOperationCancelReasons.OpenStatusMismatch, FxDoorOperationCancelReasons.WaitAndCloseTimeOut, FxDoorOperationCancelReasons.SessionCanceled },
+                    selectableErrors: new List<FxDoorOperationCancelReasons> { FxDoorOperationCancelReasons.Alarm, FxDoorOperationCancelReasons.OpenStatusMismatch, FxDoorOperationCancelReasons.WaitAndCloseTimeOut, FxDoorOperationCancelReasons.CancelProcess },
                     callback: r =>
                     {
                         // If the door was already open before the operation started, compartment

@@ -286,9 +286,9 @@ namespace ToolControlDevice.Hardware.LockerHub.Diagnostics
             // as a condition code, where Success means the door was closed.
             DoorOperations.OpenDoorAndMonitor( mDeviceInfo, mProblemAddress.Value, userInstructions, new List<FxDoorOperationCancelReasons>()
                 {
-                    FxDoorOperationCancelReasons.DoorClosed,
+                    FxDoorOperationCancelReasons.DoorsClosedNotReading,
                     FxDoorOperationCancelReasons.Error,
-                    FxDoorOperationCancelReasons.Cancelled
+                    FxDoorOperationCancelReasons.CancelProcess
                 }, OnOpenDoorAndWaitForCloseResult, string.Empty, null );
             }
 

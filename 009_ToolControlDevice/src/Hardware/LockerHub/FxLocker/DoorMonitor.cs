@@ -129,9 +129,9 @@ namespace ToolControlDevice.Hardware.LockerHub.FxLocker
                         consecutiveAllClosedReads = 0;
                     }
 
-                    // With no reporter the reason is NotCancelled, so the callback alone decides
+                    // With no reporter the reason is NoError, so the callback alone decides
                     // whether polling continues.
-                    FxDoorOperationCancelReasons userErrorReported = UserErrorReporter?.GetUserReportedError(true) ?? FxDoorOperationCancelReasons.NotCancelled;
+                    FxDoorOperationCancelReasons userErrorReported = UserErrorReporter?.GetUserReportedError(true) ?? FxDoorOperationCancelReasons.NoError;
 
                     //if not cancelled, send a door monitor updated event to the automation sequence controller
                     if (!mCancelled && mUpdateCallback(new DoorMonitorUpdateInfo(AllDoorsClosedAndStable, openDoors, userErrorReported), DoorHighlighterVM))

@@ -100,7 +100,7 @@ namespace ToolControlDevice.Hardware.LockerHub.FxLocker
             {
                 // Once all doors opened or the operator reported an error, the finish override is
                 // cleared so the monitor can complete normally.
-                if (openUpdate.TaskSuccessful || openUpdate.UserReportedError != FxDoorOperationCancelReasons.NoReason)
+                if (openUpdate.TaskSuccessful || openUpdate.UserReportedError != FxDoorOperationCancelReasons.NoError)
                 {
                     doorMonitor.FinishOverride = false;
                 }
@@ -175,7 +175,7 @@ namespace ToolControlDevice.Hardware.LockerHub.FxLocker
                                 ThreadHelper.BackgroundTaskWithExceptionLoggingAsync(() =>
                                 {
                                     updateCallback(new DoorMonitorUpdateInfo(false, null,
-                                        FxDoorOperationCancelReasons.Cancelled));
+                                        FxDoorOperationCancelReasons.CancelProcess));
                                 });
                             }
                             else
@@ -184,7 +184,7 @@ namespace ToolControlDevice.Hardware.LockerHub.FxLocker
                                     () =>
                                     {
                                         updateCallback(new DoorMonitorUpdateInfo(false, null,
-                                            FxDoorOperationCancelReasons.Cancelled));
+                                            FxDoorOperationCancelReasons.CancelProcess));
                                     });
                                 mess.Launch();
                             }

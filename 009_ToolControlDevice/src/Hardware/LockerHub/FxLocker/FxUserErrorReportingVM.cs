@@ -123,7 +123,7 @@ namespace ToolControlDevice.Hardware.LockerHub.FxLocker
         {
             switch (reason)
             {
-                // Timeouts, a completed close and no error all count as a good door condition.
+                // Open/close condition timeouts, a completed close and no error count as a good door condition.
                 case FxDoorOperationCancelReasons.NoError:
                 case FxDoorOperationCancelReasons.CloseCompleted:
                 case FxDoorOperationCancelReasons.OpenTimeoutDoorOpened:
@@ -153,6 +153,49 @@ namespace ToolControlDevice.Hardware.LockerHub.FxLocker
                     return ConditionCodes.Third_Party_Software_Problem;
                 case FxDoorOperationCancelReasons.RandomError:
                     return ConditionCodes.Internal_Device_Value_Error;
+                case FxDoorOperationCancelReasons.CancelProcess:
+                case FxDoorOperationCancelReasons.AuditedCancel:
+                case FxDoorOperationCancelReasons.CancelByCustomerManualToolRemoved:
+                case FxDoorOperationCancelReasons.ItemErrorUserAborted:
+                case FxDoorOperationCancelReasons.FunctionFullNameUserAborted:
+                case FxDoorOperationCancelReasons.UserRequested:
+                    return ConditionCodes.ProcessCancelled;
+                case FxDoorOperationCancelReasons.DoorTimeout:
+                case FxDoorOperationCancelReasons.Timeout:
+                case FxDoorOperationCancelReasons.WaitAndCloseTimeOut:
+                case FxDoorOperationCancelReasons.AutomaticOpenDoorTimeoutExceeded:
+                case FxDoorOperationCancelReasons.DrawerTimedOutOpen:
+                    return ConditionCodes.DoorTimeout;
+                case FxDoorOperationCancelReasons.Incomplete_DoorAlreadyOpen:
+                case FxDoorOperationCancelReasons.OpenStatusMismatch:
+                    return ConditionCodes.FxDoorOpenedBeforeOperationStarted;
+                case FxDoorOperationCancelReasons.OpenTooLongError:
+                    return ConditionCodes.DoorLeftOpenOnCancel;
+                case FxDoorOperationCancelReasons.UserReturnToolButton:
+                    return ConditionCodes.UserReturnToolButtonClicked;
+                case FxDoorOperationCancelReasons.LockedMainDoorOpen:
+                case FxDoorOperationCancelReasons.LockedChuteDoorOpen:
+                    return ConditionCodes.LockUnlockedEarly;
+                case FxDoorOperationCancelReasons.DoorWontOpen:
+                case FxDoorOperationCancelReasons.FailToStartOpen:
+                    return ConditionCodes.LockerDoorNotOpened;
+                case FxDoorOperationCancelReasons.DoorWontClose:
+                case FxDoorOperationCancelReasons.FailToStartClose:
+                    return ConditionCodes.DoorWillNotClose;
+                case FxDoorOperationCancelReasons.DoorsClosedNotReading:
+                    return ConditionCodes.DoorCloseNotRead;
+                case FxDoorOperationCancelReasons.UserReportedProblem:
+                    return ConditionCodes.UserReportedProblemWithItem;
+                case FxDoorOperationCancelReasons.Alarm:
+                case FxDoorOperationCancelReasons.ForcedOpen:
+                case FxDoorOperationCancelReasons.ManualDoorOpen:
+                    return ConditionCodes.UnexpectedUnlockReported;
+                case FxDoorOperationCancelReasons.CabinetCommsLoss:
+                    return ConditionCodes.HardwareCommandFailed;
+                case FxDoorOperationCancelReasons.NoToolRemovalDetected:
+                    return ConditionCodes.MissingExpectedItem;
+                case FxDoorOperationCancelReasons.Error:
+                    return ConditionCodes.UndefinedError;
                 default:
                     // A reason added to the enum without a case here throws at run time.
                     throw new System.NotImplementedException(reason.ToString());

@@ -104,14 +104,14 @@ namespace ToolControlDevice.Hardware.LockerHub.Pickup
                                 return true;
                             },
                             [
-                                FxDoorOperationCancelReasons.ExcessDoorOpenTime,
-                                FxDoorOperationCancelReasons.BagSelectedAccidentally,
+                                FxDoorOperationCancelReasons.ReopenDoors,
+                                FxDoorOperationCancelReasons.ItemSelectedAccidentally,
                                 FxDoorOperationCancelReasons.TagLeftInCompartment,
                                 FxDoorOperationCancelReasons.TaggedItemNotConfirmed,
                                 FxDoorOperationCancelReasons.BagNotInCompartment,
                                 FxDoorOperationCancelReasons.TagNotAttached,
-                                FxDoorOperationCancelReasons.DoorNotClosed,
-                                FxDoorOperationCancelReasons.FalseDoorClose
+                                FxDoorOperationCancelReasons.DoorWontClose,
+                                FxDoorOperationCancelReasons.DoorsClosedNotReading
                             ],
                             [
                                 new LegendItem(mDoorOpenAndNotScannedBrush,
@@ -315,16 +315,15 @@ namespace ToolControlDevice.Hardware.LockerHub.Pickup
 
                 switch (cancelReason)
                 {
-                    case FxDoorOperationCancelReasons.DoorNotClosed:
+                    case FxDoorOperationCancelReasons.DoorWontClose:
                         DoorWillNotCloseErrorHandler();
                         break;
 
-                    case FxDoorOperationCancelReasons.FalseDoorRead:
-                    case FxDoorOperationCancelReasons.FalseDoorClose:
+                    case FxDoorOperationCancelReasons.DoorsClosedNotReading:
                         DoorCloseNotReadErrorHandler();
                         break;
 
-                    case FxDoorOperationCancelReasons.ExcessDoorOpenTime:
+                    case FxDoorOperationCancelReasons.ReopenDoors:
                         ReopenDoorsErrorHandler();
                         break;
 
@@ -333,7 +332,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Pickup
                         ManualTagConfirmationErrorHandler(cancelReason);
                         break;
 
-                    case FxDoorOperationCancelReasons.BagSelectedAccidentally:
+                    case FxDoorOperationCancelReasons.ItemSelectedAccidentally:
                         ItemSelectedAccidentallyErrorHandler();
                         break;
 

@@ -175,8 +175,8 @@ namespace ToolControlDevice.Hardware.LockerHub.Restock
                 GUIStrings.SetStatusIfNeeded + "\n*Restock tool and close door", false,
                 "*Finish restock without loading this bin",
                 mDiagnosticsHandler.ShowUserErrorReportingOptions,
-                () => mDiagnosticsHandler.UserError = FxDoorOperationCancelReasons.StuckOpenSensor,
-                () => mDiagnosticsHandler.UserError = FxDoorOperationCancelReasons.UnableToCloseDoor);
+                () => mDiagnosticsHandler.UserError = FxDoorOperationCancelReasons.DoorsClosedNotReading,
+                () => mDiagnosticsHandler.UserError = FxDoorOperationCancelReasons.DoorWontClose);
 
             statusConfirmVM.Launch(); // popping the panel up.
             return RestockBinWithStatusScreenHwSpecific(compartmentAddress, statusConfirmVM);

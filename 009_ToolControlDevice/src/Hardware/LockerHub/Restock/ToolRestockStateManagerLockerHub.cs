@@ -18,7 +18,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Restock
 
         protected override List<FxDoorOperationCancelReasons> GetRestockBinWithStatusScreenSupportedUserErrors(int compartmentNumber)
         {
-            return new List<FxDoorOperationCancelReasons> { FxDoorOperationCancelReasons.StuckOpenSensor };
+            return new List<FxDoorOperationCancelReasons> { FxDoorOperationCancelReasons.DoorsClosedNotReading };
         }
 
         /// <summary>
@@ -40,7 +40,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Restock
                             // Returning true keeps monitoring the door; false stops it.
                             switch (update.UserReportedError)
                             {
-                                case FxDoorOperationCancelReasons.NoOperation:
+                                case FxDoorOperationCancelReasons.NoError:
                                     if (update.TaskSuccessful)
                                     {
                                         finishMethod(ConditionCodes.Success);
@@ -49,8 +49,8 @@ namespace ToolControlDevice.Hardware.LockerHub.Restock
                                       // Door not yet done and no error reported, so monitoring
                                       // carries on.
                                       return true;
-                                case FxDoorOperationCancelReasons.StuckOpenSensor:
-                                case FxDoorOperationCancelReasons.UnableToCloseDoor:
+                                case FxDoorOperationCancelReasons.DoorsClosedNotReading:
+                                case FxDoorOperationCancelReasons.DoorWontClose:
                                     // The user is made to close the door first; the wait is
                                     // released only from that callback, so the result reflects the
                                     // reported error.

@@ -48,7 +48,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Return
                         GUIStrings.ReturnToolCloseDoor,
                         new System.Collections.Generic.List<FxDoorOperationCancelReasons>
                         {
-                            FxDoorOperationCancelReasons.UserDidNotCloseDoor,
+                            FxDoorOperationCancelReasons.DoorWontClose,
                             FxDoorOperationCancelReasons.CabinetCommsLoss,
                             FxDoorOperationCancelReasons.NoToolRemovalDetected
                         },
@@ -135,7 +135,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Return
                                 // The status screen is cancelled right away, while the result
                                 // waits until the user has closed the door. The result is the
                                 // converted cancel reason, not a success.
-                                case FxDoorOperationCancelReasons.UserDidNotCloseDoor:
+                                case FxDoorOperationCancelReasons.DoorWontClose:
                                 {
                                     MakeUserCloseDoorThenProceed(
                                         compartmentAddress,
@@ -195,7 +195,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Return
         {
             return new System.Collections.Generic.List<FxDoorOperationCancelReasons>
                    {
-                       FxDoorOperationCancelReasons.UserDidNotCloseDoor,
+                       FxDoorOperationCancelReasons.DoorWontClose,
                        FxDoorOperationCancelReasons.CabinetCommsLoss,
                        FxDoorOperationCancelReasons.NoToolRemovalDetected
                    };

@@ -118,7 +118,7 @@ namespace ToolControlDevice.Hardware.LockerHub.ToolReceive
                 var stationAvailability = mInfo;
                 List<FxDoorOperationCancelReasons> cancelReasons = new List<FxDoorOperationCancelReasons>
                 {
-                    FxDoorOperationCancelReasons.UserCanceled,
+                    FxDoorOperationCancelReasons.CancelProcess,
                     FxDoorOperationCancelReasons.AutomaticOpenDoorTimeoutExceeded,
                 };
                 DoorOperations.OpenDoorsAndMonitor(stationAvailability, doorAddresses, GUIStrings.CollectToolsAndCloseAllDoors, (update, doorHighlighter) =>

@@ -20,10 +20,10 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Commands
 
 		protected override bool IsErrorResponse(string response)
 		{
-			// "-CI" or "-CE" replies are sensor errors, checked before the base move error rules.
+			// "-CI" or "-CE" replies mean the tower needs calibrating, checked before the base move error rules.
 			if (response.Contains("-CI") || response.Contains("-CE"))
 			{
-				mConditionResult = ConditionCodes.DralaNixSensorError;
+				mConditionResult = ConditionCodes.CalibrationRequired;
 				return true;
 			}
 			return base.IsErrorResponse(response);

@@ -207,7 +207,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Issue
         {
             switch (reason)
             {
-                case FxDoorOperationCancelReasons.UnableToCloseDoor:
+                case FxDoorOperationCancelReasons.DoorWontClose:
                 case FxDoorOperationCancelReasons.UnableToScanTag:
                     ReportUnscannableTag(false);
                     break;

@@ -120,7 +120,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Operations
             ExceptionHelper.ExceptionDisplayHandler(ConditionLocations.BinFetcher_OnFetchBinCommandResult, mDeviceInfo, () =>
             {
                 // If we got a calibration error, see if we can recover by running the calibration
-                if (result == ConditionCodes.TambourCalibrationError && !mCalibrationAttempted)
+                if (result == ConditionCodes.CalibrationRequired && !mCalibrationAttempted)
                 {
                     new Calibrator(mDeviceInfo, mHardware, OnCalibratorComplete, false).Start();
                 }
