@@ -157,15 +157,23 @@ namespace Database
         }
 
         /// <summary>
-        /// The event-log actions and service parameters exist only in the service database. Status
-        /// types and profile tasks are filled in both databases.
+        /// The service parameters exist only in the service database. Event-log actions (joined by
+        /// the event history report), status types and profile tasks are filled in both databases.
         /// </summary>
         private void Update_FillTables(DbConnection dbConnection)
         {
+            this.mLogs.AppendLine($"{this.mStopWatch.ElapsedMilliseconds}(ms): Check EventLogActions table");
+            if (DbModificationHelper.DbTableExists("EventLogActions", dbConnection) == false)
+            {
+                this.mLogs.AppendLine("Executing script");
+                DbModificationHelper.ExecuteSqlString(
+                    new TableCreation(dbConnection, this.mIsServiceDb ? TableCreation.DatabaseTargets.Service : TableCreation.DatabaseTargets.Device).EventLogActionsTableCreateScript,
+                    dbConnection);
+            }
+            this.mLogs.AppendLine($"{this.mStopWatch.ElapsedMilliseconds}(ms): {nameof(EventLogActionsTableFiller.FillInEventLogActions)}");
+            EventLogActionsTableFiller.FillInEventLogActions(dbConnection);
             if (this.mIsServiceDb)
             {
-                this.mLogs.AppendLine($"{this.mStopWatch.ElapsedMilliseconds}(ms): {nameof(EventLogActionsTableFiller.FillInEventLogActions)}");
-                EventLogActionsTableFiller.FillInEventLogActions(dbConnection);
                 this.mLogs.AppendLine($"{this.mStopWatch.ElapsedMilliseconds}(ms): {nameof(ServiceParametersDb.ValidateServiceParameters)}");
                 new ServiceParametersDb(dbConnection).ValidateServiceParameters();
             }

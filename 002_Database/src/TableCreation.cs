@@ -110,15 +110,17 @@ namespace Database
             ExecuteSqlString(ProfilesGrantingTableCreateScript);
             ExecuteSqlString(WorkOrderWhiteListTableCreateScript);
 
-            // Only service databases get EventLogActions and TrackingBags. TrackingBags is created
-            // this early because, on a service database, the Tags script adds a foreign key to it,
-            // and ToolsInProcess refers to it as well.
+            // Every database runs the event history report, which joins EventLogActions.
+            ExecuteSqlString(EventLogActionsTableCreateScript);
+            // Fills EventLogActions immediately after creating it, before any later table or
+            // seeding step runs.
+            EventLogActionsTableFiller.FillInEventLogActions(mDbConnection);
+
+            // Only service databases get TrackingBags. It is created this early because, on a
+            // service database, the Tags script adds a foreign key to it, and ToolsInProcess
+            // refers to it as well.
             if (mIsServiceDb)
             {
-                ExecuteSqlString(EventLogActionsTableCreateScript);
-                // Fills EventLogActions immediately after creating it, before any later table or
-                // seeding step runs.
-                EventLogActionsTableFiller.FillInEventLogActions(mDbConnection);
                 ExecuteSqlString(TrackingBagTableCreateScript);
             }
 
@@ -1641,7 +1643,7 @@ namespace Database
             ON EventLog(ProcessID)
             WHERE ProcessID IS NOT NULL;";
 
-        private readonly string EventLogActionsTableCreateScript = @"CREATE TABLE " + DalFactory.SCHEMA + @"[EventLogActions]
+        internal readonly string EventLogActionsTableCreateScript = @"CREATE TABLE " + DalFactory.SCHEMA + @"[EventLogActions]
         (
 	        ActionID	int NOT NULL,
 	        EN			" + DalFactory.NVARCHAR_CI(255) + @",

@@ -19,6 +19,13 @@ namespace ToolControlReports
 
         public virtual string ConvertReportData(object data, TimeZoneInfo timeZone)
         {
+            // SQLite gives a time selected from a parameter (the live event-log update) back as
+            // its text, e.g. "2026-12-13 18:06:48.763589Z": it is read as the UTC time it is.
+            if (data is string text && mHeader.GetColumnDataType() == typeof(DateTime) &&
+                DateTime.TryParse(text, CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal, out DateTime utcTime))
+            {
+                data = utcTime;
+            }
             if (data is DateTime dateTime)
             {
                 if (mHeader.DisplayDateOnly())

@@ -93,8 +93,8 @@ namespace Tests.Reports
         private WcfReportRequestData Request(string reportXml) =>
             Request(ReportTypes.Employees, reportXml);
 
-        private WcfReportRequestData Request(ReportTypes type, string reportXml) =>
-            new WcfReportRequestData(type, mDatabase.ConnectionString, "en-US", TimeZoneInfo.Utc.Id, EventLog.ROOT_LOCATION_ID, reportXml, 0);
+        private WcfReportRequestData Request(ReportTypes type, string reportXml, string timeZone = "Etc/UTC", TestDatabase database = null) =>
+            new WcfReportRequestData(type, (database ?? mDatabase).ConnectionString, "en-US", timeZone, EventLog.ROOT_LOCATION_ID, reportXml, 0);
 
         [Fact]
         public void EmployeeReportRowsExportToExcelTextAndPdf()
@@ -184,12 +184,14 @@ namespace Tests.Reports
         {
             AddTool(701, "PN-701", "Torque wrench", 1m);
 
-            // The admin client shows events it is told about through the report's update wrapper.
+            // The admin client shows events it is told about through the report's update wrapper,
+            // in the user's time zone.
             var report = (EventHistoryReport)ReportFactory.CreateReport(Request(ReportTypes.EventHistory, null), null, false);
-            var request = Request(ReportTypes.EventHistory, report.DataContractSerializeReportNodes());
+            var request = Request(ReportTypes.EventHistory, report.DataContractSerializeReportNodes(), "America/New_York");
             var headers = report.GetReportHeaders(false, false, out var headerError);
             Assert.Null(headerError);
-            var newEvent = new WcfEventLog { ID = 1, EventTime = DateTime.UtcNow, Action = LogActions.ToolIssued, ToolId = 701, EmployeeId = 601, LocationSourceID = EventLog.ROOT_LOCATION_ID };
+            var eventTime = new DateTime(2026, 12, 13, 18, 6, 48, 763, DateTimeKind.Utc);
+            var newEvent = new WcfEventLog { ID = 1, EventTime = eventTime, Action = LogActions.ToolIssued, ToolId = 701, EmployeeId = 601, LocationSourceID = EventLog.ROOT_LOCATION_ID };
 
             var rows = new List<string[]>();
             report.EventLogUpdateWrapper(new[] { newEvent }, () => rows.AddRange(ReportFactory.GetReportData(request, report, mDatabase.Connection)));
@@ -198,6 +200,24 @@ namespace Tests.Reports
             Assert.Equal("PN-701", row[headers.FindIndex(h => h.Name == ReportHeadersEnum.PartNumber)]);
             Assert.Equal("Ada Lovelace", row[headers.FindIndex(h => h.Name == ReportHeadersEnum.DisplayName)]);
             Assert.Equal("Top Level", row[headers.FindIndex(h => h.Name == ReportHeadersEnum.SourceLocation)]);
+            Assert.Equal(eventTime.AddHours(-5).ToString(new CultureInfo("en-US")), row[headers.FindIndex(h => h.Name == ReportHeadersEnum.EventTime)]);
+        }
+
+        [Fact]
+        public void EventHistoryReportRunsOnADeviceDatabase()
+        {
+            using (var device = new TestDatabase())
+            {
+                new TableCreation(device.Connection, TableCreation.DatabaseTargets.Device).NewDeviceTableSetup("ZA7AP001");
+                new EventLogDb(device.Connection, false).AddEventLog(new WcfEventLog { EventTime = DateTime.UtcNow, Action = LogActions.ToolIssued, EmployeeId = 1, LocationSourceID = EventLog.ROOT_LOCATION_ID });
+
+                var report = ReportFactory.CreateReport(Request(ReportTypes.EventHistory, null, database: device), null, false);
+                var headers = report.GetReportHeaders(false, false, out _);
+
+                var rows = ReportFactory.GetReportData(Request(ReportTypes.EventHistory, report.DataContractSerializeReportNodes(), database: device), null, device.Connection);
+
+                Assert.Contains(rows, r => r[headers.FindIndex(h => h.Name == ReportHeadersEnum.EventAction)] == "Tool issued");
+            }
         }
 
         [Fact]
@@ -225,8 +245,7 @@ namespace Tests.Reports
         }
 
         // The quantity-monitor reports use SQL that only SQL Server runs; tools in process reads tables
-        // that only the service database has; event history on SQLite runs through its update wrapper
-        // (test above).
+        // that only the service database has; event history has its own tests above.
         public static IEnumerable<object[]> ReportTypesRunOnSQLite() =>
             Enumerable.Range((int)ReportTypes.ToolsIssued, (int)ReportTypes.LocationsDiagnostics + 1).Select(t => (ReportTypes)t)
                 .Except(new[] { ReportTypes.ToolQuantityMonitorReOrder, ReportTypes.ToolQuantityMonitorRestock, ReportTypes.EventHistory, ReportTypes.ToolsInProcess })
