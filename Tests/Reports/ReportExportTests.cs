@@ -228,8 +228,10 @@ namespace Tests.Reports
             var field = new WcfUserDefinedField { ID = 42, TargetTable = UserDefinedFieldTargets.Tool, DataType = UserDefinedFieldDataTypes.Text, NameText = new WcfCustomText(9042, "Lab") };
             new UserDefinedFieldDb(mDatabase.Connection, false).Add(field);
             field.AddColumn(mDatabase.Connection);
-            using (var command = DalFactory.GetDbCommand("UPDATE Tools SET User000042 = 'Lab A' WHERE ID = 701", mDatabase.Connection))
+            using (var command = DalFactory.GetDbCommand("UPDATE Tools SET User000042 = @lab WHERE ID = @id", mDatabase.Connection))
             {
+                command.Parameters.Add(DalFactory.GetDbParameter("@lab", SqlDbType.NVarChar, "Lab A"));
+                command.Parameters.Add(DalFactory.GetDbParameter("@id", SqlDbType.Int, 701));
                 command.ExecuteNonQuery();
             }
 

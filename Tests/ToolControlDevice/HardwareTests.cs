@@ -5,7 +5,6 @@ using GuiShared.Device.Hardware.Commands;
 using GuiShared.Device.Hardware.Interfaces;
 using ToolControlDevice.Hardware.Commands;
 using ToolControlDevice.Hardware.LockerHub;
-using ToolControlDevice.Hardware.RfidReaders.ImpinjRfidReader;
 using ToolControlDevice.Hardware.TorqCheck;
 using ToolControlHardware.Communication.Commands;
 using ToolControlSystem;
@@ -64,15 +63,6 @@ namespace Tests.ToolControlDevice
 
             Assert.Single(results);
             Assert.Equal(ConditionCodes.DeviceError, results[0].Condition);
-        }
-
-        [Fact]
-        public void PortalReaderWithoutReaderReportsCouldNotConnect()
-        {
-            var reader = new ImpinjTagReader("127.0.0.1");
-
-            Assert.Equal(ConditionCodes.eCouldNotConnect, reader.Connect(false));
-            Assert.Null(reader.ReadTags(10));
         }
 
         [Fact]

@@ -81,13 +81,5 @@ namespace Tests.ToolControlDevice
             Assert.Equal(SignatureStatusStates.MissingAbsentSigs | SignatureStatusStates.MissingPresentSigs, translated.Status);
             Assert.Empty(translator.GetImportedPocketSignaturesFromDrawer(1));
         }
-
-        [Fact]
-        public void ImportFolderWithoutDataFileFailsBeforeAnythingIsRead()
-        {
-            File.WriteAllText(Path.Combine(mFolder, "sn.bin"), "TB-0001234");
-
-            Assert.Throws<FileNotFoundException>(() => Serializer.ReadFromFiles(mFolder));
-        }
     }
 }

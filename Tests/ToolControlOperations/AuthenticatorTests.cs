@@ -60,8 +60,9 @@ namespace Tests.ToolControlOperations
 
         private int FailedLogins()
         {
-            using (DbCommand command = DalFactory.GetDbCommand("SELECT NumFailedLogins FROM EmployeeAccess WHERE EmployeeID = " + EMPLOYEE_ID, mDatabase.Connection))
+            using (DbCommand command = DalFactory.GetDbCommand("SELECT NumFailedLogins FROM EmployeeAccess WHERE EmployeeID = @id", mDatabase.Connection))
             {
+                command.Parameters.Add(DalFactory.GetDbParameter("@id", SqlDbType.Int, EMPLOYEE_ID));
                 return Convert.ToInt32(command.ExecuteScalar());
             }
         }
