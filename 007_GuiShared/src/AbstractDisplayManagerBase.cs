@@ -306,13 +306,13 @@ namespace GuiShared
             // A null currentEmployee throws here, even though the lines above accept null.
             if (currentEmployee.Id == EmployeeDefaults.EmployeeLocked.Id)
             {
-                // While locked the sound nags only at AllTheTime; when signed in it nags at any
-                // level but Never.
-                mSoundManager?.ChangeNagSetting(SoundManagerNagLevel == AudioAlertLevel.AllTheTime);
+                // While locked the sound nags only at Continuous; when signed in it nags at any
+                // level but SinglePlay.
+                mSoundManager?.ChangeNagSetting(SoundManagerNagLevel == AudioAlertLevel.Continuous);
             }
             else
             {
-                mSoundManager?.ChangeNagSetting(SoundManagerNagLevel != AudioAlertLevel.Never);
+                mSoundManager?.ChangeNagSetting(SoundManagerNagLevel != AudioAlertLevel.SinglePlay);
             }
 
             mPlatformSpecificOperationsHandler.LoadCurrentEmployeeCustomizationOptions();

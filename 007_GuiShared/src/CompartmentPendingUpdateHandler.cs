@@ -51,7 +51,7 @@ namespace GuiShared
                     .ToList();
                 var deletes = compartmentPendingUpdates
                     .Where(pu => compartments.All(c => c.CompartmentNumber != pu.UpdateId)) // No compartment found with the update ID, hence it is being deleted
-                    .Select(pu => new WcfCompartmentUpdate(pu.SecondaryId, pu.LocationId, CompartmentTypes.TC, pu.UpdateId, null, true))
+                    .Select(pu => new WcfCompartmentUpdate(pu.SecondaryId, pu.LocationId, CompartmentTypes.RotaryTambour_Inventory, pu.UpdateId, null, true))
                     .ToList();
                 List<WcfCompartmentUpdate> resultingUpdates = null;
                 ServiceOperationWrapper.FaultExceptionToToolControlWrapper(() =>

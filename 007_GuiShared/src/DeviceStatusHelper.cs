@@ -78,7 +78,7 @@ namespace GuiShared
                 var toolChanges = new List<WcfToolChangeUpdate>();
                 toolChanges.Add(new WcfToolChangeUpdate(deviceToolId, null, null, new[]
                     {
-                        new WcfToolStatusUpdate(updatedToolStatus, logEmployeeId != SYSTEM_EMPLOYEE_ID ? logEmployeeId : (int?)null, StatusLogReasons.None, clearing: !currentStateShouldHaveStatus)
+                        new WcfToolStatusUpdate(updatedToolStatus, logEmployeeId != SYSTEM_EMPLOYEE_ID ? logEmployeeId : (int?)null, StatusLogReasons.Normal, clearing: !currentStateShouldHaveStatus)
                     }));
                 // System changes get a bare event context with only the location, so no employee
                 // details are written to the event log.
@@ -97,12 +97,12 @@ namespace GuiShared
         {
             if (deviceToolId.HasValue)
             {
-                IEnumerable<WcfToolStatusUpdate> statusesToClear = statusTypesToClear?.Select(st => new WcfToolStatusUpdate(new WcfToolStatus(deviceToolId.Value, (int)st, DateTime.UtcNow), null, StatusLogReasons.None, clearing: true));
+                IEnumerable<WcfToolStatusUpdate> statusesToClear = statusTypesToClear?.Select(st => new WcfToolStatusUpdate(new WcfToolStatus(deviceToolId.Value, (int)st, DateTime.UtcNow), null, StatusLogReasons.Normal, clearing: true));
                 if (statusesToClear == null)
                 {
                     statusesToClear = new List<WcfToolStatusUpdate>();
                 }
-                IEnumerable<WcfToolStatusUpdate> statusesToAdd = statusTypesToAdd?.Select(st => new WcfToolStatusUpdate(new WcfToolStatus(deviceToolId.Value, (int)st, DateTime.UtcNow), null, StatusLogReasons.None, clearing: false));
+                IEnumerable<WcfToolStatusUpdate> statusesToAdd = statusTypesToAdd?.Select(st => new WcfToolStatusUpdate(new WcfToolStatus(deviceToolId.Value, (int)st, DateTime.UtcNow), null, StatusLogReasons.Normal, clearing: false));
                 if (statusesToAdd == null)
                 {
                     statusesToAdd = new List<WcfToolStatusUpdate>();

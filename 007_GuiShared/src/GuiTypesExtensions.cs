@@ -494,7 +494,7 @@ namespace GuiShared
 
         /// <summary>
         /// Only AdminClient, ToolCrib, Portal and RotaryTambour have a dashboard customization.
-        /// Portal and RotaryTambour share AccessPortal. The other known kinds throw
+        /// Portal and RotaryTambour share PortalDashboard. The other known kinds throw
         /// NotSupportedException, so callers must check the kind first.
         /// </summary>
         public static CustomizationTypes GetDashBoardCustomizationType(this GuiTypes type)
@@ -502,14 +502,14 @@ namespace GuiShared
             switch (type)
             {
             case GuiTypes.AdminClient:
-                return CustomizationTypes.Admin;
+                return CustomizationTypes.AdminDashboard;
 
             case GuiTypes.ToolCrib:
-                return CustomizationTypes.ToolCrib;
+                return CustomizationTypes.ToolCribDashboard;
 
             case GuiTypes.Portal:
             case GuiTypes.RotaryTambour:
-                return CustomizationTypes.AccessPortal;
+                return CustomizationTypes.PortalDashboard;
 
             case GuiTypes.Device:
             case GuiTypes.LockerHub:

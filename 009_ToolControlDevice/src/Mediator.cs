@@ -115,7 +115,7 @@ public class Mediator : AbstractDeviceInfo
         EventManager.GetEvent<DateChangedEvent>().Subscribe(OnDateChanged);
         EventManager.GetEvent<LicenseRefreshedEvent>().Subscribe(OnLicenseRefreshed);
 
-        SoundManager?.ChangeNagSetting(DeviceConfig.AudioAlertLevel == AudioAlertLevel.Notification);
+        SoundManager?.ChangeNagSetting(DeviceConfig.AudioAlertLevel == AudioAlertLevel.Continuous);
 
         // Only the tool crib card gets the attendant image; if the resource lookup yields no
         // BitmapImage the card falls back to null, as for other GUI types.

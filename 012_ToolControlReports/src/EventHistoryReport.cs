@@ -109,7 +109,7 @@ namespace ToolControlReports
 
         // Default option for the Report Filter Interval for the Event History Report is 'Past 24 Hours'
         public static (ReportIntervalOptions Option, TimeSpan TimeLength) EventTimeFilterDefault
-            => (ReportIntervalOptions.Past24Hours, TimeSpan.FromHours(24));
+            => (ReportIntervalOptions.InTheLastXDays, TimeSpan.FromHours(24));
 
         protected override string GetQueryFromClause(List<DbParameter> parameters)
         {

@@ -34,17 +34,17 @@ namespace Database.ChangeLogging
                     logs.Add(AuditTypeLogBuilder.ToolTypeChanged(info.LogTime, info.EmployeeId, update.Id, update.Name, old.ToolType, update.ToolType));
             }
             #region Confirmation Type
-            // Only the Enabled and Manual bits are compared here; the locker hub bits are logged
-            // separately below.
-            if ((update.ConfirmationType & (AuditConfirmationTypes.Enabled | AuditConfirmationTypes.Manual)) != // Enabled Manual From New ConfirmationType
-                (old.ConfirmationType & (AuditConfirmationTypes.Enabled | AuditConfirmationTypes.Manual))) // Enabled Manual From Old ConfirmationType
+            // Only the toolbox bits are compared here; the locker hub bits are logged separately
+            // below.
+            if ((update.ConfirmationType & AuditConfirmationTypes.ToolboxOptionsMask) != // Toolbox bits From New ConfirmationType
+                (old.ConfirmationType & AuditConfirmationTypes.ToolboxOptionsMask)) // Toolbox bits From Old ConfirmationType
             {
                 // A None old value is logged as null, which marks the previous confirmation type
                 // as not set.
                 logs.Add(AuditTypeLogBuilder.ConfirmationTypeChanged(info.LogTime, info.EmployeeId, update.Id,
                     update.Name,
-                    old.ConfirmationType != default(AuditConfirmationTypes) ? (old.ConfirmationType & (AuditConfirmationTypes.Enabled | AuditConfirmationTypes.Manual)) : (AuditConfirmationTypes?)null,
-                    update.ConfirmationType & (AuditConfirmationTypes.Enabled | AuditConfirmationTypes.Manual)));
+                    old.ConfirmationType != default(AuditConfirmationTypes) ? (old.ConfirmationType & AuditConfirmationTypes.ToolboxOptionsMask) : (AuditConfirmationTypes?)null,
+                    update.ConfirmationType & AuditConfirmationTypes.ToolboxOptionsMask));
             }
             // Custom text changes are skipped when either side has no text.
             if (update.CustomText != null && old.CustomText != null)
@@ -56,16 +56,16 @@ namespace Database.ChangeLogging
             // logs its starting values even when nothing differs.
             if (update.AssumeConfirm != old.AssumeConfirm || old.ConfirmationType == default(AuditConfirmationTypes))
                 logs.Add(AuditTypeLogBuilder.AssumeConfirmChanged(info.LogTime, info.EmployeeId, update.Id, update.Name, update.AssumeConfirm));
-            if (update.ConfirmationType.HasFlag(AuditConfirmationTypes.ConnectedToLockerHub) != old.ConfirmationType.HasFlag(AuditConfirmationTypes.ConnectedToLockerHub) ||
+            if (update.ConfirmationType.HasFlag(AuditConfirmationTypes.LockerHubVerifyWhenOpened) != old.ConfirmationType.HasFlag(AuditConfirmationTypes.LockerHubVerifyWhenOpened) ||
                 old.ConfirmationType == default(AuditConfirmationTypes))
-                logs.Add(AuditTypeLogBuilder.LockerHubVerifyPromptChanged(info.LogTime, info.EmployeeId, update.Id, update.Name, update.ConfirmationType.HasFlag(AuditConfirmationTypes.ConnectedToLockerHub)));
-            if (update.ConfirmationType.HasFlag(AuditConfirmationTypes.ConfirmationWhenOpenedInLockerHub) != old.ConfirmationType.HasFlag(AuditConfirmationTypes.ConfirmationWhenOpenedInLockerHub) ||
+                logs.Add(AuditTypeLogBuilder.LockerHubVerifyPromptChanged(info.LogTime, info.EmployeeId, update.Id, update.Name, update.ConfirmationType.HasFlag(AuditConfirmationTypes.LockerHubVerifyWhenOpened)));
+            if (update.ConfirmationType.HasFlag(AuditConfirmationTypes.LockerHubTagConfirmWhenOpened) != old.ConfirmationType.HasFlag(AuditConfirmationTypes.LockerHubTagConfirmWhenOpened) ||
                 old.ConfirmationType == default(AuditConfirmationTypes))
-                logs.Add(AuditTypeLogBuilder.LockerHubTagConfirmWhenOpenedChanged(info.LogTime, info.EmployeeId, update.Id, update.Name, update.ConfirmationType.HasFlag(AuditConfirmationTypes.ConfirmationWhenOpenedInLockerHub)));
-            // The logged value is the inverse of the Manual flag.
-            if (update.ConfirmationType.HasFlag(AuditConfirmationTypes.Manual) != old.ConfirmationType.HasFlag(AuditConfirmationTypes.Manual) ||
+                logs.Add(AuditTypeLogBuilder.LockerHubTagConfirmWhenOpenedChanged(info.LogTime, info.EmployeeId, update.Id, update.Name, update.ConfirmationType.HasFlag(AuditConfirmationTypes.LockerHubTagConfirmWhenOpened)));
+            // The logged value is the inverse of the grouped-confirm flag.
+            if (update.ConfirmationType.HasFlag(AuditConfirmationTypes.LockerHubGroupedConfirm) != old.ConfirmationType.HasFlag(AuditConfirmationTypes.LockerHubGroupedConfirm) ||
                 old.ConfirmationType == default(AuditConfirmationTypes))
-                logs.Add(AuditTypeLogBuilder.LockerHubConfirmTypeChanged(info.LogTime, info.EmployeeId, update.Id, update.Name, !update.ConfirmationType.HasFlag(AuditConfirmationTypes.Manual)));
+                logs.Add(AuditTypeLogBuilder.LockerHubConfirmTypeChanged(info.LogTime, info.EmployeeId, update.Id, update.Name, !update.ConfirmationType.HasFlag(AuditConfirmationTypes.LockerHubGroupedConfirm)));
             #endregion
             // OnlyIfAccessed has no blank value on the placeholder, so the added flag forces the
             // entry for a new record.

@@ -93,13 +93,13 @@ namespace Database.ChangeLogging
             }
 
             // log changes to drawer open timeout behavior
-            DrawerOpenTimeoutBehavior oldBehavior = old == null ? DrawerOpenTimeoutBehavior.NoClose :
+            DrawerOpenTimeoutBehavior oldBehavior = old == null ? DrawerOpenTimeoutBehavior.Disabled :
                 old.DrawerOpenTimeoutSeconds.GetMode(old.LockAtDrawerOpenTimeout);
             // The mode comes from the seconds together with the lock flag, so a seconds-only
             // change can still move into a different mode.
             DrawerOpenTimeoutBehavior newBehavior = update.DrawerOpenTimeoutSeconds.GetMode(update.LockAtDrawerOpenTimeout);
-            // A first save reaches this branch only when the new mode differs from NoClose,
-            // because the default old mode is NoClose. Otherwise the seconds branch below logs it.
+            // A first save reaches this branch only when the new mode differs from Disabled,
+            // because the default old mode is Disabled. Otherwise the seconds branch below logs it.
             if (oldBehavior != newBehavior)
             {
                 // A mode change can produce several entries, so AddRange is used. Those entries

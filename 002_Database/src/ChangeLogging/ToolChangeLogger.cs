@@ -56,10 +56,10 @@ namespace Database.ChangeLogging
                 // status notes as the note.
                 switch ((StatusLogReasons)su.LogReason)
                 {
-                    case StatusLogReasons.NotApplicable:
+                    case StatusLogReasons.Normal:
                         break;
 
-                    case StatusLogReasons.ToolConfirmOthersToolNo:
+                    case StatusLogReasons.NotConfirmedReturnForOtherUser:
                         if (update.IssuedToolChange != null && update.IssuedToolChange.QuantityToReturn > 0m)
                         {
                             logs.Add(ToolConfirmationLogBuilder.ReturnOthersToolDeclined(
@@ -74,7 +74,7 @@ namespace Database.ChangeLogging
                         }
                         break;
 
-                    case StatusLogReasons.ToolConfirmInformationNo:
+                    case StatusLogReasons.NotConfirmedToolInfo:
                         if (update.IssuedToolChange != null && update.IssuedToolChange.QuantityToReturn > 0m)
                         {
                             logs.Add(ToolConfirmationLogBuilder.ToolInfoConfirmDeclined(
@@ -89,7 +89,7 @@ namespace Database.ChangeLogging
                         }
                         break;
 
-                    case StatusLogReasons.ToolConfirmScanNo:
+                    case StatusLogReasons.NotConfirmedNoTagScan:
                         if (update.IssuedToolChange != null && update.IssuedToolChange.QuantityToReturn > 0m)
                         {
                             logs.Add(ToolConfirmationLogBuilder.ToolScanConfirmDeclined(

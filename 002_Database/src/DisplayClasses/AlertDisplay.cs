@@ -76,12 +76,12 @@ namespace Database.DisplayClasses
             var options = new List<HotLinkOption>();
             if (isSingleSelection)
             {
-                options.Add(new HotLinkOption(HotLinkMenuGroupTypes.Edit, HotLinkObjectTypes.Tool, mToolId));
+                options.Add(new HotLinkOption(HotLinkMenuGroupTypes.JumpLink, HotLinkObjectTypes.Tool, mToolId));
                 // The device location id is passed as both ids of the location option.
-                options.Add(new LocationHotLinkOption(HotLinkMenuGroupTypes.Edit, DeviceLocationId, DeviceLocationId));
+                options.Add(new LocationHotLinkOption(HotLinkMenuGroupTypes.JumpLink, DeviceLocationId, DeviceLocationId));
                 // The employee edit link is added only when an employee is known.
                 if (mEmployeeId.HasValue)
-                    options.Add(new HotLinkOption(HotLinkMenuGroupTypes.Edit, HotLinkObjectTypes.Employee, mEmployeeId.Value));
+                    options.Add(new HotLinkOption(HotLinkMenuGroupTypes.JumpLink, HotLinkObjectTypes.Employee, mEmployeeId.Value));
             }
 
             options.Add(new ClearToolStatusHotLinkOption(mToolId, homeLocationId: -1, statusId: StatusId));

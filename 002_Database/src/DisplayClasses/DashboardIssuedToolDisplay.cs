@@ -62,12 +62,12 @@ namespace Database.DisplayClasses
       // only when one row is selected.
       if (isSingleSelection)
       {
-        ret.Add(new HotLinkOption(HotLinkMenuGroupTypes.Details, HotLinkObjectTypes.Tool, mToolId, -1));
+        ret.Add(new HotLinkOption(HotLinkMenuGroupTypes.JumpLink, HotLinkObjectTypes.Tool, mToolId, -1));
         // The location id is passed twice; both slots get the same value.
-        ret.Add(new LocationHotLinkOption(HotLinkMenuGroupTypes.Details, mLocationId, mLocationId));
-        ret.Add(new LocationHotLinkOption(HotLinkMenuGroupTypes.Details, mWorkLocationId, mWorkLocationId));
+        ret.Add(new LocationHotLinkOption(HotLinkMenuGroupTypes.JumpLink, mLocationId, mLocationId));
+        ret.Add(new LocationHotLinkOption(HotLinkMenuGroupTypes.JumpLink, mWorkLocationId, mWorkLocationId));
         // The employee link carries the device location id, not the work location id.
-        ret.Add(new HotLinkOption(HotLinkMenuGroupTypes.Details, HotLinkObjectTypes.Employee, mEmployeeId, mLocationId));
+        ret.Add(new HotLinkOption(HotLinkMenuGroupTypes.JumpLink, HotLinkObjectTypes.Employee, mEmployeeId, mLocationId));
       }
 
       // These tool actions are offered for single and multiple selection alike, always in this
@@ -75,7 +75,7 @@ namespace Database.DisplayClasses
       ret.Add(new HotLinkOption(HotLinkMenuGroupTypes.Issue, HotLinkObjectTypes.Tool, mToolId, -1));
       ret.Add(new HotLinkOption(HotLinkMenuGroupTypes.SetUOM, HotLinkObjectTypes.Tool, mToolId, -1));
       ret.Add(new HotLinkOption(HotLinkMenuGroupTypes.SetWorkLocation, HotLinkObjectTypes.Tool, mToolId, -1));
-      ret.Add(new HotLinkOption(HotLinkMenuGroupTypes.Transfer, HotLinkObjectTypes.Tool, mToolId, -1));
+      ret.Add(new HotLinkOption(HotLinkMenuGroupTypes.TransferCustody, HotLinkObjectTypes.Tool, mToolId, -1));
       return ret;
     }
   }

@@ -157,15 +157,15 @@ namespace Database.Update
             DalFactory.GetDbParameter("@parentId", SqlDbType.Int, parentId));
 
         /// <summary>
-        /// Null returns every row. None must match exactly, because a mask test with 0 is true for
-        /// every row. Any other value matches rows that have all of its bits set; for example, a
-        /// filter of 3 matches Types 3 and 7 but not 1.
+        /// Null returns every row. Deactivated (zero) must match exactly, because a mask test with 0
+        /// is true for every row. Any other value matches rows that have all of its bits set; for
+        /// example, a filter of 3 matches Types 3 and 7 but not 1.
         /// </summary>
         public List<WcfLocationGeneric> GetListOfAll(LocationGenericTypes? typeFilter = null)
         {
             var typeFilterString = string.Empty;
-            if (typeFilter == LocationGenericTypes.None)
-                typeFilterString = $"WHERE Types = {(int)LocationGenericTypes.None}";
+            if (typeFilter == LocationGenericTypes.Deactivated)
+                typeFilterString = $"WHERE Types = {(int)LocationGenericTypes.Deactivated}";
             else if (typeFilter != null)
                 typeFilterString = $@"WHERE (Types & {(int)typeFilter.Value}) = {(int)typeFilter.Value}";
             return GetList(typeFilterString);
@@ -213,7 +213,7 @@ namespace Database.Update
             using (var command = DalFactory.GetDbCommand($@"
 SELECT ID, Name, ltg.WorkOrderEnabled FROM LocationGenerics g
   INNER JOIN LocationTemplates_Generics ltg ON ltg.LocationGenericsId = g.ID
-  WHERE ltg.LocationTemplatesID = @templateId AND ((g.Types & {(int)LocationGenericTypes.Location}) = {(int)LocationGenericTypes.Location})
+  WHERE ltg.LocationTemplatesID = @templateId AND ((g.Types & {(int)LocationGenericTypes.LocationTemplate}) = {(int)LocationGenericTypes.LocationTemplate})
 ORDER BY g.Name", mDbConnection))
             {
                 command.Parameters.Add(DalFactory.GetDbParameter("@templateId", SqlDbType.Int, templateId));
@@ -237,7 +237,7 @@ ORDER BY g.Name", mDbConnection))
             using (var command = DalFactory.GetDbCommand($@"
 SELECT ID, Name, ltg.WorkOrderEnabled FROM LocationGenerics g
   LEFT JOIN LocationTemplates_Generics ltg ON ltg.LocationGenericsId = g.ID AND ltg.LocationTemplatesId = @templateId
-  WHERE (g.Types & {(int)LocationGenericTypes.Location}) = {(int)LocationGenericTypes.Location}
+  WHERE (g.Types & {(int)LocationGenericTypes.LocationTemplate}) = {(int)LocationGenericTypes.LocationTemplate}
 ORDER BY g.Name", mDbConnection))
             {
                 command.Parameters.Add(DalFactory.GetDbParameter("@templateId", SqlDbType.Int, templateId));

@@ -1088,7 +1088,7 @@ namespace Database.UpdateManagers
                                                                 if (compartment == null && !WcfCompartment.IsCompartmentNumberFlexHub(u.CompartmentNumberUpdate.Value))
                                                                 {
                                                                     // Create compartment, except the flex hub (for which compartment is not provided by the scanner.
-                                                                    compartment = new WcfCompartment(-1, mEventLogInfo.DeviceLocationId, CompartmentTypes.Shadow, u.CompartmentNumberUpdate.Value, null);
+                                                                    compartment = new WcfCompartment(-1, mEventLogInfo.DeviceLocationId, CompartmentTypes.RotaryTambour_Inventory, u.CompartmentNumberUpdate.Value, null);
                                                                 }
                                                                 compartment.ToolID = u.Id;
                                                                 return new WcfCompartmentUpdate(compartment);

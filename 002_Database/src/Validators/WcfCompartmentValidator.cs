@@ -185,7 +185,7 @@ namespace Database.Validators
             bins.Add(new WcfCompartment(
                 -1,
                 -1,
-                ToolControlSystem.Wcf.CompartmentTypes.VirtualReserved,
+                ToolControlSystem.Wcf.CompartmentTypes.RotaryTambour_Inventory,
                 //stack 0, column 3, row 0, height 4
                 WcfCompartment.EncodeTambourAddress(0, 3, 0, 4, false, towerIndex)));
 

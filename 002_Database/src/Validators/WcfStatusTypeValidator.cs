@@ -67,7 +67,7 @@ namespace Database.Validators
 
             // Only the managed out-of-box initial state needs the extra permission check on the
             // item.
-            if (item.Behavior == StatusTypeBehaviors.InitialMgOutOfBoxState)
+            if (item.Behavior == StatusTypeBehaviors.ManagedOutOfBox)
             {
                 if (!item.AllowsManagedOutOfBoxBehavior())
                 {

@@ -139,7 +139,7 @@ namespace Database.Validators
                             {
                                 dirtyComps = true;
                                 const int newCompId = -1;
-                                comp = new WcfCompartment(newCompId, deviceLocationId.Value, CompartmentTypes.Tool, u.CompartmentNumberUpdate.Value);
+                                comp = new WcfCompartment(newCompId, deviceLocationId.Value, CompartmentTypes.RotaryTambour_Inventory, u.CompartmentNumberUpdate.Value);
                                 compartments.Add(comp); // needed for comp update validation to create comp
                             }
                         }

@@ -458,7 +458,7 @@ namespace GuiShared.Automations
                             }
                             list.Add( new WcfToolStatusUpdate( new WcfToolStatus(eventLog.ToolId.GetValueOrDefault(-1), group.Key, DateTime.UtcNow, null, null, group.FirstOrDefault(aig=>aig!=null))
                                                             , null
-                                                            , StatusLogReasons.None
+                                                            , StatusLogReasons.Normal
                                                             ) );
                         }
                         // Status adds and removes share ToolStatusChanges, so each case appends
@@ -471,7 +471,7 @@ namespace GuiShared.Automations
                     case AutomationActionType.RemoveStatus:
                         var bulkRemoveStatus = values.Select( sid => new WcfToolStatusUpdate( new WcfToolStatus( eventLog.ToolId.GetValueOrDefault(-1), sid, DateTime.UtcNow, (int?)null, null )
                                                                                                     , null
-                                                                                                    , StatusLogReasons.None
+                                                                                                    , StatusLogReasons.Normal
                                                                                                     , clearing: true
                                                                                                     ) );
                         if( update.ToolStatusChanges != null )

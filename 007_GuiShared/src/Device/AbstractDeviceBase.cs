@@ -561,7 +561,7 @@ namespace GuiShared.Device
         
         protected virtual bool CreateToolMonitors => false;
 
-        protected override AudioAlertLevel SoundManagerNagLevel => DeviceConfig?.AudioAlertLevel ?? AudioAlertLevel.None;
+        protected override AudioAlertLevel SoundManagerNagLevel => DeviceConfig?.AudioAlertLevel ?? AudioAlertLevel.SinglePlay;
 
         #endregion
 

@@ -371,7 +371,7 @@ namespace ToolControlDevice.StateManagers
                         bool hasEmptyInventory = false;
                         displays?.ForEach(m =>
                         {
-                            if (m.Compartment?.Type == CompartmentTypes.Normal)
+                            if (m.Compartment?.Type == CompartmentTypes.FlexHub_Inventory)
                             {
                                 if (m.Compartment.ToolID.HasValue)
                                 {
@@ -471,7 +471,7 @@ namespace ToolControlDevice.StateManagers
                             if (ToolListManager.ToolsInProcess != null)
                             {
                                 List<CompartmentDisplay> emptyWorkAreaCompartments = displays
-                                    .Where(m => m.Compartment?.Type == CompartmentTypes.WORKAREA)
+                                    .Where(m => m.Compartment?.Type == CompartmentTypes.FlexHub_DropOff)
                                     .ToList();
                                 // Tools in process are grouped by compartment, so each work area
                                 // is coloured once from its first entry. A destination employee
@@ -522,7 +522,7 @@ namespace ToolControlDevice.StateManagers
                                 // When ToolsInProcess is null, the work areas are shown as
                                 // alerted. This keeps their state from looking fine while it is
                                 // unknown.
-                                foreach (CompartmentDisplay m in displays.Where(m => m.Compartment?.Type == CompartmentTypes.WORKAREA))
+                                foreach (CompartmentDisplay m in displays.Where(m => m.Compartment?.Type == CompartmentTypes.FlexHub_DropOff))
                                 {
                                     // no tools in process info available, so flag the work areas as alerted as a backup
                                     isAlertedActive = true;
@@ -690,7 +690,7 @@ namespace ToolControlDevice.StateManagers
                                 {
                                     // ReSharper disable once MustUseReturnValue
                                     managedOutOfBoxCompartments.AddRange(lockerHw.FxSetup.CompartmentDisplays
-                                                                                 .Where(cd => cd.Compartment?.Type == CompartmentTypes.WORKAREA)
+                                                                                 .Where(cd => cd.Compartment?.Type == CompartmentTypes.FlexHub_DropOff)
                                                                                  .Select(cd => cd.Compartment.CompartmentNumber).ToList());
                                 }
                                 DoorOperations.SetLeds(mDeviceInfo,
@@ -719,7 +719,7 @@ namespace ToolControlDevice.StateManagers
                                                    address => ((int address, LedStatesDralaNix door, LedStatesDralaNix
                                                            handle))(address, LedStatesDralaNix.AmberSlowBlink,
                                                        LedStatesDralaNix.AmberSolid)).ToList()
-                                ?? this.Hardware.FxSetup.CompartmentDisplays.Where(cd => cd.Compartment?.Type == CompartmentTypes.WORKAREA).Select(cd => cd.Module.Address).Select(
+                                ?? this.Hardware.FxSetup.CompartmentDisplays.Where(cd => cd.Compartment?.Type == CompartmentTypes.FlexHub_DropOff).Select(cd => cd.Module.Address).Select(
                                                            address => (address, LedStatesDralaNix.RedSlowBlink,
                                                                LedStatesDralaNix.RedSolid)).ToList();
 

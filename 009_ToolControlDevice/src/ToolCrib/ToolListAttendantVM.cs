@@ -102,13 +102,13 @@ namespace ToolControlDevice.ToolCrib
         protected override void LaunchToolSearchVM(FilterInventoryPreActivateModes mode)
         {
             // The search is limited to the current employee only when ShowCurrentUser is set and a
-            // specific mode is chosen, and AllModes always searches every user. For example, Tools
-            // mode with ShowCurrentUser set passes Employee.Id, but AllModes passes null.
+            // specific mode is chosen, and NoFilter always searches every user. For example, Alerts
+            // mode with ShowCurrentUser set passes Employee.Id, but NoFilter passes null.
             new ToolSearchAtDeviceVM(
                 Tools,
                 mDeviceInfo,
                 mode,
-                ShowCurrentUser && mode != FilterInventoryPreActivateModes.AllModes ? (int?)Employee.Id : null,
+                ShowCurrentUser && mode != FilterInventoryPreActivateModes.NoFilter ? (int?)Employee.Id : null,
                 Employee).Launch();
         }
 

@@ -125,9 +125,9 @@ namespace ToolControlDevice.Tools
 
 		protected override void LaunchToolSearchVM(FilterInventoryPreActivateModes mode)
 		{
-			// With no user mode or when not showing the current user, the search is not limited to
+			// With no filter mode or when not showing the current user, the search is not limited to
 			// an employee.
-			new ToolSearchAtDeviceVM(Tools, mDeviceInfo, mode, mode == FilterInventoryPreActivateModes.NoUser || !ShowCurrentUser ? (int?)null : Employee.Id, Employee).Launch();
+			new ToolSearchAtDeviceVM(Tools, mDeviceInfo, mode, mode == FilterInventoryPreActivateModes.NoFilter || !ShowCurrentUser ? (int?)null : Employee.Id, Employee).Launch();
 		}
 
 		private void OnUserLogOutEvent(object item)

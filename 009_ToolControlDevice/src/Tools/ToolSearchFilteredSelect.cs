@@ -19,7 +19,7 @@ namespace ToolControlDevice.Tools
 		/// <summary>
 		/// Starts in no user mode with no employee filter.
 		/// </summary>
-		public ToolSearchFilteredSelect(ICollection<ToolDisplay> tools, IDeviceInfo info, Action<List<ToolDisplay>> selectedToolsCallback, string userInstructions) : base(tools, info, FilterInventoryPreActivateModes.NoUser,null, info.CurrentEmployee, true, userInstructions)
+		public ToolSearchFilteredSelect(ICollection<ToolDisplay> tools, IDeviceInfo info, Action<List<ToolDisplay>> selectedToolsCallback, string userInstructions) : base(tools, info, FilterInventoryPreActivateModes.NoFilter,null, info.CurrentEmployee, true, userInstructions)
 		{
 			mSelectedToolsCallback = selectedToolsCallback;
 		}

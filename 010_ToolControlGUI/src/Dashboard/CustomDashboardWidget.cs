@@ -16,19 +16,19 @@ namespace ToolControlGUI.Dashboard
         : NotifyPropertyChangedBase, ILoggable
     {
         /// <summary>
-        /// Grid width in cells for the dashboard type; Default and Kiosk are 16 wide, User 8, and
-        /// Dispenser has no dashboard grid.
+        /// Grid width in cells for the dashboard type; the admin and tool crib dashboards are 16
+        /// wide, the portal dashboard 8, and the tool display has no dashboard grid.
         /// </summary>
         public static int MaxDashboardWidth(CustomizationTypes type)
         {
             switch (type)
             {
-                case CustomizationTypes.Default:
-                case CustomizationTypes.Kiosk:
+                case CustomizationTypes.AdminDashboard:
+                case CustomizationTypes.ToolCribDashboard:
                     return 16;
-                case CustomizationTypes.User:
+                case CustomizationTypes.PortalDashboard:
                     return 8;
-                case CustomizationTypes.Dispenser:
+                case CustomizationTypes.ToolDisplay:
                     throw new NotSupportedException(type.ToString());
                 default:
                     throw new NotImplementedException(type.ToString());
@@ -36,18 +36,19 @@ namespace ToolControlGUI.Dashboard
         }
 
         /// <summary>
-        /// Grid height in cells; Default and Kiosk are 8 tall, User 16, mirroring the widths.
+        /// Grid height in cells; the admin and tool crib dashboards are 8 tall, the portal 16,
+        /// mirroring the widths.
         /// </summary>
         public static int MaxDashboardHeight(CustomizationTypes type)
         {
             switch (type)
             {
-                case CustomizationTypes.Default:
-                case CustomizationTypes.Kiosk:
+                case CustomizationTypes.AdminDashboard:
+                case CustomizationTypes.ToolCribDashboard:
                     return 8;
-                case CustomizationTypes.User:
+                case CustomizationTypes.PortalDashboard:
                     return 16;
-                case CustomizationTypes.Dispenser:
+                case CustomizationTypes.ToolDisplay:
                     throw new NotSupportedException(type.ToString());
                 default:
                     throw new NotImplementedException(type.ToString());

@@ -27,14 +27,14 @@ namespace ToolControlGUI.LocationGenerics
         }
 
         /// <summary>
-        /// Only tool crib locations are loaded.
+        /// Only tool parent-child locations are loaded.
         /// </summary>
         private static IEnumerable<WcfLocationGeneric> GetListOfItems(DbConnectionStringBuilder dbConnectionString)
         {
             using (var conn = Database.DalFactory.GetDbConnection(dbConnectionString))
             {
                 conn.Open();
-                return new Database.Update.LocationGenericDb(conn, false).GetListOfAll(LocationGenericTypes.ToolCrib);
+                return new Database.Update.LocationGenericDb(conn, false).GetListOfAll(LocationGenericTypes.ToolParentChild);
             }
         }
 
@@ -151,7 +151,7 @@ namespace ToolControlGUI.LocationGenerics
         private WcfLocationGeneric CreateNew(string name)
         {
             var updateObj = new LocationGenericGuiUpdater(
-                new WcfLocationGeneric(-1, name, LocationGenericTypes.ToolCrib));
+                new WcfLocationGeneric(-1, name, LocationGenericTypes.ToolParentChild));
             updateObj.Execute(mInfo);
             var addItem = updateObj.Update;
             // The new item is added to the cached list so later lookups find it without a reload.

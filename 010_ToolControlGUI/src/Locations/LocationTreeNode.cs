@@ -147,7 +147,7 @@ namespace ToolControlGUI.Locations
             List<HotLinkOption> options = new List<HotLinkOption>();
             if (isSingleSelection)
             {
-                options.Add(new LocationHotLinkOption(HotLinkMenuGroupTypes.Screen, Id, Id));
+                options.Add(new LocationHotLinkOption(HotLinkMenuGroupTypes.JumpLink, Id, Id));
             }
             return options;
         }

@@ -113,7 +113,7 @@ namespace ToolControlGUI.Reports
 
                             if (masterTool != null && masterTool.IssueBehavior == IssueBehavior.MasterTool)
                             {
-                                return new HotLinkOption(HotLinkMenuGroupTypes.Info, HotLinkObjectTypes.Gage, gageId, gageId);
+                                return new HotLinkOption(HotLinkMenuGroupTypes.JumpLink, HotLinkObjectTypes.Gage, gageId, gageId);
                             }
                         }
                         catch (Exception e)
@@ -125,13 +125,13 @@ namespace ToolControlGUI.Reports
                         }
                     }
 
-                    return new HotLinkOption(HotLinkMenuGroupTypes.Info, HotLinkObjectTypes.Tool, toolId, wcfToolId);
+                    return new HotLinkOption(HotLinkMenuGroupTypes.JumpLink, HotLinkObjectTypes.Tool, toolId, wcfToolId);
                 }
 
                 var locationId = ExtractValue(mDataRow, ReportHeadersEnum.CurrentLocationId);
                 if (locationId != -1)
                 {
-                    return new HotLinkOption(HotLinkMenuGroupTypes.Info, HotLinkObjectTypes.Location, locationId);
+                    return new HotLinkOption(HotLinkMenuGroupTypes.JumpLink, HotLinkObjectTypes.Location, locationId);
                 }
             }
             return null;
@@ -169,7 +169,7 @@ namespace ToolControlGUI.Reports
                 {
                     if (isSingleRecord)
                     {
-                        result.Add(new HotLinkOption(HotLinkMenuGroupTypes.Info, HotLinkObjectTypes.Tool, toolId, wcftoolId));
+                        result.Add(new HotLinkOption(HotLinkMenuGroupTypes.JumpLink, HotLinkObjectTypes.Tool, toolId, wcftoolId));
                     }
 
                     // The Related tool link is left out for rows that carry a check-in/out log id.
@@ -198,7 +198,7 @@ namespace ToolControlGUI.Reports
                 {
                     if (isSingleRecord)
                     {
-                        result.Add(new HotLinkOption(HotLinkMenuGroupTypes.Info, HotLinkObjectTypes.ToolCrib, id, EventLog.ROOT_LOCATION_ID));
+                        result.Add(new HotLinkOption(HotLinkMenuGroupTypes.JumpLink, HotLinkObjectTypes.ToolCrib, id, EventLog.ROOT_LOCATION_ID));
                     }
                     result.Add(new HotLinkOption(HotLinkMenuGroupTypes.Past, HotLinkObjectTypes.ToolCrib, id, EventLog.ROOT_LOCATION_ID));
                     result.Add(new HotLinkOption(HotLinkMenuGroupTypes.Related, HotLinkObjectTypes.ToolCrib, id, EventLog.ROOT_LOCATION_ID));
@@ -220,7 +220,7 @@ namespace ToolControlGUI.Reports
                 {
                     if (isSingleRecord)
                     {
-                        result.Add(new HotLinkOption(HotLinkMenuGroupTypes.Info, HotLinkObjectTypes.Location, id));
+                        result.Add(new HotLinkOption(HotLinkMenuGroupTypes.JumpLink, HotLinkObjectTypes.Location, id));
                     }
                     result.Add(new HotLinkOption(HotLinkMenuGroupTypes.Current, HotLinkObjectTypes.Location, id));
                     result.Add(new HotLinkOption(HotLinkMenuGroupTypes.Scheduled, HotLinkObjectTypes.Location, id));
@@ -233,7 +233,7 @@ namespace ToolControlGUI.Reports
                     result.AddRange(new List<int> { wcftoolId, eventLogIds?.Items[EventLogIds.EventLogIdColumns.LocationDestID] ?? -1, eventLogIds?.Items[EventLogIds.EventLogIdColumns.LocationSourceID] ?? -1, gageId, ExtractValue(row, ReportHeadersEnum.LocationId, -1) }
                     .Where(id => id > 0)
                     .Distinct()
-                    .Select(id => new LocationHotLinkOption(HotLinkMenuGroupTypes.Info, id, id)));
+                    .Select(id => new LocationHotLinkOption(HotLinkMenuGroupTypes.JumpLink, id, id)));
                 }
 
                 // With event log ids, a Related location link is added only for the location event
@@ -264,7 +264,7 @@ namespace ToolControlGUI.Reports
                     result.AddRange(new List<int> { ExtractValue(row, ReportHeadersEnum.PersonnelId, -1), eventLogIds?.Items[EventLogIds.EventLogIdColumns.AffectedEmployeeID] ?? -1, eventLogIds?.Items[EventLogIds.EventLogIdColumns.EmployeeID] ?? -1 }
                     .Where(id => id > 0)
                     .Distinct()
-                    .Select(id => new HotLinkOption(HotLinkMenuGroupTypes.Info, HotLinkObjectTypes.Personnel, id)));
+                    .Select(id => new HotLinkOption(HotLinkMenuGroupTypes.JumpLink, HotLinkObjectTypes.Employee, id)));
                 }
 
                 // Personnel links follow the same rule: the event type is checked when event log
@@ -275,7 +275,7 @@ namespace ToolControlGUI.Reports
                     var personnelId = eventLogIds.Items[EventLogIds.EventLogIdColumns.EmployeeID] ?? -1;
                     if (eventType == PersonnelEventType && personnelId != -1)
                     {
-                        result.Add(new HotLinkOption(HotLinkMenuGroupTypes.Related, HotLinkObjectTypes.Personnel, personnelId));
+                        result.Add(new HotLinkOption(HotLinkMenuGroupTypes.Related, HotLinkObjectTypes.Employee, personnelId));
                     }
                 }
                 else
@@ -283,8 +283,8 @@ namespace ToolControlGUI.Reports
                     var personnelId = ExtractValue(row, ReportHeadersEnum.PersonnelId, -1);
                     if (personnelId > 0)
                     {
-                        result.Add(new HotLinkOption(HotLinkMenuGroupTypes.Related, HotLinkObjectTypes.Personnel, personnelId));
-                        result.Add(new HotLinkOption(HotLinkMenuGroupTypes.Past, HotLinkObjectTypes.Personnel, personnelId));
+                        result.Add(new HotLinkOption(HotLinkMenuGroupTypes.Related, HotLinkObjectTypes.Employee, personnelId));
+                        result.Add(new HotLinkOption(HotLinkMenuGroupTypes.Past, HotLinkObjectTypes.Employee, personnelId));
                     }
 
                 }
@@ -294,7 +294,7 @@ namespace ToolControlGUI.Reports
                     var eventLogId = eventLogIds.Items[EventLogIds.EventLogIdColumns.ID];
                     if (eventLogId.HasValue)
                     {
-                        result.Add(new HotLinkOption(HotLinkMenuGroupTypes.Info, HotLinkObjectTypes.EventLog, eventLogId.Value));
+                        result.Add(new HotLinkOption(HotLinkMenuGroupTypes.JumpLink, HotLinkObjectTypes.EventLog, eventLogId.Value));
                     }
                 }
 

@@ -200,16 +200,16 @@ namespace ToolControlGUI.Shared
         private void Refresh(List<WcfCustomization> employeeCustomsList, List<WcfCustomization> locationCustomsList)
         {
             mEmployeeAdminDashboardSerialized =
-                employeeCustomsList?.FirstOrDefault(c => c.CustomizationType == CustomizationTypes.DashboardAdmin);
+                employeeCustomsList?.FirstOrDefault(c => c.CustomizationType == CustomizationTypes.AdminDashboard);
             mEmployeeToolCribDashboardSerialized =
-                employeeCustomsList?.FirstOrDefault(c => c.CustomizationType == CustomizationTypes.DashboardToolCrib);
+                employeeCustomsList?.FirstOrDefault(c => c.CustomizationType == CustomizationTypes.ToolCribDashboard);
 
             mGlobalAdminDashboardSerialized =
-                locationCustomsList?.FirstOrDefault(c => c.CustomizationType == CustomizationTypes.DashboardAdmin);
+                locationCustomsList?.FirstOrDefault(c => c.CustomizationType == CustomizationTypes.AdminDashboard);
             mGlobalToolCribDashboardSerialized =
-                locationCustomsList?.FirstOrDefault(c => c.CustomizationType == CustomizationTypes.DashboardToolCrib);
+                locationCustomsList?.FirstOrDefault(c => c.CustomizationType == CustomizationTypes.ToolCribDashboard);
             mGlobalPortalDashboardSerialized =
-                locationCustomsList?.FirstOrDefault(c => c.CustomizationType == CustomizationTypes.Portal);
+                locationCustomsList?.FirstOrDefault(c => c.CustomizationType == CustomizationTypes.PortalDashboard);
 
             mEmployeeAdminDashboardCustom = null;
             mGlobalAdminDashboardCustom = null;

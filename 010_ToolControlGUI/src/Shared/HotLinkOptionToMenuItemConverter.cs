@@ -139,13 +139,13 @@ namespace ToolControlGUI.Shared
 
                                 switch (option.GroupMenuType)
                                 {
-                                    case HotLinkMenuGroupTypes.ClearStatusOptions:
+                                    case HotLinkMenuGroupTypes.ClearStatus:
                                         // Only show the status types the user can actually clear
                                         if (option is ClearToolStatusHotLinkOption statusTypeOption && permMatrix[offlineClearToolStatus + statusTypeOption.StatusId - 1]) // Clear Tool Status
                                             goodHotLinks.Add(option);
                                         break;
-                                    case HotLinkMenuGroupTypes.Deactive:
-                                    case HotLinkMenuGroupTypes.Deliver:
+                                    case HotLinkMenuGroupTypes.Scrap:
+                                    case HotLinkMenuGroupTypes.DeliverTo:
                                     case HotLinkMenuGroupTypes.CompleteProcess:
                                         switch (option.ObjectType)
                                         {
@@ -173,7 +173,7 @@ namespace ToolControlGUI.Shared
                                     // Employees need no extra permission to be offered groups
                                     // here. The group list built later is filtered per group
                                     // location with Group_edit_limited__edit instead.
-                                    case HotLinkMenuGroupTypes.AddToCategories: // This group is used by multiple targets, but each target has separate permissions
+                                    case HotLinkMenuGroupTypes.AddToGroup: // This group is used by multiple targets, but each target has separate permissions
                                         switch (option.ObjectType)
                                         {
                                             case HotLinkObjectTypes.Employee:
@@ -188,14 +188,14 @@ namespace ToolControlGUI.Shared
                                     case HotLinkMenuGroupTypes.EmployeesAndGroups:
                                         goodHotLinks.Add(option);
                                         break;
-                                    case HotLinkMenuGroupTypes.ReassignHomeLocation: // Only for list of tools
+                                    case HotLinkMenuGroupTypes.TransferHomeLocation: // Only for list of tools
                                         if (permMatrix[(int)Permissions.Update_tool_home_location])
                                             goodHotLinks.Add(option);
                                         break;
-                                    case HotLinkMenuGroupTypes.PrintTags:
+                                    case HotLinkMenuGroupTypes.PrintTag:
                                         goodHotLinks.Add(option);
                                         break;
-                                    case HotLinkMenuGroupTypes.ForensicsOptions:
+                                    case HotLinkMenuGroupTypes.JumpLink:
                                         // Update_master_tool_update_master is only the default.
                                         // Object types without their own case (MasterPersonalTool,
                                         // MasterTool) either set administration or fall back to
@@ -227,7 +227,7 @@ namespace ToolControlGUI.Shared
                                             // that, it passes if the user holds that permission at
                                             // either the destination location or the device
                                             // location of a signature option.
-                                            case HotLinkObjectTypes.OwnedLocation:
+                                            case HotLinkObjectTypes.EmployeeSignature:
                                                 if (permMatrix[(int)Permissions.Update_location_update_owned])
                                                 {
                                                     administration = true;
@@ -270,7 +270,7 @@ namespace ToolControlGUI.Shared
                 {
                     switch (typeGroup.Key)
                     {
-                        case HotLinkMenuGroupTypes.ForensicsOptions:
+                        case HotLinkMenuGroupTypes.JumpLink:
                             var furtherItems = new List<HotLinkMenuItemVM>();
                             var forensicItems = new List<HotLinkMenuItemVM>();
                             // A new connection is opened for building the jump entries, because
@@ -291,7 +291,7 @@ namespace ToolControlGUI.Shared
                                             }
                                             break;
 
-                                        case HotLinkObjectTypes.OwnedLocation:
+                                        case HotLinkObjectTypes.EmployeeSignature:
                                             if (jumpTarget is EmployeeSignatureHotLinkOption ownedLocationOption)
                                             {
                                                 // Owned-location entries are given no display text.
@@ -453,7 +453,7 @@ namespace ToolControlGUI.Shared
                             }
 
                             break;
-                        case HotLinkMenuGroupTypes.ClearStatusOptions:
+                        case HotLinkMenuGroupTypes.ClearStatus:
                             List<HotLinkMenuItemVM> clearStatusActions = new List<HotLinkMenuItemVM>();
                             // Options that are not ClearToolStatusHotLinkOption are dropped. The
                             // rest are grouped by status id, so each status gives one entry with a
@@ -465,7 +465,7 @@ namespace ToolControlGUI.Shared
                                 // type.
                                 clearStatusActions.Add(new HotLinkMenuItemVM(
                                      $"{(statusTypes.First(st => st.Id == statusTypeGroup.Key)).DisplayName} ({statusTypeGroup.Count()})",
-                                     HotLinkMenuGroupTypes.ClearStatusOptions, statusTypeGroup.Key, statusTypeGroup.Cast<BaseObjectTarget>().ToList(), true));
+                                     HotLinkMenuGroupTypes.ClearStatus, statusTypeGroup.Key, statusTypeGroup.Cast<BaseObjectTarget>().ToList(), true));
                             }
 
                             // The Clear Status parent is added even if no child was built.
@@ -488,7 +488,7 @@ namespace ToolControlGUI.Shared
                                 }
                             }
                             break;
-                        case HotLinkMenuGroupTypes.Deliver:
+                        case HotLinkMenuGroupTypes.DeliverTo:
                             var normalTools = typeGroup.Where(t => t.ObjectType == HotLinkObjectTypes.Tool).ToList();
                             var personalTools = typeGroup.Where(pt => pt.ObjectType == HotLinkObjectTypes.PersonalTool).ToList();
 
@@ -568,7 +568,7 @@ namespace ToolControlGUI.Shared
                             {
                                 deliverToolsText += $" ({GUIStrings.Offline})";
                             }
-                            menuItems.Add(new HotLinkMenuItemVM(deliverToolsText, HotLinkMenuGroupTypes.Deliver, -1, combinedOptions, info.ServiceInterface != null));
+                            menuItems.Add(new HotLinkMenuItemVM(deliverToolsText, HotLinkMenuGroupTypes.DeliverTo, -1, combinedOptions, info.ServiceInterface != null));
 
                             break;
                         case HotLinkMenuGroupTypes.CompleteProcess:
@@ -647,7 +647,7 @@ namespace ToolControlGUI.Shared
                             menuItems.Add(new HotLinkMenuItemVM(ctToolsText, HotLinkMenuGroupTypes.CompleteProcess, -1, ctCombinedOptions, info.ServiceInterface != null));
 
                             break;
-                        case HotLinkMenuGroupTypes.ReassignHomeLocation:
+                        case HotLinkMenuGroupTypes.TransferHomeLocation:
                             string hlText;
                             int hlOptionsCount = typeGroup.Count();
                             // A single tool is named in the caption, but only if it has no parent
@@ -681,9 +681,9 @@ namespace ToolControlGUI.Shared
                                 hlText = $"{GUIStrings.ChangeHomeLocation}: ({hlOptionsCount} {GUIStrings.Tools})";
                             }
 
-                            menuItems.Add(new HotLinkMenuItemVM(hlText, HotLinkMenuGroupTypes.ReassignHomeLocation, -1, typeGroup.Cast<BaseObjectTarget>().ToList(), true));
+                            menuItems.Add(new HotLinkMenuItemVM(hlText, HotLinkMenuGroupTypes.TransferHomeLocation, -1, typeGroup.Cast<BaseObjectTarget>().ToList(), true));
                             break;
-                        case HotLinkMenuGroupTypes.PrintTags:
+                        case HotLinkMenuGroupTypes.PrintTag:
                             // Tag printing is offered only if the configured printers support it.
                             // The unsupported message is not shown here.
                             if (BarcodeLabelMaker.IsPrintSupported(info.Printers, out string unsupportedMessage))
@@ -709,7 +709,7 @@ namespace ToolControlGUI.Shared
                                 }
                             }
                             break;
-                        case HotLinkMenuGroupTypes.Deactive:
+                        case HotLinkMenuGroupTypes.Scrap:
                             // Deactivate entries are built per object type, so a mixed selection
                             // can give several Deactivate entries, one per type.
                             foreach (var objectTypeGroup in typeGroup.GroupBy(hl => hl.ObjectType))
@@ -813,13 +813,13 @@ namespace ToolControlGUI.Shared
                                             deactivateText = $"{GUIStrings.Deactivate}: ({items} {objectName})";
                                         }
 
-                                        menuItems.Add(new HotLinkMenuItemVM(deactivateText, HotLinkMenuGroupTypes.Deactive, -1, targets.Cast<BaseObjectTarget>().ToList(), true));
+                                        menuItems.Add(new HotLinkMenuItemVM(deactivateText, HotLinkMenuGroupTypes.Scrap, -1, targets.Cast<BaseObjectTarget>().ToList(), true));
                                     }
                                 }
                             }
 
                             break;
-                        case HotLinkMenuGroupTypes.AddToCategories:
+                        case HotLinkMenuGroupTypes.AddToGroup:
                             foreach (var objectTypeGroup in typeGroup.GroupBy(hl => hl.ObjectType))
                             {
                                 var chwMenu = new List<HotLinkMenuItemVM>();
@@ -846,7 +846,7 @@ namespace ToolControlGUI.Shared
                                                 {
                                                     foreach (var vm in g)
                                                     {
-                                                        chwMenu.Add(new HotLinkMenuItemVM(vm.Name, HotLinkMenuGroupTypes.AddToCategories, vm.Id, categoryTargets, true));
+                                                        chwMenu.Add(new HotLinkMenuItemVM(vm.Name, HotLinkMenuGroupTypes.AddToGroup, vm.Id, categoryTargets, true));
                                                     }
                                                 }
                                             }
@@ -866,7 +866,7 @@ namespace ToolControlGUI.Shared
                                             // was already checked in the permission pass.
                                             foreach (var g in new WcfCategoryGetter(dbConnection).GetAll())
                                             {
-                                                chwMenu.Add(new HotLinkMenuItemVM(g.Name, HotLinkMenuGroupTypes.AddToCategories, g.Id, categoryTargets, true));
+                                                chwMenu.Add(new HotLinkMenuItemVM(g.Name, HotLinkMenuGroupTypes.AddToGroup, g.Id, categoryTargets, true));
                                             }
                                         }
 

@@ -79,15 +79,15 @@ namespace ToolControlGUI.Tools
 			// The buttons between them start blank and are filled in as colors are selected.
 			var initializeSelectedColors = new List<ZoomIdColorSelectButton>
 			{
-				new ZoomIdColorSelectButton(TagColors.Black, true),
-				new ZoomIdColorSelectButton(TagColors.NULL),
-				new ZoomIdColorSelectButton(TagColors.NULL),
-				new ZoomIdColorSelectButton(TagColors.NULL),
-				new ZoomIdColorSelectButton(TagColors.NULL),
-				new ZoomIdColorSelectButton(TagColors.NULL),
-				new ZoomIdColorSelectButton(TagColors.NULL),
-				new ZoomIdColorSelectButton(TagColors.NULL),
-				new ZoomIdColorSelectButton(TagColors.WHITE, true)
+				new ZoomIdColorSelectButton(ZoomIdConsts.ZOOM_ID_START_COLOR, true),
+				new ZoomIdColorSelectButton(default),
+				new ZoomIdColorSelectButton(default),
+				new ZoomIdColorSelectButton(default),
+				new ZoomIdColorSelectButton(default),
+				new ZoomIdColorSelectButton(default),
+				new ZoomIdColorSelectButton(default),
+				new ZoomIdColorSelectButton(default),
+				new ZoomIdColorSelectButton(ZoomIdConsts.ZOOM_ID_STOP_COLOR, true)
 			};
 
 			// SelectedColors is built on the UI thread, presumably so the view can bind to the
@@ -142,7 +142,7 @@ namespace ToolControlGUI.Tools
 
 				// The index has already been stepped back, so this blanks the slot that was filled
 				// most recently.
-				SelectedColors[CurrentColorSelectIndex].Change(TagColors.NULL);
+				SelectedColors[CurrentColorSelectIndex].Change(default);
 			}
 		}
 

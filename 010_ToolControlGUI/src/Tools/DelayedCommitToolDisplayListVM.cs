@@ -202,7 +202,7 @@ namespace ToolControlGUI.Tools
 
       protected override void LaunchToolSearchVM(FilterInventoryPreActivateModes mode)
       {
-         new ToolSearchDelayedCommitVM(Tools, mInfo, mode, (ShowCurrentUser && mode != FilterInventoryPreActivateModes.ShowAll) ? Employee.Id : (int?)null, Employee).Launch();
+         new ToolSearchDelayedCommitVM(Tools, mInfo, mode, (ShowCurrentUser && mode != FilterInventoryPreActivateModes.NoFilter) ? Employee.Id : (int?)null, Employee).Launch();
       }
    }
 }

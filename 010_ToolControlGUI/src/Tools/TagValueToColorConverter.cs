@@ -59,7 +59,7 @@ namespace ToolControlGUI.Tools
         }
 
         /// <summary>
-        /// Black and any unlisted index both render as Transparent.
+        /// Any unlisted index, zero (no colour) included, renders as Transparent.
         /// </summary>
         public static Brush GetColorBrush(TagColors color)
         {
@@ -77,7 +77,8 @@ namespace ToolControlGUI.Tools
                     return Brushes.Blue;
                 case TagColors.Magenta:
                     return Brushes.Magenta;
-                case TagColors.Black:
+                case TagColors.Orange:
+                    return Brushes.Orange;
                 default:
                     return Brushes.Transparent;
             }

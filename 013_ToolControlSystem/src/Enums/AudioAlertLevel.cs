@@ -11,9 +11,5 @@ namespace ToolControlSystem.Enums
         SinglePlay,
         LoggedIn,
         Continuous,
-        AllTheTime,
-        Never,
-        None,
-        Notification,
     }
 }

@@ -36,11 +36,5 @@ namespace ToolControlSystem.Enums
         /// </summary>
         [NotLocalized]
         ToolboxOptionsMask = 0x03,
-        Enabled = 0x20,
-        Manual = 0x40,
-        ConnectedToLockerHub = 0x80,
-        ConfirmationWhenOpenedInLockerHub = 0x100,
-        TagScan = 0x200,
-        VerifyCompletion = 0x400,
     }
 }

@@ -10,15 +10,5 @@ namespace ToolControlSystem.Enums
 		ToolDisplay,
 		PortalDashboard,
 		OperationalPermissions,
-		Admin,
-		ToolCrib,
-		AccessPortal,
-		Default,
-		Kiosk,
-		User,
-		Dispenser,
-		DashboardAdmin,
-		DashboardToolCrib,
-		Portal,
 	}
 }

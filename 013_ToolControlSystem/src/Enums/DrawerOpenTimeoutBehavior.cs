@@ -8,6 +8,5 @@ namespace ToolControlSystem.Enums
 		Disabled = 0,
 		AudioWarning = 1,
 		AutoLock = 2,
-		NoClose = 3,
 	}
 }

@@ -14,12 +14,5 @@ namespace ToolControlSystem.Enums
 		EmptyPallets,
 		Removal,
 		OnlyCollectAsIssued,
-		PerformPalletAbsentCollection,
-		PerformPalletAndTraditionalAbsentCollection,
-		PerformPresentCollection,
-		AllTools,
-		KitsWithoutChildren,
-		OnlyTools,
-		OnlyKits,
 	}
 }

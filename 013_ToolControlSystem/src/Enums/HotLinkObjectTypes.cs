@@ -15,11 +15,7 @@ namespace ToolControlSystem.Enums
 		MasterTool = 7,
 		Gage = 8,
 		ToolCrib = 9,
-		Personnel = 10,
 		EventLog = 11,
 		MasterPersonalTool = 12,
-		OwnedLocation = 13,
-		Employees = 14,
-		Groups = 15,
 	}
 }

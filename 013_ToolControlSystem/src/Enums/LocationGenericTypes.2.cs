@@ -13,10 +13,5 @@ namespace ToolControlSystem.Enums
 		LocationTemplate = 1,
 		ToolParentChild = 2,
 		All = 3,
-		None = 4,
-		Location = 8,
-		ToolCrib = 16,
-		LGT_NEED_TO_FILL_IN_LATER_TYPE = 32,
-		LocationGeneric = 64,
 	}
 }

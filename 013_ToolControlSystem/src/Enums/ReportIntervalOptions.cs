@@ -10,6 +10,5 @@ namespace ToolControlSystem.Enums
     InTheNextXDays = 2,
     ByDate = 3,
     ByMonth = 4,
-    Past24Hours = 5,
   }
 }

@@ -11,17 +11,10 @@ namespace ToolControlSystem.Enums
         NotConfirmedReturnForOtherUser,
         NotConfirmedToolInfo,
         NotConfirmedNoTagScan,
-        NotApplicable,
-        ToolConfirmOthersToolNo,
-        ToolConfirmInformationNo,
-        ToolConfirmScanNo,
-        None,
         AutomatedMaintenanceEventGenerator,
         NotSelected,
-        ReturnOtherUserTool,
         WrongSlotMultipleChoice,
         Manual,
         Generic,
-        NotSupplied,
     }//enum
 }//namespace

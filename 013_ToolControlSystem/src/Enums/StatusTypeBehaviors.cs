@@ -11,11 +11,9 @@ namespace ToolControlSystem.Enums
         ManagedOutOfBox,
         Warning,
         Alert,      
-        none,
         requestOut,
         blockSetClears,
         onRentalReport,
         ReadOnly,
-        InitialMgOutOfBoxState,
     }//enum
 }//namespace

@@ -21,8 +21,5 @@ namespace ToolControlSystem.Enums
         Blue    = 5,
         Magenta = 6,
         Orange = 7,
-        Black = 8,
-        NULL = 9,
-        WHITE = 10,
     }
 }

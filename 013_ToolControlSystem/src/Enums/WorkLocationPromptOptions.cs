@@ -17,12 +17,10 @@ namespace ToolControlSystem.Enums
         /// mask.
         /// </summary>
         NeverPrompt = 0x0080,  // bit value makes it clearly delineated
-        Default = 0x81,
-        WhenConnectedDevLocIsTemplateAncestor = 0x82,
-        WhenTemplateAssignedAndTreeHasAlternatesOrWorkOrder = 0x83,
-        WhenTemplateAssignedAndTemplateHasAlternatesOrWorkOrder = 0x84,
-        Never = 0x85,
-        PreventAboveLocationSelection = 0x86,
-        PreventBelowLocationSelection = 0x87,
+        /// <summary>
+        /// The two low bits the local-only members carry; together they make LocalOnly.
+        /// </summary>
+        PreventAboveLocationSelection = 0x0001,
+        PreventBelowLocationSelection = 0x0002,
     }//enum
 }//namespace

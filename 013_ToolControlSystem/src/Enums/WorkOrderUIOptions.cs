@@ -10,11 +10,5 @@ namespace ToolControlSystem.Enums
         ScanProgressBar,
         TouchScreen10Key,
         TouchScreenFull,
-        NoWorkOrderEntry,
-        WorkOrderEntry,
-        WorkAndAddonWorkOrderEnty,
-        ScanOnly,
-        ScanAndKeyboardNumeric,
-        ScanAndKeyboardAll,
     }//enum
 }//namespace

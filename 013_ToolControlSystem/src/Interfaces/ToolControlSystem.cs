@@ -617,23 +617,6 @@ namespace ToolControlSystem.Wcf
         FlexHub_Inventory = 0,
         FlexHub_DropOff = 1,
         RotaryTambour_Inventory = 2,
-        Shadow = 3,
-        VirtualReserved = 4,
-        Tool = 5,
-        TC = 6,
-        Dropoff = 7,
-        Inventory = 8,
-        Cart = 9,
-        Cabinet = 10,
-        Standard = 11,
-        FlexHubTool = 12,
-        Issue = 13,
-        ReturnBin = 14,
-        InventoryBin = 15,
-        Normal = 16,
-        BulkItem = 17,
-        WORKAREA = 18,
-        NotInUse = 19,
     }
 
     public enum AutomationConditionalType
@@ -699,14 +682,5 @@ namespace ToolControlSystem.Wcf
         BagTagDrawer = 6,
         ChutePickupDoor = 7,
         Frame = 8,
-        DropChute = 9,
-        ToolTagReloadDrawer = 10,
-        DropOffLocker = 11,
-        Other = 12,
-        DropChuteAccess = 13,
-        BagTag = 14,
-        FrameBorder = 15,
-        DropChuteDoor = 16,
-        BagTagDepositChute = 17,
     }
 }

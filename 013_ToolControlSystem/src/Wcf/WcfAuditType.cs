@@ -149,7 +149,7 @@ namespace ToolControlSystem.Wcf
                 case LocationTypes.OpticalToolBox:
                     // Optical toolboxes allow assumed confirmation when labeled and unlabeled
                     // tools are audited together, or when the confirmation flags include Drawer.
-                    return ToolType == AuditToolTypes.LabeledAndUnLabeled || ConfirmationType.HasFlag(AuditConfirmationTypes.Drawer);
+                    return ToolType == AuditToolTypes.None || ConfirmationType.HasFlag(AuditConfirmationTypes.Drawer);
                 case LocationTypes.LockerHub: 
                 case LocationTypes.RotaryTambour: 
                     // For these kinds this gives the same result as IsIndividualToolConfirmation,
@@ -183,7 +183,7 @@ namespace ToolControlSystem.Wcf
                 case LocationTypes.RfidCabinet:
                     // This compares for equality rather than using HasFlag, so a value that
                     // carries Tool together with other bits returns false.
-                    return ToolType != AuditToolTypes.LabeledAndUnLabeled && ConfirmationType == AuditConfirmationTypes.Tool;
+                    return ToolType != AuditToolTypes.None && ConfirmationType == AuditConfirmationTypes.Tool;
                 case LocationTypes.LockerHub: 
                 case LocationTypes.RotaryTambour:
                     return !ConfirmationType.HasFlag(AuditConfirmationTypes.LockerHubGroupedConfirm);

@@ -88,13 +88,13 @@ namespace GuiShared.Device.Tools
 				foreach (var issuedTool in issuedDb.GetListOfIssuedToolsNeedingPastDueStatusSet(pastDueTime))
 				{
 					// The final flag false adds the status; true in the other branches removes it.
-					updateList.Add(new WcfToolStatusUpdate(new WcfToolStatus(issuedTool.ToolId, (int) ToolStatuses.IssuedPastDue, now, (int?)null, issuedTool.EmployeeId, null), null, StatusLogReasons.None, false));
+					updateList.Add(new WcfToolStatusUpdate(new WcfToolStatus(issuedTool.ToolId, (int) ToolStatuses.IssuedPastDue, now, (int?)null, issuedTool.EmployeeId, null), null, StatusLogReasons.Normal, false));
 				}
 
 				//second check for not past due, by time setting, but has past due status
 				foreach (var toolId in issuedDb.GetToolIdsNeedingPastDueStatusCleared(pastDueTime))
 				{
-					updateList.Add(new WcfToolStatusUpdate(new WcfToolStatus(toolId, (int)ToolStatuses.IssuedPastDue, now, (int?)null, null, null), null, StatusLogReasons.None, true));
+					updateList.Add(new WcfToolStatusUpdate(new WcfToolStatus(toolId, (int)ToolStatuses.IssuedPastDue, now, (int?)null, null, null), null, StatusLogReasons.Normal, true));
 				}
 			}
 			else
@@ -103,7 +103,7 @@ namespace GuiShared.Device.Tools
 				var pastDueStatusIds = new WcfToolStatusGetter(dbConnection).FilterByStatusType(ToolStatuses.IssuedPastDue).Select(ts => ts.ToolID);
 				foreach (var toolId in pastDueStatusIds)
 				{
-					updateList.Add(new WcfToolStatusUpdate(new WcfToolStatus(toolId, (int)ToolStatuses.IssuedPastDue, now, (int?)null, null, null), null, StatusLogReasons.None, true));
+					updateList.Add(new WcfToolStatusUpdate(new WcfToolStatus(toolId, (int)ToolStatuses.IssuedPastDue, now, (int?)null, null, null), null, StatusLogReasons.Normal, true));
 				}
 			}
 

@@ -30,7 +30,7 @@ namespace GuiShared.Device.Tools
 				// For example a status applied at 10:00 with 30 minutes expires at 10:30 or later.
 				if (toolStatus.DateApplied.AddMinutes(toolStatus.Data.ExpiresAfterMinutes.Value) <= DateTime.UtcNow)
 				{
-					updateList.Add(new WcfToolStatusUpdate(toolStatus, null, StatusLogReasons.None, true));
+					updateList.Add(new WcfToolStatusUpdate(toolStatus, null, StatusLogReasons.Normal, true));
 				}
 			}
 			// True while some expiring statuses remain, which keeps the retry timer running; with

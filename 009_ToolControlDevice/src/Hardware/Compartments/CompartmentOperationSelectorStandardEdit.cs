@@ -33,23 +33,23 @@ namespace ToolControlDevice.Hardware.Compartments
             {
                 // Drop-off compartments can only be converted back to inventory; other options
                 // below do not apply.
-                case CompartmentTypes.Dropoff:
+                case CompartmentTypes.FlexHub_DropOff:
                 {
                     optionList.Add(new ScreenObjectSelectorDisplay(new ToolControlSystem.DisplayClasses.NameId(1, GUIStrings.Change + " " + GUIStrings.DropOff + " => " + GUIStrings.Inventory), x => {
-                        callback?.Invoke(new CompartmentOperationSelection(null, true, CompartmentTypes.Inventory, false));
+                        callback?.Invoke(new CompartmentOperationSelection(null, true, CompartmentTypes.FlexHub_Inventory, false));
                     }, mDeviceInfo));
                 }
                     break;
-                // Cart and inventory share one option list; the checks inside narrow by type.
-                case CompartmentTypes.Cart:
-                case CompartmentTypes.Inventory:
+                // Tambour bins and locker inventory share one option list; the checks inside narrow by type.
+                case CompartmentTypes.RotaryTambour_Inventory:
+                case CompartmentTypes.FlexHub_Inventory:
                 {
                     // Conversion to drop-off is offered only for inventory compartments and only
-                    // when the device supports them, never for carts.
-                    if (supportsDropOffCompartments && targetCompartment.Type == CompartmentTypes.Inventory)
+                    // when the device supports them, never for tambour bins.
+                    if (supportsDropOffCompartments && targetCompartment.Type == CompartmentTypes.FlexHub_Inventory)
                     {
                         optionList.Add(new ScreenObjectSelectorDisplay(new ToolControlSystem.DisplayClasses.NameId(2, GUIStrings.Change + " " + GUIStrings.Inventory + " => " + GUIStrings.DropOff), x => {
-                            callback?.Invoke(new CompartmentOperationSelection(null, false, CompartmentTypes.Dropoff, false));
+                            callback?.Invoke(new CompartmentOperationSelection(null, false, CompartmentTypes.FlexHub_DropOff, false));
                         }, mDeviceInfo));
                     }
                     optionList.Add(new ScreenObjectSelectorDisplay(new ToolControlSystem.DisplayClasses.NameId(3, GUIStrings.ChangeAssignedInventory), x => {
@@ -62,8 +62,8 @@ namespace ToolControlDevice.Hardware.Compartments
                             callback?.Invoke(new CompartmentOperationSelection(null, false, targetCompartment.Type, false));
                         }, mDeviceInfo));
                     }
-                    // Only cart compartments can be deleted here.
-                    if (targetCompartment.Type == CompartmentTypes.Cart)
+                    // Only tambour bins can be deleted here.
+                    if (targetCompartment.Type == CompartmentTypes.RotaryTambour_Inventory)
                     {
                         optionList.Add(new ScreenObjectSelectorDisplay(new ToolControlSystem.DisplayClasses.NameId(5, GUIStrings.Delete), x => {
                             // Warning text depends on contents: none when empty, one warning when

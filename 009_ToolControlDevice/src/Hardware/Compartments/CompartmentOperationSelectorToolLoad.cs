@@ -53,7 +53,7 @@ namespace ToolControlDevice.Hardware.Compartments
                 {
                     new ScreenObjectSelectorDisplay(GUIStrings.Confirm, () => ExecuteToolHomeTransfer(targetCompartment, newCompartmentInventory, callback), mDeviceInfo),
                     new ScreenObjectSelectorDisplay(GUIStrings.SelectNewValue, () => callback?.Invoke(new CompartmentOperationSelection(new ConditionInfo(ConditionCodes.UserCanceledItemSelection, ConditionLocations.DeviceDisplayLockerHubCompartmentEditProcessVmCompartmentSelected), false,
-                                                                                                                                      CompartmentTypes.Cabinet, false)), mDeviceInfo),
+                                                                                                                                      CompartmentTypes.FlexHub_Inventory, false)), mDeviceInfo),
                 };
                 // The base warning depends on whether the user picked a tool (which loses its
                 // compartment) or a compartment (which already holds an item).

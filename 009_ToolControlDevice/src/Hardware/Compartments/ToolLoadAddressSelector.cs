@@ -47,10 +47,10 @@ namespace ToolControlDevice.Hardware.Compartments
 			{
 				conn.Open();
 				var compartmentList = new WcfCompartmentGetter(conn).GetAll();
-				// Note the name swap: flexhubsAvailable counts empty Standard compartments and
-				// vortexsAvailable counts empty FlexHubTool compartments.
-				flexhubsAvailable = compartmentList.Count(c => c.Type == CompartmentTypes.Standard && !c.ToolID.HasValue);
-				vortexsAvailable = compartmentList.Count(c => c.Type == CompartmentTypes.FlexHubTool && !c.ToolID.HasValue);
+				// flexhubsAvailable counts empty locker compartments and vortexsAvailable counts
+				// empty tambour bins.
+				flexhubsAvailable = compartmentList.Count(c => c.Type == CompartmentTypes.FlexHub_Inventory && !c.ToolID.HasValue);
+				vortexsAvailable = compartmentList.Count(c => c.Type == CompartmentTypes.RotaryTambour_Inventory && !c.ToolID.HasValue);
 				// Counts occupied compartments that support tool inventory, despite the drop-slot
 				// name; zero of these skips the method choice screen.
 				numberOfDropSlotsAvailable = compartmentList.Count(c => c.ToolID.HasValue && c.Type.SupportsToolInventory());

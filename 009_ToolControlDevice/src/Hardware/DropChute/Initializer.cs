@@ -43,7 +43,7 @@ namespace ToolControlDevice.Hardware.DropChute
             mCallback = callback;
 
             // Cabinets without a drop-chute module report OK right away and create no controllers.
-            if (!(mHw?.FxSetup?.SetupInfo.GetListOfModuleItems()?.Any(i => i.ItemType == FxModuleItemTypes.DropChute) == true))
+            if (!(mHw?.FxSetup?.SetupInfo.GetListOfModuleItems()?.Any(i => i.ItemType == FxModuleItemTypes.ChuteDropOffDoor) == true))
             {
                 mCallback?.Invoke(new ConditionInfo(ConditionCodes.Success, ConditionLocations.DropChuteZebraScanner));
                 return;

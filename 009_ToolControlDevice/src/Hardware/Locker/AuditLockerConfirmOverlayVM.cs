@@ -126,18 +126,18 @@ namespace ToolControlDevice.Hardware.Locker {
 
 
         /// <summary>
-        /// Service, Sticker and Issue audits filter on tool flags alone, so they get an empty list.
+        /// Alerted, plain (None) and Issued audits filter on tool flags alone, so they get an empty list.
         /// An unlisted tool type throws rather than letting every tool through.
         /// </summary>
         public static List<int> GetFilterIdMatchList(WcfAuditType auditType, DbConnection dbConnection) {
             switch(auditType.ToolType) {
-                case AuditToolTypes.Service:
-                case AuditToolTypes.Sticker:
-                case AuditToolTypes.Issue:
+                case AuditToolTypes.Alerted:
+                case AuditToolTypes.None:
+                case AuditToolTypes.Issued:
                     return new List<int>(0);
-                case AuditToolTypes.Status:
+                case AuditToolTypes.Statused:
                     return new AuditTypeDb(dbConnection, false).GetStatusTypeIdsForAuditTypeId(auditType.Id);
-                case AuditToolTypes.Maintenance:
+                case AuditToolTypes.Maintenanced:
                     return new AuditTypeDb(dbConnection, false).GetMaintenanceTypeIdsForAuditTypeId(auditType.Id);
                 default:
                     throw new NotImplementedException(auditType.ToolType.ToString());
@@ -145,14 +145,14 @@ namespace ToolControlDevice.Hardware.Locker {
         }
         public static SoundInfo GetAudioPrompt(AuditToolTypes auditToolType) {
             switch(auditToolType) {
-                case AuditToolTypes.Issue:
+                case AuditToolTypes.Issued:
                     return new SoundInfo(SoundFiles.LockerVerifyIssue);
-                case AuditToolTypes.Maintenance:
+                case AuditToolTypes.Maintenanced:
                     return new SoundInfo(SoundFiles.LockerVerifyMaintenance);
-                case AuditToolTypes.Service:
-                case AuditToolTypes.Status:
+                case AuditToolTypes.Alerted:
+                case AuditToolTypes.Statused:
                     return new SoundInfo(SoundFiles.LockerVerifyService);
-                case AuditToolTypes.Sticker:
+                case AuditToolTypes.None:
                     return new SoundInfo(SoundFiles.None); //No sound
                 default:
                     throw new NotImplementedException(auditToolType.ToString());
@@ -165,18 +165,18 @@ namespace ToolControlDevice.Hardware.Locker {
         public static bool ToolsViewFilter(ToolDisplay tool, AuditToolTypes auditToolType, List<int> filterIdMatches) {
             if(tool == null) return false;
             switch(auditToolType) {
-                case AuditToolTypes.Sticker:
-                case AuditToolTypes.Issue:
-                    // Issue and Sticker audits show tools that are issued, plus tools that are not
+                case AuditToolTypes.None:
+                case AuditToolTypes.Issued:
+                    // Issued and plain audits show tools that are issued, plus tools that are not
                     // part of a kit.
                     return tool.IsIssued || !tool.IsInKit;
-                case AuditToolTypes.Service:
+                case AuditToolTypes.Alerted:
                     return tool.IsStatusAlerted;
-                case AuditToolTypes.Status:
+                case AuditToolTypes.Statused:
                     if(filterIdMatches.Count > 0)
                         return tool.ToolStatusesCollection.Any(ts => filterIdMatches.Contains(ts.StatusType.Id));
                     return tool.ToolStatusesCollection.Count > 0;
-                case AuditToolTypes.Maintenance:
+                case AuditToolTypes.Maintenanced:
                     if(filterIdMatches.Count > 0)
                         return tool.ToolMaintenances.Any(ts => filterIdMatches.Contains(ts.MasterMaintenance.MaintenanceTypeId));
                     return tool.ToolMaintenances.Count > 0;

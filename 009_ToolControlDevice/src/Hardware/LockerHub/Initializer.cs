@@ -179,13 +179,13 @@ namespace ToolControlDevice.Hardware.LockerHub
         public bool IsDeliveryCandidate()
         {
             // A module address of zero or less is never a delivery candidate.
-            return Module.ItemType.IsDeliveryCandidate() && Compartment?.Type == CompartmentTypes.Normal && Module.Address > 0;
+            return Module.ItemType.IsDeliveryCandidate() && Compartment?.Type == CompartmentTypes.FlexHub_Inventory && Module.Address > 0;
         }
 
         public bool IsEmptyInventoryCompartment()
         {
-            // An empty inventory compartment is a Normal compartment with no tool assigned.
-            return Compartment != null && Compartment.Type == CompartmentTypes.Normal && !Compartment.ToolID.HasValue;
+            // An empty inventory compartment is a locker inventory compartment with no tool assigned.
+            return Compartment != null && Compartment.Type == CompartmentTypes.FlexHub_Inventory && !Compartment.ToolID.HasValue;
         }
     }
 

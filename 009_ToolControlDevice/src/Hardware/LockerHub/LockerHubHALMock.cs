@@ -147,7 +147,7 @@ namespace ToolControlDevice.Hardware.LockerHub
 
             // The drop-chute mocks are created only when the setup contains a drop-chute door
             // item.
-            bool chuteExists = mFxSetup?.SetupInfo?.ModuleItems?.Any(i => i.ItemType == FxModuleItemTypes.DropChuteDoor) ?? false;
+            bool chuteExists = mFxSetup?.SetupInfo?.ModuleItems?.Any(i => i.ItemType == FxModuleItemTypes.ChuteDropOffDoor) ?? false;
 
             if (chuteExists)
             {

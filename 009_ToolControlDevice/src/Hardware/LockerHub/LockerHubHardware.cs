@@ -37,7 +37,7 @@ namespace ToolControlDevice.Hardware.LockerHub
         /// a missing setup or item list counts as no chute.
         /// </summary>
         public string HwInfo =>
-            this.HardwareLayer.CbiVersion + ((this.FxSetup?.SetupInfo?.GetListOfModuleItems()?.Any<FxModuleItem>((Func<FxModuleItem, bool>) (i => i.ItemType == FxModuleItemTypes.DropChute)) ?? false) ? " with Drop Chute" : string.Empty);
+            this.HardwareLayer.CbiVersion + ((this.FxSetup?.SetupInfo?.GetListOfModuleItems()?.Any<FxModuleItem>((Func<FxModuleItem, bool>) (i => i.ItemType == FxModuleItemTypes.ChuteDropOffDoor)) ?? false) ? " with Drop Chute" : string.Empty);
 
         public IDeviceInfo Info { get; private set; }
 

@@ -232,7 +232,7 @@ namespace ToolControlDevice.Hardware.Toolbox
                                 var reason = StatusLogReasons.NotSelected;
                                 if (det.NotConfirmedReturnForOtherUser)
                                 {
-                                    reason = StatusLogReasons.ReturnOtherUserTool;
+                                    reason = StatusLogReasons.NotConfirmedReturnForOtherUser;
                                 }
                                 else if (det.MultipleOptionsNotSelected)
                                 {
@@ -531,7 +531,7 @@ namespace ToolControlDevice.Hardware.Toolbox
                     else
                     {
                         // Declining leaves the tool unconfirmed and flagged. Finalize later
-                        // records it as NeedsConfirm with the ReturnOtherUserTool reason.
+                        // records it as NeedsConfirm with the NotConfirmedReturnForOtherUser reason.
                         tool.Confirmed = false;
                         tool.OtherUserToolReConfirm = true;
                         tool.NotConfirmedReturnForOtherUser = true;

@@ -203,13 +203,13 @@ namespace ToolControlDevice.Hardware.Toolbox
         }
 
         /// <summary>
-        /// Every operating-mode change resets the training step to AllTools, including a change
+        /// Every operating-mode change resets the training step to Absent, including a change
         /// away from training mode.
         /// </summary>
         private void OnChangeDeviceOperatingModeEvent(DeviceOperatingModes newMode)
         {
             IsTrainingMode = newMode == DeviceOperatingModes.DrawerTraining;
-            TrainingModeStep = DrawerSignatureCollectionModes.AllTools;
+            TrainingModeStep = DrawerSignatureCollectionModes.Absent;
         }
 
         private void OnDrawerSignatureCollectionModeEvent(DrawerSignatureCollectionModes newMode)
@@ -1001,21 +1001,20 @@ namespace ToolControlDevice.Hardware.Toolbox
         }
 
         /// <summary>
-        /// Training signatures depend on the current collection step. OnlyKits asks for the full
-        /// signature only for items that are not pallets.
+        /// Training signatures depend on the current collection step. EmptyPallets asks for the
+        /// absent signature only for items that are not pallets.
         /// </summary>
         private List<SignatureData> GetTrainingModeSignatureData(ToolDetectDataDisplay tdd)
         {
             switch (mTrainingModeStep)
             {
-                case DrawerSignatureCollectionModes.AllTools:
-                case DrawerSignatureCollectionModes.KitsWithoutChildren:
+                case DrawerSignatureCollectionModes.Absent:
                     return tdd.GetIdealTrainingSignature(true);
                     
-                case DrawerSignatureCollectionModes.OnlyTools:
+                case DrawerSignatureCollectionModes.Present:
                     return tdd.GetIdealTrainingSignature(false);
 
-                case DrawerSignatureCollectionModes.OnlyKits:
+                case DrawerSignatureCollectionModes.EmptyPallets:
                     return tdd.GetIdealTrainingSignature(!tdd.mDetectData.IsPallet);
                     
                 default:

@@ -45,12 +45,12 @@ namespace ToolControlDevice.OverlayControls.Menu
 			: base(info, GUIStrings.MainMenu, finishedCallback)
 		{
 			// Inventory is offered only when the hardware layer reports support for it; it opens
-			// the list with the AllIn filter mode already active.
+			// the list with no filter mode preactivated.
 			if (info.HardwareLayer.SupportsInventory)
 			{
 				mMenuOptionsCollection.Add(new MainMenuItem(
 					GUIStrings.Inventory,
-					() => info.HardwareLayer.ToolListManager.ShowInventoryCommand.Execute(FilterInventoryPreActivateModes.AllIn),
+					() => info.HardwareLayer.ToolListManager.ShowInventoryCommand.Execute(FilterInventoryPreActivateModes.NoFilter),
 					ConditionLocations.MainMenu_Standard, info));
 			}
 			// Device status only makes sense with a device database. A device with no ToolId

@@ -335,7 +335,7 @@ namespace ToolControlGUI.Locations.Templates
             }
 
             LocationGenericGuiUpdater updater = new LocationGenericGuiUpdater(new WcfLocationGeneric(createId, NewChildName,
-                LocationGenericTypes.LGT_NEED_TO_FILL_IN_LATER_TYPE));
+                LocationGenericTypes.LocationTemplate));
             // Validation runs before sending, and the name box is cleared only after both calls
             // return.
             updater.ValidateUpdate(Info);

@@ -197,10 +197,10 @@ namespace ToolControlGUI.Locations.WorkLocations
         {
             switch (uiOption)
             {
-                case WorkOrderUiOptions.NoWorkOrderEntry:
+                case WorkOrderUiOptions.ScanProgressBar:
                     return false;
-                case WorkOrderUiOptions.WorkOrderEntry:
-                case WorkOrderUiOptions.WorkAndAddonWorkOrderEnty:
+                case WorkOrderUiOptions.TouchScreen10Key:
+                case WorkOrderUiOptions.TouchScreenFull:
                     return true;
                 default:
                     throw new NotImplementedException(uiOption.ToString());

@@ -113,20 +113,20 @@ namespace ToolControlGUI.Locations.WorkLocations
                 {
                     switch (config.WorkLocationPromptOptions)
                     {
-                        case WorkLocationPromptOptions.Default: promptExpected = selectableWorkLocationsExist = locTreeDb.ValidWorkLocationCheck(mEmployee.Id);
+                        case WorkLocationPromptOptions.WhenAssigned: promptExpected = selectableWorkLocationsExist = locTreeDb.ValidWorkLocationCheck(mEmployee.Id);
                             break;
-                        case WorkLocationPromptOptions.WhenConnectedDevLocIsTemplateAncestor: promptExpected = selectableWorkLocationsExist = locTreeDb.ValidWorkLocationCheck_Local(mEmployee.Id, mInitialLocationId);
+                        case WorkLocationPromptOptions.WhenAssignedLocalOnly: promptExpected = selectableWorkLocationsExist = locTreeDb.ValidWorkLocationCheck_Local(mEmployee.Id, mInitialLocationId);
                             break;
-                        case WorkLocationPromptOptions.WhenTemplateAssignedAndTreeHasAlternatesOrWorkOrder: selectableWorkLocationsExist = selectableWorkLocationsExist = locTreeDb.ValidWorkLocationCheck(mEmployee.Id);
+                        case WorkLocationPromptOptions.AlwaysPrompt: selectableWorkLocationsExist = selectableWorkLocationsExist = locTreeDb.ValidWorkLocationCheck(mEmployee.Id);
                             // With work order entry enabled and no selectable locations, the
                             // location prompt is skipped and the flow goes straight to the work
                             // order scan below.
                             promptExpected = !workOrderEntryEnabled || selectableWorkLocationsExist;
                             break;
-                        case WorkLocationPromptOptions.WhenTemplateAssignedAndTemplateHasAlternatesOrWorkOrder: selectableWorkLocationsExist = locTreeDb.ValidWorkLocationCheck_Local(mEmployee.Id, mInitialLocationId);
+                        case WorkLocationPromptOptions.AlwaysPromptLocalOnly: selectableWorkLocationsExist = locTreeDb.ValidWorkLocationCheck_Local(mEmployee.Id, mInitialLocationId);
                             promptExpected = !workOrderEntryEnabled || selectableWorkLocationsExist;
                             break;
-                        case WorkLocationPromptOptions.Never: promptExpected = false;
+                        case WorkLocationPromptOptions.NeverPrompt: promptExpected = false;
                             break;
                         default: promptExpected = selectableWorkLocationsExist = locTreeDb.ValidWorkLocationCheck(mEmployee.Id);
                             break;

@@ -26,14 +26,14 @@ namespace ToolControlGUI.Locations.WorkLocations
         {
             switch (uiOptions)
             {
-                case WorkOrderUiOptions.ScanOnly:
+                case WorkOrderUiOptions.ScanProgressBar:
                     new UserScanRequestVM(LocalizedText.GUIStrings.ScanWorkOrder,
                         x => callback(x),
                         info,
                         validator: x => WorkOrderValidator.IsValidWorkOrderScan(x, info)
                         ).Launch();
                     break;
-                case WorkOrderUiOptions.ScanAndKeyboardNumeric:
+                case WorkOrderUiOptions.TouchScreen10Key:
                     // The first validator checks the whole text and rejects empty input; the
                     // second checks per character and allows empty so the field can be cleared
                     // while typing.
@@ -43,7 +43,7 @@ namespace ToolControlGUI.Locations.WorkLocations
                         inactivityTimeoutSeconds: 15
                         ).Launch();
                     break;
-                case WorkOrderUiOptions.ScanAndKeyboardAll:
+                case WorkOrderUiOptions.TouchScreenFull:
                     new WorkOrderTouchScreenKeyboardOverlayVM(info, TouchScreenKeyboardKeySets.FullKeyboard, uiOptions, callback,
                         IsNotBlankValidator, null,
                         inactivityTimeoutSeconds: 15
@@ -90,7 +90,7 @@ namespace ToolControlGUI.Locations.WorkLocations
             if (workOrderTrimmed.Length > Database.Update.EventLogDb.WORK_ORDER_MAX_LENGTH)
                 return new ValidationError(-1, ValidationErrorTypes.DataTooLarge, FieldTypes.WorkOrder, workOrderTrimmed);
 
-            if (uiOption == WorkOrderUiOptions.ScanAndKeyboardNumeric && !workOrderTrimmed.All(c => char.IsDigit(c)))
+            if (uiOption == WorkOrderUiOptions.TouchScreen10Key && !workOrderTrimmed.All(c => char.IsDigit(c)))
             {
                 return new ValidationError(-1, ValidationErrorTypes.InvalidValue, FieldTypes.WorkOrder, workOrderTrimmed,
                     LocalizedText.GUIStrings.ValueMustBePositiveNumber);

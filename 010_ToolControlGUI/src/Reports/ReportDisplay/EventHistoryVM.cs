@@ -551,7 +551,7 @@ namespace ToolControlGUI.Reports.ReportDisplay
                     var sessionInfo = GetSessionInfo(eventLogIds);
                     if (sessionInfo?.FilesAvailable?.Contains(FileTypes.EmployeeSignature) == true)
                     {
-                        options.Add(new EmployeeSignatureHotLinkOption(HotLinkMenuGroupTypes.MultiSelectOptions,
+                        options.Add(new EmployeeSignatureHotLinkOption(HotLinkMenuGroupTypes.JumpLink,
                             eventLogIds.Items[EventHistoryReport.EventLogIds.EventLogIdColumns.SessionID],
                                 (int)eventLogIds.Items[EventHistoryReport.EventLogIds.EventLogIdColumns.ActionID].Value,
                                     eventLogIds.Items[EventHistoryReport.EventLogIds.EventLogIdColumns.DeviceID],

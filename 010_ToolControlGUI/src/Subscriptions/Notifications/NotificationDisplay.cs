@@ -86,15 +86,15 @@ namespace ToolControlGUI.Subscriptions.Notifications
             {
                 if (OriginalNotification.DestEmployeeId != null)
                 {
-                    list.Add(new HotLinkOption(HotLinkMenuGroupTypes.Standard, HotLinkObjectTypes.Employee, (int)OriginalNotification.DestEmployeeId));
+                    list.Add(new HotLinkOption(HotLinkMenuGroupTypes.JumpLink, HotLinkObjectTypes.Employee, (int)OriginalNotification.DestEmployeeId));
                 }
                 if (OriginalNotification.DestGroupId != null)
                 {
-                    list.Add(new HotLinkOption(HotLinkMenuGroupTypes.Standard, HotLinkObjectTypes.Group, (int)OriginalNotification.DestGroupId));
+                    list.Add(new HotLinkOption(HotLinkMenuGroupTypes.JumpLink, HotLinkObjectTypes.Group, (int)OriginalNotification.DestGroupId));
                 }
                 // The location link is always added, after any employee or group links, so it
                 // comes last in the menu.
-                list.Add(new LocationHotLinkOption(HotLinkMenuGroupTypes.Standard, OriginalNotification.SourceLocationId, OriginalNotification.SourceLocationId));
+                list.Add(new LocationHotLinkOption(HotLinkMenuGroupTypes.JumpLink, OriginalNotification.SourceLocationId, OriginalNotification.SourceLocationId));
             }
             return list;
         }

@@ -174,19 +174,19 @@ namespace ToolControlGUI.Subscriptions.ScheduledReports
 			{
 				if (OriginalReport.DestEmployeeId != null)
 				{
-					hlos.Add(new HotLinkOption(HotLinkMenuGroupTypes.Display,
-						HotLinkObjectTypes.Employees, OriginalReport.DestEmployeeId.Value,
+					hlos.Add(new HotLinkOption(HotLinkMenuGroupTypes.JumpLink,
+						HotLinkObjectTypes.Employee, OriginalReport.DestEmployeeId.Value,
 						-1));
 				}
 
 				if (OriginalReport.DestGroupId != null)
 				{
-					hlos.Add(new HotLinkOption(HotLinkMenuGroupTypes.Display,
-						HotLinkObjectTypes.Groups, OriginalReport.DestGroupId.Value,
+					hlos.Add(new HotLinkOption(HotLinkMenuGroupTypes.JumpLink,
+						HotLinkObjectTypes.Group, OriginalReport.DestGroupId.Value,
 						-1));
 				}
 
-				hlos.Add(new LocationHotLinkOption(HotLinkMenuGroupTypes.Display, OriginalReport.LocationId,
+				hlos.Add(new LocationHotLinkOption(HotLinkMenuGroupTypes.JumpLink, OriginalReport.LocationId,
 					OriginalReport.LocationId));
 			}
 

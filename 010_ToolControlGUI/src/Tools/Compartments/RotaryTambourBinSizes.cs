@@ -5,7 +5,6 @@ namespace ToolControlGUI.Tools.Compartments
     /// </summary>
     public enum RotaryTambourBinSizes
     {
-        ExtraLarge, Large, Medium, Small, TriangleFiller,
-        PendingXl, DoubleDeep
+        ExtraLarge, Large, Medium, Small, TriangleFiller
     }
 }

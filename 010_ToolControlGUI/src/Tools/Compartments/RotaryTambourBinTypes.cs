@@ -6,6 +6,6 @@ namespace ToolControlGUI.Tools.Compartments
     public enum RotaryTambourBinTypes
     {
         EmptyBin, AssignedTool, FreeSpace, Reserved, XlBackHalf, DropOff, NewOrSelected,
-        Shelf, Lcp, SliderToolBoard, StandardSubCompartment, SliderStorage
+        Lcp, SliderToolBoard, StandardSubCompartment, SliderStorage
     }
 }

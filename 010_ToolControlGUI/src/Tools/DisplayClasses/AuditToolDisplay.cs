@@ -60,7 +60,7 @@ namespace ToolControlGUI.Tools.DisplayClasses
         {
             get
             {
-                // For kit audits the tool's status text is shown, and for calibration audits one
+                // For kit audits the tool's status text is shown, and for maintenance audits one
                 // line per maintenance with its due date. All other audit types use the issued
                 // description.
                 switch (mAuditType.ToolType)
@@ -68,7 +68,7 @@ namespace ToolControlGUI.Tools.DisplayClasses
                     case AuditToolTypes.KitTotalize:
                     case AuditToolTypes.KitNoCount:
                         return mToolDisplay.StatusDescriptionString;
-                    case AuditToolTypes.Calibration:
+                    case AuditToolTypes.Maintenanced:
                         // With no maintenances, this joins to an empty string rather than falling
                         // back to the issued description.
                         return string.Join("\n", mToolDisplay.ToolMaintenances

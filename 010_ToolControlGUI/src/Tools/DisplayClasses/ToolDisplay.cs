@@ -580,7 +580,7 @@ namespace ToolControlGUI.Tools.DisplayClasses
             List<HotLinkOption> options = new List<HotLinkOption>();
             if (isSingleSelection)
             {
-                options.Add(new HotLinkOption(HotLinkMenuGroupTypes.HotLinks, HotLinkObjectTypes.Tool, Id, HomeLocation?.Id ?? -1));
+                options.Add(new HotLinkOption(HotLinkMenuGroupTypes.JumpLink, HotLinkObjectTypes.Tool, Id, HomeLocation?.Id ?? -1));
                 options.Add(new HotLinkOption(HotLinkMenuGroupTypes.Logs, HotLinkObjectTypes.Tool, Id, HomeLocation?.Id ?? -1));
                 // Manual and user-input logging options need an issued record and a tool that is
                 // not deactivated.
@@ -601,16 +601,16 @@ namespace ToolControlGUI.Tools.DisplayClasses
                 }
                 if (HomeLocation != null)
                 {
-                    options.Add(new LocationHotLinkOption(HotLinkMenuGroupTypes.HotLinks, HomeLocation.Id, HomeLocation.Id));
+                    options.Add(new LocationHotLinkOption(HotLinkMenuGroupTypes.JumpLink, HomeLocation.Id, HomeLocation.Id));
                 }
                 // A separate location link is added when the tool sits away from home.
                 if ((ToolInfo != null) && (HomeLocation?.Id != ToolInfo.DeviceLocationID))
                 {
-                    options.Add(new LocationHotLinkOption(HotLinkMenuGroupTypes.HotLinks, ToolInfo.DeviceLocationID, ToolInfo.DeviceLocationID));
+                    options.Add(new LocationHotLinkOption(HotLinkMenuGroupTypes.JumpLink, ToolInfo.DeviceLocationID, ToolInfo.DeviceLocationID));
                 }
                 if (ToolInfo?.ParentToolID > 0)
                 {
-                    options.Add(new HotLinkOption(HotLinkMenuGroupTypes.HotLinks, HotLinkObjectTypes.Tool, ToolInfo.ParentToolID.Value, HomeLocation.Id));
+                    options.Add(new HotLinkOption(HotLinkMenuGroupTypes.JumpLink, HotLinkObjectTypes.Tool, ToolInfo.ParentToolID.Value, HomeLocation.Id));
                 }
             }
             return options;

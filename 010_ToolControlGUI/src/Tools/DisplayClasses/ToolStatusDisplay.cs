@@ -260,7 +260,7 @@ namespace ToolControlGUI.Tools.DisplayClasses
                                         WcfStatusType statusType,
                                         WcfEmployee employee,
                                         bool adding = false,
-                                        StatusLogReasons reason = StatusLogReasons.NotSupplied)
+                                        StatusLogReasons reason = StatusLogReasons.Normal)
         {
             LogReason = reason;
             ToolStatus = toolStatus;
@@ -290,7 +290,7 @@ namespace ToolControlGUI.Tools.DisplayClasses
 
         public ToolStatusDisplay(WcfToolStatusDisplay toolStatusDisplay, 
                                      bool adding = false,
-                                     StatusLogReasons reason = StatusLogReasons.NotSupplied)
+                                     StatusLogReasons reason = StatusLogReasons.Normal)
             : this(toolStatusDisplay.ToolStatus, toolStatusDisplay.StatusType, toolStatusDisplay.Employee, adding, reason)
         {
         }
@@ -452,7 +452,7 @@ namespace ToolControlGUI.Tools.DisplayClasses
                                                            Action<ToolStatusDisplay> statusChangeCallback,
                                                            WcfEmployee emp = null,
                                                            int? info = null,
-                                                           StatusLogReasons reason = StatusLogReasons.NotSupplied)
+                                                           StatusLogReasons reason = StatusLogReasons.Normal)
         {
             var statusDisplay = statuses.Get(statusType);
             if (statusDisplay == null)

@@ -5,7 +5,6 @@ namespace ToolControlGUI.Tools.Filters
     /// </summary>
     public enum FilterInventoryPreActivateModes
     {
-        NoFilter, Alerts, IssuedTools, IssuedConsumables, ManagedOutOfBox, NeedsVerifyOrConfirm, ShowAllToolStatuses, ShowDeviceStatus,
-        NoUser, AllIn, AllModes, ShowAll
+        NoFilter, Alerts, IssuedTools, IssuedConsumables, ManagedOutOfBox, NeedsVerifyOrConfirm, ShowAllToolStatuses, ShowDeviceStatus
     }
 }

@@ -37,7 +37,7 @@ namespace ToolControlGUI.Tools.Importer
             mDeviceLocation = new WcfLocationGetter( dbConnectionCtorOnly, null, null ).GetByPrimaryKey( mDeviceLocationId );
             var locationTreeDb = new LocationTreeDb( dbConnectionCtorOnly );
             mDeviceLocationChildren = locationTreeDb.GetLocationTreeDisplay( mDeviceLocationId, false );
-            mLocationGenerics = new LocationGenericDb( dbConnectionCtorOnly, false ).GetListOfAll( LocationGenericTypes.LocationGeneric );
+            mLocationGenerics = new LocationGenericDb( dbConnectionCtorOnly, false ).GetListOfAll( LocationGenericTypes.ToolParentChild );
             mCanAddLocations = createWithoutPrompts 
                             || locationTreeDb.PermissionCheck( info.CurrentEmployee.Id, mDeviceLocationId, Permissions.CreateLocation | Permissions.TransferBetweenAssignedLocations | Permissions.EditLocation );                            
             mCanAddLocationGenerics = createWithoutPrompts 
@@ -125,7 +125,7 @@ namespace ToolControlGUI.Tools.Importer
                     , LocalizedText.GUIStrings.Location, () => mCreateAllLocations = true, mCanAddLocationGenerics
                     , ( item ) =>
                         {
-                            var guiUpdater = new LocationGenericGuiUpdater( new WcfLocationGeneric( -1, item, LocationGenericTypes.LocationGeneric ) );
+                            var guiUpdater = new LocationGenericGuiUpdater( new WcfLocationGeneric( -1, item, LocationGenericTypes.ToolParentChild ) );
                             guiUpdater.Execute( mInfo );
                             return guiUpdater.Update;
                         }, ConditionLocations.Errors_Import_Record_Add_LocationGenericse_Separate );

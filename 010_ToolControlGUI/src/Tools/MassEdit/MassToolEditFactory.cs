@@ -24,7 +24,7 @@ namespace ToolControlGUI.Tools.MassEdit
          {
             // Only the first target is inspected, so a request must hold targets of one object
             // kind; an empty target list throws here.
-            case HotLinkMenuGroupTypes.CaseModify:
+            case HotLinkMenuGroupTypes.Scrap:
                // A first target that is not a HotLinkOption yields null and falls through to
                // NotImplementedException.
                switch ((editRequest.EditTargets[0] as HotLinkOption)?.ObjectType)
@@ -45,13 +45,13 @@ namespace ToolControlGUI.Tools.MassEdit
                // Reached for an object kind with no scrap handler, unlike the explicit rejections
                // below.
                throw new NotImplementedException(editRequest.EditType.ToString());
-            case HotLinkMenuGroupTypes.StatusUpdate:
+            case HotLinkMenuGroupTypes.ClearStatus:
                return new MassToolStatusUpdateVM(editRequest, info, localDeviceId);
-            case HotLinkMenuGroupTypes.Homelocation:
+            case HotLinkMenuGroupTypes.TransferHomeLocation:
                return new MassMoveHomeLocationVM(editRequest, info, localDeviceId);
-            case HotLinkMenuGroupTypes.Deliver:
+            case HotLinkMenuGroupTypes.DeliverTo:
                return new MassToolDeliveryVM(editRequest, info, localDeviceId);
-            case HotLinkMenuGroupTypes.Complete:
+            case HotLinkMenuGroupTypes.CompleteProcess:
                return new MassCompleteProcessVM(editRequest, info, localDeviceId);
             case HotLinkMenuGroupTypes.PrintTag:
                return new MassToolPrintTagsVM(editRequest, info, localDeviceId);
@@ -66,10 +66,7 @@ namespace ToolControlGUI.Tools.MassEdit
                      return new MassAddMasterToolsToCategoryVM(editRequest, info);
                }
                throw new NotImplementedException(editRequest.EditType.ToString());
-            // These edit types are known but have no bulk handler.
-            case HotLinkMenuGroupTypes.UpdateStatus:
-            case HotLinkMenuGroupTypes.DefaultProcess:
-            case HotLinkMenuGroupTypes.Security:
+            // Edit types without a bulk handler.
             default:
                throw new NotSupportedException(editRequest.EditType.ToString());
          }

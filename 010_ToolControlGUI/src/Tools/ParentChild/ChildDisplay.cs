@@ -187,7 +187,7 @@ namespace ToolControlGUI.Tools.ParentChild
             // The plain tool link appears only for a single selection. The log link is added
             // whenever a tool is assigned.
             if (isSingleSelection)
-                items.Add(new HotLinkOption(HotLinkMenuGroupTypes.None, HotLinkObjectTypes.Tool, ToolInfo.ID, ToolInfo.HomeLocationID));
+                items.Add(new HotLinkOption(HotLinkMenuGroupTypes.JumpLink, HotLinkObjectTypes.Tool, ToolInfo.ID, ToolInfo.HomeLocationID));
 
             items.Add(new HotLinkOption(HotLinkMenuGroupTypes.Log, HotLinkObjectTypes.Tool, ToolInfo.ID, ToolInfo.HomeLocationID));
 

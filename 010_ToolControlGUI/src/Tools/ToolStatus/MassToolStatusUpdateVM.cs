@@ -52,7 +52,7 @@ namespace ToolControlGUI.Tools.ToolStatus
             // current employee.
             return new MassEditItem<WcfToolChangeUpdate>(homeLocationId, deviceLocationId, new WcfToolChangeUpdate(target.Id, null, null, new WcfToolStatusUpdate[]
             {
-                new WcfToolStatusUpdate(new WcfToolStatus(target.Id, mEditRequest.EditId, default(System.DateTime), (int?)null, null, null), mInfo.CurrentEmployee.Id, StatusLogReasons.None, true)
+                new WcfToolStatusUpdate(new WcfToolStatus(target.Id, mEditRequest.EditId, default(System.DateTime), (int?)null, null, null), mInfo.CurrentEmployee.Id, StatusLogReasons.Normal, true)
             }));
         }
 

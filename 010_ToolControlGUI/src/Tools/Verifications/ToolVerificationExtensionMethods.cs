@@ -36,6 +36,11 @@ namespace ToolControlGUI.Tools.Verifications
 								return IsVerificationBeingIssuedCandidate(t);
 							case VerificationType.BeingReturned:
 								return IsVerificationBeingReturnedCandidate(t);
+							// A master tool names only issue and return verifications, so no tool
+							// has a location or usage verification to ask for.
+							case VerificationType.Location:
+							case VerificationType.Usage:
+								return false;
 						}
 						// A VerificationType with no case above throws here, so adding a type
 						// needs a new case.

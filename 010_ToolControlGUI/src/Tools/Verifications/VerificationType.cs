@@ -6,6 +6,6 @@ namespace ToolControlGUI.Tools.Verifications
     public enum VerificationType
     {
         Preverify_Return, BeingIssued, BeingReturned, PreviouslyDeclined_Issue, PreviouslyDeclined_Return,
-        Location, Usage, None
+        Location, Usage
     }
 }

@@ -51,7 +51,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Audit
                     }
                     //If audit doesn't involve only certain tools, then this compartment counts as one that needs to be audited
                     //This check also covers inventory compartments as they always need to be audited
-                    if (audit.ToolType == AuditToolTypes.AllTools || (audit.ToolType == AuditToolTypes.Audit && compartment.Type.SupportsToolInventory()))
+                    if (audit.ToolType == AuditToolTypes.None)
                     {
                         compartmentsNeedingAudits.Add(compartment);
                         break; //Break out of ToolAudits forEach and move on to the next Compartment

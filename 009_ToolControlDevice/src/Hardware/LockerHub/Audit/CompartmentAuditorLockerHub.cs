@@ -59,17 +59,17 @@ namespace ToolControlDevice.Hardware.LockerHub.Audit
                                         return false;
                                     }
                                     return true;
-                                // Close failures and a non-empty compartment keep monitoring so
-                                // the user can resolve them; no callback is made yet.
-                                case FxDoorOperationCancelReasons.DrawerFailedToClose:
-                                case FxDoorOperationCancelReasons.DrawerFailedToCloseTimeout:
-                                case FxDoorOperationCancelReasons.CompartmentNotEmpty:
+                                // Reopen, cancel and assume are handled by the audit view model and
+                                // keep monitoring until the door closes; no callback is made yet.
+                                case FxDoorOperationCancelReasons.ReopenDoors:
+                                case FxDoorOperationCancelReasons.CancelProcess:
+                                case FxDoorOperationCancelReasons.Assume:
                                     return true;
-                                // Failures to start opening or closing, or an open timeout, end
-                                // the audit and pass the reported condition back.
-                                case FxDoorOperationCancelReasons.FailToStartOpen:
-                                case FxDoorOperationCancelReasons.FailToStartClose:
-                                case FxDoorOperationCancelReasons.DrawerTimedOutOpen:
+                                // A failed, jammed or blocked door ends the audit and passes the
+                                // reported condition back.
+                                case FxDoorOperationCancelReasons.Door_Failed:
+                                case FxDoorOperationCancelReasons.Door_Jammed:
+                                case FxDoorOperationCancelReasons.Door_Prop_Blocked:
                                     callback?.Invoke(new ConditionInfo(update.UserReportedCondition, ConditionLocations.Csi30SUnknownException));
                                     return false;
                                 default:

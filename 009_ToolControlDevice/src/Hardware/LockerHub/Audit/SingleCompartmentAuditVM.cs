@@ -254,7 +254,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Audit
             {
                 // Compartmental audits are compared by equality, while the other tool types are
                 // tested with HasFlag.
-                if (auditItem.AuditType.ToolType == AuditToolTypes.CompartmentalAudit)
+                if (auditItem.AuditType.ToolType == AuditToolTypes.None)
                 {
                     matchingAuditList.Add(auditItem);
                 }
@@ -292,7 +292,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Audit
             {
                 // The tag scan is requested only when the tool has a non-empty tag. Otherwise no
                 // scan could match.
-                if (mAuditList.Any(a => a.AuditType.ConfirmationType.HasFlag(AuditConfirmationTypes.TagScan)) &&
+                if (mAuditList.Any(a => a.AuditType.ConfirmationType.HasFlag(AuditConfirmationTypes.LockerHubTagConfirmWhenOpened)) &&
                     !string.IsNullOrEmpty(ToolChangeVM.SelectedToolDisplay.ToolInfo.Tag))
                 {
                     mTagConfirmExpectedToolId = ToolChangeVM.SelectedToolDisplay.Id;
@@ -309,10 +309,10 @@ namespace ToolControlDevice.Hardware.LockerHub.Audit
                         true);
                 }
 
-                if (mAuditList.Any(a => a.AuditType.ConfirmationType.HasFlag(AuditConfirmationTypes.VerifyCompletion)))
+                if (mAuditList.Any(a => a.AuditType.ConfirmationType.HasFlag(AuditConfirmationTypes.LockerHubVerifyWhenOpened)))
                 {
                     List<VerificationRequest> verificationRequests = new List<VerificationRequest>();
-                    VerificationType verificationType = VerificationType.None;
+                    VerificationType verificationType = default; // no type yet; the flags below are OR-ed in
                     bool usesVerification = false;
 
                     if (ToolChangeVM.SelectedToolDisplay.MasterTool.IssueVerify.HasValue)
@@ -525,12 +525,11 @@ namespace ToolControlDevice.Hardware.LockerHub.Audit
 
             // The tab is chosen to match the audit's tool type, with the issued tab as the
             // fallback.
-            if (CurrentAuditType.ToolType.HasFlag(AuditToolTypes.QuantityChestInventoryAudit) ||
-                CurrentAuditType.ToolType.HasFlag(AuditToolTypes.ChestInventoryAudit))
+            if (CurrentAuditType.ToolType.HasFlag(AuditToolTypes.Statused))
             {
                 ToolChangeVM.StatusTabSelected = true;
             }
-            else if (CurrentAuditType.ToolType.HasFlag(AuditToolTypes.MaintenanceInventoryAudit))
+            else if (CurrentAuditType.ToolType.HasFlag(AuditToolTypes.Maintenanced))
             {
                 ToolChangeVM.MaintenanceTabSelected = true;
             }

@@ -34,10 +34,10 @@ namespace ToolControlDevice.Hardware.LockerHub.Audit
             using var connection = DalFactory.GetDbConnection(deviceInfo.DbConnectionString);
             connection.Open();
             var statusTypeDb = new AuditTypesStatusTypesDb(connection);
-            mStatusDictionary = auditList.Where(a => a.ToolType.HasFlag(AuditToolTypes.Status)).ToDictionary(a => a.Id, a => statusTypeDb.GetStatusTypesForAuditType(a.Id));
+            mStatusDictionary = auditList.Where(a => a.ToolType.HasFlag(AuditToolTypes.Statused)).ToDictionary(a => a.Id, a => statusTypeDb.GetStatusTypesForAuditType(a.Id));
 
             var maintTypeDb = new AuditTypesMaintenanceTypesDb(connection);
-            mMaintenanceDictionary = auditList.Where(a => a.ToolType.HasFlag(AuditToolTypes.Maintenance)).ToDictionary(a => a.Id, a => maintTypeDb.GetMaintenanceTypesForAuditType(a.Id));
+            mMaintenanceDictionary = auditList.Where(a => a.ToolType.HasFlag(AuditToolTypes.Maintenanced)).ToDictionary(a => a.Id, a => maintTypeDb.GetMaintenanceTypesForAuditType(a.Id));
         }
 
         public void SetAuditTypeForCheck(WcfAuditType auditType)
@@ -47,11 +47,11 @@ namespace ToolControlDevice.Hardware.LockerHub.Audit
             if (mAuditType?.Id != auditType.Id)
             {
                 mAuditType = auditType;
-                if (mAuditType.ToolType.HasFlag(AuditToolTypes.Status))
+                if (mAuditType.ToolType.HasFlag(AuditToolTypes.Statused))
                 {
                     mFilteredStatusIds = mStatusDictionary[mAuditType.Id];
                 }
-                if (auditType.ToolType.HasFlag(AuditToolTypes.Maintenance))
+                if (auditType.ToolType.HasFlag(AuditToolTypes.Maintenanced))
                 {
                     mFilteredMaintenanceTypeIds = mMaintenanceDictionary[mAuditType.Id];
                 }
@@ -78,29 +78,28 @@ namespace ToolControlDevice.Hardware.LockerHub.Audit
             else if (tool == null)
             {
                 // An empty compartment matches only audits that cover every compartment.
-                return mAuditType.ToolType == AuditToolTypes.AllTools || mAuditType.ToolType == AuditToolTypes.Audit;
+                return mAuditType.ToolType == AuditToolTypes.None;
             }
             // A tool not placed in a compartment never matches.
             if (tool.CompartmentInfo == null)
             {
                 return false;
             }
-            // Uses HasFlag for Audit, so any combined type containing Audit matches every tool;
-            // AllTools is compared exactly.
-            if (mAuditType.ToolType == AuditToolTypes.AllTools || mAuditType.ToolType.HasFlag(AuditToolTypes.Audit))
+            // A plain audit (no tool type) matches every tool.
+            if (mAuditType.ToolType == AuditToolTypes.None)
             {
                 return true;
             }
             // An alerted status matches Expired audits before any status or maintenance filtering
             // is applied.
-            if (mAuditType.ToolType.HasFlag(AuditToolTypes.Expired) && tool.IsStatusAlerted)
+            if (mAuditType.ToolType.HasFlag(AuditToolTypes.Alerted) && tool.IsStatusAlerted)
             {
                 return true;
             }
             //When match a Tool to an Audit based on its Status, we need to check if that specific Audit supports Tools
             //with the matching Statuses.  If the Audit doesn't contain any mFilteredStatusIds, then it supports all
             //Statuses and the Tool matches
-            if (mAuditType.ToolType.HasFlag(AuditToolTypes.Status))
+            if (mAuditType.ToolType.HasFlag(AuditToolTypes.Statused))
             {
                 //If mFilteredStatusIds exists, we need to check if the Audit contains any of the Tool's Status Ids.
                 if (mFilteredStatusIds.Count > 0)
@@ -117,7 +116,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Audit
                 }
             }
             //Similar Status check above, but based on Maintenance Types
-            if (mAuditType.ToolType.HasFlag(AuditToolTypes.Maintenance))
+            if (mAuditType.ToolType.HasFlag(AuditToolTypes.Maintenanced))
             {
                 // An empty filter means any maintenance type matches, so the tool only needs at
                 // least one maintenance record.

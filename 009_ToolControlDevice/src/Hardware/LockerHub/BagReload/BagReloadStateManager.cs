@@ -44,7 +44,7 @@ namespace ToolControlDevice.Hardware.LockerHub.BagReload
 		private void OpenBagDoorAndWaitForDoorClose()
 		{
 			var hardwareLayer = mInfo.HardwareLayer.HardwareInterface as ILockerHubMainHw;
-			var bagTagDrawer = hardwareLayer?.FxSetup.FilterModuleItemsByType(FxModuleItemTypes.ToolTagReloadDrawer)
+			var bagTagDrawer = hardwareLayer?.FxSetup.FilterModuleItemsByType(FxModuleItemTypes.BagTagDrawer)
 			                                .FirstOrDefault();
 			if (bagTagDrawer != null)
 			{

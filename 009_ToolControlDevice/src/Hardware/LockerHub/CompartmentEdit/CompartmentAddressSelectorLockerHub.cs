@@ -38,9 +38,9 @@ namespace ToolControlDevice.Hardware.LockerHub.CompartmentEdit
                 throw new ToolControlException(new ToolControlSystem.ConditionInfo(ConditionCodes.FailedToRetrieveModules, ConditionLocations.CompartmentAddressSelectorLockerHub1));
             }
 
-            // Changing a compartment to drop-off is offered only when at least one module of the
-            // drop-off locker type exists.
-            var validToChangeToDropOff = (modules.Any(m => m.ItemType == FxModuleItemTypes.DropOffLocker));
+            // Changing a compartment to drop-off is offered only when the hub has a drop-off tag
+            // drawer to hand out bag tags.
+            var validToChangeToDropOff = (modules.Any(m => m.ItemType == FxModuleItemTypes.BagTagDrawer));
             var notSelectableAddresses = GetNotSelectableCompartmentAddresses(modules);
             // The door picker opens only after the LEDs have been set, so the lit doors and the
             // greyed-out choices on screen come from the same address list.

@@ -19,10 +19,10 @@ namespace ToolControlDevice.Hardware.LockerHub.CompartmentEdit
 
         protected override List<int> GetNotSelectableCompartmentAddresses(List<FxModuleItem> modules)
         {
-            // Any compartment whose type is not NotInUse is blocked, so only unused compartments
-            // stay selectable.
+            // Any compartment that is not a locker inventory compartment is blocked, so only
+            // inventory compartments stay selectable.
             return ((mDeviceInfo.HardwareLayer.HardwareInterface as ILockerHubMainHw)?.FxSetup.CompartmentDisplays
-                ?.Where(cd => cd.Compartment != null && cd.Compartment.Type != CompartmentTypes.NotInUse)
+                ?.Where(cd => cd.Compartment != null && cd.Compartment.Type != CompartmentTypes.FlexHub_Inventory)
                 .Select(cd => cd.Compartment.CompartmentNumber)).ToList();
         }
     }

@@ -250,7 +250,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Configuration
 		{
 			// Placing a drop chute forces the next component to be its retrieve slot. Any other
 			// item clears that requirement.
-			PlacingDropChuteRetrieve = itemType == FxModuleItemTypes.DropChute;
+			PlacingDropChuteRetrieve = itemType == FxModuleItemTypes.ChuteDropOffDoor;
 
 			if (PlacingDropChuteRetrieve)
 			{
@@ -292,13 +292,13 @@ namespace ToolControlDevice.Hardware.LockerHub.Configuration
 				case SelectableComponents.Other12:
 				case SelectableComponents.Other18:
 				case SelectableComponents.Other24:
-					itemType = FxModuleItemTypes.Other;
+					itemType = FxModuleItemTypes.EmptySpace;
 					break;
 				case SelectableComponents.DropChute:
-					itemType = FxModuleItemTypes.DropChute;
+					itemType = FxModuleItemTypes.ChuteDropOffDoor;
 					break;
 				case SelectableComponents.DropChuteRetrieve:
-					itemType = FxModuleItemTypes.DropChuteAccess;
+					itemType = FxModuleItemTypes.ChutePickupDoor;
 					break;
 				case SelectableComponents.Frame:
 					itemType = FxModuleItemTypes.Frame;
@@ -315,7 +315,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Configuration
 			{
 				latchAddress = mCurrentLatchAddress;
 				mCurrentLatchAddress++;
-				fxLockerVmItem = new FxLockerDoor(latchAddress, CompartmentTypes.Dropoff, itemType.Description());
+				fxLockerVmItem = new FxLockerDoor(latchAddress, CompartmentTypes.FlexHub_DropOff, itemType.Description());
 			}
 			else
 			{
@@ -465,7 +465,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Configuration
 				mCurrentLatchAddress--;
 			}
 
-			if (previousItem.ItemType == FxModuleItemTypes.DropChute)
+			if (previousItem.ItemType == FxModuleItemTypes.ChuteDropOffDoor)
 			{
 				mHasDropChuteDoor = false;
 			}
@@ -482,7 +482,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Configuration
 
 			// This re-applies the drop-chute rule for the item that is now last, so removing a
 			// retrieve slot makes the slot required again.
-			SpecialHandlingForLastPlacedComponent(secondToLastItem?.ItemType ?? FxModuleItemTypes.Other);
+			SpecialHandlingForLastPlacedComponent(secondToLastItem?.ItemType ?? FxModuleItemTypes.EmptySpace);
 		}
 
 		public float CurrentRowHeightInches
@@ -616,8 +616,8 @@ namespace ToolControlDevice.Hardware.LockerHub.Configuration
 						// drop-off-only mode they all become Dropoff. Mixed mode keeps the
 						// per-door types set later.
 						i.WrappedItem.CompartmentType = mIsDropOffOnlyMode
-							                                ? CompartmentTypes.Dropoff
-							                                : CompartmentTypes.Issue;
+							                                ? CompartmentTypes.FlexHub_DropOff
+							                                : CompartmentTypes.FlexHub_Inventory;
 					}
 				}
 			}
@@ -661,7 +661,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Configuration
 				if (selectedDoorAddress != null)
 				{
 					// Revert any previous overrides
-					foreach (var i in LockerVM.Items.Where(i => i.ItemType == FxModuleItemTypes.BagTag).ToList())
+					foreach (var i in LockerVM.Items.Where(i => i.ItemType == FxModuleItemTypes.BagTagDrawer).ToList())
 					{
 						// The item is replaced with a copy that has the new type, rather than its
 						// type being changed in place.
@@ -671,7 +671,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Configuration
 					var correspondingItemVM = LockerVM.Items.FirstOrDefault(i => i.Address == selectedDoorAddress.Value);
 					if (correspondingItemVM != null)
 					{
-						correspondingItemVM.ModuleItem = Clone(correspondingItemVM.ModuleItem, FxModuleItemTypes.BagTag);
+						correspondingItemVM.ModuleItem = Clone(correspondingItemVM.ModuleItem, FxModuleItemTypes.BagTagDrawer);
 
 						if (mIsMixedOperatingMode)
 						{
@@ -772,7 +772,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Configuration
 				{
 					// Issue compartments are checked against their old type. A tool stored there
 					// that is not issued out would be stranded.
-					if (altered.Type == CompartmentTypes.Issue)
+					if (altered.Type == CompartmentTypes.FlexHub_Inventory)
 					{
 						if (altered.ToolID.HasValue)
 						{
@@ -783,7 +783,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Configuration
 							}
 						}
 					}
-					else if (altered.Type == CompartmentTypes.Dropoff)
+					else if (altered.Type == CompartmentTypes.FlexHub_DropOff)
 					{
 						var aToolsInProcessInThisCompartment = stateManager.ToolListManager.ToolsInProcess?.Where(x => x.Item1
 							                                                                                            .Compartment == altered.CompartmentNumber)
@@ -897,7 +897,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Configuration
 					newCompartment.ID = oldCompartment.ID;
 
 					// keep any tool assignments that currently exist
-					if (newCompartment.Type == CompartmentTypes.Issue)
+					if (newCompartment.Type == CompartmentTypes.FlexHub_Inventory)
 					{
 						// Only Issue compartments keep their assigned tool. A compartment changing
 						// to drop-off loses its tool assignment.

@@ -58,13 +58,13 @@ namespace ToolControlDevice.Hardware.LockerHub.Configuration
         public ICommand SetAllInventoryModeCommand { get; }
         private void SetAllInventoryModeCommandExecute()
         {
-            mLockerVM.SetAllEligibleItemsCompartmentTypeAndBackground(CompartmentTypes.Inventory);
+            mLockerVM.SetAllEligibleItemsCompartmentTypeAndBackground(CompartmentTypes.FlexHub_Inventory);
         }
 
         public ICommand SetAllDropOffModeCommand { get; }
         private void SetAllDropOffModeCommandExecute()
         {
-            mLockerVM.SetAllEligibleItemsCompartmentTypeAndBackground(CompartmentTypes.Dropoff);
+            mLockerVM.SetAllEligibleItemsCompartmentTypeAndBackground(CompartmentTypes.FlexHub_DropOff);
         }
         #endregion
         #region Public
@@ -107,7 +107,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Configuration
             {
                 // Any mode other than Inventory becomes Inventory, so a DropOff door flips to
                 // Inventory and an Inventory door to DropOff.
-                mLockerVM.SetItemCompartmentTypeAndBackground(item, item.WrappedItem.CompartmentType == CompartmentTypes.Inventory ? CompartmentTypes.Dropoff : CompartmentTypes.Inventory);
+                mLockerVM.SetItemCompartmentTypeAndBackground(item, item.WrappedItem.CompartmentType == CompartmentTypes.FlexHub_Inventory ? CompartmentTypes.FlexHub_DropOff : CompartmentTypes.FlexHub_Inventory);
                 Log.Write($"Set door {item.Address} to {item.WrappedItem.CompartmentType}");
             }
         }

@@ -48,8 +48,8 @@ namespace ToolControlDevice.Hardware.LockerHub.Configuration
 		/// Compartment can be null for unmatched or non-latch items, so the null-conditional keeps
 		/// these checks from throwing.
 		/// </summary>
-		public bool HasDropOffCompartments => CompartmentDisplays.Any(cd => cd.Compartment?.Type == CompartmentTypes.ReturnBin);
+		public bool HasDropOffCompartments => CompartmentDisplays.Any(cd => cd.Compartment?.Type == CompartmentTypes.FlexHub_DropOff);
 
-		public bool HasInventoryCompartments => CompartmentDisplays.Any(cd => cd.Compartment?.Type == CompartmentTypes.InventoryBin);
+		public bool HasInventoryCompartments => CompartmentDisplays.Any(cd => cd.Compartment?.Type == CompartmentTypes.FlexHub_Inventory);
 	}
 }

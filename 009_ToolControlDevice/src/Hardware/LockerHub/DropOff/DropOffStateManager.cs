@@ -139,7 +139,7 @@ namespace ToolControlDevice.Hardware.LockerHub.DropOff
                     {
                         // A missing hardware layer or module item yields 0, which is treated as a
                         // regular compartment.
-                        mIsDropChute = (hardwareLayer?.FxSetup.SetupInfo.GetModuleItem(selectedDoorAddress.Value)?.ItemType ?? 0) == FxModuleItemTypes.BagTagDepositChute;
+                        mIsDropChute = (hardwareLayer?.FxSetup.SetupInfo.GetModuleItem(selectedDoorAddress.Value)?.ItemType ?? 0) == FxModuleItemTypes.ChuteDropOffDoor;
 
                         mCompartmentAddress = selectedDoorAddress.Value;
 
@@ -168,7 +168,7 @@ namespace ToolControlDevice.Hardware.LockerHub.DropOff
             var hardwareLayer = mInfo.HardwareLayer.HardwareInterface as ILockerHubMainHw;
 
             var bagTagDrawer = hardwareLayer?
-                .FxSetup.FilterModuleItemsByType(FxModuleItemTypes.BagTag).FirstOrDefault();
+                .FxSetup.FilterModuleItemsByType(FxModuleItemTypes.BagTagDrawer).FirstOrDefault();
 
             if (bagTagDrawer != null)
             {

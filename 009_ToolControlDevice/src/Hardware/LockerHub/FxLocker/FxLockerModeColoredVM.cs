@@ -162,10 +162,10 @@ namespace ToolControlDevice.Hardware.LockerHub.FxLocker
 
             switch (newType)
             {
-                case CompartmentTypes.Inventory:
+                case CompartmentTypes.FlexHub_Inventory:
                     if (item.ItemType.SupportsInventoryMode())
                     {
-                        item.WrappedItem.CompartmentType = CompartmentTypes.Inventory;
+                        item.WrappedItem.CompartmentType = CompartmentTypes.FlexHub_Inventory;
                         var brush = mInventoryBrush;
                         if (mDifferentiateEmptyCompartments)
                         {
@@ -188,10 +188,10 @@ namespace ToolControlDevice.Hardware.LockerHub.FxLocker
                     }
 
                     break;
-                case CompartmentTypes.Dropoff:
+                case CompartmentTypes.FlexHub_DropOff:
                     if (item.ItemType.SupportsDropOffMode())
                     {
-                        item.WrappedItem.CompartmentType = CompartmentTypes.Dropoff;
+                        item.WrappedItem.CompartmentType = CompartmentTypes.FlexHub_DropOff;
                         var brush = mDropOffBrush;
                         if (mDifferentiateEmptyCompartments)
                         {

@@ -87,7 +87,7 @@ namespace ToolControlDevice.Hardware.LockerHub.FxLocker
 
             // Reserve one slot for border item, it is always present when we display lockers
             int numberOfGroups = 4;
-            int frameCount = compartmentDisplays?.Count(cd => cd.Module.ItemType == FxModuleItemTypes.FrameBorder) ?? 0;
+            int frameCount = compartmentDisplays?.Count(cd => cd.Module.ItemType == FxModuleItemTypes.Frame) ?? 0;
 
             if (frameCount > numberOfGroups)
             {
@@ -133,7 +133,7 @@ namespace ToolControlDevice.Hardware.LockerHub.FxLocker
                 {
                     IFxLockerVmItem fxLockerVmItem;
                     bool isFrameBorder = false;
-                    if (compartmentDisplay.Module.ItemType == FxModuleItemTypes.FrameBorder)
+                    if (compartmentDisplay.Module.ItemType == FxModuleItemTypes.Frame)
                     {
                         fxLockerVmItem = new FxLockerBorderItem();
                         isFrameBorder = true;
@@ -151,7 +151,7 @@ namespace ToolControlDevice.Hardware.LockerHub.FxLocker
                         {
                             // The grey brush is chosen once, when the door is built. Changes to
                             // the not-selectable list later on do not recolour doors.
-                            fxLockerVmItem = new FxLockerDoor(compartmentDisplay.Module.Address, compartmentDisplay.Compartment?.Type ?? CompartmentTypes.Cabinet, null, mNotSelectableAddresses.Contains(compartmentDisplay.Module.Address) ? notSelectableBackground : defaultBackground);
+                            fxLockerVmItem = new FxLockerDoor(compartmentDisplay.Module.Address, compartmentDisplay.Compartment?.Type ?? CompartmentTypes.FlexHub_Inventory, null, mNotSelectableAddresses.Contains(compartmentDisplay.Module.Address) ? notSelectableBackground : defaultBackground);
                         }
                     }
                     else
@@ -421,7 +421,7 @@ namespace ToolControlDevice.Hardware.LockerHub.FxLocker
 
         // There is always only one collection of borders per FxLocker
         public int Address { get; } = -1;
-        public CompartmentTypes CompartmentType { get; set; } = CompartmentTypes.Cabinet;
+        public CompartmentTypes CompartmentType { get; set; } = CompartmentTypes.FlexHub_Inventory;
         public string Description { get; set; }
         public FxLockerBorderItem()
         {
@@ -485,7 +485,7 @@ namespace ToolControlDevice.Hardware.LockerHub.FxLocker
 
     public class FxLockerPlaceHolder : NotifyPropertyChangedBase, IFxLockerVmItem
     {
-        public CompartmentTypes CompartmentType { get; set; } = CompartmentTypes.Cabinet;
+        public CompartmentTypes CompartmentType { get; set; } = CompartmentTypes.FlexHub_Inventory;
 
         public FxLockerPlaceHolder(string description = null, Brush backgroundBrush = null)
         {

@@ -164,7 +164,7 @@ namespace ToolControlDevice.Hardware.LockerHub.FxLocker
                 case FxDoorOperationCancelReasons.Timeout:
                 case FxDoorOperationCancelReasons.WaitAndCloseTimeOut:
                 case FxDoorOperationCancelReasons.AutomaticOpenDoorTimeoutExceeded:
-                case FxDoorOperationCancelReasons.DrawerTimedOutOpen:
+                case FxDoorOperationCancelReasons.Door_Prop_Blocked:
                     return ConditionCodes.DoorTimeout;
                 case FxDoorOperationCancelReasons.Incomplete_DoorAlreadyOpen:
                 case FxDoorOperationCancelReasons.OpenStatusMismatch:
@@ -177,10 +177,10 @@ namespace ToolControlDevice.Hardware.LockerHub.FxLocker
                 case FxDoorOperationCancelReasons.LockedChuteDoorOpen:
                     return ConditionCodes.LockUnlockedEarly;
                 case FxDoorOperationCancelReasons.DoorWontOpen:
-                case FxDoorOperationCancelReasons.FailToStartOpen:
+                case FxDoorOperationCancelReasons.Door_Failed:
                     return ConditionCodes.LockerDoorNotOpened;
                 case FxDoorOperationCancelReasons.DoorWontClose:
-                case FxDoorOperationCancelReasons.FailToStartClose:
+                case FxDoorOperationCancelReasons.Door_Jammed:
                     return ConditionCodes.DoorWillNotClose;
                 case FxDoorOperationCancelReasons.DoorsClosedNotReading:
                     return ConditionCodes.DoorCloseNotRead;
@@ -196,6 +196,12 @@ namespace ToolControlDevice.Hardware.LockerHub.FxLocker
                     return ConditionCodes.MissingExpectedItem;
                 case FxDoorOperationCancelReasons.Error:
                     return ConditionCodes.UndefinedError;
+                // During an issue's tag scan: a returned tool is the cancel the tambour issue
+                // tracks as ToolRequested; an unscannable tag lets the issue go on.
+                case FxDoorOperationCancelReasons.ToolReturnedToEmployee:
+                    return ConditionCodes.ToolRequested;
+                case FxDoorOperationCancelReasons.UnableToScanTag:
+                    return ConditionCodes.Success;
                 default:
                     // A reason added to the enum without a case here throws at run time.
                     throw new System.NotImplementedException(reason.ToString());

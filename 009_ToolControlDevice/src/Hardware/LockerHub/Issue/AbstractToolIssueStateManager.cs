@@ -495,8 +495,8 @@ namespace ToolControlDevice.Hardware.LockerHub.Issue
                     userInstructions = $"{GUIStrings.RemoveTool}.  🠊 {GUIStrings.ScanTag}. 🠊 {GUIStrings.CloseDoor}.";
 
                     //Allow issue cancel
-                    supportedUserErrors.Add(FxDoorOperationCancelReasons.CancelActionCompleted);
-                    supportedUserErrors.Add(FxDoorOperationCancelReasons.NonSpecificIssueCancelException);
+                    supportedUserErrors.Add(FxDoorOperationCancelReasons.ToolReturnedToEmployee);
+                    supportedUserErrors.Add(FxDoorOperationCancelReasons.UnableToScanTag);
                 }
                 else
                 {
@@ -805,9 +805,9 @@ namespace ToolControlDevice.Hardware.LockerHub.Issue
 
                     if (compartment != null)
                     {
-                        // Only standard compartments hold a tool to issue. Other types get a
+                        // Only inventory compartments hold a tool to issue. Other types get a
                         // spoken message instead.
-                        if (compartment.Type == CompartmentTypes.Standard)
+                        if (compartment.Type.SupportsToolInventory())
                         {
                             if (compartment.ToolID.HasValue)
                             {

@@ -81,7 +81,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Issue
                     if (compartment != null)
                     {
                         Log.Write($"Compartment number {compartment.CompartmentNumber} scanned");
-                        if (compartment.Type == CompartmentTypes.Tool)
+                        if (compartment.Type.SupportsToolInventory())
                         {
                             if (compartment.ToolID != null)
                             {

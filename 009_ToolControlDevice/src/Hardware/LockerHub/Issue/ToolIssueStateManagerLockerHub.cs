@@ -94,7 +94,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Issue
                 // forward errors into it.
                 mDoorMonitor = DoorOperations.OpenDoorsAndMonitor(mInfo, mDoorAddressesToOpen, waitMessage, (update, doorHighlighter) =>
                 {
-                    // Reported conditions are handled before the door states, so a LockerDoorError
+                    // Reported conditions are handled before the door states, so a DoorWontOpen
                     // sets mDoorOpenFailureReported in time for the completion check in this same
                     // update.
                     HandleUserReportedDoorCondition(update.UserReportedError, doorHighlighter, callback);
@@ -196,7 +196,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Issue
         // Limited capability to report conditions when waiting for tag scan to ensure completion of issue
         private void HandleUserReportedDoorCondition(FxDoorOperationCancelReasons reportedCondition, ItemHighlighterVM displayVM, Action<ConditionInfo> finishCallback)
         {
-            // A recursive call from TagNotScannable re-enters this method with
+            // A recursive call from ToolReturnedToEmployee re-enters this method with
             // DuplicateConditionCorrected.
             switch (reportedCondition)
             {
@@ -219,14 +219,14 @@ namespace ToolControlDevice.Hardware.LockerHub.Issue
                 case FxDoorOperationCancelReasons.ToolRemovedFromBadCompartment:
                     RecordDoorCondition(ConditionCodes.ToolRemovedFromBadCompartment, finishCallback);
                     break;
-                case FxDoorOperationCancelReasons.LockerDoorError:
+                case FxDoorOperationCancelReasons.DoorWontOpen:
                     // There is some uncertainty regarding the value of the flag in this scenario, so we are just taking user feedback.
                     mDoorOpenFailureReported = true;
                     // A door failure clears the pending scan so that the completion check can
                     // still succeed.
                     mWaitingForTagScan = false;
                     break;
-                case FxDoorOperationCancelReasons.TagNotScannable:
+                case FxDoorOperationCancelReasons.ToolReturnedToEmployee:
                     // The operator is told to return the tool and close the door, and the doors
                     // are then reopened. Resetting mOpenDoorsCompleted makes completion wait until
                     // the doors are seen open again.
@@ -235,14 +235,10 @@ namespace ToolControlDevice.Hardware.LockerHub.Issue
                     displayVM.UpdateUserInstructions(GUIStrings.ReturnToolAndCloseDoor);
                     HandleUserReportedDoorCondition(FxDoorOperationCancelReasons.DuplicateConditionCorrected, displayVM, finishCallback);
                     break;
-                case FxDoorOperationCancelReasons.DuplicateTagPresented:
+                case FxDoorOperationCancelReasons.UnableToScanTag:
                     ReportUnscannableTag(false);
                     break;
                 case FxDoorOperationCancelReasons.NoError:
-                case FxDoorOperationCancelReasons.CloseDoorManuallyPrompt:
-                case FxDoorOperationCancelReasons.NoSensorData:
-                case FxDoorOperationCancelReasons.CommunicationError:
-                case FxDoorOperationCancelReasons.NoResponse:
                 default:
                     // No action required
                     break;

@@ -545,7 +545,7 @@ namespace ToolControlDevice.Hardware.LockerHub.UserControls
                         // Only a tool-type compartment with an assigned tool id leads to a
                         // workflow. Other compartment types are ignored, and a tool compartment
                         // without a tool gets a spoken message.
-                        if (compartmentItem is { Type: CompartmentTypes.Tool, ToolID: { } toolId })
+                        if (compartmentItem.Type.SupportsToolInventory() && compartmentItem.ToolID is { } toolId)
                         {
                             using (var conn = DalFactory.GetDbConnection(TheDeviceInfo.DbConnectionString))
                             {
@@ -577,7 +577,7 @@ namespace ToolControlDevice.Hardware.LockerHub.UserControls
                                 }
                             }
                         }
-                        else if (compartmentItem.Type == CompartmentTypes.Tool)
+                        else if (compartmentItem.Type.SupportsToolInventory())
                         {
                             TheDeviceInfo.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.None, LocalizedText.GUIStrings.ToolNotAssignedToCompartment));
                         }

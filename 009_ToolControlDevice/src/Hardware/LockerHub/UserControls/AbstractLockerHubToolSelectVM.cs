@@ -126,7 +126,7 @@ namespace ToolControlDevice.Hardware.LockerHub.UserControls
 
 				// Only a tool compartment with an assigned tool can select; any other type, or a
 				// tool compartment with no tool, falls through to the not-assigned message.
-				if (compartment.Type == CompartmentTypes.Tool && compartment.ToolID != null)
+				if (compartment.Type.SupportsToolInventory() && compartment.ToolID != null)
 				{
 					// True covers both a new selection and an already selected tool, which has
 					// already given its own feedback.

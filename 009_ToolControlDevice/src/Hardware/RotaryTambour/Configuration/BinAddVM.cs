@@ -370,7 +370,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Configuration
             {
                 var binOneColumn = mColumnDisplays.FirstOrDefault(cd => cd.StackAddress == mNewBins[0].StackAddress && cd.ColumnAddress == 5);
                 var xlColumn = ColumnDisplay.InsertBackSideShelvesForXlBins(mNewBins, binOneColumn,
-                    AbstractLegendManager.NewOrSelectedBrush, RotaryTambourBinTypes.Shelf);
+                    AbstractLegendManager.NewOrSelectedBrush, RotaryTambourBinTypes.XlBackHalf);
                 mColumnDisplays.Remove(binOneColumn);
                 mColumnDisplays.Add(xlColumn);
             }
@@ -407,7 +407,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Configuration
             // All new compartments are saved in one update, with the assigned tool id or null for
             // a bin left empty.
             new CompartmentGuiUpdater(
-                 mNewBins.Select(nb => new WcfCompartmentUpdate(new WcfCompartment(-1, mDeviceInfo.DeviceLocation.Id, CompartmentTypes.BulkItem, nb.GetCompartmentNumber(), nb.AssignedTool?.Id))).ToList(),
+                 mNewBins.Select(nb => new WcfCompartmentUpdate(new WcfCompartment(-1, mDeviceInfo.DeviceLocation.Id, CompartmentTypes.RotaryTambour_Inventory, nb.GetCompartmentNumber(), nb.AssignedTool?.Id))).ToList(),
                     mDeviceInfo.EventInfo)
                 .Execute(mDeviceInfo.CurrentEmployee.Id, mDeviceInfo.EventManager, mDeviceInfo.DbConnectionString, true);
 

@@ -66,8 +66,8 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Configuration
             mMaximumBinRange = selectedFreeSpaceBinForAdd.ShelfHeight + selectedFreeSpaceBinForAdd.BinHeight;
 
             mOriginalBinSize = selectedFreeSpaceBinForAdd.BinSize;
-            // Middle dividers are shown only when the gap being split is double deep.
-            ShowMiddleDividers = selectedFreeSpaceBinForAdd.BinSize == RotaryTambourBinSizes.DoubleDeep;
+            // Middle dividers are shown only when the gap being split is double deep (extra large).
+            ShowMiddleDividers = selectedFreeSpaceBinForAdd.BinSize == RotaryTambourBinSizes.ExtraLarge;
 
             // To be a candidate, the stack must support extra large bins and the column must be
             // column 1 or 5.

@@ -27,10 +27,10 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Configuration
             SelectedColumnDisplay = targetColumn;
             Legend = legend;
             mCallback = callback;
-            // pending is true if any bin is still PendingXl, updated if any bin is not; together
+            // pending is true if any bin is extra large, updated if any bin is not; together
             // they pick one of three prompt texts.
-            var pending = SelectedColumnDisplay.Bins.Any(b => b.BinSize == RotaryTambourBinSizes.PendingXl);
-            var updated = SelectedColumnDisplay.Bins.Any(b => b.BinSize != RotaryTambourBinSizes.PendingXl);
+            var pending = SelectedColumnDisplay.Bins.Any(b => b.BinSize == RotaryTambourBinSizes.ExtraLarge);
+            var updated = SelectedColumnDisplay.Bins.Any(b => b.BinSize != RotaryTambourBinSizes.ExtraLarge);
 
             PanelInstalledBrush = panelInstalledBrush;
             PanelRemovedBrush = panelRemovedBrush;

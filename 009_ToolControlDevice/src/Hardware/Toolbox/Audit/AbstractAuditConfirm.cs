@@ -64,25 +64,25 @@ namespace ToolControlDevice.Hardware.Toolbox.Audit
 
                 switch (mAudit.ToolType)
                 {
-                    case AuditToolTypes.Audit:
+                    case AuditToolTypes.None:
                         // A plain audit lists no tools, so the operator confirms the drawer as a
                         // whole.
                         return new List<(int Mapping, WcfRoi roi)>();
 
-                    case AuditToolTypes.ROI:
+                    case AuditToolTypes.Issued:
                         return new RoiDb(conn, false).GetListIssuedForDrawer(mDrawer);
 
-                    case AuditToolTypes.Maintenance:
+                    case AuditToolTypes.Maintenanced:
 
                         // Get the Maintenance Types for this Audit Type
                         List<int> types = new AuditTypeDb(conn, false).GetMaintenanceTypeIdsForAuditTypeId(mAudit.Id);
                         
                         return new RoiDb(conn, false).GetListMaintenancedForDrawer(mDrawer, types.ToArray());
                         
-                    case AuditToolTypes.Alert:
+                    case AuditToolTypes.Alerted:
                         return new RoiDb(conn, false).GetListAlertedForDrawer(mDrawer);
 
-                    case AuditToolTypes.Status:
+                    case AuditToolTypes.Statused:
                         // Get the Status Types for this Audit Type
                         List<int> statustypes = new AuditTypeDb(conn, false).GetStatusTypeIdsForAuditTypeId(mAudit.Id);
                         
@@ -125,20 +125,20 @@ namespace ToolControlDevice.Hardware.Toolbox.Audit
             SoundFiles sound = SoundFiles.None;
             switch (mAudit.ToolType)
             {
-                case AuditToolTypes.ROI:
+                case AuditToolTypes.Issued:
                     sound = SoundFiles.ROI_Audit_Drawer;
                     break;
 
-                case AuditToolTypes.Maintenance:
+                case AuditToolTypes.Maintenanced:
                     sound = SoundFiles.Maintenance_Audit_Drawer;
                     break;
 
-                case AuditToolTypes.Status:
-                case AuditToolTypes.Alert:
+                case AuditToolTypes.Statused:
+                case AuditToolTypes.Alerted:
                     sound = SoundFiles.Status_Alert_Audit_Drawer;
                     break;
 
-                case AuditToolTypes.Audit:
+                case AuditToolTypes.None:
                     break;
             }
 

@@ -569,7 +569,7 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
                 case SignatureTrainingSteps.GetPalletAbsentSignatures:
                     {
                         Log.Write("Prompting user to gather pallet absent signatures");
-                        mInfo.EventManager.GetEvent<GuiShared.Events.SimulatorDrawerTrainingInfoEvent>().Publish(DrawerSignatureCollectionModes.PerformPalletAbsentCollection);
+                        mInfo.EventManager.GetEvent<GuiShared.Events.SimulatorDrawerTrainingInfoEvent>().Publish(DrawerSignatureCollectionModes.Absent);
                         // Full and partial drawers use different prompts; the text shown matches
                         // the sound played.
                         var message = mTrainingRequest.IsFullDrawer ? SoundFiles.TEMP_GetPalletAbsentSignatureFull : SoundFiles.TEMP_GetPalletAbsentSignaturePartial;
@@ -584,12 +584,12 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
                         SoundFiles localizedMessage;
                         if (mIsTrainingPallets)
                         {
-                            mInfo.EventManager.GetEvent<GuiShared.Events.SimulatorDrawerTrainingInfoEvent>().Publish(DrawerSignatureCollectionModes.PerformPalletAndTraditionalAbsentCollection);
+                            mInfo.EventManager.GetEvent<GuiShared.Events.SimulatorDrawerTrainingInfoEvent>().Publish(DrawerSignatureCollectionModes.EmptyPallets);
                             localizedMessage = mTrainingRequest.IsFullDrawer ? SoundFiles.TEMP_GetAbsentSignatureFull : SoundFiles.TEMP_GetAbsentSignaturePartial;
                         }
                         else
                         {
-                            mInfo.EventManager.GetEvent<GuiShared.Events.SimulatorDrawerTrainingInfoEvent>().Publish(DrawerSignatureCollectionModes.PerformPalletAbsentCollection);
+                            mInfo.EventManager.GetEvent<GuiShared.Events.SimulatorDrawerTrainingInfoEvent>().Publish(DrawerSignatureCollectionModes.Absent);
                             localizedMessage = mTrainingRequest.IsFullDrawer ? SoundFiles.TEMP_GetAbsentSignatureFullWithExtChargerResetPocket : SoundFiles.TEMP_GetAbsentSignaturePartialWithExternalCharger;
                         }
 
@@ -622,7 +622,7 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
                 case SignatureTrainingSteps.GetPresentSignatures:
                     {
                         Log.Write($"Prompting user to gather present signatures {mCurrentPresentSignatureStep}/{mTrainingRequest.NumPresentsToTrain}");
-                        mInfo.EventManager.GetEvent<GuiShared.Events.SimulatorDrawerTrainingInfoEvent>().Publish(DrawerSignatureCollectionModes.PerformPresentCollection);
+                        mInfo.EventManager.GetEvent<GuiShared.Events.SimulatorDrawerTrainingInfoEvent>().Publish(DrawerSignatureCollectionModes.Present);
                         SoundFiles localizedMessage;
                         if (mTrainingRequest.IsFullDrawer)
                         {
