@@ -49,11 +49,11 @@ namespace ToolControlGUI
         }
 
         /// <summary>
-        /// The GUI has no sound manager of its own; null means no sounds are nagged.
+        /// Plays the sounds requested on the target's events.
         /// </summary>
         public ISoundManager CreateSoundManager(IDisplayManagerBase target)
         {
-            return null;
+            return new SoundManager(target.EventManager);
         }
     }
 }
