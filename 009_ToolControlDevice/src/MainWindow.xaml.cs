@@ -1,6 +1,8 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
+using System.Windows.Input;
+using GuiShared;
 using ToolControlGUI.Shared;
 using ToolControlSystem.Enums;
 
@@ -20,6 +22,27 @@ namespace ToolControlDevice
         }
 
         public Mediator mMediator { get; set; }
+
+        /// <summary>
+        /// Any touch, click or key on the screen is activity: it postpones the automatic logout.
+        /// </summary>
+        protected override void OnPreviewMouseDown(MouseButtonEventArgs e)
+        {
+            AbstractLogoutMonitor.Reset();
+            base.OnPreviewMouseDown(e);
+        }
+
+        protected override void OnPreviewTouchDown(TouchEventArgs e)
+        {
+            AbstractLogoutMonitor.Reset();
+            base.OnPreviewTouchDown(e);
+        }
+
+        protected override void OnPreviewKeyDown(KeyEventArgs e)
+        {
+            AbstractLogoutMonitor.Reset();
+            base.OnPreviewKeyDown(e);
+        }
 
         public IDeviceMainControl MainControl => MainControlHost.Content as IDeviceMainControl;
 
