@@ -4,6 +4,7 @@ using ToolControlDevice.StateManagers;
 using ToolControlGUI;
 using ToolControlGUI.Shared;
 using ToolControlSystem.Enums;
+using static GuiShared.Events;
 
 namespace ToolControlDevice
 {
@@ -18,7 +19,52 @@ namespace ToolControlDevice
         protected AbstractDeviceInfo(DeviceInitializerResults initResults)
             : base(initResults, new DisplayManagerBaseBuilderFramework(), new DisplayManagerBaseOperationsFramework())
         {
+            WorkAreas = new WorkAreas(this);
+            SystemMode = new SystemMode(this);
+
+            EventManager.GetEvent<SoftwareUpdatePendingEvent>().Subscribe(OnSoftwareUpdatePending);
+            EventManager.GetEvent<LogOutCompleteEvent>().Subscribe(OnLogOutComplete);
         }
+
+        private string mPendingSoftwareUpdateVersion;
+
+        /// <summary>
+        /// The update the service connection downloaded is installed by the software update
+        /// shutdown, at once when nobody is logged in, otherwise once the session ends. A null
+        /// version withdraws the pending update.
+        /// </summary>
+        private void OnSoftwareUpdatePending(string version)
+        {
+            mPendingSoftwareUpdateVersion = version;
+            if (version != null && !IsEmployeeLoggedIn)
+            {
+                RequestSoftwareUpdateShutdown();
+            }
+        }
+
+        private void OnLogOutComplete(object obj)
+        {
+            if (mPendingSoftwareUpdateVersion != null)
+            {
+                RequestSoftwareUpdateShutdown();
+            }
+        }
+
+        private void RequestSoftwareUpdateShutdown()
+        {
+            var version = mPendingSoftwareUpdateVersion;
+            mPendingSoftwareUpdateVersion = null;
+            EventManager.GetEvent<ShutdownRequestEvent>().Publish(new ShutdownRequestInfo(nameof(AbstractDeviceInfo), version, ApplicationType.GetUpdateFileType()));
+        }
+
+        /// <summary>
+        /// The device keeps its tools' maintenance, past due and status expiration up to date.
+        /// </summary>
+        protected override bool CreateToolMonitors => true;
+
+        public WorkAreas WorkAreas { get; }
+
+        public SystemMode SystemMode { get; }
 
         /// <summary>
         /// Creates the state manager for the device's hardware type.
@@ -59,6 +105,9 @@ namespace ToolControlDevice
 
         public override void Dispose()
         {
+            EventManager.GetEvent<SoftwareUpdatePendingEvent>().Unsubscribe(OnSoftwareUpdatePending);
+            EventManager.GetEvent<LogOutCompleteEvent>().Unsubscribe(OnLogOutComplete);
+
             if (mHardwareLayer != null)
             {
                 mHardwareLayer.Dispose();

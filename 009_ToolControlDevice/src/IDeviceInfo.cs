@@ -19,5 +19,15 @@ namespace ToolControlDevice
 		/// True while the logged-in employee holds the admin mode permission at this device.
 		/// </summary>
 		bool IsDeviceAdmin { get; }
+
+		/// <summary>
+		/// The device's work area and whether a system mode job may go on there.
+		/// </summary>
+		WorkAreas WorkAreas { get; }
+
+		/// <summary>
+		/// Leaves a system mode job for the home screen.
+		/// </summary>
+		SystemMode SystemMode { get; }
 	}
 }

@@ -159,6 +159,21 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
             return;
           }
 
+          var workAreas = mInfo.WorkAreas;
+          // If the active work area no longer allows system mode changes, the run stops and
+          // returns home without relocking or logging.
+          if (workAreas.AreSystemModeConditionsMetForWorkArea(workAreas.ActiveWorkArea) == false)
+          {
+            var errorMessageOverlayVm = new ErrorMessageOverlayVM(
+              new ToolControlException(ConditionInfo.WorkAreaConditionsNotMet),
+              mInfo,
+              mInfo.SystemMode.CloseCurrentOrAllApplicationsAndgotoHome);
+
+            errorMessageOverlayVm.Launch();
+            mActions.Clear();
+            return;
+          }
+          
           if (mActions.Count > 0)
           {
             mActions.Dequeue()();
