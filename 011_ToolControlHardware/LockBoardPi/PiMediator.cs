@@ -2,12 +2,17 @@ using System;
 using System.Device.Gpio;
 using System.Device.I2c;
 using System.Device.Spi;
+using System.Diagnostics;
+using System.IO;
+using System.Reflection;
 using System.Threading.Tasks;
 
 using ToolControlHardware.Communication.Commands;
 using ToolControlHardware.LockBoardPi.BoardHardware;
 using ToolControlHardware.LockBoardPi.EthernetSwitch;
 using ToolControlHardware.LockBoardPi.PC_Communication;
+using ToolControlSystem.Enums;
+using ToolControlSystem.FileTransfer;
 
 namespace ToolControlHardware.LockBoardPi.Mediator
 {
@@ -43,13 +48,30 @@ namespace ToolControlHardware.LockBoardPi.Mediator
 
         #region Platform
 
-        // no self update on this platform: the mediator answers HandlerCreateFailed
-        protected override ICommandHandler CreateSoftwareUpdateHandler() => null;
+        // the PC copies the new program into the board's temp share under the firmware's file name
+        protected override ICommandHandler CreateSoftwareUpdateHandler() =>
+            new SelfUpdateHandler(Path.Combine(Path.GetTempPath(), new FileTypesLocator(FileTypes.LockBoardLinuxFirmware).FileName),
+                Assembly.GetEntryAssembly().Location, Restart);
         protected override ushort BootloaderVersionId => FirmwareConsts.LockBoardPiLinuxVersion;
         protected override bool BypassEnetSwitch => !mIsBoardPresent;
         protected override bool BypassIllumination => !mIsBoardPresent;
         protected override bool BypassCameras => !mIsBoardPresent;
         protected override bool ResponsibleForGpioToKillPower => true;
+
+        /// <summary>
+        /// Lets go of the board and its port, starts the (updated) program with the same settings
+        /// and ends this one.
+        /// </summary>
+        private void Restart()
+        {
+            Task.Run(() =>
+            {
+                var arguments = $"{(mIsBoardPresent ? "" : "-noboard ")}-address {mListenAddress} -port {mListenPort}";
+                Dispose();
+                Process.Start(new ProcessStartInfo(Assembly.GetEntryAssembly().Location, arguments) { UseShellExecute = false });
+                Environment.Exit(0);
+            });
+        }
 
         // a console program has no dispatcher thread: run in place
         protected override void DispatcherInvoke(bool isHighPriority, Action theAction) => theAction();
