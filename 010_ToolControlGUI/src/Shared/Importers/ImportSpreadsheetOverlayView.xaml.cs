@@ -1,4 +1,5 @@
 using System.Windows.Controls;
+using System.Windows.Input;
 
 namespace ToolControlGUI.Shared.Importers
 {
@@ -21,6 +22,19 @@ namespace ToolControlGUI.Shared.Importers
 				Binding = new System.Windows.Data.Binding($"[{e.Column.Header}]"),
 				Header = e.Column.Header
 			};
+		}
+
+		/// <summary>
+		/// A field picked in a column header maps that column: the header choice command gets the
+		/// column's index (the combo box's Tag) and the field.
+		/// </summary>
+		private void OnHeaderChoiceChanged(object sender, SelectionChangedEventArgs e)
+		{
+			e.Handled = true;
+			if (e.AddedItems.Count == 1 && sender is ComboBox comboBox && comboBox.Tag is int columnIndex)
+			{
+				(ImportGrid.Tag as ICommand)?.Execute(new object[] { columnIndex, e.AddedItems[0] });
+			}
 		}
 	}
 }

@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace GuiShared.Diagnostics
+{
+    public partial class UserScanDiagnosticsView : UserControl
+    {
+        public UserScanDiagnosticsView()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace GuiShared.ViewModels
+{
+    public partial class PleaseWaitView : UserControl
+    {
+        public PleaseWaitView()
+        {
+            InitializeComponent();
+        }
+    }
+}

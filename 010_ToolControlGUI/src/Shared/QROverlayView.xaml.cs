@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace ToolControlGUI.Shared
+{
+    public partial class QROverlayView : UserControl
+    {
+        public QROverlayView()
+        {
+            InitializeComponent();
+        }
+    }
+}
