@@ -290,10 +290,10 @@ INNER JOIN LocationGenerics generic ON generic.Id = temp.GenericId", mDbConnecti
                         command.Parameters.Add(DalFactory.GetDbParameter("@employeeId", SqlDbType.Int, mResponsibleEmployeeId));
                         command.Parameters.Add(DalFactory.GetDbParameter("@parentSourceId", SqlDbType.Int, 1));
                         command.Parameters.Add(DalFactory.GetDbParameter("@dataType", SqlDbType.Int, EventLogDataTypes.LocationTemplates));
-                        command.Parameters.Add(DalFactory.GetDbParameter("@addActionId", SqlDbType.Int, LogActions.LocationTemplateWorkOrderEnabledAdded));
-                        command.Parameters.Add(DalFactory.GetDbParameter("@deleteActionId", SqlDbType.Int, LogActions.LocationTemplateWorkOrderEnabledDeleted));
-                        command.Parameters.Add(DalFactory.GetDbParameter("@woEnabledActionId", SqlDbType.Int, LogActions.LocationTemplateWorkOrderEnabledToTrue));
-                        command.Parameters.Add(DalFactory.GetDbParameter("@woDisabledActionId", SqlDbType.Int, LogActions.LocationTemplateWorkOrderEnabledToFalse));
+                        command.Parameters.Add(DalFactory.GetDbParameter("@addActionId", SqlDbType.Int, LogActions.LocationTemplateGenericAdded));
+                        command.Parameters.Add(DalFactory.GetDbParameter("@deleteActionId", SqlDbType.Int, LogActions.LocationTemplateGenericDeleted));
+                        command.Parameters.Add(DalFactory.GetDbParameter("@woEnabledActionId", SqlDbType.Int, LogActions.LocationTemplateGenericWorkOrderEnabledEnabled));
+                        command.Parameters.Add(DalFactory.GetDbParameter("@woDisabledActionId", SqlDbType.Int, LogActions.LocationTemplateGenericWorkOrderEnabledDisabled));
                         using (DbDataReader reader = command.ExecuteReader())
                         {
                             while (reader.Read())
@@ -460,10 +460,10 @@ INNER JOIN LocationGenerics generic ON generic.Id = @genericId", mDbConnection))
                         command.Parameters.Add(DalFactory.GetDbParameter("@employeeId", SqlDbType.Int, mResponsibleEmployeeId));
                         command.Parameters.Add(DalFactory.GetDbParameter("@parentSourceId", SqlDbType.Int, 1));
                         command.Parameters.Add(DalFactory.GetDbParameter("@dataType", SqlDbType.Int, EventLogDataTypes.LocationTemplates));
-                        command.Parameters.Add(DalFactory.GetDbParameter("@addActionId", SqlDbType.Int, LogActions.LocationTemplateWorkOrderEnabledAdded));
-                        command.Parameters.Add(DalFactory.GetDbParameter("@deleteActionId", SqlDbType.Int, LogActions.LocationTemplateWorkOrderEnabledDeleted));
-                        command.Parameters.Add(DalFactory.GetDbParameter("@woEnabledActionId", SqlDbType.Int, LogActions.LocationTemplateWorkOrderEnabledToTrue));
-                        command.Parameters.Add(DalFactory.GetDbParameter("@woDisabledActionId", SqlDbType.Int, LogActions.LocationTemplateWorkOrderEnabledToFalse));
+                        command.Parameters.Add(DalFactory.GetDbParameter("@addActionId", SqlDbType.Int, LogActions.LocationTemplateGenericAdded));
+                        command.Parameters.Add(DalFactory.GetDbParameter("@deleteActionId", SqlDbType.Int, LogActions.LocationTemplateGenericDeleted));
+                        command.Parameters.Add(DalFactory.GetDbParameter("@woEnabledActionId", SqlDbType.Int, LogActions.LocationTemplateGenericWorkOrderEnabledEnabled));
+                        command.Parameters.Add(DalFactory.GetDbParameter("@woDisabledActionId", SqlDbType.Int, LogActions.LocationTemplateGenericWorkOrderEnabledDisabled));
                         using (DbDataReader reader = command.ExecuteReader())
                         {
                             while (reader.Read())

@@ -260,9 +260,9 @@ namespace Database.Update
                 {
                     command.Parameters.Add(DalFactory.GetDbParameter("@time", SqlDbType.DateTime, mLogTime));
                     command.Parameters.Add(DalFactory.GetDbParameter("@employeeId", SqlDbType.Int, mResponsibleEmployeeId));
-                    // Both employee and group rows are logged with the same GroupPermissionChanged
+                    // Both employee and group rows are logged with the same LocationProfileChanged
                     // action.
-                    command.Parameters.Add(DalFactory.GetDbParameter("@actionId", SqlDbType.Int, LogActions.GroupPermissionChanged));
+                    command.Parameters.Add(DalFactory.GetDbParameter("@actionId", SqlDbType.Int, LogActions.LocationProfileChanged));
                     // Data type 9 is passed as-is for profile-change events.
                     command.Parameters.Add(DalFactory.GetDbParameter("@dataType", SqlDbType.Int, 9));
                     command.Parameters.Add(DalFactory.GetDbParameter("@dataText", SqlDbType.NVarChar, EventLog.FormatDataFieldForChange(oldProfile.Name, replacementProfile?.Name)));
@@ -316,7 +316,7 @@ namespace Database.Update
                 {
                     command.Parameters.Add(DalFactory.GetDbParameter("@time", SqlDbType.DateTime, mLogTime));
                     command.Parameters.Add(DalFactory.GetDbParameter("@employeeId", SqlDbType.Int, mResponsibleEmployeeId));
-                    command.Parameters.Add(DalFactory.GetDbParameter("@actionId", SqlDbType.Int, LogActions.GroupPermissionChanged));
+                    command.Parameters.Add(DalFactory.GetDbParameter("@actionId", SqlDbType.Int, LogActions.LocationProfileChanged));
                     command.Parameters.Add(DalFactory.GetDbParameter("@dataType", SqlDbType.Int, 9));
                     command.Parameters.Add(DalFactory.GetDbParameter("@dataText", SqlDbType.NVarChar, EventLog.FormatDataFieldForChange(oldProfile.Name, replacementProfile?.Name)));
                     command.Parameters.Add(DalFactory.GetDbParameter("@oldProfileId", SqlDbType.Int, oldProfile.Id));

@@ -275,9 +275,9 @@ namespace ToolControlGUI.History
                     }
 
                 }
-                else if ((selectedEvent.Items[EventLogIds.EventLogIdColumns.ActionID] == (int)LogActions.ToolTransferred ||
-                         selectedEvent.Items[EventLogIds.EventLogIdColumns.ActionID] == (int)LogActions.ToolCharged ||
-                         selectedEvent.Items[EventLogIds.EventLogIdColumns.ActionID] == (int)LogActions.ToolAssignmentActionTimeout) &&
+                else if ((selectedEvent.Items[EventLogIds.EventLogIdColumns.ActionID] == (int)LogActions.ToolIssued ||
+                         selectedEvent.Items[EventLogIds.EventLogIdColumns.ActionID] == (int)LogActions.ToolReturned ||
+                         selectedEvent.Items[EventLogIds.EventLogIdColumns.ActionID] == (int)LogActions.ToolIssuedCancelled) &&
                          selectedEvent.ToolID != null && deviceId != null &&
                          GetDeviceLocation(deviceId.Value)?.LocationType == LocationTypes.RotaryTambour)
                 {
@@ -352,7 +352,7 @@ namespace ToolControlGUI.History
 
                 switch ((LogActions)selectedEvent.Items[EventLogIds.EventLogIdColumns.ActionID])
                 {
-                    case LogActions.PortalUnlocked:
+                    case LogActions.SecurityCameraImage:
                         // Only the portal getter is refreshed here. Its RefreshIfRequired reloads
                         // on every non-null serial number, even when the serial number is
                         // unchanged.
@@ -374,8 +374,8 @@ namespace ToolControlGUI.History
                         };
                         break;
                     // Verification Image
-                    case LogActions.ActiveSessionEnded:
-                    case LogActions.RemoveActiveSession:
+                    case LogActions.IssueVerifiedImage:
+                    case LogActions.ReturnVerifiedImage:
                         getImagesDelegate = (serialNumber) =>
                         {
                             EventImageLabel = GUIStrings.VerificationImage;

@@ -168,8 +168,8 @@ namespace ToolControlReports.Nodes
                         // Only the optical toolbox maps to the drawer action; the RFID cabinet maps
                         // to the res-drawer action.
                         LogActions targetAction = mDeviceLocationType == LocationTypes.OpticalToolBox
-                                                ? LogActions.DrawerToolMovement
-                                                : LogActions.ResDrawerToolMovement;
+                                                ? LogActions.DrawerInventoryUpdated
+                                                : LogActions.RfidInventoryUpdated;
                         parameters.Add(DalFactory.GetDbParameter("@targetAction", SqlDbType.Int, (int)targetAction));
                         parameters.Add(DalFactory.GetDbParameter("@deviceId", SqlDbType.Int, mDeviceLocationID.Value));
                     }

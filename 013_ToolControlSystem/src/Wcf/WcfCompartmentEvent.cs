@@ -123,10 +123,10 @@ namespace ToolControlSystem.Wcf
         //Only these LogAction events trigger compartment events
         public static bool IsCompartmentEvent(this LogActions action)
         {
-            // Early retrieval, early withdrawal and return are the only actions that produce
+            // Compartment audits (confirmed or with exception) and return are the only actions that produce
             // compartment events.
-            if ((action == LogActions.ToolCassetteEarlyRetrieval ||
-                 action == LogActions.ToolCassetteEarlyWithdrawal) ||
+            if ((action == LogActions.CompartmentAuditConfirmed ||
+                 action == LogActions.CompartmentAuditException) ||
                  action == LogActions.ToolReturned)
             {
                 return true;
@@ -140,10 +140,10 @@ namespace ToolControlSystem.Wcf
         public static int GetCompartmentEventSecondaryId(this WcfEventLog eventLog)
         {
             LogActions action = eventLog.Action;
-            if (action == LogActions.ToolCassetteEarlyRetrieval ||
-               action == LogActions.ToolCassetteEarlyWithdrawal)
+            if (action == LogActions.CompartmentAuditConfirmed ||
+               action == LogActions.CompartmentAuditException)
             {
-                // Only the early actions carry a secondary id; every other action, or a missing
+                // Only the compartment audit actions carry a secondary id (the audit type); every other action, or a missing
                 // id, gives -1.
                 return eventLog.DataIDIs ?? -1;
             }

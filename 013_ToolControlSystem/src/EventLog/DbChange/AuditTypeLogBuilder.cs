@@ -206,7 +206,7 @@ namespace ToolControlSystem.EventLog.DbChange
         {
             return new Wcf.WcfEventLog
             {
-                Action = isNowEnabled ? LogActions.AuditTypeLockerHubVerifyPromptEnabled : LogActions.AuditTypeLockerHubVerifyPromptDisabled,
+                Action = isNowEnabled ? LogActions.AuditTypeLockerHubConfirmationVerifyPromptEnabled : LogActions.AuditTypeLockerHubConfirmationVerifyPromptDisabled,
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = employeeId,
                 ParentSourceID = EventLog.ROOT_LOCATION_ID,
@@ -242,7 +242,7 @@ namespace ToolControlSystem.EventLog.DbChange
         {
             return new Wcf.WcfEventLog
             {
-                Action = isNowEnabled ? LogActions.AuditTypeOnlyIfAccessedOptionChangedEnabled : LogActions.AuditTypeOnlyIfAccessedOptionChangedDisabled,
+                Action = isNowEnabled ? LogActions.AuditTypeOnlyIfAccessedOptionEnabled : LogActions.AuditTypeOnlyIfAccessedOptionDisabled,
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = employeeId,
                 ParentSourceID = EventLog.ROOT_LOCATION_ID,

@@ -87,7 +87,7 @@ namespace ToolControlSystem.EventLog.DbChange
             // chosen.
             return new WcfEventLog()
             {
-                Action = newValue ? LogActions.ArchiveImageOpenSaved_Enabled : LogActions.ArchiveImageOpenSaved_Disabled,
+                Action = newValue ? LogActions.ConfigArchiveImageOpenSavedEnabled : LogActions.ConfigArchiveImageOpenSavedDisabled,
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = employeeId,
                 LocationSourceID = locationId,
@@ -105,7 +105,7 @@ namespace ToolControlSystem.EventLog.DbChange
         {
             return new WcfEventLog()
             {
-                Action = newValue ? LogActions.ArchiveImageClosedSaved_Enabled : LogActions.ArchiveImageClosedSaved_Disabled,
+                Action = newValue ? LogActions.ConfigArchiveImageClosedSavedEnabled : LogActions.ConfigArchiveImageClosedSavedDisabled,
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = employeeId,
                 LocationSourceID = locationId,
@@ -123,7 +123,7 @@ namespace ToolControlSystem.EventLog.DbChange
         {
             return new WcfEventLog()
             {
-                Action = newValue ? LogActions.RequireEmployeeSignature_Enabled : LogActions.RequireEmployeeSignature_Disabled,
+                Action = newValue ? LogActions.ConfigRequireEmployeeSignatureEnabled : LogActions.ConfigRequireEmployeeSignatureDisabled,
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = employeeId,
                 LocationSourceID = locationId,
@@ -141,7 +141,7 @@ namespace ToolControlSystem.EventLog.DbChange
         {
             return new WcfEventLog()
             {
-                Action = newValue ? LogActions.ReturnOthersToolPrompt_Enabled : LogActions.ReturnOthersToolPrompt_Disabled,
+                Action = newValue ? LogActions.ConfigReturnOthersToolPromptEnabled : LogActions.ConfigReturnOthersToolPromptDisabled,
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = employeeId,
                 LocationSourceID = locationId,
@@ -204,7 +204,7 @@ namespace ToolControlSystem.EventLog.DbChange
             // ForceClose action.
             return new WcfEventLog()
             {
-                Action = behavior == DrawerOpenTimeoutBehavior.AudioWarning ? LogActions.DrawerOpenTo_AudioWarning_TimeoutChanged : LogActions.DrawerOpenTo_ForceClose_TimeoutChanged,
+                Action = behavior == DrawerOpenTimeoutBehavior.AudioWarning ? LogActions.DrawerOpenTimeoutAudioWarningChanged : LogActions.DrawerOpenTimeoutLockBoxChanged,
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = employeeId,
                 LocationSourceID = locationId,
@@ -300,7 +300,7 @@ namespace ToolControlSystem.EventLog.DbChange
                 case DrawerOpenTimeoutBehavior.AudioWarning:
                     logs.Add(new WcfEventLog()
                     {
-                        Action = LogActions.DrawerOpenTo_AudioWarning_Disabled,
+                        Action = LogActions.DrawerOpenTimeoutAudioWarningDisabled,
                         EventTime = eventTime ?? DateTime.UtcNow,
                         EmployeeId = employeeId,
                         LocationSourceID = locationId,
@@ -310,7 +310,7 @@ namespace ToolControlSystem.EventLog.DbChange
                 default:
                     logs.Add(new WcfEventLog()
                     {
-                        Action = LogActions.DrawerOpenTo_ForceClose_Disabled,
+                        Action = LogActions.DrawerOpenTimeoutLockBoxDisabled,
                         EventTime = eventTime ?? DateTime.UtcNow,
                         EmployeeId = employeeId,
                         LocationSourceID = locationId,
@@ -329,7 +329,7 @@ namespace ToolControlSystem.EventLog.DbChange
                 case DrawerOpenTimeoutBehavior.AudioWarning:
                     logs.Add(new WcfEventLog()
                     {
-                        Action = LogActions.DrawerOpenTo_AudioWarning_Enabled,
+                        Action = LogActions.DrawerOpenTimeoutAudioWarningEnabled,
                         EventTime = eventTime ?? DateTime.UtcNow,
                         EmployeeId = employeeId,
                         LocationSourceID = locationId,
@@ -340,7 +340,7 @@ namespace ToolControlSystem.EventLog.DbChange
                 default:
                     logs.Add(new WcfEventLog()
                     {
-                        Action = LogActions.DrawerOpenTo_ForceClose_Enabled,
+                        Action = LogActions.DrawerOpenTimeoutLockBoxEnabled,
                         EventTime = eventTime ?? DateTime.UtcNow,
                         EmployeeId = employeeId,
                         LocationSourceID = locationId,
@@ -367,7 +367,7 @@ namespace ToolControlSystem.EventLog.DbChange
         {
             return new WcfEventLog()
             {
-                Action = newValue ? LogActions.DrawerOpenTo_ForceClose_Enabled : LogActions.DrawerOpenTo_ForceClose_Disabled,
+                Action = newValue ? LogActions.DrawerOpenTimeoutLockBoxEnabled : LogActions.DrawerOpenTimeoutLockBoxDisabled,
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = employeeId,
                 LocationSourceID = locationId,
@@ -385,7 +385,7 @@ namespace ToolControlSystem.EventLog.DbChange
         {
             return new WcfEventLog()
             {
-                Action = newValue ? LogActions.CompleteDrawerOpenForce_Enabled : LogActions.CompleteDrawerOpenForce_Disabled,
+                Action = newValue ? LogActions.ConfigCompleteDrawerOpenForceEnabled : LogActions.ConfigCompleteDrawerOpenForceDisabled,
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = employeeId,
                 LocationSourceID = locationId,
@@ -403,7 +403,7 @@ namespace ToolControlSystem.EventLog.DbChange
         {
             return new WcfEventLog()
             {
-                Action = newValue ? LogActions.WorkOrderEntryEnabled_Enabled : LogActions.WorkOrderEntryEnabled_Disabled,
+                Action = newValue ? LogActions.ConfigWorkOrderEntryEnabledEnabled : LogActions.ConfigWorkOrderEntryEnabledDisabled,
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = employeeId,
                 LocationSourceID = locationId,
@@ -443,7 +443,7 @@ namespace ToolControlSystem.EventLog.DbChange
         {
             return new WcfEventLog()
             {
-                Action = newValue ? LogActions.VerifyRequires2ndBadge_Enabled : LogActions.VerifyRequires2ndBadge_Disabled,
+                Action = newValue ? LogActions.ConfigVerifyRequires2ndBadgeEnabled : LogActions.ConfigVerifyRequires2ndBadgeDisabled,
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = employeeId,
                 LocationSourceID = locationId,
@@ -504,7 +504,7 @@ namespace ToolControlSystem.EventLog.DbChange
             // written to the entry.
             return new WcfEventLog()
             {
-                Action = newValue != 0 ? LogActions.LogOutAlert_Enabled : LogActions.LogOutAlert_Disabled,
+                Action = newValue != 0 ? LogActions.LogOutWarningEnabled : LogActions.LogOutWarningDisabled,
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = employeeId,
                 LocationSourceID = locationId,
@@ -542,7 +542,7 @@ namespace ToolControlSystem.EventLog.DbChange
         {
             return new WcfEventLog()
             {
-                Action = newValue ? LogActions.CompleteCribSessionOnBadgeScanChanged_Enabled : LogActions.CompleteCribSessionOnBadgeScanChanged_Disabled,
+                Action = newValue ? LogActions.CompleteCribSessionOnBadgeScanEnabled : LogActions.CompleteCribSessionOnBadgeScanDisabled,
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = employeeId,
                 LocationSourceID = locationId,
@@ -560,7 +560,7 @@ namespace ToolControlSystem.EventLog.DbChange
         {
             return new WcfEventLog()
             {
-                Action = newValue ? LogActions.RequireKitLocationInspectionChanged_Enabled : LogActions.RequireKitLocationInspectionChanged_Disabled,
+                Action = newValue ? LogActions.RequireKitLocationInspectionEnabled : LogActions.RequireKitLocationInspectionDisabled,
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = employeeId,
                 LocationSourceID = locationId,
@@ -790,7 +790,7 @@ namespace ToolControlSystem.EventLog.DbChange
         {
             return new WcfEventLog()
             {
-                Action = newValue ? LogActions.ZoomIdEnabled_Enabled : LogActions.ZoomIdEnabled_Disabled,
+                Action = newValue ? LogActions.ConfigZoomIdEnabledEnabled : LogActions.ConfigZoomIdEnabledDisabled,
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = employeeId,
                 LocationSourceID = locationId,

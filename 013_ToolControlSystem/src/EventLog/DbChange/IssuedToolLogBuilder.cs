@@ -343,7 +343,7 @@ namespace ToolControlSystem.EventLog.DbChange
             // Quantity and Data both hold the amount issued, not the tool's running total.
             return new WcfEventLog
             {
-                Action = isAdminOverride ? LogActions.ToolWasIssuedWasAdminOverride : LogActions.ToolWasIssued,
+                Action = isAdminOverride ? LogActions.AdminOverrideToolIssue : LogActions.ToolIssued,
                 EventTime = eventTime == null ? DateTime.UtcNow : (DateTime)eventTime,
                 EmployeeId = employeeId, // Who made the action.
                 AffectedEmployeeId = issuedTool.EmployeeId, // The Employee for the IssuedTool.
@@ -383,7 +383,7 @@ namespace ToolControlSystem.EventLog.DbChange
             // opposite order to the was/is fields elsewhere.
             return new WcfEventLog
             {
-                Action = isAdminOverride ? LogActions.ToolWasReturnedWasAdminOverride : LogActions.ToolWasReturned,
+                Action = isAdminOverride ? LogActions.AdminOverrideToolReturn : LogActions.ToolReturned,
                 EventTime = eventTime == null ? DateTime.UtcNow : (DateTime)eventTime,
                 EmployeeId = employeeId, // Who made the action.
                 AffectedEmployeeId = issuedTool.EmployeeId, // The Employee for the IssuedTool.
@@ -417,7 +417,7 @@ namespace ToolControlSystem.EventLog.DbChange
             // come from that object rather than from parameters here. The time defaults to UtcNow
             // as elsewhere.
             return eventLogInfo.CreateEventLogForToolInDevice(
-                LogActions.ToolWasCancelled,
+                LogActions.ToolIssuedCancelled,
                 eventTime == null ? DateTime.UtcNow : (DateTime)eventTime,
                 toolId,
                 toolHomeLocationId,

@@ -634,9 +634,9 @@ namespace ToolControlSystem.EventLog.DbChange
 		/// <param name="eventTime">The time of the event. Will default to UtcNow of the current system</param>
 		public static WcfEventLog CamerasEnabledChanged(EventLogInfo deviceInfo, bool isEnabled, DateTime? eventTime = null)
 		{
-			// The action alone carries the new state: true gives CamerasEnabled, false gives
-			// CamerasDisabled. No data string is passed, so the record holds no old or new value.
-			return deviceInfo.CreateEventLogDevice(isEnabled ? LogActions.CamerasEnabled : LogActions.CamerasDisabled, eventTime);
+			// The action alone carries the new state: true gives SecurityCamerasEnabled, false gives
+			// SecurityCamerasDisabled. No data string is passed, so the record holds no old or new value.
+			return deviceInfo.CreateEventLogDevice(isEnabled ? LogActions.SecurityCamerasEnabled : LogActions.SecurityCamerasDisabled, eventTime);
 		}
 	}
 }

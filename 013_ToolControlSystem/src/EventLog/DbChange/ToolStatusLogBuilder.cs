@@ -83,7 +83,7 @@ namespace ToolControlSystem.EventLog.DbChange
             string data = null)
         {
             // isClearRequest chooses between the clear-requested and set-requested actions.
-            return Changed(isClearRequest ? LogActions.StatusClearRequested : LogActions.StatusSetRequested,
+            return Changed(isClearRequest ? LogActions.StatusClearRequest : LogActions.StatusSetRequest,
                 employeeId, statusEmployeeId, toolId, locationHomeId, locationHomeParentId, statusTypeId,
                 new EventLogInfo() {DeviceLocationId = deviceLocationId}, eventTime, data);
         }

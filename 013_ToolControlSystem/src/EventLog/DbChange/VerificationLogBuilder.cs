@@ -138,7 +138,7 @@ namespace ToolControlSystem.EventLog.DbChange
         {
             return new WcfEventLog
             {
-                Action = newValue ? LogActions.VerificationDualUserVerifyChangedToTrue : LogActions.VerificationDualUserVerifyChangedToFalse,
+                Action = newValue ? LogActions.VerificationDualUserEnabled : LogActions.VerificationDualUserDisabled,
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = employeeId,
                 ParentSourceID = EventLog.ROOT_LOCATION_ID,
@@ -155,7 +155,7 @@ namespace ToolControlSystem.EventLog.DbChange
         {
             return new WcfEventLog
             {
-                Action = newValue ? LogActions.VerificationImageCaptureChangedToTrue : LogActions.VerificationImageCaptureChangedToFalse,
+                Action = newValue ? LogActions.VerificationImageCaptureEnabled : LogActions.VerificationImageCaptureDisabled,
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = employeeId,
                 ParentSourceID = EventLog.ROOT_LOCATION_ID,

@@ -41,8 +41,8 @@ namespace ToolControlDevice.Hardware.LockerHub.Audit
                         // With no access events, DefaultIfEmpty yields the default timestamp, so
                         // any recorded audit of this type counts as newer.
                         var lastAccessTime = eventsData.Events.Where(e => ((LogActions)e.EventAction).IsAccessEvent()).Select(e => e.TimeStamp).DefaultIfEmpty().Max();
-                        var lastAuditTime = eventsData.Events.Where(e => (e.EventAction == (int)LogActions.AuditStart || e.EventAction == (int)LogActions.AuditComplete) && e.SecondaryId == audit.Id).Select(e => e.TimeStamp).DefaultIfEmpty().Max();
-                        // An audit start or complete that is strictly later than the last access
+                        var lastAuditTime = eventsData.Events.Where(e => (e.EventAction == (int)LogActions.CompartmentAuditConfirmed || e.EventAction == (int)LogActions.CompartmentAuditException) && e.SecondaryId == audit.Id).Select(e => e.TimeStamp).DefaultIfEmpty().Max();
+                        // A compartment audit of this type that is strictly later than the last access
                         // means nothing changed since; equal times still require an audit.
                         if (lastAuditTime > lastAccessTime)
                         {

@@ -60,7 +60,7 @@ namespace ToolControlSystem.EventLog.Events.Device
             // like "<AuditType>: <display name>", and DataType marks DataIDIs as an audit type id.
             var log = new WcfEventLog
             {
-                Action = wasConfirmed ? LogActions.ToolAuditConfirmed : LogActions.ToolAuditNotConfirmed,
+                Action = wasConfirmed ? LogActions.BoxAuditToolConfirmed : LogActions.BoxAuditToolNotConfirmed,
                 EventTime = DateTime.UtcNow,
                 SessionID = info.SessionID,
                 ToolId = toolId,
@@ -87,7 +87,7 @@ namespace ToolControlSystem.EventLog.Events.Device
         /// </summary>
         public static WcfEventLog DrawerAudited(bool wasConfirmed, EventLogInfo deviceInfo, int? drawer, WcfAuditType audit, DateTime? eventTime = null)
         {
-            var log = deviceInfo.CreateEventLogDevice(wasConfirmed ? LogActions.DrawerAuditConfirmed : LogActions.DrawerAuditNotConfirmed, eventTime);
+            var log = deviceInfo.CreateEventLogDevice(wasConfirmed ? LogActions.BoxAuditDrawerConfirmed : LogActions.BoxAuditDrawerNotConfirmed, eventTime);
             log.Drawer = drawer;
             log.DataIDIs = audit.Id;
             log.DataType = EventLogDataTypes.AuditType;
@@ -101,7 +101,7 @@ namespace ToolControlSystem.EventLog.Events.Device
         {
             var log = new WcfEventLog
             {
-                Action = wasConfirmed ? LogActions.CompartmentAuditConfirmed : LogActions.CompartmentAuditNotConfirmed,
+                Action = wasConfirmed ? LogActions.CompartmentAuditConfirmed : LogActions.CompartmentAuditException,
                 EventTime = DateTime.UtcNow,
                 SessionID = info.SessionID,
                 ToolId = toolId,

@@ -64,7 +64,7 @@ namespace ToolControlSystem.EventLog.Events.Device
         /// </summary>
         public static WcfEventLog CameraRgbProtectionChanged(EventLogInfo deviceInfo, bool isEnabled, DateTime? eventTime = null)
         {
-            return deviceInfo.CreateEventLogDevice(isEnabled ? LogActions.CameraRgbProtectionEnabled : LogActions.CameraRgbProtectionDisabled, eventTime);
+            return deviceInfo.CreateEventLogDevice(isEnabled ? LogActions.RgbGainProtectionEnabled : LogActions.RgbGainProtectionDisabled, eventTime);
         }
     }
 }

@@ -23,7 +23,7 @@ namespace ToolControlSystem.EventLog.Events.Device
             // this method's parameter order. Both are int?, so swapping them would compile without
             // error and quietly log the wrong locations.
             var eventLogItem = eventInfo.CreateEventLogForPreviouslyIssuedToolInDevice(
-                LogActions.ReturnOthersToolApproved,
+                LogActions.OtherUserToolReturnAccepted,
                 eventTime ?? DateTime.UtcNow,
                 toolId,
                 toolHomeLocationId,
@@ -40,7 +40,7 @@ namespace ToolControlSystem.EventLog.Events.Device
         public static WcfEventLog ReturnOthersToolDeclined(this EventLogInfo eventInfo, DateTime? eventTime, int affectedEmployeeId, int toolId, int toolHomeLocationId, int? drawer, int? locationDestId, int? locationGenericId, string workOrder, int? parentDestId)
         {
             var eventLogItem = eventInfo.CreateEventLogForPreviouslyIssuedToolInDevice(
-                LogActions.ReturnOthersToolDeclined,
+                LogActions.OtherUserToolReturnDeclined,
                 eventTime ?? DateTime.UtcNow,
                 toolId,
                 toolHomeLocationId,
@@ -64,7 +64,7 @@ namespace ToolControlSystem.EventLog.Events.Device
         public static WcfEventLog ToolReturnVerificationConfirmed(this EventLogInfo eventInfo, DateTime? eventTime, int toolId, int toolHomeLocationId, int? drawer, int? locationDestId, int? locationGenericId, string workOrder, int? secondEmployeeId, int? parentDestId, int? verificationId)
         {
             var eventLogItem = eventInfo.CreateEventLogForPreviouslyIssuedToolInDevice(
-                LogActions.ToolReturnVerificationConfirmed,
+                LogActions.ToolReturnVerified,
                 eventTime ?? DateTime.UtcNow,
                 toolId,
                 toolHomeLocationId,
@@ -85,7 +85,7 @@ namespace ToolControlSystem.EventLog.Events.Device
         public static WcfEventLog ToolReturnVerificationDeclined(this EventLogInfo eventInfo, DateTime? eventTime, int toolId, int toolHomeLocationId, int? drawer, int? locationDestId, int? locationGenericId, string workOrder, int? parentDestId, int? verificationId)
         {
             var eventLogItem = eventInfo.CreateEventLogForPreviouslyIssuedToolInDevice(
-                LogActions.ToolReturnVerificationDeclined,
+                LogActions.ToolReturnNotVerified,
                 eventTime ?? DateTime.UtcNow,
                 toolId,
                 toolHomeLocationId,
@@ -109,7 +109,7 @@ namespace ToolControlSystem.EventLog.Events.Device
         public static WcfEventLog ToolInfoConfirmAccepted(this EventLogInfo eventInfo, DateTime? eventTime, int? affectedEmployeeId, int toolId, int toolHomeLocationId, int? drawer, int? locationDestId, int? locationGenericId, string workOrder, int? parentDestId)
         {
             var eventLogItem = eventInfo.CreateEventLogForPreviouslyIssuedToolInDevice(
-                LogActions.ToolInfoConfirmAccepted,
+                LogActions.ConfirmToolInfoAccepted,
                 eventTime ?? DateTime.UtcNow,
                 toolId,
                 toolHomeLocationId,
@@ -126,7 +126,7 @@ namespace ToolControlSystem.EventLog.Events.Device
         public static WcfEventLog ToolInfoConfirmDeclined(this EventLogInfo eventInfo, DateTime? eventTime, int affectedEmployeeId, int toolId, int toolHomeLocationId, int? drawer, int? locationDestId, int? locationGenericId, string workOrder, int? parentDestId)
         {
             var eventLogItem = eventInfo.CreateEventLogForPreviouslyIssuedToolInDevice(
-                LogActions.ToolInfoConfirmDeclined,
+                LogActions.ConfirmToolInfoDeclined,
                 eventTime ?? DateTime.UtcNow,
                 toolId,
                 toolHomeLocationId,
@@ -145,7 +145,7 @@ namespace ToolControlSystem.EventLog.Events.Device
         public static WcfEventLog ToolScanConfirmDeclined(this EventLogInfo eventInfo, DateTime? eventTime, int affectedEmployeeId, int toolId, int toolHomeLocationId, int? drawer, int? locationDestId, int? locationGenericId, string workOrder, int? parentDestId)
         {
             var eventLogItem = eventInfo.CreateEventLogForPreviouslyIssuedToolInDevice(
-                LogActions.ToolScanConfirmDeclined,
+                LogActions.ConfirmToolScanDeclined,
                 eventTime ?? DateTime.UtcNow,
                 toolId,
                 toolHomeLocationId,
@@ -167,7 +167,7 @@ namespace ToolControlSystem.EventLog.Events.Device
         public static WcfEventLog ToolIssueVerificationConfirmed(this EventLogInfo eventInfo, DateTime? eventTime, int toolId, int toolHomeLocationId, int? drawer, int? secondEmployeeId, int? verificationId)
         {
             var eventLogItem = eventInfo.CreateEventLogForToolInDevice(
-                LogActions.ToolIssueVerificationConfirmed,
+                LogActions.ToolIssueVerified,
                 eventTime ?? DateTime.UtcNow,
                 toolId,
                 toolHomeLocationId,
@@ -182,7 +182,7 @@ namespace ToolControlSystem.EventLog.Events.Device
         public static WcfEventLog ToolIssueVerificationDeclined(this EventLogInfo eventInfo, DateTime? eventTime, int toolId, int toolHomeLocationId, int? drawer, int? verificationId)
         {
             var eventLogItem = eventInfo.CreateEventLogForToolInDevice(
-                LogActions.ToolIssueVerificationDeclined,
+                LogActions.ToolIssueNotVerified,
                 eventTime ?? DateTime.UtcNow,
                 toolId,
                 toolHomeLocationId,
@@ -196,7 +196,7 @@ namespace ToolControlSystem.EventLog.Events.Device
         public static WcfEventLog ToolIssueVerificationImageCaptured(this EventLogInfo eventInfo, DateTime? eventTime, int toolId, int toolHomeLocationId, int? drawer, int? verificationId)
         {
             var eventLogItem = eventInfo.CreateEventLogForToolInDevice(
-                LogActions.ToolIssueVerificationImageCaptured,
+                LogActions.IssueVerifiedImage,
                 eventTime ?? DateTime.UtcNow,
                 toolId,
                 toolHomeLocationId,
@@ -210,7 +210,7 @@ namespace ToolControlSystem.EventLog.Events.Device
         public static WcfEventLog ToolReturnVerificationImageCaptured(this EventLogInfo eventInfo, DateTime? eventTime, int toolId, int toolHomeLocationId, int? drawer, int? verificationId)
         {
             var eventLogItem = eventInfo.CreateEventLogForToolInDevice(
-                LogActions.ToolReturnVerificationImageCaptured,
+                LogActions.ReturnVerifiedImage,
                 eventTime ?? DateTime.UtcNow,
                 toolId,
                 toolHomeLocationId,
@@ -229,7 +229,7 @@ namespace ToolControlSystem.EventLog.Events.Device
         public static WcfEventLog ToolIssueVerificationImageError(this EventLogInfo eventInfo, DateTime? eventTime, int toolId, int toolHomeLocationId, int? drawer, int? verificationId, string data)
         {
             var eventLogItem = eventInfo.CreateEventLogForToolInDevice(
-                LogActions.ToolIssueVerificationImageError,
+                LogActions.IssueVerifiedImageError,
                 eventTime ?? DateTime.UtcNow,
                 toolId,
                 toolHomeLocationId,
@@ -244,7 +244,7 @@ namespace ToolControlSystem.EventLog.Events.Device
         public static WcfEventLog ToolReturnVerificationImageError(this EventLogInfo eventInfo, DateTime? eventTime, int toolId, int toolHomeLocationId, int? drawer, int? verificationId, string data)
         {
             var eventLogItem = eventInfo.CreateEventLogForToolInDevice(
-                LogActions.ToolReturnVerificationImageError,
+                LogActions.ReturnVerifiedImageError,
                 eventTime ?? DateTime.UtcNow,
                 toolId,
                 toolHomeLocationId,
