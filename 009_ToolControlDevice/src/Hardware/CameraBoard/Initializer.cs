@@ -83,7 +83,7 @@ namespace ToolControlDevice.Hardware.CameraBoard
                         // If the socket is already connected at Start, there is an unconfigured
                         // camera present, and the result is reported straight away.
                         mTimeoutTimer?.StopTimer();
-                        FinishProcess(new ConditionInfo(ConditionCodes.CameraModuleNotConfigured, ConditionLocations.Cameras));
+                        FinishProcess(new ConditionInfo(ConditionCodes.CameraConfiguration, ConditionLocations.Cameras));
                     }
                     else
                     {
@@ -116,7 +116,7 @@ namespace ToolControlDevice.Hardware.CameraBoard
         {
             if (isConnected)
             {
-                FinishProcess(new ConditionInfo(ConditionCodes.CameraModuleNotConfigured, ConditionLocations.UnconfiguredCamera));
+                FinishProcess(new ConditionInfo(ConditionCodes.CameraConfiguration, ConditionLocations.UnconfiguredCamera));
             }
             else
             {
@@ -156,7 +156,7 @@ namespace ToolControlDevice.Hardware.CameraBoard
                 if (command == HardwareCommands.RESPONSE_SPONTANEOUS_MSG && mMultipleCamsActive && AssignedCameraSlot == CameraHardwareSlots.Master)
                 {
                     mTimeoutTimer?.StopTimer();
-                    FinishProcess(new ConditionInfo(ConditionCodes.CameraModuleNotConfigured, ConditionLocations.Cameras));
+                    FinishProcess(new ConditionInfo(ConditionCodes.CameraConfiguration, ConditionLocations.Cameras));
                 }
                 else if (command == HardwareCommands.CameraHealth)
                 {
@@ -235,7 +235,7 @@ namespace ToolControlDevice.Hardware.CameraBoard
         {
             mTimeoutTimer?.StopTimer();
             Common.Log.Write(HardwareInterface.GetDataSetDebugInfo());
-            if (HardwareInterface.CameraSlot == CameraHardwareSlots.Master) FinishProcess(new ConditionInfo(ConditionCodes.CameraModuleNotConfigured, ConditionLocations.CameraModule));
+            if (HardwareInterface.CameraSlot == CameraHardwareSlots.Master) FinishProcess(new ConditionInfo(ConditionCodes.CameraConfiguration, ConditionLocations.CameraModule));
             else FinishProcess(new ConditionInfo(ConditionCodes.MissingHardware, ConditionLocations.CameraModule));
         }
     }

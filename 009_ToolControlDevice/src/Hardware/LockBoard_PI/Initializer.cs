@@ -103,11 +103,11 @@ namespace ToolControlDevice.Hardware.LockBoard_PI
 						this.mHal.LockStatusInterface = this.mInitializedInterface.LockStatusProvider;
 						this.mHal.BatteryStatusInterface = this.mInitializedInterface.BatteryStatusProvider;
 						this.mHal.SystemPowerControllerInterface = this.mInitializedInterface;
-						// Both delays at 5000 are reported as default settings, but initialisation
+						// Both delays at 5000 (defaults) are reported as lock setup required, but initialisation
 						// still succeeds.
 						if(mDeviceParameters.UnlockDelayCount == 5000 && mDeviceParameters.LockDelayCount == 5000)
                         {
-							AdditionalConditions.Add(new ConditionInfo(ConditionCodes.DefaultSettings, ConditionLocations.LockBoard_PI_Initializer_Dispose, "Default settings detected"));
+							AdditionalConditions.Add(new ConditionInfo(ConditionCodes.LockSetupRequired, ConditionLocations.LockBoard_PI_Initializer_Dispose, "Default settings detected"));
 						}
 					}
 					else if (result.Condition == ConditionCodes.FirmwareUptodate)

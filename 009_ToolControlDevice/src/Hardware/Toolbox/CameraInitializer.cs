@@ -215,10 +215,10 @@ namespace ToolControlDevice.Hardware.Toolbox
                 if (mLastReportedCameraStatuses.Any(s =>
                                                            s.ReportedResult != null &&
                                                            s.ReportedResult.Condition ==
-                                                           ConditionCodes.CamerasUnprepped))
+                                                           ConditionCodes.CameraConfiguration))
                 {
                     Log.Write(Log.Type.Warning, "Detected unconfigured camera connected during init");
-                    result.Condition = ConditionCodes.CamerasUnprepped;
+                    result.Condition = ConditionCodes.CameraConfiguration;
                     result.Details = GUIStrings.Required + ": " + GUIStrings.Change + ": " + GUIStrings.DrawerHeights;
                 }
 
