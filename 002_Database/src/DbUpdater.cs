@@ -1074,14 +1074,14 @@ CONSTRAINT CheckDeviceDetectionTolerance
                     var updateManager = new UpdateManagers.ToolUpdater(wcfToolUpdate, null, false, false);
                     updateManager.ManageUpdate(eventInfo);
 
-                    // A pending InsertIssuedTool update is queued at the source tool's device
+                    // A pending ToolIssue update is queued at the source tool's device
                     // location for each re-created issue.
                     pendingUpdateDb.UpdateForDevice(new WcfPendingUpdate
                     {
                         LocationId = srcTool.DeviceLocationID,
                         ToolId = wcfToolUpdate.Tool.ID,
                         TimeUpdated = DateTime.UtcNow,
-                        UpdateType = PendingUpdateTypes.InsertIssuedTool
+                        UpdateType = PendingUpdateTypes.ToolIssue
                     });
                 }
             }
@@ -1420,7 +1420,7 @@ CONSTRAINT CheckDeviceDetectionTolerance
                 DbModificationHelper.ExecuteSqlString(
                     $@"
                         DELETE FROM PendingUpdates
-                        WHERE PendingUpdates.UpdateType = {(int)PendingUpdateTypes.UpdateMasterTool} AND EXISTS (
+                        WHERE PendingUpdates.UpdateType = {(int)PendingUpdateTypes.MasterTool} AND EXISTS (
 	                        SELECT 1 FROM Devices
 	                        INNER JOIN Tools ON Tools.ID = Devices.ToolID
 	                        INNER JOIN MasterTools ON MasterTools.ID = Tools.MasterToolID
@@ -1428,7 +1428,7 @@ CONSTRAINT CheckDeviceDetectionTolerance
                         );
 
                         INSERT INTO PendingUpdates (UpdateType, UpdateID, ToolID, LocationID, TimeUpdated)
-                        SELECT {(int)PendingUpdateTypes.UpdateMasterTool}, ID, 0, Devices.InventoryLocationID, GETUTCDATE()
+                        SELECT {(int)PendingUpdateTypes.MasterTool}, ID, 0, Devices.InventoryLocationID, GETUTCDATE()
                         FROM MasterTools
                         CROSS JOIN Devices
                         WHERE MasterTools.IssueBehavior <> {(int)IssueBehavior.Device} AND EXISTS (
@@ -1438,7 +1438,7 @@ CONSTRAINT CheckDeviceDetectionTolerance
                         );
 
                         DELETE FROM PendingUpdates
-                        WHERE PendingUpdates.UpdateType = {(int)PendingUpdateTypes.UpdateDefaultTool} AND EXISTS (
+                        WHERE PendingUpdates.UpdateType = {(int)PendingUpdateTypes.DefaultTool} AND EXISTS (
 	                        SELECT 1 FROM Devices
 	                        INNER JOIN Tools ON Tools.ID = Devices.ToolID
 	                        INNER JOIN DefaultTools ON DefaultTools.ID = Tools.DefaultToolID
@@ -1446,7 +1446,7 @@ CONSTRAINT CheckDeviceDetectionTolerance
                         );
 
                         INSERT INTO PendingUpdates (UpdateType, UpdateID, ToolID, LocationID, TimeUpdated)
-                        SELECT {(int)PendingUpdateTypes.UpdateDefaultTool}, ID, 0, Devices.InventoryLocationID, GETUTCDATE()
+                        SELECT {(int)PendingUpdateTypes.DefaultTool}, ID, 0, Devices.InventoryLocationID, GETUTCDATE()
                         FROM DefaultTools
                         CROSS JOIN Devices
                         WHERE DefaultTools.IssueBehavior <> {(int)IssueBehavior.Device} AND EXISTS (
@@ -2542,7 +2542,7 @@ ReturnClearPrompt, BlockSetPresent, AndonCustomBehavior, UndefinedState
                         {
                             pendingUpdateDb.UpdateForDevice(
                                 new WcfPendingUpdate(
-                                    PendingUpdateTypes.UpdateMaintenanceSchedule,
+                                    PendingUpdateTypes.ToolMaintenanceChange,
                                     toolId,
                                     deviceLocationId,
                                     DateTime.UtcNow));

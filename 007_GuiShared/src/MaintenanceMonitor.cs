@@ -127,7 +127,7 @@ namespace GuiShared
                     {
                         WcfToolChangeUpdate toolChangeUpdate = new WcfToolChangeUpdate(updatesForToolGroup.Key, null, null, updatesForToolGroup.ToArray());
                         // Ids of 100000 and above go into one batch and all lower ids into a
-                        // separate batch. Only the batch of lower ids has its MasterDoesNotExist
+                        // separate batch. Only the batch of lower ids has its NotFound
                         // failure tolerated.
                         if (updatesForToolGroup.Key >= 100000)
                         {
@@ -157,7 +157,7 @@ namespace GuiShared
                         }
                         catch (ToolControlValidationException t)
                         {
-                            if (t.ValidationErrors.Any(ve => ve.Type == ValidationErrorTypes.MasterDoesNotExist))
+                            if (t.ValidationErrors.Any(ve => ve.Type == ValidationErrorTypes.NotFound))
                             {
                                 // This can happen if any tool was just mapped to a new master
                                 // But that code occurs when that mapping happens, so this is a valid race condition

@@ -278,7 +278,7 @@ WHERE
                     {
                         TimeUpdated = DateTime.UtcNow,
                         LocationId = device.InventoryLocationId,
-                        UpdateType = PendingUpdateTypes.SharedDevice
+                        UpdateType = PendingUpdateTypes.Device
                     };
 
                     // Recorded after the device update on the same connection, with a pending

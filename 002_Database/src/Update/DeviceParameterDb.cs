@@ -367,7 +367,7 @@ namespace Database.Update
             int inventoryLocationId = device.InventoryLocationId;
 
             PendingUpdateDb pendUpdate = new PendingUpdateDb(mDbConnection);
-            pendUpdate.UpdateForDevice(new WcfPendingUpdate { UpdateType = PendingUpdateTypes.DeviceParameters, TimeUpdated = DateTime.UtcNow, LocationId = inventoryLocationId  });
+            pendUpdate.UpdateForDevice(new WcfPendingUpdate { UpdateType = PendingUpdateTypes.Parameters, TimeUpdated = DateTime.UtcNow, LocationId = inventoryLocationId  });
         }
 
         /// <summary>

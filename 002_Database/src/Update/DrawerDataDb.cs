@@ -107,7 +107,7 @@ namespace Database.Update
             var pendingUpdateDb = new PendingUpdateDb(mDbConnection);
             pendingUpdateDb.UpdateForDevice(new WcfPendingUpdate()
             {
-                UpdateType = PendingUpdateTypes.DrawerChallenge,
+                UpdateType = PendingUpdateTypes.DrawerData,
                 UpdateId = drawerData.DrawerNumber,
                 TimeUpdated = DateTime.UtcNow,
                 LocationId = deviceLocationId

@@ -401,7 +401,7 @@ namespace Database.Update
 
         public int GetMaxLocalToolId()
         {
-            return GetMaxLocalId(PendingUpdateTypes.ToolAdd, true); // all ToolId types.  just pick one
+            return GetMaxLocalId(PendingUpdateTypes.Tool, true); // all ToolId types.  just pick one
         }
 
         /// <summary>
@@ -420,14 +420,14 @@ namespace Database.Update
                 field = "ToolID";
                 typeAppend = string.Empty;
             }
-            else if(type == PendingUpdateTypes.ToolAdd || type == PendingUpdateTypes.DeviceAdd)
+            else if(type == PendingUpdateTypes.DefaultTool || type == PendingUpdateTypes.MasterTool)
             {
                 field = "UpdateID";
                 typeAppend = "AND UpdateType = " + (int)type;
             }
             else
             {
-                // Only ToolAdd and DeviceAdd have a per-type local id.
+                // Only DefaultTool and MasterTool have a per-type local id.
                 throw new NotSupportedException();
             }
 

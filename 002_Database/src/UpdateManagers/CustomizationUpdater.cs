@@ -101,7 +101,7 @@ namespace Database.UpdateManagers
                         if (defaultId != null && defaultId.Value != mUpdate.Customization.ID)
                         {   //mark the previous default perspective as needing update
                             var pendingUpdateDb = new PendingUpdateDb(logInfo.DbConnection);
-                            pendingUpdateDb.UpdateForActiveDevices(new WcfPendingUpdate(PendingUpdateTypes.Customization, defaultId.Value, logInfo.LogTime));
+                            pendingUpdateDb.UpdateForActiveDevices(new WcfPendingUpdate(PendingUpdateTypes.Customizations, defaultId.Value, logInfo.LogTime));
                         }
 
                         if (mUpdate.IsSetDefault)
@@ -121,7 +121,7 @@ namespace Database.UpdateManagers
                         if (defaultId != null && defaultId.Value != mUpdate.Customization.ID)
                         {   //mark the previous default perspective as needing update
                             var pendingUpdateDb = new PendingUpdateDb(logInfo.DbConnection);
-                            pendingUpdateDb.UpdateForActiveDevices(new WcfPendingUpdate(PendingUpdateTypes.Customization, defaultId.Value, logInfo.LogTime));
+                            pendingUpdateDb.UpdateForActiveDevices(new WcfPendingUpdate(PendingUpdateTypes.Customizations, defaultId.Value, logInfo.LogTime));
                         }
 
                         if (mUpdate.IsSetDefault)

@@ -268,12 +268,12 @@ namespace Database.UpdateManagers
 										// Each location that had this one as a favorite is
 										// re-sent, so devices drop the stale favorite from their
 										// copy.
-										pendUpdateDb.UpdateForActiveDevices(new WcfPendingUpdate(PendingUpdateTypes.Locations, fav.Id1,
+										pendUpdateDb.UpdateForActiveDevices(new WcfPendingUpdate(PendingUpdateTypes.Location, fav.Id1,
 											logInfo.LogTime));
 									});
 
 									// send deactivated location down w/o favorites (since they were all deleted)
-									new PendingUpdateDb(logInfo.DbConnection).UpdateForActiveDevices(new WcfPendingUpdate(PendingUpdateTypes.Locations,
+									new PendingUpdateDb(logInfo.DbConnection).UpdateForActiveDevices(new WcfPendingUpdate(PendingUpdateTypes.Location,
 										mUpdate.Location.Id, logInfo.LogTime));
 
 									// do event log for deleted favorites
@@ -602,7 +602,7 @@ namespace Database.UpdateManagers
 
 				if (mIsServiceDb)
 				{
-					new PendingUpdateDb(logInfo.DbConnection).UpdateForActiveDevices(new WcfPendingUpdate(PendingUpdateTypes.Locations,
+					new PendingUpdateDb(logInfo.DbConnection).UpdateForActiveDevices(new WcfPendingUpdate(PendingUpdateTypes.Location,
 							mUpdate.Location.Id,
 							logInfo.LogTime));
 				}

@@ -91,7 +91,7 @@ namespace Database.UpdateManagers
                         UpdateId = mUpdate.ID,
                         TimeUpdated = DateTime.UtcNow,
                         LocationId = mUpdate.LocationID,
-                        UpdateType = PendingUpdateTypes.PocketDbUpdate
+                        UpdateType = PendingUpdateTypes.Pocket
                     };
                     PendingUpdateDb dbPendingUpdate = new PendingUpdateDb(logInfo.DbConnection); ;
                     dbPendingUpdate.UpdateForDevice(update);

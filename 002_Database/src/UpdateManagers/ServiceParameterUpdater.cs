@@ -83,7 +83,7 @@ namespace Database.UpdateManagers
                         var  pendingUpdateDb = new PendingUpdateDb(logInfo.DbConnection);
                         // Active devices are told to refresh this employee only when running as
                         // the service.
-                        pendingUpdateDb.UpdateForActiveDevices(new WcfPendingUpdate(PendingUpdateTypes.EmployeeUpdated, employee.Id, logInfo.LogTime));
+                        pendingUpdateDb.UpdateForActiveDevices(new WcfPendingUpdate(PendingUpdateTypes.Employee, employee.Id, logInfo.LogTime));
                     }
                 }
 

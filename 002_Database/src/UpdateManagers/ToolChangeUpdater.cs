@@ -272,7 +272,7 @@ namespace Database.UpdateManagers
                                         .SelectMany(id => parentChilds.GetFamily(id.Value))
                                         .Select(tpc => tpc.ParentId)
                                         .Distinct()
-                                        .Select(id => new WcfPendingUpdate(PendingUpdateTypes.AddOrUpdateKitTemplatesComplete, id, mEventLogInfo.DeviceLocationId, timeUpdate))
+                                        .Select(id => new WcfPendingUpdate(PendingUpdateTypes.KitToolChange, id, mEventLogInfo.DeviceLocationId, timeUpdate))
                                         .ToList();
         }
 
@@ -457,12 +457,12 @@ namespace Database.UpdateManagers
             // Locally created ids stay below 100000. The next id is one past the highest of the
             // existing local ids and the ids already queued as pending adds. Example: existing ids
             // 5 and 120000, and max pending 8, give 9.
-            var nextDefaultId = 1 + Math.Max(pendingUpdateDb.GetMaxLocalId(PendingUpdateTypes.AddDefaultTool), defaultTools.Select(dt => dt.Id).Where(id => id < 100000).DefaultIfEmpty(0).Max());
+            var nextDefaultId = 1 + Math.Max(pendingUpdateDb.GetMaxLocalId(PendingUpdateTypes.DefaultTool), defaultTools.Select(dt => dt.Id).Where(id => id < 100000).DefaultIfEmpty(0).Max());
             var defaultToolsToAdd = new List<WcfDefaultTool>();
 
             var masterToolDb = new MasterToolDb(dbConnection, false, mUdfCache);
             var masterTools = new WcfMasterToolGetter(dbConnection, mUdfCache).GetAll();
-            var nextMasterId = 1 + Math.Max(pendingUpdateDb.GetMaxLocalId(PendingUpdateTypes.AddMasterTool), masterTools.Select(mt => mt.Id).Where(id => id < 100000).DefaultIfEmpty(0).Max());
+            var nextMasterId = 1 + Math.Max(pendingUpdateDb.GetMaxLocalId(PendingUpdateTypes.MasterTool), masterTools.Select(mt => mt.Id).Where(id => id < 100000).DefaultIfEmpty(0).Max());
             var masterToolsToAdd = new List<WcfMasterTool>();
 
             var pendingUpdates = new List<WcfPendingUpdate>();
@@ -497,7 +497,7 @@ namespace Database.UpdateManagers
 
                     update.ToolChange.DefaultToolID = defaultTool.Id;
 
-                    pendingUpdates.Add(new WcfPendingUpdate {UpdateId = defaultTool.Id, TimeUpdated = DateTime.UtcNow, LocationId = update.ToolChange.DeviceLocationID, UpdateType = PendingUpdateTypes.AddDefaultTool});
+                    pendingUpdates.Add(new WcfPendingUpdate {UpdateId = defaultTool.Id, TimeUpdated = DateTime.UtcNow, LocationId = update.ToolChange.DeviceLocationID, UpdateType = PendingUpdateTypes.DefaultTool});
                 }
                 else if (update.ToolChange.MasterToolID == -1 && update.ToolChange.DefaultToolID != -1)
                 {
@@ -537,7 +537,7 @@ namespace Database.UpdateManagers
 
                     update.ToolChange.DefaultToolID = defaultTool.Id;
 
-                    pendingUpdates.Add(new WcfPendingUpdate {UpdateId = defaultTool.Id, TimeUpdated = DateTime.UtcNow, LocationId = update.ToolChange.DeviceLocationID, UpdateType = PendingUpdateTypes.AddDefaultTool});
+                    pendingUpdates.Add(new WcfPendingUpdate {UpdateId = defaultTool.Id, TimeUpdated = DateTime.UtcNow, LocationId = update.ToolChange.DeviceLocationID, UpdateType = PendingUpdateTypes.DefaultTool});
                 }
             }
 
@@ -832,7 +832,7 @@ namespace Database.UpdateManagers
                 LocationId = parentTool.Tool.DeviceLocationID,
                 ToolId = vsiUpdate.Tool.ID,
                 TimeUpdated = DateTime.UtcNow,
-                UpdateType = PendingUpdateTypes.ToolEvent
+                UpdateType = PendingUpdateTypes.Tool
             };
 
             var pendingUpdateDb = new PendingUpdateDb(logInfo.DbConnection);
@@ -856,7 +856,7 @@ namespace Database.UpdateManagers
                 LocationId = toolDeviceLocationId,
                 ToolId = issuedTool.ToolId,
                 TimeUpdated = DateTime.UtcNow,
-                UpdateType = PendingUpdateTypes.ToolEvent
+                UpdateType = PendingUpdateTypes.Tool
             };
 
             var pendingUpdateDb = new PendingUpdateDb(logInfo.DbConnection);
@@ -1135,42 +1135,42 @@ namespace Database.UpdateManagers
             // Each kind of change that is present adds its own pending update for the device.
             if (toolUpdate.Tool != null)
             {
-                retVal.Add(new WcfPendingUpdate(PendingUpdateTypes.ToolEvent, toolId, deviceLocationId, updateTime));
+                retVal.Add(new WcfPendingUpdate(PendingUpdateTypes.Tool, toolId, deviceLocationId, updateTime));
             }
 
             if (toolUpdate.UpdateIssuedTool)
             {
-                retVal.Add(new WcfPendingUpdate(PendingUpdateTypes.AddUpdateIssuedTool, toolId, deviceLocationId, updateTime));
+                retVal.Add(new WcfPendingUpdate(PendingUpdateTypes.ToolIssue, toolId, deviceLocationId, updateTime));
             }
 
             if (toolUpdate.ToolMaintenances != null)
             {
-                retVal.Add(new WcfPendingUpdate(PendingUpdateTypes.AddOrUpdateToolMaintenanceComplete, toolId, deviceLocationId, updateTime));
+                retVal.Add(new WcfPendingUpdate(PendingUpdateTypes.ToolMaintenanceChange, toolId, deviceLocationId, updateTime));
             }
 
             if (toolUpdate.ToolStatuses != null)
             {
-                retVal.Add(new WcfPendingUpdate(PendingUpdateTypes.AddUpdateToolStatusComplete, toolId, deviceLocationId, updateTime));
+                retVal.Add(new WcfPendingUpdate(PendingUpdateTypes.ToolStatus, toolId, deviceLocationId, updateTime));
             }
 
             if (toolUpdate.QuantityUpdate != null)
             {
-                retVal.Add(new WcfPendingUpdate(PendingUpdateTypes.UpdateToolQuantityComplete, toolId, deviceLocationId, updateTime));
+                retVal.Add(new WcfPendingUpdate(PendingUpdateTypes.ToolQuantityChange, toolId, deviceLocationId, updateTime));
             }
 
             if (toolUpdate.PocketIdUpdate != null)
             {
-                retVal.Add(new WcfPendingUpdate(PendingUpdateTypes.UpdateToolPocketIdComplete, toolId, deviceLocationId, updateTime));
+                retVal.Add(new WcfPendingUpdate(PendingUpdateTypes.ToolPocketChange, toolId, deviceLocationId, updateTime));
             }
 
             if (toolUpdate.KitTools != null)
             {
-                retVal.Add(new WcfPendingUpdate(PendingUpdateTypes.AddOrUpdateKitTemplatesComplete, toolId, deviceLocationId, updateTime));
+                retVal.Add(new WcfPendingUpdate(PendingUpdateTypes.KitToolChange, toolId, deviceLocationId, updateTime));
             }
 
             if (toolUpdate.AssignedEmployeeIds != null)
             {
-                retVal.Add(new WcfPendingUpdate(PendingUpdateTypes.UpdateToolAssignmentsComplete, toolId, deviceLocationId, updateTime));
+                retVal.Add(new WcfPendingUpdate(PendingUpdateTypes.ToolAssignedEmployeeChange, toolId, deviceLocationId, updateTime));
             }
 
             return retVal;

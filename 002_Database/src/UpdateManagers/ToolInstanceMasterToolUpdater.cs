@@ -95,7 +95,7 @@ namespace Database.UpdateManagers
                 ToolId = mToolId,
                 TimeUpdated = DateTime.UtcNow,
                 LocationId = newTool.DeviceLocationID,
-                UpdateType = PendingUpdateTypes.TOOL_TABLE_GENERAL,
+                UpdateType = PendingUpdateTypes.Tool,
             };
             new PendingUpdateDb(logInfo.DbConnection).UpdateForDevice(wpu);
             // The issued record carries its own copy of IssueBehavior, so it is rewritten only
@@ -117,7 +117,7 @@ namespace Database.UpdateManagers
                         ToolId = mToolId,
                         TimeUpdated = DateTime.UtcNow,
                         LocationId = newTool.DeviceLocationID,
-                        UpdateType = PendingUpdateTypes.TOOLS_ISSUED,
+                        UpdateType = PendingUpdateTypes.ToolIssue,
                     };
                     new PendingUpdateDb(logInfo.DbConnection).UpdateForDevice(wpu);
                 }
@@ -139,7 +139,7 @@ namespace Database.UpdateManagers
                 ToolId = mToolId,
                 TimeUpdated = DateTime.UtcNow,
                 LocationId = newTool.DeviceLocationID,
-                UpdateType = PendingUpdateTypes.TOOL_MAINTENANCE,
+                UpdateType = PendingUpdateTypes.ToolMaintenanceChange,
             };
             new PendingUpdateDb(logInfo.DbConnection).UpdateForDevice(wpu);
             var updateParentChild = new List<WcfToolChangeUpdate>

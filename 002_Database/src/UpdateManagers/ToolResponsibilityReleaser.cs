@@ -114,14 +114,14 @@ namespace Database.UpdateManagers
                     ToolId = toolId,
                     TimeUpdated = System.DateTime.UtcNow,
                     LocationId = mTargetDeviceLocationId,
-                    UpdateType = PendingUpdateTypes.TOOL_TABLE_GENERAL,
+                    UpdateType = PendingUpdateTypes.Tool,
                 });
                 pendingUpdateDb.UpdateForDevice(new WcfPendingUpdate
                 {
                     ToolId = toolId,
                     TimeUpdated = System.DateTime.UtcNow,
                     LocationId = mTargetDeviceLocationId,
-                    UpdateType = PendingUpdateTypes.TOOL_JOBS_JSON,
+                    UpdateType = PendingUpdateTypes.ToolRelease,
                 });
             }
         }

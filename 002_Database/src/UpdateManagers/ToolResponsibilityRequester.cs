@@ -58,7 +58,7 @@ namespace Database.UpdateManagers
                     ToolId = toolId,
                     TimeUpdated = DateTime.UtcNow,
                     LocationId = mUpdate.HomeLocationId,
-                    UpdateType = PendingUpdateTypes.TOOL_RESP_REQ
+                    UpdateType = PendingUpdateTypes.ToolRequest
                 });
             }
         }

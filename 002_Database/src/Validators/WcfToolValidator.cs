@@ -124,14 +124,14 @@ namespace Database.Validators
             // "123456" and is rejected.
             if (hex.Length != 7)
             {
-                error = new ValidationError(toolId, ValidationErrorTypes.InvalidValue, FieldTypes.ToolColorTag, hex);
+                error = new ValidationError(toolId, ValidationErrorTypes.InvalidValue, FieldTypes.ColorIdTag, hex);
                 return false;
             }
 
             // A leading '4' or a trailing '3' is rejected, so "4ABCDEF" and "1ABCDE3" both fail.
             if (hex[0] == '4' || hex[hex.Length - 1] == '3')
             {
-                error = new ValidationError(toolId, ValidationErrorTypes.InvalidValue, FieldTypes.ToolColorTag, hex);
+                error = new ValidationError(toolId, ValidationErrorTypes.InvalidValue, FieldTypes.ColorIdTag, hex);
                 return false;
             }
 
@@ -140,7 +140,7 @@ namespace Database.Validators
             {
                 if (hex[i] == hex[i + 1])
                 {
-                    error = new ValidationError(toolId, ValidationErrorTypes.InvalidValue, FieldTypes.ToolColorTag, hex);
+                    error = new ValidationError(toolId, ValidationErrorTypes.InvalidValue, FieldTypes.ColorIdTag, hex);
                     return false;
                 }
             }
@@ -182,7 +182,7 @@ namespace Database.Validators
                     }
                     // This constructor records the conflicting tool id and the hex value for a
                     // duplicate error.
-                    error = new ValidationError(toolId, FieldTypes.ToolColorTag, existingToolId.Value, colorTag.Value.ToString("X"));
+                    error = new ValidationError(toolId, FieldTypes.ColorIdTag, existingToolId.Value, colorTag.Value.ToString("X"));
                     return false;
                 }
             }
@@ -296,7 +296,7 @@ namespace Database.Validators
             {
                 if (serialNumber.Length > TOOL_SERIALNUMBER_MAX_LENGTH)
                 {
-                    error = new ValidationError(toolId, ValidationErrorTypes.StringTooLong, FieldTypes.ToolSerialID, serialNumber);
+                    error = new ValidationError(toolId, ValidationErrorTypes.StringTooLong, FieldTypes.SerialNumber, serialNumber);
                     return false;
                 }
             }

@@ -491,7 +491,7 @@ namespace GuiShared.Device
                     PendingUpdateDb pendingDb = new PendingUpdateDb(connection);
                     // SessionID.Value throws if no session was started. EventInfo.EndSession runs
                     // only after this point, so the id is still available here.
-                    pendingDb.UpdateForDevice(new WcfPendingUpdate(PendingUpdateTypes.EventSessions, EventInfo.SessionID.Value, timeStamp)
+                    pendingDb.UpdateForDevice(new WcfPendingUpdate(PendingUpdateTypes.Session, EventInfo.SessionID.Value, timeStamp)
                     {
                         LocationId = Device.InventoryLocationId
                     });

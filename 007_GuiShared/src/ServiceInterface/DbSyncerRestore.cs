@@ -80,7 +80,7 @@ namespace GuiShared.ServiceInterface
             {
                 TimeUpdated = DateTime.UtcNow,
                 LocationId = mJoiningLocationId,
-                UpdateType = PendingUpdateTypes.ToolStockTypeChanged
+                UpdateType = PendingUpdateTypes.ToolIssue
             };
             // This loops over the downloaded list, not over what remains after the delete above. A
             // tool whose rows were just dropped still gets a pending update. An empty download
@@ -186,7 +186,7 @@ namespace GuiShared.ServiceInterface
             {
                 TimeUpdated = DateTime.UtcNow,
                 LocationId = mJoiningLocationId,
-                UpdateType = PendingUpdateTypes.ToolMaintenanceChanged,
+                UpdateType = PendingUpdateTypes.ToolMaintenanceChange,
             };
             // One maintenance-changed update is queued per downloaded row. A tool with several
             // maintenance rows is queued once per row.
@@ -219,7 +219,7 @@ namespace GuiShared.ServiceInterface
             {
                 TimeUpdated = DateTime.UtcNow,
                 LocationId = mJoiningLocationId,
-                UpdateType = PendingUpdateTypes.ToolSetChanged,
+                UpdateType = PendingUpdateTypes.KitToolChange,
             };
             foreach (var tool in tools)
             {
@@ -261,7 +261,7 @@ namespace GuiShared.ServiceInterface
             {
                 TimeUpdated = DateTime.UtcNow,
                 LocationId = mJoiningLocationId,
-                UpdateType = PendingUpdateTypes.ToolStatusChanged
+                UpdateType = PendingUpdateTypes.ToolStatus
             };
             // One status-changed update is queued per downloaded status, using the same reused
             // object and timestamp.

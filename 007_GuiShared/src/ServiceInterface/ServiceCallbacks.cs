@@ -509,13 +509,13 @@ namespace GuiShared.ServiceInterface
             EventLogGuiUpdater updater = new EventLogGuiUpdater(new List<WcfEventLog> { log });
             ExecuteUpdater(updater, eventInfo.CurrentEmployeeId.Value, true, false);
 
-            // The pending SessionComplete record is written after the log updater runs and uses
+            // The pending Session record is written after the log updater runs and uses
             // the log's own EventTime. SessionID must be non-null.
             using (var con = DalFactory.GetDbConnection(mInfo.DbConnectionString))
             {
                 con.Open();
                 PendingUpdateDb pdb = new PendingUpdateDb(con);
-                pdb.UpdateForDevice(new WcfPendingUpdate(PendingUpdateTypes.SessionComplete, eventInfo.SessionID.Value, log.EventTime)
+                pdb.UpdateForDevice(new WcfPendingUpdate(PendingUpdateTypes.Session, eventInfo.SessionID.Value, log.EventTime)
                 {
                     LocationId = mInfo.EventInfo.DeviceLocationId
                 });

@@ -45,9 +45,9 @@ namespace ToolControlGUI.MasterTools
                         return new MassEditItem<WcfMasterToolUpdate>(ChangeProhibitedReasons.ConsumableToolBehavior);
                     else if ((validationErrors = WcfMasterToolValidator.ValidateDeactivatingTool(tool, dbConnection)).Any())
                     {
-                        // A work order conflict gets its own reason so the user sees the tool is
+                        // A master tool still in use gets its own reason so the user sees the tool is
                         // in use; any other validation failure is reported as generic invalid.
-                        if (validationErrors.Any(v => v.Type == ValidationErrorTypes.InUseByWorkOrder))
+                        if (validationErrors.Any(v => v.Type == ValidationErrorTypes.InUse))
                             return new MassEditItem<WcfMasterToolUpdate>(ChangeProhibitedReasons.ToolInUse);
                         else
                             return new MassEditItem<WcfMasterToolUpdate>(ChangeProhibitedReasons.Invalid);

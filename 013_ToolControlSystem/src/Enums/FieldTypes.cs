@@ -196,8 +196,6 @@ namespace ToolControlSystem.Enums
 		Manual,
 		ToolLocation,
 		ToolUserDefinedField,
-		ToolColorTag,
-		ToolSerialID,
 		VerificationName,
 		UserDefinedFieldTarget,
 		UserDefinedFieldDataType,

@@ -1068,7 +1068,7 @@ namespace ToolControlDevice.Hardware.Toolbox
                     // A NotFound error on an id under 100000 gets the message to reopen the drawer
                     // instead of the generic error. The limit of 100000 comes from the code as it
                     // stands.
-                    if (ve.ValidationErrors.Any(e => e.Field == FieldTypes.Id && e.Type == ValidationErrorTypes.NotFound && e.ItemId < 100000))
+                    if (ve.ValidationErrors.Any(e => e.Field == FieldTypes.ToolId && e.Type == ValidationErrorTypes.NotFound && e.ItemId < 100000))
                     {
                         new MessageOverlayVM($"{GUIStrings.ToolsUpdatingAfterTraining}\n{string.Format(GUIStrings.OpenAndCloseTargetDrawerPrompt, drawerNumber)}", mInfo, null, 15).Launch();
                         mInfo.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.Drawer1ToolNotFound + drawerNumber - 1, null, SoundInfo.PlayOptions.Once));

@@ -153,7 +153,7 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerImageDiagnostics
                             UpdateId = drawerNumber,
                             TimeUpdated = DateTime.UtcNow,
                             LocationId = mDeviceInfo.DeviceLocation.Id,
-                            UpdateType = PendingUpdateTypes.DrawerImageAndRois
+                            UpdateType = PendingUpdateTypes.DrawerRoiScaling
                         };
                         // Marks the drawer's image and regions for a device update so the change
                         // reaches the device.

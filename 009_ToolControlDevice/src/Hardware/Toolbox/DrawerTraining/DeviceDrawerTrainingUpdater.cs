@@ -208,7 +208,7 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
                         UpdateId = wcfDefaultTool.Id,
                         TimeUpdated = System.DateTime.UtcNow,
                         LocationId = mDeviceLocationId,
-                        UpdateType = PendingUpdateTypes.DefaultToolChanged
+                        UpdateType = PendingUpdateTypes.DefaultTool
                     };
                     // Flags the new default tool for sync. Existing default tools are not flagged.
                     pendingUpdateDb.UpdateForDevice(pendingUpdate);
@@ -349,7 +349,7 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
                 TimeUpdated = System.DateTime.UtcNow,
                 LocationId = mDeviceLocationId,
                 ToolId = logInfo.EmployeeId,
-                UpdateType = PendingUpdateTypes.DrawerTrainingCompleted
+                UpdateType = PendingUpdateTypes.DrawerTraining
             });
 
             // Removes a pocket and everything tied to it. Any tool in it is unlinked and recorded
