@@ -606,12 +606,12 @@ namespace AdminClient
                 {
                     dbConn.Open();
                     Database.Update.ServiceParametersDb serviceParamsDb = new(dbConn);
-                    // Under SSPI the Windows account is the identity, so a logout closes the
-                    // program instead of asking for a login again.
+                    // Under CurrentWindowsUser the Windows account is the identity, so a logout
+                    // closes the program instead of asking for a login again.
                     mode = serviceParamsDb.GetAuthenticationParams().Mode;
                 }
 
-                if (mode == AuthenticationMode.SSPI)
+                if (mode == AuthenticationMode.CurrentWindowsUser)
                 { Shutdown("Current Windows User Logout"); }
                 else
                 { ShowLogIn(mode, CompleteLogin); }

@@ -169,7 +169,7 @@ namespace Database.Update
                             if (Enum.IsDefined(typeof(CardScannerConfig), configNumber))
                                 r.CardScannerConfig = (CardScannerConfig)configNumber.Value;
                             else
-                                r.CardScannerConfig = CardScannerConfig.KeyboardEmulation;
+                                r.CardScannerConfig = CardScannerConfig.All;
                             break;
                         case ParameterNamesService.DeviceBanner:
                             r.DeviceBanner = p.ValueText;
@@ -446,10 +446,10 @@ namespace Database.Update
                     r.ValueBoolean = false;
                     break;
                 case ParameterNamesService.AuthenticationMode:
-                    r.ValueLong = (int)AuthenticationMode.None;
+                    r.ValueLong = (int)AuthenticationMode.SelfContained;
                     break;
                 case ParameterNamesService.CardScannerConfig:
-                    r.ValueLong = (int)ToolControlSystem.Enums.CardScannerConfig.KeyboardEmulation;
+                    r.ValueLong = (int)ToolControlSystem.Enums.CardScannerConfig.All;
                     break;
                 case ParameterNamesService.DeviceBanner:
                     r.ValueText = null;
@@ -615,7 +615,7 @@ namespace Database.Update
         /// <summary>
         /// Reads the mode row directly, without default substitution. An undefined value falls back
         /// to the enum's default and is logged. User domains are loaded only when the mode is not
-        /// None.
+        /// SelfContained.
         /// </summary>
         public AuthenticationParameters GetAuthenticationParams()
         {
@@ -633,7 +633,7 @@ namespace Database.Update
                 authParams.Mode = default(AuthenticationMode);
             }
 
-            if (authParams.Mode != AuthenticationMode.None)
+            if (authParams.Mode != AuthenticationMode.SelfContained)
             {
                 authParams.UserDomains = new UserDomainsDb(mDbConnection).GetListOfAll().ToArray();
             }

@@ -90,9 +90,9 @@ namespace Database.UpdateManagers
                 // Handle case of local database login change
                 if (mIsService)
                 {
-                    // In local login mode the login value from the settings is stored as the
+                    // In SelfContained mode the login value from the settings is stored as the
                     // employee's password hash, without forcing a change.
-                    if (mUpdate.AuthenticationParams.Mode == AuthenticationMode.LocalLogin)
+                    if (mUpdate.AuthenticationParams.Mode == AuthenticationMode.SelfContained)
                     {
                         var accessDb = new EmployeeAccessDb(logInfo.DbConnection);
                         events.AddRange(EmployeeUpdater.UpdateEmployeeAccess(employee.Id, employee.HomeLocationId, accessDb,

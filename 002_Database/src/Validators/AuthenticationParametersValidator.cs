@@ -24,9 +24,9 @@ namespace Database.Validators
                 output.Add(new ValidationError(-1, ValidationErrorTypes.InvalidValue, FieldTypes.NotSpecified, item.Mode.ToString(), "AuthenticationMode"));
             }
 
-            // Domains matter only when authentication is on; with Mode off, an empty or missing
-            // domain list is accepted.
-            if (item.Mode != AuthenticationMode.Off)
+            // Domains matter only for the domain and Windows user modes; in SelfContained mode an
+            // empty or missing domain list is accepted.
+            if (item.Mode != AuthenticationMode.SelfContained)
             {
                 var hasUserDomains = true;
                 // A supplied array takes precedence: an empty array fails even if domains are

@@ -73,7 +73,7 @@ namespace GuiShared.ServiceInterface
             }
             else
             {
-                mJoinServiceInfo.CredentialType = AuthenticationCredentialTypes.UserName;
+                mJoinServiceInfo.CredentialType = AuthenticationCredentialTypes.UsernamePassword;
                 mJoinServiceInfo.BadgeCredential = null;
                 PromptUserForUserName();
             }

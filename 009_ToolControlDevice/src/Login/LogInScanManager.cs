@@ -32,9 +32,9 @@ namespace ToolControlDevice.Login
         {
             Log.Write("Creating LogInScanManager");
             ListenerList = new List<IDisposable>();
-            // The RFID reader is added unless USB card communication is configured; with no
+            // The RFID reader is added unless its SDK is disabled; with no
             // parameters at all it is still added.
-            if (deviceParameters?.ServiceParameters?.CardScannerConfig != CardScannerConfig.USBCommunication)
+            if (deviceParameters?.ServiceParameters?.CardScannerConfig != CardScannerConfig.SdkDisabled)
             {
                 // If no secondary reader ID is given, -1 is passed instead.
                 ListenerList.Add(new RFIDeasBadgeScanner(info, true, deviceParameters?.ServiceParameters?.BadgeScannerFormat, (deviceParameters?.SecondaryBadgeReaderDeviceID).GetValueOrDefault(-1)));

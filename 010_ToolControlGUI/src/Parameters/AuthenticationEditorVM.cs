@@ -128,7 +128,7 @@ namespace ToolControlGUI.Parameters
                 mSelectedMode = value;
                 OnPropertyChanged("SelectedMode");
 
-                if (value == AuthenticationMode.Windows)
+                if (value == AuthenticationMode.CurrentWindowsUser)
                 {
                     new MessageOverlayVM(GUIStrings.CurrentWindowsUserChangePrompt, Info, (Action)null).Launch();
                 }
@@ -226,14 +226,14 @@ namespace ToolControlGUI.Parameters
                 }
             };
             
-            if (mCredentialsEntered || SelectedMode == AuthenticationMode.Windows) //if mode changed to windows we have to send login from current user even it credentials are not entered
+            if (mCredentialsEntered || SelectedMode == AuthenticationMode.CurrentWindowsUser) //if mode changed to windows we have to send login from current user even it credentials are not entered
             {
                 update.AuthenticationParams.EmployeeId = Info.CurrentEmployee.Id;
                 update.AuthenticationParams.EmployeeUserName = mNewUserName;
 
                 // Windows mode takes the name and domain of the process user instead of the
                 // prompted values; the domain is sent in Login.
-                if (SelectedMode == AuthenticationMode.Windows)
+                if (SelectedMode == AuthenticationMode.CurrentWindowsUser)
                 {
                     string userName;
                     string domain;
@@ -246,13 +246,13 @@ namespace ToolControlGUI.Parameters
                 {
                     string password = SecureStringConverter.SecureStringToString(mNewPassword);
 
-                    // Torrovik sends a salted hash of the password, while ActiveDirectory sends the
+                    // SelfContained sends a salted hash of the password, while DomainBased sends the
                     // plain password; any other non-Windows mode leaves Login unset.
-                    if (SelectedMode == AuthenticationMode.Torrovik)
+                    if (SelectedMode == AuthenticationMode.SelfContained)
                     {
                         update.AuthenticationParams.Login = SaltedHasher.GetHash(password, "SALT_PLACEHOLDER");
                     }
-                    else if (SelectedMode == AuthenticationMode.ActiveDirectory)
+                    else if (SelectedMode == AuthenticationMode.DomainBased)
                     {
                         update.AuthenticationParams.Login = password;
                     }
@@ -276,7 +276,7 @@ namespace ToolControlGUI.Parameters
         {
             if (!CredentialsEntered || forceReprompt)//reprompt skips checking to see if is changed
             {
-                if (SelectedMode != AuthenticationMode.Windows) { UpdateCredentialsExecute(); }
+                if (SelectedMode != AuthenticationMode.CurrentWindowsUser) { UpdateCredentialsExecute(); }
                 else                                            { IsChanged = true;           }
             }
             else
@@ -287,7 +287,7 @@ namespace ToolControlGUI.Parameters
 
         private bool UpdateCredentialsCanExecute()
         {
-            return CanEditInfo && CredentialsEntered && SelectedMode != AuthenticationMode.Windows;
+            return CanEditInfo && CredentialsEntered && SelectedMode != AuthenticationMode.CurrentWindowsUser;
         }   
 
         private void UpdateCredentialsExecute()
@@ -297,7 +297,7 @@ namespace ToolControlGUI.Parameters
                 GUIStrings.ProvideValidLoginCredentialsToChangePrompt, 
                 true, 
                 new Action<SecureString, string>(OnLoginSupplied), 
-                SelectedMode == AuthenticationMode.Torrovik,
+                SelectedMode == AuthenticationMode.SelfContained,
                 true).Launch();
         }
         /// <summary>

@@ -8,8 +8,5 @@ namespace ToolControlSystem.Enums
         /// </summary>
         Badge,
         UsernamePassword,
-        UNKNOWN,
-        UserName,
-        BadgeID,
     }
 }

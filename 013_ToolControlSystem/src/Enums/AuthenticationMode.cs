@@ -12,14 +12,5 @@ namespace ToolControlSystem.Enums
         SelfContained,
         DomainBased,
         CurrentWindowsUser,
-        SSPI,
-        None,
-        LocalLogin,
-        Off,
-        WindowsLogin,
-        LocalAccount,
-        Windows,
-        Torrovik,
-        ActiveDirectory,
     }
 }

@@ -16,13 +16,6 @@ namespace ToolControlSystem.Enums
         /// Error is used for an Active Directory authentication failure, as opposed to a rejection
         /// of the credentials.
         /// </summary>
-        Error, //Active Directory authentication Error,
-        Failure,
-        Success,
-        AuthenticationFailed,
-        PasswordNotInUse,
-        PasswordBlank,
-        PasswordUnchanged,
-        PasswordTooShort,
+        Error, //Active Directory authentication Error
   }
 }

@@ -7,7 +7,5 @@ namespace ToolControlSystem.Enums
         /// </summary>
         All,
         SdkDisabled,
-        KeyboardEmulation,
-        USBCommunication,
     }
 }

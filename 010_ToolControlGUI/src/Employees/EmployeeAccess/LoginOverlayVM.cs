@@ -47,7 +47,7 @@ namespace ToolControlGUI.Employees.EmployeeAccess
 
         public override void Activate()
         {
-            if (mAuthenticationMode == AuthenticationMode.WindowsLogin)
+            if (mAuthenticationMode == AuthenticationMode.CurrentWindowsUser)
             {
                 //Try to get the operating system logged in windows user and if it is not possible
                 //then authentication would not be possible
@@ -112,7 +112,7 @@ namespace ToolControlGUI.Employees.EmployeeAccess
 
             if(conditionResult.Condition== ConditionCodes.Success)
             {
-                if(result == AuthenticationResult.Success)
+                if(result == AuthenticationResult.Authenticated)
                     Finish(resultText, conditionResult);
                 else
                     LaunchCredentialInputGetter(credentials.name, ConvertResultToFeedbackText(result), result == AuthenticationResult.PasswordChangeRequired);
@@ -125,14 +125,14 @@ namespace ToolControlGUI.Employees.EmployeeAccess
         {
             switch (authenticationResult)
             {
-                case AuthenticationResult.Success: return GUIStrings.Success;
+                case AuthenticationResult.Authenticated: return GUIStrings.Success;
                 case AuthenticationResult.PasswordChangeRequired: return GUIStrings.PasswordChangeRequired;
-                case AuthenticationResult.AuthenticationFailed: return GUIStrings.LoginFailed;
-                case AuthenticationResult.PasswordNotInUse: return GUIStrings.NotSystemUser;
-                case AuthenticationResult.PasswordBlank: return GUIStrings.PasswordBlank;
-                case AuthenticationResult.PasswordUnchanged: return GUIStrings.PasswordCantMatchOld;
-                case AuthenticationResult.PasswordTooShort: return GUIStrings.PasswordTooShort;
-                case AuthenticationResult.Failure: return GUIStrings.ErrorAtService;
+                case AuthenticationResult.NotAuthenticated: return GUIStrings.LoginFailed;
+                case AuthenticationResult.AuthenticatedButNotInSystem: return GUIStrings.NotSystemUser;
+                case AuthenticationResult.NewPasswordCannotBeBlank: return GUIStrings.PasswordBlank;
+                case AuthenticationResult.NewPasswordCannotMatchOldPassword: return GUIStrings.PasswordCantMatchOld;
+                case AuthenticationResult.NewPasswordTooShort: return GUIStrings.PasswordTooShort;
+                case AuthenticationResult.Error: return GUIStrings.ErrorAtService;
                 default:
                     throw new NotImplementedException();
             }
@@ -145,7 +145,7 @@ namespace ToolControlGUI.Employees.EmployeeAccess
 
             Common.Log.Write("Authenticating user login");
 
-            if (mAuthenticationMode == AuthenticationMode.LocalAccount)
+            if (mAuthenticationMode == AuthenticationMode.SelfContained)
             {
                 string passwordHash = SaltedHasher.GetHash(password, "<password-salt>");
 
@@ -153,14 +153,14 @@ namespace ToolControlGUI.Employees.EmployeeAccess
                 if (!string.IsNullOrWhiteSpace(newPassword))
                 {
                     if (newPassword.Length < 6)
-                        return (AuthenticationResult.PasswordTooShort, logInUserName, new ConditionInfo(ConditionCodes.Success, ConditionLocations.Overlay));
+                        return (AuthenticationResult.NewPasswordTooShort, logInUserName, new ConditionInfo(ConditionCodes.Success, ConditionLocations.Overlay));
                     newPasswordHash = SaltedHasher.GetHash(newPassword, "<password-salt>");
                 }
                 password = passwordHash;
                 newPassword = newPasswordHash;
             }
 
-            AuthenticationResult authenticationResult = AuthenticationResult.Failure;
+            AuthenticationResult authenticationResult = AuthenticationResult.Error;
             try
             {
                 ServiceOperationWrapper.FaultExceptionToToolControlWrapper
@@ -181,9 +181,9 @@ namespace ToolControlGUI.Employees.EmployeeAccess
                 conditionInfo = new ConditionInfo(ConditionCodes.ServiceInterfaceError, ConditionLocations.Overlay);
             }
 
-            if (authenticationResult == AuthenticationResult.Success)
+            if (authenticationResult == AuthenticationResult.Authenticated)
             {
-                if (mAuthenticationMode == AuthenticationMode.WindowsLogin && string.IsNullOrEmpty(password))
+                if (mAuthenticationMode == AuthenticationMode.CurrentWindowsUser && string.IsNullOrEmpty(password))
                 {
                     Authenticator.GetCurrentWindowsUserNameAndDomain(logInUserName, out string userName, out _);
                     userNameResult = userName;
