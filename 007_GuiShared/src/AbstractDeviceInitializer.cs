@@ -276,7 +276,7 @@ namespace GuiShared
                 ProperShutdown = true,
                 HeartbeatTime = DateTime.UtcNow,
                 LoggedInEmployeeId = null,
-                RechargeableHardwareConfig = BatteryControlConfig.Disable,
+                RechargeableHardwareConfig = BatteryControlConfig.NoBatteriesOrUPS,
                 RfidDiagnosticTag = null,
                 ServiceLockoutFailedAttempts = 0,
                 UnlockDelayCount = 5000,

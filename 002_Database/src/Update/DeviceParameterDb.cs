@@ -524,7 +524,7 @@ namespace Database.Update
                     returnParam.ValueLong = LOCK_DELAY_COUNT_DEFAULT_VALUE;
                     break;
                 case ParameterNamesDevice.RechargeableHardwareConfig:
-                    returnParam.ValueLong = (int)BatteryControlConfig.Hardwired;
+                    returnParam.ValueLong = (int)BatteryControlConfig.NoBatteriesOrUPS;
                     break;
                 case ParameterNamesDevice.ResumeJoinServiceToken:
                     returnParam.ValueText = null;

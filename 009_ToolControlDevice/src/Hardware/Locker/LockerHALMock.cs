@@ -65,7 +65,7 @@ namespace ToolControlDevice.Hardware.Locker
         #region Constructors
 
         public LockerHALMock(IDeviceInfoBase deviceInfo, bool lockedAtInit = true, bool doorClosedAtInit = true) : base(deviceInfo, true,
-            batterySystem: new BcbBatterySystemSimulatorVM(deviceInfo, BatteryControlConfig.TerminalsBcb8969, true))
+            batterySystem: new BcbBatterySystemSimulatorVM(deviceInfo, BatteryControlConfig.UPS_Only, true))
         {
             mLastDoorStatus = new(false, lockedAtInit, doorClosedAtInit);
 

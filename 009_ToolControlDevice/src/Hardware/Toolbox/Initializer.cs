@@ -95,7 +95,7 @@ namespace ToolControlDevice.Hardware.Toolbox
 
                 // The battery initializer goes first so that it is set up before the legacy lock
                 // board.
-                if (mDeviceParameters.RechargeableHardwareConfig != BatteryControlConfig.NoBattery)
+                if (mDeviceParameters.RechargeableHardwareConfig != BatteryControlConfig.NoBatteriesOrUPS)
                 {
                     mInitializerQueue.Enqueue(() => new ToolControlDevice.Hardware.BatteryControlBoard.Initializer((IToolboxHalBatteryControlBoard)mHardwareResult, mVersionInfo, mDeviceParameters.RechargeableHardwareConfig)); //battery control board is optional
                 }

@@ -59,7 +59,7 @@ namespace ToolControlDevice.Hardware.Toolbox
         /// The battery simulator is created only when createBatterySystem is true, otherwise
         /// BatterySystem is null.
         /// </summary>
-        public ToolboxHALMock(IDeviceInfoBase deviceInfo, string serialNumber, bool simulateInitWithWait, bool createBatterySystem) : base(deviceInfo, simulateInitWithWait, batterySystem: (createBatterySystem ? new LockBoardPiBatterySystemSimulatorVM(deviceInfo, BatteryControlConfig.TwoControlZone) : null))
+        public ToolboxHALMock(IDeviceInfoBase deviceInfo, string serialNumber, bool simulateInitWithWait, bool createBatterySystem) : base(deviceInfo, simulateInitWithWait, batterySystem: (createBatterySystem ? new LockBoardPiBatterySystemSimulatorVM(deviceInfo, BatteryControlConfig.ExternalBatteriesAndUPS) : null))
         {
             int cameraCount = SerialNumberValidator.GetDeviceInfoFromSerialNumber(serialNumber).NumCameras;
             // Only the 4-camera and 6-camera layouts have default calibration tables, so any other

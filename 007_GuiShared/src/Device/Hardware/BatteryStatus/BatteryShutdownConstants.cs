@@ -95,7 +95,7 @@ namespace GuiShared.Device.Hardware.BatteryStatus
             return (false, false);
          }
 
-         var isDoubleUPSConfig = status.Config == BatteryControlConfig.SingleInternalDoubleUPS;
+         var isDoubleUPSConfig = status.Config == BatteryControlConfig.Double_UPS_Only;
          // The value is minutes in the double-UPS setup and percent otherwise. For example, 30
          // percent is not below 25, so no critical shutdown, but it is below 40, so a normal
          // shutdown.

@@ -313,7 +313,7 @@ namespace GuiShared.Device.Hardware.BatteryStatus
 
             if (!status.AC_Present)
             {
-                if (status.Config == BatteryControlConfig.NetworkUPS)
+                if (status.Config == BatteryControlConfig.Double_UPS_Only)
                 {
                     var remainingMinutes = CalculateRemainingUpsBatteryPowerMinutes(status);
                     // The thresholds are in minutes. Below 45 is critical and below 75 is low,
@@ -832,9 +832,9 @@ namespace GuiShared.Device.Hardware.BatteryStatus
 
                 if (!Status.AC_Present)
                 {
-                    if (Status.Config == BatteryControlConfig.NetworkUPS)
+                    if (Status.Config == BatteryControlConfig.Double_UPS_Only)
                     {
-                        // Under NetworkUPS, a worse state polls more often: 120 s for low, 60 s
+                        // Under the double UPS, a worse state polls more often: 120 s for low, 60 s
                         // for critical, and 30 s otherwise. The buzzer sounds on each tick while
                         // the state is not Ok.
                         if (mCurrentBatteryStatusState == BatteryStatusStates.Low)
@@ -851,7 +851,7 @@ namespace GuiShared.Device.Hardware.BatteryStatus
                             mInfo.EventManager.GetEvent<BuzzerRequestEvent>().Publish(1);
                         }
                     }
-                    else if (Status.Config == BatteryControlConfig.InternalBattery)
+                    else if (Status.Config == BatteryControlConfig.UPS_Only)
                     {
                         if (!Status.CanClearUpsChargeErrorByDischarging())
                         {
@@ -878,7 +878,7 @@ namespace GuiShared.Device.Hardware.BatteryStatus
                             nextIntervalSeconds = 180;
                         }
                     }
-                    else if (Status.Config != BatteryControlConfig.NoBattery)
+                    else if (Status.Config != BatteryControlConfig.NoBatteriesOrUPS)
                     {
                         // Warning for Lite and MSL
                         var intExternalBatteryPercentage = Status.ExternalBatteryChargeMax;

@@ -94,21 +94,21 @@ namespace GuiShared.Device.Hardware.Mocks
 				// source.
 				var presentUsableBatteries = status.BatteryStatuses.Where(b => !b.BatteryState.IsPoweredOff() && b.ChargeLevel > 0);
 				// With mains gone, what still counts depends on the config. UPS configs need a
-				// usable UPS battery, the non-rechargeable cradle config needs a usable external
-				// one, and the patient config accepts any. Otherwise the plug is pulled.
+				// usable UPS battery, the external-batteries-only config needs a usable external
+				// one, and the double-UPS config accepts any. Otherwise the plug is pulled.
 				switch (status.Config)
 				{
-					case BatteryControlConfig.NoBatteries:
+					case BatteryControlConfig.NoBatteriesOrUPS:
 						PullThePlug();
 						break;
-					case BatteryControlConfig.RechargeableUPS_NoCradles:
-					case BatteryControlConfig.RechargeableUPS_1Cradle:
+					case BatteryControlConfig.UPS_Only:
+					case BatteryControlConfig.ExternalBatteriesAndUPS:
 						if (!presentUsableBatteries.Any(b => b.UpsSlot.Equals(true))) PullThePlug();
 						break;
-					case BatteryControlConfig.NotRechargeable_1Cradle:
+					case BatteryControlConfig.ExternalBatteriesOnly:
 						if (!presentUsableBatteries.Any(b => !b.UpsSlot.Equals(true))) PullThePlug();
 						break;
-					case BatteryControlConfig.NotRechargeable_1Cradle_Patient:
+					case BatteryControlConfig.Double_UPS_Only:
 						if (!presentUsableBatteries.Any()) PullThePlug();
 						break;
 					default:
