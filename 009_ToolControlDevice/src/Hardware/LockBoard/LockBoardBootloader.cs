@@ -52,8 +52,8 @@ namespace ToolControlDevice.Hardware.LockBoard
                 // Boot loader notification
                 mRemainingConnectionTimeouts = CONNECTION_ATTEMPTS_RELOAD_VALUE;
 
-                if (mCurrentState == BootLoaderStates.VerifyingBootMode ||
-                    mCurrentState == BootLoaderStates.WaitingForSocketReconnect)
+                if (mCurrentState == BootLoaderStates.InitialBootStatusQuery ||
+                    mCurrentState == BootLoaderStates.FinalBootStatusQuery)
                 {
                     mTimeoutTimer.StopTimer();
                     SendBootStatusCommand();
@@ -90,7 +90,7 @@ namespace ToolControlDevice.Hardware.LockBoard
             }
 
             mResultsCallback = callback;
-            mCurrentState = BootLoaderStates.VerifyingBootMode;
+            mCurrentState = BootLoaderStates.InitialBootStatusQuery;
 
             // Immediately issue status request if socket is already open
             if (HardwareInterface.Connected)
@@ -117,7 +117,7 @@ namespace ToolControlDevice.Hardware.LockBoard
             else
             {
                 SendStatusMessage($"{ToolControlSystem.LocalizedText.GUIStrings.Connecting} - {ToolControlSystem.LocalizedText.GUIStrings.Timeout}");
-                if (mCurrentState == BootLoaderStates.VerifyingBootMode)
+                if (mCurrentState == BootLoaderStates.InitialBootStatusQuery)
                 {
                     Finished(ConditionCodes.NoResponseFromTargetProgram);
                 }
@@ -141,7 +141,7 @@ namespace ToolControlDevice.Hardware.LockBoard
 
         private string GetConnectionAttemptMessage()
         {
-            if (mCurrentState == BootLoaderStates.VerifyingBootMode)
+            if (mCurrentState == BootLoaderStates.InitialBootStatusQuery)
             {
                 // The bracket shows half the remaining attempts, using integer division, so 5
                 // remaining shows [2].

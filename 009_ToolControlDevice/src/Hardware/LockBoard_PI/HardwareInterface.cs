@@ -4,18 +4,24 @@ namespace ToolControlDevice.Hardware.LockBoard_PI
 	using GuiShared.Device.Hardware.Interfaces;
 	using ToolControlHardware.Communication.Commands;
 	using ToolControlHardware.Communication.Sockets;
+	using System.Configuration;
 	using System.Threading;
 
 	public class HardwareInterface : HardwareSocketInterface, IHardwareInterface, IHwCommInterface<HardwareCommands>
 	{
-		public const string IP_ADDRESS = "172.17.2.1";
+		/// <summary>
+		/// The board's address and port, from the appSettings LockBoardPiAddress and LockBoardPiPort
+		/// of the program's configuration; the board's own network address by default.
+		/// </summary>
+		public static readonly string IP_ADDRESS = ConfigurationManager.AppSettings["LockBoardPiAddress"] ?? "172.17.2.1";
+		public static readonly int PORT = int.Parse(ConfigurationManager.AppSettings["LockBoardPiPort"] ?? "50000");
 
 		/// <summary>
-		/// Port 50000 with a 65536-byte buffer.
+		/// A 65536-byte buffer.
 		/// </summary>
 		public HardwareInterface ()
 		{
-			base.AtSocketCreated(new HardwareSocket("Lock board PI", HardwareInterface.IP_ADDRESS, 50000, 65536, false));
+			base.AtSocketCreated(new HardwareSocket("Lock board PI", HardwareInterface.IP_ADDRESS, PORT, 65536, false));
 		}
 
 		public override void StartConnecting ()

@@ -79,7 +79,7 @@ namespace ToolControlDevice.Hardware.LockBoard_PI
                 // next wait starts from the full count.
                 mRemainingConnectionTimeouts = CONNECTION_ATTEMPTS_RELOAD_VALUE;
 
-                if (mCurrentState == BootLoaderStates.Identifying || mCurrentState == BootLoaderStates.Updating)
+                if (mCurrentState == BootLoaderStates.InitialBootStatusQuery || mCurrentState == BootLoaderStates.FinalBootStatusQuery)
                 {
                     mTimeoutTimer.StopTimer();
                     SendBootStatusCommand();
@@ -109,7 +109,7 @@ namespace ToolControlDevice.Hardware.LockBoard_PI
             if (mCurrentState == BootLoaderStates.Idle)
             {
                 mResultsCallback = callback;
-                mCurrentState = BootLoaderStates.Identifying;
+                mCurrentState = BootLoaderStates.InitialBootStatusQuery;
 
                 if (this.HardwareInterface.Connected == false)
                 {
@@ -228,7 +228,7 @@ namespace ToolControlDevice.Hardware.LockBoard_PI
                         {
                             // The ping result goes into the failure details, so a failed SSH link
                             // can be told apart from an unreachable board.
-                            var resp = ping.Send("172.17.2.1");
+                            var resp = ping.Send(HardwareInterface.IP_ADDRESS);
                             details = resp.Status == IPStatus.Success ? "PING SUCCEEDED" : resp.Status.ToString();
                             Log.Write("PING result = " + resp.Status);
                         }
@@ -248,9 +248,9 @@ namespace ToolControlDevice.Hardware.LockBoard_PI
                 else
                 {
                     SendStatusMessage(GUIStrings.Connecting + " - " + GUIStrings.Timeout);
-                    // The failure code depends on the stage: no response while identifying, or a
+                    // The failure code depends on the stage: no response to the first query, or a
                     // failed verify after an update.
-                    Finished(this.mCurrentState == BootLoaderStates.Identifying ? ConditionCodes.NoResponseFromUnit : ConditionCodes.FailedToVerifyAfterUpdate, timeOutLocation, details);
+                    Finished(this.mCurrentState == BootLoaderStates.InitialBootStatusQuery ? ConditionCodes.NoResponseFromUnit : ConditionCodes.FailedToVerifyAfterUpdate, timeOutLocation, details);
                 }
             }
         }
@@ -296,9 +296,9 @@ namespace ToolControlDevice.Hardware.LockBoard_PI
                             SendStatusMessage(statusMessage);
                             Thread.Sleep(OS_REBOOT_WAIT_TIME_MS);
                             HardwareInterface.ResetConnection();
-                            // The state machine returns to Identifying before reconnecting, so the
-                            // new connection sends a boot status command again.
-                            mCurrentState = BootLoaderStates.Identifying;
+                            // The state machine returns to InitialBootStatusQuery before reconnecting,
+                            // so the new connection sends a boot status command again.
+                            mCurrentState = BootLoaderStates.InitialBootStatusQuery;
                             mSpecialCertificateUpdateActive = false;
                             HardwareInterface.StartConnecting();
                             bootDevice = false;
@@ -402,7 +402,7 @@ namespace ToolControlDevice.Hardware.LockBoard_PI
 
         private string GetConnectionAttemptMessage()
         {
-            if (mCurrentState == BootLoaderStates.Identifying)
+            if (mCurrentState == BootLoaderStates.InitialBootStatusQuery)
             {
                 // The count is shown halved: 12 remaining timeouts display as [6].
                 return $"{ GUIStrings.ResettingDevice } - { GUIStrings.WaitingForBoot } [{ mRemainingConnectionTimeouts / 2 }]";
@@ -861,7 +861,7 @@ namespace ToolControlDevice.Hardware.LockBoard_PI
         /// </summary>
         private void ExecuteLockboardCommand(uint nConnectionRetries, Action<SshClient> command)
         {
-            using (var client = new SshClient("172.17.2.1", "administrator", "<lockboard-password>"))
+            using (var client = new SshClient(HardwareInterface.IP_ADDRESS, "administrator", "<lockboard-password>"))
             {
                 while(true)
                 {

@@ -44,11 +44,7 @@ namespace GuiShared.Device.Hardware.Boot
             FinalBootStatusQuery,
             ManualCommands,
             InitiateBootMode,
-            Identifying,
-            VerifyingBootMode,
-            StartImageTransfer,
-            Updating,
-            WaitingForSocketReconnect
+            StartImageTransfer
         }
 
         protected CommunicationRetryer mRetryMonitor;
@@ -200,9 +196,10 @@ namespace GuiShared.Device.Hardware.Boot
 
             if (mCurrentState == BootLoaderStates.InitialBootStatusQuery)
             {
-                // In the main program, a valid image goes straight to the final query after a mode
-                // change; an invalid one starts programming.
-                if (reportedBootStatus.BootModeStatus == BootStatusResponse.BootModeStatusValues.ApplicationMode)
+                // In boot mode, a valid image is started and then checked by the final query; an
+                // invalid one starts programming. A device running its application is first put
+                // back into boot mode.
+                if (reportedBootStatus.BootModeStatus == BootStatusResponse.BootModeStatusValues.BootMode)
                 {
                     if( BootStatusIsValid(reportedBootStatus))
                     {
@@ -221,9 +218,9 @@ namespace GuiShared.Device.Hardware.Boot
             }
             else if (mCurrentState == BootLoaderStates.FinalBootStatusQuery)
             {
-                // The final check requires boot mode as well as a valid image; anything else ends
-                // with ResultOutOfRange.
-                if (BootStatusIsValid(reportedBootStatus) && reportedBootStatus.BootModeStatus == BootStatusResponse.BootModeStatusValues.BootMode)
+                // The final check requires the started application as well as a valid image;
+                // anything else ends with ResultOutOfRange.
+                if (BootStatusIsValid(reportedBootStatus) && reportedBootStatus.BootModeStatus == BootStatusResponse.BootModeStatusValues.ApplicationMode)
                 {
                     mCurrentState = BootLoaderStates.Idle;
                     Finished(ConditionCodes.Success);
