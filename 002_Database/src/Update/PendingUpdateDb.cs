@@ -420,14 +420,14 @@ namespace Database.Update
                 field = "ToolID";
                 typeAppend = string.Empty;
             }
-            else if(type == PendingUpdateTypes.ToolAdd || type == PendingUpdateTypes.DeviceAdd)
+            else if(type == PendingUpdateTypes.AddDefaultTool || type == PendingUpdateTypes.AddMasterTool)
             {
                 field = "UpdateID";
                 typeAppend = "AND UpdateType = " + (int)type;
             }
             else
             {
-                // Only ToolAdd and DeviceAdd have a per-type local id.
+                // Only AddDefaultTool and AddMasterTool have a per-type local id.
                 throw new NotSupportedException();
             }
 

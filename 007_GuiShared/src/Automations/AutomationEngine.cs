@@ -310,14 +310,14 @@ namespace GuiShared.Automations
                 item.IsTrue = null;
             var conditionalTypeLookup = conditionals.ToLookup(c => c.ConditionalType);
 
-            SetIsTrue(AutomationConditionalType.ScanEvent, item =>
+            SetIsTrue(AutomationConditionalType.StatusTypeIdIs, item =>
                                                             eventLog.DataIDIs.HasValue && eventLog.DataType == EventLogDataTypes.UserScanSources
                                                             && item.ValuesInt.Contains(eventLog.DataIDIs.Value));
 
             int masterToolId;
             lock (mToolIdToMasterToolIdDictionaryLock)
                 masterToolId = mToolIdToMasterToolIdDictionary[mCurrentEventLog.ToolId.GetValueOrDefault(-1)];
-            SetIsTrue(AutomationConditionalType.MasterTool, item =>
+            SetIsTrue(AutomationConditionalType.MasterToolId, item =>
                                                             item.ValuesInt.Any(v => v == masterToolId));
 
             //the cheap checks already decided the outcome, so skip the database backed ones
@@ -326,17 +326,17 @@ namespace GuiShared.Automations
 
             SetIsTrue(AutomationConditionalType.Category, item =>
                                                             GetCategoriesForMasterTool(masterToolId).Any(cId => item.ValuesInt.Contains(cId)));
-            // ToolManAssigned is true when the tool has no assignees at all, or when any listed
+            // NotAssignedToEmp is true when the tool has no assignees at all, or when any listed
             // employee is not among the assignees; an empty value list with assignees present
             // gives false.
-            SetIsTrueIfAnyMissing(AutomationConditionalType.ToolManAssigned, () => AssignedEmpIdCache);
-            // Status_IS is false when the tool has no statuses; with statuses present, an empty
-            // value list matches any status, otherwise one listed status must be present.
-            SetIsTrueIfAnyPresent(AutomationConditionalType.Status_IS, () => StatusIdCache);
-            SetIsTrueIfAnyMissing(AutomationConditionalType.Status_NOT, () => StatusIdCache);
+            SetIsTrueIfAnyMissing(AutomationConditionalType.NotAssignedToEmp, () => AssignedEmpIdCache);
+            // StatusTypeActive is false when the tool has no statuses; with statuses present, an
+            // empty value list matches any status, otherwise one listed status must be present.
+            SetIsTrueIfAnyPresent(AutomationConditionalType.StatusTypeActive, () => StatusIdCache);
+            SetIsTrueIfAnyMissing(AutomationConditionalType.StatusTypeInactive, () => StatusIdCache);
             // Overdue maintenance is compared by maintenance type, so two overdue items of the
             // same type count once, e.g. types {3,3,5} become {3,5}.
-            SetIsTrueIfAnyPresent(AutomationConditionalType.Maintenance_OVERDUE,
+            SetIsTrueIfAnyPresent(AutomationConditionalType.MaintenanceTypeOverdue,
                                     () => ToolMaintenanceOverdueCache.Select( tm => tm.MasterMaintenance.MaintenanceTypeId )
                                                                     .Distinct()
                                                                     .ToList());
@@ -408,7 +408,7 @@ namespace GuiShared.Automations
 
                 switch( actions )
                 {
-                    case AutomationActionType.EmpAssignToTool:
+                    case AutomationActionType.AssignToAffectedEmp:
                         // Assignment always uses the event's affected employee, not the configured
                         // values.
                         if( eventLog.AffectedEmployeeId != null )
@@ -416,7 +416,7 @@ namespace GuiShared.Automations
                         else
                             Write(Common.Log.Type.Error, "Affected Employee ID unexpectedly NULL: " + eventLog.LogInfo());
                         break;
-                    case AutomationActionType.EmpRevokeToTool:
+                    case AutomationActionType.UnassignFromEmp:
                         // If any revoke action lists no employees, the whole group sends an empty
                         // removal array instead of the merged values.
                         if( actionGroup.Any( a => a.ValuesInt == null || a.ValuesInt.Count == 0 ) )
@@ -424,7 +424,7 @@ namespace GuiShared.Automations
                         else
                             update.AssignedEmployeeRemoves = values;
                         break;
-                    case AutomationActionType.AddStatus:
+                    case AutomationActionType.SetStatus:
                         var pairs = new List<(int id, string data)>();
                         foreach( var ai in actionGroup )
                         {
@@ -468,7 +468,7 @@ namespace GuiShared.Automations
                         else
                             update.ToolStatusChanges = list.ToArray();
                         break;
-                    case AutomationActionType.RemoveStatus:
+                    case AutomationActionType.ClearStatus:
                         var bulkRemoveStatus = values.Select( sid => new WcfToolStatusUpdate( new WcfToolStatus( eventLog.ToolId.GetValueOrDefault(-1), sid, DateTime.UtcNow, (int?)null, null )
                                                                                                     , null
                                                                                                     , StatusLogReasons.None
@@ -479,7 +479,7 @@ namespace GuiShared.Automations
                         else
                             update.ToolStatusChanges = bulkRemoveStatus.ToArray();
                         break;
-                    case AutomationActionType.RecordMaintenance:
+                    case AutomationActionType.MaintenanceReset:
                         var maintenances = new List<WcfToolMaintenance>();
                         using (DbConnection conn = DalFactory.GetDbConnection(info.DbConnectionString))
                         {

@@ -658,13 +658,7 @@ namespace ToolControlSystem.Wcf
         StatusTypeInactive = 4098,
         NotAssignedToEmp = 4099,
         MaintenanceTypeOverdue = 4100,
-        Category = 4101,
-        ScanEvent = 4102,
-        MasterTool = 4103,
-        ToolManAssigned = 4104,
-        Status_IS = 4105,
-        Status_NOT = 4106,
-        Maintenance_OVERDUE = 4107,
+        Category = 4101
     }
 
     public enum AutomationActionType
@@ -678,12 +672,7 @@ namespace ToolControlSystem.Wcf
         UnassignFromEmp = 2,
         SetStatus = 3,
         ClearStatus = 4,
-        MaintenanceReset = 5,
-        EmpAssignToTool = 6,
-        EmpRevokeToTool = 7,
-        AddStatus = 8,
-        RemoveStatus = 9,
-        RecordMaintenance = 10,
+        MaintenanceReset = 5
     }
 
     /// <summary>
