@@ -17,13 +17,7 @@ namespace ToolControlSystem
             Gen4,
             Dralanix,
             NoHardware,
-            PiBoard,
-            DTB_201510_V3,
-            DTB_201510_V5,
-            DTB_201510_V7,
-            DTL_201608_V4,
-            DTL_201704,
-            Gen4Box,
+            PiBoard
         }
 
         public string DefaultPartNumber { get; }

@@ -956,7 +956,7 @@ namespace GuiShared.Device
         private void CheckMacAddressesForGen4Boxes()
         {
             // Get the MAC addresses for the device
-            if (SerialNumberValidator.GetDeviceInfoFromSerialNumber(Device.SerialNumber).HardwareVersion == DeviceInfo.HardwareVersionTypes.Gen4Box)
+            if (SerialNumberValidator.GetDeviceInfoFromSerialNumber(Device.SerialNumber).HardwareVersion == DeviceInfo.HardwareVersionTypes.Gen4)
             {
                 List<string> macAddresses = new List<string>();
                 List<WcfEventLog> logs = new List<WcfEventLog>();

@@ -4,6 +4,6 @@ namespace GuiShared.Device.Hardware
     /// Timeout and LockFailure are separate from Error so callers can react to each.
     /// </summary>
     public enum CommandResults { Success, Timeout, Error, FatalError, LockFailure,
-        Success_NoData, Success_Val, Canceled, ClosedFail, ClosedNotLocked, FailNoIngageAck, FailedParameterOutofRange, Failure_BadData, Failure_Software,
+        Canceled, ClosedFail, ClosedNotLocked, FailNoIngageAck, FailedParameterOutofRange, Failure_BadData, Failure_Software,
         Failure_Unknown, HwCommResult_NoAck, IncorrectSystemMode, REGISTERED_INTERFACE_ERROR, ResultsNotReceived, UnexpectedResult, Unknown }
 }

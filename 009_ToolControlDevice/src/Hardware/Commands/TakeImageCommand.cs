@@ -69,7 +69,7 @@ public class TakeImageCommand : IHardwareCommandProvider
 
             if (Response == HardwareResponseCodes.Success)
             {
-                mResult = CommandResults.Success_Val;
+                mResult = CommandResults.Success;
                 // Everything after the two leading bytes, the image header followed by the pixels,
                 // goes to CalibrationImage.
                 mCalibrationImage = new CalibrationImage(
@@ -83,7 +83,7 @@ public class TakeImageCommand : IHardwareCommandProvider
             }
         }
 
-        if (mResult != CommandResults.Success_Val) LogResult(responsePayload);
+        if (mResult != CommandResults.Success) LogResult(responsePayload);
 
         // Every response is treated as final, so this command never waits for more frames.
         return true; //is final
@@ -93,7 +93,7 @@ public class TakeImageCommand : IHardwareCommandProvider
     /// Sets the result directly without parsing bytes. Finished() delivers it the same way as a
     /// parsed response.
     /// </summary>
-    public void ProcessResponse(CalibrationImage testImage, CommandResults result = CommandResults.Success_Val,
+    public void ProcessResponse(CalibrationImage testImage, CommandResults result = CommandResults.Success,
         HardwareResponseCodes response = HardwareResponseCodes.Success)
     {
         Response = response;

@@ -83,7 +83,7 @@ namespace ToolControlDevice.Hardware.CommandsDralaNix
         {
             if (response.StartsWith("OK"))
             {
-                mResult = CommandResults.Success_NoData;
+                mResult = CommandResults.Success;
                 if (mLogSuccessResponse) Log.Write($"{Payload} {DeviceID}: {response}");
                 return true;
             }
@@ -166,14 +166,14 @@ namespace ToolControlDevice.Hardware.CommandsDralaNix
         {
             if (response == "Pressed")
             {
-                mResult = CommandResults.Success_NoData;
+                mResult = CommandResults.Success;
                 mButtonIsPressed = true;
                 return true;
             }
 
             if (response == "Released")
             {
-                mResult = CommandResults.Success_NoData;
+                mResult = CommandResults.Success;
                 mButtonIsPressed = false;
                 return true;
             }
@@ -185,7 +185,7 @@ namespace ToolControlDevice.Hardware.CommandsDralaNix
                 var s = response.Split(' ');
                 if (s.Length == 2 && int.TryParse(s[1], out var buttonNum))
                 {
-                    mResult = CommandResults.Success_NoData;
+                    mResult = CommandResults.Success;
                     mLastButtonPressed = buttonNum;
                     return true;
                 }
@@ -310,14 +310,14 @@ namespace ToolControlDevice.Hardware.CommandsDralaNix
             if (response == "OP" || response == "RES OP")
             {
                 mSingleLockEnergized = true;
-                mResult = CommandResults.Success_NoData;
+                mResult = CommandResults.Success;
                 return true;
             }
 
             if (response == "CL" || response == "RES CL")
             {
                 mSingleLockEnergized = false;
-                mResult = CommandResults.Success_NoData;
+                mResult = CommandResults.Success;
                 return true;
             }
 
@@ -342,7 +342,7 @@ namespace ToolControlDevice.Hardware.CommandsDralaNix
                     if (mAddressesNotResponded.Count == 0)
                     {
                         mSingleLockEnergized = mReportedEnergizedLockLatchNumbers.Count > 0;
-                        mResult = CommandResults.Success_NoData;
+                        mResult = CommandResults.Success;
                         return true;
                     }
                 } else
@@ -403,14 +403,14 @@ namespace ToolControlDevice.Hardware.CommandsDralaNix
 
             if (response == "LO" || response == "RES LO")
             {
-                mResult = CommandResults.Success_NoData;
+                mResult = CommandResults.Success;
                 mSingleSwitchLow = true;
                 return true;
             }
 
             if (response == "HI" || response == "RES HI")
             {
-                mResult = CommandResults.Success_NoData;
+                mResult = CommandResults.Success;
                 mSingleSwitchLow = false;
                 return true;
             }
@@ -433,7 +433,7 @@ namespace ToolControlDevice.Hardware.CommandsDralaNix
                     if (mAddressesNotResponded.Count == 0)
                     {
                         mSingleSwitchLow = mReportedLowLatchNumbers.Count > 0;
-                        mResult = CommandResults.Success_NoData;
+                        mResult = CommandResults.Success;
                         return true;
                     }
                 }

@@ -265,11 +265,11 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
 
                     switch (hardwareVersion)
                     {
-                        case ToolControlSystem.DeviceInfo.HardwareVersionTypes.DTB_201510_V3:
-                        case ToolControlSystem.DeviceInfo.HardwareVersionTypes.DTB_201510_V5:
-                        case ToolControlSystem.DeviceInfo.HardwareVersionTypes.DTB_201510_V7:
-                        case ToolControlSystem.DeviceInfo.HardwareVersionTypes.DTL_201608_V4:
-                        case ToolControlSystem.DeviceInfo.HardwareVersionTypes.DTL_201704:
+                        case ToolControlSystem.DeviceInfo.HardwareVersionTypes.Gen1:
+                        case ToolControlSystem.DeviceInfo.HardwareVersionTypes.Hybrid_Gen1_Gen2:
+                        case ToolControlSystem.DeviceInfo.HardwareVersionTypes.Gen2:
+                        case ToolControlSystem.DeviceInfo.HardwareVersionTypes.Gen3:
+                        case ToolControlSystem.DeviceInfo.HardwareVersionTypes.Gen3b:
                             return true;
                         default:
                             return false;
