@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace ToolControlDevice.Hardware.RotaryTambour.UserControls
+{
+    public partial class BinNavigationView : UserControl
+    {
+        public BinNavigationView()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace ToolControlDevice.OverlayControls
+{
+    public partial class DrawerFoamTrainingOverlayView : UserControl
+    {
+        public DrawerFoamTrainingOverlayView()
+        {
+            InitializeComponent();
+        }
+    }
+}

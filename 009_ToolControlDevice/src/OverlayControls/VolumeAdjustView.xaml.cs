@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace ToolControlDevice.OverlayControls
+{
+    public partial class VolumeAdjustView : UserControl
+    {
+        public VolumeAdjustView()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace ToolControlDevice.Printer
+{
+    public partial class DevicePrintersEditorView : UserControl
+    {
+        public DevicePrintersEditorView()
+        {
+            InitializeComponent();
+        }
+    }
+}
