@@ -50,7 +50,10 @@ namespace ToolControlDevice.Hardware.LockerHub.FxLocker
             mNotSelectableAddresses = notAvailableAddresses;
             mInactivityTimeoutSeconds = inactivityTimeoutSeconds;
             mLockerVM = new FxLockerVM(info, compartmentDisplays ?? (info.HardwareLayer.HardwareInterface as ILockerHubMainHw)?.FxSetup?.CompartmentDisplays,
-                notSelectableAddresses: notAvailableAddresses);
+                notSelectableAddresses: notAvailableAddresses)
+            {
+                SelectionEnabled = true
+            };
             mLockerVM.DoorSelectedEvent += this.OnDoorSelected;
             this.Info.EventManager.GetEvent<ProcessedScanEvent>().Subscribe(this.OnProcessedScanEvent, Common.EventAggregator.Events.ThreadOption.BackgroundThread, true);
         }

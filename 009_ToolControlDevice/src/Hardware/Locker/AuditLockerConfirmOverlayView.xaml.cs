@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace ToolControlDevice.Hardware.Locker
+{
+    public partial class AuditLockerConfirmOverlayView : UserControl
+    {
+        public AuditLockerConfirmOverlayView()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace ToolControlDevice.Hardware.LockerHub.Configuration
+{
+    public partial class FxLatchAssignerView : UserControl
+    {
+        public FxLatchAssignerView()
+        {
+            InitializeComponent();
+        }
+    }
+}

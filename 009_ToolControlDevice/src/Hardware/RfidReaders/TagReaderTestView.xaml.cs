@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace ToolControlDevice.Hardware.RfidReaders
+{
+    public partial class TagReaderTestView : UserControl
+    {
+        public TagReaderTestView()
+        {
+            InitializeComponent();
+        }
+    }
+}
