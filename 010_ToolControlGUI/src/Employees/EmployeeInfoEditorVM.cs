@@ -129,13 +129,6 @@ namespace ToolControlGUI.Employees
 
         public bool HasPin => mNewPin != null ? !mNewPin.Delete : mEmployeePin != null;
 
-        /// <summary>
-        /// Typed by the view into its password boxes.
-        /// </summary>
-        public SecureString NewPassword { get; set; }
-
-        public SecureString ConfirmPassword { get; set; }
-
         public ICommand ChangePhotoCommand { get; }
         public ICommand ChangePasswordCommand { get; }
         public ICommand ClearLoginCommand { get; }
