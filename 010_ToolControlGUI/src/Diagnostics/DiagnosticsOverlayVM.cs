@@ -108,6 +108,16 @@ namespace ToolControlGUI.Diagnostics
             this.m_IncludeLocalLog = true;
             this.m_IncludeDeviceLog = deviceLocationId != null;
 
+            // The choices shown follow the same rule: the service's only with a connection, the
+            // device's only with a device location.
+            this.HasServiceConnection = info.ServiceInterface != null;
+            this.ShowIncludeServiceLog = this.HasServiceConnection;
+            this.ShowIncludePendingUpdateReport = this.HasServiceConnection;
+            this.ShowIncludeAdminClientLog = true;
+            this.ShowIncludeDeviceLog = deviceLocationId != null;
+            this.ShowIncludeDeviceConfigLog = deviceLocationId != null;
+            this.ShowIncludeDeviceData = deviceLocationId != null;
+
             this.StartCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.DiagnosticLogDownload)
             {
                 CanExecuteDelegate = x => this.ShowInputControls,
