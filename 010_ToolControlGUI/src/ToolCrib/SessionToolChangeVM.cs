@@ -72,8 +72,47 @@ namespace ToolControlGUI.ToolCrib
             get => mSessionTool;
             private set
             {
+                RemovePropertyChangeHandler(mSessionTool);
                 mSessionTool = value;
+                // The view's quantity boxes follow the selected tool's issuing and returning totals.
+                AddPropertyChangeHandler(mSessionTool, (s, e) =>
+                {
+                    if (e.PropertyName == nameof(SessionToolDisplay.QuantityIssuing))
+                        OnPropertyChanged(nameof(IssuingQuantity));
+                    else if (e.PropertyName == nameof(SessionToolDisplay.QuantityReturning))
+                        OnPropertyChanged(nameof(ReturningQuantity));
+                });
                 OnPropertyChanged(nameof(SessionTool));
+                OnPropertyChanged(nameof(IssuingQuantity));
+                OnPropertyChanged(nameof(ReturningQuantity));
+            }
+        }
+
+        /// <summary>
+        /// How many of the selected tool are being issued in this session; typing a total issues
+        /// or cancels copies until it is reached. Zero while no tool is selected.
+        /// </summary>
+        public decimal IssuingQuantity
+        {
+            get => SessionTool?.QuantityIssuing ?? decimal.Zero;
+            set
+            {
+                if (SessionTool != null)
+                    SessionTool.QuantityIssuing = value;
+            }
+        }
+
+        /// <summary>
+        /// How many of the selected tool are being returned in this session; typing a total
+        /// returns or cancels returns until it is reached. Zero while no tool is selected.
+        /// </summary>
+        public decimal ReturningQuantity
+        {
+            get => SessionTool?.QuantityReturning ?? decimal.Zero;
+            set
+            {
+                if (SessionTool != null)
+                    SessionTool.QuantityReturning = value;
             }
         }
         public MasterToolIdCardVM IdCard { get; }

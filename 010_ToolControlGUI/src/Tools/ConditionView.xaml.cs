@@ -33,15 +33,7 @@ namespace ToolControlGUI.Tools
             (Content as FrameworkElement).DataContext = this;
         }
 
-        /// <summary>
-        /// Metadata passes null as the default for a bool, so reading the property before it is set
-        /// would fail on the unboxing cast.
-        /// </summary>
-        public static DependencyProperty ShowOkayProperty = DependencyProperty.Register(nameof(ShowOkay), typeof(bool), typeof(ConditionView), new UIPropertyMetadata(null));
-        /// <summary>
-        /// The enum property also gets a null default, which carries the same unboxing risk as
-        /// ShowOkay.
-        /// </summary>
-        public static DependencyProperty ConditionViewConditionProperty = DependencyProperty.Register(nameof(ConditionViewCondition), typeof(ConditionViewTypes), typeof(ConditionView), new UIPropertyMetadata(null));
+        public static DependencyProperty ShowOkayProperty = DependencyProperty.Register(nameof(ShowOkay), typeof(bool), typeof(ConditionView), new UIPropertyMetadata(false));
+        public static DependencyProperty ConditionViewConditionProperty = DependencyProperty.Register(nameof(ConditionViewCondition), typeof(ConditionViewTypes), typeof(ConditionView), new UIPropertyMetadata(ConditionViewTypes.NoCondition));
     }
 }

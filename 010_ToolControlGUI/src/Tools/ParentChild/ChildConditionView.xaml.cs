@@ -21,7 +21,7 @@ namespace ToolControlGUI.Tools.ParentChild
             set { SetValue(ToolChangeVmProperty, value); }
         }
 
-        public static DependencyProperty ConditionProperty = DependencyProperty.Register("Condition", typeof(ChildConditions), typeof(ChildConditionView), new UIPropertyMetadata(null));
+        public static DependencyProperty ConditionProperty = DependencyProperty.Register("Condition", typeof(ChildConditions), typeof(ChildConditionView), new UIPropertyMetadata(ChildConditions.OK));
 
         public ChildConditions Condition
         {

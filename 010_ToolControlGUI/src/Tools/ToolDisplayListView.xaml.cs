@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace ToolControlGUI.Tools
+{
+    public partial class ToolDisplayListView : UserControl
+    {
+        public ToolDisplayListView()
+        {
+            InitializeComponent();
+        }
+    }
+}
