@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using ToolControlReports;
 using ToolControlReports.Nodes;
 using ToolControlSystem.Enums;
@@ -6,7 +7,7 @@ using ToolControlSystem.Enums;
 namespace ToolControlGUI.Reports.ReportDisplay
 {
     /// <summary>
-    /// States report of the tools issued and to whom; it has no sticky filters.
+    /// States report of the tools issued and to whom.
     /// </summary>
     public class ToolIssuedStatesVM : AbstractReportDisplayWithDrawerImageVM
     {
@@ -20,7 +21,12 @@ namespace ToolControlGUI.Reports.ReportDisplay
 
         protected override List<ReportTreeNode> GetFilterNodes()
         {
-            return new List<ReportTreeNode>();
+            // The employee list and the issue time are exposed as sticky filters; First throws if
+            // the report lacks either header.
+            var employeeNode = mCurrentReport.RootNode.Children.First(x => x.ColumnHeader == ReportHeadersEnum.EmployeeObject).Children.First(x => x.ColumnHeader == ReportHeadersEnum.DisplayName);
+            var issuedTimeNode = mCurrentReport.RootNode.Children.First(x => x.ColumnHeader == ReportHeadersEnum.IssuedTime);
+
+            return new List<ReportTreeNode> {employeeNode, issuedTimeNode};
         }
     }
 }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using ToolControlReports;
 using ToolControlReports.Nodes;
 using ToolControlSystem.Enums;
@@ -6,7 +7,7 @@ using ToolControlSystem.Enums;
 namespace ToolControlGUI.Reports.ReportDisplay
 {
     /// <summary>
-    /// States report of the statuses set on tools; it has no sticky filters.
+    /// States report of the statuses set on tools.
     /// </summary>
     public class ToolStatusStatesVM : AbstractReportDisplayWithDrawerImageVM
     {
@@ -20,7 +21,12 @@ namespace ToolControlGUI.Reports.ReportDisplay
 
         protected override List<ReportTreeNode> GetFilterNodes()
         {
-            return new List<ReportTreeNode>();
+            // The status list and the date it was applied are exposed as sticky filters; First
+            // throws if the report lacks either header.
+            var statusNode = mCurrentReport.RootNode.Children.First(x => x.ColumnHeader == ReportHeadersEnum.StatusName);
+            var dateAppliedNode = mCurrentReport.RootNode.Children.First(x => x.ColumnHeader == ReportHeadersEnum.DateApplied);
+
+            return new List<ReportTreeNode> {statusNode, dateAppliedNode};
         }
     }
 }
