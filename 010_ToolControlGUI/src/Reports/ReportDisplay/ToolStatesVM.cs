@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Common;
 using ToolControlGUI.AdminClient;
 using ToolControlSystem.DisplayClasses;
+using ToolControlSystem.Enums;
 
 namespace ToolControlGUI.Reports.ReportDisplay
 {
@@ -85,6 +86,9 @@ namespace ToolControlGUI.Reports.ReportDisplay
 
         public void ExecuteHotLink(HotLinkNavigationInfo hotLink)
         {
+            // The issued tools hot link (from the dashboard's employee chart) opens the issued sub tab.
+            if (hotLink.Type == HotLinkTargetTypes.ToolStatesIssuedSubTabMgdOut)
+                SelectedSubTabIndex = SubTabs.IndexOf(IssuedStates);
             SelectedSubTab?.ExecuteHotLink(hotLink);
         }
 
