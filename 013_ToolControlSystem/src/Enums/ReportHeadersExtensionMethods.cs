@@ -370,22 +370,7 @@ namespace ToolControlSystem.Enums
                 case ReportHeadersEnum.States:
                 case ReportHeadersEnum.ConditionView:
                 case ReportHeadersEnum.Grouping:
-                case ReportHeadersEnum.ToolHeader:
-                case ReportHeadersEnum.KitHeader:
-                case ReportHeadersEnum.InProcessColumnStatesHeader:
-                case ReportHeadersEnum.InProcessFilterHeaderColumn:
-                case ReportHeadersEnum.AuditResultsHeader:
-                case ReportHeadersEnum.WorkerHeader:
-                case ReportHeadersEnum.PoOuterHeader:
-                case ReportHeadersEnum.PrefixHeader:
-                case ReportHeadersEnum.PoMiddleHeader:
-                case ReportHeadersEnum.OuterPrefixHeader:
                 case ReportHeadersEnum.None:
-                case ReportHeadersEnum.MaintenanceColumnStatesHeader:
-                case ReportHeadersEnum.MaintenancePrefixHeader:
-                case ReportHeadersEnum.DueDateHeaderColumn:
-                case ReportHeadersEnum.ColumnStatesHeader:
-                case ReportHeadersEnum.FilterHeaderColumn:
                 case ReportHeadersEnum.Configuration:
                     return false;
 
@@ -744,22 +729,7 @@ namespace ToolControlSystem.Enums
                 case ReportHeadersEnum.Grouping:
                     return typeof(string);
 
-                case ReportHeadersEnum.ToolHeader:
-                case ReportHeadersEnum.KitHeader:
-                case ReportHeadersEnum.InProcessColumnStatesHeader:
-                case ReportHeadersEnum.InProcessFilterHeaderColumn:
-                case ReportHeadersEnum.AuditResultsHeader:
-                case ReportHeadersEnum.WorkerHeader:
-                case ReportHeadersEnum.PoOuterHeader:
-                case ReportHeadersEnum.PrefixHeader:
-                case ReportHeadersEnum.PoMiddleHeader:
-                case ReportHeadersEnum.OuterPrefixHeader:
                 case ReportHeadersEnum.None:
-                case ReportHeadersEnum.MaintenanceColumnStatesHeader:
-                case ReportHeadersEnum.MaintenancePrefixHeader:
-                case ReportHeadersEnum.DueDateHeaderColumn:
-                case ReportHeadersEnum.ColumnStatesHeader:
-                case ReportHeadersEnum.FilterHeaderColumn:
                 case ReportHeadersEnum.Configuration:
                     return null;
 
@@ -1157,22 +1127,7 @@ namespace ToolControlSystem.Enums
                 case ReportHeadersEnum.States:
                 case ReportHeadersEnum.ConditionView:
                 case ReportHeadersEnum.Grouping:
-                case ReportHeadersEnum.ToolHeader:
-                case ReportHeadersEnum.KitHeader:
-                case ReportHeadersEnum.InProcessColumnStatesHeader:
-                case ReportHeadersEnum.InProcessFilterHeaderColumn:
-                case ReportHeadersEnum.AuditResultsHeader:
-                case ReportHeadersEnum.WorkerHeader:
-                case ReportHeadersEnum.PoOuterHeader:
-                case ReportHeadersEnum.PrefixHeader:
-                case ReportHeadersEnum.PoMiddleHeader:
-                case ReportHeadersEnum.OuterPrefixHeader:
                 case ReportHeadersEnum.None:
-                case ReportHeadersEnum.MaintenanceColumnStatesHeader:
-                case ReportHeadersEnum.MaintenancePrefixHeader:
-                case ReportHeadersEnum.DueDateHeaderColumn:
-                case ReportHeadersEnum.ColumnStatesHeader:
-                case ReportHeadersEnum.FilterHeaderColumn:
                 case ReportHeadersEnum.Configuration:
                     return false;
 
@@ -1563,22 +1518,7 @@ namespace ToolControlSystem.Enums
                 case ReportHeadersEnum.States:
                 case ReportHeadersEnum.ConditionView:
                 case ReportHeadersEnum.Grouping:
-                case ReportHeadersEnum.ToolHeader:
-                case ReportHeadersEnum.KitHeader:
-                case ReportHeadersEnum.InProcessColumnStatesHeader:
-                case ReportHeadersEnum.InProcessFilterHeaderColumn:
-                case ReportHeadersEnum.AuditResultsHeader:
-                case ReportHeadersEnum.WorkerHeader:
-                case ReportHeadersEnum.PoOuterHeader:
-                case ReportHeadersEnum.PrefixHeader:
-                case ReportHeadersEnum.PoMiddleHeader:
-                case ReportHeadersEnum.OuterPrefixHeader:
                 case ReportHeadersEnum.None:
-                case ReportHeadersEnum.MaintenanceColumnStatesHeader:
-                case ReportHeadersEnum.MaintenancePrefixHeader:
-                case ReportHeadersEnum.DueDateHeaderColumn:
-                case ReportHeadersEnum.ColumnStatesHeader:
-                case ReportHeadersEnum.FilterHeaderColumn:
                 case ReportHeadersEnum.Configuration:
                     return false;
 

@@ -22,12 +22,12 @@ namespace ToolControlGUI.Reports.ReportDisplay
         {
             // Each lookup uses First, so a report whose root lacks any of these headers throws
             // InvalidOperationException instead of yielding a shorter list.
-            var toolNode = mCurrentReport.RootNode.Children.First(x => x.ColumnHeader == ReportHeadersEnum.ToolHeader);
-            var kitNode = mCurrentReport.RootNode.Children.First(x => x.ColumnHeader == ReportHeadersEnum.KitHeader);
-            var columnStatesNode = mCurrentReport.RootNode.Children.First(x => x.ColumnHeader == ReportHeadersEnum.InProcessColumnStatesHeader).Children.First(x => x.ColumnHeader == ReportHeadersEnum.InProcessFilterHeaderColumn);
-            var workersNode = mCurrentReport.RootNode.Children.First(x => x.ColumnHeader == ReportHeadersEnum.AuditResultsHeader).Children.First(x => x.ColumnHeader == ReportHeadersEnum.WorkerHeader);
-            var prefixNode = mCurrentReport.RootNode.Children.First(x => x.ColumnHeader == ReportHeadersEnum.PoOuterHeader).Children.First(x => x.ColumnHeader == ReportHeadersEnum.PrefixHeader);
-            var outerPrefixNode = mCurrentReport.RootNode.Children.First(x => x.ColumnHeader == ReportHeadersEnum.PoMiddleHeader).Children.First(x => x.ColumnHeader == ReportHeadersEnum.OuterPrefixHeader);
+            var toolNode = mCurrentReport.RootNode.Children.First(x => x.ColumnHeader == ReportHeadersEnum.TipStatusName);
+            var kitNode = mCurrentReport.RootNode.Children.First(x => x.ColumnHeader == ReportHeadersEnum.TipStartTime);
+            var columnStatesNode = mCurrentReport.RootNode.Children.First(x => x.ColumnHeader == ReportHeadersEnum.DeviceLocationObject).Children.First(x => x.ColumnHeader == ReportHeadersEnum.Device);
+            var workersNode = mCurrentReport.RootNode.Children.First(x => x.ColumnHeader == ReportHeadersEnum.TipOriginatorEmployeeObject).Children.First(x => x.ColumnHeader == ReportHeadersEnum.TipOriginatorDisplayName);
+            var prefixNode = mCurrentReport.RootNode.Children.First(x => x.ColumnHeader == ReportHeadersEnum.TipResponsibleEmployeeObject).Children.First(x => x.ColumnHeader == ReportHeadersEnum.TipResponsibleDisplayName);
+            var outerPrefixNode = mCurrentReport.RootNode.Children.First(x => x.ColumnHeader == ReportHeadersEnum.TipDestEmployeeObject).Children.First(x => x.ColumnHeader == ReportHeadersEnum.TipDestEmployeeDisplayName);
 
             // The list order fixes the order the filter nodes are exposed through FilterNodes.
             return new List<ReportTreeNode> {toolNode, kitNode, columnStatesNode, workersNode, prefixNode, outerPrefixNode};

@@ -22,10 +22,10 @@ namespace ToolControlGUI.Reports.ReportDisplay
         {
             // The due-date filter is replaced on every rebuild, so any date choice the user made
             // is reset.
-            var columnStatesNode = mCurrentReport.RootNode.Children.First(x => x.ColumnHeader == ReportHeadersEnum.MaintenanceColumnStatesHeader);
+            var columnStatesNode = mCurrentReport.RootNode.Children.First(x => x.ColumnHeader == ReportHeadersEnum.MaintenanceObject);
 
-            var prefixNode = columnStatesNode.Children.First(x => x.ColumnHeader == ReportHeadersEnum.MaintenancePrefixHeader);
-            var maintenanceNode = columnStatesNode.Children.First(x => x.ColumnHeader == ReportHeadersEnum.DueDateHeaderColumn);
+            var prefixNode = columnStatesNode.Children.First(x => x.ColumnHeader == ReportHeadersEnum.MaintenanceType);
+            var maintenanceNode = columnStatesNode.Children.First(x => x.ColumnHeader == ReportHeadersEnum.DueDate);
 
             // An interval of 0 with FilterSelected false gives the 'All...' default.
             var dateSelectionFilter = new ReportDateTimeFilter(false, false) {ReportInterval = 0};

@@ -20,8 +20,8 @@ namespace ToolControlGUI.Reports.ReportDisplay
         {
             // First throws if the header is missing. Only the filter column is exposed as a sticky
             // filter.
-            var columnStatesNode = mCurrentReport.RootNode.Children.First(x => x.ColumnHeader == ReportHeadersEnum.ColumnStatesHeader);
-            var filterColumnNode = columnStatesNode.Children.First(x => x.ColumnHeader == ReportHeadersEnum.FilterHeaderColumn);
+            var columnStatesNode = mCurrentReport.RootNode.Children.First(x => x.ColumnHeader == ReportHeadersEnum.DeviceLocationObject);
+            var filterColumnNode = columnStatesNode.Children.First(x => x.ColumnHeader == ReportHeadersEnum.Device);
 
             return new List<ReportTreeNode> {filterColumnNode};
         }
