@@ -603,14 +603,14 @@ INSERT INTO EventLog
                 // least one row exists.
                 if (command.ExecuteScalar() != null)
                 {
-                    // Unfinished automation rows also set SessionBegin, which the later checks do
+                    // Unfinished automation rows also set AutomationPending, which the later checks do
                     // not.
-                    hasToSend |= DeviceDataToServicePendingValues.EVENT_LOG | DeviceDataToServicePendingValues.SessionBegin;
+                    hasToSend |= DeviceDataToServicePendingValues.NonFileTransfer | DeviceDataToServicePendingValues.AutomationPending;
                 }
             }
 
             // All Events
-            if (!hasToSend.HasFlag(DeviceDataToServicePendingValues.EVENT_LOG))
+            if (!hasToSend.HasFlag(DeviceDataToServicePendingValues.NonFileTransfer))
             {
                 using (DbCommand command = DalFactory.GetDbCommand(DalFactory.SelectTop(
                     "1 as A " +  // 1 as A is needed to make the ADODB.Recordset happy later on
@@ -618,14 +618,14 @@ INSERT INTO EventLog
                 {
                     if (command.ExecuteScalar() != null)
                     {
-                        hasToSend |= DeviceDataToServicePendingValues.EVENT_LOG;
+                        hasToSend |= DeviceDataToServicePendingValues.NonFileTransfer;
                     }
                 }
             }
 
             // Target Values
             // N.B. - pointless at the moment since PendingUpdates is only used within LTT at the moment
-            if (!hasToSend.HasFlag(DeviceDataToServicePendingValues.EVENT_LOG))
+            if (!hasToSend.HasFlag(DeviceDataToServicePendingValues.NonFileTransfer))
             {
                 using (DbCommand command = DalFactory.GetDbCommand(DalFactory.SelectTop(
                     "1 as A " + // 1 as A is needed to make the ADODB.Recordset happy later on
@@ -633,7 +633,7 @@ INSERT INTO EventLog
                 {
                     if (command.ExecuteScalar() != null)
                     {
-                        hasToSend |= DeviceDataToServicePendingValues.EVENT_LOG;
+                        hasToSend |= DeviceDataToServicePendingValues.NonFileTransfer;
                     }
                 }
             }

@@ -460,7 +460,7 @@ namespace GuiShared.ServiceInterface
                     catch (Exception e)
                     {
                         Log.Write(Log.Type.Error, $"Failed {nameof(IsAnyDataPending)}: {e}");
-                        anyPending = DeviceDataToServicePendingValues.None;
+                        anyPending = DeviceDataToServicePendingValues.NoData;
                         // If the pending check fails, it is treated as nothing pending so the
                         // thread can still wait. This timer then wakes it after 15000 ms to check
                         // again.
@@ -474,8 +474,8 @@ namespace GuiShared.ServiceInterface
                     // exit.
                     if (!mCancel &&
                         (!(mAutomationEngine?.AutomationsPresent ?? false) ||
-                         !anyPending.HasFlag(DeviceDataToServicePendingValues.SalesOrdersAndSessions)) &&
-                        (!IsConnected || anyPending == DeviceDataToServicePendingValues.None || ((mFileTransferConditionWaitActive || !anyPending.HasFlag(DeviceDataToServicePendingValues.FileTransfers)) && (mPendingUpdateEventLogConditionWaitActive || !anyPending.HasFlag(DeviceDataToServicePendingValues.PendingUpdatesAndEventLogs)))))
+                         !anyPending.HasFlag(DeviceDataToServicePendingValues.AutomationPending)) &&
+                        (!IsConnected || anyPending == DeviceDataToServicePendingValues.NoData || ((mFileTransferConditionWaitActive || !anyPending.HasFlag(DeviceDataToServicePendingValues.FileTransfer)) && (mPendingUpdateEventLogConditionWaitActive || !anyPending.HasFlag(DeviceDataToServicePendingValues.NonFileTransfer)))))
                     {
                         Monitor.Wait(mLockObject);
                     }

@@ -14,7 +14,7 @@ namespace GuiShared.ViewModels
     {
         protected AbstractStandardDeviceOverlayBaseVM(string userInstructions,
             IDisplayManagerBase info,
-            HelpMenuKey helpMenuKey = HelpMenuKey.None,
+            HelpMenuKey helpMenuKey = HelpMenuKey.Undefined,
             bool supportsQr = false,
             int inactivityTimeoutSecs = 0,
             bool speakUserInstructions = false,
@@ -55,7 +55,7 @@ namespace GuiShared.ViewModels
 
         protected AbstractStandardDeviceOverlayBaseVM(string userInstructions,
             TMgr info,
-            HelpMenuKey helpMenuKey = HelpMenuKey.None,
+            HelpMenuKey helpMenuKey = HelpMenuKey.Undefined,
             bool supportsQr = false,
             int inactivityTimeoutSecs = 0,
             bool speakUserInstructions = false,
@@ -78,7 +78,7 @@ namespace GuiShared.ViewModels
             DiagnosticsCommand = DiagnosticsCommandCreate(ConditionLocations.OverlayDiagnostics, true, DiagnosticsCommandExecute, enableDiagnosticsCommand);
             FinishCommand = FinishCommandCreate(ConditionLocations.OverlayFinish, false, FinishCommandExecute, enableFinishCommand);
             // Help is enabled only when a help key is given.
-            HelpCommand = HelpCommandCreate(ConditionLocations.OverlayHelp, false, HelpCommandExecute, mHelpMenuKey != HelpMenuKey.None);
+            HelpCommand = HelpCommandCreate(ConditionLocations.OverlayHelp, false, HelpCommandExecute, mHelpMenuKey != HelpMenuKey.Undefined);
             // The keyboard command always starts disabled.
             KeyboardCommand = KeyboardCommandCreate(ConditionLocations.OverlayKeyboard, true, KeyboardCommandExecute, false);
             // QR needs both the overlay's support and a device able to show QR codes.

@@ -45,7 +45,7 @@ namespace GuiShared.ViewModels
     }
 
     public AltLogInAccessVM(string title, IDeviceInfoBase info, List<Permissions> requiredPermissions, Action<Action<object>> accessActionWithCallback, Func<ToolControlSystem.ConditionInfo> preCheckCall, Action chainCallback)
-      : base(title, info, HelpMenuKey.None, false, 0, false, true, false, false, false, false, null)
+      : base(title, info, HelpMenuKey.Undefined, false, 0, false, true, false, false, false, false, null)
     {
       mInfo = info;
       RequiredPermissions = requiredPermissions;

@@ -14,7 +14,7 @@ namespace GuiShared.ViewModels
     private Action<bool> mCallback;
 
     public DialogOverlayVM(string question, IDisplayManagerBase info, Action<bool> callback,
-      string yesText, string noText, int timeoutSeconds = 0, bool speakUserInstructions = false, bool displayIdInfo = false, double messageFontSize = 28) : base(question, info, HelpMenuKey.None, false,
+      string yesText, string noText, int timeoutSeconds = 0, bool speakUserInstructions = false, bool displayIdInfo = false, double messageFontSize = 28) : base(question, info, HelpMenuKey.Undefined, false,
         timeoutSeconds, speakUserInstructions, false, true, false, false, false, null)
     {
       YesText = yesText;

@@ -49,7 +49,7 @@ namespace GuiShared.ViewModels
 
     public ErrorMessageOverlayVM(string title, IDisplayManagerBase info, Action callback,
       string techInfo, List<ErrorItem> errorDetailsList, bool useAdvanceInsteadOfCancelIcon = false, int? inactivityTimeoutSecs = null) : 
-      base(title, info, HelpMenuKey.None, true, inactivityTimeoutSecs ?? 0, false, useAdvanceInsteadOfCancelIcon, !useAdvanceInsteadOfCancelIcon, false, false, false)
+      base(title, info, HelpMenuKey.Undefined, true, inactivityTimeoutSecs ?? 0, false, useAdvanceInsteadOfCancelIcon, !useAdvanceInsteadOfCancelIcon, false, false, false)
     {
       mCallback = callback;
       SystemInfo = info.IdAndTimeStamp(true, null);

@@ -16,7 +16,7 @@ namespace GuiShared.ViewModels
 
         public MessageOverlayVM(string message, IDisplayManagerBase info, Action callback = null, int timeoutSeconds = 0, bool showCancel = false,
             bool showProceedImmediately = false, bool hasCloseButton = true)
-            : base(message, info, HelpMenuKey.None, false, timeoutSeconds, false, showCancel, showProceedImmediately, false, hasCloseButton, false)
+            : base(message, info, HelpMenuKey.Undefined, false, timeoutSeconds, false, showCancel, showProceedImmediately, false, hasCloseButton, false)
         {
             mCallback = callback;
             HasCloseButton = hasCloseButton;

@@ -19,7 +19,7 @@ namespace GuiShared.ViewModels
 
         public UserScanRequestVM(string userPrompt, Action<string> callback, IDisplayManagerBase info, int milliSecToShow = 10000, bool speakUserPrompt = false,
             Func<UserScanData, bool> shouldAllowScan = null, Func<UserScanData, bool> validator = null)
-            : base(userPrompt, info, HelpMenuKey.None, false, milliSecToShow / 1000, speakUserPrompt)
+            : base(userPrompt, info, HelpMenuKey.Undefined, false, milliSecToShow / 1000, speakUserPrompt)
         {
             mCallback = callback;
             mShouldAllowScan = shouldAllowScan;

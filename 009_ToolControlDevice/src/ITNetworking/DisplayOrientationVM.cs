@@ -20,7 +20,7 @@ namespace ToolControlDevice.ITNetworking
         private readonly IDeviceInfo mDeviceInfo;
         private string mCurrentOrientation;
         public DisplayOrientationVM(IDeviceInfo info, Action finishedCallback) :
-            base(LocalizedText.GUIStrings.DisplayRotationEditInstructions, info, Enums.HelpMenuKey.None,
+            base(LocalizedText.GUIStrings.DisplayRotationEditInstructions, info, Enums.HelpMenuKey.Undefined,
                 false, 0, false, false, true, false, false, false,
                 r =>
                 {

@@ -26,7 +26,7 @@ namespace ToolControlDevice.Tools
             string userInstructions, 
             IDeviceInfo deviceInfo, 
             int inactivityTimeoutSeconds)
-            :base(userInstructions, deviceInfo, HelpMenuKey.None, false, inactivityTimeoutSeconds)
+            :base(userInstructions, deviceInfo, HelpMenuKey.Undefined, false, inactivityTimeoutSeconds)
         {
 
         }

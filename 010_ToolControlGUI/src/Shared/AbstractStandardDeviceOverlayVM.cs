@@ -9,7 +9,7 @@ namespace ToolControlGUI.Shared
 	public abstract class AbstractStandardDeviceOverlayVM : AbstractStandardDeviceOverlayVM<object>
 	{
 		protected AbstractStandardDeviceOverlayVM(string userInstructions, IDisplayManagerInfo info,
-			HelpMenuKey helpMenuKey = HelpMenuKey.Invalid, bool supportsQr = false, int inactivityTimeoutSecs = 0,
+			HelpMenuKey helpMenuKey = HelpMenuKey.Undefined, bool supportsQr = false, int inactivityTimeoutSecs = 0,
 			bool speakUserInstructions = false, Action<OverlayFinishTypes> onFinishedCallback = null) 
 			: base(userInstructions, info, helpMenuKey, supportsQr, inactivityTimeoutSecs, speakUserInstructions, false, true, false, onFinishedCallback)
 		{
@@ -27,7 +27,7 @@ namespace ToolControlGUI.Shared
 		/// set the base's initial state.
 		/// </summary>
 		protected AbstractStandardDeviceOverlayVM(string userInstructions, IDisplayManagerInfo info,
-			HelpMenuKey helpMenuKey = HelpMenuKey.None, bool supportsQr = false, int inactivityTimeoutSecs = 0,
+			HelpMenuKey helpMenuKey = HelpMenuKey.Undefined, bool supportsQr = false, int inactivityTimeoutSecs = 0,
 			bool speakUserInstructions = false, bool enableDiagnosticsCommand = false, bool enableCancelCommand = true,
 			bool enableSettingsCommand = false, Action<OverlayFinishTypes> onFinishedCallback = null)
 			: base(userInstructions, info, helpMenuKey, supportsQr, inactivityTimeoutSecs, speakUserInstructions, enableCancelCommand,

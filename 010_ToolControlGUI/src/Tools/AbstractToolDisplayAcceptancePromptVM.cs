@@ -37,7 +37,7 @@ namespace ToolControlGUI.Tools
         protected AbstractToolDisplayAcceptancePromptVM(IDisplayManagerInfo info, DisplayClasses.ToolDisplay toolDisplay,
             Action<OverlayFinishTypes> onFinishedCallback, Action statusExecute, string instructions,
             string declineTextOverride = null, int inactivityTimeoutSecs = 0)
-            : base(instructions, info, HelpMenuKey.None, false, inactivityTimeoutSecs, false, onFinishedCallback)
+            : base(instructions, info, HelpMenuKey.Undefined, false, inactivityTimeoutSecs, false, onFinishedCallback)
         {
             ToolDisplay = toolDisplay;
             Instructions = instructions;

@@ -13,11 +13,5 @@ namespace ToolControlSystem.Enums
 		FileTransfer = 1,
 		NonFileTransfer = 2,
 		AutomationPending = 4,
-		EVENT_LOG = 8,
-		SessionBegin = 16,
-		None = 32,
-		SalesOrdersAndSessions = 64,
-		FileTransfers = 128,
-		PendingUpdatesAndEventLogs = 256,
 	}
 }

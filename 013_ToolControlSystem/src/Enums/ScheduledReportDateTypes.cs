@@ -12,7 +12,5 @@ namespace ToolControlSystem.Enums
     WeekDays,
     DayOfMonth,
     LastDayOfMonth,
-    Weekly,
-    Monthly,
   }
 }

@@ -42,7 +42,7 @@ namespace GuiShared.Device.Employees
 		/// The callback runs once, from OnFinished, after the base class has finished.
 		/// </summary>
 		public EmployeeAddAtDeviceVM(IDeviceInfoBase deviceInfo, Action callback)
-			: base("*New Employee", deviceInfo, HelpMenuKey.None, false, 0)
+			: base("*New Employee", deviceInfo, HelpMenuKey.Undefined, false, 0)
 		{
 			mDeviceInfo = deviceInfo;
 			mCallback = callback;

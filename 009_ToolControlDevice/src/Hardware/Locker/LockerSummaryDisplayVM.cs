@@ -33,7 +33,7 @@ namespace ToolControlDevice.Hardware.Locker
 
         public LockerSummaryDisplayVM(IDeviceInfo info, List<WcfToolChangeUpdate> updateList,
             Action<LockerSummaryScreenResponses> responseCallback, bool doorForAudit, bool auditConfirmationsPending)
-            : base(GUIStrings.Summary, info, HelpMenuKey.None, false, SUMMARY_TIMEOUT_SECONDS, false, null)
+            : base(GUIStrings.Summary, info, HelpMenuKey.Undefined, false, SUMMARY_TIMEOUT_SECONDS, false, null)
         {
             mResponseCallback = responseCallback;
             mDoorForAudit = doorForAudit;

@@ -121,7 +121,7 @@ namespace ToolControlDevice.OverlayControls.Menu
                             "TorqCheck Diagnostics",
                             new Hardware.TorqCheck.DiagnosticsVM(info),
                             false,
-                            HelpMenuKey.None,
+                            HelpMenuKey.Undefined,
                             false,
                             0,
                             true,

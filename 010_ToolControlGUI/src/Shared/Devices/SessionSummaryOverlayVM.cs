@@ -59,7 +59,7 @@ namespace ToolControlGUI.Shared.Devices
             Func<UserScanData, bool> scanCallback = null, string customText = null, Brush customTextBackground = null
         )
             : base(string.Empty, info,
-                HelpMenuKey.None, false, timeoutSeconds,
+                HelpMenuKey.Undefined, false, timeoutSeconds,
                 false, x => callback?.Invoke())
         {
             mPrintReceiptCallback = printReceiptCallback;

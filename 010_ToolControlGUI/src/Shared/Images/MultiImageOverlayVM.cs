@@ -29,7 +29,7 @@ namespace ToolControlGUI.Shared.Images {
     private RepeatingTimer mFooterRefreshTimer;
 
     public MultiImageOverlayVM(IEnumerable<AbstractImageOverlayVM> imageOverlays, IDisplayManagerInfo info,
-      int numImageColumns, bool showIdAndTime = true) : base("", info, HelpMenuKey.None) {
+      int numImageColumns, bool showIdAndTime = true) : base("", info, HelpMenuKey.Undefined) {
       mInfo = info;
 
       NumImageColumns = numImageColumns;

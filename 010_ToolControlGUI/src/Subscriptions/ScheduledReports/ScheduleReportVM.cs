@@ -399,8 +399,8 @@ namespace ToolControlGUI.Subscriptions.ScheduledReports
 					DateTimeFormat = CultureInfoName.Name,
 					TimeZoneId = TimeZone.Id,
 					TimeOfDayMinutes = (int) TimeOfDay.TotalMinutes,
-					DayOfMonth = DateType != ScheduledReportDateTypes.Weekly ? (int?) DisplayToDateCode() : null,
-					DayOfWeek = DateType == ScheduledReportDateTypes.Weekly ? (int?) DisplayToDateCode() : null,
+					DayOfMonth = DateType != ScheduledReportDateTypes.WeekDays ? (int?) DisplayToDateCode() : null,
+					DayOfWeek = DateType == ScheduledReportDateTypes.WeekDays ? (int?) DisplayToDateCode() : null,
 				};
 				scheduledReport = wcfScheduledReport;
 				List<ValidationError> errors;
@@ -423,16 +423,16 @@ namespace ToolControlGUI.Subscriptions.ScheduledReports
 		}
 
 		/// <summary>
-		/// Encodes the schedule day into one integer. Weekly gives a weekday bit mask, Monthly
+		/// Encodes the schedule day into one integer. WeekDays gives a weekday bit mask, DayOfMonth
 		/// gives the day number, and LastDayOfMonth gives -1. Any other date type throws.
 		/// </summary>
 		private int DisplayToDateCode()
 		{
 			switch (mDateType)
 			{
-				case ScheduledReportDateTypes.Weekly:
+				case ScheduledReportDateTypes.WeekDays:
 					return WeekDaysToIntCode();
-				case ScheduledReportDateTypes.Monthly:
+				case ScheduledReportDateTypes.DayOfMonth:
 					return mMonthDay;
 				case ScheduledReportDateTypes.LastDayOfMonth:
 					return -1;
@@ -469,9 +469,9 @@ namespace ToolControlGUI.Subscriptions.ScheduledReports
 		private ScheduledReportDateTypes GetDateType(int? dayOfMonth)
 		{
 			if (dayOfMonth == null)
-				return ScheduledReportDateTypes.Weekly;
+				return ScheduledReportDateTypes.WeekDays;
 
-			return dayOfMonth == -1 ? ScheduledReportDateTypes.LastDayOfMonth : ScheduledReportDateTypes.Monthly;
+			return dayOfMonth == -1 ? ScheduledReportDateTypes.LastDayOfMonth : ScheduledReportDateTypes.DayOfMonth;
 		}
 	}
 }

@@ -58,7 +58,7 @@ namespace ToolControlGUI.Tools.InProcess
 
             StandardOverlayVM StandardOverlayCreation()
             {
-                var standardOverlayVm = new StandardOverlayVM(mInfo, overlayTitle, this, false, HelpMenuKey.None, false, 0, true, r => overlayCallback?.Invoke());
+                var standardOverlayVm = new StandardOverlayVM(mInfo, overlayTitle, this, false, HelpMenuKey.Undefined, false, 0, true, r => overlayCallback?.Invoke());
                 standardOverlayVm.Launch();
 
                 // Data loading starts only after the overlay is launched, so the overlay is

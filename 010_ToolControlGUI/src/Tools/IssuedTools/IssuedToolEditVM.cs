@@ -52,7 +52,7 @@ namespace ToolControlGUI.Tools.IssuedTools
         /// already showing the existing values.
         /// </summary>
         public IssuedToolEditVM(IDisplayManagerInfo info, ToolDisplay tool, bool showIssuedTimeControls = true)
-            : base( GUIStrings.Issued, info, HelpMenuKey.NoHelp, false, 0, false, null)
+            : base( GUIStrings.Issued, info, HelpMenuKey.Undefined, false, 0, false, null)
         {
             mInfo = info;
             mTool = tool;

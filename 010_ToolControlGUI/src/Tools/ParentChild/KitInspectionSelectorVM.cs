@@ -133,7 +133,7 @@ namespace ToolControlGUI.Tools.ParentChild
         #region Constructor
 
         public KitInspectionSelectorVM(IDisplayManagerInfo info, ToolParentDisplay tool, Queue<(WcfLocationGeneric mLocation, List<ToolInstanceDisplay> mInstances)> locationQueue, Action<OverlayFinishTypes> callback, bool issuing)
-            :base(string.Empty, info, HelpMenuKey.NullValue, false, 0, false, callback)
+            :base(string.Empty, info, HelpMenuKey.Undefined, false, 0, false, callback)
         {
             mInfo = info; 
             mTool = tool;

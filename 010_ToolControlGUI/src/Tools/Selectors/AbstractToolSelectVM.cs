@@ -14,7 +14,7 @@ namespace ToolControlGUI.Tools.Selectors
     public abstract class AbstractToolSelectVM : AbstractStandardDeviceOverlayVM, IToolGridDevice, IFilteredDataGridColumns
     {
         protected AbstractToolSelectVM(string title, IDisplayManagerInfo info, Action<OverlayFinishTypes> onFinishedCallback, int inactivityTimeoutSeconds)
-            : base(title, info, HelpMenuKey.None, false, inactivityTimeoutSeconds, false, onFinishedCallback)
+            : base(title, info, HelpMenuKey.Undefined, false, inactivityTimeoutSeconds, false, onFinishedCallback)
         {
         }
 

@@ -132,7 +132,7 @@ namespace ToolControlGUI.Tools.Selectors
         public ToolSingleSelectVM(string userInstructions, IDisplayManagerInfo info,
             IEnumerable<ToolDisplay> toolOptions, Action<ToolDisplay> callback, bool emphasizeLocationDisplay = false,
             IEnumerable<SortDescription> sortDescriptionsOverride = null, Action diagnosticsCallback = null,
-            bool disableManualSelection = false, bool requireTagScanForTaggedTools = false, int inactivityTimeoutSeconds = 0) : base(userInstructions, info, HelpMenuKey.None, false, inactivityTimeoutSeconds)
+            bool disableManualSelection = false, bool requireTagScanForTaggedTools = false, int inactivityTimeoutSeconds = 0) : base(userInstructions, info, HelpMenuKey.Undefined, false, inactivityTimeoutSeconds)
         {
             //Store off the callback & initalization parameters
             mCallback = callback;
@@ -300,7 +300,7 @@ namespace ToolControlGUI.Tools.Selectors
         public List<ScreenObjectSelectorDisplay> Options { get; protected set; }
 
         protected ToolDisplayWithOptionsVM(string userInstructions, string secondaryInstructions, IDisplayManagerInfo info, ToolDisplay tool,
-            int inactivityTimeoutSeconds = 0, bool allowCancel = true, Action<OverlayFinishTypes> closedCallback = null) : base(userInstructions, info, HelpMenuKey.None, false, inactivityTimeoutSeconds, false, closedCallback)
+            int inactivityTimeoutSeconds = 0, bool allowCancel = true, Action<OverlayFinishTypes> closedCallback = null) : base(userInstructions, info, HelpMenuKey.Undefined, false, inactivityTimeoutSeconds, false, closedCallback)
         {
             mSupportsCancel = allowCancel;
             SecondaryInstructions = secondaryInstructions;

@@ -475,7 +475,7 @@ namespace GuiShared.Device.Hardware.LockDiagnostics
         /// normal mode. The constructor ends by starting the command loop, whose first pass queries
         /// the lock state.
         /// </summary>
-        public LockBoardLockDiagnosticsVM(IDeviceInfoBase info, IHardwareCommandExecuter lockInterface, string hardwareInfo, Action<object> callback, bool useSetSystemModeCommandToMoveLock = true) : base($"{GUIStrings.Diagnostics}: {GUIStrings.LockBoard}\n{hardwareInfo}", info, HelpMenuKey.DEFAULT, false, 0, false, false, true)
+        public LockBoardLockDiagnosticsVM(IDeviceInfoBase info, IHardwareCommandExecuter lockInterface, string hardwareInfo, Action<object> callback, bool useSetSystemModeCommandToMoveLock = true) : base($"{GUIStrings.Diagnostics}: {GUIStrings.LockBoard}\n{hardwareInfo}", info, HelpMenuKey.Undefined, false, 0, false, false, true)
         {
             Common.Log.Write("Launching lock diagnostics");
             mCallback = callback;

@@ -30,7 +30,7 @@ namespace GuiShared.Device.Hardware.LockDiagnostics
         private string mCurrentState = "";
 
         public LockCycleTestVM(IDeviceInfoBase deviceInfo, Action<Action<ConditionCodes, bool?>> getIsLockedStateFunction, Action<bool, Action<ConditionCodes>> moveLockWithCallbackFunction, Action<OverlayFinishTypes> closedCallback)
-            : base("Lock Cycle Diagnostics" , deviceInfo, HelpMenuKey.None, onFinishedCallback: closedCallback)
+            : base("Lock Cycle Diagnostics" , deviceInfo, HelpMenuKey.Undefined, onFinishedCallback: closedCallback)
         {
             mGetIsLockedStateFunction = getIsLockedStateFunction;
             mMoveLockWithCallbackFunction = moveLockWithCallbackFunction;

@@ -583,7 +583,7 @@ namespace ToolControlDevice.Hardware.Locker.UserControls
         void OpenExtendedTestOverlay()
         {
             new ToolControlGUI.Shared.StandardOverlayVM(mDeviceInfo, GUIStrings.RfAntennaExtendedTest, 
-                new ToolControlDevice.Hardware.RfidReaders.TagReaderTestVM(mDeviceInfo, mHal.TagReaderInterface, "default", null, AntennaScanCountPerReader, mCurrentRfidReadSettings / 1000, 15), true, HelpMenuKey.NotApplicable, false, 0, true, x => OnExtendedTestClosed()).Launch();
+                new ToolControlDevice.Hardware.RfidReaders.TagReaderTestVM(mDeviceInfo, mHal.TagReaderInterface, "default", null, AntennaScanCountPerReader, mCurrentRfidReadSettings / 1000, 15), true, HelpMenuKey.Undefined, false, 0, true, x => OnExtendedTestClosed()).Launch();
         }
 
         void OnExtendedTestClosed()

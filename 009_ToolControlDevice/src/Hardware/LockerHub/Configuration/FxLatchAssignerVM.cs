@@ -47,7 +47,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Configuration
 		/// <summary>
 		/// Constructor
 		/// </summary>
-		public FxLatchAssignerVM( IDeviceInfo deviceInfo, List<CompartmentDisplay> compartments, ILockerHubMainHw lockerHubHardware, Action<object> callback, bool isStandAloneMode ) : base( GUIStrings.FxLatchAddressAssignment, deviceInfo, HelpMenuKey.None )
+		public FxLatchAssignerVM( IDeviceInfo deviceInfo, List<CompartmentDisplay> compartments, ILockerHubMainHw lockerHubHardware, Action<object> callback, bool isStandAloneMode ) : base( GUIStrings.FxLatchAddressAssignment, deviceInfo, HelpMenuKey.Undefined )
 		{
 			mDeviceInfo = deviceInfo;
 

@@ -127,7 +127,7 @@ namespace ToolControlDevice.Hardware.LockerHub.DropOff
                             // SelectedCollection directly, not through the select command.
                             ItemsIsEmpty = false;
                         }
-                    }), false, HelpMenuKey.None, false, mInactivityTimeoutSeconds, false, (_) => ResetInactivityTimerCommand?.Execute(null)).Launch();
+                    }), false, HelpMenuKey.Undefined, false, mInactivityTimeoutSeconds, false, (_) => ResetInactivityTimerCommand?.Execute(null)).Launch();
         }
 
         /// <summary>

@@ -61,7 +61,7 @@ namespace ToolControlDevice.Hardware.LockerHub.UserControls
 
         /// <summary/>
         protected AbstractCompartmentWorkFlowSelectVM(IDeviceInfo info, ToolDisplayCache cache, WcfDropOffDeviceLogInInfo loggedInInfo, Action logOutCallback) :
-            base(LocalizedText.GUIStrings.SelectWorkFlow, info, HelpMenuKey.None)
+            base(LocalizedText.GUIStrings.SelectWorkFlow, info, HelpMenuKey.Undefined)
         {
             TheDeviceInfo = info;
             mCache = cache;

@@ -71,7 +71,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Diagnostics
         private bool mOverrideCommandTimeout;
         private int mOverrideTimeoutMSecs = 2000;
 
-        public RotaryTambourDiagnosticsVM(IDeviceInfo deviceInfo, RotaryTambourHardware hardware, Action<object> callback, bool isStandAlone = false, int selectedTowerIndex = 0) : base(LocalizedText.GUIStrings.Diagnostics, deviceInfo, HelpMenuKey.None, false, 0, false, null)
+        public RotaryTambourDiagnosticsVM(IDeviceInfo deviceInfo, RotaryTambourHardware hardware, Action<object> callback, bool isStandAlone = false, int selectedTowerIndex = 0) : base(LocalizedText.GUIStrings.Diagnostics, deviceInfo, HelpMenuKey.Undefined, false, 0, false, null)
         {
             mDeviceInfo = deviceInfo;
             // Stand-alone use skips both the diagnostics-started log entry and the switch into

@@ -90,7 +90,7 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerImageDiagnostics
         /// so views must check HasImages before binding to them.
         /// </summary>
         protected AbstractDrawerImageBrowserVM(IDeviceInfo info, string titleIdText, int imageSetCount, bool roiScalingEnabled = false, bool roiToggleEnabled = true)
-            : base(string.Empty, info, HelpMenuKey.None)
+            : base(string.Empty, info, HelpMenuKey.Undefined)
         {
             mDeviceInfo = info;
             mImageSetCount = imageSetCount;

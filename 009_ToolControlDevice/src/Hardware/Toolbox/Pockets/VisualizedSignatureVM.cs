@@ -25,7 +25,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Pockets
     internal class VisualizedSignatureVM : AbstractStandardDeviceOverlayVM
     {
         public VisualizedSignatureVM(string title, IDeviceInfo info, int pocketId)
-            : base($"{title} ({pocketId})", info, HelpMenuKey.None, false, 0, false)
+            : base($"{title} ({pocketId})", info, HelpMenuKey.Undefined, false, 0, false)
         {
             WcfPocketSignature sigFromDb = null;
             using (DbConnection con = DalFactory.GetDbConnection(Info.DbConnectionString))

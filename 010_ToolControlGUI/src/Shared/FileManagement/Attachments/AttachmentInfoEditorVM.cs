@@ -24,14 +24,14 @@ namespace ToolControlGUI.Shared.FileManagement.Attachments {
     /// user edits it.
     /// </summary>
     public AttachmentInfoEditorVM(IDisplayManagerInfo info, Action<(string, string)> callback, string fileName) : base(
-      GUIStrings.Editing + ": " + GUIStrings.Attachment, info, HelpMenuKey.None) {
+      GUIStrings.Editing + ": " + GUIStrings.Attachment, info, HelpMenuKey.Undefined) {
       ShowLink = false;
       mFileCallback = callback;
       DisplayName = fileName;
     }
 
     public AttachmentInfoEditorVM(IDisplayManagerInfo info, Action<WcfAttachmentFileInfo> callback) : base(
-      GUIStrings.Editing + ": " + GUIStrings.Attachment, info, HelpMenuKey.None) {
+      GUIStrings.Editing + ": " + GUIStrings.Attachment, info, HelpMenuKey.Undefined) {
       ShowLink = true;
       mLinkCallback = callback;
       // Link mode starts the link as "file:" so the user completes a file URI.

@@ -149,7 +149,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration.ColorTagConfig
 
         public void Launch()
         {
-            new StandardOverlayVM(mInfo, GUIStrings.ColorIdTag + ": " + GUIStrings.Settings, this, helpMenuKey: HelpMenuKey.NoHelpMenuKeyAvailable).Launch();
+            new StandardOverlayVM(mInfo, GUIStrings.ColorIdTag + ": " + GUIStrings.Settings, this, helpMenuKey: HelpMenuKey.Undefined).Launch();
         }
 
         public static ConditionInfo PreConditionCheck(ToolboxHardware toolboxHardware)
