@@ -34,6 +34,14 @@ namespace GuiShared.ViewModels
             base.Activate();
         }
 
+        /// <summary>
+        /// A menu has no cancel: advancing closes it, as it does an error message.
+        /// </summary>
+        protected override void AdvanceCommandExecute()
+        {
+            FinishCommandExecute();
+        }
+
         protected override void OnFinished()
         {
             // Disposing and clearing the field lets a later Activate build a fresh controller.
