@@ -17,7 +17,7 @@ namespace Tests.ToolControlGUI
     /// <summary>
     /// The tool states tab rebuilds each sub tab's report with ReportFactory and then takes the
     /// sub tab's sticky filter nodes from it (AbstractReportDisplayVM.RemakeReport and
-    /// LoadFilterNodes). The view model is made without its constructor, which needs a running
+    /// LoadFilterNodes); a sub tab that asks for headers no report builds throws there. The view model is made without its constructor, which needs a running
     /// GUI; only the report it rebuilt, over an admin database that 002 creates, is set.
     /// </summary>
     [Collection("Database")]
@@ -55,6 +55,22 @@ namespace Tests.ToolControlGUI
             Assert.Equal("StatusName DateApplied", string.Join(" ", status.Select(n => n.ColumnHeader)));
             Assert.IsType<ReportListFilter>(status[0].FilterInfo);
             Assert.IsType<ReportDateTimeFilter>(status[1].FilterInfo);
+        }
+
+        [Fact]
+        public void InventoryInProcessAndMaintenanceSubTabsFindTheirFilterNodes()
+        {
+            string FilterHeaders<T>(ReportTypes reportType) where T : AbstractReportDisplayVM
+            {
+                var nodes = FilterNodesOf<T>(reportType);
+                Assert.All(nodes, n => Assert.NotNull(n.FilterInfo));
+                return string.Join(" ", nodes.Select(n => n.ColumnHeader));
+            }
+
+            Assert.Equal("Device", FilterHeaders<ToolInventoryStatesVM>(ReportTypes.ToolInventory));
+            Assert.Equal("TipStatusName TipStartTime Device TipOriginatorDisplayName TipResponsibleDisplayName TipDestEmployeeDisplayName",
+                FilterHeaders<InProcessStatesVM>(ReportTypes.ToolsInProcess));
+            Assert.Equal("MaintenanceType DueDate", FilterHeaders<MaintenanceStatesVM>(ReportTypes.ToolMaintenance));
         }
     }
 }
