@@ -36,5 +36,20 @@ namespace Tests.Database
                 Assert.Equal(LogActions.StatusTypeBackgroundColorChanged, log.Action);
             }
         }
+
+        [Fact]
+        public void OnlyAProtectedStatusTypeMayBeManagedOutOfBox()
+        {
+            using (var db = new TestDatabase())
+            {
+                new TableCreation(db.Connection, TableCreation.DatabaseTargets.Device).NewDeviceTableSetup("ZA7AP001");
+                var lost = new WcfStatusTypeGetter(db.Connection).GetByPrimaryKey((int)ToolStatuses.Lost);
+                Assert.False(lost.Protected);
+                lost.Behavior = StatusTypeBehaviors.ManagedOutOfBox;
+
+                var error = Assert.Single(new StatusTypeUpdater(lost).Validate(new LogInfo(db.Connection, -1, DateTime.UtcNow)));
+                Assert.Equal(ValidationErrorTypes.OutOfRange, error.Type);
+            }
+        }
     }
 }

@@ -28,6 +28,11 @@ namespace Tests.ToolControlDevice
             Assert.Equal(ConditionCodes.UserReturnToolButtonClicked, convert(FxDoorOperationCancelReasons.UserReturnToolButton));
             Assert.Equal(ConditionCodes.LockUnlockedEarly, convert(FxDoorOperationCancelReasons.LockedChuteDoorOpen));
             Assert.Equal(ConditionCodes.ProcessCancelled, convert(FxDoorOperationCancelReasons.CancelProcess));
+            // an issue's tag scan: the tambour issue takes ToolRequested as the cancel and goes on after Success
+            Assert.Equal(ConditionCodes.ToolRequested, convert(FxDoorOperationCancelReasons.ToolReturnedToEmployee));
+            Assert.Equal(ConditionCodes.Success, convert(FxDoorOperationCancelReasons.UnableToScanTag));
+            // a door failure reported during a locker hub audit
+            Assert.Equal(ConditionCodes.LockerDoorNotOpened, convert(FxDoorOperationCancelReasons.Door_Failed));
         }
 
         [Fact]
