@@ -3,7 +3,7 @@ using System.Windows.Controls;
 namespace ToolControlDevice.Hardware.Locker.UserControls
 {
     /// <summary>
-    /// View for LockerSummaryDisplayVM (needs a DataTemplate entry in App.xaml).
+    /// View for LockerSummaryDisplayVM (its DataTemplate is in App.xaml).
     /// </summary>
     public partial class LockerSummaryDisplayView : UserControl
     {
