@@ -115,6 +115,9 @@ public class Mediator : AbstractDeviceInfo
         EventManager.GetEvent<DateChangedEvent>().Subscribe(OnDateChanged);
         EventManager.GetEvent<LicenseRefreshedEvent>().Subscribe(OnLicenseRefreshed);
 
+        // A standard overlay's QR button asks for its text to be shown as a QR code.
+        EventManager.GetEvent<QROverlayRequestEvent>().Subscribe(OnQROverlayRequested);
+
         SoundManager?.ChangeNagSetting(DeviceConfig.AudioAlertLevel == AudioAlertLevel.Continuous);
 
         // Only the tool crib card gets the attendant image; if the resource lookup yields no
@@ -234,6 +237,11 @@ public class Mediator : AbstractDeviceInfo
         RefreshCustomerApiIsLicensed();
     }
 
+    private void OnQROverlayRequested((string Key, string Label) request)
+    {
+        new QROverlayVM(request.Key, request.Label, this).Launch();
+    }
+
     /// <summary>
     /// Called after the constructor, so the service connection, andon monitor and scan processor do
     /// not exist while the constructor runs.
@@ -284,6 +292,7 @@ public class Mediator : AbstractDeviceInfo
         EventManager.GetEvent<PrintersUpdateEvent>().Unsubscribe(OnPrintersUpdated);
         EventManager.GetEvent<DateChangedEvent>().Unsubscribe(OnDateChanged);
         EventManager.GetEvent<LicenseRefreshedEvent>().Unsubscribe(OnLicenseRefreshed);
+        EventManager.GetEvent<QROverlayRequestEvent>().Unsubscribe(OnQROverlayRequested);
 
         base.Dispose();
     }
