@@ -84,14 +84,6 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Diagnostics
             }
 
             TestInfo = mDeviceInfo.IdAndTimeStamp();
-            // Check if cameras are enabled. If so, create the camera diagnostics view model
-            if (mDeviceInfo.DeviceParameters.SecurityCamerasEnabled)
-            {
-                EnableCameraDiagnostics = true;
-                CameraDiagnosticsVM = new DeviceWebCameraDiagnosticsVM(mDeviceInfo, WebCameraInterface);
-            }
-            else
-                EnableCameraDiagnostics = false;
 
             mCallback = callback;
             mTopLevelHardware = hardware;
@@ -100,9 +92,15 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Diagnostics
             // already present.
             SelectedTowerIndex = selectedTowerIndex;
 
-            // This is assigned after the camera diagnostics view model is built above, so that
-            // view model receives the value WebCameraInterface had before this line.
             WebCameraInterface = mTopLevelHardware.HardwareLayer.WebCameraInterface;
+            // Check if cameras are enabled. If so, create the camera diagnostics view model
+            if (mDeviceInfo.DeviceParameters.SecurityCamerasEnabled)
+            {
+                EnableCameraDiagnostics = true;
+                CameraDiagnosticsVM = new DeviceWebCameraDiagnosticsVM(mDeviceInfo, WebCameraInterface);
+            }
+            else
+                EnableCameraDiagnostics = false;
             
             ClearResultsCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ConditionLocations.DisplayInfo_RotaryTambourDiagnosticsViewModel)
             {
@@ -351,6 +349,8 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Diagnostics
         protected override void OnFinished()
         {
             Info.EventManager.GetEvent<UserScanReceivedEvent>().Unsubscribe(OnUserScanReceivedEvent);
+            // A camera stream started on this screen ends with it.
+            CameraDiagnosticsVM?.Dispose();
             if (mHardware != null)
             {
                 mHardware.DoorCloseDetected -= OnHardwareDoorCloseDetected;
