@@ -1,7 +1,5 @@
-using System;
 using System.Windows;
 using System.Windows.Controls;
-using Common;
 
 namespace ToolControlGUI.ToolCrib.Signatures
 {
@@ -17,55 +15,37 @@ namespace ToolControlGUI.ToolCrib.Signatures
         }
 
         /// <summary>
-        /// Calls the pad; a pad fault is logged so it cannot take down the overlay.
-        /// </summary>
-        private static void PadCall(Action action)
-        {
-            try
-            {
-                action();
-            }
-            catch (Exception e)
-            {
-                Log.Write(e);
-            }
-        }
-
-        /// <summary>
         /// Capturing switches the tablet on; viewing shows the stored signature, which is empty
         /// when it could not be loaded.
         /// </summary>
         private void OnLoaded(object sender, RoutedEventArgs e)
         {
-            PadCall(() =>
+            if (DataContext is SignaturePadVM vm)
             {
-                if (DataContext is SignaturePadVM vm)
+                if (vm.CaptureMode)
                 {
-                    if (vm.CaptureMode)
-                    {
-                        SignaturePad.SetTabletState(1);
-                    }
-                    else
-                    {
-                        SignaturePad.SetSigString(vm.ImportedSignature ?? string.Empty);
-                    }
+                    SignaturePad.SetTabletState(1);
                 }
-            });
+                else
+                {
+                    SignaturePad.SetSigString(vm.ImportedSignature ?? string.Empty);
+                }
+            }
         }
 
         private void OnUnloaded(object sender, RoutedEventArgs e)
         {
-            PadCall(() => SignaturePad.SetTabletState(0));
+            SignaturePad.SetTabletState(0);
         }
 
         private void OnClearClick(object sender, RoutedEventArgs e)
         {
-            PadCall(() => SignaturePad.ClearTablet());
+            SignaturePad.ClearTablet();
         }
 
         private void OnAcceptClick(object sender, RoutedEventArgs e)
         {
-            PadCall(() => (DataContext as SignaturePadVM)?.SignatureAccepted(SignaturePad.GetSigString()));
+            (DataContext as SignaturePadVM)?.SignatureAccepted(SignaturePad.GetSigString());
         }
     }
 }
