@@ -43,15 +43,20 @@ namespace ToolControlDevice.Hardware.CameraBoard
         {
             if (isConnected)
             {
-                // A reconnect in either waiting state ends the timeout, and only the reconnect
-                // after the image transfer counts as success.
-                if (mCurrentState == BootLoaderStates.InitiateBootMode || mCurrentState == BootLoaderStates.StartImageTransfer)
+                // A reconnect in either waiting state ends the timeout. The reconnect after the
+                // validated image is started counts as success; before that the camera is asked
+                // for its boot status.
+                if (mCurrentState == BootLoaderStates.InitialBootStatusQuery || mCurrentState == BootLoaderStates.FinalBootStatusQuery)
                 {
                     mTimeoutTimer.StopTimer();
 
-                    if (mCurrentState == BootLoaderStates.StartImageTransfer)
+                    if (mCurrentState == BootLoaderStates.FinalBootStatusQuery)
                     {
                         Finished(ConditionCodes.Success);
+                    }
+                    else
+                    {
+                        SendBootStatusCommand();
                     }
                 }
             }
@@ -81,7 +86,7 @@ namespace ToolControlDevice.Hardware.CameraBoard
             if (mCurrentState == BootLoaderStates.Idle)
             {
                 mResultsCallback = callback;
-                mCurrentState = BootLoaderStates.InitiateBootMode;
+                mCurrentState = BootLoaderStates.InitialBootStatusQuery;
 
                 if (HardwareInterface.Connected)
                 {
@@ -105,7 +110,7 @@ namespace ToolControlDevice.Hardware.CameraBoard
 
             // The state tells apart the first connection failing from the camera not returning
             // after a reboot.
-            if (mCurrentState == BootLoaderStates.InitiateBootMode)
+            if (mCurrentState == BootLoaderStates.InitialBootStatusQuery)
             {
                 Finished(ConditionCodes.CameraInitialConnectionTimeout);
             }
@@ -119,22 +124,36 @@ namespace ToolControlDevice.Hardware.CameraBoard
         {
             // The run is only meant to begin from normal mode, so a camera already in boot mode
             // ends it.
-            if (mCurrentState == BootLoaderStates.InitiateBootMode && reportedBootStatus.BootModeStatus == BootStatusResponse.BootModeStatusValues.BootMode)
+            if (mCurrentState == BootLoaderStates.InitialBootStatusQuery && reportedBootStatus.BootModeStatus == BootStatusResponse.BootModeStatusValues.BootMode)
             {
                 Finished(ConditionCodes.CameraAlreadyInBootMode);
             }
-            else if (mCurrentState == BootLoaderStates.StartImageTransfer)
+            else if (mCurrentState == BootLoaderStates.FinalBootStatusQuery)
             {
                 if (mUnexpectedBootStatusAttempts-- > 0)
                 {
                     Common.Log.Write(Common.Log.Type.Error, $"Got unexpected boot status from camera {mIdentifier}... trying again {mUnexpectedBootStatusAttempts} attempts remaining");
-                    // Going back to InitiateBootMode makes the base logic send the reboot again.
-                    mCurrentState = BootLoaderStates.InitiateBootMode;
+                    // Going back to InitialBootStatusQuery makes the base logic send the reboot again.
+                    mCurrentState = BootLoaderStates.InitialBootStatusQuery;
                     base.ProcessBootStatus(reportedBootStatus);
                 }
                 else
                 {
                     Finished(ConditionCodes.FailDevice, ConditionLocations.Image, $"Unexpected boot status response after camera {mIdentifier} boot");
+                }
+            }
+            else if (mCurrentState == BootLoaderStates.InitialBootStatusQuery)
+            {
+                // In normal mode a valid image is rebooted and its reconnect is the final check;
+                // an invalid one is programmed and then queried again.
+                if (BootStatusIsValid(reportedBootStatus))
+                {
+                    mCurrentState = BootLoaderStates.FinalBootStatusQuery;
+                    ChangeDeviceBootMode(reportedBootStatus);
+                }
+                else
+                {
+                    ProgramAttemptStart(reportedBootStatus);
                 }
             }
             else
@@ -149,7 +168,7 @@ namespace ToolControlDevice.Hardware.CameraBoard
             SendBootExecuteCommand();
 
             string attemptingToBootStatusText;
-            if (mCurrentState == BootLoaderStates.InitiateBootMode)
+            if (mCurrentState == BootLoaderStates.InitialBootStatusQuery)
             {
                 attemptingToBootStatusText = GUIStrings.ResettingDevice + " - " + GUIStrings.WaitingForBoot;
             }
@@ -176,7 +195,7 @@ namespace ToolControlDevice.Hardware.CameraBoard
         {
             // Only while entering boot mode are these two responses taken as a FASTBOOT line
             // problem; in any other state they go to the base handling.
-            if (mCurrentState == BootLoaderStates.InitiateBootMode && command == HardwareCommands.ResponseCmd)
+            if (mCurrentState == BootLoaderStates.InitialBootStatusQuery && command == HardwareCommands.ResponseCmd)
             {
                 // in this state these are both indications that the fastboot line is in the wrong state, they expect a reset
                 Common.Log.Write(Common.Log.Type.Error, $"{mIdentifier} received {command} during bootloader, suspect FASTBOOT line is in unexpected active state");

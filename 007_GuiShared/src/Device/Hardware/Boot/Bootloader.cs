@@ -42,9 +42,7 @@ namespace GuiShared.Device.Hardware.Boot
             Programming,
             ProgrammingFinalize,
             FinalBootStatusQuery,
-            ManualCommands,
-            InitiateBootMode,
-            StartImageTransfer
+            ManualCommands
         }
 
         protected CommunicationRetryer mRetryMonitor;
