@@ -486,13 +486,13 @@ namespace ToolControlDevice.Hardware.LockBoard_PI
                 {
                     FileTypes fileTypeForOs = FileTypes.LockBoardWindowsFirmware;
                     fileTypesLocator = new FileTypesLocator(fileTypeForOs, false);
-                    networkDirector = @"\\172.17.2.1\c$\temp";
+                    networkDirector = $@"\\{HardwareInterface.IP_ADDRESS}\c$\temp";
                 }
                 else if (mIsWindowsOS == false)
                 {
                     FileTypes fileTypeForOs = FileTypes.LockBoardLinuxFirmware;
                     fileTypesLocator = new FileTypesLocator(fileTypeForOs, false);
-                    networkDirector = @"\\172.17.2.1\temp";
+                    networkDirector = $@"\\{HardwareInterface.IP_ADDRESS}\temp";
                 }
                 else
                 {
@@ -506,7 +506,7 @@ namespace ToolControlDevice.Hardware.LockBoard_PI
                 // Any existing connection to the share is dropped before connecting, so the
                 // connection uses these credentials.
                 NetworkShare.DisconnectFromShare(networkDirector, true);
-                NetworkShare.ConnectToShare(networkDirector, "172.17.2.1\\administrator", "<lockboard-password>");
+                NetworkShare.ConnectToShare(networkDirector, $"{HardwareInterface.IP_ADDRESS}\\administrator", "<lockboard-password>");
 
                 string lockBoardPath = System.IO.Path.Combine(networkDirector, filename);
 
