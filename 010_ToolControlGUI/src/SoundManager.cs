@@ -2,7 +2,10 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
+using System.Globalization;
 using System.Media;
+using System.Runtime.CompilerServices;
+using System.Speech.Synthesis;
 using System.Threading;
 using Common;
 using Common.EventAggregator;
@@ -21,6 +24,7 @@ namespace ToolControlGUI
     /// were requested. A sound is the file of its SoundFiles name in the Audio folder of the
     /// selected language, as FileTypesLocator places sound files: the custom sound file in the
     /// data folder overrides the one installed beside the program. A missing file is logged.
+    /// A request's TextToSpeak is said after its sound file, in the voice of its language.
     /// Nag sounds repeat until SoundStopNagRequestEvent names them: ForceNag always, Nag only
     /// while nagging is on (ChangeNagSetting).
     /// </summary>
@@ -59,7 +63,8 @@ namespace ToolControlGUI
         }
 
         /// <summary>
-        /// Stops the nags and the sound playing, and drops the sounds still waiting.
+        /// Stops the nags and the sound file playing, and drops the sounds still waiting. A text
+        /// being spoken is said to its end.
         /// </summary>
         public void Dispose()
         {
@@ -163,14 +168,52 @@ namespace ToolControlGUI
         {
             foreach (var info in mQueue.GetConsumingEnumerable())
             {
+                // after Dispose the sounds still waiting are dropped
+                if (mQueue.IsAddingCompleted)
+                {
+                    break;
+                }
+
                 if (info.IsLanguageChangeSentinel)
                 {
                     mLanguage = info.NewLanguage;
                 }
-                else if (info.SoundFile != SoundFiles.None)
+                else
                 {
-                    Play(info.SoundFile);
+                    if (info.SoundFile != SoundFiles.None)
+                    {
+                        Play(info.SoundFile);
+                    }
+
+                    if (!string.IsNullOrWhiteSpace(info.TextToSpeak))
+                    {
+                        try
+                        {
+                            Speak(info.TextToSpeak);
+                        }
+                        catch (Exception e)
+                        {
+                            // also where System.Speech is missing, which fails the call itself
+                            Log.Write(Log.Type.Warning, $"Text \"{info.TextToSpeak}\" not spoken: {e.Message}");
+                        }
+                    }
                 }
+            }
+        }
+
+        /// <summary>
+        /// The only member that uses System.Speech, and never inlined, so the sound files play
+        /// where that assembly is missing (Mono).
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void Speak(string text)
+        {
+            using (var synthesizer = new SpeechSynthesizer())
+            {
+                synthesizer.SelectVoiceByHints(VoiceGender.NotSet, VoiceAge.NotSet, 0, new CultureInfo(mLanguage.ToCultureString()));
+                synthesizer.SetOutputToDefaultAudioDevice();
+                Log.Write(Log.Type.Debug, $"Speaking \"{text}\"");
+                synthesizer.Speak(text);
             }
         }
 

@@ -70,6 +70,8 @@ namespace Tests.ToolControlGUI
                 // refused: nagging is off
                 sounds.Publish(new SoundInfo(SoundFiles.AccessGranted, null, SoundInfo.PlayOptions.OnlyIfNag));
                 sounds.Publish(new SoundInfo(SoundFiles.AccessDenied));
+                // spoken only: under Mono, which lacks System.Speech, the text is logged as not spoken
+                sounds.Publish(new SoundInfo(SoundFiles.None, "Scan your badge"));
                 sounds.Publish(new SoundInfo(SoundFiles.AccessGranted));
 
                 // (under Mono without a sound card the sound plays until the manager is disposed)
@@ -85,6 +87,7 @@ namespace Tests.ToolControlGUI
 
                 var missing = Array.FindIndex(log, l => l.Contains("Warning") && l.Contains("Sound AccessDenied not played: no file"));
                 Assert.InRange(missing, 0, Array.FindIndex(log, l => l.Contains(played)));
+                Assert.InRange(Array.FindIndex(log, l => l.Contains("\"Scan your badge\"")), missing, Array.FindIndex(log, l => l.Contains(played)));
                 Assert.Single(log, l => l.Contains("Playing sound AccessGranted"));
             }
         }
