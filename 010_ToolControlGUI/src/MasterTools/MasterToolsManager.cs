@@ -243,7 +243,7 @@ namespace ToolControlGUI.MasterTools
 
 		protected override void HotLinkSpecialHandler(HotLinkNavigationInfo hotLink)
 		{
-			if (hotLink.Type == HotLinkTargetTypes.MasterTool)
+			if (hotLink.Type == HotLinkTargetTypes.ToolsTabMaintenanceSubTab)
 			{
 				(DetailsControl as MasterToolMainEditorVM).MaintenanceSubTabSelected = true;
 			}

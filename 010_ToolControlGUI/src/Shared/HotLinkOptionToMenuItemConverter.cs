@@ -332,7 +332,7 @@ namespace ToolControlGUI.Shared
 
                                                         // ALSO, add master tool item:
                                                         var masterTool = new WcfMasterToolGetter(dbConnection, info.UserDefinedFieldCache).GetByToolId(deviceToolId.Value);
-                                                        furtherItems.Add(new HotLinkMenuItemVM(masterTool.PartNumber, HotLinkTargetTypes.MasterTool, masterTool.Id, true));
+                                                        furtherItems.Add(new HotLinkMenuItemVM(masterTool.PartNumber, HotLinkTargetTypes.ToolsTabMaintenanceSubTab, masterTool.Id, true));
 
                                                         // ALSO, if the device has issued or managed out tools, let's add that.
                                                         var areasWithIssuedTools = new IssuedToolDb(dbConnection).GetCountOfIssuedAndManagedOutFromDevice(jumpTarget.Id);
@@ -341,7 +341,7 @@ namespace ToolControlGUI.Shared
                                                         // tool.
                                                         if (areasWithIssuedTools > 0)
                                                         {
-                                                            furtherItems.Add(new HotLinkMenuItemVM(location.DisplayName, HotLinkTargetTypes.IssuedDeviceLocation, jumpTarget.Id, true));
+                                                            furtherItems.Add(new HotLinkMenuItemVM(location.DisplayName, HotLinkTargetTypes.ToolStatesIssuedSubTabMgdOut, jumpTarget.Id, true));
                                                         }
                                                     }
                                                 }
@@ -353,7 +353,7 @@ namespace ToolControlGUI.Shared
                                             if (toolDisplay != null)
                                             {
                                                 furtherItems.Add(new HotLinkMenuItemVM(toolDisplay.MasterTool.PartNumber, HotLinkTargetTypes.ToolsTab, toolDisplay.Tool.ID, true));
-                                                furtherItems.Add(new HotLinkMenuItemVM(toolDisplay.MasterTool.PartNumber, HotLinkTargetTypes.MasterTool, toolDisplay.MasterTool.Id, true));
+                                                furtherItems.Add(new HotLinkMenuItemVM(toolDisplay.MasterTool.PartNumber, HotLinkTargetTypes.ToolsTabMaintenanceSubTab, toolDisplay.MasterTool.Id, true));
 
                                                 // When the tool's device location is not found,
                                                 // OrgLocation is used as the location type for the
@@ -384,7 +384,7 @@ namespace ToolControlGUI.Shared
                                                 else if (!IssueBehaviorHelper.IsDurable(toolDisplay.MasterTool.IssueBehavior)) // Only show for non durable tools.
                                                 {
                                                     var pr = new LocationTreeDb(dbConnection).PermissionCheck(info.CurrentEmployee.Id, toolDisplay.HomeLocation.Id, Permissions.Update_tool);
-                                                    menuItems.Add(new HotLinkMenuItemVM(toolDisplay.MasterTool.PartNumber, HotLinkTargetTypes.OpenLedger, toolDisplay.Tool.ID, pr));
+                                                    menuItems.Add(new HotLinkMenuItemVM(toolDisplay.MasterTool.PartNumber, HotLinkTargetTypes.ToolQuantityUpdate, toolDisplay.Tool.ID, pr));
                                                 }
                                             }
                                             break;
@@ -392,7 +392,7 @@ namespace ToolControlGUI.Shared
                                             var jumpMasterTool = new WcfMasterToolGetter(dbConnection, info.UserDefinedFieldCache).GetByPrimaryKey(jumpTarget.Id);
                                             if (jumpMasterTool != null)
                                             {
-                                                furtherItems.Add(new HotLinkMenuItemVM(jumpMasterTool.PartNumber, HotLinkTargetTypes.MasterTool, jumpTarget.Id, true));
+                                                furtherItems.Add(new HotLinkMenuItemVM(jumpMasterTool.PartNumber, HotLinkTargetTypes.ToolsTabMaintenanceSubTab, jumpTarget.Id, true));
                                             }
                                             break;
                                         case HotLinkObjectTypes.PersonalTool:
@@ -421,7 +421,7 @@ namespace ToolControlGUI.Shared
                                             var masterPersonalTool = new WcfMasterToolGetter(dbConnection, info.UserDefinedFieldCache).GetByPrimaryKey(jumpTarget.Id);
                                             if (masterPersonalTool != null)
                                             {
-                                                furtherItems.Add(new HotLinkMenuItemVM(masterPersonalTool.PartNumber, HotLinkTargetTypes.MasterPersonalTool, masterPersonalTool.Id, true));
+                                                furtherItems.Add(new HotLinkMenuItemVM(masterPersonalTool.PartNumber, HotLinkTargetTypes.ToolsTab, masterPersonalTool.Id, true));
                                             }
                                             break;
                                     }
@@ -483,7 +483,7 @@ namespace ToolControlGUI.Shared
                                     WcfEmployee item = new WcfEmployeeGetter(dbConnection).GetByPrimaryKey(employeeId);
                                     if (item != null)
                                     {
-                                        menuItems.Add(new HotLinkMenuItemVM(item.DisplayName, HotLinkTargetTypes.RequestDelivery, item.Id, true));
+                                        menuItems.Add(new HotLinkMenuItemVM(item.DisplayName, HotLinkTargetTypes.IssuedToolCustodyTransferFromEmployee, item.Id, true));
                                     }
                                 }
                             }

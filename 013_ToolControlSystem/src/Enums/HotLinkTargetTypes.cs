@@ -24,10 +24,5 @@ namespace ToolControlSystem.Enums
 		/// Names the issued sub-tab filtered to managed-out tools.
 		/// </summary>
 		ToolStatesIssuedSubTabMgdOut = 12,
-		MasterTool = 13,
-		IssuedDeviceLocation = 14,
-		OpenLedger = 15,
-		MasterPersonalTool = 16,
-		RequestDelivery = 17,
 	}
 }

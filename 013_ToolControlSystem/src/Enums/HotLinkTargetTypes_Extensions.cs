@@ -24,8 +24,6 @@ namespace ToolControlSystem.Enums
                 case HotLinkTargetTypes.ToolsTabMaintenanceSubTab:
                 case HotLinkTargetTypes.HistoryTabForensics:
                 case HotLinkTargetTypes.ToolStatesIssuedSubTabMgdOut:
-                case HotLinkTargetTypes.MasterTool:
-                case HotLinkTargetTypes.IssuedDeviceLocation:
                     {
                         return true;
                     }
@@ -35,9 +33,6 @@ namespace ToolControlSystem.Enums
                 case HotLinkTargetTypes.EmployeeSignature:
                 case HotLinkTargetTypes.IssuedToolCustodyTransferFromEmployee:
                 case HotLinkTargetTypes.ToolQuantityUpdate:
-                case HotLinkTargetTypes.OpenLedger:
-                case HotLinkTargetTypes.MasterPersonalTool:
-                case HotLinkTargetTypes.RequestDelivery:
                     {
                         return false;
                     }
