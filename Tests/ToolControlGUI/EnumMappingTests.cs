@@ -11,13 +11,14 @@ namespace Tests.ToolControlGUI
     public class EnumMappingTests
     {
         [Fact]
-        public void EveryReportTypeIsPlacedForDownloadAndDiagnosticsAlwaysGoToTheService()
+        public void EveryReportTypeIsPlacedForDownloadAndDiagnosticsAndInProcessGoToTheService()
         {
             foreach (ReportTypes type in Enum.GetValues(typeof(ReportTypes)))
             {
                 ReportDataDownloadVM.RequestSupportsLocalDbAccess(type, GuiTypes.AdminClient, true);
             }
             Assert.False(ReportDataDownloadVM.RequestSupportsLocalDbAccess(ReportTypes.LocationsDiagnostics, GuiTypes.ToolCrib, true));
+            Assert.False(ReportDataDownloadVM.RequestSupportsLocalDbAccess(ReportTypes.ToolsInProcess, GuiTypes.ToolCrib, true));
             Assert.True(ReportDataDownloadVM.RequestSupportsLocalDbAccess(ReportTypes.ToolInventory, GuiTypes.ToolCrib, false));
             Assert.False(ReportDataDownloadVM.RequestSupportsLocalDbAccess(ReportTypes.ToolInventory, GuiTypes.AdminClient, false));
         }

@@ -239,7 +239,6 @@ namespace ToolControlGUI.Reports
             case ReportTypes.DeviceAccess:
             case ReportTypes.ToolQuantityMonitorReOrder:
             case ReportTypes.ToolQuantityMonitorRestock:
-            case ReportTypes.ToolsInProcess:
             case ReportTypes.Employees:
             case ReportTypes.Device:
             case ReportTypes.Battery:
@@ -266,6 +265,7 @@ namespace ToolControlGUI.Reports
             case ReportTypes.GroupMembershipDiagnostics:
             case ReportTypes.CategoriesDiagnostics:
             case ReportTypes.LocationsDiagnostics:
+            case ReportTypes.ToolsInProcess:
                return false;
             default:
                throw new NotImplementedException(reportType.ToString());
