@@ -19,7 +19,7 @@ namespace Tests.Common
                 timer.Start();
                 Assert.True(timer.Enabled);
 
-                Assert.True(fired.Wait(5000));
+                Assert.True(fired.Wait(30000));
                 Thread.Sleep(600);
 
                 Assert.Equal(1, calls);

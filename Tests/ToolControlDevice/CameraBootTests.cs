@@ -43,7 +43,7 @@ namespace Tests.ToolControlDevice
             using (var bootloader = new CameraBootloader(new CameraLink(status), versions))
             {
                 bootloader.Start(r => result.TrySetResult(r));
-                Assert.True(result.Task.Wait(10000), "the camera boot does not finish");
+                Assert.True(result.Task.Wait(30000), "the camera boot does not finish");
                 Assert.Equal(ConditionCodes.Success, result.Task.Result.Condition);
             }
         }

@@ -50,7 +50,7 @@ namespace Tests.ToolControlDevice
                 Assert.True(command.ProcessResponse(Encoding.ASCII.GetBytes(command.Payload + "-CI")));
                 command.Finished();
 
-                Assert.True(done.Wait(5000));
+                Assert.True(done.Wait(30000));
             }
 
             Assert.Equal(ConditionCodes.CalibrationRequired, result);

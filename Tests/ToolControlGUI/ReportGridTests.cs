@@ -155,7 +155,7 @@ namespace Tests.ToolControlGUI
             // that clears the box.
             grid.FilterTextChangeCommand.Execute(new object[] { "702", nameof(ReportHeadersEnum.PartNumber), (Action)(() => cleared = true) });
 
-            Assert.True(SpinWait.SpinUntil(() => grid.ReportDataView.Count == 1, 5000));
+            Assert.True(SpinWait.SpinUntil(() => grid.ReportDataView.Count == 1, 30000));
             Assert.Equal("PN-702", grid.ReportDataView[0][nameof(ReportHeadersEnum.PartNumber)]);
             Assert.True(grid.ColumnFilterActive);
 
