@@ -115,7 +115,7 @@ namespace Tests.ToolControlGUI
                   VALUES (@id, 0, @partNumber, 'Wrench', @behavior, 0, 0);
                   INSERT INTO DefaultTools (ID, PartNumber, Description, MasterIdDefault, IssueBehavior) VALUES (@id, @partNumber, 'Wrench', @id, @behavior);
                   INSERT INTO Tools (ID, Deactivated, MasterToolID, DefaultToolID, HomeLocationID, DeviceLocationID, Quantity)
-                  VALUES (@id, 0, @id, @id, @home, @home, 5)", mDatabase.Connection))
+                  VALUES (@id + 100, 0, @id, @id, @home, @home, 5)", mDatabase.Connection))
             {
                 command.Parameters.Add(DalFactory.GetDbParameter("@id", SqlDbType.Int, id));
                 command.Parameters.Add(DalFactory.GetDbParameter("@partNumber", SqlDbType.NVarChar, partNumber));
@@ -179,15 +179,21 @@ namespace Tests.ToolControlGUI
                 return Flatten(menu).Select(i => i.CommandData?.NavigationOperation).Where(n => n != null).ToList();
             }
 
-            // The admin client: the tool and its master tool's maintenance on the tools tab, the
-            // tool's history and, for a consumable, its quantity ledger; each one sorted as a tab or
-            // an overlay.
-            var admin = Targets(GuiTypes.AdminClient);
-            Assert.Equal("ToolsTab:702:True ToolsTabMaintenanceSubTab:702:True HistoryTabForensics:702:True ToolQuantityUpdate:702:False",
-                string.Join(" ", admin.Select(t => $"{t.Type}:{t.Id}:{t.Type.IsTabTarget()}")));
+            // The admin client: the tool's master tool (702; the tool is 802) and its maintenance on
+            // the tools tab, which lists master tools, the tool's history and, for a consumable, its
+            // quantity ledger; each one sorted as a tab or an overlay.
+            string Show(List<HotLinkNavigationInfo> targets) => string.Join(" ", targets.Select(t => $"{t.Type}:{t.Id}:{t.Type.IsTabTarget()}"));
+            Assert.Equal("ToolsTab:702:True ToolsTabMaintenanceSubTab:702:True HistoryTabForensics:802:True ToolQuantityUpdate:802:False",
+                Show(Targets(GuiTypes.AdminClient)));
 
             // The tool crib has no tabs: it keeps the ledger.
             Assert.Equal(HotLinkTargetTypes.ToolQuantityUpdate, Assert.Single(Targets(GuiTypes.ToolCrib)).Type);
+
+            // A tools tab item (a master tool) and a tool maintenance row link to their master tool.
+            options = new WcfMasterTool { Id = 702 }.GetHotLinkOptions(true);
+            Assert.Equal("ToolsTabMaintenanceSubTab:702:True", Show(Targets(GuiTypes.AdminClient)));
+            options = new ToolMaintenanceDisplay(new WcfToolMaintenance(), new WcfMasterMaintenance { MasterToolId = 702 }, null, null).GetHotLinkOptions(true);
+            Assert.Equal("ToolsTab:702:True", Show(Targets(GuiTypes.AdminClient)));
         }
     }
 }

@@ -98,7 +98,7 @@ namespace ToolControlGUI.Shared
                                 var ownerId = personalTool?.OwnerId ?? -1;
                                 needsHomeLocationOption.SetHomeLocation(new WcfEmployeeGetter(dbConnection).GetByPrimaryKey(ownerId)?.HomeLocationId ?? -1);
                                 break;
-                            case HotLinkObjectTypes.MasterPersonalTool:
+                            case HotLinkObjectTypes.MasterTool:
                                 needsHomeLocationOption.SetHomeLocation(1); //Master tools should always get service caller location.
                                 break;
                         }
@@ -197,7 +197,7 @@ namespace ToolControlGUI.Shared
                                         break;
                                     case HotLinkMenuGroupTypes.JumpLink:
                                         // Update_master_tool_update_master is only the default.
-                                        // Object types without their own case (MasterPersonalTool,
+                                        // Object types without their own case (ToolMaintenance,
                                         // MasterTool) either set administration or fall back to
                                         // this permission.
                                         var p = Permissions.Update_master_tool_update_master;
@@ -219,7 +219,7 @@ namespace ToolControlGUI.Shared
                                             case HotLinkObjectTypes.PersonalTool:
                                                 p = Permissions.Conditions_tool;
                                                 break;
-                                            case HotLinkObjectTypes.MasterPersonalTool:
+                                            case HotLinkObjectTypes.ToolMaintenance:
                                                 administration = true;
                                                 break;
                                             // An owned-location option passes if the user may
@@ -328,10 +328,10 @@ namespace ToolControlGUI.Shared
                                                     var deviceToolId = new WcfDeviceGetter(dbConnection).GetByInventoryLocationId(jumpTarget.Id)?.ToolId;
                                                     if (deviceToolId != null)
                                                     {
-                                                        furtherItems.Add(new HotLinkMenuItemVM(location.DisplayName, HotLinkTargetTypes.ToolsTab, deviceToolId.Value, true));
+                                                        var masterTool = new WcfMasterToolGetter(dbConnection, info.UserDefinedFieldCache).GetByToolId(deviceToolId.Value);
+                                                        furtherItems.Add(new HotLinkMenuItemVM(location.DisplayName, HotLinkTargetTypes.ToolsTab, masterTool.Id, true));
 
                                                         // ALSO, add master tool item:
-                                                        var masterTool = new WcfMasterToolGetter(dbConnection, info.UserDefinedFieldCache).GetByToolId(deviceToolId.Value);
                                                         furtherItems.Add(new HotLinkMenuItemVM(masterTool.PartNumber, HotLinkTargetTypes.ToolsTabMaintenanceSubTab, masterTool.Id, true));
 
                                                         // ALSO, if the device has issued or managed out tools, let's add that.
@@ -352,7 +352,7 @@ namespace ToolControlGUI.Shared
                                             var toolDisplay = new WcfToolDisplayGetter(dbConnection, info.UserDefinedFieldCache, statusTypeList).GetByPrimaryKey(jumpTarget.Id);
                                             if (toolDisplay != null)
                                             {
-                                                furtherItems.Add(new HotLinkMenuItemVM(toolDisplay.MasterTool.PartNumber, HotLinkTargetTypes.ToolsTab, toolDisplay.Tool.ID, true));
+                                                furtherItems.Add(new HotLinkMenuItemVM(toolDisplay.MasterTool.PartNumber, HotLinkTargetTypes.ToolsTab, toolDisplay.MasterTool.Id, true));
                                                 furtherItems.Add(new HotLinkMenuItemVM(toolDisplay.MasterTool.PartNumber, HotLinkTargetTypes.ToolsTabMaintenanceSubTab, toolDisplay.MasterTool.Id, true));
 
                                                 // When the tool's device location is not found,
@@ -417,7 +417,7 @@ namespace ToolControlGUI.Shared
                                                 furtherItems.Add(new HotLinkMenuItemVM(item.Description + " - " + item.OwnerDisplayName, HotLinkTargetTypes.PersonalToolsOverlay, item.Id, true));
                                             }
                                             break;
-                                        case HotLinkObjectTypes.MasterPersonalTool:
+                                        case HotLinkObjectTypes.ToolMaintenance:
                                             var masterPersonalTool = new WcfMasterToolGetter(dbConnection, info.UserDefinedFieldCache).GetByPrimaryKey(jumpTarget.Id);
                                             if (masterPersonalTool != null)
                                             {

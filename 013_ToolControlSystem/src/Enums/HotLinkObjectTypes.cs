@@ -16,6 +16,5 @@ namespace ToolControlSystem.Enums
 		Gage = 8,
 		ToolCrib = 9,
 		EventLog = 11,
-		MasterPersonalTool = 12,
 	}
 }
