@@ -2,6 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Threading;
+using ToolControlGUI.Shared;
 
 namespace ToolControlGUI.Tools
 {
@@ -29,6 +30,18 @@ namespace ToolControlGUI.Tools
         {
             get => (ICommand)GetValue(ItemShowDetailsCommandProperty);
             set => SetValue(ItemShowDetailsCommandProperty, value);
+        }
+
+        public static readonly DependencyProperty FilteredColumnsProperty = DependencyProperty.Register(nameof(FilteredColumns), typeof(AbstractFilteredDataGridColumns), typeof(ToolGridDevice), new UIPropertyMetadata(null));
+
+        /// <summary>
+        /// The column filters of ToolsView, which the column headers show; null where the rows are not
+        /// filtered by column.
+        /// </summary>
+        public AbstractFilteredDataGridColumns FilteredColumns
+        {
+            get => (AbstractFilteredDataGridColumns)GetValue(FilteredColumnsProperty);
+            set => SetValue(FilteredColumnsProperty, value);
         }
 
         public static readonly DependencyProperty CustomButtonTextProperty = DependencyProperty.Register(nameof(CustomButtonText), typeof(string), typeof(ToolGridDevice), new UIPropertyMetadata(null));
