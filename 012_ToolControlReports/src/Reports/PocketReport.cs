@@ -46,8 +46,8 @@ namespace ToolControlReports.Reports
                     ReportHeadersEnum.DeviceCustomerID
                 });
 
-                // Master tool and drawer columns are removed from the tool branch because the
-                // pocket node and its master tool node already describe them.
+                // Master tool, drawer and pocket tolerance columns are removed from the tool
+                // branch because the pocket node and its master tool node already describe them.
                 Nodes.ToolTreeNode toolNode = new Nodes.ToolTreeNode(this.RootNode, true, null, request, enableUiFeatures, true, true);
                 toolNode.RemoveNodeHeaders(new List<ReportHeadersEnum>
                 {
@@ -56,7 +56,8 @@ namespace ToolControlReports.Reports
                     ReportHeadersEnum.IssueBehavior,
                     ReportHeadersEnum.MasterToolID,
                     ReportHeadersEnum.MasterTolerance,
-                    ReportHeadersEnum.Drawer
+                    ReportHeadersEnum.Drawer,
+                    ReportHeadersEnum.PocketTolerance
                 });
 
                 this.RootNode.Children.AddRange(new List<Nodes.ReportTreeNode>

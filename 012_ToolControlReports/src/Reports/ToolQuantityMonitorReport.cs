@@ -45,11 +45,15 @@ namespace ToolControlReports.Reports
                 return;
             }
 
-            // On-hand quantity and account number are visible by default; the restock and reorder
-            // columns follow the flags passed in by each subclass.
+            // The units column sits beside the quantities, so the master tool branch leaves it out.
+            var masterToolNode = new MasterToolNode(RootNode, true, request, null, enableUiFeatures);
+            masterToolNode.RemoveNodeHeaders(new List<ReportHeadersEnum> { ReportHeadersEnum.Units });
+
+            // On-hand quantity and units are visible by default; the restock and reorder columns
+            // follow the flags passed in by each subclass.
             RootNode.Children.AddRange(new List<ReportTreeNode>
             {
-                new MasterToolNode(RootNode, true, request, null, enableUiFeatures),
+                masterToolNode,
                 new ToolLocationNode(RootNode, false, null),
                 new ReportTreeNode(RootNode, ReportHeadersEnum.ToolQtyMonitorQty, true, 0.75f, new ReportFloatFilter()),
                 new ReportTreeNode(RootNode, ReportHeadersEnum.ToolQtyMonitorMinimum, showRestockMin, 0.75f, new ReportFloatFilter()),

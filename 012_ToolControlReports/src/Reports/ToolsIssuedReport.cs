@@ -37,7 +37,7 @@ namespace ToolControlReports.Reports
             }
             else
             {
-                // Default column set; DeviceLocationNode and the Device column start unselected.
+                // Default column set; DeviceLocationNode and the tool device column start unselected.
                 var nodes =
                     new List<ReportTreeNode>
                         {
@@ -68,7 +68,7 @@ namespace ToolControlReports.Reports
                             new EmployeeTreeNode(RootNode, true, null, request, enableUiFeatures),
                             new ReportTreeNode(
                                 RootNode,
-                                ReportHeadersEnum.Device,
+                                ReportHeadersEnum.ToolDeviceID,
                                 false,
                                 2.5f,
                                 new ReportListFilter(ReportHeadersEnum.Device, request, enableUiFeatures),
@@ -89,7 +89,7 @@ namespace ToolControlReports.Reports
                                 true),
                             new ReportTreeNode(
                                 RootNode,
-                                ReportHeadersEnum.PartNumber,
+                                ReportHeadersEnum.ManagedOutOfBox,
                                 true,
                                 1.5f,
                                 new ReportStringFilter(),
