@@ -40,7 +40,7 @@ namespace Tests.ToolControlGUI
         /// The display manager members the grid, its commands and the menu converter read; every
         /// other member answers null.
         /// </summary>
-        private class AdminInfo : RealProxy
+        internal class AdminInfo : RealProxy
         {
             private readonly Dictionary<string, object> mValues = new Dictionary<string, object>();
 

@@ -92,13 +92,13 @@ namespace ToolControlGUI.Reports
             if (mDataRow != null)
             {
                 var toolId = ExtractValue(mDataRow, ReportHeadersEnum.ToolID);
-                var wcfToolId = ExtractValue(mDataRow, ReportHeadersEnum.WcfToolId);
-                var gageId = ExtractValue(mDataRow, ReportHeadersEnum.GageId, -1);
+                var wcfToolId = ExtractValue(mDataRow, ReportHeadersEnum.ToolHomeLocationID);
+                var gageId = ExtractValue(mDataRow, ReportHeadersEnum.ToolDeviceID, -1);
 
                 if (toolId != -1)
                 {
-                    // When the tool and gage ids differ, the tool may be a master tool whose link
-                    // should open the gage instead.
+                    // When the tool's home and device locations differ, the tool may be a master
+                    // tool whose link should open the gage at its device location instead.
                     if (wcfToolId != gageId)
                     {
                         try
@@ -128,7 +128,7 @@ namespace ToolControlGUI.Reports
                     return new HotLinkOption(HotLinkMenuGroupTypes.JumpLink, HotLinkObjectTypes.Tool, toolId, wcfToolId);
                 }
 
-                var locationId = ExtractValue(mDataRow, ReportHeadersEnum.CurrentLocationId);
+                var locationId = ExtractValue(mDataRow, ReportHeadersEnum.LocationId);
                 if (locationId != -1)
                 {
                     return new HotLinkOption(HotLinkMenuGroupTypes.JumpLink, HotLinkObjectTypes.Location, locationId);
@@ -149,17 +149,17 @@ namespace ToolControlGUI.Reports
             {
                 EventLogIds eventLogIds = null;
 
-                // A non-null EventLogItemIds value is parsed into the event's id items, which add
+                // A non-null EventLogIds value is parsed into the event's id items, which add
                 // further crib, location and personnel links below.
-                var logItemIds = ExtractValue<string>(row, ReportHeadersEnum.EventLogItemIds, null);
+                var logItemIds = ExtractValue<string>(row, ReportHeadersEnum.EventLogIds, null);
 
                 if (logItemIds != null)
                 {
                     eventLogIds = new EventLogIds(logItemIds, null, DateTime.UtcNow);
                 }
 
-                var wcftoolId = ExtractValue(row, ReportHeadersEnum.WcfToolId);
-                var gageId = ExtractValue(row, ReportHeadersEnum.GageId, -1);
+                var wcftoolId = ExtractValue(row, ReportHeadersEnum.ToolHomeLocationID);
+                var gageId = ExtractValue(row, ReportHeadersEnum.ToolDeviceID, -1);
                 
                 //Multiple values are sometimes returned in the EventLog Item Ids. In this case more options are added to the HotLinkOption list.
                 //-1 is a default value.  Null values may exist in the database where no value is present.
@@ -206,7 +206,7 @@ namespace ToolControlGUI.Reports
 
                 // Location ids are gathered the same way, using location events instead of crib
                 // events.
-                var locationIds = new List<int> { ExtractValue(row, ReportHeadersEnum.CurrentLocationId) };
+                var locationIds = new List<int> { ExtractValue(row, ReportHeadersEnum.LocationId) };
                 if (eventLogIds != null)
                 {
                     if (eventLogIds.Items[EventLogIds.EventLogIdColumns.DataType] == (int)EventLogDataTypes.Locations)
@@ -228,8 +228,8 @@ namespace ToolControlGUI.Reports
 
                 if (isSingleRecord)
                 {
-                    // Info location links come from several columns, the tool and gage ids among
-                    // them; only ids above zero are kept, without repeats.
+                    // Info location links come from several columns, the tool's home and device
+                    // locations among them; only ids above zero are kept, without repeats.
                     result.AddRange(new List<int> { wcftoolId, eventLogIds?.Items[EventLogIds.EventLogIdColumns.LocationDestID] ?? -1, eventLogIds?.Items[EventLogIds.EventLogIdColumns.LocationSourceID] ?? -1, gageId, ExtractValue(row, ReportHeadersEnum.LocationId, -1) }
                     .Where(id => id > 0)
                     .Distinct()
@@ -261,14 +261,14 @@ namespace ToolControlGUI.Reports
                 {
                     // Info personnel links combine the row's personnel id with the old and new ids
                     // from the event log; ids of zero or below are dropped.
-                    result.AddRange(new List<int> { ExtractValue(row, ReportHeadersEnum.PersonnelId, -1), eventLogIds?.Items[EventLogIds.EventLogIdColumns.AffectedEmployeeID] ?? -1, eventLogIds?.Items[EventLogIds.EventLogIdColumns.EmployeeID] ?? -1 }
+                    result.AddRange(new List<int> { ExtractValue(row, ReportHeadersEnum.EmployeeID, -1), eventLogIds?.Items[EventLogIds.EventLogIdColumns.AffectedEmployeeID] ?? -1, eventLogIds?.Items[EventLogIds.EventLogIdColumns.EmployeeID] ?? -1 }
                     .Where(id => id > 0)
                     .Distinct()
                     .Select(id => new HotLinkOption(HotLinkMenuGroupTypes.JumpLink, HotLinkObjectTypes.Employee, id)));
                 }
 
                 // Personnel links follow the same rule: the event type is checked when event log
-                // ids exist, otherwise the PersonnelId column is used.
+                // ids exist, otherwise the EmployeeID column is used.
                 if (eventLogIds != null)
                 {
                     var eventType = eventLogIds.Items[EventLogIds.EventLogIdColumns.ActionID] ?? -1;
@@ -280,7 +280,7 @@ namespace ToolControlGUI.Reports
                 }
                 else
                 {
-                    var personnelId = ExtractValue(row, ReportHeadersEnum.PersonnelId, -1);
+                    var personnelId = ExtractValue(row, ReportHeadersEnum.EmployeeID, -1);
                     if (personnelId > 0)
                     {
                         result.Add(new HotLinkOption(HotLinkMenuGroupTypes.Related, HotLinkObjectTypes.Employee, personnelId));
@@ -299,7 +299,7 @@ namespace ToolControlGUI.Reports
                 }
 
 
-                var currentToolStatusLogId = ExtractValue(row, ReportHeadersEnum.CurrentToolStatusLogId);
+                var currentToolStatusLogId = ExtractValue(row, ReportHeadersEnum.ToolStatusId);
 
                 if (currentToolStatusLogId != -1)
                 {

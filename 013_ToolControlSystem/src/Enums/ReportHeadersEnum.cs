@@ -4,8 +4,9 @@ using System.ComponentModel;
 namespace ToolControlSystem.Enums
 {
   /// <summary>
-  /// Values are implicit, starting with RootObject at 0. The type is Serializable, so inserting a
-  /// member shifts the number of every later column.
+  /// Values are implicit, starting with RootObject at 0, except where a member is numbered to keep
+  /// its value after dropped ones. The type is Serializable, so inserting a member shifts the
+  /// number of every later column.
   /// </summary>
   [Serializable]
   [TypeConverter(typeof(LocalizedEnumConverter))]
@@ -360,16 +361,10 @@ namespace ToolControlSystem.Enums
     SubLocation,
     SubLocationIndex,
     AvailableStatus,
-    WcfToolId,
-    GageId,
-    CurrentLocationId,
-    EventLogItemIds,
-    CheckInOutLogId,
+    CheckInOutLogId = 324,
     ToolKeyId,
     NewLocationId,
-    PersonnelId,
-    CurrentToolStatusLogId,
-    ToolPartNumber,
+    ToolPartNumber = 329,
     ToolSerialNumber,
     UDF_Date1,
     UDF_Employee1,

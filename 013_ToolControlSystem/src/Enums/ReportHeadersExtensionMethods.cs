@@ -343,16 +343,10 @@ namespace ToolControlSystem.Enums
                 case ReportHeadersEnum.UDF_Date1:
                 case ReportHeadersEnum.EventId:
                 case ReportHeadersEnum.DrawerNum:
-                case ReportHeadersEnum.WcfToolId:
-                case ReportHeadersEnum.GageId:
-                case ReportHeadersEnum.CurrentLocationId:
                 case ReportHeadersEnum.CheckInOutLogId:
                 case ReportHeadersEnum.ToolKeyId:
                 case ReportHeadersEnum.NewLocationId:
-                case ReportHeadersEnum.PersonnelId:
-                case ReportHeadersEnum.CurrentToolStatusLogId:
                 case ReportHeadersEnum.SubLocationIndex:
-                case ReportHeadersEnum.EventLogItemIds:
                 case ReportHeadersEnum.ToolPartNumber:
                 case ReportHeadersEnum.ToolSerialNumber:
                 case ReportHeadersEnum.UDF_Employee1:
@@ -698,18 +692,12 @@ namespace ToolControlSystem.Enums
 
                 case ReportHeadersEnum.EventId:
                 case ReportHeadersEnum.DrawerNum:
-                case ReportHeadersEnum.WcfToolId:
-                case ReportHeadersEnum.GageId:
-                case ReportHeadersEnum.CurrentLocationId:
                 case ReportHeadersEnum.CheckInOutLogId:
                 case ReportHeadersEnum.ToolKeyId:
                 case ReportHeadersEnum.NewLocationId:
-                case ReportHeadersEnum.PersonnelId:
-                case ReportHeadersEnum.CurrentToolStatusLogId:
                 case ReportHeadersEnum.SubLocationIndex:
                     return typeof(int);
 
-                case ReportHeadersEnum.EventLogItemIds:
                 case ReportHeadersEnum.ToolPartNumber:
                 case ReportHeadersEnum.ToolSerialNumber:
                 case ReportHeadersEnum.UDF_Employee1:
@@ -1100,16 +1088,10 @@ namespace ToolControlSystem.Enums
                 case ReportHeadersEnum.UDF_Date1:
                 case ReportHeadersEnum.EventId:
                 case ReportHeadersEnum.DrawerNum:
-                case ReportHeadersEnum.WcfToolId:
-                case ReportHeadersEnum.GageId:
-                case ReportHeadersEnum.CurrentLocationId:
                 case ReportHeadersEnum.CheckInOutLogId:
                 case ReportHeadersEnum.ToolKeyId:
                 case ReportHeadersEnum.NewLocationId:
-                case ReportHeadersEnum.PersonnelId:
-                case ReportHeadersEnum.CurrentToolStatusLogId:
                 case ReportHeadersEnum.SubLocationIndex:
-                case ReportHeadersEnum.EventLogItemIds:
                 case ReportHeadersEnum.ToolPartNumber:
                 case ReportHeadersEnum.ToolSerialNumber:
                 case ReportHeadersEnum.UDF_Employee1:
@@ -1483,15 +1465,9 @@ namespace ToolControlSystem.Enums
                     return false;
 
                 // Columns added after ToolStatusNotes.
-                case ReportHeadersEnum.WcfToolId:
-                case ReportHeadersEnum.GageId:
-                case ReportHeadersEnum.CurrentLocationId:
-                case ReportHeadersEnum.EventLogItemIds:
                 case ReportHeadersEnum.CheckInOutLogId:
                 case ReportHeadersEnum.ToolKeyId:
                 case ReportHeadersEnum.NewLocationId:
-                case ReportHeadersEnum.PersonnelId:
-                case ReportHeadersEnum.CurrentToolStatusLogId:
                     return true;
 
                 case ReportHeadersEnum.InTime:
