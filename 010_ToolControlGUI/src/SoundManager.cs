@@ -185,7 +185,8 @@ namespace ToolControlGUI
                         Play(info.SoundFile);
                     }
 
-                    if (!string.IsNullOrWhiteSpace(info.TextToSpeak))
+                    // a sound file stopped by Dispose drops its text too
+                    if (!string.IsNullOrWhiteSpace(info.TextToSpeak) && !mQueue.IsAddingCompleted)
                     {
                         try
                         {

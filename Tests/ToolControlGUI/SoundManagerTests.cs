@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using Common;
 using Common.EventAggregator;
@@ -50,8 +51,10 @@ namespace Tests.ToolControlGUI
             return stream.ToArray();
         }
 
-        [Fact]
-        public void RequestedSoundsPlayInTurnFromTheAudioFolderAndAMissingOneIsLogged()
+        /// <summary>
+        /// Logs to a new file and installs the AccessGranted sound beside the program; gives its path.
+        /// </summary>
+        private static string InstallAccessGranted()
         {
             Log.SelfHost(Path.Combine(Path.GetTempPath(), "soundlog-" + Guid.NewGuid().ToString("N")), "sound");
             var installed = new FileTypesLocator(new WcfFileTransferRequest
@@ -62,6 +65,29 @@ namespace Tests.ToolControlGUI
             }, AppDomain.CurrentDomain.BaseDirectory);
             installed.CreateDirectoryIfDoesNotExist();
             File.WriteAllBytes(installed.FullPath, Wav());
+            return installed.FullPath;
+        }
+
+        /// <summary>
+        /// The log once a line holds the text, or after 10 s.
+        /// </summary>
+        private static string[] LogUntil(string text)
+        {
+            string[] log = null;
+            var watch = Stopwatch.StartNew();
+            while (watch.ElapsedMilliseconds < 10000 && !(log?.Any(l => l.Contains(text)) ?? false))
+            {
+                Thread.Sleep(100);
+                Log.Flush();
+                log = File.ReadAllLines(Log.GetCurrentLog().FullName);
+            }
+            return log;
+        }
+
+        [Fact]
+        public void RequestedSoundsPlayInTurnFromTheAudioFolderAndAMissingOneIsLogged()
+        {
+            var installed = InstallAccessGranted();
 
             var events = new EventAggregator(null);
             using (new SoundManager(events))
@@ -75,21 +101,31 @@ namespace Tests.ToolControlGUI
                 sounds.Publish(new SoundInfo(SoundFiles.AccessGranted));
 
                 // (under Mono without a sound card the sound plays until the manager is disposed)
-                var played = "Playing sound AccessGranted from " + installed.FullPath;
-                string[] log = null;
-                var watch = Stopwatch.StartNew();
-                while (watch.ElapsedMilliseconds < 10000 && !(log?.Any(l => l.Contains(played)) ?? false))
-                {
-                    Thread.Sleep(100);
-                    Log.Flush();
-                    log = File.ReadAllLines(Log.GetCurrentLog().FullName);
-                }
+                var played = "Playing sound AccessGranted from " + installed;
+                var log = LogUntil(played);
 
                 var missing = Array.FindIndex(log, l => l.Contains("Warning") && l.Contains("Sound AccessDenied not played: no file"));
                 Assert.InRange(missing, 0, Array.FindIndex(log, l => l.Contains(played)));
                 Assert.InRange(Array.FindIndex(log, l => l.Contains("\"Scan your badge\"")), missing, Array.FindIndex(log, l => l.Contains(played)));
                 Assert.Single(log, l => l.Contains("Playing sound AccessGranted"));
             }
+        }
+
+        [Fact]
+        public void TextOfARequestWhoseSoundDisposeStoppedIsNotSpoken()
+        {
+            InstallAccessGranted();
+            var events = new EventAggregator(null);
+            var manager = new SoundManager(events);
+            events.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.AccessGranted, "Take your tools"));
+            Assert.Contains(LogUntil("Playing sound AccessGranted"), l => l.Contains("Playing sound AccessGranted"));
+
+            manager.Dispose();
+            // once the player thread has ended, it has done all it would with the request
+            var player = (Thread)typeof(SoundManager).GetField("mPlayerThread", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(manager);
+            Assert.True(player.Join(30000));
+            Log.Flush();
+            Assert.DoesNotContain(File.ReadAllLines(Log.GetCurrentLog().FullName), l => l.Contains("\"Take your tools\""));
         }
     }
 }
