@@ -1,27 +1,29 @@
 // Stand-in for the Topaz Systems SigPlusNET signature pad control (not served here): only the
-// members 010 calls. No pad is connected, so the tablet never reports itself on and nothing is
-// ever signed on it; the signature string is only what was set.
+// members 010 calls. It answers as a connected pad: the tablet is on once switched on and off once
+// switched off; nothing is signed on it, so its signature string is only what was set.
 using System.Windows.Forms;
 
 namespace Topaz
 {
     public class SigPlusNET : Control
     {
+        private int mTabletState;
         private string mSigString = string.Empty;
 
         /// <summary>
-        /// Asks the tablet to switch on (1) or off (0); with no pad nothing answers.
+        /// Switches the tablet on (1) or off (0).
         /// </summary>
         public void SetTabletState(int state)
         {
+            mTabletState = state;
         }
 
         /// <summary>
-        /// 1 when a pad is on and answering, otherwise 0.
+        /// 1 when the tablet is on, otherwise 0.
         /// </summary>
         public int GetTabletState()
         {
-            return 0;
+            return mTabletState;
         }
 
         /// <summary>
