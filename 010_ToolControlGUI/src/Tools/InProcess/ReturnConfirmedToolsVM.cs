@@ -52,12 +52,12 @@ namespace ToolControlGUI.Tools.InProcess
                                      .Select(td => cribToolList.FirstOrDefault(t => t.Id == td.Id))
                                      .Where(t => t?.IsIssued == true)
                                      .ToList();
-            // When there is nothing to return, no screen is shown and the callback is told the
-            // user cancelled.
+            // When there is nothing to return, no screen is shown and the callback is told to
+            // continue.
             if (toolReturnCandidates.Count > 0)
                 new ReturnConfirmedToolsVM(info, toolReturnCandidates, callback).Launch();
             else
-                callback?.Invoke(OverlayFinishTypes.UserCancel);
+                callback?.Invoke(OverlayFinishTypes.Continue);
         }
     }
 }
