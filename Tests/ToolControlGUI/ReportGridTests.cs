@@ -26,9 +26,10 @@ namespace Tests.ToolControlGUI
     /// <summary>
     /// The report grid as the reports, history and tool states tabs fill it: ReportDataGridVM with
     /// the tool inventory report that ReportFactory runs on an admin database, a durable and a
-    /// consumable tool, and an employee (the super user) whose profile at the root may see tools and
-    /// locations. WPF doesn't run under Mono, so the grid has no view: the header's converter and the
-    /// row's menu converter are followed by their parts.
+    /// consumable tool, and an employee (the super user) who has the durable tool issued and whose
+    /// profile at the root may see tools, locations and employees. WPF doesn't run under Mono, so the
+    /// grid has no view: the header's converter and the row's menu converter are followed by their
+    /// parts.
     /// </summary>
     [Collection("Database")]
     public class ReportGridTests : IDisposable
@@ -40,7 +41,7 @@ namespace Tests.ToolControlGUI
         /// The display manager members the grid, its commands and the menu converter read; every
         /// other member answers null.
         /// </summary>
-        internal class AdminInfo : RealProxy
+        private class AdminInfo : RealProxy
         {
             private readonly Dictionary<string, object> mValues = new Dictionary<string, object>();
 
@@ -95,11 +96,19 @@ namespace Tests.ToolControlGUI
             tableCreation.DefaultTableInitialization(false);
             new ProfileDb(mDatabase.Connection, false).Add(new WcfProfile { Id = 50, Name = "Viewer", Permissions = new[]
             {
-                new WcfPermission(Permissions.Conditions_tool, true), new WcfPermission(Permissions.Conditions_location, true)
+                new WcfPermission(Permissions.Conditions_tool, true), new WcfPermission(Permissions.Conditions_location, true),
+                new WcfPermission(Permissions.Conditions_employee, true)
             } });
             new EmployeeLocationProfilesDb(mDatabase.Connection).Add(new WcfProfileToLocation { OwnerID = 1, ProfileID = 50, LocationID = EventLog.ROOT_LOCATION_ID });
             AddTool(701, "PN-701", IssueBehavior.Durable);
             AddTool(702, "PN-702", IssueBehavior.Consumable);
+            using (var command = DalFactory.GetDbCommand(
+                @"INSERT INTO IssuedTools (ToolID, LoggingToolID, EmployeeID, WorkOrder, IssuedTime, InTransit, Quantity, IssueBehavior)
+                  VALUES (801, 801, 1, 'WO-1', @now, 0, 1, 0)", mDatabase.Connection))
+            {
+                command.Parameters.Add(DalFactory.GetDbParameter("@now", SqlDbType.DateTime, DateTime.UtcNow));
+                command.ExecuteNonQuery();
+            }
         }
 
         public void Dispose()
@@ -125,11 +134,15 @@ namespace Tests.ToolControlGUI
             }
         }
 
-        private ReportDataGridVM LoadedGrid()
+        /// <summary>
+        /// The report's default columns, with the hot-link columns where the request asks for them
+        /// (as a dashboard's report widget does), run as the grid's tab runs it.
+        /// </summary>
+        private ReportDataGridVM LoadedGrid(ReportTypes type = ReportTypes.ToolInventory, bool supportHotLinks = false)
         {
             var grid = new ReportDataGridVM(new AdminInfo(mDatabase, GuiTypes.AdminClient).Info);
             WcfReportRequestData Request(string reportXml) =>
-                new WcfReportRequestData(ReportTypes.ToolInventory, mDatabase.ConnectionString, "en-US", "Etc/UTC", EventLog.ROOT_LOCATION_ID, reportXml, 0);
+                new WcfReportRequestData(type, mDatabase.ConnectionString, "en-US", "Etc/UTC", EventLog.ROOT_LOCATION_ID, reportXml, 0, supportHotLinks);
             var report = ReportFactory.CreateReport(Request(null), null, false);
             var rows = ReportFactory.GetReportData(Request(report.DataContractSerializeReportNodes()), null, mDatabase.Connection);
             try
@@ -194,6 +207,30 @@ namespace Tests.ToolControlGUI
             Assert.Equal("ToolsTabMaintenanceSubTab:702:True", Show(Targets(GuiTypes.AdminClient)));
             options = new ToolMaintenanceDisplay(new WcfToolMaintenance(), new WcfMasterMaintenance { MasterToolId = 702 }, null, null).GetHotLinkOptions(true);
             Assert.Equal("ToolsTab:702:True", Show(Targets(GuiTypes.AdminClient)));
+        }
+
+        [Fact]
+        public void ToolsIssuedReportFillsTheGridWithTheIssuedTool()
+        {
+            var row = Assert.Single(LoadedGrid(ReportTypes.ToolsIssued, true).ReportDataView.Cast<DataRowView>());
+
+            Assert.Equal("PN-701", row[nameof(ReportHeadersEnum.PartNumber)]);
+            Assert.Equal("WO-1", row[nameof(ReportHeadersEnum.WorkOrder)]);
+            Assert.Equal("0", row[nameof(ReportHeadersEnum.ManagedOutOfBox)]);
+            Assert.Equal(EventLog.ROOT_LOCATION_ID, row[nameof(ReportHeadersEnum.ToolDeviceID)]);
+        }
+
+        [Fact]
+        public void EmployeeRowsMenuJumpsToTheEmployeesTab()
+        {
+            var info = new AdminInfo(mDatabase, GuiTypes.AdminClient).Info;
+            var grid = LoadedGrid(ReportTypes.Employees, true);
+            var row = grid.ReportDataView.Cast<DataRowView>().Single(r => (int)r[nameof(ReportHeadersEnum.EmployeeID)] == 1);
+
+            var menu = HotLinkOptionToMenuItemConverter.Convert(grid.GetHotLinkOptions(new List<DataRowView> { row }, true), 1, info);
+
+            var targets = menu.SelectMany(i => i.SubMenuItems ?? new List<HotLinkMenuItemVM>()).Select(i => i.CommandData?.NavigationOperation);
+            Assert.Contains(targets, t => t?.Type == HotLinkTargetTypes.EmployeesTab && t.Id == 1);
         }
     }
 }
