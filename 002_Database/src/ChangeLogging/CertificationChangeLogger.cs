@@ -26,13 +26,13 @@ namespace Database.ChangeLogging
                     else foreach (var nameChanged in CustomTextChangeLogger.LogChanges(update.CustomText, old.CustomText))
                             logs.Add(CertificationLogBuilder.NameChanged(info.LogTime, info.EmployeeId, update.Id, nameChanged.Language, nameChanged.OldText, nameChanged.NewText));
                 }
-                // Runs even when CustomText is null, and ToString then needs a non-null
-                // CustomText, so callers must supply text for new or pin-changed certifications.
+                // Runs even when CustomText is null, and the old certification's text is then used,
+                // so callers must supply text for new certifications.
                 if (old == null || update.PinRequired != old.PinRequired)
                 {
                     // The name logged is a single display string together with the language it was
                     // taken from.
-                    var name = update.CustomText.ToString(out var language);
+                    var name = (update.CustomText ?? old.CustomText).ToString(out var language);
                     logs.Add(CertificationLogBuilder.PinRequiredChanged(info.LogTime, info.EmployeeId, update.Id, language, name, update.PinRequired));
                 }
             }
