@@ -95,8 +95,12 @@ namespace Database.ChangeLogging
 
             if (update.AuthenticationParams != null)
             {
-                // Unlike the Device and Smtp sections, old.AuthenticationParams gets no default
-                // here, so old must already carry it.
+                // As with the Device and Smtp sections, a missing old.AuthenticationParams is
+                // replaced by a default instance.
+                if (old.AuthenticationParams == null)
+                {
+                    old.AuthenticationParams = new AuthenticationParameters();
+                }
                 if (update.AuthenticationParams.Mode != old.AuthenticationParams.Mode)
                 {
                     events.Add(ParameterLogBuilder.AuthenticationModeChanged(info.LogTime, info.EmployeeId, old.AuthenticationParams.Mode.ToString(), update.AuthenticationParams.Mode.ToString()));
@@ -197,8 +201,11 @@ namespace Database.ChangeLogging
             //Badge Scanning Profiling
             if (update.BadgeScannerFormat != null)
             {
-                // old.BadgeScannerFormat is dereferenced without a null check, so old must carry
-                // it whenever update does.
+                // A missing old.BadgeScannerFormat is replaced by an inactive one.
+                if (old.BadgeScannerFormat == null)
+                {
+                    old.BadgeScannerFormat = new WcfBadgeScannerFormat(null, null);
+                }
                 if(old.BadgeScannerFormat.Active == true)
                 {
                     // Replacing an active profile with a new timestamp logs both Cleared for the
