@@ -21,7 +21,7 @@ namespace Database.ChangeLogging
     {
         /// <summary>
         /// Events are appended in a fixed order: core tool fields, status flags, maintenance,
-        /// issue/return, pocket, assignments, then any pre-built logs from the update. When the
+        /// kit components, issue/return, pocket, assignments, then any pre-built logs from the update. When the
         /// caller passes no getter, one built on the same connection is used.
         /// </summary>
         public static List<WcfEventLog> LogChanges(this WcfToolChangeUpdate update, WcfToolUpdate previousTool, Func<int?, int?> parentLoggingIdGetter, LogInfo info, EventLogInfo eventLogInfo, IUserDefinedFieldCacheProvider userDefinedFieldCache)
@@ -139,12 +139,13 @@ namespace Database.ChangeLogging
                 logs.AddRange(ToolMaintenanceChangeLogger.LogChanges(tm, match, toolHomeLocationId, toolHomeParentId, info));
             }
 
-            // A tool being deactivated logs no kit-component changes. The result of this call is
-            // not added to logs.
+            // A tool being deactivated loses its kit, so each of its kit components is logged as
+            // removed.
             var changedTools = update.ToolChange != null && update.ToolChange.Deactivated
                 ? new WcfToolsParentChild[0]
                 : update.KitTools;
-            changedTools?.LogChanges(previousTool, toolHomeLocationId, toolHomeParentId, info);
+            if (changedTools != null)
+                logs.AddRange(changedTools.LogChanges(previousTool, toolHomeLocationId, toolHomeParentId, info));
             
 
 
