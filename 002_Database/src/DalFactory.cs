@@ -762,10 +762,8 @@ namespace Database
             }
 
             // BEGIN IMMEDIATE takes the SQLite write lock up front so later writes in the script
-            // can't fail with a busy error. Without commitTransaction SQL Server rolls back, but
-            // SQLite's END TRANSACTION is a commit, so the default behaves differently on the two
-            // engines.
-            string result = $"\r\n{(DalFactory.SQLEngine == SQLEngineType.SQLite ? "BEGIN IMMEDIATE" : "BEGIN TRANSACTION")};\r\n{queryString};\r\n{(commitTransaction ? "COMMIT TRANSACTION" : (DalFactory.SQLEngine == SQLEngineType.SQLite ? "END TRANSACTION" : "ROLLBACK TRANSACTION"))}";
+            // can't fail with a busy error. Without commitTransaction both engines roll back.
+            string result = $"\r\n{(DalFactory.SQLEngine == SQLEngineType.SQLite ? "BEGIN IMMEDIATE" : "BEGIN TRANSACTION")};\r\n{queryString};\r\n{(commitTransaction ? "COMMIT TRANSACTION" : "ROLLBACK TRANSACTION")}";
 
             return result;
         }
