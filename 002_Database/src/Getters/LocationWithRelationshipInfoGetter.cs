@@ -155,7 +155,7 @@ namespace Database.Getters {
             }
             
             int? childId = ReadNullableInt(dr, @"ChildId");
-            if (childId != null) {
+            if (childId != null && !location.ChildIds.Contains(childId.Value)) {
                 location.ChildIds.Add(childId.Value);
             }
 
@@ -180,7 +180,7 @@ namespace Database.Getters {
             int? employeeId = ReadNullableInt(dr, @"EmployeeId");
             // A null employee id is a location with no employee profiles; the location is still
             // returned.
-            if(employeeId != null) {
+            if(employeeId != null && !location.EmployeeProfiles.Exists(p => p.TargetID == employeeId.Value)) {
                 location.EmployeeProfiles.Add(new WcfProfileRelation() { TargetID = employeeId.Value, ProfileID = ReadInt(dr, "ProfileId") });
             }
 
@@ -203,7 +203,7 @@ namespace Database.Getters {
             int? groupId = ReadNullableInt(dr, @"GroupId");
             // A null group id is a location with no group profiles; the location is still
             // returned.
-            if (groupId != null) {
+            if (groupId != null && !location.GroupProfiles.Exists(p => p.TargetID == groupId.Value)) {
                 location.GroupProfiles.Add(new WcfProfileRelation() { TargetID = groupId.Value, ProfileID = ReadInt(dr, "ProfileId") });
             }
 

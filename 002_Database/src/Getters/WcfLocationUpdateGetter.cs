@@ -159,7 +159,7 @@ namespace Database.Getters
             //Retrieve fields that pertain to the left join audit definition and add it to audit definitions identifier list
             int? auditTypeId = ReadNullableInt(dr, "AuditTypeId");
             // The value is null when the location has no audit types, because of the left join.
-            if (auditTypeId != null)
+            if (auditTypeId != null && !item.AuditTypeIds.Contains(auditTypeId.Value))
                 item.AuditTypeIds.Add(auditTypeId.Value);
             
             return item;
@@ -190,7 +190,8 @@ namespace Database.Getters
             int? employeeId = ReadNullableInt(dr, "EmployeeId");
             // A null EmployeeId means the location has no employee profiles, so the list is left
             // empty.
-            if (employeeId != null)
+            int employeeProfileId = employeeId != null ? ReadInt(dr, "ProfileId") : 0;
+            if (employeeId != null && !item.EmployeeProfiles.Any(p => p.TargetID == employeeId.Value && p.ProfileID == employeeProfileId))
             {
                 item.EmployeeProfiles.Add(new WcfProfileRelation
                 {
@@ -226,7 +227,7 @@ namespace Database.Getters
             //Retrieve fields that pertain to the left join group profile definition and add it to group profiles list
             int? groupId = ReadNullableInt(dr, "GroupId");
             // A null GroupId means the location has no group profiles.
-            if (groupId != null)
+            if (groupId != null && !item.GroupProfiles.Any(p => p.TargetID == groupId.Value))
             {
                 item.GroupProfiles.Add(new WcfProfileRelation
                 {
