@@ -477,7 +477,7 @@ namespace Database
                     EmployeeAccess = new WcfEmployeeAccess
                     {
                         PwHash = SaltedHasher.GetHash("superuser", "sodiumchlorine16"),
-                        ForcePwChange = false
+                        ForcePwChange = true
                     },
                     LocationProfiles = new List<WcfProfileRelation>(1)
                     {
