@@ -125,6 +125,8 @@ namespace Database.Update
                 }
                 DalFactory.BulkInsert(mDbConnection, DalFactory.TEMP_TABLE_PREFIX + "TempAuditTypes", dttempAuditTypes);
             }
+            try
+            {
             // Only the no-logging path removes IDs with no matching AuditTypes row. With logging
             // on, unknown IDs stay in the temp table, so the MERGE tries to insert them and relies
             // on the foreign key to fail. Their log rows would also be dropped by the INNER JOIN
@@ -259,16 +261,19 @@ namespace Database.Update
                 }
                 changes = new List<WcfEventLog>(0);
             }
-
+            }
+            finally
+            {
             // Both temp tables are created at the start of every call, including the fallback
             // where TempLog stays empty. They must be dropped here so the next call on this
-            // connection can create them again. If an exception is thrown earlier, this drop is
-            // skipped.
+            // connection can create them again. This drop also runs if an exception is thrown
+            // earlier.
             using (DbCommand dropCommand = DalFactory.GetDbCommand(
                 "DROP TABLE " + DalFactory.TEMP_TABLE_PREFIX + @"TempLog;
                 DROP TABLE " + DalFactory.TEMP_TABLE_PREFIX + "TempAuditTypes;", mDbConnection))
             {
                 dropCommand.ExecuteNonQuery();
+            }
             }
             return changes;
         }
