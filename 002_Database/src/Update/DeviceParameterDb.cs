@@ -258,7 +258,7 @@ namespace Database.Update
                         break;
 
                     case ParameterNamesDevice.ServiceLockOutFailedAttempts:
-                        returnParams.ServiceLockoutFailedAttempts = paramToUse.ValueLong.Value;
+                        returnParams.ServiceLockoutFailedAttempts = paramToUse.ValueLong.GetValueOrDefault();
                         break;
 
                     case ParameterNamesDevice.UnlockDelayCount:
@@ -333,9 +333,13 @@ namespace Database.Update
 
             if(IsValidDeviceParameter(paramName, parameterToUpdateWith))
             {
-                Update(parameterToUpdateWith);
+                if (!Update(parameterToUpdateWith))
+                {
+                    Log.Write(Log.Type.Error, string.Format("Failed to update device parameter {0}: {1}", paramName, parameterToUpdateWith.LogInfo()));
+                    throw new InvalidOperationException("Failed to update device parameter");
+                }
 
-                // Runs only after the write. A parameter that is not backed up is stored locally
+                // Runs only after a successful write. A parameter that is not backed up is stored locally
                 // but never queued for the server.
                 AddPendingUpdate(paramName);
             }
