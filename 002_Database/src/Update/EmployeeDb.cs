@@ -711,7 +711,7 @@ ON perms.Descendant = t.HomeLocationID
               FROM Employees AS e
               LEFT JOIN Badges AS b ON b.EmployeeId = e.Id AND b.Temporary=0 
               LEFT JOIN Badges AS tb ON tb.EmployeeId = e.Id AND tb.Temporary=1 
-                    INNER JOIN (Select distinct employeeId AS eit FROM ISSUEDTOOLS) ON eit = e.Id", mDbConnection))
+                    INNER JOIN (Select distinct employeeId AS eit FROM ISSUEDTOOLS) AS it ON it.eit = e.Id", mDbConnection))
             {
                 using (DbDataReader dr = command.ExecuteReader())
                 {
