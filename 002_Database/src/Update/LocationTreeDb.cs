@@ -683,7 +683,7 @@ INNER JOIN Locations loc ON loc.Id = tree.Descendant
 
 LEFT JOIN
 (
-SELECT
+SELECT DISTINCT
 	LocationId
 FROM Employees_Locations_Profiles elp INNER JOIN Profiles p ON elp.ProfileId = p.Id
 WHERE elp.EmployeeId = @targetEmployeeId AND (p.LocationInfoView = 1 OR p.LocationWorkIssueTo = 1)
@@ -691,7 +691,7 @@ WHERE elp.EmployeeId = @targetEmployeeId AND (p.LocationInfoView = 1 OR p.Locati
 
 LEFT JOIN
 (
-SELECT
+SELECT DISTINCT
 	glp.LocationId
 FROM Employees_Groups eg INNER JOIN Groups_Locations_Profiles glp ON eg.GroupId = glp.GroupId
 INNER JOIN Profiles p ON glp.ProfileId = p.ID
