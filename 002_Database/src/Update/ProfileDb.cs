@@ -377,7 +377,7 @@ namespace Database.Update
         /// </summary>
         public void ClearUniqueFieldsNotAssignedToId(int id, string name)
         {
-            using (var command = DalFactory.GetDbCommand($@"UPDATE Profiles SET Name = ('PROFILES_TEMP_PLACEHOLDER_4291_' + CAST(@id AS nvarchar))
+            using (var command = DalFactory.GetDbCommand($@"UPDATE Profiles SET Name = ('PROFILES_TEMP_PLACEHOLDER_4291_' + CAST(ID AS nvarchar))
                   WHERE Name = @name AND ReplacementProfileID IS NULL AND ID <> @id", mDbConnection))
             {
                 command.Parameters.Add(DalFactory.GetDbParameter("@id", SqlDbType.Int, id));
@@ -438,12 +438,12 @@ namespace Database.Update
 
               SELECT P.Id, P.Name, G.Id, G.Name, 1
               FROM LocationsClosure tree
-              INNER JOIN Locations_Groups lg ON tree.Ancestor = lg.LocationId
-              INNER JOIN Employees_Groups_Profiles egp ON egp.GroupId = lg.GroupId
-              INNER JOIN Groups G ON egp.GroupId = G.Id
-              INNER JOIN Profiles p ON p.ID = egp.ProfileId
+              INNER JOIN Groups_Locations_Profiles glp ON tree.Ancestor = glp.LocationId
+              INNER JOIN Employees_Groups eg ON eg.GroupId = glp.GroupId
+              INNER JOIN Groups G ON glp.GroupId = G.Id
+              INNER JOIN Profiles p ON p.ID = glp.ProfileId
               WHERE tree.Descendant = @targetLocationId AND
-	                egp.EmployeeId = @targetEmployeeId", mDbConnection)
+	                eg.EmployeeId = @targetEmployeeId", mDbConnection)
             )
             {
                 command.Parameters.Add(DalFactory.GetDbParameter("@targetLocationId", SqlDbType.Int, locationId));
