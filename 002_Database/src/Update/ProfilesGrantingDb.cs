@@ -46,6 +46,9 @@ namespace Database.Update
         /// </summary>
         public void UpdateProfilesGrantingForMaster(int masterProfileId, WcfProfileGranting[] grants)
         {
+            var tempCreated = false;
+            try
+            {
             using (var dt = new DataTable())
             {
                 dt.Columns.Add("TargetProfileId", typeof(int));
@@ -62,6 +65,7 @@ namespace Database.Update
             ", mDbConnection))
                 {
                     createCmd.ExecuteNonQuery();
+                    tempCreated = true;
                 }
 
 
@@ -105,12 +109,17 @@ namespace Database.Update
                 }                
             }
 
+            }
+            finally
+            {
             // drop the temp table we created
+            if (tempCreated)
             using (var deleteCmd = DalFactory.GetDbCommand($"DROP TABLE {DalFactory.TEMP_TABLE_PREFIX}TempProfilesGranting;", mDbConnection))
             {
                 // Dropped explicitly so a second call on the same connection can create the table
-                // again; if a step above throws, this drop is skipped and the table stays.
+                // again, also when a step above throws.
                 deleteCmd.ExecuteNonQuery();
+            }
             }
         }
 
