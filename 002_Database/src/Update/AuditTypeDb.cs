@@ -151,12 +151,12 @@ namespace Database.Update
         }
 
         /// <summary>
-        /// Renames any other audit type holding this name to a placeholder ending with the given
-        /// id, freeing the name for that id; with a null name no row matches.
+        /// Renames any other audit type holding this name to a placeholder ending with its own id,
+        /// freeing the name for the given id; with a null name no row matches.
         /// </summary>
         public void ClearUniqueFieldsNotAssignedToId( int id, string name)
         {
-            using (var dbCommand = DalFactory.GetDbCommand("UPDATE AuditTypes SET Name = ('AUDITTYPES_TEMP_PLACEHOLDER_4291_' + CAST(@id AS nvarchar)) WHERE Name = @name AND ID <> @id", mDbConnection))
+            using (var dbCommand = DalFactory.GetDbCommand("UPDATE AuditTypes SET Name = ('AUDITTYPES_TEMP_PLACEHOLDER_4291_' + CAST(ID AS nvarchar)) WHERE Name = @name AND ID <> @id", mDbConnection))
             {
                 dbCommand.Parameters.Add(DalFactory.GetDbParameter("@id", SqlDbType.Int, id));
                 dbCommand.Parameters.Add(DalFactory.GetDbParameter("@name", SqlDbType.NVarChar, name ?? (object)DBNull.Value));

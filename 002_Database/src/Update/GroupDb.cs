@@ -185,12 +185,11 @@ namespace Database.Update
         /// <param name="groupName"></param>
         public void ClearUniqueFieldsNotAssignedToGroup(int groupId, string groupName)
         {
-            // Each conflicting group is renamed to a fixed prefix followed by the kept group's ID,
-            // not its own ID. If two or more other groups share the name, they all get the same
-            // new name, which the unique constraint would reject. A null name matches no rows,
-            // because Name = NULL is never true.
+            // Each conflicting group is renamed to a fixed prefix followed by its own ID, so the
+            // new names stay distinct. A null name matches no rows, because Name = NULL is never
+            // true.
             using(DbCommand command = DalFactory.GetDbCommand(
-            @"UPDATE Groups SET Name = ('GRP_TEMP_PLACEHOLDER_4291_' + CAST(@groupId AS nvarchar)) WHERE Name = @name AND ID <> @groupId", mDbConnection))
+            @"UPDATE Groups SET Name = ('GRP_TEMP_PLACEHOLDER_4291_' + CAST(ID AS nvarchar)) WHERE Name = @name AND ID <> @groupId", mDbConnection))
             {
                 command.Parameters.Add(DalFactory.GetDbParameter("@groupId", SqlDbType.Int, groupId));
                 command.Parameters.Add(DalFactory.GetDbParameter("@name", SqlDbType.NVarChar, groupName ?? (object)System.DBNull.Value));

@@ -98,13 +98,13 @@ namespace Database.Update
         }
 
         /// <summary>
-        /// Renames any other row already holding this name to a placeholder that includes id, so a
-        /// later write of name to row id does not collide on Name. A null name binds DBNull, and
-        /// since Name = NULL matches no row, nothing is renamed.
+        /// Renames any other row already holding this name to a placeholder that includes its own
+        /// id, so a later write of name to row id does not collide on Name. A null name binds
+        /// DBNull, and since Name = NULL matches no row, nothing is renamed.
         /// </summary>
         public void ClearUniqueFieldsNotAssignedToId(int id, string name)
         {
-            using (var command = DalFactory.GetDbCommand("UPDATE LocationGenerics SET Name = ('LOCGEN_TEMP_PLACEHOLDER_4291_' + CAST(@id AS nvarchar)) WHERE Name = @name AND ID <> @id", mDbConnection))
+            using (var command = DalFactory.GetDbCommand("UPDATE LocationGenerics SET Name = ('LOCGEN_TEMP_PLACEHOLDER_4291_' + CAST(ID AS nvarchar)) WHERE Name = @name AND ID <> @id", mDbConnection))
             {
                 command.Parameters.Add(DalFactory.GetDbParameter("@id", SqlDbType.Int, id));
                 command.Parameters.Add(DalFactory.GetDbParameter("@name", SqlDbType.NVarChar, name ?? (object)DBNull.Value));

@@ -166,12 +166,12 @@ namespace Database.Update
 
         /// <summary>
         /// This frees a name for template id by renaming any other template that holds it. Each
-        /// such row gets a placeholder suffixed with the id. For example, for id 7 the new name
-        /// ends in "_7". A null name binds as DBNull and matches no row.
+        /// such row gets a placeholder suffixed with its own id. For example, a row with id 3 gets
+        /// a name ending in "_3". A null name binds as DBNull and matches no row.
         /// </summary>
         public void ClearUniqueFieldsNotAssignedToId(int id, string name)
         {
-            using (DbCommand command = DalFactory.GetDbCommand(@"UPDATE LocationTemplates SET Name = ('LOCTEMPLATES_TEMP_PLACEHOLDER_4291_' + CAST(@id AS nvarchar)) WHERE Name = @name AND ID <> @id", mDbConnection))
+            using (DbCommand command = DalFactory.GetDbCommand(@"UPDATE LocationTemplates SET Name = ('LOCTEMPLATES_TEMP_PLACEHOLDER_4291_' + CAST(ID AS nvarchar)) WHERE Name = @name AND ID <> @id", mDbConnection))
             {
                 command.Parameters.Add(DalFactory.GetDbParameter("@id", SqlDbType.Int, id));
                 command.Parameters.Add(DalFactory.GetDbParameter("@name", SqlDbType.NVarChar, (object)name ?? DBNull.Value));

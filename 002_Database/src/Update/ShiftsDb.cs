@@ -135,13 +135,13 @@ namespace Database.Update
 
         /// <summary>
         /// Moves the name out of the way of any other shift that holds it, so shift id can take
-        /// that name without breaking uniqueness. For example, with id 7 a clashing row is renamed
-        /// to SHIFTS_TEMP_PLACEHOLDER_4291_7.
+        /// that name without breaking uniqueness. For example, a clashing row with id 3 is renamed
+        /// to SHIFTS_TEMP_PLACEHOLDER_4291_3.
         /// </summary>
         public void ClearUniqueFieldsNotAssignedToId(int id, string name)
         {
             const string query =
-@"UPDATE Shifts SET Name = ('SHIFTS_TEMP_PLACEHOLDER_4291_' + CAST(@id AS nvarchar)) WHERE Name = @name AND ID <> @id";
+@"UPDATE Shifts SET Name = ('SHIFTS_TEMP_PLACEHOLDER_4291_' + CAST(ID AS nvarchar)) WHERE Name = @name AND ID <> @id";
 
             using (DbCommand clearCommand = DalFactory.GetDbCommand(query, mDbConnection))
             {

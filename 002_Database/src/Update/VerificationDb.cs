@@ -371,7 +371,7 @@ LEFT JOIN Verifications AS vIS ON temp.VerificationIdIs = vIS.ID", mDbConnection
         public void ClearUniqueFieldsNotAssignedToId(int id, string name)
         {
             using (DbCommand updateCommand = DalFactory.GetDbCommand(
-                    @"UPDATE Verifications SET Name = ('VERIFICATIONS_TEMP_PLACEHOLDER_4291_' + CAST(@id AS nvarchar)) WHERE Name = @name AND ID <> @id", mDbConnection))
+                    @"UPDATE Verifications SET Name = ('VERIFICATIONS_TEMP_PLACEHOLDER_4291_' + CAST(ID AS nvarchar)) WHERE Name = @name AND ID <> @id", mDbConnection))
             {
                 updateCommand.Parameters.Add(DalFactory.GetDbParameter("@id", SqlDbType.Int, id));
                 updateCommand.Parameters.Add(DalFactory.GetDbParameter("@name", SqlDbType.NVarChar, name ?? (object)DBNull.Value));
