@@ -185,7 +185,7 @@ namespace Database.UpdateManagers
                     addedLoc.Deactivated = false;
                     locDb.Update(addedLoc);
                     //reactivate the tool for this device
-                    if (mUpdate.Device.ToolId.HasValue)
+                    if (mUpdate.Device.ToolId.HasValue || mPreviousItem.ToolId.HasValue)
                     {
                         // The old tool is reactivated and kept, so the device keeps its tool ID
                         // instead of getting a new one.
