@@ -86,7 +86,8 @@ namespace Database.UpdateManagers
             mPreviousItem = dbProfileGetter.GetByPrimaryKey(mUpdate.Id);
 
             // Allow no name change on a protected profile
-            if (mPreviousItem != null && ProfileDefaults.ProtectedNames.Any(pd => string.Equals(pd, mUpdate.Name, System.StringComparison.OrdinalIgnoreCase)))
+            if (mPreviousItem != null && ProfileDefaults.ProtectedNames.Any(pd => string.Equals(pd, mUpdate.Name, System.StringComparison.OrdinalIgnoreCase)
+                                                                              || string.Equals(pd, mPreviousItem.Name, System.StringComparison.OrdinalIgnoreCase)))
             {
                 // Stops a protected name being moved onto a different existing profile id.
                 if (!string.Equals(mUpdate.Name, mPreviousItem.Name, System.StringComparison.OrdinalIgnoreCase))
