@@ -61,11 +61,14 @@ namespace Database.UpdateManagers
             ReportDb dbReport = new ReportDb(logInfo.DbConnection, mUseDbIdentity);
             mPreviousItem = new WcfReportGetter(logInfo.DbConnection)
                 .GetByPrimaryKey(mUpdate.Id);
-            // A missing report is always added, even when Delete is true; such a request creates
-            // the row instead of failing.
+            // A missing report is added unless Delete is true; deleting a missing report
+            // changes nothing.
             if (mPreviousItem == null)
             {
-                dbReport.Add(mUpdate);
+                if (mUpdate.Delete != true)
+                {
+                    dbReport.Add(mUpdate);
+                }
             }
             else
             {
