@@ -103,6 +103,7 @@ namespace Database.UpdateManagers
         private readonly List<WcfEventLog> mEventLogs = new List<WcfEventLog>();
         private readonly EventLogInfo mEventLogInfo;
         private readonly IUserDefinedFieldCacheProvider mUdfCache;
+        private int mNextToolId;
 
         public ConditionLocations ConditionLocation { get; } = ConditionLocations.ToolChangeUpdater;
         public List<WcfEventLog> RecordedEvents { get; } = new List<WcfEventLog>();
@@ -574,7 +575,7 @@ namespace Database.UpdateManagers
             var pendingUpdateDb = new PendingUpdateDb(logInfo.DbConnection);
             // New tool ids come after both the stored tools and the ids already queued in pending
             // updates, which avoids collisions with unsent adds.
-            var nextToolId = Math.Max(new WcfToolGetter(logInfo.DbConnection).GetNextAvailableLocalId(), pendingUpdateDb.GetMaxLocalToolId() + 1);
+            mNextToolId = Math.Max(new WcfToolGetter(logInfo.DbConnection).GetNextAvailableLocalId(), pendingUpdateDb.GetMaxLocalToolId() + 1);
 
             foreach (var _uc in mUpdateCache)
             {
@@ -620,12 +621,12 @@ namespace Database.UpdateManagers
                     }
                     else
                     {
-                        // New tools take consecutive ids from nextToolId. The tool change must be
+                        // New tools take consecutive ids from mNextToolId. The tool change must be
                         // present here.
-                        update.Id = nextToolId;
+                        update.Id = mNextToolId;
                         update.ToolChange.ID = update.Id;
                         _uc.NewLocalTool = true;
-                        ++nextToolId;
+                        ++mNextToolId;
                     }
 
                     _uc.ToolUpdate = new WcfToolUpdate
@@ -649,7 +650,7 @@ namespace Database.UpdateManagers
                 }
             }
 
-            if (nextToolId > 100000)
+            if (mNextToolId > 100000)
             {
                 var validationErrors = new List<ValidationError>()
                 {
@@ -792,8 +793,7 @@ namespace Database.UpdateManagers
 
         private void CreatePhantomToolPair(WcfToolUpdate parentTool, WcfIssuedTool issuedTool, LogInfo logInfo)
         {
-            var toolGetter = new WcfToolGetter(logInfo.DbConnection);
-            var nextTempId = toolGetter.GetNextAvailableLocalId();
+            var nextTempId = mNextToolId++;
 
             var vsiTool = new WcfTool(parentTool.Tool.MasterToolID,
                                       parentTool.Tool.DefaultToolID,
@@ -1084,15 +1084,20 @@ namespace Database.UpdateManagers
                                                                 // A missing compartment is created as a shadow
                                                                 // compartment at this device. Flex hub numbers get
                                                                 // no compartment, so compartment is null there and
-                                                                // the next line throws.
+                                                                // the request is skipped.
                                                                 if (compartment == null && !WcfCompartment.IsCompartmentNumberFlexHub(u.CompartmentNumberUpdate.Value))
                                                                 {
                                                                     // Create compartment, except the flex hub (for which compartment is not provided by the scanner.
                                                                     compartment = new WcfCompartment(-1, mEventLogInfo.DeviceLocationId, CompartmentTypes.RotaryTambour_Inventory, u.CompartmentNumberUpdate.Value, null);
                                                                 }
+                                                                if (compartment == null)
+                                                                {
+                                                                    return null;
+                                                                }
                                                                 compartment.ToolID = u.Id;
                                                                 return new WcfCompartmentUpdate(compartment);
                                                             })
+                                                            .Where(cu => cu != null)
                                                             .ToList(), mEventLogInfo);
 
             compartmentUpdater.ManageUpdate(logInfo);
