@@ -281,7 +281,17 @@ namespace Database.UpdateManagers
             {
                 // Every tool sharing a tracking ID must share one location, counting both the
                 // batch and rows already stored. Rows without a tracking ID are not checked.
-                var trackingIdUpdates = Updates.Where(u => u.TrackingID != null).GroupBy(u => u.TrackingID);
+                // With a bag tag every row joins that one bag, so the whole batch must share one
+                // location instead.
+                if (mBagTag != null)
+                {
+                    var bagLocationIds = Updates.Select(u => u.LocationId).Distinct().ToList();
+                    if (bagLocationIds.Count > 1)
+                    {
+                        errorList.Add(new ValidationError(Updates.First().Id, ValidationErrorTypes.InvalidData, FieldTypes.LocationId, bagLocationIds[1].ToString(), $"Multiple Locations are not allowed for a single tracking ID: BagTag={mBagTag}; Locations={string.Join(",", bagLocationIds)}"));
+                    }
+                }
+                var trackingIdUpdates = Updates.Where(u => mBagTag == null && u.TrackingID != null).GroupBy(u => u.TrackingID);
                 foreach (var g in trackingIdUpdates)
                 {
                     var updateLocationIds = g.Select(u => u.LocationId).Distinct().ToList();
