@@ -36,8 +36,8 @@ namespace Database.Validators
                                                     string.Empty));
             }
 
-            // Length is read without a null guard. A missing language is already reported above,
-            // but in that case this line would throw rather than add to the list.
+            // Length is read with a null guard. A missing language is already reported above,
+            // so a null entry is skipped here rather than added to the list again.
             if (item.Localized == false)
             {
                 if (item.de != item.en
@@ -57,7 +57,7 @@ namespace Database.Validators
 
                 // All languages are equal at this point unless an error was already added, so
                 // checking de alone covers the shared text.
-                if (item.de.Length > maximumTextLength)
+                if (item.de?.Length > maximumTextLength)
                 {
                     errorList.Add(new ValidationError(itemId,
                                                         ToolControlSystem.Enums.ValidationErrorTypes.InvalidFormat,
@@ -66,15 +66,15 @@ namespace Database.Validators
                                                         $"({maximumTextLength})"));
                 }
             }
-            else if (item.en.Length > maximumTextLength
-                    || item.es.Length > maximumTextLength
-                    || item.fr.Length > maximumTextLength
-                    || item.it.Length > maximumTextLength
-                    || item.de.Length > maximumTextLength
-                    || item.pt.Length > maximumTextLength
-                    || item.ja.Length > maximumTextLength
-                    || item.ko.Length > maximumTextLength
-                    || item.zh.Length > maximumTextLength)
+            else if (item.en?.Length > maximumTextLength
+                    || item.es?.Length > maximumTextLength
+                    || item.fr?.Length > maximumTextLength
+                    || item.it?.Length > maximumTextLength
+                    || item.de?.Length > maximumTextLength
+                    || item.pt?.Length > maximumTextLength
+                    || item.ja?.Length > maximumTextLength
+                    || item.ko?.Length > maximumTextLength
+                    || item.zh?.Length > maximumTextLength)
             {
                 errorList.Add(new ValidationError(itemId,
                                                     ToolControlSystem.Enums.ValidationErrorTypes.InvalidFormat,
