@@ -33,10 +33,9 @@ namespace Database.Validators
 
             // Set trimmed values for the name lookup below.
 
-            update.Name = update.Name.Trim();
-            // Name and Description must be non-null here, because Trim is called without a null
-            // guard.
-            update.Description = update.Description.Trim();
+            update.Name = update.Name?.Trim();
+            // Name and Description may be null here; the required checks below report that.
+            update.Description = update.Description?.Trim();
 
             // Check for required fields.
 
@@ -46,7 +45,7 @@ namespace Database.Validators
             }
             // Length is checked even when the name was empty, so both errors can be listed
             // together.
-            if (update?.Name.Length > REPORT_NAME_MAX_LENGTH)
+            if (update?.Name?.Length > REPORT_NAME_MAX_LENGTH)
             {
                 results.Add(new ValidationError(update.Id, ValidationErrorTypes.LengthCheck, FieldTypes.ToolName, update.Name, string.Format("{0} = {1}", GUIStrings.Max, REPORT_NAME_MAX_LENGTH)));
             }
@@ -55,7 +54,7 @@ namespace Database.Validators
             {
                 results.Add(new ValidationError(update.Id, ValidationErrorTypes.MissingRequired, FieldTypes.Description, update.Description));
             }
-            if (update?.Description.Length > REPORT_DESCRIPTION_MAX_LENGTH)
+            if (update?.Description?.Length > REPORT_DESCRIPTION_MAX_LENGTH)
             {
                 results.Add(new ValidationError(update.Id, ValidationErrorTypes.LengthCheck, FieldTypes.Description, update.Description, string.Format("{0} = {1}", GUIStrings.Max, REPORT_DESCRIPTION_MAX_LENGTH)));
             }
