@@ -91,9 +91,9 @@ namespace Database.Validators
                             break;
                         }
                     }
-                    // The count includes every stored field, even the one being updated, so an
-                    // update at exactly 20 is also rejected.
-                    if (otherItems.Count + 1 > 20)
+                    // The count includes every other stored field plus this one, so an update of a
+                    // field already stored is not counted twice.
+                    if (otherItems.FindAll(u => u.ID != item.ID).Count + 1 > 20)
                     {
                         Errors.Add(new ValidationError(item.ID, ValidationErrorTypes.MaxSizeExceeded, FieldTypes.ToolUserDefinedField, item.TargetTable.GetUserFacingObjectTypeName(), 20.ToString()));
                     }
