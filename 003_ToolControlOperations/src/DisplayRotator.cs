@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.InteropServices;
 
 namespace ToolControlOperations
 {
@@ -14,6 +15,7 @@ namespace ToolControlOperations
         public static bool TryGetCurrentDisplayRotation(out Orientations currentOrientation)
         {
             var device = default(DEVMODE);
+            device.dmSize = (short)Marshal.SizeOf(typeof(DEVMODE));
             if (NativeMethods.EnumDisplaySettings(null, NativeMethods.ENUM_CURRENT_SETTINGS, ref device) == 0)
             {
                 currentOrientation = Orientations.DEGREES_CW_0;
@@ -29,6 +31,7 @@ namespace ToolControlOperations
                 return (displayOrientation == Orientations.DEGREES_CW_0 || displayOrientation == Orientations.DEGREES_CW_180);
             }
             var device = default(DEVMODE);
+            device.dmSize = (short)Marshal.SizeOf(typeof(DEVMODE));
             if (NativeMethods.EnumDisplaySettings(null, NativeMethods.ENUM_CURRENT_SETTINGS, ref device) != 0)
             {
                 var oldRotation = (Orientations)device.dmDisplayOrientation;
