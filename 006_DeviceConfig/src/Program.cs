@@ -626,8 +626,17 @@ exit
         private static void LaunchPowerShellProcess(Func<Process> startProcessFunc)
         {
             // If the user declines the elevation prompt, Start throws inside the delegate and the
-            // exception is not caught anywhere in this method.
-            Process proc = startProcessFunc.Invoke();
+            // failure is reported here.
+            Process proc;
+            try
+            {
+                proc = startProcessFunc.Invoke();
+            }
+            catch (System.ComponentModel.Win32Exception e)
+            {
+                Console.WriteLine($"Failed to start PowerShell process: {e.Message}");
+                return;
+            }
             proc.WaitForExit();
 
             // The streams are read only after exit and only when redirection is on. With shell
