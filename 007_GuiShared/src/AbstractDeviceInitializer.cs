@@ -74,6 +74,7 @@ namespace GuiShared
                 // Parameters and Config alongside the error.
                 inProcessResults.Parameters = GetDefaultDeviceParameters();
                 inProcessResults.Config = GetDefaultDeviceConfig();
+                inProcessResults.ConfigOverrides = new DeviceConfigOverrideFileSettings();
                 inProcessResults.InitializationError = new ToolControlException(
                     new ConditionInfo(ConditionCodes.AppOpenFailKioskAlreadyRunning, ConditionLocations.LocationL955, null),
                     null);
