@@ -303,8 +303,8 @@ namespace GuiShared
                 EventInfo.CurrentEmployeeId = currentEmployee.Id;
             }
 
-            // A null currentEmployee throws here, even though the lines above accept null.
-            if (currentEmployee.Id == EmployeeDefaults.EmployeeLocked.Id)
+            // A null currentEmployee is treated as locked here, as in the lines above.
+            if ((currentEmployee?.Id ?? EmployeeDefaults.EmployeeLocked.Id) == EmployeeDefaults.EmployeeLocked.Id)
             {
                 // While locked the sound nags only at Continuous; when signed in it nags at any
                 // level but SinglePlay.

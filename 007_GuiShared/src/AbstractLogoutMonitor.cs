@@ -68,8 +68,8 @@ namespace GuiShared
 
         protected virtual void OnCurrentEmployeeUpdatedEvent(WcfEmployee employee)
         {
-            // A null employee here throws.
-            LoginUpdated(employee.Id == EmployeeDefaults.EmployeeLocked.Id);
+            // A null employee counts as logged out.
+            LoginUpdated((employee?.Id ?? EmployeeDefaults.EmployeeLocked.Id) == EmployeeDefaults.EmployeeLocked.Id);
         }
 
         /// <summary>

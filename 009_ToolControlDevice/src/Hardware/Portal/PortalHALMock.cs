@@ -181,9 +181,9 @@ namespace ToolControlDevice.Hardware.Portal
 
         private void OnCurrentEmployeeUpdatedEvent(WcfEmployee emp)
         {
-            // An employee id of -1 reloads the tool list from the database, which resets every
-            // scan flag.
-            if (emp.Id == -1)
+            // A null employee or an employee id of -1 reloads the tool list from the database,
+            // which resets every scan flag.
+            if (emp == null || emp.Id == -1)
             {
                 LoadToolDataForDisplay();
             }

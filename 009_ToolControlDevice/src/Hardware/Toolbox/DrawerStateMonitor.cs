@@ -318,10 +318,10 @@ namespace ToolControlDevice.Hardware.Toolbox
         /// <param name="employee"></param>
         private void OnCurrentEmployeeUpdated(WcfEmployee employee)
         {
-            // A negative employee id means logout. Pending verify flags are cleared, bad-scan
-            // flags are saved, and the held-back incomplete-scan logs are written only at this
-            // point.
-            if (employee.Id < 0) // logged out
+            // A null employee or a negative employee id means logout. Pending verify flags are
+            // cleared, bad-scan flags are saved, and the held-back incomplete-scan logs are
+            // written only at this point.
+            if (employee == null || employee.Id < 0) // logged out
             {
                 foreach (DrawerStateDisplay drawerState in DrawerStates)
                 {
