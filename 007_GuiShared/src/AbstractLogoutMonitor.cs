@@ -60,9 +60,12 @@ namespace GuiShared
                     mTimer = null;
                 }
 
-                // Clears the static reference even when a newer monitor has since replaced this
+                // Clears the static reference only while this monitor is still the current
                 // one.
-                mCurrentLogoutMonitor = null;
+                if (mCurrentLogoutMonitor == this)
+                {
+                    mCurrentLogoutMonitor = null;
+                }
             }
         }
 
