@@ -258,9 +258,9 @@ namespace GuiShared.Automations
 
         private void OnCategoryUpdated(int categoryId)
         {
-            // The cache is keyed by master tool id, but this removes by category id.
+            // The cache is keyed by master tool id, so any category change clears it whole.
             lock (mMasterToolToCategoryDictionaryLock)
-                mMasterToolToCategoryDictionary.Remove(categoryId);
+                mMasterToolToCategoryDictionary.Clear();
         }
 
         private List<int> GetCategoriesForMasterTool(int masterToolId)
