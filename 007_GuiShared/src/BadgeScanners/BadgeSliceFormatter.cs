@@ -81,8 +81,7 @@ namespace GuiShared.BadgeScanners
 				numBits = totalBits - startBit;
 			}
 
-			// 12 bytes is the 96-bit limit of decimal; longer slices do not fit this buffer.
-			var scratchBytes = new byte[12];
+			// 12 bytes is the 96-bit limit of decimal; longer slices can only be formatted as hex.
 			
 			//The startBit is the bit index within the first (most significant) byte which the first bit of the slice is found
 			int startBitWithinByte = startBit & 7;
@@ -91,6 +90,10 @@ namespace GuiShared.BadgeScanners
 			int numBytes = numBits >> 3;
 			if ((numBits & 7) != 0)
 				numBytes++;
+
+			if (!isHexFormat && numBytes > 12)
+				return null;
+			var scratchBytes = new byte[Math.Max(12, numBytes)];
 			
 			//Convert to pre-pad byte array representing the slice's bytes
 			int i = numBytes - 1;
