@@ -236,7 +236,7 @@ namespace GuiShared.BadgeScanners {
                             badgeFormatter.Slices.Add(new BadgeSliceFormatter(iIDBitCnt, -1, bSndSFFC != 0, bLowerCaseHex != 0, (bFixLenDsp == 0) ? 0 : iFACDispLen));
                         }
                         if(bStripFac != 0 && bSndFac != 0 && bUseDelFac2Id != 0) {
-                            if(RfideasUsbHidCodeToCharLookup.TryGetValue(iLeadChr2, out char charRef4)) {
+                            if(RfideasUsbHidCodeToCharLookup.TryGetValue(iFACIDDelim, out char charRef4)) {
                                 badgeFormatter.Slices.Add(new BadgeSliceFormatter(charRef4.ToString()));
                             }
                         }
@@ -304,16 +304,16 @@ namespace GuiShared.BadgeScanners {
 
         /// <summary>
         /// The path is handed to the native library one character at a time, using indices 0
-        /// upward. Index 255 with a NUL character then marks the end and triggers the write. A null
+        /// upward. Index 255 with a NUL character then marks the end and triggers the load. A null
         /// path throws before any native call is made.
         /// </summary>
         public bool LoadConfigFromFile(string configFilePath) {
             for(short i = 0; i < configFilePath.Length; i++) {
-                writeDevCfgToFile_char(i, configFilePath[i]);
+                readDevCfgFmFile_char(i, configFilePath[i]);
             }
             // A nonzero return from the terminating call is treated as success. The per-character
             // calls above are not checked.
-            var status = writeDevCfgToFile_char(255, (char)0) != (UInt16)0;
+            var status = readDevCfgFmFile_char(255, (char)0) != (UInt16)0;
             if(status) {
                 // The settings are saved to the reader only when the file step succeeded. The
                 // method returns true only if both steps returned nonzero.

@@ -174,7 +174,7 @@ namespace GuiShared.BadgeScanners {
                             badgeFormatter.Slices.Add(new BadgeSliceFormatter(iIDBitCnt, -1, bSndSFFC != 0, bLowerCaseHex != 0, (bFixLenDsp == 0) ? 0 : iFACDispLen));
                         }
                         if(bStripFac != 0 && bSndFac != 0 && bUseDelFac2Id != 0) {
-                            if(RFIDeasPcProxLinux.RfideasUsbHidCodeToCharLookup.TryGetValue(iLeadChr2, out char charRef4)) {
+                            if(RFIDeasPcProxLinux.RfideasUsbHidCodeToCharLookup.TryGetValue(iFACIDDelim, out char charRef4)) {
                                 badgeFormatter.Slices.Add(new BadgeSliceFormatter(charRef4.ToString()));
                             }
                         }
@@ -223,9 +223,9 @@ namespace GuiShared.BadgeScanners {
 
         public bool LoadConfigFromFile(string configFilePath) {
             for(short i = 0; i < configFilePath.Length; i++) {
-                writeDevCfgToFile_char(i, configFilePath[i]);
+                readDevCfgFmFile_char(i, configFilePath[i]);
             }
-            var status = writeDevCfgToFile_char(255, (char)0) != (UInt16)0;
+            var status = readDevCfgFmFile_char(255, (char)0) != (UInt16)0;
             if(status) {
                 status = WriteCfg() != (UInt16)0;
             }
@@ -260,6 +260,9 @@ namespace GuiShared.BadgeScanners {
 
         [System.Runtime.InteropServices.DllImport(DLL_PATH)]
         public static extern short getIDDispParms_iExOutputFormat();
+
+        [System.Runtime.InteropServices.DllImport(DLL_PATH)]
+        public static extern ushort readDevCfgFmFile_char(short index, char c);
 
         [System.Runtime.InteropServices.DllImport(DLL_PATH)]
         public static extern ushort writeDevCfgToFile_char(short index, char c);
