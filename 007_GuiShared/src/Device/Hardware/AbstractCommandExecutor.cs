@@ -107,22 +107,32 @@ namespace GuiShared.Device.Hardware
 
         private void SendCommandToDevice(TCmd command, byte[] payload, int timeoutMillisecs)
         {
-            mRetryMonitor.SendCommandWithRetry(() => mHardwareInterface.CommandSend(command, payload), OnRetryMonitorFailed, timeoutMillisecs, command.ToString());
+            IGenericCommandProvider<TCmd> sent = mActiveCommandProvider;
+            mRetryMonitor.SendCommandWithRetry(() => mHardwareInterface.CommandSend(command, payload), () => OnRetryMonitorFailed(sent), timeoutMillisecs, command.ToString());
         }
 
-        private void OnRetryMonitorFailed()
+        private void OnRetryMonitorFailed(IGenericCommandProvider<TCmd> provider)
         {
             Log.Write(Log.Type.Error, "Retry monitor failed");
-            CompleteCommandProvider();
+            CompleteCommandProvider(provider);
         }
 
         private void CompleteCommandProvider()
         {
-            // Read before the lock; Finished is called on a background task so provider code
-            // cannot block the queue lock.
-            IGenericCommandProvider<TCmd> temp = mActiveCommandProvider;
+            CompleteCommandProvider(mActiveCommandProvider);
+        }
+
+        private void CompleteCommandProvider(IGenericCommandProvider<TCmd> expected)
+        {
+            // Finished is called on a background task so provider code cannot block the queue lock.
             lock (mCommandQueueLock)
             {
+                // Only the provider that is still active may be completed; a later one is left alone.
+                if (expected != mActiveCommandProvider)
+                {
+                    return;
+                }
+                IGenericCommandProvider<TCmd> temp = mActiveCommandProvider;
                 mActiveCommandProvider = null;
                 BaseExceptionHelper.BackgroundTaskWithExceptionLoggingAsync(() => temp?.Finished());
 
@@ -150,7 +160,7 @@ namespace GuiShared.Device.Hardware
                 {
                     mRetryMonitor.CommandWasSuccessful();
 
-                    CompleteCommandProvider();
+                    CompleteCommandProvider(provider);
                 }
                 else if (restartTimerOnIncomplete)
                 {
