@@ -84,7 +84,7 @@ namespace GuiShared.Device.Hardware.BatteryStatus
         {
             get
             {
-                if (mSelectedBatteryIndex == -1) return null;
+                if (mSelectedBatteryIndex < 0 || mSelectedBatteryIndex >= (Status?.BatteryStatuses?.Length ?? 0)) return null;
                 return Status?.BatteryStatuses?[mSelectedBatteryIndex];
             }
         }
