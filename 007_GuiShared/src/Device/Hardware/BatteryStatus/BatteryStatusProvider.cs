@@ -290,17 +290,25 @@ namespace GuiShared.Device.Hardware.BatteryStatus
                             // before reading it
                             Thread.Sleep(100);
 
-                            mCommandExecutor.SendCommandToDevice(new GetSmbRegisterCommand(
-                                (mCommandExecutor is BatteryControlBoard.BatteryControlHW), chargeCircuit, batterySlot, (int)command,
-                                (result, value, _) =>
-                                {
-                                    if (result == CommandResults.Success)
+                            try
+                            {
+                                mCommandExecutor.SendCommandToDevice(new GetSmbRegisterCommand(
+                                    (mCommandExecutor is BatteryControlBoard.BatteryControlHW), chargeCircuit, batterySlot, (int)command,
+                                    (result, value, _) =>
                                     {
-                                        setter.Invoke(value);
-                                    }
+                                        if (result == CommandResults.Success)
+                                        {
+                                            setter.Invoke(value);
+                                        }
 
-                                    QueryNextBatteryStatus();
-                                }));
+                                        QueryNextBatteryStatus();
+                                    }));
+                            }
+                            catch (Exception ex)
+                            {
+                                Log.Write($"{nextBattery.Slot}: {ex}");
+                                QueryNextBatteryStatus();
+                            }
                         });
                     }
                     catch (Exception e)
