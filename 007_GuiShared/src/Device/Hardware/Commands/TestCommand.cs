@@ -74,9 +74,9 @@ namespace GuiShared.Device.Hardware.Commands
 
                     int position = 2;
                     for (int i = 0; i < NUM_DEWARP_X; i++, position++)
-                        mDewarpTableX[i] = (sbyte)responsePayload[position] / 4; //(csharp does not cast bytes to sbytes automatically)
+                        mDewarpTableX[i] = (sbyte)responsePayload[position] / 4.0; //(csharp does not cast bytes to sbytes automatically)
                     for (int j = 0; j < NUM_DEWARP_Y; j++, position++)
-                        mDewarpTableY[j] = (sbyte)responsePayload[position] / 4; //(csharp does not cast bytes to sbytes automatically)
+                        mDewarpTableY[j] = (sbyte)responsePayload[position] / 4.0; //(csharp does not cast bytes to sbytes automatically)
 
                     mResult = CommandResults.Success;
                 }
