@@ -83,6 +83,7 @@ namespace GuiShared.Device.Hardware
             mCommandName          = commandName;
             // Counts resends, not total sends: 3 allows one initial send plus three retries.
             mRemainingSendAttempts = mAllowedRetries;
+            mResendCommandTimer.Start(timeoutMillisecs);
             
             try
             {
@@ -94,14 +95,13 @@ namespace GuiShared.Device.Hardware
 
                 // If our command failed, we effectively have cancelled our retries
                 mRemainingSendAttempts = 0;
+                mResendCommandTimer.Stop();
 
                 // Calling the timer elapse synchronously could cause a race condition, so start
                 // it in the background so we let the send command method exit.
                 BaseExceptionHelper.BackgroundTaskWithExceptionLoggingAsync(() => OnResendCommandTimerElapsed());
                 return;
             }
-
-            mResendCommandTimer.Start(timeoutMillisecs);
         }
 
         private void FinishCommand()
@@ -156,7 +156,8 @@ namespace GuiShared.Device.Hardware
             }
             else
             {
-                BaseExceptionHelper.BackgroundTaskWithExceptionLoggingAsync(()=> mFailureCallback?.Invoke());
+                var failureCallback = mFailureCallback;
+                BaseExceptionHelper.BackgroundTaskWithExceptionLoggingAsync(()=> failureCallback?.Invoke());
                 FinishCommand();
             }
         }
