@@ -341,7 +341,8 @@ namespace GuiShared.Device.Hardware.Mocks
             if(IsError)
             {
                 //we have to set the charge level before we clone because the cloned object will stop udpating
-                mNonErrorBattery.ChargeLevel = Battery.ChargeLevel;
+                if(!IsDataError)
+                    mNonErrorBattery.ChargeLevel = Battery.ChargeLevel;
                 Battery = mNonErrorBattery;
                 //reset previous error flags before setting new ones
                 IsDataError = false;
