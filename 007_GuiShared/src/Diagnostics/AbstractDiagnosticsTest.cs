@@ -58,9 +58,9 @@ namespace GuiShared.Diagnostics
             {
                 if(mCurrentState == DiagnosticsTestStateValues.Failed || mCurrentState == DiagnosticsTestStateValues.Warning)
                 {
-                    // Result must be set before the state becomes Failed or Warning, or this
-                    // throws; Finish keeps that order.
-                    return Result.ShortDisplay;
+                    // Result must be set before the state becomes Failed or Warning; Finish
+                    // keeps that order. A null result gives no text.
+                    return Result?.ShortDisplay;
                 }
                 return null;
             }
