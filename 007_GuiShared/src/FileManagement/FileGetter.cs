@@ -118,6 +118,7 @@ namespace GuiShared.FileManagement
                             }
 
                             // Process the processing stream
+                            workStream.Seek(0, SeekOrigin.Begin);
                             getter.ProcessStream(workStream);
 
                             // Save the file in the original unprocessed state
