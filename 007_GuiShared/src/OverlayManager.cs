@@ -167,10 +167,10 @@ namespace GuiShared
 
         public void ClearAllOverlays(OverlayFinishTypes finishType = OverlayFinishTypes.HardCancel)
         {
-            foreach (AbstractOverlayBaseVM control in Items)
+            foreach (AbstractOverlayBaseVM control in Items.ToList())
             {
                 // HardCancel may finish an overlay, and OnOverlayFinished then removes it from
-                // Items while this loop is still enumerating it.
+                // Items, so this loop enumerates a copy.
                 control.HardCancel(finishType);
             }
         }
