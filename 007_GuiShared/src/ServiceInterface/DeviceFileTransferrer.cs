@@ -184,6 +184,7 @@ namespace GuiShared.ServiceInterface
             // A null stream is only logged, and the request still completes as if it had
             // succeeded.
             if (stream != null)
+            using (stream)
             {
                 // A read-only attribute left on an earlier copy would make the FileStream below
                 // fail, so the attributes are reset to Normal before the file is overwritten.

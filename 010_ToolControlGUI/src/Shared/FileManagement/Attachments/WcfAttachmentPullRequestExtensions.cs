@@ -18,6 +18,7 @@ namespace ToolControlGUI.Shared.FileManagement.Attachments
             if(fileStream != null)
             {
                 // FileMode.Create overwrites any existing file at destFilePath.
+                using (fileStream)
                 using (FileStream outputStream = new FileStream(destFilePath, FileMode.Create))
                 {
                     fileStream.CopyTo(outputStream);
