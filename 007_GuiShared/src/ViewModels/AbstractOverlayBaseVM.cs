@@ -174,6 +174,7 @@ namespace GuiShared.ViewModels
             {
                 if (InactivityTimeoutEnabled)
                 {
+                    mInactivityTimer?.Dispose();
                     mInactivityTimer = new PeriodicTimer(() =>
                     {
                         lock (mTimerLockObject)
