@@ -35,7 +35,7 @@ namespace Reports
                 {
                     // Failure to open the finished file is only logged; the export itself has
                     // already succeeded.
-                    Process.Start($"\"{path}\"");
+                    Process.Start(new ProcessStartInfo(path) { UseShellExecute = true });
                 }
                 catch (Exception ex)
                 {
