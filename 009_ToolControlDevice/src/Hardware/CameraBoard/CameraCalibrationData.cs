@@ -92,8 +92,8 @@ namespace ToolControlDevice.Hardware.CameraBoard
       }
 
       NumSystemCameras = payload[index++] | (payload[index++] << 8) | (payload[index++] << 16) | (payload[index++] << 24);
-      // CameraId is clamped so it never exceeds the camera count reported by the board.
-      CameraId = Math.Min(cameraId, NumSystemCameras);
+      // CameraId is the id supplied by the caller.
+      CameraId = cameraId;
       NumToolboxDrawers = payload[index++] | (payload[index++] << 8) | (payload[index++] << 16) | (payload[index++] << 24);
 
       for (int drawer = 0; drawer < 14; drawer++)
