@@ -55,10 +55,11 @@ namespace ToolControlDevice.Hardware.CameraBoard
                 // Grab quality
                 quality = payload[index++];
                 using (var stream = new MemoryStream(payload, index, payload.Length - index))
+                using (var image = Image.FromStream(stream))
                 {
                     // The bitmap is read while the stream is still open. Quality is read only so
                     // that it can be logged.
-                    DecodedImage = (Bitmap)Image.FromStream(stream);
+                    DecodedImage = new Bitmap(image);
                 }
                 DecodedImage.SetResolution(96f, 96f); //set the image resolution to 96x96. The target is to set the image size to the actual drawer real height, width.
             }
