@@ -215,7 +215,12 @@ namespace ToolControlDevice.Hardware.CameraBoard
             }
                 
             // Drawer and closed state come from the first piece only.
-            return new DrawerImageData(fini, decodedImagePieces[0].Drawer, decodedImagePieces[0].IsClosedImage);
+            var result = new DrawerImageData(fini, decodedImagePieces[0].Drawer, decodedImagePieces[0].IsClosedImage);
+            foreach (var piece in decodedImagePieces)
+            {
+                piece.DecodedImage?.Dispose();
+            }
+            return result;
         }
     }
 }
