@@ -35,7 +35,7 @@ namespace ToolControlDevice.Hardware.CbiBoard
          {
             var words = response.Split(' ');
             // Door words other than Open or Closed raise no event.
-            if (words.Length == 4 && words[2] == "Latch" && int.TryParse(words[3], out var latchNo))
+            if (words.Length == 4 && words[2] == "Latch" && int.TryParse(words[3].TrimEnd('>'), out var latchNo))
             {
                if (words[1] == "Open")
                {
