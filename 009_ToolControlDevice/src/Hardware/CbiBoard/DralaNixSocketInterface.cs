@@ -103,16 +103,15 @@ namespace ToolControlDevice.Hardware.CbiBoard
                      }
 
                      MessageReceived?.Invoke(HardwareCommands.Reserved, payload);
-                     // The next message starts at this CR, not after it, so each message after the
-                     // first begins with the previous CR. Trim in the door parser removes it.
-                     startIndex = i;
+                     // The next message starts after this CR.
+                     startIndex = i + 1;
                   }
                }
-               if (startIndex != data.Length - 1)
+               if (startIndex < data.Length)
                {
                   int remainingLength = data.Length - startIndex;
-                  // A tail that is only the LF after the final CR is dropped. Any other tail,
-                  // including one that starts with the last CR, is held over.
+                  // A tail that is only the LF after the final CR is dropped. Any other tail
+                  // is held over.
                   if (remainingLength != 1 || data[data.Length - 1] != 0x0a)
                   {
                      if (mLeftOverBuffer != null)
