@@ -41,10 +41,10 @@ namespace ToolControlDevice.Hardware.Commands
             var rows = ConstrainDewarps(dewarpRows, DEWARP_SCALE_ROW, MAX_DEWARP_VALUE, MIN_DEWARP_VALUE);
 
             var dewarpPayload = new List<byte>(NUM_COLUMNS + NUM_ROWS);
-            // The values are already clamped to -128..127 once scaled, so casting to byte stores
+            // The values are already clamped to -128..127 once scaled, so casting through sbyte to byte stores
             // two's complement. For example, -0.5 becomes -2, stored as 0xFE.
-            dewarpPayload.AddRange(cols.Select(n => (byte)Math.Round(n*DEWARP_SCALE_COLUMN)));
-            dewarpPayload.AddRange(rows.Select(n => (byte)Math.Round(n*DEWARP_SCALE_ROW)));
+            dewarpPayload.AddRange(cols.Select(n => unchecked((byte)(sbyte)Math.Round(n*DEWARP_SCALE_COLUMN))));
+            dewarpPayload.AddRange(rows.Select(n => unchecked((byte)(sbyte)Math.Round(n*DEWARP_SCALE_ROW))));
             mPayload = dewarpPayload.ToArray();
         }
 
