@@ -236,13 +236,15 @@ namespace ToolControlDevice.Hardware.CommandsDralaNix
             if (response == "RBS OK")
             {
                 mAnyHasFault = false;
-                // In single mode, mResult is not set here and stays at its initial value.
+                // In single mode, this reply is final and marks the command successful.
+                if (!mQueryAllMode) mResult = CommandResults.Success;
                 return !mQueryAllMode;
             }
 
             if (response == "RBS FL")
             {
                 mAnyHasFault = true;
+                if (!mQueryAllMode) mResult = CommandResults.Success;
                 return !mQueryAllMode;
             }
 
