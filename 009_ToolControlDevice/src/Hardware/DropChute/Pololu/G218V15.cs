@@ -77,7 +77,7 @@ namespace ToolControlDevice.Hardware.DropChute.Pololu
                         // loop ends; a failing stop itself does not recurse.
                         if (speed != 0)
                         {
-                            Go(0, false);
+                            foreach (var s in mDevices) { try { s.resume(); s.setSpeed(0); } catch (Exception stopEx) { Log.Write(stopEx); } }
                             break;
                         }
                     }
