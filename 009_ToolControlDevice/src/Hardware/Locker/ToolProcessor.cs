@@ -24,7 +24,7 @@ namespace ToolControlDevice.Hardware.Locker
         {
             // Sorted list of read tags without duplicates
             var readTagsSortedAndUniqueList = readerResults.ReadTagInfoList
-                                      .OrderBy(ti => ti.EpcTag)
+                                      .OrderBy(ti => ti.EpcTag, System.StringComparer.Ordinal)
                                       .GroupBy(ti => ti.EpcTag)
                                       .Select(g => g.First().EpcTag).ToList();
 
@@ -44,7 +44,7 @@ namespace ToolControlDevice.Hardware.Locker
                 currentReadTag = readTagsSortedAndUniqueList[k];
                 // Equal means the tool is in the locker; previous tag smaller means that known
                 // tool was not read; read tag smaller means nothing known carries that tag.
-                var compRes = string.Compare(prevTag.Tag, currentReadTag);
+                var compRes = string.CompareOrdinal(prevTag.Tag, currentReadTag);
                 if (compRes == 0)
                 {
                     // A tool that was issued and is now seen again has come back; a tool already
