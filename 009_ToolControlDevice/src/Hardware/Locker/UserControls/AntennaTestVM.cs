@@ -204,7 +204,7 @@ namespace ToolControlDevice.Hardware.Locker.UserControls
                 ShowRfidScanEditText(GUIStrings.OutOfRange);
                 return;
             }
-            mCurrentRfidReadSettings += increment;
+            CurrentRfidReadSettings += increment;
             ShowRfidScanEditText($"{GUIStrings.Increase} {mCurrentRfidReadSettings / 1000} sec");
         }
 
@@ -217,7 +217,7 @@ namespace ToolControlDevice.Hardware.Locker.UserControls
                 ShowRfidScanEditText(GUIStrings.OutOfRange);
                 return;
             }
-            mCurrentRfidReadSettings -= decrement;
+            CurrentRfidReadSettings -= decrement;
             ShowRfidScanEditText($"{GUIStrings.Decrease} : {mCurrentRfidReadSettings / 1000} sec");
         }
 
