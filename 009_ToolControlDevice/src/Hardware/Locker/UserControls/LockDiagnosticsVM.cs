@@ -153,7 +153,7 @@ namespace ToolControlDevice.Hardware.Locker.UserControls
         private void SendUnlockCommandExecute()
         {
             ProcessActive = true;
-            if(mHal.DoorStatusInterface != null)
+            if(mHal?.DoorStatusInterface != null)
             {
                 mHal.DoorStatusInterface.UnlockDoor(OnDoorUnlockCommandResponse);
             }
