@@ -970,6 +970,16 @@ namespace ToolControlDevice.Hardware.LockerHub.Diagnostics
                     OnAutoPollCheck();
                 }
             }
+            else if (!mLastReportedLatchNumbersIsConfirmed)
+            {
+                lock (mAutoPollEnableLock)
+                {
+                    // allow the next autopoll iteration to retry the discover
+                    mAutoPollWaitingForComplete = false;
+
+                    new OneShotTimer(OnAutoPollCheck, 2000).Start();
+                }
+            }
 
             // This always completes the command, even for a discover that came from auto-poll and
             // never set CommandActive.
