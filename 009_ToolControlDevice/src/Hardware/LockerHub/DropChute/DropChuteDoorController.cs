@@ -89,7 +89,7 @@ namespace ToolControlDevice.Hardware.LockerHub.DropChute
 					// can claim the hardware.
 					if (deviceCnt == 0)
 					{
-						exceptions.AppendLine($"Failed to detect {controller.GetType()}");
+						exceptions.AppendLine($"Failed to detect {controller?.GetType()}");
 					}
 					else
 					{
@@ -189,13 +189,14 @@ namespace ToolControlDevice.Hardware.LockerHub.DropChute
 					                                                            }
 					                                                            catch (ToolControlException e)
 					                                                            {
-						                                                            // Failures call the caller's callback directly, but
-						                                                            // mFinishedCallback stays set, so later commands get
-						                                                            // ResourceBusy.
+						                                                            // Failures call the caller's callback directly and
+						                                                            // clear mFinishedCallback so later commands can run.
+						                                                            mFinishedCallback = null;
 						                                                            finishedCallback?.Invoke(e.Condition);
 					                                                            }
 					                                                            catch (Exception e)
 					                                                            {
+						                                                            mFinishedCallback = null;
 						                                                            Log.Write(e);
 						                                                            finishedCallback?.Invoke(new ConditionInfo(ConditionCodes.MiscError,
 						                                                                                                       ConditionLocations
