@@ -55,9 +55,9 @@ namespace ToolControlDevice.Hardware.LockerHub.FxLocker
                     {
                         leftRect.X = startLeftingAt;
                         // The selected item takes the gap left between both sides, e.g. panel 500,
-                        // left items 120, right items 180 gives width 200; this can go negative if
+                        // left items 120, right items 180 gives width 200; this is clamped at zero if
                         // the items overflow.
-                        leftRect.Width = startRightingFrom - startLeftingAt;
+                        leftRect.Width = Math.Max(0, startRightingFrom - startLeftingAt);
                         lbi.Arrange(leftRect);
                         break;
                     }
