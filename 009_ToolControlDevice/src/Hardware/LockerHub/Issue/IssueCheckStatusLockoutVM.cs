@@ -63,6 +63,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Issue
                     }
                     lockedOutDescriptions += kitDescriptions;
                 }
+                lockedOutTools.AddRange(kitsWithLockoutChildren);
 
                 // Permission 900 decides whether the operator may issue locked-out tools anyway or
                 // can only remove them.
