@@ -38,6 +38,8 @@ namespace ToolControlDevice.Hardware.LockerHub.Issue
         /// read as finished.
         /// </summary>
         private bool mOpenDoorsCompleted;
+        // Set once a tool fault has been recorded, so the current update stops before the success path.
+        private bool mDoorConditionRecorded;
 
         /// <summary>
         /// Sets up the issue state manager.
@@ -85,6 +87,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Issue
 
             // Open the door(s) and track removals.
             mOpenDoorsCompleted = false;
+            mDoorConditionRecorded = false;
 
             // The doors are opened only after every target LED is set to fast-blinking amber, in
             // the SetLeds completion callback.
@@ -98,6 +101,10 @@ namespace ToolControlDevice.Hardware.LockerHub.Issue
                     // sets mDoorOpenFailureReported in time for the completion check in this same
                     // update.
                     HandleUserReportedDoorCondition(update.UserReportedError, doorHighlighter, callback);
+                    if (mDoorConditionRecorded)
+                    {
+                        return false;
+                    }
                     bool changed = false;
 
                     if (update.OpenDoors != null)
@@ -232,6 +239,10 @@ namespace ToolControlDevice.Hardware.LockerHub.Issue
                     // the doors are seen open again.
                     ReportUnscannableTag(true);
                     mOpenDoorsCompleted = false;
+                    lock (mDoorsReportedOpenLock)
+                    {
+                        mDoorsReportedOpenAtLeastOnce.Clear();
+                    }
                     displayVM.UpdateUserInstructions(GUIStrings.ReturnToolAndCloseDoor);
                     HandleUserReportedDoorCondition(FxDoorOperationCancelReasons.DuplicateConditionCorrected, displayVM, finishCallback);
                     break;
@@ -251,6 +262,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Issue
                 if (!mWaitingForTagScan)
                 {
                     mDoorCondition = condition;
+                    mDoorConditionRecorded = true;
                     // The monitor is cancelled before the overlay so that no further updates can
                     // reach the success path. The callback runs only after the operator dismisses
                     // the message.
