@@ -967,6 +967,7 @@ namespace ToolControlDevice.Hardware.LockerHub
                     break;
 
                 default:
+                    SendCommandFinished(provider);
                     break;
             }
 
