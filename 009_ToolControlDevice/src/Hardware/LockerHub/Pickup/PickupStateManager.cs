@@ -164,7 +164,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Pickup
                             break;
                     }
 
-                    NextTask(new ConditionInfo(nextCondition, ConditionLocations.WaitingForPickupToolsTagScan), true);
+                    NextTask(nextCondition == ConditionCodes.InvalidCondition ? null : new ConditionInfo(nextCondition, ConditionLocations.WaitingForPickupToolsTagScan), true);
                 })
             .Start();
         }
