@@ -595,9 +595,9 @@ namespace ToolControlDevice.Hardware.LockerHub.Return
         {
             try
             {
-                if (mCurrentReturnSelection != null)
+                if (mCurrentReturnSelection != null || mReturnSelectionQueue?.Count > 0)
                 {
-                    // The queue is checked only when the current tool was returned. After a
+                    // The queue is checked whether or not the current tool was returned. After a
                     // cancel, the loop still continues with the queue if the cancel cleared the
                     // current selection.
                     if (mReturnSelectionQueue?.Count > 0)
