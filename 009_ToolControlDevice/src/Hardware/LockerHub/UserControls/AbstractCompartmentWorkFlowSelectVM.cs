@@ -670,15 +670,15 @@ namespace ToolControlDevice.Hardware.LockerHub.UserControls
                         employees,
                         obj =>
                         {
-                            // The chosen employee's drop-off is started directly, not through
-                            // LaunchWorkFlow, so the workflow flag is not set for it.
+                            // The chosen employee's drop-off is started through
+                            // LaunchWorkFlow, which sets the workflow flag for it.
                             if (obj != null && obj.Count > 0)
                             {
                                 var employee = (WcfEmployee)obj.First();
                                 Log.Write($@"User selected {employee.Id}/{employee.DisplayName}");
-                                new DropOffStateManager(TheDeviceInfo, mCache,
+                                LaunchWorkFlow(() => new DropOffStateManager(TheDeviceInfo, mCache,
                                     mCurrentLoggedInInfo, employee)
-                                    .Start();
+                                    .Start());
                             }
                             else
                             {
@@ -948,7 +948,7 @@ namespace ToolControlDevice.Hardware.LockerHub.UserControls
 
         private void VerifyToolsCommandExecute()
         {
-            LaunchWorkFlow(() => new VerificationStateManager(TheDeviceInfo).Start());
+            LaunchWorkFlow(() => GetVerificationStateManager(TheDeviceInfo).Start());
         }
 
         private bool AuditCommandCanExecute()
