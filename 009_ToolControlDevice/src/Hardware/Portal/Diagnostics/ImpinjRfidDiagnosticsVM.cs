@@ -238,6 +238,7 @@ namespace ToolControlDevice.Hardware.Portal.Diagnostics
             // Applying a mode replaces the reader's configuration. This change is never saved to
             // the database, so Cancel restores the stored configuration.
             mTagReader.SetConfiguration(ImpinjReaderSettingsSerializer.SerializeToString(mCurrentImpinjSettingsExtendedTest));
+            AntennaSettingsIsChanged = true;
             return modeName;
         }
 
