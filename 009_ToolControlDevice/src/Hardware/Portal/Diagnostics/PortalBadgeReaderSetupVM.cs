@@ -289,10 +289,9 @@ namespace ToolControlDevice.Hardware.Portal.Diagnostics
                             // expected by the software so that the scanner is correctly identified.
                             if (mDeviceInfo.LogInListenerManager.ListenerList.FirstOrDefault(i => i is RFIDeasBadgeScanner) is RFIDeasBadgeScanner rFIDeasBadgeScanner && rFIDeasBadgeScanner.ConnectedDeviceIds.Contains(scan.SourceId))
                             {
-                                // When no other id is connected, FirstOrDefault gives 0, not -1.
-                                // The -1 test below therefore does not catch the single-reader
-                                // case.
-                                var secondarySensorDeviceId = rFIDeasBadgeScanner.ConnectedDeviceIds.FirstOrDefault(did => did != scan.SourceId);
+                                // When no other id is connected, the result is -1, which the
+                                // test below catches as the single-reader case.
+                                var secondarySensorDeviceId = rFIDeasBadgeScanner.ConnectedDeviceIds.Where(did => did != scan.SourceId).DefaultIfEmpty(-1).FirstOrDefault();
                                 
                                 // Check if there is actually a valid secondarySensorDeviceId
                                 // In skimmer mode "device is configured as a Master Reader and in Database Synchronization mode for Slave Card Removal Skimming",
