@@ -304,9 +304,9 @@ namespace ToolControlDevice.Hardware.Portal.UserControls
             NotSelectedCollection.AddRange(toolsNotIssued, false);
             SelectedCollection.AddRange(toolsIssuedToEmployee, false);
 
-            // The empty flags are set from this scan's batch alone, not from the full collections.
-            NotSelectedIsEmpty = toolsNotIssued.Count == 0;
-            SelectedIsEmpty = toolsIssuedToEmployee.Count == 0;
+            // The empty flags are set from the full collections, not from this scan's batch alone.
+            NotSelectedIsEmpty = NotSelectedCollection.Count == 0;
+            SelectedIsEmpty = SelectedCollection.Count == 0;
             OtherEditsCollection.ClearAndAddRange(existingOtherEditsList);
 
             OtherEditsIsEmpty = existingOtherEditsList.Count == 0;
