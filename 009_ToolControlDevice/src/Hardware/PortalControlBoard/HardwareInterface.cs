@@ -114,14 +114,15 @@ namespace ToolControlDevice.Hardware.PortalControlBoard
                     // A new SOH restarts the packet and checksum even mid-packet, discarding any
                     // partial packet before it.
                     runningCrc = data;
+                    packetLen = 1;
                     continue;
                 }
                 if (data == EOT)
                 {
                     if (inPacket)
                     {
-                        // packetLen counts bytes from SOH through EOT inclusive, since it was
-                        // reset to zero before the SOH and then incremented for it.
+                        // packetLen counts bytes from SOH through EOT inclusive, since it is
+                        // set to one at the SOH.
                         int rawDataLength = packetLen;
                         byte[] rawData = new byte[rawDataLength];
                         if (rawDataLength > 0)
@@ -164,7 +165,7 @@ namespace ToolControlDevice.Hardware.PortalControlBoard
                     // The read index moves past every EOT, so each complete or discarded packet is
                     // consumed once.
                     mGetIndex = position + 1 & CBUFF_INDEX_MASK;
-                    mBufferedBytes = mPutIndex - 1 - mGetIndex & CBUFF_INDEX_MASK;
+                    mBufferedBytes = mPutIndex - mGetIndex & CBUFF_INDEX_MASK;
                     continue;
                 }
 
@@ -177,7 +178,7 @@ namespace ToolControlDevice.Hardware.PortalControlBoard
                 // Bytes outside a packet are dropped by advancing the read index past them.
                 packetLen = 0;
                 mGetIndex = position + 1 & CBUFF_INDEX_MASK;
-                mBufferedBytes = mPutIndex - 1 - mGetIndex & CBUFF_INDEX_MASK;
+                mBufferedBytes = mPutIndex - mGetIndex & CBUFF_INDEX_MASK;
                 continue;
             }
         }
