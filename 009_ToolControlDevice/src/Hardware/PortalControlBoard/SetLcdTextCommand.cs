@@ -30,7 +30,9 @@ namespace ToolControlDevice.Hardware.PortalControlBoard
             
             //Send a maximum of 40 characters. More than this and the board will not send a response!
             int firstMsgLength = msgLength > 40 ? 40 : msgLength;
-            int secondMsgLength = msgLength - firstMsgLength;
+            // The second message is held to 40 as well; the control bytes take places in the
+            // 80-place LCD buffer, so text beyond it is not sent.
+            int secondMsgLength = Math.Min(msgLength - firstMsgLength, 40);
             
             //Prepend command characters
             //Note that these will count as one of the LCD buffer characters
