@@ -205,7 +205,7 @@ namespace ToolControlDevice.Hardware.RfidReaders.ImpinjRfidReader
                         // detached in finally so repeated reads do not stack handlers.
                         mReader.TagsReported += TagsReported;
                         mReader.Start();
-                        // The timer stops the reader after the scan window; with Individual report
+                        // The timer stops the reader after the scan window; with BatchAfterStop report
                         // mode the report is expected at stop, which sets the event.
                         new OneShotTimer(timer => 
                         {
@@ -303,7 +303,7 @@ namespace ToolControlDevice.Hardware.RfidReaders.ImpinjRfidReader
         /// </summary>
         private void ApplyReaderReportModeValues(Settings readerSettings)
         {
-            readerSettings.Report.Mode = ReportMode.Individual; // We require this level of reporting
+            readerSettings.Report.Mode = ReportMode.BatchAfterStop; // We require this level of reporting
             readerSettings.Report.IncludeAntennaPortNumber = true; // we require this level of reporting
             readerSettings.Report.IncludePeakRssi = true; // we require this level of reporting
             readerSettings.Report.IncludeSeenCount = true; // we require this level of reporting
