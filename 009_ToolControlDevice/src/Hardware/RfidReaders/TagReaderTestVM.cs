@@ -371,9 +371,10 @@ namespace ToolControlDevice.Hardware.RfidReaders
             RfidReadSet rfidReadSet = this.mTagReader.ReadTags(this.ScanTimeSecs * 1000);
             this.IsScanning = false;
             Log.Write(string.Format("Read {0} tags from scan {1}", (object)rfidReadSet?.ReadTagInfoList.Count<RfidTagReadInfo>(), (object)this.ScanNumber));
-            foreach (RfidTagReadInfo readTagInfo in rfidReadSet.ReadTagInfoList)
-                this.mStreamWriter.WriteLine(string.Format("{0}, {1}, {2}, {3}, {4}, {5}", (object)this.ScanNumber, (object)ExportToCsvHelper.FormatStringForCsv(this.CurrentModeString), (object)ExportToCsvHelper.FormatStringForCsv(readTagInfo.EpcTag), (object)readTagInfo.Antenna, (object)readTagInfo.ReadCount, (object)readTagInfo.Rssi));
-            this.LastScanResults = rfidReadSet.LogInfoShortDisplay();
+            if (rfidReadSet != null)
+                foreach (RfidTagReadInfo readTagInfo in rfidReadSet.ReadTagInfoList)
+                    this.mStreamWriter.WriteLine(string.Format("{0}, {1}, {2}, {3}, {4}, {5}", (object)this.ScanNumber, (object)ExportToCsvHelper.FormatStringForCsv(this.CurrentModeString), (object)ExportToCsvHelper.FormatStringForCsv(readTagInfo.EpcTag), (object)readTagInfo.Antenna, (object)readTagInfo.ReadCount, (object)readTagInfo.Rssi));
+            this.LastScanResults = rfidReadSet?.LogInfoShortDisplay();
             updateInfoRequested = this.UpdateInfoRequested;
             if (updateInfoRequested != null)
                 updateInfoRequested();
