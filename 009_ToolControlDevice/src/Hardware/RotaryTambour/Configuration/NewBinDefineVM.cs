@@ -51,8 +51,8 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Configuration
             if (selectedFreeSpaceBinForAdd.BinType != RotaryTambourBinTypes.FreeSpace)
                 throw new ToolControlException(new ConditionInfo(ConditionCodes.SystemProgrammerError, ConditionLocations.NewBinDefineVM, "selected bin should be type of free space"));
 
-            // The tower and door monitor are set only for rotary tambour hardware, yet the door
-            // events are subscribed further down regardless.
+            // The tower and door monitor are set only for rotary tambour hardware, so the door
+            // events are subscribed further down only when a monitor is present.
             if (deviceInfo.HardwareLayer?.HardwareInterface is RotaryTambourHardware hardware)
             {
                 mTowerInterface = hardware.HardwareLayer.RotaryTambourTowers[selectedFreeSpaceBinForAdd.DeviceIndex];
@@ -137,10 +137,13 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Configuration
             Legend = mLegendManager.Legend;
 
             SelectedColumnDisplay = new ColumnDisplay(currentColumn.StackAddress, currentColumn.ColumnAddress, currentColumn.DeviceIndex, allBinDisplays);
-            mDoorOpenAndCloseMonitor.DoorStateChangedEvent += OnDoorStateChanged;
-            mDoorOpenAndCloseMonitor.HardwareErrorEvent += OnDoorMonitorHardwareError;
-            // If the door state is unknown, it is treated as closed.
-            DoorIsClosed = !mDoorOpenAndCloseMonitor.DoorIsOpen.GetValueOrDefault();
+            if (mDoorOpenAndCloseMonitor != null)
+            {
+                mDoorOpenAndCloseMonitor.DoorStateChangedEvent += OnDoorStateChanged;
+                mDoorOpenAndCloseMonitor.HardwareErrorEvent += OnDoorMonitorHardwareError;
+                // If the door state is unknown, it is treated as closed.
+                DoorIsClosed = !mDoorOpenAndCloseMonitor.DoorIsOpen.GetValueOrDefault();
+            }
 
             UpdateLedLights();
 
