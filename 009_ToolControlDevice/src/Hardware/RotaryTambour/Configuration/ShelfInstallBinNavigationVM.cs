@@ -152,14 +152,13 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Configuration
 
     private void AutoAdvanceToNextNonEmptyColumn()
     {
-      // Starts by stepping one column past the current one, then keeps going while the landed
-      // column has no installed shelves. It stops at the last column even if that column is empty.
-      // For example, with five columns, index 1 and columns 2 and 3 empty, it stops at 4.
-      for (bool flag = true; flag && this.mSelectedColumnDisplayIndex < this.ColumnDisplays.Count - 1; flag = this.ColumnDisplays[this.mSelectedColumnDisplayIndex].GetLedAddressesForInstalledShelves().Count == 0)
+      // Moves forward while the following column has no installed shelves, stopping one column
+      // before the next non-empty column, or at the last column when no later column has shelves.
+      // For example, with five columns, index 1 and columns 2 and 3 empty, it stops at 3.
+      while (this.mSelectedColumnDisplayIndex < this.ColumnDisplays.Count - 1 && this.ColumnDisplays[this.mSelectedColumnDisplayIndex + 1].GetLedAddressesForInstalledShelves().Count == 0)
         ++this.mSelectedColumnDisplayIndex;
-      // The index has already been moved forward, so the NextColumnCommand here steps once more
-      // from the column found above. If the loop reached the last column, the Finished message is
-      // shown instead.
+      // The NextColumnCommand here then steps onto the non-empty column found above. If the loop
+      // reached the last column, the Finished message is shown instead.
       this.ExecuteAutoAdvanceToNextColumn();
     }
 
