@@ -76,7 +76,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour
                     mGetIndex = getIndex + 1 & ReadBufferSize - 1;
                     // Buffered count after consuming the packet, kept in range 0 to 511 by the
                     // mask.
-                    mBufferedBytes = mPutIndex - 1 - mGetIndex & ReadBufferSize - 1;
+                    mBufferedBytes = mPutIndex - mGetIndex & ReadBufferSize - 1;
                 }
 
                 getIndex = getIndex + 1 & ReadBufferSize - 1;
