@@ -42,6 +42,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Audit
         private bool mMarkDrawers = true;
 
         private Throttler mToolUpdaterThrottler;
+        private readonly List<int> mUpdatedToolIds = new List<int>();
         private bool mFirstTimeAudit = true;
 
         public ToolboxAuditManager(
@@ -126,15 +127,22 @@ namespace ToolControlDevice.Hardware.Toolbox.Audit
             // Debounce calls.
             if (mToolUpdaterThrottler == null)
             {
-                // The throttler is built only once, so its action always uses the updatedTools
-                // list from the first call; the ids of later calls are not read.
+                // The throttler is built only once, so its action reads the tool ids gathered
+                // from every call since it last ran.
                 mToolUpdaterThrottler = new Throttler(() =>
                 {
+                    List<int> toolIds;
+                    lock (mUpdatedToolIds)
+                    {
+                        toolIds = mUpdatedToolIds.ToList();
+                        mUpdatedToolIds.Clear();
+                    }
+
                     using (var conn = DalFactory.GetDbConnection(mDeviceInfo.DbConnectionString))
                     {
                         conn.Open();
                         var pocketGetter = new WcfPocketGetter(conn);
-                        foreach (var toolId in updatedTools)
+                        foreach (var toolId in toolIds)
                         {
                             if (pocketGetter.GetByToolId(toolId) is { } pocket)
                             {
@@ -157,6 +165,11 @@ namespace ToolControlDevice.Hardware.Toolbox.Audit
                         }
                     }
                 }, 500);
+            }
+
+            lock (mUpdatedToolIds)
+            {
+                mUpdatedToolIds.AddRange(updatedTools);
             }
 
             mToolUpdaterThrottler.RequestAction();
