@@ -493,6 +493,11 @@ namespace ToolControlDevice.Hardware.Toolbox.Audit
         /// </summary>
         protected void CancelCommandExecute()
         {
+            lock (mDrawerAuditStatusLockObject)
+            {
+                mCurrentConfirmation?.Close();
+                mCurrentConfirmation = null;
+            }
             // Cancel goes through the same finish path, so a cancel after completion only logs and
             // saves nothing.
             AuditFinished(false);
