@@ -280,19 +280,18 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
             if (mLogStartingInfo)
             {
                 // Entries are inserted at position 0 in reverse order, so they end up in camera
-                // order ahead of the log text already present. Every entry must be non-null, or
-                // this throws.
-                foreach (CalibrationStripDewarpCorrected dewarpData in mStartingDewarpCorrected.Reverse())
+                // order ahead of the log text already present. Null entries are skipped.
+                foreach (CalibrationStripDewarpCorrected dewarpData in mStartingDewarpCorrected.Where(d => d != null).Reverse())
                 {
                     mLogInfo.Insert(0, dewarpData.LogInfo().PrependAllLines("\t"));
                     mLogInfo.Insert(0, $"Starting Dewarp {dewarpData.CameraId}:" + Environment.NewLine);
                 }
-                mLogInfo.Insert(0, CameraCalibrationData.LogInfo(mStartingCameraCalibrationData).PrependAllLines("\t") + Environment.NewLine);
+                mLogInfo.Insert(0, CameraCalibrationData.LogInfo(mStartingCameraCalibrationData.Where(d => d != null)).PrependAllLines("\t") + Environment.NewLine);
                 mLogInfo.Insert(0, "Starting Calibration Data:" + Environment.NewLine);
             }
             mLogInfo.AppendLine("Final Calibration Data:");
-            mLogInfo.AppendLine(CameraCalibrationData.LogInfo(mFinalCameraCalibrationData).PrependAllLines("\t"));
-            foreach (CalibrationStripDewarpCorrected dewarpData in mFinalDewarpCorrected)
+            mLogInfo.AppendLine(CameraCalibrationData.LogInfo(mFinalCameraCalibrationData.Where(d => d != null)).PrependAllLines("\t"));
+            foreach (CalibrationStripDewarpCorrected dewarpData in mFinalDewarpCorrected.Where(d => d != null))
             {
                 mLogInfo.AppendLine($"Final Dewarp {dewarpData.CameraId}:");
                 mLogInfo.Append(dewarpData.LogInfo().PrependAllLines("\t"));
