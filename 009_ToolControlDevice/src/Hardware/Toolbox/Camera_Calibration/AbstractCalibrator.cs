@@ -178,6 +178,10 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
           {
             mActions.Dequeue()();
           }
+          else if (mErrorCondition == null)
+          {
+            mCallback?.Invoke(null);
+          }
         },
         () =>
         {
