@@ -176,7 +176,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
                 var column = MiddleCenter % mHorizontalResolution;
                 // Row 0 and column 0 are marked Invalid because their upper or left neighbours
                 // would fall outside the image.
-                if (0 == row || 0 == column || row == mVerticalResolution || column == mHorizontalResolution)
+                if (0 == row || 0 == column || row == mVerticalResolution || column == mHorizontalResolution - 1)
                 {
                     return PixelColor.Invalid;
                 }
