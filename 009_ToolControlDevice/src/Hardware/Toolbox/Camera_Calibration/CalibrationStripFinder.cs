@@ -153,9 +153,9 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
                 // missing, so the run is ended and restarted at the current column.
                 if (columnCandidates[k].First().Center.X - columnCandidates[k - 1].First().Center.X > expectedFidSpacing * 1.5)
                 {
-                    // k - 1 - giveUpAtIndex counts the columns of the run before the current one;
+                    // k - giveUpAtIndex counts the columns of the run before the current one;
                     // a run only replaces a strictly longer saved one.
-                    if (k - 1 - giveUpAtIndex > longestSegment.Count)
+                    if (k - giveUpAtIndex > longestSegment.Count)
                     {
                         longestSegment = currentSegment.Take(currentSegment.Count - 1).ToList();
                     }
@@ -164,21 +164,21 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
                 }
                 else if (!IsInPattern(currentSegment))
                 {
-                    if (k - 1 - giveUpAtIndex > longestSegment.Count)
+                    if (k - giveUpAtIndex > longestSegment.Count)
                     {
                         longestSegment = currentSegment.Take(currentSegment.Count - 1).ToList();
                     }
                     // Drops columns from the front until the remainder appears in the pattern
                     // again; giveUpAtIndex moves with each dropped column to keep the length count
                     // correct.
-                    for (int i = 1; i < currentSegment.Count; ++i)
+                    for (int i = currentSegment.Count; i > 1; --i)
                     {
                         giveUpAtIndex++;
                         currentSegment.RemoveAt(0);
                         if (IsInPattern(currentSegment)) { break; }
                     }
                 }
-                else if (k == columnCandidates.Count - 1 && k - giveUpAtIndex > longestSegment.Count)
+                else if (k == columnCandidates.Count - 1 && k - giveUpAtIndex + 1 > longestSegment.Count)
                 {
                     //This is the last one
                     longestSegment = currentSegment.ToList();
