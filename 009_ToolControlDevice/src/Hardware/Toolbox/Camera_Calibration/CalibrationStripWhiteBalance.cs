@@ -129,15 +129,15 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
                 double maxLightness = adjustedGreenSource / (1.0 + sideBySideFactor);
                 double minLightness = (adjustedGreenSource - sideBySideFactor) / (1.0 - sideBySideFactor);
 
-                goalLightness = Math.Min(maxLightness, minLightness);
+                goalLightness = Math.Max(maxLightness, minLightness);
             }
             else
             {//Blue is the working color
                 double adjustedBlueSource = target.Blue * maxSensitivity / gains.Blue;
                 double maxLightness = adjustedBlueSource / (1.0 + TARGET_SAT);
                 double minLightness = (adjustedBlueSource - TARGET_SAT) / (1.0 - TARGET_SAT);
-                // Unlike the red and green branches, this branch takes the larger of the two
-                // limits.
+                // Unlike the red branch and like the green branch, this branch takes the larger
+                // of the two limits.
                 goalLightness = Math.Max(maxLightness, minLightness);
             }
 
