@@ -414,6 +414,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration.ColorTagConfig
             {
                 //We have invalid contents
                 CanCancel = true;
+                resetEvent.Set();
                 throw new ToolControlValidationException(ConditionLocations.ValidationErrorForColorIdConfig, errors);
             }
             // Reached only when validation passed. The validation branch throws first.
