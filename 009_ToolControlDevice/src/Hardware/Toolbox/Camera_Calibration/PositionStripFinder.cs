@@ -193,9 +193,9 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
                 // Current segment is broken by rows with no fids between; create a new segment from i
                 if (rowCandidates[i].First().Center.Y - rowCandidates[i - 1].First().Center.Y > mExpectedFidSpacing * 1.5)
                 {
-                    // i - 1 - segmentStart is the length of the finished segment minus one, so a
-                    // segment replaces the kept one only when at least one row longer.
-                    if (i - 1 - segmentStart > longestSegment.Count)
+                    // i - segmentStart is the length of the finished segment, so a segment
+                    // replaces the kept one only when at least one row longer.
+                    if (i - segmentStart > longestSegment.Count)
                         longestSegment = currentSegment.Take(currentSegment.Count - 1).ToList();
                     segmentStart = i;
                     currentSegment = new List<PositionStripRow> { currentSegment.Last() };
@@ -203,7 +203,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
                 // Current segment is broken by an incorrect pattern; create a new segment after i
                 else if (!IsInPatternFrontHalf(currentSegment))
                 {
-                    if (i - 1 - segmentStart > longestSegment.Count)
+                    if (i - segmentStart > longestSegment.Count)
                         longestSegment = currentSegment.Take(currentSegment.Count - 1).ToList();
                     // Rows are dropped from the front until the rest matches again. The loop can
                     // leave a single row, which always matches.
@@ -214,7 +214,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
                         if (IsInPatternFrontHalf(currentSegment)) break;
                     }
                 }
-                else if (i == rowCandidates.Count - 1 && i - segmentStart > longestSegment.Count)
+                else if (i == rowCandidates.Count - 1 && i + 1 - segmentStart > longestSegment.Count)
                         longestSegment = currentSegment;
             }
             return longestSegment;
