@@ -87,9 +87,10 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
             {
                 DrawerNumber = drawerNumber
             };
-            // result starts true and only the checks below can clear it. When a foam file is
-            // missing, no check runs, so result stays true; IsValidForImport can then be true even
-            // though nothing was validated, and the status still reports the missing file.
+            // result starts true and only the checks below can clear it. When only one foam file
+            // is missing, result is cleared. When both are missing, no check runs, so result stays
+            // true; IsValidForImport can then be true even though nothing was validated, and the
+            // status still reports the missing files.
             bool result = true;
             string importStatus = string.Empty;
             try
@@ -104,6 +105,7 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
                     {
                         importStatus = GUIStrings.ItemNotFound + " - " + GUIStrings.FoamFile + " (unaligned)";
                         Log.Write("No unaligned foam file.  Not attempting drawer import");
+                        result = false;
                     }
 
                     // When both files are missing this branch is not reached; when only one is
@@ -112,6 +114,7 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
                     {
                         importStatus = GUIStrings.ItemNotFound + " - " + GUIStrings.FoamFile + " (aligned)";
                         Log.Write("No aligned foam file.  Not attempting drawer import");
+                        result = false;
                     }
                 }
                 else
