@@ -167,7 +167,11 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
                 // Swaps pockets. The candidate that held this pocket takes the picked tool's
                 // previous pocket id, so within a group no two candidates end up claiming the same
                 // pocket.
-                GetCurrentGroupCandidates().FirstOrDefault(tc => tc.NewPocketId == pocket.ID).NewPocketId = tool.NewPocketId;
+                var holder = GetCurrentGroupCandidates().FirstOrDefault(tc => tc.NewPocketId == pocket.ID);
+                if (holder != null)
+                {
+                    holder.NewPocketId = tool.NewPocketId;
+                }
                 tool.NewPocketId = pocket.ID;
             }
 
