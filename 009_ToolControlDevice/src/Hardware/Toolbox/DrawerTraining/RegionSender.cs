@@ -22,6 +22,8 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
 
 		private ConditionInfo mFirstErrorResponse;
 
+		private bool mResultReported;
+
 		public int PercentComplete
 		{
 			get
@@ -119,16 +121,17 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
 					}
 				}
 
-				if (mCameraRegionSenders.All(crs => crs.IsFinished))
+				if (!mResultReported && mCameraRegionSenders.All(crs => crs.IsFinished))
 				{
+					mResultReported = true;
 					failedOrDone = true;
 				}
 			}
 
 			if (failedOrDone)
 			{
-				// The callback is invoked outside the lock. It can run more than once if several
-				// senders finish after all are already finished.
+				// The callback is invoked outside the lock. It runs only once, for the first call
+				// that sees every sender finished.
 				mCallback?.Invoke(mFirstErrorResponse ?? new ConditionInfo(ConditionCodes.Success, ConditionLocations.REGION_SENDER));
 			}
 		}
