@@ -36,6 +36,7 @@ namespace ToolControlDevice.Hardware.Toolbox
         private readonly WcfDeviceParameters mDeviceParameters;
         private readonly WcfConfig mDeviceConfig;
         private Queue<Func<IHardwareInitializer>> mInitializerQueue;
+        private ConditionInfo mFirstStepFailure;
 
         public Initializer(IToolboxHAL buildTarget, WcfDeviceParameters deviceParameters, WcfConfig deviceConfig)
         {
@@ -88,6 +89,7 @@ namespace ToolControlDevice.Hardware.Toolbox
             AdditionalConditions.AddRange(initializer.AdditionalConditions);
 
             mInitializerQueue = new Queue<Func<IHardwareInitializer>>();
+            mFirstStepFailure = null;
             if (result.Condition == ConditionCodes.FailedHardwareBoardCompatiblity)
             {
                 //Don't build PI hardware, build legacy hardware.
@@ -125,14 +127,19 @@ namespace ToolControlDevice.Hardware.Toolbox
             if(currentInitializer != null)
             {
                 currentInitializer.StatusUpdated -= OnInitializerStatusUpdated;
+                if (mFirstStepFailure == null && result != null && result.Condition != ConditionCodes.Success)
+                {
+                    mFirstStepFailure = result;
+                }
             }
             Log.Write(result);
 
             // The camera post-processing runs only when the last step was a CameraInitializer. Any
-            // other final step reports its result as is.
+            // other final step reports its result. An earlier failed step's result takes precedence.
             if (mInitializerQueue.Count == 0)
             {
                 CameraInitializer finalInitializer = currentInitializer as CameraInitializer;
+                result = mFirstStepFailure ?? result;
                 if (result != null && finalInitializer != null)
                 {
                     OnCameraInitializationResult(result, finalInitializer);
