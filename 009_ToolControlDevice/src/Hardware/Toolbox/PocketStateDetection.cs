@@ -132,8 +132,8 @@ namespace ToolControlDevice.Hardware.Toolbox
             LogPocketScoreSummary(pocketScore);
 
             // A Wrong result where no camera saw more than one region, while some camera index has
-            // several stored regions, is downgraded to NoData. The loop compares 0-based i against
-            // CameraNumber, which is 1-based elsewhere.
+            // several stored regions, is downgraded to NoData. The loop maps 0-based i to the
+            // 1-based CameraNumber.
             if (overallState == DetectedState.Wrong && !pocketScore.FatalError)
             {
                 var anyMultiViews = pocketScore.ViewedRegions.Any(r => r > 1);
@@ -142,7 +142,7 @@ namespace ToolControlDevice.Hardware.Toolbox
                     bool foundMultiViewTag = false;
                     for (int i = 0; i < pocketScore.ViewedRegions.Length; i++)
                     {
-                        var matchingRegions = savedPocketSignature.Regions.Count(r => r.CameraNumber == i);
+                        var matchingRegions = savedPocketSignature.Regions.Count(r => r.CameraNumber == i + 1);
                         if (matchingRegions > 1)
                         {
                             foundMultiViewTag = true;
