@@ -105,7 +105,7 @@ public class HardwareInterface : AbstractSerialPortHardware<HardwareCommands>, I
         // The read index moves past the terminator only after the packet has been broadcast.
         mGetIndex = currentIndex + 1;
         mGetIndex &= (CIRCULAR_BUFFER_SIZE - 1);
-        mBufferedBytes = mPutIndex - 1 - mGetIndex;
+        mBufferedBytes = mPutIndex - mGetIndex;
         mBufferedBytes &= (CIRCULAR_BUFFER_SIZE - 1);
       }
 
