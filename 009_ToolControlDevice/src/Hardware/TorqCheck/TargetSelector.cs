@@ -39,8 +39,10 @@ namespace ToolControlDevice.Hardware.TorqCheck {
 
                 // If the desired number lies strictly between the last and current readings, it
                 // was skipped, so that target is not configured.
-                if (lastTarget < mDesiredTarget
-                    && mDesiredTarget < status.TargetNum
+                if ((lastTarget < mDesiredTarget
+                    && mDesiredTarget < status.TargetNum)
+                    || (lastTarget < mDesiredTarget - 15
+                    && mDesiredTarget - 15 < status.TargetNum)
                 ) {
                     result = CommandResults.UnexpectedResult;
                     response = "Target not found";
