@@ -180,7 +180,7 @@ namespace ToolControlDevice.IssueRules
                                     assignedThisDeviceFailure = true;
                                 }
                                 else if (!rule.Options.HasFlag(IssueRuleOptions.NoAutoReturnAssignedAvailableTools)
-                                    && systemAssignedNotIssuedStats.Where(sa => sa.CategoryId == rule.CategoryId).Sum(sa => sa.Count) > 0)
+                                    && (systemAssignedNotIssuedStats ?? new List<WcfIssueRuleStat>()).Where(sa => sa.CategoryId == rule.CategoryId).Sum(sa => sa.Count) > 0)
                                 {
                                     assignedAvailableFailure = true;
                                 }
@@ -226,7 +226,7 @@ namespace ToolControlDevice.IssueRules
 
                                     // Largest holders first, so the capped list shows the devices
                                     // holding the most items.
-                                    var applicableOtherDeviceStats = systemIssuedStats.Where(sis => sis.CategoryId == rule.CategoryId)
+                                    var applicableOtherDeviceStats = (systemIssuedStats ?? new List<WcfIssueRuleStat>()).Where(sis => sis.CategoryId == rule.CategoryId)
                                                                               .OrderByDescending(sis => sis.Count).ToList();
 
                                     if (applicableOtherDeviceStats.Count > 0)
@@ -278,7 +278,7 @@ namespace ToolControlDevice.IssueRules
                                     deviceLineCount++;
                                 }
 
-                                var applicableOtherDeviceAssignedAvailableStats = systemAssignedNotIssuedStats.Where(sa => sa.CategoryId == rule.CategoryId)
+                                var applicableOtherDeviceAssignedAvailableStats = (systemAssignedNotIssuedStats ?? new List<WcfIssueRuleStat>()).Where(sa => sa.CategoryId == rule.CategoryId)
                                     .OrderByDescending(sa => sa.Count).ToList();
 
                                 if (applicableOtherDeviceAssignedAvailableStats.Count > 0)
