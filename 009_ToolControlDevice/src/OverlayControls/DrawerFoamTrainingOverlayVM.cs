@@ -1259,8 +1259,13 @@ namespace ToolControlDevice.OverlayControls
                 Info.EventManager.GetEvent<ServicePendingUpdatePauseRequestEvent>().Publish(false);
                 MessageText = GUIStrings.Cancelled + " ... " + GUIStrings.Waiting;
                 mWasCancelled = true;
+                bool pausedOnFoamConditions = mCurrentState == DrawerTrainingSteps.ParseTargetFoamFile;
                 SetCurrentState(DrawerTrainingSteps.WaitingForCancelProcessToComplete);
                 CancelPendingBackgroundWorker();
+                if (pausedOnFoamConditions)
+                {
+                    AdvanceCurrentState();
+                }
             }
         }
 
