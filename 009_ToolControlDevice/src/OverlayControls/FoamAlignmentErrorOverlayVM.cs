@@ -28,12 +28,12 @@ namespace ToolControlDevice.OverlayControls
 
         private System.Windows.Media.Imaging.BitmapSource Convert(Bitmap bitmap)
         {
-            // Pixels are read in the bitmap's own format but handed to WPF as Bgra32 with the same
-            // stride, so the picture only comes out right for 32-bit BGRA bitmaps.
+            // Pixels are read converted to 32-bit ARGB, whose memory layout matches WPF's Bgra32,
+            // and handed over with the same stride.
             System.Drawing.Imaging.BitmapData data = bitmap.LockBits(
                 new Rectangle(0, 0, bitmap.Width, bitmap.Height),
                 System.Drawing.Imaging.ImageLockMode.ReadOnly,
-                bitmap.PixelFormat);
+                System.Drawing.Imaging.PixelFormat.Format32bppArgb);
             var image = System.Windows.Media.Imaging.BitmapSource.Create(
                 data.Width,
                 data.Height,
