@@ -706,7 +706,7 @@ namespace ToolControlDevice.StateManagers
 
         protected override void StartLogOutProcess(Action<ConditionCodes, StateManagerStates, DateTime> callback)
         {
-            if (mUnlockDoorAtLogout)
+            if (mUnlockDoorAtLogout && (HardwareInterface is PortalHardware hardware) && (hardware.HardwareLayer.DoorControlInterface != null))
             {
                 // On a successful unlock at logout the state waits for the door to close. If the
                 // unlock fails it goes straight to Idle.
