@@ -109,7 +109,8 @@ namespace ToolControlDevice.Tools
                 // A pocket that appears as a pallet pocket has partner pockets; this is what makes
                 // the signature a pallet below.
                 bool hasPartnerPockets = new WcfPalletGetter(conn).FilterByPalletPocketId(SelectedToolDisplay.PocketInfo.ID).Count > 0;
-                pocketSignature = new PocketSignatureFull(psdb.GetByPocketId(SelectedToolDisplay.PocketInfo.ID), hasPartnerPockets);
+                var storedSignature = psdb.GetByPocketId(SelectedToolDisplay.PocketInfo.ID);
+                pocketSignature = storedSignature == null ? null : new PocketSignatureFull(storedSignature, hasPartnerPockets);
                 roi = new WcfRoiGetter(conn).GetByPrimaryKey(SelectedToolDisplay.PocketInfo.ROIID);
             }
 
