@@ -80,7 +80,7 @@ namespace ToolControlGUI.Dashboard
       if (selectedReport != null)
       {
         mCustomReportId = selectedReport.Id;
-        LoadReport(mCustomReportId);
+        LoadReportData();
       }
       callback?.Invoke(selectedReport != null);
     }
