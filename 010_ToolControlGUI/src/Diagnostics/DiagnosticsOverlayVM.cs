@@ -483,6 +483,10 @@ namespace ToolControlGUI.Diagnostics
 
                     this.DestinationFilePath = filePath;
                     this.ProgressMode();
+                    this.m_DeviceFilesRequest = null;
+                    this.m_DeviceDbRequest = null;
+                    this.m_DeviceWindowsEventLogRequest = null;
+                    this.m_DeviceConfigLogRequest = null;
                     ZipArchive zipDestinationFile = null;
 
                     try
