@@ -46,8 +46,8 @@ namespace ToolControlGUI.Employees.Groups
         private int mSelectedId;
         public GroupEmployeesVM(IDisplayManagerInfo info) : base(info)
         {
-            // Runs on a background thread, so OnEmployeeUpdated and the reload it starts are off
-            // the UI thread; UpdateCollectionView marshals the view changes back.
+            // Delivered on a background thread; OnEmployeeUpdated moves its check and reload onto
+            // the UI thread, where selection and toggles are changed.
             mInfo.EventManager.GetEvent<EmployeeUpdateEvent>().Subscribe(OnEmployeeUpdated, ThreadOption.BackgroundThread, true);
         }
 
@@ -167,14 +167,17 @@ namespace ToolControlGUI.Employees.Groups
         /// </summary>
         private void OnEmployeeUpdated(int updatedId)
         {
-            if (IsChanged)
+            ThreadHelper.LaunchOnUIThreadWithExceptionsOnCallingThread(() =>
             {
-                ConflictingUpdate?.Invoke();
-            }
-            else
-            {
-                RefreshDisplay(mSelectedId);
-            }
+                if (IsChanged)
+                {
+                    ConflictingUpdate?.Invoke();
+                }
+                else
+                {
+                    RefreshDisplay(mSelectedId);
+                }
+            });
         }
     }
 }
