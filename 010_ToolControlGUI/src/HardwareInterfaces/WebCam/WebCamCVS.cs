@@ -273,16 +273,24 @@ namespace ToolControlGUI.HardwareInterfaces.WebCam
                                         // first frame's height, e.g. two 640x480 frames give
                                         // 1280x480; HConcat needs every frame to share that height
                                         // and type.
-                                        OutputArray result = OutputArray.Create(
-                                            new Mat(
+                                        if (mats.All(m => m.Size().Height == mats.First().Size().Height && m.Type() == mats.First().Type()))
+                                        {
+                                            using (Mat combinedMat = new Mat(
                                                 new OpenCvSharp.Size(mats.Sum(i => i.Size().Width), mats.First().Size().Height),
                                                 mats.First().Type()
-                                            )
-                                        );
-                                        Cv2.HConcat(mats, result);
-                                        BitmapSource bitmapSource = result.GetMat()?.ToBitmapSource();
-                                        bitmapSource.Freeze();
-                                        DebugImage = bitmapSource;
+                                            ))
+                                            {
+                                                OutputArray result = OutputArray.Create(combinedMat);
+                                                Cv2.HConcat(mats, result);
+                                                BitmapSource bitmapSource = result.GetMat()?.ToBitmapSource();
+                                                bitmapSource.Freeze();
+                                                DebugImage = bitmapSource;
+                                            }
+                                        }
+                                        else
+                                        {
+                                            DebugImage = null;
+                                        }
                                     }
                                     else if (TargetImageIndex < mats.Count)
                                     {
@@ -307,7 +315,7 @@ namespace ToolControlGUI.HardwareInterfaces.WebCam
                                 if (callback != null)
                                 {
                                     callback(DebugImage);
-                                    mImageReadyCallback = null;
+                                    Interlocked.CompareExchange(ref mImageReadyCallback, null, callback);
                                 }
                             }
 
