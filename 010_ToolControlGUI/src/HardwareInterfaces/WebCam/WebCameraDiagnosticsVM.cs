@@ -99,6 +99,12 @@ namespace ToolControlGUI.HardwareInterfaces.WebCam
                     errorVM.Launch();
                 }
             }
+            else if (!mWebCamWasCreatedHere)
+            {
+                mWebCam.DebugImageUpdatedEvent -= OnCameraDebugImageReady;
+                mWebCam.DebugImageUpdatedEvent += OnCameraDebugImageReady;
+                mWebCam.DebugImageOutEnabled = true;
+            }
 
             base.Activate();
         }
@@ -151,8 +157,9 @@ namespace ToolControlGUI.HardwareInterfaces.WebCam
         #endregion // private members
 
         /// <summary>
-        /// A camera supplied by the caller is left running; only one created in Activate is
-        /// unsubscribed, disabled and disposed, under the lock shared with the image handler.
+        /// A camera supplied by the caller is unsubscribed, its debug output switched off, and left
+        /// running; one created in Activate is also disposed, under the lock shared with the image
+        /// handler.
         /// </summary>
         public void Dispose()
         {
@@ -166,6 +173,17 @@ namespace ToolControlGUI.HardwareInterfaces.WebCam
                         mWebCam.DebugImageOutEnabled = false;
                         mWebCam.Dispose();
                         mWebCam = null;
+                    }
+                }
+            }
+            else
+            {
+                lock (mCameraLock)
+                {
+                    if (mWebCam != null)
+                    {
+                        mWebCam.DebugImageUpdatedEvent -= OnCameraDebugImageReady;
+                        mWebCam.DebugImageOutEnabled = false;
                     }
                 }
             }
