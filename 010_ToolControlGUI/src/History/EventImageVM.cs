@@ -214,6 +214,11 @@ namespace ToolControlGUI.History
                     EventImageSource = null;
                     LeftImageTitle = GUIStrings.DrawerOpenImage;
                     RightImageTitle = GUIStrings.DrawerClosedImage;
+                    if (!IsDrawerImage)
+                    {
+                        LeftImageSource = null;
+                        RightImageSource = null;
+                    }
                     IsDrawerImage = true;
 
                     var panelId = selectedEvent.Items[EventLogIds.EventLogIdColumns.Drawer].Value;
@@ -285,6 +290,11 @@ namespace ToolControlGUI.History
                     EventImageSource = null;
                     LeftImageTitle = GUIStrings.BeforeImage;
                     RightImageTitle = GUIStrings.AfterImage;
+                    if (IsDrawerImage)
+                    {
+                        LeftImageSource = null;
+                        RightImageSource = null;
+                    }
                     IsDrawerImage = false;
 
                     // The tambour getters are keyed by the device serial number, the event time
