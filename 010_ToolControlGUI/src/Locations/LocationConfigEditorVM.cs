@@ -1077,8 +1077,8 @@ namespace ToolControlGUI.Locations
 
 		/// <summary>
 		/// Only the text fields listed here are validated. Any other property name yields no error.
-		/// A field that parses as an int gets a range check, and one that does not gets an
-		/// InvalidFormat error.
+		/// A field that parses as an int gets a range check (the keyless entry timeout only a
+		/// format check), and one that does not gets an InvalidFormat error.
 		/// </summary>
 		protected override ValidationError ValidateProperty(string propertyName)
 		{
@@ -1096,6 +1096,13 @@ namespace ToolControlGUI.Locations
 					{
 						retVal = new ValidationError(mSelectedLocationId, ValidationErrorTypes.InvalidFormat,
 							FieldTypes.InactivityTimeout, InactivityTimeoutText);
+					}
+					break;
+				case nameof(KeylessEntryInactivityTimeoutText):
+					if (!int.TryParse(KeylessEntryInactivityTimeoutText, out _))
+					{
+						retVal = new ValidationError(mSelectedLocationId, ValidationErrorTypes.InvalidFormat,
+							FieldTypes.InactivityTimeout, KeylessEntryInactivityTimeoutText);
 					}
 					break;
 				case nameof(DrawerOpenTimeoutText):
