@@ -369,7 +369,9 @@ namespace ToolControlGUI.Locations {
             if (Device?.ToolId != null && toolIds.Contains(Device.ToolId.Value)) {
                 using (var conn = DalFactory.GetDbConnection(mInfo.DbConnectionString)) {
                     conn.Open();
+                    var homeLocation = HomeLocation;
                     RefreshDisplay(Location, conn);
+                    HomeLocation = homeLocation;
                 }
             }
         }
@@ -455,7 +457,9 @@ namespace ToolControlGUI.Locations {
             return Database.Validators.WcfLocationValidator.ValidateTag(newTag, Location?.Id ?? -1, dbConnection, out error);
         }
 
-        public bool CanEditTag => CanEditInfo;
+        // Whoever may edit the info may edit the tag (work locations are picked by scanning it);
+        // an RfidCabinet also needs the EditTag permission.
+        public bool CanEditTag => CanEditInfo && (mCanEditTag || Location?.LocationType != LocationTypes.RfidCabinet);
         public string TagGeneratePrefix => "L";
 
         /// <summary>
