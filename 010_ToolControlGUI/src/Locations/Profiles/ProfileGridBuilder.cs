@@ -289,15 +289,10 @@ namespace ToolControlGUI.Locations.Profiles
     public class ProfileTemplateSelector : DataTemplateSelector
     {
         /// <summary>
-        /// Static caches shared by every selector and grid, indexed by column; an entry built for
+        /// Static cache shared by every selector and grid, indexed by column; an entry built for
         /// index n is reused for any column n.
         /// </summary>
         private static readonly List<DataTemplate> mPermissionRowTemplateList = new List<DataTemplate>();
-        /// <summary>
-        /// Header templates capture the items source of the first selector that creates them; later
-        /// selectors for the same index reuse it, even with a different list.
-        /// </summary>
-        private static readonly List<DataTemplate> mGroupHeaderRowTemplateList = new List<DataTemplate>();
 
         private readonly int mIndex;
         private readonly object mItemsSource;
@@ -321,12 +316,19 @@ namespace ToolControlGUI.Locations.Profiles
         }
 
 
+        /// <summary>
+        /// Header templates capture the items source of the selector that creates them, so each
+        /// selector builds and keeps its own header template.
+        /// </summary>
+        private DataTemplate mGroupHeaderRowTemplate;
+
+
         private DataTemplate GetGroupHeaderRowTemplate()
         {
-            while(mGroupHeaderRowTemplateList.Count < mIndex + 1)
-                mGroupHeaderRowTemplateList.Add(CreateGroupHeaderRowTemplate(mGroupHeaderRowTemplateList.Count, mItemsSource));
+            if (mGroupHeaderRowTemplate == null)
+                mGroupHeaderRowTemplate = CreateGroupHeaderRowTemplate(mIndex, mItemsSource);
 
-            return mGroupHeaderRowTemplateList[mIndex];
+            return mGroupHeaderRowTemplate;
         }
 
 
