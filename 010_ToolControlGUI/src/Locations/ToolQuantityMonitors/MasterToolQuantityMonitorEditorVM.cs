@@ -70,7 +70,7 @@ namespace ToolControlGUI.Locations.ToolQuantityMonitors
                 // it is decided inside LocationTreeDb.
                 var hasPermission = permissionUpdate.PermissionCheck(mInfo.CurrentEmployee.Id, Permissions.LocationToolControlAccess | Permissions.EditToolQuantityMonitors);
 
-                return hasPermission;
+                return hasPermission && mMasterToolId != -1;
             }
         }
     }
