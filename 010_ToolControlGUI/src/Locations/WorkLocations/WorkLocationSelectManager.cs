@@ -97,11 +97,11 @@ namespace ToolControlGUI.Locations.WorkLocations
                 var config = ConfigGetter(sqlConnection).GetAppliedConfigForLocationId(mDeviceLocationId);
 
                 // A null config falls back to option 0. The NeverPrompt check and the switch
-                // below, however, dereference config directly.
+                // below use that fallback value.
                 workLocationPromptOptions = config?.WorkLocationPromptOptions ?? (WorkLocationPromptOptions)0;
                 workOrderEntryEnabled = config?.WorkOrderEntryEnabled == true;
 
-                if (config.WorkLocationPromptOptions.NeverPrompt())
+                if (workLocationPromptOptions.NeverPrompt())
                 {
                     promptExpected = false;
                 }
@@ -111,7 +111,7 @@ namespace ToolControlGUI.Locations.WorkLocations
                 }
                 else
                 {
-                    switch (config.WorkLocationPromptOptions)
+                    switch (workLocationPromptOptions)
                     {
                         case WorkLocationPromptOptions.WhenAssigned: promptExpected = selectableWorkLocationsExist = locTreeDb.ValidWorkLocationCheck(mEmployee.Id);
                             break;
@@ -133,7 +133,7 @@ namespace ToolControlGUI.Locations.WorkLocations
                     }
                 }
 
-                mWorkOrderUiOption = config.WorkOrderUiOption;
+                mWorkOrderUiOption = config?.WorkOrderUiOption ?? mWorkOrderUiOption;
             }
 
             // Some GUI types complete immediately with no location or work order. skipDeviceBypass
