@@ -374,14 +374,18 @@ namespace ToolControlGUI.Locations.WorkLocations
         {
             // Local edits are never merged with an incoming update. The user is warned, and the
             // list is left as it is.
-            if (IsChanged)
-            {
-                new MessageOverlayVM(GUIStrings.UpdateWhileEditingLoseChanges, mInfo).Launch();
-            }
-            else
-            {
-                RefreshDisplay();
-            }
+            ThreadHelper.LaunchOnUIThreadWithExceptionsOnCallingThread(
+                () =>
+                {
+                    if (IsChanged)
+                    {
+                        new MessageOverlayVM(GUIStrings.UpdateWhileEditingLoseChanges, mInfo).Launch();
+                    }
+                    else
+                    {
+                        RefreshDisplay();
+                    }
+                });
         }
 
         private bool GetListViewFilter(object item)
