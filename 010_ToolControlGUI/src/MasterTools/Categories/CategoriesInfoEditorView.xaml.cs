@@ -56,7 +56,7 @@ namespace ToolControlGUI.MasterTools.Categories
 
 		protected void SetIsChanged()
 		{
-			// mIsChanged is never cleared, so Changed fires at most once per instance.
+			// mIsChanged is cleared by UpdateDisplay, so Changed fires at most once per displayed category.
 			if (!mIsChanged)
 			{
 				mIsChanged = true;
@@ -115,6 +115,7 @@ namespace ToolControlGUI.MasterTools.Categories
 		{
 			// Sets the field directly so that loading a category does not count as a user change.
 			mName = name;
+			mIsChanged = false;
 			OnPropertyChanged("Name");
 
 			CanEditInfo = canEditInfo;
