@@ -11,7 +11,7 @@ namespace ToolControlGUI.MasterTools.Categories
 {
     public class CategoriesMainEditorVM : AbstractMainEditorVM
     {
-        private const Permissions CAN_EDIT_PERMISSION = Permissions.CAN_ADD_CATEGORIES | Permissions.CAN_ADD_TOOLS;
+        private const Permissions CAN_EDIT_PERMISSION = Permissions.CAN_ADD_CATEGORIES;
 
         private bool mInfoTabIsSelected = true;
 

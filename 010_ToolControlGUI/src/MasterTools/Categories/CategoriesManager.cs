@@ -26,7 +26,7 @@ namespace ToolControlGUI.MasterTools.Categories
                 FilterChoices = new List<string> { LocalizedText.GUIStrings.Name },
                 SupportsDeactivate = false,
                 ObjectUpdateEvent = info.EventManager.GetEvent<CategoryUpdateEvent>(),
-                AddPermission = Permissions.CAN_ADD_CATEGORIES | Permissions.CAN_ADD_TOOLS,
+                AddPermission = Permissions.CAN_ADD_CATEGORIES,
             }, ConditionLocations.CATEGORY_NOT_FOUND_ERROR, ConditionLocations.CATEGORY_NAME_INVALID, ConditionLocations.CATEGORY_NAME_ALREADY_EXISTS,
               ConditionLocations.CATEGORY_PAGE_NUMBER_NOT_SELECTED, ConditionLocations.CATEGORY_CART_NUMBER_NOT_SELECTED,
               ConditionLocations.CATEGORY_LOCATION_NOT_FOUND_ERROR)
