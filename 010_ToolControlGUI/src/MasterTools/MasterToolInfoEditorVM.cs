@@ -241,7 +241,7 @@ namespace ToolControlGUI.MasterTools
          // Any photo picked for the previous record is dropped so it cannot be saved against this
          // one.
          NewImageFilePath = null;
-         MasterToolImageSource = null;
+         MasterToolImageSource = MasterTool?.ImageUpdated != null ? new MasterToolImageGetter(MasterTool, mInfo, null).ImageSource : null;
          // One connection serves all three lookups. A null id, or no record at all, leaves the
          // matching display value null.
          using (var con = DalFactory.GetDbConnection(mInfo.DbConnectionString))
