@@ -101,7 +101,9 @@ namespace ToolControlGUI.OpticalToolBox.FoamFiles
         {
             if(FoamItems == null || FoamItems.Count == 0)
             {
-                // With no items, a 256-entry array is returned but mWidth and mHeight stay -1.
+                // With no items, a 256-entry array is returned and the size is set to 16 x 16.
+                mWidth = 16;
+                mHeight = 16;
                 return new int[256]; //assume 16 x 16
             }
             int leftX = FoamItems.Min(fi => fi.Silhouette.Ulc.X);
