@@ -37,7 +37,7 @@ namespace ToolControlGUI.OpticalToolBox.FoamFiles
             int srcEndY = targetWindow.Y + targetWindow.Height + overScanPixelsEachDirection;
             if (srcEndY > imageHci.Height)
             {
-                // Rows below the image are left out of the copy. Past endRow the score remains 0.
+                // Rows below the image are left out of the copy. Past endRow they are filled with 64.
                 endRow -= (srcEndY - imageHci.Height);
             }
 
@@ -115,6 +115,15 @@ namespace ToolControlGUI.OpticalToolBox.FoamFiles
                 }
                 sourceArrayIndex += imageHci.Width;
                 scoreArrayIndex += Width;
+            }
+
+            // Bottom part - rows below the source image are filled with 64's
+            for (int rowIndex = endRow; rowIndex < Height; rowIndex++)
+            {
+                for (int colIndex = startCol; colIndex < endCol; colIndex++)
+                {
+                    ScoreArray[rowIndex * Width + colIndex] = 64;
+                }
             }
 
 
