@@ -19,6 +19,7 @@ namespace ToolControlGUI.PersonalTools
         private readonly int? mCompartment;
         private readonly ToolDisplayCache mToolDisplayCache;
         private readonly ObservableCollectionRange<PersonalToolStatusDisplay> mToolStatusesSource;
+        private ToolStatuses[] mShownStatuses;
 
         public bool IsPersonalTool { get; } = true;
 
@@ -42,14 +43,17 @@ namespace ToolControlGUI.PersonalTools
         public string IssuedToolDescriptionString => $"({GUIStrings.PersonalTool})";
 
         /// <summary>
-        /// Each read also starts a background refresh of the status collection, so the displayed
-        /// statuses follow the tool's current status list.
+        /// Each read also refreshes the status collection when the tool's status list has changed,
+        /// so the displayed statuses follow the tool's current status list.
         /// </summary>
         public ConditionViewTypes ConditionViewCondition
         {
             get
             {
-                ThreadHelper.BackgroundTaskWithExceptionLoggingAsync(UpdateToolStatusesCollection);
+                if (!PersonalTool.Statuses.SequenceEqual(mShownStatuses))
+                {
+                    UpdateToolStatusesCollection();
+                }
 
                 // Personal tools only carry broken, badly sharpened and damaged statuses here;
                 // every other condition flag is always false.
@@ -71,7 +75,7 @@ namespace ToolControlGUI.PersonalTools
         }
 
         /// <summary>
-        /// Sort order is derived from the condition, so sorting also triggers the background
+        /// Sort order is derived from the condition, so sorting also triggers the
         /// refresh above.
         /// </summary>
         public string ConditionSort { get { return ConditionViewCondition.SortCode(); } }
@@ -110,6 +114,7 @@ namespace ToolControlGUI.PersonalTools
         /// </summary>
         private void UpdateToolStatusesCollection()
         {
+            mShownStatuses = PersonalTool.Statuses.ToArray();
             mToolStatusesSource.ClearAndAddRange(PersonalTool.Statuses.Select(s =>
             {
                 var t = mToolDisplayCache.StatusTypes.First(ts => ts.Id == (int)s);
