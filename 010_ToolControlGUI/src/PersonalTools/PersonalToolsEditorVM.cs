@@ -113,6 +113,14 @@ namespace ToolControlGUI.PersonalTools
             if (tip == null && info.CurrentEmployee.Id == personalTool.OwnerId)
             {
                 canEditInfo = true;
+                if (statusTypes == null && info.DbConnectionString != null)
+                {
+                    using (var conn = Database.DalFactory.GetDbConnection(info.DbConnectionString))
+                    {
+                        conn.Open();
+                        statusTypes = new Database.Getters.WcfStatusTypeGetter(conn).GetAll();
+                    }
+                }
             }
             else if (info.DbConnectionString != null)
             {
@@ -125,8 +133,8 @@ namespace ToolControlGUI.PersonalTools
                     // owner is not found. Any one of the three listed permissions is passed as a
                     // combined flag.
                     canEditInfo = locDb.PermissionCheck(info.CurrentEmployee.Id, tip?.LocationId ?? (new Database.Getters.WcfEmployeeGetter(conn).GetByPrimaryKey(personalTool.OwnerId)?.HomeLocationId ?? ToolControlSystem.EventLog.EventLog.ROOT_LOCATION_ID), Permissions.DeviceAdminPerform | Permissions.EmployeeGiveToolPerform | Permissions.ToolStatusUpdatePerform);
-                    // Status types are loaded here only on the permission branch. When the owner
-                    // shortcut is taken, statusTypes stays whatever the caller passed.
+                    // Status types are loaded here when the caller did not pass them. The owner
+                    // shortcut loads them the same way.
                     if (statusTypes == null)
                     {
                         var stGetter = new Database.Getters.WcfStatusTypeGetter(conn);
@@ -277,8 +285,8 @@ namespace ToolControlGUI.PersonalTools
                 PersonalTool = mInfo.ServiceInterface.GetPersonalTool(PersonalTool.Id);
             });
 
-            // The tool is cleared as in-process even when the service call above failed, which
-            // also re-enables Delete.
+            // The tool is cleared as in-process after the completion call above, which throws on
+            // failure; this also re-enables Delete.
             ToolInProcess = null;
 
             new MessageOverlayVM(LocalizedText.GUIStrings.Success, mInfo).Launch();
