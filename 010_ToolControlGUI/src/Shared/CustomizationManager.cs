@@ -105,7 +105,7 @@ namespace ToolControlGUI.Shared
             mRefreshOption = refreshStyle;
             // Database refresh needs a connection string; without one the manager starts with
             // defaults only, though later refreshes still follow the chosen option.
-            if (refreshStyle == RefreshOptions.Database && info.DbConnectionString != null)
+            if (refreshStyle == RefreshOptions.Service || (refreshStyle == RefreshOptions.Database && info.DbConnectionString != null))
                 Refresh();
             else
                 Refresh(null, null);
