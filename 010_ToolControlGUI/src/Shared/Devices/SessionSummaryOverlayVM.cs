@@ -227,10 +227,10 @@ namespace ToolControlGUI.Shared.Devices
 
         private void PlaySummaryDetail(string soundFormat, int num, SoundFiles soundOne, SoundFiles soundMore)
         {
-            // SoundOne + (num - 1) selects a numbered sound for small counts, but never below
+            // SoundOne + (num - 1) selects a numbered sound for small counts, but never above
             // soundMore; e.g. soundOne=10, soundMore=14, num=3 gives 12, num=9 gives 17 so 14 is
             // used. This only holds if the enum keeps the count sounds in order.
-            SoundFiles sound = (SoundFiles)Math.Max((int)soundOne + (num - 1), (int)soundMore);
+            SoundFiles sound = (SoundFiles)Math.Min((int)soundOne + (num - 1), (int)soundMore);
 
             Info.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(sound, string.Format(soundFormat, num), SoundInfo.PlayOptions.Once));
         }
