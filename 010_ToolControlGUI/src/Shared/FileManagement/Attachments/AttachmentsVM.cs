@@ -296,13 +296,15 @@ namespace ToolControlGUI.Shared.FileManagement.Attachments
 
             if (attachmentInfo.FileLink != null)
             {
-                if (Uri.IsWellFormedUriString(attachmentInfo.FileLink.OriginalString, UriKind.RelativeOrAbsolute))
+                if (Uri.IsWellFormedUriString(attachmentInfo.FileLink.OriginalString, UriKind.Absolute)
+                    && Uri.TryCreate(attachmentInfo.FileLink.OriginalString, UriKind.Absolute, out Uri linkUri)
+                    && (linkUri.Scheme == Uri.UriSchemeHttp || linkUri.Scheme == Uri.UriSchemeHttps || linkUri.Scheme == Uri.UriSchemeFile))
                 {
                     Process.Start("\"" + attachmentInfo.FileLink.OriginalString + "\"");
                 }
                 else
                 {
-                    Log.Write(Log.Type.Error, "Link is not a well formed URI " + attachmentInfo.FileLink.OriginalString);
+                    Log.Write(Log.Type.Error, "Link is not a well formed web or file URI " + attachmentInfo.FileLink.OriginalString);
                 }
             }
             else
