@@ -154,7 +154,7 @@ namespace ToolControlGUI.Shared
                                                     goodHotLinks.Add(option);
                                                 break;
                                             case HotLinkObjectTypes.MasterTool:
-                                                if (permMatrix[(int)Permissions.Conditions_master_tool])
+                                                if (permMatrix[(int)Permissions.Update_master_tool_update_master])
                                                     goodHotLinks.Add(option);
                                                 break;
                                             case HotLinkObjectTypes.Tool:
@@ -823,9 +823,9 @@ namespace ToolControlGUI.Shared
                             foreach (var objectTypeGroup in typeGroup.GroupBy(hl => hl.ObjectType))
                             {
                                 var chwMenu = new List<HotLinkMenuItemVM>();
-                                // Every object type in this group is passed as a target for the
-                                // chosen group or category.
-                                var categoryTargets = typeGroup.Cast<BaseObjectTarget>().ToList();
+                                // Only the options of this object type are passed as targets for
+                                // the chosen group or category.
+                                var categoryTargets = objectTypeGroup.Cast<BaseObjectTarget>().ToList();
 
                                 switch (objectTypeGroup.Key)
                                 {
