@@ -196,8 +196,8 @@ namespace ToolControlGUI.Shared.Importers
 		}
 
 		/// <summary>
-		/// Only an exact lowercase ".csv" extension uses the CSV reader; anything else, including
-		/// ".CSV", goes to the format-detecting reader.
+		/// A ".csv" extension in any letter case uses the CSV reader; anything else goes to the
+		/// format-detecting reader.
 		/// </summary>
 		protected virtual DataSet LoadDataSetFromFile(string filePath)
 		{
@@ -205,7 +205,7 @@ namespace ToolControlGUI.Shared.Importers
 			using(var stream = 
 				File.Open(filePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
 			{
-				if (Path.GetExtension(filePath) == ".csv")
+				if (String.Equals(Path.GetExtension(filePath), ".csv", StringComparison.OrdinalIgnoreCase))
 				{
 					using (var reader = ExcelReaderFactory.CreateCsvReader(stream))
 					{
