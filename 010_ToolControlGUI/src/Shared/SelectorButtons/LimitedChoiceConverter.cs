@@ -34,9 +34,8 @@ namespace ToolControlGUI.Shared.SelectorButtons
             }
 
 
-            // Skip takes the page number itself as the count of items to skip, not the page number
-            // times buttonsPerPage.
-            return new ObservableCollectionRange<IScreenObject>(choices.Skip(pageNumberBeingDisplayed).Take(buttonsPerPage).ToList());
+            // Skip takes the page number times buttonsPerPage as the count of items to skip.
+            return new ObservableCollectionRange<IScreenObject>(choices.Skip(pageNumberBeingDisplayed * buttonsPerPage).Take(buttonsPerPage).ToList());
         }
 
         public object[] ConvertBack(object value, Type[] targetTypes, object parameter, System.Globalization.CultureInfo culture)
