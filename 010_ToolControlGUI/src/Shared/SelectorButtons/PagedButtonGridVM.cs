@@ -192,7 +192,7 @@ namespace ToolControlGUI.Shared.SelectorButtons
 
             // IsFiltered uses the untrimmed text, while the delayed handler trims; whitespace-only
             // text counts as unfiltered in both.
-            var itemsToPage = IsFiltered ? mFilteredItems : mItems;
+            var itemsToPage = IsFiltered && mFilteredItems != null ? mFilteredItems : mItems;
 
 
             // A list that fits on one page is shown whole and the offset is ignored.
