@@ -260,9 +260,8 @@ namespace ToolControlGUI.Shared.SelectorLists
 
         private void FinishExecute()
         {
-            // Only visible selected items are reported; a selected item hidden by the filter at
-            // finish time is left out.
-            this.mSelectedItems = this.Items.Where(t => t.IsSelected).Select(t => t.WrappedScreenObject).ToList();
+            // All selected items are reported, including any hidden by the filter at finish time.
+            this.mSelectedItems = this.mUnfilteredItems.Where(t => t.IsSelected).Select(t => t.WrappedScreenObject).ToList();
             Log.Write($"User selected {this.mSelectedItems.Count()} items");
             this.OnFinished();
         }
