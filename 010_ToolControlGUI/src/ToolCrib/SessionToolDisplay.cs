@@ -211,6 +211,8 @@ namespace ToolControlGUI.ToolCrib
 									while (quantityIssuing > value)
 									{
 										ToolDisplay toolDisplay = Tools.Where(x => x.CanCancelIssue()).LastOrDefault();
+										if (toolDisplay == null)
+											break;
 										// When fewer issues are pending than the requested drop,
 										// this is 0 and IssueCancel takes the last cancellable
 										// copy's pending issues down as far as it can; the loop
@@ -299,6 +301,8 @@ namespace ToolControlGUI.ToolCrib
 									while (quantityReturning > value)
 									{
 										ToolDisplay toolDisplay = Tools.LastOrDefault(x => x.CanCancelReturn());
+										if (toolDisplay == null)
+											break;
 										// Caps the target at the issued quantity so a cancelled
 										// return never leaves more adjusted than was issued; for
 										// example issued 3, adjusted 1, dropping 2 returns gives
