@@ -119,8 +119,8 @@ namespace ToolControlGUI.ToolCrib
             {
                 Action<OverlayFinishTypes> nextTask = mTaskQueue.Dequeue();
 
-                // Each step runs as a background task. Failures are only logged, so a step that
-                // throws never calls ProcessNextTask and the finished callback is never raised.
+                // Each step runs as a background task. A failure is logged and reported to the
+                // finished callback as the result, and no later step runs.
                 ThreadHelper.BackgroundTaskWithErrorCallback(ConditionLocations.ToolCribTransactionCommitProcess_LN1420,
                                                              e => TaskErrorHandlerCallback(previousFinishType, e),
                                                              () => nextTask(previousFinishType));
@@ -142,6 +142,7 @@ namespace ToolControlGUI.ToolCrib
         private void TaskErrorHandlerCallback(OverlayFinishTypes previousFinishType, ConditionInfo error)
         {
             Log.Write(error);
+            mFinishedCallback?.Invoke(new CommitProcessResults() { Result = error, SignatureString = mSignatureString });
         }
 
         private void ReturnConfirmedTools(OverlayFinishTypes previousFinishType)
@@ -315,8 +316,8 @@ namespace ToolControlGUI.ToolCrib
 
             if (mConfig.RequireEmployeeSignature && mTools.Any(t => t.IsChanged))
             {
-                // If the pad connection check fails, the else branch is not reached and
-                // ProcessNextTask is never called. The process then stops at this step.
+                // If the pad connection check fails, the process ends at this step with an
+                // error result and nothing is committed.
                 if (TopazSignaturePadHelper.CheckConnection(mInfo, mConfig))
                     new SignaturePadVM(mInfo,
                                        (finishType, sigString) =>
@@ -327,6 +328,8 @@ namespace ToolControlGUI.ToolCrib
                                            mSignatureString = sigString;
                                            ProcessNextTask(finishType);
                                        }).Launch();
+                else
+                    mFinishedCallback?.Invoke(new CommitProcessResults() { Result = new ConditionInfo(ConditionCodes.Error, ConditionLocations.ToolCribTransactionCommitProcess_LN1420) });
             }
             else
             {
