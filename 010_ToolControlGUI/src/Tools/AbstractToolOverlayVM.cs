@@ -135,7 +135,7 @@ namespace ToolControlGUI.Tools
         {
             // Removes only this view model's callback by its type-name key, leaving other
             // subscribers on the tool in place.
-            ToolChangeVM.SelectedToolDisplay?.ChangedCallbacks.Remove(nameof(AbstractToolOverlayVM));
+            ToolChangeVM?.SelectedToolDisplay?.ChangedCallbacks.Remove(nameof(AbstractToolOverlayVM));
         }
 
         /// <summary>
