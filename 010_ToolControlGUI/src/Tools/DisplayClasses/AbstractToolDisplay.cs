@@ -108,10 +108,10 @@ namespace ToolControlGUI.Tools.DisplayClasses
             mIsInTransit                = (processStatus?.Id == (int)ToolStatuses.InTransit);
             mIsWaitingForEmployee  = (processStatus?.Id == (int)ToolStatuses.WaitingForEmployee);
 
-            // The combined view and the status view both read these process flags, so both must be
+            // The combined view and the issued view both read these process flags, so both must be
             // recomputed whenever the flags change.
             UpdateConditionViewCondition();
-            UpdateStatusConditionViewCondition();
+            UpdateIssuedConditionViewCondition();
         }
 
         public bool IsStatusAlerted
