@@ -163,8 +163,9 @@ namespace ToolControlGUI.Tools.DisplayClasses
         private IEnumerable<ToolDisplay> Get(DbConnectionStringBuilder dbConnectionString,
                                              Func<WcfToolDisplayGetter, List<ToolControlSystem.Wcf.WcfToolDisplay>> getItems)
         {
-            // This connection is left stored as the current one after it is disposed, so later
-            // calls on this getter need a fresh one from RefreshDbConnection.
+            // This connection is used only for this call; the previous current connection is
+            // restored before it is disposed.
+            DbConnection previousConnection = mDbConnection;
             using (DbConnection dbConnection = DalFactory.GetDbConnection(dbConnectionString))
             {
                 dbConnection.Open();
@@ -172,7 +173,14 @@ namespace ToolControlGUI.Tools.DisplayClasses
 
                 // The raw list is fetched here while the connection is open; only the conversion
                 // to displays is deferred.
-                return Get(getter => getItems(getter));
+                try
+                {
+                    return Get(getter => getItems(getter));
+                }
+                finally
+                {
+                    RefreshDbConnection(previousConnection);
+                }
             }
         }
    }
