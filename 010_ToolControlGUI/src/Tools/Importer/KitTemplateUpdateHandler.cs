@@ -104,6 +104,17 @@ class KitTemplateUpdateHandler(
                             mMasterLookup.Add((toolUpdate, masterToolCache.Get(toolDefinition.MasterIdDefault)));
                         }
                     }
+                    else if (parentMismatch)
+                    {
+                        if (toolDefinition == null)
+                        {
+                            mastersToCreate.Add(toolUpdate);
+                        }
+                        else
+                        {
+                            mMasterLookup.Add((toolUpdate, masterToolCache.Get(toolDefinition.MasterIdDefault)));
+                        }
+                    }
 
                     if (toolUpdate.KitTools != null)
                     {
