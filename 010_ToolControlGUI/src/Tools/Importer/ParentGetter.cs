@@ -144,7 +144,7 @@ namespace ToolControlGUI.Tools.Importer
             // The top-level parent's home location comes from the constructor, since its update
             // carries no ToolChange data.
             return parentUpdate != null && parentUpdate.Id == TopLevelParentUpdate?.Id
-                ? mTopLevelParentHomeLocationId.Value
+                ? mTopLevelParentHomeLocationId
                 : parentUpdate?.ToolChange.HomeLocationID;
         }
 

@@ -382,7 +382,7 @@ namespace ToolControlGUI.Tools.Importer
                     new WcfToolsParentChild(
                         parentUpdate.Id,
                         null,
-                        mToolLocationGetter.GetLocationGenericId(row, parentHomeLocationId: mParentGetter.GetParentHomeLocationId(parentUpdate).Value),
+                        mToolLocationGetter.GetLocationGenericId(row, parentHomeLocationId: mParentGetter.GetParentHomeLocationId(parentUpdate) ?? update.ToolChange.HomeLocationID),
                         update)
                 }.Concat(parentUpdate.KitTools ?? new WcfToolsParentChild[] { }).ToArray();
 
