@@ -78,7 +78,7 @@ namespace ToolControlGUI.Tools.InProcess
 
         /// <summary>
         /// One-based position. For example, with 3 tools the values run from 1 to 3 and index
-        /// mTools[0..2]; an empty list would fail on the first selection.
+        /// mTools[0..2]; with an empty list no tool is selected.
         /// </summary>
         private int mCurrentToolNumber = 1;
         public int CurrentToolNumber
@@ -153,6 +153,10 @@ namespace ToolControlGUI.Tools.InProcess
         private void ChangeSelectedTool()
         {
             SelectedToolDisplay?.ChangedCallbacks.Remove(nameof(ToolStatusAssignToListVM));
+            if (mTools.Count == 0)
+            {
+                return;
+            }
             SelectedToolDisplay = mTools[CurrentToolNumber - 1];
             bool[] permissions;
             using (var conn = Database.DalFactory.GetDbConnection(Info.DbConnectionString))
