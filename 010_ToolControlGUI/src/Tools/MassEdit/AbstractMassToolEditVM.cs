@@ -67,6 +67,7 @@ namespace ToolControlGUI.Tools.MassEdit
 
                foreach (var wcfToolMassEditOption in homeLocGroup)
                {
+                  deviceLocationId = null;
                   // Only clear-status targets are matched to a device by tool id; other targets
                   // without a device ancestor get -1.
                   if (wcfToolMassEditOption is ClearToolStatusHotLinkOption clearToolStatusMassEditTarget)
