@@ -26,7 +26,7 @@ namespace ToolControlGUI.Tools.Selectors
             // child always keeps at least that much; this needs the upper child to be a
             // FrameworkElement.
             Size lowerDesiredSize = new Size(availableSize.Width, 
-                                                availableSize.Height - ((FrameworkElement)upperPanel).MinHeight);
+                                                System.Math.Max(0, availableSize.Height - ((FrameworkElement)upperPanel).MinHeight));
             lowerPanel.Measure(lowerDesiredSize);
             panelDesiredSize.Height -= lowerPanel.DesiredSize.Height;
             upperPanel.Measure(panelDesiredSize);
@@ -42,7 +42,7 @@ namespace ToolControlGUI.Tools.Selectors
         }
 
         /// <summary>
-        /// The upper child gets its measured height at the top and the lower child gets the rest,
+        /// The lower child gets its measured height at the bottom and the upper child gets the rest,
         /// whatever its own desired height.
         /// </summary>
         protected override Size ArrangeOverride(Size finalSize)
@@ -55,7 +55,7 @@ namespace ToolControlGUI.Tools.Selectors
             FrameworkElement upperPanel = (FrameworkElement)InternalChildren[0];
             FrameworkElement lowerPanel = (FrameworkElement)InternalChildren[1];
 
-            double upperHeight = upperPanel.DesiredSize.Height;
+            double upperHeight = finalSize.Height - lowerPanel.DesiredSize.Height;
 
             upperPanel.Arrange(new Rect(0, 0, finalSize.Width, upperHeight));
             lowerPanel.Arrange(new Rect(0, upperHeight, finalSize.Width, finalSize.Height - upperHeight));
