@@ -56,6 +56,7 @@ namespace ToolControlGUI.Tools
                 conn.Open();
                 var parentChildGetter = new WcfToolsParentChildGetter(conn);
                 //iterate over updates and ensure that the deactivated kit children are added to their parents' kitTool list so they will be deactivated as well
+                var addedParentUpdates = new Dictionary<long, WcfToolChangeUpdate>();
                 foreach (var update in updates.ToList())
                 {
                     // ReSharper disable once TooWideLocalVariableScope
@@ -67,10 +68,11 @@ namespace ToolControlGUI.Tools
                             // has several deactivated children gets all of them removed from one
                             // KitTools list.
                             var parentUpdate = updates.FirstOrDefault(x => x.ToolChange?.ID == parentId);
-                            if (parentUpdate == null)
+                            if (parentUpdate == null && !addedParentUpdates.TryGetValue(parentId, out parentUpdate))
                             {
                                 parentUpdate = new WcfToolChangeUpdate(parentId, null);
                                 updates.Add(parentUpdate);
+                                addedParentUpdates[parentId] = parentUpdate;
                             }
                             else if (parentUpdate.ToolChange != null && parentUpdate.ToolChange.Deactivated) // parent is being deactivated
                                 continue;  // kitTools don't matter - i don't know why they would be here, but the parent is being deactivated, so the children will to.
