@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Threading;
 using GuiShared.Device.Hardware;
 using GuiShared.Device.Hardware.Commands;
 using GuiShared.Device.Hardware.Interfaces;
@@ -63,6 +64,21 @@ namespace Tests.ToolControlDevice
 
             Assert.Single(results);
             Assert.Equal(ConditionCodes.DeviceError, results[0].Condition);
+        }
+
+        [Fact]
+        public void ACommandAnsweredWhileItIsSentIsNeitherResentNorFailed()
+        {
+            int sends = 0;
+            bool failed = false;
+            using (var retryer = new CommunicationRetryer(2))
+            {
+                retryer.SendCommandWithRetry(() => { Interlocked.Increment(ref sends); retryer.CommandWasSuccessful(); }, () => failed = true, 100, "cmd");
+                Thread.Sleep(600);
+
+                Assert.Equal(1, Volatile.Read(ref sends));
+                Assert.False(failed);
+            }
         }
 
         [Fact]
