@@ -1,11 +1,18 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
+using System.Text;
 using System.Threading;
+using Database.DisplayClasses;
 using GuiShared.Device.Hardware;
 using GuiShared.Device.Hardware.Commands;
 using GuiShared.Device.Hardware.Interfaces;
+using ToolControlDevice.Hardware.CbiBoard;
 using ToolControlDevice.Hardware.Commands;
+using ToolControlDevice.Hardware.Locker;
 using ToolControlDevice.Hardware.LockerHub;
+using ToolControlDevice.Hardware.LockerHub.DropChute;
+using ToolControlDevice.Hardware.RfidReaders;
 using ToolControlDevice.Hardware.TorqCheck;
 using ToolControlHardware.Communication.Commands;
 using ToolControlSystem;
@@ -15,8 +22,9 @@ using Xunit;
 namespace Tests.ToolControlDevice
 {
     /// <summary>
-    /// Device hardware code that runs without a device: wrench status replies, command queues and
-    /// the portal reader start with no reader present.
+    /// Device hardware code that runs without a device: wrench status replies, command queues, the
+    /// portal reader start with no reader present, locker tag scans, CBI board replies and the drop
+    /// chute with no motor controller.
     /// </summary>
     public class HardwareTests
     {
@@ -87,6 +95,69 @@ namespace Tests.ToolControlDevice
             Assert.True(TipProcessTransitions.Continue.IsComplete());
             Assert.True(TipProcessTransitions.Logout.IsComplete());
             Assert.False(TipProcessTransitions.Started.IsComplete());
+        }
+
+        [Fact]
+        public void LockerScanOfEveryStoredTagIssuesNothingWhateverTheTagCase()
+        {
+            // The stored list comes ordered by tag the way the database orders it: "E2002" before "e2001".
+            var stored = new List<ToolTagStateData>
+            {
+                new ToolTagStateData { ID = 1, Tag = "E2002" },
+                new ToolTagStateData { ID = 2, Tag = "e2001" },
+            };
+
+            var results = ToolProcessor.ProcessTools(new RfidReadSet(new[] { "e2001", "E2002" }), stored);
+
+            Assert.Empty(results.ToolsToIssue);
+            Assert.Empty(results.ToolsToReturn);
+            Assert.Empty(results.UnknownTags);
+        }
+
+        [Fact]
+        public void CbiDoorNotificationRaisesTheDoorStateOfItsLatch()
+        {
+            var events = new List<(int latch, bool open)>();
+            var provider = new DoorStateChangeEventProvider();
+            provider.DoorStateChangedEvent += (latch, open) => events.Add((latch, open));
+
+            provider.CheckResponseForDoorStateChanged(Encoding.ASCII.GetBytes("<Door Open Latch 2>\r"));
+            provider.CheckResponseForDoorStateChanged(Encoding.ASCII.GetBytes("<Door Closed Latch 12>\r"));
+
+            Assert.Equal(new List<(int, bool)> { (2, true), (12, false) }, events);
+        }
+
+        [Fact]
+        public void CbiReplySplitIntoOneByteChunkArrivesWhole()
+        {
+            var received = new List<string>();
+            var cbi = new DralaNixSocketInterface("127.0.0.1");
+            cbi.MessageReceived += (command, payload) => received.Add(Encoding.ASCII.GetString(payload));
+            var onData = typeof(DralaNixSocketInterface).GetMethod("OnSocketDataReceived", BindingFlags.Instance | BindingFlags.NonPublic);
+
+            onData.Invoke(cbi, new object[] { Encoding.ASCII.GetBytes("O") });
+            onData.Invoke(cbi, new object[] { Encoding.ASCII.GetBytes("K\r\n") });
+            cbi.Dispose();
+
+            Assert.Equal(new List<string> { "OK\r" }, received);
+        }
+
+        [Fact]
+        public void DropChuteCommandAfterAFailedDetectionIsNotRejectedAsBusy()
+        {
+            var controller = new DropChuteDoorController();
+            var results = new List<ConditionCodes>();
+            using (var done = new SemaphoreSlim(0))
+            {
+                Action<ConditionInfo> callback = condition => { results.Add(condition.Condition); done.Release(); };
+
+                controller.OpenChute(callback);
+                Assert.True(done.Wait(30000));
+                controller.CloseChute(callback);
+                Assert.True(done.Wait(30000));
+            }
+
+            Assert.Equal(new List<ConditionCodes> { ConditionCodes.NoResponseFromHardware, ConditionCodes.NoResponseFromHardware }, results);
         }
     }
 }
