@@ -12,7 +12,9 @@ using ToolControlDevice.Hardware.Commands;
 using ToolControlDevice.Hardware.Locker;
 using ToolControlDevice.Hardware.LockerHub;
 using ToolControlDevice.Hardware.LockerHub.DropChute;
+using ToolControlDevice.Hardware.PortalControlBoard;
 using ToolControlDevice.Hardware.RfidReaders;
+using ToolControlDevice.Hardware.Toolbox.Camera_Calibration;
 using ToolControlDevice.Hardware.TorqCheck;
 using ToolControlHardware.Communication.Commands;
 using ToolControlSystem;
@@ -43,6 +45,47 @@ namespace Tests.ToolControlDevice
                 provider.Finished();
             }
             public void Dispose() { }
+        }
+
+        /// <summary>
+        /// A portal board that acknowledges each send request and each send of at most 40 text
+        /// bytes (12 bytes frame the text); a longer send gets no answer.
+        /// </summary>
+        private class PortalBoard : IHardwareCommandExecuter
+        {
+            public int DeviceId => 1;
+            public event Action ConnectionLostEvent;
+            public void SendCommandToDevice(IGenericCommandProvider<HardwareCommands> provider)
+            {
+                if (provider.GetHardwareCommand() != HardwareCommands.PortalControlSend || provider.GetCommandPayload().Length - 12 <= 40)
+                    provider.ProcessResponse(new[] { global::ToolControlDevice.Hardware.PortalControlBoard.HardwareInterface.ACK });
+                provider.Finished();
+            }
+            public void Dispose() { }
+        }
+
+        [Fact]
+        public void PortalLcdTextOfFourFullLinesWithClearIsAnsweredByTheBoard()
+        {
+            ConditionInfo result = null;
+
+            new SetLcdTextCommand(new string('x', 80)).Start(new PortalBoard(), r => result = r);
+
+            Assert.Equal(ConditionCodes.Success, result?.Condition);
+        }
+
+        [Fact]
+        public void DebayeringAnImageOfOddHeightStaysInsideItsPixels()
+        {
+            // A 31-byte header for 4 x 3 pixels, then the pixels.
+            var data = new byte[31 + 12];
+            data[1] = 31;
+            data[2] = 4;
+            data[4] = 3;
+
+            var image = new CalibrationImageDebayered(new CalibrationImage(data, 1));
+
+            Assert.Equal(12, image.ImageData.Length);
         }
 
         [Fact]
