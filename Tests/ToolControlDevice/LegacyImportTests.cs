@@ -81,5 +81,21 @@ namespace Tests.ToolControlDevice
             Assert.Equal(SignatureStatusStates.MissingAbsentSigs | SignatureStatusStates.MissingPresentSigs, translated.Status);
             Assert.Empty(translator.GetImportedPocketSignaturesFromDrawer(1));
         }
+
+        [Fact]
+        public void DrawerWithOnlyTheAlignedFoamFileIsNotValidForImport()
+        {
+            WriteImportFolder();
+            var aligned = Directory.CreateDirectory(Path.Combine(mFolder, "aligned")).FullName;
+            var unaligned = Directory.CreateDirectory(Path.Combine(mFolder, "unaligned")).FullName;
+            File.WriteAllText(Path.Combine(aligned, "drawer3.txt"), "");
+            var data = Serializer.ReadFromFiles(mFolder);
+
+            var result = LegacyTrainingImporter.CheckForValidDrawerImportData(3, data, new Translator(data), null,
+                aligned, unaligned, mFolder, DateTime.UtcNow);
+
+            Assert.True(result.HasAnyDrawerData);
+            Assert.False(result.IsValidForImport);
+        }
     }
 }
