@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using ToolControlGUI.OpticalToolBox.FoamFiles;
@@ -72,6 +73,26 @@ namespace Tests.ToolControlGUI
             finally
             {
                 File.Delete(path);
+            }
+        }
+
+        [Fact]
+        public void ScoreRowsBelowTheCameraImageGetTheFillScore()
+        {
+            using (var bitmap = new Bitmap(8, 8))
+            {
+                var color = Color.FromArgb(200, 100, 50);
+                for (int y = 0; y < 8; y++)
+                    for (int x = 0; x < 8; x++)
+                        bitmap.SetPixel(x, y, color);
+
+                // A 4 x 2 window on the image's bottom rows with one pixel of overscan: the last
+                // score row lies below the image.
+                var score = new ToolScoreImage(new ImageHci(bitmap), new Rectangle(2, 6, 4, 2), 1, new PixelHCI(color.ToArgb()));
+
+                Assert.Equal((6, 4), (score.Width, score.Height));
+                Assert.All(score.ScoreArray.Take(18), s => Assert.Equal(1, s));
+                Assert.All(score.ScoreArray.Skip(18), s => Assert.Equal(64, s));
             }
         }
     }
