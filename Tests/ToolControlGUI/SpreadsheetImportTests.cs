@@ -70,5 +70,24 @@ namespace Tests.ToolControlGUI
                 File.Delete(path);
             }
         }
+
+        [Fact]
+        public void ACsvFileWithAnUppercaseExtensionIsReadAsCsv()
+        {
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".CSV");
+            File.WriteAllText(path, "Name,Notes,Id\r\nWrench,x,12\r\n");
+            try
+            {
+                var importer = new IdNameImporter();
+                DataTable table = importer.Read(path).Tables[0];
+                var mapped = new[] { new NameId(IdNameImporter.NAME_FIELD, "Name"), null, new NameId(IdNameImporter.ID_FIELD, "Id") };
+
+                Assert.Equal(new List<(int, string)> { (12, "Wrench") }, importer.Rows(table, 1, mapped));
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
     }
 }
