@@ -1,6 +1,7 @@
 using System.Linq;
 using Database;
 using Database.Getters;
+using Database.Update;
 using ToolControlSystem.Enums;
 using Xunit;
 
@@ -22,6 +23,19 @@ namespace Tests.Database
                 Assert.Equal(LocationTypes.LockerHub, new WcfLocationGetter(db.Connection).GetByPrimaryKey(device.InventoryLocationId).LocationType);
                 Assert.NotEmpty(new WcfEmployeeGetter(db.Connection).GetAll());
                 Assert.Contains(new WcfToolGetter(db.Connection).GetAll(), t => t.ID == device.ToolId);
+            }
+        }
+
+        [Fact]
+        public void DeviceParametersLoadWhenTheLockoutAttemptsRowHoldsNoNumber()
+        {
+            using (var db = new TestDatabase())
+            {
+                new TableCreation(db.Connection, TableCreation.DatabaseTargets.Device).NewDeviceTableSetup("ZA7AP001");
+                var parameters = new DeviceParametersDb(db.Connection);
+                parameters.UpdateSingleParameter(ParameterNamesDevice.ServiceLockOutFailedAttempts);
+
+                Assert.Equal(0, parameters.GetDeviceParameters().ServiceLockoutFailedAttempts);
             }
         }
     }
