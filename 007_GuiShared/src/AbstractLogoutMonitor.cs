@@ -60,16 +60,19 @@ namespace GuiShared
                     mTimer = null;
                 }
 
-                // Clears the static reference even when a newer monitor has since replaced this
+                // Clears the static reference only while this monitor is still the current
                 // one.
-                mCurrentLogoutMonitor = null;
+                if (mCurrentLogoutMonitor == this)
+                {
+                    mCurrentLogoutMonitor = null;
+                }
             }
         }
 
         protected virtual void OnCurrentEmployeeUpdatedEvent(WcfEmployee employee)
         {
-            // A null employee here throws.
-            LoginUpdated(employee.Id == EmployeeDefaults.EmployeeLocked.Id);
+            // A null employee counts as logged out.
+            LoginUpdated((employee?.Id ?? EmployeeDefaults.EmployeeLocked.Id) == EmployeeDefaults.EmployeeLocked.Id);
         }
 
         /// <summary>
