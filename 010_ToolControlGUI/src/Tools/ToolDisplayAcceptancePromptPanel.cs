@@ -44,7 +44,7 @@ namespace ToolControlGUI.Tools
 						// The preview is measured first against the width left after reserving the
 						// main item's MinWidth; main then gets the rest. Example: 800 wide,
 						// MinWidth 500, so the preview gets 300; if it wants 250, main gets 550.
-						var minSizeforMain = new Size(availableSize.Width - mainItem.MinWidth, availableSize.Height);
+						var minSizeforMain = new Size(Math.Max(0.0, availableSize.Width - mainItem.MinWidth), availableSize.Height);
 						devicePreviewItem.Measure(minSizeforMain);
 						previewSize.Width -= devicePreviewItem.DesiredSize.Width;
 						mainItem.Measure(previewSize);
@@ -85,7 +85,7 @@ namespace ToolControlGUI.Tools
 						double arrangeWidth = ((devicePreviewItem.DesiredSize.Width + mainItem.MinWidth > finalSize.Width) ?
 												mainItem.MinWidth : (finalSize.Width - devicePreviewItem.DesiredSize.Width));
 						Rect mainItemRect = new Rect(0.0, 0.0, arrangeWidth, finalSize.Height);
-						Rect devicePreviewItemRect = new Rect(arrangeWidth, 0.0, finalSize.Width - arrangeWidth, finalSize.Height);
+						Rect devicePreviewItemRect = new Rect(arrangeWidth, 0.0, Math.Max(0.0, finalSize.Width - arrangeWidth), finalSize.Height);
 						mainItem.Arrange(mainItemRect);
 						devicePreviewItem.Arrange(devicePreviewItemRect);
 					}
