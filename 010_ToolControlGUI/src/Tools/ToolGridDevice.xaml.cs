@@ -95,6 +95,7 @@ namespace ToolControlGUI.Tools
             mLongPressTimer.Stop();
             // A press held for one second counts as a long press.
             mLongPressTimer.Interval = new System.TimeSpan(0, 0, 1);
+            mLongPressTimer.Tick -= OnLongPressTimerElapsed;
             mLongPressTimer.Tick += OnLongPressTimerElapsed;
             mLongPressTimer.Start();
         }
