@@ -367,8 +367,12 @@ namespace ToolControlGUI.Tools
 
         public void Dispose()
         {
-            // Matches the key used in the constructor.
-            Tool.ChangedCallbacks.Remove(@"ToolInstanceDisplay");
+            // Matches the key used in the constructor. The callback is removed only while it is
+            // still this instance's, so a newer instance for the same tool stays hooked.
+            if (Tool.ChangedCallbacks.TryGetValue(@"ToolInstanceDisplay", out var callback) && callback == (Action<ToolDisplay>)OnToolChanged)
+            {
+                Tool.ChangedCallbacks.Remove(@"ToolInstanceDisplay");
+            }
         }
     }
 }

@@ -121,10 +121,13 @@ namespace ToolControlGUI.Tools.ToolStatus
 
         public void Dispose()
         {
-            // Dispose must be called so the tool does not keep invoking this prompt. It removes
-            // whichever callback is registered under this name, which may belong to another prompt
-            // for the same tool.
-            ToolInfo.ChangedCallbacks.Remove(GetType().Name);
+            // Dispose must be called so the tool does not keep invoking this prompt. The callback is
+            // removed only while it is still this prompt's, so a newer prompt for the same tool
+            // stays hooked.
+            if (ToolInfo.ChangedCallbacks.TryGetValue(GetType().Name, out var callback) && callback == (Action<ToolDisplay>)OnToolChanged)
+            {
+                ToolInfo.ChangedCallbacks.Remove(GetType().Name);
+            }
         }
 
         #endregion
