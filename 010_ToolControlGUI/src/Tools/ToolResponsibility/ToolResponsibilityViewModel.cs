@@ -115,6 +115,11 @@ namespace ToolControlGUI.Tools.ToolResponsibility
 										mToolIds, mSourceLocationId, mDestinationDeviceParentId, mTransferringEmployeeId, mAllowIssuedChild, mUdfCache, mLocalLocationId);
 
 								updater.Execute(Info);
+
+								if (!mWaitForToolUpdates)
+								{
+										mNextStep();
+								}
 						}
 						catch (ToolControlException error)
 						{
@@ -236,6 +241,7 @@ namespace ToolControlGUI.Tools.ToolResponsibility
 				private void OnToolResponsibilityUpdateEvent(int toolId)
 				{
 						bool refreshDropdown = false;
+						bool allUpdated = false;
 
 						lock (mUpdatedToolIds)
 						{
@@ -251,15 +257,17 @@ namespace ToolControlGUI.Tools.ToolResponsibility
 										RefreshProgressBar(mUpdatedToolIds.Count, mToolIds.Count);
 
 										mProgressCallback?.Invoke($"{GUIStrings.Tools}: ({mUpdatedToolIds.Count})/({mToolIds.Count})");
+
+										allUpdated = mUpdatedToolIds.Count == mToolIds.Count;
 								}
 						}
 
-						if (refreshDropdown && mUpdatedToolIds.Count == mToolIds.Count)
+						if (refreshDropdown && allUpdated)
 						{
 								// Fires only from the call that added the final distinct tool, so
 								// duplicate or late events cannot run the same step twice. The
-								// count is read outside the lock, which the refreshDropdown check
-								// makes safe to act on.
+								// count is checked inside the lock, so only one call sees it
+								// complete.
 								mNextStep();
 						}
 				}
