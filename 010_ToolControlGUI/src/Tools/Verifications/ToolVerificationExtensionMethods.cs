@@ -144,16 +144,15 @@ namespace ToolControlGUI.Tools.Verifications
 			{
 				if (verificationStatus == null)
 				{
-					// A new status gets the full flag value as its info, while the reactivation
-					// branch keeps only the low two bits.
+					// A new status gets the full flag value as its info, as does the reactivation
+					// branch.
 					tool.ActivateStatus(ToolStatuses.NeedsVerification, responsibleEmployee, (int?)tool.VerificationInfo);
 				}
 				else
 				{
 					verificationStatus.Reactivate();
-					// Masking with 3 keeps only bits 0 and 1 of the flags, for example 13 becomes
-					// 1.
-					verificationStatus.ToolStatus.Info = (int)tool.VerificationInfo & 3;
+					// The stored info takes the full flag value, as for a new status.
+					verificationStatus.ToolStatus.Info = (int)tool.VerificationInfo;
 				}
 			}
 			else
