@@ -102,7 +102,7 @@ namespace ToolControlGUI.UserDefinedFields
         {
             // Local edits are discarded in every case; the message only warns when this editor or
             // its parent holds unsaved changes.
-            if (!mParentIsChangedGetter.Invoke() || !IsChanged)
+            if (!mParentIsChangedGetter.Invoke() && !IsChanged)
             {
                 ClearChanges();
             }
