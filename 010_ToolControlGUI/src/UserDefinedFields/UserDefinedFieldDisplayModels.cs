@@ -89,11 +89,15 @@ namespace ToolControlGUI.UserDefinedFields
                 {
                     case UserDefinedFieldDataTypes.Integer:
                         int intValue;
-                        // Text that fails to parse, including empty text, keeps the last valid
-                        // value in the array.
+                        // Empty text clears the value; other text that fails to parse keeps the
+                        // last valid value in the array.
                         if (Int32.TryParse(value, out intValue))
                         {
                             mValueArray[mArrayIndex] = intValue;
+                        }
+                        else if (String.IsNullOrEmpty(value))
+                        {
+                            mValueArray[mArrayIndex] = null;
                         }
                         break;
                     case UserDefinedFieldDataTypes.Decimal:
@@ -101,6 +105,10 @@ namespace ToolControlGUI.UserDefinedFields
                         if (Decimal.TryParse(value, out decimalValue))
                         {
                             mValueArray[mArrayIndex] = decimalValue;
+                        }
+                        else if (String.IsNullOrEmpty(value))
+                        {
+                            mValueArray[mArrayIndex] = null;
                         }
                         break;
                     default:
@@ -114,8 +122,7 @@ namespace ToolControlGUI.UserDefinedFields
         {
             if (propertyName == nameof(FieldValueString))
             {
-                // Empty input counts as valid here, although it leaves the previous value in the
-                // array.
+                // Empty input counts as valid here and clears the value in the array.
                 if (String.IsNullOrEmpty(mFieldValueString))
                 {
                     return null;
