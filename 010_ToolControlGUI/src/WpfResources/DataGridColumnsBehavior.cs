@@ -14,6 +14,8 @@ namespace ToolControlGUI.WpfResources
     {
         public static readonly DependencyProperty BindableColumnsProperty = DependencyProperty.RegisterAttached("BindableColumns", typeof(ToolControlOperations.ObservableCollectionRange<CustomColumnInfo>), typeof(DataGridColumnsBehavior), new UIPropertyMetadata(null, BindableColumnsPropertyChanged));
 
+        private static readonly DependencyProperty ColumnsHandlerProperty = DependencyProperty.RegisterAttached("ColumnsHandler", typeof(NotifyCollectionChangedEventHandler), typeof(DataGridColumnsBehavior), new PropertyMetadata(null));
+
         private static void BindableColumnsPropertyChanged(DependencyObject source, DependencyPropertyChangedEventArgs e)
         {
             DataGrid dataGrid = source as DataGrid;
@@ -21,6 +23,10 @@ namespace ToolControlGUI.WpfResources
 
             // Clear first so columns from a previously bound list do not remain when the list is
             // swapped or set to null.
+            ToolControlOperations.ObservableCollectionRange<CustomColumnInfo> oldList = e.OldValue as ToolControlOperations.ObservableCollectionRange<CustomColumnInfo>;
+            NotifyCollectionChangedEventHandler oldHandler = dataGrid.GetValue(ColumnsHandlerProperty) as NotifyCollectionChangedEventHandler;
+            if (oldList != null && oldHandler != null) oldList.CollectionChanged -= oldHandler;
+            dataGrid.ClearValue(ColumnsHandlerProperty);
             dataGrid.Columns.Clear();
 
             ToolControlOperations.ObservableCollectionRange<CustomColumnInfo> list = e.NewValue as ToolControlOperations.ObservableCollectionRange<CustomColumnInfo>;
@@ -33,7 +39,9 @@ namespace ToolControlGUI.WpfResources
 
             // The handler captures this grid, so every later edit to the list is mirrored onto
             // this grid.
-            list.CollectionChanged += (sender, e2) => OnCollectionChanged(sender, e2, dataGrid);
+            NotifyCollectionChangedEventHandler handler = (sender, e2) => OnCollectionChanged(sender, e2, dataGrid);
+            dataGrid.SetValue(ColumnsHandlerProperty, handler);
+            list.CollectionChanged += handler;
         }
 
         private static void OnCollectionChanged(object sender, NotifyCollectionChangedEventArgs e, DataGrid dataGrid)
