@@ -47,8 +47,8 @@ namespace ToolControlHardware.Communication.Sockets
         }
 
         /// <summary>
-        /// Only shuts down a socket that is still connected; a disconnected mSocket is left open
-        /// and non-null here.
+        /// Only shuts down a socket that is still connected; any mSocket is closed and cleared
+        /// here.
         /// </summary>
         public void Dispose()
         {
@@ -56,9 +56,12 @@ namespace ToolControlHardware.Communication.Sockets
             {
                 lock (mDisposeLock)
                 {
-                    if (mSocket != null && mSocket.Connected)
+                    if (mSocket != null)
                     {
-                        mSocket.Shutdown(SocketShutdown.Both);
+                        if (mSocket.Connected)
+                        {
+                            mSocket.Shutdown(SocketShutdown.Both);
+                        }
                         mSocket.Close();
                         mSocket = null;
                     }
@@ -197,6 +200,14 @@ namespace ToolControlHardware.Communication.Sockets
             catch (Exception e)
             {
                 Log.Write($"{mIdentifier}: {e}");
+                try
+                {
+                    mListenerSocket?.BeginAccept(OnAcceptComplete, mSocket);
+                }
+                catch (Exception ex)
+                {
+                    Log.Write($"{mIdentifier}: {ex}");
+                }
             }
         }
 
