@@ -68,6 +68,7 @@ namespace ToolControlHardware.Communication.Sockets
 
         private void OnHardwareSocketConnectionChanged(bool connected)
         {
+            mPendingHeader = null;
             ConnectionChangedEvent?.Invoke(this, connected);
         }
 
@@ -86,6 +87,12 @@ namespace ToolControlHardware.Communication.Sockets
         CurrentDataSet mLastSuccessfulDataSet;
 
         /// <summary>
+        /// Header bytes left at the end of a chunk, joined to the front of the next chunk; dropped
+        /// when the connection changes.
+        /// </summary>
+        byte[] mPendingHeader;
+
+        /// <summary>
         /// Chunks must be fed in arrival order. After a bad header the rest of the chunk is
         /// dropped, while any partial frame is kept.
         /// </summary>
@@ -94,6 +101,14 @@ namespace ToolControlHardware.Communication.Sockets
             int bytesRead = 0;
             try
             {
+                if (mPendingHeader != null)
+                {
+                    byte[] joined = new byte[mPendingHeader.Length + data.Length];
+                    Array.Copy(mPendingHeader, joined, mPendingHeader.Length);
+                    Array.Copy(data, 0, joined, mPendingHeader.Length, data.Length);
+                    data = joined;
+                    mPendingHeader = null;
+                }
                 while (bytesRead < data.Length)
                 {
                     if (mCurrentDataSet != null)
@@ -124,16 +139,16 @@ namespace ToolControlHardware.Communication.Sockets
                     }
                     else
                     {
-                        // A header split across chunks is not reassembled. Skipping 6 pushes
-                        // bytesRead past data.Length, which ends the loop, so the tail is thrown
-                        // away.
+                        // A header split across chunks is reassembled: the tail is kept and
+                        // joined to the front of the next chunk.
                         if (data.Length - bytesRead < 6)  // we must be receiving messages < 6 bytes sometimes
                         {
-                            // NOT our messages, we need to ignore them
+                            // keep the partial header for the next chunk
                             Log.Write(Log.Type.Error, $"id {mHardwareSocket?.mIdentifier} Not enough data to parse command: data.Length: {data.Length}, bytesRead: {bytesRead}");
                             Log.Write($"id {mHardwareSocket?.mIdentifier} mLastSuccessfulDataSet: {mLastSuccessfulDataSet?.LogInfo()}\n{nameof(bytesRead)}: {bytesRead}; data.Length: {data?.Length}; data: {data?.ToHexString()}" );
-                            bytesRead = bytesRead + 6;
-                            continue;
+                            mPendingHeader = new byte[data.Length - bytesRead];
+                            Array.Copy(data, bytesRead, mPendingHeader, 0, mPendingHeader.Length);
+                            break;
                         }
                         // Little-endian: for bytes 34 12 the command is 0x1234. The length for
                         // bytes 10 00 00 00 is 16.
