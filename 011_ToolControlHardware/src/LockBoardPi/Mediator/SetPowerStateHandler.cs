@@ -50,6 +50,8 @@ namespace ToolControlHardware.LockBoardPi.Mediator
             else if (mDelayInSec == 0)
             {
                 responseCode = HardwareResponseCodes.Success;
+                mPreKillPower?.Invoke();
+                System.Threading.Tasks.Task.Run(() => mKillPower?.Invoke());
             }
             else if (mDelayInSec < 30 || mDelayInSec > (10 * 60))
             {
