@@ -30,7 +30,7 @@ namespace ToolControlHardware.LockBoardPi.PowerSystem
 		/// means channel 1 is enabled.
 		/// </summary>
 		private const byte COMMAND_MASK = 0b_0000_0111;
-		private int mCurrentChannel;
+		private int mCurrentChannel = -1;
 
 		public TCA9544(byte address, Action<bool> resetPinAction, II2cProvider i2cHal)
 			: base(address, i2cHal,
@@ -118,8 +118,11 @@ namespace ToolControlHardware.LockBoardPi.PowerSystem
 		public override void Reset()
 		{
 			base.Reset();
-			// If the channel is -1 after a failure, Switch throws out of range.
-			Switch(mCurrentChannel, false, true);
+			// If the channel is -1, no channel is known, so there is nothing to restore.
+			if (mCurrentChannel >= 0)
+			{
+				Switch(mCurrentChannel, false, true);
+			}
 		}
 	}
 }
