@@ -98,6 +98,7 @@ namespace ToolControlReports.Nodes
             // Clearing the type turns the node inactive before the callback runs on a background
             // task.
             mType = null;
+            OnPropertyChanged(nameof(IsActive));
             BaseThreadHelper.BackgroundTaskWithExceptionLoggingAsync(() =>
             {
                 mCancelCallback?.Invoke();
