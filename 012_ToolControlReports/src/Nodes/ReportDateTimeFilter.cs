@@ -293,12 +293,12 @@ namespace ToolControlReports.Nodes
             DateTime? endTime = null;
 
             // Missing bounds use the SqlDateTime limits because SqlDbType.DateTime cannot hold
-            // DateTime.MinValue or MaxValue. The end moves a day forward so the whole EndDate day
-            // is included.
+            // DateTime.MinValue or MaxValue. The end moves to the midnight after EndDate's day, so
+            // the whole EndDate day is included and no more, whatever time of day EndDate carries.
             if (ReportInterval == 0)
             {
                 startTime = StartDate != null ? StartDate : SqlDateTime.MinValue.Value;
-                endTime = EndDate != null ? EndDate.Value.AddDays(1) : SqlDateTime.MaxValue.Value;
+                endTime = EndDate != null ? EndDate.Value.Date.AddDays(1) : SqlDateTime.MaxValue.Value;
 
                 // BETWEEN includes both bounds, so date-only ranges stop one second before the
                 // next midnight: EndDate D 00:00 gives D 23:59:59.
