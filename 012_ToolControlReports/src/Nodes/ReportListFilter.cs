@@ -339,7 +339,7 @@ namespace ToolControlReports.Nodes
                     // A new list gives a new default view, so the filter and sort are set on that
                     // view rather than on a previous one.
                     mItems = new List<ReportFilterItem>(items);
-                    mListItems = CollectionViewSource.GetDefaultView(mItems);
+                    ListItems = CollectionViewSource.GetDefaultView(mItems);
                     mListItems.Filter = ReportListBoxFilter;
                     ListItems.SortDescriptions.Add(new SortDescription(nameof(ReportFilterItem.DisplayName), ListSortDirection.Ascending));
 
