@@ -329,9 +329,11 @@ namespace ToolControlReports
         private static double[] GetTextWidths(int fontSize, List<string[]> texts, double[] startingMaxWidths = null)
         {
             // I don't think there is a way to get text proportion for font size without a Control w/ a Graphics instance
-            Graphics g = new Label().CreateGraphics();
+            using (var label = new Label())
+            using (Graphics g = label.CreateGraphics())
+            using (var tahoma = new System.Drawing.Font(new FontFamily("Segoe UI"), fontSize, System.Drawing.FontStyle.Bold, GraphicsUnit.Pixel))
+            {
             g.PageUnit = GraphicsUnit.Pixel;
-            var tahoma = new System.Drawing.Font(new FontFamily("Segoe UI"), fontSize, System.Drawing.FontStyle.Bold, GraphicsUnit.Pixel);
 
             // Without starting widths, the array is sized from the first row. Every later row must
             // have no more cells than the first, and an empty list fails here.
@@ -341,6 +343,7 @@ namespace ToolControlReports
             texts.ForEach(row => { for (var c = 0; c < row.Length; c++) maxWidths[c] = Math.Max(maxWidths[c], g.MeasureString(row[c], tahoma).Width); });
 
             return maxWidths;
+            }
         }
         private static AbstractReport DeserializeReportRequest(WcfReportRequestData request)
         {
