@@ -23,14 +23,14 @@ namespace ToolControlSystem.EventLog.DbChange
             int groupHomeLocationId
         )
         {
-            // Only the acting employee, group and the two home locations are recorded. The
-            // affected employee's id and any location id are not written, so the entry cannot be
-            // traced back to the member except through its home location.
+            // The acting employee, affected employee, group and the two home locations are
+            // recorded. No location id is written.
             return new WcfEventLog
             {
                 Action = LogActions.EmployeeGroupAdded,
                 EventTime = eventTime == null ? DateTime.UtcNow : (DateTime)eventTime,
                 EmployeeId = employeeId, // Who made the action.
+                AffectedEmployeeId = affectedEmployeeId, // Employee added to the group.
                 GroupID = groupId, // Group employee was added to.
                 ParentAffEmpID = affectedEmployeeHomeLocationId, // Employee's Home Location.
                 ParentGroupID = groupHomeLocationId, // Group's Home Location.
