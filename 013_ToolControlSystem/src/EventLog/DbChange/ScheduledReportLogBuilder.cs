@@ -14,8 +14,8 @@ namespace ToolControlSystem.EventLog.DbChange
         #region Static Public methods
 
         /// <summary>
-        /// This sets neither DataType nor DataIDIs, so scheduledReportId is not stored on the
-        /// entry, unlike every other method in this class.
+        /// This sets DataType and DataIDIs, so scheduledReportId is stored on the
+        /// entry, like every other method in this class.
         /// </summary>
         public static WcfEventLog Added(DateTime? eventTime, int locationId, int parentLocId, int employeeId,
             int? destEmployeeId, int? destGroupId, int scheduledReportId, string scheduledReportDescription)
@@ -29,6 +29,8 @@ namespace ToolControlSystem.EventLog.DbChange
                 EmployeeId = employeeId,
                 AffectedEmployeeId = destEmployeeId,
                 GroupID = destGroupId,
+                DataType = EventLogDataTypes.ScheduledReports,
+                DataIDIs = scheduledReportId,
                 Data = scheduledReportDescription
             };
         }
