@@ -120,7 +120,8 @@ namespace ToolControlSystem
                 EventTime = eventTime ?? DateTime.UtcNow,
                 LocationSourceID = DeviceLocationId,
                 ParentSourceID = DeviceParentLocationId,
-                Data = data
+                Data = data,
+                DeviceID = DeviceLocationId
             };
 
             return newEvent;
