@@ -45,7 +45,7 @@ namespace ToolControlSystem
 
         public new T this[int index]
         {
-            get { return ExecuteInLock(() => base[index]); }
+            get { return mIsOnUIThread() ? base[index] : ExecuteInLock(() => base[index]); }
             set { ExecuteLockedOnUIThread(() => base[index] = value); }
         }
 
@@ -352,6 +352,10 @@ namespace ToolControlSystem
         //******************  Read Access  ******************//
         private T_RESULT EnumerableReadOverride<T_RESULT>(Func<IEnumerable<T>, T_RESULT> readFunction)
         {
+            // Every change runs on the UI thread, so a read made there cannot overlap one and
+            // needs no lock.
+            if (mIsOnUIThread())
+                return readFunction(GetEnumerableUnsafe());
             return ReadWithUIThreadCheck(() => ExecuteInLock(() => readFunction(GetEnumerableUnsafe())));
         }
         private void EnumerableReadOverride(Action<IEnumerable<T>> readAction)
