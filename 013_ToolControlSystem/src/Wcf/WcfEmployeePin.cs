@@ -67,7 +67,7 @@ namespace ToolControlSystem.Wcf
 
         public WcfEmployeePin Copy()
         {
-            return new WcfEmployeePin(this.EmployeeId, this.Hash, this.Salt, this.Pin);
+            return new WcfEmployeePin(this.EmployeeId, this.Hash, this.Salt, this.Pin) { Delete = this.Delete };
         }
 
         /// <summary>
