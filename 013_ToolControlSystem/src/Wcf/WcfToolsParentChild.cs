@@ -106,8 +106,8 @@ namespace ToolControlSystem.Wcf {
 		public static List<WcfToolsParentChild> GetDescendants(this List<WcfToolsParentChild> parentChilds, int toolId) {
 			List<WcfToolsParentChild> GetDescendantsRecursive(int toolIdRecursive) {
 				var children = GetChildren(parentChilds, toolIdRecursive);
-				// Every child link must have a ChildId, because a null one throws here.
-				return children.Concat(children.SelectMany(tpc => GetDescendantsRecursive(tpc.ChildId.Value))).ToList();
+				// A child link with no ChildId is kept but has no descendants to follow.
+				return children.Concat(children.Where(tpc => tpc.ChildId.HasValue).SelectMany(tpc => GetDescendantsRecursive(tpc.ChildId.Value))).ToList();
 			}
 
 			return GetDescendantsRecursive(toolId);
