@@ -34,6 +34,8 @@ namespace Tests.ToolControlHardware
             }
 
             public override void StartConnecting() => mHardwareSocket.StartConnecting();
+
+            public void Send(byte[] bytes) => mHardwareSocket.Send(bytes);
         }
 
         public LockBoardPiTests()
@@ -115,6 +117,29 @@ namespace Tests.ToolControlHardware
 
             // a command of the protocol that the lock board does not handle
             AssertResponse(HardwareResponseCodes.BadCommand, Exchange(HardwareCommands.TorqCheckSend));
+        }
+
+        [Fact]
+        public void BoardJoinsAHeaderSplitAcrossTwoChunks()
+        {
+            var message = EE_CommandWrapper.CreateEECommand(HardwareCommands.GetBootStatus, new byte[0]);
+            var headerStart = new byte[3];
+            var headerEnd = new byte[message.Length - headerStart.Length];
+            Array.Copy(message, headerStart, headerStart.Length);
+            Array.Copy(message, headerStart.Length, headerEnd, 0, headerEnd.Length);
+
+            // the first chunk ends inside the header
+            mPc.Send(headerStart);
+            Thread.Sleep(200);
+            mPc.Send(headerEnd);
+            Assert.True(mPc.Received.TryTake(out var reply, TIMEOUT_MS), "no reply to a header split across two chunks");
+            Assert.Equal(HardwareCommands.ReportBootStatus, reply.Command);
+
+            // a header cut short by a lost link is not joined to the next link's first frame
+            mPc.Send(headerStart);
+            Thread.Sleep(200);
+            Connect();
+            Assert.Equal(HardwareCommands.ReportBootStatus, Exchange(HardwareCommands.GetBootStatus).Command);
         }
 
         [Fact]
