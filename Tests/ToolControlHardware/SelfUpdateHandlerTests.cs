@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using ToolControlHardware.Communication.Commands;
@@ -47,6 +48,25 @@ namespace Tests.ToolControlHardware
                 new[] { (byte)HardwareResponseBoardIds.LockBoard, (byte)HardwareResponseCodes.BadData }
             }, replies);
             Directory.Delete(folder, true);
+        }
+    }
+
+    public class SetPowerStateHandlerTests
+    {
+        [Fact]
+        public void BoardCutsThePcPowerAtOnceForAZeroDelay()
+        {
+            var calls = new BlockingCollection<string>();
+            byte[] reply = null;
+            var handler = new SetPowerStateHandler(() => calls.Add("kill power"), () => calls.Add("pre-kill"));
+            handler.ProcessData(new byte[] { (byte)PeripheralIds.PC_Motherboard, 0, 0, 0 });
+            handler.Respond((command, data, log) => reply = data);
+
+            Assert.Equal(new[] { (byte)HardwareResponseBoardIds.LockBoard, (byte)HardwareResponseCodes.Success }, reply);
+            Assert.True(calls.TryTake(out var first, 5000), "nothing is switched off");
+            Assert.Equal("pre-kill", first);
+            Assert.True(calls.TryTake(out var second, 5000), "power is not cut");
+            Assert.Equal("kill power", second);
         }
     }
 }
