@@ -221,6 +221,31 @@ namespace Tests.Reports
         }
 
         [Fact]
+        public void EventHistoryBetweenDatesEndsWithTheWholeEndDay()
+        {
+            // An end date can carry a time of day, e.g. that of the default range that ends now.
+            using (var device = new TestDatabase())
+            {
+                new TableCreation(device.Connection, TableCreation.DatabaseTargets.Device).NewDeviceTableSetup("ZA7AP001");
+                var lastDayEvening = new DateTime(2020, 3, 3, 18, 0, 0, DateTimeKind.Local).ToUniversalTime();
+                var nextDayMorning = new DateTime(2020, 3, 4, 9, 0, 0, DateTimeKind.Local).ToUniversalTime();
+                foreach (var eventTime in new[] { lastDayEvening, nextDayMorning })
+                    new EventLogDb(device.Connection, false).AddEventLog(new WcfEventLog { EventTime = eventTime, Action = LogActions.ToolIssued, EmployeeId = 1, LocationSourceID = EventLog.ROOT_LOCATION_ID });
+
+                var report = ReportFactory.CreateReport(Request(ReportTypes.EventHistory, null, database: device), null, false);
+                var filter = (ReportDateTimeFilter)report.RootNode.Children.First(c => c.ColumnHeader == ReportHeadersEnum.EventTime).FilterInfo;
+                filter.ReportInterval = 0;
+                filter.StartDate = new DateTime(2020, 3, 1);
+                filter.EndDate = new DateTime(2020, 3, 3, 15, 30, 0);
+                var headers = report.GetReportHeaders(false, false, out _);
+
+                var rows = ReportFactory.GetReportData(Request(ReportTypes.EventHistory, report.DataContractSerializeReportNodes(), database: device), null, device.Connection);
+
+                Assert.Equal(new[] { lastDayEvening.ToString(new CultureInfo("en-US")) }, rows.Select(r => r[headers.FindIndex(h => h.Name == ReportHeadersEnum.EventTime)]));
+            }
+        }
+
+        [Fact]
         public void ToolFieldColumnReadsAndFiltersTheFieldsOwnColumn()
         {
             AddTool(701, "PN-701", "Torque wrench", 1m);
