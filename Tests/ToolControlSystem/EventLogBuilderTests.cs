@@ -32,5 +32,16 @@ namespace Tests.ToolControlSystem
             Assert.StartsWith(global::ToolControlSystem.EventLog.EventLog.EMPTY_SYMBOL + global::ToolControlSystem.EventLog.EventLog.CHANGE_SYMBOL, log.Data);
             Assert.Equal(global::ToolControlSystem.EventLog.EventLog.DATA_FIELD_MAX_LENGTH, log.Data.Length);
         }
+
+        [Fact]
+        public void EmployeeAddedToGroupEntryRecordsTheAddedEmployee()
+        {
+            WcfEventLog log = Employee_GroupLogBuilder.Added(null, 7, 15, 3, 20, 21);
+
+            Assert.Equal(LogActions.EmployeeGroupAdded, log.Action);
+            Assert.Equal(7, log.EmployeeId);
+            Assert.Equal(15, log.AffectedEmployeeId);
+            Assert.Equal(3, log.GroupID);
+        }
     }
 }
