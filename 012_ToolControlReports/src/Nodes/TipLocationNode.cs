@@ -76,8 +76,7 @@ namespace ToolControlReports.Nodes
                 isFilterAvailable: null,
                 isSortAvailable: default));
 
-            // The tip name column uses an int filter, not a string filter, so filtering on it is
-            // numeric.
+            // The compartment column holds a number, so it uses an int filter.
             children.Add(new ReportTreeNode(
                 parent: this,
                 header: ReportHeadersEnum.TipCompartment,

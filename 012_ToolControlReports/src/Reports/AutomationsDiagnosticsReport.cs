@@ -33,7 +33,7 @@ namespace ToolControlReports.Reports
             }
             else
             {
-                // Busy, Manufacturer and Action pass a data converter, so their raw stored values
+                // Trigger, Conditional and Action pass a data converter, so their raw stored values
                 // are turned into display text before showing.
                 List<ReportTreeNode> childList = new List<ReportTreeNode>
                 {
