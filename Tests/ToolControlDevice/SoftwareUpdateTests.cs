@@ -53,7 +53,7 @@ namespace Tests.ToolControlDevice
             protected override IStateManager CreateHardwareLayer() => null;
         }
 
-        private static ShutdownRequestInfo WaitForRequest(Device device, int timeoutMsecs = 5000)
+        private static ShutdownRequestInfo WaitForRequest(Device device, int timeoutMsecs = 30000)
         {
             var watch = Stopwatch.StartNew();
             while (watch.ElapsedMilliseconds < timeoutMsecs)

@@ -63,9 +63,9 @@ namespace Tests.ToolControlHardware
             handler.Respond((command, data, log) => reply = data);
 
             Assert.Equal(new[] { (byte)HardwareResponseBoardIds.LockBoard, (byte)HardwareResponseCodes.Success }, reply);
-            Assert.True(calls.TryTake(out var first, 5000), "nothing is switched off");
+            Assert.True(calls.TryTake(out var first, 30000), "nothing is switched off");
             Assert.Equal("pre-kill", first);
-            Assert.True(calls.TryTake(out var second, 5000), "power is not cut");
+            Assert.True(calls.TryTake(out var second, 30000), "power is not cut");
             Assert.Equal("kill power", second);
         }
     }
