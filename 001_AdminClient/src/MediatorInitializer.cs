@@ -154,8 +154,8 @@ namespace AdminClient
             mServiceCallbackMgr = new ServiceInterface.AdminServiceCallbacks(mMediator);
             IAdminClientService serviceInterface = connector.MakeAdminProxyConnection(mServiceConnectInfo, mServiceCallbackMgr);
             initResults.ServiceInterface = serviceInterface;
-            ((ICommunicationObject)serviceInterface).Closed += OnChannelClosed;
-            ((ICommunicationObject)serviceInterface).Faulted += OnChannelClosed;
+            serviceInterface.Closed += OnChannelClosed;
+            serviceInterface.Faulted += OnChannelClosed;
 
             Log.Write("Registering with service");
             WcfAdminConnectionInfo connectionInfo = mMediator.ServiceWrapper.TryServiceOp_Exception(ConditionLocations.MediatorInitializer_AdminConnect, () => serviceInterface.AdminConnect("hello world", ClientSoftwareVersion));
@@ -191,8 +191,8 @@ namespace AdminClient
                         SynchronizeDb();
 
                         // We're just going to handle these at the manager level now...doing it here, gets overwritten by the mediator if it reinits
-                        ((ICommunicationObject)mInitResults.ServiceInterface).Closed -= OnChannelClosed;
-                        ((ICommunicationObject)mInitResults.ServiceInterface).Faulted -= OnChannelClosed;
+                        mInitResults.ServiceInterface.Closed -= OnChannelClosed;
+                        mInitResults.ServiceInterface.Faulted -= OnChannelClosed;
 
                         // Scanner failures are logged inside and never fail the init.
                         InitializeScannerPeripherals();

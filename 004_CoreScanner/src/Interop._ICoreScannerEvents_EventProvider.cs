@@ -29,32 +29,32 @@ namespace CoreScanner
     /// </summary>
     private void Init()
     {
-      IConnectionPoint ppCP = (IConnectionPoint) null;
+      IConnectionPoint ppCP = null;
       // Event interface ID given as raw bytes. This Guid constructor reads the first three fields
       // little-endian, so the bytes follow that layout rather than the text form.
       Guid guid = new Guid(new byte[16]
       {
-        (byte) 139,
-        (byte) 61,
-        (byte) 30,
-        (byte) 152,
-        (byte) 86,
-        (byte) 199,
-        (byte) 149,
-        (byte) 65,
-        (byte) 167,
-        (byte) 2,
-        (byte) 241,
-        (byte) 152,
-        (byte) 150,
-        (byte) 80,
-        (byte) 49,
-        (byte) 198
+        139,
+        61,
+        30,
+        152,
+        86,
+        199,
+        149,
+        65,
+        167,
+        2,
+        241,
+        152,
+        150,
+        80,
+        49,
+        198
       });
       // The lookup happens before any field changes. If it throws, the provider stays unconnected
       // and the next add retries Init.
       this.m_ConnectionPointContainer.FindConnectionPoint(ref guid, out ppCP);
-      this.m_ConnectionPoint = (IConnectionPoint) ppCP;
+      this.m_ConnectionPoint = ppCP;
       // Created together with the connection point, so the two are null or non-null together.
       this.m_aEventSinkHelpers = new ArrayList();
     }
@@ -69,24 +69,24 @@ namespace CoreScanner
       try
       {
         // Locking on the provider serialises adds, removes, lazy Init and teardown.
-        Monitor.Enter((object) this, ref lockTaken);
+        Monitor.Enter(this, ref lockTaken);
         if (this.m_ConnectionPoint == null)
           this.Init();
         _ICoreScannerEvents_SinkHelper scannerEventsSinkHelper = new _ICoreScannerEvents_SinkHelper();
         int pdwCookie = 0;
         // The sink is advised before its delegate is set. An event arriving in between hits the
         // sink's null check and is dropped. If Advise throws, nothing is added to the list.
-        this.m_ConnectionPoint.Advise((object) scannerEventsSinkHelper, out pdwCookie);
+        this.m_ConnectionPoint.Advise(scannerEventsSinkHelper, out pdwCookie);
         // The cookie is kept so the remove method can Unadvise exactly this sink.
         scannerEventsSinkHelper.m_dwCookie = pdwCookie;
         scannerEventsSinkHelper.m_ImageEventDelegate = newDelegate;
-        this.m_aEventSinkHelpers.Add((object) scannerEventsSinkHelper);
+        this.m_aEventSinkHelpers.Add(scannerEventsSinkHelper);
       }
       finally
       {
         // Exit only if Enter actually acquired the monitor.
         if (lockTaken)
-          Monitor.Exit((object) this);
+          Monitor.Exit(this);
       }
     }
 
@@ -99,7 +99,7 @@ namespace CoreScanner
       bool lockTaken = false;
       try
       {
-        Monitor.Enter((object) this, ref lockTaken);
+        Monitor.Enter(this, ref lockTaken);
         // The list is null before the first add and after the last sink of any kind was removed.
         if (this.m_aEventSinkHelpers != null)
         {
@@ -112,7 +112,7 @@ namespace CoreScanner
             _ICoreScannerEvents_ImageEventEventHandler imageEventDelegate = aEventSinkHelper.m_ImageEventDelegate;
             // Delegate equality compares target and method, so an equal but separately created
             // delegate still matches.
-            if (imageEventDelegate != null && imageEventDelegate.Equals((object) oldDelegate))
+            if (imageEventDelegate != null && imageEventDelegate.Equals(oldDelegate))
             {
               this.m_aEventSinkHelpers.RemoveAt(index);
               this.m_ConnectionPoint.Unadvise(aEventSinkHelper.m_dwCookie);
@@ -123,9 +123,9 @@ namespace CoreScanner
               {
                 // Releases this wrapper's reference to the connection point, not the scanner
                 // object itself.
-                Marshal.ReleaseComObject((object) this.m_ConnectionPoint);
-                this.m_ConnectionPoint = (IConnectionPoint) null;
-                this.m_aEventSinkHelpers = (ArrayList) null;
+                Marshal.ReleaseComObject(m_ConnectionPoint);
+                this.m_ConnectionPoint = null;
+                this.m_aEventSinkHelpers = null;
                 break;
               }
               break;
@@ -136,7 +136,7 @@ namespace CoreScanner
       finally
       {
         if (lockTaken)
-          Monitor.Exit((object) this);
+          Monitor.Exit(this);
       }
     }
 
@@ -149,20 +149,20 @@ namespace CoreScanner
       bool lockTaken = false;
       try
       {
-        Monitor.Enter((object) this, ref lockTaken);
+        Monitor.Enter(this, ref lockTaken);
         if (this.m_ConnectionPoint == null)
           this.Init();
         _ICoreScannerEvents_SinkHelper scannerEventsSinkHelper = new _ICoreScannerEvents_SinkHelper();
         int pdwCookie = 0;
-        this.m_ConnectionPoint.Advise((object) scannerEventsSinkHelper, out pdwCookie);
+        this.m_ConnectionPoint.Advise(scannerEventsSinkHelper, out pdwCookie);
         scannerEventsSinkHelper.m_dwCookie = pdwCookie;
         scannerEventsSinkHelper.m_VideoEventDelegate = newDelegate;
-        this.m_aEventSinkHelpers.Add((object) scannerEventsSinkHelper);
+        this.m_aEventSinkHelpers.Add(scannerEventsSinkHelper);
       }
       finally
       {
         if (lockTaken)
-          Monitor.Exit((object) this);
+          Monitor.Exit(this);
       }
     }
 
@@ -175,7 +175,7 @@ namespace CoreScanner
       bool lockTaken = false;
       try
       {
-        Monitor.Enter((object) this, ref lockTaken);
+        Monitor.Enter(this, ref lockTaken);
         if (this.m_aEventSinkHelpers != null)
         {
           int count = this.m_aEventSinkHelpers.Count;
@@ -183,16 +183,16 @@ namespace CoreScanner
           {
             _ICoreScannerEvents_SinkHelper aEventSinkHelper = (_ICoreScannerEvents_SinkHelper) this.m_aEventSinkHelpers[index];
             _ICoreScannerEvents_VideoEventEventHandler videoEventDelegate = aEventSinkHelper.m_VideoEventDelegate;
-            if (videoEventDelegate != null && videoEventDelegate.Equals((object) oldDelegate))
+            if (videoEventDelegate != null && videoEventDelegate.Equals(oldDelegate))
             {
               this.m_aEventSinkHelpers.RemoveAt(index);
               this.m_ConnectionPoint.Unadvise(aEventSinkHelper.m_dwCookie);
               // The last sink of any kind is gone, so release the connection point and reset.
               if (count == 1)
               {
-                Marshal.ReleaseComObject((object) this.m_ConnectionPoint);
-                this.m_ConnectionPoint = (IConnectionPoint) null;
-                this.m_aEventSinkHelpers = (ArrayList) null;
+                Marshal.ReleaseComObject(m_ConnectionPoint);
+                this.m_ConnectionPoint = null;
+                this.m_aEventSinkHelpers = null;
                 break;
               }
               break;
@@ -203,7 +203,7 @@ namespace CoreScanner
       finally
       {
         if (lockTaken)
-          Monitor.Exit((object) this);
+          Monitor.Exit(this);
       }
     }
 
@@ -215,21 +215,21 @@ namespace CoreScanner
       bool lockTaken = false;
       try
       {
-        Monitor.Enter((object) this, ref lockTaken);
+        Monitor.Enter(this, ref lockTaken);
         if (this.m_ConnectionPoint == null)
           this.Init();
         _ICoreScannerEvents_SinkHelper scannerEventsSinkHelper = new _ICoreScannerEvents_SinkHelper();
         int pdwCookie = 0;
         // If Advise fails, the sink is never listed and no cookie is stored.
-        this.m_ConnectionPoint.Advise((object) scannerEventsSinkHelper, out pdwCookie);
+        this.m_ConnectionPoint.Advise(scannerEventsSinkHelper, out pdwCookie);
         scannerEventsSinkHelper.m_dwCookie = pdwCookie;
         scannerEventsSinkHelper.m_BarcodeEventDelegate = newDelegate;
-        this.m_aEventSinkHelpers.Add((object) scannerEventsSinkHelper);
+        this.m_aEventSinkHelpers.Add(scannerEventsSinkHelper);
       }
       finally
       {
         if (lockTaken)
-          Monitor.Exit((object) this);
+          Monitor.Exit(this);
       }
     }
 
@@ -242,7 +242,7 @@ namespace CoreScanner
       bool lockTaken = false;
       try
       {
-        Monitor.Enter((object) this, ref lockTaken);
+        Monitor.Enter(this, ref lockTaken);
         if (this.m_aEventSinkHelpers != null)
         {
           int count = this.m_aEventSinkHelpers.Count;
@@ -250,16 +250,16 @@ namespace CoreScanner
           {
             _ICoreScannerEvents_SinkHelper aEventSinkHelper = (_ICoreScannerEvents_SinkHelper) this.m_aEventSinkHelpers[index];
             _ICoreScannerEvents_BarcodeEventEventHandler barcodeEventDelegate = aEventSinkHelper.m_BarcodeEventDelegate;
-            if (barcodeEventDelegate != null && barcodeEventDelegate.Equals((object) oldDelegate))
+            if (barcodeEventDelegate != null && barcodeEventDelegate.Equals(oldDelegate))
             {
               this.m_aEventSinkHelpers.RemoveAt(index);
               this.m_ConnectionPoint.Unadvise(aEventSinkHelper.m_dwCookie);
               // Teardown happens only when this was the only remaining sink, whatever its kind.
               if (count == 1)
               {
-                Marshal.ReleaseComObject((object) this.m_ConnectionPoint);
-                this.m_ConnectionPoint = (IConnectionPoint) null;
-                this.m_aEventSinkHelpers = (ArrayList) null;
+                Marshal.ReleaseComObject(m_ConnectionPoint);
+                this.m_ConnectionPoint = null;
+                this.m_aEventSinkHelpers = null;
                 break;
               }
               break;
@@ -270,7 +270,7 @@ namespace CoreScanner
       finally
       {
         if (lockTaken)
-          Monitor.Exit((object) this);
+          Monitor.Exit(this);
       }
     }
 
@@ -282,20 +282,20 @@ namespace CoreScanner
       bool lockTaken = false;
       try
       {
-        Monitor.Enter((object) this, ref lockTaken);
+        Monitor.Enter(this, ref lockTaken);
         if (this.m_ConnectionPoint == null)
           this.Init();
         _ICoreScannerEvents_SinkHelper scannerEventsSinkHelper = new _ICoreScannerEvents_SinkHelper();
         int pdwCookie = 0;
-        this.m_ConnectionPoint.Advise((object) scannerEventsSinkHelper, out pdwCookie);
+        this.m_ConnectionPoint.Advise(scannerEventsSinkHelper, out pdwCookie);
         scannerEventsSinkHelper.m_dwCookie = pdwCookie;
         scannerEventsSinkHelper.m_PNPEventDelegate = newDelegate;
-        this.m_aEventSinkHelpers.Add((object) scannerEventsSinkHelper);
+        this.m_aEventSinkHelpers.Add(scannerEventsSinkHelper);
       }
       finally
       {
         if (lockTaken)
-          Monitor.Exit((object) this);
+          Monitor.Exit(this);
       }
     }
 
@@ -308,7 +308,7 @@ namespace CoreScanner
       bool lockTaken = false;
       try
       {
-        Monitor.Enter((object) this, ref lockTaken);
+        Monitor.Enter(this, ref lockTaken);
         if (this.m_aEventSinkHelpers != null)
         {
           int count = this.m_aEventSinkHelpers.Count;
@@ -316,15 +316,15 @@ namespace CoreScanner
           {
             _ICoreScannerEvents_SinkHelper aEventSinkHelper = (_ICoreScannerEvents_SinkHelper) this.m_aEventSinkHelpers[index];
             _ICoreScannerEvents_PNPEventEventHandler pnpEventDelegate = aEventSinkHelper.m_PNPEventDelegate;
-            if (pnpEventDelegate != null && pnpEventDelegate.Equals((object) oldDelegate))
+            if (pnpEventDelegate != null && pnpEventDelegate.Equals(oldDelegate))
             {
               this.m_aEventSinkHelpers.RemoveAt(index);
               this.m_ConnectionPoint.Unadvise(aEventSinkHelper.m_dwCookie);
               if (count == 1)
               {
-                Marshal.ReleaseComObject((object) this.m_ConnectionPoint);
-                this.m_ConnectionPoint = (IConnectionPoint) null;
-                this.m_aEventSinkHelpers = (ArrayList) null;
+                Marshal.ReleaseComObject(m_ConnectionPoint);
+                this.m_ConnectionPoint = null;
+                this.m_aEventSinkHelpers = null;
                 break;
               }
               break;
@@ -335,7 +335,7 @@ namespace CoreScanner
       finally
       {
         if (lockTaken)
-          Monitor.Exit((object) this);
+          Monitor.Exit(this);
       }
     }
 
@@ -347,22 +347,22 @@ namespace CoreScanner
       bool lockTaken = false;
       try
       {
-        Monitor.Enter((object) this, ref lockTaken);
+        Monitor.Enter(this, ref lockTaken);
         if (this.m_ConnectionPoint == null)
           this.Init();
         _ICoreScannerEvents_SinkHelper scannerEventsSinkHelper = new _ICoreScannerEvents_SinkHelper();
         int pdwCookie = 0;
         // The delegate is stored after Advise, so an early callback reaches the sink with a null
         // delegate and is ignored.
-        this.m_ConnectionPoint.Advise((object) scannerEventsSinkHelper, out pdwCookie);
+        this.m_ConnectionPoint.Advise(scannerEventsSinkHelper, out pdwCookie);
         scannerEventsSinkHelper.m_dwCookie = pdwCookie;
         scannerEventsSinkHelper.m_CommandResponseEventDelegate = newDelegate;
-        this.m_aEventSinkHelpers.Add((object) scannerEventsSinkHelper);
+        this.m_aEventSinkHelpers.Add(scannerEventsSinkHelper);
       }
       finally
       {
         if (lockTaken)
-          Monitor.Exit((object) this);
+          Monitor.Exit(this);
       }
     }
 
@@ -374,7 +374,7 @@ namespace CoreScanner
       bool lockTaken = false;
       try
       {
-        Monitor.Enter((object) this, ref lockTaken);
+        Monitor.Enter(this, ref lockTaken);
         if (this.m_aEventSinkHelpers != null)
         {
           int count = this.m_aEventSinkHelpers.Count;
@@ -382,7 +382,7 @@ namespace CoreScanner
           {
             _ICoreScannerEvents_SinkHelper aEventSinkHelper = (_ICoreScannerEvents_SinkHelper) this.m_aEventSinkHelpers[index];
             _ICoreScannerEvents_CommandResponseEventEventHandler commandTesponseEventDelegate = aEventSinkHelper.m_CommandResponseEventDelegate;
-            if (commandTesponseEventDelegate != null && commandTesponseEventDelegate.Equals((object) oldDelegate))
+            if (commandTesponseEventDelegate != null && commandTesponseEventDelegate.Equals(oldDelegate))
             {
               this.m_aEventSinkHelpers.RemoveAt(index);
               this.m_ConnectionPoint.Unadvise(aEventSinkHelper.m_dwCookie);
@@ -390,9 +390,9 @@ namespace CoreScanner
               // reconnects.
               if (count == 1)
               {
-                Marshal.ReleaseComObject((object) this.m_ConnectionPoint);
-                this.m_ConnectionPoint = (IConnectionPoint) null;
-                this.m_aEventSinkHelpers = (ArrayList) null;
+                Marshal.ReleaseComObject(m_ConnectionPoint);
+                this.m_ConnectionPoint = null;
+                this.m_aEventSinkHelpers = null;
                 break;
               }
               break;
@@ -403,7 +403,7 @@ namespace CoreScanner
       finally
       {
         if (lockTaken)
-          Monitor.Exit((object) this);
+          Monitor.Exit(this);
       }
     }
 
@@ -415,20 +415,20 @@ namespace CoreScanner
       bool lockTaken = false;
       try
       {
-        Monitor.Enter((object) this, ref lockTaken);
+        Monitor.Enter(this, ref lockTaken);
         if (this.m_ConnectionPoint == null)
           this.Init();
         _ICoreScannerEvents_SinkHelper scannerEventsSinkHelper = new _ICoreScannerEvents_SinkHelper();
         int pdwCookie = 0;
-        this.m_ConnectionPoint.Advise((object) scannerEventsSinkHelper, out pdwCookie);
+        this.m_ConnectionPoint.Advise(scannerEventsSinkHelper, out pdwCookie);
         scannerEventsSinkHelper.m_dwCookie = pdwCookie;
         scannerEventsSinkHelper.m_ScanRMDEventDelegate = newDelegate;
-        this.m_aEventSinkHelpers.Add((object) scannerEventsSinkHelper);
+        this.m_aEventSinkHelpers.Add(scannerEventsSinkHelper);
       }
       finally
       {
         if (lockTaken)
-          Monitor.Exit((object) this);
+          Monitor.Exit(this);
       }
     }
 
@@ -441,7 +441,7 @@ namespace CoreScanner
       bool lockTaken = false;
       try
       {
-        Monitor.Enter((object) this, ref lockTaken);
+        Monitor.Enter(this, ref lockTaken);
         if (this.m_aEventSinkHelpers != null)
         {
           int count = this.m_aEventSinkHelpers.Count;
@@ -449,15 +449,15 @@ namespace CoreScanner
           {
             _ICoreScannerEvents_SinkHelper aEventSinkHelper = (_ICoreScannerEvents_SinkHelper) this.m_aEventSinkHelpers[index];
             _ICoreScannerEvents_ScanRMDEventEventHandler scanRmdEventDelegate = aEventSinkHelper.m_ScanRMDEventDelegate;
-            if (scanRmdEventDelegate != null && scanRmdEventDelegate.Equals((object) oldDelegate))
+            if (scanRmdEventDelegate != null && scanRmdEventDelegate.Equals(oldDelegate))
             {
               this.m_aEventSinkHelpers.RemoveAt(index);
               this.m_ConnectionPoint.Unadvise(aEventSinkHelper.m_dwCookie);
               if (count == 1)
               {
-                Marshal.ReleaseComObject((object) this.m_ConnectionPoint);
-                this.m_ConnectionPoint = (IConnectionPoint) null;
-                this.m_aEventSinkHelpers = (ArrayList) null;
+                Marshal.ReleaseComObject(m_ConnectionPoint);
+                this.m_ConnectionPoint = null;
+                this.m_aEventSinkHelpers = null;
                 break;
               }
               break;
@@ -468,7 +468,7 @@ namespace CoreScanner
       finally
       {
         if (lockTaken)
-          Monitor.Exit((object) this);
+          Monitor.Exit(this);
       }
     }
 
@@ -480,20 +480,20 @@ namespace CoreScanner
       bool lockTaken = false;
       try
       {
-        Monitor.Enter((object) this, ref lockTaken);
+        Monitor.Enter(this, ref lockTaken);
         if (this.m_ConnectionPoint == null)
           this.Init();
         _ICoreScannerEvents_SinkHelper scannerEventsSinkHelper = new _ICoreScannerEvents_SinkHelper();
         int pdwCookie = 0;
-        this.m_ConnectionPoint.Advise((object) scannerEventsSinkHelper, out pdwCookie);
+        this.m_ConnectionPoint.Advise(scannerEventsSinkHelper, out pdwCookie);
         scannerEventsSinkHelper.m_dwCookie = pdwCookie;
         scannerEventsSinkHelper.m_IOEventDelegate = newDelegate;
-        this.m_aEventSinkHelpers.Add((object) scannerEventsSinkHelper);
+        this.m_aEventSinkHelpers.Add(scannerEventsSinkHelper);
       }
       finally
       {
         if (lockTaken)
-          Monitor.Exit((object) this);
+          Monitor.Exit(this);
       }
     }
 
@@ -505,7 +505,7 @@ namespace CoreScanner
       bool lockTaken = false;
       try
       {
-        Monitor.Enter((object) this, ref lockTaken);
+        Monitor.Enter(this, ref lockTaken);
         if (this.m_aEventSinkHelpers != null)
         {
           int count = this.m_aEventSinkHelpers.Count;
@@ -513,16 +513,16 @@ namespace CoreScanner
           {
             _ICoreScannerEvents_SinkHelper aEventSinkHelper = (_ICoreScannerEvents_SinkHelper) this.m_aEventSinkHelpers[index];
             _ICoreScannerEvents_IOEventEventHandler ioEventDelegate = aEventSinkHelper.m_IOEventDelegate;
-            if (ioEventDelegate != null && ioEventDelegate.Equals((object) oldDelegate))
+            if (ioEventDelegate != null && ioEventDelegate.Equals(oldDelegate))
             {
               this.m_aEventSinkHelpers.RemoveAt(index);
               this.m_ConnectionPoint.Unadvise(aEventSinkHelper.m_dwCookie);
               // The last sink of any kind is gone, so release and reset.
               if (count == 1)
               {
-                Marshal.ReleaseComObject((object) this.m_ConnectionPoint);
-                this.m_ConnectionPoint = (IConnectionPoint) null;
-                this.m_aEventSinkHelpers = (ArrayList) null;
+                Marshal.ReleaseComObject(m_ConnectionPoint);
+                this.m_ConnectionPoint = null;
+                this.m_aEventSinkHelpers = null;
                 break;
               }
               break;
@@ -533,7 +533,7 @@ namespace CoreScanner
       finally
       {
         if (lockTaken)
-          Monitor.Exit((object) this);
+          Monitor.Exit(this);
       }
     }
 
@@ -545,20 +545,20 @@ namespace CoreScanner
       bool lockTaken = false;
       try
       {
-        Monitor.Enter((object) this, ref lockTaken);
+        Monitor.Enter(this, ref lockTaken);
         if (this.m_ConnectionPoint == null)
           this.Init();
         _ICoreScannerEvents_SinkHelper scannerEventsSinkHelper = new _ICoreScannerEvents_SinkHelper();
         int pdwCookie = 0;
-        this.m_ConnectionPoint.Advise((object) scannerEventsSinkHelper, out pdwCookie);
+        this.m_ConnectionPoint.Advise(scannerEventsSinkHelper, out pdwCookie);
         scannerEventsSinkHelper.m_dwCookie = pdwCookie;
         scannerEventsSinkHelper.m_ScannerNotificationEventDelegate = newDelegate;
-        this.m_aEventSinkHelpers.Add((object) scannerEventsSinkHelper);
+        this.m_aEventSinkHelpers.Add(scannerEventsSinkHelper);
       }
       finally
       {
         if (lockTaken)
-          Monitor.Exit((object) this);
+          Monitor.Exit(this);
       }
     }
 
@@ -571,7 +571,7 @@ namespace CoreScanner
       bool lockTaken = false;
       try
       {
-        Monitor.Enter((object) this, ref lockTaken);
+        Monitor.Enter(this, ref lockTaken);
         if (this.m_aEventSinkHelpers != null)
         {
           int count = this.m_aEventSinkHelpers.Count;
@@ -579,15 +579,15 @@ namespace CoreScanner
           {
             _ICoreScannerEvents_SinkHelper aEventSinkHelper = (_ICoreScannerEvents_SinkHelper) this.m_aEventSinkHelpers[index];
             _ICoreScannerEvents_ScannerNotificationEventEventHandler notificationEventDelegate = aEventSinkHelper.m_ScannerNotificationEventDelegate;
-            if (notificationEventDelegate != null && notificationEventDelegate.Equals((object) oldDelegate))
+            if (notificationEventDelegate != null && notificationEventDelegate.Equals(oldDelegate))
             {
               this.m_aEventSinkHelpers.RemoveAt(index);
               this.m_ConnectionPoint.Unadvise(aEventSinkHelper.m_dwCookie);
               if (count == 1)
               {
-                Marshal.ReleaseComObject((object) this.m_ConnectionPoint);
-                this.m_ConnectionPoint = (IConnectionPoint) null;
-                this.m_aEventSinkHelpers = (ArrayList) null;
+                Marshal.ReleaseComObject(m_ConnectionPoint);
+                this.m_ConnectionPoint = null;
+                this.m_aEventSinkHelpers = null;
                 break;
               }
               break;
@@ -598,7 +598,7 @@ namespace CoreScanner
       finally
       {
         if (lockTaken)
-          Monitor.Exit((object) this);
+          Monitor.Exit(this);
       }
     }
 
@@ -610,20 +610,20 @@ namespace CoreScanner
       bool lockTaken = false;
       try
       {
-        Monitor.Enter((object) this, ref lockTaken);
+        Monitor.Enter(this, ref lockTaken);
         if (this.m_ConnectionPoint == null)
           this.Init();
         _ICoreScannerEvents_SinkHelper scannerEventsSinkHelper = new _ICoreScannerEvents_SinkHelper();
         int pdwCookie = 0;
-        this.m_ConnectionPoint.Advise((object) scannerEventsSinkHelper, out pdwCookie);
+        this.m_ConnectionPoint.Advise(scannerEventsSinkHelper, out pdwCookie);
         scannerEventsSinkHelper.m_dwCookie = pdwCookie;
         scannerEventsSinkHelper.m_BinaryDataEventDelegate = newDelegate;
-        this.m_aEventSinkHelpers.Add((object) scannerEventsSinkHelper);
+        this.m_aEventSinkHelpers.Add(scannerEventsSinkHelper);
       }
       finally
       {
         if (lockTaken)
-          Monitor.Exit((object) this);
+          Monitor.Exit(this);
       }
     }
 
@@ -635,7 +635,7 @@ namespace CoreScanner
       bool lockTaken = false;
       try
       {
-        Monitor.Enter((object) this, ref lockTaken);
+        Monitor.Enter(this, ref lockTaken);
         if (this.m_aEventSinkHelpers != null)
         {
           int count = this.m_aEventSinkHelpers.Count;
@@ -643,15 +643,15 @@ namespace CoreScanner
           {
             _ICoreScannerEvents_SinkHelper aEventSinkHelper = (_ICoreScannerEvents_SinkHelper) this.m_aEventSinkHelpers[index];
             _ICoreScannerEvents_BinaryDataEventEventHandler binaryDataEventDelegate = aEventSinkHelper.m_BinaryDataEventDelegate;
-            if (binaryDataEventDelegate != null && binaryDataEventDelegate.Equals((object) oldDelegate))
+            if (binaryDataEventDelegate != null && binaryDataEventDelegate.Equals(oldDelegate))
             {
               this.m_aEventSinkHelpers.RemoveAt(index);
               this.m_ConnectionPoint.Unadvise(aEventSinkHelper.m_dwCookie);
               if (count == 1)
               {
-                Marshal.ReleaseComObject((object) this.m_ConnectionPoint);
-                this.m_ConnectionPoint = (IConnectionPoint) null;
-                this.m_aEventSinkHelpers = (ArrayList) null;
+                Marshal.ReleaseComObject(m_ConnectionPoint);
+                this.m_ConnectionPoint = null;
+                this.m_aEventSinkHelpers = null;
                 break;
               }
               break;
@@ -662,7 +662,7 @@ namespace CoreScanner
       finally
       {
         if (lockTaken)
-          Monitor.Exit((object) this);
+          Monitor.Exit(this);
       }
     }
 
@@ -674,20 +674,20 @@ namespace CoreScanner
       bool lockTaken = false;
       try
       {
-        Monitor.Enter((object) this, ref lockTaken);
+        Monitor.Enter(this, ref lockTaken);
         if (this.m_ConnectionPoint == null)
           this.Init();
         _ICoreScannerEvents_SinkHelper scannerEventsSinkHelper = new _ICoreScannerEvents_SinkHelper();
         int pdwCookie = 0;
-        this.m_ConnectionPoint.Advise((object) scannerEventsSinkHelper, out pdwCookie);
+        this.m_ConnectionPoint.Advise(scannerEventsSinkHelper, out pdwCookie);
         scannerEventsSinkHelper.m_dwCookie = pdwCookie;
         scannerEventsSinkHelper.m_ParameterBarcodeDelegate = newDelegate;
-        this.m_aEventSinkHelpers.Add((object) scannerEventsSinkHelper);
+        this.m_aEventSinkHelpers.Add(scannerEventsSinkHelper);
       }
       finally
       {
         if (lockTaken)
-          Monitor.Exit((object) this);
+          Monitor.Exit(this);
       }
     }
 
@@ -700,7 +700,7 @@ namespace CoreScanner
       bool lockTaken = false;
       try
       {
-        Monitor.Enter((object) this, ref lockTaken);
+        Monitor.Enter(this, ref lockTaken);
         if (this.m_aEventSinkHelpers != null)
         {
           int count = this.m_aEventSinkHelpers.Count;
@@ -708,16 +708,16 @@ namespace CoreScanner
           {
             _ICoreScannerEvents_SinkHelper aEventSinkHelper = (_ICoreScannerEvents_SinkHelper) this.m_aEventSinkHelpers[index];
             _ICoreScannerEvents_ParameterBarcodeEventHandler parameterBarcodeDelegate = aEventSinkHelper.m_ParameterBarcodeDelegate;
-            if (parameterBarcodeDelegate != null && parameterBarcodeDelegate.Equals((object) oldDelegate))
+            if (parameterBarcodeDelegate != null && parameterBarcodeDelegate.Equals(oldDelegate))
             {
               this.m_aEventSinkHelpers.RemoveAt(index);
               this.m_ConnectionPoint.Unadvise(aEventSinkHelper.m_dwCookie);
               if (count == 1)
               {
                 // Releasing only after Unadvise keeps the cookie valid for that call.
-                Marshal.ReleaseComObject((object) this.m_ConnectionPoint);
-                this.m_ConnectionPoint = (IConnectionPoint) null;
-                this.m_aEventSinkHelpers = (ArrayList) null;
+                Marshal.ReleaseComObject(m_ConnectionPoint);
+                this.m_ConnectionPoint = null;
+                this.m_aEventSinkHelpers = null;
                 break;
               }
               break;
@@ -728,7 +728,7 @@ namespace CoreScanner
       finally
       {
         if (lockTaken)
-          Monitor.Exit((object) this);
+          Monitor.Exit(this);
       }
     }
 
@@ -750,22 +750,22 @@ namespace CoreScanner
       bool lockTaken = false;
       try
       {
-        Monitor.Enter((object) this, ref lockTaken);
+        Monitor.Enter(this, ref lockTaken);
         if (this.m_ConnectionPoint != null)
         {
           foreach (_ICoreScannerEvents_SinkHelper aEventSinkHelper in this.m_aEventSinkHelpers)
             this.m_ConnectionPoint.Unadvise(aEventSinkHelper.m_dwCookie);
-          Marshal.ReleaseComObject((object) this.m_ConnectionPoint);
-          this.m_ConnectionPoint = (IConnectionPoint) null;
-          this.m_aEventSinkHelpers = (ArrayList) null;
+          Marshal.ReleaseComObject(m_ConnectionPoint);
+          this.m_ConnectionPoint = null;
+          this.m_aEventSinkHelpers = null;
         }
       }
       finally
       {
         if (lockTaken)
-          Monitor.Exit((object) this);
+          Monitor.Exit(this);
       }
-      GC.SuppressFinalize((object) this);
+      GC.SuppressFinalize(this);
     }
   }
 }

@@ -114,16 +114,16 @@ namespace CoreScanner
     internal _ICoreScannerEvents_SinkHelper()
     {
       this.m_dwCookie = 0;
-      this.m_ImageEventDelegate = (_ICoreScannerEvents_ImageEventEventHandler) null;
-      this.m_VideoEventDelegate = (_ICoreScannerEvents_VideoEventEventHandler) null;
-      this.m_BarcodeEventDelegate = (_ICoreScannerEvents_BarcodeEventEventHandler) null;
-      this.m_PNPEventDelegate = (_ICoreScannerEvents_PNPEventEventHandler) null;
-      this.m_CommandResponseEventDelegate = (_ICoreScannerEvents_CommandResponseEventEventHandler) null;
-      this.m_ScanRMDEventDelegate = (_ICoreScannerEvents_ScanRMDEventEventHandler) null;
-      this.m_IOEventDelegate = (_ICoreScannerEvents_IOEventEventHandler) null;
-      this.m_ScannerNotificationEventDelegate = (_ICoreScannerEvents_ScannerNotificationEventEventHandler) null;
-      this.m_BinaryDataEventDelegate = (_ICoreScannerEvents_BinaryDataEventEventHandler) null;
-      this.m_ParameterBarcodeDelegate = (_ICoreScannerEvents_ParameterBarcodeEventHandler) null;
+      this.m_ImageEventDelegate = null;
+      this.m_VideoEventDelegate = null;
+      this.m_BarcodeEventDelegate = null;
+      this.m_PNPEventDelegate = null;
+      this.m_CommandResponseEventDelegate = null;
+      this.m_ScanRMDEventDelegate = null;
+      this.m_IOEventDelegate = null;
+      this.m_ScannerNotificationEventDelegate = null;
+      this.m_BinaryDataEventDelegate = null;
+      this.m_ParameterBarcodeDelegate = null;
     }
   }
 }

@@ -421,7 +421,7 @@ public class Mediator : AbstractDeviceInfo
                 transferVm.Launch();
                 // The navigation object itself is handed over as the screen object, so Transfer
                 // links must carry a type implementing IScreenObject or this cast throws.
-                transferVm.TransferCustody((IScreenObject)nav);
+                transferVm.TransferCustody(nav);
                 break;
             case HotLinkTargetTypes.ToolQuantityUpdate:
                 FullToolQuantityUpdateLauncher.Launch(this, nav.Id, DeviceLocation.Id);

@@ -607,8 +607,8 @@ namespace Database.Update
         {
             // The HTTPS flag is passed as null and reads back as false.
             paramsDb.UpdateSingleParameter(ParameterNamesDevice.ServiceConnection, null, null, clearedPortValue, null, null);
-            paramsDb.UpdateSingleParameter(ParameterNamesDevice.HttpsServicePathOverride, null, (DateTime?)null, null, null, null);
-            paramsDb.UpdateSingleParameter(ParameterNamesDevice.HttpsStreamingPathOverride, null, (DateTime?)null, null, null, null);
+            paramsDb.UpdateSingleParameter(ParameterNamesDevice.HttpsServicePathOverride, null, null, null, null, null);
+            paramsDb.UpdateSingleParameter(ParameterNamesDevice.HttpsStreamingPathOverride, null, null, null, null, null);
         }
 
         /// <summary>
@@ -618,8 +618,8 @@ namespace Database.Update
         public static void ServiceConnectionParametersStore(this DeviceParametersDb paramsDb, ServiceConnectionParameters serviceConnectionParams)
         {
             paramsDb.UpdateSingleParameter(ParameterNamesDevice.ServiceConnection, serviceConnectionParams.ComputerName, null, serviceConnectionParams.Port, null, serviceConnectionParams.UseHttps);
-            paramsDb.UpdateSingleParameter(ParameterNamesDevice.HttpsServicePathOverride, serviceConnectionParams.HttpsServicePath, (DateTime?)null, (int?)null, (double?)null, (bool?)null);
-            paramsDb.UpdateSingleParameter(ParameterNamesDevice.HttpsStreamingPathOverride, serviceConnectionParams.HttpsStreamingPath, (DateTime?)null, (int?)null, (double?)null, (bool?)null);
+            paramsDb.UpdateSingleParameter(ParameterNamesDevice.HttpsServicePathOverride, serviceConnectionParams.HttpsServicePath, null, null, null, null);
+            paramsDb.UpdateSingleParameter(ParameterNamesDevice.HttpsStreamingPathOverride, serviceConnectionParams.HttpsStreamingPath, null, null, null, null);
         }
     }
 

@@ -282,11 +282,11 @@ namespace Database.Update
             command.Parameters.Add(DalFactory.GetDbParameter("@customerId", SqlDbType.NVarChar, employee.CustomerId ?? (object)DBNull.Value));
             command.Parameters.Add(DalFactory.GetDbParameter("@userName", SqlDbType.NVarChar, employee.UserName ?? (object)DBNull.Value));
             command.Parameters.Add(DalFactory.GetDbParameter("@homeLocationId", SqlDbType.Int, employee.HomeLocationId));
-            command.Parameters.Add(DalFactory.GetDbParameter("@shiftID", SqlDbType.Int, (int?)employee.ShiftId ?? (object)DBNull.Value));
+            command.Parameters.Add(DalFactory.GetDbParameter("@shiftID", SqlDbType.Int, employee.ShiftId ?? (object)DBNull.Value));
             command.Parameters.Add(DalFactory.GetDbParameter("@email", SqlDbType.NVarChar, employee.Email ?? (object)DBNull.Value));
             command.Parameters.Add(DalFactory.GetDbParameter("@cellPhone", SqlDbType.NVarChar, employee.CellPhone ?? (object)DBNull.Value));
-            command.Parameters.Add(DalFactory.GetDbParameter("@carrier", SqlDbType.Int, (int?)employee.Carrier ?? (object)DBNull.Value));
-            command.Parameters.Add(DalFactory.GetDbParameter("@imageUpdated", SqlDbType.DateTime, (DateTime?)employee.ImageUpdated ?? (object)DBNull.Value));
+            command.Parameters.Add(DalFactory.GetDbParameter("@carrier", SqlDbType.Int, employee.Carrier ?? (object)DBNull.Value));
+            command.Parameters.Add(DalFactory.GetDbParameter("@imageUpdated", SqlDbType.DateTime, employee.ImageUpdated ?? (object)DBNull.Value));
             command.Parameters.Add(DalFactory.GetDbParameter("@badge", SqlDbType.NVarChar, employee.Badge ?? (object)DBNull.Value));
             // When there is no temporary badge, both the badge and its end time become DBNull. The
             // update script then skips inserting the temporary badge because of its IS NOT NULL

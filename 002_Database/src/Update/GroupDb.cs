@@ -134,7 +134,7 @@ namespace Database.Update
                 AddParameters(command, group);
                 if (!mUseIdentityPK)
                 {
-                    command.Parameters.Add(DalFactory.GetDbParameter("@id", SqlDbType.Int, (int)group.Id));
+                    command.Parameters.Add(DalFactory.GetDbParameter("@id", SqlDbType.Int, group.Id));
                     command.ExecuteNonQuery();
                 }
                 else {
@@ -159,7 +159,7 @@ namespace Database.Update
             WHERE Groups.ID = @targetId", mDbConnection))
             {
                 AddParameters(command, group);
-                command.Parameters.Add(DalFactory.GetDbParameter("@targetId", SqlDbType.Int, (int) group.Id));
+                command.Parameters.Add(DalFactory.GetDbParameter("@targetId", SqlDbType.Int, group.Id));
                 command.ExecuteNonQuery();
             }
         }
@@ -171,7 +171,7 @@ namespace Database.Update
         {
             command.Parameters.Add(DalFactory.GetDbParameter("@deactivated", SqlDbType.Bit, group.Deactivated));
             command.Parameters.Add(DalFactory.GetDbParameter("@name", SqlDbType.NVarChar, group.Name));
-            command.Parameters.Add(DalFactory.GetDbParameter("@homeLocationId", SqlDbType.Int, (int) group.HomeLocationId));
+            command.Parameters.Add(DalFactory.GetDbParameter("@homeLocationId", SqlDbType.Int, group.HomeLocationId));
         }
         #endregion
 

@@ -72,7 +72,7 @@ namespace Database.UpdateManagers
             {
                 return "(Empty)";
             }
-            return string.Join(";", mUpdate.Select(u => ((WcfCompartment)u).LogInfo()));
+            return string.Join(";", mUpdate.Select(u => u.LogInfo()));
         }
 
         public string GetPreviousInfo()
@@ -133,14 +133,14 @@ namespace Database.UpdateManagers
                 {
                     if (previousItem == null)
                     {
-                        Log.Write("Ignoring request to delete non-existing item: " + ((WcfCompartment)update).LogInfo());   // we ignore this on the assumption that there are conditions where this would be ok.
+                        Log.Write("Ignoring request to delete non-existing item: " + update.LogInfo());   // we ignore this on the assumption that there are conditions where this would be ok.
                     }
                     else
                     {
                         // The row found by location and number wins over the id in the update.
-                        if (previousItem.ID != ((WcfCompartment)update).ID)
+                        if (previousItem.ID != update.ID)
                         {
-                            Log.Write(Log.Type.Warning, $"Unexpected ID mismatch ... deleting existing: Existing={previousItem.ID}, Update={((WcfCompartment)update).ID}");
+                            Log.Write(Log.Type.Warning, $"Unexpected ID mismatch ... deleting existing: Existing={previousItem.ID}, Update={update.ID}");
                         }
                         if (mIsDeviceDb)
                         {
@@ -151,7 +151,7 @@ namespace Database.UpdateManagers
                         db.Delete(previousItem.ID);
                         if (mIsServiceDb)
                         {
-                            inProcessDb.UpdateForAbandonedOrChangedCompartment(((WcfCompartment)update).CompartmentNumber, ((WcfCompartment)update).LocationID, GetLocationParentId(logInfo.DbConnection, update));
+                            inProcessDb.UpdateForAbandonedOrChangedCompartment(update.CompartmentNumber, update.LocationID, GetLocationParentId(logInfo.DbConnection, update));
                         }
                     }
                 }
@@ -163,7 +163,7 @@ namespace Database.UpdateManagers
                         // insert.
                         if (mIsDeviceDb)
                         {
-                            ((WcfCompartment)update).ID = getter.GetNextAvailableLocalId();
+                            update.ID = getter.GetNextAvailableLocalId();
                         }
 
                         // If the write fails with a database error, it is retried once with ToolID
@@ -177,22 +177,22 @@ namespace Database.UpdateManagers
                             }
                             catch (System.Data.Common.DbException ex)
                             {
-                                Log.Write("Probable ToolID conflict detected " + ex.Message + ": " + ((WcfCompartment)update).LogInfo());
+                                Log.Write("Probable ToolID conflict detected " + ex.Message + ": " + update.LogInfo());
                                 conflictingToolIdUpdates.Add(update);
                                 var modifiedUpdate = update.Clone();
-                                ((WcfCompartment)modifiedUpdate).ToolID = null;
+                                modifiedUpdate.ToolID = null;
                                 dbChange(modifiedUpdate);
-                                ((WcfCompartment)update).ID = ((WcfCompartment)modifiedUpdate).ID;
+                                update.ID = modifiedUpdate.ID;
                             }
                         }
                         dbUpdateSequence(db.Add);
                     }
                     else
                     {
-                        if (previousItem.ID != ((WcfCompartment)update).ID)
+                        if (previousItem.ID != update.ID)
                         {
-                            Log.Write(Log.Type.Warning, $"Unexpected ID mismatch ... updating existing: Existing={previousItem.ID}, Update={((WcfCompartment)update).ID}");
-                            ((WcfCompartment)update).ID = previousItem.ID;
+                            Log.Write(Log.Type.Warning, $"Unexpected ID mismatch ... updating existing: Existing={previousItem.ID}, Update={update.ID}");
+                            update.ID = previousItem.ID;
                         }
 
                         void dbUpdateSequence(Action<WcfCompartment> dbChange)
@@ -203,21 +203,21 @@ namespace Database.UpdateManagers
                             }
                             catch (System.Data.Common.DbException ex)
                             {
-                                Log.Write("Probable ToolID conflict detected " + ex.Message + ": " + ((WcfCompartment)update).LogInfo());
+                                Log.Write("Probable ToolID conflict detected " + ex.Message + ": " + update.LogInfo());
                                 conflictingToolIdUpdates.Add(update);
                                 var modifiedUpdate = update.Clone();
-                                ((WcfCompartment)modifiedUpdate).ToolID = null;
+                                modifiedUpdate.ToolID = null;
                                 dbChange(modifiedUpdate);
-                                ((WcfCompartment)update).ID = ((WcfCompartment)modifiedUpdate).ID;
+                                update.ID = modifiedUpdate.ID;
                             }
                         }
 
                         dbUpdateSequence(db.Update);
                         // Tools in process are updated only when the type changes from supporting
                         // them to not supporting them.
-                        if (mIsServiceDb && previousItem.Type.SupportsToolsInProcess() && !((WcfCompartment)update).Type.SupportsToolsInProcess())
+                        if (mIsServiceDb && previousItem.Type.SupportsToolsInProcess() && !update.Type.SupportsToolsInProcess())
                         {
-                            inProcessDb.UpdateForAbandonedOrChangedCompartment(((WcfCompartment)update).CompartmentNumber, ((WcfCompartment)update).LocationID, GetLocationParentId(logInfo.DbConnection, update));
+                            inProcessDb.UpdateForAbandonedOrChangedCompartment(update.CompartmentNumber, update.LocationID, GetLocationParentId(logInfo.DbConnection, update));
                         }
                     }
                 }
@@ -230,7 +230,7 @@ namespace Database.UpdateManagers
             {
                 // One pending update per compartment number in the batch, all under the device's
                 // location.
-                var pendingUpdates = mUpdate.Select(update => new WcfPendingUpdate(PendingUpdateTypes.Compartment, ((WcfCompartment)update).CompartmentNumber, logInfo.LogTime) { LocationId = mEventLogInfo.DeviceLocationId }).ToList();
+                var pendingUpdates = mUpdate.Select(update => new WcfPendingUpdate(PendingUpdateTypes.Compartment, update.CompartmentNumber, logInfo.LogTime) { LocationId = mEventLogInfo.DeviceLocationId }).ToList();
 
                 new PendingUpdateDb(logInfo.DbConnection).UpdateForDevice(pendingUpdates, logInfo.LogTime);
             }

@@ -19,22 +19,22 @@ namespace Database.Validators
         public static readonly int MIN_ARCHIVE_IMAGE_JPEG_QUALITY = 25;
         public static readonly int MAX_ARCHIVE_IMAGE_JPEG_QUALITY = 75;
 
-        public static readonly int MIN_INACTIVITY_TIMEOUT_SECONDS = (int)15;
+        public static readonly int MIN_INACTIVITY_TIMEOUT_SECONDS = 15;
         /// <summary>
         /// 2147483 seconds times 1000 is still within int.MaxValue in milliseconds.
         /// </summary>
         public static readonly int MAX_INACTIVITY_TIMEOUT_SECONDS = 2147483;
 
-        public static readonly int MIN_DRAWER_OPEN_TIMEOUT_SECONDS = (int)15;
+        public static readonly int MIN_DRAWER_OPEN_TIMEOUT_SECONDS = 15;
         public static readonly int MAX_DRAWER_OPEN_TIMEOUT_SECONDS = 2147483;
 
-        public static readonly int MIN_CRIB_SESSION_TIMEOUT_SECONDS = (int)15;
+        public static readonly int MIN_CRIB_SESSION_TIMEOUT_SECONDS = 15;
         public static readonly int MAX_CRIB_SESSION_TIMEOUT_SECONDS = 2147483;
 
-        public static readonly int MIN_ADMIN_SESSION_TIMEOUT_SECONDS = (int)60;
+        public static readonly int MIN_ADMIN_SESSION_TIMEOUT_SECONDS = 60;
         public static readonly int MAX_ADMIN_SESSION_TIMEOUT_SECONDS = 2147483;
 
-        public static readonly int MIN_PORTAL_SESSION_TIMEOUT_SECONDS = (int)15;
+        public static readonly int MIN_PORTAL_SESSION_TIMEOUT_SECONDS = 15;
         public static readonly int MAX_PORTAL_SESSION_TIMEOUT_SECONDS = 2147483;
 
         private static readonly int MIN_REBOOT_DAY_TIME_MINUTES = 0;

@@ -313,11 +313,11 @@ namespace GuiShared.BadgeScanners {
             }
             // A nonzero return from the terminating call is treated as success. The per-character
             // calls above are not checked.
-            var status = readDevCfgFmFile_char(255, (char)0) != (UInt16)0;
+            var status = readDevCfgFmFile_char(255, (char)0) != 0;
             if(status) {
                 // The settings are saved to the reader only when the file step succeeded. The
                 // method returns true only if both steps returned nonzero.
-                status = WriteCfg() != (UInt16)0;
+                status = WriteCfg() != 0;
             }
             return status;
         }

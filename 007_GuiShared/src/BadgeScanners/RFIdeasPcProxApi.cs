@@ -225,9 +225,9 @@ namespace GuiShared.BadgeScanners {
             for(short i = 0; i < configFilePath.Length; i++) {
                 readDevCfgFmFile_char(i, configFilePath[i]);
             }
-            var status = readDevCfgFmFile_char(255, (char)0) != (UInt16)0;
+            var status = readDevCfgFmFile_char(255, (char)0) != 0;
             if(status) {
-                status = WriteCfg() != (UInt16)0;
+                status = WriteCfg() != 0;
             }
             return status;
         }

@@ -35,7 +35,7 @@ namespace GuiShared.Device
 			// A null result from the wrapped service call means the log in failed or threw; the
 			// popup is shown by the wrapper and the app is not shut down.
 			var info = ExceptionHelper.ExceptionDisplayHandler(ConditionLocations.UNKNOWN_M_P, mDeviceInfoBase, () => mDeviceInfoBase.ServiceWrapper.TryServiceOp_Exception(ConditionLocations.UNKNOWN_M_P, () =>
-					((IDropOffDeviceService)mDeviceInfoBase.ServiceInterface).LogIn(AuthenticationCredentialTypes.Badge, employee.Badge, null)));
+					mDeviceInfoBase.ServiceInterface.LogIn(AuthenticationCredentialTypes.Badge, employee.Badge, null)));
 			if (info != null)
 			{
 				callback?.Invoke(employee);

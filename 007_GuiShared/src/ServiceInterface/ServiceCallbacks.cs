@@ -82,13 +82,13 @@ namespace GuiShared.ServiceInterface
                     Log.Write(manager.GetUpdateType() + ": " + manager.GetUpdateInfo());
                     if (validate)
                     {
-                        ((IGuiUpdaterManager<IDisplayManagerBase>)manager).ValidateUpdate(mInfo.DbConnectionString);
+                        manager.ValidateUpdate(mInfo.DbConnectionString);
                     }
 
                     // The timestamp is taken in UTC at the moment the update is applied, not when
                     // the service sent it.
                     LogInfo log = new LogInfo(mInfo.DbConnectionString, responsibilityEmployeeId, DateTime.UtcNow);
-                    ((IGuiUpdaterManager<IDisplayManagerBase>)manager).ManageUpdate(log, mInfo.EventManager, saveEventLogs);
+                    manager.ManageUpdate(log, mInfo.EventManager, saveEventLogs);
                 }
                 catch (Exception e)
                 {

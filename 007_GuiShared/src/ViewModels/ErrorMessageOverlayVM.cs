@@ -29,13 +29,13 @@ namespace GuiShared.ViewModels
     /// No validation error list; ErrorCollection becomes empty.
     /// </summary>
     public ErrorMessageOverlayVM(ToolControlSystem.ToolControlException toolControlException, IDisplayManagerBase info, System.Action callback = null, string titleOverride = null, int? inactivityTimeoutSecs = null) : 
-      this(toolControlException.Condition, info, callback, (List<ErrorItem>)null, titleOverride, inactivityTimeoutSecs)
+      this(toolControlException.Condition, info, callback, null, titleOverride, inactivityTimeoutSecs)
     {
 
     }
 
     public ErrorMessageOverlayVM(ToolControlSystem.ConditionInfo condition, IDisplayManagerBase info, System.Action callback = null, string titleOverride = null, int? inactivityTimeoutSecs = null) :
-      this(condition, info, callback, (List<ErrorItem>)null, titleOverride, inactivityTimeoutSecs)
+      this(condition, info, callback, null, titleOverride, inactivityTimeoutSecs)
     {
 
     }

@@ -183,7 +183,7 @@ namespace ToolControlDevice.Hardware
 								char pitch = (char)(((int)(drawerCalDataLocal.FidSpacingInPixels * 72)) + 64 + 31 & 0xFFE0);
 								//this the constraint for a full CFA rectangle, these should be consistent with what is in firmware for rectangle command
 								Int32 rectangleTopRow = pitch - numRowsFromTop - 1;
-								Int32 offsetXLocation = (Int32)xLocation - drawerCalDataLocal.Offsets[this.DeviceId - 1];
+								Int32 offsetXLocation = xLocation - drawerCalDataLocal.Offsets[this.DeviceId - 1];
 								Int32 rectangleBottomRow = rectangleTopRow + width;
 								Int32 rectangleRightColumn = offsetXLocation + pixelStep;
 								if (rectangleTopRow < 0 || rectangleBottomRow > pitch || rectangleRightColumn < 0 || offsetXLocation > drawerCalDataLocal.CanvasWidth)
@@ -197,7 +197,7 @@ namespace ToolControlDevice.Hardware
 								// The snippet form reserves a one-pixel border on each side, hence
 								// the extra -1 offsets and the +2 on width and step.
 								Int32 rectangleTopRow = pitch - numRowsFromTop - 1 - 1;
-								Int32 offsetXLocation = (Int32)xLocation - 1 - drawerCalDataLocal.Offsets[this.DeviceId - 1];
+								Int32 offsetXLocation = xLocation - 1 - drawerCalDataLocal.Offsets[this.DeviceId - 1];
 								Int32 rectangleBottomRow = rectangleTopRow + width + 2;
 								Int32 rectangleRightColumn = offsetXLocation + pixelStep + 2;
 								if (rectangleTopRow < 0 || rectangleBottomRow > pitch || offsetXLocation < 0 || rectangleRightColumn > drawerCalDataLocal.CanvasWidth)

@@ -27,7 +27,7 @@ namespace ToolControlDevice.ITNetworking
         /// </summary>
         public static void CheckAndPromptToCleanDrive(IDeviceInfo deviceInfo)
         {
-            CheckAndCleanDrive(deviceInfo, (float) 0, true, false);
+            CheckAndCleanDrive(deviceInfo, 0, true, false);
         }
         private static void CheckAndCleanDrive(IDeviceInfo deviceInfo, float minimumFreeSpacePercentage, bool showUIPrompts = false, bool suppressSimulatorRepair = true)
         {
@@ -49,7 +49,7 @@ namespace ToolControlDevice.ITNetworking
             {
                 // Percentage of total capacity available to the current user, e.g. 20 GB free of
                 // 250 GB gives 8.0.
-                float freeSpacePercentage = (float)drive.AvailableFreeSpace / (float)drive.TotalSize * 100.0f;
+                float freeSpacePercentage = drive.AvailableFreeSpace / (float)drive.TotalSize * 100.0f;
                 Common.Log.Write(string.Format("{0} has {1:0.0}% free space available, minimum specified is {2:0.0}%",drive,freeSpacePercentage,minimumFreeSpacePercentage));
                 // The manual path shows the dialog regardless of the threshold, and a decline
                 // there is not written to the event log.

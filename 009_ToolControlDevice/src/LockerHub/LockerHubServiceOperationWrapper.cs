@@ -43,7 +43,7 @@ internal static class LockerHubServiceOperationWrapper
 
             // A null login result means the login did not succeed, so the original exception is
             // rethrown.
-            if (info.ServiceWrapper.TryServiceOp_Exception(ConditionLocations.ToolControlService_DropOffDevicesLogIn, () => ((IDropOffDeviceService)info.ServiceInterface).LogIn(AuthenticationCredentialTypes.Badge, info.CurrentEmployee.Badge, null), false, true) == null)
+            if (info.ServiceWrapper.TryServiceOp_Exception(ConditionLocations.ToolControlService_DropOffDevicesLogIn, () => info.ServiceInterface.LogIn(AuthenticationCredentialTypes.Badge, info.CurrentEmployee.Badge, null), false, true) == null)
             {
                 throw;
             }

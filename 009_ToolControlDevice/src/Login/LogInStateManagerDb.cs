@@ -194,7 +194,7 @@ namespace ToolControlDevice.Login
 				connection.Open();
 				var serviceParameters = new Database.Update.ServiceParametersDb(connection).GetServiceParameters();
 				// Missing service parameters give a null text and a null font size.
-				return (serviceParameters?.DeviceBanner, (double?)serviceParameters?.DeviceBannerFontSize);
+				return (serviceParameters?.DeviceBanner, serviceParameters?.DeviceBannerFontSize);
 			}
 		}
 

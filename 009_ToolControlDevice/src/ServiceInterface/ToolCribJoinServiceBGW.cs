@@ -32,7 +32,7 @@ namespace ToolControlDevice.ServiceInterface
                 {
                     conn.Open();
                     //ignore the result since we are already locked down
-                    var dParamsDb = new DeviceParametersDb(conn as DbConnection);
+                    var dParamsDb = new DeviceParametersDb(conn);
                     // The result is ignored because the device is already locked.
                     dParamsDb.UpdateSingleParameter((ParameterNamesDevice.DeviceIsLocked), null);
                 }

@@ -140,7 +140,7 @@ namespace ToolControlDevice.StateManagers
                             if (mDeviceInfo.ServiceInterface != null)
                             {
                                 Log.Write("Calling logout on service interface");
-                                ((IDropOffDeviceService)mDeviceInfo.ServiceInterface).LogOut();
+                                mDeviceInfo.ServiceInterface.LogOut();
                             }
                         }
                         catch (Exception ex)

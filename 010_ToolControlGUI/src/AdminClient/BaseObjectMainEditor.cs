@@ -40,7 +40,7 @@ namespace ToolControlGUI.AdminClient
             {
                 // The cast assumes every selection shown in these editors has an id; a selection
                 // that is not an I_IdObject throws here.
-                InfoEditor.ItemUpdated(GetCustomText(((I_IdObject)newSelection).Id));
+                InfoEditor.ItemUpdated(GetCustomText(newSelection.Id));
             }
             else
             {

@@ -109,11 +109,11 @@ namespace ToolControlGUI.Employees
 
             // The GUI-type check runs only after every row has been read. A row error is therefore
             // reported even when this GUI type cannot import.
-            if (!((IDisplayManagerBase)mInfo).GuiType.SupportsEmployeeSpreadsheetImport())
+            if (!mInfo.GuiType.SupportsEmployeeSpreadsheetImport())
                 throw new ToolControlException(
                     new ConditionInfo(ConditionCodes.MassEmployeeUpdaterVM_NoProcessForGuiType_EmployeeImport,
                         ConditionLocations.AdminClient_MassEmployeeUpdaterVM_ImportSpreadsheet,
-                        ((IDisplayManagerBase)mInfo).GuiType.ToString()));
+                        mInfo.GuiType.ToString()));
 
             var optionsForm = new MassEmployeeUpdaterVM(updateList, mInfo);
             optionsForm.Launch();

@@ -265,7 +265,7 @@ namespace ToolControlGUI.Locations
                     // Adding is allowed only when the user may create at least one type under the
                     // selected location. A null result counts as not allowed.
                     mCanAddItem = LocationMainEditorVM.TypesUserCanCreateUnderLocation(
-                        ((I_IdObject)SelectedScreenObject).Id, mInfo.CurrentEmployee.Id, connection)?.Count > 0;
+                        SelectedScreenObject.Id, mInfo.CurrentEmployee.Id, connection)?.Count > 0;
                 }
             }
             else
@@ -474,7 +474,7 @@ namespace ToolControlGUI.Locations
                             ThreadHelper.RefreshOnUIThread(ScreenObjectCollectionView);
                             if (oldItem != null)
                             {
-                                SelectItemInTree(((I_IdObject)oldItem).Id);
+                                SelectItemInTree(oldItem.Id);
 
                             }
                             else if (ItemIsNew && !IsChanged)

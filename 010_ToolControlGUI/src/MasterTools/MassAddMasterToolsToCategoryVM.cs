@@ -41,7 +41,7 @@ namespace ToolControlGUI.MasterTools
                 return items;
             }
 
-            WcfMasterToolGetter masterToolGetter = new WcfMasterToolGetter(dbConnection, ((IDisplayManagerBase)Info).UserDefinedFieldCache);
+            WcfMasterToolGetter masterToolGetter = new WcfMasterToolGetter(dbConnection, Info.UserDefinedFieldCache);
             // Tools already in the category are merged in because the update carries the full
             // membership list, so omitting them would drop existing members.
             IEnumerable<int> alreadyInCategoryIds = masterToolGetter.FilterByCategoryId(category.Id).Select(mt => mt.Id);

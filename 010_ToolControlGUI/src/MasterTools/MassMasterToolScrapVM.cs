@@ -35,7 +35,7 @@ namespace ToolControlGUI.MasterTools
             // blocks only its own entry.
             return mEditRequest.EditTargets.Select<BaseObjectTarget, IMassEditItem>(target => 
             {
-                WcfMasterTool tool = new WcfMasterToolGetter(dbConnection, ((IDisplayManagerBase)Info).UserDefinedFieldCache).GetByPrimaryKey(target.Id);
+                WcfMasterTool tool = new WcfMasterToolGetter(dbConnection, Info.UserDefinedFieldCache).GetByPrimaryKey(target.Id);
                 List<ValidationError> validationErrors = new List<ValidationError>();
                 // Checks run in this order: already deactivated, consumable behaviour, then
                 // deactivation validation.
@@ -57,8 +57,8 @@ namespace ToolControlGUI.MasterTools
                     tool.Deactivated = true;
                     // All user defined field ids are passed so the update covers every field of
                     // the tool.
-                    return new MassEditItem<WcfMasterToolUpdate>(ToolControlSystem.EventLog.EventLog.ROOT_LOCATION_ID, new WcfMasterToolUpdate(tool, ((UdfCacheManager)((IDisplayManagerBase)Info)
-                            .UserDefinedFieldCache).GetAllUserDefinedFields(dbConnection).Select(u => u.ID).ToArray()));
+                    return new MassEditItem<WcfMasterToolUpdate>(ToolControlSystem.EventLog.EventLog.ROOT_LOCATION_ID, new WcfMasterToolUpdate(tool, Info
+                            .UserDefinedFieldCache.GetAllUserDefinedFields(dbConnection).Select(u => u.ID).ToArray()));
                 }
                 else
                     return new MassEditItem<WcfToolChangeUpdate>(ChangeProhibitedReasons.AlreadyDeactivated);

@@ -70,11 +70,11 @@ namespace ToolControlGUI.Parameters
 
             // Domains and its default view are created on the UI thread, because the WPF
             // collection view is bound to the UI and the refresh below fills the collection.
-            ThreadHelper.LaunchOnUIThreadWithExceptionsOnCallingThread((Action)(() =>
+            ThreadHelper.LaunchOnUIThreadWithExceptionsOnCallingThread(() =>
             {
                 Domains = new ObservableCollectionRange<string>();
                 DomainsCollectionView = CollectionViewSource.GetDefaultView(Domains);
-            }));
+            });
 
             RefreshDisplay();
         }
@@ -130,7 +130,7 @@ namespace ToolControlGUI.Parameters
 
                 if (value == AuthenticationMode.CurrentWindowsUser)
                 {
-                    new MessageOverlayVM(GUIStrings.CurrentWindowsUserChangePrompt, Info, (Action)null).Launch();
+                    new MessageOverlayVM(GUIStrings.CurrentWindowsUserChangePrompt, Info, null).Launch();
                 }
 
                 UpdateIsChanged(true);

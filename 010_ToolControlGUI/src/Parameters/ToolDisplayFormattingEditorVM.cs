@@ -43,7 +43,7 @@ namespace ToolControlGUI.Parameters
         {
             // Both editors share one field choice list, built from the user defined fields that
             // target tools, so every simple item picks from the same set.
-            List<FieldChoice> fieldChoices = ToolDisplayFormatting.GetFieldChoices(((UdfCacheManager)info.UserDefinedFieldCache).GetUserDefinedFieldCache(UserDefinedFieldTargets.Tool));
+            List<FieldChoice> fieldChoices = ToolDisplayFormatting.GetFieldChoices(info.UserDefinedFieldCache.GetUserDefinedFieldCache(UserDefinedFieldTargets.Tool));
             // The primary line gets at most one simple item and the details line up to three; the
             // default string is what Restore Default writes back.
             PrimaryFormattingDisplay = new FormattingEditorDisplay(info, GUIStrings.Primary, GUIStrings.ToolDisplayFormattingPrimaryExplanation, PRIMARY_FORMATTING_DISPLAY_MAX_SIMPLE_ITEMS,

@@ -207,7 +207,7 @@ namespace ToolControlGUI.Printer
                     tools.Select(t => (t.Item1, t.Item2, headerDataGetter(t.Item1, t.Item2))).ToList());
             }
 
-            new DialogMultiButtonVM((IDisplayManagerBase)info, $"{GUIStrings.Select}: {GUIStrings.Header}", getDisplays(), true, cancelledCallback).Launch();
+            new DialogMultiButtonVM(info, $"{GUIStrings.Select}: {GUIStrings.Header}", getDisplays(), true, cancelledCallback).Launch();
         }
 
         private static void HandleDuplicateTags(IDisplayManagerInfo info, List<(WcfTool tool, WcfMasterTool masterTool, string headerData)> labelData, Action<List<(WcfTool tool, WcfMasterTool masterTool, string headerData)>> callback, Action cancelledCallback = null)

@@ -18,7 +18,7 @@ namespace ToolControlGUI.ServiceInterface
             : base(info, 0, true)
         {
             DbConnectionInfo = info.DbConnectionInfo;
-            ServiceInfo = ((IDisplayManagerBase)info).ServiceInfo;
+            ServiceInfo = info.ServiceInfo;
             SelectedServiceInfo = info.SelectedServiceConnectionInfo;
         }
 

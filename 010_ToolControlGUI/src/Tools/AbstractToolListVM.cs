@@ -79,7 +79,7 @@ namespace ToolControlGUI.Tools
          sw.Stop();
          // Tools.Count is zero for an empty location, so the per-tool figure is a floating-point
          // division by zero and is logged as infinity or NaN, not thrown.
-         Log.Write($"Loading {Tools.Count} tools took {sw.ElapsedMilliseconds} msecs ({(double)sw.ElapsedMilliseconds / (double)Tools.Count:0.0} per tool)");
+         Log.Write($"Loading {Tools.Count} tools took {sw.ElapsedMilliseconds} msecs ({sw.ElapsedMilliseconds / (double)Tools.Count:0.0} per tool)");
 
          // DeferRefresh makes the filter and both sorts apply in one view refresh instead of one
          // refresh per change.

@@ -246,14 +246,14 @@ namespace ToolControlGUI.Tools
 				byte outputByte = bytes[bytesIndex];
 				if (isNonShiftedIndex)
 				{
-					outputByte = (byte)(outputByte & (byte)0xF0);
+					outputByte = (byte)(outputByte & 0xF0);
 					// Only the low 4 bits of each colour value fit. The OR assumes the value is
 					// below 16, because a larger value would spill into the neighbouring nibble.
 					outputByte = (byte)(outputByte | (byte)(nextZoomIdValue));
 				}
 				else
 				{
-					outputByte = (byte)(outputByte & (byte)0x0F);
+					outputByte = (byte)(outputByte & 0x0F);
 					outputByte = (byte)(outputByte | (byte)(nextZoomIdValue << 4));
 				}
 

@@ -369,7 +369,7 @@ namespace ToolControlGUI.Tools
         {
             // Matches the key used in the constructor. The callback is removed only while it is
             // still this instance's, so a newer instance for the same tool stays hooked.
-            if (Tool.ChangedCallbacks.TryGetValue(@"ToolInstanceDisplay", out var callback) && callback == (Action<ToolDisplay>)OnToolChanged)
+            if (Tool.ChangedCallbacks.TryGetValue(@"ToolInstanceDisplay", out var callback) && callback == OnToolChanged)
             {
                 Tool.ChangedCallbacks.Remove(@"ToolInstanceDisplay");
             }

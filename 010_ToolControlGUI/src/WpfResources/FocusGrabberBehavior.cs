@@ -32,7 +32,7 @@ namespace ToolControlGUI.WpfResources
                 else
                 {
                     textBox.Focus();
-                    Keyboard.Focus((IInputElement)textBox);
+                    Keyboard.Focus(textBox);
                 }
             }
         }
@@ -46,7 +46,7 @@ namespace ToolControlGUI.WpfResources
                 // reappears.
                 textBox.IsVisibleChanged -= OnIsVisibleChanged;
                 textBox.Focus();
-                Keyboard.Focus((IInputElement)textBox);
+                Keyboard.Focus(textBox);
             }
         }
     }

@@ -116,7 +116,7 @@ namespace ToolControlReports.Reports
 
             // The location filter comes first, and the base conditions are appended after it, so
             // all are combined with the base filters.
-            return ((IEnumerable<string>)new List<string>()
+            return new List<string>()
             {
                 $@"
                     pkt.LocationID IN
@@ -125,7 +125,7 @@ namespace ToolControlReports.Reports
                         FROM LocationsClosure tree
                         WHERE tree.Ancestor = {currentLocationIdParameterString}
                     )"
-            }).Concat(base.BuildWhereList(headers, parameters));
+            }.Concat(base.BuildWhereList(headers, parameters));
         }
     }
 }

@@ -251,7 +251,7 @@ LEFT JOIN Locations dpl ON dpl.ID = dplc.Ancestor
                 conditions.Add($"t.Deactivated = 0");
             }
                 
-            return ((IEnumerable<string>)conditions).Concat(base.BuildWhereList(headers, parameters));
+            return conditions.Concat(base.BuildWhereList(headers, parameters));
         }
 
         protected override IEnumerable<string> BuildOrderByList()

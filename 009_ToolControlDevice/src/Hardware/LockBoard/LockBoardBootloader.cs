@@ -145,11 +145,11 @@ namespace ToolControlDevice.Hardware.LockBoard
             {
                 // The bracket shows half the remaining attempts, using integer division, so 5
                 // remaining shows [2].
-                return $"{ToolControlSystem.LocalizedText.GUIStrings.ResettingDevice} - {ToolControlSystem.LocalizedText.GUIStrings.WaitingForBoot} [{(int)(mRemainingConnectionTimeouts / 2)}]";
+                return $"{ToolControlSystem.LocalizedText.GUIStrings.ResettingDevice} - {ToolControlSystem.LocalizedText.GUIStrings.WaitingForBoot} [{mRemainingConnectionTimeouts / 2}]";
             }
             else
             {
-                return $"{ToolControlSystem.LocalizedText.GUIStrings.ProgramValidated} - {ToolControlSystem.LocalizedText.GUIStrings.WaitingForBoot} [{(int)(mRemainingConnectionTimeouts / 2)}]";
+                return $"{ToolControlSystem.LocalizedText.GUIStrings.ProgramValidated} - {ToolControlSystem.LocalizedText.GUIStrings.WaitingForBoot} [{mRemainingConnectionTimeouts / 2}]";
             }
         }
 

@@ -109,7 +109,7 @@ namespace ToolControlDevice.Hardware.LockBoard
             {
                 var code = (LockBoardHealthCodes)payload[payloadIterator++];
                 // The low byte comes first, so bytes 0x34, 0x12 give 0x1234 = 4660 counts.
-                var adc = (UInt16)((UInt16)payload[payloadIterator++] | (UInt16)((UInt16)payload[payloadIterator++] << 8));
+                var adc = (UInt16)(payload[payloadIterator++] | (UInt16)(payload[payloadIterator++] << 8));
 
                 switch (code)
                 {

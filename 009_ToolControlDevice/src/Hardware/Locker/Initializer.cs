@@ -53,7 +53,7 @@ namespace ToolControlDevice.Hardware.Locker
         {
             // The hardware layer must implement ILockerHalBatteryControlBoard, otherwise this cast
             // throws.
-            mCurrentInitializer = new Hardware.BatteryControlBoard.Initializer((ILockerHalBatteryControlBoard)mHardwareResult, mVersionInfo, mDeviceParameters.RechargeableHardwareConfig);
+            mCurrentInitializer = new Hardware.BatteryControlBoard.Initializer(mHardwareResult, mVersionInfo, mDeviceParameters.RechargeableHardwareConfig);
             mCurrentInitializer.StatusUpdated += OnInitializerStatusUpdated;
             mCurrentInitializer.Start(OnBatteryControlBoardInitializationResult);
         }

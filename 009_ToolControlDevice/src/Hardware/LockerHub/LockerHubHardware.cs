@@ -37,7 +37,7 @@ namespace ToolControlDevice.Hardware.LockerHub
         /// a missing setup or item list counts as no chute.
         /// </summary>
         public string HwInfo =>
-            this.HardwareLayer.CbiVersion + ((this.FxSetup?.SetupInfo?.GetListOfModuleItems()?.Any<FxModuleItem>((Func<FxModuleItem, bool>) (i => i.ItemType == FxModuleItemTypes.ChuteDropOffDoor)) ?? false) ? " with Drop Chute" : string.Empty);
+            this.HardwareLayer.CbiVersion + ((this.FxSetup?.SetupInfo?.GetListOfModuleItems()?.Any<FxModuleItem>(i => i.ItemType == FxModuleItemTypes.ChuteDropOffDoor) ?? false) ? " with Drop Chute" : string.Empty);
 
         public IDeviceInfo Info { get; private set; }
 
@@ -47,7 +47,7 @@ namespace ToolControlDevice.Hardware.LockerHub
         /// Starts as a failure so that log-in is refused until an initialization has actually
         /// completed with success.
         /// </summary>
-        public ConditionInfo InitializeResult { get; private set; } = new ConditionInfo(ConditionCodes.Fail, ConditionLocations.Mx4475, (string) null);
+        public ConditionInfo InitializeResult { get; private set; } = new ConditionInfo(ConditionCodes.Fail, ConditionLocations.Mx4475, null);
 
         public List<ConditionInfo> AdditionalConditions { get; } = new List<ConditionInfo>();
 
@@ -65,9 +65,9 @@ namespace ToolControlDevice.Hardware.LockerHub
             this.mDeviceParameters = deviceParameters;
         }
 
-        public Action TroubleshootingMenuProvider => (Action) (() => new LockerHubTroubleshootingMenuVM(this.Info, (ILockerHubMainHw) this, false).Launch());
+        public Action TroubleshootingMenuProvider => () => new LockerHubTroubleshootingMenuVM(this.Info, this, false).Launch();
 
-        public Action SystemChangesMenuProvider => (Action) (() => new LockerHubSystemChangesMenuVM(this.Info, (ILockerHubMainHw) this, false).Launch());
+        public Action SystemChangesMenuProvider => () => new LockerHubSystemChangesMenuVM(this.Info, this, false).Launch();
 
         public bool IsSimulator { get; }
 
@@ -79,7 +79,7 @@ namespace ToolControlDevice.Hardware.LockerHub
         public void Initialize(Action<ConditionInfo> resultCallback)
         {
             this.mInitCallback = resultCallback;
-            this.InitializeResult = new ConditionInfo(ConditionCodes.Fail, ConditionLocations.Mx4475, (string) null);
+            this.InitializeResult = new ConditionInfo(ConditionCodes.Fail, ConditionLocations.Mx4475, null);
             if (this.HardwareLayer != null)
             {
                 Log.Write("Disposing HardwareLayer to re-initialize");
@@ -95,19 +95,19 @@ namespace ToolControlDevice.Hardware.LockerHub
         {
             if (this.IsSimulator)
             {
-                this.HardwareLayer = (ILockerHubHAL) new LockerHubHALMock(this.Info, !this.mTestMode);
+                this.HardwareLayer = new LockerHubHALMock(this.Info, !this.mTestMode);
                 if (!this.mTestMode)
-                    this.Info.ErrorHandlerFactory.Invoke((Action) (() =>
+                    this.Info.ErrorHandlerFactory.Invoke(() =>
                     {
-                        this.mHwSimulatorWindow = new LockerHubHalSimulatorWindow((LockerHubHALMock) this.HardwareLayer, this.Info);
+                        this.mHwSimulatorWindow = new LockerHubHalSimulatorWindow((LockerHubHALMock)this.HardwareLayer, this.Info);
                         this.mHwSimulatorWindow.Show();
-                    }), ConditionLocations.MainWindow, new HandlerType?(HandlerType.DisplayOverlay));
+                    }, ConditionLocations.MainWindow, new HandlerType?(HandlerType.DisplayOverlay));
             }
             else
-                this.HardwareLayer = (ILockerHubHAL) new HwAbstractionLayer();
+                this.HardwareLayer = new HwAbstractionLayer();
             // Test mode runs the initializer directly with no overlay; otherwise the overlay
             // drives it and reports back to the same completion handler.
-            IHardwareInitializer initializer = this.HardwareLayer.GetInitializer(this.Info, (ILockerHubMainHw) this);
+            IHardwareInitializer initializer = this.HardwareLayer.GetInitializer(this.Info, this);
             if (this.mTestMode)
                 initializer.Start(new Action<ConditionInfo>(this.OnInitializeComplete));
             else
@@ -120,13 +120,13 @@ namespace ToolControlDevice.Hardware.LockerHub
             // A reader recovery condition recorded earlier (any UHF init or near-end read
             // location, ignoring badge-present conditions) replaces a generic reader recovery
             // result, so log-in error handling sees the more specific cause.
-            ConditionInfo readerInitRecoveryCondition = this.AdditionalConditions.FirstOrDefault<ConditionInfo>((Func<ConditionInfo, bool>) (ac =>
+            ConditionInfo readerInitRecoveryCondition = this.AdditionalConditions.FirstOrDefault<ConditionInfo>(ac =>
             {
                 if (ac.Condition == ConditionCodes.Officer_Badge_Present)
                     return false;
                 ConditionLocations location = ac.Location;
                 return location == ConditionLocations.UHF_INIT || location == ConditionLocations.UHF_READ_NEAR_END;
-            }));
+            });
             if (readerInitRecoveryCondition != null && result.Condition == ConditionCodes.Reader_Init_Recovery)
             {
                 Log.Write(Log.Type.Warning, "Overriding hardware initialize result with " + readerInitRecoveryCondition.DevInfo());
@@ -142,13 +142,13 @@ namespace ToolControlDevice.Hardware.LockerHub
             // Event subscriptions are removed again in DisposeHardwareLayer, so each re-initialize
             // cycle subscribes once.
             this.Info.EventManager.GetEvent<LockerHubUserErrorReportedEvent>().Subscribe(new Action<object>(this.OnLockerHubUserErrorReported), ThreadOption.UIThread, true);
-            ((CompositePresentationEvent<List<int>>) this.Info.EventManager.GetEvent<CompartmentUpdateEvent>()).Subscribe(new Action<List<int>>(this.OnCompartmentUpdated), ThreadOption.UIThread, true);
+            this.Info.EventManager.GetEvent<CompartmentUpdateEvent>().Subscribe(new Action<List<int>>(this.OnCompartmentUpdated), ThreadOption.UIThread, true);
             // The callback is cleared after use; a null callback is also how the connection-lost
             // handler tells that initialization is not in progress.
             Action<ConditionInfo> mInitCallback = this.mInitCallback;
             if (mInitCallback != null)
                 mInitCallback(this.InitializeResult);
-            this.mInitCallback = (Action<ConditionInfo>) null;
+            this.mInitCallback = null;
         }
 
         private void OnHardwareLayerDoorControlConnectionLostEvent()
@@ -163,7 +163,7 @@ namespace ToolControlDevice.Hardware.LockerHub
                 // recovery in progress is not restarted by further drop events.
                 if (this.HardwareLayer.DoorControlInterface != null)
                     this.HardwareLayer.DoorControlInterface.ConnectionLostEvent -= new Action(this.OnHardwareLayerDoorControlConnectionLostEvent);
-                new HardwareInitializerOverlayVM(this.HardwareLayer.GetDoorControlRecoveryInitializer(this.FxSetup, this.Info.IsEmployeeLoggedIn), (Action<ConditionInfo>) (result =>
+                new HardwareInitializerOverlayVM(this.HardwareLayer.GetDoorControlRecoveryInitializer(this.FxSetup, this.Info.IsEmployeeLoggedIn), result =>
                 {
                     if (result.Condition == ConditionCodes.Success)
                     {
@@ -172,12 +172,12 @@ namespace ToolControlDevice.Hardware.LockerHub
                     }
                     else
                     {
-                        new ErrorMessageOverlayVM(result, (IDisplayManagerBase) this.Info).Launch();
+                        new ErrorMessageOverlayVM(result, Info).Launch();
                         // A failed recovery stores its result so later log-in attempts go through
                         // the initialize-error handling instead of succeeding.
                         this.InitializeResult = result;
                     }
-                }), GUIStrings.DoorControlConnectionLost + "\n" + GUIStrings.AttemptingRecovery, this.Info.Device.SerialNumber, this.Info).Launch();
+                }, GUIStrings.DoorControlConnectionLost + "\n" + GUIStrings.AttemptingRecovery, this.Info.Device.SerialNumber, this.Info).Launch();
             }
             else
                 Log.Write("Ignoring connection lost event since we are " + (this.mIsShuttingDown ? "shutting down" : "initializing"));
@@ -187,7 +187,7 @@ namespace ToolControlDevice.Hardware.LockerHub
         {
             // Any compartment change reloads the whole setup from file; the list of changed
             // compartments is not used.
-            InitializerFxSetup.ReloadFromFile(this.mDeviceParameters.SerialNumber, this.Info, (ILockerHubMainHw) this);
+            InitializerFxSetup.ReloadFromFile(this.mDeviceParameters.SerialNumber, this.Info, this);
             this.Info.EventManager.GetEvent<SimulatorDrawerTrainingInfoEvent>().Publish(DrawerSignatureCollectionModes.Removal);
         }
 
@@ -200,16 +200,16 @@ namespace ToolControlDevice.Hardware.LockerHub
             if (this.HardwareLayer.DoorControlInterface != null)
                 this.HardwareLayer.DoorControlInterface.ConnectionLostEvent -= new Action(this.OnHardwareLayerDoorControlConnectionLostEvent);
             this.Info.EventManager.GetEvent<LockerHubUserErrorReportedEvent>().Unsubscribe(new Action<object>(this.OnLockerHubUserErrorReported));
-            ((CompositePresentationEvent<List<int>>) this.Info.EventManager.GetEvent<CompartmentUpdateEvent>()).Unsubscribe(new Action<List<int>>(this.OnCompartmentUpdated));
+            this.Info.EventManager.GetEvent<CompartmentUpdateEvent>().Unsubscribe(new Action<List<int>>(this.OnCompartmentUpdated));
             // Closing the simulator window runs through the error handler factory at the
             // main-window location, as its creation does.
             if (this.mHwSimulatorWindow != null)
-                this.Info.ErrorHandlerFactory.Invoke((Action) (() =>
+                this.Info.ErrorHandlerFactory.Invoke(() =>
                 {
                     this.mHwSimulatorWindow.Dispose();
                     this.mHwSimulatorWindow.Close();
-                    this.mHwSimulatorWindow = (LockerHubHalSimulatorWindow) null;
-                }), ConditionLocations.MainWindowLoaded, new HandlerType?(HandlerType.DisplayOverlay));
+                    this.mHwSimulatorWindow = null;
+                }, ConditionLocations.MainWindowLoaded, new HandlerType?(HandlerType.DisplayOverlay));
             this.HardwareLayer.Shutdown(callback);
         }
 
@@ -236,7 +236,7 @@ namespace ToolControlDevice.Hardware.LockerHub
         {
             if (resultCallback == null)
                 return;
-            resultCallback(ConditionCodes.Success, (object) null);
+            resultCallback(ConditionCodes.Success, null);
         }
 
         public void SecureHardware(Action<ConditionCodes> resultCallback)

@@ -30,16 +30,16 @@ namespace ToolControlDevice.Hardware.RfidReaders
         public string LogInfo()
         {
             StringBuilder stringBuilder = new StringBuilder();
-            stringBuilder.Append(string.Format("{0,24}\t", (object)"EpcTag"));
-            stringBuilder.Append(string.Format("{0,7}\t", (object)"Antenna"));
-            stringBuilder.Append(string.Format("{0,10}\t", (object)"ReadCount"));
-            stringBuilder.Append(string.Format("{0,6}\n", (object)"Rssi"));
+            stringBuilder.Append(string.Format("{0,24}\t", "EpcTag"));
+            stringBuilder.Append(string.Format("{0,7}\t", "Antenna"));
+            stringBuilder.Append(string.Format("{0,10}\t", "ReadCount"));
+            stringBuilder.Append(string.Format("{0,6}\n", "Rssi"));
             foreach (RfidTagReadInfo readTagInfo in this.ReadTagInfoList)
             {
-                stringBuilder.Append(string.Format("{0,24}\t", (object)readTagInfo.EpcTag));
-                stringBuilder.Append(string.Format("{0,7}\t", (object)readTagInfo.Antenna));
-                stringBuilder.Append(string.Format("{0,10}\t", (object)readTagInfo.ReadCount));
-                stringBuilder.Append(string.Format("{0,6}\n", (object)readTagInfo.Rssi));
+                stringBuilder.Append(string.Format("{0,24}\t", readTagInfo.EpcTag));
+                stringBuilder.Append(string.Format("{0,7}\t", readTagInfo.Antenna));
+                stringBuilder.Append(string.Format("{0,10}\t", readTagInfo.ReadCount));
+                stringBuilder.Append(string.Format("{0,6}\n", readTagInfo.Rssi));
             }
             return stringBuilder.ToString();
         }
@@ -47,14 +47,14 @@ namespace ToolControlDevice.Hardware.RfidReaders
         public string LogInfoShortDisplay()
         {
             StringBuilder stringBuilder = new StringBuilder();
-            stringBuilder.Append(string.Format("{0,24} ", (object)"EpcTag"));
-            stringBuilder.Append(string.Format("{0,11}\n", (object)"An/ # /Rssi"));
+            stringBuilder.Append(string.Format("{0,24} ", "EpcTag"));
+            stringBuilder.Append(string.Format("{0,11}\n", "An/ # /Rssi"));
             foreach (RfidTagReadInfo readTagInfo in this.ReadTagInfoList)
             {
-                stringBuilder.Append(string.Format("{0,24} ", (object)readTagInfo.EpcTag));
+                stringBuilder.Append(string.Format("{0,24} ", readTagInfo.EpcTag));
                 // Antenna, read count and RSSI are packed into one 11-wide column, for example "1
                 // / 12 /-55". Values longer than their sub-widths push the text right.
-                stringBuilder.Append(string.Format("{0,11}\n", (object)string.Format("{0,1} /{1,3} /{2,3}", (object)readTagInfo.Antenna, (object)readTagInfo.ReadCount, (object)readTagInfo.Rssi)));
+                stringBuilder.Append(string.Format("{0,11}\n", string.Format("{0,1} /{1,3} /{2,3}", readTagInfo.Antenna, readTagInfo.ReadCount, readTagInfo.Rssi)));
             }
             return stringBuilder.ToString();
         }
@@ -66,25 +66,25 @@ namespace ToolControlDevice.Hardware.RfidReaders
         public string LogInfoCombineTags()
         {
             StringBuilder stringBuilder = new StringBuilder();
-            stringBuilder.Append(string.Format("{0,24}\t", (object)"EpcTag"));
-            stringBuilder.Append(string.Format("{0,7}\t", (object)"Antenna"));
-            stringBuilder.Append(string.Format("{0,10}\t", (object)"ReadCount"));
-            stringBuilder.Append(string.Format("{0,6}\n", (object)"Rssi"));
-            foreach (var tagGroup in (IEnumerable<IGrouping<string, RfidTagReadInfo>>)this.ReadTagInfoList.GroupBy<RfidTagReadInfo, string>((Func<RfidTagReadInfo, string>)(t => t.EpcTag)))
+            stringBuilder.Append(string.Format("{0,24}\t", "EpcTag"));
+            stringBuilder.Append(string.Format("{0,7}\t", "Antenna"));
+            stringBuilder.Append(string.Format("{0,10}\t", "ReadCount"));
+            stringBuilder.Append(string.Format("{0,6}\n", "Rssi"));
+            foreach (var tagGroup in this.ReadTagInfoList.GroupBy<RfidTagReadInfo, string>(t => t.EpcTag))
             {
                 bool flag = true;
                 foreach (RfidTagReadInfo readTagInfo in (IEnumerable<RfidTagReadInfo>)tagGroup)
                 {
                     if (flag)
                     {
-                        stringBuilder.Append(string.Format("{0,24}\t", (object)readTagInfo.EpcTag));
+                        stringBuilder.Append(string.Format("{0,24}\t", readTagInfo.EpcTag));
                         flag = false;
                     }
                     else
-                        stringBuilder.Append(string.Format("{0,24}\t", (object)string.Empty));
-                    stringBuilder.Append(string.Format("{0,7}\t", (object)readTagInfo.Antenna));
-                    stringBuilder.Append(string.Format("{0,10}\t", (object)readTagInfo.ReadCount));
-                    stringBuilder.Append(string.Format("{0,6}\n", (object)readTagInfo.Rssi));
+                        stringBuilder.Append(string.Format("{0,24}\t", string.Empty));
+                    stringBuilder.Append(string.Format("{0,7}\t", readTagInfo.Antenna));
+                    stringBuilder.Append(string.Format("{0,10}\t", readTagInfo.ReadCount));
+                    stringBuilder.Append(string.Format("{0,6}\n", readTagInfo.Rssi));
                 }
             }
             return stringBuilder.ToString();

@@ -51,7 +51,7 @@ namespace ToolControlDevice.Hardware.RfidReaders
           int numberScans = 4,
           int scanTimeSecs = 4,
           int deadTimeSecs = 15)
-          : base((IDisplayManagerInfo)deviceInfo)
+          : base(deviceInfo)
         {
             this.mDeviceInfo = deviceInfo;
             this.mTagReader = tagReader;
@@ -61,22 +61,22 @@ namespace ToolControlDevice.Hardware.RfidReaders
             this.IdleTimeSecs = deadTimeSecs;
             this.TotalScansRequested = numberScans;
             this.SupportsToggleMode = this.mModeChangeCallback != null;
-            AdvancedCommand advancedCommand1 = new AdvancedCommand(((IDisplayManagerBase)this.Info).ErrorHandlerFactory, ConditionLocations.DeviceAntennaTestStart, new HandlerType?(HandlerType.DisplayOverlay));
+            AdvancedCommand advancedCommand1 = new AdvancedCommand(Info.ErrorHandlerFactory, ConditionLocations.DeviceAntennaTestStart, new HandlerType?(HandlerType.DisplayOverlay));
             advancedCommand1.CanExecuteDelegate = (x => this.StartCommandCanExecute());
             advancedCommand1.ExecuteDelegate = (x => this.StartCommandExecute());
-            this.StartCommand = (ICommand)advancedCommand1;
-            AdvancedCommand advancedCommand2 = new AdvancedCommand(((IDisplayManagerBase)this.Info).ErrorHandlerFactory, ConditionLocations.DeviceAntennaTestStop, new HandlerType?(HandlerType.DisplayOverlay));
+            this.StartCommand = advancedCommand1;
+            AdvancedCommand advancedCommand2 = new AdvancedCommand(Info.ErrorHandlerFactory, ConditionLocations.DeviceAntennaTestStop, new HandlerType?(HandlerType.DisplayOverlay));
             advancedCommand2.CanExecuteDelegate = (x => this.StopCommandCanExecute());
             advancedCommand2.ExecuteDelegate = (x => this.StopCommandExecute());
-            this.StopCommand = (ICommand)advancedCommand2;
-            AdvancedCommand advancedCommand3 = new AdvancedCommand(((IDisplayManagerBase)this.Info).ErrorHandlerFactory, ConditionLocations.DeviceAntennaTestSettings, new HandlerType?(HandlerType.DisplayOverlay));
+            this.StopCommand = advancedCommand2;
+            AdvancedCommand advancedCommand3 = new AdvancedCommand(Info.ErrorHandlerFactory, ConditionLocations.DeviceAntennaTestSettings, new HandlerType?(HandlerType.DisplayOverlay));
             advancedCommand3.CanExecuteDelegate = (x => this.KeyBoardEntryCommandCanExecute());
             advancedCommand3.ExecuteDelegate = (x => this.KeyBoardEntryCommandExecute((ReaderTestTouchScreenEntryModes)x));
-            this.KeyBoardEntryCommand = (ICommand)advancedCommand3;
-            AdvancedCommand advancedCommand4 = new AdvancedCommand(((IDisplayManagerBase)this.Info).ErrorHandlerFactory, ConditionLocations.DeviceAntennaTestToggleEnabled, new HandlerType?(HandlerType.DisplayOverlay));
+            this.KeyBoardEntryCommand = advancedCommand3;
+            AdvancedCommand advancedCommand4 = new AdvancedCommand(Info.ErrorHandlerFactory, ConditionLocations.DeviceAntennaTestToggleEnabled, new HandlerType?(HandlerType.DisplayOverlay));
             advancedCommand4.CanExecuteDelegate = (x => this.ToggleModeEnableCommandCanExecute());
             advancedCommand4.ExecuteDelegate = (x => this.ToggleModeEnableCommandExecute());
-            this.ToggleModeEnableCommand = (ICommand)advancedCommand4;
+            this.ToggleModeEnableCommand = advancedCommand4;
         }
 
         public ICommand StartCommand { get; }
@@ -99,7 +99,7 @@ namespace ToolControlDevice.Hardware.RfidReaders
 
         private bool KeyBoardEntryCommandCanExecute() => !this.TestRunning;
 
-        private void KeyBoardEntryCommandExecute(ReaderTestTouchScreenEntryModes mode) => new TouchScreenKeyboardOverlayVM((IDisplayManagerBase)this.Info, TouchScreenKeyboardKeySets.TenKey, this.GetPrompt(mode), string.Empty, (Action<string>)(x => this.OnTouchScreenKeyboardEntryComplete(mode, x))).Launch();
+        private void KeyBoardEntryCommandExecute(ReaderTestTouchScreenEntryModes mode) => new TouchScreenKeyboardOverlayVM(Info, TouchScreenKeyboardKeySets.TenKey, this.GetPrompt(mode), string.Empty, x => this.OnTouchScreenKeyboardEntryComplete(mode, x)).Launch();
 
         public string GetPrompt(ReaderTestTouchScreenEntryModes mode)
         {
@@ -287,17 +287,17 @@ namespace ToolControlDevice.Hardware.RfidReaders
                 SerialNumber = this.mDeviceInfo.Device.SerialNumber,
                 StartTime = new DateTime?(now),
                 Type = FileTypes.RfidTestData
-            }, (string)null, false).FullPath);
-            this.mStreamWriter = new StreamWriter((Stream)this.mFileStream, Encoding.UTF8);
+            }, null, false).FullPath);
+            this.mStreamWriter = new StreamWriter(mFileStream, Encoding.UTF8);
             // The header row records the run settings, and a column header for the tag rows
             // follows.
             this.mStreamWriter.WriteLine(string.Format("SN#, {0}, ScanTime, {1}, Idle, {2}, #Scans, {3}, Start, {4}", new object[5]
             {
-        (object) ExportToCsvHelper.FormatStringForCsv(this.mDeviceInfo.Device.SerialNumber),
-        (object) this.ScanTimeSecs,
-        (object) this.IdleTimeSecs,
-        (object) this.TotalScansRequested,
-        (object) ExportToCsvHelper.FormatStringForCsv(now.ToString("yyyy MM dd HH:mm:ss"))
+        ExportToCsvHelper.FormatStringForCsv(this.mDeviceInfo.Device.SerialNumber),
+        ScanTimeSecs,
+        IdleTimeSecs,
+        TotalScansRequested,
+        ExportToCsvHelper.FormatStringForCsv(now.ToString("yyyy MM dd HH:mm:ss"))
             }));
             this.mStreamWriter.WriteLine("SCAN#, MODE, TAG, ANTENNA, READ COUNT, RSSI");
             Action updateInfoRequested = this.UpdateInfoRequested;
@@ -316,7 +316,7 @@ namespace ToolControlDevice.Hardware.RfidReaders
         {
             if (this.mManualStopRequested)
                 return;
-            Log.Write(string.Format("Manual stop requested @ {0} of {1}", (object)this.ScanNumber, (object)this.TotalScansRequested));
+            Log.Write(string.Format("Manual stop requested @ {0} of {1}", ScanNumber, TotalScansRequested));
             this.mManualStopRequested = true;
         }
 
@@ -336,10 +336,10 @@ namespace ToolControlDevice.Hardware.RfidReaders
         {
             this.mStreamWriter.Close();
             this.mStreamWriter.Dispose();
-            this.mStreamWriter = (StreamWriter)null;
+            this.mStreamWriter = null;
             this.mFileStream.Close();
             this.mFileStream.Dispose();
-            this.mFileStream = (FileStream)null;
+            this.mFileStream = null;
         }
 
         private void OnDeadPeriodTimerExpired()
@@ -361,19 +361,19 @@ namespace ToolControlDevice.Hardware.RfidReaders
             // is on. The boolean tells it whether this is the first scan.
             if (this.mModeChangeCallback != null && (this.ToggleModeEnabled || this.ScanNumber == 1))
                 this.CurrentModeString = this.mModeChangeCallback(this.mTagReader, this.ScanNumber == 1);
-            this.TestStatus = string.Format("{0}/{1}", (object)this.ScanNumber, (object)this.TotalScansRequested);
+            this.TestStatus = string.Format("{0}/{1}", ScanNumber, TotalScansRequested);
             Action updateInfoRequested = this.UpdateInfoRequested;
             if (updateInfoRequested != null)
                 updateInfoRequested();
-            Log.Write(string.Format("Starting RFID test tag scan # {0} of {1}, mode = {2}", (object)this.ScanNumber, (object)this.TotalScansRequested, (object)this.CurrentModeString));
+            Log.Write(string.Format("Starting RFID test tag scan # {0} of {1}, mode = {2}", ScanNumber, TotalScansRequested, CurrentModeString));
             this.IsScanning = true;
             // This call blocks for the scan time. IsScanning is true only during the read.
             RfidReadSet rfidReadSet = this.mTagReader.ReadTags(this.ScanTimeSecs * 1000);
             this.IsScanning = false;
-            Log.Write(string.Format("Read {0} tags from scan {1}", (object)rfidReadSet?.ReadTagInfoList.Count<RfidTagReadInfo>(), (object)this.ScanNumber));
+            Log.Write(string.Format("Read {0} tags from scan {1}", rfidReadSet?.ReadTagInfoList.Count<RfidTagReadInfo>(), ScanNumber));
             if (rfidReadSet != null)
                 foreach (RfidTagReadInfo readTagInfo in rfidReadSet.ReadTagInfoList)
-                    this.mStreamWriter.WriteLine(string.Format("{0}, {1}, {2}, {3}, {4}, {5}", (object)this.ScanNumber, (object)ExportToCsvHelper.FormatStringForCsv(this.CurrentModeString), (object)ExportToCsvHelper.FormatStringForCsv(readTagInfo.EpcTag), (object)readTagInfo.Antenna, (object)readTagInfo.ReadCount, (object)readTagInfo.Rssi));
+                    this.mStreamWriter.WriteLine(string.Format("{0}, {1}, {2}, {3}, {4}, {5}", ScanNumber, ExportToCsvHelper.FormatStringForCsv(this.CurrentModeString), ExportToCsvHelper.FormatStringForCsv(readTagInfo.EpcTag), readTagInfo.Antenna, readTagInfo.ReadCount, readTagInfo.Rssi));
             this.LastScanResults = rfidReadSet?.LogInfoShortDisplay();
             updateInfoRequested = this.UpdateInfoRequested;
             if (updateInfoRequested != null)

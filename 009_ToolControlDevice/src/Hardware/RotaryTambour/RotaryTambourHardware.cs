@@ -184,7 +184,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour
             }
             // The initializer comes through the ILockerHubHAL view, so hub and drum setup share
             // one start path.
-            IHardwareInitializer initializer = ((ILockerHubHAL)HardwareLayer).GetInitializer(Info, this);
+            IHardwareInitializer initializer = HardwareLayer.GetInitializer(Info, this);
             // Test mode runs the initializer directly, without the progress overlay.
             if (mTestMode)
             {

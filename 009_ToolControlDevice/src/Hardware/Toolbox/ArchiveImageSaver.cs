@@ -39,7 +39,7 @@ namespace ToolControlDevice.Hardware.Toolbox
         {
             var encoderParameters = new EncoderParameters(1);
             var requestedJpegQuality = imageQualityOverride ?? deviceInfo.DeviceConfig.ArchiveImageQuality;
-            encoderParameters.Param[0] = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, (long)requestedJpegQuality);
+            encoderParameters.Param[0] = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, requestedJpegQuality);
 
             // First throws if no JPEG encoder is installed, before any image is handled.
             var imageCodecInfo = ImageCodecInfo.GetImageEncoders().First(c => c.FormatID == ImageFormat.Jpeg.Guid);

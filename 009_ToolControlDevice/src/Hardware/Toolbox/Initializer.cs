@@ -99,7 +99,7 @@ namespace ToolControlDevice.Hardware.Toolbox
                 // board.
                 if (mDeviceParameters.RechargeableHardwareConfig != BatteryControlConfig.NoBatteriesOrUPS)
                 {
-                    mInitializerQueue.Enqueue(() => new ToolControlDevice.Hardware.BatteryControlBoard.Initializer((IToolboxHalBatteryControlBoard)mHardwareResult, mVersionInfo, mDeviceParameters.RechargeableHardwareConfig)); //battery control board is optional
+                    mInitializerQueue.Enqueue(() => new ToolControlDevice.Hardware.BatteryControlBoard.Initializer(mHardwareResult, mVersionInfo, mDeviceParameters.RechargeableHardwareConfig)); //battery control board is optional
                 }
                 mInitializerQueue.Enqueue(() => new ToolControlDevice.Hardware.LockBoard.Initializer(mHardwareResult, mVersionInfo, mDeviceParameters));
                 mInitializerQueue.Enqueue(() => new CameraInitializer(mVersionInfo));

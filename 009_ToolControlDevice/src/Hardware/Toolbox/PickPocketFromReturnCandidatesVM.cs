@@ -66,7 +66,7 @@ namespace ToolControlDevice.Hardware.Toolbox
 
 
             mInfo.SaveEventLogToDatabase(ToolControlSystem.EventLog.Events.Device.ToolConfirmationLogBuilder.ToolInfoConfirmAccepted(mInfo.EventInfo, (System.DateTime?)System.DateTime.UtcNow, top.ToolData.IssuedTool?.IssuedTool.EmployeeId,
-               top.ToolData.Id, ((AbstractToolDisplay)top.ToolData).ToolInfo.HomeLocationID, ((AbstractToolDisplay)top.ToolData).Drawer, top.ToolData.IssuedTool?.IssuedTool.LocationId, top.ToolData.IssuedTool?.IssuedTool.GenericId,
+               top.ToolData.Id, top.ToolData.ToolInfo.HomeLocationID, top.ToolData.Drawer, top.ToolData.IssuedTool?.IssuedTool.LocationId, top.ToolData.IssuedTool?.IssuedTool.GenericId,
                top.ToolData.IssuedTool?.IssuedTool.WorkOrder, null));
             
             top.Confirmed = true;

@@ -186,8 +186,8 @@ namespace ToolControlDevice.Hardware.Toolbox
                 ExecuteDelegate = (x) => SetReportedCalImageCommandExecute(),
             };
 
-            ((CompositePresentationEvent<DeviceOperatingModes>)mDeviceInfo.EventManager
-                .GetEvent<ChangeDeviceOperatingModeEvent>())
+            mDeviceInfo.EventManager
+                .GetEvent<ChangeDeviceOperatingModeEvent>()
                 .Subscribe(OnChangeDeviceOperatingModeEvent, ThreadOption.BackgroundThread, true);
 
             mDeviceInfo.EventManager
@@ -197,7 +197,7 @@ namespace ToolControlDevice.Hardware.Toolbox
 
         public override void Dispose()
         {
-            ((CompositePresentationEvent<DeviceOperatingModes>)mDeviceInfo.EventManager.GetEvent<ChangeDeviceOperatingModeEvent>()).Unsubscribe(OnChangeDeviceOperatingModeEvent);
+            mDeviceInfo.EventManager.GetEvent<ChangeDeviceOperatingModeEvent>().Unsubscribe(OnChangeDeviceOperatingModeEvent);
             mDeviceInfo.EventManager.GetEvent<SimulatorDrawerTrainingInfoEvent>().Unsubscribe(OnDrawerSignatureCollectionModeEvent);
             base.Dispose();
         }

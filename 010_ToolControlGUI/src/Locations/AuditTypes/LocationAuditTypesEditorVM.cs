@@ -60,7 +60,7 @@ namespace ToolControlGUI.Locations.AuditTypes
 			// selection.
 			if (!AuditTypesFilter.IsChanged)
 				return null;
-			return AuditTypesFilter.SelectedItems.Select(i => ((I_IdObject)i).Id).ToList();
+			return AuditTypesFilter.SelectedItems.Select(i => i.Id).ToList();
 		}
 
 		public void ChangeSelection(int id, bool[] permissions)
@@ -86,7 +86,7 @@ namespace ToolControlGUI.Locations.AuditTypes
 				// every row of that id's group joined in parentheses, e.g. "Name (a, b)".
 				types = updater.GetAuditTypeIdsForLocation_Inherited(id)
 					.GroupBy(t => t.Id)
-					.Select(g => new NameId(g.Key, $"{AuditTypesFilter.Items.First(i => ((I_IdObject)i).Id == g.Key).DisplayName} ({string.Join(", ", g)})"))
+					.Select(g => new NameId(g.Key, $"{AuditTypesFilter.Items.First(i => i.Id == g.Key).DisplayName} ({string.Join(", ", g)})"))
 					.ToList();
 				directTypes = updater.GetAuditTypesForLocation_Direct(id);
 			}
@@ -114,7 +114,7 @@ namespace ToolControlGUI.Locations.AuditTypes
 				// shown as inherited.
 				types = updater.GetAuditTypeIdsForLocation_All(homeLocationId)
 					.GroupBy(t => t.Id)
-					.Select(g => new NameId(g.Key, $"{AuditTypesFilter.Items.First(i => ((I_IdObject)i).Id == g.Key).DisplayName} ({string.Join(", ", g)})"))
+					.Select(g => new NameId(g.Key, $"{AuditTypesFilter.Items.First(i => i.Id == g.Key).DisplayName} ({string.Join(", ", g)})"))
 					.ToList();
 			}
 			InheritedTypes.ClearAndAddRange(types);

@@ -553,9 +553,9 @@ namespace ToolControlGUI.Reports.ReportDisplay
                     {
                         options.Add(new EmployeeSignatureHotLinkOption(HotLinkMenuGroupTypes.JumpLink,
                             eventLogIds.Items[EventHistoryReport.EventLogIds.EventLogIdColumns.SessionID],
-                                (int)eventLogIds.Items[EventHistoryReport.EventLogIds.EventLogIdColumns.ActionID].Value,
+                                eventLogIds.Items[EventHistoryReport.EventLogIds.EventLogIdColumns.ActionID].Value,
                                     eventLogIds.Items[EventHistoryReport.EventLogIds.EventLogIdColumns.DeviceID],
-                                        (int)eventLogIds.Items[EventHistoryReport.EventLogIds.EventLogIdColumns.DataType].Value));
+                                        eventLogIds.Items[EventHistoryReport.EventLogIds.EventLogIdColumns.DataType].Value));
                     }
                 }
             }

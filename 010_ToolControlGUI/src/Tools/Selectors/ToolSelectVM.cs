@@ -110,7 +110,7 @@ namespace ToolControlGUI.Tools.Selectors
                 connection.Open();
                 ToolDisplayCache tolDisplayCache = new ToolDisplayCache(
                                         connection,
-                                        (IUserDefinedFieldCacheProvider)info.UserDefinedFieldCache);
+                                        info.UserDefinedFieldCache);
                 mPrimaryHeaderGetter = tolDisplayCache.PrimaryHeaderGetter;
             }
 

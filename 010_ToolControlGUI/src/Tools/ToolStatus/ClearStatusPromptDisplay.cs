@@ -124,7 +124,7 @@ namespace ToolControlGUI.Tools.ToolStatus
             // Dispose must be called so the tool does not keep invoking this prompt. The callback is
             // removed only while it is still this prompt's, so a newer prompt for the same tool
             // stays hooked.
-            if (ToolInfo.ChangedCallbacks.TryGetValue(GetType().Name, out var callback) && callback == (Action<ToolDisplay>)OnToolChanged)
+            if (ToolInfo.ChangedCallbacks.TryGetValue(GetType().Name, out var callback) && callback == OnToolChanged)
             {
                 ToolInfo.ChangedCallbacks.Remove(GetType().Name);
             }

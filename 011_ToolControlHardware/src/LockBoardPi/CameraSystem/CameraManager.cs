@@ -171,7 +171,7 @@ namespace ToolControlHardware.LockBoardPi.CameraSystem
 
                 // Convert to generic payload
                 byte[] genericPayload = new byte[message.Length];
-                genericPayload[0] = (byte)command.GetDrawerStateData();
+                genericPayload[0] = command.GetDrawerStateData();
                 Array.Copy(message, 1, genericPayload, 1, message.Length - 1);
 
                 // Update status lights

@@ -284,20 +284,20 @@ namespace GuiShared.Device.Hardware.BatteryStatus
       }
 
       [ExcludeFromUpdateTest]
-      public bool HasChargeError => ((IBattery)this).HasChargeError();
+      public bool HasChargeError => this.HasChargeError();
 
       [ExcludeFromUpdateTest]
-      public bool HasSafetyError => ((IBattery)this).HasSafetyError();
+      public bool HasSafetyError => this.HasSafetyError();
 
       /// <summary>
       /// This uses the unfiltered power flag, unlike the usable charge properties, which use the
       /// filtered one.
       /// </summary>
       [ExcludeFromUpdateTest]
-      public bool CanClearChargeErrorByDischarging => ((IBattery)this).CanClearChargeErrorByDischarging(BatteryState.CanDischarge(mPowerNotGoodUnfiltered));
+      public bool CanClearChargeErrorByDischarging => this.CanClearChargeErrorByDischarging(BatteryState.CanDischarge(mPowerNotGoodUnfiltered));
 
       [ExcludeFromUpdateTest]
-      public bool HasFailedError => ((IBattery)this).HasFailedError();
+      public bool HasFailedError => this.HasFailedError();
 
       [ExcludeFromUpdateTest]
       public bool HasDataError => BatteryState.IsBatteryPresent() && WcfBatteryValidator.Validate(this).Count > 0;

@@ -12,7 +12,7 @@ namespace GuiShared.Device.Hardware.Commands
             : base( HardwareCommands.LockBox, callback, true, timeoutMillisecs)
         {
             // Same command as MoveBoxLock with value 1, which is unlock.
-            mPayload = new byte[]{(byte)(1)};
+            mPayload = new byte[]{ 1 };
         }
     }
 }

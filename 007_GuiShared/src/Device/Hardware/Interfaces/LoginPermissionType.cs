@@ -8,7 +8,7 @@ namespace GuiShared.Device.Hardware.Interfaces
     /// </summary>
     public enum LoginPermissionType
     {
-        IssuedToolsLockoutOverride = (int)Permissions.DeviceAccessWithMultipleDeviceIssuedTools,
-        BioInformationRequest = (int)Permissions.DeviceBypassBiometricScan,
+        IssuedToolsLockoutOverride = Permissions.DeviceAccessWithMultipleDeviceIssuedTools,
+        BioInformationRequest = Permissions.DeviceBypassBiometricScan,
     }
 }

@@ -394,11 +394,11 @@ namespace GuiShared.Device.Hardware.Mocks
             int i = 0;
             data[i++] = (byte)id;
             data[i++] = (byte)PeripheralHealthCodes.BatteryVoltage;
-            data[i++] = ((int)Battery.Voltage).GetByte(0);
-            data[i++] = ((int)Battery.Voltage).GetByte(1);
+            data[i++] = Battery.Voltage.GetByte(0);
+            data[i++] = Battery.Voltage.GetByte(1);
             data[i++] = (byte)PeripheralHealthCodes.BatteryCurrent;
-            data[i++] = ((int)Battery.Current).GetByte(0);
-            data[i++] = ((int)Battery.Current).GetByte(1);
+            data[i++] = Battery.Current.GetByte(0);
+            data[i++] = Battery.Current.GetByte(1);
             // The temperature is sent in tenths of a Kelvin: 77 °F gives 298.15 K, which becomes
             // 2981.
             var tempDegKelvin = (int)((double)(((Battery.TemperatureDegF - 32) * 5d / 9d) + 273.15) * 10);
@@ -406,11 +406,11 @@ namespace GuiShared.Device.Hardware.Mocks
             data[i++] = tempDegKelvin.GetByte(0);
             data[i++] = tempDegKelvin.GetByte(1);
             data[i++] = (byte)PeripheralHealthCodes.ChargeLevel;
-            data[i++] = ((int)Battery.ChargeLevel).GetByte(0);
-            data[i++] = ((int)Battery.ChargeLevel).GetByte(1);
+            data[i++] = Battery.ChargeLevel.GetByte(0);
+            data[i++] = Battery.ChargeLevel.GetByte(1);
             data[i++] = (byte)PeripheralHealthCodes.ChargeCapacity;
-            data[i++] = ((int)Battery.ChargeCapacity).GetByte(0);
-            data[i++] = ((int)Battery.ChargeCapacity).GetByte(1);
+            data[i++] = Battery.ChargeCapacity.GetByte(0);
+            data[i++] = Battery.ChargeCapacity.GetByte(1);
             // The date packs as (year - 1980) << 9 | month << 5 | day; for example 2020-03-15
             // gives 40<<9 | 3<<5 | 15 = 20591.
             var manufacturingDate = (Battery.ManufacturingDate.Year - MANUFACTURING_DATE_YEAR_OFFSET) << 9 | Battery.ManufacturingDate.Month << 5 | Battery.ManufacturingDate.Day;

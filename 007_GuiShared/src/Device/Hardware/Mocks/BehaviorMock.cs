@@ -37,12 +37,12 @@ namespace GuiShared.Device.Hardware.Mocks
 
                     //HC ONLY SUPPORT 2 BATTERIES EXTERNALLY CHARGED ATM
                     if (nTotalValidBatteries >= 2)
-                        disabledChargerFlags |= (BatteryChargerDisabledFlags)x.flag;
+                        disabledChargerFlags |= x.flag;
                     else
                     {
                         // The flag check stops counting for a charger whose flag has already been
                         // set.
-                        if(!disabledChargerFlags.HasFlag((BatteryChargerDisabledFlags)x.flag))
+                        if(!disabledChargerFlags.HasFlag(x.flag))
                             nTotalValidBatteries += x.batteryCnt;
                     }
                 });

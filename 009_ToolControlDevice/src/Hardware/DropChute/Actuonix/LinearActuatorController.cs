@@ -94,7 +94,7 @@ namespace ToolControlDevice.Hardware.DropChute.Actuonix
             if (this.mWriteHandle > 0)
                 this.mReadHandle = this.mWriteHandle > 0 ? LinearActuatorController.MPUSBOpen((uint)instance, "VID_04D8&PID_FC5F", "\\MCHP_EP1", 1U, 0U) : -1;
             if (this.mReadHandle <= 0)
-                throw new Exception(string.Format("Failed to initialize Actuator {0}", (object)this.mInstance));
+                throw new Exception(string.Format("Failed to initialize Actuator {0}", mInstance));
         }
 
         public static int GetDeviceCount() => (int)LinearActuatorController.MPUSBGetDeviceCount("VID_04D8&PID_FC5F");
@@ -104,9 +104,9 @@ namespace ToolControlDevice.Hardware.DropChute.Actuonix
         /// 2.5 / 100) = round(25.6) = 26 counts. The returned value is the device's reply, not the
         /// computed count.
         /// </summary>
-        public int SetAccuracy(double percentOfStroke) => this.SendRequest((byte)1, (int)Math.Round(1024.0 * percentOfStroke / 100.0));
+        public int SetAccuracy(double percentOfStroke) => this.SendRequest(1, (int)Math.Round(1024.0 * percentOfStroke / 100.0));
 
-        public int GetFeedback() => this.SendRequest((byte)16, 0);
+        public int GetFeedback() => this.SendRequest(16, 0);
 
         /// <summary>
         /// In range means the distance is at most the accuracy, so with target 1023 and accuracy
@@ -124,7 +124,7 @@ namespace ToolControlDevice.Hardware.DropChute.Actuonix
             // round(511.5) = 512. Inputs outside 0..100 produce values outside that range, and
             // these are not clamped.
             int position = (int)Math.Round(1023.0 * percentOfStroke / 100.0);
-            this.SendRequest((byte)32, position);
+            this.SendRequest(32, position);
             return position;
         }
 
@@ -142,7 +142,7 @@ namespace ToolControlDevice.Hardware.DropChute.Actuonix
             bool flag1 = false;
             bool flag2 = true;
             int actualPosition = -1;
-            while (stopwatch.ElapsedMilliseconds < (long)timeout_ms)
+            while (stopwatch.ElapsedMilliseconds < timeout_ms)
             {
                 if (this.IsInRange(targetPosition, accuracy, out actualPosition))
                 {
@@ -181,8 +181,8 @@ namespace ToolControlDevice.Hardware.DropChute.Actuonix
             };
             uint pLength;
             if (0 < LinearActuatorController.MPUSBWrite(this.mWriteHandle, pData, (uint)pData.Length, out pLength, 1000U) && 0 < LinearActuatorController.MPUSBRead(this.mReadHandle, pData, (uint)pData.Length, out pLength, 1000U))
-                return ((int)pData[2] << 8) + (int)pData[1];
-            throw new Exception(string.Format("Actuator {0} Comm Failure: cmd={1}, data={2}", (object)this.mInstance, (object)command, (object)data));
+                return (pData[2] << 8) + pData[1];
+            throw new Exception(string.Format("Actuator {0} Comm Failure: cmd={1}, data={2}", mInstance, command, data));
         }
 
         public void Dispose()

@@ -23,7 +23,7 @@ namespace ToolControlDevice.Hardware.DropChute.Actuonix
             // All devices receive the same accuracy. Only the reply from the last device is kept,
             // and it becomes the tolerance used for every later verification.
             if (this.mDeviceCnt > 0)
-                this.DoForAll((Action<LinearActuatorController>)(c => this.mActualAccuracy = c.SetAccuracy(this.mTargetAccuracyPercentage)));
+                this.DoForAll(c => this.mActualAccuracy = c.SetAccuracy(this.mTargetAccuracyPercentage));
             return this.mDeviceCnt;
         }
 
@@ -39,13 +39,13 @@ namespace ToolControlDevice.Hardware.DropChute.Actuonix
         /// Stop sends no command to the actuators. It only reports success to the callback, on a
         /// background task.
         /// </summary>
-        public void Stop() => Common.BaseExceptionHelper.BackgroundTaskWithExceptionLoggingAsync((Action)(() =>
+        public void Stop() => Common.BaseExceptionHelper.BackgroundTaskWithExceptionLoggingAsync(() =>
         {
             Action<bool> mCommandCallback = this.mCommandCallback;
             if (mCommandCallback == null)
                 return;
             mCommandCallback(true);
-        }));
+        });
 
         private void SetPositionAndVerify(double positionPercentOfStroke, Action<bool> callback, uint percentOfMaxSpeed)
         {
@@ -55,23 +55,23 @@ namespace ToolControlDevice.Hardware.DropChute.Actuonix
             int actualTargetPosition = -1;
             // Every device gets the same computed position, so keeping the last one serves as the
             // shared target for verification.
-            this.DoForAll((Action<LinearActuatorController>)(c => actualTargetPosition = c.SetPosition(positionPercentOfStroke)));
+            this.DoForAll(c => actualTargetPosition = c.SetPosition(positionPercentOfStroke));
             if (callback == null)
                 return;
             // Verification runs in the background, so the caller returns as soon as the move
             // commands are sent. Devices are checked one after another, which means the total wait
             // can reach the timeout multiplied by the device count.
-            Common.BaseExceptionHelper.BackgroundTaskWithExceptionLoggingAsync((Action)(() =>
+            Common.BaseExceptionHelper.BackgroundTaskWithExceptionLoggingAsync(() =>
             {
                 bool allInRange = true;
                 // The combined result is false if any device fails to reach position, but every
                 // device is still checked.
-                this.DoForAll((Action<LinearActuatorController>)(c => allInRange &= c.VerifyPosition(actualTargetPosition, this.mActualAccuracy)));
+                this.DoForAll(c => allInRange &= c.VerifyPosition(actualTargetPosition, this.mActualAccuracy));
                 Action<bool> action = callback;
                 if (action == null)
                     return;
                 action(allInRange);
-            }));
+            });
         }
 
         private void DoForAll(Action<LinearActuatorController> action)

@@ -34,12 +34,12 @@ namespace ToolControlDevice.Hardware.LockerHub.ToolReceive
       // Sorted by part number with regular and personal tools mixed, one "PartNumber/Description"
       // per entry and a blank line between. For example, B1 and A2 give "A2/…", a blank line, then
       // "B1/…". An empty compartment gives an empty string.
-      this.ToolDescriptionString = string.Join("\r\n\r\n", (IEnumerable<string>) ((IEnumerable<(string PartNumber, string Description)>) ((IEnumerable<(string PartNumber, string Description)>) this.mTools.Select<(WcfToolInProcess, WcfToolDisplay), (string PartNumber, string Description)>((Func<(WcfToolInProcess wcfToolInProcess, WcfToolDisplay wcfToolDisplay), (string PartNumber, string Description)>) (t => (t.wcfToolDisplay.MasterTool.PartNumber, t.wcfToolDisplay.MasterTool.Description)))).Concat<(string PartNumber, string Description)>(this.mPersonalTools.Select<(WcfToolInProcess, WcfPersonalTool), (string PartNumber, string Description)>((Func<(WcfToolInProcess wcfToolInProcess, WcfPersonalTool wcfPersonalTool), (string PartNumber, string Description)>) (pt => (pt.wcfPersonalTool.PartNumber, pt.wcfPersonalTool.Description))))).OrderBy<(string PartNumber, string Description), string>((Func<(string PartNumber, string Description), string>) (x => x.PartNumber)).Select<(string PartNumber, string Description), string>((Func<(string PartNumber, string Description), string>) (x => x.PartNumber + "/" + x.Description)));
+      this.ToolDescriptionString = string.Join("\r\n\r\n", this.mTools.Select<(WcfToolInProcess, WcfToolDisplay), (string PartNumber, string Description)>((Func<(WcfToolInProcess wcfToolInProcess, WcfToolDisplay wcfToolDisplay), (string PartNumber, string Description)>)(t => (t.wcfToolDisplay.MasterTool.PartNumber, t.wcfToolDisplay.MasterTool.Description))).Concat<(string PartNumber, string Description)>(this.mPersonalTools.Select<(WcfToolInProcess, WcfPersonalTool), (string PartNumber, string Description)>((Func<(WcfToolInProcess wcfToolInProcess, WcfPersonalTool wcfPersonalTool), (string PartNumber, string Description)>)(pt => (pt.wcfPersonalTool.PartNumber, pt.wcfPersonalTool.Description)))).OrderBy<(string PartNumber, string Description), string>(x => x.PartNumber).Select<(string PartNumber, string Description), string>(x => x.PartNumber + "/" + x.Description));
     }
 
-    public List<WcfToolDisplay> GetTools() => this.mTools.Select<(WcfToolInProcess wcfToolInProcess, WcfToolDisplay wcfToolDisplay), WcfToolDisplay>((Func<(WcfToolInProcess wcfToolInProcess, WcfToolDisplay wcfToolDisplay), WcfToolDisplay>) (t => t.wcfToolDisplay)).ToList<WcfToolDisplay>();
+    public List<WcfToolDisplay> GetTools() => this.mTools.Select<(WcfToolInProcess wcfToolInProcess, WcfToolDisplay wcfToolDisplay), WcfToolDisplay>(t => t.wcfToolDisplay).ToList<WcfToolDisplay>();
 
-    public List<WcfPersonalTool> GetPersonalTools() => this.mPersonalTools.Select<(WcfToolInProcess wcfToolInProcess, WcfPersonalTool wcfPersonalTool), WcfPersonalTool>((Func<(WcfToolInProcess wcfToolInProcess, WcfPersonalTool wcfPersonalTool), WcfPersonalTool>) (pt => pt.wcfPersonalTool)).ToList<WcfPersonalTool>();
+    public List<WcfPersonalTool> GetPersonalTools() => this.mPersonalTools.Select<(WcfToolInProcess wcfToolInProcess, WcfPersonalTool wcfPersonalTool), WcfPersonalTool>(pt => pt.wcfPersonalTool).ToList<WcfPersonalTool>();
 
     /// <summary>
     /// Regular tools come first, then personal tools. Each entry carries this compartment and the
@@ -53,7 +53,7 @@ namespace ToolControlDevice.Hardware.LockerHub.ToolReceive
         dropOffToolDisplay.InProcessId = new int?(t.wcfToolInProcess.Id);
         return dropOffToolDisplay;
       })).ToList<IDropOffToolDisplay>();
-      receiptDetailsList.AddRange((IEnumerable<IDropOffToolDisplay>) this.mPersonalTools.Select<(WcfToolInProcess, WcfPersonalTool), IDropOffToolDisplay>((Func<(WcfToolInProcess wcfToolInProcess, WcfPersonalTool wcfPersonalTool), IDropOffToolDisplay>) (pt => (IDropOffToolDisplay) new DropOffPersonalTool(pt.wcfPersonalTool, toolDisplayCache, new int?(this.Compartment))
+      receiptDetailsList.AddRange(this.mPersonalTools.Select<(WcfToolInProcess, WcfPersonalTool), IDropOffToolDisplay>((Func<(WcfToolInProcess wcfToolInProcess, WcfPersonalTool wcfPersonalTool), IDropOffToolDisplay>)(pt => new DropOffPersonalTool(pt.wcfPersonalTool, toolDisplayCache, new int?(this.Compartment))
       {
         InProcessId = new int?(pt.wcfToolInProcess.Id)
       })).ToList<IDropOffToolDisplay>());
@@ -64,11 +64,11 @@ namespace ToolControlDevice.Hardware.LockerHub.ToolReceive
 
     public string ToolDescriptionString { get; }
 
-    public string IssuedToolDescriptionString => (string) null;
+    public string IssuedToolDescriptionString => null;
 
     public bool IsPersonalTool => false;
 
-    public string LocationInfo => (string) null;
+    public string LocationInfo => null;
 
     public ConditionViewTypes ConditionViewCondition => ConditionViewTypes.None;
 
@@ -77,7 +77,7 @@ namespace ToolControlDevice.Hardware.LockerHub.ToolReceive
     /// <summary>
     /// A new empty collection is returned on every read; compartments show no per-tool statuses.
     /// </summary>
-    public ReadOnlyObservableCollection<IToolStatusDisplay> ToolStatusesCollection => new ReadOnlyObservableCollection<IToolStatusDisplay>((ObservableCollection<IToolStatusDisplay>) new ObservableCollectionRange<IToolStatusDisplay>());
+    public ReadOnlyObservableCollection<IToolStatusDisplay> ToolStatusesCollection => new ReadOnlyObservableCollection<IToolStatusDisplay>(new ObservableCollectionRange<IToolStatusDisplay>());
 
     public int? AssignedEmployeeId { get; }
   }

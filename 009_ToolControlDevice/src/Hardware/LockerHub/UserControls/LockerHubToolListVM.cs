@@ -121,7 +121,7 @@ namespace ToolControlDevice.Hardware.LockerHub.UserControls
                     {
                         // Entries without a compartment are dropped, since a drop-off display
                         // needs a compartment to show.
-                        this.ToolsInProcess = ((IDropOffDeviceService)mInfo.ServiceInterface).ToolsInProcessWithToolFilterByLocationId(mDeviceInfo.DeviceLocation.Id)
+                        this.ToolsInProcess = mInfo.ServiceInterface.ToolsInProcessWithToolFilterByLocationId(mDeviceInfo.DeviceLocation.Id)
                             .Where(x => x.Item1.Compartment.HasValue)
                             .Select(
                                 x =>

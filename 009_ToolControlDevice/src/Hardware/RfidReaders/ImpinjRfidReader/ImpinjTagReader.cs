@@ -241,7 +241,7 @@ namespace ToolControlDevice.Hardware.RfidReaders.ImpinjRfidReader
                     Log.Write($"{report.Tags.Count} Tags reported:\n{string.Join("\n", tagInfo)}");
                     // Seen count, peak RSSI and antenna port are truncated to int; these fields are
                     // filled only because ApplyReaderReportModeValues enables them.
-                    result = new RfidReadSet(report.Tags.Select(t => new RfidTagReadInfo(t.Epc.ToHexString(), (int)t.TagSeenCount, (int)t.PeakRssiInDbm, (int)t.AntennaPortNumber)));
+                    result = new RfidReadSet(report.Tags.Select(t => new RfidTagReadInfo(t.Epc.ToHexString(), t.TagSeenCount, (int)t.PeakRssiInDbm, t.AntennaPortNumber)));
                     resetEvent.Set();
                 }
             }

@@ -35,7 +35,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Configuration
     protected override void OnFinished()
     {
       base.OnFinished();
-      this.mCallback?.Invoke((object) null);
+      this.mCallback?.Invoke(null);
     }
 
     protected override void BinSelectedAction(BinDisplay selectedBin)
@@ -45,7 +45,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Configuration
     protected override void ColumnFetchCompletedAction()
     {
       List<int> installedShelves = this.SelectedColumnDisplay.GetLedAddressesForInstalledShelves();
-      this.mTowerInterface.RotaryControlInterface.SendCommandToDevice((IGenericCommandProvider<HardwareCommands>) new LedsOnCommand((Action<ConditionCodes, string>) null, installedShelves));
+      this.mTowerInterface.RotaryControlInterface.SendCommandToDevice(new LedsOnCommand(null, installedShelves));
       // LEDs are lit on every fetch, but the door opens automatically only in auto-advance mode.
       if (!this.mIsAutoAdvanceMode)
         return;
@@ -58,10 +58,10 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Configuration
         else if (!this.mSkipEmptyColumnsModeIsAnswered)
           this.PromptUserToSkipEmptyColumns();
         else
-          this.CustomCommand.Execute((object) null);
+          this.CustomCommand.Execute(null);
       }
       else
-        this.CustomCommand.Execute((object) null);
+        this.CustomCommand.Execute(null);
     }
 
     public override string CustomActionButtonText => GUIStrings.OpenDoorForShelfInstall;
@@ -72,7 +72,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Configuration
 
     protected override void CustomCommandExecute()
     {
-      new ShelfInstallVM(this.SelectedColumnDisplay.StackAddress, this.SelectedColumnDisplay.ColumnAddress, this.SelectedColumnDisplay.DeviceIndex, GUIStrings.InstallShelves + "\n" + this.SelectedColumnDisplay.DisplayName, this.mDeviceInfo, this.ColumnDisplays, (Action<OverlayFinishTypes>) (finishType =>
+      new ShelfInstallVM(this.SelectedColumnDisplay.StackAddress, this.SelectedColumnDisplay.ColumnAddress, this.SelectedColumnDisplay.DeviceIndex, GUIStrings.InstallShelves + "\n" + this.SelectedColumnDisplay.DisplayName, this.mDeviceInfo, this.ColumnDisplays, finishType =>
       {
         // Cancelling the install overlay leaves auto-advance mode entirely and unticks the option,
         // so the next fetch does not reopen the door.
@@ -92,7 +92,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Configuration
             return;
           this.ExecuteAutoAdvanceToNextColumn();
         }
-      })).Launch();
+      }).Launch();
     }
 
     private void ExecuteAutoAdvanceToNextColumn()
@@ -101,15 +101,15 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Configuration
       // state before finishing. Otherwise the next column is selected, which leads to another
       // fetch and ColumnFetchCompletedAction.
       if (this.mSelectedColumnDisplayIndex == this.ColumnDisplays.Count - 1)
-        new MessageOverlayVM(GUIStrings.Finished, (IDisplayManagerBase) this.mDeviceInfo, (Action) (() =>
+        new MessageOverlayVM(GUIStrings.Finished, mDeviceInfo, () =>
         {
           this.mIsAutoAdvanceMode = false;
           this.mSkipEmptyColumnsMode = false;
           this.mSkipEmptyColumnsModeIsAnswered = false;
-          this.FinishCommand.Execute((object) null);
-        }), 0, true, false).Launch();
+          this.FinishCommand.Execute(null);
+        }, 0, true, false).Launch();
       else
-        this.NextColumnCommand.Execute((object) null);
+        this.NextColumnCommand.Execute(null);
     }
 
     public override bool SupportsCommands => false;
@@ -121,24 +121,24 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Configuration
       // Unticking the option does nothing here. The mode is left only by cancelling or finishing.
       if (!this.UserOption1IsEnabled)
         return;
-      new MessageOverlayVM(GUIStrings.AutoAdvanceModeShelfInstallDescription + "\n" + GUIStrings.AutoAdvanceModeShelfInstallHowToCancel, (IDisplayManagerBase) this.mDeviceInfo, (Action) (() =>
+      new MessageOverlayVM(GUIStrings.AutoAdvanceModeShelfInstallDescription + "\n" + GUIStrings.AutoAdvanceModeShelfInstallHowToCancel, mDeviceInfo, () =>
       {
         // Auto-advance is switched on only after the description message is confirmed. It then
         // starts at the selected column without fetching again.
         this.mIsAutoAdvanceMode = true;
         this.OnPropertyChanged("ShowMoveToSelectedOption");
         List<int> installedShelves = this.SelectedColumnDisplay.GetLedAddressesForInstalledShelves();
-        this.mTowerInterface.RotaryControlInterface.SendCommandToDevice((IGenericCommandProvider<HardwareCommands>) new LedsOnCommand((Action<ConditionCodes, string>) null, installedShelves));
+        this.mTowerInterface.RotaryControlInterface.SendCommandToDevice(new LedsOnCommand(null, installedShelves));
         if (installedShelves.Count > 0)
-          this.CustomCommand.Execute((object) null);
+          this.CustomCommand.Execute(null);
         else
           this.PromptUserToSkipEmptyColumns();
-      }), 0, false, true).Launch();
+      }, 0, false, true).Launch();
     }
 
     private void PromptUserToSkipEmptyColumns()
     {
-      new DialogOverlayVM(GUIStrings.AutoSkipColumnsWithNoBinsPrompt, (IDisplayManagerBase) this.mDeviceInfo, (Action<bool>) (r =>
+      new DialogOverlayVM(GUIStrings.AutoSkipColumnsWithNoBinsPrompt, mDeviceInfo, r =>
       {
         // The answer is stored so the prompt is not shown again until auto-advance is reset.
         this.mSkipEmptyColumnsModeIsAnswered = true;
@@ -146,8 +146,8 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Configuration
         if (this.mSkipEmptyColumnsMode)
           this.AutoAdvanceToNextNonEmptyColumn();
         else
-          this.CustomCommand.Execute((object) null);
-      }), 0, false, 28.0).Launch();
+          this.CustomCommand.Execute(null);
+      }, 0, false, 28.0).Launch();
     }
 
     private void AutoAdvanceToNextNonEmptyColumn()
@@ -173,11 +173,11 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Configuration
       // If the door is open, it must be closed before the cancel goes through. The base cancel
       // runs only in the door transaction's callback, whatever its result.
       if (this.mDoorMonitor.DoorIsOpen.GetValueOrDefault())
-        new DoorTransaction(this.mDeviceInfo, this.mTowerInterface, (Action<ConditionInfo>) (result => base.CancelCommandExecute()), GUIStrings.CloseDoorToContinue, true).Start();
+        new DoorTransaction(this.mDeviceInfo, this.mTowerInterface, result => base.CancelCommandExecute(), GUIStrings.CloseDoorToContinue, true).Start();
       else
       {
         // With the door closed, the LEDs are turned off before the base cancel.
-        this.mTowerInterface?.RotaryControlInterface?.SendCommandToDevice((IGenericCommandProvider<HardwareCommands>) new LedsOffCommand(null));
+        this.mTowerInterface?.RotaryControlInterface?.SendCommandToDevice(new LedsOffCommand(null));
         base.CancelCommandExecute();
       }
     }

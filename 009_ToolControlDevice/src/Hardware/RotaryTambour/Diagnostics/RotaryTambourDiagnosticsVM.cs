@@ -824,7 +824,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Diagnostics
                 // No response is awaited here. Completion arrives later through the command's
                 // callback, which clears mCommandActive in CommandCompleteCallback. If that
                 // callback never fires, every hardware command stays disabled.
-                crane.SendCommandToDevice((IGenericCommandProvider<HardwareCommands>)command);
+                crane.SendCommandToDevice(command);
             }
         }
 

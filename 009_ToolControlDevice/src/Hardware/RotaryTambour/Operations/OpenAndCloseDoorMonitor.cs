@@ -466,7 +466,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Operations
         {
             // When there is no controller the command is dropped and no callback will run, so the
             // chain simply stops.
-            mHw?.SendCommandToDevice((IGenericCommandProvider<HardwareCommands>)command);
+            mHw?.SendCommandToDevice(command);
         }
 
         #endregion

@@ -170,7 +170,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Audit
                     // Drawer sounds are laid out consecutively from ToolboxDrawer1Msg, so the zero
                     // based index picks the drawer's message; for example, index 2 plays the third
                     // drawer's sound.
-                    base.Info.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo((SoundFiles) (SoundFiles.ToolboxDrawer1Msg + drawer)));
+                    base.Info.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.ToolboxDrawer1Msg + drawer));
                 }
             }
 
@@ -425,7 +425,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Audit
                         HardwareMonitor.DrawerStates[drawer].IsGoodScan = false;
                         HardwareMonitor.DrawerStates[drawer].Refresh(); //Causes a couple extra refreshes, but makes drawer indicators and bad drawer sounds work
                         // The drawer's alert plays with the same index offset used in Activate.
-                        base.Info.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo((SoundFiles)(SoundFiles.ToolboxDrawer1Msg + drawer)));
+                        base.Info.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.ToolboxDrawer1Msg + drawer));
                         // Returning keeps the audit running until the user reopens and clears that
                         // drawer.
                         return;

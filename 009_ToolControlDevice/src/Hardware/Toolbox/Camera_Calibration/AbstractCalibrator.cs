@@ -274,7 +274,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
       mActions.Enqueue(CloseDrawerPromptAndRelockToolbox);
 
       // A null result counts as success and starts the first queued step.
-      OnActionComplete((ConditionInfo)null);
+      OnActionComplete(null);
     }
 
     protected abstract List<AbstractCalibrationWorker> GetWorkers();

@@ -51,7 +51,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
                 {
                     mHardwareLayer.SetSystemModeManaged(new ToolBoxSecureHelper(mInfo, SystemModes.Production, (result) =>
                     {
-                        ((GuiShared.IDisplayManagerBase)mInfo).EventManager.GetEvent<GuiShared.Events.ChangeDeviceOperatingModeEvent>().Publish(GuiShared.DeviceOperatingModes.Normal);
+                        mInfo.EventManager.GetEvent<GuiShared.Events.ChangeDeviceOperatingModeEvent>().Publish(GuiShared.DeviceOperatingModes.Normal);
                         mInfo.HardwareLayer.Reinitialize();
                         mOnFinishedCallback?.Invoke(null);
                     }, true, false));

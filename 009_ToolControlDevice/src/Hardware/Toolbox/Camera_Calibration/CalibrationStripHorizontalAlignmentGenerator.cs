@@ -159,7 +159,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
         // calibration image origin; the result is rounded to a multiple of 4, e.g. 1533 becomes
         // 1532.
         double columnStart = shiftsInFids[correction.Finder.CameraId - 1] * correction.Finder.FidSpacing + (correction.Finder.Resolution.Width - 1280) / 2d + correction.Finder.CalImage.Origin.X;
-        correction.HorizontalAlignment.ColumnStart = (int)(4 * (int)(Math.Round(columnStart / 4)));
+        correction.HorizontalAlignment.ColumnStart = 4 * (int)(Math.Round(columnStart / 4));
       }
     }
   }

@@ -140,7 +140,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
                             {
                                 // Log summary note since popup may be ignored
                                 Common.Log.Write(message);
-                                ((CompositePresentationEvent<SoundInfo>)mInfo.EventManager.GetEvent<SoundRequestEvent>()).Publish(new SoundInfo(SoundFiles.None));
+                                mInfo.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.None));
                                 new MessageOverlayVM($"{GUIStrings.Summary}{Environment.NewLine}{message}", mInfo, () =>
                                 {
                                     mVerifiedCallback?.Invoke(ConditionCodes.Success);

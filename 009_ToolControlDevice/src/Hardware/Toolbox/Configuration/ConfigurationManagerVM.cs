@@ -163,7 +163,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Configuration
                         initializer,
                         OnShowConfigurationProcessFinished,
                         LocalizedText.GUIStrings.SystemConfiguration + ": " + LocalizedText.GUIStrings.DrawerHeights,
-                        mInfo.Device.SerialNumber, (IDisplayManagerInfo)Info).Launch();
+                        mInfo.Device.SerialNumber, Info).Launch();
                     break;
 
                 default:

@@ -96,7 +96,7 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
 
 			// The result is truncated, for example 2 of 3 sent gives 66. With no regions at all it
 			// reports 100.
-			mPercentComplete = (int)(((double)sentRegionCount / (double)totalRegionCount) * 100);
+			mPercentComplete = (int)((sentRegionCount / (double)totalRegionCount) * 100);
 		}
 
 		/// <summary>

@@ -940,7 +940,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration.CameraChipConfig
                                                     mInfo.SaveEventLogToDatabase(
                                                         CalibrationLogBuilder
                                                             .TargetIntensityChanged(
-                                                                ((IDisplayManagerBase)mInfo).EventInfo,
+                                                                mInfo.EventInfo,
                                                                 mInitialTargetIntensity?.ToString() ?? string.Empty,
                                                                 updatedConfig.TargetIntensity?.ToString() ??
                                                                 string.Empty));
@@ -953,7 +953,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration.CameraChipConfig
                                                 {
                                                     mInfo.SaveEventLogToDatabase(CalibrationLogBuilder
                                                         .TargetIntensityChanged(
-                                                            ((IDisplayManagerBase)mInfo).EventInfo,
+                                                            mInfo.EventInfo,
                                                             mInitialDarkTargetIntensity?.ToString() ?? string.Empty,
                                                             updatedConfig.DarkTargetIntensity?.ToString() ?? string.Empty,
                                                             isDarkTargetIntensity: true));
@@ -967,7 +967,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration.CameraChipConfig
                                                     mInfo.SaveEventLogToDatabase(
                                                         CalibrationLogBuilder
                                                             .ShutterWidthChanged(
-                                                                ((IDisplayManagerBase)mInfo).EventInfo,
+                                                                mInfo.EventInfo,
                                                                 mInitialShutterWidth?.ToString() ?? string.Empty,
                                                                 updatedConfig.ShutterWidth?.ToString() ?? string.Empty));
                                                     //resave the initial values again if the user invokes "save" mutliple times
