@@ -1,59 +1,16 @@
-using ToolControlDevice.LockerHub;
+using System;
 using ToolControlGUI.Tools.DisplayClasses;
-using ToolControlSystem.Enums;
 using ToolControlSystem.Wcf;
-using ToolControlSystem.LocalizedText;
 
 namespace ToolControlDevice.Hardware.Compartments
 {
-    /// <summary>
-    /// Either a chosen compartment number with a null Result, or an abort with Result set and
-    /// SelectedCompartmentNumber -1.
-    /// </summary>
-    public class CompartmentAddressSelection
-    {
-        public CompartmentAddressSelection(int selectedCompartmentNumber, bool validToChangeToDropoff, bool selectedByTool = false)
-        {
-            Result = null;
-            SelectedCompartmentNumber = selectedCompartmentNumber;
-            ValidToChangeToDropoff = validToChangeToDropoff;
-            SelectedByTool = selectedByTool;
-        }
-
-        /// <summary>
-        /// -1 marks no compartment selected; callers must check Result before using the number.
-        /// </summary>
-        public CompartmentAddressSelection(ToolControlSystem.ConditionInfo abortResult)
-        {
-            Result = abortResult;
-            SelectedCompartmentNumber = -1;
-            ValidToChangeToDropoff = false;
-            SelectedByTool = false;
-        }
-
-        public ToolControlSystem.ConditionInfo Result { get; }
-        public int SelectedCompartmentNumber { get; }
-        public bool ValidToChangeToDropoff { get; }
-        public bool SelectedByTool { get; }
-    }
-
-    /// <summary>
-    /// A non-null Result means the operation ended with that condition. NewInventoryBeingLoaded
-    /// tells the caller whether to proceed with loading.
-    /// </summary>
-    public class CompartmentOperationSelection
-    {
-        public CompartmentOperationSelection(ToolControlSystem.ConditionInfo result, bool newInventoryBeingLoaded, CompartmentTypes newCompartmentType, bool deletingCompartment)
-        {
-            Result = result;
-            NewInventoryBeingLoaded = newInventoryBeingLoaded;
-            NewCompartmentType = newCompartmentType;
-            DeletingCompartment = deletingCompartment;
-        }
-
-        public ToolControlSystem.ConditionInfo Result { get; }
-        public bool NewInventoryBeingLoaded { get; }
-        public CompartmentTypes NewCompartmentType { get; }
-        public bool DeletingCompartment { get; }
-    }
+	public interface ICompartmentOperationSelector
+	{
+		/// <summary>
+		/// toolSelectedInsteadOfCompartment is true when the user started from a tool rather than a
+		/// compartment.
+		/// </summary>
+		void Start (WcfCompartment targetCompartment, ToolDisplay existingCompartmentInventory, ToolDisplay newCompartmentInventory, bool supportsDropOffCompartments, bool toolSelectedInsteadOfCompartment,
+		            Action<CompartmentOperationSelection> callback);
+	}
 }
