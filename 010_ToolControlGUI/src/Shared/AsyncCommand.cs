@@ -122,9 +122,9 @@ namespace ToolControlGUI.Shared
             }
             catch (Exception ex)
             {
-              var info2 = new ToolControlSystem.ConditionInfo(ConditionCodes.UnexpectedException, location,  ex.Message);
-                Common.Log.Write(Common.Log.Type.Warning, $"{info2.DevInfo()}: {ex}");
-              new MessageOverlayVM(DisplayStringForConditionInfo(info2), info).Launch();
+              var conditionInfo = new ToolControlSystem.ConditionInfo(ConditionCodes.UnexpectedException, location,  ex.Message);
+                Common.Log.Write(Common.Log.Type.Warning, $"{conditionInfo.DevInfo()}: {ex}");
+              new MessageOverlayVM(DisplayStringForConditionInfo(conditionInfo), info).Launch();
               
             }
         }

@@ -22,68 +22,68 @@ namespace ToolControlGUI.OpticalToolBox.FoamFiles
             }
 
             // ROIs are rectangles, shouldn't be a problem to just split width into two parts
-            SilData item1 = new SilData();
-            item1.Ulc = new XY { X = item.Ulc.X, Y = item.Ulc.Y };
+            SilData leftPart = new SilData();
+            leftPart.Ulc = new XY { X = item.Ulc.X, Y = item.Ulc.Y };
             // The left part includes the split column. For example, with Ulc.X 10 and xSplit 14,
             // its width is 5 and the right part starts at X 15.
-            item1.Width = xSplit - item.Ulc.X + 1;
-            item1.Height = item.Height;
+            leftPart.Width = xSplit - item.Ulc.X + 1;
+            leftPart.Height = item.Height;
 
-            SilData item2 = new SilData();
-            item2.Ulc = new XY { X = xSplit + 1, Y = item.Ulc.Y };
-            item2.Width = item.Width - item1.Width;
-            item2.Height = item.Height;
+            SilData rightPart = new SilData();
+            rightPart.Ulc = new XY { X = xSplit + 1, Y = item.Ulc.Y };
+            rightPart.Width = item.Width - leftPart.Width;
+            rightPart.Height = item.Height;
 
-            item1.RunCodes = new List<List<Strip>>();
-            item2.RunCodes = new List<List<Strip>>();
+            leftPart.RunCodes = new List<List<Strip>>();
+            rightPart.RunCodes = new List<List<Strip>>();
 
             // This is the split column relative to the item. Strip offsets are compared against
             // it.
             int splitIndex = xSplit - item.Ulc.X;   // Where with respect to pixel positions that a run cut would occur
             foreach (List<Strip> strips in item.RunCodes)
             {
-                List<Strip> item1RowStrips = new List<Strip>();
-                List<Strip> item2RowStrips = new List<Strip>();
+                List<Strip> leftRowStrips = new List<Strip>();
+                List<Strip> rightRowStrips = new List<Strip>();
                 foreach (Strip s in strips)
                 {
                     // Strips wholly to the right are rebased so that column splitIndex + 1 becomes
                     // offset 0.
                     if (s.Offset > splitIndex)
                     {
-                        item2RowStrips.Add(new Strip(s.Offset - splitIndex - 1, s.Length));
+                        rightRowStrips.Add(new Strip(s.Offset - splitIndex - 1, s.Length));
                     }
                     else if (s.Offset + s.Length - 1 <= splitIndex)
                     {
-                        item1RowStrips.Add(new Strip(s.Offset, s.Length));
+                        leftRowStrips.Add(new Strip(s.Offset, s.Length));
                     }
                     else
                     {
                         // this strip contains the split index
-                        item1RowStrips.Add(new Strip(s.Offset, splitIndex - s.Offset + 1));
+                        leftRowStrips.Add(new Strip(s.Offset, splitIndex - s.Offset + 1));
                         // A straddling strip is cut in two. The left piece ends at splitIndex, and
                         // the right piece holds the rest starting at offset 0.
-                        item2RowStrips.Add(new Strip(0, s.Offset + s.Length - splitIndex - 1));
+                        rightRowStrips.Add(new Strip(0, s.Offset + s.Length - splitIndex - 1));
                     }
                 }
-                item1.RunCodes.Add(item1RowStrips);
-                item2.RunCodes.Add(item2RowStrips);
+                leftPart.RunCodes.Add(leftRowStrips);
+                rightPart.RunCodes.Add(rightRowStrips);
             }
 
             // Trimming can drop a half's Height to 0 when all its rows are empty. The Height
             // checks below rely on that.
-            TrimEmptyStripRowsFromSil(item1);
-            TrimEmptyStripRowsFromSil(item2);
+            TrimEmptyStripRowsFromSil(leftPart);
+            TrimEmptyStripRowsFromSil(rightPart);
 
             // Not every silhouette will have a carving above and below, so either of the split silhouettes may be empty.
             // We have to remove any empty silhouettes, of any sizes.
-            if (item1.Height > 0)
+            if (leftPart.Height > 0)
             {
-                returnList.Add(item1);
+                returnList.Add(leftPart);
             }
 
-            if (item2.Height > 0)
+            if (rightPart.Height > 0)
             {
-                returnList.Add(item2);
+                returnList.Add(rightPart);
             }
 
             return returnList;

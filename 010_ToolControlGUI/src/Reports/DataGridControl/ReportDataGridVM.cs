@@ -449,11 +449,11 @@ namespace ToolControlGUI.Reports.DataGridControl
                                     visibleColumns.Insert(0, (idxOfGroupColumn, 10 * maxGroupDisplayLength, ReportHeadersEnum.Grouping, GUIStrings.Grouping));
                                 }
     
-                                var headers = data.Rows.Cast<DataRow>().Select(row => visibleColumns.Select(vc => row[vc.Idx].ToString()).ToArray()).ToList();
+                                var rowData = data.Rows.Cast<DataRow>().Select(row => visibleColumns.Select(vc => row[vc.Idx].ToString()).ToArray()).ToList();
     
                                 // Widths are scaled by 0.75 before they are passed to the
                                 // exporter.
-                                ReportFactory.ExporterFactory(exportType, title, subTitles, visibleColumns.Select(vc => (vc.Name, vc.LocalizedName)).ToList(), headers, visibleColumns.Select(vc => (double?) vc.Width * 0.75).ToList()).Execute(filepath);
+                                ReportFactory.ExporterFactory(exportType, title, subTitles, visibleColumns.Select(vc => (vc.Name, vc.LocalizedName)).ToList(), rowData, visibleColumns.Select(vc => (double?) vc.Width * 0.75).ToList()).Execute(filepath);
                             }
     
                             new MessageOverlayVM(GUIStrings.ExportComplete, mInfo).Launch();

@@ -299,8 +299,8 @@ namespace ToolControlGUI.Tools.IssuedTools
                 conn.Open();
 
                 //get the tool's assigned location
-                WcfToolGetter getter1 = new WcfToolGetter(conn);
-                WcfTool tool = getter1.GetByPrimaryKey(IssuedTool.IssuedTool.ToolId);
+                WcfToolGetter toolGetter = new WcfToolGetter(conn);
+                WcfTool tool = toolGetter.GetByPrimaryKey(IssuedTool.IssuedTool.ToolId);
                 toolLocationId = tool.DeviceLocationID;
 
                 LocationTreeDb ltDb = new LocationTreeDb(conn);
