@@ -72,13 +72,13 @@ namespace ToolControlDevice.Hardware.RfidReaders
             stringBuilder.Append(string.Format("{0,6}\n", "Rssi"));
             foreach (var tagGroup in this.ReadTagInfoList.GroupBy<RfidTagReadInfo, string>(t => t.EpcTag))
             {
-                bool flag = true;
+                bool isFirstRow = true;
                 foreach (RfidTagReadInfo readTagInfo in (IEnumerable<RfidTagReadInfo>)tagGroup)
                 {
-                    if (flag)
+                    if (isFirstRow)
                     {
                         stringBuilder.Append(string.Format("{0,24}\t", readTagInfo.EpcTag));
-                        flag = false;
+                        isFirstRow = false;
                     }
                     else
                         stringBuilder.Append(string.Format("{0,24}\t", string.Empty));

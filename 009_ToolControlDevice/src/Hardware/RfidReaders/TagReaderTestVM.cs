@@ -125,24 +125,24 @@ namespace ToolControlDevice.Hardware.RfidReaders
             switch (mode)
             {
                 case ReaderTestTouchScreenEntryModes.ScanTime:
-                    int result1;
-                    if (!int.TryParse(textEntry, out result1) || result1 <= 0)
+                    int scanTimeSecs;
+                    if (!int.TryParse(textEntry, out scanTimeSecs) || scanTimeSecs <= 0)
                         break;
-                    this.ScanTimeSecs = result1;
+                    this.ScanTimeSecs = scanTimeSecs;
                     break;
                 case ReaderTestTouchScreenEntryModes.IdleTime:
-                    int result2;
-                    if (!int.TryParse(textEntry, out result2) || result2 <= 0)
+                    int idleTimeSecs;
+                    if (!int.TryParse(textEntry, out idleTimeSecs) || idleTimeSecs <= 0)
                         break;
-                    this.IdleTimeSecs = result2;
+                    this.IdleTimeSecs = idleTimeSecs;
                     break;
                 case ReaderTestTouchScreenEntryModes.TotalScansRequested:
-                    int result3;
+                    int scansRequested;
                     // Unlike the time fields, the scan count accepts zero and negative values.
                     // With either, the test stops after its first scan.
-                    if (!int.TryParse(textEntry, out result3))
+                    if (!int.TryParse(textEntry, out scansRequested))
                         break;
-                    this.TotalScansRequested = result3;
+                    this.TotalScansRequested = scansRequested;
                     break;
             }
         }

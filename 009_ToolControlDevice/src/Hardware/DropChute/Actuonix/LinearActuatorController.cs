@@ -139,30 +139,30 @@ namespace ToolControlDevice.Hardware.DropChute.Actuonix
             this.GetFeedback();
             Stopwatch stopwatch = new Stopwatch();
             stopwatch.Start();
-            bool flag1 = false;
-            bool flag2 = true;
+            bool previousInRange = false;
+            bool failed = true;
             int actualPosition = -1;
             while (stopwatch.ElapsedMilliseconds < timeout_ms)
             {
                 if (this.IsInRange(targetPosition, accuracy, out actualPosition))
                 {
-                    if (flag1)
+                    if (previousInRange)
                     {
-                        flag2 = false;
+                        failed = false;
                         break;
                     }
-                    flag1 = true;
+                    previousInRange = true;
                 }
                 else
-                    flag1 = false;
+                    previousInRange = false;
                 Thread.Sleep(100);
             }
             stopwatch.Stop();
-            Common.Log.Write(string.Format("Actuator {0} {1} to position: \r\n    target={2}, actual={3}, accuracy={4}", (object)this.mInstance, flag2 ? (object)"failed to move" : (object)"successfully moved", (object)targetPosition, (object)actualPosition, (object)accuracy));
-            // The second flag starts true (failed) and is cleared only on a confirmed pair of
+            Common.Log.Write(string.Format("Actuator {0} {1} to position: \r\n    target={2}, actual={3}, accuracy={4}", (object)this.mInstance, failed ? (object)"failed to move" : (object)"successfully moved", (object)targetPosition, (object)actualPosition, (object)accuracy));
+            // The failed flag starts true and is cleared only on a confirmed pair of
             // readings, so a timeout returns false. The logged actual position is the last reading
             // taken, or -1 if the loop never ran.
-            return !flag2;
+            return !failed;
         }
 
         /// <summary>

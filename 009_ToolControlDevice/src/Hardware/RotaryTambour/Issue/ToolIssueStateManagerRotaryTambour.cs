@@ -120,22 +120,22 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Issue
                 // A problem the user reported during the scan wait overrides the door result.
                 // Returning the tool to the employee turns into a cancel, and an unscannable tag
                 // is cleared so the issue still proceeds as Success.
-                var result2 = diagnosticsHandler.GetUserReportedError(true);
-                if (result2 != FxDoorOperationCancelReasons.NoError)
+                var userReportedError = diagnosticsHandler.GetUserReportedError(true);
+                if (userReportedError != FxDoorOperationCancelReasons.NoError)
                 {
-                    switch (result2)
+                    switch (userReportedError)
                     {
                         case FxDoorOperationCancelReasons.ToolReturnedToEmployee:
                             isCancel = true;
-                            result2 = FxDoorOperationCancelReasons.NoError;
+                            userReportedError = FxDoorOperationCancelReasons.NoError;
                             break;
                         case FxDoorOperationCancelReasons.UnableToScanTag:
-                            result2 = FxDoorOperationCancelReasons.NoError;
+                            userReportedError = FxDoorOperationCancelReasons.NoError;
                             break;
                         default:
                             break;
                     }
-                    result = FxUserErrorReportingVM.ConvertFxDoorOperationCancelReasonToConditionCode(result2);
+                    result = FxUserErrorReportingVM.ConvertFxDoorOperationCancelReasonToConditionCode(userReportedError);
                 }
             }
 
