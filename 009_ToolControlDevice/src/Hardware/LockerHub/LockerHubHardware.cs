@@ -145,9 +145,7 @@ namespace ToolControlDevice.Hardware.LockerHub
             this.Info.EventManager.GetEvent<CompartmentUpdateEvent>().Subscribe(new Action<List<int>>(this.OnCompartmentUpdated), ThreadOption.UIThread, true);
             // The callback is cleared after use; a null callback is also how the connection-lost
             // handler tells that initialization is not in progress.
-            Action<ConditionInfo> mInitCallback = this.mInitCallback;
-            if (mInitCallback != null)
-                mInitCallback(this.InitializeResult);
+            this.mInitCallback?.Invoke(this.InitializeResult);
             this.mInitCallback = null;
         }
 

@@ -61,22 +61,26 @@ namespace ToolControlDevice.Hardware.RfidReaders
             this.IdleTimeSecs = deadTimeSecs;
             this.TotalScansRequested = numberScans;
             this.SupportsToggleMode = this.mModeChangeCallback != null;
-            AdvancedCommand advancedCommand1 = new AdvancedCommand(Info.ErrorHandlerFactory, ConditionLocations.DeviceAntennaTestStart, new HandlerType?(HandlerType.DisplayOverlay));
-            advancedCommand1.CanExecuteDelegate = (x => this.StartCommandCanExecute());
-            advancedCommand1.ExecuteDelegate = (x => this.StartCommandExecute());
-            this.StartCommand = advancedCommand1;
-            AdvancedCommand advancedCommand2 = new AdvancedCommand(Info.ErrorHandlerFactory, ConditionLocations.DeviceAntennaTestStop, new HandlerType?(HandlerType.DisplayOverlay));
-            advancedCommand2.CanExecuteDelegate = (x => this.StopCommandCanExecute());
-            advancedCommand2.ExecuteDelegate = (x => this.StopCommandExecute());
-            this.StopCommand = advancedCommand2;
-            AdvancedCommand advancedCommand3 = new AdvancedCommand(Info.ErrorHandlerFactory, ConditionLocations.DeviceAntennaTestSettings, new HandlerType?(HandlerType.DisplayOverlay));
-            advancedCommand3.CanExecuteDelegate = (x => this.KeyBoardEntryCommandCanExecute());
-            advancedCommand3.ExecuteDelegate = (x => this.KeyBoardEntryCommandExecute((ReaderTestTouchScreenEntryModes)x));
-            this.KeyBoardEntryCommand = advancedCommand3;
-            AdvancedCommand advancedCommand4 = new AdvancedCommand(Info.ErrorHandlerFactory, ConditionLocations.DeviceAntennaTestToggleEnabled, new HandlerType?(HandlerType.DisplayOverlay));
-            advancedCommand4.CanExecuteDelegate = (x => this.ToggleModeEnableCommandCanExecute());
-            advancedCommand4.ExecuteDelegate = (x => this.ToggleModeEnableCommandExecute());
-            this.ToggleModeEnableCommand = advancedCommand4;
+            this.StartCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ConditionLocations.DeviceAntennaTestStart, new HandlerType?(HandlerType.DisplayOverlay))
+            {
+                CanExecuteDelegate = (x => this.StartCommandCanExecute()),
+                ExecuteDelegate = (x => this.StartCommandExecute())
+            };
+            this.StopCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ConditionLocations.DeviceAntennaTestStop, new HandlerType?(HandlerType.DisplayOverlay))
+            {
+                CanExecuteDelegate = (x => this.StopCommandCanExecute()),
+                ExecuteDelegate = (x => this.StopCommandExecute())
+            };
+            this.KeyBoardEntryCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ConditionLocations.DeviceAntennaTestSettings, new HandlerType?(HandlerType.DisplayOverlay))
+            {
+                CanExecuteDelegate = (x => this.KeyBoardEntryCommandCanExecute()),
+                ExecuteDelegate = (x => this.KeyBoardEntryCommandExecute((ReaderTestTouchScreenEntryModes)x))
+            };
+            this.ToggleModeEnableCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ConditionLocations.DeviceAntennaTestToggleEnabled, new HandlerType?(HandlerType.DisplayOverlay))
+            {
+                CanExecuteDelegate = (x => this.ToggleModeEnableCommandCanExecute()),
+                ExecuteDelegate = (x => this.ToggleModeEnableCommandExecute())
+            };
         }
 
         public ICommand StartCommand { get; }

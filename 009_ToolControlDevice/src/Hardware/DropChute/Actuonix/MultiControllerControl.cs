@@ -41,10 +41,7 @@ namespace ToolControlDevice.Hardware.DropChute.Actuonix
         /// </summary>
         public void Stop() => Common.BaseExceptionHelper.BackgroundTaskWithExceptionLoggingAsync(() =>
         {
-            Action<bool> mCommandCallback = this.mCommandCallback;
-            if (mCommandCallback == null)
-                return;
-            mCommandCallback(true);
+            this.mCommandCallback?.Invoke(true);
         });
 
         private void SetPositionAndVerify(double positionPercentOfStroke, Action<bool> callback, uint percentOfMaxSpeed)
@@ -67,10 +64,7 @@ namespace ToolControlDevice.Hardware.DropChute.Actuonix
                 // The combined result is false if any device fails to reach position, but every
                 // device is still checked.
                 this.DoForAll(c => allInRange &= c.VerifyPosition(actualTargetPosition, this.mActualAccuracy));
-                Action<bool> action = callback;
-                if (action == null)
-                    return;
-                action(allInRange);
+                callback?.Invoke(allInRange);
             });
         }
 
