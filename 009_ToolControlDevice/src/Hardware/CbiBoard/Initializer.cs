@@ -314,7 +314,7 @@ namespace ToolControlDevice.Hardware.CbiBoard
 
                 // A reported latch number of 127 fails as an invalid address before the
                 // configuration is compared.
-                if (installedLatchNumbers.Contains(127))
+                if (installedLatchNumbers.Contains(AbstractDralaNixCommandProvider.UNASSIGNED_LATCH_ADDRESS))
                 {
                     FinishProcess(new ConditionInfo(ConditionCodes.FxCbiConfigurationInvalidAddress, ConditionLocations.CbiBoard_ConnectionSuccess, $"{GUIStrings.Undefined} - {GUIStrings.FxLatchAddressAssignment}"));
                     return;

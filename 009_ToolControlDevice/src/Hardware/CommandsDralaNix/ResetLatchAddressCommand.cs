@@ -42,7 +42,7 @@ namespace ToolControlDevice.Hardware.CommandsDralaNix
                // Without 127 in the list, the expected confirmation is "<Latch 127 Added>".
                // Otherwise it is the removal of the highest non-127 address when resetting all, or
                // of Address. For example, {3,9,127} with resetAll waits for "<Latch 9 Removed>".
-               if (!mExistingAddresses.Contains(127))
+               if (!mExistingAddresses.Contains(UNASSIGNED_LATCH_ADDRESS))
                {
                   if (response == "<Latch 127 Added>") // 127 Added. Cabinet should automatically assign this number to internal MCU
                   {
@@ -53,7 +53,7 @@ namespace ToolControlDevice.Hardware.CommandsDralaNix
                {
                   // Max throws if the list holds only 127. That case never reaches this line,
                   // because it finishes on the first success.
-                  var removedAddress = IsAllAddresses ? mExistingAddresses.Where(a => a != 127).Max() : Address;
+                  var removedAddress = IsAllAddresses ? mExistingAddresses.Where(a => a != UNASSIGNED_LATCH_ADDRESS).Max() : Address;
                   if (response == $"<Latch {removedAddress} Removed>")
                   {
                      return true;
@@ -70,7 +70,7 @@ namespace ToolControlDevice.Hardware.CommandsDralaNix
                if (mResult == CommandResults.Success)
                {
                   mInitialSuccessReceived = true;
-                  if(mExistingAddresses.Count == 1 && mExistingAddresses.Contains(127))
+                  if(mExistingAddresses.Count == 1 && mExistingAddresses.Contains(UNASSIGNED_LATCH_ADDRESS))
                   {
                      // we should only see the <Latch XX Added> response if we only have address 127, so we are done
                      return true;

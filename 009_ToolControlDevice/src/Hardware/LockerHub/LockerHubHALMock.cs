@@ -734,13 +734,13 @@ namespace ToolControlDevice.Hardware.LockerHub
                         else
                         {
                             //Set latch address option - assumes a card door open near address 127
-                            List<LatchMock> targetLatches = Latches.Where(i => i.Address == 127).ToList();
+                            List<LatchMock> targetLatches = Latches.Where(i => i.Address == FxLockerItem.UnassignedAddress).ToList();
                             if (targetLatches.Count == 0)
                             {
                                 //Simulate comm timeout when no reader card door is open
                                 if (IsDebugMode)
                                 {
-                                    SendResponse(provider, $"<I2C ADD SET Response Timeout Address {127}");
+                                    SendResponse(provider, $"<I2C ADD SET Response Timeout Address {FxLockerItem.UnassignedAddress}");
                                 }
 
                                 SendOkResponse(provider); //original response to command received

@@ -307,8 +307,8 @@ namespace ToolControlDevice.Hardware.LockerHub.Configuration
 				// The code treats address 127 as the marker for a latch with no address yet. It is
 				// taken out of the unexpected list so that unassigned latches never count as extra
 				// hardware.
-				var hasUnassignedLatches = mReportedAddresses.Contains( 127 );
-				unexpectedAddresses.Remove( 127 );
+				var hasUnassignedLatches = mReportedAddresses.Contains( FxLockerItem.UnassignedAddress );
+				unexpectedAddresses.Remove( FxLockerItem.UnassignedAddress );
 
 				if ( !hasUnassignedLatches && missingExpectedAddresses.Count == 0 && unexpectedAddresses.Count == 0 )
 				{

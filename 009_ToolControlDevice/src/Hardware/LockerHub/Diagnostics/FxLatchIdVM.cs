@@ -52,7 +52,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Diagnostics {
 			// Address 127 is left out because ResetAllLedStates drives it as the unassigned-latch
 			// group. DefaultIfEmpty(0) keeps Max and Min from throwing when no addressable door
 			// exists, giving a 0..0 range.
-			var addresses = LockerVM.Items.Where(i => i.Addressable && i.Address != 127).Select(i => i.Address).DefaultIfEmpty(0).ToList();
+			var addresses = LockerVM.Items.Where(i => i.Addressable && i.Address != FxLockerItem.UnassignedAddress).Select(i => i.Address).DefaultIfEmpty(0).ToList();
 			mMaxAddress = addresses.Max();
 			mMinAddress = addresses.Min();
 
@@ -128,7 +128,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Diagnostics {
 		/// </summary>
 		private void ResetAllLedStates() {
 			DoorOperations.SetAllLeds(mDeviceInfo, ShowUnselectedAssignedLatches ? DEFAULT_LED_STATE : LedStatesDralaNix.Off, ShowUnselectedAssignedLatches ? DEFAULT_LED_STATE : LedStatesDralaNix.Off, () => {
-				DoorOperations.SetLeds(mDeviceInfo, 127, ShowUnassignedLatches ? UNASSIGNED_LED_STATE : LedStatesDralaNix.Off, ShowUnassignedLatches ? UNASSIGNED_LED_STATE : LedStatesDralaNix.Off, () => {
+				DoorOperations.SetLeds(mDeviceInfo, FxLockerItem.UnassignedAddress, ShowUnassignedLatches ? UNASSIGNED_LED_STATE : LedStatesDralaNix.Off, ShowUnassignedLatches ? UNASSIGNED_LED_STATE : LedStatesDralaNix.Off, () => {
 					UpdateActiveLedTarget(CurrentLatchId);
 				});
 			});

@@ -390,7 +390,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Diagnostics
             {
                 // Address 127 marks an unassigned latch. Targeting it directly, or targeting all
                 // while one exists, puts the open command in a state where it cannot be used.
-                return IndividualAddressTarget == 127 || (HasUnassignedLatches && TargetAllAddresses);
+                return IndividualAddressTarget == FxLockerItem.UnassignedAddress || (HasUnassignedLatches && TargetAllAddresses);
             }
         }
 
@@ -881,7 +881,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Diagnostics
         {
             // Open is disabled when address 127 is targeted, and when targeting all has not been
             // confirmed free of unassigned latches by a discover.
-            return CbiCommandCanExecute() && ((NoUnassignedLatchesConfirmed || !TargetAllAddresses) && (mIndividualAddressTarget != 127));
+            return CbiCommandCanExecute() && ((NoUnassignedLatchesConfirmed || !TargetAllAddresses) && (mIndividualAddressTarget != FxLockerItem.UnassignedAddress));
         }
 
         private void OpenDoorCommandExecute()
@@ -933,7 +933,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Diagnostics
                     Results += $"!!! Extra reported #s: " + string.Join(", ", extra) + "\n";
                 }
 
-                if (latchNumbers.Contains(127))
+                if (latchNumbers.Contains(FxLockerItem.UnassignedAddress))
                 {
                     Results += $"!!! Unassigned address detected\n";
 
@@ -1104,7 +1104,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Diagnostics
         {
             // Assigning 127 deliberately creates an unassigned latch, so "open all" is blocked
             // until a new discover.
-            if (IndividualAddressTarget == 127)
+            if (IndividualAddressTarget == FxLockerItem.UnassignedAddress)
             {
                 NoUnassignedLatchesConfirmed = false;
                 HasUnassignedLatches = true;

@@ -275,7 +275,7 @@ namespace ToolControlDevice.Hardware.LockerHub.FxLocker
         /// <summary>
         /// Instances start at address 127 until Address is assigned.
         /// </summary>
-        private int mAddress = 127;
+        private int mAddress = FxLockerItem.UnassignedAddress;
         #endregion
     }
 
