@@ -134,7 +134,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour
         public IHardwareInitializer GetDoorControlRecoveryInitializer(FxSetupDisplay setupInfo, bool bypassOpenDoorCheck)
         {
             // Door recovery uses the Cbi board initializer with the value 150 passed as given.
-            return new ToolControlDevice.Hardware.CbiBoard.Initializer(this, setupInfo, 150, bypassOpenDoorCheck);
+            return new ToolControlDevice.Hardware.CbiBoard.Initializer(this, setupInfo, ToolControlDevice.Hardware.CbiBoard.Initializer.RECOVERY_MODE_CONNECTION_TIMEOUT_SECONDS, bypassOpenDoorCheck);
         }
 
         #endregion
