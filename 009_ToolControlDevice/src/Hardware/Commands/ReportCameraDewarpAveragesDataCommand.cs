@@ -52,18 +52,18 @@ namespace ToolControlDevice.Hardware.Commands
 
                 if (Response == HardwareResponseCodes.Success)
                 {
-                    mDewarpTableX = new double[1280];
-                    mDewarpTableY = new double[288];
+                    mDewarpTableX = new double[SendDewarpAveragesDataCommand.NUM_COLUMNS];
+                    mDewarpTableY = new double[SendDewarpAveragesDataCommand.NUM_ROWS];
 
                     int index = 2;
-                    for (int i = 0; i < 1280; ++i)
+                    for (int i = 0; i < SendDewarpAveragesDataCommand.NUM_COLUMNS; ++i)
                     {
                         // Each byte is signed, in quarter units: 0xFE is -2, which gives -0.5.
                         mDewarpTableX[i] = (sbyte) responsePayload[index] / 4.0;
                         ++index;
                     }
 
-                    for (int i = 0; i < 288; ++i)
+                    for (int i = 0; i < SendDewarpAveragesDataCommand.NUM_ROWS; ++i)
                     {
                         // The row scale is negative, so the same 0xFE gives +0.5. This mirrors
                         // DEWARP_SCALE_ROW in SendDewarpAveragesDataCommand.
@@ -88,8 +88,8 @@ namespace ToolControlDevice.Hardware.Commands
         /// </summary>
         public bool ProcessResponse(double[] dewarpX = null, double[] dewarpY = null, bool success = true)
         {
-            mDewarpTableX = dewarpX ?? new double[1280];
-            mDewarpTableY = dewarpY ?? new double[288];
+            mDewarpTableX = dewarpX ?? new double[SendDewarpAveragesDataCommand.NUM_COLUMNS];
+            mDewarpTableY = dewarpY ?? new double[SendDewarpAveragesDataCommand.NUM_ROWS];
             mResult = success ? CommandResults.Success : CommandResults.Error;
             return success;
         }

@@ -138,16 +138,16 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
             // The view window is fixed at 1280 x 288, so its corners give the calibration-space
             // range used for centering and for the copies below.
             System.Drawing.Point topLeftCalImageRawPoint = FromViewRawToCalibrationRaw(0, 0);
-            System.Drawing.Point bottomRightCalImageRawPoint = FromViewRawToCalibrationRaw(1280 - 1, 288 - 1);
+            System.Drawing.Point bottomRightCalImageRawPoint = FromViewRawToCalibrationRaw(CalibrationConstants.CameraSystem.ViewWidth - 1, CalibrationConstants.CameraSystem.ViewHeight - 1);
 
             // Centering uses only the entries under the view window, so the warp is balanced
             // across the view; the copies fail if the window reaches beyond the table.
             mCalibrationDewarpedToCalibrationRawX = Normalize(scaledUndewarpLookupX, topLeftCalImageRawPoint.X, bottomRightCalImageRawPoint.X);
-            ViewDewarpedToViewRawX = new double[1280];
-            Array.Copy(mCalibrationDewarpedToCalibrationRawX, topLeftCalImageRawPoint.X, ViewDewarpedToViewRawX, 0, 1280);
+            ViewDewarpedToViewRawX = new double[CalibrationConstants.CameraSystem.ViewWidth];
+            Array.Copy(mCalibrationDewarpedToCalibrationRawX, topLeftCalImageRawPoint.X, ViewDewarpedToViewRawX, 0, CalibrationConstants.CameraSystem.ViewWidth);
             mCalibrationDewarpedToCalibrationRawY = Normalize(scaledUndewarpLookupY, topLeftCalImageRawPoint.Y, bottomRightCalImageRawPoint.Y);
-            ViewDewarpedToViewRawY = new double[288];
-            Array.Copy(mCalibrationDewarpedToCalibrationRawY, topLeftCalImageRawPoint.Y, ViewDewarpedToViewRawY, 0, 288);
+            ViewDewarpedToViewRawY = new double[CalibrationConstants.CameraSystem.ViewHeight];
+            Array.Copy(mCalibrationDewarpedToCalibrationRawY, topLeftCalImageRawPoint.Y, ViewDewarpedToViewRawY, 0, CalibrationConstants.CameraSystem.ViewHeight);
 
             mCalibrationRawToCalibrationDewarpedX = ReverseLookup(mCalibrationDewarpedToCalibrationRawX);
             mCalibrationRawToCalibrationDewarpedY = ReverseLookup(mCalibrationDewarpedToCalibrationRawY);

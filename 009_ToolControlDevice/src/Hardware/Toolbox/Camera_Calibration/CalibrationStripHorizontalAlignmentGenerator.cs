@@ -158,7 +158,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
         // Converts the fid shift to pixels, centres a 1280-wide view in the sensor and adds the
         // calibration image origin; the result is rounded to a multiple of 4, e.g. 1533 becomes
         // 1532.
-        double columnStart = shiftsInFids[correction.Finder.CameraId - 1] * correction.Finder.FidSpacing + (correction.Finder.Resolution.Width - 1280) / 2d + correction.Finder.CalImage.Origin.X;
+        double columnStart = shiftsInFids[correction.Finder.CameraId - 1] * correction.Finder.FidSpacing + (correction.Finder.Resolution.Width - CalibrationConstants.CameraSystem.ViewWidth) / 2d + correction.Finder.CalImage.Origin.X;
         correction.HorizontalAlignment.ColumnStart = 4 * (int)(Math.Round(columnStart / 4));
       }
     }

@@ -130,13 +130,13 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
 			if (!mDoDewarpAndColumnStarts)
 			{
 				colStart = mStartingCameraCalibrationData[camera.DeviceId - 1].CameraChipConfig.ColumnStart;
-				colSize = 1280;
+				colSize = CalibrationConstants.CameraSystem.ViewWidth;
 			}
 
 			return new CameraControllerCalibrationStripVM(
 				camera, approxSpacing, mInfo, isFirst, isLast,
 				mDoWhiteBalance, mLastExposures[camera.DeviceId - 1],
-				rowStart, 288,
+				rowStart, CalibrationConstants.CameraSystem.ViewHeight,
 				colStart, colSize);
 		}
 
@@ -280,7 +280,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
 					var camConfig = new CameraCalibrationData.CameraChipConfigData();
 					if (mDoDewarpAndColumnStarts)
 					{
-						camConfig.ColumnSize = 1280;
+						camConfig.ColumnSize = CalibrationConstants.CameraSystem.ViewWidth;
 						camConfig.ColumnStart = CalStripAnalyzer.ColumnStarts[camIdx];
 					}
 					if (mDoWhiteBalance)

@@ -413,10 +413,10 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
                     case Modes.FullCameraView:
                         // These values select the full sensor area, 2592 by 1944. The shutter
                         // width is left unchanged.
-                        mAlteredConfigData.RowSize = 1944;
+                        mAlteredConfigData.RowSize = CameraChipConfigData.ROW_SIZE_MAX;
                         mAlteredConfigData.RowStartImageSpace = -1998;
-                        mAlteredConfigData.ColumnStart = 16;
-                        mAlteredConfigData.ColumnSize = 2592;
+                        mAlteredConfigData.ColumnStart = CameraChipConfigData.COLUMN_START_MIN;
+                        mAlteredConfigData.ColumnSize = CameraChipConfigData.COLUMN_SIZE_MAX;
                         mPendingConfigDataAdjustment = true;
                         break;
                     case Modes.FullCameraViewCancel:

@@ -51,14 +51,14 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
 
                 // Markers are drawn only for images 288 rows high, because the cut-in values are
                 // given for that height.
-                if (288 == mCalImage.Resolution.Height)
+                if (CalibrationConstants.CameraSystem.ViewHeight == mCalImage.Resolution.Height)
                 {
                     // Drawer ids start at 1, while the calibration arrays start at 0.
                     int top = mCamCalData.CutInsTop[mActiveDrawer - 1];
                     int bottom = mCamCalData.CutInsBottom[mActiveDrawer - 1];
 
                     mImageData.AddRowIndicator(mCalImage.Resolution, top+16, System.Drawing.Color.Red);
-                    mImageData.AddRowIndicator(mCalImage.Resolution, 288 - bottom - 17, System.Drawing.Color.Red);
+                    mImageData.AddRowIndicator(mCalImage.Resolution, CalibrationConstants.CameraSystem.ViewHeight - bottom - 17, System.Drawing.Color.Red);
 
                     // Only the first and last cameras get the dot column and the two columns one
                     // fiducial spacing to either side of it.
