@@ -186,11 +186,11 @@ public class CalibrationImage
         FrameTime = data[20] << 24 | data[19] << 16 | data[18] << 8 | data[17];
         Frequency = data[24] << 24 | data[23] << 16 | data[22] << 8 | data[21];
         // Only the low 6 bits of each analog gain byte are kept.
-        RedGainAnalog = (byte)(data[25] & 0x3F);
+        RedGainAnalog = (byte)(data[25] & CameraChipConfigData.CAMERA_ANALOG_GAIN_REPORT_MASK);
         RedGainDigital = data[26];
-        GreenGainAnalog = (byte)(data[27] & 0x3F);
+        GreenGainAnalog = (byte)(data[27] & CameraChipConfigData.CAMERA_ANALOG_GAIN_REPORT_MASK);
         GreenGainDigital = data[28];
-        BlueGainAnalog = (byte)(data[29] & 0x3F);
+        BlueGainAnalog = (byte)(data[29] & CameraChipConfigData.CAMERA_ANALOG_GAIN_REPORT_MASK);
         BlueGainDigital = data[30];
 
         // Drawer and brightness fields exist only when the header is at least 36 bytes long.

@@ -270,18 +270,18 @@ namespace ToolControlDevice.Hardware.Toolbox
                     var masterDark = CameraCalibrationDataSet[0].CameraChipConfig.DarkTargetIntensity;
                     // The light target must lie in 96..216 inclusive; anything outside is logged
                     // and replaced with 160 before it is copied to every camera.
-                    if (masterLight > 216 ||
-                        masterLight < 96)
+                    if (masterLight > Camera_Calibration.CameraChipConfig.CameraChipConfigEditVM.TARGET_INTENSITY_MAX ||
+                        masterLight < Camera_Calibration.CameraChipConfig.CameraChipConfigEditVM.TARGET_INTENSITY_MIN)
                     {
                         Common.Log.Write(Log.Type.Warning,
-                                         $"Master target intensity set to invalid {masterLight}, coercing to default {160}");
-                        masterLight = 160;
+                                         $"Master target intensity set to invalid {masterLight}, coercing to default {Camera_Calibration.CameraChipConfig.CameraChipConfigEditVM.TARGET_INTENSITY_DEFAULT}");
+                        masterLight = Camera_Calibration.CameraChipConfig.CameraChipConfigEditVM.TARGET_INTENSITY_DEFAULT;
                     }
 
                     // A null dark target is kept as null. Zero, or a value outside 20..180, is
                     // logged and forced to 0, so 0 is the value every camera gets after coercion.
-                    if (masterDark != null && (masterDark == 0 || masterDark > 180
-                                                               || masterDark < 20))
+                    if (masterDark != null && (masterDark == 0 || masterDark > Camera_Calibration.CameraChipConfig.CameraChipConfigEditVM.DARK_TARGET_INTENSITY_MAX
+                                                               || masterDark < Camera_Calibration.CameraChipConfig.CameraChipConfigEditVM.DARK_TARGET_INTENSITY_MIN))
                     {
                         Common.Log.Write(Log.Type.Warning,
                                          $"Master dark target intensity set to invalid {masterDark}, coercing to default {0}");

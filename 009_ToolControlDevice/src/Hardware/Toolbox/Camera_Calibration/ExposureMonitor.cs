@@ -149,17 +149,17 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
             {
                 TargetIntensity += DARK_TARGET_INTENSITY_ADJUSTMENT_STEP_SIZE;
                 // Targets stay within 20 to 180 in dark mode and 96 to 216 in normal mode.
-                if (TargetIntensity > 180)
+                if (TargetIntensity > CameraChipConfig.CameraChipConfigEditVM.DARK_TARGET_INTENSITY_MAX)
                 {
-                    TargetIntensity = 180;
+                    TargetIntensity = CameraChipConfig.CameraChipConfigEditVM.DARK_TARGET_INTENSITY_MAX;
                 }
             }
             else
             {
                 TargetIntensity += TARGET_INTENSITY_ADJUSTMENT_STEP_SIZE;
-                if (TargetIntensity > 216)
+                if (TargetIntensity > CameraChipConfig.CameraChipConfigEditVM.TARGET_INTENSITY_MAX)
                 {
-                    TargetIntensity = 216;
+                    TargetIntensity = CameraChipConfig.CameraChipConfigEditVM.TARGET_INTENSITY_MAX;
                 }
             }
         }
@@ -169,16 +169,16 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
             if(IsDarkMode)
             {
                 TargetIntensity -= DARK_TARGET_INTENSITY_ADJUSTMENT_STEP_SIZE;
-                if (TargetIntensity < 20)
+                if (TargetIntensity < CameraChipConfig.CameraChipConfigEditVM.DARK_TARGET_INTENSITY_MIN)
                 {
-                    TargetIntensity = 20;
+                    TargetIntensity = CameraChipConfig.CameraChipConfigEditVM.DARK_TARGET_INTENSITY_MIN;
                 }
             } else
             {
                 TargetIntensity -= TARGET_INTENSITY_ADJUSTMENT_STEP_SIZE;
-                if (TargetIntensity < 96)
+                if (TargetIntensity < CameraChipConfig.CameraChipConfigEditVM.TARGET_INTENSITY_MIN)
                 {
-                    TargetIntensity = 96;
+                    TargetIntensity = CameraChipConfig.CameraChipConfigEditVM.TARGET_INTENSITY_MIN;
                 }
             }
         }

@@ -130,7 +130,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration.CameraChipConfig
             var val = mAlteredConfigData.GetRedGain();
             // Upper limit is 31 inclusive: stepping from 30 gives 31, and at 31 the command is
             // disabled.
-            return val.HasValue && val.Value < 31;
+            return val.HasValue && val.Value < CameraCalibrationData.CameraChipConfigData.CAMERA_GAIN_VALUE_MAX;
         }
 
         private void IncreaseRedGainCommandExecute()
@@ -146,7 +146,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration.CameraChipConfig
         {
             var val = mAlteredConfigData.GetRedGain();
             // Lower limit for the color gains is 8, while the global analog gain may go down to 0.
-            return val.HasValue && val.Value > 8;
+            return val.HasValue && val.Value > CameraCalibrationData.CameraChipConfigData.CAMERA_GAIN_VALUE_MIN;
         }
 
         private void DecreaseRedGainCommandExecute()
@@ -159,7 +159,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration.CameraChipConfig
         private bool IncreaseGreenGainCommandCanExecute()
         {
             var val = mAlteredConfigData.GetGreenGain();
-            return val.HasValue && val.Value < 31;
+            return val.HasValue && val.Value < CameraCalibrationData.CameraChipConfigData.CAMERA_GAIN_VALUE_MAX;
         }
 
         private void IncreaseGreenGainCommandExecute()
@@ -172,7 +172,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration.CameraChipConfig
         private bool DecreaseGreenGainCommandCanExecute()
         {
             var val = mAlteredConfigData.GetGreenGain();
-            return val.HasValue && val.Value > 8;
+            return val.HasValue && val.Value > CameraCalibrationData.CameraChipConfigData.CAMERA_GAIN_VALUE_MIN;
         }
 
         private void DecreaseGreenGainCommandExecute()
@@ -185,7 +185,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration.CameraChipConfig
         private bool IncreaseBlueGainCommandCanExecute()
         {
             var val = mAlteredConfigData.GetBlueGain();
-            return val.HasValue && val.Value < 31;
+            return val.HasValue && val.Value < CameraCalibrationData.CameraChipConfigData.CAMERA_GAIN_VALUE_MAX;
         }
 
         private void IncreaseBlueGainCommandExecute()
@@ -198,7 +198,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration.CameraChipConfig
         private bool DecreaseBlueGainCommandCanExecute()
         {
             var val = mAlteredConfigData.GetBlueGain();
-            return val.HasValue && val.Value > 8;
+            return val.HasValue && val.Value > CameraCalibrationData.CameraChipConfigData.CAMERA_GAIN_VALUE_MIN;
         }
 
         private void DecreaseBlueGainCommandExecute()
@@ -213,7 +213,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration.CameraChipConfig
         private bool DecreaseGlobalAnalogGainCommandCanExecute()
         {
             var val = mAlteredConfigData.GlobalAnalogGain;
-            return val.HasValue && val.Value > 0;
+            return val.HasValue && val.Value > CameraCalibrationData.CameraChipConfigData.GLOBAL_ANALOG_GAIN_MIN_VALUE;
         }
 
         private void DecreaseGlobalAnalogGainCommandExecute()
@@ -228,7 +228,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration.CameraChipConfig
         private bool IncreaseGlobalAnalogGainCommandCanExecute()
         {
             var val = mAlteredConfigData.GlobalAnalogGain;
-            return val.HasValue && val.Value < 31;
+            return val.HasValue && val.Value < CameraCalibrationData.CameraChipConfigData.GLOBAL_ANALOG_GAIN_MAX_VALUE;
         }
 
         private void IncreaseGlobalAnalogGainCommandExecute()
