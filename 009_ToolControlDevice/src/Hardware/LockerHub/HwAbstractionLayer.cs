@@ -23,8 +23,7 @@ namespace ToolControlDevice.Hardware.LockerHub
 
         public IHardwareInitializer GetDoorControlRecoveryInitializer(Configuration.FxSetupDisplay setupInfo, bool bypassOpenDoorCheck)
         {
-            // 150 is passed through to the board initializer unchanged.
-            return new CbiBoard.Initializer(this, setupInfo, 150, bypassOpenDoorCheck);
+            return new CbiBoard.Initializer(this, setupInfo, CbiBoard.Initializer.RECOVERY_MODE_CONNECTION_TIMEOUT_SECONDS, bypassOpenDoorCheck);
         }
 
         public void Shutdown(Action<ConditionCodes> callback)

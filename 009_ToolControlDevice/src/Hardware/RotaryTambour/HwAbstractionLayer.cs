@@ -133,7 +133,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour
 
         public IHardwareInitializer GetDoorControlRecoveryInitializer(FxSetupDisplay setupInfo, bool bypassOpenDoorCheck)
         {
-            // Door recovery uses the Cbi board initializer with the value 150 passed as given.
+            // Door recovery uses the Cbi board initializer with its recovery-mode connection timeout.
             return new ToolControlDevice.Hardware.CbiBoard.Initializer(this, setupInfo, ToolControlDevice.Hardware.CbiBoard.Initializer.RECOVERY_MODE_CONNECTION_TIMEOUT_SECONDS, bypassOpenDoorCheck);
         }
 
