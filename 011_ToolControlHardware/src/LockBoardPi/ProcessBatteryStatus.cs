@@ -28,23 +28,23 @@ namespace ToolControlHardware.LockBoardPi
 
             // With a UPS battery above 85% and no external battery in boot mode, every external
             // charger is switched off.
-            if(!externalBatteriesInBootMode && !upsChargerPowerNotGood && upsBattery.ChargePercentage > 85)
+            if(!externalBatteriesInBootMode && !upsChargerPowerNotGood && upsBattery.ChargePercentage > BatteryConstants.REGULAR_DISCHARGE_TARGET_PERCENTAGE)
             {
                 return BatteryChargerDisabledFlags.All;
             }
 
-            if(!externalBatteriesInBootMode && batteriesExternal.Any(b => b.ChargePercentage > 85))
+            if(!externalBatteriesInBootMode && batteriesExternal.Any(b => b.ChargePercentage > BatteryConstants.REGULAR_DISCHARGE_TARGET_PERCENTAGE))
             {
                 return BatteryChargerDisabledFlags.None;
             }
             
             var disabledChargerFlags = BatteryChargerDisabledFlags.None;
             var nTotalValidBatteries = 0;
-            var batteryValuesAndDisableData = Enumerable.Range(0, 3).Select(chgIdx =>
+            var batteryValuesAndDisableData = Enumerable.Range(0, BatteryConstants.NUMBER_EXTERNAL_CHARGER_CIRCUITS).Select(chgIdx =>
             {
                 // Each charger serves two consecutive batteries: charger 0 gets indexes 0–1,
                 // charger 1 gets 2–3, and so on. Only batteries above 800 charge level count.
-                var chgBatts = batteriesExternal.Skip(chgIdx * 2).Take(2).Where(b => b.ChargeLevel > 800).ToList();
+                var chgBatts = batteriesExternal.Skip(chgIdx * 2).Take(2).Where(b => b.ChargeLevel > BatteryConstants.MINIMUM_CHARGE_LEVEL_FOR_OPERATION).ToList();
                 return (flag: (chgIdx + 1).GetFlagForChargerIndex(), notOk: externalChargersPowerNotGood[chgIdx],
                     chargeLevelSum: chgBatts.Select(b => b.ChargeLevel).DefaultIfEmpty().Sum(),
                     countBattsOk: chgBatts.Count, minBattInBootMode: chgBatts.Where(b => b.CanClearChargeErrorByDischarging(true)).Select(b => b.ChargeLevel).DefaultIfEmpty(10000).Min());

@@ -167,7 +167,7 @@ namespace ToolControlHardware.Communication.Sockets
                         // Command 0xFFFE may carry up to 6,000,000 bytes, while every other
                         // command is limited to 1,000,000. The limit also bounds how much a
                         // corrupt length can allocate.
-                        if (cmd == 0xFFFE)
+                        if (cmd == (int)HardwareCommands.ResponseCmd)
                         {
                             if (commandPayloadSize > 6000000)
                             {
