@@ -40,9 +40,7 @@ namespace GuiShared.ServiceInterface
             Log.Write("Syncing " + count + " default part numbers to service in batches of " + batchSize);
 
             List<int> updateIds = new List<int>();
-            // Uses the literal 100 rather than batchSize; both must change together or batches
-            // will overlap or skip items.
-            for (int i = 0; i < count; i += 100)
+            for (int i = 0; i < count; i += batchSize)
             {
                 // Each batch is remapped locally in its own transaction; if a later batch fails,
                 // the earlier batches stay committed.

@@ -12,7 +12,7 @@ namespace GuiShared.Device.Hardware.Commands
             : base( HardwareCommands.BootLoaderExecute, callback, false )
         {
             // Carries the same confirm byte the bootloader uses for a boot-execute reboot.
-            mPayload = new byte[]{ 0xa3 };
+            mPayload = new byte[]{ Boot.Bootloader.BOOT_EXECUTE_CONFIRM_BYTE };
         }
     }
 }

@@ -25,10 +25,10 @@ namespace GuiShared.Device.Hardware.Mocks
                 var nTotalValidBatteries = 0;
 
                 //Individually, charger is disabled if ALL the batteries are > 80%
-                var flags = Enumerable.Range(0, 3)
+                var flags = Enumerable.Range(0, BatteryConstants.NUMBER_EXTERNAL_CHARGER_CIRCUITS)
                                       .Select(chgIdx => (chgIdx: chgIdx, batteries: batteriesExternal.Skip(chgIdx * 2)
                                                                                                .Take(2)
-                                                                                               .Where(b => b.ChargeLevel > 800).ToList()))
+                                                                                               .Where(b => b.ChargeLevel > BatteryConstants.MINIMUM_CHARGE_LEVEL_FOR_OPERATION).ToList()))
                                       .Select(x => (flag: BatteryChargerDisabledFlagsExtensions.GetFlagForChargerIndex(x.chgIdx + 1), chargeLevel: x.batteries.Select(b => b.ChargeLevel).DefaultIfEmpty(0).Sum(), batteryCnt:x.batteries.Count))
                                       .OrderBy(x => x.chargeLevel).ToList();
 
