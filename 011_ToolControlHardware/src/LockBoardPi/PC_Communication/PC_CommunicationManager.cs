@@ -60,7 +60,7 @@ namespace ToolControlHardware.LockBoardPi.PC_Communication
         }
 
 
-        private void OnConnectionChangedEvent(ICommandExchanger arg1, bool isConnected)
+        private void OnConnectionChangedEvent(ICommandExchanger exchanger, bool isConnected)
         {
             DisplayLogHelper.Add(LOG_PREFIX, isConnected ? "Connected" : "Disconnected");
             ConnectionChangedEvent?.Invoke(isConnected);
@@ -69,7 +69,7 @@ namespace ToolControlHardware.LockBoardPi.PC_Communication
             // every drop.
             if (isConnected == false)
             {
-                arg1.StartConnecting();
+                exchanger.StartConnecting();
             }
         }
 
