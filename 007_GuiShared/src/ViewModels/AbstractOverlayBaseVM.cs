@@ -70,7 +70,7 @@ namespace GuiShared.ViewModels
                 x =>
                 {
                     ResetInactivityTimer();
-                }, this, x => x.InactivityTimeoutEnabled, p1 => p1, ConditionLocations.OverlayResetInactivityTimer, HandlerType.DisplayOverlay_Background, false);
+                }, this, x => x.InactivityTimeoutEnabled, p => p, ConditionLocations.OverlayResetInactivityTimer, HandlerType.DisplayOverlay_Background, false);
         }
 
         protected OverlayFinishTypes FinishType
