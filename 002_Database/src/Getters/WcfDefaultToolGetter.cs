@@ -69,7 +69,7 @@ namespace Database.Getters
             string additionalJoins = "INNER JOIN (SELECT DISTINCT DefaultToolID FROM Tools) q ON " + Alias + ".ID = q.DefaultToolID";
             // The bound is a constant in the SQL text, not a parameter; IDs of 100000 and above
             // are the copies of multi-location defaults made for other locations.
-            string filter = $"{Alias}.ID >= {100000}";
+            string filter = $"{Alias}.ID >= {TableCreation.LOCAL_RESERVED_ID_LIMIT}";
 
             return Get(GetDbQuery(filter, additionalJoins), new List<DbParameter>());
         }

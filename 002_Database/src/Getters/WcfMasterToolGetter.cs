@@ -118,7 +118,7 @@ namespace Database.Getters
             string additionalJoin = $@"INNER JOIN Tools ON Tools.MasterToolID = {Alias}.Id";
             List<string> filters = new List<string>
             {
-                $@"{Alias}.ID >= {100000}"
+                $@"{Alias}.ID >= {TableCreation.LOCAL_RESERVED_ID_LIMIT}"
             };
             List<DbParameter> queryParams = new List<DbParameter>(0);
 
@@ -139,7 +139,7 @@ namespace Database.Getters
 LEFT JOIN DefaultTools defaultTools ON defaultTools.MasterIdDefault = {Alias}.Id";
             List<string> filters = new List<string>
             {
-                $@"{Alias}.ID < {100000}",
+                $@"{Alias}.ID < {TableCreation.LOCAL_RESERVED_ID_LIMIT}",
                 "defaultTools.Id IS NULL"
             };
             List<DbParameter> queryParams = new List<DbParameter>(0);

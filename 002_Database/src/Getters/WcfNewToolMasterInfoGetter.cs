@@ -63,8 +63,8 @@ namespace Database.Getters
             // is written into the SQL text, not passed as a parameter.
             List<string> predicate = new List<string>
                 {
-                    $"{mWcfDefaultToolGetter.Alias}.ID < {100000}",
-                    $"{mWcfDefaultToolGetter.Alias}.MasterIdDefault < {100000}"
+                    $"{mWcfDefaultToolGetter.Alias}.ID < {TableCreation.LOCAL_RESERVED_ID_LIMIT}",
+                    $"{mWcfDefaultToolGetter.Alias}.MasterIdDefault < {TableCreation.LOCAL_RESERVED_ID_LIMIT}"
                 };
 
             var dbQuery = GetDbQuery(predicate, additionalJoins: null);

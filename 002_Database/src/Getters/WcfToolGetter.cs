@@ -126,7 +126,7 @@ namespace Database.Getters
         {
             // Tools with ID below 100000 count as local here; FilterByNonLocalId uses the same
             // cutoff with ">=", so each tool falls in exactly one of the two lists.
-            const int localIdCutoff = 100000;
+            const int localIdCutoff = TableCreation.LOCAL_RESERVED_ID_LIMIT;
             var filterBy = string.Format("{0}.ID < {1}", Alias, localIdCutoff);
 
             return Get(GetDbQuery(filterBy));
@@ -134,7 +134,7 @@ namespace Database.Getters
 
         public List<WcfTool> FilterByNonLocalId()
         {
-            const int localIdCutoff = 100000;
+            const int localIdCutoff = TableCreation.LOCAL_RESERVED_ID_LIMIT;
             var filterBy = string.Format("{0}.ID >= {1}", Alias, localIdCutoff);
 
             return Get(GetDbQuery(filterBy));

@@ -66,7 +66,7 @@ namespace Database.Update
         {
             foreach (WcfCompartment compartment in mCompartmentGetter.GetAll())
             {
-                if (compartment.ID >= 100000)
+                if (compartment.ID >= TableCreation.LOCAL_RESERVED_ID_LIMIT)
                 {
                     int previousId = compartment.ID;
                     compartment.ID = mCompartmentGetter.GetNextAvailableLocalId();

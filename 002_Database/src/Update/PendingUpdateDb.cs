@@ -436,7 +436,7 @@ namespace Database.Update
             using (DbCommand cmd = DalFactory.GetDbCommand(string.Format(QUERY_BASE,
                                                                         field,
                                                                         field,
-                                                                        100000,
+                                                                        TableCreation.LOCAL_RESERVED_ID_LIMIT,
                                                                         typeAppend),
                                                             mDbConnection))
             {

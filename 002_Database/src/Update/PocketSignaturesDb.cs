@@ -122,7 +122,7 @@ namespace Database.Update
         {
             // Pocket ids below 100000 are fixed pockets and never produce a device update; for
             // example, 99999 is skipped and 100000 is queued.
-            if (mDeviceLocationId.HasValue && pocketId >= 100000) // Ignore fixed pockets
+            if (mDeviceLocationId.HasValue && pocketId >= TableCreation.LOCAL_RESERVED_ID_LIMIT) // Ignore fixed pockets
             {
                 var pendingUpdate = new WcfPendingUpdate
                 {

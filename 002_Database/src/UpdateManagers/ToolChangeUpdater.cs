@@ -458,12 +458,12 @@ namespace Database.UpdateManagers
             // Locally created ids stay below 100000. The next id is one past the highest of the
             // existing local ids and the ids already queued as pending adds. Example: existing ids
             // 5 and 120000, and max pending 8, give 9.
-            var nextDefaultId = 1 + Math.Max(pendingUpdateDb.GetMaxLocalId(PendingUpdateTypes.DefaultTool), defaultTools.Select(dt => dt.Id).Where(id => id < 100000).DefaultIfEmpty(0).Max());
+            var nextDefaultId = 1 + Math.Max(pendingUpdateDb.GetMaxLocalId(PendingUpdateTypes.DefaultTool), defaultTools.Select(dt => dt.Id).Where(id => id < TableCreation.LOCAL_RESERVED_ID_LIMIT).DefaultIfEmpty(0).Max());
             var defaultToolsToAdd = new List<WcfDefaultTool>();
 
             var masterToolDb = new MasterToolDb(dbConnection, false, mUdfCache);
             var masterTools = new WcfMasterToolGetter(dbConnection, mUdfCache).GetAll();
-            var nextMasterId = 1 + Math.Max(pendingUpdateDb.GetMaxLocalId(PendingUpdateTypes.MasterTool), masterTools.Select(mt => mt.Id).Where(id => id < 100000).DefaultIfEmpty(0).Max());
+            var nextMasterId = 1 + Math.Max(pendingUpdateDb.GetMaxLocalId(PendingUpdateTypes.MasterTool), masterTools.Select(mt => mt.Id).Where(id => id < TableCreation.LOCAL_RESERVED_ID_LIMIT).DefaultIfEmpty(0).Max());
             var masterToolsToAdd = new List<WcfMasterTool>();
 
             var pendingUpdates = new List<WcfPendingUpdate>();
@@ -544,11 +544,11 @@ namespace Database.UpdateManagers
 
             // The check is made after the loop, so nothing is written when a batch would pass the
             // local id range.
-            if (nextDefaultId > 100000 || nextMasterId > 100000)
+            if (nextDefaultId > TableCreation.LOCAL_RESERVED_ID_LIMIT || nextMasterId > TableCreation.LOCAL_RESERVED_ID_LIMIT)
             {
                 var validationErrors = new List<ValidationError>()
                 {
-                    new ValidationError(-1, ValidationErrorTypes.MaximumValue, FieldTypes.Unknown, String.Empty, $"Maximum new id > {100000}")
+                    new ValidationError(-1, ValidationErrorTypes.MaximumValue, FieldTypes.Unknown, String.Empty, $"Maximum new id > {TableCreation.LOCAL_RESERVED_ID_LIMIT}")
                 };
                 throw new ToolControlValidationException(ConditionLocations.ToolChangeUpdater, validationErrors);
             }
@@ -650,11 +650,11 @@ namespace Database.UpdateManagers
                 }
             }
 
-            if (mNextToolId > 100000)
+            if (mNextToolId > TableCreation.LOCAL_RESERVED_ID_LIMIT)
             {
                 var validationErrors = new List<ValidationError>()
                 {
-                    new ValidationError(-1, ValidationErrorTypes.MaximumValue, FieldTypes.Unknown, String.Empty, $"maximum new toolId > {100000}")
+                    new ValidationError(-1, ValidationErrorTypes.MaximumValue, FieldTypes.Unknown, String.Empty, $"maximum new toolId > {TableCreation.LOCAL_RESERVED_ID_LIMIT}")
                 };
                 throw new ToolControlValidationException(ConditionLocations.ToolChangeUpdater, validationErrors);
             }

@@ -39,7 +39,7 @@ namespace Database.Validators
                 if ((oldTool == null) && (u.NewToolMasterInfo == null) && (u.ToolChange == null))
                 {
                     // may have been a valid tool that was sync'd when the update was sent - which is not a bad thing.
-                    if (u.Id < 100000)
+                    if (u.Id < TableCreation.LOCAL_RESERVED_ID_LIMIT)
                     {
                         Log.Write(Log.Type.Error, $"Local range tool id {u.Id} not found in database.  It's probably been sync'd to standard range by a service update");
                     }
@@ -62,7 +62,7 @@ namespace Database.Validators
                         // above.
                         if (u.Id != -1)
                         {
-                            if (u.Id < 100000)
+                            if (u.Id < TableCreation.LOCAL_RESERVED_ID_LIMIT)
                             {
                                 validationErrors.Add(new ValidationError(u.Id, ValidationErrorTypes.OutOfRange, FieldTypes.ToolId, u.Id.ToString(), "New id in local range"));
                             }
@@ -240,7 +240,7 @@ namespace Database.Validators
                     }
 
                     // Assigning to employees needs an id at or above 100000.
-                    if (u.Id < 100000)
+                    if (u.Id < TableCreation.LOCAL_RESERVED_ID_LIMIT)
                     {
                         if (u.AssignedEmployeeAdds?.Length > 0)
                         {

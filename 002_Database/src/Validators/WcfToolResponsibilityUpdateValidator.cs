@@ -53,7 +53,7 @@ namespace Database.Validators
       // Cannot transfer tools that haven't been added to service
       errors.AddRange(
         update.ToolIds
-          .Where(id => id < 100000)
+          .Where(id => id < TableCreation.LOCAL_RESERVED_ID_LIMIT)
           .Select(id => new ValidationError(id, ValidationErrorTypes.NotFound, FieldTypes.ToolId, string.Empty, "Cannot transfer tool that hasn't been added to service")));
 
       // Duplicates
