@@ -151,9 +151,9 @@ namespace Database.ChangeLogging
             }
             // A missing old font size is treated as 28 for both the comparison and the logged old
             // value. Setting 28 against a null old therefore logs nothing.
-            if (update.DeviceBannerFontSize != null && update.DeviceBannerFontSize != (old.DeviceBannerFontSize ?? 28))
+            if (update.DeviceBannerFontSize != null && update.DeviceBannerFontSize != (old.DeviceBannerFontSize ?? Validators.WcfServiceParametersValidator.DEVICE_BANNER_FONT_SIZE_DEFAULT))
             {
-                events.Add(ParameterLogBuilder.DeviceBannerFontSizeChanged(info.LogTime, info.EmployeeId, old.DeviceBannerFontSize ?? 28, (int)update.DeviceBannerFontSize));
+                events.Add(ParameterLogBuilder.DeviceBannerFontSizeChanged(info.LogTime, info.EmployeeId, old.DeviceBannerFontSize ?? Validators.WcfServiceParametersValidator.DEVICE_BANNER_FONT_SIZE_DEFAULT, (int)update.DeviceBannerFontSize));
             }
             if (update.DeviceBatteryControlShutdownDelaySeconds != null && update.DeviceBatteryControlShutdownDelaySeconds != old.DeviceBatteryControlShutdownDelaySeconds)
             {

@@ -174,7 +174,7 @@ namespace Database.Update
                         case ParameterNamesService.DeviceBanner:
                             r.DeviceBanner = p.ValueText;
                             // 28 is the same font size that GetDefaultServiceParameter uses.
-                            r.DeviceBannerFontSize = p.ValueLong ?? 28;
+                            r.DeviceBannerFontSize = p.ValueLong ?? WcfServiceParametersValidator.DEVICE_BANNER_FONT_SIZE_DEFAULT;
                             break;
                         case ParameterNamesService.DeviceBatteryControlShutdownDelaySeconds:
                             r.DeviceBatteryControlShutdownDelaySeconds = p.ValueLong ?? WcfServiceParametersValidator.DEFAULT_BATTERY_CONTROL_SHUTDOWN_DELAY_SECONDS;
@@ -453,7 +453,7 @@ namespace Database.Update
                     break;
                 case ParameterNamesService.DeviceBanner:
                     r.ValueText = null;
-                    r.ValueLong = 28;
+                    r.ValueLong = WcfServiceParametersValidator.DEVICE_BANNER_FONT_SIZE_DEFAULT;
                     break;
                 case ParameterNamesService.DeviceBatteryControlShutdownDelaySeconds:
                     // Lockout attempts default to 30 and duration to 5. Note that
