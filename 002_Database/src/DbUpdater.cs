@@ -2497,7 +2497,7 @@ ReturnClearPrompt, BlockSetPresent, AndonCustomBehavior, UndefinedState
                 // The new column is nullable with no default. Existing configs are set to 60 here,
                 // and rows inserted later stay NULL until a value is written.
                 DbModificationHelper.ExecuteSqlString(
-                    $"UPDATE Configs SET RebootDayTimeMinutes = {60}",
+                    $"UPDATE Configs SET RebootDayTimeMinutes = {WcfConfig.RebootDayTimeMinutesDefault}",
                     dbConnection);
             }
 

@@ -140,9 +140,9 @@ namespace Database.Validators
             }
 
             // The dashboard refresh delay must be 3 to 600 seconds inclusive.
-            if (item.DashboardRefreshDelaySeconds > 600 || item.DashboardRefreshDelaySeconds < 3)
+            if (item.DashboardRefreshDelaySeconds > ServicePreferences.DASHBOARD_REFRESH_DELAY_SECONDS_MAX || item.DashboardRefreshDelaySeconds < ServicePreferences.DASHBOARD_REFRESH_DELAY_SECONDS_MIN)
                 validationErrors.Add(new ValidationError(-1, ValidationErrorTypes.InvalidValue, FieldTypes.NotSpecified, item.DashboardRefreshDelaySeconds.ToString(),
-                    $"{GUIStrings.AdminDashboardRefreshDelay}: {GUIStrings.Limit} {3} - {600}"));
+                    $"{GUIStrings.AdminDashboardRefreshDelay}: {GUIStrings.Limit} {ServicePreferences.DASHBOARD_REFRESH_DELAY_SECONDS_MIN} - {ServicePreferences.DASHBOARD_REFRESH_DELAY_SECONDS_MAX}"));
 
             return validationErrors;
         }

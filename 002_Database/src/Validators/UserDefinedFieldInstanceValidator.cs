@@ -141,7 +141,7 @@ namespace Database.Validators
                             userDefinedFieldValues[i] = stringUdf.CleanUpString();
                             // For example, a 256-character value is rejected and the value itself
                             // is carried in the error.
-                            if (stringUdf.Length > 255)
+                            if (stringUdf.Length > ToolControlSystem.Wcf.WcfUserDefinedField.MAXIMUM_STRING_VALUE_LENGTH)
                             {
                                 validationErrors.Add(new ValidationError(objectId,
                                     ValidationErrorTypes.OutOfRange,

@@ -56,7 +56,7 @@ namespace Database.Validators
         public static string ValidateSerialNumber(string serialNumber)
         {
             // Exactly 15 characters are required; a null serial gives "LENGTH:  != 15".
-            if (serialNumber?.Length != 15)
+            if (serialNumber?.Length != Update.BatteryDb.SERIAL_NUMBER_LENGTH)
             {
                 return $"LENGTH: {serialNumber?.Length} != 15";
             }

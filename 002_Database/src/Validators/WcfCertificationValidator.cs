@@ -48,7 +48,7 @@ namespace Database.Validators
                 }
                 else
                 {
-                    errors.AddRange(item.CustomText.Validate(FieldTypes.Name, item.Id, 255));
+                    errors.AddRange(item.CustomText.Validate(FieldTypes.Name, item.Id, WcfCustomText.MAXIMUM_TEXT_LENGTH_DEFAULT));
                 }
             }
             else // updating

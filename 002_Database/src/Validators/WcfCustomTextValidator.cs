@@ -16,7 +16,7 @@ namespace Database.Validators
         public static List<ValidationError> Validate(this WcfCustomText item, 
                                                             ToolControlSystem.Enums.FieldTypes field,
                                                             int itemId,
-                                                            int maximumTextLength = 255)
+                                                            int maximumTextLength = WcfCustomText.MAXIMUM_TEXT_LENGTH_DEFAULT)
         {
             List<ValidationError> errorList = new List<ValidationError>();
             item.CleanUpStringProperties();

@@ -39,7 +39,7 @@ namespace Database.Validators
             }
             else
             {
-                errors.AddRange(WcfCustomTextValidator.Validate(item.CustomText, FieldTypes.Name, item.Id, 255));
+                errors.AddRange(WcfCustomTextValidator.Validate(item.CustomText, FieldTypes.Name, item.Id, WcfCustomText.MAXIMUM_TEXT_LENGTH_DEFAULT));
             }
 
             return errors;

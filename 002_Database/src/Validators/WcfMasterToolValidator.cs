@@ -106,9 +106,9 @@ namespace Database.Validators
                 return false;
             }
 
-            if (partNumber.Length > 255)
+            if (partNumber.Length > WcfDefaultToolValidator.TOOL_PART_NUMBER_MAX_LENGTH)
             {
-                error = new ValidationError(id, ValidationErrorTypes.Maximum, FieldTypes.PartNumber, partNumber, $"{partNumber} (ACTUAL LENGTH) > {255} (MAX LENGTH)");
+                error = new ValidationError(id, ValidationErrorTypes.Maximum, FieldTypes.PartNumber, partNumber, $"{partNumber} (ACTUAL LENGTH) > {WcfDefaultToolValidator.TOOL_PART_NUMBER_MAX_LENGTH} (MAX LENGTH)");
                 return false;
             }
 
@@ -124,9 +124,9 @@ namespace Database.Validators
                 return false;
             }
 
-            if (description.Length > 255)
+            if (description.Length > WcfDefaultToolValidator.TOOL_DESCRIPTION_MAX_LENGTH)
             {
-                error = new ValidationError(id, ValidationErrorTypes.Maximum, FieldTypes.Description, description, $"{description} (ACTUAL LENGTH) > {255} (MAX LENGTH)");
+                error = new ValidationError(id, ValidationErrorTypes.Maximum, FieldTypes.Description, description, $"{description} (ACTUAL LENGTH) > {WcfDefaultToolValidator.TOOL_DESCRIPTION_MAX_LENGTH} (MAX LENGTH)");
                 return false;
             }
 

@@ -51,7 +51,7 @@ namespace Database.Validators
             {
                 // Both localized texts are limited to 255 characters through the shared custom
                 // text validator.
-                result.AddRange(WcfCustomTextValidator.Validate(item.NameText, FieldTypes.ToolName, item.Id, 255));
+                result.AddRange(WcfCustomTextValidator.Validate(item.NameText, FieldTypes.ToolName, item.Id, WcfCustomText.MAXIMUM_TEXT_LENGTH_DEFAULT));
             }
 
             if (item.AbbrevText == null)
@@ -60,7 +60,7 @@ namespace Database.Validators
             }
             else
             {
-                result.AddRange(WcfCustomTextValidator.Validate(item.AbbrevText, FieldTypes.ToolStatusTextAbbreviation, item.Id, 255));
+                result.AddRange(WcfCustomTextValidator.Validate(item.AbbrevText, FieldTypes.ToolStatusTextAbbreviation, item.Id, WcfCustomText.MAXIMUM_TEXT_LENGTH_DEFAULT));
             }
 
             #endregion Required fields

@@ -32,7 +32,7 @@ namespace Database.Validators
             {
                 // The unit's custom text is limited to 255 characters and reported under the
                 // verification name field.
-                Errors.AddRange(WcfCustomTextValidator.Validate(item.CustomText, FieldTypes.VerificationName, item.Id, 255));
+                Errors.AddRange(WcfCustomTextValidator.Validate(item.CustomText, FieldTypes.VerificationName, item.Id, WcfCustomText.MAXIMUM_TEXT_LENGTH_DEFAULT));
             }
 
             var unitGetter = new WcfUnitGetter(dbConnection, null, null);

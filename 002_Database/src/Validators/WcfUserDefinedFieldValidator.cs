@@ -72,7 +72,7 @@ namespace Database.Validators
             else
             {
                 // Field names are limited to 50 characters per text entry.
-                Errors.AddRange(WcfCustomTextValidator.Validate(item.NameText, FieldTypes.VerificationName, item.ID, 50));
+                Errors.AddRange(WcfCustomTextValidator.Validate(item.NameText, FieldTypes.VerificationName, item.ID, WcfUserDefinedField.MAXIMUM_COLUMN_TITLE_LENGTH));
                 // Uniqueness and the count limit are skipped for deletes and when the caller turns
                 // them off.
                 if (!item.Delete && enforceUniqueNames)
@@ -93,9 +93,9 @@ namespace Database.Validators
                     }
                     // The count includes every other stored field plus this one, so an update of a
                     // field already stored is not counted twice.
-                    if (otherItems.FindAll(u => u.ID != item.ID).Count + 1 > 20)
+                    if (otherItems.FindAll(u => u.ID != item.ID).Count + 1 > WcfUserDefinedField.MAXIMUM_USER_DEFINED_FIELDS_PER_TABLE)
                     {
-                        Errors.Add(new ValidationError(item.ID, ValidationErrorTypes.MaxSizeExceeded, FieldTypes.ToolUserDefinedField, item.TargetTable.GetUserFacingObjectTypeName(), 20.ToString()));
+                        Errors.Add(new ValidationError(item.ID, ValidationErrorTypes.MaxSizeExceeded, FieldTypes.ToolUserDefinedField, item.TargetTable.GetUserFacingObjectTypeName(), WcfUserDefinedField.MAXIMUM_USER_DEFINED_FIELDS_PER_TABLE.ToString()));
                     }
                 }
             }

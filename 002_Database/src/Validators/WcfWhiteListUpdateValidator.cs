@@ -46,7 +46,7 @@ namespace Database.Validators
                     // entry.
                     Errors.Add(new ValidationError(i, ValidationErrorTypes.RequiredValueMissing, FieldTypes.VerificationName, string.Empty));
                 }
-                else if (item.WhiteList[i].Length > 50)
+                else if (item.WhiteList[i].Length > EventLogDb.WORK_ORDER_MAX_LENGTH)
                 {
                     Errors.Add(new ValidationError(i, ValidationErrorTypes.StringTooLong, FieldTypes.VerificationName, item.WhiteList[i]));
                 }
