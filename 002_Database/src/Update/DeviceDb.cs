@@ -252,17 +252,17 @@ WHERE
             // change.
             if (getPcInformation != null)
             {
-                device.PcInfo = CheckForChange(getPcInformation, device.PcInfo, "Info read from pc", 255);
+                device.PcInfo = CheckForChange(getPcInformation, device.PcInfo, "Info read from pc", Validators.WcfDeviceValidator.DEVICE_PCINFO_MAX_LENGTH);
             }
 
             if (getOsInformation != null)
             {
-                device.OsVersion = CheckForChange(getOsInformation, device.OsVersion, "Info read from OS", 64);
+                device.OsVersion = CheckForChange(getOsInformation, device.OsVersion, "Info read from OS", Validators.WcfDeviceValidator.DEVICE_OSVERSION_MAX_LENGTH);
             }
 
             if (getHwInformation != null)
             {
-                device.HwInfo = CheckForChange(getHwInformation, device.HwInfo, "Info read from hardware", 255);
+                device.HwInfo = CheckForChange(getHwInformation, device.HwInfo, "Info read from hardware", Validators.WcfDeviceValidator.DEVICE_HWINFO_MAX_LENGTH);
             }
 
             // No connection is opened unless some field actually changed.
