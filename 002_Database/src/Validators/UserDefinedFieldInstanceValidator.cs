@@ -92,11 +92,11 @@ namespace Database.Validators
                     case UserDefinedFieldDataTypes.Integer:
                         // nullable. otherwise must be int
                         if (udfValue == null) continue;
-                        if (udfValue is int int32)
+                        if (udfValue is int intUdf)
                         {
                             // An int can never fall outside int range, so this branch never adds
                             // an error.
-                            if (int32 < int.MinValue || int32 > int.MaxValue)
+                            if (intUdf < int.MinValue || intUdf > int.MaxValue)
                             {
                                 validationErrors.Add(new ValidationError(objectId,
                                     ValidationErrorTypes.InvalidFormat,
