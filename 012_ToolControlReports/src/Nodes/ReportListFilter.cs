@@ -236,20 +236,20 @@ namespace ToolControlReports.Nodes
                     break;
                 case ReportHeadersEnum.MaintenanceType:
                     List<WcfMaintenanceType> mTypes;
-                    using (var dbConnection4 = DalFactory.GetDbConnection(dbConnectionString))
+                    using (var dbConnection = DalFactory.GetDbConnection(dbConnectionString))
                     {
-                        dbConnection4.Open();
-                        mTypes = new WcfMaintenanceTypeGetter(dbConnection4).GetAll();
+                        dbConnection.Open();
+                        mTypes = new WcfMaintenanceTypeGetter(dbConnection).GetAll();
                     }
                     filterItemList.AddRange(mTypes.Select(x => new ReportFilterItem(x.Id, x.DisplayName)));
                     break;
                 case ReportHeadersEnum.StatusName:
                 case ReportHeadersEnum.TipStatusName:
                     List<WcfStatusType> statuses;
-                    using (var dbConnection5 = DalFactory.GetDbConnection(dbConnectionString))
+                    using (var dbConnection = DalFactory.GetDbConnection(dbConnectionString))
                     {
-                        dbConnection5.Open();
-                        statuses = new WcfStatusTypeGetter(dbConnection5).GetAll();
+                        dbConnection.Open();
+                        statuses = new WcfStatusTypeGetter(dbConnection).GetAll();
                     }
                     if (FilterColumn == ReportHeadersEnum.TipStatusName)
                     {
@@ -272,10 +272,10 @@ namespace ToolControlReports.Nodes
                     filterItemList.Add(new ReportFilterItem(1, GUIStrings.True));
                     break;
                 case ReportHeadersEnum.Device:
-                    using (var dbConnection8 = DalFactory.GetDbConnection(dbConnectionString))
+                    using (var dbConnection = DalFactory.GetDbConnection(dbConnectionString))
                     {
-                        dbConnection8.Open();
-                        var allLocations = new WcfLocationGetter(dbConnection8).GetAll();
+                        dbConnection.Open();
+                        var allLocations = new WcfLocationGetter(dbConnection).GetAll();
                         // Only locations whose type is a device are offered.
                         var toolLocations = allLocations.Where(x => x.LocationType.IsDevice()).ToList();
                         filterItemList.AddRange(toolLocations.Select(x => new ReportFilterItem(x.Id, x.Name)));
