@@ -232,12 +232,12 @@ namespace AdminClient
 
                     }
 
-                    if (newTabContentCopyForBackground is FrameworkElement vm2)
+                    if (newTabContentCopyForBackground is FrameworkElement tabContentElement)
                     {
                         // The warning is shown only when the active screen manager really changes,
                         // so reselecting the same screen does not warn again.
                         var old = mMediator.CurrentScreenManager;
-                        mMediator.CurrentScreenManager = ThreadHelper.LaunchOnUIThreadWithExceptionsOnCallingThread(() => vm2.DataContext as IAdminTabItem);
+                        mMediator.CurrentScreenManager = ThreadHelper.LaunchOnUIThreadWithExceptionsOnCallingThread(() => tabContentElement.DataContext as IAdminTabItem);
                         if (!mExecutingHotLink && !ReferenceEquals(old, mMediator.CurrentScreenManager))
                         {
                             if (mMediator.CurrentScreenManager?.IsFiltered ?? false)
