@@ -37,8 +37,8 @@ namespace Database.Getters
                     var languageProperties = new List<LanguageProperty>();
                     foreach (Languages lang in Enum.GetValues(typeof(Languages)))
                     {
-                        string str = lang.ToCultureString();
-                        languageProperties.Add(new LanguageProperty(str, typeof(WcfCustomText).GetProperty(str)));
+                        string cultureString = lang.ToCultureString();
+                        languageProperties.Add(new LanguageProperty(cultureString, typeof(WcfCustomText).GetProperty(cultureString)));
                     }
                     // Published only once filled, so a concurrent reader never sees a partial list.
                     mLanguageProperties = languageProperties;
