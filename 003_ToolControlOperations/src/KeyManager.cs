@@ -29,8 +29,8 @@ namespace ToolControlOperations
         protected static RSA RsaLoadFromFile(FileTypes keyFileType)
         {
             var rsa = RsaNew();
-            var keyFileType1 = new FileTypesLocator(keyFileType);
-            using (var sr = new StreamReader(keyFileType1.FullPath))
+            var keyFileLocator = new FileTypesLocator(keyFileType);
+            using (var sr = new StreamReader(keyFileLocator.FullPath))
             {
                 rsa.FromXmlString(sr.ReadToEnd());
                 sr.Close();
