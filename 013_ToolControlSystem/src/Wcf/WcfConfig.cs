@@ -124,12 +124,12 @@ namespace ToolControlSystem.Wcf
         {
             if (rebootDayTimeMinutes != null)
             {
-                int dayOfWeek = rebootDayTimeMinutes.Value / (24 * RebootDayTimeMinutesDefault);
+                int dayOfWeek = rebootDayTimeMinutes.Value / (24 * 60);
                 // A day index outside 0..6 is forced to Sunday. The time of day is still taken
                 // from the remainder, so 10140 becomes Sunday 01:00. A negative input gives Sunday
                 // with a negative time of day.
                 if (dayOfWeek < 0 || dayOfWeek > 6) dayOfWeek = 0;
-                TimeSpan timeOfDay = new TimeSpan(0, rebootDayTimeMinutes.Value % (24 * RebootDayTimeMinutesDefault), 0);
+                TimeSpan timeOfDay = new TimeSpan(0, rebootDayTimeMinutes.Value % (24 * 60), 0);
                 return (dayOfWeek, timeOfDay);
             }
             else
@@ -144,7 +144,7 @@ namespace ToolControlSystem.Wcf
             // Inverse of RebootMinutesToDayTime. A null or out-of-range day returns null. Seconds
             // are truncated by the int cast. Example: Tuesday (2) at 02:30 gives 150 + 2 * 1440 =
             // 3030. timeOfDay is not range-checked, so 25:00 spills into the next day's minutes.
-            return dayOfWeek is >= 0 and <= 6 ? (int)timeOfDay.TotalMinutes + (dayOfWeek * 24 * RebootDayTimeMinutesDefault) : null;
+            return dayOfWeek is >= 0 and <= 6 ? (int)timeOfDay.TotalMinutes + (dayOfWeek * 24 * 60) : null;
         }
 
         [DataMember]
