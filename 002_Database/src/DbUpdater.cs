@@ -219,7 +219,7 @@ namespace Database
             return true;
         }
 
-        // 9.0.0.8 - #1638 MasterToolsParentChild is missing which causes on-boarding to fail for 8.6.5.0+ migrations to 9.0.0.6/7
+        // 9.0.0.8 - MasterToolsParentChild is missing which causes on-boarding to fail for 8.6.5.0+ migrations to 9.0.0.6/7
         private void Update9_0_0_8(DbConnection dbConnection)
         {
             this.mLogs.AppendLine($"{this.mStopWatch.ElapsedMilliseconds}(ms): Check MasterToolsParentChild table exists");
@@ -244,8 +244,8 @@ namespace Database
             }
         }
 
-        // 9.0.0.9 - Service 1801 - Battery tables need IDENTITY to be set
-        //           #1658 Battery updates into pending updates need to use 256x multiplication
+        // 9.0.0.9 - Battery tables need IDENTITY to be set
+        //           Battery updates into pending updates need to use 256x multiplication
         private void Update9_0_0_9(DbConnection dbConnection)
         {
             // SQLite cannot add a column with these constraints in place, so there the Batteries
@@ -339,7 +339,7 @@ namespace Database
                 dbConnection);
         }
 
-        // 9.0.0.10 - QA KC-368 Removing majority of SDS from Tool Control System
+        // 9.0.0.10 - Removing majority of SDS from Tool Control System
         private void Update9_0_0_10(DbConnection dbConnection)
         {
             // PocketSignatures and the removal of Colors and Regions apply only to the device
@@ -391,9 +391,9 @@ namespace Database
             }
         }
 
-        // 9.0.0.11 - #1638 Tags tables need FK indexes setup
-        // 9.0.0.11 - InTouch KC-852 Auto-launch training if no training data exists
-        // 9.0.0.11 - InTouch QA-11-244 Bad scans also need to be recorded to the service db
+        // 9.0.0.11 - Tags tables need FK indexes setup
+        // 9.0.0.11 - Auto-launch training if no training data exists
+        // 9.0.0.11 - Bad scans also need to be recorded to the service db
         private void Update9_0_0_11(DbConnection dbConnection)
         {
             // The index helper skips indexes that already exist. The filter leaves NULL links out
@@ -452,7 +452,7 @@ namespace Database
             }
         }
 
-        // 9.0.0.15 - #1591 detect and clear duplicate audits from service db
+        // 9.0.0.15 - detect and clear duplicate audits from service db
         private void Update9_0_0_15(DbConnection dbConnection)
         {
             // Sessions exists only in the service database. The EventLog columns below are added
@@ -498,7 +498,7 @@ namespace Database
             }
         }
 
-        // 9.0.0.16 - #1680 - Only business applications want undefined tool state (not pockets)
+        // 9.0.0.16 - Only business applications want undefined tool state (not pockets)
         private void Update9_0_0_16(DbConnection dbConnection)
         {
             this.mLogs.AppendLine($"{this.mStopWatch.ElapsedMilliseconds}(ms): Check StatusTypes/UndefinedState column");
@@ -589,7 +589,7 @@ namespace Database
             }
         }
 
-        // 9.0.0.16 - #1693 - Drop Edit Windows
+        // 9.0.0.16 - Drop Edit Windows
         private void Update9_0_5_1(DbConnection dbConnection)
         {
             this.mLogs.AppendLine($"{this.mStopWatch.ElapsedMilliseconds}(ms): Check Configs/RequireEmployeeSignature column");
@@ -605,7 +605,7 @@ ALTER TABLE Configs
             }
         }
 
-        // 9.0.0.16 - #1699 - Sort and validate Parameters
+        // 9.0.0.16 - Sort and validate Parameters
         private void Update9_0_6_0(DbConnectionStringBuilder dbConnectionString)
         {
             this.mLogs.AppendLine($"{this.mStopWatch.ElapsedMilliseconds}(ms): Check Devices/DetectionTolerance column");
@@ -869,9 +869,9 @@ CONSTRAINT CheckDeviceDetectionTolerance
         }
 
         // As of Inventory 2851251 and Service 2880 this method is concluded
-        // 9.2.0.0 - KC-937 - Remove ToolID PK from IssuedTools table
-        // 9.2.0.0 - KC-717 - Generic issues must have referenced tools for reporting purposes
-        // 9.2.0.0 - KC-897 - Services - Separate Tag and Tools Primary Keys
+        // 9.2.0.0 - Remove ToolID PK from IssuedTools table
+        // 9.2.0.0 - Generic issues must have referenced tools for reporting purposes
+        // 9.2.0.0 - Services - Separate Tag and Tools Primary Keys
         private void Update9_2_0_0(DbConnectionStringBuilder dbConnectionString)
         {
             // All SQL Server work and the engine-neutral table rebuilds share one transaction. The
@@ -1383,7 +1383,7 @@ CONSTRAINT CheckDeviceDetectionTolerance
             }
         }
 
-        // 9.2.1.0 - KC-939 - Security - add Tracking Bags table to service db
+        // 9.2.1.0 - Security - add Tracking Bags table to service db
         private void Update9_2_1_0(DbConnection dbConnection)
         {
             // TrackingBags and its foreign key from Tags are added only to the service database.
@@ -1542,7 +1542,7 @@ CONSTRAINT CheckDeviceDetectionTolerance
             // PersonalTools and ToolsInProcess exist only in the service database.
             if (this.mIsServiceDb)
             {
-                // 9.2.9.0 - KC-926 - Service - Support Personal Tools
+                // 9.2.9.0 - Service - Support Personal Tools
                 this.mLogs.AppendLine($"{this.mStopWatch.ElapsedMilliseconds}(ms): Check PersonalTools table");
                 if (DbModificationHelper.DbTableExists("PersonalTools", dbConnection) == false)
                 {
@@ -1618,7 +1618,7 @@ CONSTRAINT CheckDeviceDetectionTolerance
             }
         }
 
-        // 9.2.14.0 - KC-1351 - Service - Support Personal Tool Availability      
+        // 9.2.14.0 - Service - Support Personal Tool Availability      
         private void Update9_2_14_0(DbConnection dbConnection)
         {
             if (this.mIsServiceDb)
@@ -1826,8 +1826,8 @@ CONSTRAINT CheckDeviceDetectionTolerance
             }
         }
 
-        // 9.3.1.0 - #1944 DB not supporting Tool Kits correctly
-        // 9.3.1.0 - #1516 Service does not update computer information reported by devices
+        // 9.3.1.0 - DB not supporting Tool Kits correctly
+        // 9.3.1.0 - Service does not update computer information reported by devices
         private void Update9_3_1_0(DbConnection dbConnection)
         {
             this.mLogs.AppendLine($"{this.mStopWatch.ElapsedMilliseconds}(ms): Check ToolsParentChild/TopParentId column");
@@ -1914,7 +1914,7 @@ CONSTRAINT CheckDeviceDetectionTolerance
             }
         }
 
-        // 9.3.7.0 - #1699 - Make two distinct SQLITE changes
+        // 9.3.7.0 - Make two distinct SQLITE changes
         private void Update9_3_7_0(DbConnectionStringBuilder dbConnectionString)
         {
             // The service database replaces the Andon check in place. SQLite rebuilds StatusTypes
@@ -2024,9 +2024,9 @@ CONSTRAINT CheckDeviceDetectionTolerance
             }
         }
 
-        // 9.4.7.0 - #2164 - TSG: HwInfo - need a field to track device hardware
+        // 9.4.7.0 - TSG: HwInfo - need a field to track device hardware
 
-        /// <summary>9.4.7.0 - #2164 - TSG: HwInfo - need a field to track device hardware</summary>
+        /// <summary>9.4.7.0 - TSG: HwInfo - need a field to track device hardware</summary>
         private void Update9_4_7_0(DbConnection dbConnection)
         {
             this.mLogs.AppendLine($"{this.mStopWatch.ElapsedMilliseconds}(ms): Check Devices/HwInfo column");

@@ -211,7 +211,7 @@ namespace GuiShared.ServiceInterface
 		/// </summary>
 		public void ClearTablesBeforeSync(DbConnection dbConnection, int joiningEmployeeId, string deviceSerialNumber, int deviceLocationId, bool merging, IUserDefinedFieldCacheProvider udfCache)
 		{
-            //DVCTOOLSVC-2756: Handle case in which Service Needs to execute verification sync
+            //Handle case in which Service Needs to execute verification sync
 		    var serviceParamsDb = new ServiceParametersDb(dbConnection);
             // Resets the last verification-sync transaction ID to 0. This lets the service start a
             // verification sync from scratch.

@@ -510,7 +510,7 @@ namespace ToolControlDevice.StateManagers
                                     {
                                         if (cmptDisplay.Module.ItemType.HasDatabaseCompartmentEntry())
                                         {
-                                            // PBI 547311 -- if the compartment has a db entry like an inventory
+                                            // if the compartment has a db entry like an inventory
                                             // drawer, color it as empty inventory
                                             FxLocContentVM.SetDoorBackgroundBrush(cmptDisplay.Compartment.CompartmentNumber, mEmptyInventoryColorBrush);
                                         }
@@ -604,7 +604,7 @@ namespace ToolControlDevice.StateManagers
                 List<ToolDisplay> children = ToolListManager.ToolInventory.FilterByParent(parent.Id).Where(t => !t.IsManagedOutOfBox).ToList();
                 isAlerted = isAlerted || children.Any(child => child.IsStatusAlerted);
 
-                // PBI 446652 - Also flag if any tools in the kit need verification
+                // Also flag if any tools in the kit need verification
                 needsVerification = needsVerification || children.Any(child => child.GetToolStatusDisplay(ToolStatuses.NeedsVerification) != null);
                 foreach (ToolDisplay child in children)
                 {

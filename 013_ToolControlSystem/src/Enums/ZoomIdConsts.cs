@@ -8,7 +8,7 @@ namespace ToolControlSystem.Enums
     /// - C_TAG constants from globals.h observed circularly dependent in C,
     ///   but were enum dependent on C# side
     /// 
-    /// V9.1.0.0 changes (#11607)
+    /// V9.1.0.0 changes
     /// - ZOOM_ID_MAX_COLORS changes to ZOOM_ID_NUM_INTERNAL_COLORS - moved camera update constants to camera-level
     ///   1) C_TAG_MAX_COLORS removed and changed to C_TAG_NUM_INTERNAL_COLORS (7)
     ///   2) C_TAG_NUM_DISTINCT_COLORS (6) added
