@@ -101,7 +101,7 @@ namespace ToolControlDevice.Hardware.LockerHub
                     {
                         this.mHwSimulatorWindow = new LockerHubHalSimulatorWindow((LockerHubHALMock)this.HardwareLayer, this.Info);
                         this.mHwSimulatorWindow.Show();
-                    }, ConditionLocations.MainWindow, new HandlerType?(HandlerType.DisplayOverlay));
+                    }, ConditionLocations.MainWindow, HandlerType.DisplayOverlay);
             }
             else
                 this.HardwareLayer = new HwAbstractionLayer();
@@ -207,7 +207,7 @@ namespace ToolControlDevice.Hardware.LockerHub
                     this.mHwSimulatorWindow.Dispose();
                     this.mHwSimulatorWindow.Close();
                     this.mHwSimulatorWindow = null;
-                }, ConditionLocations.MainWindowLoaded, new HandlerType?(HandlerType.DisplayOverlay));
+                }, ConditionLocations.MainWindowLoaded, HandlerType.DisplayOverlay);
             this.HardwareLayer.Shutdown(callback);
         }
 

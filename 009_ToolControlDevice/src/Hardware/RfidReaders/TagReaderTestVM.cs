@@ -61,22 +61,22 @@ namespace ToolControlDevice.Hardware.RfidReaders
             this.IdleTimeSecs = deadTimeSecs;
             this.TotalScansRequested = numberScans;
             this.SupportsToggleMode = this.mModeChangeCallback != null;
-            this.StartCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ConditionLocations.DeviceAntennaTestStart, new HandlerType?(HandlerType.DisplayOverlay))
+            this.StartCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ConditionLocations.DeviceAntennaTestStart, HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = (x => this.StartCommandCanExecute()),
                 ExecuteDelegate = (x => this.StartCommandExecute())
             };
-            this.StopCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ConditionLocations.DeviceAntennaTestStop, new HandlerType?(HandlerType.DisplayOverlay))
+            this.StopCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ConditionLocations.DeviceAntennaTestStop, HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = (x => this.StopCommandCanExecute()),
                 ExecuteDelegate = (x => this.StopCommandExecute())
             };
-            this.KeyBoardEntryCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ConditionLocations.DeviceAntennaTestSettings, new HandlerType?(HandlerType.DisplayOverlay))
+            this.KeyBoardEntryCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ConditionLocations.DeviceAntennaTestSettings, HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = (x => this.KeyBoardEntryCommandCanExecute()),
                 ExecuteDelegate = (x => this.KeyBoardEntryCommandExecute((ReaderTestTouchScreenEntryModes)x))
             };
-            this.ToggleModeEnableCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ConditionLocations.DeviceAntennaTestToggleEnabled, new HandlerType?(HandlerType.DisplayOverlay))
+            this.ToggleModeEnableCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ConditionLocations.DeviceAntennaTestToggleEnabled, HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = (x => this.ToggleModeEnableCommandCanExecute()),
                 ExecuteDelegate = (x => this.ToggleModeEnableCommandExecute())
@@ -289,7 +289,7 @@ namespace ToolControlDevice.Hardware.RfidReaders
             this.mFileStream = File.Create(new FileTypesLocator(new WcfFileTransferRequest()
             {
                 SerialNumber = this.mDeviceInfo.Device.SerialNumber,
-                StartTime = new DateTime?(now),
+                StartTime = now,
                 Type = FileTypes.RfidTestData
             }, null, false).FullPath);
             this.mStreamWriter = new StreamWriter(mFileStream, Encoding.UTF8);

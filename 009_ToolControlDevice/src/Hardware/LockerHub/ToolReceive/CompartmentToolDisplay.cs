@@ -34,12 +34,12 @@ namespace ToolControlDevice.Hardware.LockerHub.ToolReceive
       // Sorted by part number with regular and personal tools mixed, one "PartNumber/Description"
       // per entry and a blank line between. For example, B1 and A2 give "A2/…", a blank line, then
       // "B1/…". An empty compartment gives an empty string.
-      this.ToolDescriptionString = string.Join("\r\n\r\n", this.mTools.Select<(WcfToolInProcess, WcfToolDisplay), (string PartNumber, string Description)>((Func<(WcfToolInProcess wcfToolInProcess, WcfToolDisplay wcfToolDisplay), (string PartNumber, string Description)>)(t => (t.wcfToolDisplay.MasterTool.PartNumber, t.wcfToolDisplay.MasterTool.Description))).Concat<(string PartNumber, string Description)>(this.mPersonalTools.Select<(WcfToolInProcess, WcfPersonalTool), (string PartNumber, string Description)>((Func<(WcfToolInProcess wcfToolInProcess, WcfPersonalTool wcfPersonalTool), (string PartNumber, string Description)>)(pt => (pt.wcfPersonalTool.PartNumber, pt.wcfPersonalTool.Description)))).OrderBy<(string PartNumber, string Description), string>(x => x.PartNumber).Select<(string PartNumber, string Description), string>(x => x.PartNumber + "/" + x.Description));
+      this.ToolDescriptionString = string.Join("\r\n\r\n", this.mTools.Select(t => (t.wcfToolDisplay.MasterTool.PartNumber, t.wcfToolDisplay.MasterTool.Description)).Concat(this.mPersonalTools.Select(pt => (pt.wcfPersonalTool.PartNumber, pt.wcfPersonalTool.Description))).OrderBy(x => x.PartNumber).Select(x => x.PartNumber + "/" + x.Description));
     }
 
-    public List<WcfToolDisplay> GetTools() => this.mTools.Select<(WcfToolInProcess wcfToolInProcess, WcfToolDisplay wcfToolDisplay), WcfToolDisplay>(t => t.wcfToolDisplay).ToList<WcfToolDisplay>();
+    public List<WcfToolDisplay> GetTools() => this.mTools.Select(t => t.wcfToolDisplay).ToList();
 
-    public List<WcfPersonalTool> GetPersonalTools() => this.mPersonalTools.Select<(WcfToolInProcess wcfToolInProcess, WcfPersonalTool wcfPersonalTool), WcfPersonalTool>(pt => pt.wcfPersonalTool).ToList<WcfPersonalTool>();
+    public List<WcfPersonalTool> GetPersonalTools() => this.mPersonalTools.Select(pt => pt.wcfPersonalTool).ToList();
 
     /// <summary>
     /// Regular tools come first, then personal tools. Each entry carries this compartment and the
@@ -47,16 +47,16 @@ namespace ToolControlDevice.Hardware.LockerHub.ToolReceive
     /// </summary>
     public List<IDropOffToolDisplay> GetReceiptDetailsList(ToolDisplayCache toolDisplayCache)
     {
-      List<IDropOffToolDisplay> receiptDetailsList = this.mTools.Select<(WcfToolInProcess, WcfToolDisplay), IDropOffToolDisplay>((Func<(WcfToolInProcess wcfToolInProcess, WcfToolDisplay wcfToolDisplay), IDropOffToolDisplay>) (t =>
+      List<IDropOffToolDisplay> receiptDetailsList = this.mTools.Select(t =>
       {
-        IDropOffToolDisplay dropOffToolDisplay = ToolDisplayFactory.CreateDropOffToolDisplay(t.wcfToolDisplay, toolDisplayCache, new int?(this.Compartment));
-        dropOffToolDisplay.InProcessId = new int?(t.wcfToolInProcess.Id);
+        IDropOffToolDisplay dropOffToolDisplay = ToolDisplayFactory.CreateDropOffToolDisplay(t.wcfToolDisplay, toolDisplayCache, this.Compartment);
+        dropOffToolDisplay.InProcessId = t.wcfToolInProcess.Id;
         return dropOffToolDisplay;
-      })).ToList<IDropOffToolDisplay>();
-      receiptDetailsList.AddRange(this.mPersonalTools.Select<(WcfToolInProcess, WcfPersonalTool), IDropOffToolDisplay>((Func<(WcfToolInProcess wcfToolInProcess, WcfPersonalTool wcfPersonalTool), IDropOffToolDisplay>)(pt => new DropOffPersonalTool(pt.wcfPersonalTool, toolDisplayCache, new int?(this.Compartment))
+      }).ToList();
+      receiptDetailsList.AddRange(this.mPersonalTools.Select(pt => new DropOffPersonalTool(pt.wcfPersonalTool, toolDisplayCache, this.Compartment)
       {
-        InProcessId = new int?(pt.wcfToolInProcess.Id)
-      })).ToList<IDropOffToolDisplay>());
+        InProcessId = pt.wcfToolInProcess.Id
+      }));
       return receiptDetailsList;
     }
 
