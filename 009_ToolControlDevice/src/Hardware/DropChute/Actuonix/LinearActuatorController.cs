@@ -158,7 +158,7 @@ namespace ToolControlDevice.Hardware.DropChute.Actuonix
                 Thread.Sleep(100);
             }
             stopwatch.Stop();
-            Common.Log.Write(string.Format("Actuator {0} {1} to position: \r\n    target={2}, actual={3}, accuracy={4}", (object)this.mInstance, failed ? (object)"failed to move" : (object)"successfully moved", (object)targetPosition, (object)actualPosition, (object)accuracy));
+            Common.Log.Write(string.Format("Actuator {0} {1} to position: \r\n    target={2}, actual={3}, accuracy={4}", this.mInstance, failed ? "failed to move" : "successfully moved", targetPosition, actualPosition, accuracy));
             // The failed flag starts true and is cleared only on a confirmed pair of
             // readings, so a timeout returns false. The logged actual position is the last reading
             // taken, or -1 if the loop never ran.
