@@ -83,7 +83,7 @@ namespace ToolControlDevice.Hardware.LockerHub
             if (this.HardwareLayer != null)
             {
                 Log.Write("Disposing HardwareLayer to re-initialize");
-                this.DisposeHardwareLayer(false, new Action<ConditionCodes>(this.OnHardwareLayerDisposedPriorToInit));
+                this.DisposeHardwareLayer(false, this.OnHardwareLayerDisposedPriorToInit);
             }
             else
                 this.InitializeHardwareLayer();
@@ -109,9 +109,9 @@ namespace ToolControlDevice.Hardware.LockerHub
             // drives it and reports back to the same completion handler.
             IHardwareInitializer initializer = this.HardwareLayer.GetInitializer(this.Info, this);
             if (this.mTestMode)
-                initializer.Start(new Action<ConditionInfo>(this.OnInitializeComplete));
+                initializer.Start(this.OnInitializeComplete);
             else
-                new HardwareInitializerOverlayVM(initializer, new Action<ConditionInfo>(this.OnInitializeComplete), GUIStrings.Initializing, this.Info.Device.SerialNumber, this.Info).Launch();
+                new HardwareInitializerOverlayVM(initializer, this.OnInitializeComplete, GUIStrings.Initializing, this.Info.Device.SerialNumber, this.Info).Launch();
         }
 
         private void OnInitializeComplete(ConditionInfo result)
@@ -137,12 +137,12 @@ namespace ToolControlDevice.Hardware.LockerHub
             // Connection-lost recovery is wired only after a successful start; a failed start
             // leaves nothing to recover.
             if (this.InitializeResult.Condition == ConditionCodes.Success)
-                this.HardwareLayer.DoorControlInterface.ConnectionLostEvent += new Action(this.OnHardwareLayerDoorControlConnectionLostEvent);
+                this.HardwareLayer.DoorControlInterface.ConnectionLostEvent += this.OnHardwareLayerDoorControlConnectionLostEvent;
             this.SupportsLogin = this.InitializeResult.Condition == ConditionCodes.Success;
             // Event subscriptions are removed again in DisposeHardwareLayer, so each re-initialize
             // cycle subscribes once.
-            this.Info.EventManager.GetEvent<LockerHubUserErrorReportedEvent>().Subscribe(new Action<object>(this.OnLockerHubUserErrorReported), ThreadOption.UIThread, true);
-            this.Info.EventManager.GetEvent<CompartmentUpdateEvent>().Subscribe(new Action<List<int>>(this.OnCompartmentUpdated), ThreadOption.UIThread, true);
+            this.Info.EventManager.GetEvent<LockerHubUserErrorReportedEvent>().Subscribe(this.OnLockerHubUserErrorReported, ThreadOption.UIThread, true);
+            this.Info.EventManager.GetEvent<CompartmentUpdateEvent>().Subscribe(this.OnCompartmentUpdated, ThreadOption.UIThread, true);
             // The callback is cleared after use; a null callback is also how the connection-lost
             // handler tells that initialization is not in progress.
             this.mInitCallback?.Invoke(this.InitializeResult);
@@ -160,12 +160,12 @@ namespace ToolControlDevice.Hardware.LockerHub
                 // The handler is detached before recovery and re-attached only on success, so a
                 // recovery in progress is not restarted by further drop events.
                 if (this.HardwareLayer.DoorControlInterface != null)
-                    this.HardwareLayer.DoorControlInterface.ConnectionLostEvent -= new Action(this.OnHardwareLayerDoorControlConnectionLostEvent);
+                    this.HardwareLayer.DoorControlInterface.ConnectionLostEvent -= this.OnHardwareLayerDoorControlConnectionLostEvent;
                 new HardwareInitializerOverlayVM(this.HardwareLayer.GetDoorControlRecoveryInitializer(this.FxSetup, this.Info.IsEmployeeLoggedIn), result =>
                 {
                     if (result.Condition == ConditionCodes.Success)
                     {
-                        this.HardwareLayer.DoorControlInterface.ConnectionLostEvent += new Action(this.OnHardwareLayerDoorControlConnectionLostEvent);
+                        this.HardwareLayer.DoorControlInterface.ConnectionLostEvent += this.OnHardwareLayerDoorControlConnectionLostEvent;
                         this.SupportsLogin = true;
                     }
                     else
@@ -196,9 +196,9 @@ namespace ToolControlDevice.Hardware.LockerHub
             // Unhooks everything before shutting the layer down, so no drop or error events reach
             // this object during or after shutdown.
             if (this.HardwareLayer.DoorControlInterface != null)
-                this.HardwareLayer.DoorControlInterface.ConnectionLostEvent -= new Action(this.OnHardwareLayerDoorControlConnectionLostEvent);
-            this.Info.EventManager.GetEvent<LockerHubUserErrorReportedEvent>().Unsubscribe(new Action<object>(this.OnLockerHubUserErrorReported));
-            this.Info.EventManager.GetEvent<CompartmentUpdateEvent>().Unsubscribe(new Action<List<int>>(this.OnCompartmentUpdated));
+                this.HardwareLayer.DoorControlInterface.ConnectionLostEvent -= this.OnHardwareLayerDoorControlConnectionLostEvent;
+            this.Info.EventManager.GetEvent<LockerHubUserErrorReportedEvent>().Unsubscribe(this.OnLockerHubUserErrorReported);
+            this.Info.EventManager.GetEvent<CompartmentUpdateEvent>().Unsubscribe(this.OnCompartmentUpdated);
             // Closing the simulator window runs through the error handler factory at the
             // main-window location, as its creation does.
             if (this.mHwSimulatorWindow != null)

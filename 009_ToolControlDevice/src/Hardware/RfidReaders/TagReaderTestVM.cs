@@ -280,7 +280,7 @@ namespace ToolControlDevice.Hardware.RfidReaders
             this.TestStatus = GUIStrings.Start;
             // The idle timer is built once per run from the current idle time, so later edits to
             // idle time take effect only on the next start.
-            this.mDeadPeriodTimer = new OneShotTimer(new Action(this.OnDeadPeriodTimerExpired), this.IdleTimeSecs * 1000);
+            this.mDeadPeriodTimer = new OneShotTimer(this.OnDeadPeriodTimerExpired, this.IdleTimeSecs * 1000);
             this.ScanNumber = 0;
             this.mManualStopRequested = false;
             DateTime now = DateTime.Now;
