@@ -76,11 +76,11 @@ namespace GuiShared
                     // Set before the hardware call so a cancel that arrives while the hardware
                     // waits can still reach it; the callback clears it.
                     mIsCancellable = true;
-
-                    //Note: asynchronous call to hardware layer. This will block until the hardware layer is able to call the callback. 
-                    //in some cases, the hardware layer needs to wait for a user session to close. 
-                    mHardwareLayer.Shutdown(clearHardwarePower, mShutdownInfo.ShutdownMode.ImmediatelyEndUserSession(), mShutdownInfo.ShutdownMode.IsEmergencyShutdownWithNoLogout(), mShutdownInfo.DoNotWaitForLogout, OnHardwareLayerReadyForShutdown);
                 }
+
+                //Note: asynchronous call to hardware layer. This will block until the hardware layer is able to call the callback. 
+                //in some cases, the hardware layer needs to wait for a user session to close. 
+                mHardwareLayer.Shutdown(clearHardwarePower, mShutdownInfo.ShutdownMode.ImmediatelyEndUserSession(), mShutdownInfo.ShutdownMode.IsEmergencyShutdownWithNoLogout(), mShutdownInfo.DoNotWaitForLogout, OnHardwareLayerReadyForShutdown);
             }
             else
             {
