@@ -192,6 +192,8 @@ namespace GuiShared.Device.Hardware.LockDiagnostics
             lock (mLockObject)
             {
                 TestActive = true;
+                // Set before the sensor read, so a Stop pressed while it is pending is deferred.
+                mCommandInFlight = true;
                 mGetIsLockedStateFunction.Invoke(OnGetSensorStateInitialResult);
             }
         }
@@ -207,6 +209,13 @@ namespace GuiShared.Device.Hardware.LockDiagnostics
         /// </summary>
         private void OnGetSensorStateInitialResult(ConditionCodes result, bool? isLocked)
         {
+            // A Stop pressed while the sensor read was pending takes effect here.
+            if (mStopRequested)
+            {
+                StopTest(string.Empty);
+                return;
+            }
+
             // write the initial sensor, start timer, and begin cycling
             if (result == ConditionCodes.Success && isLocked.HasValue)
             {
