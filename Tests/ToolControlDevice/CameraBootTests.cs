@@ -1,9 +1,11 @@
 using System;
+using System.Reflection;
 using System.Threading.Tasks;
 using GuiShared.Device.Hardware.Interfaces;
 using ToolControlDevice.Hardware;
 using ToolControlDevice.Hardware.CameraBoard;
 using ToolControlHardware.Communication.Commands;
+using ToolControlHardware.Communication.Sockets;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 using Xunit;
@@ -13,7 +15,7 @@ namespace Tests.ToolControlDevice
     /// <summary>
     /// The camera's bootloader against a camera link that the bootloader reaches through its
     /// interface: the camera connects when listened for, reports its boot status and drops off
-    /// the link when it is booted.
+    /// the link when it is booted; and the start of a master slot with several cameras active.
     /// </summary>
     public class CameraBootTests
     {
@@ -29,6 +31,27 @@ namespace Tests.ToolControlDevice
                 if (command == HardwareCommands.GetBootStatus) MessageReceived?.Invoke(HardwareCommands.ReportBootStatus, mBootStatus);
                 else if (command == HardwareCommands.BootLoaderExecute) ConnectionChangedEvent?.Invoke(this, false);
             });
+        }
+
+        /// <summary>
+        /// A master slot whose camera connects as soon as the connection is started.
+        /// </summary>
+        private class MasterLink : HardwareInterface
+        {
+            public MasterLink() : base(CameraHardwareSlots.Master) { }
+            public override void StartConnecting() => typeof(HardwareSocketInterface)
+                .GetMethod("OnHardwareSocketConnectionChanged", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(this, new object[] { true });
+        }
+
+        [Fact]
+        public void AMasterCameraConnectingAsTheConnectionStartsIsReportedAsUnconfigured()
+        {
+            ConditionInfo result = null;
+
+            new Initializer(new FirmwareVersions(), new MasterLink(), true).Start(r => result = r);
+
+            Assert.Equal(ConditionCodes.CameraConfiguration, result?.Condition);
+            Assert.Equal(ConditionLocations.UnconfiguredCamera, result?.Location);
         }
 
         [Fact]

@@ -88,10 +88,10 @@ namespace ToolControlDevice.Hardware.CameraBoard
                     else
                     {
                         HardwareInterface.MessageReceived += OnHardwareMessageReceived;
-                        HardwareInterface.StartConnecting();
-                        // This handler is attached after StartConnecting, so a connection made in
-                        // between would not raise it here.
+                        // This handler is attached before StartConnecting, so a connection made
+                        // as soon as it starts still raises it.
                         HardwareInterface.ConnectionChangedEvent += OnUnconfiguredCameraConnected;
+                        HardwareInterface.StartConnecting();
                     }
                 }
                 else
