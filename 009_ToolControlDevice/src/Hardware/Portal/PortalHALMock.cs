@@ -418,6 +418,15 @@ namespace ToolControlDevice.Hardware.Portal
                         ReportCommandCompelted(provider);
                     });
                 }
+                else
+                {
+                    // With nothing pending the poll is answered empty, as the board does.
+                    BaseExceptionHelper.BackgroundTaskWithExceptionLoggingAsync(() =>
+                    {
+                        Thread.Sleep(10);
+                        ReportCommandCompelted(provider);
+                    });
+                }
             }
             else if (command == HardwareCommands.PortalControlSendRequest)
             {
