@@ -93,9 +93,15 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Operations
 
         private void OnBinFetcherResult(ConditionInfo info)
         {
-            // The fetch result is ignored; the image is requested even if the move failed.
+            // A failed move ends the run with its result and no image.
             ExceptionHelper.ExceptionDisplayHandler(ConditionLocations.BinImager_OnBinFetcherResult, mDeviceInfo, () =>
             {
+                if (info.Condition != ConditionCodes.Success)
+                {
+                    Completed(info, null);
+                    return;
+                }
+
                 mTowerInterface.WebCameraInterface.SetImageReadyCallback(OnImageAcquired);
             },
             () =>
