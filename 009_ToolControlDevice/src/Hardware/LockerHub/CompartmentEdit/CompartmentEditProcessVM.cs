@@ -71,7 +71,8 @@ namespace ToolControlDevice.Hardware.LockerHub.CompartmentEdit
         /// The order matters. Existing inventory must be issued before new contents are chosen, and
         /// the compartment record is saved only after any new tool has been physically loaded. The
         /// per-run selections are cleared just before the summary, so a restart from the summary
-        /// begins with no old or new tool carried over.
+        /// begins with no old or new tool carried over; the issued flags the summary reports are
+        /// cleared by that restart.
         /// </summary>
         protected override List<Action> MakeTaskList()
         {
@@ -93,8 +94,6 @@ namespace ToolControlDevice.Hardware.LockerHub.CompartmentEdit
         {
             ThreadHelper.BackgroundTaskWithDisplayHandler(ConditionLocations.CompartmentEditProcessVM_ResetUserSelections_100, mInfo, () =>
             {
-                mOldInventoryWasIssued = false;
-                mNewInventoryWasIssued = false;
                 mOldInventory = null;
                 mNewInventory = null;
                 NextTask();
@@ -610,6 +609,8 @@ namespace ToolControlDevice.Hardware.LockerHub.CompartmentEdit
                 // used.
                 Func<bool> onRestartProcess= AllowProcessRestartAtSummary ? new Func<bool>(() =>
                 {
+                    mOldInventoryWasIssued = false;
+                    mNewInventoryWasIssued = false;
                     AlterTaskList(MakeTaskList());
                     return true;
                 }) : x.Item1;
