@@ -111,9 +111,9 @@ namespace ToolControlDevice.Hardware.Toolbox.Configuration
                 OnPropertyChanged("SelectedConfigurationOption");
                 if (value.HasValue)
                 {
-                    // The layout update runs on a background task, so DrawerSlotHeights and the
+                    // The layout update is queued to the UI thread, so DrawerSlotHeights and the
                     // status may change after the setter returns.
-                    ThreadHelper.BackgroundTaskWithExceptionLoggingAsync(() =>
+                    ThreadHelper.LaunchOnUIThreadWithExceptionLoggingAsync(() =>
                     {
                         UpdateSelectedConfigurationOption(value.Value);
                     });
@@ -160,8 +160,8 @@ namespace ToolControlDevice.Hardware.Toolbox.Configuration
             }
             else if (currentDrawerConfigSlotHeights.SequenceEqual(Standard8ConfigurationHeights))
             {
-                // The standard branches leave TotalNumSlots at 0 here; the background update sets
-                // it to 14 when it runs.
+                // The standard branches leave TotalNumSlots at 0 here; the queued update sets it
+                // to 14 when it runs.
                 SelectedConfigurationOption = DrawerConfigurationOptions.Standard8Drawer;
             }
             else if (currentDrawerConfigSlotHeights.SequenceEqual(Standard7ConfigurationHeights))
@@ -200,7 +200,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Configuration
                 CanExecuteDelegate = new Predicate<object>( x => true),
                 ExecuteDelegate = new Action<object>( x => CustomizeHeightCommandExecute() )
             };
-            // In the standard branches this can run before the background update, so the first
+            // In the standard branches this can run before the queued update, so the first
             // status may show 0 drawers and an invalid set.
             UpdateStatus();
         }
@@ -286,7 +286,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Configuration
                     break;
                 default:
                     // Reached by any enum value not handled here; the exception is raised inside
-                    // the background task.
+                    // the queued update and only logged.
                     throw new NotImplementedException(string.Format("DrawerConfigurationOptions {0} notimplemented", option));
             }
             UpdateStatus();
