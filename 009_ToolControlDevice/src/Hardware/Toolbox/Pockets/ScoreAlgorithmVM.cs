@@ -130,14 +130,16 @@ namespace ToolControlDevice.Hardware.Toolbox.Pockets
             this.mPreviousDetectionData = (pocketSignature, data);
 
             // The override replaces the colours of the signature matching the pocket's first
-            // region; that data object is stored above, so a later re-run with a blank override
-            // still sees the replaced colours.
+            // region in a copy of the data, so the data stored above keeps the received colours
+            // for later re-runs.
             if (!string.IsNullOrWhiteSpace(this.mCurrentSignatureOverride))
             {
                 try
                 {
                     var sigColors = ColorData.ParseSignatureColors(this.mCurrentSignatureOverride, 10);
-                    data.Signatures.First(sig => pocketSignature.Regions[0].CameraRegionID == sig.CameraRegionID).Colors = sigColors.ToList();
+                    var overridden = data.Signatures.First(sig => pocketSignature.Regions[0].CameraRegionID == sig.CameraRegionID);
+                    data = new ToolDetectionSummaryData(data.Drawer) { TagData = data.TagData, Signatures = data.Signatures.Select(sig => sig != overridden ? sig
+                        : new SignatureData(0) { Partial = sig.Partial, CameraRegionID = sig.CameraRegionID, Colors = sigColors.ToList() }).ToList() };
                 }
                 catch { }
             }
