@@ -113,20 +113,15 @@ namespace Database.Update
                 DalFactory.BulkInsert(mDbConnection, DalFactory.TEMP_TABLE_PREFIX + "TempAuditTypes", dataTable);
             }
 
-            // Only the unlogged path drops ids with no matching AuditTypes row. On the logged path
-            // every supplied id reaches the MERGE, so an unknown id is inserted as is and fails
-            // only if a foreign key rejects it.
-            if (mSuppressLogs)
+            // REMOVE AUDIT TYPES THAT DON'T EXIST ANYMORE, on the logged and the unlogged path, so
+            // an unknown id never reaches the link table.
+            using (var tmpCommand = DalFactory.GetDbCommand(@"
+            DELETE FROM " + DalFactory.TEMP_TABLE_PREFIX + @"TempAuditTypes WHERE AuditTypeID IN
+            (SELECT temp.AuditTypeID FROM " + DalFactory.TEMP_TABLE_PREFIX + @"TempAuditTypes AS temp
+                LEFT JOIN AuditTypes ON temp.AuditTypeID = AuditTypes.ID WHERE AuditTypes.ID IS NULL)",
+                mDbConnection))
             {
-                // REMOVE AUDIT TYPES THAT DON'T EXIST ANYMORE
-                using (var tmpCommand = DalFactory.GetDbCommand(@"
-                DELETE FROM " + DalFactory.TEMP_TABLE_PREFIX + @"TempAuditTypes WHERE AuditTypeID IN
-                (SELECT temp.AuditTypeID FROM " + DalFactory.TEMP_TABLE_PREFIX + @"TempAuditTypes AS temp
-                    LEFT JOIN AuditTypes ON temp.AuditTypeID = AuditTypes.ID WHERE AuditTypes.ID IS NULL)",
-                    mDbConnection))
-                {
-                    tmpCommand.ExecuteNonQuery();
-                }
+                tmpCommand.ExecuteNonQuery();
             }
 
             // The MERGE and logging branch uses the '#' temp-table names and OUTPUT, which are SQL
