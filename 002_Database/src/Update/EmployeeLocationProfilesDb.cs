@@ -338,7 +338,7 @@ namespace Database.Update
                 if (!mSuppressLogs)
                 {
                     eventLogs = new List<WcfEventLog>(count);
-                    // The log stores the affected employee's home location as ParentSourceID.
+                    // The log stores the affected employee's home location as ParentAffEmpId.
                     // GetById must return a row, or this line fails after the MERGE has already
                     // committed its changes to the connection.
                     int employeeHomeLocationId = new EmployeeDb(mDbConnection, true).GetById(employeeId).HomeLocationId;
@@ -352,8 +352,8 @@ namespace Database.Update
                         LocationSourceID,
                         EmployeeId,
                         AffectedEmployeeId,
-                        ParentAffEmpId,
                         ParentSourceID,
+                        ParentAffEmpId,
                         DataType,
                         DataIdWas,
                         DataIdIs,
