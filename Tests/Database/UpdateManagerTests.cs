@@ -1,9 +1,11 @@
 using System;
+using System.Data.Common;
 using Database.ChangeLogging;
 using Database;
 using Database.Getters;
 using Database.UpdateManagers;
 using ToolControlSystem.Enums;
+using ToolControlSystem.Wcf;
 using Xunit;
 
 namespace Tests.Database
@@ -50,6 +52,17 @@ namespace Tests.Database
                 var error = Assert.Single(new StatusTypeUpdater(lost).Validate(new LogInfo(db.Connection, -1, DateTime.UtcNow)));
                 Assert.Equal(ValidationErrorTypes.OutOfRange, error.Type);
             }
+        }
+
+        [Fact]
+        public void WorkOrderWhiteListUpdateIsLoggedUnderTheCallersEmployeeAndTime()
+        {
+            var time = new DateTime(2024, 5, 6, 7, 8, 9, DateTimeKind.Utc);
+            var update = new WcfWorkOrderWhiteListUpdate { WhiteList = new[] { "WO-1" } };
+
+            var log = Assert.Single(new WorkOrderWhiteListUpdater(update).LogChanges(new LogInfo((DbConnection)null, 42, time)));
+            Assert.Equal(42, log.EmployeeId);
+            Assert.Equal(time, log.EventTime);
         }
     }
 }

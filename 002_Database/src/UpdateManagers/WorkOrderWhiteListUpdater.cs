@@ -7,7 +7,6 @@ using ToolControlSystem.Enums;
 using ToolControlSystem.EventLog.DbChange;
 using ToolControlSystem.Wcf;
 using System.Linq;
-using System;
 
 
 namespace Database.UpdateManagers
@@ -37,7 +36,7 @@ namespace Database.UpdateManagers
         /// </summary>
         public List<WcfEventLog> LogChanges(LogInfo logInfo) => new List<WcfEventLog>
         {
-            WorkOrderWhiteListLogBuilder.Updated(DateTime.UtcNow, 1)
+            WorkOrderWhiteListLogBuilder.Updated(logInfo.LogTime, logInfo.EmployeeId)
         };
 
         public List<ValidationError> Validate(LogInfo logInfo) => WcfWhiteListUpdateValidator.Validate(mUpdate);
