@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data.Common;
 using Database.ChangeLogging;
 using Database;
@@ -63,6 +64,24 @@ namespace Tests.Database
             var log = Assert.Single(new WorkOrderWhiteListUpdater(update).LogChanges(new LogInfo((DbConnection)null, 42, time)));
             Assert.Equal(42, log.EmployeeId);
             Assert.Equal(time, log.EventTime);
+        }
+
+        [Fact]
+        public void PocketUpdateOfADeactivatedToolWithoutAToolChangeIsRefused()
+        {
+            using (var db = new TestDatabase())
+            {
+                new TableCreation(db.Connection, TableCreation.DatabaseTargets.Device).NewDeviceTableSetup("ZA7AP001");
+                var toolId = new WcfDeviceGetter(db.Connection).GetForCurrentDevice().ToolId.Value;
+                using (var command = DalFactory.GetDbCommand("UPDATE Tools SET Deactivated = 1 WHERE ID = " + toolId, db.Connection))
+                {
+                    command.ExecuteNonQuery();
+                }
+                var update = new WcfToolChangeUpdate(toolId, newPocketId: 1);
+
+                var errors = new ToolChangeUpdater(new List<WcfToolChangeUpdate> { update }, null, null).Validate(new LogInfo(db.Connection, -1, DateTime.UtcNow));
+                Assert.Contains(errors, e => e.Field == FieldTypes.PocketId);
+            }
         }
     }
 }

@@ -89,7 +89,7 @@ namespace Database.Validators
                         {
                             // ToolChange may be null here if only PocketIdUpdate or the stored
                             // pocket triggered this branch.
-                            validationErrors.Add(new ValidationError(u.Id, ValidationErrorTypes.ValueShouldNotChange, FieldTypes.PocketId, u.ToolChange.PocketID.ToString(), "Deactivated tool cannot be in a pocket."));
+                            validationErrors.Add(new ValidationError(u.Id, ValidationErrorTypes.ValueShouldNotChange, FieldTypes.PocketId, u.ToolChange?.PocketID.ToString(), "Deactivated tool cannot be in a pocket."));
                         }
                     }
 
