@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.Data.Common;
 using Database.ChangeLogging;
 using Database;
@@ -73,8 +74,9 @@ namespace Tests.Database
             {
                 new TableCreation(db.Connection, TableCreation.DatabaseTargets.Device).NewDeviceTableSetup("ZA7AP001");
                 var toolId = new WcfDeviceGetter(db.Connection).GetForCurrentDevice().ToolId.Value;
-                using (var command = DalFactory.GetDbCommand("UPDATE Tools SET Deactivated = 1 WHERE ID = " + toolId, db.Connection))
+                using (var command = DalFactory.GetDbCommand("UPDATE Tools SET Deactivated = 1 WHERE ID = @id", db.Connection))
                 {
+                    command.Parameters.Add(DalFactory.GetDbParameter("@id", SqlDbType.Int, toolId));
                     command.ExecuteNonQuery();
                 }
                 var update = new WcfToolChangeUpdate(toolId, newPocketId: 1);
