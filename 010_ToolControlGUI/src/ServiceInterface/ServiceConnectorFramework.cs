@@ -50,7 +50,7 @@ namespace ToolControlGUI.ServiceInterface
 
                     channelFactory.Credentials.ClientCertificate.Certificate = certificate;
                     channelFactory.Credentials.ServiceCertificate.Authentication.CertificateValidationMode =
-                        X509CertificateValidationMode.None;
+                        X509CertificateValidationMode.ChainTrust;
                 }
             }
             catch (System.Security.Cryptography.CryptographicException ex)
