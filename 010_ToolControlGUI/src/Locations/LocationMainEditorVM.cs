@@ -274,13 +274,13 @@ namespace ToolControlGUI.Locations
                 case LocationTypes.OrgLocation:
                     if (treeDb.PermissionCheck(employeeId, locationId, Permissions.CreateOrgLocation))
                     {
-                        // Work location with create permission.
-                        toReturn.Add(LocationTypes.WorkLocation);
+                        // Org location with create permission.
+                        toReturn.Add(LocationTypes.OrgLocation);
                     }
                     if (treeDb.PermissionCheck(employeeId, locationId, Permissions.CreateWorkplace))
                     {
-                        // Org location with create permission.
-                        toReturn.Add(LocationTypes.OrgLocation);
+                        // Work location with create permission.
+                        toReturn.Add(LocationTypes.WorkLocation);
                     }
                     break;
                 case LocationTypes.WorkLocation:
@@ -336,8 +336,8 @@ namespace ToolControlGUI.Locations
             }
             else if (possibleCreateTypes.Count == 2)
             {
-                // Two types are only ever returned for an OrgLocation parent, as WorkLocation and
-                // OrgLocation, so the dialog maps true to OrgLocation and false to WorkLocation.
+                // Two types are only ever returned for an OrgLocation parent, as OrgLocation and
+                // WorkLocation, so the dialog maps true to OrgLocation and false to WorkLocation.
                 new DialogOverlayVM(LocalizedText.GUIStrings.NewItemTypeSelectPrompt, Info,
                     x => OnLocationTypePicked(x ? LocationTypes.OrgLocation : LocationTypes.WorkLocation,
                     previouslySelectedItemId.Value, OnCreateNewResult),
