@@ -101,7 +101,7 @@ namespace ToolControlGUI.MasterTools.Categories
 		#endregion
 
 		#region Permissions
-		protected Permissions RequiredPermission { get; }
+		protected Permissions RequiredPermission { get; } = Permissions.CAN_ADD_CATEGORIES;
 		private bool mCanUserEdit;
 		private void LoadPermissions()
 		{
