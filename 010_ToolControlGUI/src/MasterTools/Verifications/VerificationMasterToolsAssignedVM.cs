@@ -73,7 +73,7 @@ namespace ToolControlGUI.MasterTools.Verifications
                 true)
             {
                 CanExecuteDelegate = o => ToggleSelectionCanExecute(),
-                ExecuteDelegate = ToggleIssuedSelectionExecute
+                ExecuteDelegate = o => OnFilterRefresh()
             };
 
             FilterRemoveCommand = new AdvancedCommand(
@@ -83,7 +83,7 @@ namespace ToolControlGUI.MasterTools.Verifications
                 true)
             {
                 CanExecuteDelegate = o => ToggleSelectionCanExecute(),
-                ExecuteDelegate = ToggleIssuedSelectionExecute
+                ExecuteDelegate = o => ClearDataGridColumnFilters()
             };
 
             // The handler runs on a background thread, and UpdateCollectionView moves the view
