@@ -99,7 +99,7 @@ namespace ToolControlGUI.MasterTools.Verifications
         {
             // Capture is enabled only when the option flag is set, the tool id is at least 100000
             // and the GUI type supports capture; all three must hold.
-            if (Verification.Options.HasFlag(VerificationOptions.Capture) &&
+            if (Verification.Options.HasFlag(VerificationOptions.ImageCapture) &&
                 ToolDisplay.Id >= 100000 &&
                 Info.GuiType.SupportsVerificationImageCapture())
             {
