@@ -55,5 +55,25 @@ namespace Tests.ToolControlDevice
 
             Assert.Equal(10, Assert.Single(data.Signatures[0].Colors).Hue);
         }
+
+        [Fact]
+        public void PocketDetectionLeavesTheReceivedTagCountsForLaterRuns()
+        {
+            var pocketSignature = new PocketSignature
+            {
+                Cache = new PocketDetectionCache(5),
+                Regions = new List<RegionSignature> { new RegionSignature { CameraRegionID = 3, CameraNumber = 1, StoredSignatures = new List<ColorSignature> { new ColorSignature() } },
+                    new RegionSignature { CameraRegionID = 4, CameraNumber = 1, StoredSignatures = new List<ColorSignature> { new ColorSignature() } } }
+            };
+            var data = new ToolDetectionSummaryData(1) { TagData = new List<TagRegionData>
+            {
+                new TagRegionData { CameraRegionId = 3, TagCandidates = { new TagCandidate { Code = 7, Count = 30 } } },
+                new TagRegionData { CameraRegionId = 4, TagCandidates = { new TagCandidate { Code = 7, Count = 30 } } },
+            } };
+
+            new PocketStateDetection().FindPocketDetectedState(pocketSignature, data, 6, true, out _);
+
+            Assert.Equal(30, data.TagData[0].TagCandidates[0].Count);
+        }
     }
 }

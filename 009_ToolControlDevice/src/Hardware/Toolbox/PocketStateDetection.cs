@@ -79,8 +79,8 @@ namespace ToolControlDevice.Hardware.Toolbox
                     // Remove tags with count == 0
                     foreach (var reportedTag in reportedTagData.TagCandidates.Where(tagData => tagData.Count > 0))
                     {
-                        // Counts for the same code are summed across regions. The first candidate
-                        // object added is the one that gets modified.
+                        // Counts for the same code are summed across regions into a copy of the
+                        // first candidate, so the reported data keeps its counts for later runs.
                         var existingTag = reportedTags.FirstOrDefault(tc => tc.Code == reportedTag.Code);
                         if (existingTag != null)
                         {
@@ -88,7 +88,7 @@ namespace ToolControlDevice.Hardware.Toolbox
                         }
                         else
                         {
-                            reportedTags.Add(reportedTag);
+                            reportedTags.Add(new TagCandidate { Code = reportedTag.Code, Count = reportedTag.Count });
                         }
                     }
                 }
