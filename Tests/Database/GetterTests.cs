@@ -3,6 +3,7 @@ using Database;
 using Database.Getters;
 using Database.Update;
 using ToolControlSystem.Enums;
+using ToolControlSystem.Wcf;
 using Xunit;
 
 namespace Tests.Database
@@ -36,6 +37,18 @@ namespace Tests.Database
                 parameters.UpdateSingleParameter(ParameterNamesDevice.ServiceLockOutFailedAttempts);
 
                 Assert.Equal(0, parameters.GetDeviceParameters().ServiceLockoutFailedAttempts);
+            }
+        }
+
+        [Fact]
+        public void AVerificationKeepsItsImageCaptureSetting()
+        {
+            using (var db = new TestDatabase())
+            {
+                new TableCreation(db.Connection, TableCreation.DatabaseTargets.Device).NewDeviceTableSetup("ZA7AP001");
+                new VerificationDb(db.Connection, false).Add(new WcfVerification { Id = 7, Name = "Photo", Description = "Photo", CustomText = new WcfCustomText { Id = 70 }, ImageCapture = true });
+
+                Assert.True(new WcfVerificationGetter(db.Connection).GetByPrimaryKey(7).ImageCapture);
             }
         }
     }

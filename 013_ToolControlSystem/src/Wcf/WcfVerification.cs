@@ -40,11 +40,13 @@ namespace ToolControlSystem.Wcf
             get { return mId; }
             set { mId = value; OnPropertyChanged(nameof(Id)); }
         }
-        private bool mImageCapture;
+        /// <summary>
+        /// The image capture flag of <see cref="Options"/>, which is what the database stores.
+        /// </summary>
         [DataMember] public bool ImageCapture
         {
-            get { return mImageCapture; }
-            set { mImageCapture = value; OnPropertyChanged(nameof(ImageCapture)); }
+            get { return Options.HasFlag(VerificationOptions.ImageCapture); }
+            set { Options = value ? Options | VerificationOptions.ImageCapture : Options & ~VerificationOptions.ImageCapture; OnPropertyChanged(nameof(ImageCapture)); }
         }
         private DateTime? mImageUpdated;
         [DataMember] public DateTime? ImageUpdated
