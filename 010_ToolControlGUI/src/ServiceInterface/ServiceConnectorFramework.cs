@@ -1,6 +1,8 @@
 using Common;
 using GuiShared.ServiceInterface;
 using System;
+using System.IdentityModel.Selectors;
+using System.IdentityModel.Tokens;
 using System.Security.Cryptography.X509Certificates;
 using System.ServiceModel;
 using System.ServiceModel.Security;
@@ -49,14 +51,35 @@ namespace ToolControlGUI.ServiceInterface
                     }
 
                     channelFactory.Credentials.ClientCertificate.Certificate = certificate;
+                    // The service presents the certificate that AtcCert.pfx holds; any other is refused.
                     channelFactory.Credentials.ServiceCertificate.Authentication.CertificateValidationMode =
-                        X509CertificateValidationMode.ChainTrust;
+                        X509CertificateValidationMode.Custom;
+                    channelFactory.Credentials.ServiceCertificate.Authentication.CustomCertificateValidator =
+                        new AtcCertValidator(certificate.Thumbprint);
                 }
             }
             catch (System.Security.Cryptography.CryptographicException ex)
             {
                 Log.Write(ex);
                 throw new ToolControlException(new ConditionInfo(ToolControlSystem.Enums.ConditionCodes.CoreScannerError, ToolControlSystem.Enums.ConditionLocations.CertificateLoadError, ex.Message), null);
+            }
+        }
+
+        private class AtcCertValidator : X509CertificateValidator
+        {
+            private readonly string mThumbprint;
+
+            public AtcCertValidator(string thumbprint)
+            {
+                mThumbprint = thumbprint;
+            }
+
+            public override void Validate(X509Certificate2 certificate)
+            {
+                if (certificate?.Thumbprint != mThumbprint)
+                {
+                    throw new SecurityTokenValidationException("The service certificate is not AtcCert.");
+                }
             }
         }
     }
