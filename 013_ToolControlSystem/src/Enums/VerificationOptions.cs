@@ -15,6 +15,5 @@ namespace ToolControlSystem.Enums
         /// No zero member is declared, so a cleared value has no name.
         /// </summary>
         ImageCapture = 0x0001,
-        Capture = 0x2,
     }//enum
 }//namespace
