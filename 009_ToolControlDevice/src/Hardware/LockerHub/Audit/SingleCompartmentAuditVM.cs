@@ -567,7 +567,8 @@ namespace ToolControlDevice.Hardware.LockerHub.Audit
                     }
                     else if (mAuditQueue.Count == 0)
                     {
-                        if (mCurrentAuditResponded)
+                        // With no current audit, every queued audit is answered or none applied.
+                        if (mCurrentAuditResponded || mCurrentAudit == null)
                         {
                             promptCompletion = true;
                         }
