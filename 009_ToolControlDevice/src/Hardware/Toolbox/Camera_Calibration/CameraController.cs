@@ -59,6 +59,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
         private const int SHUTTER_WIDTH_MIN = 16;
         private const int SHUTTER_WIDTH_STEP = 8;
         private const int AUTO_BRIGHTNESS_SHUTTER_WIDTH_STEP = 16;
+        private const int VERIFY_INVALID_IMAGES_MAX = 3;
 
         private readonly int mShutterWidthMin;
         private readonly CameraChipConfigData mConfigOverride;
@@ -734,6 +735,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
 
         public void VerifyScan(Action<int> verifiedCallback)
         {
+            mVerifyCount = VERIFY_INVALID_IMAGES_MAX;
             mVerifiedCallback = verifiedCallback;
             ChangeMode(Modes.VerificationStarting);
         }
