@@ -43,5 +43,17 @@ namespace Tests.ToolControlSystem
             Assert.Equal(15, log.AffectedEmployeeId);
             Assert.Equal(3, log.GroupID);
         }
+
+        [Fact]
+        public void ReaderSettingsChangeIsLoggedUnderTheReaderSettingsAction()
+        {
+            var device = new global::ToolControlSystem.EventLogInfo { DeviceLocationId = 12, CurrentEmployeeId = 7 };
+
+            WcfEventLog log = ParameterLogBuilder.RFIDReaderSettingsChanged(device, "[{\"Power\":30}]");
+
+            Assert.Equal(LogActions.RfidReaderSettingsChanged, log.Action);
+            Assert.Equal(12, log.DeviceID);
+            Assert.Equal("[{\"Power\":30}]", log.Data);
+        }
     }
 }

@@ -583,10 +583,9 @@ namespace ToolControlSystem.EventLog.DbChange
         {
             // The logString is passed through whole as the data field. It is not run through
             // FormatDataFieldForChange or TruncateForDataField, so its shape and length stay as
-            // the caller built them. This record uses the same action as RFIDReadTimeChanged, so
-            // the two are told apart only by their data.
+            // the caller built them.
             return deviceInfo.CreateEventLogDevice(
-                LogActions.RfidReadTimeChanged, eventTime, logString);
+                LogActions.RfidReaderSettingsChanged, eventTime, logString);
         }
         
         /// <summary>
