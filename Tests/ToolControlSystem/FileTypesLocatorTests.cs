@@ -30,5 +30,25 @@ namespace Tests.ToolControlSystem
             Assert.Throws<ArgumentException>(() =>
                 new FileTypesLocator(new WcfFileTransferRequest { Type = FileTypes.Log, FileName = Path.Combine("..", "other.log") }));
         }
+
+        [Fact]
+        public void ServiceMigrationMovesTheLegacyFolderUnderTheNamedServiceFolder()
+        {
+            var serviceName = "Tests.FileTypesLocator." + Guid.NewGuid().ToString("N");
+            var serviceDirectory = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Tool Control System", serviceName);
+            Directory.CreateDirectory(Path.Combine(serviceDirectory, "8080"));
+            File.WriteAllText(Path.Combine(serviceDirectory, "8080", "data.txt"), "kept");
+            try
+            {
+                FileTypesLocator.ConfigForServiceOrServiceConfig(new ServicePreferences { ServicePort = 8080 }, true, serviceName);
+
+                Assert.Equal("kept", File.ReadAllText(Path.Combine(FileTypesLocator.GetTargetFileServerPath(null), "data.txt")));
+            }
+            finally
+            {
+                FileTypesLocator.ConfigForAdminClient("server", 8080);
+                Directory.Delete(serviceDirectory, true);
+            }
+        }
     }
 }

@@ -15,8 +15,8 @@ namespace ToolControlSystem.FileTransfer
 
         /// <summary>
         /// Must run before any locator is built, since every path below reads these static fields.
-        /// mServicePath is set before migration because the migration compares against it. The name
-        /// override is set after migration, so migration resolves paths with the previous override.
+        /// mServicePath, the name override and the folder override are set before migration, so the
+        /// migration resolves the same paths as every later call.
         /// </summary>
         public static void ConfigForServiceOrServiceConfig(ServicePreferences preferences, bool migrateLegacyDirectories = false, string serviceNameOverride = null)
         {
@@ -24,14 +24,13 @@ namespace ToolControlSystem.FileTransfer
             mFileServer = preferences.FileServerPath;
 
             mServicePath = FileDirectoryConstants.SERVICE_DEFAULT_FILE_SERVER_DIRECTORY;
+            mServiceNameOverride = serviceNameOverride;
+            CheckForProgramDataFolderOverride();
 
             if (migrateLegacyDirectories)
             {
                 MigrateServiceLegacyDirectories(preferences);
             }
-
-            mServiceNameOverride = serviceNameOverride;
-            CheckForProgramDataFolderOverride();
         }
 
         /// <summary>
