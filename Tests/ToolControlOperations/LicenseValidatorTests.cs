@@ -13,6 +13,7 @@ namespace Tests.ToolControlOperations
     /// The licence check at start reads the licence file that FileTypesLocator names. No licence is
     /// made or signed here: only a missing file and an unsigned licence are checked.
     /// </summary>
+    [Collection("FileTypesLocator")]
     public class LicenseValidatorTests : IDisposable
     {
         private readonly string mLicensePath;

@@ -7,6 +7,7 @@ using Xunit;
 
 namespace Tests.ToolControlSystem
 {
+    [Collection("FileTypesLocator")]
     public class FileTypesLocatorTests
     {
         [Fact]
