@@ -1,3 +1,4 @@
+using System.Data;
 using System.Linq;
 using Database;
 using Database.Getters;
@@ -37,6 +38,24 @@ namespace Tests.Database
                 parameters.UpdateSingleParameter(ParameterNamesDevice.ServiceLockOutFailedAttempts);
 
                 Assert.Equal(0, parameters.GetDeviceParameters().ServiceLockoutFailedAttempts);
+            }
+        }
+
+        [Fact]
+        public void ServiceParametersUpdateReportsASettingWithNoRowToWrite()
+        {
+            using (var db = new TestDatabase())
+            {
+                new TableCreation(db.Connection, TableCreation.DatabaseTargets.Device).NewDeviceTableSetup("ZA7AP001");
+                var parameters = new ServiceParametersDb(db.Connection);
+                parameters.ValidateServiceParameters();
+                using (var command = DalFactory.GetDbCommand("DELETE FROM Parameters WHERE Name = @name", db.Connection))
+                {
+                    command.Parameters.Add(DalFactory.GetDbParameter("@name", SqlDbType.VarChar, ParameterNamesService.UserDefinedFieldTitleTool01.ToString()));
+                    command.ExecuteNonQuery();
+                }
+
+                Assert.False(parameters.UpdateServiceParameters(new WcfServiceParameters { UserDefinedFieldTitleTool01 = "Cal date" }));
             }
         }
 

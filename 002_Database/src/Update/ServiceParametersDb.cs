@@ -268,7 +268,7 @@ namespace Database.Update
 
             if (parameters.AllValid || parameters.AuthenticationParams != null)
             {
-                UpdateSingleParameter(ParameterNamesService.AuthenticationMode, null, null, (int)parameters.AuthenticationParams.Mode);
+                r &= UpdateSingleParameter(ParameterNamesService.AuthenticationMode, null, null, (int)parameters.AuthenticationParams.Mode);
 
                 //Always update the user domains on base unless we're skipping the sub param
                 if (parameters.AllValid || parameters.AuthenticationParams.UserDomains != null)
@@ -283,7 +283,7 @@ namespace Database.Update
 
             if (parameters.AllValid || parameters.DeviceBanner != null || parameters.DeviceBannerFontSize != null)
             {
-                UpdateSingleParameter(ParameterNamesService.DeviceBanner, parameters.DeviceBanner, null, parameters.DeviceBannerFontSize, null);
+                r &= UpdateSingleParameter(ParameterNamesService.DeviceBanner, parameters.DeviceBanner, null, parameters.DeviceBannerFontSize, null);
             }
 
             #endregion
@@ -292,7 +292,7 @@ namespace Database.Update
 
             if (parameters.AllValid || parameters.DeviceBatteryControlShutdownDelaySeconds != null)
             {
-                UpdateSingleParameter(ParameterNamesService.DeviceBatteryControlShutdownDelaySeconds, null, null, parameters.DeviceBatteryControlShutdownDelaySeconds.Value, null);
+                r &= UpdateSingleParameter(ParameterNamesService.DeviceBatteryControlShutdownDelaySeconds, null, null, parameters.DeviceBatteryControlShutdownDelaySeconds.Value, null);
             }
 
             #endregion
@@ -301,10 +301,10 @@ namespace Database.Update
 
             if (parameters.AllValid || parameters.DeviceServiceParams != null)
             {
-                UpdateSingleParameter(ParameterNamesService.DeviceServiceAccess, parameters.DeviceServiceParams.Access);
-                UpdateSingleParameter(ParameterNamesService.DeviceServiceLockoutAttempts, null, null, parameters.DeviceServiceParams.AllowedAttempts);
-                UpdateSingleParameter(ParameterNamesService.DeviceServiceLockoutEnabled, null, null, null, null, parameters.DeviceServiceParams.Enabled);
-                UpdateSingleParameter(ParameterNamesService.DeviceServiceLockoutDuration, null, null, parameters.DeviceServiceParams.LockoutDuration);
+                r &= UpdateSingleParameter(ParameterNamesService.DeviceServiceAccess, parameters.DeviceServiceParams.Access);
+                r &= UpdateSingleParameter(ParameterNamesService.DeviceServiceLockoutAttempts, null, null, parameters.DeviceServiceParams.AllowedAttempts);
+                r &= UpdateSingleParameter(ParameterNamesService.DeviceServiceLockoutEnabled, null, null, null, null, parameters.DeviceServiceParams.Enabled);
+                r &= UpdateSingleParameter(ParameterNamesService.DeviceServiceLockoutDuration, null, null, parameters.DeviceServiceParams.LockoutDuration);
             }
 
             #endregion
@@ -313,7 +313,7 @@ namespace Database.Update
 
             if (parameters.AllValid || parameters.IssuedToolsPastDueTimeLength != null)
             {
-                UpdateSingleParameter(ParameterNamesService.IssuedToolsPastDueTimeLength, null, null, parameters.IssuedToolsPastDueTimeLength);
+                r &= UpdateSingleParameter(ParameterNamesService.IssuedToolsPastDueTimeLength, null, null, parameters.IssuedToolsPastDueTimeLength);
             }
 
             #endregion
@@ -322,7 +322,7 @@ namespace Database.Update
 
             if (parameters.AllValid || parameters.MaintenanceDateLockout != null)
             {
-                UpdateSingleParameter(ParameterNamesService.MaintenanceDateLockout, null, null, null, null, parameters.MaintenanceDateLockout);
+                r &= UpdateSingleParameter(ParameterNamesService.MaintenanceDateLockout, null, null, null, null, parameters.MaintenanceDateLockout);
             }
 
             #endregion
@@ -331,16 +331,16 @@ namespace Database.Update
 
             if (parameters.AllValid || parameters.SmtpParams != null)
             {
-                UpdateSingleParameter(ParameterNamesService.SmtpHost, parameters.SmtpParams.HostName, null, parameters.SmtpParams.HostPort, null, parameters.SmtpParams.UseSsl);
-                UpdateSingleParameter(ParameterNamesService.SmtpFromName, parameters.SmtpParams.FromName);
-                UpdateSingleParameter(ParameterNamesService.SmtpFromAddress, parameters.SmtpParams.FromAddress);
+                r &= UpdateSingleParameter(ParameterNamesService.SmtpHost, parameters.SmtpParams.HostName, null, parameters.SmtpParams.HostPort, null, parameters.SmtpParams.UseSsl);
+                r &= UpdateSingleParameter(ParameterNamesService.SmtpFromName, parameters.SmtpParams.FromName);
+                r &= UpdateSingleParameter(ParameterNamesService.SmtpFromAddress, parameters.SmtpParams.FromAddress);
                 // The user name is left unchanged if it is null, unless AllValid is true. The
                 // password is written only when smtpPassword is not null, so a null password keeps
                 // the stored one.
                 if (parameters.AllValid || parameters.SmtpParams.UserName != null)
-                    UpdateSingleParameter(ParameterNamesService.SmtpUsername, parameters.SmtpParams.UserName);
+                    r &= UpdateSingleParameter(ParameterNamesService.SmtpUsername, parameters.SmtpParams.UserName);
                 if (smtpPassword != null)
-                    UpdateSingleParameter(ParameterNamesService.SmtpPassword, smtpPassword);
+                    r &= UpdateSingleParameter(ParameterNamesService.SmtpPassword, smtpPassword);
             }
 
             #endregion
@@ -349,7 +349,7 @@ namespace Database.Update
 
             if (parameters.AllValid || parameters.SystemFileUpdateDate != null)
             {
-                UpdateSingleParameter(ParameterNamesService.SystemFileUpdateDate, null, parameters.SystemFileUpdateDate.Value);
+                r &= UpdateSingleParameter(ParameterNamesService.SystemFileUpdateDate, null, parameters.SystemFileUpdateDate.Value);
             }
 
             #endregion
@@ -358,11 +358,11 @@ namespace Database.Update
 
             if (parameters.AllValid || parameters.UserDefinedFieldTitleTool01 != null)
             {
-                UpdateSingleParameter(ParameterNamesService.UserDefinedFieldTitleTool01, parameters.UserDefinedFieldTitleTool01);
+                r &= UpdateSingleParameter(ParameterNamesService.UserDefinedFieldTitleTool01, parameters.UserDefinedFieldTitleTool01);
             }
             if (parameters.AllValid || parameters.UserDefinedFieldTitleTool02 != null)
             {
-                UpdateSingleParameter(ParameterNamesService.UserDefinedFieldTitleTool02, parameters.UserDefinedFieldTitleTool02);
+                r &= UpdateSingleParameter(ParameterNamesService.UserDefinedFieldTitleTool02, parameters.UserDefinedFieldTitleTool02);
             }
 
             #endregion
@@ -371,19 +371,19 @@ namespace Database.Update
 
             if (parameters.AllValid || parameters.WebServiceCalibrationMapId != null)
             {
-                UpdateSingleParameter(ParameterNamesService.WebServiceCalibrationMapId, null, null,
+                r &= UpdateSingleParameter(ParameterNamesService.WebServiceCalibrationMapId, null, null,
                     parameters.WebServiceCalibrationMapId);
             }
 
             if (parameters.AllValid || parameters.WebServiceInspectionMapId != null)
             {
-                UpdateSingleParameter(ParameterNamesService.WebServiceInspectionMapId, null, null,
+                r &= UpdateSingleParameter(ParameterNamesService.WebServiceInspectionMapId, null, null,
                     parameters.WebServiceInspectionMapId);
             }
 
             if (parameters.AllValid || parameters.WebServiceVerificationMapId != null)
             {
-                UpdateSingleParameter(ParameterNamesService.WebServiceVerificationMapId, null, null,
+                r &= UpdateSingleParameter(ParameterNamesService.WebServiceVerificationMapId, null, null,
                     parameters.WebServiceVerificationMapId);
             }
 
@@ -393,7 +393,7 @@ namespace Database.Update
 
             if (parameters.AllValid || parameters.TrackingBagsAutoCreate != null)
             {
-                UpdateSingleParameter(ParameterNamesService.TrackingBagsAutoCreate, null, null, null, null, parameters.TrackingBagsAutoCreate);
+                r &= UpdateSingleParameter(ParameterNamesService.TrackingBagsAutoCreate, null, null, null, null, parameters.TrackingBagsAutoCreate);
             }
 
             #endregion
@@ -402,12 +402,12 @@ namespace Database.Update
 
             if (parameters.AllValid || parameters.ToolDisplayFormattingPrimary != null)
             {
-                UpdateSingleParameter(ParameterNamesService.ToolDisplayFormattingPrimary, parameters.ToolDisplayFormattingPrimary);
+                r &= UpdateSingleParameter(ParameterNamesService.ToolDisplayFormattingPrimary, parameters.ToolDisplayFormattingPrimary);
             }
 
             if (parameters.AllValid || parameters.ToolDisplayFormattingDetails != null)
             {
-                UpdateSingleParameter(ParameterNamesService.ToolDisplayFormattingDetails, parameters.ToolDisplayFormattingDetails);
+                r &= UpdateSingleParameter(ParameterNamesService.ToolDisplayFormattingDetails, parameters.ToolDisplayFormattingDetails);
             }
 
             #endregion
@@ -419,11 +419,11 @@ namespace Database.Update
                 // the "not configured" state that IsValidServiceParameter accepts.
                 if (!(parameters.BadgeScannerFormat?.Active ?? false))
                 {
-                    UpdateSingleParameter(ParameterNamesService.BadgeScannerCustomFormatting, null, null, null, null, null);
+                    r &= UpdateSingleParameter(ParameterNamesService.BadgeScannerCustomFormatting, null, null, null, null, null);
                     return r;
                 }
 
-                UpdateSingleParameter(ParameterNamesService.BadgeScannerCustomFormatting, null,
+                r &= UpdateSingleParameter(ParameterNamesService.BadgeScannerCustomFormatting, null,
                     parameters.BadgeScannerFormat.ConfigFileTimeStamp, null, null,
                     parameters.BadgeScannerFormat.UseStringFormatting);
             }
@@ -678,14 +678,15 @@ namespace Database.Update
         }
 
         /// <summary>
-        /// Validates the raw values and updates the parameter
+        /// Validates the raw values and updates the parameter. Returns false when no row of this
+        /// name was updated.
         /// </summary>
-        public void UpdateSingleParameter(ParameterNamesService paramName, string valueText = null, DateTime? valueDateTime = null, int? valueLong = null, double? valueDouble = null, bool? valueBoolean = null)
+        public bool UpdateSingleParameter(ParameterNamesService paramName, string valueText = null, DateTime? valueDateTime = null, int? valueLong = null, double? valueDouble = null, bool? valueBoolean = null)
         {
             var wcfParameter = new WcfParameter(paramName, valueText, valueDateTime, valueLong, valueDouble, valueBoolean);
 
             if (IsValidServiceParameter(paramName, wcfParameter))
-                Update(wcfParameter);
+                return Update(wcfParameter);
             else
             {
                 Log.Write(Log.Type.Error, $"{paramName}: {wcfParameter.LogInfo()}");
