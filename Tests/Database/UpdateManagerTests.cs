@@ -5,8 +5,11 @@ using System.Data.Common;
 using Database.ChangeLogging;
 using Database;
 using Database.Getters;
+using Database.Update;
 using Database.UpdateManagers;
+using ToolControlSystem;
 using ToolControlSystem.Enums;
+using ToolControlSystem.EventLog;
 using ToolControlSystem.Wcf;
 using Xunit;
 
@@ -65,6 +68,45 @@ namespace Tests.Database
             var log = Assert.Single(new WorkOrderWhiteListUpdater(update).LogChanges(new LogInfo((DbConnection)null, 42, time)));
             Assert.Equal(42, log.EmployeeId);
             Assert.Equal(time, log.EventTime);
+        }
+
+        [Fact]
+        public void AWorkOrderEditOfAnIssuedKitLogsOnlyTheWorkOrderChangeForItsChild()
+        {
+            using (var db = new TestDatabase())
+            {
+                new TableCreation(db.Connection, TableCreation.DatabaseTargets.Device).NewDeviceTableSetup("ZA7AP001");
+                var deviceLocationId = EventLog.ROOT_LOCATION_ID + 1;
+                var eventLogInfo = new EventLogInfo { DeviceLocationId = deviceLocationId };
+                var issueTime = new DateTime(2024, 5, 6, 7, 0, 0, DateTimeKind.Utc);
+                var kit = new WcfToolChangeUpdate(-1, new WcfTool(-1, -1, deviceLocationId))
+                {
+                    NewToolMasterInfo = new WcfNewToolMasterInfo { PartNumber = "K-100", Description = "Kit", IssueBehavior = IssueBehavior.Kit }
+                };
+                var wrench = new WcfToolChangeUpdate(-1, new WcfTool(-1, -1, deviceLocationId))
+                {
+                    NewToolMasterInfo = new WcfNewToolMasterInfo { PartNumber = "P-100", Description = "Wrench", IssueBehavior = IssueBehavior.Durable }
+                };
+                new ToolChangeUpdater(new List<WcfToolChangeUpdate> { kit, wrench }, eventLogInfo, null).ManageUpdate(new LogInfo(db.Connection, -1, issueTime));
+                using (var command = DalFactory.GetDbCommand("UPDATE MasterTools SET RecordChildEvents = 1 WHERE ID = (SELECT MasterToolID FROM Tools WHERE ID = @id)", db.Connection))
+                {
+                    command.Parameters.Add(DalFactory.GetDbParameter("@id", SqlDbType.Int, kit.Id));
+                    command.ExecuteNonQuery();
+                }
+                new ToolsParentChildDb(db.Connection).Add(new WcfToolsParentChild(kit.Id, wrench.Id, null, kit.Id));
+                var issued = new WcfIssuedTool { EmployeeId = 1, ToolId = kit.Id, LoggingToolId = kit.Id, IssueBehavior = IssueBehavior.Kit, IssuedTime = issueTime, LocationId = deviceLocationId, WorkOrder = "WO-1", Quantity = 1m };
+                new ToolChangeUpdater(new List<WcfToolChangeUpdate> { new WcfToolChangeUpdate(kit.Id, issuedTool: new WcfIssuedToolUpdate(issued, 1, 1m)) }, eventLogInfo, null)
+                    .ManageUpdate(new LogInfo(db.Connection, -1, issueTime));
+
+                var edited = issued.Copy();
+                edited.WorkOrder = "WO-2";
+                var updater = new ToolChangeUpdater(new List<WcfToolChangeUpdate> { new WcfToolChangeUpdate(kit.Id, issuedTool: new WcfIssuedToolUpdate(edited, 1)) }, eventLogInfo, null);
+                var editInfo = new LogInfo(db.Connection, -1, issueTime.AddHours(1));
+                updater.ManageUpdate(editInfo);
+
+                var childLog = Assert.Single(updater.LogChanges(editInfo), l => l.ToolId == wrench.Id);
+                Assert.Equal(LogActions.IssuedToolWorkOrderChanged, childLog.Action);
+            }
         }
 
         [Fact]

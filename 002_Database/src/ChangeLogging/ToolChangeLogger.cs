@@ -319,7 +319,21 @@ namespace Database.ChangeLogging
                                 Quantity = 1m
                             }, issuedUpdate.EmployeeId, issuedUpdate.QuantityToIssue,
                                 issuedUpdate.QuantityToReturn, false),
-                            prevIssued, toolHomeLocationId, toolHomeParentId, workLocationLookup, info, eventLogInfo,
+                            // The child's previous state mirrors the parent's the way its new
+                            // state above does, so only the parent's own changes show for it.
+                            prevIssued == null ? null : new WcfIssuedTool
+                            {
+                                ToolId = childId,
+                                LoggingToolId = childId,
+                                IssueBehavior = childMaster.IssueBehavior,
+                                EmployeeId = prevIssued.EmployeeId,
+                                LocationId = prevIssued.LocationId,
+                                GenericId = prevIssued.GenericId,
+                                WorkOrder = prevIssued.WorkOrder,
+                                IssuedTime = info.LogTime,
+                                InTransit = prevIssued.InTransit,
+                                Quantity = 1m
+                            }, toolHomeLocationId, toolHomeParentId, workLocationLookup, info, eventLogInfo,
                             userDefinedFieldCache, childMaster));
                     }
                 });
