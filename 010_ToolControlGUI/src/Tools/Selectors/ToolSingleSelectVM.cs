@@ -196,22 +196,24 @@ namespace ToolControlGUI.Tools.Selectors
 
         private void OnProcessedScanEvent(UserScanData scan)
         {
-            lock (mScanLock)
+            if (scan is BarCodeScanData<ToolDisplay> toolScan && toolScan.Item != null)
             {
-                if (scan is BarCodeScanData<ToolDisplay> toolScan && toolScan.Item != null)
+                //The view source was created on the UI thread, so look up the scanned tool among the options there.
+                // This runs before the lock is taken: a finish or cancel on the UI thread waits on
+                // the lock, so the UI thread must not be waited on while it is held.
+                ToolDisplay scannedTool = ThreadHelper.LaunchOnUIThreadWithExceptionsOnCallingThread<ToolDisplay>(delegate
                 {
-                    //The view source was created on the UI thread, so look up the scanned tool among the options there.
-                    ToolDisplay scannedTool = ThreadHelper.LaunchOnUIThreadWithExceptionsOnCallingThread<ToolDisplay>(delegate
+                    // The source is always the List set in the constructor. Matching is by Id,
+                    // so only tools offered in this list can be picked by scan.
+                    if (mFilteredViewSource.Source is List<ToolDisplay> toolOptions)
                     {
-                        // The source is always the List set in the constructor. Matching is by Id,
-                        // so only tools offered in this list can be picked by scan.
-                        if (mFilteredViewSource.Source is List<ToolDisplay> toolOptions)
-                        {
-                            return toolOptions.FirstOrDefault(t => t.Id == toolScan.Item.Id);
-                        }
-                        return null;
-                    });
+                        return toolOptions.FirstOrDefault(t => t.Id == toolScan.Item.Id);
+                    }
+                    return null;
+                });
 
+                lock (mScanLock)
+                {
                     if (scannedTool != null)
                     {
                         //If we were showing the confirm screen, close it down because the user scanned a different tool
