@@ -121,10 +121,10 @@ namespace ToolControlGUI.Tools.MassEdit
                             };
 
                             new DialogMultiButtonVM(mInfo,
-                                $"{currentToolName}\n{GUIStrings.DeleteChildrenToo}:\n{childListName}", screenObjs)
+                                $"{currentToolName}\n{GUIStrings.DeleteChildrenToo}:\n{childListName}", screenObjs, true, CancelEvent)
                                 .Launch();
-                            // Blocks this thread until one of the dialog buttons sets the event;
-                            // if no button ever fires, this waits forever.
+                            // Blocks this thread until one of the dialog buttons sets the event; the
+                            // dialog's own cancel counts as the Cancel choice.
                             resetEvent.WaitOne();
                             if (userCanceled)
                             {
