@@ -56,7 +56,7 @@ namespace ToolControlGUI.Tools.MassEdit
                 // Children already in the selection are skipped; they get their own update and
                 // must not be added twice.
                 var childrenIds = groupedByParentId[parent.Update.Id].Select(x => x.Id)
-                    .Except(scrapItems.Select(x => x.Update.Id)).ToList();
+                    .Except(editRequestIds).ToList();
                 if (childrenIds.Count() == 0)
                 {
                     return;
@@ -203,7 +203,7 @@ namespace ToolControlGUI.Tools.MassEdit
                 return parentLink == null || editRequestIds.Contains(parentLink.ParentId) == false;
             }).ToList())
             {
-                ProcessParent(scrapItems.First(x => x.Update.Id == g.Key));
+                ProcessParent(scrapItems.First(x => x.Update?.Id == g.Key));
                 if (userCanceled)
                 {
                     break;
