@@ -141,10 +141,11 @@ namespace ToolControlGUI.Subscriptions.Notifications
             });
 
             // The command parameter must be a bool: true saves, false cancels. Any other value
-            // makes the cast throw.
+            // makes the cast throw. Saving is offered only once each flagged destination has a
+            // selection.
             AnswerCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.NotificationsSettings, HandlerType.DisplayOverlay_UI, true)
             {
-                CanExecuteDelegate = x => true,
+                CanExecuteDelegate = x => !(x is true) || ((!SendToEmployee || SelectedEmployee != null) && (!SendToGroup || SelectedGroup != null)),
                 ExecuteDelegate = x => Answered((bool)x)
             };
         }
@@ -153,8 +154,8 @@ namespace ToolControlGUI.Subscriptions.Notifications
         {
             if (saveNotification)
             {
-                // A flagged destination with no selection throws when its ObjectId is read. The
-                // new subscription starts with empty e-mail and text event lists rather than null.
+                // Every flagged destination has a selection here. The new subscription starts
+                // with empty e-mail and text event lists rather than null.
                 WcfNotificationUpdate notification = new WcfNotificationUpdate
                 {
                     SourceLocationId = mSourceLocation == null ? Info.CurrentLocation.Id : mSourceLocation.Id,
