@@ -11,10 +11,10 @@ namespace ToolControlGUI.Employees.Certifications
     public class CertificationsMainEditorVM : AbstractMainEditorVM
     {
         /// <summary>
-        /// Combined flag mask; CanAddRemoveSelectedItem passes the whole mask as the index into
-        /// mPermissions.
+        /// The permission to create, modify and delete certification definitions; it indexes
+        /// mPermissions in CanAddRemoveSelectedItem and in the info editor.
         /// </summary>
-        const Permissions CAN_EDIT_PERMISSION = (Permissions.EDIT_ADMIN_COLLECTIONS | Permissions.MANAGE_ADMIN_COLLECTIONS | Permissions.MANAGE_TOOL_CERTS);
+        const Permissions CAN_EDIT_PERMISSION = Permissions.CertificationsEdit;
 
         public CertificationsMainEditorVM(IDisplayManagerInfo info)
             :base(info, 0, true)
