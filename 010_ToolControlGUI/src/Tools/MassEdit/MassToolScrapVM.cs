@@ -56,7 +56,7 @@ namespace ToolControlGUI.Tools.MassEdit
                 // Children already in the selection are skipped; they get their own update and
                 // must not be added twice.
                 var childrenIds = groupedByParentId[parent.Update.Id].Select(x => x.Id)
-                    .Except(editRequestIds).ToList();
+                    .Except(scrapItems.Where(x => x.Update != null).Select(x => x.Update.Id)).ToList();
                 if (childrenIds.Count() == 0)
                 {
                     return;
