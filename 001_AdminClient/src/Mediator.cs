@@ -372,7 +372,7 @@ namespace AdminClient
                 ExecuteDelegate = (x) => ExecuteUpdateCurrentLocation(),
                 CanExecuteDelegate = (x) => CanExecuteUpdateCurrentLocation()
             };
-            HotLinkCommand = new AdvancedCommand(ErrorHandlerFactory, ConditionLocations.HotLinkCommand, HandlerType.DisplayOverlay, true)
+            HotLinkCommand = new AdvancedCommand(ErrorHandlerFactory, ConditionLocations.HotLinkCommand, HandlerType.DisplayOverlay_Background, true)
             {
                 CanExecuteDelegate = (x) => HotLinkCanExecute(),
                 ExecuteDelegate = HotLinkExecute

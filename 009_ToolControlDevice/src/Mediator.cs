@@ -132,7 +132,7 @@ public class Mediator : AbstractDeviceInfo
         DeviceLocationIdCard = new WorkLocationIdCardVM(this);
 
         // CanExecute is always true; filtering of unusable payloads happens inside HotLinkExecute.
-        HotLinkCommand = new AdvancedCommand(ErrorHandlerFactory, ConditionLocations.Device_HotLinkCommandExecute, HandlerType.DisplayOverlay, true)
+        HotLinkCommand = new AdvancedCommand(ErrorHandlerFactory, ConditionLocations.Device_HotLinkCommandExecute, HandlerType.DisplayOverlay_Background, true)
         {
             CanExecuteDelegate = x => HotLinkCanExecute(),
             ExecuteDelegate = HotLinkExecute
